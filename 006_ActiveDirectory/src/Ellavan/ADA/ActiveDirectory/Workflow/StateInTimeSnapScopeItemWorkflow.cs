@@ -1,0 +1,14 @@
+using Ellavan.ADA.DirSyncMatcher;
+using Ellavan.Common.Services.Threading;
+using Ellavan.Auditing.Workflow;
+
+namespace Ellavan.ADA.ActiveDirectory.Workflow
+{
+    public class StateInTimeSnapScopeItemWorkflow : AdCommonScopeItemExecutionManager
+    {
+        /// <summary>
+        /// Snapshot executor for one scope, built from the container and scope settings.
+        /// </summary>
+        protected override SynchronizedExecutor CreateExecutor() => new StateInTimeSnapWorkflowExecutor(this.CommonContainerConfiguration, this.Configuration, this.EventLogger);
+    }
+}

@@ -1,0 +1,24 @@
+using Ellavan.ADA.Common.ChangesProcessors;
+using Ellavan.ADA.Common.Snapshot;
+using Ellavan.ADA.DirSyncMatcher.Workflow;
+
+internal sealed class RealTimeDirSyncWorkflowManager : DirSyncWorkflowManager
+{
+	/// <summary>
+	/// Changes are processed against the snapshot passed in, for the scope named in the settings.
+	/// </summary>
+	protected override INativeChangeProcessor GetNativeChangeProcessor( IObjectPropertiesStorage snapshot )
+	{
+		var scope = settings.ScopeSettings.Name;
+
+		return new ActiveDirectoryRealTimeNativeChangesProcessor( scope, repository, snapshot );
+	}
+
+	/// <summary>
+	/// The LDAP filter text is taken from resources instead of being written in the code.
+	/// </summary>
+	protected override string GetLdapFilter()
+	{
+		return ResourceStrings.GetString( 536768314 );
+	}
+}

@@ -1,0 +1,8 @@
+namespace Ellavan.ADA.ActiveDirectory.Services {
+    public class CnToDnNameTranslator : NameTranslatorBindable {
+        public override string ConvertName(string name) {
+            // Canonical name to distinguished name.
+            return ConvertName(name, DS_NAME_FORMAT.DS_CANONICAL_NAME, DS_NAME_FORMAT.DS_FQDN_1779_NAME);
+        }
+    }
+} // end of Ellavan.ADA.ActiveDirectory.Services

@@ -1,0 +1,149 @@
+namespace Ellavan.ADA.AuditDataModel
+{
+    using System;
+    using System.Collections.Generic;
+    using Ellavan.Common.Services;
+
+    /// <summary>
+    /// Types of change for an object in a shadow that are interesting for the outside world.
+    /// </summary>
+    public enum ChangeType
+    {
+        /// <summary>
+        /// The numeric values are explicit where there are gaps: ctRename and ctMove take 9 and 10,
+        /// then the list jumps to 12 and 101, so stored values must not be renumbered.
+        /// </summary>
+        ctNone = 0,
+
+        ctAdd,
+
+        ctRemove,
+
+        ctModify,
+
+        ctAddFailed,
+
+        ctRemoveFailed,
+
+        ctModifyFailed,
+
+        ctRead,
+
+        ctReadFailed,
+
+        /// <summary>
+        /// "ctRename" is used when the name of the RDN part of the Distinguished Name is changed.
+        /// </summary>
+        ctRename,
+
+        /// <summary>
+        /// "ctMove" is used when a group is moved to a different OU or a user is moved to a different OU.
+        /// </summary>
+        ctMove,
+
+        /// <summary>
+        /// 11 is skipped; ctMoveFailed follows as 13.
+        /// </summary>
+        ctRenameFailed = 12,
+
+        ctMoveFailed,
+
+        /// <summary>
+        /// ctAddedAndRemoved and ctModifiedAndRevertedBack follow as 102 and 103.
+        /// </summary>
+        ctControlAccess = 101,
+
+        /// <summary>
+        /// used when the object is constructed artificially to contain
+        /// 2 change detail items, where one adds an attribute and the
+        /// other 1 deletes it with identical values.
+        /// Used e.g for cancellation
+        /// </summary>
+        ctAddedAndRemoved,
+
+        /// <summary>
+        /// used when the object is constructed artificially to contain
+        /// 2 change detail items, where one modifies an attribute and the
+        /// other modifies -- back -- the same attribute to its original
+        /// value.
+        /// Used e.g for cancellation
+        /// </summary>
+        ctModifiedAndRevertedBack
+    }
+
+
+    /// <summary>
+    /// Provides audit information about a change made to an Active Directory Object.
+    /// </summary>
+    public interface IChange : ICloneable<IChange>
+    {
+        /// <summary>
+        /// Type of change
+        /// </summary>
+        ChangeType What { get; set; }
+
+
+        /// <summary>
+        /// The object path of the object within Active Directory.
+        /// </summary>
+        string ObjectPath { get; set; }
+
+
+        /// <summary>
+        /// The object type of the object within Active Directory.
+        /// </summary>
+        string ObjectType { get; set; }
+
+
+        /// <summary>
+        /// The name of the object within Active Directory.
+        /// </summary>
+        string Name { get; set; }
+
+        /// <summary>
+        /// Subjects, ConstructedSubjects and the detail lists have only getters, so callers change
+        /// their contents rather than replacing the lists.
+        /// </summary>
+        System.Collections.Generic.IList<Subject> Subjects { get; }
+
+        System.Collections.Generic.IList<Subject> ConstructedSubjects { get; }
+
+        System.Collections.Generic.List<ChangeDetail> ChangeDetails { get; }
+        System.Collections.Generic.List<ChangeObjectProperty> ObjectProperties { get; }
+
+        /// <summary>
+        /// MembershipGuid and ObjectMembershipGuid are plain settable identifiers; the interface
+        /// places no rule between them.
+        /// </summary>
+        System.Guid MembershipGuid { get; set; }
+
+
+        System.Guid ObjectMembershipGuid { get; set; }
+
+
+        /// <summary>
+        /// ModificationTime is dependant on TheInitiator.ModificationTime if UserChangeTime
+        /// does not exist, otherwise this is substituted with the latter.
+        /// This since we are not able to determine who enabled the account without the
+        /// missing list of persons who logged on to the different computers. If the user
+        /// account was disabled and we are in fact looking at an enable change, the latter
+        /// value will be used, accodding to the logic herein.
+        /// </summary>
+        System.DateTime ModificationTime { get; }
+
+
+        /// <summary>
+        /// folder/feature: some changes that are in different shadows that in fact relates to the same object may be given the same identity
+        /// to make Tetraplon able to see this fact and act accodingly (by rolling this up to one object: the earliest in time / first added in the shadow in which it occoured).
+        /// This is especially due to local groups where modifications instantly triggers changes to those groups which are in fact an aftermath
+        /// of the initial change and therefore seems to be a change in itself.
+        /// </summary>
+        System.Guid DuplicateId { get; set; }
+
+
+        /// <summary>
+        /// aggregator output (ReportItem): Name of object
+        /// </summary>
+        string ItemName { get; set; }
+    }
+}

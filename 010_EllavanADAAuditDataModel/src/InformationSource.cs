@@ -1,0 +1,28 @@
+namespace Ellavan.ADA.AuditDataModel
+{
+
+    /// <summary>
+    /// Holds the origin and potential confidentiality of the information.
+    /// </summary>
+    public enum InformationSource
+    {
+        /// <summary>
+        /// the information is coming from an Active Directory shadow and regarded as
+        /// a trustworthy source. It reprents the state of the Active Directory of the
+        /// present time
+        /// </summary>
+        ActiveDirectory,
+
+        /// <summary>
+        /// The members have no explicit values, so they are 0, 1 and 2 in declaration order;
+        /// inserting a member would shift the stored numbers of the ones after it.
+        /// </summary>
+        AAL,
+
+        /// <summary>
+        /// the information is coming from the event log which is considered to be a
+        /// second hand source of information.
+        /// </summary>
+        Event,
+    }
+}

@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using System.DirectoryServices.Protocols;
+
+using Ellavan.ADA.AuditDataModel;
+using Ellavan.ADA.Common;
+
+internal sealed class ClonedChangeSearchParser : DeleteChangeHandler
+{
+    public override IList<ADChangeElem> ParseSearchResult(SearchResultEntry entry)
+    {
+        IList<ADChangeElem> changes = base.ParseSearchResult(entry);
+
+        // Iterating backwards over the original items means the appended clones are not visited.
+        // Example: 2 parsed changes become 4, with the Create copies at the end.
+        for (int index = changes.Count - 1; index >= 0; index--)
+        {
+            var clone = (ADChangeElem)changes[index].Clone();
+            clone.ctChangeType = ChangeType.Create;
+            changes.Add(clone);
+        }
+
+        return changes;
+    }
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Names the settings group for each collector kind.
+/// </summary>
+internal enum CollectorType
+{
+    AdCollectorSettings,
+    EventCollectorCollectorSettings,
+    ExchCollectorSettings,
+    GpCollectorSettings
+}

@@ -1,0 +1,7 @@
+namespace Ellavan.ADA.Common.ActiveDirectoryServices
+{
+    public interface IAdAttributeSyntaxProvider
+    {
+        AdAttributeSyntax GetAttributeSyntax(string attributeName);
+    }
+}

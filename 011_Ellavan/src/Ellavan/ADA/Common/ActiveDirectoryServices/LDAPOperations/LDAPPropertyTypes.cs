@@ -1,0 +1,12 @@
+namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
+{
+    public enum LDAPPropertyTypes
+    {
+        Guid,
+        Sid,
+        SDDL,
+        Octet,
+        SimpleString,
+        None
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
+{
+    public enum LdapSearchRoots
+    {
+        Domain,
+        Schema,
+        Configuration
+    }
+}

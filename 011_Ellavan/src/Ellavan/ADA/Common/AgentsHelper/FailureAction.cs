@@ -1,0 +1,10 @@
+namespace Ellavan.ADA.Common.AgentsHelper
+{
+    public enum FailureAction
+    {
+        run,
+        restart,
+        reboot,
+        none
+    }
+}

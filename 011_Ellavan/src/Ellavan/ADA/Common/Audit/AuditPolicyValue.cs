@@ -1,0 +1,10 @@
+namespace Ellavan.ADA.Common.Audit
+{
+    public enum AuditPolicyValue
+    {
+        None,
+        Success,
+        Failure,
+        SuccessAndFailure
+    }
+}

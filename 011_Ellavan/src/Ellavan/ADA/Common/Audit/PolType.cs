@@ -1,0 +1,8 @@
+namespace Ellavan.ADA.Common.Audit
+{
+    public enum PolType
+    {
+        Computer,
+        User
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ellavan.ADA.Common.Audit
+{
+    public enum PolicySettingValues
+    {
+        NotDefined,
+        NoAuditing,
+        Success,
+        Failure,
+        SuccessFailure
+    }
+}

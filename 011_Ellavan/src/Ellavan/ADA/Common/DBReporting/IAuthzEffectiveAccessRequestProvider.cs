@@ -1,0 +1,9 @@
+using Ellavan.Common.EffectiveAccess;
+
+namespace Ellavan.ADA.Common.DBReporting
+{
+    public interface IAuthzEffectiveAccessRequestProvider
+    {
+        EffectiveAccessRequest CreateRequest(string objectClass);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ellavan.ADA.Common.DBReporting
+{
+    public interface IPwdExpiringPropertyCreator
+    {
+        IPropertyValue CreatePwdExpiring(string objectGuid, string pwdLastSet, string userAccountControl);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Ellavan.ADA.Common.DBReporting
+{
+    public interface ISitRetentionDatabaseSearcher
+    {
+        List<ReportingSettings> GetReportingSettings();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ellavan.ADA.Common
+{
+    public enum DataCollectionType
+    {
+        RealTime,
+        Daily,
+        Forced
+    }
+}

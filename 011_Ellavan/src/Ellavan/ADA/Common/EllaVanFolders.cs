@@ -1,0 +1,10 @@
+namespace Ellavan.ADA.Common
+{
+    public enum EllaVanFolders
+    {
+        OmitLists,
+        Rules,
+        Data,
+        Provider
+    }
+}

@@ -1,0 +1,22 @@
+using System.Linq;
+
+namespace Ellavan.ADA.Common.EllavanLists
+{
+    /// <summary>
+    /// Same rule as NameObjectContainer: rows with a dot are skipped by returning null.
+    /// </summary>
+    public class OmitObjectContainer: BaseOmitContainer
+    {
+        protected override ContainerItem Parse(string data)
+        {
+            ContainerItem obj = null;
+
+            if (!data.Contains('.'))
+            {
+                obj = EllaVanListsUtils.ParseOmitListRow(data, false, true);
+            }
+
+            return obj;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ellavan.ADA.Common
+{
+    public enum ErrorTypes
+    {
+        Warning,
+        Error
+    }
+}

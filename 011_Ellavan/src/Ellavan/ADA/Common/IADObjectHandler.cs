@@ -1,0 +1,7 @@
+namespace Ellavan.ADA.Common
+{
+    public interface IADObjectHandler
+    {
+        void Process(ADObject confObject);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ellavan.ADA.Common
+{
+    public interface IAdChangeSearcher
+    {
+        ADChangeElem FindBySid(string sid);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ellavan.ADA.Common
+{
+    public interface IDatabase
+    {
+        string Name { get; }
+
+        bool Exist { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ellavan.ADA.Common
+{
+    public interface IFilter<T>
+    {
+        bool Filter(T obj);
+    }
+}

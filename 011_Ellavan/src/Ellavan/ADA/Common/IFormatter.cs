@@ -1,0 +1,7 @@
+namespace Ellavan.ADA.Common
+{
+    public interface IFormatter<T>
+    {
+        string Format(T item);
+    }
+}

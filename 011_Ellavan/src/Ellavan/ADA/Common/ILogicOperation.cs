@@ -1,0 +1,9 @@
+namespace Ellavan.ADA.Common
+{
+    public interface ILogicOperation
+    {
+        bool Result { get; }
+
+        void Accumulate(bool value);
+    }
+}

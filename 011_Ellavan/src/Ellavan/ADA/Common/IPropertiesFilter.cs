@@ -1,0 +1,7 @@
+namespace Ellavan.ADA.Common
+{
+    public interface IPropertiesFilter
+    {
+        void Filter(ADChangeElem elem);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ellavan.ADA.Common
+{
+    public enum LDAPConnectionState
+    {
+        Opened,
+        Closed,
+        Undefined
+    }
+}

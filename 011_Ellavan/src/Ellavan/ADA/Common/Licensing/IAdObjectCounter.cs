@@ -1,0 +1,21 @@
+using Ellavan.ADA.Common.Licensing.ObjectCounters;
+
+namespace Ellavan.ADA.Common.Licensing
+{
+	public enum AdMspCountingMode
+	{
+		MspAsIs = 0,
+		OmitInMspAndInLicenseCount = 1,
+		NotOmitMspUsersInLicenseCount = 2
+	}
+
+    public interface IAdObjectCounter
+    {
+        /// <summary>
+        /// Objects are fed through Process one by one, and ObjectsCount exposes the resulting
+        /// counts.
+        /// </summary>
+        void Process(ADObject adObject);
+        ObjectsCount ObjectsCount { get; }
+    }
+}

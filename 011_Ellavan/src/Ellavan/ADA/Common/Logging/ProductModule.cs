@@ -1,0 +1,22 @@
+using System;
+
+namespace Ellavan.ADA.Common.Logging
+{
+    /// <summary>
+    /// Definition of Log modules
+    /// </summary>
+    [Flags]
+    public enum ProductModule
+    {
+        /// <summary>
+        /// Powers of two starting at 1, so modules combine as flags; there is no zero member.
+        /// </summary>
+        General = 1,
+        DataBase = 2,
+        SnapshotCompare = 4,
+        SecurityLogEventCollection = 8,
+        SecurityLogEventsProcessing = 16,
+        AdministrativeLogEventCollection = 32,
+        AdministrativeLogEventsProcessing = 64
+    }
+}

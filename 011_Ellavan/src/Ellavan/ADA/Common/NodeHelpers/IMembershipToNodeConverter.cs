@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+using Ellavan.ADA.AuditDataModel;
+using Ellavan.AuditCore;
+
+namespace Ellavan.ADA.Common.NodeHelpers
+{
+    public interface IMembershipToNodeConverter : IDisposable
+    {
+        IEnumerable<IACNode> Convert(IChange change, ChangeMetadata metadata);
+    }
+}

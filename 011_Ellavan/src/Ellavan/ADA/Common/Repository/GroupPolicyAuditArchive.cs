@@ -1,0 +1,34 @@
+using System.IO;
+using Ellavan.ADA.Common.DirectorySynchronization;
+using Ellavan.ADA.Common.EventFileEngine;
+using Ellavan.ADA.Common.Resources;
+using Ellavan.Common.Services.Threading;
+
+namespace Ellavan.ADA.Common.Repository
+{
+    /// <summary>
+    /// Same layout as the Exchange archive but under its own subfolder, so their membership data
+    /// stay apart.
+    /// </summary>
+    public class GroupPolicyAuditArchive : AuditArchive
+    {
+        private readonly MembershipAuditArchive membership;
+
+        public GroupPolicyAuditArchive(string path)
+        {
+            string writableAuditArchiveBaseDirectory = Path.Combine(path, AdAttributeNames.LookupKeyB);
+            // This path goes only into the mutex name, and no folder is created for it here.
+            string mergedSnapshotMutexNamePart = Path.Combine(writableAuditArchiveBaseDirectory, AdAttributeNames.LookupKeyD);
+
+            membership = new MembershipAuditArchive(Path.Combine(writableAuditArchiveBaseDirectory, UntranslatableRes.MembershipRepositoryCommonDirectory), mergedSnapshotMutexNamePart);
+        }
+
+        public override MembershipAuditArchive Membership
+        {
+            get
+            {
+                return membership;
+            }
+        }
+    }
+}

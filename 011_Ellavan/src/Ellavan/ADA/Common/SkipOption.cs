@@ -1,0 +1,9 @@
+namespace Ellavan.ADA.Common
+{
+    public enum SkipOption
+    {
+        None,
+        Skip,
+        SkipSilent
+    }
+}

@@ -1,0 +1,126 @@
+using System;
+using System.Diagnostics;
+
+namespace Ellavan.ADA.Common.Validation
+{
+    public class AccountUtils
+    {
+        internal sealed class LogonRequest
+        {
+            private string _domainName = string.Empty;
+            private string _userName = string.Empty;
+            private string _password = string.Empty;
+            private NativeAPI.LogonType _logonType = NativeAPI.LogonType.LOGON32_LOGON_NETWORK;
+
+            public LogonRequest(string domainName, string userName, string password, NativeAPI.LogonType logonType)
+            {
+                SetDomain(domainName);
+                SetUserName(userName);
+                SetPassword(password);
+                SetLogonType(logonType);
+            }
+
+            public string GetDomain()
+            {
+                return _domainName;
+            }
+
+            public void SetDomain(string domainName)
+            {
+                _domainName = domainName;
+            }
+
+            public string GetUserName()
+            {
+                return _userName;
+            }
+
+            public void SetUserName(string userName)
+            {
+                _userName = userName;
+            }
+
+            public string GetPassword()
+            {
+                return _password;
+            }
+
+            public void SetPassword(string password)
+            {
+                _password = password;
+            }
+
+            public NativeAPI.LogonType GetLogonType()
+            {
+                return _logonType;
+            }
+
+            public void SetLogonType(NativeAPI.LogonType logonType)
+            {
+                _logonType = logonType;
+            }
+        }
+
+        private static void CheckWrongUserAccount(LogonRequest request)
+        {
+            AccountChecker.CheckWrongUserAccount(request.GetDomain(), request.GetUserName(), request.GetPassword(), request.GetLogonType());
+        }
+
+        
+
+        public static void ValidateUser(string name, string password)
+        {
+            try
+            {
+                DomainValidation(name, password);
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError(ex.Message);
+            }
+        }
+
+        private static void LocalValidation(string comboxTextString, string password, 
+                                            NativeAPI.LogonType logonType
+            )
+        {
+            Nt4UserNameParser nt4 = ParseUserName(comboxTextString);
+
+            CheckWrongUserAccount(new LogonRequest(nt4.Domain, nt4.UserName, password, logonType));
+        }
+
+        private static void DomainValidation(string comboxTextString, string password)
+        {
+            try
+            {
+                AdAccountValidator validator = new AdAccountValidator();
+                validator.Validate(comboxTextString, password);
+            }
+            catch (Exception ex)
+            {
+                AccountWarningReason reason = (ex is UserNameParseException)
+                                               ? AccountWarningReason.IncorrentUserNameIssue
+                                               : AccountWarningReason.AccountGeneralIssue;
+
+                AccountWarnings.ThrowAccountWarning(reason, ex.Message);
+            }
+        }
+
+        private static Nt4UserNameParser ParseUserName(string comboxTextString)
+        {
+            Nt4UserNameParser userNameParser = null;
+            try
+            {
+                userNameParser = new Nt4UserNameParser();
+                userNameParser.Parse(comboxTextString);
+            }
+            catch (Exception ex)
+            {
+                AccountWarnings.ThrowAccountWarning(AccountWarningReason.IncorrentUserNameIssue, ex.Message);
+                userNameParser = null;
+            }
+
+            return userNameParser;
+        }
+    }
+}

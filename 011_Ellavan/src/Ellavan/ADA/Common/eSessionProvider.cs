@@ -1,0 +1,22 @@
+namespace Ellavan.ADA.Common
+{
+    /// <summary>
+    /// Values are not in declaration order: espIUT is 50 and espSQLCR is 60.
+    /// </summary>
+    public enum eSessionProvider
+    {
+        undefined = 0,
+        espADCR = 10,
+        espGPCR = 20,
+        espECR = 30,
+        espFSCR = 40,
+        espSQLCR = 60,
+        espIUT = 50,
+        espEventManager = 70,
+        espPen = 80,
+        espVMI3 = 90,
+        espSCM = 100,
+        espSPCR = 110,
+        espUB = 120
+    }
+}

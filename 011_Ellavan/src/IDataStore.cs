@@ -1,0 +1,6 @@
+internal interface IDataStore<T>
+{
+    void Save(T data);
+
+    T Load();
+}

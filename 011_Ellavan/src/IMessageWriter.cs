@@ -1,0 +1,4 @@
+internal interface IMessageWriter
+{
+    void WriteMessage(string message);
+}

@@ -1,0 +1,3 @@
+using System.DirectoryServices;
+
+internal delegate string SearchResultFormatter(SearchResult searchResult);

@@ -1,0 +1,58 @@
+using System;
+using System.Globalization;
+using System.Xml.Serialization;
+
+namespace Ellavan.CommonAPI.Common
+{
+  public static  class IsoDateTimeParser
+    {
+        public enum IsoFormatType
+        {
+            StandartFormat,
+            MillisecondFormat
+        }
+        private static readonly string IsoFormat = "yyyy-MM-ddTHH:mm:ssZ";
+        private static readonly string IsoFormatWithMilliseconds = IsoFormat + ".fffZ";
+        private static readonly string LocalFormat = "yyyy-MM-dd HH:mm:ss.fff";
+
+        /// <summary>
+        /// Throws ArgumentException carrying the input text when it does not match the chosen
+        /// format exactly; null or empty input also throws.
+        /// </summary>
+        public static DateTime Parse(string dateTime, IsoFormatType type = IsoFormatType.StandartFormat)
+        {
+            // A null provider makes the parse follow the current culture.
+            if (DateTime.TryParseExact(dateTime, GetFormatString(type), null, DateTimeStyles.None, out var result))
+            {
+                System.DateTime dateTime1 = result;
+                return dateTime1;
+            }
+            throw new ArgumentException(dateTime);
+        }
+
+        /// <summary>
+        /// Uses the invariant culture, so the output is the same on every machine.
+        /// </summary>
+        public static string ToString(DateTime dateTime, IsoFormatType type = IsoFormatType.StandartFormat)
+        {
+            string str = dateTime.ToString(GetFormatString(type), CultureInfo.InvariantCulture);
+            return str;
+        }
+
+        public static string ToLocalFormatString(DateTime dateTime)
+        {
+            string str = dateTime.ToString(IsoFormat, CultureInfo.InvariantCulture);
+            return str;
+        }
+
+        /// <summary>
+        /// StandartFormat maps to LocalFormat; every other value maps to IsoFormatWithMilliseconds.
+        /// </summary>
+        private static string GetFormatString(IsoFormatType type)
+        {
+            if (type == IsoFormatType.StandartFormat)
+                return LocalFormat;
+            return IsoFormatWithMilliseconds;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Ellavan.ADA.Common;
+using Ellavan.ADA.Exchange.Configuration;
+using Ellavan.ADA.Workflow.Common;
+using Ellavan.Common.Services.Threading;
+
+namespace Ellavan.ADA.Exchange.Workflow
+{
+    /// <summary>
+    /// First-time per-item collection; it uses the second executor variant.
+    /// </summary>
+    public class ExchangeInitialScopeItemWorkflow : ExchCommonScopeItemExecutionManager
+    {
+        protected override SynchronizedExecutor CreateExecutor()
+        {
+            return new ExchangeWorkflowExecutor2(this.scopeItemId, this.Configuration, this.EventLogger, errorFileName);
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using Ellavan.ADA.Common.ChangeProcessors;
+using Ellavan.ADA.Common.Settings;
+using Ellavan.ADA.DirSyncMatcher;
+
+namespace Ellavan.ADA.GroupPolicy
+{
+    /// <summary>
+    /// Change provider to collect group policy changes in online mode
+    /// </summary>
+    public class GpAdChangeAnalyzerChangeProvider : AdAnalyzerDirSyncChangeProvider
+    {
+        /// <inheritdoc />
+        protected override IEventEntryHandlerFactory GetEventEntryHandlerFactory()
+        {
+            // Online collection uses the same group policy handler factory as full collection,
+            // built from the scope settings.
+            return new GpEventEntryHandlerFactory(settings.ScopeSettings, repository, adCollectorSettings);
+        }
+
+        /// <inheritdoc />
+        protected override IChangesProcessor GetChangesProcessor()
+        {
+            // The processor is chosen by scope name, and the full collection provider picks it the
+            // same way.
+            return GpChangesProcessorFactory.CreateChangesProcessor(settings.ScopeSettings.Name);
+        }
+
+        /// <inheritdoc />
+        protected override IAdAnalyzerEventStatisticManager GetEventStatisticManager(
+            EventCollectorSettings eventCollectorSettings)
+        {
+            // Passes the same arguments as the full collection provider, including false; the
+            // eventCollectorSettings parameter is not used.
+            return new AdAnalyzerEventStatisticManager(settings, adCollectorSettings, false, repository);
+        }
+    }
+}

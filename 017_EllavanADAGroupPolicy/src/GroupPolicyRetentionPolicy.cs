@@ -1,0 +1,35 @@
+using System.Diagnostics;
+using Ellavan.ADA.Common.Repository;
+
+namespace Ellavan.ADA.GroupPolicy
+{
+    internal class GroupPolicyRetentionPolicy : CommonRetentionPolicy
+    {
+        protected override AuditArchive GetAuditArchive()
+        {
+            return Repository.GroupPolicyAuditArchive;
+        }
+
+        /// <summary>
+        /// Runs the real-time and real-time-changes directory maintenance, then merges security log
+        /// event files, then the base retention. Any exception is traced and swallowed, so one
+        /// failed step skips the steps after it.
+        /// </summary>
+        public override void PerformRetention()
+        {
+            try
+            {
+                RealTimeDirectoryMaintenance(Repository);
+                RealTimeChangesDirectoryMaintenance(Repository);
+
+                MergeSecurityLogEventFiles();
+
+                base.PerformRetention();
+            }
+            catch (System.Exception ex)
+            {
+                Trace.TraceInformation("Exception occurred while performing retention: {0}", ex);
+            }
+        }
+    }
+}

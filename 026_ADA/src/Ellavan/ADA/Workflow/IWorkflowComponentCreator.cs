@@ -1,0 +1,12 @@
+using Ellavan.Auditing.Workflow;
+
+namespace Ellavan.ADA.Workflow
+{
+    /// <summary>
+    /// Creates a workflow component.
+    /// </summary>
+    public interface IWorkflowComponentCreator
+    {
+        WorkflowComponent Create();
+    }
+}

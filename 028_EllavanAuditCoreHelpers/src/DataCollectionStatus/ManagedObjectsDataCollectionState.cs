@@ -1,0 +1,13 @@
+namespace Ellavan.AuditCoreHelpers.DataCollectionStatus
+{
+    /// <summary>
+    /// The numeric values are explicit, so they keep their meaning if members are reordered.
+    /// </summary>
+    public enum ManagedObjectsDataCollectionState
+    {
+        RunInProgress = 0,
+        Completed = 1,
+        Failed = 2,
+        CompletedPartially = 3
+    }
+}

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Ellavan.Common.Services;
+using Ellavan.Common.Services.IO;
+
+namespace Ellavan.Auditing.Services.Database
+{
+    /// <summary>
+    /// An append-only record file with indexes that store each record's byte offset. Updates
+    /// overwrite a record where it sits.
+    /// </summary>
+    public class FileDatabase<T> : IEnumerable<T>,IDisposable
+    {
+        readonly ISerializer<T> _serializer;
+        
+        FileStream _stream;
+        /// <summary>
+        /// Opened lazily with shared read and write, and positioned at the end, so that an append
+        /// lands after the existing records.
+        /// </summary>
+        FileStream Stream
+        {
+            get
+            {
+                if(_stream==null)
+                {                    
+                    _stream = new FileStream(_filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                    _stream.Position = _stream.Length;
+                }
+                return _stream;
+            }
+        }
+
+        readonly string _filePath;
+
+        readonly DatabaseSchema<T> _schema;
+
+        public DatabaseSchema<T> Schema
+        {
+            get { return _schema; }
+        }
+
+
+        public FileDatabase(string path, ISerializer<T> serializer)
+        {
+            _filePath = path;
+            _serializer = serializer;
+            _schema = new IndexedDatabaseSchema<T>(path, serializer);
+        }
+
+
+
+
+        /// <summary>
+        /// The offset is taken before serializing, so the indexes point at the start of the record.
+        /// Only indexes of type FileIndexMap&lt;string,T&gt; receive the entry.
+        /// </summary>
+        public void Append(T item)
+        {
+            var position = Stream.Position;
+            _serializer.Serialize(Stream, item);
+
+            foreach(var index in Schema.GetIndexes())
+            {
+                var indexMap = index as FileIndexMap<string,T>;
+                if (indexMap == null)
+                    continue;
+                indexMap.AddEntry(item, position);
+            }
+        }
+
+
+
+
+        /// <summary>
+        /// Only the first record that matches indexKeyValue is changed. It is rewritten at its
+        /// original offset, so the new serialized form must not be longer than the old one, or it
+        /// overwrites the record that follows.
+        /// </summary>
+        public void Update<ValueType>(string indexName, string indexKeyValue, ValueType value,
+                Action<T, ValueType> valueSetter, string valueIndexName = null)
+        {
+            var index = Schema.GetIndex(indexName) as FileIndexMap<string,T>;
+            if (index != null)
+            {
+                IEnumerable<PositionValueContainer<T>> itemsWrappers;
+                if (index.TryGetPositions(indexKeyValue, out itemsWrappers)) 
+                {
+                    var wrapper = itemsWrappers.First();
+                    valueSetter(wrapper.Value, value);
+                    var currentPosition = Stream.Position;
+                    Stream.Position = wrapper.Position;
+                    _serializer.Serialize(Stream, wrapper.Value);
+                    // The position is restored to the end, so later appends do not land inside
+                    // existing data.
+                    Stream.Position = currentPosition;
+
+                    // The record is added to the value index under its new key. Any entry under
+                    // the old key is not removed here.
+                    if (valueIndexName != null)
+                    {
+                        var valueIndex = Schema.GetIndex(valueIndexName) as FileIndexMap<string,T>;
+                        valueIndex?.AddEntry(wrapper.Value, wrapper.Position);
+                    }
+                }
+            }
+        }
+
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            // Reads through a separate reader opened on the same file path, which the
+            // FileShare.ReadWrite setting allows.
+            return new CollectionReaderEnumerable<T>(new SerializablePositionalCollectionReader<T>(Stream.Name, _serializer)).GetEnumerator();
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        public void Dispose()
+        {
+            if(_stream!=null)
+            {
+                _stream.Dispose();
+            }
+
+            Schema?.Dispose();
+        }
+    }
+}

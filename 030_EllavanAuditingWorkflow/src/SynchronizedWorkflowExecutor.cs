@@ -1,0 +1,26 @@
+using Ellavan.Common.Services.Threading;
+
+namespace Ellavan.Auditing.Workflow
+{
+    public abstract class SynchronizedWorkflowExecutor : SynchronizedExecutor
+    {
+        protected abstract IWorkflow CreateWorkflow();
+
+        protected sealed override void ExecuteCore()
+        {
+            var workflow = CreateWorkflow();
+            workflow.Run();
+        }
+
+        /// <summary>
+        /// Example: workflowId "W" and itemId g give the handle name built from "W_g".
+        /// </summary>
+        public static string CreateInstanceId(System.Guid itemId, string workflowId)
+        {
+            var instanceID = SynchronizationHelper.CreateGlobalWaitHandleName(
+                string.Format("{0}_{1}", workflowId, itemId)
+            );
+            return instanceID;
+        }
+    }
+}

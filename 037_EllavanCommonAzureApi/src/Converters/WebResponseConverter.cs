@@ -1,0 +1,74 @@
+using System.IO;
+using System.Net;
+using Ellavan.Common.AzureAd.Authentication.Authentication;
+using Ellavan.Common.AzureApi.MsGraph;
+namespace Ellavan.Common.AzureApi.Converters
+{
+	/// <summary>
+	/// Turns a raw web response into an MsGraphResponse by cutting strings out of the JSON text
+	/// rather than parsing it.
+	/// </summary>
+	public class WebResponseConverter
+	{
+		public static MsGraphResponse ConvertWebResponseToMsGraphResponse(WebResponse response)
+		{
+			MsGraphResponse msGraphResponse = new MsGraphResponse();
+			msGraphResponse.Content = WebResponseConverter.ReadResponseStream(response, out string nextLink);
+			msGraphResponse.NextLink = nextLink;
+			return msGraphResponse;
+		}
+
+		public static MsGraphResponse ConvertAsyncWebResponseToMsGraphResponse(AsyncWebResponce response)
+		{
+			MsGraphResponse msGraphResponse = new MsGraphResponse();
+			msGraphResponse.Content = WebResponseConverter.ReadResponseStream(response.EndGetResponce(), out string nextLink);
+			msGraphResponse.NextLink = nextLink;
+			return msGraphResponse;
+		}
+
+		private static string ReadResponseStream(WebResponse response, out string nextLink)
+		{
+			string empty = string.Empty;
+			// The whole body is read and the stream disposed before any parsing, so both
+			// extractors work on the same string.
+			using (Stream stream = response.GetResponseStream())
+			{
+				using (StreamReader streamReader = new StreamReader(stream))
+				{
+					empty = streamReader.ReadToEnd();
+				}
+			}
+			nextLink = WebResponseConverter.ReadDeltaLinkFromResponseStream(empty);
+			return WebResponseConverter.ReadContent(empty);
+		}
+
+		private static string ReadDeltaLinkFromResponseStream(string json)
+		{
+			// With no next-page marker the link is an empty string, never null, which callers can
+			// treat as the last page.
+			if (!json.Contains("@odata.nextLink"))
+			{
+				return string.Empty;
+			}
+			string text = "@odata.nextLink";
+			// The start index points just past the marker text itself, so the slice begins at the
+			// closing quote of the key.
+			int num = json.IndexOf(text, System.StringComparison.OrdinalIgnoreCase) + text.Length;
+			// The slice ends at the first colon after the marker, so it covers only the characters
+			// between the key name and that colon.
+			int num2 = json.IndexOf(":", num, System.StringComparison.OrdinalIgnoreCase);
+			return json.Substring(num, num2 - num);
+		}
+
+		private static string ReadContent(string json)
+		{
+			// Adding 8 skips the word "value" (5 characters) plus 3 more, for example the quote,
+			// colon and next character, so the slice starts inside the array.
+			int num = json.IndexOf("value", System.StringComparison.OrdinalIgnoreCase) + 8;
+			// Adding 1 keeps the last closing bracket in the result, so the returned text ends
+			// with the array's final "]".
+			int num2 = json.LastIndexOf("]", System.StringComparison.OrdinalIgnoreCase) + 1;
+			return json.Substring(num, num2 - num);
+		}
+	}
+}

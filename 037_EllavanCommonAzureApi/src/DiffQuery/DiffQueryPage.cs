@@ -1,0 +1,54 @@
+namespace Ellavan.Common.AzureApi.DiffQuery
+{
+	/// <summary>
+	/// One page of a delta query: the raw value text, the token for the next request and whether
+	/// paging is finished.
+	/// </summary>
+	public class DiffQueryPage
+	{
+		private string deltaLink;
+
+		private string value;
+
+		private bool lastPage;
+
+		/// <summary>
+		/// Holds only the token text cut from the response, not a full URL.
+		/// </summary>
+		public string DeltaLink
+		{
+			get
+			{
+				return this.deltaLink;
+			}
+			set
+			{
+				this.deltaLink = value;
+			}
+		}
+
+		public string DiffQueryValue
+		{
+			get
+			{
+				return this.value;
+			}
+			set
+			{
+				this.value = value;
+			}
+		}
+
+		public bool LastPage
+		{
+			get
+			{
+				return this.lastPage;
+			}
+			set
+			{
+				this.lastPage = value;
+			}
+		}
+	}
+}

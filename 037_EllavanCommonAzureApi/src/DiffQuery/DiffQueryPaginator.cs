@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.Net;
+using Ellavan.Common.AzureAd.Authentication.Authentication;
+using Ellavan.Common.AzureApi.Common.Services;
+namespace Ellavan.Common.AzureApi.DiffQuery
+{
+    /// <summary>
+    /// Delta query paginator for directory objects, parsing each page by string search.
+    /// </summary>
+    public sealed class DiffQueryPaginator : DiffQueryPaginatorBase
+    {
+        public DiffQueryPaginator(IGraphApiConnection graphApiConnection) : base(graphApiConnection)
+        {
+        }
+
+        protected override WebResponse GetDiffQueryResponse(string deltaLink, Dictionary<string, string> addHeaders = null)
+        {
+            string value = DiffQueryResourceSet.directoryObjects.ToString();
+            // The stored link is appended after "?", so it must already be a query string without
+            // a leading "?".
+            string text = "?" + deltaLink;
+            return graphApiConnection.Get(value, text, addHeaders);
+        }
+
+        protected override Dictionary<string, string> GetDiffQueryHeaders(string deltaLink)
+        {
+            // The header name depends on whether a delta link exists; the value is always "true".
+            return new Dictionary<string, string>
+            {
+                {
+                    string.IsNullOrEmpty(deltaLink) ? "Prefer" : "Prefer: return=representation",
+                    BoolExtensions.TrueJsonLiteralName
+                }
+            };
+        }
+
+        protected override DiffQueryPage ParseResponse(string response)
+        {
+            DiffQueryPage diffQueryPage = new DiffQueryPage();
+            // A page is the last one once the reply carries a delta link instead of a next link.
+            diffQueryPage.LastPage = response.Contains("@odata.deltaLink");
+            diffQueryPage.DeltaLink = GetUrlFromResponse(response, DiffQueryResourceSet.directoryObjects);
+            diffQueryPage.DiffQueryValue = GetContent(response);
+            return diffQueryPage;
+        }
+
+        private string GetUrlFromResponse(string json, DiffQueryResourceSet resource)
+        {
+            // The token is read from the text after "directoryObjects/delta?$deltatoken=" up to
+            // the next double quote.
+            string text = resource.ToString() + "/delta?$deltatoken=";
+            // If the marker is absent IndexOf gives -1, so the start becomes the marker length
+            // minus one and the slice takes unrelated text.
+            int num = json.IndexOf(text, System.StringComparison.OrdinalIgnoreCase) + text.Length;
+            int num2 = json.IndexOf("\"", num, System.StringComparison.OrdinalIgnoreCase);
+            return json.Substring(num, num2 - num);
+        }
+
+        private string GetContent(string json)
+        {
+            // Same slicing as the converter: skip "value" plus 3 characters and keep through the
+            // last "]".
+            int num = json.IndexOf("value", System.StringComparison.OrdinalIgnoreCase) + 8;
+            int num2 = json.LastIndexOf("]", System.StringComparison.OrdinalIgnoreCase) + 1;
+            return json.Substring(num, num2 - num);
+        }
+    }
+}

@@ -1,0 +1,40 @@
+namespace Ellavan.Common.DcLib.Dto
+{
+    /// <summary>
+    /// A source set identified by id, with the URL path where it starts.
+    /// </summary>
+    public class SourceSet
+    {
+        private readonly long id;
+        private readonly string urlStartPath;
+
+        /// <summary>
+        /// urlStartPath is stored as given, with no normalisation.
+        /// </summary>
+        public SourceSet(long id, string urlStartPath)
+        {
+            this.id = id;
+            this.urlStartPath = urlStartPath;
+        }
+
+        public long Id
+        {
+            get
+            {
+                SourceSet h = this;
+                long _ = h.id;
+                return _;
+            }
+        }
+
+        public string UrlStartPath
+        {
+            get
+            {
+                SourceSet h = this;
+                string _ = h.urlStartPath;
+                return _;
+            }
+        }
+    }
+}

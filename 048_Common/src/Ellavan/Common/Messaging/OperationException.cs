@@ -1,0 +1,13 @@
+using System;
+
+namespace Ellavan.Common.Messaging
+{
+    public class OperationException : Exception
+    {
+        public OperationException( string message, Exception innerException, int errorCode ) : base( message, innerException )
+        {
+            // The error code becomes HResult, which the dispatcher copies into error replies.
+            HResult = errorCode;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Implemented by objects whose state can be reloaded on demand.
+/// </summary>
+internal interface IRefreshable
+{
+    void Refresh();
+}

@@ -1,0 +1,6 @@
+namespace Ellavan.Common.Powershell.Exchange
+{
+    internal partial class LocalPowershellRunspace : PowershellRunspace
+    {
+    }
+}

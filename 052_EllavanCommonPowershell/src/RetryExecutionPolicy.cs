@@ -1,0 +1,103 @@
+using System;
+
+
+namespace Ellavan.Common.Powershell
+{
+	/// <summary>
+	/// Runs a task and retries it after failures. retryCount 0 means one attempt; retryCount 2
+	/// means up to three.
+	/// </summary>
+	internal static class RetryExecutionPolicy
+	{
+		public static void Execute(Action task, int retryCount, Action<Exception> onFailAction)
+		{
+			Exception ex = null;
+			int attempt = 0;
+			do
+			{
+				attempt++;
+				try
+				{
+					task();
+				}
+				catch (Exception ex2)
+				{
+					ex = ex2;
+					// On the final failure the exception is rethrown with its original stack, and
+					// onFailAction is not called for it.
+					if (attempt > retryCount)
+					{
+						throw;
+					}
+					onFailAction?.Invoke(ex);
+					continue;
+				}
+				// Success leaves the loop at once, so a passing task runs only once.
+				break;
+			}
+			while (attempt <= retryCount);
+		}
+
+		public static TResult Execute<TResult>(Func<TResult> task, int retryCount, Action<Exception> onFailAction)
+		{
+			TResult result = default(TResult);
+			int attempt = 0;
+			do
+			{
+				attempt++;
+				try
+				{
+					return task();
+				}
+				catch (Exception obj)
+				{
+					if (attempt > retryCount)
+					{
+						throw;
+					}
+					onFailAction?.Invoke(obj);
+				}
+			}
+			while (attempt <= retryCount);
+			// Reached only if retryCount is negative, in which case the task still runs once and
+			// failure is thrown.
+			return result;
+		}
+
+		public static void Execute(Action task, int retryCount)
+		{
+			Execute(task, retryCount, null);
+		}
+
+		public static void Execute<T>(Action<T> task, T context, int retryCount)
+		{
+			Execute(task, context, retryCount, null);
+		}
+
+		public static TResult Execute<TResult>(Func<TResult> task, int retryCount)
+		{
+			return Execute(task, retryCount, null);
+		}
+
+		public static TResult Execute<T, TResult>(Func<T, TResult> task, T context, int retryCount)
+		{
+			return Execute(task, context, retryCount, null);
+		}
+
+		/// <summary>
+		/// Captures context in a closure so the parameterless overload does the retrying.
+		/// </summary>
+		public static void Execute<T>(Action<T> task, T context, int retryCount, Action<Exception> onFailAction)
+		{
+			Execute(delegate
+			{
+				task(context);
+			}, retryCount, onFailAction);
+		}
+
+		public static TResult Execute<T, TResult>(Func<T, TResult> task, T context, int retryCount, Action<Exception> onFailAction)
+		{
+			return Execute(() => task(context), retryCount, onFailAction);
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace Ellavan.Common.Sit
+{
+    /// <summary>
+    /// Values increase with severity, so levels can be compared numerically to find the worst.
+    /// </summary>
+    public enum StatusLevel
+    {
+        None = 0,
+        Succeeded = 1,
+        Warning = 2,
+        Error = 3
+    }
+}

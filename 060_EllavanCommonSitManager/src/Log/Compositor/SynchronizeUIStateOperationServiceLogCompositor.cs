@@ -1,0 +1,19 @@
+using System;
+
+using Ellavan.Common.Sit.Manager.OperationService.Container.SynchronizeUIStateOperationService;
+
+namespace Ellavan.Common.Sit.Manager.Log.Compositor
+{
+    /// <summary>
+    /// Composite logger for UI-state sync; it reports a failed remote storage session check.
+    /// </summary>
+    internal class SynchronizeUIStateOperationServiceLogCompositor :
+        OperationServiceCoreLogCompositorBase<ILog>, ILog
+    {
+        public void CheckRemoteStorageSessionFailed(DateTime dateTime, Exception exception)
+        {
+            // The DateTime is passed on as given.
+            this.ExecuteActionForAllComponents(l => l.CheckRemoteStorageSessionFailed(dateTime, exception));
+        }
+    }
+}

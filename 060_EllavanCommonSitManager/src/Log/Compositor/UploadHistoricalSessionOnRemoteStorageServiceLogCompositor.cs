@@ -1,0 +1,19 @@
+using Ellavan.Common.Sit.Manager.OperationService.Container.UploadHistoricalSessionOnRemoteStorageService;
+using Ellavan.Common.Sit.Sessions.ContainerSessions;
+using System;
+
+namespace Ellavan.Common.Sit.Manager.Log.Compositor
+{
+    /// <summary>
+    /// Adds only the remote-storage failure event. Shared operation events come from the base
+    /// compositor.
+    /// </summary>
+    internal class UploadHistoricalSessionOnRemoteStorageServiceLogCompositor :
+        OperationServiceCoreLogCompositorBase<ILog>, ILog
+    {
+        public void UploadHistoricalSessionOnRemoteStorageFailed( SessionKey sessionKey, Exception e )
+        {
+            ExecuteActionForAllComponents( c => c.UploadHistoricalSessionOnRemoteStorageFailed( sessionKey, e ) );
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Ellavan.Common.Sit.Manager.OperationService.Item.UploadSnapshotToZeroSessionsService;
+using System;
+
+namespace Ellavan.Common.Sit.Manager.Log.Compositor
+{
+    /// <summary>
+    /// Adds only the snapshot failure, keyed by period start. Other events come from the base
+    /// compositor.
+    /// </summary>
+    internal class UploadSnapshotToZeroSessionsServiceLogCompositor :
+        OperationServiceCoreLogCompositorBase<ILog>, ILog
+    {
+        public void UploadSnapshotToZeroSessionFailed( DateTime startPeriod, Exception exception )
+        {
+            ExecuteActionForAllComponents( c => c.UploadSnapshotToZeroSessionFailed( startPeriod, exception ) );
+        }
+    }
+}

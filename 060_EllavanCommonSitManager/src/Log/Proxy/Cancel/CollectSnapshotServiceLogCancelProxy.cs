@@ -1,0 +1,54 @@
+#region Using
+
+using System;
+
+using Ellavan.Common.Sit.Manager.OperationService.Item.CollectSnapshotService;
+using Ellavan.Common.Sit.OperationService;
+
+#endregion
+
+namespace Ellavan.Common.Sit.Manager.Log.Proxy.Cancel
+{
+	/// <summary>
+	/// The collect snapshot service log cancel proxy.
+	/// </summary>
+	internal class CollectSnapshotServiceLogCancelProxy
+		: OperationServiceCoreLogProxyBase<ILog>, ILog
+	{
+		#region Implementation of ILog
+
+		/// <summary>
+		/// Sets the last collection started date time failed.
+		/// </summary>
+		/// <param name="exception">The exception.</param>
+		public void SetLastCollectionStartedDateTimeFailed(Exception exception)
+		{
+			// This failure is forwarded even when it is a cancellation, so in this case a
+			// cancellation is only logged and never rethrown here.
+			this.target.SetLastCollectionStartedDateTimeFailed(exception);
+		}
+
+		/// <summary>
+		/// Collects the error has occured.
+		/// </summary>
+		/// <param name="message">The message.</param>
+		public void CollectErrorHasOccured(string message)
+		{
+			// Messages carry no exception, so there is no cancellation to detect and the call is
+			// simply passed on.
+			this.target.CollectErrorHasOccured(message);
+		}
+
+		/// <summary>
+		/// Collects the warning has occured.
+		/// </summary>
+		/// <param name="message">The message.</param>
+		public void CollectWarningHasOccured(string message)
+		{
+			// Warnings are passed on in the same way as errors.
+			this.target.CollectWarningHasOccured(message);
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+
+namespace Ellavan.Common.SitLib.Upload.DataBase.ConfRep
+{
+    public class ConfRepObjectValue2 : IConfRepObjectValue2
+    {
+        private IConfRepComputerObject confRepObject;
+
+        public IConfRepComputerObject ConfRepObject
+        {
+            get { return this.confRepObject; }
+            set { this.confRepObject = value; }
+        }
+        private List<IConfRepSecurityValue2> aclCollection = new List<IConfRepSecurityValue2>();
+
+        public ICollection<IConfRepSecurityValue2> AclCollection
+        {
+            get { return this.aclCollection; }
+            // Copies the given collection, so later changes to the caller's collection do not show
+            // here; null throws.
+            set { this.aclCollection = new List<IConfRepSecurityValue2>(value); }
+        }
+        private ICollection<IConfRepObjectPropertyValue> propertyValues;
+
+        public ICollection<IConfRepObjectPropertyValue> PropertyValues
+        {
+            get { return this.propertyValues; }
+            set { this.propertyValues = value; }
+        }
+        private Guid? objectGuid;
+
+        public Guid? ObjectGuid
+        {
+            get { return this.objectGuid; }
+            set { this.objectGuid = value; }
+        }
+        /// <summary>
+        /// Number of bytes for this object (not memory)
+        /// </summary>
+        public int Size
+        {
+            get
+            {
+                var total = this.confRepObject == null ? 0 : confRepObject.Size;
+                foreach (var sec in this.aclCollection)
+                {
+                    total += sec.Size;
+                }
+                if (this.objectGuid != null)
+                    total += this.objectGuid.Value.ToByteArray().Length;
+                return total;
+            }
+        }
+
+        public ConfRepObjectValue2(IConfRepComputerObject crco, ICollection<IConfRepObjectPropertyValue> propertyValues)
+        {
+            this.confRepObject = crco;
+            this.propertyValues = propertyValues;
+
+
+        }
+        public ConfRepObjectValue2(IConfRepComputerObject crco, ICollection<IConfRepObjectPropertyValue> propertyValues,
+            Guid objectGuid)
+            : this(crco, propertyValues)
+        {
+            this.objectGuid = objectGuid;
+
+
+        }
+
+
+
+        public ConfRepObjectValue2(IConfRepComputerObject crco, ICollection<IConfRepObjectPropertyValue> propertyValues,
+            ICollection<Ellavan.Common.SitLib.Upload.DataBase.ConfRep.IConfRepSecurityValue2> aclCollection)
+            :this(crco,propertyValues)
+        {
+            // Goes through the setter so the list is a private copy.
+            this.AclCollection = aclCollection;
+        }
+    }
+
+
+    public class ConfRepSecurityEntry : IConfRepSecurityEntry
+    {
+        private int permissionObjectId;
+
+        public ConfRepSecurityEntry(Guid subjectId, int permissionObjectId)
+        {
+            SubjectId = subjectId;
+            PermissionObjectId = permissionObjectId;
+        }
+
+        public int PermissionObjectId
+        {
+            get { return this.permissionObjectId; }
+            set { this.permissionObjectId = value; }
+        }
+
+        private Guid subjectId;
+
+        public Guid SubjectId
+        {
+            get { return this.subjectId; }
+            set { this.subjectId = value; }
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace Ellavan.Common.SitLib.Upload.Importer
+{
+	/// <summary>
+	/// Item-level problems are raised through ImportErrorEvent with the item name and severity.
+	/// </summary>
+	public interface IImport
+	{
+		void Import();
+
+		event ImportErrorEventHandler ImportErrorEvent;
+	}
+
+	public enum SeverityLevel
+	{
+		Warning,
+		Error
+	}
+
+	public delegate void ImportErrorEventHandler(object sender, string mpItemName, SeverityLevel severity, Exception ex);
+}

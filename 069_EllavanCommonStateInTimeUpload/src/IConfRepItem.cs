@@ -1,0 +1,10 @@
+namespace Ellavan.Common.StateInTimeUpload
+{
+    public interface IConfRepItem
+    {
+        /// <summary>
+        /// Name identifying the item the session belongs to.
+        /// </summary>
+        string Name { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Ellavan.Common.StateInTimeUpload
+{
+    /// <summary>
+    /// Indicates the membership type of a security principal.
+    /// </summary>
+    public enum MembershipType
+    {
+        /// <summary>
+        /// Indicates both groups of which is a member and groups in which is a member by proxy.
+        /// </summary> 
+        All = 0,
+
+        /// <summary>
+        /// Indicates groups in which is a member by proxy.
+        /// </summary>  
+        Children = 1,
+
+        /// <summary>
+        /// Indicates a groups of which is a member.
+        /// </summary>   
+        Parents = 2
+    };
+}

@@ -1,0 +1,10 @@
+namespace Ellavan.DataClassification.Core
+{
+    /// <summary>
+    /// Builds the whole discovery configuration.
+    /// </summary>
+    public interface IDataDiscoveryConfigurationReader
+    {
+        DataDiscoveryConfiguration ReadConfiguration();
+    }
+}

@@ -1,0 +1,15 @@
+using Microsoft.ManagementConsole;
+
+namespace EllaVan.ELMChangeReporterProvider
+{
+    public class RuleFormView : FormView
+    {
+        #region Overriden Methods
+
+        protected override void OnShow()
+        {
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Ellavan.ADA.Powershell.Helper.MailboxAuditLog.IdentityParser
+{
+    public interface IIdentityParser
+    {
+        AuditEventExtendedInfo Parse(string sIdentity, Guid gdMbx);
+    }
+}

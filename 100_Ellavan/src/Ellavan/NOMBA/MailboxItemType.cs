@@ -1,0 +1,17 @@
+using System;
+
+namespace Ellavan.NOMBA
+{
+    /// <summary>
+    /// Containers types flags
+    /// </summary>
+    [Flags]
+    public enum MailboxItemType
+    {
+        Folder = 1,
+
+        MailboxItem = 2,
+
+        MailboxItemFolder = 3
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using Ellavan.Auditing.Services;
+using Ellavan.Auditing.Workflow;
+
+
+namespace Ellavan.O365.AzureAd
+{
+    /// <summary>
+    /// Unlike AzureAdScopeRepositoryMapper, the naming handler is injected, so the in-process or
+    /// external variant can be chosen.
+    /// </summary>
+    public class AzureAdTenantRepositoryMapper : IScopeRepositoryMapper
+    {
+        private readonly string _shortTermArchivePath;
+        private readonly ScopeNamingHandler _namingHandler;
+
+        public AzureAdTenantRepositoryMapper(string shortTermArchivePath, ScopeNamingHandler namingHandler)
+        {
+            _shortTermArchivePath = shortTermArchivePath;
+            this._namingHandler = namingHandler;
+        }
+
+        public string GetRepositoryMapPath(Guid scopeId)
+        {
+            // Maps by scope name, with no id generator supplied.
+            ScopeNameRepositoryMapper scopeNameRepositoryMapper = new ScopeNameRepositoryMapper(new RepositoryAzureAdPathManager(_shortTermArchivePath).GetRepositoryMapConfigPath(), null);
+            AzureAdLegacyRepositoryValidator azureAdLegacyRepositoryValidator = new AzureAdLegacyRepositoryValidator(_shortTermArchivePath);
+
+            IScopeRepositoryMapper scopeRepositoryMapper = new ScopeRepositoryMapper(
+                scopeNameRepositoryMapper,
+                azureAdLegacyRepositoryValidator,
+                _namingHandler);
+
+            return scopeRepositoryMapper.GetRepositoryMapPath(scopeId);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using System.IO;
+
+using Ellavan.Auditing.Services;
+
+namespace Ellavan.O365.AzureAd
+{
+    /// <summary>
+    /// Returns an empty list when the dump directory does not exist, so callers need no existence
+    /// check.
+    /// </summary>
+    public class ChangeDumpRepositoryManager : DateTimeFileRepositoryManager
+    {
+        public override IList<string> GetFiles()
+        {
+            if (!System.IO.Directory.Exists(Directory))
+            {
+                IList<string> result = new List<string>();
+                return result;
+            }
+
+            return base.GetFiles();
+        }
+    }
+}

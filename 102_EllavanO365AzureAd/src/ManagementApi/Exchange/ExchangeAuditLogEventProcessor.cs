@@ -1,0 +1,23 @@
+using System;
+
+namespace Ellavan.O365.AzureAd.ManagementApi.Exchange
+{
+	internal static class ExchangeAuditLogEventProcessor
+	{
+		internal static void Process(MaapiExchangeEvent e)
+		{
+			// Only a "/tenants/" match after position zero triggers trimming; a path starting with
+			// it is left unchanged.
+			if (e.ObjectId.IndexOf("/tenants/", StringComparison.OrdinalIgnoreCase) > 0)
+			{
+				// Example: "x/tenants/contoso/a/b" with organization "contoso" becomes "a/b".
+				string text = "/tenants/" + e.OrganizationName + "/";
+				int num = e.ObjectId.IndexOf(text, StringComparison.OrdinalIgnoreCase);
+				if (num >= 0)
+				{
+					e.ObjectId = e.ObjectId.Substring(num + text.Length);
+				}
+			}
+		}
+	}
+}

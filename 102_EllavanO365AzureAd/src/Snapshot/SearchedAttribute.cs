@@ -1,0 +1,12 @@
+namespace Ellavan.O365.AzureAd.Snapshot
+{
+    /// <summary>
+    /// Attributes that a search request can filter on.
+    /// </summary>
+    public enum SearchedAttribute
+    {
+        ObjectId,
+        GroupType,
+        ObjectType,
+    }
+}

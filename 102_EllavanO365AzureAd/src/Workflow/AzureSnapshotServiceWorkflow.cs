@@ -1,0 +1,20 @@
+using Ellavan.O365.AzureServiceClient.StateInTime;
+using Ellavan.Auditing.Workflow;
+using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
+
+namespace Ellavan.O365.AzureAd.Workflow
+{
+    public class AzureSnapshotServiceWorkflow : AzureAdContainerWorkflow
+    {
+        protected override WorkflowComponent CreateWorkflowComponent(ScopeCommonSettings scopeItem)
+        {
+            // A null component is returned for a scope item that fails validation.
+            if (Validate(scopeItem))
+            {
+                var snapshotCollectorSettings = new SnapshotCollectorSettings();
+                return new SnapshotServiceWorkflowComponent(scopeItem, snapshotCollectorSettings);
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.IO;
+using Ellavan.CoreTransport.Services;
+
+namespace Ellavan.O365.AzureStateInTimeDataProvider.CoreTransport
+{
+	public class AzureStateInTimeService : CoreServiceBase
+	{
+		public static string GetServiceConfigurationPath()
+		{
+			string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+			// With a null base directory, Path.Combine would throw. The empty string makes the
+			// result a bare file name.
+			if (baseDirectory == null)
+			{
+				baseDirectory = string.Empty;
+			}
+			return Path.Combine(baseDirectory, AttributeNames.Lookup2(470877537));
+		}
+	}
+}

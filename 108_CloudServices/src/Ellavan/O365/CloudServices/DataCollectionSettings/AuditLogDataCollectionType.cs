@@ -1,0 +1,14 @@
+using System.Xml.Serialization;
+using Ellavan.Common.Services;
+
+namespace Ellavan.O365.CloudServices.DataCollectionSettings
+{
+    /// <summary>
+    /// Selects how audit log data is collected.
+    /// </summary>
+    public enum AuditLogDataCollectionType
+    {
+        PowerShell,
+        ManagementActivityApi
+    }
+}

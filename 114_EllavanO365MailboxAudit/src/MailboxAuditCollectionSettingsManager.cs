@@ -1,0 +1,21 @@
+namespace Ellavan.O365.MailboxAudit
+{
+    /// <summary>
+    /// Keeps EventDate in UTC after loading and before saving, so the comparisons with UTC Maapi
+    /// dates line up.
+    /// </summary>
+    internal class MailboxAuditCollectionSettingsManager : MailboxAuditSettingsManager<MailboxAuditCollectionSettings>
+    {
+        public override void Load()
+        {
+            base.Load();
+            Settings.EventDate = Settings.EventDate.ToUniversalTime();
+        }
+
+        public override void Save()
+        {
+            Settings.EventDate = Settings.EventDate.ToUniversalTime();
+            base.Save();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using Ellavan.Spa.Common;
+using Ellavan.Spa.Common.Core.Tasks;
+using System;
+
+namespace Ellavan.O365.Spa.Core.Tasks
+{
+    public interface IBackgroundTaskManager<in TDefaultDataCollectionContext, out TStatusContext>
+        : Ellavan.Spa.Common.Core.Tasks.IBackgroundTaskManager
+    {
+        /// <summary>
+        /// The returned wrapper is reference counted; each holder must release it so the task can
+        /// be disposed.
+        /// </summary>
+        ReferenceCountWrapper<Task> ScheduleDefaultDataCollectionTask(TimeSpan timeout, TDefaultDataCollectionContext context, CancellationToken cancellationToken);
+
+        /// <summary>
+        /// Null when no default collection task has been scheduled.
+        /// </summary>
+        TaskStatus? GetDefaultDataCollectionTaskStatus();
+
+        TStatusContext GetCurrentStatus();
+    }
+}

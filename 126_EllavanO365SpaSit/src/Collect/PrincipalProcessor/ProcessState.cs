@@ -1,0 +1,7 @@
+namespace Ellavan.O365.Spa.Sit.Collect.PrincipalProcessor {
+	internal enum ProcessState : byte {
+		InProgress,
+		Saved,
+		Error
+	}
+}

@@ -1,0 +1,5 @@
+namespace Ellavan.O365.Spa.Sit.Collect.Snapshot {
+	internal interface ISnapshotCollector {
+		void CollectSnapshot();
+	}
+}

@@ -1,0 +1,5 @@
+namespace Ellavan.O365.Spa.Sit.Snapshot.Adapter.IdGenerator.FakeContext {
+    public interface ISharingLinkContextIdGenerator<in TContext> {
+        int GenerateIdFromSharingLink( TContext context );
+    }
+}

@@ -1,0 +1,15 @@
+namespace Ellavan.O365.Spa.Sit.Snapshot.Obsolete.Version1_Meissa.Entity.Enums
+{
+    enum LockStatus
+    {
+        Unknown = -1,
+
+        NoLocked = 0,
+
+        AddContentPrevented = 1,
+
+        ReadOnly = 2,
+
+        NoAccess = 3
+    }
+}

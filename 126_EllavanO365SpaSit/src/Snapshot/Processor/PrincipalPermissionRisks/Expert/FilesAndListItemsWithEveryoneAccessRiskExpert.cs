@@ -1,0 +1,34 @@
+using Ellavan.O365.Spa.Sit.Snapshot.Entity.Common;
+using Ellavan.O365.Spa.Sit.Snapshot.Entity.Enums;
+
+namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.PrincipalPermissionRisks.Expert
+{
+    /// <summary>
+    /// Counts list items and files reachable by everyone, all users or authenticated users, with
+    /// any permission level.
+    /// </summary>
+    internal class FilesAndListItemsWithEveryoneAccessRiskExpert : RiskExpertBase
+    {
+        public override string RiskName => RiskCatalog.FilesAndListItemsWithEveryoneAccess;
+
+
+        public override bool IsRiskPrincipal(Principal principal)
+        {
+            return RiskExpertHelper.IsEveryonePrincipal(principal) ||
+                   RiskExpertHelper.IsAllUsersPrincipal(principal) ||
+                   RiskExpertHelper.IsAuthenticatedPrincipal(principal);
+        }
+
+        public override bool IsRiskObjectType(SpoObjectType spoType)
+        {
+            // Plain list items are covered as well as whatever IsObjectFile accepts, so the
+            // denominator includes ListItemsCount.
+            return spoType == SpoObjectType.ListItem || RiskExpertHelper.IsObjectFile(spoType);
+        }
+
+        public override bool IsRiskPermission(Permissions permission)
+        {
+            return RiskExpertHelper.IsAnyPermission(permission);
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using Ellavan.Common.SitLib.Upload.DataBase;
+using Ellavan.Common.SitLib.Upload.Importer;
+using Ellavan.O365.Spa.Sit.Upload.Importer.Farm;
+using Ellavan.Spa.Common;
+using Ellavan.Spa.Common.Sit.Upload;
+
+namespace Ellavan.O365.Spa.Sit.Upload.Importer
+{
+    internal class FullImport
+        : Ellavan.Common.SitLib.Upload.Importer.FullImport<ICreationPolicy<SnapshotRiskReader>>
+    {
+        /// <summary>
+        /// Wraps each farm import error through the exception maker before raising it, so callers
+        /// receive the maker's exception rather than the raw one, with the same id and severity.
+        /// </summary>
+        protected override void OnFarmImportErrors(object o, string id, SeverityLevel level, Exception ex)
+            => RaiseImportErrorEvent(id, level, maker.CreateException(o, id, level, ex));
+
+        protected IImportExceptionMaker maker;
+    }
+
+    internal class FullTenantItemSnapshotImport : TenantItemSnapshotImport
+    {
+        /// <summary>
+        /// Each full tenant import gets its own importer bound to this run's snapshot time,
+        /// cancellation token and trace logger.
+        /// </summary>
+        protected override TenantImporter CreateTenantImporter(
+            string id, BulkDataManager dataManager, SnapshotRiskReader reader)
+            => new FullTenantImporter(id, dataManager, reader, snapshoTime, ct, trace);
+    }
+}

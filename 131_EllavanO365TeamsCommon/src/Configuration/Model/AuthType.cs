@@ -1,0 +1,11 @@
+namespace Ellavan.O365.Teams.Common.Configuration.Model
+{
+    /// <summary>
+    /// How an account signs in: user name and password, or an application identity.
+    /// </summary>
+    public enum AuthType
+    {
+        Basic,
+        App
+    }
+}

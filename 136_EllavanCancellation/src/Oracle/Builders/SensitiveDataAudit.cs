@@ -1,0 +1,72 @@
+using Ellavan.Cancellation.ActivityRecords;
+
+namespace Ellavan.Cancellation.Oracle.Builders
+{
+    /// <summary>
+    /// Data manipulation entries: insert adds, delete removes, update, merge and flashback table
+    /// modify, select reads.
+    /// </summary>
+    internal class SensitiveDataAudit : ActivityRecordsBuilder
+    {
+        internal const int InsertValueNum = 2;
+        internal const int SelectValueNum = 3;
+        internal const int UpdateValueNum = 6;
+        internal const int DeleteValueNum = 7;
+        internal const int MergeValueNum = 189;
+        internal const int FlashbackTableValueNum = 205;
+
+        internal override ActionType GetActionType()
+        {
+            switch (Row.Action)
+            {
+                // Cases use the literal values of the constants above, so changing a constant does
+                // not change this mapping.
+                case 2:
+                    if (Row.ReturnCode != 0)
+                    {
+                        return ActionType.FailedAdd;
+                    }
+                    return ActionType.Added;
+                case 7:
+                    if (Row.ReturnCode != 0)
+                    {
+                        return ActionType.FailedRemove;
+                    }
+                    return ActionType.Removed;
+                case 6:
+                case 189:
+                case 205:
+                    if (Row.ReturnCode != 0)
+                    {
+                        return ActionType.FailedModify;
+                    }
+                    return ActionType.Modified;
+                case 3:
+                    if (Row.ReturnCode != 0)
+                    {
+                        return ActionType.FailedRead;
+                    }
+                    return ActionType.Read;
+                default:
+                    return ActionType.Undefined;
+            }
+        }
+
+        internal override ObjectType GetObjectType()
+        {
+            // Any of the six handled codes is reported as data; all other codes are Undefined.
+            switch (Row.Action)
+            {
+                case 2:
+                case 3:
+                case 6:
+                case 7:
+                case 189:
+                case 205:
+                    return ObjectType.Data;
+                default:
+                    return ObjectType.Undefined;
+            }
+        }
+    }
+}

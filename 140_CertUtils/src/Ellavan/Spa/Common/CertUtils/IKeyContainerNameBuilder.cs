@@ -1,0 +1,10 @@
+namespace Ellavan.Spa.Common.CertUtils
+{
+    /// <summary>
+    /// Produces a key container name.
+    /// </summary>
+    public interface IKeyContainerNameBuilder
+    {
+        string Build();
+    }
+}

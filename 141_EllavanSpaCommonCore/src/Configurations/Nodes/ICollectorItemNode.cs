@@ -1,0 +1,28 @@
+using System;
+using Ellavan.AuditCore;
+using Ellavan.AuditCore.Common;
+
+namespace Ellavan.Spa.Common.Core.Configurations.Nodes
+{
+    /// <summary>
+    /// Describes one collected item. GetCredentialsType tells whether GetAccountInfoNode or
+    /// GetAppAccountInfoNode applies.
+    /// </summary>
+    public interface ICollectorItemNode : IDisposable
+    {
+        string ItemId { get; }
+        string ItemValue { get; }
+        string ItemType { get; }
+
+        CredentialsType GetCredentialsType();
+        IACNode GetAccountInfoNode();
+        IACNode GetAppAccountInfoNode();
+        IACNode GetManagedObjectNode();
+    }
+
+    public enum CredentialsType
+    {
+        Account,
+        Application
+    }
+}

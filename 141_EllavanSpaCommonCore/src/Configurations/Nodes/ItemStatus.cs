@@ -1,0 +1,19 @@
+using Ellavan.AuditCore;
+using Ellavan.AuditCore.Common;
+using Ellavan.Spa.Common.Core.Configurations.Interfaces;
+using Ellavan.Spa.Common.Core.Configurations.Nodes;
+
+namespace Ellavan.Spa.Common.Core.Configurations.Nodes
+{
+    /// <summary>
+    /// Run and stop states come first, then the three final outcomes.
+    /// </summary>
+    public enum ItemStatus
+    {
+        RunInProgress,
+        StopInProgress,
+	    Completed,
+	    CompletedPartially,
+		Failed
+    }
+}

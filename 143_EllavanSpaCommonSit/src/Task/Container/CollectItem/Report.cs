@@ -1,0 +1,12 @@
+namespace Ellavan.Spa.Common.Sit.Task.Container.CollectItem
+{
+    /// <summary>
+    /// This report never has a description.
+    /// </summary>
+    internal class Report : TaskReport
+    {
+        public override bool IsDescriptionAvailable => false;
+
+        public override string GetDescription() => string.Empty;
+    }
+}

@@ -1,0 +1,19 @@
+using Ellavan.Spa.Common;
+using Ellavan.Spa.Sit.Snapshot.Reader;
+
+namespace Ellavan.Spa.Sit.Snapshot.Processor
+{
+    /// <summary>
+    /// Fans one site collection snapshot out to every registered processor, so a single Process
+    /// call reaches all components in registration order.
+    /// </summary>
+    internal class ScSnapshotProcessorCompositor :
+        Compositor<ISiteCollectionSnapshotProcessor>,
+        ISiteCollectionSnapshotProcessor
+    {
+        public void Process(ISiteCollectionSnapshotReader scSnapshotReader)
+        {
+            ExecuteActionForAllComponents((processor) => processor.Process(scSnapshotReader));
+        }
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+
+namespace Ellavan.Spa.Sit.Snapshot.Writer
+{
+    /// <summary>
+    /// Provides access to the cached <see cref="ISnapshotWriter"/>.
+    /// </summary>
+    /// <remarks>
+    /// A call to the <see cref="ISnapshotWriter"/> methods will create a new item or return the old one.
+    /// All following subsequent calls will return this item.
+    /// Thread safe.
+    /// </remarks>
+    internal class SnapshotWriterCache : ISnapshotWriter
+    {
+        /// <summary>
+        /// Guards only creation of site collection writers; reads of the dictionary take no lock.
+        /// </summary>
+        private readonly object _lock;
+        private readonly ISnapshotWriter _snapshotWriter;
+        /// <summary>
+        /// Keyed by site collection id; an entry once added is never replaced or removed, so every
+        /// later call gets the same writer.
+        /// </summary>
+        private readonly IDictionary<int, ISiteCollectionWriter> _siteCollectionCache;
+        private Common.Provider.IProvider<ICommonWriter> _commonWriterCache;
+
+        public SnapshotWriterCache(ISnapshotWriter snapshotWriter) : this()
+        {
+            if (snapshotWriter == null)
+            {
+                throw new ArgumentNullException($"{nameof(snapshotWriter)}");
+            }
+
+            _snapshotWriter = snapshotWriter;
+            // The common writer is made only on the first Get call, and later calls reuse it.
+            _commonWriterCache = new Common.Provider.LazyInitializationProvider<ICommonWriter>(() => new CommonWriterCache(_snapshotWriter.GetCommonSnapshotWriter()));
+        }
+
+        private SnapshotWriterCache()
+        {
+            _lock = new object();
+            _siteCollectionCache = new Dictionary<int, ISiteCollectionWriter>();
+        }
+
+        /// <inheritdoc />
+        public ICommonWriter GetCommonSnapshotWriter()
+        {
+            return _commonWriterCache.Get();
+        }
+
+        /// <inheritdoc />
+        public ISiteCollectionWriter GetSiteCollectionSnapshotWriter(int siteCollectionId)
+        {
+            // Checked without the lock as a fast path; the check is repeated under the lock before
+            // any insert.
+            if (!_siteCollectionCache.ContainsKey(siteCollectionId))
+            {
+                CreateSiteCollectionSnapshotWriter(siteCollectionId);
+            }
+
+            return _siteCollectionCache[siteCollectionId];
+        }
+
+        /// <inheritdoc />
+        public void Dispose()
+        {
+            // Disposes only the wrapped writer; cached writers stay in the dictionary.
+            _snapshotWriter.Dispose();
+        }
+
+        private void CreateSiteCollectionSnapshotWriter(int siteCollectionId)
+        {
+            lock (_lock)
+            {
+                // Repeated check so that two threads asking for the same id at once create only
+                // one writer.
+                if (!_siteCollectionCache.ContainsKey(siteCollectionId))
+                {
+                    _siteCollectionCache[siteCollectionId] = new SiteCollectionWriterCache(_snapshotWriter.GetSiteCollectionSnapshotWriter(siteCollectionId));
+                }
+            }
+        }
+    }
+}

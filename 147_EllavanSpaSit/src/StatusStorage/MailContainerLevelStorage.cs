@@ -1,0 +1,34 @@
+namespace Ellavan.Spa.Sit.StatusStorage
+{
+    using Ellavan.Spa.Common.Sit.StatusStorage.Entity;
+
+    /// <summary>
+    /// Mail container light level storage part.
+    /// </summary>
+    internal class MailContainerLevelStorage : ContainerLevelStorage
+    {
+        /// <summary>
+        /// Gets mail level from provided container status.
+        /// </summary>
+        /// <param name="status">A status to get level from.</param>
+        /// <returns>Mail level.</returns>
+        protected override StatusLevel GetLevel(ContainerStatus status)
+        {
+            // The mail level is read straight from the record, so the container base class works
+            // on it without knowing which field holds it.
+            return status.MailStatus;
+        }
+
+        /// <summary>
+        /// Sets mail level on provided container status.
+        /// </summary>
+        /// <param name="status">A status to set level to.</param>
+        /// <param name="level">A new mail level.</param>
+        protected override void SetLevel(ContainerStatus status, StatusLevel level)
+        {
+            // This writes into the caller's status object, so the change shows only once that
+            // object is stored again.
+            status.MailStatus = level;
+        }
+    }
+}

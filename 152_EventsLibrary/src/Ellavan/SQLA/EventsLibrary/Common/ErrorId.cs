@@ -1,0 +1,16 @@
+namespace Ellavan.SQLA.EventsLibrary.Common
+{
+    /// <summary>
+    /// Categories of failure reported by the auditing service.
+    /// </summary>
+    public enum ErrorId
+    {
+        FailedInitEventProcessor,
+        ErrorReadSaveTraceParams,
+        ErrorProcessingTrace,
+        FailedProcessEvent,
+        FailedSaveToStorage,
+        FailedCheckOldStorage,
+        ErrorSaveToAa
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ellavan.SQLA.EventsLibrary.Common
+{
+    /// <summary>
+    /// Conditions reported as warnings rather than errors.
+    /// </summary>
+    public enum WarningId
+    {
+        FailedReadOmits,
+        ErrorDeleteOldTrace
+    }
+}

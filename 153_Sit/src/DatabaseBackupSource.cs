@@ -1,0 +1,36 @@
+using Ellavan.SQLA.Common.Helpers;
+using Ellavan.SQLA.Sit.ObjectModel;
+using Ellavan.SQLA.Sit.Snapshot.Common;
+using System;
+using System.Data;
+
+internal sealed class DatabaseBackupSource : ObjectLoaderBase<DatabaseBackup>, DatabaseCollector, IDbLoadable
+{
+    public override SitObjectType GetTableKind() => SitObjectType.DbBackupsUsed;
+
+    protected override IDbCommand CreateSelectCommand()
+    {
+        return this._commandProvider.CreateDatabaseBackupCommand(this._database.Name);
+    }
+
+    protected override IDisposableConsumer<DatabaseBackup> CreateConsumer()
+    {
+        return this._consumerFactory.GetDatabaseBackupConsumer();
+    }
+
+    /// <summary>
+    /// Column names here must match the names the backup command returns.
+    /// </summary>
+    protected override DatabaseBackup MapRecord(IDataReader reader)
+    {
+        DatabaseBackup databaseBackup = new DatabaseBackup();
+        databaseBackup.LastBackup = reader.GetValue<DateTime>("LastBackup");
+        databaseBackup.BackupType = reader.GetValue<string>("BackupType");
+        short timeZoneOffsetMinutes = reader.GetValue<short>("TimeZoneOffsetMinutes");
+        // The stored offset counts 15-minute steps, and 127 means no offset, so LastBackupUtc
+        // stays null. For example, 10:00 with offset 4 gives 09:00 UTC; a negative offset moves
+        // the time later.
+        databaseBackup.LastBackupUtc = timeZoneOffsetMinutes != 127 ? new DateTime?(databaseBackup.LastBackup - TimeSpan.FromMinutes(timeZoneOffsetMinutes * 15)) : new DateTime?();
+        return databaseBackup;
+    }
+}

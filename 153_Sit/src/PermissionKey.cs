@@ -1,0 +1,33 @@
+using System;
+
+internal sealed class PermissionKey : Exception
+{
+	private readonly int errorCode;
+
+	private readonly string errorMessage;
+
+	/// <summary>
+	/// The message stays null with this constructor, and neither constructor sets
+	/// Exception.Message.
+	/// </summary>
+	public PermissionKey(int errorCode)
+	{
+		this.errorCode = errorCode;
+	}
+
+	public PermissionKey(int errorCode, string errorMessage)
+		: this(errorCode)
+	{
+		this.errorMessage = errorMessage;
+	}
+
+	public int GetErrorCode()
+	{
+		return errorCode;
+	}
+
+	public string GetErrorMessage()
+	{
+		return errorMessage;
+	}
+}

@@ -1,0 +1,81 @@
+using Ellavan.SQLA.Common.Helpers;
+using Ellavan.SQLA.Sit.ObjectModel;
+using Ellavan.SQLA.Sit.Snapshot.Common;
+using System;
+using System.Data;
+
+using SitServer = Ellavan.SQLA.Sit.ObjectModel.Server;
+
+internal sealed class ServerDataLoader : CollectorBase<SitServer>, ServerCollector, IDbLoadable
+{
+    public override SitObjectType ObjectType
+    {
+        get { return SitObjectType.Server; }
+    }
+
+    protected override IDbCommand CreateCommand()
+    {
+        return m_Context.GetServer();
+    }
+    protected override IDisposableConsumer<SitServer> CreateConsumer()
+    {
+        return m_Header.GetServerConsumer();
+    }
+    /// <summary>
+    /// Fills and returns the shared m_Server rather than a new object, so each record overwrites
+    /// the previous one.
+    /// </summary>
+    protected override SitServer ReadRecord(IDataReader reader)
+    {
+        m_Server.Name = reader.GetValue<string>(cs_Name);
+        m_Server.MachineName = reader.GetValue<string>("MachineName");
+        m_Server.Version = Version.Parse(reader.GetValue<string>("Version"));
+        m_Server.Path = m_Server.Name;
+        m_Server.MajorId = 0;
+        m_Server.Owner = 1; // sa
+
+        __ParseServerInfo(m_Server);
+        return m_Server;
+    }
+
+    private void __ParseServerInfo(SitServer sitServer)
+    {
+        // Both flags default to false, so a setting absent from the info query reads as disabled.
+        sitServer.ContainedDatabaseAuthentication = false;
+        sitServer.CommonCriteriaComplianceEnabled = false;
+
+        using (var command = m_Context.GetServerInfo())
+        using (var reader = command.ExecuteReader())
+        {
+            while (reader.Read())
+            {
+                // Checked per row. A cancel stops mid-result, and the using blocks still dispose
+                // the reader and command.
+                m_CancellationToken.ThrowIfCancellationRequested();
+                __ParseServerInfo(sitServer, reader);
+            }
+        }
+    }
+    private void __ParseServerInfo(SitServer sitServer, IDataReader reader)
+    {
+        string configuration = reader.GetValue<string>("Configuration");
+        // Other configuration names are ignored. If a name repeats, the last row wins. Any nonzero
+        // value means enabled.
+        switch (configuration)
+        {
+            case "contained database authentication":
+                {
+                    int value = reader.GetValue<int>("Value");
+                    sitServer.ContainedDatabaseAuthentication = value != 0;
+                }
+                break;
+
+            case "common criteria compliance enabled":
+                {
+                    int value = reader.GetValue<int>("Value");
+                    sitServer.CommonCriteriaComplianceEnabled = value != 0;
+                }
+                break;
+        }
+    }
+}

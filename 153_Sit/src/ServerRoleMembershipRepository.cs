@@ -1,0 +1,33 @@
+using System.Data;
+using Ellavan.SQLA.Common.Helpers;
+using Ellavan.SQLA.Sit.ObjectModel;
+using Ellavan.SQLA.Sit.Snapshot.Common;
+
+internal sealed class ServerRoleMembershipRepository : CollectorBase<RoleMembership>, ServerCollector, IDbLoadable
+{
+	public override SitObjectType TableKind()
+	{
+		return SitObjectType.ServerRoleMembership;
+	}
+
+	protected override IDbCommand CreateCommand()
+	{
+		return SqlContext.CreateServerRoleMembersCommand();
+	}
+
+	protected override IDisposableConsumer<RoleMembership> CreateConsumer()
+	{
+		// Each row becomes one membership that links a role id to a member id.
+		return Snapshot.GetMembershipsConsumer();
+	}
+
+	protected override RoleMembership ReadRecord(IDataReader reader)
+	{
+		// Both ids are read as int.
+		return new RoleMembership
+		{
+			Role = SqlHelper.GetValue<int>(reader, FormatStrings.Get(1048353083)),
+			Member = SqlHelper.GetValue<int>(reader, FormatStrings.Get(1048353043))
+		};
+	}
+}

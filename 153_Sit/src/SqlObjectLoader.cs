@@ -1,0 +1,42 @@
+using System.Data;
+using Ellavan.SQLA.Common.Helpers;
+using Ellavan.SQLA.Sit.ObjectModel;
+using Ellavan.SQLA.Sit.Snapshot.Common;
+
+internal sealed class SqlObjectLoader : ObjectLoaderBase<SqlObject>, DatabaseCollector, IDbLoadable
+{
+	public override SitObjectType GetObjectKind()
+	{
+		return SitObjectType.SqlObject;
+	}
+
+	protected override IDbCommand CreateCommand()
+	{
+		return sqlCommandBuilder.GetListSqlObjectsCmd(src.Name);
+	}
+
+	protected override IDisposableConsumer<SqlObject> CreateConsumer()
+	{
+		return scope.GetObjectConsumer();
+	}
+
+	protected override SqlObject ReadObject(IDataReader rd)
+	{
+		string value = SqlHelper.GetValue<string>(rd, FormatStrings.alm(1048352497));
+		string value2 = SqlHelper.GetValue<string>(rd, FormatStrings.alm(1048353487));
+		// The type code and its description together decide the mapped type.
+		SqlObjectType soType = SecurityLoader.ToSqlObjectType(value, value2, sqlAudit);
+		// User tables yield null instead of an object.
+		if (soType == SqlObjectType.USER_TABLE)
+		{
+			return null;
+		}
+		SqlObject sqlObject = new SqlObject();
+		sqlObject.SqlObjectType = soType;
+		sqlObject.SOTypeCode = value;
+		sqlObject.SOTypeDesc = value2;
+		// Remaining columns are read only after the type fields are set.
+		SecurityLoader.LoadSqlObject(rd, sqlObject, src.MajorId, src.Name);
+		return sqlObject;
+	}
+}

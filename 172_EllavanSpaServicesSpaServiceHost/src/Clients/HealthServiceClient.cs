@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+
+using Common.Logging;
+using Ellavan.Spa.Common.Services;
+using Ellavan.Spa.Services.Interfaces;
+
+namespace Ellavan.Spa.Services.SpaServiceHost.Clients {
+    internal class HealthServiceClient : ClientBaseEx<IHealthService>, IHealthService {
+		public IDictionary<LogEventLevel, uint> GetLogEventsSummary()
+		{
+			return Channel.GetLogEventsSummary();
+		}
+
+		private static readonly ILog LOG = LogManager.GetCurrentClassLogger();
+
+		/// <summary>
+		/// Trace is written only after Channel.Ping returns; a ping that throws logs nothing here.
+		/// </summary>
+		void IPingService.Ping()
+		{
+			Channel.Ping();
+			LOG.Trace( "Ping" );
+		}
+	}
+}
