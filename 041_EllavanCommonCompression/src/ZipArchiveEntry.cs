@@ -16,6 +16,11 @@ namespace Ellavan.Common.Compression
         private CompressionLevel level;
         private uint crc;
 
+        public ZipArchiveEntry(string name, bool isDirectory)
+            : this(name, CompressionLevel.Default, isDirectory)
+        {
+        }
+
         public ZipArchiveEntry(string name, CompressionLevel level, bool isDirectory = false)
         {
             this.name = name;

@@ -194,6 +194,13 @@ namespace Ellavan.Common.Compression
             public override bool CanSeek { get { return false; } }
             public override bool CanWrite { get { return true; } }
 
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                var read = DecompressBytes(buffer, offset, count);
+                VerifyCheckSum();
+                return read;
+            }
+
             int DecompressBytes(byte[] buffer, int offset, int count)
             {
                 ThrowIfDisposed();

@@ -118,6 +118,7 @@ namespace Ellavan.Common.Compression
                 // offset has moved forward inside the loop, so the checksum uses the saved start
                 // offset. It covers exactly the bytes produced by this call.
                 m_Cr32.Update(buffer, startOffset, totalRead);
+                ThrowOnCrcMismatch();
 
                 return totalRead;
             }

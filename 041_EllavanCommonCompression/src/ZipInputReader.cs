@@ -44,6 +44,12 @@ namespace Ellavan.Common.Compression
             return ReadContent(buffer, offset, count);
         }
 
+        public void Dispose()
+        {
+            ReleaseUnmanagedResources();
+            GC.SuppressFinalize(this);
+        }
+
         /// <summary>
         /// The finalizer must not throw, so failures from closing are traced and swallowed.
         /// </summary>

@@ -31,6 +31,11 @@ namespace Ellavan.Common.Compression
             WriteData(data, offset, count);
         }
 
+        public void Dispose()
+        {
+            CloseZip();
+        }
+
         private void Open(string zipFile)
         {
             OpenZip(zipFile);

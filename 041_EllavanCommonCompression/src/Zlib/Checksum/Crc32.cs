@@ -64,13 +64,13 @@ namespace Ellavan.Common.Compression.Zlib.Checksum
         /// <param name="count">The count.</param>
         public void Update(byte[] buffer, int offset, int count)
         {
-            // Pins the whole buffer and passes its start, so offset is not applied; count bytes
-            // are read from index 0.
+            // Pins the whole buffer and passes the address of element offset, so count bytes are
+            // read from there.
             using (SafeHandleBuffer handle = new SafeHandleBuffer(buffer))
             {
                 // Passing the running checksum lets calls be chained; after Reset the start value
                 // is 0.
-                checksum = crc32_wa(checksum, handle[0], (uint)count);
+                checksum = crc32_wa(checksum, handle[offset], (uint)count);
             }
         }
     }

@@ -189,6 +189,19 @@ namespace Ellavan.Common.Compression.Zlib.Deflate
             bufferedDataToCompress = DeflateInteropHelper.SliceBuffer(input, inputOffset, inputCount);
         }
 
+        public void Dispose()
+        {
+            if (disposed)
+            {
+                return;
+            }
+
+            // deflateEnd frees zlib's state before the z_stream memory it lives in is freed.
+            DeflateInteropHelper.deflateEnd(zMem);
+            zMem.Dispose();
+            disposed = true;
+        }
+
         /// <summary>
         /// Gets the flush mode.
         /// </summary>

@@ -1,11 +1,13 @@
 namespace Ellavan.Common.Compression.Zlib.Deflate
 {
     /// <summary>
-    /// Picks the stream header: gzip framing, or raw deflate with no header or trailer.
+    /// Picks the stream header: gzip framing, raw deflate with no header or trailer, or the zlib
+    /// header and trailer.
     /// </summary>
     public enum DeflateMode {
         GZIP,
-        RAW_DEFLATE
+        RAW_DEFLATE,
+        ZLIB_DEFLATE
     }
 
     /// <summary>

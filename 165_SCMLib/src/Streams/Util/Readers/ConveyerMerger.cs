@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace SCMLib.Streams.Util.Readers {
     /// <summary>
     /// Merges several input providers into one ordered stream by adapting each to a reader, merging
-    /// them with SortedMerger, and adapting the result back to a provider.
+    /// them with ReaderMerger, and adapting the result back to a provider.
     /// </summary>
     public class ConveyerMerger<T> : IInputProvider<T> {
         IInputProvider<T> merger;
@@ -20,7 +20,7 @@ namespace SCMLib.Streams.Util.Readers {
             foreach (var input in inputList) {
                 list.Add(new ConveyerToReader<T>(input));
             }
-            this.merger = new ReaderToConveyer<T>(new SortedMerger<T>(list, comparer));
+            this.merger = new ReaderToConveyer<T>(new ReaderMerger<T>(list, comparer));
         }
 
         public ConveyerMerger(ICollection<IInputProvider<T>> inputList) {
@@ -31,7 +31,7 @@ namespace SCMLib.Streams.Util.Readers {
             foreach (var input in inputList) {
                 list.Add(new ConveyerToReader<T>(input));
             }
-            merger = new ReaderToConveyer<T>(new SortedMerger<T>(list));
+            merger = new ReaderToConveyer<T>(new ReaderMerger<T>(list));
         }
 
         public IDisposableInputConveyer<T> CreateInput() {

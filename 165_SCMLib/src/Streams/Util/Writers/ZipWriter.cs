@@ -24,7 +24,7 @@ namespace SCMLib.Streams.Util.Writers {
         /// </summary>
         public void PutEntry(string entryName) {
             Initialize();
-            var entry = new ZipArchiveEntry(ZipArchiveEntry.CleanEntryName(entryName), CompressionLevel.DefaultNetCompression, false);
+            var entry = new ZipArchiveEntry(ZipArchiveEntry.CleanEntryName(entryName), CompressionLevel.Default, false);
             zipOutput.PutNextEntry(entry);
         }
 

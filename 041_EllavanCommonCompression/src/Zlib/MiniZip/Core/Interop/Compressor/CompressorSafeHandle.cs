@@ -11,6 +11,10 @@ namespace Ellavan.Common.Compression.Zlib.MiniZip.Core.Interop.Compressor
         {
         }
 
+        public CompressorSafeHandle(IntPtr handle) : base(handle)
+        {
+        }
+
         protected override int ReleaseHandleCore(out int errnoCode)
         {
             return MiniZipNativeInterop.zipClose_ErrnoExt(handle, null, out errnoCode);

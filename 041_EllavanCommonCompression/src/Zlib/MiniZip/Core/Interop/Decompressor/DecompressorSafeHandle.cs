@@ -11,6 +11,10 @@ namespace Ellavan.Common.Compression.Zlib.MiniZip.Core.Interop.Decompressor
         {
         }
 
+        public DecompressorSafeHandle(IntPtr handle) : base(handle)
+        {
+        }
+
         protected override int ReleaseHandleCore(out int errnoCode)
         {
             return MiniZipNativeInterop.unzClose_ErrnoExt(handle, out errnoCode);
