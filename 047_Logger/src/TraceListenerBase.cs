@@ -80,5 +80,5 @@ internal abstract class TraceListenerBase : TraceListener
 
 	public abstract void SetDefaultLevel(TraceLevel level);
 
-	public abstract TraceLevel GetSourceLevel(TraceSourceId source);
+	public abstract TraceLevel GetTraceLevel(TraceSourceId source);
 }

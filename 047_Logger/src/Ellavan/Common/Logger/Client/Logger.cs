@@ -17,15 +17,15 @@ namespace Ellavan.Common.Logger.Client
         private static readonly LoggerCore _loggerStub = new LoggerCore();
 
         public static void AddDirectoryListener() {
-            _loggerStub?.AddDirectoryListener();
+            _loggerStub?.AttachDefaultDirectoryListener();
         }
 
         public static void AddDirectoryListenerForMo(string moName) {
-            _loggerStub?.AddDirectoryListenerForModule(moName);
+            _loggerStub?.AttachDefaultDirectoryListener(moName);
         }
 
         public static void AddDirectoryListener(DirectoryListenerInfo info) {
-            _loggerStub?.AddDirectoryListener(info);
+            _loggerStub?.AttachDirectoryListener(info);
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace Ellavan.Common.Logger.Client
         /// RemoveSource, GetLevel and RemoveDirectoryListener(Guid).
         /// </summary>
         public static void AddDirectoryListener(Guid key, DirectoryListenerInfo info) {
-            _loggerStub?.AddDirectoryListener(key, info);
+            _loggerStub?.AttachDirectoryListener(key, info);
         }
 
         /// <summary>
@@ -41,11 +41,11 @@ namespace Ellavan.Common.Logger.Client
         /// current value again.
         /// </summary>
         public static void UpdateDirectoryListener(int filesCount, int logSize) {
-            _loggerStub?.UpdateDirectoryListener(filesCount, logSize);
+            _loggerStub?.ReattachDirectoryListenerToSplittedFile(filesCount, logSize);
         }
 
         public static void UpdateDirectoryListener(Guid key, int filesCount, int logSize) {
-            _loggerStub?.UpdateDirectoryListener(key, filesCount, logSize);
+            _loggerStub?.ReattachDirectoryListenerToSplittedFile(key, filesCount, logSize);
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace Ellavan.Common.Logger.Client
         /// </summary>
         /// <remarks>Can be used in services</remarks>
         public static void RemoveDirectoryListener() {
-            _loggerStub?.RemoveDirectoryListener();
+            _loggerStub?.DetachDefaultDirectoryListener();
         }
 
         /// <summary>
@@ -61,11 +61,11 @@ namespace Ellavan.Common.Logger.Client
         /// </summary>
         /// <param name="key">Guid that was used to add file listener</param>
         public static void RemoveDirectoryListener(Guid key) {
-            _loggerStub?.RemoveDirectoryListener(key);
+            _loggerStub?.DetachDirectoryListener(key);
         }
 
         public static void Update(TraceLevel level) {
-            _loggerStub?.Update(level);
+            _loggerStub?.SetTracingLevel(level);
         }
 
         /// <summary>
@@ -73,51 +73,51 @@ namespace Ellavan.Common.Logger.Client
         /// methods, because they must return a value.
         /// </summary>
         public static TraceLevel GetLevel(Guid key, TraceSourceId source) {
-            return _loggerStub.GetLevel(key, source);
+            return _loggerStub.GetTracingLevel(key, source);
         }
 
         public static TraceLevel GetLevel(TraceSourceId source) {
-            return _loggerStub.GetLevel(source);
+            return _loggerStub.GetTracingLevel(source);
         }
 
         public static TraceLevel GetLevel() {
-            return _loggerStub.GetLevel();
+            return _loggerStub.GetTracingLevel();
         }
 
         public static bool HasLevel(Guid key, TraceSourceId source, TraceLevel level) {
-            return _loggerStub.HasLevel(key, source, level);
+            return _loggerStub.IsTraceLevelEnabled(key, source, level);
         }
 
         public static bool HasLevel(TraceSourceId source, TraceLevel level) {
-            return _loggerStub.HasLevel(source, level);
+            return _loggerStub.IsTraceLevelEnabled(source, level);
         }
 
         public static bool HasLevel(TraceLevel level) {
-            return _loggerStub.HasLevel(level);
+            return _loggerStub.IsTraceLevelEnabled(level);
         }
 
         public static bool IsDebug(Guid key, TraceSourceId source) {
-            return _loggerStub.IsDebug(key, source);
+            return _loggerStub.IsTraceLevelDebugEnabled(key, source);
         }
 
         public static bool IsDebug(TraceSourceId source) {
-            return _loggerStub.IsDebug(source);
+            return _loggerStub.IsTraceLevelDebugEnabled(source);
         }
 
         public static bool IsDebug() {
-            return _loggerStub.IsDebug();
+            return _loggerStub.IsTraceLevelDebugEnabled();
         }
 
         public static bool IsVerbose(Guid key, TraceSourceId source) {
-            return _loggerStub.IsVerbose(key, source);
+            return _loggerStub.IsTraceLevelVerboseEnabled(key, source);
         }
 
         public static bool IsVerbose(TraceSourceId source) {
-            return _loggerStub.IsVerbose(source);
+            return _loggerStub.IsTraceLevelVerboseEnabled(source);
         }
 
         public static bool IsVerbose() {
-            return _loggerStub.IsVerbose();
+            return _loggerStub.IsTraceLevelVerboseEnabled();
         }
 
         /// <summary>
@@ -125,27 +125,27 @@ namespace Ellavan.Common.Logger.Client
         /// target only the listener added with that key.
         /// </summary>
         public static void AddOrUpdateSource(TraceSourceId source) {
-            _loggerStub?.AddOrUpdateSource(source);
+            _loggerStub?.Open(source);
         }
 
         public static void AddOrUpdateSource(TraceSourceId source, TraceLevel level) {
-            _loggerStub?.AddOrUpdateSource(source, level);
+            _loggerStub?.SetSourceLevel(source, level);
         }
 
         public static void AddOrUpdateSource(Guid key, TraceSourceId source) {
-            _loggerStub?.AddOrUpdateSource(key, source);
+            _loggerStub?.Open(key, source);
         }
 
         public static void AddOrUpdateSource(Guid key, TraceSourceId source, TraceLevel level) {
-            _loggerStub?.AddOrUpdateSource(key, source, level);
+            _loggerStub?.SetSourceLevel(key, source, level);
         }
 
         public static void RemoveSource(TraceSourceId source) {
-            _loggerStub?.RemoveSource(source);
+            _loggerStub?.Close(source);
         }
 
         public static void RemoveSource(Guid key, TraceSourceId source) {
-            _loggerStub?.RemoveSource(key, source);
+            _loggerStub?.Close(key, source);
         }
 
         #region TraceWithDefaultSource
@@ -155,45 +155,45 @@ namespace Ellavan.Common.Logger.Client
         /// on HasDefaultSource of the listener.
         /// </summary>
         public static void TraceError(string message) {
-            _loggerStub?.TraceError(message);
+            _loggerStub?.LogError(message);
         }
 
         public static void TraceWarning(string message) {
-            _loggerStub?.TraceWarning(message);
+            _loggerStub?.LogWarning(message);
         }
 
         public static void TraceInformation(string message) {
-            _loggerStub?.TraceInformation(message);
+            _loggerStub?.Trace(message);
         }
 
         public static void TraceVerbose(string message) {
-            _loggerStub?.TraceVerbose(message);
+            _loggerStub?.LogVerbose(message);
         }
 
         public static void Debug(string message) {
-            _loggerStub?.Debug(message);
+            _loggerStub?.LogDebug(message);
         }
 
         #endregion
 
         public static void TraceError(TraceSourceId source, string message) {
-            _loggerStub?.TraceError(source, message);
+            _loggerStub?.LogError(source, message);
         }
 
         public static void TraceWarning(TraceSourceId source, string message) {
-            _loggerStub?.TraceWarning(source, message);
+            _loggerStub?.LogWarning(source, message);
         }
 
         public static void TraceInformation(TraceSourceId source, string message) {
-            _loggerStub?.TraceInformation(source, message);
+            _loggerStub?.Trace(source, message);
         }
 
         public static void TraceVerbose(TraceSourceId source, string message) {
-            _loggerStub?.TraceVerbose(source, message);
+            _loggerStub?.LogVerbose(source, message);
         }
 
         public static void Debug(TraceSourceId source, string message) {
-            _loggerStub?.Debug(source, message);
+            _loggerStub?.LogDebug(source, message);
         }
     }
 }
