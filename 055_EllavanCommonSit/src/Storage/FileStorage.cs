@@ -53,9 +53,8 @@ namespace Ellavan.Common.Sit.Storage
             {
                 serializer.WriteStartObject(writer, instance);
 
-                // Declares the instance prefix on the root once, so nested nil and type attributes
-                // don't each repeat the namespace declaration.
-                writer.WriteAttributeString("xmlns", "i", null, "http://www.w3.org/2001/XMLSchema-instance");
+                // The serializer declares the instance prefix on the root itself; declaring it here
+                // as well made Mono's serializer write the attribute twice and fail.
                 serializer.WriteObjectContent(writer, instance);
 
                 serializer.WriteEndObject(writer);

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using Ellavan.Common.Sit.Cancellation;
 using Ellavan.Common.Sit.Service;
+using CancellationTokenSource = Ellavan.Common.Sit.Cancellation.CancellationTokenSource;
 
 namespace Ellavan.Common.Sit.ThreadExecutor
 {

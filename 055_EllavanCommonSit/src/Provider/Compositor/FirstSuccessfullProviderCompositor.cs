@@ -6,6 +6,10 @@ namespace Ellavan.Common.Sit.Provider.Compositor
     /// </summary>
     public class FirstSuccessfullProviderCompositor<T> : Compositor<IProvider<T>>, IProvider<T>
     {
+        public FirstSuccessfullProviderCompositor(params IProvider<T>[] components) : base(components)
+        {
+        }
+
         public T Get()
         {
             return ExecuteFunctionTillFirstSuccessfullExecution(x => x.Get());
@@ -14,6 +18,10 @@ namespace Ellavan.Common.Sit.Provider.Compositor
 
     public class FirstSuccessfullProviderCompositor<TContext, T> : Compositor<IProvider<TContext, T>>, IProvider<TContext, T>
     {
+        public FirstSuccessfullProviderCompositor(params IProvider<TContext, T>[] components) : base(components)
+        {
+        }
+
         public T Get(TContext context)
         {
             return ExecuteFunctionTillFirstSuccessfullExecution(x => x.Get(context));

@@ -1,0 +1,29 @@
+using System.Threading;
+
+namespace Ellavan.Common.Sit.Cancellation
+{
+    // Lost from the decompiled tree; written from its callers (CancellationTokenSource, 060, 153).
+    /// <summary>
+    /// ICancellationToken over the framework's token; None is never cancelled.
+    /// </summary>
+    public class CancellationToken : ICancellationToken
+    {
+        public static readonly CancellationToken None = new CancellationToken(System.Threading.CancellationToken.None);
+
+        private readonly System.Threading.CancellationToken token;
+
+        public CancellationToken(System.Threading.CancellationToken token)
+        {
+            this.token = token;
+        }
+
+        public bool IsCancellationRequested => token.IsCancellationRequested;
+
+        public WaitHandle WaitHandle => token.WaitHandle;
+
+        public void ThrowIfCancellationRequested()
+        {
+            token.ThrowIfCancellationRequested();
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+
+namespace Ellavan.Common.Sit.Cancellation
+{
+    // Lost from the decompiled tree; written from its callers (ThreadPeriodicalExecutor, 060, 061).
+    /// <summary>
+    /// ICancellationTokenSource over the framework's source.
+    /// </summary>
+    public class CancellationTokenSource : ICancellationTokenSource
+    {
+        private readonly System.Threading.CancellationTokenSource source = new System.Threading.CancellationTokenSource();
+
+        public bool IsCancellationRequested => source.IsCancellationRequested;
+
+        public ICancellationToken Token => new CancellationToken(source.Token);
+
+        public void Cancel()
+        {
+            source.Cancel();
+        }
+
+        public void Dispose()
+        {
+            source.Dispose();
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+
+namespace Ellavan.Common.Sit.Provider
+{
+    // Lost from the decompiled tree; written from its callers (the retention executors).
+    public static class ProviderExtensions
+    {
+        /// <summary>
+        /// Returns false with the exception, and the default value, when Get throws.
+        /// </summary>
+        public static bool TryGet<T>(this IProvider<T> provider, out T value, out Exception exception)
+        {
+            try
+            {
+                value = provider.Get();
+                exception = null;
+                return true;
+            }
+            catch (Exception x)
+            {
+                value = default(T);
+                exception = x;
+                return false;
+            }
+        }
+
+        public static bool TryGet<TContext, T>(this IProvider<TContext, T> provider, TContext context, out T value, out Exception exception)
+        {
+            try
+            {
+                value = provider.Get(context);
+                exception = null;
+                return true;
+            }
+            catch (Exception x)
+            {
+                value = default(T);
+                exception = x;
+                return false;
+            }
+        }
+    }
+}
