@@ -50,6 +50,24 @@ internal sealed class BinaryRecordReader
     public BinaryRecordReader(BinaryStreamReader reader) => this._reader = reader;
 
     /// <summary>
+    /// Reads records up to MessageEnd. The first record that yields a node is the root; references
+    /// are resolved once the whole stream is read.
+    /// </summary>
+    internal DeserializedInstance Deserialize()
+    {
+        DeserializedInstance root = null;
+        while (!this._messageEndEncountered)
+        {
+            DeserializedInstance instance = this.InnerParse();
+            if (root == null)
+                root = instance;
+        }
+        if (root != null)
+            BinaryRecordReader.ResolveReferences(root, this._objects);
+        return root;
+    }
+
+    /// <summary>
     /// Reads one record-type tag and consumes the matching record. Returns the node for records
     /// that carry a value. Header, library, skip and message-end records return null after their
     /// bytes are consumed. An unknown tag throws ArgumentOutOfRangeException.
@@ -257,7 +275,7 @@ internal sealed class BinaryRecordReader
                 Collection<DeserializedInstance> members = ins.Members;
                 DeserializedMember deserializedMember = new DeserializedMember();
                 deserializedMember.SetName(cls.GetContext().GetMemberNames()[index]);
-                deserializedMember.Type.Name = member.Owner().GetMarker().GetLibraryName();
+                deserializedMember.Type.Name = member.Owner().GetMarker().Name();
                 deserializedMember.SetValue(this.InnerParse());
                 members.Add((DeserializedInstance)deserializedMember);
             }
@@ -293,7 +311,7 @@ internal sealed class BinaryRecordReader
                 Collection<DeserializedInstance> members = ins.Members;
                 DeserializedMember deserializedMember = new DeserializedMember();
                 deserializedMember.SetName(cls.GetContext().GetMemberNames()[index]);
-                deserializedMember.Type.Name = member.Owner().GetMarker().GetLibraryName();
+                deserializedMember.Type.Name = TypeNames.GetTypeName(member.Kind(), member.Owner());
                 deserializedMember.SetValue(this.InnerParse());
                 members.Add((DeserializedInstance)deserializedMember);
             }
@@ -423,9 +441,9 @@ internal sealed class BinaryRecordReader
     }
 
     /// <summary>
-    /// Walks the tree depth-first and replaces each member whose value is a ReferenceValue with the
+    /// Walks the tree depth-first and replaces each member whose value is a DeserializedReference with the
     /// node cached under its id. Only ids already present in objects resolve; others stay
-    /// ReferenceValue. Calling this after the whole stream is read lets forward references resolve.
+    /// DeserializedReference. Calling this after the whole stream is read lets forward references resolve.
     /// A substituted node is not walked again, so reference cycles do not loop here.
     /// </summary>
     private static void ResolveReferences(DeserializedInstance instance, IDictionary<int, CachedEntry> objects)
@@ -441,7 +459,7 @@ internal sealed class BinaryRecordReader
         if (member == null)
             return;
         object value = member.Value;
-        ReferenceValue reference = value as ReferenceValue;
+        DeserializedReference reference = value as DeserializedReference;
         if (reference != null)
         {
             CachedEntry entry;

@@ -70,7 +70,7 @@ internal sealed class BinaryStreamReader
         MethodCallRecord record = new MethodCallRecord();
         record.SetValue(ReaderOperation.SystemClassWithMembersAndTypes);
         record.SetClassInfo(this.ReadClassInfo());
-        record.GetMemberBindings().AddRange(this.ReadMemberEntries(record.GetClassInfo()));
+        record.GetMembers().AddRange(this.ReadMemberEntries(record.GetContext()));
         return record;
     }
 
@@ -79,7 +79,7 @@ internal sealed class BinaryStreamReader
         CounterHolder record = new CounterHolder();
         record.SetValue(ReaderOperation.ClassWithMembersAndTypes);
         record.SetClassInfo(this.ReadClassInfo());
-        record.GetMemberBindings().AddRange(this.ReadMemberEntries(record.GetClassInfo()));
+        record.GetMembers().AddRange(this.ReadMemberEntries(record.GetContext()));
         record.SetCounter(this.reader.ReadInt32());
         return record;
     }
@@ -193,7 +193,7 @@ internal sealed class BinaryStreamReader
 
         // The element kind must be read before its type info, which depends on it.
         record.SetElementKind((BinaryElementKind)this.reader.ReadByte());
-        record.SetElementTypeInfo(this.ReadMemberTypeInfo(record.GetElementKind()));
+        record.SetAdditionalInfo(this.ReadMemberTypeInfo(record.GetElementKind()));
         return record;
     }
 
@@ -249,7 +249,7 @@ internal sealed class BinaryStreamReader
         record.SetPrimitiveType((PrimitiveTypeCode)this.reader.ReadByte());
         // ValueB of the header is the element count. The type byte sits between the header and the
         // values.
-        record.GetMembers().AddRange(this.ReadPrimitiveList(record.GetPrimitiveType(), record.GetHeader().GetValueB()));
+        record.GetMembers().AddRange(this.ReadPrimitiveList(record.GetPrimitiveType(), record.GetHeader().GetLength()));
         return record;
     }
 
@@ -272,8 +272,8 @@ internal sealed class BinaryStreamReader
     public DualIntHolder ReadRecordHeader()
     {
         DualIntHolder header = new DualIntHolder();
-        header.SetValueA(this.reader.ReadInt32());
-        header.SetValueB(this.reader.ReadInt32());
+        header.SetObjectId(this.reader.ReadInt32());
+        header.SetLength(this.reader.ReadInt32());
         return header;
     }
 

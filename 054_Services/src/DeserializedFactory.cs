@@ -73,7 +73,7 @@ internal static class DeserializedFactory
     /// </summary>
     /// <param name="reference">The reference.</param>
     /// <returns>The deserialized reference.</returns>
-    internal static DeserializedReference ToDeserialized(ObjectReference reference)
+    internal static DeserializedReference ToDeserialized(ObjectNullMultipleRecord reference)
     {
         DeserializedReference result = new DeserializedReference();
         result.SetReferenceId(reference.GetReferenceId());
@@ -85,7 +85,7 @@ internal static class DeserializedFactory
     /// </summary>
     /// <param name="record">The record.</param>
     /// <returns>The deserialized primitive without a value.</returns>
-    internal static DeserializedPrimitive ToDeserialized(NullRecord record)
+    internal static DeserializedPrimitive ToDeserialized(NullValueMarker record)
     {
         DeserializedPrimitive result = new DeserializedPrimitive();
         // A null record becomes a primitive whose value is null and whose type name is left at its
@@ -99,10 +99,10 @@ internal static class DeserializedFactory
     /// </summary>
     /// <param name="record">The record.</param>
     /// <returns>The deserialized class.</returns>
-    internal static DeserializedClass ToDeserialized(ClassRecord record)
+    internal static DeserializedClass ToDeserialized(ArrayRecord record)
     {
         DeserializedClass result = new DeserializedClass();
-        result.Type.Name = TypeNameBuilder.GetTypeName(record.GetElementKind(), record.GetTypeInfo());
+        result.Type.Name = TypeNames.GetTypeName(record.GetElementKind(), record.GetAdditionalInfo());
         return result;
     }
 
@@ -111,7 +111,7 @@ internal static class DeserializedFactory
     /// </summary>
     /// <param name="record">The record.</param>
     /// <returns>The deserialized class.</returns>
-    internal static DeserializedClass ToDeserialized(StringRecord record)
+    internal static DeserializedClass ToDeserialized(MethodCallArrayRecord record)
     {
         DeserializedClass result = new DeserializedClass();
         // String and object records produce only a type name taken from the enum. The record's
@@ -125,7 +125,7 @@ internal static class DeserializedFactory
     /// </summary>
     /// <param name="record">The record.</param>
     /// <returns>The deserialized class.</returns>
-    internal static DeserializedClass ToDeserialized(ObjectRecord record)
+    internal static DeserializedClass ToDeserialized(ArrayInfoRecord record)
     {
         DeserializedClass result = new DeserializedClass();
         result.Type.Name = BinaryElementKind.Object.ToString();
@@ -137,13 +137,13 @@ internal static class DeserializedFactory
     /// </summary>
     /// <param name="record">The record.</param>
     /// <returns>The deserialized class with a member for each item.</returns>
-    internal static DeserializedClass ToDeserialized(PrimitiveArrayRecord record)
+    internal static DeserializedClass ToDeserialized(ClassRecord record)
     {
         DeserializedClass result = new DeserializedClass();
         result.Type.Name = BinaryElementKind.PrimitiveArray.ToString();
         // Every item becomes its own primitive member with the array's primitive type name, in
         // source order. An empty array yields a class with no members.
-        foreach (object item in record.GetItems())
+        foreach (object item in record.GetMembers())
         {
             DeserializedPrimitive primitive = new DeserializedPrimitive { Type = { Name = record.GetPrimitiveType().ToString() } };
             primitive.SetValue(item);

@@ -16,7 +16,7 @@ internal sealed class DisabledImpersonator : IImpersonator, IDisposable
 
     public IImpersonationContext ImpersonateContext()
     {
-        return new DefaultImpersonationContext();
+        return new NullImpersonationContext();
     }
 
     public void Dispose()

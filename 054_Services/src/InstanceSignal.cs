@@ -87,12 +87,13 @@ internal sealed class InstanceSignal
     public string BuildArgument(string commandLine, int processId, bool provideTimeout)
     {
         // The timeout argument is appended only on request. The default -1 means an infinite wait.
+        // Each name and its value are quoted into one argument, the form FromCommandLine reads.
         string s = commandLine + ((commandLine.Length > 0) ? " " : string.Empty);
-        s += "-ipcWaitHandleId " + this.ipcDescriptor + " ";
-        s += "-ipcProcessId " + processId.ToString() + " ";
+        s += "\"-ipcWaitHandleId " + this.ipcDescriptor + "\" ";
+        s += "\"-ipcProcessId " + processId.ToString() + "\" ";
         if (provideTimeout)
         {
-            s += "-ipcTimeout " + this.ipcTimeout.ToString();
+            s += "\"-ipcTimeout " + this.ipcTimeout.ToString() + "\"";
         }
 
         return s;
@@ -111,21 +112,21 @@ internal sealed class InstanceSignal
             i = arg.IndexOf("-ipcWaitHandleId ");
             if (i >= 0)
             {
-                st.ipcDescriptor = arg.Substring(i + 11);
+                st.ipcDescriptor = arg.Substring(i + "-ipcWaitHandleId ".Length);
             }
             else
             {
                 i = arg.IndexOf("-ipcTimeout ");
                 if (i >= 0)
                 {
-                    st.ipcTimeout = Convert.ToInt32(arg.Substring(i + 9), 10);
+                    st.ipcTimeout = Convert.ToInt32(arg.Substring(i + "-ipcTimeout ".Length), 10);
                 }
                 else
                 {
                     i = arg.IndexOf("-ipcProcessId ");
                     if (i >= 0)
                     {
-                        st.ParentProcessId = Convert.ToInt32(arg.Substring(i + 9), 10);
+                        st.ParentProcessId = Convert.ToInt32(arg.Substring(i + "-ipcProcessId ".Length), 10);
                     }
                 }
             }

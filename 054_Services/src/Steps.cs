@@ -7,7 +7,7 @@ internal abstract class SerializedValue
 {
     #region Fields
 
-    private SerializedData value;
+    private ReaderOperation value;
 
     #endregion
 
@@ -17,7 +17,7 @@ internal abstract class SerializedValue
     /// Gets the value.
     /// </summary>
     /// <returns>The value.</returns>
-    public SerializedData Value()
+    public ReaderOperation Value()
     {
         return this.value;
     }
@@ -26,7 +26,7 @@ internal abstract class SerializedValue
     /// Sets the value.
     /// </summary>
     /// <param name="value">The value.</param>
-    public void SetValue(SerializedData value)
+    public void SetValue(ReaderOperation value)
     {
         this.value = value;
     }

@@ -23,7 +23,7 @@ internal static class TypeNames
             case BinaryElementKind.SystemClass:
                 return additionalTypeInformation.GetLabel();
             case BinaryElementKind.Class:
-                return additionalTypeInformation.GetMarker().GetLibraryName();
+                return additionalTypeInformation.GetMarker().Name();
             case BinaryElementKind.ObjectArray:
                 return type.ToString();
             default:

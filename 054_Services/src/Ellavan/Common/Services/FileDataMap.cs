@@ -83,13 +83,13 @@ namespace Ellavan.Common.Services
                 // Lazy projection: the debug Count and the handler each enumerate it again, which
                 // is cheap since the list is already materialised.
                 IEnumerable<TValue> res = list.Select(i => i.Value);
-                if (TraceHelper.TraceLevel >= System.Diagnostics.TraceLevel.Verbose)
+                if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
                     System.Diagnostics.Trace.TraceInformation("tryget items count={0}", res.Count());
 
                 // The handler may filter or reorder values, so the returned sequence can be empty
                 // even though true is returned.
                 values = collectionHandler.Handle(res);
-                if (TraceHelper.TraceLevel >= System.Diagnostics.TraceLevel.Verbose)
+                if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
                 {
                     System.Diagnostics.Trace.TraceInformation("values after filtering:");
                     foreach (var v in values)
@@ -127,7 +127,7 @@ namespace Ellavan.Common.Services
                     }
                 }
 
-                if (res.HasAnyElement())
+                if (res.Any())
                 {
                     positionContainers = res;
                     return true;

@@ -45,7 +45,7 @@ namespace Ellavan.Common.Services.IO
             {
                 File.Delete(archive);
             }
-            using (var arc = new Ellavan.Common.Compression.GZipStream(archive, Ellavan.Common.Compression.CompressionMode.COMPRESSION_MODE_Compress, Ellavan.Common.Compression.CompressionLevel.COMPRESSION_LEVEL_Default))
+            using (var arc = new Ellavan.Common.Compression.GZipStream(archive, Ellavan.Common.Compression.CompressionMode.Compress, Ellavan.Common.Compression.CompressionLevel.Default))
             using (FileStream fileToCompress = File.OpenRead(source))
             {
                 byte[] buffer = new byte[4096];
@@ -67,7 +67,7 @@ namespace Ellavan.Common.Services.IO
             {
                 File.Delete(archive);
             }
-            using (var arc = new Ellavan.Common.Compression.ZipArchiveStream(archive, Ellavan.Common.Compression.CompressionMode.COMPRESSION_MODE_Compress, true))
+            using (var arc = new Ellavan.Common.Compression.ZipArchiveStream(archive, Ellavan.Common.Compression.CompressionMode.Compress, true))
             {
                 FileInfo sourceFile = new FileInfo(source);
                 Ellavan.Common.Compression.ZipArchiveEntry entry = new Ellavan.Common.Compression.ZipArchiveEntry(sourceFile.Name, false);
@@ -104,7 +104,7 @@ namespace Ellavan.Common.Services.IO
                 compressed = IsFileCompressed(this.filename);
                 if (compressed)
                 {
-                    fileStream = new Ellavan.Common.Compression.GZipStream(filename, Ellavan.Common.Compression.CompressionMode.COMPRESSION_MODE_Decompress, Ellavan.Common.Compression.CompressionLevel.COMPRESSION_LEVEL_Default);
+                    fileStream = new Ellavan.Common.Compression.GZipStream(filename, Ellavan.Common.Compression.CompressionMode.Decompress, Ellavan.Common.Compression.CompressionLevel.Default);
                 }
                 else
                 {
@@ -140,7 +140,7 @@ namespace Ellavan.Common.Services.IO
                 if (compressed)
                 {
                     tempFile = Path.GetTempFileName();
-                    using (var arc = new Ellavan.Common.Compression.GZipStream(this.filename, Ellavan.Common.Compression.CompressionMode.COMPRESSION_MODE_Decompress, Ellavan.Common.Compression.CompressionLevel.COMPRESSION_LEVEL_Default))
+                    using (var arc = new Ellavan.Common.Compression.GZipStream(this.filename, Ellavan.Common.Compression.CompressionMode.Decompress, Ellavan.Common.Compression.CompressionLevel.Default))
                     using (BinaryReader reader = new BinaryReader(arc))
                     using (FileStream stream = new FileStream(tempFile, FileMode.OpenOrCreate))
                     {
@@ -276,7 +276,7 @@ namespace Ellavan.Common.Services.IO
         }
         private static void InnerDecompress(string filePath, string destination)
         {
-            using (Ellavan.Common.Compression.GZipStream c_in = new Ellavan.Common.Compression.GZipStream(filePath, Ellavan.Common.Compression.CompressionMode.COMPRESSION_MODE_Decompress, Ellavan.Common.Compression.CompressionLevel.COMPRESSION_LEVEL_Default))
+            using (Ellavan.Common.Compression.GZipStream c_in = new Ellavan.Common.Compression.GZipStream(filePath, Ellavan.Common.Compression.CompressionMode.Decompress, Ellavan.Common.Compression.CompressionLevel.Default))
             using (BinaryReader br = new BinaryReader(c_in))
             using (FileStream c_out = new FileStream(destination, FileMode.OpenOrCreate))
             {

@@ -6,6 +6,10 @@ namespace Ellavan.Common.Services.IO
     /// </summary>
     public class EncodedPositionableStringReader : PositionableStreamReader
     {
+        public EncodedPositionableStringReader(System.IO.Stream stream, System.Text.Encoding encoding, bool detectEncodingFromByteOrderMarks)
+            : base(stream, encoding, detectEncodingFromByteOrderMarks)
+        {
+        }
 
         /// <summary>
         /// Decodes a encoded string read by readLine.

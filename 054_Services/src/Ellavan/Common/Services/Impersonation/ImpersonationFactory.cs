@@ -85,7 +85,7 @@ namespace Ellavan.Common.Services.Impersonation
 		    // The format is checked on the trimmed name, but Account is built from the untrimmed
 		    // one.
 		    AccountFormat accountFormat = Account.IdentifyAccountFormat(accountName.Trim());
-		    if (accountFormat == AccountFormat.NotDefined)
+		    if (accountFormat == AccountFormat.Unknown)
 			    throw new ArgumentException();
 
 		    Account account = new Account(accountName);

@@ -8,6 +8,19 @@ namespace Ellavan.Common.Services.Impersonation
 	/// </summary>
 	public static class ImpersonatorInvoker
 	{
+        public static void Impersonate(Action action, IImpersonator impersonator)
+        {
+            impersonator.Impersonate();
+            try
+            {
+                action.Invoke();
+            }
+            finally
+            {
+                impersonator.Undo();
+            }
+        }
+
         public static void Impersonate<T>(Action<T> action, T arg, IImpersonator impersonator)
         {
             // Impersonate is called outside the try, so a failed logon skips Undo and the

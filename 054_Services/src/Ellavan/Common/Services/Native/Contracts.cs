@@ -254,5 +254,16 @@ namespace Ellavan.Common.Services.Native
             LOGON32_LOGON_NETWORK_CLEARTEXT,
             LOGON32_LOGON_NEW_CREDENTIALS
         }
+
+        /// <summary>
+        /// SECURITY_IMPERSONATION_LEVEL values.
+        /// </summary>
+        public enum SecurityImpersonationLevel
+        {
+            SecurityAnonymous = 0,
+            SecurityIdentification = 1,
+            SecurityImpersonation = 2,
+            SecurityDelegation = 3
+        }
     }
 }

@@ -5,12 +5,12 @@ namespace Ellavan.Common.Services.Security
 {
     public static class SecureStringServices
     {
-        public static SecureString StringToSecureString(string value)
+        public static SecureString StringToSecureString(this string value)
         {
             return value.ToSecureString();
         }
 
-        public static string SecureStringToString(SecureString value)
+        public static string SecureStringToString(this SecureString value)
         {
             return value.ToUnsafeString();
         }

@@ -9,7 +9,7 @@ namespace Ellavan.Common.Services.Threading
     /// In-process source whose flag is a plain bool set once by Cancel; nothing here ever clears it
     /// back to false.
     /// </summary>
-    public class CancellationTokenSource : ICancellationTokenSource
+    public partial class CancellationTokenSource : ICancellationTokenSource
     {
         private bool m_isCancellationRequested;
 

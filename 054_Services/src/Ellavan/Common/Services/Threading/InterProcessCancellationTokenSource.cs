@@ -11,7 +11,7 @@ namespace Ellavan.Common.Services.Threading
     /// Cancellation shared across processes through a named event whose name gets the ".ipcts"
     /// suffix.
     /// </summary>
-    public class InterProcessCancellationTokenSource : ICancellationTokenSource, IDisposable
+    public partial class InterProcessCancellationTokenSource : ICancellationTokenSource, IDisposable
     {
         #region Constructors
 

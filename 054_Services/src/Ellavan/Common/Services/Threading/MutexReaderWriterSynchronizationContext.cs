@@ -179,6 +179,24 @@ namespace Ellavan.Common.Services.Threading
 
         #endregion
 
+        public void ExitReadLock()
+        {
+            ExitLock();
+        }
+
+        public void ExitWriteLock()
+        {
+            ExitLock();
+        }
+
+        // Both modes hold the same mutex, so leaving either one releases it.
+        private void ExitLock()
+        {
+            SetIsReadLock(false);
+            SetIsWriteLock(false);
+            m_mutex.ReleaseMutex();
+        }
+
         public void Dispose()
         {
             if (m_mutex == null) return;

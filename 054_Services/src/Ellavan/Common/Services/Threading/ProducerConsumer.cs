@@ -1,5 +1,6 @@
 #region Usings
 using System;
+using Ellavan.Common.Powershell;
 using System.Collections.Generic;
 #endregion
 

@@ -330,6 +330,20 @@ namespace Ellavan.Common.Services.Threading
         }
 
         #endregion
+
+        // A reader gives back its semaphore slot; a writer releases the mutex it kept.
+        public void ExitReadLock()
+        {
+            m_semaphore.Release();
+            m_isReadLock = false;
+        }
+
+        public void ExitWriteLock()
+        {
+            m_writeMutex.ReleaseMutex();
+            m_isWriteLock = false;
+        }
+
         public void Dispose()
         {
             if (m_isDisposed) return;

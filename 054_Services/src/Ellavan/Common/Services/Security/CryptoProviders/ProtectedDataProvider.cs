@@ -20,12 +20,12 @@ namespace Ellavan.Common.Services.Security.CryptoProviders
 
         public byte[] Encrypt(byte[] data)
         {
-            return ProtectedData.Protect(data, entropy, scope.ToOriginal());
+            return ProtectedData.Protect(data, entropy, ProtectionScopeConverter.ToDataProtectionScope(scope));
         }
 
         public byte[] Decrypt(byte[] data)
         {
-            return ProtectedData.Unprotect(data, entropy, scope.ToOriginal());
+            return ProtectedData.Unprotect(data, entropy, ProtectionScopeConverter.ToDataProtectionScope(scope));
         }
     }
 }

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Text;
+using Ellavan.Common.Services.IO;
+using Ellavan.Common.Services.Serialization.Deserialized;
+using Ellavan.Common.Services.Threading;
+using Ellavan.Common.Services.Time;
+using Xunit;
+
+namespace Security.Tests
+{
+    public class P054ServicesTests
+    {
+        [Serializable]
+        public class Recipient
+        {
+            public string Name = "jdoe";
+            public int Count = 7;
+            public Guid Id = new Guid("0f8fad5b-d9cb-469f-a165-70867728950e");
+        }
+
+        [Fact]
+        public void BinaryDeserializer_RebuildsMembersOfASerializedObject()
+        {
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, new Recipient());
+            stream.Position = 0;
+
+            var root = (DeserializedClass)new BinaryDeserializer().Deserialize(stream);
+
+            Assert.EndsWith("Recipient", root.Type.Name);
+            var members = root.Members.Cast<DeserializedMember>().ToDictionary(m => m.Name);
+            Assert.Equal("jdoe", ((DeserializedPrimitive)members["Name"].Value).Value);
+            Assert.Equal(7, ((DeserializedPrimitive)members["Count"].Value).Value);
+            Assert.Equal(new Recipient().Id, BinaryDeserializedConverter.ConvertToGuid((DeserializedClass)members["Id"].Value));
+        }
+
+        [Fact]
+        public void PositionalWriterAndReader_RoundTripAndSeekBackToAnItem()
+        {
+            var stream = new MemoryStream();
+            var positions = new List<long>();
+            using (var writer = new SerializablePositionalCollectionWriter<string>(stream, new BinarySerializer<string>()))
+            {
+                foreach (var item in new[] { "a", "b", "c" })
+                {
+                    positions.Add(writer.Position);
+                    writer.WriteItem(item);
+                }
+            }
+            stream.Position = 0;
+            using (var reader = new SerializablePositionalCollectionReader<string>(stream, new BinarySerializer<string>()))
+            {
+                Assert.Equal(new[] { "a", "b", "c" }, reader.ReadToEnd());
+                Assert.True(reader.EndOfStorage);
+                reader.Position = positions[1];
+                Assert.Equal("b", reader.ReadItem());
+            }
+        }
+
+        [Fact]
+        public void TemporaryFileStream_UndoDropsOnlyWhatItWrote()
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllBytes(file, new byte[] { 1, 2 });
+            using (var temporary = new TemporaryFileStream(file))
+            {
+                temporary.Write(new byte[] { 3, 4 }, 0, 2);
+                temporary.Undo();
+            }
+            Assert.Equal(new byte[] { 1, 2 }, File.ReadAllBytes(file));
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void PositionableStreamReader_ReadsALineAgainFromItsPosition()
+        {
+            var bytes = Encoding.UTF8.GetPreamble().Concat(Encoding.UTF8.GetBytes("first\r\nsécond\nthird")).ToArray();
+            using (var reader = new PositionableStreamReader(new MemoryStream(bytes), Encoding.UTF8, true))
+            {
+                Assert.Equal("first", reader.ReadLine());
+                long second = reader.Position;
+                Assert.Equal("sécond", reader.ReadLine());
+                Assert.Equal("third", reader.ReadLine());
+                Assert.True(reader.EndOfStream);
+                reader.Position = second;
+                Assert.Equal("sécond", reader.ReadLine());
+            }
+        }
+
+        [Fact]
+        public void ProducerConsumer_HandsEveryItemToTheConsumerInOrder()
+        {
+            var consumed = new List<int>();
+            new ProducerConsumer<int>(Enumerable.Range(0, 100).GetEnumerator(), consumed.Add, 4).Run();
+            Assert.Equal(Enumerable.Range(0, 100), consumed);
+        }
+
+        [Fact]
+        public void Iso8601String_RoundTripsAsUtc()
+        {
+            var time = new DateTime(2015, 5, 12, 14, 1, 21, DateTimeKind.Utc);
+            Assert.Equal("2015-05-12T14:01:21Z", DateTimeFunctions.DateTimeToIso8601String(time));
+            DateTime parsed;
+            Assert.True(DateTimeFunctions.TryParceIso8601String("2015-05-12T14:01:21Z", out parsed));
+            Assert.Equal(time, parsed.ToUniversalTime());
+        }
+
+        [Fact]
+        public void WatchDog_ExitCodeDecidesTermination_AndASilentChildIsKilled()
+        {
+            bool terminated;
+            WatchDog.StartProcessAndWait("/bin/sh", "-c \"exit 0\"", 30, out terminated);
+            Assert.False(terminated);
+            WatchDog.StartProcessAndWait("/bin/sh", "-c \"exit 3\"", 30, out terminated);
+            Assert.True(terminated);
+            var started = DateTime.Now;
+            WatchDog.StartProcessAndWait("/bin/sh", "-c \"sleep 30\"", 1, out terminated);
+            Assert.True(terminated);
+            Assert.True(DateTime.Now - started < TimeSpan.FromSeconds(20));
+        }
+    }
+}
