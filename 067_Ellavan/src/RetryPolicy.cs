@@ -22,6 +22,14 @@ internal sealed class RetryPolicy
         this.logger = logger;
     }
 
+    /// <summary>
+    /// Takes count, delay and the first-error-only rule from the deadlock retry settings.
+    /// </summary>
+    public RetryPolicy(Ellavan.Common.SitLib.Upload.DeadlockRetryConfiguration configuration, ITraceLogger logger)
+        : this(configuration.Count, configuration.Delay, configuration.FirstErrorOnly, logger)
+    {
+    }
+
     public int GetMaxAttempts() => maxRepeatCnt;
 
     public TimeSpan GetDelay() => sleepInterval;
@@ -83,7 +91,7 @@ private bool CheckErrorCanBeRepeated(SqlException exception)
         if (logger != null)
             foreach (SqlError error in exception.Errors)
             {
-                var errStr = string.Format("Class={0}, Number={1}, State= {2}", error.Number, error.State, error.Class);
+                var errStr = string.Format("Number={0}, State={1}, Class={2}", error.Number, error.State, error.Class);
                 if (error.Number >= 50000) errStr += error.Message;
                 logger.TraceVerbose(errStr);
             }

@@ -42,7 +42,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
         /// </summary>
         public IDatabaseOperator Create()
         {
-            return new DatabaseOperatorWithRetry(_provider, _connectionString, _connectionTimeout, _operationTimeout, _retryHelper, _ct);
+            return new RetryingDatabaseOperator(_provider, _connectionString, _connectionTimeout, _operationTimeout, _retryHelper, _ct);
         }
 
     }

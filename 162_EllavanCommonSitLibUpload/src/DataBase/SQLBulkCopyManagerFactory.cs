@@ -1,4 +1,3 @@
-using Ellavan.Audit;
 using Ellavan.Common.SitLib.Utils;
 using System;
 

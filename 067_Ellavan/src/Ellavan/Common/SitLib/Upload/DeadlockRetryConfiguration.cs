@@ -19,6 +19,23 @@ namespace Ellavan.Common.SitLib.Upload
 			this.firstErrorOnly = firstErrorOnly;
 		}
 
+		/// <summary>
+		/// Retries on every deadlock error, not only on the first one.
+		/// </summary>
+		public DeadlockRetryConfiguration(int count, TimeSpan delay)
+			: this(count, delay, false)
+		{
+		}
+
+		/// <summary>
+		/// The product's default: 5 retries, 1 second apart (as in the containers' default
+		/// configuration).
+		/// </summary>
+		public DeadlockRetryConfiguration()
+			: this(5, TimeSpan.FromSeconds(1))
+		{
+		}
+
 		public TimeSpan Delay
 		{
 			get

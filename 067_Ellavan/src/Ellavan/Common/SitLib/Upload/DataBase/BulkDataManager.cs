@@ -207,6 +207,21 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
         /// <param name="maxIdExclusive">Maximum allowed id (exclusive).</param>
         /// <param name="databaseProvider">Database operator provider.</param>
         /// <param name="aclForeignKeyInfo">Acl foreign key info.</param>
+        /// <summary>
+        /// The same manager with no limit on the database ids (maxIdExclusive -1 skips the check).
+        /// </summary>
+        internal BulkDataManager(string connStr, string dbServerName,
+            Guid deploymentGroup, Action<Action> invokeInSessionCreationContext,
+            int connectionTimeoutSeconds, int commandTimeoutSeconds,
+            ConstraintCheck constraintCheck, SitImportOptions.BulkImportLimits limits, int maximumConfRepId,
+            IBulkInitiator initiator, ITraceLogger logger, ICancellationToken cancellationToken,
+            IValueSupplier<IDatabaseOperator> databaseProvider, AclForeignKeyInfo aclForeignKeyInfo)
+            : this(connStr, dbServerName, deploymentGroup, invokeInSessionCreationContext, connectionTimeoutSeconds,
+                commandTimeoutSeconds, constraintCheck, limits, maximumConfRepId, initiator, logger, cancellationToken, -1,
+                databaseProvider, aclForeignKeyInfo)
+        {
+        }
+
         internal BulkDataManager(string connStr, string dbServerName,
             Guid deploymentGroup, Action<Action> invokeInSessionCreationContext,
             int connectionTimeoutSeconds, int commandTimeoutSeconds,

@@ -10,7 +10,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
     /// <summary>
     /// Performs bulk insert and removal of confrep sessions.
     /// </summary>
-    public class ConfSessionManager : ConfCommonManager
+    public class ConfSessionManager : ConfCommonManager<DatabaseOperator>
     {
         #region Constructors
         /// <summary>
@@ -28,7 +28,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             this.productCode = productCode;
             // This constructor builds a plain DatabaseOperator without deadlock retry or
             // cancellation support.
-            dbOperator = new DatabaseOperator( /*processId*/ EnvironmentHelper.GetProcessId(), connectionString, connectionTimeout, operationTimeout );
+            dbOperator = new DatabaseOperator(SQLProvider.sProvider, connectionString, connectionTimeout, operationTimeout );
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             this.moId = moId;
             this.productCode = productCode;
             var retryHandler = new RetryPolicy(retryConfig, trace);
-            this.dbOperator = new ReportingDatabaseOperator( /*processId*/ EnvironmentHelper.GetProcessId(), connectionString,
+            this.dbOperator = new ReportingDatabaseOperator(SQLProvider.sProvider, connectionString,
                 connectionTimeout, operationTimeout, retryHandler, cancellationToken );
             // A token cancelled before construction cancels the operator at once, so the first
             // database call does not start work.
@@ -71,7 +71,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             this.productCode = productCode;
             this.bulkInitiator = bulkInitiator;
             var retryHandler = new RetryPolicy(retryConfig, trace);
-            this.dbOperator = new ReportingDatabaseOperator( /*processId*/ EnvironmentHelper.GetProcessId(), connectionString,
+            this.dbOperator = new ReportingDatabaseOperator(SQLProvider.sProvider, connectionString,
                 connectionTimeout, operationTimeout, retryHandler, cancellationToken );
             if (cancellationToken.IsCancellationRequested)
             {

@@ -932,6 +932,65 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
         }
 
         /// <summary>
+        /// Performs switching for HIDDEN flags, entries in the SELF and PRIVILEGE tables (SwitchObjectsVisibility).
+        /// </summary>
+        /// <param name="sessionId">The session id.</param>
+        /// <param name="itemId">The item id.</param>
+        /// <param name="computerName">Name of the computer.</param>
+        public virtual void SwitchHiddenConfObjects(int sessionId, int itemId, string computerName)
+        {
+            OpenConnection();
+
+            dbCommand.CommandText = spSwitchConfObjects;
+            dbCommand.CommandType = System.Data.CommandType.StoredProcedure;
+
+            dbCommand.Parameters.Clear();
+            System.Data.Common.DbParameter dbParameter = dbFactory.CreateParameter();
+            dbParameter.ParameterName = "@sessionId";
+            dbParameter.DbType = System.Data.DbType.Int32;
+            dbParameter.Direction = System.Data.ParameterDirection.Input;
+            dbParameter.Value = sessionId;
+            dbCommand.Parameters.Add(dbParameter);
+
+            dbParameter = dbFactory.CreateParameter();
+            dbParameter.ParameterName = "@itemId";
+            dbParameter.DbType = System.Data.DbType.Int32;
+            dbParameter.Direction = System.Data.ParameterDirection.Input;
+            dbParameter.Value = itemId;
+            dbCommand.Parameters.Add(dbParameter);
+
+            dbParameter = dbFactory.CreateParameter();
+            dbParameter.ParameterName = "@computerName";
+            dbParameter.DbType = System.Data.DbType.String;
+            dbParameter.Direction = System.Data.ParameterDirection.Input;
+            dbParameter.Value = computerName;
+            dbCommand.Parameters.Add(dbParameter);
+
+            dbCommand.ExecuteNonQuery();
+
+            dbCommand.Parameters.Clear();
+        }
+
+        /// <summary>
+        /// Deletes the hidden conf objects of the session.
+        /// </summary>
+        /// <param name="sessionId">The session id.</param>
+        public virtual void DeleteHiddenConfObjects(int sessionId)
+        {
+            OpenConnection();
+            dbCommand.CommandText = spDeleteHiddenConfObjects;
+            dbCommand.CommandType = System.Data.CommandType.StoredProcedure;
+            dbCommand.Parameters.Clear();
+            System.Data.Common.DbParameter dbParameter = dbFactory.CreateParameter();
+            dbParameter.ParameterName = "@sessionId";
+            dbParameter.DbType = System.Data.DbType.Int32;
+            dbParameter.Direction = System.Data.ParameterDirection.Input;
+            dbParameter.Value = sessionId;
+            dbCommand.Parameters.Add(dbParameter);
+            dbCommand.ExecuteNonQuery();
+        }
+
+        /// <summary>
         /// A fresh Guid string is passed as a work-table name so that parallel calls do not
         /// collide.
         /// </summary>

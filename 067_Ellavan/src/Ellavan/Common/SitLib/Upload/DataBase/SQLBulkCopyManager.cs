@@ -10,7 +10,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
     /// Writes several DataTables into their destination tables in one transaction per attempt. It
     /// repeats the attempt after a failed copy that was rolled back and is allowed to retry.
     /// </summary>
-    public class SQLBulkCopyManager
+    public class SQLBulkCopyManager : IBulkCopyManager
     {
         protected int connectionTimeout;
 
@@ -77,6 +77,17 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
         // default: 50,000 records
         public int StoreRecBlockSize { get; set; } = 50000;
 
+        /// <summary>
+        /// The IBulkCopyManager form: writes over a connection of its own to connectionString.
+        /// </summary>
+        public void WriteToDatabase(string connectionString, DataTable[] Tables, string[] destinations, ICancellationToken ct)
+        {
+            using (var connection = new SqlConnection(connectionString))
+            {
+                WriteToDatabase(connection, Tables, destinations, ct);
+            }
+        }
+
         public void WriteToDatabase(SqlConnection connection, DataTable[] Tables, string[] destinations, ICancellationToken ct)
         {
             IOpenConnectionOperation openConnectionOp = null;
@@ -100,7 +111,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
                 SqlBulkCopyOptions options = SqlBulkCopyOptions.Default;
                 // With Auto, constraints are checked only when the target database contains a
                 // DenormalizedStore object.
-                if (this.constraintCheck == ConstraintCheck.Yes || (this.constraintCheck == ConstraintCheck.Auto && IsDenormalizedStore(connection)))
+                if (this.constraintCheck == ConstraintCheck.On || (this.constraintCheck == ConstraintCheck.Auto && IsDenormalizedStore(connection)))
                 {
                     options |= SqlBulkCopyOptions.CheckConstraints;
                 }

@@ -1,6 +1,5 @@
 using System;
 using Ellavan.Common.SitLib.Upload.DataBase;
-using Ellavan.Common.SitLib.Upload.Utils;
 using Ellavan.Common.SitLib.Utils;
 
 namespace Ellavan.Common.SitLib.Upload.Importer
@@ -52,7 +51,7 @@ namespace Ellavan.Common.SitLib.Upload.Importer
             // Database calls made through databaseOperator are retried on deadlock as set in the
             // connection configuration.
             var dr = new RetryPolicy(dbc.DeadlockRetryConfiguration, trace);
-            this.databaseOperator = new RetryingDatabaseOperatorFactory(@"CurrentDbOperator",
+            this.databaseOperator = new RetryingDatabaseOperatorFactory(SQLProvider.sProvider,
                 dbc.ConnectionString,
                 dbc.ConnectionTimeout,
                 dbc.OperationTimeout,

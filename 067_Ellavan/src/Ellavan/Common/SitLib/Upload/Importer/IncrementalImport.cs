@@ -263,6 +263,14 @@ namespace Ellavan.Common.SitLib.Upload.Importer
 	{
 		private readonly DateTime? _historicalSessionTime;
 
+		/// <summary>
+		/// The latest (zero) session failed for all items; it has no session time.
+		/// </summary>
+		public SitSessionImportFailureException()
+			: base(Properties.Resources.ImportLatestAllItemsFailure)
+		{
+		}
+
 		public SitSessionImportFailureException(DateTime historicalSession)
 			: base(string.Format(Properties.Resources.ImportHistoricalAllItemsFailure,
 				historicalSession.ToLocalTime()))

@@ -68,5 +68,41 @@ namespace Ellavan.Common.SitLib.Upload.Properties {
                 return ResourceManager.GetString("TheDatabaseSessionInitializationFailed", resourceCulture);
             }
         }
+        
+        public static string Logger_Exception_TraceFormat {
+            get {
+                return ResourceManager.GetString("Logger_Exception_TraceFormat", resourceCulture);
+            }
+        }
+        
+        public static string Exception_DBCloseConnection {
+            get {
+                return ResourceManager.GetString("Exception_DBCloseConnection", resourceCulture);
+            }
+        }
+        
+        public static string Logger_Exception_RequiredParameterMissing {
+            get {
+                return ResourceManager.GetString("Logger_Exception_RequiredParameterMissing", resourceCulture);
+            }
+        }
+        
+        public static string Security_Exception_CannotCaptureSecurityContext {
+            get {
+                return ResourceManager.GetString("Security_Exception_CannotCaptureSecurityContext", resourceCulture);
+            }
+        }
+        
+        public static string Logger_Verbose_Trace {
+            get {
+                return ResourceManager.GetString("Logger_Verbose_Trace", resourceCulture);
+            }
+        }
+        
+        public static string Drop_If_Exists {
+            get {
+                return ResourceManager.GetString("Drop_If_Exists", resourceCulture);
+            }
+        }
     }
 }

@@ -14,7 +14,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase.Aic
         {
             // dbOperator is assigned only after the base constructor has finished, so the base
             // constructor cannot use it.
-            dbOperator = new AicOperator(w202_tracerName, connectionString, connectionTimeout, operationTimeout);
+            dbOperator = new AicOperator(SQLProvider.sProvider, connectionString, connectionTimeout, operationTimeout);
         }
 
 
@@ -22,7 +22,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase.Aic
                     , int operationTimeout, ITraceLogger trace, ICancellationToken cancellationToken)
             : base(connectionString, iicp, connectionTimeout, operationTimeout, trace, cancellationToken)
         {
-            dbOperator = new AicOperator(w202_tracerName, connectionString, connectionTimeout, operationTimeout);
+            dbOperator = new AicOperator(SQLProvider.sProvider, connectionString, connectionTimeout, operationTimeout);
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase.Aic
 
         public IEnumerable<ScanInfo> EnumerateHosts()
         {
-            return base.EnumerHelper(()=>dbOperator.EnumerateHosts());
+            return EnumerHelper(()=>dbOperator.EnumerateHosts());
         }
 
         /// <summary>

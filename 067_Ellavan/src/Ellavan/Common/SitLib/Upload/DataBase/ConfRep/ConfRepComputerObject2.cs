@@ -13,6 +13,13 @@ namespace Ellavan.Common.SitLib.Upload.DataBase.ConfRep
         /// </summary>
         private string computerName;
 
+        /// <summary>
+        /// An empty object whose properties the caller sets one by one.
+        /// </summary>
+        public ConfRepComputerObject2()
+        {
+        }
+
         public ConfRepComputerObject2(SRSConfigurationReporting.ConfRepSession adSession, SRSConfigurationReporting.ConfRepItem adItem, String sObjectType, String sObjectName,
             String sObjectGUID, String sObjectPath, String sObjectSid, String sComputerName, bool hidden)
         {
@@ -164,6 +171,14 @@ namespace Ellavan.Common.SitLib.Upload.DataBase.ConfRep
     public class ConfRepObjectPropertyValue : IConfRepObjectPropertyValue
     {
         private SRSConfigurationReporting.IConfRepObjectProperty objectProperty;
+
+        /// <summary>
+        /// A value with no value before it.
+        /// </summary>
+        public ConfRepObjectPropertyValue(SRSConfigurationReporting.IConfRepObjectProperty ObjectProperty, String Value)
+            : this(ObjectProperty, Value, null)
+        {
+        }
 
         public ConfRepObjectPropertyValue(SRSConfigurationReporting.IConfRepObjectProperty ObjectProperty, String Value, String BeforeValue)
         {
