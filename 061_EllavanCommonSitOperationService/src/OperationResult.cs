@@ -14,6 +14,10 @@ namespace Ellavan.Common.Sit.OperationService
 		Aborted,
 		Rescheduled,
 		Failed,
-		Unknown
+		Unknown,
+
+		// "No result yet" under the names ScheduleAttempt and ForcedAttempt use.
+		Undefined = None,
+		NotExecutedYet = None
 	}
 }

@@ -2,9 +2,12 @@ using Ellavan.Common.Sit.Cancellation;
 using Ellavan.Common.Sit.OperationService.Attempts;
 using Ellavan.Common.Sit.OperationService.Attempts.Corrector;
 using Ellavan.Common.Sit.OperationService.Attempts.ForceCalculator;
+using Ellavan.Common.Sit.OperationService.Attempts.ForceCalculator.Decorator;
 using Ellavan.Common.Sit.OperationService.Attempts.Registrator;
 using Ellavan.Common.Sit.OperationService.Attempts.RetryCalculator;
+using Ellavan.Common.Sit.OperationService.Attempts.RetryCalculator.Decorator;
 using Ellavan.Common.Sit.OperationService.Attempts.ScheduleCalculator;
+using Ellavan.Common.Sit.OperationService.Attempts.ScheduleCalculator.Decorator;
 using Ellavan.Common.Sit.OperationService.Configuration;
 using Ellavan.Common.Sit.OperationService.Configuration.Retry;
 using Ellavan.Common.Sit.OperationService.Configuration.Schedule;
@@ -13,6 +16,8 @@ using Ellavan.Common.Sit.OperationService.Helper;
 using Ellavan.Common.Sit.OperationService.Keys;
 using Ellavan.Common.Sit.OperationService.Messaging;
 using Ellavan.Common.Sit.OperationService.ThreadStarter;
+using Ellavan.Common.Sit.Storage;
+using Ellavan.Common.Sit.Time;
 using System;
 using System.Threading;
 using CancellationTokenSource = Ellavan.Common.Sit.Cancellation.CancellationTokenSource;
@@ -240,6 +245,40 @@ namespace Ellavan.Common.Sit.OperationService
             this.forceAttemptCalculator = forceAttemptCalculator ?? throw new ArgumentNullException("forceAttemptCalculator");
             this.retryAttemptCalculator = retryAttemptCalculator ?? throw new ArgumentNullException("retryAttemptCalculator");
             this.scheduleAttemptCalculator = scheduleAttemptCalculator ?? throw new ArgumentNullException("scheduleAttemptCalculator");
+        }
+
+        /// <summary>
+        /// The constructor every operation service calls (MasterOperationService and 060's
+        /// services): the system timer, thread starter and clock, the attempt kept in
+        /// currentAttemptStorage, and the force, retry and schedule calculators, each logging its
+        /// result to log.
+        /// </summary>
+        /// <param name="log">Receives the service's events and the calculators' results.</param>
+        /// <param name="key">Key of the operation.</param>
+        /// <param name="currentAttemptStorage">Keeps the last attempt between runs and restarts.</param>
+        protected OperationServiceCore(ILog log, OperationKey key, IStorage<Attempt> currentAttemptStorage)
+            : this(
+                key,
+                log,
+                new SystemNonPeriodicTimer(),
+                SystemThreadStarter.Instance,
+                new AttemptCorrector(SystemDateTime.Instance),
+                new StorageAttemptRegistrator(currentAttemptStorage, SystemDateTime.Instance),
+                new ForceAttemptCalculatorLogDecorator(new ForceAttemptCalculator(SystemDateTime.Instance), log ?? throw new ArgumentNullException("log")),
+                new RetryAttemptCalculatorLogDecorator<RetryOptions>(
+                    new RetryAttemptCalculatorCompositor(
+                        NoRetryCalculator.Instance,
+                        new PereodicRetryCalculator(SystemDateTime.Instance),
+                        new ScalableRetryCalculator(SystemDateTime.Instance)),
+                    log),
+                new ScheduleAttemptCalculatorLogDecorator<ScheduleOptions>(
+                    new ScheduleAttemptCalculatorCompositor(
+                        SystemDateTime.Instance,
+                        NoScheduleCalculator.Instance,
+                        new DailyScheduleCalculator(SystemDateTime.Instance),
+                        new PereodicScheduleCalculator(SystemDateTime.Instance)),
+                    log))
+        {
         }
 
         /// <summary>

@@ -15,5 +15,13 @@ namespace Ellavan.Common.Sit.OperationService.Attempts
 		Started = 2,
 		[EnumMember]
 		Finished = 3,
+
+		// The same three states under the names that AttemptState.2.cs (Scheduled, InProgress)
+		// and OperationServiceCore.OnStart (Initiated, Running) use. Without [EnumMember] they
+		// are not written to the wire; the named states above are.
+		Scheduled = Planned,
+		InProgress = Started,
+		Initiated = Planned,
+		Running = Started,
 	}
 }

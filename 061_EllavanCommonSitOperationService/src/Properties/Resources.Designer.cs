@@ -48,7 +48,7 @@ namespace Ellavan.Common.Sit.OperationService.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на OperationService {0} was aborted.
+        ///   Ищет локализованную строку, похожую на OperationService was aborted.{0}{1}.
         /// </summary>
         internal static string AbortOperationExceptionMessageFormat {
             get {
@@ -57,7 +57,7 @@ namespace Ellavan.Common.Sit.OperationService.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на Failed with {0} to get value from {1} provider.
+        ///   Ищет локализованную строку, похожую на Failed to get value from {0} provider..
         /// </summary>
         internal static string FailedToGetValueFromProviderMessageFormat {
             get {
@@ -75,7 +75,7 @@ namespace Ellavan.Common.Sit.OperationService.Properties {
         }
         
         /// <summary>
-        ///   Ищет локализованную строку, похожую на OperationService {0} was rescheduled for {1}..
+        ///   Ищет локализованную строку, похожую на OperationService was rescheduled.{0}{1}.
         /// </summary>
         internal static string RescheduleOperationExceptionMessageFormat {
             get {

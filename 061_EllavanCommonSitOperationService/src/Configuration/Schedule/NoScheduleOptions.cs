@@ -10,6 +10,11 @@ namespace Ellavan.Common.Sit.OperationService.Configuration.Schedule
 	[DataContract(Name = "NoScheduleOptions", Namespace = "sqla")]
 	public sealed class NoScheduleOptions : ScheduleOptions
 	{
+		public NoScheduleOptions(bool forceFirst)
+			: base(forceFirst)
+		{
+		}
+
 		public override string ClassName
 		{
 			get { return "none"; }
