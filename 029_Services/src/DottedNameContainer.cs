@@ -1,7 +1,13 @@
+using System.Collections.Generic;
 using Ellavan.Auditing.Services.Lists;
 
 sealed class DottedNameContainer : BaseNameContainer
 {
+	public DottedNameContainer(IDictionary<string, string> items)
+		: base(items)
+	{
+	}
+
 	protected override ContainerItem Parse(string source)
 	{
 		ContainerItem result = null;

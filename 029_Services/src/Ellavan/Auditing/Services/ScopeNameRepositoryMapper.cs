@@ -7,6 +7,11 @@ namespace Ellavan.Auditing.Services
     /// </summary>
     public class ScopeNameRepositoryMapper : DefaultRepositoryMapper
     {
+        public ScopeNameRepositoryMapper(string mapConfigPath, RepositoryIdGenerator generator = null)
+            : base(mapConfigPath, generator)
+        {
+        }
+
         protected override RepositoryScopeMap FindInMap(RepositoryScopeMapInfo rsmi)
         {
             RepositoryScopeMap repositoryScopeMap = base.FindInMap(rsmi);

@@ -12,6 +12,11 @@ namespace Ellavan.Auditing.Services
         /// </summary>
         private readonly ISettingsStorage<T> _settingsStorage;
 
+        public SettingsFileBackupStorage()
+            : this(new SettingsFileStorage<T>())
+        {
+        }
+
         public SettingsFileBackupStorage(ISettingsStorage<T> settingsStorage)
         {
             if (settingsStorage == null)

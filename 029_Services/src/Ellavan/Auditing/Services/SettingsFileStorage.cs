@@ -12,6 +12,11 @@ namespace Ellavan.Auditing.Services
         private readonly ISerializer<T> _serializer;
         private readonly FileShare _fileShareOnRead;
 
+        public SettingsFileStorage()
+            : this(DefaultSerializer, DefaultFileShareOnRead)
+        {
+        }
+
         public SettingsFileStorage(ISerializer<T> serializer, FileShare fileShareOnRead)
         {
             _serializer = serializer;

@@ -12,6 +12,14 @@ namespace Ellavan.Auditing.Services
 		private readonly string instanceId;
 		private readonly TimeSpan timeout;
 
+		/// <summary> The wait for the named single instance when no timeout is given. </summary>
+		private static readonly TimeSpan DefaultTimeout = TimeSpan.FromMinutes(1);
+
+		public SynchronizedSettingsFileStorage(ISettingsStorage<T> settingsStorage, string instanceId)
+			: this(settingsStorage, instanceId, DefaultTimeout)
+		{
+		}
+
 		public SynchronizedSettingsFileStorage(ISettingsStorage<T> settingsStorage, string instanceId, TimeSpan timeout)
 		{
 			this.settingsStorage = settingsStorage;

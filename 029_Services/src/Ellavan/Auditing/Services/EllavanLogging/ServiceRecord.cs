@@ -29,6 +29,19 @@ namespace Ellavan.Auditing.Services.EllavanLogging
         }
 
         /// <summary>
+        /// The form most callers use: no product module and no error code.
+        /// </summary>
+        public ServiceRecord(string message, string location, Status status, string source)
+            : this(message, location, status, string.Empty, source, string.Empty)
+        {
+        }
+
+        public ServiceRecord(string message, string location, Status status, string productModule, string source)
+            : this(message, location, status, productModule, source, string.Empty)
+        {
+        }
+
+        /// <summary>
         /// Only a null message becomes empty; the other string arguments are stored as given and
         /// may stay null.
         /// </summary>

@@ -54,7 +54,7 @@ namespace Ellavan.Auditing.Services.MapServices
                     // The first call builds the map. Later calls return the same instance and
                     // refresh its dictionary only if something was appended since the last
                     // refresh.
-                    map = new FileDataMap<TKey, TValue>(base.DictionaryMap, dataFilePath, itemsSerializer);
+                    map = new FileDataMap<TKey, TValue>(base.DictionaryMap, dataFilePath, itemsSerializer, new CollectionHandlerStub<TValue>());
                 }
                 else if (isToUpdateMap)
                 {

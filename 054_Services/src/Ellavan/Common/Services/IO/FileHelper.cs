@@ -32,11 +32,16 @@ namespace Ellavan.Common.Services.IO
 			}
 		}
 
+		/// <summary>
+		/// Every temp file name starts with this, so TempFilesCleaner (029) can find the orphans.
+		/// </summary>
+		public const string TempFilePrefix = "~tmp";
+
 		public static string CreateTempFileName()
 		{
 			// A fresh GUID per call makes name collisions practically impossible; the name carries
 			// no directory.
-			return string.Format("{0}.tmp", Guid.NewGuid());
+			return string.Format("{0}{1}.tmp", TempFilePrefix, Guid.NewGuid());
 		}
 
 		public static string GetTempFilePathByFile(string filePath)
