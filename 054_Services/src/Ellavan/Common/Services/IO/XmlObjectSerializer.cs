@@ -1,0 +1,25 @@
+using System.IO;
+using System.Xml.Serialization;
+
+namespace Ellavan.Common.Services.IO
+{
+    /// <summary>
+    /// Serializer for objects as XML (XmlSerializer): public read-write properties and fields.
+    /// Written from its callers (cookies and settings storages); the original is not in the tree.
+    /// </summary>
+    /// <typeparam name="T">Type of serialized object</typeparam>
+    public class XmlObjectSerializer<T> : ISerializer<T>
+    {
+        private readonly XmlSerializer _serializer = new XmlSerializer(typeof(T));
+
+        public void Serialize(Stream stream, T obj)
+        {
+            _serializer.Serialize(stream, obj);
+        }
+
+        public T Deserialize(Stream stream)
+        {
+            return (T)_serializer.Deserialize(stream);
+        }
+    }
+}
