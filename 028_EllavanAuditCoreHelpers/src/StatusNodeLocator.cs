@@ -54,7 +54,7 @@ internal sealed class StatusNodeLocator
             // Stores from the root so that a new tenant node and its system child are written
             // together.
             if (store)
-                configServer.Store(dcsNode, EnumStoreMode.NodeOnly);
+                configServer.Store(dcsNode, EnumStoreMode.Default);
         }
         return container;
     }

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Ellavan.AuditCore.ConfigServer
 {
@@ -107,13 +108,13 @@ namespace Ellavan.AuditCore.ConfigServer
         public IACNode RetrieveByPathIfExists(string path) => RetrieveByPathIfExists(path, uint.MaxValue);
         public IACNode RetrieveByPathIfExists(string path, uint maxDepth)
         {
-            return Read(root => Copy(Find(root, path), path, maxDepth));
+            return Read(root => Copy(Find(root, path, out string canonical), canonical, maxDepth));
         }
         public ICollection<IACNode> RetrieveByParentPath(string pathToParent) => RetrieveByParentPath(pathToParent, uint.MaxValue);
         public ICollection<IACNode> RetrieveByParentPath(string pathToParent, uint maxDepth)
         {
-            return Read(root => (Find(root, pathToParent)?.Children ?? new IACNode[0])
-                .Select(child => Copy(child, Combine(pathToParent, child.Name), maxDepth)).ToList());
+            return Read(root => (Find(root, pathToParent, out string canonical)?.Children ?? new IACNode[0])
+                .Select(child => Copy(child, Combine(canonical, child.Name), maxDepth)).ToList());
         }
         public ICollection<IACNode> RetrieveByFilter(IACNode nodeFilter)
         {
@@ -141,13 +142,49 @@ namespace Ellavan.AuditCore.ConfigServer
 
         static string Combine(string path, string name) => Normalize(path + "\\" + name);
 
-        static IACNode Find(IACNode root, string path)
+        static IACNode Find(IACNode root, string path) => Find(root, path, out _);
+
+        /// <summary>The node at the path, and the path by the names of the nodes it passed.</summary>
+        static IACNode Find(IACNode root, string path, out string canonical)
         {
             IACNode node = root;
-            foreach (var name in Split(path))
-                if ((node = node.CheckChildByName(name)) == null)
+            canonical = string.Empty;
+            foreach (var step in Split(path))
+            {
+                if ((node = Child(node, step)) == null)
                     return null;
+                canonical += "\\" + node.Name;
+            }
             return node;
+        }
+
+        static readonly Regex Selector = new Regex(@"^ChildBy(Name|Type|GuidId)\('(.*)'\)$", RegexOptions.IgnoreCase);
+
+        /// <summary>
+        /// One step of a path: a child's name, or a selector: ChildByName('n'), ChildByType('t') (the
+        /// first child of that node type) or ChildByGuidId('g') (the child whose name is that Guid, in
+        /// any format).
+        /// </summary>
+        static IACNode Child(IACNode parent, string step)
+        {
+            var match = Selector.Match(step);
+            if (!match.Success)
+                return parent.CheckChildByName(step);
+            string kind = match.Groups[1].Value, value = match.Groups[2].Value;
+            if (kind.Equals("Name", StringComparison.OrdinalIgnoreCase))
+                return parent.CheckChildByName(value);
+            if (kind.Equals("Type", StringComparison.OrdinalIgnoreCase))
+                return parent.Children.FirstOrDefault(c => string.Equals(c.NodeType, value, StringComparison.OrdinalIgnoreCase));
+            return Guid.TryParse(value, out Guid id)
+                ? parent.Children.FirstOrDefault(c => Guid.TryParse(c.Name, out Guid name) && name == id)
+                : null;
+        }
+
+        /// <summary>The name a node created for a path step gets: the step, or the selector's value.</summary>
+        static string StepName(string step)
+        {
+            var match = Selector.Match(step);
+            return match.Success ? match.Groups[2].Value : step;
         }
 
         /// <summary>A detached copy of a stored node that carries its store path, down to maxDepth levels of children.</summary>
@@ -214,23 +251,23 @@ namespace Ellavan.AuditCore.ConfigServer
                 bool parentIsNew = false;
                 for (int i = 0; i < names.Length - 1; i++)
                 {
-                    var next = parent.CheckChildByName(names[i]);
+                    var next = Child(parent, names[i]);
                     if (next == null)
                     {
                         if ((mode & EnumStoreMode.CreatePath) == 0)
                             throw new ConfigServerException("No node at path " + path + "\\" + names[i]);
-                        next = AddNew(parent, path, names[i], null, parentIsNew);
+                        next = AddNew(parent, path, StepName(names[i]), null, parentIsNew);
                         parentIsNew = true;
                     }
                     parent = next;
                     path += "\\" + next.Name;
                 }
-                var target = parent.CheckChildByName(names[names.Length - 1]);
+                var target = Child(parent, names[names.Length - 1]);
                 if (target != null && (mode & EnumStoreMode.FailIfExists) != 0)
                     throw new ConfigServerException("A node already stands at path " + node.Path);
                 bool isNew = target == null;
                 if (isNew)
-                    target = AddNew(parent, path, names[names.Length - 1], node.NodeType, parentIsNew);
+                    target = AddNew(parent, path, StepName(names[names.Length - 1]), node.NodeType, parentIsNew);
                 Write(target, path + "\\" + target.Name, node, (mode & EnumStoreMode.Replace) != 0, (mode & EnumStoreMode.NodeOnly) == 0, isNew);
             }
 
@@ -290,10 +327,10 @@ namespace Ellavan.AuditCore.ConfigServer
                 string[] names = Split(path);
                 if (names.Length == 0)
                     throw new ConfigServerException("The root cannot be deleted.");
-                var parent = Find(Root, string.Join("\\", names.Take(names.Length - 1)));
-                var node = parent?.CheckChildByName(names[names.Length - 1]);
+                var parent = Find(Root, string.Join("\\", names.Take(names.Length - 1)), out string parentPath);
+                var node = parent == null ? null : Child(parent, names[names.Length - 1]);
                 if (node != null)
-                    Remove(parent, "\\" + string.Join("\\", names.Take(names.Length - 1)), node);
+                    Remove(parent, parentPath.Length == 0 ? "\\" : parentPath, node);
             }
 
             void Remove(IACNode parent, string parentPath, IACNode node)

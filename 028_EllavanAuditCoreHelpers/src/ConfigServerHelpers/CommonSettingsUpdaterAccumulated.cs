@@ -19,6 +19,14 @@ namespace Ellavan.AuditCoreHelpers.ConfigServerHelpers
         }
 
         /// <summary>
+        /// Runs the given updater, then sets the short-term archive path of the data source.
+        /// </summary>
+        public CommonSettingsUpdaterAccumulated(Guid dataSource, ICommonSettingsUpdater updater)
+            : this(updater, new CommonSettingsUpdaterByRegistry(dataSource))
+        {
+        }
+
+        /// <summary>
         /// The config-server values are applied first and the registry values second, so the
         /// registry wins wherever both set a field.
         /// </summary>

@@ -264,5 +264,45 @@ namespace Ellavan.AuditCoreHelpers.ConfigServerHelpers
         public static readonly string ScopeItemNodeType = "ScopeItem";
 
         #endregion
+
+        #region names the loaders read under other names
+
+        // The reporting loaders read the ReportingSettings* attributes under these names.
+        public const string Database = ReportingSettingsDatabase;
+        public const string SqlServerInstance = ReportingSettingsSqlServerInstance;
+        public const string SqlServerUserName = ReportingSettingsUserName;
+        public const string SqlServerWindowsAuthentication = ReportingSettingsWindowsAuthentication;
+        public const string ContainerReportingsSettingsEnabled = ReportingSettingsEnabled;
+        public const string ContainerReportingsSettingsDBName = ReportingSettingsDatabase;
+        public const string CommonReportingsSettingsSQLServerInstance = ReportingSettingsSqlServerInstance;
+        public const string CommonReportingsSettingsUsername = ReportingSettingsUserName;
+        public const string CommonReportingsSettingsPassword = ReportingSettingsPassword;
+        public const string CommonReportingsSettingsWindowsAuthentication = ReportingSettingsWindowsAuthentication;
+
+        // StateInTimeSettingsLoader reads the StateInTime* attributes under these names.
+        public const string ContainerIncrementalUpdate = StateInTimeIncrementalUpdate;
+        public const string DaysFilterName = StateInTimeImportDays;
+        public const string ContainerEffectivePermissions = StateInTimeEffectivePermissions;
+
+        // Node types of scope items (ScopeItemsHelper).
+        public const string ProjectNodeType = "Project";
+        public const string DomainNodeType = "Domain";
+        public const string ContainerNodeType = "Container";
+        public const string ServerNodeType = "Server";
+        public const string SiteNodeType = "Site";
+        public const string WebAppNodeType = "WebApp";
+        public const string WebSiteNodeType = "WebSite";
+
+        // ApplicationSettingsNodeProvider: CollectorsSettings\Common\{system}\{container}\{scope}\ApplicationSettings.
+        public const string SettingsCommon = "Common";
+        public const string ApplicationSettings = "ApplicationSettings";
+
+        /// <summary>
+        /// Guid format of node names: 32 digits, no hyphens (as CommonContainerConfigurationHelper
+        /// writes container names).
+        /// </summary>
+        public const string GUIDStringFormat = "N";
+
+        #endregion
     }
 }

@@ -44,6 +44,11 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationDataModel
             AuditSystemSettings = auditSystemSettings;
         }
 
+        /// <summary>
+        /// The container name held in the audited system settings (from the other copy, 160).
+        /// </summary>
+        public string Name => AuditSystemSettings?.ContainerName;
+
         public CommonSettings CommonSettings { get; }
         public ReportingSettings ReportingSettings { get; }
         public List<ScopeCommonSettings> ScopeCommonSettings { get; protected set; }

@@ -5,7 +5,6 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationDataModelHelpers
     using System.Linq;
 
     using Ellavan.AuditCore;
-    using Ellavan.AuditCore.Helpers;
     using Ellavan.AuditCoreHelpers.ConfigServerHelpers;
     using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
     using Ellavan.Common.Services;

@@ -7,6 +7,11 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationSubscriptions
 {
     public class AddEnableAuditSystemSubscription : ConfigurationSubscription<AuditSystemSubscriptionEventArgs>
     {
+        public AddEnableAuditSystemSubscription(Guid managedObjectsGuid)
+            : base(CreateAuditSystemSubscriptions(managedObjectsGuid))
+        {
+        }
+
         /// <summary>
         /// Builds the two policies for one audited system, both in adding mode: one for nodes being
         /// added and one for enable/disable changes.

@@ -6,6 +6,11 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationSubscriptions
 {
     public partial class DataCollectionCommandSubscription : ConfigurationSubscription<DataCollectionCommandEventArgs>
     {
+        public DataCollectionCommandSubscription(string containerId, Guid auditedSystemId)
+            : base(CreatePolicies(containerId, auditedSystemId))
+        {
+        }
+
         #region Casting
 
         /// <summary>

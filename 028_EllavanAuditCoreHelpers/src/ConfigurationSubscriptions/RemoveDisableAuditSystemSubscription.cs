@@ -6,6 +6,11 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationSubscriptions
 {
     public partial class RemoveDisableAuditSystemSubscription : ConfigurationSubscription<AuditSystemSubscriptionEventArgs>
     {
+        public RemoveDisableAuditSystemSubscription(Guid auditSystemGuid)
+            : base(CreatePolicies(auditSystemGuid))
+        {
+        }
+
         #region Casting
 
         /// <summary>

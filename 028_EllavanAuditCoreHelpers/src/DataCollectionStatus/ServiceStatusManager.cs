@@ -1,5 +1,4 @@
 using Ellavan.AuditCore;
-using Ellavan.Common.Services.Par.Remote;
 using Ellavan.Common.Services.Time;
 using System;
 using System.Collections.Generic;

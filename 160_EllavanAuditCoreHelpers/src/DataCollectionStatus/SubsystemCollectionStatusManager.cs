@@ -34,6 +34,12 @@ namespace Ellavan.AuditCoreHelpers.DataCollectionStatus
         }
 
         //-------------------------------------------------------------------------------
+        public SubsystemCollectionStatusManager( Guid managedObjectGuid, Guid auditSystemGuid, string subsystemName )
+            : this( managedObjectGuid, auditSystemGuid, subsystemName, ConfigServerFactory.GetInstance() )
+        {
+        }
+
+        //-------------------------------------------------------------------------------
         public IACNode GetOrCreateSubsystemNode()
         {
             // The node is cached after the first call, so only the first call reads or writes the
@@ -41,8 +47,8 @@ namespace Ellavan.AuditCoreHelpers.DataCollectionStatus
             if ( subsystemNode == null )
             {
                 //  load info about this management 
-                var coverageNodeProvider = new CovragePathProvider( dataSourceGuid, auditSystemGuid, configServer );
-                IACNode coverageNode = coverageNodeProvider.GetCoverageNode();
+                var coverageNodeProvider = new StatusNodeLocator( auditSystemGuid, dataSourceGuid, configServer );
+                IACNode coverageNode = coverageNodeProvider.GetOrCreateStatusNode();
                 // A missing child leaves subsystemNode null, which is the signal to create it
                 // below.
                 coverageNode.ChildrenDict.TryGetValue( subsystemName, out subsystemNode );
@@ -65,11 +71,11 @@ namespace Ellavan.AuditCoreHelpers.DataCollectionStatus
             if ( this.subsystemNode == null )
             {
                 //  no local node, get node from DB
-                var coverageNodeProvider = new CovragePathProvider( dataSourceGuid, auditSystemGuid, configServer );
+                var coverageNodeProvider = new StatusNodeLocator( auditSystemGuid, dataSourceGuid, configServer );
                 IACNode coverageNode;
                 // Unlike GetOrCreateSubsystemNode, this never creates anything, so readers cannot
                 // add nodes to the store.
-                if ( !coverageNodeProvider.TryGetCoverageNode( out coverageNode ) )
+                if ( !coverageNodeProvider.TryGetStatusNode( out coverageNode ) )
                     return false;
 
                 // A found node is cached in the field, so later reads and writes share it; a miss

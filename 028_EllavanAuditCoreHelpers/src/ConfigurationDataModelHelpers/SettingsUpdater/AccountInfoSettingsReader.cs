@@ -17,6 +17,11 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationDataModelHelpers.SettingsUpdater
 		private readonly Guid _gridMo;
 		private readonly Guid _container;
 
+		public AccountInfoSettingsReader(Guid containerGuid, Guid scopeItemGuid)
+			: this(ConfigServerFactory.GetInstance(), containerGuid, scopeItemGuid)
+		{
+		}
+
 		internal AccountInfoSettingsReader(IConfigServer configServer, Guid gridMo, Guid container)
 		{
 			_configServer = configServer;

@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Ellavan.AuditCore;
+using Ellavan.AuditCoreHelpers.ConfigServerHelpers;
+using Ellavan.AuditCoreHelpers.ConfigurationSubscriptions;
+using Ellavan.AuditCoreHelpers.DataCollectionStatus;
+using Ellavan.Common.Services.Security;
+using Xunit;
+
+namespace Security.Tests
+{
+    [Collection("AuditCoreData")]
+    public class P028AuditCoreHelpersTests : AuditCoreTestBase
+    {
+        static readonly Guid Container = Guid.NewGuid(), System_ = Guid.NewGuid(), Scope = Guid.NewGuid();
+
+        static string AuditedSystemPath(Guid container, Guid system) =>
+            ConfigServerNames.ManagedObjectsPath + @"\" + container.ToString("N") + @"\AuditedSystems\" + system.ToString("N");
+
+        static void Store(string path, string nodeType, params KeyValuePair<string, object>[] attributes)
+        {
+            var node = ACNodeFactory.CreateNode(path);
+            node.NodeType = nodeType;
+            foreach (var a in attributes)
+            {
+                if (a.Value is bool b) node.SetAttribute(a.Key, b);
+                else node.SetAttribute(a.Key, (string)a.Value);
+            }
+            ConfigServerFactory.GetInstance().Store(node, EnumStoreMode.Create);
+        }
+
+        static KeyValuePair<string, object> A(string name, object value) => new KeyValuePair<string, object>(name, value);
+
+        [Fact]
+        public void EffectiveAccount_ScopeItemAccountUnlessUseDefault_ThenContainerAccount()
+        {
+            string scopePath = AuditedSystemPath(Container, System_) + @"\ScopeItems\" + Scope.ToString("N");
+            Store(ConfigServerNames.ManagedObjectsPath + @"\" + Container.ToString("N") + @"\AccountInfo", null, A("UserName", "container-user"), A("Password", "c"));
+            Store(AuditedSystemPath(Container, System_), ConfigServerNames.AuditSystemNodeType);
+            Store(scopePath + @"\AccountInfo", null, A("UserName", "scope-user"), A("Password", "s"), A("UseDefault", false));
+
+            var loader = new EffectiveAccountInfoLoader(ConfigServerFactory.GetInstance(), Container, Scope);
+            loader.ReadAccountInfo(out string user, out var password);
+            Assert.Equal("scope-user", user);
+            Assert.Equal("s", SecureStringServices.SecureStringToString(password));
+
+            Store(scopePath + @"\AccountInfo", null, A("UseDefault", true));
+            loader.ReadAccountInfo(out user, out password);
+            Assert.Equal("container-user", user);
+        }
+
+        [Fact]
+        public void SubsystemStatus_WrittenStateIsReadBack()
+        {
+            Store(DataCollectionStatusNames.DataCollectionStatusRoot, null);
+            var writer = new SubsystemCollectionStatusManager(Container, System_, "Collector");
+            Assert.False(writer.TryReadState(out _));
+
+            writer.SetStateOfCurrentTime(ManagedObjectsDataCollectionState.CompletedPartially, "2 of 3 items",
+                new Dictionary<Guid, DataCollectionResult>());
+
+            var reader = new SubsystemCollectionStatusManager(Container, System_, "Collector");
+            Assert.True(reader.TryReadDataCollectionResult(out var result));
+            Assert.Equal(ManagedObjectsDataCollectionState.CompletedPartially, result.State);
+            Assert.Equal("2 of 3 items", result.Description);
+        }
+
+        [Fact]
+        public void AddEnableSubscription_FiresForAnEnabledAuditedSystemOnly()
+        {
+            var heard = new List<AuditSystemSubscriptionEventArgs>();
+            var fired = new ManualResetEventSlim();
+            Store(ConfigServerNames.ManagedObjectsPath, null);
+            using (var subscription = new AddEnableAuditSystemSubscription(System_))
+            {
+                subscription.ConfigurationChanged += (s, e) => { lock (heard) heard.Add(e); fired.Set(); };
+                subscription.Subscribe();
+                Guid disabledContainer = Guid.NewGuid();
+                Store(AuditedSystemPath(disabledContainer, System_), ConfigServerNames.AuditSystemNodeType, A("Enabled", false));
+                Store(AuditedSystemPath(Container, System_), ConfigServerNames.AuditSystemNodeType, A("Enabled", true));
+
+                Assert.True(fired.Wait(10000));
+                Thread.Sleep(500);
+                var e1 = Assert.Single(heard);
+                Assert.Equal(Container, e1.ManagedObjectGuid);
+                Assert.Equal(System_, e1.AuditSystemGuid);
+            }
+        }
+    }
+}
