@@ -551,10 +551,11 @@ namespace Ellavan.Common.SitLib.GroupMembers.LocalGroup
 						}
 					}
 
-					// With no more data the loop ends even when the page is short; a short page is
-					// how the caller sees the end.
+					// With no more data the loop ends even when the page is short, and the search
+					// reports that it is done (the local flag shadows the base class field).
 					if (!moreDataAvailable)
 					{
+						this.moreDataAvailable = false;
 						break; // while
 					}
 				}
@@ -624,6 +625,7 @@ namespace Ellavan.Common.SitLib.GroupMembers.LocalGroup
 
 					if (!moreDataAvailable)
 					{
+						this.moreDataAvailable = false;
 						break; // While
 					}
 				}
