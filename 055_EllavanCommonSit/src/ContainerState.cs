@@ -23,5 +23,7 @@ namespace Ellavan.Common.Sit
         /// All five bits set, value 31.
         /// </summary>
         ContainerAvailable = Enabled | LicenseValid | SitEnabled | DatabaseEnabled | DataSourceExists,
+        // The name the status calculator (063) uses for ContainerAvailable.
+        Valid = ContainerAvailable,
     }
 }

@@ -12,12 +12,12 @@ namespace Ellavan.Common.Sit
 		private const string PropertiesSeparator = ":";
 		private const string ValueSeparator = ": ";
 		private const string CollectionItemTemplate = "{0}[{1}]";
-	}
 
-	// Lost from the decompiled tree; ReflectionLogger prints the mask instead of the value of a
-	// property that carries it.
-	[AttributeUsage(AttributeTargets.Property)]
-	public sealed class MaskValueAttribute : Attribute
-	{
+		// Lost from the decompiled tree; ReflectionLogger prints the mask instead of the value of a
+		// property that carries it (callers write [ReflectionLogger.MaskValue]).
+		[AttributeUsage(AttributeTargets.Property)]
+		public sealed class MaskValueAttribute : Attribute
+		{
+		}
 	}
 }

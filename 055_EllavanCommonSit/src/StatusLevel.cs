@@ -7,6 +7,9 @@ namespace Ellavan.Common.Sit
     {
         None = 0,
         Succeeded = 1,
+        // Other names the callers use for Succeeded (063, 059).
+        Success = Succeeded,
+        OK = Succeeded,
         Warning = 2,
         Error = 3
     }

@@ -21,7 +21,7 @@ namespace Ellavan.Common.Sit
         /// Returns the checked value so a constructor can guard and assign a field in one
         /// expression.
         /// </summary>
-        public static T IfNullElseReturn<T>(T instance, string name)
+        public static T IfNullElseReturn<T>(T instance, string name = null)
         {
             if (instance == null)
             {

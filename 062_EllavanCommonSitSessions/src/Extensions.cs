@@ -19,6 +19,12 @@ namespace Ellavan.Common.Sit.Sessions
 {
     public static class Extensions
     {
+        /// <summary>
+        /// Lost from the decompiled tree; read by the item snapshot collector host (056): the
+        /// extension of the file a collector leaves beside its temporary folder.
+        /// </summary>
+        public const string SnapshotFileExtension = ".snapshot";
+
         public static IProvider<IContainerSessions> AdaptContainerSession( this IProvider<ICollectorSessions> collectorSessionsProvider
                                                                          , ContainerKey                       containerKey
                                                                          )

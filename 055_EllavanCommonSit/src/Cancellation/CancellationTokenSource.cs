@@ -12,7 +12,10 @@ namespace Ellavan.Common.Sit.Cancellation
 
         public bool IsCancellationRequested => source.IsCancellationRequested;
 
-        public ICancellationToken Token => new CancellationToken(source.Token);
+        // The concrete token, as 064 CommandExecutor takes it.
+        public CancellationToken Token => new CancellationToken(source.Token);
+
+        ICancellationToken ICancellationTokenSource.Token => Token;
 
         public void Cancel()
         {

@@ -10,7 +10,7 @@ namespace Ellavan.Common.Sit.Impersonation
     /// </summary>
     public abstract class Impersonable
     {
-        private readonly ICreationPolicy<ImpersonationToken> tokenCreationPolicy;
+        protected readonly ICreationPolicy<ImpersonationToken> tokenCreationPolicy;
 
         protected Impersonable(ICreationPolicy<ImpersonationToken> tokenCreationPolicy)
         {

@@ -10,6 +10,11 @@ namespace Ellavan.Common.Sit.LockPolicy
   {
     private readonly object _source;
 
+    // Lost from the decompiled tree; used by 060 and 064: a lock on an object of its own.
+    public MonitorResourceLock() : this(new object())
+    {
+    }
+
     public MonitorResourceLock(object source)
     {
       _source = source;

@@ -39,5 +39,14 @@ namespace Ellavan.Common.Sit.Provider
                 return false;
             }
         }
+
+        // Lost from the decompiled tree; written from its caller (059 ContainerDatabaseFacadeBase).
+        /// <summary>
+        /// Converts the target's value on every Get.
+        /// </summary>
+        public static IProvider<TResult> Adapt<T, TResult>(this IProvider<T> provider, Func<T, TResult> converter)
+        {
+            return new ProviderFunction<TResult>(() => converter(provider.Get()));
+        }
     }
 }

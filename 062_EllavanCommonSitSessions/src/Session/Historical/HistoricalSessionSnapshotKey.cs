@@ -20,6 +20,10 @@ namespace Ellavan.Common.Sit.Sessions.Session.Historical
 
 		internal static HistoricalSessionSnapshotKey FakeKey => fakeKey;
 
+		public HistoricalSessionSnapshotKey(ItemKey itemKey, DateTime collectTime) : base(itemKey, collectTime)
+		{
+		}
+
 		protected override string XmlTypeName
 		{
 			get { return "HistoricalSessionSnapshotKey"; }

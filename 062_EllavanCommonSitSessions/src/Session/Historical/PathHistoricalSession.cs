@@ -21,6 +21,11 @@ namespace Ellavan.Common.Sit.Sessions.Session.Historical
 		/// </summary>
 		private static int isCompleteMarker = -1;
 
+		public PathHistoricalSession(string path, IO.IFileOperators fileOperators, ILockPolicy<string> lockPolicy, CreationPolicy.ICreationPolicy<string, PersistentDictionary.IPersistentDictionary<HistoricalSessionSnapshotKey, int>> persistentDictionaryCreationPolicy)
+			: base(path, fileOperators, lockPolicy, persistentDictionaryCreationPolicy)
+		{
+		}
+
 		public bool IsComplete()
 		{
 			// The lock on the index path is held across the load and the read, so another holder

@@ -8,6 +8,10 @@ namespace Ellavan.Common.Sit.Sessions.Session.Zero
     [DataContract(Name = "ZeroSessionSnapshotKey", Namespace = "sqla")]
     public partial class ZeroSessionSnapshotKey : SnapshotKey
     {
+        public ZeroSessionSnapshotKey(ItemKey itemKey, DateTime collectTime) : base(itemKey, collectTime)
+        {
+        }
+
         /// <summary>
         /// Also the first part of ToString, e.g.
         /// ZeroSessionSnapshotKey{ItemKey={...},CollectTime={...}}.

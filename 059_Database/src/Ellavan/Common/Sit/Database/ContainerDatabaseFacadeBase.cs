@@ -11,7 +11,7 @@ using Ellavan.Common.Sit.Provider;
 using Ellavan.Common.Sit.Storage;
 using Ellavan.Common.Sit.Sessions;
 using Ellavan.Common.Sit.Sessions.ContainerSessions;
-using Ellavan.Common.Sit.Sessions.Extensions;
+using static Ellavan.Common.Sit.Sessions.Extensions;
 using Ellavan.Common.Sit.Sessions.Session;
 using Ellavan.Common.Sit.Sessions.Session.Historical;
 using Ellavan.Common.Sit.Sessions.Session.Zero;
@@ -25,6 +25,9 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
 using System.Linq;
+// Both Bulk and SitLib.Upload name an IBulkInitiator; the bulk manager hands out the Bulk one,
+// which is also the SitLib.Upload one that the importers take.
+using IBulkInitiator = Ellavan.Common.Sit.Database.Bulk.IBulkInitiator;
 
 namespace Ellavan.Common.Sit.Database
 {
@@ -98,6 +101,28 @@ namespace Ellavan.Common.Sit.Database
         {
             add { ZeroSessionUploadStateChanged += value; }
             remove { ZeroSessionUploadStateChanged -= value; }
+        }
+
+        // Lost from the decompiled tree; written from the private helpers and DbOperation values
+        // they leave unused, as the SharePoint facade (143 DatabaseFacade) has them. A disabled
+        // upload mechanism gives the default value.
+        public DateTime GetZeroSessionDateTime(ICancellationToken cancellationToken)
+        {
+            return DoWithParameters(GetZeroSessionTime, DbOperation.GetZeroSessionDateTime, cancellationToken, false, DateTime.MinValue);
+        }
+
+        public SessionState GetZeroSessionState(ICancellationToken cancellationToken)
+        {
+            if (isZeroSessionExecutionRunning)
+                return SessionState.RunInProgress;
+            return DoWithParameters(IsZeroSessionEnabled, DbOperation.GetZeroSessionExists, cancellationToken, false, false)
+                ? SessionState.Completed
+                : SessionState.NotUploaded;
+        }
+
+        public IEnumerable<DateTime> GetUploadedHistoricalSessions(ICancellationToken cancellationToken)
+        {
+            return DoWithParameters(GetSessionTimes, DbOperation.GetExistingHistoricalSession, cancellationToken, false, Enumerable.Empty<DateTime>());
         }
 
         public void ThrowIfDatabaseIsNotAvailable(ICancellationToken cancellationToken)

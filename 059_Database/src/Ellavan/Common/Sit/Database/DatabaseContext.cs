@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Ellavan.Common.Sit.Cancellation;
 using Ellavan.Common.Sit.Keys;
-using Ellavan.Common.Sit.Sessions.DataAccessLayer;
 
 namespace Ellavan.Common.Sit.Database
 {

@@ -3,9 +3,9 @@ using System;
 namespace Ellavan.Common.Sit.Database.Bulk
 {
     /// <summary>
-    /// Disposing the initiator ends its bulk scope.
+    /// Disposing the initiator ends its bulk scope. It is the one the SitLib.Upload importers take.
     /// </summary>
-    public interface IBulkInitiator : IDisposable
+    public interface IBulkInitiator : IDisposable, Ellavan.Common.SitLib.Upload.IBulkInitiator
     {
         void InitBulk(Action initBulkAction);
 

@@ -103,6 +103,10 @@ namespace Ellavan.Common.Sit.Database.Bulk
                 }
             }
 
+            // Lost from the decompiled tree: disposing ends this initiator's bulk scope (IBulkInitiator)
+            // with no teardown action of its own.
+            public void Dispose() => DeinitBulk(() => { });
+
             public void DeinitBulk(Action initializer)
             {
                 // The flag is checked and cleared before taking the lock, so a second DeinitBulk

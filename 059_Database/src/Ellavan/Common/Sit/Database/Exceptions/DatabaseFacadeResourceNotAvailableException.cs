@@ -9,6 +9,11 @@ namespace Ellavan.Common.Sit.Database.Exceptions
     {
         private readonly string resourceName;
 
+        // Lost from the decompiled tree; its callers (ContainerDatabaseFacadeBase) name only the resource.
+        public DatabaseFacadeResourceNotAvailableException(string resourceName) : this(resourceName, null)
+        {
+        }
+
         public DatabaseFacadeResourceNotAvailableException(string resourceName, Exception innerException) : base(FormatMessage(resourceName), innerException)
         {
             this.resourceName = resourceName;

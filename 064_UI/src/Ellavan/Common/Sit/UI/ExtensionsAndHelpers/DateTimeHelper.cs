@@ -30,14 +30,14 @@ namespace Ellavan.Common.Sit.UI.ExtensionsAndHelpers
       return false;
     }
 
-    public static DateTime DiscardSeconds(DateTime dateTime)
+    public static DateTime DiscardSeconds(this DateTime dateTime)
     {
       // Only whole seconds are removed, milliseconds and ticks stay: 10:15:42.250 becomes
       // 10:15:00.250.
       return dateTime - TimeSpan.FromSeconds(dateTime.Second);
     }
 
-    public static DateTime ParseDateTimeFromString(string dateTimeAttr)
+    public static DateTime ParseDateTimeFromString(this string dateTimeAttr)
     {
       TryParceIso8601String(dateTimeAttr, out DateTime timestamp);
 

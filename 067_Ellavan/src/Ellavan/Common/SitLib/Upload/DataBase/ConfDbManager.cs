@@ -25,6 +25,16 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
                 connectionTimeout, operationTimeout);
         }
 
+        // Lost from the decompiled tree; its callers (059 and 143 ConfDbManagerAdapter) pass a token
+        // and no deadlock retry configuration: a plain operator that the token cancels.
+        public ConfDbManager(string connectionString, Action<Action> iicp, int connectionTimeout, int operationTimeout, ITraceLogger trace, ICancellationToken cancellationToken)
+            : base(connectionString, iicp, connectionTimeout, operationTimeout, trace, cancellationToken)
+        {
+            dbOperator = new DatabaseOperator("System.Data.SqlClient", connectionString, connectionTimeout, operationTimeout);
+            if (cancellationToken.IsCancellationRequested)
+                dbOperator.Cancel();
+        }
+
         /// <summary>
         /// This overload requires a non-null token, since the base constructor registers on its
         /// wait handle.

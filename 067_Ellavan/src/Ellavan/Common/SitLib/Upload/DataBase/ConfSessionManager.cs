@@ -31,6 +31,22 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             dbOperator = new DatabaseOperator(SQLProvider.sProvider, connectionString, connectionTimeout, operationTimeout );
         }
 
+        // Lost from the decompiled tree; its callers (059 and 143 ConfSessionManagerAdapter) pass a
+        // token and no deadlock retry configuration: a plain operator that the token cancels.
+        public ConfSessionManager( string connectionString, string normalMoName, Guid moId, Action<Action> iicp,
+            int connectionTimeout, int operationTimeout, int productCode, ITraceLogger trace, ICancellationToken cancellationToken )
+            : base(connectionString, iicp, connectionTimeout, operationTimeout, trace, cancellationToken)
+        {
+            this.normalMoName = normalMoName;
+            this.moId = moId;
+            this.productCode = productCode;
+            dbOperator = new DatabaseOperator(SQLProvider.sProvider, connectionString, connectionTimeout, operationTimeout );
+            if (cancellationToken.IsCancellationRequested)
+            {
+                dbOperator.Cancel();
+            }
+        }
+
         /// <summary>
         /// Instantiates a new instance of ConfSessionManager class.
         /// </summary>

@@ -1,0 +1,12 @@
+// Stand-in for the strongly typed Messages resources, which are not in the tree: no text is
+// recreated. Each string is its own resource name.
+static internal class Messages
+{
+	internal static string CommandReaderConfigServerProvider_Exception_ParameterCannotBeNull => nameof(CommandReaderConfigServerProvider_Exception_ParameterCannotBeNull);
+	internal static string SitReaderAuditedSystemId_Exception_NotNullOrEmpty => nameof(SitReaderAuditedSystemId_Exception_NotNullOrEmpty);
+	internal static string StateInTimeCommandReader_MissingHungSitCommandbutItDoesntExist_ExceptionThrown => nameof(StateInTimeCommandReader_MissingHungSitCommandbutItDoesntExist_ExceptionThrown);
+	internal static string StateInTimeCommandWriter_NewCommand_Exception => nameof(StateInTimeCommandWriter_NewCommand_Exception);
+	internal static string StateInTimeCommandWriter_NewCommand_Exception_CommandInProgress => nameof(StateInTimeCommandWriter_NewCommand_Exception_CommandInProgress);
+	internal static string StateInTimeCommandWriter_UpdateStatusDateTime_Exception_ParameterCannotBeNull => nameof(StateInTimeCommandWriter_UpdateStatusDateTime_Exception_ParameterCannotBeNull);
+	internal static string StateInTimeCommandWriter_WriterLock_Exception_ParameterCannotBeNull => nameof(StateInTimeCommandWriter_WriterLock_Exception_ParameterCannotBeNull);
+}
