@@ -17,7 +17,7 @@ internal sealed class LicenseInfoProvider : ILicenseReader
         _node = node ?? throw new ArgumentNullException(nameof(node));
     }
 
-    public ILicenseInfo GetLicenseInfo(string productId)
+    public ILicenseInfo ReadLicenseInfo(string productId)
     {
         if (string.IsNullOrEmpty(productId))
         {

@@ -1,6 +1,4 @@
-using Ellavan.Infrastructure;
 using Ellavan.PELVEVO.LicenseUsageStatisticsSender.Services.XmlConfigurator;
-using ConfigServer = Ellavan.Infrastructure.ConfigurationClient;
 namespace Ellavan.PELVEVO.LicenseUsageStatisticsSender.Services.Reader
 {
     internal interface IMspAuditCoreConfigurationReader

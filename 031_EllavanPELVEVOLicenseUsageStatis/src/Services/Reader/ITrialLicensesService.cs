@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using EllaVan.ChangeReporterConfigurator;
 using Ellavan.PELVEVO.LicenseUsageStatisticsSender.Models;
-using Ellavan.PELVEVO.LicenseUsageStatisticsSender.Services.Reader.Models;
 namespace Ellavan.PELVEVO.LicenseUsageStatisticsSender.Services.Reader
 {
     internal interface ITrialLicensesService

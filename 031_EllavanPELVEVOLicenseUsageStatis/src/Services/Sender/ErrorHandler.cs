@@ -51,7 +51,7 @@ namespace Ellavan.PELVEVO.LicenseUsageStatisticsSender.Services.Sender
 
             Trace.TraceInformation("Writing the message to the events log.");
             _eventLogger.LogError(
-                TraceMessageConstants.FailureToSendMessageFormat,
+                LicenseUsageSenderErrors.UnableSendLicenseUsageRequestError,
                 exception.Message, LicenseSendUrl.Host);
         }
 

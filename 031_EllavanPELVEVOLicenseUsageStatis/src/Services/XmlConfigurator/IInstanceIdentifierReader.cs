@@ -1,4 +1,3 @@
-using Ellavan.Infrastructure.ConfigurationClient;
 using Ellavan.PELVEVO.LicenseUsageStatisticsSender.ConfigurationAccessors;
 namespace Ellavan.PELVEVO.LicenseUsageStatisticsSender.Services.XmlConfigurator
 {

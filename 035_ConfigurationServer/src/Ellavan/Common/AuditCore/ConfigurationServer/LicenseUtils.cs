@@ -13,8 +13,8 @@ namespace Ellavan.Common.AuditCore.ConfigurationServer
         public static bool IsOutOfCompliance(IACNode licenses) => new LicenseInfoProvider(licenses).CheckOutOfCompliance();
         public static IProductLicenseState GetProductLicenseState(IACNode productLicenseStateNode) => new ProductLicenseStateReader(productLicenseStateNode).ReadProductLicenseState();
         public static IEnumerable<ProductFeature> GetProductFeatures(IACNode productLicenseStateNode) => new ProductLicenseStateReader(productLicenseStateNode).ReadProductFeatures();
-        public static bool IsRiskAssessmentEnabled(IACNode productLicenseState) => IsFeatureEnabled(productLicenseState, LicenseKeys.ProductLicenseKeys.i.bp);
-        public static bool IsUserAccountDetailsEnabled(IACNode productLicenseState) => IsFeatureEnabled(productLicenseState, LicenseKeys.ProductLicenseKeys.i.bq);
+        public static bool IsRiskAssessmentEnabled(IACNode productLicenseState) => IsFeatureEnabled(productLicenseState, LicenseKeys.ProductLicenseKeys.ProductStateKeys.StateKeyBp);
+        public static bool IsUserAccountDetailsEnabled(IACNode productLicenseState) => IsFeatureEnabled(productLicenseState, LicenseKeys.ProductLicenseKeys.ProductStateKeys.StateKeyBq);
         /// <summary>
         /// Throws on a null node; a feature that is absent, or lacks either attribute, counts as
         /// disabled.
