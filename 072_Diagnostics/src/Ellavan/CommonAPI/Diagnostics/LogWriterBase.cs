@@ -112,13 +112,13 @@ namespace Ellavan.CommonAPI.Diagnostics
         /// <inheritdoc/>
         public void TraceVerbose(string message)
         {
-            this.CheckAndTraceMessage(message, RichTraceLevel.FullTrace);
+            this.CheckAndTraceMessage(message, RichTraceLevel.Verbose);
         }
 
         /// <inheritdoc/>
         public void TraceDebug(string message)
         {
-            this.CheckAndTraceMessage(message, RichTraceLevel.DetailedTrace);
+            this.CheckAndTraceMessage(message, RichTraceLevel.Debug);
         }
 
         /// <inheritdoc/>
