@@ -10,7 +10,11 @@ namespace Ellavan.Common.Sit
         // Other names the callers use for Succeeded (063, 059).
         Success = Succeeded,
         OK = Succeeded,
+        // 060 names Succeeded Successful (and Information where it records nothing), Error Failed.
+        Successful = Succeeded,
+        Information = Succeeded,
         Warning = 2,
-        Error = 3
+        Error = 3,
+        Failed = Error
     }
 }

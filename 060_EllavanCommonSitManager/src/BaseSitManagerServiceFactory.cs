@@ -111,7 +111,7 @@ namespace Ellavan.Common.Sit.Manager
     /// <summary>
     /// Класс абстрактной фабрики для создания служебного сервиса Manager
     /// </summary>
-    public abstract partial class BaseSitManagerServiceFactory : ICreationPolicy<SitServiceProducts>
+    public abstract partial class BaseSitManagerServiceFactory : Ellavan.Common.Sit.CreationPolicy.ICreationPolicy<SitServiceProducts>
     {
         #region Protected members
 
@@ -220,7 +220,7 @@ namespace Ellavan.Common.Sit.Manager
         /// </summary>
         public BaseSitManagerServiceFactory(
             ITracerFactory tracerFactory,
-            ICreationPolicy<IConfigServer> configServerCreationPolicy,
+            Ellavan.Common.Sit.CreationPolicy.ICreationPolicy<IConfigServer> configServerCreationPolicy,
             Func<string, bool> checkItemTypeFunc,
             bool enableDebugLogging)
         {

@@ -12,7 +12,7 @@ using Ellavan.Common.Sit.RefreshableProvider;
 using Ellavan.Common.Sit.Sessions;
 using Ellavan.Common.Sit.Sessions.CollectorSessions;
 using Ellavan.Common.Sit.Sessions.CollectorSessions.Extended;
-using Ellavan.Common.Sit.OperationService.MasterOperationService;
+using static Ellavan.Common.Sit.OperationService.MasterOperationService;
 using Ellavan.Common.Sit.Storage;
 using Ellavan.Common.Sit.Manager.Data;
 using Ellavan.Common.Sit.OperationService.Messaging.Handler;
@@ -59,7 +59,7 @@ namespace Ellavan.Common.Sit.Manager
         /// <summary>
         /// Reports whether an operation is active for a container in the given configuration state.
         /// </summary>
-        System.Func<Ellavan.Common.Sit.OperationService.Keys.OperationKey, Ellavan.Common.Sit.Configuration.ContainerState, bool> IsContainerOperationActiveDelegate
+        System.Func<Ellavan.Common.Sit.OperationService.Keys.OperationKey, Ellavan.Common.Sit.ContainerState, bool> IsContainerOperationActiveDelegate
         {
             get;
         }

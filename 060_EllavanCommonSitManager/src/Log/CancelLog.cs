@@ -5,6 +5,8 @@ namespace Ellavan.Common.Sit.Manager.Log
     using Ellavan.Common.Sit.CreationPolicy;
     using Ellavan.Common.Sit.Manager.Log.Proxy.Cancel;
     using Ellavan.Common.Sit.OperationService.Keys;
+    // Inside Ellavan.Common.Sit.Manager, 'OperationService.' would bind to Manager.OperationService.
+    using OperationService = Ellavan.Common.Sit.OperationService;
 
     /// <summary>
     /// Decorator over another ILog provider. Each creation policy forwards the key unchanged to the

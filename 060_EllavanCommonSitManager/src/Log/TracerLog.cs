@@ -2,9 +2,9 @@ using Ellavan.Common.Sit.CreationPolicy;
 using Ellavan.Common.Sit.Manager.Log.Tracer;
 using Ellavan.Common.Sit.OperationService;
 using Ellavan.Common.Sit.OperationService.Keys;
-using Ellavan.Common.Sit.OperationService.MasterOperationService;
-using Ellavan.Common.Sit.OperationService.Messaging.External.FileOperationForcer;
-using Ellavan.Common.Sit.OperationService.OperationServiceCore;
+using static Ellavan.Common.Sit.OperationService.MasterOperationService;
+using static Ellavan.Common.Sit.OperationService.Messaging.External.FileOperationForcer;
+using static Ellavan.Common.Sit.OperationService.OperationServiceCore;
 using Ellavan.Common.Sit.Tracer;
 using Ellavan.Common.Sit.Tracer.Factory;
 

@@ -42,6 +42,9 @@ namespace Ellavan.Common.Sit.OperationService.ThreadStarter
 					// A background thread is ended without warning when the process exits.
 					new Thread(() => action()) { IsBackground = true }.Start();
 					break;
+				case ThreadPolicy.CurrentThread:
+					action();
+					break;
 				default:
 					throw new ArgumentException(
 						$"Specified thread starting policy \"{threadPolicy}\" is not supported",

@@ -1,8 +1,8 @@
 using System;
-using Ellavan.Common.Sit.Manager.OperationService.Common.CleanUnavailableContainersService;
+using static Ellavan.Common.Sit.Manager.OperationService.Common.CleanUnavailableContainersService;
 using Ellavan.Common.Sit.OperationService.Keys;
 using Ellavan.Common.Sit.Keys;
-using Ellavan.Common.Sit.OperationService.OperationServiceCore;
+using static Ellavan.Common.Sit.OperationService.OperationServiceCore;
 
 namespace Ellavan.Common.Sit.Manager.Log.Compositor
 {

@@ -1,6 +1,6 @@
 using System;
-using Ellavan.Common.Sit.Manager.OperationService.Item.CollectSnapshotService;
-using Ellavan.Common.Sit.OperationService.OperationServiceCore;
+using static Ellavan.Common.Sit.Manager.OperationService.Item.CollectSnapshotService;
+using static Ellavan.Common.Sit.OperationService.OperationServiceCore;
 
 namespace Ellavan.Common.Sit.Manager.Log.Compositor
 {

@@ -1,8 +1,8 @@
-using Ellavan.Common.Sit.Manager.OperationService.Container.CreateHistoricalSessionOnLocalStorageService;
+using static Ellavan.Common.Sit.Manager.OperationService.Container.CreateHistoricalSessionOnLocalStorageService;
 using System;
 using System.Collections.Generic;
 using Ellavan.Common.Sit.Keys;
-using Ellavan.Common.Sit.OperationService.OperationServiceCore;
+using static Ellavan.Common.Sit.OperationService.OperationServiceCore;
 using Ellavan.Common.Sit.Sessions.Session.Zero;
 using Ellavan.Common.Sit.Sessions.ContainerSessions;
 using Ellavan.Common.Sit.Sessions.Session.Historical;

@@ -1,7 +1,7 @@
 using Ellavan.Common.Sit.OperationService.Keys;
 using System.IO;
 using System;
-using Ellavan.Common.Sit.OperationService.Messaging.External.FileOperationForcer;
+using static Ellavan.Common.Sit.OperationService.Messaging.External.FileOperationForcer;
 
 namespace Ellavan.Common.Sit.Manager.Log.Compositor
 {

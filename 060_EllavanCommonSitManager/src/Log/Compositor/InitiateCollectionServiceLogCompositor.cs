@@ -1,6 +1,6 @@
-using Ellavan.Common.Sit.Manager.OperationService.Container.InitiateCollectionService;
+using static Ellavan.Common.Sit.Manager.OperationService.Container.InitiateCollectionService;
 using System;
-using Ellavan.Common.Sit.OperationService.OperationServiceCore;
+using static Ellavan.Common.Sit.OperationService.OperationServiceCore;
 
 namespace Ellavan.Common.Sit.Manager.Log.Compositor
 {

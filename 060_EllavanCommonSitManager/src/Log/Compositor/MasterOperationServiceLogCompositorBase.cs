@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using Ellavan.Common.Sit.Manager.Log;
 using Ellavan.Common.Sit.Status;
 using ParameterCollection = System.Collections.Generic.IReadOnlyDictionary<string, object>;
-using Ellavan.Common.Sit.OperationService.MasterOperationService;
 using Ellavan.Common.Sit.OperationService.Keys;
 
 
 namespace Ellavan.Common.Sit.Manager.Log.Compositor
 {
+    using static Ellavan.Common.Sit.OperationService.MasterOperationService;
 	/// <summary>
 	/// Composite over loggers of type T: each failure event below is passed on unchanged to every
 	/// attached T through ExecuteActionForAllComponents, so T must itself implement the

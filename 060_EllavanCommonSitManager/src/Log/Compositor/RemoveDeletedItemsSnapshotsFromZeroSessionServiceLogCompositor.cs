@@ -1,10 +1,10 @@
 using System;
 
-using Ellavan.Common.Sit.Manager.OperationService.Container.ClearZeroSession.RemoveDeletedItemsSnapshotsFromZeroSessionService;
 using Ellavan.Common.Sit.Sessions.Session.Zero;
 
 namespace Ellavan.Common.Sit.Manager.Log.Compositor
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Container.ClearZeroSession.RemoveDeletedItemsSnapshotsFromZeroSessionService;
     /// <summary>
     /// Composite logger for deleted-item snapshot clean-up; each failure event goes to every
     /// registered ILog.

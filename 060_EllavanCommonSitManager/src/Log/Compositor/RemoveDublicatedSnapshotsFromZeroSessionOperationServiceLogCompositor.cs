@@ -1,10 +1,10 @@
 using System;
 
-using Ellavan.Common.Sit.Manager.OperationService.Container.ClearZeroSession.RemoveDublicatedSnapshotsFromZeroSessionOperationService;
 using Ellavan.Common.Sit.Sessions.Session.Zero;
 
 namespace Ellavan.Common.Sit.Manager.Log.Compositor
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Container.ClearZeroSession.RemoveDublicatedSnapshotsFromZeroSessionOperationService;
     /// <summary>
     /// Composite logger for duplicate-snapshot clean-up, which reports each snapshot whose removal
     /// failed.

@@ -1,10 +1,10 @@
 using System;
 
-using Ellavan.Common.Sit.Manager.OperationService.Container.RemoveExpiredHistoricalSessionsService;
 using Ellavan.Common.Sit.Sessions.ContainerSessions;
 
 namespace Ellavan.Common.Sit.Manager.Log.Compositor
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Container.RemoveExpiredHistoricalSessionsService;
     /// <summary>
     /// Composite logger for removing expired historical sessions: failure, success and the expiry
     /// trace.

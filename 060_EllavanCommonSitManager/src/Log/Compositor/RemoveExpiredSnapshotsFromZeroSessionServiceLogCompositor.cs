@@ -1,10 +1,10 @@
 using System;
 
-using Ellavan.Common.Sit.Manager.OperationService.Container.ClearZeroSession.RemoveExpiredSnapshotsFromZeroSessionService;
 using Ellavan.Common.Sit.Sessions.Session.Zero;
 
 namespace Ellavan.Common.Sit.Manager.Log.Compositor
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Container.ClearZeroSession.RemoveExpiredSnapshotsFromZeroSessionService;
     /// <summary>
     /// Composite logger for removing expired zero-session snapshots, one event per failed snapshot.
     /// </summary>

@@ -1,9 +1,9 @@
 using System;
 
-using Ellavan.Common.Sit.Manager.OperationService.Container.SynchronizeUIStateOperationService;
 
 namespace Ellavan.Common.Sit.Manager.Log.Compositor
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Container.SynchronizeUIStateOperationService;
     /// <summary>
     /// Composite logger for UI-state sync; it reports a failed remote storage session check.
     /// </summary>

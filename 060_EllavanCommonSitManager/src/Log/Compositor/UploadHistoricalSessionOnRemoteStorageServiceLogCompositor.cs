@@ -1,9 +1,9 @@
-using Ellavan.Common.Sit.Manager.OperationService.Container.UploadHistoricalSessionOnRemoteStorageService;
 using Ellavan.Common.Sit.Sessions.ContainerSessions;
 using System;
 
 namespace Ellavan.Common.Sit.Manager.Log.Compositor
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Container.UploadHistoricalSessionOnRemoteStorageService;
     /// <summary>
     /// Adds only the remote-storage failure event. Shared operation events come from the base
     /// compositor.

@@ -1,8 +1,8 @@
-using Ellavan.Common.Sit.Manager.OperationService.Item.UploadSnapshotToZeroSessionsService;
 using System;
 
 namespace Ellavan.Common.Sit.Manager.Log.Compositor
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Item.UploadSnapshotToZeroSessionsService;
     /// <summary>
     /// Adds only the snapshot failure, keyed by period start. Other events come from the base
     /// compositor.

@@ -2,12 +2,12 @@ using System;
 using System.Linq;
 
 using Ellavan.Common.Sit.Keys;
-using ILog = Ellavan.Common.Sit.Manager.OperationService.Container.UploadZeroSessionToDatabaseService.ILog;
-using Ellavan.Common.Sit.OperationService.OperationServiceCore;
+using static Ellavan.Common.Sit.OperationService.OperationServiceCore;
 using Ellavan.Common.Sit.Sessions.Session.Zero;
 
 namespace Ellavan.Common.Sit.Manager.Log.Compositor
 {
+    using ILog = Ellavan.Common.Sit.Manager.OperationService.Container.UploadZeroSessionToDatabaseService.ILog;
 	/// <summary>
 	/// Composite that fans each log call out to all registered components.
 	/// </summary>

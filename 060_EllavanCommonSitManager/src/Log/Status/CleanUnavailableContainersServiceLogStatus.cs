@@ -3,7 +3,7 @@ using System;
 namespace Ellavan.Common.Sit.Manager.Log.Status
 {
     using Keys;
-    using OperationService.Common.CleanUnavailableContainersService;
+    using static OperationService.Common.CleanUnavailableContainersService;
     using Sit.OperationService.Keys;
     using Sit.Status;
 

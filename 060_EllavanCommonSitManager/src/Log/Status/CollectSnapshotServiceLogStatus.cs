@@ -2,7 +2,7 @@ using System;
 
 namespace Ellavan.Common.Sit.Manager.Log.Status
 {
-    using OperationService.Item.CollectSnapshotService;
+    using static OperationService.Item.CollectSnapshotService;
     using Sit.Status;
 
     /// <summary>

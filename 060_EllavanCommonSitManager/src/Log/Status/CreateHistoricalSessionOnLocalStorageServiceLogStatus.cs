@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace Ellavan.Common.Sit.Manager.Log.Status
 {
     using Keys;
-    using OperationService.Container.CreateHistoricalSessionOnLocalStorageService;
+    using static OperationService.Container.CreateHistoricalSessionOnLocalStorageService;
     using Sessions.Session.Historical;
     using Sessions.Session.Zero;
     using Sit.Status;

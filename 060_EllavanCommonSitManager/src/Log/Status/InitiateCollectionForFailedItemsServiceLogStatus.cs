@@ -1,7 +1,7 @@
 using System;
 namespace Ellavan.Common.Sit.Manager.Log.Status
 {
-    using Sit.OperationService.OperationServiceCore;
+    using static Sit.OperationService.OperationServiceCore;
     using Sit.Status;
 
     /// <summary>

@@ -2,7 +2,7 @@ using System;
 
 namespace Ellavan.Common.Sit.Manager.Log.Status
 {
-    using OperationService.Container.InitiateCollectionService;
+    using static OperationService.Container.InitiateCollectionService;
     using Sit.Status;
 
     /// <summary>

@@ -3,7 +3,7 @@ using System;
 namespace Ellavan.Common.Sit.Manager.Log.Status
 {
     using Sit.OperationService.Keys;
-    using Sit.OperationService.MasterOperationService;
+    using static Sit.OperationService.MasterOperationService;
     using Sit.Status;
 
     /// <summary>

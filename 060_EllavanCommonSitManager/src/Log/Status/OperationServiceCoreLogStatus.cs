@@ -3,7 +3,7 @@ using System;
 namespace Ellavan.Common.Sit.Manager.Log.Status
 {
     using Sit.OperationService.Messaging;
-    using Sit.OperationService.OperationServiceCore;
+    using static Sit.OperationService.OperationServiceCore;
     using Sit.Status;
 
     /// <summary>

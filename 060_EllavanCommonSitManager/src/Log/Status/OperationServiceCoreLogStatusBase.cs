@@ -6,7 +6,7 @@ namespace Ellavan.Common.Sit.Manager.Log.Status
     using Sit.OperationService.Configuration.Schedule;
     using Sit.OperationService.Exceptions;
     using Sit.OperationService.Messaging;
-    using Sit.OperationService.OperationServiceCore;
+    using static Sit.OperationService.OperationServiceCore;
     using System;
 
     /// <summary>

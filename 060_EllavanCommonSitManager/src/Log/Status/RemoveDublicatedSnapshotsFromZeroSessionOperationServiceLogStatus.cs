@@ -2,7 +2,7 @@ using System;
 
 namespace Ellavan.Common.Sit.Manager.Log.Status
 {
-    using OperationService.Container.ClearZeroSession.RemoveDublicatedSnapshotsFromZeroSessionOperationService;
+    using static OperationService.Container.ClearZeroSession.RemoveDublicatedSnapshotsFromZeroSessionOperationService;
     using Sessions.Session.Zero;
     using Sit.Status;
 

@@ -3,7 +3,7 @@ using System;
 namespace Ellavan.Common.Sit.Manager.Log.Status
 {
     using Sessions.ContainerSessions;
-    using OperationService.Container.RemoveExpiredHistoricalSessionsService;
+    using static OperationService.Container.RemoveExpiredHistoricalSessionsService;
     using Sit.Status;
 
     /// <summary>

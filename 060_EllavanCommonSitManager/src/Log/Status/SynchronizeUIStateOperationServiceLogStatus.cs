@@ -2,7 +2,7 @@ using System;
 
 namespace Ellavan.Common.Sit.Manager.Log.Status
 {
-    using OperationService.Container.SynchronizeUIStateOperationService;
+    using static OperationService.Container.SynchronizeUIStateOperationService;
     using Sit.Status;
 
 

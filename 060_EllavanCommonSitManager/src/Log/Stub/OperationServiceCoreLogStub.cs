@@ -4,12 +4,12 @@ using Ellavan.Common.Sit.OperationService.Attempts;
 using Ellavan.Common.Sit.OperationService.Configuration;
 using Ellavan.Common.Sit.OperationService.Exceptions;
 using Ellavan.Common.Sit.OperationService.Messaging;
-using Ellavan.Common.Sit.OperationService.OperationServiceCore;
 using Ellavan.Common.Sit.OperationService.Configuration.Retry;
 using Ellavan.Common.Sit.OperationService.Configuration.Schedule;
 
 namespace Ellavan.Common.Sit.Manager.Log.Stub
 {
+    using static Ellavan.Common.Sit.OperationService.OperationServiceCore;
     /// <summary>
     /// Silent implementation of the core service log. Each method has an empty body, so start,
     /// stop, force, scheduling and interval-calculation events are dropped without touching their

@@ -1,12 +1,12 @@
 using System;
 
 using Ellavan.Common.Sit.Tracer;
-using Ellavan.Common.Sit.Manager.OperationService.Common.CleanUnavailableContainersService;
 using Ellavan.Common.Sit.Keys;
 using Ellavan.Common.Sit.OperationService.Keys;
 
 namespace Ellavan.Common.Sit.Manager.Log.Tracer
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Common.CleanUnavailableContainersService;
     /// <summary>
     /// Adds cleanup-failure events to the core tracer. Every cleanup failure is written at Warning
     /// level, not Error, so these failures stay below the level of core start or stop failures.

@@ -1,6 +1,5 @@
 using System;
 
-using Ellavan.Common.Sit.Manager.OperationService.Item.CollectSnapshotService;
 
 
 using Ellavan.Common.Sit.OperationService.Keys;
@@ -8,6 +7,7 @@ using Ellavan.Common.Sit.Tracer;
 
 namespace Ellavan.Common.Sit.Manager.Log.Tracer
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Item.CollectSnapshotService;
     /// <summary>
     /// Adds snapshot-collection events to the core tracer. Collect errors and warnings arrive as
     /// plain text and are written on a new line after the prefix.

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 
 using Ellavan.Common.Sit.Tracer;
-using Ellavan.Common.Sit.Manager.OperationService.Container.CreateHistoricalSessionOnLocalStorageService;
 using Ellavan.Common.Sit.Sessions.Session.Zero;
 using Ellavan.Common.Sit.Sessions.Session.Historical;
 using Ellavan.Common.Sit.Sessions.ContainerSessions;
@@ -13,6 +12,7 @@ using Ellavan.Common.Sit.Keys;
 
 namespace Ellavan.Common.Sit.Manager.Log.Tracer
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Container.CreateHistoricalSessionOnLocalStorageService;
     /// <summary>
     /// Adds historical-session creation events to the core tracer; failures to find a snapshot are
     /// written as warnings, and processing failures as errors.

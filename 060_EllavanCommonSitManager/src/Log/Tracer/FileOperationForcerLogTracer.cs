@@ -1,13 +1,13 @@
 using System;
 
 using Ellavan.Common.Sit.Tracer;
-using Ellavan.Common.Sit.OperationService.Messaging.External.FileOperationForcer;
 using System.IO;
 using Ellavan.Common.Sit.OperationService.Keys;
 
 
 namespace Ellavan.Common.Sit.Manager.Log.Tracer
 {
+    using static Ellavan.Common.Sit.OperationService.Messaging.External.FileOperationForcer;
     /// <summary>
     /// Writes file-trigger and key-processing events straight to the tracer without the core
     /// events. Created and changed events are logged as aborted for item operations, and rename

@@ -1,12 +1,12 @@
 using System;
 
-using Ellavan.Common.Sit.Manager.OperationService.Container.InitiateCollectionService;
 
 using Ellavan.Common.Sit.OperationService.Keys;
 using Ellavan.Common.Sit.Tracer;
 
 namespace Ellavan.Common.Sit.Manager.Log.Tracer
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Container.InitiateCollectionService;
     /// <summary>
     /// Adds failures in reading or writing the current initiation time to the core tracer; both are
     /// written at Error level.

@@ -1,10 +1,10 @@
 using System;
 
-using Ellavan.Common.Sit.Manager.OperationService.Container.InitiateCollectionService;
+using static Ellavan.Common.Sit.Manager.OperationService.Container.InitiateCollectionService;
 
 using Ellavan.Common.Sit.OperationService.Keys;
 using Ellavan.Common.Sit.Tracer;
-using Ellavan.Common.Sit.OperationService.MasterOperationService;
+using static Ellavan.Common.Sit.OperationService.MasterOperationService;
 
 namespace Ellavan.Common.Sit.Manager.Log.Tracer
 {

@@ -5,10 +5,10 @@ using Ellavan.Common.Sit.OperationService.Attempts;
 using Ellavan.Common.Sit.OperationService.Configuration;
 using Ellavan.Common.Sit.OperationService.Exceptions;
 using Ellavan.Common.Sit.OperationService.Messaging;
-using Ellavan.Common.Sit.OperationService.OperationServiceCore;
-using Ellavan.Common.Sit.Manager.OperationService.Common.CleanUnavailableContainersService.Settings;
-using Ellavan.Common.Sit.Manager.OperationService.Item.CollectSnapshotService.Settings;
-using Ellavan.Common.Sit.Manager.OperationService.Container.CreateHistoricalSessionOnLocalStorageService.Settings;
+// Left as comments: these name namespaces under classes (no type is used from them), which C# cannot declare.
+// using Ellavan.Common.Sit.Manager.OperationService.Common.CleanUnavailableContainersService.Settings;
+// using Ellavan.Common.Sit.Manager.OperationService.Item.CollectSnapshotService.Settings;
+// using Ellavan.Common.Sit.Manager.OperationService.Container.CreateHistoricalSessionOnLocalStorageService.Settings;
 using Ellavan.Common.Sit.Manager.OperationService.SitUploadToServer.Settings;
 using Ellavan.Common.Sit.Manager.OperationService.SitUploadToStorage.Settings;
 using Ellavan.Common.Sit.Configuration;
@@ -19,6 +19,7 @@ using Ellavan.Common.Sit.OperationService.Configuration.Schedule;
 
 namespace Ellavan.Common.Sit.Manager.Log.Tracer
 {
+    using static Ellavan.Common.Sit.OperationService.OperationServiceCore;
     /// <summary>
     /// Writes core service events to the shared tracer. Derived service tracers reuse the protected
     /// tracer field, so the null check in the constructor covers all of them.

@@ -57,6 +57,15 @@ namespace Ellavan.Common.Sit.Manager.OperationService.Container
 			this.log = log ?? throw new ArgumentNullException(nameof(log));
 		}
 
+		// Lost from the decompiled class: the run that joins its two parts. Broken (incomplete)
+		// sessions are removed first, then a new one is made from the zero session.
+		protected override void OperationCore(ICancellationToken cancellationToken)
+		{
+			var sessions = localSessionStorageProvider.Get();
+			DeleteBrokenSessions(sessions, cancellationToken);
+			CreateHistoricalSession(sessions, cancellationToken);
+		}
+
 		private void CreateHistoricalSession(IContainerSessionsExtended sessions, ICancellationToken token)
 		{
 			var snapshots = new Dictionary<ZeroSessionSnapshotKey, ISnapshotHolder>();

@@ -3,7 +3,6 @@
 using System;
 
 using Ellavan.Common.Sit.Keys;
-using Ellavan.Common.Sit.Manager.OperationService.Common.CleanUnavailableContainersService;
 using Ellavan.Common.Sit.OperationService;
 using Ellavan.Common.Sit.Status;
 
@@ -11,12 +10,18 @@ using Ellavan.Common.Sit.Status;
 
 namespace Ellavan.Common.Sit.Manager.Log.Proxy.Cancel
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Common.CleanUnavailableContainersService;
 	/// <summary>
 	/// The clean unavailable containers service log cancel proxy.
 	/// </summary>
 	internal class CleanUnavailableContainersServiceLogCancelProxy
 		: OperationServiceCoreLogProxyBase<ILog>, ILog
 	{
+		public CleanUnavailableContainersServiceLogCancelProxy(ILog target)
+			: base(target)
+		{
+		}
+
 		#region Implementation of ILog
 
 		/// <summary>

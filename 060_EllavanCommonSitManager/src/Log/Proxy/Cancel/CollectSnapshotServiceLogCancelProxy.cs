@@ -2,19 +2,24 @@
 
 using System;
 
-using Ellavan.Common.Sit.Manager.OperationService.Item.CollectSnapshotService;
 using Ellavan.Common.Sit.OperationService;
 
 #endregion
 
 namespace Ellavan.Common.Sit.Manager.Log.Proxy.Cancel
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Item.CollectSnapshotService;
 	/// <summary>
 	/// The collect snapshot service log cancel proxy.
 	/// </summary>
 	internal class CollectSnapshotServiceLogCancelProxy
 		: OperationServiceCoreLogProxyBase<ILog>, ILog
 	{
+		public CollectSnapshotServiceLogCancelProxy(ILog target)
+			: base(target)
+		{
+		}
+
 		#region Implementation of ILog
 
 		/// <summary>

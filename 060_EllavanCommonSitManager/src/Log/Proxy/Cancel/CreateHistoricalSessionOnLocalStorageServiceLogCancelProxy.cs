@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 
 using Ellavan.Common.Sit.Keys;
-using Ellavan.Common.Sit.Manager.OperationService.Container.CreateHistoricalSessionOnLocalStorageService;
 using Ellavan.Common.Sit.OperationService;
 using Ellavan.Common.Sit.Sessions.ContainerSessions;
 using Ellavan.Common.Sit.Sessions.Session.Historical;
@@ -14,12 +13,18 @@ using Ellavan.Common.Sit.Sessions.Session.Zero;
 
 namespace Ellavan.Common.Sit.Manager.Log.Proxy.Cancel
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Container.CreateHistoricalSessionOnLocalStorageService;
 	/// <summary>
 	/// The create historical session on local storage service log cancel proxy.
 	/// </summary>
 	internal class CreateHistoricalSessionOnLocalStorageServiceLogCancelProxy
 		: OperationServiceCoreLogProxyBase<ILog>, ILog
 	{
+		public CreateHistoricalSessionOnLocalStorageServiceLogCancelProxy(ILog target)
+			: base(target)
+		{
+		}
+
 		#region Implementation of ILog
 
 		/// <summary>

@@ -2,19 +2,24 @@
 
 using System;
 
-using Ellavan.Common.Sit.Manager.OperationService.Container.InitiateCollectionService;
 using Ellavan.Common.Sit.OperationService;
 
 #endregion
 
 namespace Ellavan.Common.Sit.Manager.Log.Proxy.Cancel
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Container.InitiateCollectionService;
 	/// <summary>
 	/// The initiate collection service log cancel proxy.
 	/// </summary>
 	internal class InitiateCollectionServiceLogCancelProxy
 		: OperationServiceCoreLogProxyBase<ILog>, ILog
 	{
+		public InitiateCollectionServiceLogCancelProxy(ILog target)
+			: base(target)
+		{
+		}
+
 		#region Implementation of ILog
 
 		/// <summary>

@@ -16,6 +16,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Proxy.Cancel
 		: OperationServiceCoreLogProxyBase<T>, global::Ellavan.Common.Sit.OperationService.MasterOperationService.ILog
 		where T : class, global::Ellavan.Common.Sit.OperationService.MasterOperationService.ILog
 	{
+		protected MasterOperationServiceLogCancelProxyBase(T target)
+			: base(target)
+		{
+		}
+
 		#region Implementation of ILog
 
 		/// <summary>

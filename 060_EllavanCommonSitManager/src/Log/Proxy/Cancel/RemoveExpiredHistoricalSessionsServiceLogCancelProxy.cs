@@ -2,7 +2,6 @@
 
 using System;
 
-using Ellavan.Common.Sit.Manager.OperationService.Container.RemoveExpiredHistoricalSessionsService;
 using Ellavan.Common.Sit.OperationService;
 using Ellavan.Common.Sit.Sessions.ContainerSessions;
 using Ellavan.Common.Sit.Sessions.Session.Historical;
@@ -11,12 +10,18 @@ using Ellavan.Common.Sit.Sessions.Session.Historical;
 
 namespace Ellavan.Common.Sit.Manager.Log.Proxy.Cancel
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Container.RemoveExpiredHistoricalSessionsService;
 	/// <summary>
 	/// The remove expired historical sessions service log cancel proxy.
 	/// </summary>
 	internal class RemoveExpiredHistoricalSessionsServiceLogCancelProxy
 		: OperationServiceCoreLogProxyBase<ILog>, ILog
 	{
+		public RemoveExpiredHistoricalSessionsServiceLogCancelProxy(ILog target)
+			: base(target)
+		{
+		}
+
 		#region Implementation of ILog
 
 		/// <summary>

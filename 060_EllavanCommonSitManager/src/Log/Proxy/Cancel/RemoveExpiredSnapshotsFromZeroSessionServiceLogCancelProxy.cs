@@ -3,7 +3,6 @@
 using System;
 
 using Ellavan.Common.Sit.Keys;
-using Ellavan.Common.Sit.Manager.OperationService.Container.ClearZeroSession.RemoveExpiredSnapshotsFromZeroSessionService;
 using Ellavan.Common.Sit.OperationService;
 using Ellavan.Common.Sit.Sessions.Session.Historical;
 using Ellavan.Common.Sit.Sessions.Session.Zero;
@@ -12,12 +11,18 @@ using Ellavan.Common.Sit.Sessions.Session.Zero;
 
 namespace Ellavan.Common.Sit.Manager.Log.Proxy.Cancel
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Container.ClearZeroSession.RemoveExpiredSnapshotsFromZeroSessionService;
 	/// <summary>
 	/// The remove expired snapshots from zero session service log cancel proxy.
 	/// </summary>
 	internal class RemoveExpiredSnapshotsFromZeroSessionServiceLogCancelProxy
 		: OperationServiceCoreLogProxyBase<ILog>, ILog
 	{
+		public RemoveExpiredSnapshotsFromZeroSessionServiceLogCancelProxy(ILog target)
+			: base(target)
+		{
+		}
+
 		#region Implementation of ILog
 
 		/// <summary>

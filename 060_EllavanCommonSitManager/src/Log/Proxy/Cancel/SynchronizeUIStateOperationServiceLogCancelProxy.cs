@@ -2,19 +2,24 @@
 
 using System;
 
-using Ellavan.Common.Sit.Manager.OperationService.Container.SynchronizeUIStateOperationService;
 using Ellavan.Common.Sit.OperationService;
 
 #endregion
 
 namespace Ellavan.Common.Sit.Manager.Log.Proxy.Cancel
 {
+    using static Ellavan.Common.Sit.Manager.OperationService.Container.SynchronizeUIStateOperationService;
 	/// <summary>
 	/// The synchronize UI state operation service log cancel proxy.
 	/// </summary>
 	internal class SynchronizeUIStateOperationServiceLogCancelProxy
 		: OperationServiceCoreLogProxyBase<ILog>, ILog
 	{
+		public SynchronizeUIStateOperationServiceLogCancelProxy(ILog target)
+			: base(target)
+		{
+		}
+
 		#region Implementation of ILog
 
 		/// <summary>

@@ -10,6 +10,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Proxy.Cancel
     /// </summary>
     internal class UploadHistoricalSessionOnRemoteStorageServiceLogCancelProxy : OperationServiceCoreLogProxyBase<OperationService.Container.UploadHistoricalSessionOnRemoteStorageService.ILog>, OperationService.Container.UploadHistoricalSessionOnRemoteStorageService.ILog
     {
+        public UploadHistoricalSessionOnRemoteStorageServiceLogCancelProxy(OperationService.Container.UploadHistoricalSessionOnRemoteStorageService.ILog target)
+            : base(target)
+        {
+        }
+
         public void UploadHistoricalSessionOnRemoteStorageFailed(SessionKey key, Exception ex)
         {
             if (ex is OperationCanceledException)

@@ -8,6 +8,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Proxy.Cancel
     /// </summary>
     internal class UploadSnapshotToZeroSessionsServiceLogCancelProxy : OperationServiceCoreLogProxyBase<OperationService.Item.UploadSnapshotToZeroSessionsService.ILog>, OperationService.Item.UploadSnapshotToZeroSessionsService.ILog
     {
+        public UploadSnapshotToZeroSessionsServiceLogCancelProxy(OperationService.Item.UploadSnapshotToZeroSessionsService.ILog target)
+            : base(target)
+        {
+        }
+
         public void UploadSnapshotToZeroSessionFailed(DateTime time, Exception ex)
         {
             if (ex is OperationCanceledException)

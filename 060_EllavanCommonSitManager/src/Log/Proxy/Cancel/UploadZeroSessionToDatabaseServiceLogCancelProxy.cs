@@ -10,6 +10,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Proxy.Cancel
     /// </summary>
     internal class UploadZeroSessionToDatabaseServiceLogCancelProxy : OperationServiceCoreLogProxyBase<OperationService.Container.UploadZeroSessionToDatabaseService.ILog>, OperationService.Container.UploadZeroSessionToDatabaseService.ILog
     {
+        public UploadZeroSessionToDatabaseServiceLogCancelProxy(OperationService.Container.UploadZeroSessionToDatabaseService.ILog target)
+            : base(target)
+        {
+        }
+
         public void CheckSnapshotFailed(ZeroSessionSnapshotKey snapshotKey, Exception ex)
         {
             if (ex is OperationCanceledException)
