@@ -2,7 +2,9 @@ using System;
 
 namespace Ellavan.Common.Reporting.MailNotification
 {
-	public class Common
+	// Callers (006, 015, 017, 026, 030, 102, 113 and ReportNodeBuilder) import this as a namespace:
+	// `using Ellavan.Common.Reporting.MailNotification.Common;`.
+	namespace Common
 	{
 		public enum ChangeType
 		{
@@ -42,6 +44,20 @@ namespace Ellavan.Common.Reporting.MailNotification
 
 			NombaOnline = 10,                                                            // Ellavan Auditor for Object Access
 			NombaOnlineNotice = NombaOnline + 1,                                         // Ellavan Auditor for Object Access - Notice Report
+
+			// The packs the collectors name (ADA, Exchange, Group Policy, O365). MailSender hands the
+			// pack to the e-mail client by name (ToString), so the numbers only keep them apart.
+			Regular = 20,
+			ActiveDirectory,
+			LicenseExpiration,
+			ExchangeOnline,
+			ExchangeOnlineReport,
+			MailboxAuditReport,
+			Nomba,
+			NodeInfo,
+			LaunchedReport,
+			XsltPackAllTasksInfo,
+			XsltPackExchangePerRecipientLogs,
 		}
 
 		/// <summary>
@@ -52,6 +68,16 @@ namespace Ellavan.Common.Reporting.MailNotification
 			None = 0,
 			Warning = 1,
 			Error = 2,
+
+			// The states the collectors pass (030's WorkflowStatusConverter, ADA, O365); the report
+			// node carries the state by name.
+			Unknown,
+			Success,
+			Failed,
+			Collecting,
+			Incremental,
+			WithoutActivity,
+			NoData,
 		}
 	}
 }
