@@ -8,7 +8,6 @@ namespace Ellavan.Auditing.Workflow
     using Common.Services.IO;
     using Common.Services.Threading;
     using AuditCore;
-    using AuditCore.Node;
 
     /// <summary>
     /// Sends changes to the AuditCore central database

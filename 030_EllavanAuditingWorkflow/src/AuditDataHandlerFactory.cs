@@ -4,7 +4,6 @@ using Ellavan.AuditCoreHelpers.ConfigServerHelpers;
 namespace Ellavan.Auditing.Workflow
 {
     using AuditCore;
-    using AuditCore.Node;
 
     /// <summary>
     /// Provides factory method for instantiating AuditCore compatible <see cref="AuditDataHandler{T}"/> instances.
@@ -28,7 +27,7 @@ namespace Ellavan.Auditing.Workflow
         {
             // Retry count, delay and delay multiplier for archive copies, plus records per bulk,
             // all come from this loader.
-            var confLoader = new MetaConfigurationLoader(auditSystemGuid);
+            var confLoader = new MetaConfigurationLoader(ConfigServerFactory.GetInstance(), auditSystemGuid);
 
             var settings = new AuditArchiveUploadSettings
             {

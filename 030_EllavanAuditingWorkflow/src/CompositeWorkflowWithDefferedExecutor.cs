@@ -11,6 +11,15 @@ namespace Ellavan.Auditing.Workflow
     /// </summary>
     public abstract class CompositeWorkflowWithDefferedExecutor : SynchronizedExecutor
     {
+        /// <summary>
+        /// Locks on the instance id built from the item id and the workflow id (written from the
+        /// derived executors in 006, 017, 113, which pass those two).
+        /// </summary>
+        protected CompositeWorkflowWithDefferedExecutor(System.Guid itemId, string workflowId)
+            : base(SynchronizedWorkflowExecutor.CreateInstanceId(itemId, workflowId))
+        {
+        }
+
         List<SynchronizedExecutor> executors;
         List<SynchronizedExecutor> deferredExeutors;
 

@@ -47,7 +47,7 @@ namespace Ellavan.Auditing.Workflow
         IBookmarkBasedBatch<T> CreateBatch(string batchIdentifier);
     }
 
-    public interface IBookmarkBasedBatch<out T>
+    public interface IBookmarkBasedBatch<T>
     {
         IBookmarkBasedReader<T> BatchReader { get; }
     }

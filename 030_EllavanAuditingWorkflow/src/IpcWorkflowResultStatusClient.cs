@@ -19,7 +19,7 @@ namespace Ellavan.Auditing.Workflow
         public void SetStatus(IEnumerable<ServiceRecord> records)
         {
             var description = records.Aggregate(string.Empty, (e, x) => e + Environment.NewLine + x.Message);
-            var status = records.FirstOrDefault(e => e.Status == Status.Error || e.Status == Status.Critical) != null
+            var status = records.FirstOrDefault(e => e.Status == Status.Error || e.Status == Status.CriticalError) != null
                 ? WorkflowComponentStatus.Failed
                 : WorkflowComponentStatus.Completed;
             this.SetStatus(status, description);

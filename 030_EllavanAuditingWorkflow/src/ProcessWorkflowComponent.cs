@@ -15,6 +15,14 @@ namespace Ellavan.Auditing.Workflow
             this.waitTimeout = waitTimeout;
         }
 
+        /// <summary>
+        /// Runs a process started from the given start info (the form every caller uses).
+        /// </summary>
+        public ProcessWorkflowComponent(ProcessStartInfo startInfo, TimeSpan waitTimeout)
+            : this(new System.Diagnostics.Process { StartInfo = startInfo }, waitTimeout)
+        {
+        }
+
         public override WorkflowComponentExecutionResult Run(ICancellationToken cancellationToken)
         {
             Trace.TraceInformation("Executing: {0} {1}", this.process.StartInfo.FileName, this.process.StartInfo.Arguments );

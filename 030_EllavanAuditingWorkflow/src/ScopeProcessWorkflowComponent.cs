@@ -28,7 +28,7 @@ namespace Ellavan.Auditing.Workflow
 
         public override WorkflowComponentExecutionResult Run(ICancellationToken cancellationToken)
         {
-            var processStartInfo = ContainerWorkflowExecutionHelper.CreateProcessStartInfo(this.containerId, this.scopeItemId, performInitialSearch: false, statusFilePath: statusFilePath);
+            var processStartInfo = ContainerWorkflowExecutionHelper.CreateProcessStartInfo(this.containerId, this.scopeItemId, validationRun: false, statusFilePath: statusFilePath);
 
             if (!string.IsNullOrEmpty(additionalProcessArguments))
             {

@@ -4,6 +4,15 @@ namespace Ellavan.Auditing.Workflow
 {
     public abstract class SynchronizedWorkflowExecutor : SynchronizedExecutor
     {
+        /// <summary>
+        /// Locks on the instance id built from the item id and the workflow id (written from the
+        /// derived executors in 006, 017, 113, which pass those two).
+        /// </summary>
+        protected SynchronizedWorkflowExecutor(System.Guid itemId, string workflowId)
+            : base(SynchronizedWorkflowExecutor.CreateInstanceId(itemId, workflowId))
+        {
+        }
+
         protected abstract IWorkflow CreateWorkflow();
 
         protected sealed override void ExecuteCore()

@@ -14,6 +14,15 @@ namespace Ellavan.Auditing.Workflow
 			_throwOnError = throwOnError;
 		}
 
+		/// <summary>
+		/// A workflow of one work item (written from its callers, BinaryBufferedWorkflowBuilder and
+		/// 113's ReportingAgent).
+		/// </summary>
+		public Workflow(IWorkItem workItem, bool throwOnError = true) : this(throwOnError)
+		{
+			AddWorkItem(workItem);
+		}
+
 		#region IWorkflow Members
 
 		public void Run()

@@ -14,23 +14,23 @@ internal sealed class StatusMapper
         switch (state)
         {
             case ComponentExecutionState.RunInProgress:
-                result = ManagedObjectsDataCollectionState.CollectionStarted;
+                result = ManagedObjectsDataCollectionState.RunInProgress;
                 break;
             case ComponentExecutionState.Completed:
-                result = ManagedObjectsDataCollectionState.CollectionCompleted;
+                result = ManagedObjectsDataCollectionState.Completed;
                 break;
             case ComponentExecutionState.Failed:
-                result = ManagedObjectsDataCollectionState.CollectionFailed;
+                result = ManagedObjectsDataCollectionState.Failed;
                 break;
             // Partial completion is reported as completed; the monitor gets no separate partial
             // state from this mapping.
             case ComponentExecutionState.CompletedPartially:
-                result = ManagedObjectsDataCollectionState.CollectionCompleted;
+                result = ManagedObjectsDataCollectionState.Completed;
                 break;
             // Any other state, including ones added later, falls back to completed rather than
             // failed.
             default:
-                result = ManagedObjectsDataCollectionState.CollectionCompleted;
+                result = ManagedObjectsDataCollectionState.Completed;
                 break;
         }
         return result;

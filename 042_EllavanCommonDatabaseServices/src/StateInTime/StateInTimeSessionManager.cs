@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Ellavan.Common.Services.Threading;
-using Ellavan.Common.DatabaseInterop;
 using Ellavan.Common.StateInTimeUpload;
 
 namespace Ellavan.Common.DatabaseServices.StateInTime

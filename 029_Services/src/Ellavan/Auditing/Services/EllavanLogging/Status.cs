@@ -14,6 +14,16 @@ namespace Ellavan.Auditing.Services.EllavanLogging
         Information = 1,
         Warning = 2,
         Error = 4,
-        CriticalError = 8
+        CriticalError = 8,
+        /// <summary>
+        /// The name other versions' callers give an error record (017, 026, 102 log exceptions
+        /// with it; 030 and 113 read it beside Error): the same value, so it is reported as one.
+        /// </summary>
+        Failed = Error,
+        /// <summary>
+        /// The status 030's WorkflowStatusConverter (and 026) give a run that completed: the lowest
+        /// severity, reported as Information.
+        /// </summary>
+        Success = Information
     }
 }

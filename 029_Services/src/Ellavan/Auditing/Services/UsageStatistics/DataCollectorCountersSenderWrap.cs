@@ -26,5 +26,10 @@ namespace Ellavan.Auditing.Services.UsageStatistics
                 .Add("Counters", item.Counters);
             return sender.Send(frame);
         }
+
+        public void Dispose()
+        {
+            sender.Dispose();
+        }
     }
 }

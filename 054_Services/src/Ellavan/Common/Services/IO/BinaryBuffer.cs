@@ -24,6 +24,32 @@ namespace Ellavan.Common.Services.IO
         }
 
         /// <summary>
+        /// Binary-serialized buffer whose reader contexts lie near the buffer file, named the way
+        /// BufferContextManager finds and removes them ("data.bin" gives "data.reader1.ctx").
+        /// Written from its caller (030 BinaryBufferedWorkflowBuilder).
+        /// </summary>
+        public BinaryBuffer(string fileName)
+            : this(fileName, new NearbyContextPathCreator(fileName), new BinarySerializer<T>())
+        {
+        }
+
+        private sealed class NearbyContextPathCreator : IBufferContextPathCreator
+        {
+            private readonly string _bufferFileName;
+
+            public NearbyContextPathCreator(string bufferFileName)
+            {
+                _bufferFileName = bufferFileName;
+            }
+
+            public string CreatePath(string contextName)
+            {
+                return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(_bufferFileName),
+                    String.Format("{0}.{1}.{2}", System.IO.Path.GetFileNameWithoutExtension(_bufferFileName), contextName, BufferContextFileInfo.Extension));
+            }
+        }
+
+        /// <summary>
         /// Creates collection reader over internal buffer. 
         /// If there is an active writer, an exception will be thrown.
         /// </summary>

@@ -21,7 +21,7 @@ namespace Ellavan.Common.Services.Threading
 
         private readonly int m_bufferSize; // buffer size for consumer
 
-        public ProducerConsumer(IEnumerator<T> producer, Action<T> consumer, int bufferSize)
+        public ProducerConsumer(IEnumerator<T> producer, Action<T> consumer, int bufferSize = DefaultBufferSize)
         {
             m_producer = producer;
             m_consumer = consumer;
