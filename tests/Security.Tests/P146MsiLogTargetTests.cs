@@ -15,7 +15,9 @@ namespace Security.Tests
             var config = new LoggingConfiguration();
             var target = new MsiLogTarget { Layout = "${level}|${message}" };
             config.AddRuleForAllLevels(target);
-            var writer = new StringWriter();
+            // Other tests trace from their own threads: the writer is synchronized and read under its lock.
+            var text = new System.Text.StringBuilder();
+            var writer = TextWriter.Synchronized(new StringWriter(text));
             var listener = new TextWriterTraceListener(writer);
             Trace.Listeners.Add(listener);
             try
@@ -27,7 +29,10 @@ namespace Security.Tests
                     factory.Flush();
                 }
                 listener.Flush();
-                return writer.ToString();
+                lock (writer)
+                {
+                    return text.ToString();
+                }
             }
             finally
             {
