@@ -1,4 +1,5 @@
 using Ellavan.CommonAPI.Common;
+using Ellavan.CommonAPI.Interfaces;
 using Ellavan.DataClassification.Interfaces;
 
 namespace Ellavan.DataClassification
@@ -9,6 +10,11 @@ namespace Ellavan.DataClassification
     /// </summary>
     public abstract class DataClassificationCacheVersionReader : XmlFileSettingsReader<DataClassificationVersion>, IDataClassificationSettingsReader<DataClassificationVersion>, IDataClassificationSettingsWriter<DataClassificationVersion>
     {
+
+        protected DataClassificationCacheVersionReader(string settingsFileName, string settingsFileTemplate, ILogWriter logWriter)
+            : base(settingsFileName, settingsFileTemplate, logWriter)
+        {
+        }
         /// <summary>
         /// Each member forwards to the base implementation without change, so behaviour on a
         /// missing or unreadable file is whatever the base class does.

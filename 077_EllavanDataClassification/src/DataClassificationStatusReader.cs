@@ -1,4 +1,5 @@
 using Ellavan.CommonAPI.Common;
+using Ellavan.CommonAPI.Interfaces;
 using Ellavan.DataClassification.Interfaces;
 
 namespace Ellavan.DataClassification
@@ -10,6 +11,11 @@ namespace Ellavan.DataClassification
     public abstract class DataClassificationStatusReader : XmlFileSettingsReader<DataClassificationStatus>,
         IDataClassificationStatusReader, IDataClassificationStatusWriter
     {
+
+        protected DataClassificationStatusReader(string settingsFileName, string settingsFileTemplate, ILogWriter logWriter)
+            : base(settingsFileName, settingsFileTemplate, logWriter)
+        {
+        }
         DataClassificationStatus IDataClassificationStatusReader.Read(string folderPath)
         {
             return base.Read(folderPath);

@@ -1,4 +1,5 @@
 using Ellavan.CommonAPI.Common;
+using Ellavan.CommonAPI.Interfaces;
 using Ellavan.DataClassification.Interfaces;
 
 namespace Ellavan.DataClassification
@@ -12,6 +13,11 @@ namespace Ellavan.DataClassification
     public abstract class SitSessionCacheDataReader :XmlFileSettingsReader<SitSessionStatusConfiguration>, IDataClassificationSettingsReader<SitSessionStatusConfiguration>,
         IDataClassificationSettingsWriter<SitSessionStatusConfiguration>
     {
+
+        protected SitSessionCacheDataReader(string settingsFileName, string settingsFileTemplate, ILogWriter logWriter)
+            : base(settingsFileName, settingsFileTemplate, logWriter)
+        {
+        }
         bool IDataClassificationSettingsReader<SitSessionStatusConfiguration>.TryRead(out SitSessionStatusConfiguration value, string folderPath)
         {
             return base.TryRead(out value, folderPath);

@@ -2,9 +2,6 @@ namespace Ellavan.DataClassification.Interfaces
 {
     using System;
     using System.Collections.Generic;
-    using Ellavan.DataClassification.Constants;
-    using Ellavan.DataClassification.Constants.ManagedItems;
-    using Ellavan.DataClassification.Utils;
 
     public interface IStateInTimeDataReader : IDisposable
     {
@@ -29,7 +26,7 @@ namespace Ellavan.DataClassification.Interfaces
     public interface IStateInTimeDataMatcher : IDisposable
     {
         void Upload();
-        void IncrementalUpload(Utils.LastScanStatus lastScanStatus);
+        void IncrementalUpload(LastScanStatus lastScanStatus);
         void Cancel();
         IDiscoveryScanInfoAccessor Status { get; }
 

@@ -9,7 +9,12 @@ namespace Ellavan.CommonAPI.Common
         public enum IsoFormatType
         {
             StandartFormat,
-            MillisecondFormat
+            MillisecondFormat,
+            // Names the data-classification callers use (083 Classifier, 077 SitSessionDataReader):
+            // Default is the parser's default form; AsSObject reads the SIT status times that the
+            // state-in-time services store as "yyyy-MM-ddTHH:mm:ssZ" (DateTimeFunctions.DateTimeToIso8601String).
+            AsSObject,
+            Default = StandartFormat
         }
         private static readonly string IsoFormat = "yyyy-MM-ddTHH:mm:ssZ";
         private static readonly string IsoFormatWithMilliseconds = IsoFormat + ".fffZ";
@@ -46,12 +51,15 @@ namespace Ellavan.CommonAPI.Common
         }
 
         /// <summary>
-        /// StandartFormat maps to LocalFormat; every other value maps to IsoFormatWithMilliseconds.
+        /// StandartFormat maps to LocalFormat, AsSObject to IsoFormat; every other value maps to
+        /// IsoFormatWithMilliseconds.
         /// </summary>
         private static string GetFormatString(IsoFormatType type)
         {
             if (type == IsoFormatType.StandartFormat)
                 return LocalFormat;
+            if (type == IsoFormatType.AsSObject)
+                return IsoFormat;
             return IsoFormatWithMilliseconds;
         }
     }
