@@ -156,6 +156,7 @@ namespace Security.Tests
         [Fact]
         public void SmartNotificationManager_SuppressesRepeatWithinHealthLogInterval()
         {
+            Directory.CreateDirectory(ProductDataPathAccessor.ProductProgramDataPath);
             File.WriteAllText(Path.Combine(ProductDataPathAccessor.ProductProgramDataPath, "Core.xml"),
                 "<DDCCoreSettings><MatchingSettings><HealthLogNotificationInterval>3600</HealthLogNotificationInterval></MatchingSettings></DDCCoreSettings>");
             var file = Path.Combine(ProductDataPathAccessor.ProductProgramDataPath, "P083Notifications.xml");
