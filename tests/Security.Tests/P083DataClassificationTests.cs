@@ -156,7 +156,9 @@ namespace Security.Tests
         [Fact]
         public void SmartNotificationManager_SuppressesRepeatWithinHealthLogInterval()
         {
-            Directory.CreateDirectory(ProductDataPathAccessor.ProductProgramDataPath);
+            // The data path comes with Windows separators; under MONO_IOMAP files are opened with them
+            // mapped to '/', so the folder is made in that form too.
+            Directory.CreateDirectory(ProductDataPathAccessor.ProductProgramDataPath.Replace('\\', '/'));
             File.WriteAllText(Path.Combine(ProductDataPathAccessor.ProductProgramDataPath, "Core.xml"),
                 "<DDCCoreSettings><MatchingSettings><HealthLogNotificationInterval>3600</HealthLogNotificationInterval></MatchingSettings></DDCCoreSettings>");
             var file = Path.Combine(ProductDataPathAccessor.ProductProgramDataPath, "P083Notifications.xml");
