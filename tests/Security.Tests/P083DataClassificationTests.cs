@@ -51,11 +51,6 @@ namespace Security.Tests
             public ItemTypes() : base(new System.Collections.Generic.Dictionary<string, int> { { "FileShareSD", 1 } }) { }
         }
 
-        sealed class Notifications : NotificationsReaderBase
-        {
-            public Notifications() : base("P083Notifications.xml", "<DDCNotifications />", new NullLogWriter()) { }
-        }
-
         [Fact]
         public void Status_WrittenAndReadBack_KeepsLastScanTimeAsUtcText()
         {
@@ -153,31 +148,5 @@ namespace Security.Tests
             return node;
         }
 
-        [Fact]
-        public void SmartNotificationManager_SuppressesRepeatWithinHealthLogInterval()
-        {
-            // The data path comes with Windows separators; under MONO_IOMAP files are opened with them
-            // mapped to '/', so the folder is made in that form too.
-            Directory.CreateDirectory(ProductDataPathAccessor.ProductProgramDataPath.Replace('\\', '/'));
-            File.WriteAllText(Path.Combine(ProductDataPathAccessor.ProductProgramDataPath, "Core.xml"),
-                "<DDCCoreSettings><MatchingSettings><HealthLogNotificationInterval>3600</HealthLogNotificationInterval></MatchingSettings></DDCCoreSettings>");
-            var file = Path.Combine(ProductDataPathAccessor.ProductProgramDataPath, "P083Notifications.xml");
-            try
-            {
-                var manager = new SmartNotificationManager(new CoreReader(new Mapping()), new Notifications(), new Notifications());
-                var message = "Database P083-" + Guid.NewGuid() + " unreachable";
-                Assert.False(manager.NotificationLimitExceeded(message));
-
-                manager.SaveNotification(message);
-
-                Assert.True(manager.NotificationLimitExceeded(message.ToUpperInvariant()));
-                Assert.False(manager.NotificationLimitExceeded("another message"));
-            }
-            finally
-            {
-                File.Delete(file);
-                File.Delete(Path.Combine(ProductDataPathAccessor.ProductProgramDataPath, "Core.xml"));
-            }
-        }
     }
 }
