@@ -8,6 +8,8 @@ namespace Ellavan.O365.Teams.Common
         Changes,
         Sit,
         SitUpload,
-        Other
+        Other,
+        Activity,
+        Synchronization
     }
 }

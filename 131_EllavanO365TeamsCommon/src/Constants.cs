@@ -39,5 +39,34 @@ namespace Ellavan.O365.Teams.Common
         public const string SPOSitsFolder = "StateInTime";
         public const string SPOActivityFolder = "Activities";
         public const string SPOEventsFolder = "Events";
+
+        // Licence: the Teams licence is looked up by the collector's id; its usage is written per
+        // scope item under the licence usage node.
+        public const string TeamsLicenseName = CollectorID;
+        public const string AbsentLicenseErrorMessage = "No {0} found for the Microsoft Teams licence.";
+        public const string ItemTypeUsers = "Users";
+        public const string ItemsCell = "ItemsCell";
+        public const string AttributeUsage = "Usage";
+        public const string AttributeUpdated = "Updated";
+        public const bool UpdatedNow = true;
+
+        // Console writer: prefix, timestamp, severity tag, message.
+        public const string ConsoleWriterName = "Console";
+        public const string Prefix = "> ";
+        public const string DebugStrPrefix = " [Debug] ";
+        public const string ErrorStrPrefix = " [Error] ";
+        public const string InfoStrPrefix = " [Info] ";
+        public const string VerboseStrPrefix = " [Verbose] ";
+        public const string WarningStrPrefix = " [Warning] ";
+        public const string Space = " ";
+
+        // Health log (the Windows event log).
+        public const string LogNameApplication = EventLogName;
+        public const string SourceNameEllavan = EventLogSource;
+        public const string MessageResourceFile = "Ellavan.O365.Teams.EventMessages.dll";
+
+        // Trace settings: TraceSettings.xml under the short-term data folder of the collector.
+        public const string LoggerFileName = "TraceSettings.xml";
+        public const string LoggerDataPath = "\\" + ShortTermFolder;
     }
 }

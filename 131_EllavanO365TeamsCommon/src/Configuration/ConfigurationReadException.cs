@@ -16,6 +16,11 @@ namespace Ellavan.O365.Teams.Common.Configuration
             SetMonitoringPlanName(monitoringPlanName);
         }
 
+        public ConfigurationReadException(string message, Exception innerException, string monitoringPlanName = null) : base(message, innerException)
+        {
+            SetMonitoringPlanName(monitoringPlanName);
+        }
+
         public string MonitoringPlanName
         {
             get { return _monitoringPlanName; }

@@ -80,6 +80,24 @@ namespace Ellavan.O365.Teams.Common.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Unable to create the event log source: .
+        /// </summary>
+        public static string EventLogWriterCantCreateEventSource {
+            get {
+                return ResourceManager.GetString("EventLogWriterCantCreateEventSource", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Events may not be written to the event log correctly..
+        /// </summary>
+        public static string EventLogWriterLogsMayNotBeCorrectlyWritten {
+            get {
+                return ResourceManager.GetString("EventLogWriterLogsMayNotBeCorrectlyWritten", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Failed to obtain SPO diagnostics data..
         /// </summary>
         public static string FailedToObtainDiagnostics {

@@ -31,8 +31,10 @@ namespace Ellavan.O365.Teams.Common.Status
 
     public string StatusNodeName => _statusNodeName;
 
-    public string StatusNodePath => @"\{Server:MonitoredObjects}\{MonitoredObject[]:" + GetMonitoringPlanSuffix()
-                                     + @"}\{Node:Jobs}\{Node:PowershellJob}" + StatusNodeName;
+    // The node WriteStatus stores and StatusWaiter subscribes to. It stood here in the original
+    // server's query form (\{Server:MonitoredObjects}\{MonitoredObject[]:<plan>}\{Node:Jobs}\
+    // {Node:PowershellJob}<name>), which names no node of this store, so the waiter heard nothing.
+    public string StatusNodePath => StatusRootPath + "\\" + GetMonitoringPlanSuffix() + "\\" + StatusNodeName;
 
     private string GetMonitoringPlanSuffix()
     {

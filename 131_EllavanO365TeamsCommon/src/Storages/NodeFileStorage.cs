@@ -107,6 +107,13 @@ namespace Ellavan.O365.Teams.Common.Storages
         }
 
         /// <summary>
+        /// Opens an existing storage file; its creation date is read back from the file name.
+        /// </summary>
+        public NodeFileStorage(string storageFileName, INodeSerializer serializer) : this(storageFileName, ParseCreationFileDate(storageFileName), serializer)
+        {
+        }
+
+        /// <summary>
         /// Инициализация ноды для теста
         /// </summary>
         /// <param name="stream">Тестовый поток</param>

@@ -6,6 +6,8 @@ namespace Ellavan.O365.Teams.Common.Configuration.Model
     public enum AuthType
     {
         Basic,
-        App
+        App,
+        /// <summary>The account (user name and password) form, as the scope item reader names it.</summary>
+        GlobalAdmin = Basic
     }
 }

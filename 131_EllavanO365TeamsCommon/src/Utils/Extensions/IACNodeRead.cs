@@ -12,6 +12,8 @@ namespace Ellavan.O365.Teams.Common.Utils.Extensions
         /// </summary>
         ReadOnly = 0,
         CreateIfNotExists = 1,
-        ReadMandatory = 2
+        ReadMandatory = 2,
+        /// <summary>A missing node reads as null, as with ReadOnly.</summary>
+        NullIfNotExists = 3
     }
 }

@@ -13,6 +13,8 @@ namespace Ellavan.Common.Logger.ObjectModel.HeaderFormatting
 		Create = 0x01,
 		Open = 0x02,
 		CreateObject = 0x04,
-		OpenObject = 0x08
+		OpenObject = 0x08,
+		HiddenProcess = 0x10,
+		OnceAfterLog = 0x20
 	}
 }
