@@ -11,6 +11,10 @@ namespace Ellavan.Common.Powershell
     /// </summary>
     public class PowershellCommandException : AggregateException
     {
+        public PowershellCommandException(IEnumerable<Exception> errors) : base(GetMessage(errors), errors)
+        {
+        }
+
         private static string GetMessage(IEnumerable<Exception> errors)
         {
             // Joins the messages with a newline after each one, so with no errors the template is

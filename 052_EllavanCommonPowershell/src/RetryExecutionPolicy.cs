@@ -4,12 +4,12 @@ using System;
 namespace Ellavan.Common.Powershell
 {
 	/// <summary>
-	/// Runs a task and retries it after failures. retryCount 0 means one attempt; retryCount 2
+	/// Runs a task and retries it after failures. attemptCount 0 means one attempt; attemptCount 2
 	/// means up to three.
 	/// </summary>
 	internal static class RetryExecutionPolicy
 	{
-		public static void Execute(Action task, int retryCount, Action<Exception> onFailAction)
+		public static void Execute(Action action, int attemptCount, Action<Exception> handler)
 		{
 			Exception ex = null;
 			int attempt = 0;
@@ -18,27 +18,27 @@ namespace Ellavan.Common.Powershell
 				attempt++;
 				try
 				{
-					task();
+					action();
 				}
 				catch (Exception ex2)
 				{
 					ex = ex2;
 					// On the final failure the exception is rethrown with its original stack, and
-					// onFailAction is not called for it.
-					if (attempt > retryCount)
+					// handler is not called for it.
+					if (attempt > attemptCount)
 					{
 						throw;
 					}
-					onFailAction?.Invoke(ex);
+					handler?.Invoke(ex);
 					continue;
 				}
 				// Success leaves the loop at once, so a passing task runs only once.
 				break;
 			}
-			while (attempt <= retryCount);
+			while (attempt <= attemptCount);
 		}
 
-		public static TResult Execute<TResult>(Func<TResult> task, int retryCount, Action<Exception> onFailAction)
+		public static TResult Execute<TResult>(Func<TResult> action, int attemptCount, Action<Exception> handler)
 		{
 			TResult result = default(TResult);
 			int attempt = 0;
@@ -47,19 +47,19 @@ namespace Ellavan.Common.Powershell
 				attempt++;
 				try
 				{
-					return task();
+					return action();
 				}
 				catch (Exception obj)
 				{
-					if (attempt > retryCount)
+					if (attempt > attemptCount)
 					{
 						throw;
 					}
-					onFailAction?.Invoke(obj);
+					handler?.Invoke(obj);
 				}
 			}
-			while (attempt <= retryCount);
-			// Reached only if retryCount is negative, in which case the task still runs once and
+			while (attempt <= attemptCount);
+			// Reached only if attemptCount is negative, in which case the task still runs once and
 			// failure is thrown.
 			return result;
 		}

@@ -304,7 +304,7 @@ internal sealed partial class StateInTimeJob
         // All uploads run before any deletes. Upload entries with no sessions are skipped. Both
         // lists are copied with ToList before the loop, because the session handlers change the
         // state lists while it runs.
-        uploadsdSnapshotsCollection.Where(s => CollectionExtensions.HasItems(s.Sessions))
+        uploadsdSnapshotsCollection.Where(s => CollectionExtensions.IsNotEmpty(s.Sessions))
             .ToList()
             .ForEach(UploadSnapshot);
         deletedSnapshotsCollection

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
-using Ellavan.Common.Powershell.Exceptions;
 using Ellavan.Common.Powershell.Host;
 using Ellavan.Common.Powershell.ModuleInstallation.Exceptions;
 using Ellavan.Common.Powershell.Properties;

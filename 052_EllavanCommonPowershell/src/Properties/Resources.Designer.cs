@@ -74,5 +74,13 @@ namespace Ellavan.Common.Powershell.Properties
 		internal static string PowershellUpdateModuleException => ResourceManager.GetString("PowershellUpdateModuleException", resourceCulture);
 
 		internal static string UnknownCertificateException => ResourceManager.GetString("UnknownCertificateException", resourceCulture);
+
+		internal static string InvalidPolicyException => ResourceManager.GetString("InvalidPolicyException", resourceCulture);
+
+		internal static string PsDependenciesInstallerForceInstallaion => ResourceManager.GetString("PsDependenciesInstallerForceInstallaion", resourceCulture);
+
+		internal static string PSHostUIPromptDisabledError => ResourceManager.GetString("PSHostUIPromptDisabledError", resourceCulture);
+
+		internal static string PSHostUIPromptDisabledForCredentialError => ResourceManager.GetString("PSHostUIPromptDisabledForCredentialError", resourceCulture);
 	}
 }

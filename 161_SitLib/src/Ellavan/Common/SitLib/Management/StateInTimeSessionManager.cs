@@ -91,7 +91,7 @@ namespace Ellavan.Common.SitLib.Management
                 .GetScopedItems(null, new[] { _auditedSystemGuid }, _configServer)
                 .Where(x => !string.IsNullOrEmpty(moId) ? x.Key.Key.ToString().EqualsOrdinalIgnoreCase(moId) : true)
                 .Select(x => x.Key.Key)
-                .Select(id => _configServer.Kernel.ConfigurationService.Get<CommonContainerConfiguration>(id))
+                .Select(id => new AuditCoreHelpers.ConfigServerHelpers.CommonContainerConfigurationProvider(id, _auditedSystemGuid).GetConfiguration())
                 .Where(x => x.ReportingSettings.Enabled && x.AuditSystemSettings.Enabled && x.AuditSystemSettings.StateInTimeSettings.Enabled);
 
             // Count enumerates the lazy query, and the foreach below enumerates it again, fetching

@@ -32,7 +32,7 @@ namespace Ellavan.Common.SitLib.Management.Configuration
         /// cases or attribute arguments.
         /// </summary>
         public static readonly string SitStateNodeName = "StateInTimeState";
-        public static readonly string SitStateAuditedSystemNodeName = "AuditedSystem";
+        public static readonly string SitStateAuditedSystemNodeName = SitStateNodeName + @"\{0}";
         public static readonly string UpdateSITCommandNodeName = "UpdateSITCommand";
 
         public const string RunCommandName = "Run";

@@ -12,6 +12,9 @@ namespace Ellavan.Common.SitLib.Management.Configuration
         Failed,
         PartialCompleted,
 
-        Stopped
+        Stopped,
+
+        /// <summary>Read by StateInTimeJob for a state not stored yet; never written.</summary>
+        Scheduled
     }
 }

@@ -135,7 +135,7 @@ namespace Ellavan.Common.SitLib.Management.Database
                     // reach the caller.
                     if (configuration.ScopeCommonSettings.Count() == 0)
                     { 
-                        throw new Exception($"The Edition container {configuration.CommonSettings.Name} has no scopes. Skipping session storing to database.");
+                        throw new Exception($"The Edition container {configuration.Name} has no scopes. Skipping session storing to database.");
                     }
 
                     foreach (var scopeSettings in configuration.ScopeCommonSettings)

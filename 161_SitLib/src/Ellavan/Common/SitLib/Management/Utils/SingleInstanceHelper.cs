@@ -38,6 +38,10 @@ namespace Ellavan.Common.SitLib.Management.Utils
 
     public class SingleInstanceWrapper : SingleInstance, IDisposable
     {
+        public SingleInstanceWrapper(string instanceId) : base(instanceId)
+        {
+        }
+
         /// <summary>
         /// These members are redeclared with new so the wrapper can trace; calls made through a
         /// SingleInstance reference skip the tracing.

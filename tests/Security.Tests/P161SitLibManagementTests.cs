@@ -1,0 +1,44 @@
+using System;
+using System.Linq;
+using Ellavan.AuditCore;
+using Ellavan.Common.SitLib.Management.Configuration;
+using Xunit;
+
+namespace Security.Tests
+{
+    [Collection("AuditCoreData")]
+    public class P161SitLibManagementTests : AuditCoreTestBase
+    {
+        [Fact]
+        public void StateInTimeStateIsStoredAndReadBackAndEachWriteReplacesTheContainerLists()
+        {
+            var store = ConfigServerFactory.GetInstance();
+            store.Store(ACNodeFactory.CreateNode(StateInTimeConfigurationPaths.SitStateNodeName), EnumStoreMode.CreateAll);
+            var auditedSystem = Guid.NewGuid().ToString();
+            var updater = new StateInTimeConfigurationUpdater(auditedSystem, store);
+
+            var state = updater.ReadState();
+            Assert.True(updater.HasStateConfiguration());
+            Assert.Equal(StateInTimeState.RunInProgress, state.Status);
+
+            var command = Guid.NewGuid();
+            var container = new StateInTimeContainerInfo { ContainerGuid = Guid.NewGuid() };
+            container.Sessions.Add(new StateInTimeSessionInfo { Identificator = Guid.NewGuid(), SessionDateTime = DateTime.UtcNow });
+            container.Sessions.Add(new StateInTimeSessionInfo { Identificator = Guid.NewGuid(), SessionDateTime = DateTime.UtcNow });
+            state.DatabaseContainers.Add(container);
+            state.Status = StateInTimeState.Completed;
+            state.UpdateCommandIdentificator = command;
+            updater.UpdateState(state);
+
+            var read = new StateInTimeConfigurationUpdater(auditedSystem, store).ReadState();
+            Assert.Equal(StateInTimeState.Completed, read.Status);
+            Assert.Equal(command, read.UpdateCommandIdentificator);
+            Assert.Equal(container.Sessions.Select(s => s.Identificator).OrderBy(g => g), read.DatabaseContainers.Single().Sessions.Select(s => s.Identificator).OrderBy(g => g));
+
+            container.Sessions.RemoveAt(0);
+            updater.UpdateState(state);
+            read = new StateInTimeConfigurationUpdater(auditedSystem, store).ReadState();
+            Assert.Equal(container.Sessions[0].Identificator, read.DatabaseContainers.Single().Sessions.Single().Identificator);
+        }
+    }
+}
