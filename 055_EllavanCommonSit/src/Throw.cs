@@ -9,7 +9,7 @@ namespace Ellavan.Common.Sit
     /// </summary>
     public static class Throw
     {
-        public static void IfNull<T>(T instance, string name)
+        public static void IfNull<T>(this T instance, string name = null)
         {
             if (instance == null)
             {
@@ -21,7 +21,7 @@ namespace Ellavan.Common.Sit
         /// Returns the checked value so a constructor can guard and assign a field in one
         /// expression.
         /// </summary>
-        public static T IfNullElseReturn<T>(T instance, string name = null)
+        public static T IfNullElseReturn<T>(this T instance, string name = null)
         {
             if (instance == null)
             {
@@ -31,7 +31,7 @@ namespace Ellavan.Common.Sit
             return instance;
         }
 
-        public static string IfNullOrEmptyElseReturn(string instance, string name)
+        public static string IfNullOrEmptyElseReturn(this string instance, string name = null)
         {
             if (instance == null)
             {

@@ -25,6 +25,15 @@ namespace Ellavan.Common.Sit.Configuration
             // ErrorHandlingConfiguration on a constructed instance.
             ErrorHandlingConfiguration = errorHandlingConfiguration ?? throw new ArgumentNullException(global::v.cv(632062481));
         }
+
+        /// <summary>
+        /// The service settings that a converter has read, with their error handling settings.
+        /// </summary>
+        public ServiceConfigurationExtended(ServiceConfiguration serviceConfiguration, ErrorHandlingConfiguration errorHandlingConfiguration)
+            : this(serviceConfiguration.Enabled, serviceConfiguration.ThreadPolicy, serviceConfiguration.ScheduleOptions,
+                   serviceConfiguration.OnAbortRetryOptions, serviceConfiguration.OnFailedRetryOptions, errorHandlingConfiguration)
+        {
+        }
         #endregion
 
         #region Properties

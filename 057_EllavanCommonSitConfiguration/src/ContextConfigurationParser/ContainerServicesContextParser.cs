@@ -8,8 +8,16 @@ using System.Collections.Generic;
 
 namespace Ellavan.Common.Sit.Configuration.ContextConfigurationParser
 {
-    public class ContainerServicesContextParser : ConfigurationContextParser<IReadOnlyDictionary<AuditCore.IACNode, ContainerState>, KeyValuePair<AuditCore.IACNode, ContainerState>, ContainerKey, IReadOnlyDictionary<OperationKey, OperationService.ServiceConfigurationExtended>>
+    // Ellavan.Common.AuditCore (035) would take the name AuditCore here; Ellavan.AuditCore is meant.
+    using AuditCore = global::Ellavan.AuditCore;
+
+    public class ContainerServicesContextParser : ConfigurationContextParser<IReadOnlyDictionary<AuditCore.IACNode, ContainerState>, KeyValuePair<AuditCore.IACNode, ContainerState>, ContainerKey, IReadOnlyDictionary<OperationKey, ServiceConfigurationExtended>>
     {
+        public ContainerServicesContextParser(IConverter<KeyValuePair<AuditCore.IACNode, ContainerState>, IReadOnlyDictionary<OperationKey, ServiceConfigurationExtended>> converter, ITracer tracer)
+            : base(converter, tracer)
+        {
+        }
+
         protected override void UpdateMap(IReadOnlyDictionary<AuditCore.IACNode, ContainerState> containersWithStatuses)
         {
             foreach (KeyValuePair<AuditCore.IACNode, ContainerState> containerWithStatus in containersWithStatuses)
@@ -20,14 +28,14 @@ namespace Ellavan.Common.Sit.Configuration.ContextConfigurationParser
                 // Every key seen in this pass is recorded in existInputs, including keys whose
                 // parser is reused.
                 this.existInputs.Add(key);
-                IConfigParser<KeyValuePair<AuditCore.IACNode, ContainerState>, IReadOnlyDictionary<OperationKey, OperationService.ServiceConfigurationExtended>> current;
+                IConfigParser<KeyValuePair<AuditCore.IACNode, ContainerState>, IReadOnlyDictionary<OperationKey, ServiceConfigurationExtended>> current;
 
                 TracerDecorator decoratedTracer = new TracerDecorator(this.tracer, key);
                 // A parser is created once per container key and reused afterwards, so later reads
                 // go to the same cached instance.
                 if (!this.map.ContainsKey(key))
                 {
-                    current = new CollectionConfigurationParser<KeyValuePair<AuditCore.IACNode, ContainerState>, IReadOnlyDictionary<OperationKey, OperationService.ServiceConfigurationExtended>, KeyValuePair<OperationKey, OperationService.ServiceConfigurationExtended>>(this.converter, decoratedTracer);
+                    current = new CollectionConfigurationParser<KeyValuePair<AuditCore.IACNode, ContainerState>, IReadOnlyDictionary<OperationKey, ServiceConfigurationExtended>, KeyValuePair<OperationKey, ServiceConfigurationExtended>>(this.converter, decoratedTracer);
                 }
                 else
                 {

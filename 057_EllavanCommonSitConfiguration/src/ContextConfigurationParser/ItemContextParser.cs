@@ -8,6 +8,9 @@ using System.Collections.Generic;
 
 namespace Ellavan.Common.Sit.Configuration.ContextConfigurationParser
 {
+    // Ellavan.Common.AuditCore (035) would take the name AuditCore here; Ellavan.AuditCore is meant.
+    using AuditCore = global::Ellavan.AuditCore;
+
     public class ItemContextParser : ConfigurationContextParser<ICollection<AuditCore.IACNode>, ItemAndContainerNodesPair, ItemKey, ItemConfiguration>
     {
         private readonly Func<AuditCore.IACNode, ICollection<AuditCore.IACNode>> getItemNodesFromContainerNode;

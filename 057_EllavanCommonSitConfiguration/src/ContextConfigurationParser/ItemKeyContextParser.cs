@@ -8,8 +8,16 @@ using System.Collections.Generic;
 
 namespace Ellavan.Common.Sit.Configuration.ContextConfigurationParser
 {
+    // Ellavan.Common.AuditCore (035) would take the name AuditCore here; Ellavan.AuditCore is meant.
+    using AuditCore = global::Ellavan.AuditCore;
+
     public class ItemKeyContextParser : ConfigurationContextParser<ICollection<AuditCore.IACNode>, AuditCore.IACNode, ContainerKey, ICollection<ItemKey>>
     {
+        public ItemKeyContextParser(IConverter<AuditCore.IACNode, ICollection<ItemKey>> converter, ITracer tracer)
+            : base(converter, tracer)
+        {
+        }
+
         /// <summary>
         /// Any exception stored earlier is thrown again here, wrapped, before any lookup.
         /// </summary>

@@ -8,11 +8,14 @@ using System.Collections.Generic;
 
 namespace Ellavan.Common.Sit.Configuration.ContextConfigurationParser
 {
-    public class ItemServicesContextParser : ConfigurationContextParser<ICollection<AuditCore.IACNode>, AuditCore.IACNode, ItemKey, IReadOnlyDictionary<OperationKey, OperationService.ServiceConfigurationExtended>>
+    // Ellavan.Common.AuditCore (035) would take the name AuditCore here; Ellavan.AuditCore is meant.
+    using AuditCore = global::Ellavan.AuditCore;
+
+    public class ItemServicesContextParser : ConfigurationContextParser<ICollection<AuditCore.IACNode>, AuditCore.IACNode, ItemKey, IReadOnlyDictionary<OperationKey, ServiceConfigurationExtended>>
     {
         private readonly Func<AuditCore.IACNode, ICollection<AuditCore.IACNode>> getItemNodesFromContainer;
 
-        public ItemServicesContextParser(IConverter<AuditCore.IACNode, IReadOnlyDictionary<OperationKey, OperationService.ServiceConfigurationExtended>> converter, ITracer tracer, Func<AuditCore.IACNode, ICollection<AuditCore.IACNode>> getItemNodesFromContainer)
+        public ItemServicesContextParser(IConverter<AuditCore.IACNode, IReadOnlyDictionary<OperationKey, ServiceConfigurationExtended>> converter, ITracer tracer, Func<AuditCore.IACNode, ICollection<AuditCore.IACNode>> getItemNodesFromContainer)
             : base(converter, tracer)
         {
             // The same three arguments are required as for item configuration parsing; a null
@@ -38,14 +41,14 @@ namespace Ellavan.Common.Sit.Configuration.ContextConfigurationParser
                     Keys.ItemKey key = new Keys.ItemKey(new Guid(itemnode.Name), itemnode.GetAttributeString(Configuration.NodesReader.NodeNames.Metainformation.VersionAttribute, itemnode.Name), containerKey);
                     this.existInputs.Add(key);
 
-                    IConfigParser<AuditCore.IACNode, IReadOnlyDictionary<OperationKey, OperationService.ServiceConfigurationExtended>> current;
+                    IConfigParser<AuditCore.IACNode, IReadOnlyDictionary<OperationKey, ServiceConfigurationExtended>> current;
                     TracerDecorator decoratedTracer = new TracerDecorator(this.tracer, key);
 
                     // Parsers are cached per item key, so a repeated read reuses the existing
                     // parser instead of building a new one.
                     if (!this.map.ContainsKey(key))
                     {
-                        current = new CollectionConfigurationParser<AuditCore.IACNode, IReadOnlyDictionary<OperationKey, OperationService.ServiceConfigurationExtended>, KeyValuePair<OperationKey, OperationService.ServiceConfigurationExtended>>(this.converter, decoratedTracer);
+                        current = new CollectionConfigurationParser<AuditCore.IACNode, IReadOnlyDictionary<OperationKey, ServiceConfigurationExtended>, KeyValuePair<OperationKey, ServiceConfigurationExtended>>(this.converter, decoratedTracer);
                     }
                     else
                     {

@@ -35,7 +35,7 @@ namespace Ellavan.Common.Sit.Configuration.Converters
         {
             // Defaults are copied into a new dictionary, so later overrides never change the
             // shared defaults map.
-            var result = _defaults.ToDictionary(pair => pair.Key.ToCommonOperationKey(), pair => pair.Value);
+            var result = _defaults.ToDictionary(pair => (OperationKey)pair.Key.ToCommonOperationKey(), pair => pair.Value);
 
             foreach (var containerNode in nodes.ContainerNodes)
             {

@@ -316,6 +316,15 @@ namespace Ellavan.Common.Sit.Configuration.NodesReader
         /// <summary>
         /// Keys inside every service node at any level.
         /// </summary>
+        /// <summary>
+        /// Lost from the decompiled tree: the item attribute that the item parsers key items by. It
+        /// is the attribute ItemKeyConverter keys them by (audit_item_value), so that the item keys
+        /// of all the parsers match.
+        /// </summary>
+        public static class Metainformation
+        {
+            public static readonly string VersionAttribute = Root.ManagedObjects.ContainerId.AuditedSystems.ScopeItems.ItemId.audit_item_value;
+        }
         public static class Service
         {
             public static readonly string Enabled = global::v.cv(632069057);
