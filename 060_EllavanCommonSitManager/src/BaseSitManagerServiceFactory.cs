@@ -1034,7 +1034,7 @@ namespace Ellavan.Common.Sit.Manager
         /// <returns>Менеджер пакетной загрузки</returns>
         protected virtual IBulkManager<BulkInitContext> GetBulkManager(Parameters parameters)
         {
-            return new ReferenceCountBulkManager<BulkInitContext>(new MonitorResourceLock(), tracerFactory.GetCommonMainTracer().Decorate("BulkManager"));
+            return new ReferenceCountBulkManager<BulkInitContext>(new MonitorResourceLock(), tracerFactory.GetCommonMainTracer().Decorate("BulkManager".ToCommonOperationKey()));
         }
 
         /// <summary>

@@ -10,10 +10,11 @@ namespace Ellavan.Common.Sit.Manager.Log
     using static Ellavan.Common.Sit.Manager.OperationService.Common.CleanUnavailableContainersService;
     using Ellavan.Common.Sit.Manager.OperationService.Container.ClearZeroSession;
     using static Ellavan.Common.Sit.Manager.OperationService.Container.CreateHistoricalSessionOnLocalStorageService;
-    using Ellavan.Common.Sit.Manager.OperationService.Container.CreateReportOnRemoteStorageService;
+    // Not declared by any part and no type below comes from them (services of another version):
+    // using Ellavan.Common.Sit.Manager.OperationService.Container.CreateReportOnRemoteStorageService;
     using static Ellavan.Common.Sit.Manager.OperationService.Container.InitiateCollectionService;
     using static Ellavan.Common.Sit.Manager.OperationService.Container.RemoveExpiredHistoricalSessionsService;
-    using Ellavan.Common.Sit.Manager.OperationService.Container.RemoveZeroSession;
+    // using Ellavan.Common.Sit.Manager.OperationService.Container.RemoveZeroSession;
     using static Ellavan.Common.Sit.Manager.OperationService.Container.SynchronizeUIStateOperationService;
     using static Ellavan.Common.Sit.Manager.OperationService.Container.UploadHistoricalSessionOnRemoteStorageService;
     using static Ellavan.Common.Sit.Manager.OperationService.Container.UploadZeroSessionToDatabaseService;
@@ -37,6 +38,11 @@ namespace Ellavan.Common.Sit.Manager.Log
     /// </summary>
     internal class CompositorLog : Compositor<Ellavan.Common.Sit.Manager.Log.ILog>, Ellavan.Common.Sit.Manager.Log.ILog
     {
+        public CompositorLog(params Ellavan.Common.Sit.Manager.Log.ILog[] components)
+            : base(components)
+        {
+        }
+
         /// <summary>
         /// Item-level master operation log. The key type (item, container or common) must match the
         /// key type of the same policy on each back-end, because the key is passed through

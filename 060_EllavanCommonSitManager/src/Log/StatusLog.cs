@@ -342,13 +342,13 @@ namespace Ellavan.Common.Sit.Manager.Log
 		}
 
 		/// <summary>
-		/// This policy takes no key, so every logger it creates has no registrator and carries no
-		/// per-job context.
+		/// This policy takes no key: each logger it creates gets the facade's container and item
+		/// registrator factories and picks the registrator per event.
 		/// </summary>
 		public ICreationPolicy<IHistoricalSessionUploadRemoveLog> HistoricalSessionUploadRemoveLogCreationPolicy
 		{
 			get { return FunctionCreationPolicy.Create<UIFacadeHistoricalSessionUploadRemoveLogStatus>(() => 
-				{return new UIFacadeHistoricalSessionUploadRemoveLogStatus();}); }
+				{return new UIFacadeHistoricalSessionUploadRemoveLogStatus(facade.GetContainerStatusRegistrator, facade.GetItemStatusRegistrator);}); }
 		}
 
 		#region File Operation Forcer

@@ -570,10 +570,10 @@ namespace Ellavan.Common.Sit.Manager.Log
         #region GetFileOperationForcerLog
         private Ellavan.Common.Sit.OperationService.Messaging.External.FileOperationForcer.ILog GetFileOperationForcerLog()
         {
-            // Decorate receives a literal name here instead of an operation key. The tag stays the
+            // Decorate receives a fixed name here instead of the operation's key. The tag stays the
             // same no matter which operation triggers the forcer, and anything that filters the
             // trace by this name depends on the exact spelling.
-            FileOperationForcerLogTracer result = new FileOperationForcerLogTracer(tracerFactory.GetCommonMainTracer().Decorate(@"TargetDataResolverManager"));
+            FileOperationForcerLogTracer result = new FileOperationForcerLogTracer(tracerFactory.GetCommonMainTracer().Decorate(@"TargetDataResolverManager".ToCommonOperationKey()));
             return result;
         }
         #endregion

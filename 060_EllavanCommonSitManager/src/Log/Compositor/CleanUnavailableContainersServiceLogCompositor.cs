@@ -17,6 +17,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     /// </summary>
     internal class CleanUnavailableContainersServiceLogCompositor : OperationServiceCoreLogCompositorBase<ILog>, ILog, Ellavan.Common.Sit.OperationService.OperationServiceCore.ILog
     {
+        public CleanUnavailableContainersServiceLogCompositor(params ILog[] components)
+            : base(components)
+        {
+        }
+
         
         /// <summary>
         /// The key and exception go unchanged to each logger; this class adds no filtering or

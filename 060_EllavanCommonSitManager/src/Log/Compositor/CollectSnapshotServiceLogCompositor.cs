@@ -14,6 +14,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     /// </summary>
     internal class CollectSnapshotServiceLogCompositor : OperationServiceCoreLogCompositorBase<ILog>, ILog, Ellavan.Common.Sit.OperationService.OperationServiceCore.ILog
     {
+        public CollectSnapshotServiceLogCompositor(params ILog[] components)
+            : base(components)
+        {
+        }
+
         
         public void SetLastCollectionStartedDateTimeFailed(System.Exception exception)
         {

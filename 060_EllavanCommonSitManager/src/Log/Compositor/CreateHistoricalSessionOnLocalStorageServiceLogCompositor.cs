@@ -19,6 +19,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     /// </summary>
     internal class CreateHistoricalSessionOnLocalStorageServiceLogCompositor : OperationServiceCoreLogCompositorBase<ILog>, ILog, Ellavan.Common.Sit.OperationService.OperationServiceCore.ILog
     {
+        public CreateHistoricalSessionOnLocalStorageServiceLogCompositor(params ILog[] components)
+            : base(components)
+        {
+        }
+
         
         public void HistoricalSessionNoSuitableSnapshotForItemHasBeenFound(ItemKey itemKey)
         {

@@ -15,6 +15,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     /// </summary>
     internal class FileOperationForcerLogCompositor : Ellavan.Common.Sit.Compositor<ILog>, ILog
     {
+        public FileOperationForcerLogCompositor(params ILog[] components)
+            : base(components)
+        {
+        }
+
         
         /// <summary>
         /// The file-system event arguments are passed through as received, so every logger sees the

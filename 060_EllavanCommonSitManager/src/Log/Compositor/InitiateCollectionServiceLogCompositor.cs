@@ -14,6 +14,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     /// </summary>
     internal class InitiateCollectionServiceLogCompositor : OperationServiceCoreLogCompositorBase<ILog>, ILog, Ellavan.Common.Sit.OperationService.OperationServiceCore.ILog
     {
+        public InitiateCollectionServiceLogCompositor(params ILog[] components)
+            : base(components)
+        {
+        }
+
         
         /// <summary>
         /// Reading and writing the current initiate time are reported as separate events, so a

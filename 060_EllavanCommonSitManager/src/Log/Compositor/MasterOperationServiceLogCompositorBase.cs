@@ -16,6 +16,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
 	/// </summary>
 	internal abstract class MasterOperationServiceLogCompositorBase<T> : OperationServiceCoreLogCompositorBase<T>, Ellavan.Common.Sit.OperationService.MasterOperationService.ILog where T : Ellavan.Common.Sit.OperationService.MasterOperationService.ILog
 	{
+	    protected MasterOperationServiceLogCompositorBase(params T[] components)
+	        : base(components)
+	    {
+	    }
+
 		public void AddServiceFailed(OperationKey key, Exception exception)
 		{
 			// The key and exception are captured by the lambda, so every component receives the

@@ -19,6 +19,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     /// </summary>
     internal abstract class OperationServiceCoreLogCompositorBase<T> : Compositor<T>, OperationServiceCore.ILog where T : OperationServiceCore.ILog
     {
+        protected OperationServiceCoreLogCompositorBase(params T[] components)
+            : base(components)
+        {
+        }
+
         /// <summary>
         /// All forwarders share one shape, so the order in which components see an event, and
         /// whether a throwing component stops the rest, is decided by

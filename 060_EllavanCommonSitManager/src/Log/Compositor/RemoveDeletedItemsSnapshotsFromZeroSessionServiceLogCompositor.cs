@@ -12,6 +12,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     internal class RemoveDeletedItemsSnapshotsFromZeroSessionServiceLogCompositor :
         OperationServiceCoreLogCompositorBase<ILog>, ILog
     {
+        public RemoveDeletedItemsSnapshotsFromZeroSessionServiceLogCompositor(params ILog[] components)
+            : base(components)
+        {
+        }
+
         public void RemoveDeletedItemSnapshotFailed(ZeroSessionSnapshotKey snapshotKey, Exception exception)
         {
             // The key and exception are passed on unchanged, so every logger sees the same

@@ -12,6 +12,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     internal class RemoveDublicatedSnapshotsFromZeroSessionOperationServiceLogCompositor :
         OperationServiceCoreLogCompositorBase<ILog>, ILog
     {
+        public RemoveDublicatedSnapshotsFromZeroSessionOperationServiceLogCompositor(params ILog[] components)
+            : base(components)
+        {
+        }
+
         public void RemoveDuplicatedSnapshotFailed(ZeroSessionSnapshotKey snapshotKey, Exception exception)
         {
             // The lambda captures the arguments, so each component is called with the same key and

@@ -12,6 +12,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     internal class RemoveExpiredHistoricalSessionsServiceLogCompositor :
         OperationServiceCoreLogCompositorBase<ILog>, ILog
     {
+        public RemoveExpiredHistoricalSessionsServiceLogCompositor(params ILog[] components)
+            : base(components)
+        {
+        }
+
         public void RemoveExpiredHistoricalSessionFailed(SessionKey sessionKey, Exception exception)
         {
             this.ExecuteActionForAllComponents(l => l.RemoveExpiredHistoricalSessionFailed(sessionKey, exception));

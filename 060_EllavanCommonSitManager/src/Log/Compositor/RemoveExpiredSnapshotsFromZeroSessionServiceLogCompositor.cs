@@ -11,6 +11,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     internal class RemoveExpiredSnapshotsFromZeroSessionServiceLogCompositor :
         OperationServiceCoreLogCompositorBase<ILog>, ILog
     {
+        public RemoveExpiredSnapshotsFromZeroSessionServiceLogCompositor(params ILog[] components)
+            : base(components)
+        {
+        }
+
         public void RemoveExpiredZeroSessionSnapshotFailed(ZeroSessionSnapshotKey snapshotKey, Exception exception)
         {
             // The key and exception go to every component unchanged.

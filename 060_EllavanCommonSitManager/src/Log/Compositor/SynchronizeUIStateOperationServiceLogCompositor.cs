@@ -10,6 +10,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     internal class SynchronizeUIStateOperationServiceLogCompositor :
         OperationServiceCoreLogCompositorBase<ILog>, ILog
     {
+        public SynchronizeUIStateOperationServiceLogCompositor(params ILog[] components)
+            : base(components)
+        {
+        }
+
         public void CheckRemoteStorageSessionFailed(DateTime dateTime, Exception exception)
         {
             // The DateTime is passed on as given.

@@ -12,6 +12,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     internal class UIFacadeCommandExecutorLogCompositor : Compositor<ICommandExecutorLog>,
         ICommandExecutorLog
     {
+        public UIFacadeCommandExecutorLogCompositor(params ICommandExecutorLog[] components)
+            : base(components)
+        {
+        }
+
         public void CommandExecutingStarted(Guid commandKey, string commandInfo)
         {
             this.ExecuteActionForAllComponents(l =>

@@ -10,6 +10,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     internal class UIFacadeCommandHandlerLogCompositor : Compositor<ICommandHandlerLog>,
         ICommandHandlerLog
     {
+        public UIFacadeCommandHandlerLogCompositor(params ICommandHandlerLog[] components)
+            : base(components)
+        {
+        }
+
         public void CommandHandlingStarted()
         {
             this.ExecuteActionForAllComponents(l => l.CommandHandlingStarted());

@@ -13,6 +13,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
         Compositor<IHistoricalSessionUploadRemoveLog>,
         IHistoricalSessionUploadRemoveLog
     {
+        public UIFacadeHistoricalSessionUploadRemoveLogCompositor(params IHistoricalSessionUploadRemoveLog[] components)
+            : base(components)
+        {
+        }
+
         public void RemovingHistoricalSessionStarted( ContainerKey containerKey, DateTime when )
         {
             ExecuteActionForAllComponents( c => c.RemovingHistoricalSessionStarted( containerKey, when ) );

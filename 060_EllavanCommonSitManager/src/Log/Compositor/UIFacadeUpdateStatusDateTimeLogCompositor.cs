@@ -9,6 +9,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     /// </summary>
     internal class UIFacadeUpdateStatusDateTimeLogCompositor : Compositor<IUpdateStatusDateTimeLog>, IUpdateStatusDateTimeLog
     {
+        public UIFacadeUpdateStatusDateTimeLogCompositor(params IUpdateStatusDateTimeLog[] components)
+            : base(components)
+        {
+        }
+
         public void UpdatingStatusDateTimeFailed( Exception e )
         {
             ExecuteActionForAllComponents( c => c.UpdatingStatusDateTimeFailed( e ) );

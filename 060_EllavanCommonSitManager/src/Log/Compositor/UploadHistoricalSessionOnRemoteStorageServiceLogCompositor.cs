@@ -11,6 +11,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     internal class UploadHistoricalSessionOnRemoteStorageServiceLogCompositor :
         OperationServiceCoreLogCompositorBase<ILog>, ILog
     {
+        public UploadHistoricalSessionOnRemoteStorageServiceLogCompositor(params ILog[] components)
+            : base(components)
+        {
+        }
+
         public void UploadHistoricalSessionOnRemoteStorageFailed( SessionKey sessionKey, Exception e )
         {
             ExecuteActionForAllComponents( c => c.UploadHistoricalSessionOnRemoteStorageFailed( sessionKey, e ) );

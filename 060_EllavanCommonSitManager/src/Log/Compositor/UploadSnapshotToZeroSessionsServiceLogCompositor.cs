@@ -10,6 +10,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
     internal class UploadSnapshotToZeroSessionsServiceLogCompositor :
         OperationServiceCoreLogCompositorBase<ILog>, ILog
     {
+        public UploadSnapshotToZeroSessionsServiceLogCompositor(params ILog[] components)
+            : base(components)
+        {
+        }
+
         public void UploadSnapshotToZeroSessionFailed( DateTime startPeriod, Exception exception )
         {
             ExecuteActionForAllComponents( c => c.UploadSnapshotToZeroSessionFailed( startPeriod, exception ) );

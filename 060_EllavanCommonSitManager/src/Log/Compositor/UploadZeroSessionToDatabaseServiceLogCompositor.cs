@@ -13,6 +13,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Compositor
 	/// </summary>
 	internal class UploadZeroSessionToDatabaseServiceLogCompositor : OperationServiceCoreLogCompositorBase<ILog>, ILog
 	{
+	    public UploadZeroSessionToDatabaseServiceLogCompositor(params ILog[] components)
+	        : base(components)
+	    {
+	    }
+
 		public bool ItemUploadFailed(ItemKey item, Exception exception)
 		{
 			// Aggregate with a false seed and a non-short-circuiting fold evaluates every

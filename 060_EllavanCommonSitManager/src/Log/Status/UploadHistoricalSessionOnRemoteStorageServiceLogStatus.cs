@@ -12,6 +12,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Status;
 /// </summary>
 internal class UploadHistoricalSessionOnRemoteStorageServiceLogStatus : OperationServiceCoreLogStatus, UploadHistoricalSessionOnRemoteStorageService.ILog, global::Ellavan.Common.Sit.OperationService.OperationServiceCore.ILog
 {
+	public UploadHistoricalSessionOnRemoteStorageServiceLogStatus(IStatusRegistrator statusRegistrator)
+		: base(statusRegistrator)
+	{
+	}
+
 	/// <summary>
 	/// Only records the error. Finishing the operation is left to the base class.
 	/// </summary>

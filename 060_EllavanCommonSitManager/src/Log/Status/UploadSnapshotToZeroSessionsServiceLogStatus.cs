@@ -13,6 +13,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Status;
 /// </summary>
 internal class UploadSnapshotToZeroSessionsServiceLogStatus : OperationServiceCoreLogStatus, UploadSnapshotToZeroSessionsService.ILog, global::Ellavan.Common.Sit.OperationService.OperationServiceCore.ILog
 {
+	public UploadSnapshotToZeroSessionsServiceLogStatus(IStatusRegistrator statusRegistrator)
+		: base(statusRegistrator)
+	{
+	}
+
 	/// <summary>
 	/// Only records the error. Finishing the operation is left to the base class.
 	/// </summary>

@@ -9,11 +9,11 @@ using Ellavan.Common.Sit.OperationService.Messaging;
 // using Ellavan.Common.Sit.Manager.OperationService.Common.CleanUnavailableContainersService.Settings;
 // using Ellavan.Common.Sit.Manager.OperationService.Item.CollectSnapshotService.Settings;
 // using Ellavan.Common.Sit.Manager.OperationService.Container.CreateHistoricalSessionOnLocalStorageService.Settings;
-using Ellavan.Common.Sit.Manager.OperationService.SitUploadToServer.Settings;
-using Ellavan.Common.Sit.Manager.OperationService.SitUploadToStorage.Settings;
+// using Ellavan.Common.Sit.Manager.OperationService.SitUploadToServer.Settings;
+// using Ellavan.Common.Sit.Manager.OperationService.SitUploadToStorage.Settings;
 using Ellavan.Common.Sit.Configuration;
 using System.Threading;
-using Ellavan.Common.Sit.UI.Plugin;
+// using Ellavan.Common.Sit.UI.Plugin;  (no part declares it and no type here comes from it)
 using Ellavan.Common.Sit.OperationService.Configuration.Retry;
 using Ellavan.Common.Sit.OperationService.Configuration.Schedule;
 

@@ -12,6 +12,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 	/// </summary>
 	internal class RemoveDeletedItemsSnapshotsFromZeroSessionServiceLogTracer : OperationServiceCoreLogTracer, RemoveDeletedItemsSnapshotsFromZeroSessionService.ILog, OperationServiceCore.ILog
 	{
+		public RemoveDeletedItemsSnapshotsFromZeroSessionServiceLogTracer(Ellavan.Common.Sit.Tracer.ITracer tracer)
+			: base(tracer)
+		{
+		}
+
 		public void RemoveDeletedItemSnapshotFailed(ZeroSessionSnapshotKey zeroSessionSnapshotKey, Exception exception)
 		{
 			// The key, a line break and the exception fill the message placeholders in that order,

@@ -12,6 +12,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 	/// </summary>
 	internal class RemoveDublicatedSnapshotsFromZeroSessionOperationServiceLogTracer : OperationServiceCoreLogTracer, RemoveDublicatedSnapshotsFromZeroSessionOperationService.ILog, OperationServiceCore.ILog
 	{
+		public RemoveDublicatedSnapshotsFromZeroSessionOperationServiceLogTracer(Ellavan.Common.Sit.Tracer.ITracer tracer)
+			: base(tracer)
+		{
+		}
+
 		public void RemoveDuplicatedSnapshotFailed(ZeroSessionSnapshotKey zeroSessionSnapshotKey, Exception exception)
 		{
 			// Arguments fill the placeholders as key, line break, exception; keep the resource

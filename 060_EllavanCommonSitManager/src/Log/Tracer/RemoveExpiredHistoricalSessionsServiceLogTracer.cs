@@ -12,6 +12,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 	/// </summary>
 	internal class RemoveExpiredHistoricalSessionsServiceLogTracer : OperationServiceCoreLogTracer, RemoveExpiredHistoricalSessionsService.ILog, OperationServiceCore.ILog
 	{
+		public RemoveExpiredHistoricalSessionsServiceLogTracer(Ellavan.Common.Sit.Tracer.ITracer tracer)
+			: base(tracer)
+		{
+		}
+
 		public void RemoveExpiredHistoricalSessionFailed(SessionKey sessionKey, Exception exception)
 		{
 			tracer.Error(string.Format(File.Log.Tracer.Manager.RemoveExpiredHistoricalSessionsServiceLogTracer.RemoveExpiredHistoricalSessionFailed, sessionKey, Environment.NewLine, exception));

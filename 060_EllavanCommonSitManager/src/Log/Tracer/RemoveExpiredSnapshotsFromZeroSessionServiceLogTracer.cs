@@ -11,6 +11,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 	/// </summary>
 	internal class RemoveExpiredSnapshotsFromZeroSessionServiceLogTracer : OperationServiceCoreLogTracer, RemoveExpiredSnapshotsFromZeroSessionService.ILog, OperationServiceCore.ILog
 	{
+		public RemoveExpiredSnapshotsFromZeroSessionServiceLogTracer(Ellavan.Common.Sit.Tracer.ITracer tracer)
+			: base(tracer)
+		{
+		}
+
 		public void RemoveExpiredZeroSessionSnapshotFailed(ZeroSessionSnapshotKey zeroSessionSnapshotKey, Exception exception)
 		{
 			// Placeholder order is key, line break, exception.

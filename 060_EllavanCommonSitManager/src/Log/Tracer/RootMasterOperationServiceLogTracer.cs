@@ -10,6 +10,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 	/// </summary>
 	internal class RootMasterOperationServiceLogTracer : MasterOperationServiceLogTracer, MasterOperationService.ILog, OperationServiceCore.ILog
 	{
+		public RootMasterOperationServiceLogTracer(Ellavan.Common.Sit.Tracer.ITracer tracer)
+			: base(tracer)
+		{
+		}
+
 		public void UpdateOwnConfigurationFailed(Exception exception)
 		{
 			// Here the line break is placeholder zero and the exception placeholder one, since no

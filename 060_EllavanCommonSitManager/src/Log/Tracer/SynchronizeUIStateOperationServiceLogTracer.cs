@@ -11,6 +11,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 	/// </summary>
 	internal class SynchronizeUIStateOperationServiceLogTracer : OperationServiceCoreLogTracer, SynchronizeUIStateOperationService.ILog, OperationServiceCore.ILog
 	{
+		public SynchronizeUIStateOperationServiceLogTracer(Ellavan.Common.Sit.Tracer.ITracer tracer)
+			: base(tracer)
+		{
+		}
+
 		public void CheckRemoteStorageSessionFailed(DateTime statusDateTime, Exception exception)
 		{
 			// The status time is formatted with the resource's default formatting, not the

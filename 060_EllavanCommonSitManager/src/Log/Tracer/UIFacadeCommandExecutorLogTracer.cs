@@ -1,5 +1,4 @@
 using System;
-using Ellavan.Common.Sit.Resources;
 using Ellavan.Common.Sit.Tracer;
 using Ellavan.Common.Sit.UI.StateInTimeCommand.Executor;
 using Ellavan.Common.Sit;
@@ -27,14 +26,14 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
            
 			// The command name comes before the parameters id in the arguments, although the
 			// method takes them the other way round.
-			tracer.Info(string.Format(Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandExecutingStarted, uiStateInTimeCommandName, uiStateInTimeCommandParametersId));
+			tracer.Info(string.Format(File.Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandExecutingStarted, uiStateInTimeCommandName, uiStateInTimeCommandParametersId));
         }
 
 
 		public void CommandExecutingSucceded(Guid uiStateInTimeCommandParametersId, string uiStateInTimeCommandName)
 		{
 
-			tracer.Info(string.Format(Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandExecutingSucceded, uiStateInTimeCommandName, uiStateInTimeCommandParametersId));
+			tracer.Info(string.Format(File.Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandExecutingSucceded, uiStateInTimeCommandName, uiStateInTimeCommandParametersId));
         }
 
 
@@ -44,7 +43,7 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 		/// </summary>
 		public bool CommandExecutingFailed(Exception exception)
 		{
-			tracer.Info(Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandExecutingFailed);
+			tracer.Info(File.Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandExecutingFailed);
 			return false;
 		}
 
@@ -52,7 +51,7 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 		public void CommandExecutingCanceled(Guid uiStateInTimeCommandParametersId, string uiStateInTimeCommandName)
 		{
 
-			tracer.Info(string.Format(Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandExecutingCanceled, uiStateInTimeCommandName, uiStateInTimeCommandParametersId));
+			tracer.Info(string.Format(File.Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandExecutingCanceled, uiStateInTimeCommandName, uiStateInTimeCommandParametersId));
         }
 
 		#endregion

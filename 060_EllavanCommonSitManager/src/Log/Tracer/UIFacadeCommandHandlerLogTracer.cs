@@ -1,5 +1,4 @@
 using System;
-using Ellavan.Common.Sit.Resources;
 using Ellavan.Common.Sit.Tracer;
 using Ellavan.Common.Sit.UI.StateInTimeCommand.Handler;
 using Ellavan.Common.Sit;
@@ -24,7 +23,7 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 
 		public void CommandHandlingStarted()
 		{
-			tracer.Info(Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandHandlingStarted);
+			tracer.Info(File.Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandHandlingStarted);
 		}
 
 
@@ -32,7 +31,7 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 		{
             
 			// Name first, then id, matching the placeholder order in the resource text.
-			tracer.Info(string.Format(Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandHandlingSucceded, uiStateInTimeCommandName, uiStateInTimeCommandParametersId));
+			tracer.Info(string.Format(File.Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandHandlingSucceded, uiStateInTimeCommandName, uiStateInTimeCommandParametersId));
         }
 
 
@@ -40,13 +39,13 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 		{
 			// Unlike the other handling events, this one is written at Error level, with the
 			// exception after a line break.
-			tracer.Error(string.Format(Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandHandlingFailed, Environment.NewLine, exception));
+			tracer.Error(string.Format(File.Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandHandlingFailed, Environment.NewLine, exception));
 		}
 
 
 		public void CommandHandlingCanceled()
 		{
-			tracer.Info(Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandHandlingCanceled);
+			tracer.Info(File.Log.Tracer.Manager.UIFacadeCommandHandlerLogTracer.UIStateInTimeCommandHandlingCanceled);
 		}
 
 

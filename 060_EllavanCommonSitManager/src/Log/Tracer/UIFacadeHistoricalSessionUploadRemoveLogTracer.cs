@@ -1,7 +1,6 @@
 using System;
 using Ellavan.Common.Sit.Keys;
-using Ellavan.Common.Sit.Resources;
-using StatusLevel = Ellavan.Common.Sit.Status.StatusLevel;
+using StatusLevel = Ellavan.Common.Sit.StatusLevel;
 using Ellavan.Common.Sit.Tracer;
 using Ellavan.Common.Sit.UI.ExtensionsAndHelpers;
 using Ellavan.Common.Sit.UI.StateInTimeCommand.Executor;
@@ -30,13 +29,13 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 		{
 			// Status times go through ToStringAttributeValue so every message from this class
 			// shows them in the same form.
-			tracer.Info(string.Format(Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.UploadingHistoricalSessionStarted, statusDateTime.ToStringAttributeValue(), containerKey));
+			tracer.Info(string.Format(File.Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.UploadingHistoricalSessionStarted, statusDateTime.ToStringAttributeValue(), containerKey));
         }
 
 
 		public void UploadingHistoricalSessionSucceded(ContainerKey containerKey, DateTime statusDateTime)
 		{
-			tracer.Info(string.Format(Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.UploadingHistoricalSessionSucceded, statusDateTime.ToStringAttributeValue(), containerKey));
+			tracer.Info(string.Format(File.Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.UploadingHistoricalSessionSucceded, statusDateTime.ToStringAttributeValue(), containerKey));
         }
 
 
@@ -45,7 +44,7 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 		/// </summary>
 		public bool UploadingHistoricalSessionFailed(ContainerKey containerKey, DateTime statusDateTime, Exception exception)
 		{
-			tracer.Error(string.Format(Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.UploadingHistoricalSessionFailed, statusDateTime.ToStringAttributeValue(), containerKey, Environment.NewLine, exception));
+			tracer.Error(string.Format(File.Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.UploadingHistoricalSessionFailed, statusDateTime.ToStringAttributeValue(), containerKey, Environment.NewLine, exception));
 			return false;
 		}
 
@@ -60,11 +59,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 				case StatusLevel.Warning:
 					// The same arguments feed both resources, so each must use the same
 					// placeholder order: time, key, line break, exception.
-					tracer.Warning(string.Format(Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.UploadingItemHistoricalSessionWarning, statusDateTime.ToStringAttributeValue(), itemKey, Environment.NewLine, exception));
+					tracer.Warning(string.Format(File.Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.UploadingItemHistoricalSessionWarning, statusDateTime.ToStringAttributeValue(), itemKey, Environment.NewLine, exception));
 					break;
 
 				case StatusLevel.Error:
-					tracer.Error(string.Format(Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.UploadingItemHistoricalSessionFailed, statusDateTime.ToStringAttributeValue(), itemKey, Environment.NewLine, exception));
+					tracer.Error(string.Format(File.Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.UploadingItemHistoricalSessionFailed, statusDateTime.ToStringAttributeValue(), itemKey, Environment.NewLine, exception));
 					break;
 
 				default:
@@ -80,13 +79,13 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 
 		public void RemovingHistoricalSessionStarted(ContainerKey containerKey, DateTime statusDateTime)
 		{
-			tracer.Info(string.Format(Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.RemovingHistoricalSessionStarted, statusDateTime.ToStringAttributeValue(), containerKey));
+			tracer.Info(string.Format(File.Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.RemovingHistoricalSessionStarted, statusDateTime.ToStringAttributeValue(), containerKey));
         }
 
 
 		public void RemovingHistoricalSessionSucceded(ContainerKey containerKey, DateTime statusDateTime)
 		{
-			tracer.Info(string.Format(Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.RemovingHistoricalSessionSucceded, statusDateTime.ToStringAttributeValue(), containerKey));
+			tracer.Info(string.Format(File.Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.RemovingHistoricalSessionSucceded, statusDateTime.ToStringAttributeValue(), containerKey));
         }
 
 
@@ -95,7 +94,7 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 		/// </summary>
 		public bool RemoveHistoricalSessionFailed(ContainerKey containerKey, DateTime statusDateTime, Exception exception)
 		{
-			tracer.Error(string.Format(Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.RemoveHistoricalSessionFailed, statusDateTime.ToStringAttributeValue(), containerKey, Environment.NewLine, exception));
+			tracer.Error(string.Format(File.Log.Tracer.Manager.UIFacadeHistoricalSessionUploadRemoveLogTracer.RemoveHistoricalSessionFailed, statusDateTime.ToStringAttributeValue(), containerKey, Environment.NewLine, exception));
 			return false;
 		}
 

@@ -1,5 +1,4 @@
 using System;
-using Ellavan.Common.Sit.Resources;
 using Ellavan.Common.Sit.Tracer;
 using Ellavan.Common.Sit.UI.StateInTimeCommand.Writer;
 using Ellavan.Common.Sit;
@@ -25,25 +24,25 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 		public void UpdatingStatusDateTimeFailed(Exception exception)
 		{
 			// Only failures carry details: a line break, then the exception.
-			tracer.Error(string.Format(Log.Tracer.Manager.UIFacadeUpdateStatusDateTimeLogTracer.UpdatingStatusDateTimeFailed, Environment.NewLine, exception));
+			tracer.Error(string.Format(File.Log.Tracer.Manager.UIFacadeUpdateStatusDateTimeLogTracer.UpdatingStatusDateTimeFailed, Environment.NewLine, exception));
 		}
 
 
 		public void UpdatingStatusDateTimeStarted()
 		{
-			tracer.Info(Log.Tracer.Manager.UIFacadeUpdateStatusDateTimeLogTracer.UpdatingStatusDateTimeStarted);
+			tracer.Info(File.Log.Tracer.Manager.UIFacadeUpdateStatusDateTimeLogTracer.UpdatingStatusDateTimeStarted);
 		}
 
 
 		public void UpdatingStatusDateTimeSucceded()
 		{
-			tracer.Info(Log.Tracer.Manager.UIFacadeUpdateStatusDateTimeLogTracer.UpdatingStatusDateTimeSucceded);
+			tracer.Info(File.Log.Tracer.Manager.UIFacadeUpdateStatusDateTimeLogTracer.UpdatingStatusDateTimeSucceded);
 		}
 
 
 		public void UpdatingStatusDateTimeCanceled()
 		{
-			tracer.Info(Log.Tracer.Manager.UIFacadeUpdateStatusDateTimeLogTracer.UpdatingStatusDateTimeCanceled);
+			tracer.Info(File.Log.Tracer.Manager.UIFacadeUpdateStatusDateTimeLogTracer.UpdatingStatusDateTimeCanceled);
 		}
 
 

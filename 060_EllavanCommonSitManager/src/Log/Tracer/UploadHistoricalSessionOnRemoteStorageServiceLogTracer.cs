@@ -11,6 +11,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 	/// </summary>
 	internal class UploadHistoricalSessionOnRemoteStorageServiceLogTracer : OperationServiceCoreLogTracer, UploadHistoricalSessionOnRemoteStorageService.ILog, OperationServiceCore.ILog
 	{
+		public UploadHistoricalSessionOnRemoteStorageServiceLogTracer(Ellavan.Common.Sit.Tracer.ITracer tracer)
+			: base(tracer)
+		{
+		}
+
 		public void UploadHistoricalSessionOnRemoteStorageFailed(SessionKey sessionKey, Exception exception)
 		{
 			// Placeholder order is session key, line break, exception.

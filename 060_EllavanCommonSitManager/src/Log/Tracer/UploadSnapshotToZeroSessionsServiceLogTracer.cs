@@ -10,6 +10,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 	/// </summary>
 	internal class UploadSnapshotToZeroSessionsServiceLogTracer : OperationServiceCoreLogTracer, UploadSnapshotToZeroSessionsService.ILog, OperationServiceCore.ILog
 	{
+		public UploadSnapshotToZeroSessionsServiceLogTracer(Ellavan.Common.Sit.Tracer.ITracer tracer)
+			: base(tracer)
+		{
+		}
+
 		public void UploadSnapshotToZeroSessionFailed(DateTime itemStatusDateTime, Exception exception)
 		{
 			// The time uses default formatting, and the line break separates it from the

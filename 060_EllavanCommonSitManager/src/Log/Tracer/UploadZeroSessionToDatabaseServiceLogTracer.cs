@@ -13,6 +13,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Tracer
 	/// </summary>
 	internal class UploadZeroSessionToDatabaseServiceLogTracer : OperationServiceCoreLogTracer, UploadZeroSessionToDatabaseService.ILog, OperationServiceCore.ILog
 	{
+		public UploadZeroSessionToDatabaseServiceLogTracer(Ellavan.Common.Sit.Tracer.ITracer tracer)
+			: base(tracer)
+		{
+		}
+
 		/// <summary>
 		/// Logs at Error level and always returns false.
 		/// </summary>

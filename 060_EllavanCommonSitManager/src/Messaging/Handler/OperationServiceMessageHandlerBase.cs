@@ -435,7 +435,7 @@ namespace Ellavan.Common.Sit.Manager.Messaging.Handler
             // the registering thread.
             if (args?.Key == null)
                 throw new ArgumentNullException(nameof(args));
-            else if (!(args.Key is CommonOperationKey commonOperationKey))
+            if (!(args.Key is CommonOperationKey commonOperationKey))
                 throw new ArgumentException($"args.Key is {args.Key.GetType().FullName} which is not of a type {typeof(CommonOperationKey).FullName}");
             // args.Message is passed on as is; null checks on it are left to the derived handler.
             ProcessCommonOperationServiceMessage(commonOperationKey, args.Message);
@@ -454,7 +454,7 @@ namespace Ellavan.Common.Sit.Manager.Messaging.Handler
             // Same rule as for common services: only a ContainerOperationKey is accepted.
             if (args?.Key == null)
                 throw new ArgumentNullException(nameof(args));
-            else if (!(args.Key is ContainerOperationKey containerOperationKey))
+            if (!(args.Key is ContainerOperationKey containerOperationKey))
                 throw new ArgumentException($"args.Key is {args.Key.GetType().FullName} which is not of a type {typeof(ContainerOperationKey).FullName}");
             ProcessContainerOperationServiceMessage(containerOperationKey, args.Message);
         }
@@ -473,7 +473,7 @@ namespace Ellavan.Common.Sit.Manager.Messaging.Handler
             // passed on, not the registry key.
             if (args?.Key == null)
                 throw new ArgumentNullException(nameof(args));
-            else if (!(args.Key is ItemOperationKey itemOperationKey))
+            if (!(args.Key is ItemOperationKey itemOperationKey))
                 throw new ArgumentException($"args.Key is {args.Key.GetType().FullName} which is not of a type {typeof(ItemOperationKey).FullName}");
             ProcessItemOperationServiceMessage(itemOperationKey, args.Message);
         }
