@@ -17,6 +17,17 @@ namespace Ellavan.Common.CollectorStatistics
         readonly Action<string> _requestLogAction;
         readonly Action<string> _performanceAction;
 
+        /// <summary>
+        /// Sends to the "ServiceControllerEndpoint" service through the broker (the form 141 calls).
+        /// </summary>
+        public StatisticsSenderToAuditCoreFactory(
+            Action<string> resultLogAction,
+            Action<string> requestLogAction,
+            Action<string> performanceAction = null)
+            : this(ACNodeFactory.CreateNode, CreateProcessor, resultLogAction, requestLogAction, performanceAction)
+        {
+        }
+
         internal StatisticsSenderToAuditCoreFactory(
             Func<string, string, IACNode> nodeFactory,
             Func<IRequestProcessor> processorFactory,
@@ -46,8 +57,7 @@ namespace Ellavan.Common.CollectorStatistics
         }
         
         /// <summary>
-        /// Opens a processor for the "ServiceControllerEndpoint" endpoint; nothing in this class
-        /// calls it.
+        /// Opens a processor for the "ServiceControllerEndpoint" endpoint, once per send.
         /// </summary>
         [ExcludeFromCodeCoverage]
         static IRequestProcessor CreateProcessor()

@@ -5,6 +5,8 @@ using Ellavan.AuditCore;
 using Ellavan.Common.Messaging;
 using Ellavan.Common.Services.Threading;
 using System.Diagnostics;
+// Ellavan.Common.Services.Threading (054) has a CancellationTokenSource too; the handlers take the framework's token.
+using CancellationTokenSource = System.Threading.CancellationTokenSource;
 
 internal sealed class CommandFactory
 {
@@ -76,7 +78,7 @@ internal sealed class CommandSession: IDisposable
 
     internal bool IsAlive()
     {
-        return myHandler.Lifetime != CommandHandlerLifetime.Command;
+        return myHandler.Lifetime != Lifetime.Command;
     }
 
     internal CommandSession CreateChild()

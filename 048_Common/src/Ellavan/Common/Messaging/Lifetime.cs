@@ -6,6 +6,12 @@ namespace Ellavan.Common.Messaging
 	public enum Lifetime
 	{
 		Singleton,
-		Scoped
+		Scoped,
+		// Named by CommandSession.IsAlive and by the handlers in 101 and 106. A Command handler
+		// serves one command; the others stay alive for the next pages of their session.
+		Command,
+		Transient,
+		Short,
+		User
 	}
 }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Acme.Common.UsageStatistics
+namespace Ellavan.Common.UsageStatistics
 {
     public static class DictionaryExtension
     {

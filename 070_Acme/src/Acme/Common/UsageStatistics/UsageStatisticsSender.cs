@@ -1,11 +1,11 @@
-using Acme.AuditCore;
+using Ellavan.AuditCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Acme.Common.UsageStatistics.Aggregators;
+using Ellavan.Common.UsageStatistics.Aggregators;
 
-namespace Acme.Common.UsageStatistics
+namespace Ellavan.Common.UsageStatistics
 {
     /// <summary>
     /// One named group of counters; each item becomes a child node of the node with this name.
@@ -203,7 +203,7 @@ namespace Acme.Common.UsageStatistics
             foreach (var counter in durationCounters)
             {
                 yield return FormatStoreRequestFrame(
-                    Acme.AuditCore.Constants.EventConstants.attr_counterNameDataCollectionTime,
+                    Ellavan.AuditCore.Constants.EventConstants.attr_counterNameDataCollectionTime,
                     auditSystemId: auditSystemId,
                     monitoringPlanId: monitoringPlanId,
                     details: new[]
@@ -220,7 +220,7 @@ namespace Acme.Common.UsageStatistics
         {
             // Passing no columns leaves the params array empty, so the frame starts with only
             // monitoringPlanId.
-            IACNode rootNode = FormatStoreRequestFrame(Constants.EventConstants.attr_counterNameOperationalCounters,
+            IACNode rootNode = FormatStoreRequestFrame(Ellavan.AuditCore.Constants.EventConstants.attr_counterNameOperationalCounters,
                 auditSystemId: null, monitoringPlanId: monitoringPlanId, details: null);
 
             rootNode.AddChild(CreateNode("productId", productId));
@@ -276,7 +276,7 @@ namespace Acme.Common.UsageStatistics
                 // Runs before the service is opened, so a handler exception skips the upload and
                 // is reported as a send exception.
                 beforeUploadEvent?.Invoke(rootNode);
-                using (Acme.AuditCore.IRequestProcessor client = Acme.AuditCore.CServiceClient.OpenACService("AuditJournalService"))
+                using (Ellavan.AuditCore.IRequestProcessor client = Ellavan.AuditCore.CServiceClient.OpenACService("AuditJournalService"))
                 {
                     IACNode response = client.ProcessRequest(rootNode);                    
                     afterUploadEvent?.Invoke(response);

@@ -71,7 +71,7 @@ namespace Ellavan.Common.Messaging.Client
             // and overflows past int range.
             if (request.Command.CommandTimeout.TotalMilliseconds > 0)
             {
-                requestNode.SetAttribute("CommandTimeout", (int)request.Command.CommandTimeout.TotalMilliseconds);
+                requestNode.SetAttribute("<Command/timeout>", (int)request.Command.CommandTimeout.TotalMilliseconds);
             }
 
             var response = m_processor.ProcessRequest(requestNode);
@@ -110,7 +110,7 @@ namespace Ellavan.Common.Messaging.Client
                     if (!name.Equals(StringResources.GetString(-489069899), StringComparison.OrdinalIgnoreCase) && 
                         !name.Equals(StringResources.GetString(-489069872), StringComparison.OrdinalIgnoreCase))
                     {
-                        serviceResponse.SetContents(content);
+                        serviceResponse.SetBody(content);
                         break;
                     }
                 }

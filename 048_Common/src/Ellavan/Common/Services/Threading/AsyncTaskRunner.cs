@@ -186,7 +186,7 @@ namespace Ellavan.Common.Services.Threading
                 }
             }
             if(ListUtil.HasElements(exceptions))
-                throw new AggregateException(exceptions);
+                throw new System.AggregateException(exceptions);
         }
     }
 }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Acme.Common.UsageStatistics.Aggregators
+namespace Ellavan.Common.UsageStatistics.Aggregators
 {
     /// <summary>
     /// Interface that might be used for organization of aggregation process for some entities

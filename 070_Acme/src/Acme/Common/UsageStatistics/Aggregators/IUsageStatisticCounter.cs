@@ -1,4 +1,4 @@
-namespace Acme.Common.UsageStatistics.Aggregators
+namespace Ellavan.Common.UsageStatistics.Aggregators
 {
     /// <summary>
     /// Holds one statistic; each Push feeds a value from which CounterValue is recalculated.

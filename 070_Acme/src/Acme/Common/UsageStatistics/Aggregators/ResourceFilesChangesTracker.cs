@@ -5,9 +5,9 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using Acme.Common.Compression.Zlib.Checksum;
+using Ellavan.Common.Compression.Zlib.Checksum;
 
-namespace Acme.Common.UsageStatistics.Aggregators
+namespace Ellavan.Common.UsageStatistics.Aggregators
 {
     /// <summary>
     /// Diffs a resource text file in the working folder against its last saved copy, or the

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Ellavan.Resources.ResourceFile.Services.Helpers;
 
 namespace Ellavan.Common.UsageStatistics.Aggregators
 {
