@@ -8,7 +8,7 @@ export MONO_IOMAP=all
 results="$(mktemp -d)/results.xml"
 status=0
 xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
-    tests/Security.Tests/bin/Release/Security.Tests.dll -noshadow -xml "$results" "$@" || status=$?
+    tests/Security.Tests/bin/Release/Security.Tests.dll -noshadow -appdomains denied -xml "$results" "$@" || status=$?
 python3 - "$results" <<'PY'
 import sys, xml.etree.ElementTree as ET
 a = ET.parse(sys.argv[1]).getroot().find('assembly')

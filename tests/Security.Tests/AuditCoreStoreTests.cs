@@ -30,7 +30,7 @@ namespace Security.Tests
 
         protected Process StartProbe(params string[] args)
         {
-            var exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "AuditCoreProbe", "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Name, "AuditCoreProbe.exe"));
+            var exe = Path.GetFullPath(Path.Combine(System.IO.Path.GetDirectoryName(typeof(Security.Tests.DataModelTests).Assembly.Location), "..", "..", "..", "AuditCoreProbe", "bin", new DirectoryInfo(System.IO.Path.GetDirectoryName(typeof(Security.Tests.DataModelTests).Assembly.Location).TrimEnd(Path.DirectorySeparatorChar)).Name, "AuditCoreProbe.exe"));
             bool mono = Type.GetType("Mono.Runtime") != null;
             var info = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + string.Join(" ", args.Select(a => "\"" + a + "\"")))
             {

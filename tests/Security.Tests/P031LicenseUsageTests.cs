@@ -69,7 +69,7 @@ namespace Security.Tests
                 values.Add(new XElement("value", new XAttribute("name", "SendingUrl"), new XAttribute("type", "string"), sendingUrl));
             values.Save(Path.Combine(key, "values.xml"));
 
-            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ellavan.PELVEVO.LicenseUsageStatisticsSender.exe");
+            var exe = Path.Combine(System.IO.Path.GetDirectoryName(typeof(Security.Tests.DataModelTests).Assembly.Location), "Ellavan.PELVEVO.LicenseUsageStatisticsSender.exe");
             var info = new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true };
             info.EnvironmentVariables["ELLAVAN_AUDITCORE_DATA"] = DataFolder;
             info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
