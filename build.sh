@@ -5,13 +5,28 @@ cd "$(dirname "$0")"
 dotnet build Security.sln -c Release -nologo -v q -clp:ErrorsOnly -p:WarningLevel=0
 packages="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')"
 export MONO_IOMAP=all
-results="$(mktemp -d)/results.xml"
-status=0
+log="$(mktemp)"
 xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
-    tests/Security.Tests/bin/Release/Security.Tests.dll -noshadow -appdomains denied -xml "$results" "$@" || status=$?
-python3 - "$results" <<'PY'
-import sys, xml.etree.ElementTree as ET
-a = ET.parse(sys.argv[1]).getroot().find('assembly')
-print(f"{a.get('passed')} passed, {a.get('failed')} failed, {a.get('skipped')} skipped")
+    tests/Security.Tests/bin/Release/Security.Tests.dll -noshadow -verbose "$@" > "$log" 2>&1 &
+runner=$!
+# Mono can hang unloading the test domain while product thread pools still wait for work; the
+# run is over once the runner prints "Finished:", so it then gets 60 s to exit and is stopped.
+while kill -0 "$runner" 2>/dev/null; do
+    if grep -q "^  Finished:" "$log"; then
+        for _ in $(seq 60); do kill -0 "$runner" 2>/dev/null || break; sleep 1; done
+        pkill -f "xunit.console.exe tests/Security.Tests" || true
+        break
+    fi
+    sleep 2
+done
+wait "$runner" || true
+grep -v "\[STARTING\]\|\[FINISHED\]" "$log" || true
+python3 - "$log" <<'PY'
+import re, sys
+text = open(sys.argv[1], errors="replace").read()
+finished = len(re.findall(r"\[FINISHED\]", text))
+failed = len(re.findall(r"^\s+\S+ \[FAIL\]", text, re.M))
+skipped = len(re.findall(r"^\s+\S+ \[SKIP\]", text, re.M))
+print(f"{finished - failed - skipped} passed, {failed} failed, {skipped} skipped")
+sys.exit(1 if failed or finished == 0 or "Finished:" not in text else 0)
 PY
-exit $status
