@@ -8,6 +8,6 @@ internal static partial class LdapRequestHelper
     /// </summary>
     internal static DirectoryResponse SendRequest(this LdapConnection connection, DirectoryRequest request)
     {
-        return SendRequest(connection, request, ActiveDirectorySettings.RequestTimeout);
+        return connection.SendRequest(request, ActiveDirectorySettings.RequestTimeout);
     }
 }

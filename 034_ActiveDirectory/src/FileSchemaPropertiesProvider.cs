@@ -102,7 +102,7 @@ internal sealed class FileSchemaPropertiesProvider : ISchemaPropertyLocator, IDi
             // Blank lines are skipped and do not produce entries.
             if (!string.IsNullOrEmpty(l))
             {
-                var schemaPropertyItem = SchemaCacheStore.ParsePropertyLine(l);
+                var schemaPropertyItem = SchemaCacheStore.Deserialize(l);
                 list.Add(schemaPropertyItem);
             }
         }

@@ -4,6 +4,8 @@ using System.Collections.ObjectModel;
 using System.DirectoryServices.ActiveDirectory;
 using System.Linq;
 using Ellavan.Common.ActiveDirectory;
+// The framework schema is read here, not the Ellavan front of the same name.
+using ActiveDirectorySchema = System.DirectoryServices.ActiveDirectory.ActiveDirectorySchema;
 
 internal sealed class SchemaClassProvider : ISchemaClassesProvider
 {

@@ -4,6 +4,8 @@ using System.DirectoryServices;
 using System.DirectoryServices.ActiveDirectory;
 using System.Linq;
 using Ellavan.Common.ActiveDirectory;
+// The framework schema is read here, not the Ellavan front of the same name.
+using ActiveDirectorySchema = System.DirectoryServices.ActiveDirectory.ActiveDirectorySchema;
 
 /// <summary>
 /// Looks up schema attributes by name or schema GUID, reading the whole schema once on first use.

@@ -31,6 +31,12 @@ internal sealed class SecurityIdentifierAliasCollection
         }
     }
 
+    // SecurityIdentifierAliasManager walks the collection with foreach.
+    public IEnumerator<SecurityIdentifierAlias> GetEnumerator()
+    {
+        return GetAliases();
+    }
+
     public IEnumerator<SecurityIdentifierAlias> GetAliases()
     {
         return aliasSids.Values.GetEnumerator();

@@ -25,14 +25,43 @@ internal sealed class UserNameParser
     public UserNameParser(string accountString)
     {
         var format = ParseAccount(accountString, out var netbios, out var username);
-        SetDomain(username);
-        SetAccountName(netbios);
+        SetDomain(netbios);
+        SetAccountName(username);
         SetFullName(accountString);
         SetFormat(format);
     }
     #endregion
 
     #region Public Methods
+
+    // How a name written as DOMAIN\user is formed: Incorrect when it holds a backslash but does
+    // not split into a domain and a user.
+    public enum NetbiosStyles
+    {
+        None,
+        Correct,
+        Incorrect
+    }
+
+    public NetbiosStyles NetbiosStyle
+    {
+        get
+        {
+            if (m_formatUsed == AccountFormat.NTAccount)
+                return NetbiosStyles.Correct;
+            return m_fullName != null && m_fullName.Contains("\\") ? NetbiosStyles.Incorrect : NetbiosStyles.None;
+        }
+    }
+
+    public string User
+    {
+        get { return GetAccountName(); }
+    }
+
+    public string Domain
+    {
+        get { return GetDomain(); }
+    }
 
     public string GetDomain()
     {

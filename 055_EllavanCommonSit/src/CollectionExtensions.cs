@@ -33,5 +33,23 @@ namespace Ellavan.Common.Sit
                     yield return converter(source.Current);
             }
         }
+
+        // Written from its caller (060 ContainerData).
+        /// <summary>
+        /// A read-only view over the list; later changes to the list show through it.
+        /// </summary>
+        public static IList<T> ToReadOnlyCollection<T>(this IList<T> items)
+        {
+            return new System.Collections.ObjectModel.ReadOnlyCollection<T>(items);
+        }
+
+        // Written from its caller (060 ContainerData).
+        /// <summary>
+        /// A copy of the pairs in a new dictionary with the default key comparer.
+        /// </summary>
+        public static Dictionary<TKey, TValue> ToDictionary<TKey, TValue>(this IReadOnlyDictionary<TKey, TValue> items)
+        {
+            return items.ToDictionary(pair => pair.Key, pair => pair.Value);
+        }
     }
 }

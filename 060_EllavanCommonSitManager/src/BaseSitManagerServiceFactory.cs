@@ -16,24 +16,20 @@ using Ellavan.Common.Sit.CpuThrottling;
 using Ellavan.Common.Sit.CpuThrottling.Proxy;
 using Ellavan.Common.Sit.CpuThrottling.Throttle;
 using Ellavan.Common.Sit.CreationPolicy;
-using Ellavan.Common.Sit.CreationPolicy.Decorator;
 using Ellavan.Common.Sit.CreationRepository;
 using Ellavan.Common.Sit.CreationRepository.Decorator;
 using Ellavan.Common.Sit.Database;
 using Ellavan.Common.Sit.Database.Bulk;
 using Ellavan.Common.Sit.Impersonation;
-using Ellavan.Common.Sit.Impersonation.Decorator;
 using Ellavan.Common.Sit.IO;
 using Ellavan.Common.Sit.IO.Decorators;
 using Ellavan.Common.Sit.Keys;
 using Ellavan.Common.Sit.LockFreePolicy;
 using Ellavan.Common.Sit.LockFreePolicy.Decorator;
-using Ellavan.Common.Sit.LockFreePolicy.Internal;
 using Ellavan.Common.Sit.LockPolicy;
 using Ellavan.Common.Sit.Manager.Collect;
 using Ellavan.Common.Sit.Manager.Configuration;
 using Ellavan.Common.Sit.Manager.CreationRepository;
-using Ellavan.Common.Sit.Manager.Cryptography;
 using Ellavan.Common.Sit.Manager.Data;
 using Ellavan.Common.Sit.Manager.Log;
 using Ellavan.Common.Sit.Manager.Messaging.Handler;
@@ -48,7 +44,6 @@ using Ellavan.Common.Sit.OperationService.Keys;
 using Ellavan.Common.Sit.OperationService.Messaging.External;
 using Ellavan.Common.Sit.OperationService.Messaging.Handler;
 using Ellavan.Common.Sit.RefreshableProvider;
-using Ellavan.Common.Sit.RefreshableProvider.Proxy;
 using Ellavan.Common.Sit.RetentionExecutor;
 using Ellavan.Common.Sit.RetentionExecutor.Decorator;
 using Ellavan.Common.Sit.Service;
@@ -66,45 +61,26 @@ using Ellavan.Common.Sit.Status.Factory;
 using Ellavan.Common.Sit.Status.Factory.Decorator;
 using Ellavan.Common.Sit.Storage;
 using Ellavan.Common.Sit.Storage.Decorator;
-using Ellavan.Common.Sit.Storage.Throttled;
 using Ellavan.Common.Sit.Time;
 using Ellavan.Common.Sit.Tracer;
-using Ellavan.Common.Sit.Tracer.Decorator;
 using Ellavan.Common.Sit.Tracer.Factory;
 using Ellavan.Common.Sit.UI;
 using Ellavan.Common.Sit.UI.CreationRepository;
 using Ellavan.Common.Sit.UI.StateInTimeCommand.Executor;
 using Ellavan.Common.Sit.UI.StateInTimeCommand.Handler;
 using Ellavan.Common.Sit.UI.StateInTimeCommand.Writer;
-using Ellavan.Common.Sit.Upload;
-using Ellavan.Common.Sit.Upload.Importer;
-using Ellavan.Common.Sit.Upload.Validator;
 using Ellavan.Common.SitLib.Upload;
 using Ellavan.Common.SitLib.Upload.Importer;
-using Ellavan.Common.SitLib.Upload.Validator;
-using Ellavan.Common.SitLib.Upload.Validator.Database;
-using Ellavan.Common.SitLib.Upload.Validator.Database.Locked;
 using Ellavan.Common.Sit.Provider;
 using Ellavan.Common.Sit.Provider.Compositor;
 using Ellavan.Common.Sit.Provider.Proxy;
 using Ellavan.Common.Sit.Storage.Proxy.Provider;
 using Ellavan.AuditCore;
-using Ellavan.Common.Sit.Provider.Proxy.Reloadable;
-using Ellavan.Common.Sit.RefreshableProvider.Proxy.Reloadable;
 using Ellavan.Common.Sit.Sessions;
-using Ellavan.Common.Sit.Sessions.CollectorSessions.Extended.Proxy;
-using Ellavan.Common.Sit.Sessions.Session.Zero.Synchronizer;
-using Ellavan.Common.Sit.Settings;
-using Ellavan.Common.Sit.Status.Proxy.Availability;
-using Ellavan.Common.Sit.Storage.Proxy.Exception;
-using Ellavan.Common.Sit.Upload.Validator.Proxy;
-using Ellavan.Common.Sit.Upload.Validator.Proxy.Feature.Availability;
-using Ellavan.Common.SitLib.Upload.Validator.Proxy.Feature.Availability;
-using Ellavan.Common.Sit.Provider.Proxy.NotNullValue;
-using Ellavan.Common.Sit.RefreshableProvider.Decorators;
 using Ellavan.Common.DataPathResolver;
 using CancellationTokenSource = Ellavan.Common.Sit.Cancellation.CancellationTokenSource;
 using CancellationToken = Ellavan.Common.Sit.Cancellation.CancellationToken;
+using RawConfigurationData = Ellavan.Common.Sit.Configuration.RawConfigurationData;
 
 namespace Ellavan.Common.Sit.Manager
 {
@@ -1022,7 +998,7 @@ namespace Ellavan.Common.Sit.Manager
                     new CachingFileStorage<ItemKey, ItemData>(
                         parameters.PathProvider.GetItemDataPath(),
                         fileOperatorsForReadableData,
-                        types: GetTypesToRegister(),
+                        knownTypes: GetTypesToRegister(),
                         creationPolicy: FunctionCreationPolicy.Create<ItemKey, ItemData>(key => ItemData.Create())),
                     new MonitorResourceLock());
         }
@@ -1050,9 +1026,9 @@ namespace Ellavan.Common.Sit.Manager
                 new ThrottlingCachingFileStorage<OperationKey, Attempt>(
                     parameters.PathProvider.GetOperationDataPath(),
                     fileOperatorsForReadableData,
-                    types: GetTypesToRegister(),
+                    knownTypes: GetTypesToRegister(),
                     creationPolicy: FunctionCreationPolicy.Create<OperationKey, Attempt>(key => null),
-                    checkFileInterval: TimeSpan.FromSeconds(10)),
+                    savingPeriod: TimeSpan.FromSeconds(10)),
                     new MonitorResourceLock());
         }
 
@@ -1078,7 +1054,7 @@ namespace Ellavan.Common.Sit.Manager
                     new CachingFileStorage<ContainerKey, ContainerData>(
                         parameters.PathProvider.GetContainerDataPath(),
                         fileOperatorsForReadableData,
-                        types: GetTypesToRegister(),
+                        knownTypes: GetTypesToRegister(),
                         creationPolicy: FunctionCreationPolicy.Create<ContainerKey, ContainerData>(key => ContainerData.Create())),
                     new MonitorResourceLock());
         }
@@ -1097,11 +1073,11 @@ namespace Ellavan.Common.Sit.Manager
                 {
                     ManagerConst.RefreshConfigurationOperationName.ToCommonOperationKey(),
                     new ServiceConfigurationExtended(
-                        startState: true,
+                        enabled: true,
                         threadPolicy: ThreadPolicy.Low,
-                        scheduleOptions: new PereodicScheduleOptions(TimeSpan.FromSeconds(10), affectAtStartup: true),
-                        successfulRetryOptions: NoRetryOptions.Instance,
-                        failedRetryOptions: NoRetryOptions.Instance,
+                        scheduleOptions: new PereodicScheduleOptions(TimeSpan.FromSeconds(10), forceFirst: true),
+                        onAbortRetryOptions: NoRetryOptions.Instance,
+                        onFailedRetryOptions: NoRetryOptions.Instance,
                         errorHandlingConfiguration: new ErrorHandlingConfiguration(0))
                 }
             };
@@ -1169,7 +1145,8 @@ namespace Ellavan.Common.Sit.Manager
             return
                 new CreationRepositoryThreadSafeDecorator<ItemKey, IItemSnapshotCollector>(
                     new CreationRepositoryMap<ItemKey, IItemSnapshotCollector>(
-                        CreateItemSnapshotCollectorCreationPolicy(parameters)),
+                        CreateItemSnapshotCollectorCreationPolicy(parameters),
+                        deletePolicy: null),
                     new MonitorResourceLock());
         }
 
@@ -1182,12 +1159,12 @@ namespace Ellavan.Common.Sit.Manager
         {
             // The collect semaphore's maximum is refreshed from the configured
             // MaximumCollectedItems, so the limit follows configuration changes without restart.
-            ILockFreePolicy lf0 = new LockFreeIntrelockedSemaphore();
+            LockFreeIntrelockedSemaphore lf0 = new LockFreeIntrelockedSemaphore();
 
             return
                 LockFreePolicyMaxCountRefreshDecorator.Create(
-                    f0: lf0,
-                    f1: parameters.ConfigurationProvider.CommonConfigurationProvider.Adapt(
+                    target: lf0,
+                    maxCountProvider: parameters.ConfigurationProvider.CommonConfigurationProvider.Adapt(
                             ac => ac.MaximumCollectedItems));
         }
 
@@ -1279,7 +1256,7 @@ namespace Ellavan.Common.Sit.Manager
         protected virtual IOperationServiceMessageHandler GetOperationServiceMessageHandler(Parameters parameters)
         {
             return new OperationServiceMessageHandler(
-                tracerFactory.GetCommonMainTracer().Decorate("OperationServiceMessageHandler"),
+                tracerFactory.GetCommonMainTracer().Decorate("OperationServiceMessageHandler".ToCommonOperationKey()),
                 parameters.InitialContainersServicesStateHandler,
                 parameters.RetentionCountCachingProvider);
         }
@@ -1370,7 +1347,7 @@ namespace Ellavan.Common.Sit.Manager
             return new FileStorage<List<OperationKey>>(
                 forceFilePath,
                 localFileOperators,
-                types: GetTypesToRegister(),
+                knownTypes: GetTypesToRegister(),
                 creationPolicy: FunctionCreationPolicy.Create<List<OperationKey>>(() => null));
         }
 

@@ -9,6 +9,7 @@ namespace Ellavan.Cancellation
 	using Ellavan.Cancellation.Settings;
 	using Ellavan.Cancellation.Oracle.Knowledge;
 	using NLog;
+	using q = global::ペルソナキトリマ.ムラコーヤキトリイチ;
 
 	/// <summary>
 	/// Data collection class.

@@ -17,6 +17,7 @@ using Ellavan.Vma.Common.EmailNotifier;
 using Ellavan.Vma.Common.Logging;
 using Ellavan.Vma.Host.BLL;
 using Ellavan.Vma.Host.Helpers;
+using Ellavan.Common.Sit.LockPolicy;
 
 internal sealed partial class CollectionRunner
 {

@@ -6,6 +6,10 @@ using System.Configuration;
 /// </summary>
 public sealed class VersionConfigElement : ConfigurationElement
 {
+    public VersionConfigElement()
+    {
+    }
+
     public VersionConfigElement(int majorNumber, int minorNumber, string directory)
     {
         this.Directory = directory;

@@ -39,7 +39,7 @@ namespace Ellavan.Common.Sit.Manager.CreationRepository
       FunctionCreationPolicy<ContainerKey, IContainerUIFacade> uiFacadeCreationPolicy,
       ICreationPolicy<ContainerKey, IContainerDatabaseFacade> databaseFacadeCreationPolicy,
       Action<ContainerKey> onDeleteUIFacade,
-      Action<ContainerKey> onDeleteDatabaseFacade)
+      Action<ContainerKey> onDeleteDatabaseFacade = null)
       : this()
     {
       if (messageHandler == null) throw new ArgumentNullException(nameof(messageHandler));

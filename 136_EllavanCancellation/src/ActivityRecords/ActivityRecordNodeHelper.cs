@@ -8,7 +8,7 @@ namespace Ellavan.Cancellation.ActivityRecords
     /// </summary>
     internal static class ActivityRecordNodeHelper
     {
-        internal static IACNode ConvertToNode(ActivityRecord record)
+        internal static IACNode ConvertToNode(this ActivityRecord record)
         {
             var resultNode = ACNodeFactory.CreateNode();
             resultNode.SetAttribute("Action", record.ActionType.ToString());

@@ -15,6 +15,9 @@ namespace Ellavan.Cancellation.Oracle
     {
         private static readonly Logger log = LogManager.GetCurrentClassLogger();
 
+        /// <summary>The .NET form of Oracle's 'YYYY-MM-DD HH24:MI:SS.FF' mask (QueryBuilder).</summary>
+        internal const string TimestampParameterFormat = "yyyy'-'MM'-'dd' 'HH':'mm':'ss'.'fffffff";
+
         private readonly OracleConnection connection;
         private string unifiedAuditContainer;
         private string instance;

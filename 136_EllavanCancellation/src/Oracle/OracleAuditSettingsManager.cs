@@ -4,6 +4,7 @@ using Ellavan.Cancellation.ActivityRecords;
 using Ellavan.Cancellation.Oracle.Enums;
 using Ellavan.Cancellation.Oracle.Knowledge;
 using Ellavan.Cancellation.Oracle.Visitors;
+using AuditSettingValue = Ellavan.Cancellation.Oracle.Enums.AuditSettingValue;
 
 namespace Ellavan.Cancellation.Oracle
 {

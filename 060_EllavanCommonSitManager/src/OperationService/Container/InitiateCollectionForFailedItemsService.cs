@@ -8,7 +8,6 @@ using Ellavan.Common.Sit.OperationService;
 using Ellavan.Common.Sit.OperationService.Attempts;
 using Ellavan.Common.Sit.OperationService.Keys;
 using Ellavan.Common.Sit.OperationService.Messaging;
-using Ellavan.Common.Sit.Status.Service;
 using Ellavan.Common.Sit.Storage;
 
 namespace Ellavan.Common.Sit.Manager.OperationService.Container

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Ellavan.Common.Sit.Cancellation;
-using Ellavan.Common.Sit.Collections.Hierarchical;
 using Ellavan.Common.Sit.Database;
 using Ellavan.Common.Sit.OperationService;
 using Ellavan.Common.Sit.OperationService.Keys;

@@ -53,7 +53,7 @@ namespace Ellavan.Common.Sit.Manager.OperationService.Item
                 // Only raises a message keyed by the collect-snapshot operation for this item. The
                 // collection itself runs wherever that message is handled.
                 this.RaiseOnMessageAvailableEvent(
-                    new ForceOperationMessage(new ItemOperationKey(ItemOperationOperation.CollectSnapshotCommonKey, this.itemKey)));
+                    new ForceOperationMessage(new ItemOperationKey(ManagerConst.CollectSnapshotOperationName, this.itemKey)));
             }
         }
     }

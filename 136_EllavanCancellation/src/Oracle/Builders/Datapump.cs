@@ -3,12 +3,18 @@ namespace Ellavan.Cancellation.Oracle.Builders
 	using System.Collections.Generic;
 	using System.Linq;
 	using Ellavan.Cancellation.ActivityRecords;
+	using q = global::ペルソナキトリマ.ムラコーヤキトリイチ;
 
 	/// <summary>
 	/// The Data pump.
 	/// </summary>
 	internal class Datapump: ActivityRecordsBuilder
 	{
+		internal Datapump(string instance, string containerName, bool isCluster)
+		    : base(instance, containerName, isCluster)
+		{
+		}
+
 		/// <summary>
 		/// Export value.
 		/// </summary>

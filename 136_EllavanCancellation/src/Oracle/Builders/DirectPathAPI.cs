@@ -2,12 +2,18 @@ namespace Ellavan.Cancellation.Oracle.Builders
 {
 	using System.Collections.Generic;
 	using Ellavan.Cancellation.ActivityRecords;
+	using q = global::ペルソナキトリマ.ムラコーヤキトリイチ;
 
 	/// <summary>
 	/// The Direct Path API.
 	/// </summary>
 	internal class DirectPathAPI: ActivityRecordsBuilder
 	{
+		internal DirectPathAPI(string instance, string containerName, bool isCluster)
+		    : base(instance, containerName, isCluster)
+		{
+		}
+
 		/// <summary>
 		/// Load value.
 		/// </summary>

@@ -7,6 +7,11 @@ namespace Ellavan.Cancellation.Oracle.Builders
     /// </summary>
     internal class Directories : ActivityRecordsBuilder
     {
+        internal Directories(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal const int CreateDirectoryValueNum = 157;
         internal const int DropDirectoryValueNum = 158;
 

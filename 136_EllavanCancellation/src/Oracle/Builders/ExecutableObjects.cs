@@ -8,6 +8,11 @@ namespace Ellavan.Cancellation.Oracle.Builders
     /// </summary>
     internal class ExecutableObjects : ActivityRecordsBuilder
     {
+        internal ExecutableObjects(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal const int CreateProcedureValueNum = 24;
 
         internal const int AlterProcedureValueNum = 25;

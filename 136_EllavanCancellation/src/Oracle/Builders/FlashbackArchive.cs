@@ -8,6 +8,11 @@ namespace Ellavan.Cancellation.Oracle.Builders
     /// </summary>
     internal class FlashbackArchive : ActivityRecordsBuilder
     {
+        internal FlashbackArchive(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal const int CreateFlashbackArchiveValueNum = 218;
         internal const int AlterFlashbackArchiveValueNum = 219;
         internal const int DropFlashbackArchiveValueNum = 220;

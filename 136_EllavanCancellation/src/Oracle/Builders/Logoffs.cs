@@ -12,6 +12,11 @@ namespace Ellavan.Cancellation.Oracle.Builders
     /// </summary>
     internal class Logoffs : ActivityRecordsBuilder
     {
+        internal Logoffs(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal const int LogoffValueNum = 101;
         internal const int LogoffByCleanupValueNum = 102;
 

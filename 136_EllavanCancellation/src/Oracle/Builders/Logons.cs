@@ -12,6 +12,11 @@ namespace Ellavan.Cancellation.Oracle.Builders
     /// </summary>
     internal class Logons : ActivityRecordsBuilder
     {
+        internal Logons(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal const string ClientIpColumnName = "Client IP";
         internal const int LogonValueNum = 100;
 

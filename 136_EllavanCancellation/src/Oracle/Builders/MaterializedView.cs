@@ -7,6 +7,11 @@ namespace Ellavan.Cancellation.Oracle.Builders
     /// </summary>
     internal class MaterializedView : ActivityRecordsBuilder
     {
+        internal MaterializedView(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal const int CreateMaterializedViewValueNum = 74;
         internal const int DropMaterializedViewValueNum = 76;
 

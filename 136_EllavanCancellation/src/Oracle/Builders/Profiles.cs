@@ -7,6 +7,11 @@ namespace Ellavan.Cancellation.Oracle.Builders
     /// </summary>
     internal class Profiles : ActivityRecordsBuilder
     {
+        internal Profiles(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal const int CreateProfileValueNum = 65;
         internal const int AlterProfileValueNum = 67;
         internal const int DropProfileValueNum = 66;

@@ -11,6 +11,11 @@ namespace Ellavan.Cancellation.Oracle.Builders
     /// </summary>
     internal class RMAN : ActivityRecordsBuilder
     {
+        internal RMAN(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal const int RMANActionValueNum = 47;
 
         internal override ActionType GetActionType()

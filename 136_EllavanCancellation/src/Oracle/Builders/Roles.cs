@@ -7,6 +7,11 @@ namespace Ellavan.Cancellation.Oracle.Builders
     /// </summary>
     internal class Roles : ActivityRecordsBuilder
     {
+        internal Roles(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal const int CreateRoleValueNum = 52;
         internal const int AlterRoleValueNum = 79;
         internal const int SetRoleValueNum = 55;

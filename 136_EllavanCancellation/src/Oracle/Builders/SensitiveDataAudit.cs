@@ -8,6 +8,11 @@ namespace Ellavan.Cancellation.Oracle.Builders
     /// </summary>
     internal class SensitiveDataAudit : ActivityRecordsBuilder
     {
+        internal SensitiveDataAudit(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal const int InsertValueNum = 2;
         internal const int SelectValueNum = 3;
         internal const int UpdateValueNum = 6;

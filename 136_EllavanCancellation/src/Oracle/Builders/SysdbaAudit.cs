@@ -13,6 +13,11 @@ namespace Ellavan.Cancellation.Oracle.Builders
     /// </summary>
     internal class SysdbaAudit : ActivityRecordsBuilder
     {
+        internal SysdbaAudit(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal const int AnyActionValueNum = 0;
         private ActionType actionType;
         private ObjectType objectType;

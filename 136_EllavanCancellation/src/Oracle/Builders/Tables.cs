@@ -9,6 +9,11 @@ namespace Ellavan.Cancellation.Oracle.Builders
     /// </summary>
     internal class Tables : ActivityRecordsBuilder
     {
+        internal Tables(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal const int CreateTableValueNum = 1;
         internal const int AlterTableValueNum = 15;
         internal const int DropTableValueNum = 12;

@@ -10,6 +10,11 @@ namespace Ellavan.Cancellation.Oracle.Builders
     /// </summary>
     internal class Triggers : ActivityRecordsBuilder
     {
+        internal Triggers(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal const int CreateTriggerValueNum = 59;
         internal const int AlterTriggerValueNum = 60;
         internal const int DropTriggerValueNum = 61;

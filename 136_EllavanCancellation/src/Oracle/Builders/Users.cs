@@ -7,6 +7,11 @@ namespace Ellavan.Cancellation.Oracle.Builders
     /// </summary>
     internal class Users : ActivityRecordsBuilder
     {
+        internal Users(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal const int CreateUserValueNum = 51;
         internal const int AlterUserValueNum = 43;
         internal const int DropUserValueNum = 53;

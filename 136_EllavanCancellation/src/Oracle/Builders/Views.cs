@@ -5,6 +5,11 @@ namespace Ellavan.Cancellation.Oracle.Builders
 {
     internal class Views : ActivityRecordsBuilder
     {
+        internal Views(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         /// <summary>
         /// Audit action codes read from Row.Action; only these two codes map to a change type, any
         /// other yields Undefined.

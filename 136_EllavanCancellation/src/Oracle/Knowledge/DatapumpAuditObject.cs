@@ -11,6 +11,11 @@ namespace Ellavan.Cancellation.Oracle.Knowledge
 	/// </summary>
 	class DatapumpAuditObject : OracleAuditObject
 	{
+		internal DatapumpAuditObject(string instance, string containerName, bool isCluster)
+		    : base(instance, containerName, isCluster)
+		{
+		}
+
 		/// <summary>
 		/// Yields codes 2, 1, 3 in this order; callers receive them in this order.
 		/// </summary>

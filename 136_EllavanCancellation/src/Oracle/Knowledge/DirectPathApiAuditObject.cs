@@ -11,6 +11,11 @@ namespace Ellavan.Cancellation.Oracle.Knowledge
 	/// </summary>
 	class DirectPathApiAuditObject : OracleAuditObject
 	{
+		internal DirectPathApiAuditObject(string instance, string containerName, bool isCluster)
+		    : base(instance, containerName, isCluster)
+		{
+		}
+
 		/// <summary>
 		/// Yields codes 1 then 2 only.
 		/// </summary>

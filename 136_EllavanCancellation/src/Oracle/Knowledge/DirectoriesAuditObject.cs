@@ -11,6 +11,11 @@ namespace Ellavan.Cancellation.Oracle.Knowledge
     /// </summary>
     internal class DirectoriesAuditObject : OracleAuditObject
     {
+        internal DirectoriesAuditObject(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal override IEnumerable<int> GetActions()
         {
             // Both codes belong to this one kind, so they are read by the same builder.

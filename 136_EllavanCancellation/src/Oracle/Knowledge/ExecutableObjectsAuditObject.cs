@@ -10,6 +10,11 @@ namespace Ellavan.Cancellation.Oracle.Knowledge
     /// </summary>
     internal class ExecutableObjectsAuditObject : OracleAuditObject
     {
+        internal ExecutableObjectsAuditObject(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal override IEnumerable<int> GetActions()
         {
             // The codes are not contiguous: 24, 25, 68, then 91 to 99, then 160 to 162. Check each

@@ -10,6 +10,11 @@ namespace Ellavan.Cancellation.Oracle.Knowledge
     /// </summary>
     internal class LogoffsAuditObject : OracleAuditObject
     {
+        internal LogoffsAuditObject(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal override IEnumerable<int> GetActions()
         {
             // The codes are yielded in descending order, 102 then 101, so callers should not

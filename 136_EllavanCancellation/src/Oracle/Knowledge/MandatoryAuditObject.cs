@@ -12,6 +12,11 @@ namespace Ellavan.Cancellation.Oracle.Knowledge
     /// </summary>
     internal class MandatoryAuditObject : OracleAuditObject
     {
+        internal MandatoryAuditObject(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal override IEnumerable<int> GetActions()
         {
             // Zero is the only action code given for this kind.

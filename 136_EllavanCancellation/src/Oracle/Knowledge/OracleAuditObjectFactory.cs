@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using Ellavan.Cancellation.Oracle.Database;
 using Ellavan.Cancellation.Oracle.Enums;
-using Ellavan.Cancellation.Oracle.Readers;
 using Ellavan.Cancellation.Settings;
-using Ellavan.Cancellation.Structures;
 
 namespace Ellavan.Cancellation.Oracle.Knowledge;
 

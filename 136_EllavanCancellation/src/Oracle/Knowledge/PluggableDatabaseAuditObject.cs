@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Ellavan.Cancellation.ActivityRecords;
 using Ellavan.Cancellation.Oracle.Builders;
-using Ellavan.Cancellation.Oracle.Readers;
 using Ellavan.Cancellation.Oracle.Visitors;
 
 namespace Ellavan.Cancellation.Oracle.Knowledge;

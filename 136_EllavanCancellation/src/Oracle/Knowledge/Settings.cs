@@ -14,6 +14,11 @@ namespace Ellavan.Cancellation.Oracle.Knowledge
     /// </summary>
     internal class ProfilesAuditObject : OracleAuditObject
     {        
+        internal ProfilesAuditObject(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         /// <summary>
         /// Each call returns a new list, so a caller may change the result without affecting later
         /// calls.
@@ -49,6 +54,11 @@ namespace Ellavan.Cancellation.Oracle.Knowledge
     /// </summary>
     internal class RMANAuditObject : OracleAuditObject
     {
+        internal RMANAuditObject(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal override IEnumerable<int> GetActions()
         {
             return new List<int>
@@ -75,6 +85,11 @@ namespace Ellavan.Cancellation.Oracle.Knowledge
 
     internal class RolesAuditObject : OracleAuditObject
     {
+        internal RolesAuditObject(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal override IEnumerable<int> GetActions()
         {
             return new List<int>
@@ -159,6 +174,11 @@ namespace Ellavan.Cancellation.Oracle.Knowledge
     /// </summary>
     internal class SysdbaAuditObject : OracleAuditObject
     {
+        internal SysdbaAuditObject(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal override IEnumerable<int> GetActions()
         {
             return new List<int>

@@ -11,6 +11,11 @@ namespace Ellavan.Cancellation.Oracle.Knowledge
     /// </summary>
     class TablesAuditObject : OracleAuditObject
     {
+        internal TablesAuditObject(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal override IEnumerable<int> GetActions()
         {
             yield return 200;

@@ -10,6 +10,11 @@ namespace Ellavan.Cancellation.Oracle.Knowledge
     /// </summary>
     class TriggersAuditObject : OracleAuditObject
     {
+        internal TriggersAuditObject(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal override IEnumerable<int> GetActions()
         {
             // These codes are produced lazily, so each enumeration runs this sequence again from

@@ -10,6 +10,11 @@ namespace Ellavan.Cancellation.Oracle.Knowledge
     /// </summary>
     class UsersAuditObject : OracleAuditObject
     {
+        internal UsersAuditObject(string instance, string containerName, bool isCluster)
+            : base(instance, containerName, isCluster)
+        {
+        }
+
         internal override IEnumerable<int> GetActions()
         {
             yield return 43;

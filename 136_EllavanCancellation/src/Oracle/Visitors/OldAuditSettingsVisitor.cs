@@ -339,8 +339,8 @@ namespace Ellavan.Cancellation.Oracle.Visitors
             var settings = new Dictionary<string, AuditSettingValue>();
             // USER_NAME IS NULL keeps only system-wide settings, so auditing that is enabled only
             // for particular users does not satisfy the check. The options are spliced into the IN
-            // list exactly as given.
-            var queryResult = this.connector.GetQueryResult($"SELECT AUDIT_OPTION, SUCCESS, FAILURE FROM dba_stmt_audit_opts WHERE AUDIT_OPTION IN ({string.Join(", ", auditOptions)}) AND USER_NAME IS NULL");
+            // list as quoted literals, so the returned AUDIT_OPTION matches the keys below.
+            var queryResult = this.connector.GetQueryResult($"SELECT AUDIT_OPTION, SUCCESS, FAILURE FROM dba_stmt_audit_opts WHERE AUDIT_OPTION IN ('{string.Join("', '", auditOptions)}') AND USER_NAME IS NULL");
 
             for (var i = 0; i < auditOptions.Length; i++)
             {

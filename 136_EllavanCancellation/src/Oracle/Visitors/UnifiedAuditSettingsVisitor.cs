@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Ellavan.Services;
 using Ellavan.Cancellation.ActivityRecords;
 using Ellavan.Cancellation.Oracle.Builders;
 using Ellavan.Cancellation.Oracle.Errors;
-using Ellavan.Cancellation.Oracle.Extensions;
 using Ellavan.Cancellation.Oracle.Knowledge;
 using Ellavan.Cancellation.Oracle.Enums;
-using Ellavan.AuditUtils;
 
 namespace Ellavan.Cancellation.Oracle.Visitors
 {

@@ -39,6 +39,14 @@ namespace Ellavan.Cancellation.Oracle.Wrappers {
             return GetEnumerator();
         }
 
+        /// <see cref="IOracleDataReaderWrapper.Read"/>
+        public bool Read() {
+            return reader.Read();
+        }
+
+        /// <see cref="IOracleDataReaderWrapper.this"/>
+        public object this[int index] => reader[index];
+
         public void Dispose() {
             // Disposing closes the reader, which ends any enumeration still in progress.
             reader?.Dispose();

@@ -94,7 +94,7 @@ namespace Ellavan.Common.ActiveDirectory
             // the cache for file-based loading.
             var schemaBaseDNProvider = new SchemaPropertyCache(new SchemaPropertyProvider(schema), schemaBaseDNPath);
 
-            return new ActiveDirectorySchema(new CachingSchemaClassesProvider(new DotNetSchemaClassesAdapter(schema), schemaClassesPath), schemaBaseDNProvider);
+            return new ActiveDirectorySchema(new CachingSchemaClassesProvider(new SchemaClassProvider(schema), schemaClassesPath), schemaBaseDNProvider);
         }
 
     }

@@ -6,6 +6,10 @@ namespace Ellavan.Common.ActiveDirectory
 {
     public class DistinguishedName
     {
+        // Separator between a deleted object's former name and its GUID in the escaped leaf
+        // (CN=name\0ADEL:guid), as Tombstone reads it.
+        public const string TombstoneElement = "\\0ADEL:";
+
         private ActiveDs.IADsPathname _pathName;
         private DistinguishedName _parent;
         private string _fullPath;

@@ -11,8 +11,9 @@ namespace Ellavan.Common.ActiveDirectory
     public static class Tombstone
     {
         public const string DeletedObjectsElement = "CN=Deleted Objects";
-        private static readonly string GuidFormat;
-        private static readonly string DnFormat;
+        // The same separator as an unescaped line feed, and with the backslash left before it.
+        private static readonly string GuidFormat = "\\\nDEL:";
+        private static readonly string DnFormat = "\nDEL:";
 
         /// <summary>
         /// A marker counts only at an index above 0, so a name that starts with one of the markers

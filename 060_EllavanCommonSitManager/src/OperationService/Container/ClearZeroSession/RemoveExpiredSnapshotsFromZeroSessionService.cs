@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using Ellavan.Common.Sit.Cancellation;
-using Ellavan.Common.Sit.Extensions;
 using Ellavan.Common.Sit.OperationService;
 using Ellavan.Common.Sit.OperationService.Attempts;
 using Ellavan.Common.Sit.OperationService.Keys;

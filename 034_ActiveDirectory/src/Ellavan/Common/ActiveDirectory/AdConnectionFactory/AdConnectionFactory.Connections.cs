@@ -196,7 +196,7 @@ namespace Ellavan.Common.ActiveDirectory.AdConnectionFactory
         /// </summary>
         private string GetTextPassword(System.Security.SecureString password)
         {
-            return PasswordConverter.ToSecureString(password);
+            return SecureStringServices.SecureStringToString(password);
         }
 
         #endregion

@@ -13,6 +13,11 @@ namespace Ellavan.SQLA.Common.Services.DataClassification
     /// </summary>
     public class DataClassificationService : ServiceHost
     {
+        public DataClassificationService(object singletonInstance, params System.Uri[] baseAddresses)
+            : base(singletonInstance, baseAddresses)
+        {
+        }
+
         protected override void ApplyConfiguration()
         {
             var configPath = ServiceConfigurationFactory.GetPath();

@@ -1,0 +1,30 @@
+// Written from its caller (141 ItemSitReportingNode2): the node names of the on-premises Spa
+// collector's state-in-time reporting settings, under Ellavan.Spa.Core.Configurations.Interfaces,
+// which no file of the tree declares. Each name is its class name, as in 142's node classes.
+namespace Ellavan.Spa.Core.Configurations.Interfaces.Nodes
+{
+    public static class AuditedSystems
+    {
+        public static class SpaCollectorNode
+        {
+            public static class ScopeItems
+            {
+                public static class Item
+                {
+                    public static class SPAConfiguration
+                    {
+                        public static class StateInTimeReporting
+                        {
+                            public static class CollectConfiguration { public static readonly string Name = "CollectConfiguration"; }
+                            public static class ResolveAdConfiguration { public static readonly string Name = "ResolveAdConfiguration"; }
+                            public static class ConnectionConfiguration { public static readonly string Name = "ConnectionConfiguration"; }
+                            public static class RequestConfiguration { public static readonly string Name = "RequestConfiguration"; }
+                            public static class CertificateConfiguration { public static readonly string Name = "CertificateConfiguration"; }
+                            public static class ProxyConfiguration { public static readonly string Name = "ProxyConfiguration"; }
+                        }
+                    }
+                }
+            }
+        }
+    }
+}
