@@ -4,7 +4,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build Security.sln -c Release -nologo -v q -clp:ErrorsOnly -p:WarningLevel=0
 packages="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')"
-export MONO_IOMAP=all
+
 log="$(mktemp)"
 xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
     tests/Security.Tests/bin/Release/Security.Tests.dll -noshadow -verbose "$@" > "$log" 2>&1 &

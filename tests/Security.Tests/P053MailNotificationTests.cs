@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Security.Tests
 {
+    [Collection("AuditCoreData")]
     public class P053MailNotificationTests : IDisposable
     {
         private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "mailnotification-" + Guid.NewGuid().ToString("N"));

@@ -38,6 +38,7 @@ namespace Security.Tests
     // The manager's factory cannot be built here: its static constructor reads the display names
     // from the hidden resources, which are not in the tree. The service is built the way the
     // factory's OperationServiceFactory builds it, from the same storages and sessions.
+    [Collection("AuditCoreData")]
     public class P060SitManagerTests : IDisposable
     {
         private const ContainerState Started =
