@@ -1,5 +1,5 @@
 using Ellavan.ADA.Common;
-using Ellavan.ADA.Common.ADDumperClass;
+using static Ellavan.ADA.Common.ADDumperClass;
 using Ellavan.ADA.Common.EventCollector;
 using Ellavan.ADA.Common.IO;
 using Ellavan.ADA.Common.Logging;

@@ -17,13 +17,13 @@ namespace Ellavan.Common.AzureApi.GraphApi
         /// Format string with two placeholders, filled as tenant then resource path by CreateUrl.
         /// </summary>
         private string _azureAdGraphEndpoint;
-        private GraphApiVersion _gApiVersion;
+        private Common.GraphApiVersion _gApiVersion;
         private readonly string _officeApiEndpoint;
         
         public GraphApiConnection(
             IAuthenticatedClient authenticatedClient,
             ApiEndpointConfig apiEndpointConfig = null,
-            GraphApiVersion gApiVersion = DefaultGraphApiVersion) : base(authenticatedClient)
+            Common.GraphApiVersion gApiVersion = DefaultGraphApiVersion) : base(authenticatedClient)
         {
             // Set before the endpoint is built; the version is appended to addresses only later,
             // in CreateUrl and GetByUri.
@@ -37,7 +37,7 @@ namespace Ellavan.Common.AzureApi.GraphApi
             AzureAdGraphEndpoint = AzureADGraphEndpoint + "/{0}/{1}"; //tenant/resource path
         }
 
-        public const GraphApiVersion DefaultGraphApiVersion = GraphApiVersion.AzureAdGraphV16;
+        public const Common.GraphApiVersion DefaultGraphApiVersion = Common.GraphApiVersion.AzureAdGraphV16;
 
         /// <summary>
         /// Gets the format string for Azure Graph API URL
@@ -48,7 +48,7 @@ namespace Ellavan.Common.AzureApi.GraphApi
             set { _azureAdGraphEndpoint = value; }
         }
 
-        public override GraphApiVersion GraphApiVersion
+        public override Common.GraphApiVersion GraphApiVersion
         {
             get
             {

@@ -5,7 +5,7 @@ using System.Linq;
 using Ellavan.AuditCore;
 using Ellavan.Common.DataPathResolver;
 using Ellavan.Spa.Common.Core.Configurations.Interfaces;
-using Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes.ManagedObjects;
+using static Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes.ManagedObjects;
 using Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes;
 using Ellavan.Spa.Common.Core.Configurations.Nodes;
 

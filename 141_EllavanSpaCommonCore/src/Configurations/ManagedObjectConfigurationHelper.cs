@@ -6,7 +6,7 @@ using System.Linq;
 using Common.Logging;
 
 using Ellavan.Spa.Common.UserAgent;
-using Ellavan.Spa.Common.Converter;
+using Ellavan.Common.Sit.Converter;
 
 namespace Ellavan.Spa.Common.Core.Configurations
 {

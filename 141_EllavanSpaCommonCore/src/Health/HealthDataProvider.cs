@@ -11,6 +11,8 @@ using Ellavan.Spa.Common.Data;
 
 namespace Ellavan.Spa.Common.Core.Health
 {
+    using TaskStatus = Ellavan.Spa.Common.Core.Tasks.TaskStatus;
+
     /// <summary>
     /// Decorated class that provides access to the component-related work health data.
     /// </summary>

@@ -7,6 +7,8 @@ using Ellavan.Spa.Common.Data;
 
 namespace Ellavan.Spa.Common.Core.Health
 {
+    using TaskStatus = Ellavan.Spa.Common.Core.Tasks.TaskStatus;
+
     /// <summary>
     /// Also acts as a log writer, counting events by level for health reports.
     /// </summary>

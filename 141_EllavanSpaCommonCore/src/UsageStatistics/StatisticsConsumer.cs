@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Ellavan.Spa.Common.Consumer;
+using Ellavan.Common.Sit.Consumer;
 
 namespace Ellavan.Spa.Common.Core.UsageStatistics
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ellavan.AuditCore;
-using Ellavan.Spa.Common.Utils;
 using Ellavan.Spa.Core.Configurations.Interfaces.Nodes;
 using static Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes.Root;
 

@@ -3,7 +3,7 @@ using System;
 using Ellavan.AuditCore;
 using Ellavan.Spa.Common.Core.Configurations.Interfaces;
 
-using static Ellavan.AuditCore.NodeExtensions;
+using static Ellavan.Spa.Common.Core.NodeExtensions;
 
 
 namespace Ellavan.Spa.Common.Core.Configurations.Nodes

@@ -6,7 +6,7 @@ using Ellavan.Spa.Common.Core.Configurations.Nodes;
 using Ellavan.Spa.Common.Wrappers;
 
 
-using static Ellavan.AuditCore.NodeExtensions;
+using static Ellavan.Spa.Common.Core.NodeExtensions;
 
 
 namespace Ellavan.Spa.Common.Core.Configurations.Nodes

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Ellavan.AuditCore;
-using Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes.AuditedSystems;
+using static Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes.AuditedSystems;
 using Ellavan.Spa.Common.Core.Configurations.Nodes;
 
 

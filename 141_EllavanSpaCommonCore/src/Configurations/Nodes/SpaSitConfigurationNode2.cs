@@ -1,6 +1,6 @@
 using System;
 using Ellavan.AuditCore;
-using Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes.AuditedSystems;
+using static Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes.AuditedSystems;
 
 namespace Ellavan.Spa.Common.Core.Configurations.Nodes
 {

@@ -6,6 +6,9 @@ using Ellavan.Common.AzureApi.Common;
 
 namespace Ellavan.Common.AzureApi.GraphApi.GraphReports.ReportsAPI
 {
+    // The current version enum (Common), not the obsolete one of the enclosing GraphApi namespace.
+    using GraphApiVersion = Ellavan.Common.AzureApi.Common.GraphApiVersion;
+
     public class SignInReportURLBuilder : IGraphAPIReportURLBuilder
     {
         private List<IGraphAPIReportFilterParam> _filterParams = null;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Ellavan.ADA.AuditCoreHelpers;
 using Ellavan.ADA.Common.EventFileEngine;
-using Ellavan.ADA.Common.Exchange2010.AALResult;
+using static Ellavan.ADA.Common.Exchange2010.AALResult;
 using Ellavan.Common.Services;
 using Ellavan.Common.Services.Threading;
 

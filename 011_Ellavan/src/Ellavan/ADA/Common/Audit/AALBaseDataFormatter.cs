@@ -1,9 +1,10 @@
 namespace Ellavan.ADA.Common.Audit
 {
-    using Exchange2010.AALChecker;
-    using Exchange2010.EcrPowerShell;
+    using static Exchange2010.AALChecker;
+    using static Exchange2010.EcrPowerShell;
     using Logging;
     using Ellavan.Auditing.Services;
+    using EllavanLogging = Ellavan.Auditing.Services.EllavanLogging;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;

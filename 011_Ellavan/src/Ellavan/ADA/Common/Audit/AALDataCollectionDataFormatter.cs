@@ -1,6 +1,7 @@
 using System.Collections.Generic;
-using Ellavan.ADA.Common.Exchange2010.EcrPowerShell;
+using static Ellavan.ADA.Common.Exchange2010.EcrPowerShell;
 using Ellavan.Auditing.Services;
+using EllavanLogging = Ellavan.Auditing.Services.EllavanLogging;
 
 namespace Ellavan.ADA.Common.Audit
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using Ellavan.ADA.AuditDataModel;
 using Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations;
 using Ellavan.ADA.Common.Utils;
-using Ellavan.ADA.Common.Utils.DateTimeUtils;
+using static Ellavan.ADA.Common.Utils.DateTimeUtils;
 using Ellavan.ADA.Record.ADChange.Elements;
 using Ellavan.ADA.Common.EllavanLists;
 using Ellavan.Auditing.Workflow.Common;
