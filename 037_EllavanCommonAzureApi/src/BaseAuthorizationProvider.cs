@@ -56,6 +56,11 @@ namespace Ellavan.Common.AzureApi
         /// <param name="timeout">The timeout.</param>
         /// <param name="retryTimeout">The retry timeout.</param>
         /// <param name="timeBeforeExpireInterval">The time interval before token is expired.</param>
+        protected BaseAuthorizationProvider()
+            : this(DefaultTimeout, DefaultRetryTimeout, DefaultTimeBeforExpireInterval)
+        {
+        }
+
         protected BaseAuthorizationProvider(TimeSpan timeout, TimeSpan? retryTimeout, int timeBeforeExpireInterval)
         {
             _timeout = timeout;

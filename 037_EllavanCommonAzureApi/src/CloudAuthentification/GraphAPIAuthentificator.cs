@@ -37,6 +37,16 @@ namespace Ellavan.Common.AzureApi.CloudAuthentification
             _authEndpointBase = authEndpointBase;
         }
 
+        public GraphAPIAuthentificator(string tenant, TimeSpan timeout, string authEndpointBase)
+            : this(tenant, authEndpointBase, new CloudConnectionSettings(timeout))
+        {
+        }
+
+        public GraphAPIAuthentificator(string tenant, TimeSpan timeout, TimeSpan retryTimeout, string authEndpointBase)
+            : this(tenant, authEndpointBase, new CloudConnectionSettings(timeout, retryTimeout))
+        {
+        }
+
         #region Properties
 
         private string AuthEndpointBase => _authEndpointBase;

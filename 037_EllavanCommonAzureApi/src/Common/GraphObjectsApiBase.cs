@@ -8,7 +8,7 @@ using System.Runtime.Serialization.Json;
 using Ellavan.Common.AzureApi.GraphApi.Helpers;
 using Ellavan.Common.AzureApi.Helpers;
 using Ellavan.Common.AzureApi.GraphApi.Models;
-using Ellavan.Common.AzureApi.NationalClouds;
+using Ellavan.Common.NationalClouds;
 using Ellavan.Common.AzureApi.Resources;
 
 namespace Ellavan.Common.AzureApi.Common

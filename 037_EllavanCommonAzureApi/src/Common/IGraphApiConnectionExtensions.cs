@@ -1,7 +1,6 @@
 using System.IO;
 using System.Net;
 using System.Runtime.Serialization.Json;
-using Ellavan.Common.AzureAd.Authentication.Authentication;
 namespace Ellavan.Common.AzureApi.Common
 {
 	/// <summary>

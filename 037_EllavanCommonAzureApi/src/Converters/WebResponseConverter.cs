@@ -1,6 +1,5 @@
 using System.IO;
 using System.Net;
-using Ellavan.Common.AzureAd.Authentication.Authentication;
 using Ellavan.Common.AzureApi.MsGraph;
 namespace Ellavan.Common.AzureApi.Converters
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Net;
-using Ellavan.Common.AzureAd.Authentication.Authentication;
 using Ellavan.Common.AzureApi.Common.Services;
 namespace Ellavan.Common.AzureApi.DiffQuery
 {

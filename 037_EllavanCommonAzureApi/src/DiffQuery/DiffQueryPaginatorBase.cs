@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using Ellavan.Common.AzureAd.Authentication.Authentication;
 namespace Ellavan.Common.AzureApi.DiffQuery
 {
 	/// <summary>

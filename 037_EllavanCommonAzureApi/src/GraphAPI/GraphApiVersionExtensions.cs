@@ -19,7 +19,7 @@ namespace Ellavan.Common.AzureApi.GraphApi
             // new enum value falls back silently.
             switch (ver)
             {
-                case GraphApiVersion.AzureAdGraphV16:
+                case GraphApiVersion.Version16:
                     return StringConstants.DefaultApiVersion;
                 case GraphApiVersion.VersionBeta:
                     return StringConstants.HttpsGraphMicrosoftcomBeta;

@@ -75,11 +75,11 @@ namespace Ellavan.Common.AzureApi.MsGraph
     /// </summary>
     public class MsGraphResponse
     {
-        public MsGraphResponse(string content, string nextLink, Exception error)
+        public MsGraphResponse(string content = null, string nextLink = null, Exception exception = null)
         {
             Content = content;
             NextLink = nextLink;
-            Error = error;
+            Error = exception;
         }
 
         public string Content { get; internal set; }

@@ -65,6 +65,34 @@ namespace Ellavan.Common.AzureApi.Resources {
             }
         }
         
+        // Added: resource read by GraphAPIAuthentificator.
+        public static string TenantNameIsNotInternetHostname {
+            get {
+                return ResourceManager.GetString("TenantNameIsNotInternetHostname", resourceCulture);
+            }
+        }
+        
+        // Added: resource read by GraphAPIAuthentificator.
+        public static string TenantNameIsNotInternetHostnameErrorDsiscription {
+            get {
+                return ResourceManager.GetString("TenantNameIsNotInternetHostnameErrorDsiscription", resourceCulture);
+            }
+        }
+        
+        // Added: resource read by GraphAPIAuthentificator.
+        public static string AzureUnexpectedErrorTypeDescription {
+            get {
+                return ResourceManager.GetString("AzureUnexpectedErrorTypeDescription", resourceCulture);
+            }
+        }
+        
+        // Added: resource read by GraphAPIAuthentificator.
+        public static string NetworkError {
+            get {
+                return ResourceManager.GetString("NetworkError", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to Unexpected error..
         /// </summary>

@@ -1,4 +1,3 @@
-using Ellavan.Common.AzureAd.Authentication.Authentication;
 namespace Ellavan.Common.AzureApi.Common.Services
 {
 	internal static class BoolExtensions

@@ -16,7 +16,7 @@ namespace Ellavan.Common.MicrosoftGraph
                     return Consts.MsGraphUrlFormat;
                 case GraphApiVersion.MsGraphBeta:
                     return Consts.MsGraphBetaUrlFormat;
-                case GraphApiVersion.AzureAdGraph:
+                case GraphApiVersion.AzureAdGraphV16:
                     return Consts.AzureAdGraphUrlFormat;
                 case GraphApiVersion.AzureAdGraphBeta:
                     return Consts.MsGraphBetaUrlFormat;
