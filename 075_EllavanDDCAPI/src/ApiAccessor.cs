@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Ellavan.AuditCore.Configuration;
 using Ellavan.CommonAPI.Common;
 using Ellavan.CommonAPI.Interfaces;
-using Ellavan.DDC.Interfaces;
 
 namespace Ellavan.DDC.API
 {
@@ -15,6 +13,10 @@ namespace Ellavan.DDC.API
     /// </summary>
     public class ApiAccessor : IntegrationApiAccessor, IIxdevoApiDataReader
     {
+        public ApiAccessor(string host, string userName, string password, ILogWriter logWriter)
+            : base(host, userName, password, logWriter)
+        {
+        }
 
         public IxdevoApiTaxonomiesResponse ReadTaxonomies()
         {

@@ -13,6 +13,11 @@ namespace Ellavan.DDC.API
     {
         private DataClassificationApiStatus _apiStatus;
 
+        protected DataClassificationApiStatusReader(string settingsFileName, string settingsFileTemplate, Ellavan.CommonAPI.Interfaces.ILogWriter logWriter)
+            : base(settingsFileName, settingsFileTemplate, logWriter)
+        {
+        }
+
         private DataClassificationApiStatus GetApiStatus()
         {
             return _apiStatus;

@@ -1,0 +1,14 @@
+// Stand-in for the product's hidden string table (its decoder is not in the tree). It decodes
+// nothing: it returns the key's number as text.
+using System.Globalization;
+
+namespace Ellavan.DDC.API
+{
+    internal static class ResourceLookup
+    {
+        internal static string bt(int key)
+        {
+            return key.ToString(CultureInfo.InvariantCulture);
+        }
+    }
+}
