@@ -1,7 +1,7 @@
 namespace Ellavan.ADA.Common.MembershipTracking
 {
-    using MembershipTracker.Data;
-    using MembershipTracker.Interfaces.Core;
+    using global::MembershipTracker.Data;
+    using global::MembershipTracker.Interfaces.Core;
     using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
 
     /// <summary>

@@ -17,8 +17,8 @@ namespace Ellavan.ADA.Common.MembershipTracking
         /// </summary>
         IList<ServiceRecord> RefreshMembership(IEnumerable<IChange> changes, string domainName);
         void FillChangesMembership(IEnumerable<IChange> changes);
-        MembershipTracker.Interfaces.Data.IUserMembership GetMembership(Guid membershipId);
-        MembershipTracker.Interfaces.Data.IUserMembership GetMembership(string who);
+        global::MembershipTracker.Interfaces.Data.IUserMembership GetMembership(Guid membershipId);
+        global::MembershipTracker.Interfaces.Data.IUserMembership GetMembership(string who);
         void ClearMembershipHistory();
     }
 }

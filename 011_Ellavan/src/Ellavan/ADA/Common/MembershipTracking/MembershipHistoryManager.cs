@@ -91,7 +91,7 @@ namespace Ellavan.ADA.Common.MembershipTracking
 			_archiveDatabases.ForEach(a => a.Dispose());
 		}
 
-		public void FillChangesMembership(IEnumerable<AuditDataModel.IChange> changes)
+		public void FillChangesMembership(IEnumerable<Ellavan.ADA.AuditDataModel.IChange> changes)
 		{
 			var current = GetCurrentDatabase();
 			if (current == null)
@@ -163,7 +163,7 @@ namespace Ellavan.ADA.Common.MembershipTracking
 		/// A missing database or a null result from it becomes an empty list, so callers never get
 		/// null.
 		/// </summary>
-		public IList<ServiceRecord> RefreshMembership(IEnumerable<AuditDataModel.IChange> changes, string domainName)
+		public IList<ServiceRecord> RefreshMembership(IEnumerable<Ellavan.ADA.AuditDataModel.IChange> changes, string domainName)
 		{
 			var errors = CreateCurrentDatabase()?.RefreshMembership(changes, domainName);
 			if (errors == null)
