@@ -39,8 +39,8 @@ namespace Ellavan.Spa.Common.Core
         }
         public static T ExecuteNoThrowFunction<T>(Func<T> func, 
             Action<Exception> handler,
-            T defaultResult,
-            params Type[] excludedExceptionsType)
+            T defaultResult = default(T),
+            params Type[] exceptionTypesNotToCatch)
         {
             // Returned unchanged when func throws a handled exception; with no excluded types
             // every exception is handled.
@@ -49,7 +49,7 @@ namespace Ellavan.Spa.Common.Core
                 () => { result = func(); },
                 e =>
                 {
-                    if (excludedExceptionsType.Any(excludedExceptionType => excludedExceptionType.IsInstanceOfType(e)))
+                    if (exceptionTypesNotToCatch.Any(excludedExceptionType => excludedExceptionType.IsInstanceOfType(e)))
                         throw e;
 
                     handler(e);

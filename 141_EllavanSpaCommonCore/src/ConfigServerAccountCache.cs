@@ -162,6 +162,7 @@ public sealed class ConfigServerAccountCache : IAccountCache
             return false;
         }
 
-        return node.RemoveChild(CacheItem.AccountInfo.Name);
+        node.RemoveChild(CacheItem.AccountInfo.Name);
+        return true;
     }
 }

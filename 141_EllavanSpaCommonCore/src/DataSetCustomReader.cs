@@ -1,6 +1,7 @@
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Common.Core.Logging;
 using System;
+using Ellavan.Spa.Common.Core.Properties;
 using System.Collections.Generic;
 using Common.Logging;
 

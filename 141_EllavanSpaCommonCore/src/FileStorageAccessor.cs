@@ -17,6 +17,12 @@ namespace Ellavan.Spa.Common.Core
         /// </summary>
         public bool OverwriteIfExists { get { return _overwriteIfExists; } set { _overwriteIfExists = value; } }
 
+        /// <summary>Guards the file with a lock of its own.</summary>
+        public FileStorageAccessor(string fileName, Encoding encoding, IObjectSerializer<T> serializer, bool overwriteIfExists)
+            : this(fileName, encoding, serializer, overwriteIfExists, new MonitorResourceLock())
+        {
+        }
+
         public FileStorageAccessor(string fileName, Encoding encoding, IObjectSerializer<T> serializer,
             bool overwriteIfExists, ILockPolicy lockPolicy)
         {

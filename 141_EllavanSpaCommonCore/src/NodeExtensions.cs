@@ -258,7 +258,7 @@ namespace Ellavan.Spa.Common.Core
 		/// Null or empty names and unparsable text return false rather than throwing, so this can
 		/// act as a filter over arbitrary child names.
 		/// </summary>
-		public static bool IsGuid(string name)
+		public static bool IsGuid(this string name)
 		{
 			if ( string.IsNullOrEmpty(name) )
 				return false;

@@ -12,7 +12,9 @@ namespace Ellavan.Spa.Common.Core.Configurations.Interfaces
     {
         Html = 0,
         Csv = 1,
-        Zip = 2
+        Zip = 2,
+        AuditLogEntries = 4,
+        Alerts = 8
     }
 
     public class ReportConfiguration

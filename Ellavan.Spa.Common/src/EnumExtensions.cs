@@ -15,5 +15,14 @@ namespace Ellavan.Spa.Common
         {
             return Enum.GetValues(typeof(TEnum)).Cast<TEnum>().ToArray();
         }
+
+        /// <summary>Throws ArgumentException unless the type is an enum.</summary>
+        public static void CheckIsEnum(Type type)
+        {
+            if (type == null)
+                throw new ArgumentNullException(nameof(type));
+            if (!type.IsEnum)
+                throw new ArgumentException(string.Format(System.Globalization.CultureInfo.InvariantCulture, "Type '{0}' is not an enum", type.FullName), nameof(type));
+        }
     }
 }

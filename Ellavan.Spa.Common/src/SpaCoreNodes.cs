@@ -3,6 +3,12 @@
 // which no file of the tree declares. Each name is its class name, as in 142's node classes.
 namespace Ellavan.Spa.Core.Configurations.Interfaces.Nodes
 {
+    /// <summary>The Spa collector's entry under MetaInformation\Collectors (141 ConfigurationRootNode).</summary>
+    public static class SpaCollectorMetaInformationNode
+    {
+        public static readonly string Name = "SpaCollector";
+    }
+
     public static class AuditedSystems
     {
         public static class SpaCollectorNode

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Ellavan.Common.Sit.LockPolicy;
 
 namespace Ellavan.Spa.Common
@@ -34,6 +35,19 @@ namespace Ellavan.Spa.Common
             {
             }
         }
+
+        /// <summary>Disposes every item that is not null; without throwOnError an exception from Dispose is swallowed.</summary>
+        public static void Dispose<T>(this IEnumerable<T> items, bool throwOnError = true)
+            where T : IDisposable
+        {
+            if (items == null)
+                return;
+            foreach (var item in items.ToList())
+            {
+                if (item != null)
+                    SafeDisposeManagedResource(item, !throwOnError);
+            }
+        }
     }
 
     public static class FileUtils
@@ -51,10 +65,26 @@ namespace Ellavan.Spa.Common
             if (!ignoreIfMissing || File.Exists(path))
                 File.Delete(path);
         }
+
+        /// <summary>The error of a file that could not be loaded, naming the file and keeping the cause.</summary>
+        public static FileLoadException CreateFileLoadException(string fileName, Exception innerException)
+        {
+            return new FileLoadException(string.Format(System.Globalization.CultureInfo.CurrentCulture,
+                "Cannot load the file '{0}': {1}", fileName, innerException?.Message), fileName, innerException);
+        }
     }
 
     public static class ExceptionHelper
     {
+        /// <summary>The exception type that ends a job on cancellation; callers keep it from their error handlers.</summary>
+        public static readonly Type OperationCanceledExceptionType = typeof(OperationCanceledException);
+
+        /// <summary>Writes the message and the exception to the log as an error.</summary>
+        public static void LogException(global::Common.Logging.ILog logger, Exception exception, string message)
+        {
+            logger?.Error(message, exception);
+        }
+
         /// <summary>Runs action; an exception of type TException goes to handler (which may rethrow).</summary>
         public static void ExecuteWithHandleException<TException>(Action action, Action<TException> handler)
             where TException : Exception
@@ -84,12 +114,66 @@ namespace Ellavan.Spa.Common
             return dictionary.TryGetValue(key, out TValue value) ? value : default(TValue);
         }
 
+        /// <summary>The sequence, or an empty one for null.</summary>
+        public static IEnumerable<T> AsSafeEnumerable<T>(this IEnumerable<T> source)
+        {
+            return source ?? Enumerable.Empty<T>();
+        }
+
+        /// <summary>A hash code built from every element in order (0 for null elements).</summary>
+        public static int GetHashCodeForAllElements<T>(this IEnumerable<T> source)
+        {
+            unchecked
+            {
+                int result = 17;
+                foreach (var item in source)
+                    result = result * 31 + (item == null ? 0 : item.GetHashCode());
+                return result;
+            }
+        }
+
+        /// <summary>A new set with the same elements and comparer; CreateNoCopy keeps the element instances themselves.</summary>
+        public static HashSet<T> Clone<T>(this HashSet<T> source, CreateStrategy strategy)
+        {
+            return new HashSet<T>(source, source.Comparer);
+        }
+
+        /// <summary>The distinct items of all the sequences, in order of first appearance.</summary>
+        public static IEnumerable<T> Union<T>(this IEnumerable<IEnumerable<T>> sources)
+        {
+            return sources.SelectMany(source => source).Distinct();
+        }
+
+        /// <summary>Removes every entry whose key matches the predicate.</summary>
+        public static void RemoveWhere<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, Func<TKey, bool> predicate)
+        {
+            foreach (var key in dictionary.Keys.Where(predicate).ToList())
+                dictionary.Remove(key);
+        }
+
         /// <summary>Replaces the content of target with the items.</summary>
         public static void Assign<T>(this ICollection<T> target, IEnumerable<T> items)
         {
             target.Clear();
             foreach (var item in items)
                 target.Add(item);
+        }
+    }
+
+    /// <summary>How a collection copy treats its elements.</summary>
+    public enum CreateStrategy
+    {
+        /// <summary>The copy holds the same element instances.</summary>
+        CreateNoCopy
+    }
+
+    public static class EnumerableExtensions
+    {
+        /// <summary>The item count times.</summary>
+        public static IEnumerable<T> Repeat<T>(T item, uint count)
+        {
+            for (uint i = 0; i < count; i++)
+                yield return item;
         }
     }
 }

@@ -66,8 +66,8 @@ namespace Ellavan.Spa.Common.Core.AuditArchive
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
-                    T nextData;
-                    if (!this.readStrategy(reader, out nextData))
+                    T nextData = default(T);
+                    if (!this.readStrategy(reader, ref nextData))
                         break;
 
                     i += copyFunc(container, nextData, cancellationToken);

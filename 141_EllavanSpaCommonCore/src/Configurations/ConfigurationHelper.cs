@@ -132,7 +132,7 @@ namespace Ellavan.Spa.Common.Core.Configurations
 
             switch (credentialsType)
             {
-                case CredentialsType.UserName:
+                case CredentialsType.Account:
                     using (var accountInfoNode = source.GetAccountInfoNode())
                     {
                         var defaultInfoNode = AccountInfo.GetDefault();
@@ -210,7 +210,7 @@ namespace Ellavan.Spa.Common.Core.Configurations
             var credentialsType = node.GetCredentialsType();
             switch (credentialsType)
             {
-                case CredentialsType.UserName:
+                case CredentialsType.Account:
                     using (var accountInfoNode = node.GetAccountInfoNode())
                     {
                         // Managed objects read user credentials through Item.AccountInfo, whereas
@@ -286,9 +286,9 @@ namespace Ellavan.Spa.Common.Core.Configurations
                 throw new ArgumentNullException(nameof(source));
 
             bool result;
-            // isEnabledOnly is false so that the node is found even when disabled and its Enabled
-            // flag can still be read.
-            using (var node = source.GetWorkstationNode(isEnabledOnly: false))
+            // The node is read whether enabled or not, so its Enabled flag can still be read; a
+            // missing node is not created.
+            using (var node = source.GetWorkstationNode(createIfNotExists: false))
             {
                 bool temp = GetAttributeBoolCore(node, InstanceSettingsTemplate<Workstation>.GetDefault().Enabled, itemsRequired, defaultValue);
                 result = temp;
@@ -403,12 +403,12 @@ namespace Ellavan.Spa.Common.Core.Configurations
 
             // Enabling CSV replaces the whole value with AttachCsv and drops any other flags the
             // default had.
-            if (node.GetAttributeBool(Item.SummaryNotification.AttachDetailsAsCsv, (defaultValue & EmailReportType.AttachCsv) != 0))
-                result = EmailReportType.AttachCsv;
+            if (node.GetAttributeBool(Item.SummaryNotification.AttachDetailsAsCsv, (defaultValue & EmailReportType.Csv) != 0))
+                result = EmailReportType.Csv;
 
             // Compression is added on top of whatever the CSV step produced.
-            if (node.GetAttributeBool(Item.SummaryNotification.CompressAttachments, (defaultValue & EmailReportType.CompressAttachment) != 0))
-                result |= EmailReportType.CompressAttachment;
+            if (node.GetAttributeBool(Item.SummaryNotification.CompressAttachments, (defaultValue & EmailReportType.Zip) != 0))
+                result |= EmailReportType.Zip;
 
             return result;
         }

@@ -4,6 +4,10 @@ namespace Ellavan.Spa.Common.Core.Configurations
 {
     public class HostItemKey : IEquatable<HostItemKey>
     {
+        public HostItemKey()
+        {
+        }
+
         /// <summary>
         /// Copy constructor; throws on null.
         /// </summary>

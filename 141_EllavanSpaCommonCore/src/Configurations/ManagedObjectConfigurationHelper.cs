@@ -110,6 +110,16 @@ namespace Ellavan.Spa.Common.Core.Configurations
             return ConvertToIds(LoadLines(fileName)).ToHashSet();
         }
 
+        public static HashSet<string> LoadLines(string fileName)
+        {
+            return SafeClause(fileName, LoadSimpleLines);
+        }
+
+        public static T LoadXmlConfiguration<T>(string fileName)
+        {
+            return SafeClause(fileName, XmlUtils.LoadObject<T>);
+        }
+
         public static HashSet<string> LoadSimpleLines(string fileName)
         {
             // A missing file yields an empty case-insensitive set instead of throwing (XOR with
@@ -124,7 +134,7 @@ namespace Ellavan.Spa.Common.Core.Configurations
         /// This is a lazy iterator, so parsing and error logging happen only when the result is
         /// enumerated. Each enumeration logs the bad entries again.
         /// </summary>
-        public static IEnumerable<int> ConvertToIds(IEnumerable<string> source)
+        public static IEnumerable<int> ConvertToIds(this IEnumerable<string> source)
         {
             foreach (string value in source)
             {

@@ -444,7 +444,7 @@ namespace Ellavan.Spa.Common.Core.Health
                     var healthData = GetActualHealthData();
 
                     // NOTE: Increment the event count by one per log type
-                    healthData.LogEventsSummary.AddOrUpdate(source.Level, 1, (level, number) => ++number);
+                    healthData.LogEventsSummary.AddOrUpdate(source.Level, 1u, (level, number) => ++number);
                     
                     var notReportableEvents = excludeFilter.NotReportedEvents;
                     var isNotReportableEvent = notReportableEvents.Contains(source.Id);

@@ -57,9 +57,9 @@ namespace Ellavan.Spa.Common.Core.HostHealth
 
 		public IStorageAccessor<HostHealthData> GetDefaultStorageAccessor (string fileName)
 		{
-			// Writes UTF-8 without a byte order mark, flushes on every write, and uses the shared
-			// lock policy so all providers serialize access to the one file.
-			return new FileStorageAccessor<HostHealthData> (fileName, Utf8Encoding, new JsonObjectSerializer<HostHealthData> (), autoFlush:true, lockPolicy:lockPolicy);
+			// Writes UTF-8 without a byte order mark, overwrites a leftover temporary file, and uses
+			// the shared lock policy so all providers serialize access to the one file.
+			return new FileStorageAccessor<HostHealthData> (fileName, Utf8Encoding, new JsonObjectSerializer<HostHealthData> (), overwriteIfExists:true, lockPolicy:lockPolicy);
 		}
 
 		/// <summary>

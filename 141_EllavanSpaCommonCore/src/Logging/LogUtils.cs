@@ -51,7 +51,7 @@ namespace Ellavan.Spa.Common.Core.Logging
             LogEventCore(writer, source);
         }
 
-        public static string GetString(LogEventInfo source)
+        public static string GetString(this LogEventInfo source)
         {
             if (source == null)
             {

@@ -123,7 +123,7 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
         using (var parent = this.configServer.RetrieveByPath(AccountsCache.Name))
         {
             var newNode = parent.AddChild(AccountsCacheStorageName);
-            this.configServer.Store(newNode);
+            this.configServer.Store(newNode, EnumStoreMode.Default);
             node = newNode;
         }
 

@@ -3,13 +3,16 @@ using System;
 namespace Ellavan.Spa.Common.Core.Configurations.Nodes
 {
     /// <summary>
-    /// Holds an item's current state together with its previous one; Clone is the only way shown to
-    /// create an instance.
+    /// Holds an item's current state together with its previous one.
     /// </summary>
     public class ItemState : ICloneable<ItemState>
     {
         private string _state;
         private string _lastState;
+
+        public ItemState()
+        {
+        }
 
         /// <summary>
         /// Copies both strings; other must not be null.

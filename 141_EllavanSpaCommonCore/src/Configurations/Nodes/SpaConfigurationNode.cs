@@ -24,7 +24,7 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
 
             // The path runs root, managed objects, the object id, audited systems, the collector
             // id, then the configuration node; the ids are inserted as given.
-            this.SpaConfigurationPath = NodeExtensions.BuildPath(new[] { managedObjectPath, Interfaces.Nodes.AuditedSystems.Name, collectorId, CollectorNode.SPAConfiguration.Name });
+            this.SpaConfigurationPath = NodeExtensions.BuildPath(new[] { managedObjectPath, Interfaces.Nodes.AuditedSystems.Name, collectorId, Interfaces.Nodes.AuditedSystems.CollectorNode.SPAConfiguration.Name });
         }
 
         protected IConfigServer Server { get { return _configServer; } }
@@ -41,7 +41,7 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
 
         public IACNode GetStateInTimeReportingNode()
         {
-            string stateInTimeReportingPath = NodeExtensions.BuildPath(new[] { SpaConfigurationPath, CollectorNode.SPAConfiguration.StateInTimeReporting.Name });
+            string stateInTimeReportingPath = NodeExtensions.BuildPath(new[] { SpaConfigurationPath, Interfaces.Nodes.AuditedSystems.CollectorNode.SPAConfiguration.StateInTimeReporting.Name });
             // Returns null instead of throwing when the reporting node is absent.
             return Server.RetrieveByPathIfExists(stateInTimeReportingPath);
         }

@@ -29,13 +29,13 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
         public IACNode GetStateInTimeReportingNode()
         {
             // Looked up among direct children of the source.
-            return this.Source.CheckChildByName(CollectorNode.SPAConfiguration.StateInTimeReporting.Name);
+            return this.Source.CheckChildByName(Interfaces.Nodes.AuditedSystems.CollectorNode.SPAConfiguration.StateInTimeReporting.Name);
         }
 
         public IACNode GetAicNode()
         {
             // Looked up among direct children of the source, like the reporting node.
-            return this.Source.CheckChildByName(CollectorNode.SPAConfiguration.AIC.Name);
+            return this.Source.CheckChildByName(Interfaces.Nodes.AuditedSystems.CollectorNode.SPAConfiguration.AIC.Name);
         }
 
         protected virtual void Dispose(bool disposing)
