@@ -64,7 +64,22 @@ namespace System.Management.Automation
             set { _commands = value ?? throw new ArgumentNullException(nameof(value)); }
         }
 
-        public Runspace Runspace { get; set; }
+        private Runspace _runspace;
+
+        /// <summary>With none given (and no pool), a PowerShell runs on a default local runspace of its own.</summary>
+        public Runspace Runspace
+        {
+            get
+            {
+                if (_runspace == null && RunspacePool == null)
+                {
+                    _runspace = new Runspace(null, null);
+                    _runspace.Open();
+                }
+                return _runspace;
+            }
+            set { _runspace = value; }
+        }
 
         public RunspacePool RunspacePool { get; set; }
 

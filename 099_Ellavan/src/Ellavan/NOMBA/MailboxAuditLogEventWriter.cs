@@ -4,7 +4,7 @@ using System.Net.NetworkInformation;
 using System.IO;
 using System.Diagnostics;
 using System.Web;
-using NOMBA.IO;
+using Ellavan.Common.Services.IO;
 using EllaVanLib;
 using EllaVanLib.NOMBA;
 using AD_Utils = EllaVanLib.AD_Utils;

@@ -15,12 +15,8 @@ namespace NOMBA.Configuration
     public class NombaAuditSystemSettings : AuditSystemCommonSettings
     {
         private static readonly String ID =
-            "{ 4883BE66-46FF-4C8D-A4A7-AEA2C12F9060 }";
+            "{4883BE66-46FF-4C8D-A4A7-AEA2C12F9060}";
 
-        /// <summary>
-        /// Guid accepts the braces and the surrounding spaces in ID, so the parse succeeds at type
-        /// load time.
-        /// </summary>
         public readonly static Guid ExchangeAuditedSystemGuid = new Guid(ID);
 
         private bool notificateMailboxOwners;

@@ -4,9 +4,8 @@ using System.Reflection;
 using EllaVanLib;
 using EllaVanLib.NOMBA;
 using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
-using Ellavan.Common.EllaVanLib;
 using NOMBA.Audit;
-using NOMBA.Workflow;
+using NOMBA.Repository;
 
 namespace NOMBA.Configuration
 {

@@ -24,6 +24,10 @@ namespace Ellavan.Powershell
 			this.ErrorID = ErrorID;
 		}
 
+		public PowershellException(string message, Exception innerException) : base(message, innerException)
+		{
+		}
+
 		public PowershellException(string ErrorID, string message, Exception innerException): base(message, innerException)
 		{
 			this.ErrorID = ErrorID;

@@ -4,7 +4,7 @@ using Ellavan.NOMBA.ExchangeWorker.EventWriter;
 using Ellavan.NOMBA.ExchangeWorker.MailboxAuditLogCollector;
 using Ellavan.NOMBA.ExchangeWorker.PowershellConnections;
 using Ellavan.NOMBA.ExchangeWorker.Properties;
-using Ellavan.Threading;
+using Ellavan.Common.Services.Threading;
 
 using System;
 using System.Diagnostics;
@@ -151,7 +151,7 @@ namespace Ellavan.NOMBA.ExchangeWorker
 			{
 				Trace.TraceError(e.ToString());
 				// param can still be null here if Init failed before assigning it.
-				WriteError(string.Format(Resources.COLLECT_AUDIT_DATA_ERROR, param.serverFQDN, e.Message));
+				WriteError(string.Format(Properties.Resources.COLLECT_AUDIT_DATA_ERROR, param.serverFQDN, e.Message));
 			}
 			finally
 			{
@@ -185,7 +185,7 @@ namespace Ellavan.NOMBA.ExchangeWorker
 				int index = arg.ToLower().IndexOf(@"/args:");
 				if (index >= 0)
 				{
-					serializedCollectorsParams = arg.Substring(index + 9);
+					serializedCollectorsParams = arg.Substring(index + 6);
 					break;
 				}
 			}
@@ -194,11 +194,11 @@ namespace Ellavan.NOMBA.ExchangeWorker
 
 			param = new CollectParams();
 
-			param.serverFQDN = simple.GetData("CollectorParams", "serverFQDN");
+			param.serverFQDN = simple.GetData("CollectorParams", "serverFQDN", "serverFQDN");
 			global::NOMBA.Configuration.NombaSettings settings = ReadSettings(simple);
 			param.userName = settings.ScopeSettings.AccountInfo.UserName;
 			param.userPwd = SecureStringServices.SecureStringToString(settings.ScopeSettings.AccountInfo.Password);
-			param.snapshotPath = simple.GetData("CollectorParams", "Snapshot");
+			param.snapshotPath = simple.GetData("CollectorParams", "Snapshot", "snapshotPath");
 			param.errorSnapshotPath = simple.GetData("CollectorParams", "Snapshot", "errorSnapshotPath");
 			param.mbxData = simple.GetData("CollectorParams", "Snapshot", "mbxData");
 			param.oldMbxData = simple.GetData("CollectorParams", "Snapshot", "oldMbxData");

@@ -5,7 +5,7 @@ namespace Ellavan.NOMBA.ExchangeWorker
     using System.IO;
     using System.Linq;
 
-    using EllaVanLib.Collection;
+    using Ellavan.Common.Services.Collections;
 
     /// <summary>
     /// Section name conventions

@@ -8,7 +8,7 @@ namespace Ellavan.Powershell.PowershellHelpers
 	/// <summary>
 	/// Provides helper methods for accessing powershell objects attributes <see cref="PSObject"/>
 	/// </summary>
-	public class PSObjectHelper
+	public static class PSObjectHelper
 	{
 		/// <summary>
 		/// Gets a string attribute value from <see cref="PSObject"/>
@@ -19,7 +19,7 @@ namespace Ellavan.Powershell.PowershellHelpers
 		/// <remarks>
 		/// This should be used as often as possible, because it extends range of possible version, whereas typed version (<see cref="GetAttribute&lt;T&gt;(PSObject, string)"/>) requires strict matching of return types, and could not maintained efficciently
 		/// </remarks>
-		public static string GetAttribute(PSObject psObj, string prop)
+		public static string GetAttribute(this PSObject psObj, string prop)
 		{
 			// Null object or missing property both yield null, so callers cannot tell the two
 			// cases apart.

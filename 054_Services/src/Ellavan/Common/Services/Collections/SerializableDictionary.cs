@@ -14,6 +14,10 @@ namespace Ellavan.Common.Services.Collections
     public class SerializableDictionary<TKey, TValue>
         : Dictionary<TKey, TValue>, IXmlSerializable
     {
+        public SerializableDictionary()
+        {
+        }
+
         public SerializableDictionary(IDictionary<TKey, TValue> dictionary)
         {
             foreach (var entry in dictionary)

@@ -1,8 +1,6 @@
 using Ellavan.ADA.Powershell.Helper.MailboxAuditLog.IdentityParser;
 using Ellavan.NOMBA.ExchangeWorker.EventWriter;
 using Ellavan.NOMBA.ExchangeWorker.Properties;
-using Ellavan.NOMBA.Powershell.Helper.MailboxAudit;
-using Ellavan.NOMBA.Powershell.Helper.NOMBA;
 using Ellavan.Powershell;
 using System;
 using System.Collections.Generic;
@@ -73,7 +71,7 @@ namespace Ellavan.NOMBA.ExchangeWorker.MailboxAuditLogCollector
 						}
 						catch (Exception exc)
 						{
-							ExchangeWorker.WriteError(String.Format(Resources.COLLECT_MBX_ERROR, (progressParams.DisplayName),
+							ExchangeWorker.WriteError(String.Format(Properties.Resources.COLLECT_MBX_ERROR, (progressParams.DisplayName),
 								exc.Message));
 							// The loop continues after a mailbox fails unless the session is no
 							// longer open, since every later mailbox would fail too.
@@ -89,7 +87,7 @@ namespace Ellavan.NOMBA.ExchangeWorker.MailboxAuditLogCollector
 			}
 			catch (Exception exc2)
 			{
-                ExchangeWorker.WriteError(String.Format(Resources.CONNECT_ERROR,
+                ExchangeWorker.WriteError(String.Format(Properties.Resources.CONNECT_ERROR,
 					worker.serverFQDN, exc2.Message));
                 Trace.TraceWarning("Error while collecting: {0}", exc2);
             }
@@ -200,7 +198,7 @@ namespace Ellavan.NOMBA.ExchangeWorker.MailboxAuditLogCollector
 			    Trace.TraceInformation($"Records limit {recCount} is full");
 			    if (recCount >= 250000)
 			    {
-				    throw new Exception(Resources.LIMIT_EXCEEDED);
+				    throw new Exception(Properties.Resources.LIMIT_EXCEEDED);
 			    }
 
 			    recCount += 5000;
@@ -669,7 +667,7 @@ namespace Ellavan.NOMBA.ExchangeWorker.MailboxAuditLogCollector
 			if (!lastIdFind)
 			{
 				Trace.TraceInformation($"Anchored log entry was not found after {safetyIntersectionStartDate.ToUniversalTime()}: {lastKnownEventId}");
-				string overwriteMessage = string.Format(Resources.MBX_LOG_OVERWRITE, mailboxParams.DisplayName, startDate.ToUniversalTime(),
+				string overwriteMessage = string.Format(Properties.Resources.MBX_LOG_OVERWRITE, mailboxParams.DisplayName, startDate.ToUniversalTime(),
 					earliestAccessed.ToUniversalTime(), (int)(earliestAccessed - startDate).TotalHours);
 				Trace.TraceInformation(overwriteMessage);
 				ExchangeWorker.WriteError(overwriteMessage);

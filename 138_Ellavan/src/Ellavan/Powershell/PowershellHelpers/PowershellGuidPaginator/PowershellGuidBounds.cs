@@ -18,6 +18,13 @@ namespace Ellavan.Powershell.PowershellHelpers.PowershellGuidPaginator
 
 
 		/// <summary>
+		/// Initialize class instence with the whole GUID space
+		/// </summary>
+		public PowershellGuidBounds()
+		{
+		}
+
+		/// <summary>
 		/// Initialize class instence with two boundaries
 		/// </summary>
 		/// <param name="lower">left boundary</param>

@@ -1,0 +1,42 @@
+// Part of the product's EllaVanLib assembly, which is missing from the tree: the text helpers that
+// the NOMBA snapshot writer and settings call. EscapeString is the snapshot escaping the product uses
+// elsewhere (054 StringEscaper); EncodeString keeps a value on one line of a snapshot record.
+using System.Collections.Generic;
+using System.IO;
+using Ellavan.Common.Services.IO;
+
+namespace EllaVanLib
+{
+    public static class AD_Utils
+    {
+        public static string EscapeString(string str)
+        {
+            return StringEscaper.EscapeString(str);
+        }
+
+        /// <summary>
+        /// The value with every reserved character escaped; null is written as empty.
+        /// </summary>
+        public static string EncodeString(string str)
+        {
+            return str == null ? string.Empty : StringEscaper.EscapeString(str);
+        }
+
+        /// <summary>
+        /// The non-empty, trimmed lines of a text file; a missing file gives an empty list.
+        /// </summary>
+        public static List<string> LoadTxtToList(string path)
+        {
+            var result = new List<string>();
+            if (!File.Exists(path))
+                return result;
+            foreach (var line in File.ReadAllLines(path))
+            {
+                var item = line.Trim();
+                if (item.Length > 0)
+                    result.Add(item);
+            }
+            return result;
+        }
+    }
+}
