@@ -6,7 +6,8 @@ dotnet build Security.sln -c Release -nologo -v q -clp:ErrorsOnly -p:WarningLeve
 packages="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')"
 
 log="$(mktemp)"
-xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+# The runner gets a process group of its own (setsid), so that only this run is stopped below.
+setsid xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
     tests/Security.Tests/bin/Release/Security.Tests.dll -noshadow -verbose "$@" > "$log" 2>&1 &
 runner=$!
 # Mono can hang unloading the test domain while product thread pools still wait for work; the
@@ -14,7 +15,7 @@ runner=$!
 while kill -0 "$runner" 2>/dev/null; do
     if grep -q "^  Finished:" "$log"; then
         for _ in $(seq 60); do kill -0 "$runner" 2>/dev/null || break; sleep 1; done
-        pkill -f "xunit.console.exe tests/Security.Tests" || true
+        kill -- -"$runner" 2>/dev/null || true
         break
     fi
     sleep 2

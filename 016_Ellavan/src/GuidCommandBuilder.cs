@@ -43,4 +43,9 @@ internal sealed partial class GuidCommandBuilder
     }
 
     private const string ParamObjectId = "Identity";
+
+    /// <summary>
+    /// Lists the members of the group the Identity names.
+    /// </summary>
+    private const string GetInternalName = "Get-DistributionGroupMember";
 }

@@ -26,15 +26,15 @@ internal sealed class GuidPolicyFactory
         PowershellPageQuery cmdBuilder = new  PowershellPageQuery(connection, root, groupBy);
         foreach (var param in @params)
         {
-            cmdBuilder.AddParameter(param);
+            cmdBuilder.AddCmdletParam(param);
         }
-        cmdBuilder.AddCommand(cmdName);
+        cmdBuilder.SetFilterExpression(cmdName);
 
         for (int i = 0; i < 8; i++)
         {
             Trace.TraceInformation(string.Format(@"CalculateOptimalResultSize has started pagination with GroupSize={0}, MaxResultSize={1}", groupSize, bestValue));
             var bounds = new PowershellGuidBounds().Split(bestValue);
-            var results = cmdBuilder.ExecuteCommand(bounds.First(), groupSize);
+            var results = cmdBuilder.GetObjects(bounds.First(), groupSize);
 
             if (results.Count < groupSize)
             {

@@ -78,8 +78,9 @@ sealed class SitNodeHandler : SubscriptionHandlerBase
         var sitStatusProviderNode = Ellavan.Common.Sit.UI.SitStatusNodePathAccessor.UpdateSitCommandNodePath(_sitStatusNodePath);
 
         // Case is ignored, so a change reported with different casing of the same path still
-        // counts.
-        if (!sitStatusProviderNode.Equals(changedNode, StringComparison.OrdinalIgnoreCase))
+        // counts; so is the separator (Path.Combine gives '/' under Mono, the store reports '\'
+        // and a leading '\').
+        if (!sitStatusProviderNode.Replace('/', '\\').Trim('\\').Equals(changedNode.Replace('/', '\\').Trim('\\'), StringComparison.OrdinalIgnoreCase))
         {
             return false;
         }

@@ -65,8 +65,9 @@ internal sealed class SitCommandNode : SubscriptionWatcher
   {
     node = (IACNode) null;
     string path = Path.Combine(StateInTimeConfigurationPaths.UpdateSITCommandNodeName, this.computerName);
-    // Only this computer's entry triggers a load, and the path comparison ignores case.
-    if (!path.Equals(nodePath, StringComparison.OrdinalIgnoreCase))
+    // Only this computer's entry triggers a load. The comparison ignores case and the separator
+    // (Path.Combine gives '/' under Mono, the store reports '\' and a leading '\').
+    if (!path.Replace('/', '\\').Trim('\\').Equals(nodePath.Replace('/', '\\').Trim('\\'), StringComparison.OrdinalIgnoreCase))
       return false;
     node = this.configServer.RetrieveByPath(path);
     return node != null;

@@ -304,7 +304,7 @@ namespace Ellavan.AuditCore.ConfigServer
                             target.DeleteAttribute(name);
                             attributesChanged = true;
                         }
-                if (attributesChanged && !isNew)
+                if (attributesChanged)
                     Report(EnumNodeModifyContent.Attributes, path, target);
                 if (!withChildren)
                     return;

@@ -272,7 +272,7 @@ namespace Ellavan.AuditCore.ConfigServer
                     if (!string.Equals(names[i], entryNames[i], StringComparison.OrdinalIgnoreCase))
                         return false;
                 int depth = entryNames.Length - names.Length;
-                var scope = depth == 0 ? EnumSubscribeOptions.Node
+                var scope = depth == 0 ? EnumSubscribeOptions.Node | EnumSubscribeOptions.Subtree
                     : depth == 1 ? EnumSubscribeOptions.Children | EnumSubscribeOptions.Subtree
                     : EnumSubscribeOptions.Subtree;
                 return (options & scope) != 0;

@@ -7,7 +7,8 @@ namespace Ellavan.AuditCore
 {
     /// <summary>
     /// What happened to a node. A store or delete reports, for each node it touches, one
-    /// modification per kind: Created (the node appeared), Attributes (its own attributes changed),
+    /// modification per kind: Created (the node appeared), Attributes (its own attributes changed,
+    /// also when a new node comes with attributes),
     /// Children (a child was added or removed), Deleted (it was removed). Data carries a node's
     /// current content, sent at Start when the subscription asks for InitData.
     /// A subscription's mask selects the kinds it hears. The other names are the ones callers use.
@@ -28,7 +29,7 @@ namespace Ellavan.AuditCore
 
     /// <summary>
     /// Which nodes a subscription hears of: the node at its path (Node), its direct children
-    /// (Children), any node below (Subtree); InitData sends the current content at Start.
+    /// (Children), the node and any node below (Subtree); InitData sends the current content at Start.
     /// The other names are the ones callers use.
     /// </summary>
     [Flags]

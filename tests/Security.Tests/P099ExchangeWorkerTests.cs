@@ -97,9 +97,9 @@ namespace Security.Tests
         {
             var errors = Run("/args:" + Path.Combine(dir, "args.xml"));
 
-            // The collectors could not connect: the error file names the server, the trace the
-            // stand-in's error record; the run still ends with an (empty) snapshot.
-            Assert.Contains("Connection exception message: exch01.corp.local", errors);
+            // The collectors could not connect: the error file names the server and the stand-in's
+            // message, the trace its error record; the run still ends with an (empty) snapshot.
+            Assert.Contains("Connection to exch01.corp.local failed. Connection exception message: The PowerShell command failed: PowerShell is not available", errors);
             Assert.Contains("PowerShell is not available", string.Concat(Array.ConvertAll(Directory.GetFiles(dir, "*.log"), File.ReadAllText)));
             Assert.True(File.Exists(Path.Combine(dir, "snapshot.bin")));
             Assert.False(File.Exists(Path.Combine(dir, "snapshot.bin.tmp")));

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Ellavan.AuditCore;
 using Ellavan.Common.SitLib.Management.Configuration;
+using Ellavan.Common.SitLib.Management.Diagnostics;
 using Xunit;
 
 namespace Security.Tests
@@ -39,6 +40,24 @@ namespace Security.Tests
             updater.UpdateState(state);
             read = new StateInTimeConfigurationUpdater(auditedSystem, store).ReadState();
             Assert.Equal(container.Sessions[0].Identificator, read.DatabaseContainers.Single().Sessions.Single().Identificator);
+        }
+
+        [Fact]
+        public void ACommandStoredAfterTheWatcherHasStartedReachesIt()
+        {
+            var store = ConfigServerFactory.GetInstance();
+            var auditedSystem = Guid.NewGuid().ToString();
+            var received = new System.Threading.ManualResetEventSlim();
+            string commandName = null;
+            using (var watcher = new ConfigFileWatcher(store, auditedSystem))
+            {
+                watcher.Start((id, node) => { commandName = node.GetAttributeString("CommandName"); received.Set(); });
+                var command = ACNodeFactory.CreateNode(StateInTimeConfigurationPaths.UpdateSITCommandNodeName + "\\" + auditedSystem);
+                command.SetAttribute("CommandName", "Update");
+                store.Store(command, EnumStoreMode.CreateAll);
+                Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
+            }
+            Assert.Equal("Update", commandName);
         }
     }
 }

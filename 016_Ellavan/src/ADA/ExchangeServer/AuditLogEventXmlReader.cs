@@ -16,7 +16,7 @@ namespace Ellavan.ADA.ExchangeServer
         private bool ownStream;
         private XmlSerializer serializer = new XmlSerializer(typeof(T));
 
-        private AuditLogEventXmlReader(System.IO.Stream stream, bool ownStream)
+        protected AuditLogEventXmlReader(System.IO.Stream stream, bool ownStream)
         {
             this.stream = stream;
             this.ownStream = ownStream;
@@ -41,7 +41,7 @@ namespace Ellavan.ADA.ExchangeServer
                 return default(T);
             }
 
-            while (Reader.NodeType != XmlNodeType.Element || Reader.Name != "AdminAuditLogEvent")
+            while (Reader.NodeType != XmlNodeType.Element || Reader.Name != "Event")
             {
                 if (this.Reader.Read())
                     continue;

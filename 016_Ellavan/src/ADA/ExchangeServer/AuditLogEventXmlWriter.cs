@@ -15,7 +15,7 @@ namespace Ellavan.ADA.ExchangeServer
         private XmlWriter writer;
         private bool firstWrite;
 
-        private AuditLogEventXmlWriter(Stream stream, bool ownStream)
+        protected AuditLogEventXmlWriter(Stream stream, bool ownStream)
         {
             var settings = new XmlWriterSettings()
             {

@@ -12,7 +12,6 @@ using Ellavan.Common.Powershell.Extensions;
 using Ellavan.Common.Services.Serialization.Deserialized;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using Ellavan.Common.Services.Serialization.Deserialization;
 
 namespace Ellavan.ADA.ExchangeServer
 {

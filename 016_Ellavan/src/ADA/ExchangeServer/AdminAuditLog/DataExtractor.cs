@@ -252,7 +252,7 @@ namespace Ellavan.ADA.ExchangeServer.AdminAuditLog
         /// </summary>
         public static void FillDefaultValue(object sourceValue, AdminAuditLogEvent objEvent)
         {
-            var objProps = sourceValue.GetType().GetProperty("Settings");
+            var objProps = sourceValue.GetType().GetProperty("Properties");
 
             PSMemberInfoCollection<PSPropertyInfo> objPropsCol = null;
 

@@ -24,7 +24,7 @@ namespace Ellavan.ADA.ExchangeServer.AdminAuditLog
             var executionOptions = new ExchangeOnlineCommandOptions();
             {
                 executionOptions.ExecutionCallback = commandExecutionCallback;
-                executionOptions.TraceCommands = TraceHelper.TraceLevel > System.Diagnostics.TraceLevel.Info;
+                executionOptions.TraceCommands = TraceHelper.TraceLevel > RichTraceLevel.Info;
                 executionOptions.ExecutionRetryCount = commandExecutionRetryCount;
             }
             IPowershellConnection connection = ExchangeOnlinePowershellConnection.Create(userName, password, connectionOptions, executionOptions);
@@ -45,7 +45,7 @@ namespace Ellavan.ADA.ExchangeServer.AdminAuditLog
             }
             var executionOptions = new ExchangeOnlineCommandOptions();
             {
-                executionOptions.TraceCommands = TraceHelper.TraceLevel > System.Diagnostics.TraceLevel.Info;
+                executionOptions.TraceCommands = TraceHelper.TraceLevel > RichTraceLevel.Info;
                 executionOptions.ExecutionRetryCount = commandExecutionRetryCount;
             }
             IPowershellConnection connection = ExchangeOnlinePowershellConnection.Create(userName, password, connectionOptions, executionOptions);

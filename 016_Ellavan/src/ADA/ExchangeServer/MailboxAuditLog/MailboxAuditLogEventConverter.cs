@@ -158,12 +158,12 @@ namespace Ellavan.ADA.ExchangeServer.MailboxAuditLog
         }
 
         /// <summary>
-        /// Email is always set; the Folder flag is added when FolderPathName is present and
-        /// non-empty, giving Email | Folder.
+        /// MailboxItem is always set; the Folder flag is added when FolderPathName is present and
+        /// non-empty, giving MailboxItem | Folder.
         /// </summary>
         static MailboxItemType GetItemType(PSObject obj)
         {
-            MailboxItemType objectType = MailboxItemType.Email;
+            MailboxItemType objectType = MailboxItemType.MailboxItem;
 
             PSPropertyInfo typeProperty = obj.Properties["FolderPathName"];
             object typeObj = typeProperty == null ? null : typeProperty.Value;

@@ -145,12 +145,13 @@ namespace Ellavan.ADA.ExchangeServer.MailboxAuditLog
         }
         
         /// <summary>
-        /// The name is three 8-digit hex values, first-last-collection, plus the extension, e.g.
-        /// "00000000-FFFFFFFF-&lt;collection&gt;.&lt;ext&gt;".
+        /// The name is three 8-digit hex values, first, last and collection, plus the extension, e.g.
+        /// "_00000000_FFFFFFFF_&lt;collection&gt;.&lt;ext&gt;": the layout AuditLogEventFile.Parse
+        /// reads (computer_start_end_written), with an empty computer part.
         /// </summary>
         private static string ConstructFileName(DateTime dtFirst, DateTime dtLast, DateTime dtCollection, string ext)
         {
-            var fullPath = String.Format("{0}-{1}-{2}.{3}",
+            var fullPath = String.Format("_{0}_{1}_{2}.{3}",
                                   DateTimeToDword(dtFirst),
                                   DateTimeToDword(dtLast),
                                   DateTimeToDword(dtCollection),

@@ -24,7 +24,7 @@ namespace Ellavan.ADA.ExchangeServer.MailboxAuditLog
             // newest-first order that GetFiles returns.
             if (this.enumerator == null)
             {
-                this.enumerator = new MailboxAuditLogEventEnumerator(manager.GetFiles());
+                this.enumerator = new MailboxAuditLogEnumerator(manager.GetFiles());
             }
             // The result of MoveNext is ignored, so the end of the data is signalled only by what
             // Current returns.
@@ -46,6 +46,6 @@ namespace Ellavan.ADA.ExchangeServer.MailboxAuditLog
         }
 
         private readonly MailboxAuditLogRepositoryManager manager;
-        private MailboxAuditLogEventEnumerator enumerator = null;
+        private MailboxAuditLogEnumerator enumerator = null;
     }
 }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Ellavan.Common.Services.Collections;
 using Ellavan.Common.Services.IO;
+using EllaVanLib;
 
 namespace Ellavan.ADA.ExchangeServer.MailboxAuditLog
 {

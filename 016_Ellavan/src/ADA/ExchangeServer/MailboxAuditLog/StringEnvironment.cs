@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Ellavan.ADA.ExchangeServer.PowershellDataConverter;
 using Ellavan.Common.Services.Serialization.Deserialized;
 using Ellavan.Common.Services.Serialization.Primitivizer;
-using Ellavan.Common.Services.Serialization.Primitivizer.Services.Deserializer;
 
 namespace Ellavan.ADA.ExchangeServer.MailboxAuditLog
 {

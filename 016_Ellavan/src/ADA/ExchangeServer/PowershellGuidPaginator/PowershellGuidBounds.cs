@@ -10,6 +10,13 @@ namespace Ellavan.ADA.ExchangeServer.PowershellGuidPaginator
         private UInt32 m_Lower;
         private UInt32 m_Upper = UInt32.MaxValue;
 
+        /// <summary>
+        /// The whole range, from the lowest to the highest GUID.
+        /// </summary>
+        public PowershellGuidBounds()
+        {
+        }
+
         public PowershellGuidBounds(UInt32 lower, UInt32 upper)
         {
             m_Lower = lower;
@@ -50,7 +57,7 @@ namespace Ellavan.ADA.ExchangeServer.PowershellGuidPaginator
 
         public bool IsRightHigher()
         {
-            return m_Lower == UInt32.MaxValue;
+            return m_Upper == UInt32.MaxValue;
         }
 
         public string GetRightBound()
