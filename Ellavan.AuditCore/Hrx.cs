@@ -36,5 +36,11 @@ namespace Ellavan.AuditCore
         {
             return ErrorCode;
         }
+
+        /// <summary>The failure's text (128 EmailSender reports it as the send result's message).</summary>
+        public string GetDescription()
+        {
+            return Message;
+        }
     }
 }

@@ -54,7 +54,7 @@ namespace Ellavan.Common.AzureApi
             if (_organization == null)
             {
 
-                var organizations = GraphObjectsHelper.GetAll<IOrganization>(new GraphApiConnection(this, this._apiEndpointConfig, GraphApiVersion.AzureAdGraphV16), Organization.GraphUrlEntity);
+                var organizations = GraphObjectsHelper.GetAll<IOrganization>(new GraphApiConnection(this, this._apiEndpointConfig, Common.GraphApiVersion.AzureAdGraphV16), Organization.GraphUrlEntity);
                 // The organization is fetched once and kept. SingleOrDefault throws if the call
                 // returns more than one organization, and gives null if there is none, which makes
                 // TenantName and TenantId throw a NullReferenceException.

@@ -4,7 +4,7 @@ using System.Text;
 
 namespace Ellavan.O365.Teams.Snapshots
 {
-    public static class CsvHelper
+    public static partial class CsvHelper
     {
         /// <summary>
         /// Splits on the separator, where a backslash escapes the next character: "\\" gives a

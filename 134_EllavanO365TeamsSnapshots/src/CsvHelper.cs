@@ -13,7 +13,7 @@ namespace Ellavan.O365.Teams.Snapshots
     /// Formats values into comma-separated rows and parses them back, using the same quoting rules
     /// as CsvStreamReader.
     /// </summary>
-    public static class CsvHelper
+    public static partial class CsvHelper
     {
         public const string DateTimeFormat = "yyyy-MM-dd HH:mm:ss";
         public const string ArraySeparator = ", ";

@@ -37,6 +37,7 @@ namespace Ellavan.O365.Teams.Snapshots
 
             List<string> row = new List<string>();
             var state = State.Start;
+            var afterSeparator = false;
             StringBuilder sbValue = new StringBuilder();
 
             // In each state, '\0' is the catch-all key for any character without its own entry, so
@@ -154,15 +155,25 @@ namespace Ellavan.O365.Teams.Snapshots
             {
                 row.Add(sbValue.Length > 0 ? sbValue.ToString() : null);
                 sbValue.Clear();
+                afterSeparator = false;
             }
 
-            State MoveOnR_Loop(char ch) => State.Start;
+            State MoveOnR_Loop(char ch) => AddEmptyLastValue(State.Start);
 
-            State MoveOnN_End(char ch) => State.End;
+            State MoveOnN_End(char ch) => AddEmptyLastValue(State.End);
+
+            // A separator just before the line break leaves an empty last value, kept as null
+            // like any other empty value.
+            State AddEmptyLastValue(State next)
+            {
+                if (afterSeparator) AddValue();
+                return next;
+            }
 
             State MoveOnSeparator_Start(char ch)
             {
                 AddValue();
+                afterSeparator = true;
                 return State.Start;
             }
 

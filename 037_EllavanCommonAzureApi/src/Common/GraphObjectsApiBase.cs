@@ -29,6 +29,10 @@ namespace Ellavan.Common.AzureApi.Common
 
         #region Protected properties
 
+        // Added from its caller (049 MsGraphObjectsApi): the OData query option that lists the
+        // fields to return.
+        protected const string SelectParamNamePrefix = "$select=";
+
         // ReSharper disable once UnusedAutoPropertyAccessor.Local
         protected abstract GraphApiVersion GraphApiVersion { get; set; }
 

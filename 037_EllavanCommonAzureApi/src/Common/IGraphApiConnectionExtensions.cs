@@ -18,6 +18,17 @@ namespace Ellavan.Common.AzureApi.Common
 			IGraphApiConnectionExtensions.SendCrudRequest<TRequest>(connection, requestEntity, url);
 		}
 
+		// Added from its callers (049 MsGraphApplicationHelper): posts the entity and reads the
+		// reply body back as TResponse.
+		public static TResponse Post<TRequest, TResponse>(this IGraphApiConnection connection, TRequest requestEntity, string url)
+		{
+			using (WebResponse response = IGraphApiConnectionExtensions.SendCrudRequest<TRequest>(connection, requestEntity, url))
+			using (Stream responseStream = response.GetResponseStream())
+			{
+				return IGraphApiConnectionExtensions.DeserializeResponse<TResponse>(responseStream);
+			}
+		}
+
 		private static WebResponse SendCrudRequest<TRequest>(IGraphApiConnection conn, TRequest requestValue, string url)
 		{
 			DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(TRequest));

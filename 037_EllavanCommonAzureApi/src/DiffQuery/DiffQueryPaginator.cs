@@ -12,6 +12,13 @@ namespace Ellavan.Common.AzureApi.DiffQuery
         {
         }
 
+        // Added from its caller (049 GraphObjectsApiFactory): the legacy diff query runs on Azure
+        // AD Graph.
+        public DiffQueryPaginator(IAuthenticatedClient authenticatedClient, Ellavan.Common.AzureAd.ApiEndpointConfig apiEndpointConfig)
+            : this(new GraphApi.GraphApiConnection(authenticatedClient, apiEndpointConfig))
+        {
+        }
+
         protected override WebResponse GetDiffQueryResponse(string deltaLink, Dictionary<string, string> addHeaders = null)
         {
             string value = DiffQueryResourceSet.directoryObjects.ToString();

@@ -5,7 +5,7 @@ using System.Net;
 
 namespace Ellavan.Common.AzureApi.Helpers
 {
-    internal static class WebHelper
+    public static class WebHelper
     {
         /// <summary>
         /// Returns null when there is no response or no stream; rewinds seekable streams so the body can be read again.

@@ -13,6 +13,21 @@ namespace Ellavan.Common.AzureApi.JSON
 
         // Compound values
         ValueTypeObject,
-        ValueTypeArray
+        ValueTypeArray,
+
+        // Added: the names the callers in 049, 101 and 102 read the same kinds under. A JSON null
+        // is a value that holds nothing, as the default constructor makes; strings, numbers and
+        // booleans are simple values.
+        Null = ValueTypeInvalid,
+        NULL = ValueTypeInvalid,
+        Value = ValueTypeSimple,
+        Atom = ValueTypeSimple,
+        Text = ValueTypeSimple,
+        String = ValueTypeSimple,
+        BOOL = ValueTypeSimple,
+        Node = ValueTypeObject,
+        JsonNode = ValueTypeObject,
+        Object = ValueTypeObject,
+        Array = ValueTypeArray
     }
 }

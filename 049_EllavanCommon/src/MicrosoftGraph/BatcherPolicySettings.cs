@@ -1,9 +1,6 @@
 using Ellavan.Common.AzureApi;
 using Ellavan.Common.AzureApi.DiffQuery;
-using Ellavan.Common.AzureApi.Http.Batching;
-using Ellavan.Common.AzureApi.Http.Batching.ErrorPolicy;
 using Ellavan.Common.MicrosoftGraph.Models;
-using Ellavan.Common.AzureApi.Diagnostics;
 using Ellavan.Common.AzureApi.GraphApi.Models.MsGraphDataModel;
 
 namespace Ellavan.Common.MicrosoftGraph

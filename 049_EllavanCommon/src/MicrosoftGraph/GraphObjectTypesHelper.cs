@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 using Ellavan.Common.AzureApi.Common;
 using Ellavan.Common.AzureApi.GraphApi.Models.MsGraphDataModel;
 using Ellavan.Common.MicrosoftGraph.Models;
-using Ellavan.Common.AzureApi.Diagnostics;
 
 namespace Ellavan.Common.MicrosoftGraph
 {

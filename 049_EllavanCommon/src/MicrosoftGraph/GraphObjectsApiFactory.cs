@@ -1,10 +1,7 @@
 using System;
 using Ellavan.Common.AzureApi;
 using Ellavan.Common.AzureApi.DiffQuery;
-using Ellavan.Common.AzureApi.Http.Batching;
-using Ellavan.Common.AzureApi.Http.Batching.ErrorPolicy;
 using Ellavan.Common.MicrosoftGraph.Models;
-using Ellavan.Common.AzureApi.Diagnostics;
 using Ellavan.Common.AzureApi.GraphApi.Models.MsGraphDataModel;
 using Ellavan.Common.AzureAd;
 using Ellavan.Common.AzureApi.Common;
@@ -12,6 +9,9 @@ using Ellavan.Common.AzureApi.GraphApi;
 
 namespace Ellavan.Common.MicrosoftGraph
 {
+    // The current version enum (Common), not the obsolete one of the GraphApi namespace.
+    using GraphApiVersion = Ellavan.Common.AzureApi.Common.GraphApiVersion;
+
 	/// <summary>
 	/// One shared instance serves both factory interfaces; it holds no state.
 	/// </summary>

@@ -171,7 +171,9 @@ namespace Ellavan.Common.MicrosoftGraph
                 jsonNodeResponseResponse.TryGetValue("@odata.nextLink", out var nextLink);
                 jsonNodeResponseResponse.TryGetValue("@odata.deltaLink", out var deltaLink);
 
-                body = new BatchResponseBody(hasQueryResponse: hasQueryResponse, context, count, value, nextLink, deltaLink, jsonNodes);
+                // A reply with a nested response node is taken as valid: no error, its context, next link
+                // and values (the query-response flag, count, value node and delta link are not kept).
+                body = new BatchResponseBody(false, null, null, null, context, nextLink, jsonNodes);
 
             }
 
@@ -226,7 +228,7 @@ namespace Ellavan.Common.MicrosoftGraph
             var httpResponseArray = Encoding.UTF8.GetBytes(json);
 
             //Perform the actual batch request and get result
-            using (var res = nw.Post(p.cg(1955789851), httpResponseArray, accessToken: null, headers: null))
+            using (var res = nw.Post(p.cg(1955789851), httpResponseArray, null, null))
             using (
                 var reader = new StreamReader(res.GetResponseStream()))
             {

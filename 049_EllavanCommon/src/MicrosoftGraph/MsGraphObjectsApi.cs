@@ -15,10 +15,21 @@ namespace Ellavan.Common.MicrosoftGraph
     {
         private string? _selectParams;
 
+        // Added from its callers (GraphObjectsApiFactory passes the connection's version; the
+        // helpers here use Microsoft Graph v1.0).
+        public MsGraphObjectsApi() : this(GraphApiVersion.MsGraphV1)
+        {
+        }
+
+        public MsGraphObjectsApi(GraphApiVersion graphApiVersion)
+        {
+            GraphApiVersion = graphApiVersion;
+        }
+
         protected override string GetRelativePath(Type type)
         {
-            var actualType = GraphObjectTypesHelper.ModifyTypeIfNeeded(type);
-            if (GraphObjectTypesHelper.IsProxyType(actualType))
+            var actualType = GraphObjectTypesHelper.GetType(type);
+            if (GraphObjectTypesHelper.IsMsGraphType(actualType))
             {
                 // Proxy types carry their own path, so a throwaway instance is built to read it;
                 // such types need a public parameterless constructor.
@@ -31,7 +42,7 @@ namespace Ellavan.Common.MicrosoftGraph
         protected override GraphApiVersion GraphApiVersion { get; set; }
         protected override Type GetApiSpecificType()
         {
-            return GraphObjectTypesHelper.ModifyTypeIfNeeded(typeof(T));
+            return GraphObjectTypesHelper.GetType(typeof(T));
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace Ellavan.Common.MicrosoftGraph
                         }
                         // The follow-up request reuses the RequestId so its page joins the same
                         // group.
-                        var item = new BatchRequest(response.Request.RequestId, GetRelativeUriFromNextLink(nextLink), moreData:true);
+                        var item = new BatchRequest(response.Request.RequestId, GetRelativeUriFromNextLink(nextLink), queryNextLink: true);
                         getMoreRequests.Add(item);
                         continue;
                     }

@@ -77,7 +77,7 @@ namespace Ellavan.Common.MicrosoftGraph
 
             using (var reader = new StreamReader(respStream))
             {
-                ret = MsGraphObjectsHelper.ParseCollection<MsGraphDirectoryRole>(reader.ReadToEnd()).ToList();
+                ret = MsGraphObjectsHelper.GetDirectoryRolesInternal(reader.ReadToEnd()).ToList();
             }
             return ret;
         }
@@ -97,7 +97,7 @@ namespace Ellavan.Common.MicrosoftGraph
 
             using (var reader = new StreamReader(respStream))
             {
-                ret = MsGraphObjectsHelper.ParseCollection<MsGraphDirectoryRole>(reader.ReadToEnd()).ToList();
+                ret = MsGraphObjectsHelper.GetDirectoryRolesInternal(reader.ReadToEnd()).ToList();
             }
             return ret;
         }

@@ -11,9 +11,9 @@ namespace Ellavan.Common.MicrosoftGraph
     /// entries in AssignedPlans when it reads or writes a reply; dropping this can make those
     /// entries fail to deserialize.
     /// </summary>
-    [KnownType(typeof(MsGraphDataModel.MsGraphAssignedPlan))]
+    [KnownType(typeof(AzureApi.GraphApi.Models.MsGraphDataModel.MsGraphAssignedPlan))]
     [DataContract]
-    public class MsGraphUser : MsGraphDataModel.MsGraphObject, AzureApi.Common.IGraphUser
+    public class MsGraphUser : AzureApi.GraphApi.Models.MsGraphDataModel.MsGraphObject, AzureApi.Common.IGraphUser
     {
         /// <summary>
         /// Overrides the base object's path with the collection name under which the service lists
@@ -111,10 +111,10 @@ namespace Ellavan.Common.MicrosoftGraph
         /// Element type is the nested plan model registered by the KnownType attribute on the
         /// class.
         /// </summary>
-        private List<MsGraphDataModel.MsGraphAssignedPlan> _assignedPlans;
+        private List<AzureApi.GraphApi.Models.MsGraphDataModel.MsGraphAssignedPlan> _assignedPlans;
 
         [DataMember(Name = "assignedPlans")]
-        public List<MsGraphDataModel.MsGraphAssignedPlan> AssignedPlans
+        public List<AzureApi.GraphApi.Models.MsGraphDataModel.MsGraphAssignedPlan> AssignedPlans
         {
             get
             {

@@ -29,7 +29,7 @@ namespace Ellavan.O365.Teams.SIT.Database
                         Close(connection);
                     }
                     connection.Open();
-                });
+                }, System.Threading.CancellationToken.None);
             }
             catch(Exception exc)
             {

@@ -64,7 +64,7 @@ namespace Ellavan.O365.Teams.Snapshots.AzureAD
 						try
 						{
 							Team team = new Team(Guid.Parse(row[columns[ResourceStrings.GetString(770229620)]]), row[columns[ResourceStrings.GetString(770229383)]], row[columns[ResourceStrings.GetString(770229397)]]);
-							team.AddProperties(GetStateProperties(ResourceStrings.GetString(770229408), header, row));
+							team.AddProperties(GetProperties(ResourceStrings.GetString(770229408), header, row));
 							// Assigning through the indexer means a repeated ObjectId replaces the
 							// earlier team instead of throwing.
 							snapshot.Teams[team.ObjectId] = team;
@@ -106,7 +106,7 @@ namespace Ellavan.O365.Teams.Snapshots.AzureAD
 								Name = row[columns[ResourceStrings.GetString(770229383)]],
 								UPN = row[columns[ResourceStrings.GetString(770229262)]]
 							};
-							user.AddProperties(GetStateProperties(ResourceStrings.GetString(770229286), header, row));
+							user.AddProperties(GetProperties(ResourceStrings.GetString(770229286), header, row));
 							// A repeated ObjectId replaces the earlier user.
 							snapshot.Users[user.ObjectId] = user;
 						}
@@ -165,6 +165,8 @@ namespace Ellavan.O365.Teams.Snapshots.AzureAD
 		private sealed partial class PathHolder
 		{
 			public string SnapshotPath;
+
+			public Stream OpenStream() => File.OpenRead(SnapshotPath);
 		}
 	}
 }

@@ -177,7 +177,7 @@ namespace Ellavan.O365.Teams.Snapshots.AzureAD
                     {
                         foreach (var membership in snapshot.TeamsMembership)
                         {
-                            membershipWriter.WriteRow(membership.TeamId, membership.UserId, membership.Role);
+                            membershipWriter.WriteRow(new object[] { membership.TeamId, membership.UserId, membership.Role });
                         }
                     }
                 }

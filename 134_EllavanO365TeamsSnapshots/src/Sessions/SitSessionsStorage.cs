@@ -35,7 +35,7 @@ namespace Ellavan.O365.Teams.Snapshots.Sessions
             if (!Directory.Exists(_baseDirectory) || !File.Exists(_zeroSessionsFilePath))
             {
                 // With no baseline file, every item is compared against DateTime default. Any
-                // existing snapshot therefore counts as Ready.
+                // existing snapshot therefore counts as New.
                 return new SitSession(default, itemIds.Select(GenerateSitSession));
             }
 
@@ -113,9 +113,9 @@ namespace Ellavan.O365.Teams.Snapshots.Sessions
             var lastSnapshotTime = SessionHelper.GetSessions(Path.Combine(directory, subSessionId), _formater).FirstOrDefault();
             if(!lastSnapshotTime.Equals(default))
             {
-                // A snapshot is Ready only when it is strictly newer than the baseline. An equal
-                // time still counts as Syncing.
-                return new SitSessionFragment {State = lastSnapshotTime > sessionTime ? SessionState.Ready : SessionState.Syncing,
+                // A snapshot is New only when it is strictly newer than the baseline. An equal
+                // time still counts as Old.
+                return new SitSessionFragment {State = lastSnapshotTime > sessionTime ? SessionState.New : SessionState.Old,
                     SnapshotTime = lastSnapshotTime
                 };
             }

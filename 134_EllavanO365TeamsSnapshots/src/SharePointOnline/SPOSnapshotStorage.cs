@@ -107,7 +107,7 @@ namespace Ellavan.O365.Teams.Snapshots.SharePointOnline
             ParseFile(entry, 6,
                 tabs =>
                 {
-                    var principal = new Principal(System.Guid.Parse(tabs[1]), tabs[0]);
+                    var principal = new Principal(System.Guid.Parse(tabs[1]), tabs[0], null, 0, 0);
                     // Key is the integer in the fourth column. A duplicate key makes
                     // Dictionary.Add throw ArgumentException, reported as invalid data.
                     snapshot.Principals.Add(int.Parse(tabs[3]), principal);
@@ -134,7 +134,7 @@ namespace Ellavan.O365.Teams.Snapshots.SharePointOnline
         {
             ParseFile(entry, 2, tabs =>
             {
-                var ownership = new Ownership(tabs[0], tabs[1]);
+                var ownership = new Ownership(snapshot.Teams[int.Parse(tabs[0])], snapshot.Principals[int.Parse(tabs[1])]);
                 snapshot.Ownerships.Add(ownership);
             });
             Logger.Info($"Ownership loaded {snapshot.Ownerships.Count}");
@@ -156,7 +156,7 @@ namespace Ellavan.O365.Teams.Snapshots.SharePointOnline
         {
             ParseFile(entry, 2, tabs =>
             {
-                var shared = new SharedBy(System.Guid.Parse(tabs[2]), tabs[0], tabs[1]);
+                var shared = new SharedBy(team.Documents[int.Parse(tabs[0])], snapshot.Principals[int.Parse(tabs[1])]);
                 team.Shareds.Add(shared);
             });
             Logger.Info($"SharedBy for team name={team.Name} loaded {team.Shareds.Count}");
@@ -167,9 +167,10 @@ namespace Ellavan.O365.Teams.Snapshots.SharePointOnline
             ParseFile(entry, 3, tabs =>
             {
                 var permission = new Permission(
+                    System.Guid.NewGuid(),
+                    int.TryParse(tabs[2], out int docId) && team.Documents.TryGetValue(docId, out Document doc) ? doc : null,
                     snapshot.Principals[int.Parse(tabs[0])],
-                    Enum.TryParse(tabs[1], out PermissionType pType) ? pType : PermissionType.Undefined,
-                    int.TryParse(tabs[2], out int docId) && team.Documents.TryGetValue(docId, out Document doc) ? doc : null
+                    long.TryParse(tabs[1], out long code) ? code : 0
                 );
                 team.Permissions.Add(permission);
             });

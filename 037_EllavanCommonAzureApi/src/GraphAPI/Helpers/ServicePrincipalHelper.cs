@@ -7,6 +7,11 @@ namespace Ellavan.Common.AzureApi.GraphApi.Helpers
 {
     public class ServicePrincipalHelper
     {
+        // Added from their callers (BaseApplicationInstaller): the tag that lists a principal among
+        // the tenant's integrated apps, and the tenant-wide consent type.
+        public const string SPN_TAG2 = "WindowsAzureActiveDirectoryIntegratedApp";
+        public const string AllPrincipals = "AllPrincipals";
+
         /// <summary>
         /// Maps known resource app ids to short names; lookups are case-sensitive on the id string.
         /// </summary>

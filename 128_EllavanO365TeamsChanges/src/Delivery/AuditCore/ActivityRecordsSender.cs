@@ -92,15 +92,15 @@ namespace Ellavan.O365.Teams.Changes.Delivery.AuditCore
                 // here means the retries ran out.
                 if (auditArchiveWriterProxy.IsCoreServiceBusyError(ex))
                 {
-                    Logger.Warning($"EllaVan Core Service is busy, aborting attempts to send more data in this call in order to cope with the load on the {Constants.COMPONENT_NAME}'s back-log");
+                    Logger.Warning($"EllaVan Core Service is busy, aborting attempts to send more data in this call in order to cope with the load on the {Constants.CollectorName}'s back-log");
                     backLogCleanupInstructions = AUDIT_ARCHIVE_BUSY;
                 }
-                var ex2 = ex as HResultException;
+                var ex2 = ex as Hrx;
                 // The unavailable check comes after the busy check. If both were to match, the
                 // unavailable reason would win, because it overwrites the busy one.
                 if (ex2 != null && ex2.ErrorCode == ERROR_AUDITDATADB_DB_NOT_AVAILABLE)
                 {
-                    Logger.Warning($"EllaVan Core Service database is not available, aborting attempts to send more data in this call in order to cope with the load on the {Constants.COMPONENT_NAME}'s back-log");
+                    Logger.Warning($"EllaVan Core Service database is not available, aborting attempts to send more data in this call in order to cope with the load on the {Constants.CollectorName}'s back-log");
                     backLogCleanupInstructions = AUDIT_ARCHIVE_UNAVAILABLE;
                 }
                 // Every failure is wrapped, not only the busy and unavailable ones. For other

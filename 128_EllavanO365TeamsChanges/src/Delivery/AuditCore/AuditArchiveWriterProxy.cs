@@ -80,9 +80,9 @@ namespace Ellavan.O365.Teams.Changes.Delivery.AuditCore
         /// <returns><c>true</c> if ACE_E_SERVER_TOOBUSY error is detected in the provided exception <paramref name="ex" />, otherwise returns <c>false</c>.</returns>
         public bool IsCoreServiceBusyError(Exception ex)
         {
-            // Exceptions that are not HResultException, null included, give false. An inner
-            // HResultException is not looked at, so a wrapped busy error is not retried.
-            return (ex as HResultException)?.ErrorCode == ACE_E_SERVER_TOOBUSY;
+            // Exceptions that are not Hrx, null included, give false. An inner
+            // Hrx is not looked at, so a wrapped busy error is not retried.
+            return (ex as Hrx)?.ErrorCode == ACE_E_SERVER_TOOBUSY;
         }
 
     }

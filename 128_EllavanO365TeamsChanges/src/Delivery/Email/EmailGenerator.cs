@@ -3,7 +3,6 @@ using Ellavan.AuditCore;
 using Ellavan.O365.Teams.Changes.Model;
 using Ellavan.O365.Teams.Common;
 using Ellavan.O365.Teams.Common.Configuration.Model;
-using Ellavan.O365.Teams.Common.DataQuery;
 using Ellavan.O365.Teams.Common.Licenses;
 using Ellavan.O365.Teams.Common.Logging;
 using Ellavan.O365.Teams.Common.Utils;
@@ -66,13 +65,13 @@ namespace Ellavan.O365.Teams.Changes.Delivery.Email
             _emailType = emailType;
 
             CollectorDataNode = ACNodeFactory.CreateNode("CollectorData");
-            // Only LicenseExpired selects DefaultMain; Summaries and every other email type use
-            // ChangeSummary.
+            // Only LicenseExpired selects the LicenseExpired package; Summaries and every other email
+            // type use Normal.
             CollectorDataNode.SetAttribute("Collector", (_emailType == EmailType.Summaries
-                ? XsltPackage.ChangeSummary
+                ? XsltPackage.Normal
                 : _emailType == EmailType.LicenseExpired
-                    ? XsltPackage.DefaultMain
-                    : XsltPackage.ChangeSummary).ToString());
+                    ? XsltPackage.LicenseExpired
+                    : XsltPackage.Normal).ToString());
             CollectorDataNode.SetAttribute("Type", "Change");
             CollectorDataNode.SetAttribute("MonitoringPlanId", monitoginPlanId);
             CollectorDataNode.SetAttribute("WorkingDirectory", workingDirectory);
@@ -81,12 +80,12 @@ namespace Ellavan.O365.Teams.Changes.Delivery.Email
 
             SummaryDataNode = ACNodeFactory.CreateNode("SummaryData");
             // The error flag is tested before the warning flag, so a code that has both bits set
-            // is reported as HadFatalErrors.
-            SummaryDataNode.SetAttribute("CompletionCode", (((completionCode & CompletionCode.AUDIT_SEARCH_ERROR) == CompletionCode.AUDIT_SEARCH_ERROR
-                    ? CollectionState.HadFatalErrors
-                        : (((completionCode & CompletionCode.AUDIT_SEARCH_WARNING) == CompletionCode.AUDIT_SEARCH_WARNING))
-                    ? CollectionState.HadErrors
-                        : CollectionState.Success)).ToString());
+            // is reported as Error.
+            SummaryDataNode.SetAttribute("CompletionCode", (((completionCode & CompletionCode.Error) == CompletionCode.Error
+                    ? CollectionState.Error
+                        : (((completionCode & CompletionCode.Warning) == CompletionCode.Warning))
+                    ? CollectionState.Warning
+                        : CollectionState.None)).ToString());
             SummaryDataNode.SetAttribute("ReportSubject", Properties.Resources.EmailSubject);
             SummaryDataNode.SetAttribute("ReportsReferenceURL", "https://www.vendor.example/go/remote?docId=602501&version=10.3&language=en_US&tocId=6025");
             SummaryDataNode.SetAttribute("AttachDetailsAsCSV", notificationConfiguration.AttachDetailsAsCSV);

@@ -22,7 +22,7 @@ namespace Ellavan.O365.Teams.Changes.Delivery.Email
 
         /// <summary>
         /// Returns Success for Accepted or any unlisted status; every other path either logs per
-        /// recipient or ends as Failure.
+        /// recipient or ends as Error.
         /// </summary>
         public Common.CompletionCode ProcessResult(IHealthLog healthLog, out bool mayRetry)
         {
@@ -60,18 +60,18 @@ namespace Ellavan.O365.Teams.Changes.Delivery.Email
 
                         // The per-recipient warnings are already written, so the message is
                         // cleared to stop the shared block below from adding a second warning and
-                        // forcing Failure.
+                        // forcing Error.
                         mayRetry = false;
                         healthLogMessage = null;
-                        // Failure only when every recipient failed; with at least one success the
-                        // result is PartialSuccess.
+                        // Error only when every recipient failed; with at least one success the
+                        // result is Warning.
                         completionCode = RecepientsStatus.All(status => !String.IsNullOrEmpty(status.Error))
-                            ? Common.CompletionCode.Failure
-                            : Common.CompletionCode.PartialSuccess;
+                            ? Common.CompletionCode.Error
+                            : Common.CompletionCode.Warning;
                     }
                     else if (ErrorCode != 0)
                     {
-                        var exception = new HResultException(ErrorCode).Message;
+                        var exception = new Hrx(ErrorCode).Message;
                         healthLogMessage = String.Format(Properties.Resources.EmailDeliveryError, exception);
                     }
                     else
@@ -86,10 +86,10 @@ namespace Ellavan.O365.Teams.Changes.Delivery.Email
             }
 
             // Any message set above means the send did not fully succeed, so it overrides the
-            // completion code with Failure.
+            // completion code with Error.
             if (healthLogMessage != null)
             {
-                completionCode = Common.CompletionCode.Failure;
+                completionCode = Common.CompletionCode.Error;
                 healthLog.WriteEvent(Events.CommonWarningWithoutItemEvent(healthLogMessage));
             }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Ellavan.AuditCore;
-using Ellavan.Interop.ComponentsFactory;
+using Ellavan.Interop;
 using Ellavan.Interop.Interfaces;
 using Ellavan.O365.Teams.Common.Logging;
 
@@ -100,7 +100,7 @@ namespace Ellavan.O365.Teams.Changes.Delivery.Email
 
                 sendResult = ParseSendResult(result);
             }
-            catch (HResultException e)
+            catch (Hrx e)
             {
                 // A failure raised by the client becomes a Rejected result, so ProcessResult can
                 // still decide on a retry from its error code.

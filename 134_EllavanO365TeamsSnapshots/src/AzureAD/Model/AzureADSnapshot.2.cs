@@ -19,7 +19,7 @@ namespace Ellavan.O365.Teams.Snapshots.AzureAD.Model
             // Check first element in the Team and the User collection to get mapped properties
             if (Teams.Values.Count > 0)
             {
-                foreach (var property in Teams.Values.First().Properties.Select(p => (p.Name, p.FriendlyName)))
+                foreach (var property in Teams.Values.First().Properties.Select(p => (p.InternalName, p.FriendlyName)))
                 {
                     yield return property;
                 }
@@ -27,7 +27,7 @@ namespace Ellavan.O365.Teams.Snapshots.AzureAD.Model
 
             if (Users.Values.Count > 0)
             {
-                foreach (var property in Users.Values.First().Properties.Select(p => (p.Name, p.FriendlyName)))
+                foreach (var property in Users.Values.First().Properties.Select(p => (p.InternalName, p.FriendlyName)))
                 {
                     yield return property;
                 }

@@ -5,7 +5,7 @@ using Ellavan.O365.Teams.Common;
 
 namespace Ellavan.O365.Teams.Snapshots.AzureAD.Model
 {
-    public class AzureAdSnapshot : SitSnapshot
+    public partial class AzureAdSnapshot : SitSnapshot
     {
         private readonly Dictionary<Guid, Team> teams;
         private readonly Dictionary<Guid, User> users;
@@ -28,21 +28,5 @@ namespace Ellavan.O365.Teams.Snapshots.AzureAD.Model
         public Dictionary<Guid, User> Users => users;
 
         public HashSet<TeamMembership> TeamsMembership => membership;
-
-        /// <summary>
-        /// Yields one pair per property per object, so a name shared by many teams appears once for
-        /// each team. FriendlyName is null unless something assigned it after construction.
-        /// </summary>
-        public override IEnumerable<(string InnerName, string FriendlyName)> GetAllProperties()
-        {
-            foreach (var property in Teams.Values.SelectMany(_ => _.Properties))
-            {
-                yield return (property.InternalName, property.FriendlyName);
-            }
-            foreach (var property in Users.Values.SelectMany(_ => _.Properties))
-            {
-                yield return (property.InternalName, property.FriendlyName);
-            }
-        }
     }
 }

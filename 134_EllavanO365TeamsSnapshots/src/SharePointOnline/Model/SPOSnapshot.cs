@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Ellavan.O365.Teams.Common;
-using Ellavan.O365.Teams.Common.Collections;
 using Ellavan.O365.Teams.Snapshots.SharePointOnline.Model;
 
 namespace Ellavan.O365.Teams.Snapshots.SharePointOnline.Model
@@ -9,7 +8,7 @@ namespace Ellavan.O365.Teams.Snapshots.SharePointOnline.Model
     /// The SPO part of a snapshot. Teams and principals are looked up by integer keys, and
     /// ownerships are kept as a list, so duplicates are allowed.
     /// </summary>
-    public class SPOSnapshot : SitSnapshot
+    public partial class SPOSnapshot : SitSnapshot
     {
         private readonly Dictionary<int, Team> _teams;
         private readonly Dictionary<int, Principal> _principals;
@@ -29,14 +28,5 @@ namespace Ellavan.O365.Teams.Snapshots.SharePointOnline.Model
         public Dictionary<int, Principal> Principals => _principals;
 
         public List<Ownership> Ownerships => _ownerships;
-
-        /// <summary>
-        /// Only the document URL and sensitivity label properties are reported for this segment.
-        /// </summary>
-        public override IEnumerable<(string Token, string Path)> GetAllProperties()
-        {
-            yield return Document.URLProperty;
-            yield return Document.TaxonomiesProperty;
-        }
     }
 }

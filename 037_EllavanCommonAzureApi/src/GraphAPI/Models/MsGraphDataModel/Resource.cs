@@ -10,6 +10,19 @@ namespace Ellavan.Common.AzureApi.GraphApi.Models.MsGraphDataModel
         Group, // https://graph.microsoft.com/v1.0/groups
         GroupWithMembership, // https://graph.microsoft.com/v1.0/groups?$expand=members   
         Membership, // https://graph.microsoft.com/v1.0/groups/{group-id}/members 
-        OrgContacts // https://graph.microsoft.com/v1.0/orgcontacts
+        OrgContacts, // https://graph.microsoft.com/v1.0/orgcontacts
+
+        // Added: the names the diff-query callers (049 GraphObjectsApiFactory,
+        // MsGraphDiffQueryPaginator; 102) read the resources under. Unknown keeps the legacy
+        // paginator; the member kinds are read through the directoryObjects delta query.
+        Users = User,
+        Groups = Group,
+        Contacts = OrgContacts,
+        Unknown,
+        DirectoryRoles,
+        OrganizationInfo,
+        GroupMembers,
+        GroupMembersLegacy,
+        DirectoryRoleMembers
     }
 }
