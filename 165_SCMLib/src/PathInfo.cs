@@ -27,5 +27,17 @@ namespace SCMLib
         {
             return Path.GetDirectoryName(typeof(Funcs).Assembly.Location);
         }
+
+        public static string CultureFormatter(System.IFormatProvider provider, string format, params object[] args)
+        {
+            return string.Format(provider, format, args);
+        }
+
+        /// <summary>The running program's file name without extension (the entry assembly's under Mono).</summary>
+        public static string GetProcessFileName()
+        {
+            System.Reflection.Assembly entry = System.Reflection.Assembly.GetEntryAssembly();
+            return entry != null ? Path.GetFileNameWithoutExtension(entry.Location) : System.Diagnostics.Process.GetCurrentProcess().ProcessName;
+        }
     }
 }

@@ -123,7 +123,7 @@ internal sealed class ShimLauncher
         Tracer.TraceFormatInfo(message + ". Error: {0}.", (object) ex);
         Ellavan.AuditCore.IConfigServer instance = Ellavan.AuditCore.ConfigServerFactory.GetInstance();
         // siteName stays null when no ShimDCManager node exists for this plan id.
-        string siteName = instance.RetrieveByPathIfExists("ShimDCManager|" + shimData.MpId)?.Attributes["Site_name"].GetString();
+        string siteName = instance.RetrieveByPathIfExists("ShimDCManager|" + shimData.MpId)?.AttributesDict["Site_name"].GetString();
         new EventLogWrapper((string) null).WriteGeneralEvent(GeneralEvents.ErrorNoTarget(siteName, message));
         // Event plans report under the state collection status node and all other types under the
         // data collection node; Event2 falls into the latter.

@@ -13,6 +13,11 @@ namespace Ellavan.Common.DcLib.Ixdevo
         /// Delay is nullable but this constructor always sets it, and the base message stays the
         /// default.
         /// </summary>
+        /// <summary>Busy with no delay to suggest; Delay is null.</summary>
+        public BusyException()
+        {
+        }
+
         public BusyException(TimeSpan delay)
         {
             this.delay = delay;

@@ -12,6 +12,9 @@ namespace Ellavan.Common.DcLib.Ixdevo
             this.srcId = srcId;
             this.tc = tc;
         }
+        public SourceStat(int taxId, int count, int srcId) : this(srcId, new TaxonomyCount(taxId, count))
+        {
+        }
         public int Id => srcId;
         public TaxonomyCount TaxCount => tc;
     }

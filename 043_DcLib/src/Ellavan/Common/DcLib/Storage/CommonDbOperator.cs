@@ -15,6 +15,10 @@ namespace Ellavan.Common.DcLib.Storage
 	{
 		private GroupTransaction groupTran;
 
+		public CommonDbOperator(ISQLiteConnection conn, AsyncRwLock rwLock) : base(conn, rwLock)
+		{
+		}
+
 		public ITransaction BeginGroupOperation(bool readOnly)
 		{
 			this.CheckDisposedOrCancelled();

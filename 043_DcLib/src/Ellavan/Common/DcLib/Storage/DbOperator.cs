@@ -1,3 +1,4 @@
+using FeedConsumer = Ellavan.Common.DcLib.Dto.FeedConsumer;
 using Ellavan.Common.DcLib.Dto;
 using Ellavan.Common.DcLib.Ixdevo;
 using Ellavan.Common.DcLib.SQLiteWrappers;
@@ -11,6 +12,8 @@ using System.Data.SQLite;
 
 namespace Ellavan.Common.DcLib.Storage
 {
+    using Taxonomy = Ellavan.Common.DcLib.Dto.Taxonomy;
+
     /// <summary>
     /// Wraps the shared connection and lock. Read methods take a shared reader lock and write
     /// methods take the writer lock, and each releases its lock in finally so it is freed even when
@@ -77,7 +80,7 @@ namespace Ellavan.Common.DcLib.Storage
             }
         }
 
-        public Taxonomy AddTaxonomy(Taxonomy tx)
+        public Taxonomy AddTaxonomy(DcLib.Taxonomy tx)
         {
             CheckDisposedOrCancelled();
             ILockInfo lockInfo = null;

@@ -64,14 +64,14 @@ namespace Ellavan.Common.DcLib.SQLiteWrappers
         /// If wrapping fails, the opened connection is disposed before rethrowing so it is not
         /// leaked.
         /// </summary>
-        private SQLiteConnectionAdapter CreateConnection()
+        private SQLiteConnectionWrapper CreateConnection()
         {
-            SQLiteConnectionAdapter result = null;
+            SQLiteConnectionWrapper result = null;
             SQLiteConnection newConn = null;
             try
             {
                 newConn = connProvider.CreateConnection();
-                result = new SQLiteConnectionAdapter(newConn);
+                result = new SQLiteConnectionWrapper(newConn);
             }
             catch (Exception)
             {

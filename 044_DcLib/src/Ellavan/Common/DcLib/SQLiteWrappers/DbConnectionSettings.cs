@@ -69,10 +69,14 @@ namespace Ellavan.Common.DcLib.SQLiteWrappers
                     //Disable forward slashes translation (to back-slashes) for UNC path
                     fp = fp.Remove(0, 7).Insert(0, @"\\");
                 }
+                else
+                    fp = fp.Remove(0, 5); // the "file:" scheme is written by the format below
             }
 
-            return string.Format("Data Source=file:{0}?mode={1}&cache={2}&immutable={3}",
-                fp, FileMode, SharedCache ? "shared" : "private", Immutable ? "1" : "0");
+            // System.Data.SQLite reads a URI only under FullUri, and SQLite refuses an empty mode,
+            // so an unset FileMode leaves the mode out.
+            return string.Format("FullUri=file:{0}?{1}cache={2}&immutable={3}",
+                fp, string.IsNullOrEmpty(FileMode) ? "" : "mode=" + FileMode + "&", SharedCache ? "shared" : "private", Immutable ? "1" : "0");
         }
 
         private static string GetUri(string path)

@@ -9,6 +9,10 @@ namespace Ellavan.Common.DcLib.Ixdevo.ClApi
 	/// </summary>
 	public abstract class IxdevoClApiService2<TDocument> : IxdevoClApiService2<TDocument, ContainerStat>, IIxdevoService2<TDocument>
 	{
+		protected IxdevoClApiService2(IxdevoConnection conn, Ellavan.Common.SitLib.Utils.ILog trace) : base(conn, trace)
+		{
+		}
+
 		protected override ContainerStat ConvertContainerStats(XmlDocument xd, ContainerStat cs)
 		{
 			return cs;

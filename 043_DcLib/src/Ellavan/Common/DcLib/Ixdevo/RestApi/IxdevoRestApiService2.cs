@@ -10,6 +10,10 @@ namespace Ellavan.Common.DcLib.Ixdevo.RestApi
 
     public abstract class IxdevoRestApiService2<TDocument> : IxdevoRestApiService2<TDocument, ContainerStat>, IIxdevoService2<TDocument>
     {
+        protected IxdevoRestApiService2(IxdevoConnection conn, ILog trace) : base(conn, trace)
+        {
+        }
+
         protected override ContainerStat ConvertContainerStats(XmlDocument xd, ContainerStat cs)
         {
             return cs;

@@ -13,6 +13,11 @@ namespace Ellavan.Common.DcLib.Ixdevo.RestApi
         public string LastIndexRebuildTs { get; private set; }
         [DataMember]
         public string PagingReference { get; private set; }
+        /// <summary>No rebuild seen and no paging reference yet: reading starts at the first page.</summary>
+        public Token()
+        {
+        }
+
         public Token(string lastIndexRebuildTs, string pagingReference)
         {
             LastIndexRebuildTs = lastIndexRebuildTs;

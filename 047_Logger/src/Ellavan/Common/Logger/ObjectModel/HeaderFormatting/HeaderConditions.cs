@@ -15,6 +15,8 @@ namespace Ellavan.Common.Logger.ObjectModel.HeaderFormatting
 		CreateObject = 0x04,
 		OpenObject = 0x08,
 		HiddenProcess = 0x10,
-		OnceAfterLog = 0x20
+		OnceAfterLog = 0x20,
+		// Asked for by 168 (Ellavan.WSA.Host) for its timing-only listeners; no writer here adds a header for it.
+		TimeOnly = 0x40
 	}
 }

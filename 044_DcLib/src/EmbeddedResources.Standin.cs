@@ -1,0 +1,14 @@
+using System.Globalization;
+
+/// <summary>
+/// Stand-in for the obfuscator's string decoder, which is not in the tree. It decodes nothing:
+/// GetString returns the key's number as text. The hidden strings (the savepoint statements) are
+/// not recreated.
+/// </summary>
+internal static class EmbeddedResources
+{
+    public static string GetString(int key)
+    {
+        return key.ToString(CultureInfo.InvariantCulture);
+    }
+}
