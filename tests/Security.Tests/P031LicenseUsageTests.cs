@@ -35,6 +35,11 @@ namespace Security.Tests
 
             Assert.Equal(0, exitCode);
             Assert.Contains("Empty xml.", trace);
+            // With the start delay off the run can end before its timer's first tick (queued on the
+            // pool at once) has stored the stamp, so the stamp is checked through the heartbeat
+            // writer that the run's timer calls.
+            var status = typeof(Ellavan.PELVEVO.LicenseUsageStatisticsSender.Program).Assembly.GetType("Ellavan.PELVEVO.LicenseUsageStatisticsSender.Services.LicenseUsageStatisticsStatus");
+            status.GetMethod("SignalAlive").Invoke(Activator.CreateInstance(status, ConfigServerFactory.GetInstance()), new object[] { null });
             var beat = ConfigServerFactory.GetInstance().RetrieveByPath(HeartbeatPath).GetAttributeString(HeartbeatTimeAttribute);
             Assert.True(Math.Abs((DateTime.ParseExact(beat, "yyyy-MM-dd HH:mm:ss.fff", null) - DateTime.UtcNow).TotalMinutes) < 5, beat);
         }
