@@ -10,7 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
-sealed class SnapshotProcessor
+sealed partial class SnapshotProcessor
 {
     readonly TaskInfo _task;
     readonly CancellationToken _ct;

@@ -71,7 +71,7 @@ namespace Ellavan.Vma.Common.Configurations
         public NotificationConfiguration NotificationConfiguration { get; set; } = new NotificationConfiguration();
     }
 
-    public class ConfigurationManager : IDisposable
+    public partial class ConfigurationManager : IDisposable, IConfigurationManager
     {
         private readonly IConfigServer _configServer;
         private readonly string _storePath;

@@ -94,6 +94,9 @@ namespace Ellavan.Vma.Common.Logging
         public static LogEventInfo GetCommonErrorEvent(string message, string target) => new LogEventInfo(LogEventLevel.Error, message, target);
         public static LogEventInfo GetCommonErrorWithoutTargetEvent(string message) => new LogEventInfo(LogEventLevel.Error, message, null);
         public static LogEventInfo GetCommonWarningWithoutTargetEvent(string message) => new LogEventInfo(LogEventLevel.Warning, message, null);
+        public static LogEventInfo GetCommonWarningEvent(string message, string target) => new LogEventInfo(LogEventLevel.Warning, message, target);
+        /// <summary>A warning about no managed object (176: the folder whose managed object was not found).</summary>
+        public static LogEventInfo GetCommonWarningWithoutMo(string message) => new LogEventInfo(LogEventLevel.Warning, message, null);
         public static LogEventInfo GetStartTaskEvent() => new LogEventInfo(LogEventLevel.Info, "Data collection task started.", null);
         public static LogEventInfo GetTaskCompletedWithErrorsEvent() => new LogEventInfo(LogEventLevel.Info, "Data collection task completed with errors.", null);
         public static LogEventInfo GetTaskCompletedWithWarningsEvent() => new LogEventInfo(LogEventLevel.Info, "Data collection task completed with warnings.", null);

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 namespace Ellavan.Vma.Common.Logging
 {
@@ -32,12 +33,19 @@ namespace Ellavan.Vma.Common.Logging
 
                 Directory.CreateDirectory(folder);
                 string name = fileName.Replace("{pid:d5}", Process.GetCurrentProcess().Id.ToString("d5"));
+                // The name may hold a subfolder (176's CollectLogs\<name>.log).
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, name)));
                 var fileListener = new TextWriterTraceListener(Path.Combine(folder, name)) { TraceOutputOptions = TraceOptions.DateTime | TraceOptions.ThreadId };
                 Trace.Listeners.Add(fileListener);
                 Trace.AutoFlush = true;
                 Listeners.Add(id, fileListener);
                 return id;
             }
+        }
+
+        public static void TraceDebug(string message)
+        {
+            Trace.WriteLine(message, "Debug");
         }
     }
 
@@ -70,6 +78,35 @@ namespace Ellavan.Vma.Common.Logging
         public static string GetTraceLogName(string folderName, bool collectMode)
         {
             return (collectMode ? "Collector_" : "Collect_") + folderName;
+        }
+
+        // 176 is started as "<item folder path> <API folder> [switches]" (177's ExternalCollectorRunner).
+
+        /// <summary>The item's folder id: the last name of the first argument's path.</summary>
+        public static string GetMapFolderId(string[] args)
+        {
+            if (args == null || args.Length == 0 || string.IsNullOrEmpty(args[0]))
+                throw new ArgumentException("The scope item folder is not given");
+            return args[0].Replace('/', '\\').TrimEnd('\\').Split('\\').Last();
+        }
+
+        /// <summary>The folder (beside the exe) of the VMware API assemblies: the second argument.</summary>
+        public static string GetApiAssembliesFolderName(string[] args)
+        {
+            if (args == null || args.Length < 2 || string.IsNullOrEmpty(args[1]))
+                throw new ArgumentException("The API folder is not given");
+            return args[1];
+        }
+
+        /// <summary>The run's log under the logs folder: CollectLogs\&lt;GetTraceLogName of the item folder&gt;.log, where 177's cleanup finds it.</summary>
+        public static string GetTraceLogName(string[] args, bool collectMode)
+        {
+            return Path.Combine(Configurations.Host.Constants.Paths.CollectLogs, GetTraceLogName(GetMapFolderId(args), collectMode) + ".log");
+        }
+
+        public static void TraceArgs(string[] args)
+        {
+            Trace.TraceInformation("Arguments: " + (args == null ? "null" : string.Join(" ", args)));
         }
     }
 }
