@@ -60,7 +60,7 @@ namespace Ellavan.O365.Spa.AzureApi
         /// Blocking GET; if the cancellation handle is signalled first, the request is aborted and
         /// End then surfaces the failure.
         /// </summary>
-        public WebResponse Get(string url, IDictionary<string, string> addHeaders, Ellavan.Spa.Common.CancellationToken ct)
+        public WebResponse Get(string url, IDictionary<string, string> addHeaders, CancellationToken ct)
         {
             WebResponse result = null;
             IAsyncResult ar = BeginGet(url, addHeaders, null, null);
@@ -70,7 +70,8 @@ namespace Ellavan.O365.Spa.AzureApi
                 // the array.
                 if (WaitHandle.WaitAny(new[] { ct.WaitHandle, ar.AsyncWaitHandle }) == 0)
                 {
-                    Abort<RequestAsyncResult>(ar);
+                    // Abort(ar) stops both a direct request and one run under the timeout policy.
+                    Abort(ar);
                 }
             }
 

@@ -31,7 +31,7 @@ namespace Ellavan.O365.Spa.AzureApi
         /// <summary>
         /// Request resource metadata by URL
         /// </summary>        
-        WebResponse Get(string url, IDictionary<string, string> addHeaders, Ellavan.Spa.Common.CancellationToken ct);
+        WebResponse Get(string url, IDictionary<string, string> addHeaders, CancellationToken ct);
        
         IAsyncResult BeginGet(string url, IDictionary<string, string> addHeaders, AsyncCallback callback, object state);
        

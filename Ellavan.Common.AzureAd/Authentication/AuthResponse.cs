@@ -30,5 +30,11 @@ namespace Ellavan.Common.AzureAd.Authentication
 
         [DataMember(Name = "error_description", IsRequired = false)]
         public string ErrorDescription { get; set; }
+
+        /// <summary>
+        /// The numbers of the errors (119 AzureKeyCredentialsErrorHandler compares them as text).
+        /// </summary>
+        [DataMember(Name = "error_codes", IsRequired = false)]
+        public string[] ErrorCodes { get; set; }
     }
 }

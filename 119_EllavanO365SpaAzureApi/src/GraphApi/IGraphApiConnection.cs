@@ -13,12 +13,12 @@ namespace Ellavan.O365.Spa.AzureApi.GraphApi
         /// <summary>
         /// Gets data from Graph Api
         /// </summary>         
-        WebResponse Get(string resourcePath, Ellavan.Spa.Common.CancellationToken ct);
+        WebResponse Get(string resourcePath, CancellationToken ct);
      
         /// <summary>
         /// addHeaders carries extra request headers for this call only.
         /// </summary>
-        WebResponse Get(string resourcePath, IDictionary<string, string> addHeaders, Ellavan.Spa.Common.CancellationToken ct);
+        WebResponse Get(string resourcePath, IDictionary<string, string> addHeaders, CancellationToken ct);
       
         IAsyncResult BeginGet(string resourcePath, AsyncCallback cb, object state);
 
@@ -27,7 +27,7 @@ namespace Ellavan.O365.Spa.AzureApi.GraphApi
         /// </summary>
         /// <param name="resourcePath">Resource path together with version</param>
         /// <param name="queryParameters">String with query parameters</param>        
-        WebResponse Get(string resourcePath, string queryParameters, IDictionary<string, string> addHeaders, Ellavan.Spa.Common.CancellationToken ct);
+        WebResponse Get(string resourcePath, string queryParameters, IDictionary<string, string> addHeaders, CancellationToken ct);
   
         /// <summary>
         /// The first argument is named uri here but resourcePath in the matching synchronous
@@ -47,7 +47,7 @@ namespace Ellavan.O365.Spa.AzureApi.GraphApi
         /// Gets data from Graph Api using Uri provided by its response ('next link' or 'delta link')
         /// </summary>
         /// <param name="uri">Uri may be just a relative path with query parameter</param> 
-        WebResponse GetByUri(string uri, Ellavan.Spa.Common.CancellationToken ct);
+        WebResponse GetByUri(string uri, CancellationToken ct);
      
         /// <summary>
         /// next and delta links come back from the service already carrying their query, so no
@@ -55,7 +55,7 @@ namespace Ellavan.O365.Spa.AzureApi.GraphApi
         /// </summary>
         IAsyncResult BeginGetByUri(string uri, AsyncCallback cb, object state);
      
-        WebResponse GetByUri(string uri, IDictionary<string, string> addHeaders, Ellavan.Spa.Common.CancellationToken ct);
+        WebResponse GetByUri(string uri, IDictionary<string, string> addHeaders, CancellationToken ct);
      
         IAsyncResult BeginGetByUri(string uri, IDictionary<string, string> addHeaders, AsyncCallback cb, object state);
      

@@ -17,6 +17,12 @@ namespace Ellavan.Spa.Common.CertUtils
             this.location = storeLocation;
         }
 
+        // Copy of another store info (CertKeeper keeps its own).
+        public LogicalStoreInfo(ILogicalStoreInfo source)
+            : this(source.Name, source.Location)
+        {
+        }
+
         public string Name
         {
             get
