@@ -6,6 +6,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using Ellavan.ADA.Common.Exchange2010;
 using Ellavan.ADA.Common.IO;
+using Ellavan.Common.Services.IO;
 
 /// <summary>
 /// Reads AAL events from an XML stream.
@@ -20,6 +21,12 @@ internal sealed class AalResultReader : IDisposable
 	{
 		this.m_OpenedStream = xmlSubStream;
 		this.m_isDisposable = isDisposable;
+	}
+
+	/// <summary>Reads the events of an admin-audit-log file, compressed or not; the reader owns the file's stream.</summary>
+	internal AalResultReader(string fileName)
+		: this(new Ellavan.Common.Services.IO.CompressedFile(fileName).BeginUsingStream(), true)
+	{
 	}
 	internal IEnumerable<AALResult._Event> ReadEvents()
 	{

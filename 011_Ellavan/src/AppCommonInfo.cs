@@ -265,6 +265,12 @@ internal sealed class XmlEventWriter : IDisposable
         m_writer = XmlWriter.Create(stream, settings);
     }
 
+    /// <summary>Writes events to a new file (an existing one is replaced); the writer closes it.</summary>
+    internal XmlEventWriter(string fileName)
+        : this(new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.None), true)
+    {
+    }
+
     internal void WriteEvents(IEnumerable<AALResult._Event> events)
     {
         // The XML declaration and the root element are written only on the first call, so repeated

@@ -12,6 +12,7 @@ using Ellavan.Auditing.Services.EllavanLogging;
 using Ellavan.Common.Services;
 using Ellavan.Common.Services.Impersonation;
 using Ellavan.Common.Services.Threading;
+using Ellavan.ADA.Common.Validation;
 using Trace = System.Diagnostics.Trace;
 
 internal sealed class AutoAuditJob

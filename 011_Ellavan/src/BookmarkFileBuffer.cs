@@ -100,7 +100,7 @@ internal sealed class BookmarkFileBuffer : IBufferContextInfo, IDisposable
     /// <summary>
     /// Gets a bookmark stored in the buffer file.
     /// </summary>
-    public BufferBookmark Bookmark
+    public Ellavan.Common.Services.IO.Bookmark Bookmark
     {
         // The file is read only on the first get. After that the in-memory position is returned,
         // so changes made to the file by anything else are not seen.
@@ -113,7 +113,7 @@ internal sealed class BookmarkFileBuffer : IBufferContextInfo, IDisposable
                 this.isBookmarkReaded = true;
             }
 
-            return new BufferBookmark(this._position);
+            return new Ellavan.Common.Services.IO.Bookmark(this._position);
         }
 
         set
@@ -135,7 +135,7 @@ internal sealed class BookmarkFileBuffer : IBufferContextInfo, IDisposable
             // Read a bookmark from buffer file.
             string content = String.Empty;
             // The wrapper keeps the shared stream open when the reader is disposed.
-            using (var sr = new StreamReader(new NonDisposableStreamWrapper(this.GetStream())))
+            using (var sr = new StreamReader(new Ellavan.Common.Services.IO.NonDisposableStreamWrapper(this.GetStream())))
             {
                 content = sr.ReadLine();
             }
@@ -156,7 +156,7 @@ internal sealed class BookmarkFileBuffer : IBufferContextInfo, IDisposable
         this.GetStream().SetLength(0);
         // The file is truncated first so a shorter number cannot leave stray digits from a longer
         // one, for example writing 9 after 123.
-        using (var sw = new StreamWriter(new NonDisposableStreamWrapper(this.GetStream())))
+        using (var sw = new StreamWriter(new Ellavan.Common.Services.IO.NonDisposableStreamWrapper(this.GetStream())))
         {
             // AutoFlush pushes the text to the file before the wrapper is disposed, because the
             // underlying stream stays open.

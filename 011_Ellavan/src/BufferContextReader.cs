@@ -19,23 +19,23 @@ internal sealed class BufferContextReader<T> : IBufferContext<T>, IDisposable
         _context = context;
     }
 
-    public BufferContextItem<T> Read()
+    public Ellavan.Common.Services.IO.BookmarkedItem<T> Read()
     {
         T obj = _reader.Read();
         // The bookmark points past the record just read; committing it marks that record as
         // consumed.
-        return new BufferContextItem<T>(obj, new BufferBookmark(_reader.Position));
+        return new Ellavan.Common.Services.IO.BookmarkedItem<T>(obj, new Ellavan.Common.Services.IO.Bookmark(_reader.Position));
     }
     public bool EndOfContext => _reader.EndOfStorage;
 
     public void Reset()
     {
         // Rewinds both the stored bookmark and the live reader so they stay in step.
-        _context.Bookmark = new BufferBookmark(0);
+        _context.Bookmark = new Ellavan.Common.Services.IO.Bookmark(0);
         _reader.Position = 0;
     }
 
-    public void Commit(BufferBookmark bookmark)
+    public void Commit(Ellavan.Common.Services.IO.Bookmark bookmark)
     {
         _context.Bookmark = bookmark;
     }

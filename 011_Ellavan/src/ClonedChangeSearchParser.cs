@@ -6,9 +6,14 @@ using Ellavan.ADA.Common;
 
 internal sealed class ClonedChangeSearchParser : DeleteChangeHandler
 {
-    public override IList<ADChangeElem> ParseSearchResult(SearchResultEntry entry)
+    public ClonedChangeSearchParser(LdapConnection connection)
+        : base(connection)
     {
-        IList<ADChangeElem> changes = base.ParseSearchResult(entry);
+    }
+
+    public override IList<ADChangeElem> ProcessObjectChange(SearchResultEntry entry)
+    {
+        IList<ADChangeElem> changes = base.ProcessObjectChange(entry);
 
         // Iterating backwards over the original items means the appended clones are not visited.
         // Example: 2 parsed changes become 4, with the Create copies at the end.

@@ -215,11 +215,11 @@ sealed class ObjectArrayToStringList : LdapValueReader
     }
 
     /// <summary>
-    /// Returns <see cref="LDAPOperations.ArrayTypes.String"/> type
+    /// Returns <see cref="Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.ArrayTypes.String"/> type
     /// </summary>
-    public override LDAPOperations.ArrayTypes GetArrayType()
+    public override Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.ArrayTypes GetArrayType()
     {
-        return LDAPOperations.ArrayTypes.String;
+        return Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.ArrayTypes.String;
     }
 }
 

@@ -17,6 +17,7 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading;
+using Ellavan.Common.Services.IO;
 
 internal sealed class DcCollector
 {

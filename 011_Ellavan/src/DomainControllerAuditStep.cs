@@ -28,7 +28,7 @@ sealed class DomainControllerAuditStep : IThreadRunable<AuditStepResults>
     /// <summary>
     /// Source tag for records written by this step. Exception-path errors use Common instead.
     /// </summary>
-    const ChangeProviderType changeAdaV = ChangeProviderType.ADA;
+    const ChangeProviderType changeAdaV = ChangeProviderType.ActiveDirectory;
 
     public DomainControllerAuditStep(
         AutoAuditSettings auditOptions,

@@ -3,12 +3,17 @@ using Ellavan.ADA.Common.EllavanLists;
 
 #region OmitDomain Container
 internal sealed class DotSeparatedItemParser : BaseOmitContainer {
+    public DotSeparatedItemParser(System.Collections.Generic.IEnumerable<string> items)
+        : base(items)
+    {
+    }
+
     protected override ContainerItem Parse(string container)
     {
         ContainerItem retValue = null;
         if (!container.Contains('.'.ToString()))
         {
-            retValue = EllaVanListsUtils.ParseFilterContainer(container, false, true);
+            retValue = EllaVanListsUtils.ParseOmitListRow(container, false, true);
         }
         return retValue;
     }

@@ -7,6 +7,11 @@ using Ellavan.Common.Services.IO;
 /// </summary>
 internal sealed class EscapedLineReader : Ellavan.Common.Services.IO.PositionableStreamReader
 {
+    public EscapedLineReader(System.IO.Stream stream, System.Text.Encoding encoding, bool detectEncodingFromByteOrderMarks)
+        : base(stream, encoding, detectEncodingFromByteOrderMarks)
+    {
+    }
+
     public override string ReadLine()
     {
         var line = base.ReadLine();

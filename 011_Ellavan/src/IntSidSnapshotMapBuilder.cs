@@ -17,7 +17,7 @@ internal sealed class IntSidSnapshotMapBuilder : IObjectPropertiesMapBuilder<int
     /// <param name="position">Line's position.</param>
     public void Append(string line, long position)
     {
-        SnapshotMapData mapData = SnapshotMapDataFactory.TryCreate(line, position);
+        SnapshotMapData mapData = SnapshotMapDataFactory.Create(line, position);
         Append(mapData, line);
     }
 
@@ -40,7 +40,7 @@ internal sealed class IntSidSnapshotMapBuilder : IObjectPropertiesMapBuilder<int
                     string idString = ADObject.GetObjectAttribute(line, ResourceStrings.GetString(-1403143296));
                     int id = string.IsNullOrEmpty(idString) ? 0 : Convert.ToInt32(idString);
                     objType = TypeManager.GetObjectType(objType);
-                    if (objType.Equals(TypeManager.USER_TYPENAME) && !sid.IsAccountSid() && !line.StartsWith(SystemObjectSids.SidHistory) && !line.StartsWith(SystemObjectSids.SidHistoryLegacy))
+                    if (objType.Equals(TypeManager.User) && !sid.IsAccountSid() && !line.StartsWith(SystemObjectSids.SidHistory) && !line.StartsWith(SystemObjectSids.SidHistoryLegacy))
                     {
                         return;
                     }

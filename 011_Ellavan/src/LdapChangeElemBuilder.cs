@@ -24,7 +24,7 @@ internal sealed class LdapChangeElemBuilder : IChangeHandler
         WellKnownAttributes.ObjectGuid
     };
 
-    public override IList<ADChangeElem> BuildChangeElements(SearchResultEntry searchResultEntry)
+    public override IList<ADChangeElem> ProcessObjectChange(SearchResultEntry searchResultEntry)
     {
         ADChangeElem adChElem;
         adChElem = new ADChangeElem();
@@ -32,7 +32,7 @@ internal sealed class LdapChangeElemBuilder : IChangeHandler
         adChElem.DistinguishedName = searchResultEntry.DistinguishedName;
         adChElem.PreviousDistinguishedName = adChElem.DistinguishedName;
         adChElem.Name = new DistinguishedName(searchResultEntry.DistinguishedName).Value;
-        adChElem.strObjectPath_New = GetDomainName(searchResultEntry.DistinguishedName);
+        adChElem.strObjectPath_New = GetCanonicalName(searchResultEntry.DistinguishedName);
         adChElem.strObjectPath = adChElem.strObjectPath_New;
 
         adChElem.ctChangeType = Ellavan.ADA.AuditDataModel.ChangeType.Add;
@@ -51,20 +51,20 @@ internal sealed class LdapChangeElemBuilder : IChangeHandler
                 ADProp.PROP_GROUP_TYPE
             };
 
-        SearchResultEntry se = GetObject(searchResultEntry.DistinguishedName, guid, attrs);
+        SearchResultEntry se = GetObjectAndModifyChanges(searchResultEntry.DistinguishedName, guid, attrs);
         if (se == null)
             Trace.TraceWarning(ResourceStrings.GetString(-1403031110), guid);
-        adChElem.strObjectType = GetObjectType(se);
-        adChElem.ObjectSid = GetObjectSID(se);
+        adChElem.strObjectType = GetObjectClass(se);
+        adChElem.ObjectSid = GetSid(se);
         if (adChElem.strObjectType == GlobalRegistry.NetwConstGrp && null != se && se.Attributes.Contains(ADProp.PROP_GROUP_TYPE))
         {
             string type = se.Attributes[ADProp.PROP_GROUP_TYPE][0].ToString();
-            adChElem.strObjectTypeInSchema = LDAPOperations.nwGroupType.ProcessGroupType(type);
+            adChElem.strObjectTypeInSchema = Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.nwGroupType.ProcessGroupType(type);
             adChElem.htRWObjProps.Add(ADProp.PROP_GROUP_TYPE, new ADProp(ADProp.PROP_GROUP_TYPE, type));
         }
 
         adChElem.when = System.DateTime.UtcNow;
-        adChElem.WhenChanged = formWhenChanged(adChElem.when);
+        adChElem.WhenChanged = convertTiDatetoUTCString(adChElem.when);
 
         ADProp adWhenChanged = new ADProp(ADProp.PROP_WHENCHANGED, adChElem.WhenChanged);
         adChElem.htRWObjProps[ADProp.PROP_WHENCHANGED] = adWhenChanged;

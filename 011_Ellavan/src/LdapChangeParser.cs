@@ -38,7 +38,7 @@ internal sealed class LdapChangeParser : IChangeHandler
     /// </summary>
     /// <param name="srEntry">A source directory data entry.</param>
     /// <returns>A list of changes extracted from a given entry.</returns>
-    public override IList<ADChangeElem> ParseChanges(SearchResultEntry srEntry)
+    public override IList<ADChangeElem> ProcessObjectChange(SearchResultEntry srEntry)
     {
 
         // object was probably created; we have to create all property rows for this object
@@ -79,7 +79,7 @@ internal sealed class LdapChangeParser : IChangeHandler
             if (entryMods != null && entryMods.Attributes.Contains("groupType"))
             {
                 string text = entryMods.Attributes["groupType"][0].ToString();
-                adChangeElem.strObjectTypeInSchema = LDAPOperations.nwGroupType.ProcessGroupType(text);
+                adChangeElem.strObjectTypeInSchema = Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.nwGroupType.ProcessGroupType(text);
                 adChangeElem.htRWObjProps.Add("groupType", new ADProp("groupType", text));
             }
         }

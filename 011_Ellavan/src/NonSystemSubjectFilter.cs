@@ -1,5 +1,6 @@
 using Ellavan.ADA.AuditDataModel;
 using Ellavan.ADA.Common;
+using Ellavan.ADA.Common.Validation;
 
 internal sealed class NonSystemSubjectFilter : IFilter<Subject>
 {

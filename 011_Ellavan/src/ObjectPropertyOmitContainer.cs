@@ -4,6 +4,11 @@ using System.Linq;
 
 sealed class ObjectPropertyOmitContainer : BaseOmitContainer
 {
+    public ObjectPropertyOmitContainer(System.Collections.Generic.IEnumerable<string> items)
+        : base(items)
+    {
+    }
+
     protected override ContainerItem Parse(string line)
     {
         // Lines without ':' yield null. Empty segments are dropped, so "type:" or ":prop" also

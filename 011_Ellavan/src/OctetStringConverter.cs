@@ -58,10 +58,10 @@ internal sealed class OctetStringConverter : LdapValueReader
     /// <summary>
     /// Gets array value type.
     /// </summary>
-    public override LDAPOperations.ArrayTypes GetArrayType()
+    public override Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.ArrayTypes GetArrayType()
     {
         // Tells the caller to supply raw byte arrays to ReadValues.
-        return LDAPOperations.ArrayTypes.Byte;
+        return Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.ArrayTypes.Byte;
     }
 
     /// <summary>

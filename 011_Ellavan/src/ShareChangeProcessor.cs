@@ -59,7 +59,7 @@ internal sealed class ShareChangeProcessor
 		{
 			this.ignoredObjectProperties = new Dictionary<string, string>();
 			this.ignoredNames = new Dictionary<string, string>();
-			string filePath = ADChangeBuilder.GetFilePathByExecModule(ResourceStrings.GetString(-1403016058), null);
+			string filePath = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(ResourceStrings.GetString(-1403016058), null);
 			Dictionary<string, string> data = new TxtFileReader(filePath).GetData(false);
 			if (data.ContainsKey(ResourceStrings.GetString(-1403016020)))
 			{

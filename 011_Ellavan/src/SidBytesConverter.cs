@@ -41,9 +41,9 @@ internal sealed class SidBytesConverter : LdapValueReader
         }
     }
 
-    public override LDAPOperations.ArrayTypes GetArrayType()
+    public override Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.ArrayTypes GetArrayType()
     {
-        return LDAPOperations.ArrayTypes.Byte;
+        return Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.ArrayTypes.Byte;
     }
 
     /// <summary>

@@ -19,7 +19,7 @@ internal sealed class SidSnapshotMapBuilder : IObjectPropertiesMapBuilder<Securi
     /// <param name="position">Line's position.</param>
     public void Append(string line, long position)
     {
-        SnapshotMapData mapData = SnapshotMapDataFactory.TryCreate(line, position);
+        SnapshotMapData mapData = SnapshotMapDataFactory.Create(line, position);
         Append(mapData, line);
     }
 
@@ -42,7 +42,7 @@ internal sealed class SidSnapshotMapBuilder : IObjectPropertiesMapBuilder<Securi
                 if (!string.IsNullOrEmpty(objType))
                 {
                     objType = TypeManager.GetObjectType(objType);
-                    if (objType.Equals(TypeManager.USER_TYPENAME) && !sid.IsAccountSid() && !line.StartsWith(SystemObjectSids.SidHistory) && !line.StartsWith(SystemObjectSids.SidHistoryLegacy))
+                    if (objType.Equals(TypeManager.User) && !sid.IsAccountSid() && !line.StartsWith(SystemObjectSids.SidHistory) && !line.StartsWith(SystemObjectSids.SidHistoryLegacy))
                     {
                         return;
                     }

@@ -17,7 +17,7 @@ internal sealed class SnapshotMapBuilder<T0> : IObjectPropertiesMapBuilder<T0>, 
 
 	public void Append(string path, long value)
 	{
-		SnapshotMapData snapshotMapData = SnapshotMapDataFactory.xr(path, value);
+		SnapshotMapData snapshotMapData = SnapshotMapDataFactory.Create(path, value);
 		Append(snapshotMapData, path);
 	}
 

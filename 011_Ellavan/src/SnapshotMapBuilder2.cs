@@ -35,7 +35,7 @@ internal sealed class SnapshotMapBuilder2 : IObjectPropertiesMapBuilder<string>,
 
     public void Append(string dN, long position)
     {
-        SnapshotMapData snapshotMapData = SnapshotMapDataFactory.BuildSnapMapData(dN, position);
+        SnapshotMapData snapshotMapData = SnapshotMapDataFactory.Create(dN, position);
         // The distinguished name is passed where the object XML is expected.
         this.Append(snapshotMapData, dN);
     }

@@ -8,7 +8,7 @@ internal sealed class SnapshotMapBuilder3 : IObjectPropertiesMapBuilder<Guid>, I
 {
 	public void Append(string data, long position)
 	{
-		SnapshotMapData snapshotMapData = SnapshotMapDataFactory.xr(data, position);
+		SnapshotMapData snapshotMapData = SnapshotMapDataFactory.Create(data, position);
 		this.Append(snapshotMapData, data);
 	}
 

@@ -3,6 +3,11 @@ using Ellavan.ADA.Common.Snapshot;
 
 internal sealed class SnapshotPropertiesStorage<T> : ObjectPropertiesReadOnlyStorage<T>
 {
+    public SnapshotPropertiesStorage(IObjectPropertiesStorageMap<T> map, Ellavan.Common.Services.IO.PositionableStreamReader reader)
+        : base(map, reader)
+    {
+    }
+
     /// <summary>
     /// Builds a property context keyed by the snapshot GUID, or returns null when the dump yields
     /// no map data; position 0 is used because only properties are needed.

@@ -8,7 +8,7 @@ namespace Ellavan.ADA.Common
     /// Holds the attribute name sets that decide how directory attributes are grouped and compared,
     /// plus special setters for attributes whose values need converting before they are written.
     /// </summary>
-    public class ADAttributes
+    public partial class ADAttributes
     {
         /// <summary>
         /// The Hashtables are used as sets: each name is a key and every value is null.

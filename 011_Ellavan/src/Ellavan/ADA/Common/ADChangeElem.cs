@@ -51,7 +51,7 @@ public class ADChangeElem : ICloneable, IChange, ICloneable<IChange>
 	/// Subjects are skipped for Modified changes unless copyInitiatorOnModifiedChanges is set,
 	/// because those subjects are normally rebuilt from the details by RefreshSubjects.
 	/// </summary>
-	public ADChangeElem(ADChangeElem adce, bool copyInitiatorOnModifiedChanges, bool copyDetails = true)
+	public ADChangeElem(ADChangeElem adce, bool copyInitiatorOnModifiedChanges = false, bool copyDetails = true)
 	{
 		this.ctChangeType = adce.ctChangeType;
 		this.strObjectType = adce.strObjectType;

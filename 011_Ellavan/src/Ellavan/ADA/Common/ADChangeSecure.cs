@@ -10,6 +10,7 @@ using Ellavan.Common.ActiveDirectory;
 using Ellavan.ADA.AuditDataModel;
 using Ellavan.ADA.ActiveDirectory.Services;
 using Microsoft.Win32;
+using Ellavan.ADA.Common.Data;
 
 namespace Ellavan.ADA.Common {
     public class ADChangeSecure {

@@ -24,7 +24,7 @@ namespace Ellavan.ADA.Common
     /// Parses one stored snapshot record of a directory object into attribute properties and
     /// compares it with a later record of the same object to build audit change entries.
     /// </summary>
-    public class ADObject
+    public partial class ADObject
     {
         public string m_str;
         public Hashtable m_arrProps;
@@ -157,7 +157,7 @@ namespace Ellavan.ADA.Common
             Hashtable ht;
             string valuelist;
 
-            string filepath = ADChangeBuilder.GetFilePathByExecModule(filename, managedObject);
+            string filepath = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(filename, managedObject);
             if (File.Exists(filepath))
             {
                 StreamReader file = new
@@ -221,7 +221,7 @@ namespace Ellavan.ADA.Common
         {
             var newProp = new Hashtable();
 
-            string filepath = ADChangeBuilder.GetFilePathByExecModule(filename, managedObject);
+            string filepath = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(filename, managedObject);
             if (File.Exists(filepath))
             {
                 var file = new StreamReader(filepath, Encoding.Default);
@@ -636,7 +636,7 @@ namespace Ellavan.ADA.Common
 
     #region ADProp
     [Serializable]
-    public class ADProp
+    public partial class ADProp
     {
         /// <summary>
         /// Values are split on the separator into a set, so order and duplicates are ignored; value

@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using Ellavan.Common.Services.Security;
 
 namespace Ellavan.ADA.Common
 {

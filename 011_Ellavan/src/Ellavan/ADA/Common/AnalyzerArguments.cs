@@ -8,6 +8,10 @@ namespace Ellavan.ADA.Common
 	/// </summary>
 	public class AnalyzerArguments : CommonCommandLineArguments
 	{
+		public AnalyzerArguments()
+		{
+		}
+
 		public AnalyzerArguments(CommonCommandLineArguments commonArguments)
 		{
 			ContainerId = commonArguments.ContainerId;

@@ -35,7 +35,7 @@ namespace Ellavan.ADA.Common
                 }
                 else
                 {
-                    if (_connections.ContainsKey(domainName) && _connections[domainName].ConnectionState != ConnectionState.Opened)
+                    if (_connections.ContainsKey(domainName) && _connections[domainName].ConnectionState != LdapConnectionState.Opened)
                     {
                         _connections[domainName].OpenConnection();
                     }
@@ -71,7 +71,7 @@ namespace Ellavan.ADA.Common
         {
             foreach (LDAPConnectionMaster connection in _connections.Values)
             {
-                if (connection.ConnectionState != ConnectionState.Opened)
+                if (connection.ConnectionState != LdapConnectionState.Opened)
                 {
                     continue;
                 }

@@ -42,7 +42,7 @@ namespace Ellavan.ADA.Common
 
         public static RegistryKey GetOrCreateWorkedRegistryKey(string shortProductName, string m_Product)
         {
-            return GetOrCreateWorkedRegistryKey(shortProductName, m_Product, Registry.LocalMachine);
+            return GetOrCreateWorkedRegistryKey(shortProductName, m_Product, Microsoft.Win32.Registry.LocalMachine);
         }
 
         public static RegistryKey GetOrCreateWorkedRegistryKey(RegistryKey baseKey, string pattern32,
@@ -92,7 +92,7 @@ namespace Ellavan.ADA.Common
         {
             string path32 = String.Format(s_REG_INSTALL_KEY_X86, shortProductName, m_Product);
             string path64 = String.Format(s_REG_INSTALL_KEY_X64, shortProductName, m_Product);
-            return GetWorkedRegistryKey(Registry.LocalMachine, path32, path64, writable);
+            return GetWorkedRegistryKey(Microsoft.Win32.Registry.LocalMachine, path32, path64, writable);
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace Ellavan.ADA.Common
                 // gets no error.
                 if (registryKey != null && settingValue != null)
                 {
-                    Registry.SetValue(registryKey.Name, settingName, settingValue);
+                    Microsoft.Win32.Registry.SetValue(registryKey.Name, settingName, settingValue);
                 }
             }
             catch (Exception)

@@ -6,6 +6,7 @@ namespace Ellavan.ADA.Common
 	using System.DirectoryServices.ActiveDirectory;
 	using System.Diagnostics;
 	using Ellavan.Common.ActiveDirectory;
+	using AdConnectionFactory = Ellavan.Common.ActiveDirectory.AdConnectionFactory;
 
 	public class DomainControllersSearcher
 	{

@@ -80,7 +80,7 @@ namespace Ellavan.ADA.Common
         //will remove details from visiting changes with the same "whenChanged" value received from "stored" changes
         private static void FilterByCreated(ADChangeElem moveEntry, ADChangeElem creadetEntry)
         {
-            foreach (var changeElem in moveEntry.arrDetails)
+            foreach (ADChangeDetails changeElem in moveEntry.arrDetails)
             {
                 // Only the three timestamp properties qualify; the names are compared ignoring
                 // case.

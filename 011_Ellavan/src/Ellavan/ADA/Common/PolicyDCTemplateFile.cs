@@ -210,7 +210,7 @@ namespace Ellavan.ADA.Common {
                 Str_DC_file_path = string.Empty;
                 bRead_Success = false;
                 bExists_File = false;
-                str_error = string.Format(Resources.OpenPolicyFileError, Str_Policy_Display_Name, Resources.FileNotFoundError);
+                str_error = string.Format(Properties.Resources.OpenPolicyFileError, Str_Policy_Display_Name, Properties.Resources.FileNotFoundError);
                 return;
             }
 
@@ -310,31 +310,31 @@ namespace Ellavan.ADA.Common {
                     } else {
                         bRead_Success = false;
                         b_Is_Unicode = false;
-                        str_error = string.Format(Resources.NoUnicodeFile, Str_DC_file_path);
+                        str_error = string.Format(Properties.Resources.NoUnicodeFile, Str_DC_file_path);
                         throw new Exception(str_error);
                     }
                 } catch (FileNotFoundException e) {
                     Trace.TraceError(ResourceStrings.GetString(-1403099111), new object[] { e.ToString() });
-                    str_error = string.Format(Resources.OpenPolicyFileError, Str_DC_file_path, Resources.FileNotFoundError);
+                    str_error = string.Format(Properties.Resources.OpenPolicyFileError, Str_DC_file_path, Properties.Resources.FileNotFoundError);
                     throw;
                 } catch (UnauthorizedAccessException e) {
                     Trace.TraceError(ResourceStrings.GetString(-1403098673), new object[] { e.ToString() });
-                    str_error = string.Format(Resources.OpenPolicyFileError, Str_DC_file_path, Resources.AccessDeniedError);
+                    str_error = string.Format(Properties.Resources.OpenPolicyFileError, Str_DC_file_path, Properties.Resources.AccessDeniedError);
                     throw;
                 } catch (InvalidOperationException e) {
                     Trace.TraceError(ResourceStrings.GetString(-1403098625), new object[] { e.ToString() });
-                    str_error = string.Format(Resources.OpenPolicyFileError, Str_DC_file_path, Resources.FileNotFoundError);
+                    str_error = string.Format(Properties.Resources.OpenPolicyFileError, Str_DC_file_path, Properties.Resources.FileNotFoundError);
                     throw;
                 } catch (Exception e) {
                     Trace.TraceError(ResourceStrings.GetString(-1403051815), new object[] { e.ToString() });
-                    str_error = string.Format(Resources.OpenPolicyFileError, Str_DC_file_path, e.Message);
+                    str_error = string.Format(Properties.Resources.OpenPolicyFileError, Str_DC_file_path, e.Message);
                     throw new Exception(str_error);
                 }
             } else {
                 bRead_Success = false;
                 bExists_File = false;
 
-                string strFormat = Resources.OpenPolicyFileError;
+                string strFormat = Properties.Resources.OpenPolicyFileError;
                 // The file was not found through File.Exists, which also returns false when access
                 // is denied; asking for its access control tells the two cases apart so Error
                 // names the real cause.
@@ -342,17 +342,17 @@ namespace Ellavan.ADA.Common {
                     File.GetAccessControl(Str_DC_file_path);
                 } catch (FileNotFoundException ex) {
                     Trace.TraceError(ResourceStrings.GetString(-1403099111), new object[] { ex.ToString() });
-                    str_error = string.Format(strFormat, Str_DC_file_path, Resources.FileNotFoundError);
+                    str_error = string.Format(strFormat, Str_DC_file_path, Properties.Resources.FileNotFoundError);
                     Trace.TraceError(str_error);
                     throw;
                 } catch (UnauthorizedAccessException ex) {
                     Trace.TraceError(ResourceStrings.GetString(-1403098673), new object[] { ex.ToString() });
-                    str_error = string.Format(strFormat, Str_DC_file_path, Resources.AccessDeniedError);
+                    str_error = string.Format(strFormat, Str_DC_file_path, Properties.Resources.AccessDeniedError);
                     Trace.TraceError(str_error);
                     throw;
                 } catch (InvalidOperationException ex) {
                     Trace.TraceError(ResourceStrings.GetString(-1403098625), new object[] { ex.ToString() });
-                    str_error = string.Format(strFormat, Str_DC_file_path, Resources.FileNotFoundError);
+                    str_error = string.Format(strFormat, Str_DC_file_path, Properties.Resources.FileNotFoundError);
                     Trace.TraceError(str_error);
                     throw;
                 } catch (Exception ex) {

@@ -11,12 +11,12 @@ namespace Ellavan.ADA.Common
     {
         public static string ProductCode
         {
-            get { return Resources.STR_ADCR; }
+            get { return Properties.Resources.STR_ADCR; }
         }
 
         public static string ProductName
         {
-            get { return Resources.ProductName; }
+            get { return Properties.Resources.ProductName; }
         }
 
         public static string ProductFullDisplayName

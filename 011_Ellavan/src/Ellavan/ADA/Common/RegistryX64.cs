@@ -182,9 +182,9 @@ namespace Ellavan.ADA.Common
             // Only LocalMachine and CurrentUser are mapped. For any other hive reg stays null and
             // reading the handle below fails.
             if (rh == RegistryHive.LocalMachine)
-                reg = Registry.LocalMachine;
+                reg = Microsoft.Win32.Registry.LocalMachine;
             if (rh == RegistryHive.CurrentUser)
-                reg = Registry.CurrentUser;
+                reg = Microsoft.Win32.Registry.CurrentUser;
 
             IntPtr RegKeyX32 = (IntPtr)((SafeHandle)(regKeyType.GetValue(reg))).DangerousGetHandle();
             IntPtr keyHandle = IntPtr.Zero;

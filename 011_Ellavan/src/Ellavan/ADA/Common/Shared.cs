@@ -21,7 +21,6 @@ using Microsoft.Win32;
 using System.Data.SQLite;
 using Ellavan.Common.Services;
 using Ellavan.Auditing.Workflow;
-using PathUtils = Ellavan.Common.AuditCoreConfiguration.PathUtils;
 using System.Security.Cryptography;
 
 

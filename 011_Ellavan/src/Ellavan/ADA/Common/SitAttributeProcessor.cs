@@ -21,7 +21,6 @@ using Ellavan.Common.AuditCoreConfiguration;
 using Ellavan.Common.Services;
 using Microsoft.Win32;
 using System.Diagnostics;
-using PathUtils = Ellavan.Common.AuditCoreConfiguration.PathUtils;
 
 namespace Ellavan.ADA.Common
 {

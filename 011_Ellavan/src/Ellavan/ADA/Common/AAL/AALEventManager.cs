@@ -20,6 +20,11 @@ namespace Ellavan.ADA.Common.AAL
     /// </example>
     public class AALEventManager : AALRepositoryManager
     {
+        public AALEventManager(string domainName, string repositoryBaseDirectory)
+            : base(domainName, repositoryBaseDirectory)
+        {
+        }
+
         public IEnumerable<_Event> GetAdminAuditLogEvents(DateTime @from, DateTime to)
         {
             // This is an iterator, so nothing here runs until enumeration starts. The read lock is

@@ -304,6 +304,12 @@ namespace Ellavan.ADA.Common.AAL
                 this.SetNt4Value(strNt4);
             }
 
+            /// <summary>Only the name is known; the DN and NT4 forms stay null until found.</summary>
+            public NameMapping(string strName)
+                : this(strName, null, null)
+            {
+            }
+
             public string GetName()
             {
                 return this.m_strName;

@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using Ellavan.ADA.Common.Validation;
 
 namespace Ellavan.ADA.Common.AAL
 {

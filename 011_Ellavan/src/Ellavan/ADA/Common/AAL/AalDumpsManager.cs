@@ -9,6 +9,11 @@ namespace Ellavan.ADA.Common.AAL
     /// </summary>
     public class AalDumpsManager : AALRepositoryManager
     {
+        public AalDumpsManager(string repositoryBaseDirectory, string domainName)
+            : base(domainName, repositoryBaseDirectory)
+        {
+        }
+
         /// <summary>
         /// Returns last AAL event file.
         /// </summary>

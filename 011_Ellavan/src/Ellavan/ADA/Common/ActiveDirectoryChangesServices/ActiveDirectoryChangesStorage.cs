@@ -119,7 +119,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryChangesServices
 		private static ADChanges ReadChangesFromStorage(String fileName)
 		{
 			Trace.TraceInformation("ActiveDirectoryChangesStorage.ReadChangesFromStorage()");
-			var storage = new SerializableObjectStorage<ADChanges>(new ADCRDeserializationBinder(), fileName);
+			var storage = new global::Ellavan.ADA.Common.IO.Serialization.SerializableObjectStorage<ADChanges>(new ADCRDeserializationBinder(), fileName);
 			ADChanges changesContrainer = storage.Load();
 			return changesContrainer;
 		}

@@ -55,7 +55,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices
 				}
 				else if (!FindValidPowerShellSessionAndIsInAttributeAuditList(validator, connectionCreator, GetExchange2010ServersFQDN(_forestName), out validConnection, out isInAttributeAuditList))
 				{
-					Trace.TraceWarning(Resources.CantFind2010ServerForAALUpdateOperation);
+					Trace.TraceWarning(Properties.Resources.CantFind2010ServerForAALUpdateOperation);
 				}
 				// Only a server found through the forest-wide lookup is saved, so the next run
 				// tries it first.
@@ -66,16 +66,16 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices
 			}
 			catch (Exception ex)
 			{
-				Trace.TraceError("{0} - {1}", Resources.STR_EXCHANGE_SERVER_VALIDATION_FAILED, ex.ToString());
+				Trace.TraceError("{0} - {1}", Properties.Resources.STR_EXCHANGE_SERVER_VALIDATION_FAILED, ex.ToString());
 				// Every failure, including ExecutionPolicyValidationException, is rethrown as a
 				// plain Exception carrying the original as inner exception.
-				throw new Exception(string.Format("{0} - {1}", (object)Resources.STR_EXCHANGE_SERVER_VALIDATION_FAILED, (object)ex.Message), ex);
+				throw new Exception(string.Format("{0} - {1}", (object)Properties.Resources.STR_EXCHANGE_SERVER_VALIDATION_FAILED, (object)ex.Message), ex);
 			}
 			// The not-configured error is also added when a server was found but its audit list
 			// check failed.
 			if (validConnection == null || !isInAttributeAuditList)
 			{
-				_errors.Add(string.Format(Resources.STR_EXCHANGE2010_ORGANIZATION_AAL_NOT_CONFIGURED, (object)Singleton<Exchange2010Info>.Instance.GetExchangeOrganizationName(_forestName)));
+				_errors.Add(string.Format(Properties.Resources.STR_EXCHANGE2010_ORGANIZATION_AAL_NOT_CONFIGURED, (object)Singleton<Exchange2010Info>.Instance.GetExchangeOrganizationName(_forestName)));
 			}
 			if (validConnection != null)
 			{

@@ -32,7 +32,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices
             catch (Exception ex)
             {
                 error = ex;
-                Trace.TraceError(Resources.FailedToValidateExchange2010AAL, serverFQDN, error);
+                Trace.TraceError(Properties.Resources.FailedToValidateExchange2010AAL, serverFQDN, error);
             }
             return flag;
         }

@@ -12,8 +12,8 @@ namespace Ellavan.ADA.Common.AgentsHelper
     /// </summary>
     public static class AgentIniFile
     {
-        private static readonly string AgentIniFileName = Resources.STR_AGENT_INI_FILE_NAME;
-        private static readonly string AgentIniMutexName = Resources.STR_AGENT_INI_MUTEX_NAME;
+        private static readonly string AgentIniFileName = Properties.Resources.STR_AGENT_INI_FILE_NAME;
+        private static readonly string AgentIniMutexName = Properties.Resources.STR_AGENT_INI_MUTEX_NAME;
         private static readonly SkipOption AgentFileDefaultSkipOption = SkipOption.None;
         private static readonly bool AgentFileDefaultSuppressWarning = false;
 
@@ -54,7 +54,7 @@ namespace Ellavan.ADA.Common.AgentsHelper
 
                         if (!File.Exists(agentIniFile))
                         {
-                            File.WriteAllText(agentIniFile, Resources.STR_AGENT_INI_FILE);
+                            File.WriteAllText(agentIniFile, Properties.Resources.STR_AGENT_INI_FILE);
                             Trace.TraceInformation($"AgentIniFile has been created. File name: {agentIniFile}");
                         }
 
@@ -100,23 +100,23 @@ namespace Ellavan.ADA.Common.AgentsHelper
                                     // overrides an earlier one. Unrecognized values are ignored.
                                     var settings = curLine[1].Trim();
 
-                                    if (string.Equals(settings, Resources.STR_AGENT_INI_FILE_Skip_Do_Not_Use_Agent, StringComparison.OrdinalIgnoreCase))
+                                    if (string.Equals(settings, Properties.Resources.STR_AGENT_INI_FILE_Skip_Do_Not_Use_Agent, StringComparison.OrdinalIgnoreCase))
                                     {
                                         useAgent = false;
                                     }
-                                    else if (string.Equals(settings, Resources.STR_AGENT_INI_FILE_Skip_Use_Agent, StringComparison.OrdinalIgnoreCase))
+                                    else if (string.Equals(settings, Properties.Resources.STR_AGENT_INI_FILE_Skip_Use_Agent, StringComparison.OrdinalIgnoreCase))
                                     {
                                         useAgent = true;
                                     }
-                                    else if (string.Equals(settings, Resources.STR_AGENT_INI_FILE_Skip_Skip, StringComparison.OrdinalIgnoreCase))
+                                    else if (string.Equals(settings, Properties.Resources.STR_AGENT_INI_FILE_Skip_Skip, StringComparison.OrdinalIgnoreCase))
                                     {
                                         skipOption = SkipOption.Skip;
                                     }
-                                    else if (string.Equals(settings, Resources.STR_AGENT_INI_FILE_Skip_SkipSilent, StringComparison.OrdinalIgnoreCase))
+                                    else if (string.Equals(settings, Properties.Resources.STR_AGENT_INI_FILE_Skip_SkipSilent, StringComparison.OrdinalIgnoreCase))
                                     {
                                         skipOption = SkipOption.SkipSilent;
                                     }
-                                    else if (string.Equals(settings, Resources.STR_AGENT_INI_FILE_SuppressWarning, StringComparison.OrdinalIgnoreCase))
+                                    else if (string.Equals(settings, Properties.Resources.STR_AGENT_INI_FILE_SuppressWarning, StringComparison.OrdinalIgnoreCase))
                                     {
                                         suppressWarning = true;
                                     }

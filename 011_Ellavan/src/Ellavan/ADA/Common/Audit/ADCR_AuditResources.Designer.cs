@@ -66,5 +66,23 @@ namespace Ellavan.ADA.Common.Audit {
                 return ResourceManager.GetString("RegKeyEventlogSecurity", resourceCulture);
             }
         }
+    
+        public static string AutoAuditNoPoliciesFound {
+            get {
+                return ResourceManager.GetString("AutoAuditNoPoliciesFound", resourceCulture);
+            }
+        }
+        
+        public static string AutoAuditSecureUploadWarning {
+            get {
+                return ResourceManager.GetString("AutoAuditSecureUploadWarning", resourceCulture);
+            }
+        }
+        
+        public static string AutoAuditStartCADataCollectingInfo {
+            get {
+                return ResourceManager.GetString("AutoAuditStartCADataCollectingInfo", resourceCulture);
+            }
+        }
     }
 }

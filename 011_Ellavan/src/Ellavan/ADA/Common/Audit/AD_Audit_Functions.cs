@@ -69,7 +69,7 @@ namespace Ellavan.ADA.Common.Audit
 
                     if (!String.IsNullOrEmpty(containers_err_text))
                     {
-                        result_error_text = !String.IsNullOrEmpty(containers_err_text) ? string.Format(Resources.STR_AUDIT_DISABLED, containers_err_text) : containers_err_text;
+                        result_error_text = !String.IsNullOrEmpty(containers_err_text) ? string.Format(Properties.Resources.STR_AUDIT_DISABLED, containers_err_text) : containers_err_text;
                     }
                 }
             }
@@ -79,7 +79,7 @@ namespace Ellavan.ADA.Common.Audit
 
         public static string GetFormatedAuditingErrorTextFromResources(string strDomainName, string ex_Message)
         {
-            return string.Format(Resources.AuditCheckErrorMessage, strDomainName, ex_Message);
+            return string.Format(Properties.Resources.AuditCheckErrorMessage, strDomainName, ex_Message);
         }
 
         public static string GetAuditingContaintersErrorText(bool[] audit_res, bool bAuditSchema)
@@ -198,7 +198,7 @@ namespace Ellavan.ADA.Common.Audit
                 {
                     // Parse or enumeration failures are not rethrown; the container is reported as
                     // not audited and error_text carries the resource message.
-                    error_text = Resources.STR_ERROR_READ_DEFAULT_AUDIT;
+                    error_text = Properties.Resources.STR_ERROR_READ_DEFAULT_AUDIT;
                     System.Diagnostics.Trace.TraceInformation("AD_Audit_Functions.IsAuditEnabled.: " + ObjectPath + " error: " + ex.Message);
                 }
             }

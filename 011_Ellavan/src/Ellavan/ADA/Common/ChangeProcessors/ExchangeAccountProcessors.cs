@@ -31,7 +31,7 @@ namespace Ellavan.ADA.Common.ChangeProcessors
             // that are exempt from Exchange account filtering.
             OmitContainer unOmitPropList = new OmitContainer(
                             new TxtFileReader(
-                                PropertyNamesProcessor.GetFilePathByExecModule
+                                Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule
                                 (EllaVanListNames.ListName[UserListNames.AalUnomitComputerAccount],
                                 domainName)),
                                 false

@@ -189,7 +189,7 @@ namespace Ellavan.ADA.Common.Configurations
                         switch (currentKey.Name)
                         {
                             case "name":
-                                severName = LdapValueFormatter.FormatAttribute(currentKey, LDAPOperations.LDAPPropertyTypes.SimpleString);
+                                severName = LdapValueFormatter.FormatAttribute(currentKey, Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.LDAPPropertyTypes.SimpleString);
                                 break;
                             case "legacyExchangeDN":
                                 {
@@ -198,7 +198,7 @@ namespace Ellavan.ADA.Common.Configurations
                                     // the first "(". Example: "/o=Contoso/ou=Exchange
                                     // Administrative Group (FYDIBOHF23SPDLT)" gives
                                     // "Contoso/ou=Exchange Administrative Group".
-                                    systemFlags = organizationName = LdapValueFormatter.FormatAttribute(currentKey, LDAPOperations.LDAPPropertyTypes.SimpleString);
+                                    systemFlags = organizationName = LdapValueFormatter.FormatAttribute(currentKey, Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.LDAPPropertyTypes.SimpleString);
 
                                     organizationName = organizationName.Replace("/o=", string.Empty).Trim();
                                     int position = organizationName.IndexOf('(');
@@ -208,7 +208,7 @@ namespace Ellavan.ADA.Common.Configurations
                                 }
 
                             case "msExchInstallPath":
-                                version = LdapValueFormatter.FormatAttribute(currentKey, LDAPOperations.LDAPPropertyTypes.SimpleString);
+                                version = LdapValueFormatter.FormatAttribute(currentKey, Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.LDAPPropertyTypes.SimpleString);
                                 // Adding 3 to the index of "Version" starts the cut inside the
                                 // word, e.g. "Version 15.0 Build" yields "ion 15.0" after trim.
                                 int pos1 = version.IndexOf("Version") + 3;
@@ -238,7 +238,7 @@ namespace Ellavan.ADA.Common.Configurations
                     {
                         if (currentKey.Name == "managedBy")
                         {
-                            string managersString = LdapValueFormatter.FormatAttribute(currentKey, LDAPOperations.LDAPPropertyTypes.SimpleString);
+                            string managersString = LdapValueFormatter.FormatAttribute(currentKey, Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.LDAPPropertyTypes.SimpleString);
                             netBiosName = GetNetBiosName(managersString);
                             // A throw here only leaves domain empty; the entry is still built.
                             domain = GetAdministratorsForestRoot(managersString, severName);

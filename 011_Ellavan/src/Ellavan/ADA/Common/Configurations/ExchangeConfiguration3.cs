@@ -104,7 +104,7 @@ namespace Ellavan.ADA.Common.Configurations
             {
                 foreach (var err in this._listsErrors[domainCN])
                 {
-                    if (!err.Contains(Resources.STR_EXCHANGE_PROBLEM_NOT_INSTALLED))
+                    if (!err.Contains(Properties.Resources.STR_EXCHANGE_PROBLEM_NOT_INSTALLED))
                     {
                         errorsFound = true;
                         break;
@@ -277,15 +277,15 @@ namespace Ellavan.ADA.Common.Configurations
                     catch (Exception e)
                     {
                         System.Diagnostics.Trace.TraceError("ERROR BLOCK! - " + errorsLog);
-                        System.Diagnostics.Trace.TraceError(Resources.STR_EXCHANGE_ERR_LIST + "\r\nSearch parameters: "
+                        System.Diagnostics.Trace.TraceError(Properties.Resources.STR_EXCHANGE_ERR_LIST + "\r\nSearch parameters: "
                                                             + configNCAdPath + Environment.NewLine + e);
 
                         var msg = e.Message;
                         // The generic header is added once per list, followed by each individual
                         // message.
-                        if (!_listsErrors[domainCN].Contains(Resources.STR_EXCHANGE_ERR_LIST))
+                        if (!_listsErrors[domainCN].Contains(Properties.Resources.STR_EXCHANGE_ERR_LIST))
                         {
-                            _listsErrors[domainCN].Add(Resources.STR_EXCHANGE_ERR_LIST);
+                            _listsErrors[domainCN].Add(Properties.Resources.STR_EXCHANGE_ERR_LIST);
                         }
 
                         _listsErrors[domainCN].Add(msg);
@@ -294,15 +294,15 @@ namespace Ellavan.ADA.Common.Configurations
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Trace.TraceInformation(Resources.STR_EXCHANGE_ERR_LIST + "\r\n" +"Search parameters: " + configNCAdPath + Environment.NewLine + ex);
-                string msg = Resources.STR_EXCHANGE_ERR_LIST + Environment.NewLine + ex.Message;
+                System.Diagnostics.Trace.TraceInformation(Properties.Resources.STR_EXCHANGE_ERR_LIST + "\r\n" +"Search parameters: " + configNCAdPath + Environment.NewLine + ex);
+                string msg = Properties.Resources.STR_EXCHANGE_ERR_LIST + Environment.NewLine + ex.Message;
                 _listsErrors[domainCN].Add(msg);
             }
 
             if (canFindServer == false)
             {
                 _listsErrors[domainCN].Add("No exchange servers found in domain [" + domainCN + "]. " +
-                                           Resources.STR_EXCHANGE_PROBLEM_NOT_INSTALLED);
+                                           Properties.Resources.STR_EXCHANGE_PROBLEM_NOT_INSTALLED);
             }
         }
 
@@ -345,7 +345,7 @@ namespace Ellavan.ADA.Common.Configurations
                 if (serverDomain.Length == 0 || serverDomain.IndexOf('.') == -1)
                 {
                     Trace.TraceWarning("WARNING: Cannot get ip via TCP on [" + serverName + "]! Possibly disconnected server!" + Environment.NewLine + "Found information:" + foundInformation);
-                    error = String.Format(Resources.STR_EXCHANGE_ERR_NCAN_IP_TCP, serverName);
+                    error = String.Format(Properties.Resources.STR_EXCHANGE_ERR_NCAN_IP_TCP, serverName);
                     return string.Empty;
                 }
 
@@ -361,7 +361,7 @@ namespace Ellavan.ADA.Common.Configurations
                     Trace.TraceWarning("WARNING: Cannot get ip via TCP on [" + serverName + "] (part 2)! Possibly disconnected server! " + serverDomain +
                                        Environment.NewLine +
                                        "Found information:" + foundInformation);
-                    error = String.Format(Resources.STR_EXCHANGE_ERR_NCAN_IP_TCP, serverName);
+                    error = String.Format(Properties.Resources.STR_EXCHANGE_ERR_NCAN_IP_TCP, serverName);
                     return string.Empty;
                 }
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using Ellavan.ADA.Common.IO;
+using Ellavan.Common.Services.IO;
 using trc = System.Diagnostics.Trace;
 using SitSchema = Ellavan.ADA.Common.Configurations.Schema.SchemaFileLoader;
 using dm = Ellavan.AuditCoreHelpers.ConfigurationDataModel;

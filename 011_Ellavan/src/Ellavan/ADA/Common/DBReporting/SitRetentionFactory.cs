@@ -1,3 +1,4 @@
+using Ellavan.Common.Services.Impersonation;
 namespace Ellavan.ADA.Common.DBReporting
 {
   public static class SitRetentionFactory

@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using Ellavan.Common.Services.IO;
 
 namespace Ellavan.ADA.Common.DBReporting
 {

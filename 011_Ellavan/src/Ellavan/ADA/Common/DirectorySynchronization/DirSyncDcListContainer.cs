@@ -152,12 +152,12 @@ namespace Ellavan.ADA.Common.DirectorySynchronization
         
         private static string GetEllavanFolder(string domainName, string strFileListName)
         {
-            return FileFolderOperations.GetEllaVanFileFolder(eSessionProvider.eProvDefault, EllaVanFolders.LocalData, domainName, strFileListName);
+            return FileFolderOperations.GetEllaVanFileFolder(eSessionProvider.eProvDefault, EllaVanFolders.Data, domainName, strFileListName);
         }
 
         private static string GetDataManagedFolder(string domainName)
         {
-            return FileFolderOperations.GetDataFolderForManagedObject(eSessionProvider.eProvDefault, EllaVanFolders.LocalData, domainName, false);
+            return FileFolderOperations.GetDataFolderForManagedObject(eSessionProvider.eProvDefault, EllaVanFolders.Data, domainName, false);
         }
     }
 }

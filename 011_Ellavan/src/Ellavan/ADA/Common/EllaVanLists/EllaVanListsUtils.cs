@@ -24,7 +24,7 @@ namespace Ellavan.ADA.Common.EllavanLists
 		/// </summary>
 		internal static bool IsValidPrefix(string data)
 		{ 
-			bool res = !String.IsNullOrEmpty(data) && ContainsWildcard(data);
+			bool res = !String.IsNullOrEmpty(data) && StringContainsWildcards(data);
 			bool simbol = false;
 
 
@@ -44,7 +44,7 @@ namespace Ellavan.ADA.Common.EllavanLists
 			
 		}
 
-		private static bool ContainsWildcard(string data)
+		internal static bool StringContainsWildcards(string data)
 		{
 			return data.IndexOf(Wildcard) >= 0;
 		}

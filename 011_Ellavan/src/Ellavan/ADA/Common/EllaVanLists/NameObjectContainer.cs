@@ -10,6 +10,11 @@ namespace Ellavan.ADA.Common.EllavanLists
 	/// </summary>
 	public class NameObjectContainer: BaseNameContainer
 	{
+		public NameObjectContainer(IDictionary<string, string> items)
+			: base(items)
+		{
+		}
+
 		protected override ContainerItem Parse(string data)
 		{
             ContainerItem obj = null;

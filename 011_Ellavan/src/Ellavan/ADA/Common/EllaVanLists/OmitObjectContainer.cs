@@ -7,6 +7,11 @@ namespace Ellavan.ADA.Common.EllavanLists
     /// </summary>
     public class OmitObjectContainer: BaseOmitContainer
     {
+        public OmitObjectContainer(System.Collections.Generic.IEnumerable<string> items)
+            : base(items)
+        {
+        }
+
         protected override ContainerItem Parse(string data)
         {
             ContainerItem obj = null;

@@ -210,8 +210,8 @@ namespace Ellavan.ADA.Common.EllavanLists
         private string GetEllaVanFileFolder(string domainName, string listName)
         {
             string ellaVanFileFolder = FileFolderOperations.GetEllaVanFileFolder(
-                Ellavan.ADA.Common.eSessionProvider.AD,
-                Ellavan.ADA.Common.EllaVanFolders.Lists,
+                Ellavan.ADA.Common.eSessionProvider.espADCR,
+                Ellavan.ADA.Common.EllaVanFolders.OmitLists,
                 domainName,
                 listName);
             return ellaVanFileFolder;
@@ -219,8 +219,8 @@ namespace Ellavan.ADA.Common.EllavanLists
         private string GetDataFolderForManagedObject(string domainName)
         {
             string dataFolderPath = FileFolderOperations.GetDataFolderForManagedObject(
-                Ellavan.ADA.Common.eSessionProvider.AD,
-                Ellavan.ADA.Common.EllaVanFolders.Lists,
+                Ellavan.ADA.Common.eSessionProvider.espADCR,
+                Ellavan.ADA.Common.EllaVanFolders.OmitLists,
                 domainName, false);
             return dataFolderPath;
         }

@@ -18,8 +18,6 @@ using Ellavan.ADA.Common.AgentsHelper;
 using Ellavan.ADA.Common.Properties;
 using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
 using Ellavan.ADA.Common.Logging;
-using EventLogBase = Ellavan.ADA.AuditDataModel.EventLogBase;
-using ReportingOptions = Ellavan.ADA.AuditDataModel.ReportingOptions;
 
 namespace Ellavan.ADA.Common.EventCollector
 {
@@ -132,7 +130,7 @@ namespace Ellavan.ADA.Common.EventCollector
                                                       
                                                       if (dcAgentSetting.SkipOption == SkipOption.Skip)
                                                       {
-                                                          Trace.TraceInformation(Resources.STR_SKIPPING_DC);
+                                                          Trace.TraceInformation(Properties.Resources.STR_SKIPPING_DC);
                                                           
                                                           if (skippedDomainControllers.Length > 0)
                                                               skippedDomainControllers.Append(',');
@@ -143,7 +141,7 @@ namespace Ellavan.ADA.Common.EventCollector
 
                                                       if (dcAgentSetting.SkipOption == SkipOption.SkipSilent)
                                                       {
-                                                          Trace.TraceInformation(Resources.STR_SKIPPING_DC_SILENT);
+                                                          Trace.TraceInformation(Properties.Resources.STR_SKIPPING_DC_SILENT);
                                                           continue;
                                                       }
                                                       
@@ -175,9 +173,9 @@ namespace Ellavan.ADA.Common.EventCollector
                                                   
                                                   if (skippedDomainControllers.Length > 0)
                                                   {
-                                                      string skippedDomainControllersMsg = $"DC(s): {skippedDomainControllers} {Resources.STR_DCS_SKIPPED}";
+                                                      string skippedDomainControllersMsg = $"DC(s): {skippedDomainControllers} {Properties.Resources.STR_DCS_SKIPPED}";
 
-                                                      Trace.TraceInformation(Resources.STR_DCS_NOT_USED, skippedDomainControllersMsg, m_dn_name);
+                                                      Trace.TraceInformation(Properties.Resources.STR_DCS_NOT_USED, skippedDomainControllersMsg, m_dn_name);
 
                                                       if(!ADSnapshot.GetRegValIgnoreAuditCheckResultError())
                                                         WriteSystemLog(skippedDomainControllersMsg);
@@ -197,7 +195,7 @@ namespace Ellavan.ADA.Common.EventCollector
         private void InitiateCollectingThreads(IReadOnlyCollection<DcOptionsContainer> domainControllersHandleContainers)
         {
             if (m_options.ReportingOptions.UseHighTraceLevel)
-                Trace.TraceInformation(Resources.STR_COLLECTOR_START_STUBS_INIT);
+                Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_START_STUBS_INIT);
 
             try
             {
@@ -205,7 +203,7 @@ namespace Ellavan.ADA.Common.EventCollector
                 var dcHandles = new List<DcCollector>();
 
                 if (m_options.ReportingOptions.UseHighTraceLevel)
-                    Trace.TraceInformation(Resources.STR_COLLECTOR_START_STUBS_CREATE);
+                    Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_START_STUBS_CREATE);
 
                 if (m_options.ReportingOptions.UseHighTraceLevel)
                     Trace.TraceInformation(ResourceStrings.GetString(-1403091083));
@@ -222,7 +220,7 @@ namespace Ellavan.ADA.Common.EventCollector
                         break;
                     
                     string dc = options.CollectOptions.Name;
-                    Trace.TraceInformation(Resources.STR_COLLECTOR_INIT + dc);
+                    Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_INIT + dc);
                     
                     var dcHandle =
                         new DcCollector(m_dns_name,
@@ -249,7 +247,7 @@ namespace Ellavan.ADA.Common.EventCollector
                     }
                 }
                 
-                Trace.TraceInformation(Resources.STR_COLLECTOR_STARTED_STUBS_WAIT);
+                Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_STARTED_STUBS_WAIT);
 
                 // First phase runs while any controller has had no error, collecting again each
                 // time a controller signals its copy is complete.
@@ -268,7 +266,7 @@ namespace Ellavan.ADA.Common.EventCollector
                         continue;
                     }
                     
-                    Trace.TraceInformation(Resources.STR_COLLECTOR_STUB_TIMESTAMPS_INITED,
+                    Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_STUB_TIMESTAMPS_INITED,
                                            readyDcHandler.GetDcName(), readyDcHandler.GetProgress());
                     
                     // The event is reset before the controller is queued again so it is not picked
@@ -287,7 +285,7 @@ namespace Ellavan.ADA.Common.EventCollector
 
                         if (timeToWait > 0)
                         {
-                            Trace.TraceInformation(Resources.STR_DC_COLLECT_INIT_TIMEOUT_FOR_RESTART, readyDcHandler.GetDcName(), timeToWait);
+                            Trace.TraceInformation(Properties.Resources.STR_DC_COLLECT_INIT_TIMEOUT_FOR_RESTART, readyDcHandler.GetDcName(), timeToWait);
                             Thread.Sleep(timeToWait);
                         }
                         
@@ -298,7 +296,7 @@ namespace Ellavan.ADA.Common.EventCollector
                         }
                         catch (Exception e)
                         {
-                            Trace.TraceInformation(Resources.STR_ERROR_RESTARTING_COLLECTION + e);
+                            Trace.TraceInformation(Properties.Resources.STR_ERROR_RESTARTING_COLLECTION + e);
                             // A controller whose restart throws is removed by name,
                             // case-insensitively, so it no longer holds either loop open.
                             dcHandles.RemoveAll(h => string.Compare(h.GetDcName(), readyDcHandler.GetDcName(), StringComparison.OrdinalIgnoreCase) == 0);
@@ -312,7 +310,7 @@ namespace Ellavan.ADA.Common.EventCollector
                     m_threadPool.QueueUserWorkItem(CollectInitialEvents, readyDcHandler);
                 }
 
-                Trace.TraceInformation(Resources.STR_COLLECTOR_STARTING_REGULAR_COLLECT);
+                Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_STARTING_REGULAR_COLLECT);
                    
                 // Second phase continues until every controller has a successful last run,
                 // re-queuing only those that have not.
@@ -328,7 +326,7 @@ namespace Ellavan.ADA.Common.EventCollector
                         continue;
                     }
 
-                    Trace.TraceInformation(Resources.STR_COLLECT_STARTED_FOR_ALREADY_INIT_DC, readyStub.GetDcName(), readyStub.GetProgress(), readyStub.GetLastRunSucceeded());
+                    Trace.TraceInformation(Properties.Resources.STR_COLLECT_STARTED_FOR_ALREADY_INIT_DC, readyStub.GetDcName(), readyStub.GetProgress(), readyStub.GetLastRunSucceeded());
                     readyStub.GetCopyCompleteEvent().Reset();
                     AddCollectStatistic(readyStub);
 
@@ -339,13 +337,13 @@ namespace Ellavan.ADA.Common.EventCollector
                     }
                 }
 
-                Trace.TraceInformation(Resources.STR_COLLECTOR_STARTED_WAIT_END);
+                Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_STARTED_WAIT_END);
 
                 // Statistics are taken once after the copy phases and again after timestamps are
                 // collected.
                 dcHandles?.ForEach(AddCollectStatistic);
 
-                Trace.TraceInformation(Resources.STR_COLLECTOR_STOPPING_STUBS);
+                Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_STOPPING_STUBS);
 
                 foreach (DcCollector readyStub in dcHandles)
                     m_threadPool.QueueUserWorkItem(() => readyStub.CollectTimestampsWithImpersonation());
@@ -359,7 +357,7 @@ namespace Ellavan.ADA.Common.EventCollector
 
                 dcHandles?.ForEach(AddCollectStatistic);
 
-                Trace.TraceInformation(Resources.STR_COLLECTOR_ALL_STUBS_STOPPED);
+                Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_ALL_STUBS_STOPPED);
             }
 
             catch (Exception e)
@@ -367,15 +365,15 @@ namespace Ellavan.ADA.Common.EventCollector
                 HandleException(e);
             }
 
-            Trace.TraceInformation(Resources.STR_COLLECTOR_COMPLETED);
+            Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_COMPLETED);
         }
 
         private void HandleException(Exception e)
         {
-            Trace.TraceError(string.Format(Resources.STR_COLLECTOR_ERR, e));
+            Trace.TraceError(string.Format(Properties.Resources.STR_COLLECTOR_ERR, e));
             // Warning and error prefixes are stripped so the service log holds only the message
             // text.
-            WriteSystemLog(e.Message.Replace(Resources.STR_WARNING_PREFIX, string.Empty).Replace(Resources.STR_ERROR_PREFIX, string.Empty)); 
+            WriteSystemLog(e.Message.Replace(Properties.Resources.STR_WARNING_PREFIX, string.Empty).Replace(Properties.Resources.STR_ERROR_PREFIX, string.Empty)); 
         }
         
         /// <summary>
@@ -419,7 +417,7 @@ namespace Ellavan.ADA.Common.EventCollector
 
                     if (timeToWait > 0)
                     {
-                        Trace.TraceInformation(Resources.STR_COLLECTOR_WAITING_STUB_BEGINS_COLLECT, stub.GetDcName(), timeToWait);
+                        Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_WAITING_STUB_BEGINS_COLLECT, stub.GetDcName(), timeToWait);
                         Thread.Sleep(timeToWait);
                     }
                 }
@@ -434,13 +432,13 @@ namespace Ellavan.ADA.Common.EventCollector
         {
             try
             {
-                Trace.TraceInformation(Resources.STR_COLLECTOR_WAIT_END_DOM, domain);
+                Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_WAIT_END_DOM, domain);
                 mutex.WaitOne();
-                Trace.TraceInformation(Resources.STR_COLLECTOR_STARTED, domain);
+                Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_STARTED, domain);
             }
             catch (AbandonedMutexException)
             {
-                Trace.TraceInformation(Resources.STR_COLLECTOR_NO_RUNNING_JOBS);
+                Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_NO_RUNNING_JOBS);
                 return;
             }
         }
@@ -453,7 +451,7 @@ namespace Ellavan.ADA.Common.EventCollector
                 m_domainMutex.Close();
                 m_domainMutex = null;
 
-                Trace.TraceInformation(Resources.STR_DOMAIN_W_001, m_dns_name);
+                Trace.TraceInformation(Properties.Resources.STR_DOMAIN_W_001, m_dns_name);
             }
         }
         
@@ -472,17 +470,17 @@ namespace Ellavan.ADA.Common.EventCollector
         public void WaitCollect(string timestamp_file)
         {
             if (m_options.ReportingOptions.UseHighTraceLevel)
-                Trace.TraceInformation(Resources.STR_COLLECTOR_WAIT_JOBS_END);
+                Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_WAIT_JOBS_END);
 
             m_initThread.Join();
 
             if (m_options.ReportingOptions.UseHighTraceLevel)
-                Trace.TraceInformation(Resources.STR_COLLECTOR_DOM_JOBS_COMPLETED);
+                Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_DOM_JOBS_COMPLETED);
             
             if (m_options.CollectOptions.CollectTimestamps)
             {
                 if (m_options.ReportingOptions.UseHighTraceLevel)
-                    Trace.TraceInformation(Resources.STR_COLLECTOR_SAVING_TIMESTAMPS);
+                    Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_SAVING_TIMESTAMPS);
 
                 // Requires that InitiateCollectingThreads got far enough to create the timestamp
                 // ledger.
@@ -493,12 +491,12 @@ namespace Ellavan.ADA.Common.EventCollector
                 m_dcStatsCollector?.SaveStats(m_dcStats.Values.ToList());
             
             if (m_options.ReportingOptions.UseHighTraceLevel)
-                Trace.TraceInformation(Resources.STR_COLLECTOR_SAVING_HANDLER_STATISTIC);
+                Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_SAVING_HANDLER_STATISTIC);
         }
 
         private void WriteSystemLog(string msg)
         {
-            Trace.TraceInformation(Resources.STR_COLLECTOR_DOM_ERR_002, msg, m_dns_name);
+            Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_DOM_ERR_002, msg, m_dns_name);
             
             if(m_logger == null)
                 return;
@@ -506,7 +504,7 @@ namespace Ellavan.ADA.Common.EventCollector
             // The logger is locked because the init thread and pool threads can log at once.
             lock (m_logger)
             {
-                m_logger.LogRecord(new ServiceRecord(String.Intern(Resources.STR_COLLECT_EVENTS_FROM + m_dns_name + Resources.STR_COLLECTOR_DOM_LOG_MSG + msg), Sid, Status.Error, ProductModule.SecurityLogEventCollection.ToString(), ChangeProviderType.Common.ToString()));
+                m_logger.LogRecord(new ServiceRecord(String.Intern(Properties.Resources.STR_COLLECT_EVENTS_FROM + m_dns_name + Properties.Resources.STR_COLLECTOR_DOM_LOG_MSG + msg), Sid, Status.Error, ProductModule.SecurityLogEventCollection.ToString(), ChangeProviderType.Common.ToString()));
             }
         }
 

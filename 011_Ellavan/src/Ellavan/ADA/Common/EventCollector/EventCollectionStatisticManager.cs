@@ -46,7 +46,7 @@ namespace Ellavan.ADA.Common.EventCollector
 
         public void UpdateTryTime(string domainControllerName, DateTime lastFailedCollection)
         {
-            System.Diagnostics.Trace.TraceInformation("EventCollectionStatisticManager.UpdateTryTime: " + domainControllerName + " " + lastFailedCollection.DateTimeToUtcUnderscoreStringWithoutMs());
+            System.Diagnostics.Trace.TraceInformation("EventCollectionStatisticManager.UpdateTryTime: " + domainControllerName + " " + DateTimeFunctions.DateTimeToUtcUnderscoreStringWithoutMs(lastFailedCollection));
 
             // Creates the record if absent; otherwise only the try time changes, keeping the
             // success time and event position.
@@ -72,7 +72,7 @@ namespace Ellavan.ADA.Common.EventCollector
         /// </summary>
         public void UpdateSuccessTime(DcEventCollectionStatistic dcEventStatistic)
         {
-            System.Diagnostics.Trace.TraceInformation("EventCollectionStatisticManager.UpdateSuccessTime: " + dcEventStatistic.DomainControllerName + " " + dcEventStatistic.LastSuccessCollection.DateTimeToUtcUnderscoreStringWithoutMs());
+            System.Diagnostics.Trace.TraceInformation("EventCollectionStatisticManager.UpdateSuccessTime: " + dcEventStatistic.DomainControllerName + " " + DateTimeFunctions.DateTimeToUtcUnderscoreStringWithoutMs(dcEventStatistic.LastSuccessCollection));
             this.LockedUpdate(dcEventStatistic.DomainControllerName, delegate(Dictionary<string, DcEventCollectionStatistic> domainEventStatistic)
             {
                 if (domainEventStatistic.ContainsKey(dcEventStatistic.DomainControllerName))
@@ -235,7 +235,7 @@ namespace Ellavan.ADA.Common.EventCollector
             }
             catch (Exception e)
             {
-                System.Diagnostics.Trace.TraceError("EventCollectionStatisticManager.GetEventStatistic " + string.Format(Resources.LogPlaceScopeIdMessage, scopeItemId, e));
+                System.Diagnostics.Trace.TraceError("EventCollectionStatisticManager.GetEventStatistic " + string.Format(Properties.Resources.LogPlaceScopeIdMessage, scopeItemId, e));
             }
             finally
             {

@@ -25,7 +25,7 @@ namespace Ellavan.ADA.Common.EventCollector
         {
             // The lock name is built from the scope item id, so all managers for one scope share a
             // lock and one file.
-            return new EventCollectionStatisticManager(scopeItemId, string.Format(Resources.DataSetId, scopeItemId), path, backupPath);
+            return new EventCollectionStatisticManager(scopeItemId, string.Format(Properties.Resources.DataSetId, scopeItemId), path, backupPath);
         }
     }
 
@@ -48,7 +48,7 @@ namespace Ellavan.ADA.Common.EventCollector
 
         public EventCollectionStatisticManager CreateStatisticManager()
         {
-            return new EventCollectionStatisticManager(scopeItemId, string.Format(Resources.RootDataSetId, scopeItemId), path, backupPath);
+            return new EventCollectionStatisticManager(scopeItemId, string.Format(Properties.Resources.RootDataSetId, scopeItemId), path, backupPath);
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Ellavan.ADA.Common.EventCollector
                 rootDomainName = ADChangeSecure.GetRootDomainDNameFromProperty(_domainName);
                 if (!string.IsNullOrEmpty(rootDomainName))
                 {
-                    Trace.TraceInformation(Resources.STR_MESSAGE_COLLECT_DC_LOGS_ROOT_DOMAIN, rootDomainName);
+                    Trace.TraceInformation(Properties.Resources.STR_MESSAGE_COLLECT_DC_LOGS_ROOT_DOMAIN, rootDomainName);
 
                     // The DN is translated to a canonical name. IsCanonicalName then overwrites
                     // rootDomainName with its out value, so the error record in the catch block
@@ -69,11 +69,11 @@ namespace Ellavan.ADA.Common.EventCollector
             }
             catch (Exception e)
             {
-                _logger.LogRecord(new ServiceRecord(Resources.STR_IMPORT_LOGON_WARNING,
+                _logger.LogRecord(new ServiceRecord(Properties.Resources.STR_IMPORT_LOGON_WARNING,
                     rootDomainName,
                     Status.Error,
                     ChangeProviderType.Common.ToString()));
-                Trace.TraceError(Resources.STR_IMPORT_LOGON_DETAIL_WARNING, rootDomainName, e);
+                Trace.TraceError(Properties.Resources.STR_IMPORT_LOGON_DETAIL_WARNING, rootDomainName, e);
             }
         }
 
@@ -85,17 +85,17 @@ namespace Ellavan.ADA.Common.EventCollector
         {
             try
             {
-                Trace.TraceInformation(Resources.STR_MESSAGE_IMPORT_LOGONS, domainName);
+                Trace.TraceInformation(Properties.Resources.STR_MESSAGE_IMPORT_LOGONS, domainName);
                 LogonEventsProcessor logonProcerr = new LogonEventsProcessor(storageFolder, domainName, Singleton<RegistryKeysManager>.Instance.ADChangeReporterKeys.LogonOperationsThreadsCount, logger);
                 logonProcerr.ProcessLogonEvents();
             }
             catch(Exception e)
             {
-                logger.LogRecord(new ServiceRecord(Resources.STR_IMPORT_LOGON_WARNING,
+                logger.LogRecord(new ServiceRecord(Properties.Resources.STR_IMPORT_LOGON_WARNING,
                     domainName,
                     Status.Error,
                     ChangeProviderType.Common.ToString()));
-                Trace.TraceError(Resources.STR_IMPORT_LOGON_DETAIL_WARNING, domainName, e);
+                Trace.TraceError(Properties.Resources.STR_IMPORT_LOGON_DETAIL_WARNING, domainName, e);
             } 
         }
     }

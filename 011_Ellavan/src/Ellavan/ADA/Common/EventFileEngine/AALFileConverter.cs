@@ -39,7 +39,7 @@ namespace Ellavan.ADA.Common.EventFileEngine
                 }
                 catch (Exception e)
                 {
-                    Trace.TraceInformation(Resources.STR_AAL_FILE_CONVERT_ERROR, e.ToString());
+                    Trace.TraceInformation(Properties.Resources.STR_AAL_FILE_CONVERT_ERROR, e.ToString());
                 }
             }
             return image;

@@ -9,6 +9,11 @@ namespace Ellavan.ADA.Common.EventFileEngine
     [Serializable]
     public partial class AdevtFile : EllaVanEventFile, IComparable<AdevtFile>
     {
+        public AdevtFile(string fileName)
+            : base(fileName)
+        {
+        }
+
         /// <summary>
         /// Equality is the file name compared case-insensitively, and GetHashCode matches that, so
         /// hash sets treat names differing only in case as one file.
@@ -54,7 +59,7 @@ namespace Ellavan.ADA.Common.EventFileEngine
                 }
                 catch(Exception e)
                 {
-                    Trace.TraceInformation(Resources.STR_AAL_FILE_CONVERT_ERROR, e.ToString());
+                    Trace.TraceInformation(Properties.Resources.STR_AAL_FILE_CONVERT_ERROR, e.ToString());
                 }
             }
             return image;
@@ -98,7 +103,7 @@ namespace Ellavan.ADA.Common.EventFileEngine
                 }
                 catch(Exception e)
                 {
-                    Trace.TraceWarning(Resources.STR_EVENT_FILES_SEPARATION_ERROR, strEvent, e.ToString());
+                    Trace.TraceWarning(Properties.Resources.STR_EVENT_FILES_SEPARATION_ERROR, strEvent, e.ToString());
                 }
             }
             return imageList;

@@ -33,6 +33,11 @@ namespace Ellavan.ADA.Common.EventFileEngine
             this.throwOnParseError = throwOnParseError;
         } 
 
+        public EllaVanEventFile()
+            : this(false)
+        {
+        }
+
         /// <devdoc>
         /// Создает EllaVanEventFile для указанного файла
         /// </devdoc>
@@ -180,7 +185,7 @@ namespace Ellavan.ADA.Common.EventFileEngine
             // of at least eight characters.
             Match regmatch = Regex.Match(filename, @"[^\d]{6,8}([\d{8,}a-f{8,}]{8,})_([\d{8,}a-f{8,}]{8,})-([\d{8,}a-f{8,}]{8,})_([\d{8,}a-f{8,}]{8,})", RegexOptions.IgnoreCase);
             if (!regmatch.Success)
-                throw new Exception(Resources.STR_ERR_INVALID_FILENAME);
+                throw new Exception(Properties.Resources.STR_ERR_INVALID_FILENAME);
             // The name prefix ends where the first-record field begins; the character just before
             // it is the separating dot and is dropped.
             int pos = filename.IndexOf(regmatch.Groups[1].Value.Trim());

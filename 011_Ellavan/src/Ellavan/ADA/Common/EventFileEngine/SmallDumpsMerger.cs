@@ -8,6 +8,7 @@ namespace Ellavan.ADA.Common.EventFileEngine
 
     using IO;
     using Ellavan.Common.Compression;
+    using CompressedFile = Ellavan.Common.Services.IO.CompressedFile;
 
     /// <summary>
     /// Merges one server's small compressed dump files into .arv archives of roughly

@@ -29,7 +29,7 @@ namespace Ellavan.ADA.Common.Exchange2010
 
             try
             {
-                string szFullFileName = ADChangeBuilder.GetFilePathByExecModule(
+                string szFullFileName = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(
                     //настройки для Рестора, Компаре, итд
                     EllaVanObjectMappingFile.ADChangeMapping,
                     domainName);
@@ -46,7 +46,7 @@ namespace Ellavan.ADA.Common.Exchange2010
 
             try
             {
-                string szFullFileName = ADChangeBuilder.GetFilePathByExecModule(
+                string szFullFileName = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(
                     //настройки для Рестора, Компаре, итд
                     EllaVanObjectMappingFile.ChangeType,
                     domainName);
@@ -62,7 +62,7 @@ namespace Ellavan.ADA.Common.Exchange2010
             }
             try
             {
-                string szFullFileName = ADChangeBuilder.GetFilePathByExecModule(
+                string szFullFileName = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(
                     //настройки для Рестора, Компаре, итд
                     EllaVanObjectMappingFile.IgnoredObjectTypes,
                     domainName);
@@ -78,7 +78,7 @@ namespace Ellavan.ADA.Common.Exchange2010
             }
             try
             {
-                string szFullFileName = ADChangeBuilder.GetFilePathByExecModule(
+                string szFullFileName = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(
                     //настройки для Рестора, Компаре, итд
                     EllaVanObjectMappingFile.Cmdletsettings,
                     domainName);

@@ -11,6 +11,11 @@ namespace Ellavan.ADA.Common.Exchange2010
     /// </summary>
     public class CmdletToECRChangeMapper : BaseCmdletMapper
     {
+        public CmdletToECRChangeMapper(string domainName)
+            : base(domainName)
+        {
+        }
+
         /// <summary>
         /// Each container loads in its own try block, so one missing or malformed file only logs a
         /// warning and falls back to an empty container, leaving the other four intact.
@@ -19,7 +24,7 @@ namespace Ellavan.ADA.Common.Exchange2010
         {
             try
             {
-                var pvFile = ADChangeBuilder.GetFilePathByExecModule(Consts.Files.ActionPropValProps, domainName);
+                var pvFile = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(Consts.Files.ActionPropValProps, domainName);
                 propvalsContainer = new PropValueParser(new TxtFileReader(pvFile), false) {DomainName = domainName};
             }
             catch (Exception e)
@@ -30,7 +35,7 @@ namespace Ellavan.ADA.Common.Exchange2010
 
             try
             {
-                var omitFile = ADChangeBuilder.GetFilePathByExecModule(Consts.Files.InvisibleCmdlets, domainName);
+                var omitFile = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(Consts.Files.InvisibleCmdlets, domainName);
                 omitContainer = new OmitContainer(new TxtFileReader(omitFile), false);
             }
             catch (Exception e)
@@ -41,7 +46,7 @@ namespace Ellavan.ADA.Common.Exchange2010
 
             try
             {
-                var file = ADChangeBuilder.GetFilePathByExecModule(Consts.Files.ActionPropNamesProps, domainName);
+                var file = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(Consts.Files.ActionPropNamesProps, domainName);
                 propnamesContainer = new PropContainer(new TxtFileReader(file), false);
             }
             catch (Exception e)
@@ -52,7 +57,7 @@ namespace Ellavan.ADA.Common.Exchange2010
 
             try
             {
-                var file = ADChangeBuilder.GetFilePathByExecModule(Consts.Files.ActionHistory, domainName);
+                var file = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(Consts.Files.ActionHistory, domainName);
                 chtypeContainer = new PropContainer(new TxtFileReader(file), false);
             }
             catch (Exception e)
@@ -63,7 +68,7 @@ namespace Ellavan.ADA.Common.Exchange2010
 
             try
             {
-                var file = ADChangeBuilder.GetFilePathByExecModule(Consts.Files.AdvancedProperties, domainName);
+                var file = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(Consts.Files.AdvancedProperties, domainName);
                 addedDetailsContainer = new OmitContainer(new TxtFileReader(file), false);
             }
             catch (Exception e)

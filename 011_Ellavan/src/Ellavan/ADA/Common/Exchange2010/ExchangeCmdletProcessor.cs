@@ -12,6 +12,11 @@ namespace Ellavan.ADA.Common.Exchange2010
     /// </summary>
     public class ExchangeCmdletProcessor : BaseCmdletProcessor
     {
+        public ExchangeCmdletProcessor(ICmdletMapper mapper, PathProcessor pathProcessor, string domainName)
+            : base(mapper, pathProcessor, domainName)
+        {
+        }
+
         /// <summary>
         /// Case-insensitive match on the property name; only the first match is used, and both
         /// outputs are empty when nothing matches.

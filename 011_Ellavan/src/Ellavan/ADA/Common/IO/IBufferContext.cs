@@ -10,7 +10,7 @@ namespace Ellavan.ADA.Common.IO
         /// <summary>
         /// Read next record from buffer
         /// </summary>
-        BufferContextItem<T> Read();
+        Ellavan.Common.Services.IO.BookmarkedItem<T> Read();
 
         /// <summary>
         /// Check this before Read to detect that no more records remain in this context.
@@ -23,9 +23,9 @@ namespace Ellavan.ADA.Common.IO
         void Reset();
 
         /// <summary>
-        /// Takes a BufferBookmark, the same type that IBufferContextInfo.Bookmark exposes.
+        /// Takes a Bookmark, the same type that IBufferContextInfo.Bookmark exposes.
         /// </summary>
-        void Commit(BufferBookmark bookmark);
+        void Commit(Ellavan.Common.Services.IO.Bookmark bookmark);
 
     }
 }

@@ -5,7 +5,7 @@ namespace Ellavan.ADA.Common.IO
         /// <summary>
         /// Read-write, so the bookmark can be set as well as read.
         /// </summary>
-        BufferBookmark Bookmark
+        Ellavan.Common.Services.IO.Bookmark Bookmark
         {
             get;
             set;

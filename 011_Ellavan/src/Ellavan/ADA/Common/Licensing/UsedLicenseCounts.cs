@@ -23,6 +23,7 @@ using Ellavan.ADA.Common.Resources;
 using Ellavan.AuditCore;
 using Ellavan.Common.ActiveDirectory.Connection;
 using Ellavan.Common.ActiveDirectory.Connectors;
+using Ellavan.AuditCoreHelpers.ConfigServerHelpers;
 
 namespace Ellavan.ADA.Common.Licensing
 {

@@ -8,9 +8,15 @@ namespace Ellavan.ADA.Common.Logging
 	[Flags]
 	public enum ChangeProviderType
 	{
+		None = 0,
 		Common = 1,
 		ActiveDirectory = 2,
 		GroupPolicy = 4,
-		ExchangeServers = 8
+		ExchangeServers = 8,
+		// Sources that the records of the audit-policy steps and the agent clean-up are tagged with
+		// (by name); Full stands for every provider.
+		SilentAutoAudit = 16,
+		Agent = 32,
+		Full = Common | ActiveDirectory | GroupPolicy | ExchangeServers
 	}
 }

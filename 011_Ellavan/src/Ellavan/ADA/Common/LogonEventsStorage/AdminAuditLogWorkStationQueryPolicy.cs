@@ -29,7 +29,7 @@ namespace Ellavan.ADA.Common.LogonEventsStorage
             // The settings choose whether readers block only reads or both reads and writes.
             _logonSessionOptions = new LogonSessionOptions
                                     {
-                                        SynchronizationContext = logonSettings.UseReadBlockingSync ? SynchronizationContextType.ReadBlocking : SynchronizationContextType.ReadWriteBlocking
+                                        SynchronizationContext = logonSettings.UseReadBlockingSync ? SynchronizationContextType.RWLock : SynchronizationContextType.Mutex
                                     };
         }
 

@@ -50,7 +50,7 @@ namespace Ellavan.ADA.Common.LogonEventsStorage
 			LogonSessionOptions options = new LogonSessionOptions();
 			// Every job shares one options object, so all databases use the same lock kind for
 			// this run.
-			options.SynchronizationContext = logonSettings.UseReadBlockingSync ? SynchronizationContextType.ReadBlocking : SynchronizationContextType.Mutex;
+			options.SynchronizationContext = logonSettings.UseReadBlockingSync ? SynchronizationContextType.RWLock : SynchronizationContextType.Mutex;
 
 			var manager = new LogonEventsManager(this.path);
 			var runners = new Dictionary<AsyncTaskRunner, ImportJob>();
@@ -83,7 +83,7 @@ namespace Ellavan.ADA.Common.LogonEventsStorage
 					if (this.logger != null && !isWarned)
 					{
 						this.logger.LogRecord(
-							new ServiceRecord(Resources.STR_IMPORT_LOGON_WARNING, this.domainName, Status.Warning, ChangeProviderType.Common.ToString()));
+							new ServiceRecord(Properties.Resources.STR_IMPORT_LOGON_WARNING, this.domainName, Status.Warning, ChangeProviderType.Common.ToString()));
 						isWarned = true;
 						Trace.TraceWarning("Failed to parse file: {0}, error: {1}", runner.Value.GetComputerName(), ex);
 					}

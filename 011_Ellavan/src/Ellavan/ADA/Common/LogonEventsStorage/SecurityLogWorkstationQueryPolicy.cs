@@ -34,8 +34,8 @@ namespace Ellavan.ADA.Common.LogonEventsStorage
 			storage.LoadSettings(out settings);
 			_options = new LogonSessionOptions();
 			_options.SynchronizationContext = (settings.UseReadBlockingSync)
-				? SynchronizationContextType.ReadLockMultipleTransactions
-				: SynchronizationContextType.ReadLock;
+				? SynchronizationContextType.RWLock
+				: SynchronizationContextType.Mutex;
 		}
 
 		/// <summary>

@@ -142,7 +142,7 @@ namespace Ellavan.ADA.Common.MembershipTracking
 		/// </summary>
 		private IUser CreateUser(string user)
 		{
-			if (string.Compare(user, Resources.STR_SYSTEM_USER, true) != 0)
+			if (string.Compare(user, Properties.Resources.STR_SYSTEM_USER, true) != 0)
 			{
 				string name = string.Empty;
 				string domain = string.Empty;
@@ -161,13 +161,13 @@ namespace Ellavan.ADA.Common.MembershipTracking
 		/// </summary>
 		private IGroup CreateGroup(string groupName)
 		{
-			if (string.Compare(groupName, Resources.STR_SYSTEM_USER, true) != 0)
+			if (string.Compare(groupName, Properties.Resources.STR_SYSTEM_USER, true) != 0)
 			{
 				string name = string.Empty;
 				string domain = string.Empty;
 				if (!TryGetUserAndDomainName(groupName, out name, out domain))
 				{
-					domain = Resources.STR_NONVALID_DOMAIN;
+					domain = Properties.Resources.STR_NONVALID_DOMAIN;
 					name = groupName;
 				}
 

@@ -17,13 +17,13 @@ namespace Ellavan.ADA.Common.MembershipTracking
 		/// </summary>
 		protected virtual User CreateUser(IObjectPropertiesContext ctx)
 		{
-			var typeString = ctx.GetPropertyValue(Resources.ATTR_OBJECT_TYPE);
-			var sidString = ctx.GetPropertyValue(Resources.ATTR_OBJECT_SID);
+			var typeString = ctx.GetPropertyValue(Properties.Resources.ATTR_OBJECT_TYPE);
+			var sidString = ctx.GetPropertyValue(Properties.Resources.ATTR_OBJECT_SID);
 
 			return new User
 			{
 				Guid = ctx.ObjectId,
-				Name = ctx.GetPropertyValue(Resources.ATTR_OBJECT_NAME),
+				Name = ctx.GetPropertyValue(Properties.Resources.ATTR_OBJECT_NAME),
 				ObjectType = !string.IsNullOrEmpty(typeString) ? TypeManager.GetObjectType(typeString) : string.Empty,
 				Sid = new SecurityIdentifier(SidHelper.GetSnapshotSidBytes(sidString), 0)
 			};
@@ -40,15 +40,15 @@ namespace Ellavan.ADA.Common.MembershipTracking
 		/// </summary>
 		public static Group Create(IObjectPropertiesContext ctx)
 		{
-			var typeString = ctx.GetPropertyValue(Resources.ATTR_OBJECT_TYPE);
-			var sidString = ctx.GetPropertyValue(Resources.ATTR_OBJECT_SID);
+			var typeString = ctx.GetPropertyValue(Properties.Resources.ATTR_OBJECT_TYPE);
+			var sidString = ctx.GetPropertyValue(Properties.Resources.ATTR_OBJECT_SID);
 
 			return new Group
 			{
 				Sid = new SecurityIdentifier(SidHelper.GetSnapshotSidBytes(sidString), 0),
 				Guid = ctx.ObjectId,
 				ObjectType = !string.IsNullOrEmpty(typeString) ? TypeManager.GetObjectType(typeString) : string.Empty,
-				Name = ctx.GetPropertyValue(Resources.ATTR_OBJECT_NAME)
+				Name = ctx.GetPropertyValue(Properties.Resources.ATTR_OBJECT_NAME)
 			};
 		}
 	}

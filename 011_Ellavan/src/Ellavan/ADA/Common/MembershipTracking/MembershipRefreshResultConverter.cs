@@ -37,7 +37,7 @@ namespace Ellavan.ADA.Common.MembershipTracking
 				}
 				// Repeated carriage returns and line feeds in the exception text are collapsed
 				// before it goes into the record.
-				result.Add(new ServiceRecord(string.Format(Resources.STR_ERROR_MEMBERSHIP_REFRESH, refError.Exception.Message.RemoveDoubles("\r").RemoveDoubles("\n")), _domainName, Status.Fail, ChangeProviderType.Common.ToString()));
+				result.Add(new ServiceRecord(string.Format(Properties.Resources.STR_ERROR_MEMBERSHIP_REFRESH, refError.Exception.Message.RemoveDoubles("\r").RemoveDoubles("\n")), _domainName, Status.Fail, ChangeProviderType.Common.ToString()));
 			}
 			return result;
 		}

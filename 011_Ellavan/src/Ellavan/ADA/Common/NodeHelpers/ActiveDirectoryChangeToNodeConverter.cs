@@ -118,7 +118,7 @@ namespace Ellavan.ADA.Common.NodeHelpers
 
             // A deleted or DRAdd group also gets a groupType detail, even when it has no other
             // details.
-            if (change.ctChangeType == AuditDataModel.ChangeType.Del || change.ctChangeType == AuditDataModel.ChangeType.DRAdd)
+            if (change.ctChangeType == Ellavan.ADA.AuditDataModel.ChangeType.Del || change.ctChangeType == Ellavan.ADA.AuditDataModel.ChangeType.DRAdd)
             {
                 if ("group".Equals(change.strObjectType, StringComparison.OrdinalIgnoreCase))
                 {
@@ -234,7 +234,7 @@ namespace Ellavan.ADA.Common.NodeHelpers
                 ADChangeDetails change = new ADChangeDetails();
 
                 // For DRAdd the full property name is given a "GROUP : " prefix.
-                if (elem.ctChangeType == AuditDataModel.ChangeType.DRAdd)
+                if (elem.ctChangeType == Ellavan.ADA.AuditDataModel.ChangeType.DRAdd)
                     change.strPropName_Full = "GROUP : "+ prop.m_name;
                 else
                     change.strPropName_Full = prop.m_name;
@@ -245,7 +245,7 @@ namespace Ellavan.ADA.Common.NodeHelpers
 
                 // A delete puts the group type on the old side, and any other change puts it on
                 // the new side.
-                if (elem.ctChangeType == AuditDataModel.ChangeType.Del)
+                if (elem.ctChangeType == Ellavan.ADA.AuditDataModel.ChangeType.Del)
                 {
                     change.strOldVal_Full = val;
                     change.strOldVal = val;

@@ -116,7 +116,7 @@ namespace Ellavan.ADA.Common.NodeHelpers
 		{
 			var collectionFactory = new NodeCollection<ADChangeDetails>(RptFields.ObjectChangeDetailSummary, ConvertChangeDetail);
 
-			foreach (var changeDetail in change.arrDetails)
+			foreach (ADChangeDetails changeDetail in change.arrDetails)
 				collectionFactory.Add(changeDetail);
 
 			return collectionFactory.Node;

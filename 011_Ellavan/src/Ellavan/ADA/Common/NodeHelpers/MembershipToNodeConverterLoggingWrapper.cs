@@ -38,8 +38,8 @@ namespace Ellavan.ADA.Common.NodeHelpers
 			{
 				// When the call throws, metadata keeps whatever membership ids the wrapped
 				// converter had set before the failure.
-				Trace.TraceError(Resources.STR_ERROR_MEMBERSHIP_REFRESH, ex.ToString());
-				_logger.LogRecord(new ServiceRecord(String.Format(Resources.STR_ERROR_MEMBERSHIP_REFRESH, ex.Message), _domainName
+				Trace.TraceError(Properties.Resources.STR_ERROR_MEMBERSHIP_REFRESH, ex.ToString());
+				_logger.LogRecord(new ServiceRecord(String.Format(Properties.Resources.STR_ERROR_MEMBERSHIP_REFRESH, ex.Message), _domainName
 					 , Status.Error, ChangeProviderType.Common.ToString()));
 			}
 

@@ -641,5 +641,503 @@ namespace Ellavan.ADA.Common.Properties {
                 return ResourceManager.GetString("STR_WRN_GPO_COLLECT", resourceCulture);
             }
         }
+    
+        public static string COMMON_RETENTION_POLICY_PERFORM_ARCHIVED_MEMBERSHIP_RETENTION_FAILED_WITH_EXCEPTION {
+            get {
+                return ResourceManager.GetString("COMMON_RETENTION_POLICY_PERFORM_ARCHIVED_MEMBERSHIP_RETENTION_FAILED_WITH_EXCEPTION", resourceCulture);
+            }
+        }
+        
+        public static string CommonRetentionPolicy_DeleteAalFiles_Retention_aborted_due_to_error {
+            get {
+                return ResourceManager.GetString("CommonRetentionPolicy_DeleteAalFiles_Retention_aborted_due_to_error", resourceCulture);
+            }
+        }
+        
+        public static string CommonRetentionPolicy_PerformSnapshotsRetention_Sta_retention_for_snapshots_faield_with_exception {
+            get {
+                return ResourceManager.GetString("CommonRetentionPolicy_PerformSnapshotsRetention_Sta_retention_for_snapshots_faield_with_exception", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_NOT_INSTALLED {
+            get {
+                return ResourceManager.GetString("STR_AGENT_NOT_INSTALLED", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_REMOVAL_IS_COMPLETED {
+            get {
+                return ResourceManager.GetString("STR_AGENT_REMOVAL_IS_COMPLETED", resourceCulture);
+            }
+        }
+        
+        public static string STR_CommonRetentionPolicy_MergeAalFiles_FailedWithException {
+            get {
+                return ResourceManager.GetString("STR_CommonRetentionPolicy_MergeAalFiles_FailedWithException", resourceCulture);
+            }
+        }
+        
+        public static string STR_CommonRetentionPolicy_PerformMembershipRetention_Faield_with_exception {
+            get {
+                return ResourceManager.GetString("STR_CommonRetentionPolicy_PerformMembershipRetention_Faield_with_exception", resourceCulture);
+            }
+        }
+        
+        public static string STR_CommonRetentionPolicy_PerformRetention_Complete {
+            get {
+                return ResourceManager.GetString("STR_CommonRetentionPolicy_PerformRetention_Complete", resourceCulture);
+            }
+        }
+        
+        public static string STR_CommonRetentionPolicy_PerformRetention_Start {
+            get {
+                return ResourceManager.GetString("STR_CommonRetentionPolicy_PerformRetention_Start", resourceCulture);
+            }
+        }
+        
+        public static string STR_EVENT_FILE_RETENTION_POLICY_DELETE_ERROR {
+            get {
+                return ResourceManager.GetString("STR_EVENT_FILE_RETENTION_POLICY_DELETE_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string STR_EVENT_FILE_RETENTION_POLICY_MUTEX_ERROR {
+            get {
+                return ResourceManager.GetString("STR_EVENT_FILE_RETENTION_POLICY_MUTEX_ERROR", resourceCulture);
+            }
+        }
+            
+        public static string ATTR_OBJECT_NAME {
+            get {
+                return ResourceManager.GetString("ATTR_OBJECT_NAME", resourceCulture);
+            }
+        }
+        
+        public static string ATTR_OBJECT_SID {
+            get {
+                return ResourceManager.GetString("ATTR_OBJECT_SID", resourceCulture);
+            }
+        }
+        
+        public static string ATTR_OBJECT_TYPE {
+            get {
+                return ResourceManager.GetString("ATTR_OBJECT_TYPE", resourceCulture);
+            }
+        }
+        
+        public static string AlertDumpManager_ProcessAlertDumpChanges_ {
+            get {
+                return ResourceManager.GetString("AlertDumpManager_ProcessAlertDumpChanges_", resourceCulture);
+            }
+        }
+        
+        public static string AlertDumpManager_ProcessChanges_BEGIN {
+            get {
+                return ResourceManager.GetString("AlertDumpManager_ProcessChanges_BEGIN", resourceCulture);
+            }
+        }
+        
+        public static string AlertDumpManager_ProcessChanges_END {
+            get {
+                return ResourceManager.GetString("AlertDumpManager_ProcessChanges_END", resourceCulture);
+            }
+        }
+        
+        public static string AlertDump_ConvertObjClass {
+            get {
+                return ResourceManager.GetString("AlertDump_ConvertObjClass", resourceCulture);
+            }
+        }
+        
+        public static string AlertDump_ProcessModifiedObjects_ProcessChanges_ {
+            get {
+                return ResourceManager.GetString("AlertDump_ProcessModifiedObjects_ProcessChanges_", resourceCulture);
+            }
+        }
+        
+        public static string AlertDump_ProcessObjectFromStorage_ {
+            get {
+                return ResourceManager.GetString("AlertDump_ProcessObjectFromStorage_", resourceCulture);
+            }
+        }
+        
+        public static string AutoAuditSettingsFileName {
+            get {
+                return ResourceManager.GetString("AutoAuditSettingsFileName", resourceCulture);
+            }
+        }
+        
+        public static string CantFind2010ServerForAALUpdateOperation {
+            get {
+                return ResourceManager.GetString("CantFind2010ServerForAALUpdateOperation", resourceCulture);
+            }
+        }
+        
+        public static string CollectorSettingsDirectoryName {
+            get {
+                return ResourceManager.GetString("CollectorSettingsDirectoryName", resourceCulture);
+            }
+        }
+        
+        public static string CommonDirectoryName {
+            get {
+                return ResourceManager.GetString("CommonDirectoryName", resourceCulture);
+            }
+        }
+        
+        public static string DataSetId {
+            get {
+                return ResourceManager.GetString("DataSetId", resourceCulture);
+            }
+        }
+        
+        public static string FailedToValidateExchange2010AAL {
+            get {
+                return ResourceManager.GetString("FailedToValidateExchange2010AAL", resourceCulture);
+            }
+        }
+        
+        public static string LogPlaceScopeIdMessage {
+            get {
+                return ResourceManager.GetString("LogPlaceScopeIdMessage", resourceCulture);
+            }
+        }
+        
+        public static string PasswordForStoringAutoAuditSettings {
+            get {
+                return ResourceManager.GetString("PasswordForStoringAutoAuditSettings", resourceCulture);
+            }
+        }
+        
+        public static string RootDataSetId {
+            get {
+                return ResourceManager.GetString("RootDataSetId", resourceCulture);
+            }
+        }
+        
+        public static string STR_AAL_FILE_CONVERT_ERROR {
+            get {
+                return ResourceManager.GetString("STR_AAL_FILE_CONVERT_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_INI_FILE_NAME {
+            get {
+                return ResourceManager.GetString("STR_AGENT_INI_FILE_NAME", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_INI_FILE_Skip_Do_Not_Use_Agent {
+            get {
+                return ResourceManager.GetString("STR_AGENT_INI_FILE_Skip_Do_Not_Use_Agent", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_INI_FILE_Skip_Skip {
+            get {
+                return ResourceManager.GetString("STR_AGENT_INI_FILE_Skip_Skip", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_INI_FILE_Skip_SkipSilent {
+            get {
+                return ResourceManager.GetString("STR_AGENT_INI_FILE_Skip_SkipSilent", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_INI_FILE_Skip_Use_Agent {
+            get {
+                return ResourceManager.GetString("STR_AGENT_INI_FILE_Skip_Use_Agent", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_INI_FILE_SuppressWarning {
+            get {
+                return ResourceManager.GetString("STR_AGENT_INI_FILE_SuppressWarning", resourceCulture);
+            }
+        }
+        
+        public static string STR_AGENT_INI_MUTEX_NAME {
+            get {
+                return ResourceManager.GetString("STR_AGENT_INI_MUTEX_NAME", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_ALL_STUBS_STOPPED {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_ALL_STUBS_STOPPED", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_COMPLETED {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_COMPLETED", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_DOM_ERR_002 {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_DOM_ERR_002", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_DOM_JOBS_COMPLETED {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_DOM_JOBS_COMPLETED", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_DOM_LOG_MSG {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_DOM_LOG_MSG", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_ERR {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_ERR", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_INIT {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_INIT", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_NO_RUNNING_JOBS {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_NO_RUNNING_JOBS", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_SAVING_HANDLER_STATISTIC {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_SAVING_HANDLER_STATISTIC", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_SAVING_TIMESTAMPS {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_SAVING_TIMESTAMPS", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_STARTED {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_STARTED", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_STARTED_STUBS_WAIT {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_STARTED_STUBS_WAIT", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_STARTED_WAIT_END {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_STARTED_WAIT_END", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_STARTING_REGULAR_COLLECT {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_STARTING_REGULAR_COLLECT", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_START_STUBS_CREATE {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_START_STUBS_CREATE", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_START_STUBS_INIT {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_START_STUBS_INIT", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_STOPPING_STUBS {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_STOPPING_STUBS", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_STUB_TIMESTAMPS_INITED {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_STUB_TIMESTAMPS_INITED", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_WAITING_STUB_BEGINS_COLLECT {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_WAITING_STUB_BEGINS_COLLECT", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_WAIT_END_DOM {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_WAIT_END_DOM", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECTOR_WAIT_JOBS_END {
+            get {
+                return ResourceManager.GetString("STR_COLLECTOR_WAIT_JOBS_END", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECT_EVENTS_FROM {
+            get {
+                return ResourceManager.GetString("STR_COLLECT_EVENTS_FROM", resourceCulture);
+            }
+        }
+        
+        public static string STR_COLLECT_STARTED_FOR_ALREADY_INIT_DC {
+            get {
+                return ResourceManager.GetString("STR_COLLECT_STARTED_FOR_ALREADY_INIT_DC", resourceCulture);
+            }
+        }
+        
+        public static string STR_DCS_NOT_USED {
+            get {
+                return ResourceManager.GetString("STR_DCS_NOT_USED", resourceCulture);
+            }
+        }
+        
+        public static string STR_DC_COLLECT_INIT_TIMEOUT_FOR_RESTART {
+            get {
+                return ResourceManager.GetString("STR_DC_COLLECT_INIT_TIMEOUT_FOR_RESTART", resourceCulture);
+            }
+        }
+        
+        public static string STR_DOMAIN_W_001 {
+            get {
+                return ResourceManager.GetString("STR_DOMAIN_W_001", resourceCulture);
+            }
+        }
+        
+        public static string STR_ERROR_BUILDING_NEW_VAL {
+            get {
+                return ResourceManager.GetString("STR_ERROR_BUILDING_NEW_VAL", resourceCulture);
+            }
+        }
+        
+        public static string STR_ERROR_COMPARING_MULTIPLE_PROPS {
+            get {
+                return ResourceManager.GetString("STR_ERROR_COMPARING_MULTIPLE_PROPS", resourceCulture);
+            }
+        }
+        
+        public static string STR_ERROR_ESCAPING_DN_VALUE {
+            get {
+                return ResourceManager.GetString("STR_ERROR_ESCAPING_DN_VALUE", resourceCulture);
+            }
+        }
+        
+        public static string STR_ERROR_ESCAPING_LDAP_FILTER {
+            get {
+                return ResourceManager.GetString("STR_ERROR_ESCAPING_LDAP_FILTER", resourceCulture);
+            }
+        }
+        
+        public static string STR_ERROR_GETTING_VALUES {
+            get {
+                return ResourceManager.GetString("STR_ERROR_GETTING_VALUES", resourceCulture);
+            }
+        }
+        
+        public static string STR_ERROR_PREFIX {
+            get {
+                return ResourceManager.GetString("STR_ERROR_PREFIX", resourceCulture);
+            }
+        }
+        
+        public static string STR_ERROR_RESTARTING_COLLECTION {
+            get {
+                return ResourceManager.GetString("STR_ERROR_RESTARTING_COLLECTION", resourceCulture);
+            }
+        }
+        
+        public static string STR_ERROR_SPLITTING_MULTIPLE_VALUE {
+            get {
+                return ResourceManager.GetString("STR_ERROR_SPLITTING_MULTIPLE_VALUE", resourceCulture);
+            }
+        }
+        
+        public static string STR_EVENT_FILES_SEPARATION_ERROR {
+            get {
+                return ResourceManager.GetString("STR_EVENT_FILES_SEPARATION_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string STR_IMPORT_LOGON_DETAIL_WARNING {
+            get {
+                return ResourceManager.GetString("STR_IMPORT_LOGON_DETAIL_WARNING", resourceCulture);
+            }
+        }
+        
+        public static string STR_LDAP_FILTER_IS_EMPTY {
+            get {
+                return ResourceManager.GetString("STR_LDAP_FILTER_IS_EMPTY", resourceCulture);
+            }
+        }
+        
+        public static string STR_MESSAGE_COLLECT_DC_LOGS_ROOT_DOMAIN {
+            get {
+                return ResourceManager.GetString("STR_MESSAGE_COLLECT_DC_LOGS_ROOT_DOMAIN", resourceCulture);
+            }
+        }
+        
+        public static string STR_MESSAGE_IMPORT_LOGONS {
+            get {
+                return ResourceManager.GetString("STR_MESSAGE_IMPORT_LOGONS", resourceCulture);
+            }
+        }
+        
+        public static string STR_NONVALID_DOMAIN {
+            get {
+                return ResourceManager.GetString("STR_NONVALID_DOMAIN", resourceCulture);
+            }
+        }
+        
+        public static string STR_NO_GROUP_TYPE {
+            get {
+                return ResourceManager.GetString("STR_NO_GROUP_TYPE", resourceCulture);
+            }
+        }
+        
+        public static string STR_SKIPPING_DC {
+            get {
+                return ResourceManager.GetString("STR_SKIPPING_DC", resourceCulture);
+            }
+        }
+        
+        public static string STR_SKIPPING_DC_SILENT {
+            get {
+                return ResourceManager.GetString("STR_SKIPPING_DC_SILENT", resourceCulture);
+            }
+        }
+        
+        public static string STR_SYSTEM_USER {
+            get {
+                return ResourceManager.GetString("STR_SYSTEM_USER", resourceCulture);
+            }
+        }
+        
+        public static string STR_WARNING_PREFIX {
+            get {
+                return ResourceManager.GetString("STR_WARNING_PREFIX", resourceCulture);
+            }
+        }
+        
+        public static string SettingsFolderName {
+            get {
+                return ResourceManager.GetString("SettingsFolderName", resourceCulture);
+            }
+        }
     }
 }

@@ -10,6 +10,11 @@ namespace Ellavan.ADA.Common.Repository
 {
 	public class ActiveDirectoryRepositoryRetentionPolicy : RepositoryRetentionPolicy
 	{
+		public ActiveDirectoryRepositoryRetentionPolicy(Repository repository, int retentionPeriod)
+			: base(repository, retentionPeriod)
+		{
+		}
+
 		/// <summary>
 		/// Each change-file type is handled separately by extension, all with the same snapshot
 		/// date parser, before the common retention runs.

@@ -13,6 +13,11 @@ namespace Ellavan.ADA.Common.Repository
     /// </summary>
     public class ExchangeRepositoryRetentionPolicy : RepositoryRetentionPolicy
     {
+        public ExchangeRepositoryRetentionPolicy(Repository repository, int retentionPeriod)
+            : base(repository, retentionPeriod)
+        {
+        }
+
         public override void PerformRetentionCore()
         {
             Trace.TraceInformation("Executing Exchange repository retention policy");

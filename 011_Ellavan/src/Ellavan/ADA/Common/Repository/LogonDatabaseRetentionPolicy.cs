@@ -30,7 +30,7 @@ namespace Ellavan.ADA.Common.Repository
             var settingsStore = new LogonSettingsStore(repository.Common.SettingsDirectory);
             LogonEventsStorage.LogonSettings settings;
             settingsStore.LoadSettings(out settings);
-            sessionOptions = new LogonSessionOptions { SynchronizationContext = settings.UseReadBlockingSync ? SynchronizationContextType.Blocking : SynchronizationContextType.NonBlocking };
+            sessionOptions = new LogonSessionOptions { SynchronizationContext = settings.UseReadBlockingSync ? SynchronizationContextType.RWLock : SynchronizationContextType.Mutex };
         }
 
         public void PerformRetention()

@@ -1375,5 +1375,41 @@ namespace Ellavan.ADA.Common.Resources {
                 return ResourceManager.GetString(ResourceStrings.GetString(-1403103697), resourceCulture);
             }
         }
+    
+        public static string ADA_EVENT_DUMP_FILE_FINALIZING_CHAR {
+            get {
+                return ResourceManager.GetString("ADA_EVENT_DUMP_FILE_FINALIZING_CHAR", resourceCulture);
+            }
+        }
+        
+        public static string COMBINING_ROT_FILES_SUCCESSFULLY_FINISHED {
+            get {
+                return ResourceManager.GetString("COMBINING_ROT_FILES_SUCCESSFULLY_FINISHED", resourceCulture);
+            }
+        }
+        
+        public static string INST_WHENCHANGED_ATTRIBUTE_NAME {
+            get {
+                return ResourceManager.GetString("INST_WHENCHANGED_ATTRIBUTE_NAME", resourceCulture);
+            }
+        }
+        
+        public static string REMOVE_EXCESS_DETAILS_OPERATION_ERROR {
+            get {
+                return ResourceManager.GetString("REMOVE_EXCESS_DETAILS_OPERATION_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string WHENCHANGED_ATTRIBUTE_NAME {
+            get {
+                return ResourceManager.GetString("WHENCHANGED_ATTRIBUTE_NAME", resourceCulture);
+            }
+        }
+        
+        public static string WHENCREATED_ATTRIBUTE_NAME {
+            get {
+                return ResourceManager.GetString("WHENCREATED_ATTRIBUTE_NAME", resourceCulture);
+            }
+        }
     }
 }

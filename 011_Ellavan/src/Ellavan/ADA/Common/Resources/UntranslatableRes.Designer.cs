@@ -496,5 +496,203 @@ namespace Ellavan.ADA.Common.Resources {
                 return ResourceManager.GetString("StaTempDirectoryName", resourceCulture);
             }
         }
+    
+        public static string ARG_PROVIDER {
+            get {
+                return ResourceManager.GetString("ARG_PROVIDER", resourceCulture);
+            }
+        }
+        
+        public static string FilePattern {
+            get {
+                return ResourceManager.GetString("FilePattern", resourceCulture);
+            }
+        }
+        
+        public static string GroupPolicyRepositoryRetentionPolicy_DeleteDirectory_ {
+            get {
+                return ResourceManager.GetString("GroupPolicyRepositoryRetentionPolicy_DeleteDirectory_", resourceCulture);
+            }
+        }
+        
+        public static string GroupPolicyRepositoryRetentionPolicy_DeleteDirectory_Can_t_delete_directory__ {
+            get {
+                return ResourceManager.GetString("GroupPolicyRepositoryRetentionPolicy_DeleteDirectory_Can_t_delete_directory__", resourceCulture);
+            }
+        }
+        
+        public static string GroupPolicyRepositoryRetentionPolicy_DeleteDirectory__ {
+            get {
+                return ResourceManager.GetString("GroupPolicyRepositoryRetentionPolicy_DeleteDirectory__", resourceCulture);
+            }
+        }
+        
+        public static string MembershipRepositoryCommonDirectory {
+            get {
+                return ResourceManager.GetString("MembershipRepositoryCommonDirectory", resourceCulture);
+            }
+        }
+        
+        public static string PartOfName_ExEvt {
+            get {
+                return ResourceManager.GetString("PartOfName_ExEvt", resourceCulture);
+            }
+        }
+        
+        public static string PartOfName_ExMbx {
+            get {
+                return ResourceManager.GetString("PartOfName_ExMbx", resourceCulture);
+            }
+        }
+        
+        public static string PartOfName_GPO {
+            get {
+                return ResourceManager.GetString("PartOfName_GPO", resourceCulture);
+            }
+        }
+        
+        public static string ProcessedLogons {
+            get {
+                return ResourceManager.GetString("ProcessedLogons", resourceCulture);
+            }
+        }
+        
+        public static string REG_COMMAND_NEW {
+            get {
+                return ResourceManager.GetString("REG_COMMAND_NEW", resourceCulture);
+            }
+        }
+        
+        public static string REG_COMMAND_OLD {
+            get {
+                return ResourceManager.GetString("REG_COMMAND_OLD", resourceCulture);
+            }
+        }
+        
+        public static string REG_ERROR {
+            get {
+                return ResourceManager.GetString("REG_ERROR", resourceCulture);
+            }
+        }
+        
+        public static string REG_TITLE_DOMAIN {
+            get {
+                return ResourceManager.GetString("REG_TITLE_DOMAIN", resourceCulture);
+            }
+        }
+        
+        public static string REG_VALUE_NOT_SET {
+            get {
+                return ResourceManager.GetString("REG_VALUE_NOT_SET", resourceCulture);
+            }
+        }
+        
+        public static string RetentionPropeties {
+            get {
+                return ResourceManager.GetString("RetentionPropeties", resourceCulture);
+            }
+        }
+        
+        public static string SEPARATOR {
+            get {
+                return ResourceManager.GetString("SEPARATOR", resourceCulture);
+            }
+        }
+        
+        public static string STDataFolder {
+            get {
+                return ResourceManager.GetString("STDataFolder", resourceCulture);
+            }
+        }
+        
+        public static string STR_LOGON_DATABASE_FILE_TEMPLATE {
+            get {
+                return ResourceManager.GetString("STR_LOGON_DATABASE_FILE_TEMPLATE", resourceCulture);
+            }
+        }
+        
+        public static string STR_MAKE_SNAPSHOT_DONE_FILE {
+            get {
+                return ResourceManager.GetString("STR_MAKE_SNAPSHOT_DONE_FILE", resourceCulture);
+            }
+        }
+        
+        public static string STR_UPGRADE_DB_ERR_MSG {
+            get {
+                return ResourceManager.GetString("STR_UPGRADE_DB_ERR_MSG", resourceCulture);
+            }
+        }
+        
+        public static string STSettingsFolder {
+            get {
+                return ResourceManager.GetString("STSettingsFolder", resourceCulture);
+            }
+        }
+        
+        public static string STStatusFolder {
+            get {
+                return ResourceManager.GetString("STStatusFolder", resourceCulture);
+            }
+        }
+        
+        public static string TmpFilesForGpoFileTemplate {
+            get {
+                return ResourceManager.GetString("TmpFilesForGpoFileTemplate", resourceCulture);
+            }
+        }
+        
+        public static string UserLogon {
+            get {
+                return ResourceManager.GetString("UserLogon", resourceCulture);
+            }
+        }
+        
+        public static string strSqlCallProcedure {
+            get {
+                return ResourceManager.GetString("strSqlCallProcedure", resourceCulture);
+            }
+        }
+        
+        public static string strSqlCollectorSchemaName {
+            get {
+                return ResourceManager.GetString("strSqlCollectorSchemaName", resourceCulture);
+            }
+        }
+        
+        public static string strSqlDatabaseExistsRequest {
+            get {
+                return ResourceManager.GetString("strSqlDatabaseExistsRequest", resourceCulture);
+            }
+        }
+        
+        public static string strSqlErrorDatabaseDoesNotExists {
+            get {
+                return ResourceManager.GetString("strSqlErrorDatabaseDoesNotExists", resourceCulture);
+            }
+        }
+        
+        public static string strSqlGetDatabaseVerion {
+            get {
+                return ResourceManager.GetString("strSqlGetDatabaseVerion", resourceCulture);
+            }
+        }
+        
+        public static string strSqlGetScriptList {
+            get {
+                return ResourceManager.GetString("strSqlGetScriptList", resourceCulture);
+            }
+        }
+        
+        public static string strSqlProcExistsRequest {
+            get {
+                return ResourceManager.GetString("strSqlProcExistsRequest", resourceCulture);
+            }
+        }
+        
+        public static string strSqlUpdateDatabaseVersion {
+            get {
+                return ResourceManager.GetString("strSqlUpdateDatabaseVersion", resourceCulture);
+            }
+        }
     }
 }

@@ -18,7 +18,7 @@ namespace Ellavan.ADA.Common.Settings
         public AutoAuditSettingsManager(CTaskInfo taskInfo)
         {
             this.taskInfo = taskInfo;
-            SetPassword(Resources.PasswordForStoringAutoAuditSettings);
+            SetPassword(Properties.Resources.PasswordForStoringAutoAuditSettings);
         }
 
         private string GetPassword()
@@ -35,14 +35,14 @@ namespace Ellavan.ADA.Common.Settings
         {
             // The common directory under the repository base is tried first; a file found there
             // wins and is never written back to the settings directory.
-            string file = Path.Combine(Path.Combine(taskInfo.Repository.BaseDirectory, Resources.CommonDirectoryName), Resources.AutoAuditSettingsFileName);
+            string file = Path.Combine(Path.Combine(taskInfo.Repository.BaseDirectory, Properties.Resources.CommonDirectoryName), Properties.Resources.AutoAuditSettingsFileName);
             AutoAuditSettings settings = GetSettings(file);
 
             if (settings == null)
             {
                 // Only reached when the first location holds no readable settings; defaults
                 // created here are saved to this second location, not the first.
-                file = Path.Combine(taskInfo.Repository.Common.SettingsDirectory, Resources.AutoAuditSettingsFileName);
+                file = Path.Combine(taskInfo.Repository.Common.SettingsDirectory, Properties.Resources.AutoAuditSettingsFileName);
                 settings = GetSettings(file);
                 if (settings == null)
                 {

@@ -57,7 +57,7 @@ namespace Ellavan.ADA.Common.Settings
             // strings must supply any separators between the directory, scope name and file name.
             var settingsStore = new FileObjectStore<T>(
                 Path.Combine(shortTermPath,
-                    Resources.CollectorSettingsDirectoryName + scopeName + Resources.SettingsFolderName + settingsFileName), 
+                    Properties.Resources.CollectorSettingsDirectoryName + scopeName + Properties.Resources.SettingsFolderName + settingsFileName), 
                 InstanceId);
 
             if (settingsStore.TryLoad(out var settings))
@@ -78,7 +78,7 @@ namespace Ellavan.ADA.Common.Settings
             // to the common file, not the scope one.
             settingsStore = new FileObjectStore<T>(
                 Path.Combine(shortTermPath,
-                    Resources.CollectorSettingsDirectoryName + Resources.SettingsFolderName + settingsFileName), 
+                    Properties.Resources.CollectorSettingsDirectoryName + Properties.Resources.SettingsFolderName + settingsFileName), 
                 InstanceId);
 
             if (!settingsStore.TryLoad(out settings))

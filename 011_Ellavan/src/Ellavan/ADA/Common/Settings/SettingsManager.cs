@@ -26,7 +26,7 @@ namespace Ellavan.ADA.Common.Settings
             if (File.Exists(path))
             {
                 // Reads use the legacy dump serializer, while Save writes with BinarySerializer.
-                using (SerializableObjectStorage<T> storage = new SerializableObjectStorage<T>(path,
+                using (global::Ellavan.Common.Services.IO.SerializableObjectStorage<T> storage = new global::Ellavan.Common.Services.IO.SerializableObjectStorage<T>(path,
                     new LegacyDumpBinarySerializer<T>()))
                 {
                     Settings = storage.Read();
@@ -47,7 +47,7 @@ namespace Ellavan.ADA.Common.Settings
             // The directory has to exist before the storage can write the file.
             FileHelper.CreateDirectoryIfNotExists(Path.GetDirectoryName(path));
 
-            using (SerializableObjectStorage<T> storage = new SerializableObjectStorage<T>(path, new BinarySerializer<T>()))
+            using (global::Ellavan.Common.Services.IO.SerializableObjectStorage<T> storage = new global::Ellavan.Common.Services.IO.SerializableObjectStorage<T>(path, new BinarySerializer<T>()))
             {
                 storage.Write(Settings);
             }

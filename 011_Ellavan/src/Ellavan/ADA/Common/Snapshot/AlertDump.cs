@@ -98,13 +98,13 @@ namespace Ellavan.ADA.Common.Snapshot
                     }
                     catch (Exception ex)
                     {
-                        Trace.TraceError(Resources.AlertDump_ProcessModifiedObjects_ProcessChanges_, changeElem.strObjectGuid, ex);
+                        Trace.TraceError(Properties.Resources.AlertDump_ProcessModifiedObjects_ProcessChanges_, changeElem.strObjectGuid, ex);
                     }
                 }
             }
             catch (Exception ex)
             {
-                Trace.TraceError(Resources.AlertDump_ProcessModifiedObjects_ProcessChanges_, ex);
+                Trace.TraceError(Properties.Resources.AlertDump_ProcessModifiedObjects_ProcessChanges_, ex);
                 throw;
             }
         }
@@ -141,7 +141,7 @@ namespace Ellavan.ADA.Common.Snapshot
             if (!string.IsNullOrEmpty(objectSid))
                 changeElem.ObjectSid = SidHelper.HexSidToString(objectSid);
 
-            foreach (var change in changeElem.arrDetails)
+            foreach (ADChangeDetails change in changeElem.arrDetails)
             {
                 // Each detail gets its old value from the store before the store is overwritten
                 // with the new value below; reversing the two would make old and new equal.
@@ -150,7 +150,7 @@ namespace Ellavan.ADA.Common.Snapshot
                 if (changeElem.ctChangeType == ChangeType.Moved &&
                     change.strPropName == kObjectPropertyNames.CanonicalName)
                 {
-                    Trace.TraceInformation(Resources.AlertDump_ProcessObjectFromStorage_ + changeElem.strObjectPath);
+                    Trace.TraceInformation(Properties.Resources.AlertDump_ProcessObjectFromStorage_ + changeElem.strObjectPath);
                     // For a move the canonicalName detail's old value becomes the object path, so
                     // the record shows where the object came from.
                     changeElem.strObjectPath = Utils.CharacterEscaper.UnescapeString(change.strOldVal);
@@ -387,7 +387,7 @@ namespace Ellavan.ADA.Common.Snapshot
         private static void ProcessExternalChange(ADChangeElem changeElem)
         {
             ADChangeDetails change = null;
-            foreach (var changeElemArrDetail in changeElem.arrDetails)
+            foreach (ADChangeDetails changeElemArrDetail in changeElem.arrDetails)
             {
                 if (!changeElemArrDetail.strPropName.EqualsCaseInsensitive(kObjectPropertyNames.DistinguishedName))
                     continue;
@@ -430,7 +430,7 @@ namespace Ellavan.ADA.Common.Snapshot
             }
             catch (Exception ex)
             {
-                Trace.TraceWarning(Resources.AlertDump_ConvertObjClass, ex.ToString());
+                Trace.TraceWarning(Properties.Resources.AlertDump_ConvertObjClass, ex.ToString());
             }
 
             return convert;

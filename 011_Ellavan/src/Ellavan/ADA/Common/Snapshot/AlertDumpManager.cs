@@ -37,7 +37,7 @@ namespace Ellavan.ADA.Common.Snapshot
 
         public virtual void ProcessChanges(IList<ADChangeElem> changes)
         {
-            Trace.TraceInformation(Resources.AlertDumpManager_ProcessChanges_BEGIN);
+            Trace.TraceInformation(Properties.Resources.AlertDumpManager_ProcessChanges_BEGIN);
 
             if (!File.Exists(fileAlertDump))
             {
@@ -46,12 +46,12 @@ namespace Ellavan.ADA.Common.Snapshot
 
             ProcessAlertDumpChanges(changes);
 
-            Trace.TraceInformation(Resources.AlertDumpManager_ProcessChanges_END);
+            Trace.TraceInformation(Properties.Resources.AlertDumpManager_ProcessChanges_END);
         }
 
         private void ProcessAlertDumpChanges(IList<ADChangeElem> changes)
         {
-            Trace.TraceInformation(Resources.AlertDumpManager_ProcessAlertDumpChanges_);
+            Trace.TraceInformation(Properties.Resources.AlertDumpManager_ProcessAlertDumpChanges_);
             if (!changes.Any())
                 return;
 

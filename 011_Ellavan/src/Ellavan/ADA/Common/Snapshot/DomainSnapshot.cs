@@ -104,7 +104,7 @@ namespace Ellavan.ADA.Common.Snapshot
                 var currentPosition = reader.Position;
                 var entityString = reader.ReadLine();
 
-                var rootDirectoryEntity = SnapshotMapDataFactory.SerializeToXmlObject(entityString, currentPosition);
+                var rootDirectoryEntity = SnapshotMapDataFactory.Create(entityString, currentPosition);
                 // Lines that do not parse are skipped and neither indexed nor counted.
                 if (rootDirectoryEntity != null)
                 {

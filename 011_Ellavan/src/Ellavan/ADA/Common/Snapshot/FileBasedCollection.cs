@@ -19,6 +19,12 @@ namespace Ellavan.ADA.Common.Snapshot
             _encoding = encoding;
         }
 
+        /// <summary>Lines read as UTF-8.</summary>
+        public FileBasedCollection(string fileName)
+            : this(fileName, Encoding.UTF8)
+        {
+        }
+
         #region IEnumerable<string> Members
         public IEnumerator<string> GetEnumerator()
         {

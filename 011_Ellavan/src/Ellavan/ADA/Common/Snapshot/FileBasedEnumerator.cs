@@ -4,6 +4,7 @@ using System.Collections;
 using System.IO;
 using System.Text;
 using Ellavan.ADA.Common.IO;
+using Ellavan.Common.Services.IO;
 
 namespace Ellavan.ADA.Common.Snapshot
 {

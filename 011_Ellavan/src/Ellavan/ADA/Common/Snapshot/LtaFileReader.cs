@@ -4,6 +4,7 @@ using Ellavan.ADA.Common.IO;
 using Ellavan.Common.Services;
 using Ellavan.Common.Services.IO;
 using Ellavan.Common.Services.Impersonation;
+using Ellavan.Common.SitLib.Management.Common.IO;
 using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
 
 namespace Ellavan.ADA.Common.Snapshot

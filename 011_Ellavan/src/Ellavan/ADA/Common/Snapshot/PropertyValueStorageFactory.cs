@@ -114,7 +114,7 @@ namespace Ellavan.ADA.Common.Snapshot
 
                 // A single pass over the dump feeds every builder, and all of them store positions
                 // into the same reader.
-                SnapshotMapData caObject = SnapshotMapDataFactory.ParseCaObject(line, position);
+                SnapshotMapData caObject = SnapshotMapDataFactory.Create(line, position);
                 objectIdBuilder.Append(caObject, line);
                 sidBuilder.Append(caObject, line);
                 distinguishedNameBuilder.Append(caObject, line);
@@ -146,7 +146,7 @@ namespace Ellavan.ADA.Common.Snapshot
                 long position = snapshotReader.Position;
                 string line = snapshotReader.ReadLine();
 
-                SnapshotMapData caObject = SnapshotMapDataFactory.ParseCaObject(line, position);
+                SnapshotMapData caObject = SnapshotMapDataFactory.Create(line, position);
                 objectIdBuilder.Append(caObject, line);
                 sidBuilder.Append(caObject, line);
                 distinguishedNameBuilder.Append(caObject, line);
@@ -287,7 +287,7 @@ namespace Ellavan.ADA.Common.Snapshot
 
                 // The parse result only filters out lines that do not yield an object. The
                 // position recorded is the one captured before the read.
-                SnapshotMapData caObject = SnapshotMapDataFactory.ParseCaObject(line, 0);
+                SnapshotMapData caObject = SnapshotMapDataFactory.Create(line, 0);
                 if (caObject != null)
                 {
                     caObjectIdBuilder.Append(line, position);

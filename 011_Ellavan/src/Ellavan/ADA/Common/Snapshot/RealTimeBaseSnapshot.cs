@@ -16,6 +16,11 @@ namespace Ellavan.ADA.Common.Snapshot
 	/// </summary>
 	public class RealTimeReadOnlyStorageObjectId : RealTimeReadOnlyStorage<Guid>
 	{
+		public RealTimeReadOnlyStorageObjectId(IObjectPropertiesReadOnlyStorage<Guid> alertDumpStorage, IObjectPropertiesReadOnlyStorage<Guid> snapshotStorage)
+			: base(alertDumpStorage, snapshotStorage)
+		{
+		}
+
 		public override IEnumerable<IObjectPropertiesContext> StorageObjects
 		{
 			get
@@ -263,7 +268,7 @@ namespace Ellavan.ADA.Common.Snapshot
 			{
 				long position = positionableStreamReader.Position;
 				string text = positionableStreamReader.ReadLine();
-				SnapshotMapData snapshotMapData = SnapshotMapDataFactory.ParseFromString(text, position);
+				SnapshotMapData snapshotMapData = SnapshotMapDataFactory.Create(text, position);
 				idMapBuilder.Append(snapshotMapData, text);
 				pathMapBuilder.Append(snapshotMapData, text);
 			}
@@ -280,7 +285,7 @@ namespace Ellavan.ADA.Common.Snapshot
 			{
 				long position = positionableStreamReader.Position;
 				string text = positionableStreamReader.ReadLine();
-				SnapshotMapData snapshotMapData = SnapshotMapDataFactory.ParseFromString(text, position);
+				SnapshotMapData snapshotMapData = SnapshotMapDataFactory.Create(text, position);
 				idMapBuilder.Append(snapshotMapData, text);
 				pathMapBuilder.Append(snapshotMapData, text);
 			}

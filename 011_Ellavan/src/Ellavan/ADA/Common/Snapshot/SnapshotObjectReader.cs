@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using Ellavan.ADA.Common.IO;
 using Ellavan.ADA.Common.Licensing;
+using Ellavan.Common.Services.IO;
 
 namespace Ellavan.ADA.Common.Snapshot
 {

@@ -19,7 +19,7 @@ namespace Ellavan.ADA.Common.Snapshot
         /// </summary>
         protected override IObjectPropertiesContext CreateContext(string contents)
         {
-            var mapData = SnapshotMapDataFactory.Deserialize(contents, 0L);
+            var mapData = SnapshotMapDataFactory.Create(contents, 0L);
             if (mapData != null)
             {
                 var context = new ObjectPropertiesContext(mapData.Guid);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using Ellavan.ADA.Common.IO;
+using Ellavan.Common.Services.IO;
 
 namespace Ellavan.ADA.Common.Snapshot
 {

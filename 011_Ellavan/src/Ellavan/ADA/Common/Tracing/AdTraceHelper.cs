@@ -86,7 +86,7 @@ namespace Ellavan.ADA.Common.Tracing
             try
             {
                 
-                RegistryKey openSubKey = Registry.LocalMachine.OpenSubKey(Constants.RootKeysManagerKey);
+                RegistryKey openSubKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Constants.RootKeysManagerKey);
                 registryKey = openSubKey;
                 if (registryKey != null)
                 {

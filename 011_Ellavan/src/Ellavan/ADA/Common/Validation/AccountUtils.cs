@@ -5,6 +5,14 @@ namespace Ellavan.ADA.Common.Validation
 {
     public class AccountUtils
     {
+        /// <summary>
+        /// True for a computer account: its name, bare or as DOMAIN\NAME, ends with '$'.
+        /// </summary>
+        public static bool IsComputerAccount(string accountName)
+        {
+            return !string.IsNullOrEmpty(accountName) && accountName.TrimEnd().EndsWith("$", StringComparison.Ordinal);
+        }
+
         internal sealed class LogonRequest
         {
             private string _domainName = string.Empty;
@@ -99,7 +107,7 @@ namespace Ellavan.ADA.Common.Validation
             catch (Exception ex)
             {
                 AccountWarningReason reason = (ex is UserNameParseException)
-                                               ? AccountWarningReason.IncorrentUserNameIssue
+                                               ? AccountWarningReason.ParseAccountIssue
                                                : AccountWarningReason.AccountGeneralIssue;
 
                 AccountWarnings.ThrowAccountWarning(reason, ex.Message);
@@ -116,7 +124,7 @@ namespace Ellavan.ADA.Common.Validation
             }
             catch (Exception ex)
             {
-                AccountWarnings.ThrowAccountWarning(AccountWarningReason.IncorrentUserNameIssue, ex.Message);
+                AccountWarnings.ThrowAccountWarning(AccountWarningReason.ParseAccountIssue, ex.Message);
                 userNameParser = null;
             }
 

@@ -85,7 +85,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
                 }
             catch (Exception ex)
                 {
-                Trace.TraceError(Resources.STR_ERROR_GETTING_VALUES, ex.ToString());
+                Trace.TraceError(Properties.Resources.STR_ERROR_GETTING_VALUES, ex.ToString());
                 return false;
                 }
             }
@@ -143,7 +143,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
             {
             if (searchParameters.Count == 0)
                 {
-                throw new Exception(Resources.STR_LDAP_FILTER_IS_EMPTY);
+                throw new Exception(Properties.Resources.STR_LDAP_FILTER_IS_EMPTY);
                 }
             string filter = string.Empty;
             if (searchParameters.Count > 1)
@@ -262,7 +262,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
                     }
                 catch (Exception ex)
                     {
-                    Trace.TraceWarning(Resources.STR_ERROR_ESCAPING_DN_VALUE, s, ex.ToString());
+                    Trace.TraceWarning(Properties.Resources.STR_ERROR_ESCAPING_DN_VALUE, s, ex.ToString());
                     // On failure the unescaped input is returned, so the result is not always
                     // escaped.
                     escapedString = new StringBuilder(s);
@@ -316,7 +316,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
                     }
                 catch (Exception ex)
                     {
-                    Trace.TraceWarning(Resources.STR_ERROR_ESCAPING_LDAP_FILTER, s, ex.ToString());
+                    Trace.TraceWarning(Properties.Resources.STR_ERROR_ESCAPING_LDAP_FILTER, s, ex.ToString());
                     // On failure the raw input is returned unescaped.
                     escapedString = new StringBuilder(s);
                     }

@@ -87,7 +87,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
                 {
                 // On failure removed and added keep whatever they held before, possibly caller
                 // values.
-                Trace.TraceWarning(Resources.STR_ERROR_COMPARING_MULTIPLE_PROPS, oldValOrigin, newValOrigin, ex.ToString());
+                Trace.TraceWarning(Properties.Resources.STR_ERROR_COMPARING_MULTIPLE_PROPS, oldValOrigin, newValOrigin, ex.ToString());
                 }
             }
 
@@ -137,7 +137,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
             catch (Exception ex)
                 {
                 // A null value or delimiter is logged and gives an empty list.
-                Trace.TraceWarning(Resources.STR_ERROR_SPLITTING_MULTIPLE_VALUE, value, multiValuesDelimeter, ex.ToString());
+                Trace.TraceWarning(Properties.Resources.STR_ERROR_SPLITTING_MULTIPLE_VALUE, value, multiValuesDelimeter, ex.ToString());
                 }
             return result;
             }

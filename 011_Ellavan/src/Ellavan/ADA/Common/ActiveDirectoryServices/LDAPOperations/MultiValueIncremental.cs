@@ -83,7 +83,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
                 }
             catch (Exception ex)
                 {
-                Trace.TraceWarning(Resources.STR_ERROR_BUILDING_NEW_VAL, oldValue, possibleAdded, possibleRemoved, ex.ToString());
+                Trace.TraceWarning(Properties.Resources.STR_ERROR_BUILDING_NEW_VAL, oldValue, possibleAdded, possibleRemoved, ex.ToString());
                 }
 
             return newValue;

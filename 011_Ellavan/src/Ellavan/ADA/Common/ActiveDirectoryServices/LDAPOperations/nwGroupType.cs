@@ -48,7 +48,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
                     // An empty value is swapped for the placeholder and then restored below. In
                     // the meantime, parsing the placeholder throws and is caught, so the empty
                     // input is what gets returned.
-                    value = Resources.STR_NO_GROUP_TYPE;
+                    value = Properties.Resources.STR_NO_GROUP_TYPE;
                     }
 
                 string szUACValue = String.Empty;
@@ -65,7 +65,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
                         szUACValue = gtypeTable[dict.Key].ToString();
                         }
                     }
-                if (value == Resources.STR_NO_GROUP_TYPE)
+                if (value == Properties.Resources.STR_NO_GROUP_TYPE)
                     value = uacval;
                 if (!String.IsNullOrEmpty(szUACValue))
                     {
@@ -75,7 +75,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
             catch (Exception e)
                 {
                 // A non-numeric value is logged and returned unchanged.
-                Trace.TraceInformation(Resources.STR_ERROR_PARSING_UAC + e.Message);
+                Trace.TraceInformation(Properties.Resources.STR_ERROR_PARSING_UAC + e.Message);
                 }
 
             return value;
@@ -95,12 +95,12 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
                 // keeps its raw number.
                 if (String.IsNullOrEmpty(adcd_strOldVal))
                     {
-                    adcd_strOldVal = Resources.STR_NO_GROUP_TYPE;
+                    adcd_strOldVal = Properties.Resources.STR_NO_GROUP_TYPE;
                     }
 
                 if (String.IsNullOrEmpty(adcd_strNewVal))
                     {
-                    adcd_strNewVal = Resources.STR_NO_GROUP_TYPE;
+                    adcd_strNewVal = Properties.Resources.STR_NO_GROUP_TYPE;
                     }
 
                 string szOldUACValue = string.Empty;
@@ -117,9 +117,9 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
                         szNewUACValue = gtypeTable[dict.Key].ToString();
                         }
                     }
-                if (adcd_strOldVal == Resources.STR_NO_GROUP_TYPE)
+                if (adcd_strOldVal == Properties.Resources.STR_NO_GROUP_TYPE)
                     adcd_strOldVal = szOldUACvalue;
-                if (adcd_strNewVal == Resources.STR_NO_GROUP_TYPE)
+                if (adcd_strNewVal == Properties.Resources.STR_NO_GROUP_TYPE)
                     adcd_strNewVal = szNewUACvalue;
                 if (!String.IsNullOrEmpty(szOldUACValue))
                     {
@@ -132,7 +132,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
                 }
             catch (Exception e)
                 {
-                Trace.TraceInformation(Resources.STR_ERROR_PARSING_UAC + e.Message);
+                Trace.TraceInformation(Properties.Resources.STR_ERROR_PARSING_UAC + e.Message);
                 }
             }
 

@@ -454,6 +454,11 @@ namespace Ellavan.ADA.Common.IO.Serialization
 			this.fileName = fileName;
 		}
 
+		public SerializableObjectStorage(string fileName)
+			: this(null, fileName)
+		{
+		}
+
 		public void Save(T obj)
 		{
 			var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();

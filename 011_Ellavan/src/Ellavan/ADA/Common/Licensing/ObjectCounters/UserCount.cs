@@ -17,6 +17,11 @@ namespace Ellavan.ADA.Common.Licensing.ObjectCounters
     /// </summary>
     public class UserCount : ObjectsCount
     {
+        public UserCount()
+            : base(ObjectType.User)
+        {
+        }
+
         public Dictionary<string, int> FoldersUsersCount { get; set; }
     }
 }

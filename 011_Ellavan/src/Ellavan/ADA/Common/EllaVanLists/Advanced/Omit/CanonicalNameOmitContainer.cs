@@ -10,9 +10,9 @@ namespace Ellavan.ADA.Common.EllaVanLists.Advanced.Omit
     public class CanonicalNameOmitContainer : IOmitContainer
     {
         private readonly IOmitContainer _omitContainerImpl;
-        private readonly ActiveDirectory.Services.INameTranslator _ellavanPathToCnNameTranslator;
+        private readonly Ellavan.ADA.ActiveDirectory.Services.INameTranslator _ellavanPathToCnNameTranslator;
 
-        public CanonicalNameOmitContainer(IOmitContainer omitContainerImpl, ActiveDirectory.Services.INameTranslator ellavanPathToCnNameTranslator)
+        public CanonicalNameOmitContainer(IOmitContainer omitContainerImpl, Ellavan.ADA.ActiveDirectory.Services.INameTranslator ellavanPathToCnNameTranslator)
         {
             _omitContainerImpl = omitContainerImpl;
             _ellavanPathToCnNameTranslator = ellavanPathToCnNameTranslator;

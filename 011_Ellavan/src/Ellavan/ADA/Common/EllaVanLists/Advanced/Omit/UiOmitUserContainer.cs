@@ -39,7 +39,7 @@ namespace Ellavan.ADA.Common.EllaVanLists.Advanced.Omit
         protected override ContainerItem Parse(string data)
         {
             // Both flags are passed as false for user entries.
-            return EllaVanListsUtils.ParseContaninerItem(data, false, false);
+            return EllaVanListsUtils.ParseOmitListRow(data, false, false);
         }
     }
 }
