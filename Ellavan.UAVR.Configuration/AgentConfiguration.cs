@@ -5,7 +5,7 @@ namespace Ellavan.UAVR.Configuration
 {
     /// <summary>The configuration an agent receives; the server compares Hash with the agent's to skip an unchanged push.</summary>
     [DataContract]
-    public class AgentConfiguration
+    public partial class AgentConfiguration
     {
         [DataMember] public byte[] Hash { get; set; }
     }

@@ -10,6 +10,9 @@ namespace Ellavan.UAVR.ConfigServer
 {
     public static class MonitoredItemsHelper
     {
+        /// <summary>The name of the node through which a client asks to remove a monitored item (175 ManagedObject).</summary>
+        public static readonly string ActionToken = RemoveFromListActionNode.RemoveFromListActionName;
+
         public static IACNode GetMonitoredItemsStatuses(string managedObjectGuid,
                                                         IEnumerable<MonitoredItemNode> monitoredItems)
         {

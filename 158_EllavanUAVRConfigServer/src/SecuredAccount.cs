@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using sessioninterfaces;
 using UAVR.Common.Logger;
 using UAVR.Common.Impersonation;
+using Ellavan.Common.Services.Security;
 
 namespace Ellavan.UAVR.ConfigServer
 {

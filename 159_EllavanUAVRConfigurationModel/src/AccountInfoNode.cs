@@ -6,7 +6,7 @@ namespace Ellavan.UAVR.ConfigurationModel;
 /// Wraps an AccountInfo node and fills in any missing attributes on construction, so reads never
 /// meet an absent user name, password or default flag.
 /// </summary>
-public class AccountInfoNode : IACNodeCompatible
+public class AccountInfoNode : IACNodeCompatible, System.IDisposable
 {
     private readonly IACNode _node;
 

@@ -47,5 +47,23 @@ namespace Ellavan.UAVR.ConfigurationModel
         public static readonly string MonitoredItemsStatusName = "MonitoredItemStatuses";
 
         public static readonly string LicensePath = "CollectorConfiguration/CommonSettings/License";
+
+        // Names under CommonSettingsPath, LtsPath and a managed object, read by 158 ConfigurationHelper.
+        public static readonly string SmtpSettingsPath = "SmtpSettings";
+
+        public static readonly string UAVRCommonSettingsPath = "UAVR";
+
+        public static readonly string TriggeredReportLogArchiveSettingsPath = "AuditArchive";
+
+        public static readonly string TriggeredReportLogArchiveCredentialsPath = "Credentials";
+
+        public static readonly string DefaultAccountDefinitionPath = "DefaultAccount";
+
+        public static readonly string ConnectionPathPart = "Connection";
+
+        public static readonly string ConfigurationPathPart = "Configuration";
+
+        // Read by 175 MailSender: the collector's tasks under a managed object.
+        public static readonly string TasksSubPath = "Tasks";
     }
 }

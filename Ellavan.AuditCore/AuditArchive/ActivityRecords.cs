@@ -23,7 +23,7 @@ namespace Ellavan.Common.AuditCore.AuditArchive.Interfaces
 
 namespace Ellavan.Common.AuditCore.AuditArchive.Models
 {
-    public class ActivityRecord : IReadOnlyActivityRecord
+    public partial class ActivityRecord : IReadOnlyActivityRecord
     {
         public ActivityRecord(Guid auditSystem, Guid managedObject, int action, DateTime time)
         {

@@ -1,6 +1,6 @@
 using System;
 using TaskLib;
-using UAVR.TraceService;
+using static UAVR.TraceService;
 using UavrServer.ManagedObjectManagement;
 
 namespace UAVRServer

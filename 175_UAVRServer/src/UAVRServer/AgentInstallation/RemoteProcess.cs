@@ -2,7 +2,7 @@ using System;
 using System.Management;
 using Ellavan.UAVR.Common.WMI;
 using Ellavan.UAVR.ConfigServer;
-using UAVR.TraceService;
+using static UAVR.TraceService;
 using ProcessStopEventTracker = Ellavan.UAVR.Common.WMI.RemoteProcess.ProcessStopEventTracker;
 
 namespace UAVRServer.AgentInstallation

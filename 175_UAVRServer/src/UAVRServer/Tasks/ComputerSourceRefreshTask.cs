@@ -1,4 +1,4 @@
-using UAVR.TraceService;
+using static UAVR.TraceService;
 using Ellavan.UAVR.Common.EventLog;
 using TaskLib;
 using UavrServer.ManagedObjectManagement;

@@ -4,7 +4,7 @@ using Ellavan.UAVR.Common.EventLog;
 using UAVR;
 using UAVR.AgentStatuses;
 using UAVR.Common.InstalledProductsSearcher;
-using UAVR.TraceService;
+using static UAVR.TraceService;
 using UAVRServer.AgentInstallation;
 using UAVRServer.AgentInstallation.Interfaces;
 using UAVRServer.ManagedObjectManagement;

@@ -2,7 +2,7 @@ using System;
 using Ellavan.UAVR.ServerLib.Configuration;
 using TaskLib;
 using UAVR;
-using UAVR.TraceService;
+using static UAVR.TraceService;
 using UAVRServer.ManagedObjectManagement;
 
 namespace UavrServer.Tasks
@@ -15,7 +15,7 @@ namespace UavrServer.Tasks
         private readonly IConfigurableItem[] _configurableItems;
         private readonly UavrServerConfiguration _config;
 
-        public ReconfigurationTask(UavrServerConfiguration config, IConfigurableItem[] configurableItems) : base("Reconfigure managed objects", TaskType.Configuration)
+        public ReconfigurationTask(UavrServerConfiguration config, params IConfigurableItem[] configurableItems) : base("Reconfigure managed objects", TaskType.Configuration)
         {
             _config = config;
             _configurableItems = configurableItems;

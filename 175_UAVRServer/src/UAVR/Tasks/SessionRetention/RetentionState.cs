@@ -11,6 +11,11 @@ namespace UAVR.Tasks.SessionRetention
         public DateTime LastSessionRetentionDate;
         public DateTime LastVideoRetentionDate;
 
+        /// <summary>No retention has run yet (ManagedObject starts so).</summary>
+        public RetentionState()
+        {
+        }
+
         public RetentionState(DateTime lastSessionRetention, DateTime lastVideoRetention)
         {
             LastSessionRetentionDate = lastSessionRetention;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UAVR;
 using UAVR.ManagedObjectSettings;
-using UAVR.TraceService;
+using static UAVR.TraceService;
 using Ellavan.UAVR.Server.Interfaces.AgentStatuses;
 using UAVR.AgentStatuses;
 using UAVRServer.Common;

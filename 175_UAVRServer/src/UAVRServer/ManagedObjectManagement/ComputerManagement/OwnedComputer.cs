@@ -31,7 +31,7 @@ namespace UAVRServer.ManagedObjectManagement.ComputerManagement
         }
 
 
-        public Ownership.Owner<TData> CurrentOwner
+        public ComputerRegistry.Ownership.Owner<TData> CurrentOwner
         {
             get { return _queue.CurrentOwner; }
         }
@@ -56,7 +56,7 @@ namespace UAVRServer.ManagedObjectManagement.ComputerManagement
         }
 
 
-        public Ownership.Owner<TData>[] Owners => _queue.Owners;
+        public ComputerRegistry.Ownership.Owner<TData>[] Owners => _queue.Owners;
 
         public event CommitHandler Committing;
 

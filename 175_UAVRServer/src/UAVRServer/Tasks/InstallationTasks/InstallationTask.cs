@@ -63,7 +63,7 @@ namespace UAVRServer.Tasks.InstallationTasks
             IAgentInstaller agentInstaller,
             IInstalledProductSearcherFactory installedProductSearcherFactory, 
             ILogWriter logWriter,
-            bool supportNetFramework4Enabled
+            bool supportNetFramework4Enabled = true
         ) :
             base(computer.InstallInfo, agentInstaller, installedProductSearcherFactory, logWriter, false)
         {

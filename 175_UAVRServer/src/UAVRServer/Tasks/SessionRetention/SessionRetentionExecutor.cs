@@ -261,7 +261,7 @@ namespace UAVRServer.Tasks.SessionRetention
 
             foreach (var session in this.sessionDb.GetSessions(GetSessionsByDate(currentRetentionPeriod), true))
             {
-                videoPath = session.GetServerFilePath(this.sessionDb.StoragePath, Constants.WmvFile);
+                videoPath = session.GetServerFilePath(this.sessionDb.StoragePath, UAVR.Common.Constants.WmvFile);
 
                 try
                 {

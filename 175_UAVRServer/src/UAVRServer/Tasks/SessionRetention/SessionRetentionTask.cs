@@ -5,7 +5,7 @@ using UAVR.Common;
 using Ellavan.UAVR.Common.EventLog;
 using UAVR.ManagedObjectSettings;
 using UAVR.Security;
-using UAVR.TraceService;
+using static UAVR.TraceService;
 using TaskLib;
 using UAVR.Tasks.SessionRetention;
 using UAVRServer.Tasks.SessionReplication;

@@ -4,7 +4,7 @@ using UAVR;
 using UAVR.AgentStatuses;
 using Ellavan.UAVR.Common.Extensions;
 using UAVR.ManagedObjectManagement;
-using UAVR.TraceService;
+using static UAVR.TraceService;
 using UAVR.Utils;
 using UAVRServer.ManagedObjectManagement.ComputerManagement.ComputerRegistry;
 using UAVRServer.ManagedObjectManagement.ComputerManagement.Interfaces;

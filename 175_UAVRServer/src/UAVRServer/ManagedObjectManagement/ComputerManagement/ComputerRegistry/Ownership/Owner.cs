@@ -12,6 +12,10 @@ namespace UAVRServer.ManagedObjectManagement.ComputerManagement.ComputerRegistry
         #endregion
 
         #region Public Constructors
+        public Owner()
+        {
+        }
+
         public Owner(string ownerName)
         {
             OwnerName = ownerName;

@@ -1,0 +1,74 @@
+// Part of sessioninterfaces, missing from the tree and written from its callers, the change-reporter
+// providers (090): a provider's collection runs (sessions), the list of them and the runner that
+// builds a report comparing two runs. Only the members the providers call.
+using System;
+using System.Collections.Generic;
+
+namespace sessioninterfaces
+{
+    /// <summary>
+    /// The change reporters. One provider may stand under several names; the numbers are the ones of
+    /// 011 Ellavan.ADA.Common.eSessionProvider (espECR = 30).
+    /// </summary>
+    public enum eSessionProvider
+    {
+        undefined = 0,
+        EXCR = 30,
+        Exchange = EXCR
+    }
+
+    public enum SessionStatus
+    {
+        Success,
+        Warning,
+        Error,
+        CriticalError
+    }
+
+    public interface IChangeReporterSession
+    {
+        string Name { get; }
+        DateTime DateTimeGenerated { get; }
+        SessionStatus Status { get; }
+        string ErrorText { get; }
+        string ManagedObjectType { get; }
+        eSessionProvider Provider { get; }
+    }
+
+    public interface IChangeReporterSessionProvider
+    {
+        List<IChangeReporterSession> Sessions { get; }
+        void Initialize(string storageDataPath, string managedObjectName, eSessionProvider provider);
+        void DeleteSession(string storageDataPath, string managedObjectName, IChangeReporterSession session);
+    }
+
+    public enum SessionReportRunnerStatus
+    {
+        NotStarted,
+        Running,
+        Success,
+        Failed,
+        CriticalError
+    }
+
+    public interface IChangeReporterSessionReportRunner
+    {
+        SessionReportRunnerStatus Status { get; }
+        string errorText { get; }
+        void Initialize(IChangeReporterSession previousSession, IChangeReporterSession session, string reportFilePath, DateTime from, DateTime to, object scope);
+        void Run();
+        void Stop();
+    }
+
+    /// <summary>What a provider tells the console about its product, licence and database.</summary>
+    public interface IChangeReporterProviderLicInfo
+    {
+        string[] ProductCodes { get; }
+        string ProductName { get; }
+        string ProductCode { get; }
+        int DBversion { get; }
+        string DBScriptName { get; }
+        int DB_productCode { get; }
+        object ExternalValue { get; }
+    }
+}

@@ -1,0 +1,12 @@
+// Part of sessioninterfaces, missing from the tree and written from its callers, the change-reporter
+// providers (090): the state of a provider's licence.
+namespace sessioninterfaces
+{
+    public enum LicenseType
+    {
+        NotActivated,
+        Trial,
+        Expired,
+        Full
+    }
+}
