@@ -1,22 +1,30 @@
+using System;
 using Ellavan.SQLA.Sit.ObjectModel;
 
 internal sealed class ApplicationRoleDescriptor : SerializerBase<ApplicationRole>
 {
-	public string TypeLabel()
-	{
-		return FormatStrings.Get(1048356346);
-	}
+	public override string TableName => FormatStrings.Get(1048356346);
 
-	public string CreateKey(ApplicationRole role)
+	public override string Serialize(ApplicationRole role)
 	{
 		ApplicationRole applicationRole = role;
 		// The key adds the Sid, fixed-role flag and authentication type to the role's base
 		// identity.
-		return SerializationHelper.CreateKeyHash(applicationRole, new object[3]
+		return SerializationHelper.Join(applicationRole, new object[3]
 		{
 			role.Sid,
 			role.IsFixedRole,
-			SerializationHelper.GetCisId(role.AuthenticationType)
+			SerializationHelper.GetEnumValue(role.AuthenticationType)
 		});
+	}
+
+	public override ApplicationRole Deserialize(string data)
+	{
+		var role = new ApplicationRole();
+		string[] f = SerializationHelper.Split(data, role, 3);
+		role.Sid = f[0];
+		role.IsFixedRole = bool.Parse(f[1]);
+		role.AuthenticationType = f[2] == null ? (DbPrincipalAuthType?)null : (DbPrincipalAuthType)Enum.Parse(typeof(DbPrincipalAuthType), f[2]);
+		return role;
 	}
 }

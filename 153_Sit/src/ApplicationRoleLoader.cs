@@ -6,20 +6,17 @@ using ObjectModel = Ellavan.SQLA.Sit.ObjectModel;
 
 internal sealed class ApplicationRoleLoader : ObjectLoaderBase<ObjectModel.ApplicationRole>, DatabaseCollector, IDbLoadable
 {
-    public override SitObjectType ObjectType
-    {
-        get { return SitObjectType.ApplicationRole; }
-    }
+    public override SitObjectType ObjectKind => SitObjectType.ApplicationRole;
 
     protected override IDbCommand CreateCommand()
     {
-        return m_Context.GetApplicationRole(m_Database.Name);
+        return Database.GetApplicationRole(DbObject.Name);
     }
     protected override IDisposableConsumer<ObjectModel.ApplicationRole> CreateConsumer()
     {
-        return m_DatabaseHeader.GetApplicationRoleConsumer();
+        return Writer.GetApplicationRoleConsumer();
     }
-    protected override ObjectModel.ApplicationRole ReadRecord(IDataReader reader)
+    protected override ObjectModel.ApplicationRole ReadObject(IDataReader reader)
     {
         // Rows of any other principal type yield null. Only rows typed "A" are read.
         if (reader.GetValue<string>("PrincipalType") != "A")
@@ -28,23 +25,23 @@ internal sealed class ApplicationRoleLoader : ObjectLoaderBase<ObjectModel.Appli
         ObjectModel.ApplicationRole applicationRole = new ObjectModel.ApplicationRole();
 
         applicationRole.MajorId = reader.GetValue<int>("id");
-        applicationRole.DbScope = m_Database.MajorId;
+        applicationRole.DbScope = DbObject.MajorId;
 
         applicationRole.Name = reader.GetValue<string>(cs_DatabasePrincipalName);
         // Read as nullable, so a missing owner stays null.
         applicationRole.Owner = reader.GetValue<int?>("OwnerId");
-        applicationRole.ParentId = new ObjectModel.ObjectId { Type = ObjectModel.ObjectType.Database, Id = m_Database.MajorId };
+        applicationRole.ParentId = new ObjectModel.ObjectId { Type = ObjectModel.ObjectType.Database, Id = DbObject.MajorId };
         applicationRole.Sid = reader.GetValue<byte[]>("Sid").Convert();
         applicationRole.IsFixedRole = reader.GetValue<bool>("IsFixedRole");
 
-        // Read only when Version exceeds Version11. Otherwise the column is not touched and the
+        // Read only when ServerVersion exceeds Version11. Otherwise the column is not touched and the
         // property keeps its default.
-        if (Version > SqlServerVersions.Version11)
+        if (ServerVersion > SqlServerVersions.Version11)
             applicationRole.AuthenticationType = SecurityLoader.ToDbPrincipalAuthType(reader.GetValue<int>("AuthenticationType"));
 
         // Example: the path runs from the database name through the security, database principals
         // and application roles folders to the role name.
-        applicationRole.Path = SecurityLoader.JoinPrefixedParts(m_Database.Name, new string[] { cs_SecurityFolderName, cs_DatabasePrincipalsFolderName, cs_ApplicationRolesSubfolderName, applicationRole.Name });
+        applicationRole.Path = SecurityLoader.JoinPrefixedParts(DbObject.Name, new string[] { cs_SecurityFolderName, cs_DatabasePrincipalsFolderName, cs_ApplicationRolesSubfolderName, applicationRole.Name });
 
         return applicationRole;
     }

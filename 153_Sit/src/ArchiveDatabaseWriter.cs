@@ -1,3 +1,4 @@
+using CancellationToken = Ellavan.Common.Sit.Cancellation.CancellationToken;
 using System.IO;
 using Ellavan.Common.Compression;
 using Ellavan.SQLA.Common;

@@ -21,7 +21,7 @@ internal sealed class AvailabilityGroupCollector : CollectorBase<AvailabilityGro
 
     protected override IDisposableConsumer<AvailabilityGroup> CreateConsumer()
     {
-        return _writer.GetAvailabilityGroupsConsumer();
+        return Writer.GetAvailabilityGroupsConsumer();
     }
 
     protected override AvailabilityGroup ReadObject(IDataReader row)

@@ -14,19 +14,19 @@ using System.Data;
 /// </summary>
 internal sealed class ColumnLoader : ObjectLoaderBase<Column>, DatabaseCollector, IDbLoadable
 {
-    public override SitObjectType GetObjectKind => SitObjectType.Column;
+    public override SitObjectType ObjectKind => SitObjectType.Column;
 
     protected override IDbCommand CreateCommand()
     {
-        return Provider.GetColumnCommand(Scope.Name);
+        return Database.GetColumnCommand(DbObject.Name);
     }
 
     protected override IDisposableConsumer<Column> CreateConsumer()
     {
-        return ObjectsCollector.GetColumnConsumer();
+        return Writer.GetColumnConsumer();
     }
 
-    protected override Column ReadColumn(IDataReader reader)
+    protected override Column ReadObject(IDataReader reader)
     {
         int id = reader.GetValue<int>("object_id");
 

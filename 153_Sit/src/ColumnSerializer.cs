@@ -3,17 +3,17 @@ using System;
 
 internal sealed class ColumnSerializer : SerializerBase<Column>
 {
-    public string TypeName
+    public override string TableName
     {
         get { return "Column"; }
     }
 
-    public string Serialize(Column securableObject)
+    public override string Serialize(Column securableObject)
     {
         return SerializationHelper.Join(securableObject, new object[] { securableObject.TypeId, securableObject.IsNullable });
     }
 
-    public Column Deserialize(string data)
+    public override Column Deserialize(string data)
     {
         Column column = new Column();
         // tokens holds the two fields appended in Serialize, TypeId then IsNullable. Keep both

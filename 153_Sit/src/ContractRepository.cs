@@ -4,28 +4,25 @@ using Ellavan.SQLA.Sit.Snapshot.Common;
 
 internal sealed class ContractRepository : ObjectLoaderBase<Contract>, DatabaseCollector, IDbLoadable
 {
-	public override SitObjectType ObjectType
-	{
-		get { return SitObjectType.Contract; }
-	}
+	public override SitObjectType ObjectKind => SitObjectType.Contract;
 
 	protected override IDbCommand CreateCommand()
 	{
-		return _commandBuilder.SelectContractsCommand(_database.Name);
+		return Database.SelectContractsCommand(DbObject.Name);
 	}
 
 	protected override IDisposableConsumer<Contract> CreateConsumer()
 	{
-		return _objectWriter.GetContractConsumer();
+		return Writer.GetContractConsumer();
 	}
 
-	protected override Contract ReadContract(IDataReader reader)
+	protected override Contract ReadObject(IDataReader reader)
 	{
 		var obj = new Contract();
 		// Joins the database name, a fixed segment, "contracts" and obj.Name, so it must come
 		// after the load above.
-		SecurityLoader.LoadDatabaseObject(obj, "ClrObject", reader, _database.MajorId);
-		obj.Path = SecurityLoader.JoinPrefixedParts(_database.Name, new[] { FormatStrings.Get(1048354249), "contracts", obj.Name });
+		SecurityLoader.LoadDatabaseObject(obj, "ClrObject", reader, DbObject.MajorId);
+		obj.Path = SecurityLoader.JoinPrefixedParts(DbObject.Name, new[] { FormatStrings.Get(1048354249), "contracts", obj.Name });
 		return obj;
 	}
 }

@@ -3,18 +3,18 @@ using System;
 
 internal sealed class ContractSerializer : SerializerBase<Contract>
 {
-    public string TypeName => "service_contract_id";
+    public override string TableName => "service_contract_id";
 
-    public Contract Deserialize(string item)
+    public override Contract Deserialize(string item)
     {
         var obj = new Contract();
-        SerializationHelper.Deserialize(item, obj);
+        SerializationHelper.Split(item, obj);
         return obj;
     }
 
-    public string Serialize(Contract item)
+    public override string Serialize(Contract item)
     {
         // No extra values are written after the item, unlike TableSerializer.
-        return SerializationHelper.Serialize(item, Array.Empty<object>());
+        return SerializationHelper.Join(item, Array.Empty<object>());
     }
 }

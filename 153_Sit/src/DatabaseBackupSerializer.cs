@@ -3,12 +3,12 @@ using System;
 
 internal sealed class DatabaseBackupSerializer : SerializerBase<DatabaseBackup>
 {
-    public string TypeName => FormatStrings.Get(1048356191);
+    public override string TableName => FormatStrings.Get(1048356191);
 
-    public DatabaseBackup Deserialize(string item)
+    public override DatabaseBackup Deserialize(string item)
     {
         // Three fields in the order Serialize writes them: local time, UTC time, then backup type.
-        string[] parts = SerializationHelper.Deserialize(item, 3);
+        string[] parts = SerializationHelper.Split(item, 3);
         return new DatabaseBackup
         {
             LastBackup = DateTime.Parse(parts[0]),
@@ -17,9 +17,9 @@ internal sealed class DatabaseBackupSerializer : SerializerBase<DatabaseBackup>
         };
     }
 
-    public string Serialize(DatabaseBackup item)
+    public override string Serialize(DatabaseBackup item)
     {
-        return SerializationHelper.Serialize(new object[]
+        return SerializationHelper.Join(new object[]
         {
             item.LastBackup,
             item.LastBackupUtc,

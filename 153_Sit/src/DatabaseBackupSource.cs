@@ -6,9 +6,9 @@ using System.Data;
 
 internal sealed class DatabaseBackupSource : ObjectLoaderBase<DatabaseBackup>, DatabaseCollector, IDbLoadable
 {
-    public override SitObjectType GetTableKind() => SitObjectType.DbBackupsUsed;
+    public override SitObjectType ObjectKind => SitObjectType.DbBackupsUsed;
 
-    protected override IDbCommand CreateSelectCommand()
+    protected override IDbCommand CreateCommand()
     {
         return this._commandProvider.CreateDatabaseBackupCommand(this._database.Name);
     }
@@ -21,7 +21,7 @@ internal sealed class DatabaseBackupSource : ObjectLoaderBase<DatabaseBackup>, D
     /// <summary>
     /// Column names here must match the names the backup command returns.
     /// </summary>
-    protected override DatabaseBackup MapRecord(IDataReader reader)
+    protected override DatabaseBackup ReadObject(IDataReader reader)
     {
         DatabaseBackup databaseBackup = new DatabaseBackup();
         databaseBackup.LastBackup = reader.GetValue<DateTime>("LastBackup");

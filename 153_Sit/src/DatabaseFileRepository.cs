@@ -6,23 +6,20 @@ using Ellavan.SQLA.Sit.Snapshot.Common;
 
 internal sealed class DatabaseFileRepository : ObjectLoaderBase<DatabaseFile>, DatabaseCollector, IDbLoadable
 {
-	public override SitObjectType TableKind()
-	{
-		return SitObjectType.DbFiles;
-	}
+	public override SitObjectType ObjectKind => SitObjectType.DbFiles;
 
 	protected override IDbCommand CreateCommand()
 	{
-		// Files are queried per database, so Database must be set before loading.
-		return SqlContext.CreateDatabaseFilesCommand(Database.Name);
+		// Files are queried per database, so DbObject must be set before loading.
+		return Database.CreateDatabaseFilesCommand(DbObject.Name);
 	}
 
 	protected override IDisposableConsumer<DatabaseFile> CreateConsumer()
 	{
-		return DatabaseSnapshot.GetDatabaseFileConsumer();
+		return Writer.GetDatabaseFileConsumer();
 	}
 
-	protected override DatabaseFile ReadRecord(IDataReader reader)
+	protected override DatabaseFile ReadObject(IDataReader reader)
 	{
 		return new DatabaseFile
 		{

@@ -3,7 +3,7 @@ using Ellavan.SQLA.Sit.ObjectModel;
 
 internal sealed class DatabaseScopedCredentialDescriptor : SerializerBase<DatabaseScopedCredential>
 {
-    public string Category
+    public override string TableName
     {
         get
         {
@@ -11,18 +11,18 @@ internal sealed class DatabaseScopedCredentialDescriptor : SerializerBase<Databa
         }
     }
 
-    public DatabaseScopedCredential Parse(string content)
+    public override DatabaseScopedCredential Deserialize(string content)
     {
         DatabaseScopedCredential cred = new DatabaseScopedCredential();
         // Expects exactly one value after the common fields. That value is CredentialIdentity,
         // matching the single extra value GetContent writes.
-        string[] restParams = SerializationHelper.ParseSitObject(content, cred, 1);
+        string[] restParams = SerializationHelper.Split(content, cred, 1);
         cred.CredentialIdentity = restParams[0];
         return cred;
     }
 
-    public string GetContent(DatabaseScopedCredential credential)
+    public override string Serialize(DatabaseScopedCredential credential)
     {
-        return SerializationHelper.GetFormattedSitObject(credential, new object[] { credential.CredentialIdentity });
+        return SerializationHelper.Join(credential, new object[] { credential.CredentialIdentity });
     }
 }

@@ -5,9 +5,9 @@ using System.Data;
 
 internal sealed class DestinationDataSpaceSource : ObjectLoaderBase<DestinationDataSpace>, DatabaseCollector, IDbLoadable
 {
-    public override SitObjectType GetTableKind() => SitObjectType.DbDestinationDataSpaces;
+    public override SitObjectType ObjectKind => SitObjectType.DbDestinationDataSpaces;
 
-    protected override IDbCommand CreateSelectCommand()
+    protected override IDbCommand CreateCommand()
     {
         // Only rows for the database this collector was created for are loaded.
         return this._commandProvider.CreateDestinationDataSpaceCommand(this._database.Name);
@@ -21,7 +21,7 @@ internal sealed class DestinationDataSpaceSource : ObjectLoaderBase<DestinationD
     /// <summary>
     /// Each row becomes one record that pairs a partition scheme id with a filegroup id.
     /// </summary>
-    protected override DestinationDataSpace MapRecord(IDataReader reader)
+    protected override DestinationDataSpace ReadObject(IDataReader reader)
     {
         DestinationDataSpace destinationDataSpace = new DestinationDataSpace();
         destinationDataSpace.PartitionSchemeId = reader.GetValue<int>("PartitionSchemeId");

@@ -3,17 +3,17 @@ using System;
 
 internal sealed class FileGroupSerializer : SerializerBase<FileGroup>
 {
-    public string TypeName
+    public override string TableName
     {
         get { return "FileGroup"; }
     }
 
-    public string Serialize(FileGroup fileGroup)
+    public override string Serialize(FileGroup fileGroup)
     {
         return SerializationHelper.Join(new object[] { fileGroup.Id, fileGroup.Name, fileGroup.IsDefault, fileGroup.IsSystem, fileGroup.IsReadOnly });
     }
 
-    public FileGroup Deserialize(string data)
+    public override FileGroup Deserialize(string data)
     {
         // The token order must match Serialize: Id, Name, IsDefault, IsSystem, IsReadOnly. A
         // malformed number or flag throws FormatException.

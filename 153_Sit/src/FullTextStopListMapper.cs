@@ -6,30 +6,27 @@ using System.Data;
 
 internal sealed class FullTextStopListMapper : ObjectLoaderBase<FullTextStopList>, DatabaseCollector, IDbLoadable
 {
-	public override SitObjectType GetObjectClass()
-	{
-		return SitObjectType.FullTextStopList;
-	}
+	public override SitObjectType ObjectKind => SitObjectType.FullTextStopList;
 
 	protected override IDbCommand CreateCommand()
 	{
-		return base.commandFactory.CreateCommand(base.definition.Name);
+		return Database.CreateCommand(DbObject.Name);
 	}
 
 	protected override IDisposableConsumer<FullTextStopList> CreateConsumer()
 	{
-		return base.sqlaReader.GetFullTextStopListConsumer();
+		return Writer.GetFullTextStopListConsumer();
 	}
 
-	protected override FullTextStopList ReadEntity(IDataReader reader)
+	protected override FullTextStopList ReadObject(IDataReader reader)
 	{
 		FullTextStopList list = new FullTextStopList();
 		// Loading must come first, because the path below ends with list.Name, which this call
 		// fills.
-		SecurityLoader.LoadDatabaseObject(list, "SearchPropertyListId", reader, base.definition.MajorId);
+		SecurityLoader.LoadDatabaseObject(list, "SearchPropertyListId", reader, DbObject.MajorId);
 		// The path is rooted at the definition name, so the same list in different databases gets
 		// different paths.
-		list.Path = SecurityLoader.JoinPrefixedParts(base.definition.Name, new string[] { "Stop List", "Properties", list.Name });
+		list.Path = SecurityLoader.JoinPrefixedParts(DbObject.Name, new string[] { "Stop List", "Properties", list.Name });
 		return list;
 	}
 }

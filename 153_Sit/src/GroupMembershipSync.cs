@@ -9,7 +9,7 @@ using Ellavan.SQLA.Common.LogUtils;
 using Ellavan.SQLA.Sit.Configuration;
 using Ellavan.SQLA.Sit.ObjectModel;
 using Ellavan.SQLA.Sit.Snapshot;
-using CancellationToken = Ellavan.SQLA.Common.CancellationToken;
+using CancellationToken = Ellavan.Common.Sit.Cancellation.CancellationToken;
 using IGroupMembersPagedAsyncLookup = Ellavan.SQLA.Sit.Membership.IGroupMembersPagedAsyncLookup;
 
 /// <summary>

@@ -5,22 +5,19 @@ using Ellavan.SQLA.Sit.Snapshot.Common;
 
 internal sealed class HttpEndPointRepository : CollectorBase<HttpEndPoint>, ServerCollector, IDbLoadable
 {
-	public override SitObjectType TableKind()
-	{
-		return SitObjectType.HttpEndPoint;
-	}
+	public override SitObjectType ObjectKind => SitObjectType.HttpEndPoint;
 
 	protected override IDbCommand CreateCommand()
 	{
-		return SqlContext.CreateHttpEndPointsCommand();
+		return Database.CreateHttpEndPointsCommand();
 	}
 
 	protected override IDisposableConsumer<HttpEndPoint> CreateConsumer()
 	{
-		return Snapshot.GetHttpEndPointsConsumer();
+		return Writer.GetHttpEndPointsConsumer();
 	}
 
-	protected override HttpEndPoint ReadRecord(IDataReader reader)
+	protected override HttpEndPoint ReadObject(IDataReader reader)
 	{
 		HttpEndPoint httpEndPoint = new HttpEndPoint();
 		// The shared endpoint fields are filled here first; the lines below add only the

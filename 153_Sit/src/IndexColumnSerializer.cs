@@ -2,13 +2,13 @@ using Ellavan.SQLA.Sit.ObjectModel;
 
 internal sealed class IndexColumnSerializer : SerializerBase<IndexColumn>
 {
-    public string TypeName => FormatStrings.Get(1048355403);
+    public override string TableName => FormatStrings.Get(1048355403);
 
-    public IndexColumn Deserialize(string item)
+    public override IndexColumn Deserialize(string item)
     {
         // Six fields in the order Serialize writes them: four parent ObjectId parts, then index id
         // and column id. int.Parse throws on malformed text.
-        string[] parts = SerializationHelper.Deserialize(item, 6);
+        string[] parts = SerializationHelper.Split(item, 6);
         return new IndexColumn
         {
             Parent = SerializationHelper.ParseObjectId(parts[0], parts[1], parts[2], parts[3]),
@@ -17,9 +17,9 @@ internal sealed class IndexColumnSerializer : SerializerBase<IndexColumn>
         };
     }
 
-    public string Serialize(IndexColumn item)
+    public override string Serialize(IndexColumn item)
     {
-        return SerializationHelper.Serialize(new object[]
+        return SerializationHelper.Join(new object[]
         {
             item.Parent?.Id,
             item.Parent?.Type,

@@ -1,17 +1,15 @@
+using System;
 using Ellavan.SQLA.Sit.ObjectModel;
 
 internal sealed class IndexDescriptor : SerializerBase<Index>
 {
-	public string TypeLabel()
-	{
-		return FormatStrings.Get(1048355364);
-	}
+	public override string TableName => FormatStrings.Get(1048355364);
 
-	public string CreateKey(Index index)
+	public override string Serialize(Index index)
 	{
 		// The parent fields use ?., so an index without a parent still gets a key, with nulls in
 		// those slots.
-		return SerializationHelper.CreateKeyHash(new object[7]
+		return SerializationHelper.Join(new object[7]
 		{
 			index.Name,
 			index.Parent?.Id,
@@ -19,7 +17,19 @@ internal sealed class IndexDescriptor : SerializerBase<Index>
 			index.Parent?.DbScope,
 			index.Parent?.ObjectScope,
 			index.FileGroupId,
-			SerializationHelper.GetCisId(index.IndexType)
+			SerializationHelper.GetEnumValue(index.IndexType)
 		});
+	}
+
+	public override Index Deserialize(string data)
+	{
+		string[] f = SerializationHelper.Split(data, 7);
+		return new Index
+		{
+			Name = f[0],
+			Parent = f[1] == null ? null : SerializationHelper.ParseObjectId(f[1], f[2], f[3], f[4]),
+			FileGroupId = int.Parse(f[5]),
+			IndexType = (IndexType)Enum.Parse(typeof(IndexType), f[6])
+		};
 	}
 }

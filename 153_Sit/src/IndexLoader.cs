@@ -9,19 +9,19 @@ using System.Data;
 /// </summary>
 internal sealed class IndexLoader : ObjectLoaderBase<Index>, DatabaseCollector, IDbLoadable
 {
-    public override SitObjectType GetObjectKind => SitObjectType.DbIndexes;
+    public override SitObjectType ObjectKind => SitObjectType.DbIndexes;
 
     protected override IDbCommand CreateCommand()
     {
-        return Provider.GetIndexCommand(Scope.Name);
+        return Database.GetIndexCommand(DbObject.Name);
     }
 
     protected override IDisposableConsumer<Index> CreateConsumer()
     {
-        return ObjectsCollector.GetIndexConsumer();
+        return Writer.GetIndexConsumer();
     }
 
-    protected override Index ReadIndex(IDataReader reader)
+    protected override Index ReadObject(IDataReader reader)
     {
         Index index = new Index
         {

@@ -45,24 +45,22 @@ internal static partial class LineSource {
 }
 
 internal sealed class ExternalLanguageLoader : global::ObjectLoaderBase<global::Ellavan.SQLA.Sit.ObjectModel.ExternalLanguage>, global::DatabaseCollector, global::IDbLoadable {
-    public override global::SitObjectType GetObjectKind() {
-        return global::SitObjectType.ExternalLanguage;
-    }
+    public override global::SitObjectType ObjectKind => global::SitObjectType.ExternalLanguage;
 
     protected override global::System.Data.IDbCommand CreateCommand() {
-        global::System.Data.IDbCommand command = this.ban.__n9ff8c59681a0fd455c9cbacd(this.ExternalLanguageTable.Name);
+        global::System.Data.IDbCommand command = this.Database.__n9ff8c59681a0fd455c9cbacd(this.DbObject.Name);
         return command;
     }
 
     protected override global::Ellavan.SQLA.Sit.Snapshot.Common.IDisposableConsumer<global::Ellavan.SQLA.Sit.ObjectModel.ExternalLanguage> CreateConsumer() {
-        global::Ellavan.SQLA.Sit.Snapshot.Common.IDisposableConsumer<global::Ellavan.SQLA.Sit.ObjectModel.ExternalLanguage> consumer = this.aze.GetExternalLanguageConsumer();
+        global::Ellavan.SQLA.Sit.Snapshot.Common.IDisposableConsumer<global::Ellavan.SQLA.Sit.ObjectModel.ExternalLanguage> consumer = this.Writer.GetExternalLanguageConsumer();
         return consumer;
     }
 
-    protected override global::Ellavan.SQLA.Sit.ObjectModel.ExternalLanguage MapRecord(global::System.Data.IDataReader reader) {
+    protected override global::Ellavan.SQLA.Sit.ObjectModel.ExternalLanguage ReadObject(global::System.Data.IDataReader reader) {
         global::Ellavan.SQLA.Sit.ObjectModel.ExternalLanguage language = new global::Ellavan.SQLA.Sit.ObjectModel.ExternalLanguage();
-        global::SecurityLoader.LoadDatabaseObject(language, global::FormatStrings.alm(1048348585), global::FormatStrings.alm(1048348546), reader, this.ExternalLanguageTable.MajorId);
-        language.Path = global::SecurityLoader.JoinPrefixedParts(this.ExternalLanguageTable.Name, new string[]{global::FormatStrings.alm(1048348531), language.Name});
+        global::SecurityLoader.LoadDatabaseObject(language, global::FormatStrings.alm(1048348585), global::FormatStrings.alm(1048348546), reader, this.DbObject.MajorId);
+        language.Path = global::SecurityLoader.JoinPrefixedParts(this.DbObject.Name, new string[]{global::FormatStrings.alm(1048348531), language.Name});
         return language;
     }
 }

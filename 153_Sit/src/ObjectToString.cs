@@ -146,9 +146,9 @@ internal sealed class HttpEndPointSerializer : SerializerBase<HttpEndPoint>
         // State go through ToReadableString, so the record holds readable text for them rather
         // than raw values.
         return SerializationHelper.Join(obj,
-            SerializationHelper.ToReadableString(obj.Protocol),
-            SerializationHelper.ToReadableString(obj.EndPointType),
-            SerializationHelper.ToReadableString(obj.State),
+            SerializationHelper.GetEnumValue(obj.Protocol),
+            SerializationHelper.GetEnumValue(obj.EndPointType),
+            SerializationHelper.GetEnumValue(obj.State),
             obj.IsAdmin,
             obj.Site,
             obj.Url,
@@ -165,6 +165,32 @@ internal sealed class HttpEndPointSerializer : SerializerBase<HttpEndPoint>
             obj.AuthorizationRealm,
             obj.DefaultLogonName,
             obj.IsCompressionEnabled);
+    }
+
+    public override HttpEndPoint Deserialize(string str)
+    {
+        var obj = new HttpEndPoint();
+        string[] f = SerializationHelper.Split(str, obj, 19);
+        obj.Protocol = (EndPointProtocol)Enum.Parse(typeof(EndPointProtocol), f[0]);
+        obj.EndPointType = (EndPointType)Enum.Parse(typeof(EndPointType), f[1]);
+        obj.State = (EndPointState)Enum.Parse(typeof(EndPointState), f[2]);
+        obj.IsAdmin = bool.Parse(f[3]);
+        obj.Site = f[4];
+        obj.Url = f[5];
+        obj.IsClearPortEnabled = bool.Parse(f[6]);
+        obj.ClearPort = f[7] == null ? (int?)null : int.Parse(f[7]);
+        obj.IsSslPortEnabled = bool.Parse(f[8]);
+        obj.SslPort = f[9] == null ? (int?)null : int.Parse(f[9]);
+        obj.IsAnonymousEnabled = bool.Parse(f[10]);
+        obj.IsBasicAuthEnabled = bool.Parse(f[11]);
+        obj.IsDigestAuthEnabled = bool.Parse(f[12]);
+        obj.IsKerberosAuthEnabled = bool.Parse(f[13]);
+        obj.IsNtlmAuthEnabled = bool.Parse(f[14]);
+        obj.IsIntegratedAuthEnabled = bool.Parse(f[15]);
+        obj.AuthorizationRealm = f[16];
+        obj.DefaultLogonName = f[17];
+        obj.IsCompressionEnabled = bool.Parse(f[18]);
+        return obj;
     }
 
     public override string TableName => string.Empty;

@@ -16,7 +16,7 @@ internal sealed class OmitPathList : PathFilter
 		excludedPatterns = new HashSet<string>(patterns);
 	}
 
-	public bool IsExcludedEnumRecursive(SitSecurableObject securableObject)
+	public bool IsExcluded(SitSecurableObject securableObject)
 	{
 		// Objects without a path are never excluded and never recorded.
 		if (securableObject == null || string.IsNullOrEmpty(securableObject.Path))
@@ -35,14 +35,14 @@ internal sealed class OmitPathList : PathFilter
 		}
 		if (flag)
 		{
-			// Remember the id so descendants can be skipped through IsParentExcluded; repeats are
+			// Remember the id so descendants can be skipped through IsIn; repeats are
 			// ignored.
 			excludedIds.TryAdd(securableObject.SecurableId, 0);
 		}
 		return flag;
 	}
 
-	public bool IsParentExcluded(SecurableObjectId securableId)
+	public bool IsIn(SecurableObjectId securableId)
 	{
 		return excludedIds.ContainsKey(securableId);
 	}

@@ -5,49 +5,49 @@ using Ellavan.SQLA.Sit.ObjectModel;
 /// </summary>
 internal sealed class BuiltInPermissionConverter : SerializerBase<BuiltInPermission>
 {
-    public string Name => FormatStrings.GetString(1048356246);
+    public override string TableName => FormatStrings.GetString(1048356246);
 
-    public string ToString(BuiltInPermission value) => value.ToDb();
+    public override string Serialize(BuiltInPermission value) => value.ToDb();
 
-    public BuiltInPermission FromString(string str) => str.DbToBuiltInPermission();
+    public override BuiltInPermission Deserialize(string str) => str.DbToBuiltInPermission();
 }
 
 internal sealed class RouteConverter : SerializerBase<Route>
 {
-    public string Name => FormatStrings.GetString(1048355790);
+    public override string TableName => FormatStrings.GetString(1048355790);
 
     /// <summary>
     /// The conversion fills a fresh Route in place rather than returning a new object.
     /// </summary>
-    public Route FromString(string str)
+    public override Route Deserialize(string str)
     {
         var route = new Route();
         str.ToObjectModel(route);
         return route;
     }
     
-    public string ToString(Route value) => value.ToDb();
+    public override string Serialize(Route value) => value.ToDb();
 }
 
 internal sealed class PermissionConverter : SerializerBase<Permission>
 {
-    public string Name => FormatStrings.GetString(1048356126);
+    public override string TableName => FormatStrings.GetString(1048356126);
 
-    public string ToString(Permission value) => value.ToDb();
+    public override string Serialize(Permission value) => value.ToDb();
 
-    public Permission FromString(string str) => str.DbToNode();
+    public override Permission Deserialize(string str) => str.DbToNode();
 }
 
 internal sealed class ServerCredentialsConverter : SerializerBase<ServerCredentials>
 {
-    public string Name => FormatStrings.GetString(1048355738);
+    public override string TableName => FormatStrings.GetString(1048355738);
 
-    public ServerCredentials FromString(string objectModel)
+    public override ServerCredentials Deserialize(string objectModel)
     {
         return objectModel.ToServerCredentialObjectModel();
     }
 
-    public string ToString(ServerCredentials value)
+    public override string Serialize(ServerCredentials value)
     {
         // The text is built from the value together with its own CredentialIdentity.
         return value.ToDb(value.CredentialIdentity);
@@ -56,12 +56,12 @@ internal sealed class ServerCredentialsConverter : SerializerBase<ServerCredenti
 
 internal sealed class RoleMembershipConverter : SerializerBase<RoleMembership>
 {
-    public string Name => FormatStrings.GetString(1048356151);
+    public override string TableName => FormatStrings.GetString(1048356151);
 
-    public RoleMembership FromString(string str)
+    public override RoleMembership Deserialize(string str)
     {
         return str.ToRoleMemberObjectModel();
     }
     
-    public string ToString(RoleMembership value) => value.ToDb();
+    public override string Serialize(RoleMembership value) => value.ToDb();
 }

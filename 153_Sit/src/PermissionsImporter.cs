@@ -12,19 +12,19 @@ internal sealed class DatabasePermissionReader : ObjectLoaderBase<Permission>, D
 {
     #region Abstract methods implementations
 
-    public override SitObjectType ObjectClass => SitObjectType.DatabasePermission;
+    public override SitObjectType ObjectKind => SitObjectType.DatabasePermission;
 
     protected override IDbCommand CreateCommand()
     {
-        return CmdFactory.BuildGetAllDatabasePermissionsCmd(Database.Name);
+        return Database.BuildGetAllDatabasePermissionsCmd(DbObject.Name);
     }
 
     protected override IDisposableConsumer<Permission> CreateConsumer()
     {
-        return _snapshot.GetPermissionConsumer();
+        return Writer.GetPermissionConsumer();
     }
 
-    protected override Permission ReadRecord(IDataReader dr)
+    protected override Permission ReadObject(IDataReader dr)
     {
         var permission = new Permission();
         int majorId = SqlHelper.GetValue<int>(dr, "major_id");
@@ -32,7 +32,7 @@ internal sealed class DatabasePermissionReader : ObjectLoaderBase<Permission>, D
         // database itself.
         if (majorId == 0)
         {
-            majorId = Database.MajorId;
+            majorId = DbObject.MajorId;
         }
 
         permission.Object = new SecurableObjectId
@@ -51,9 +51,9 @@ internal sealed class DatabasePermissionReader : ObjectLoaderBase<Permission>, D
         return permission;
     }
 
-    protected override bool IsIn(Permission obj)
+    protected override bool IsExcluded(Permission obj)
     {
-        return _fltStrategy.IsIn(obj.Object);
+        return SecurityFilter.IsIn(obj.Object);
     }
 
     /// <summary>
@@ -242,19 +242,19 @@ internal sealed class ServerPermissionReader : CollectorBase<Permission>, Server
 {
     #region Abstract methods implementations
 
-    public override SitObjectType ObjectClass => SitObjectType.ServerPermission;
+    public override SitObjectType ObjectKind => SitObjectType.ServerPermission;
 
     protected override IDbCommand CreateCommand()
     {
-        return CmdFactory.BuildGetAllServerPermissionsCmd();
+        return Database.BuildGetAllServerPermissionsCmd();
     }
 
     protected override IDisposableConsumer<Permission> CreateConsumer()
     {
-        return _snapshot.GetPermissionsConsumer();
+        return Writer.GetPermissionsConsumer();
     }
 
-    protected override Permission ReadRecord(IDataReader dr)
+    protected override Permission ReadObject(IDataReader dr)
     {
         var permission = new Permission();
         int majorId = SqlHelper.GetValue<int>(dr, "major_id");
@@ -280,9 +280,9 @@ internal sealed class ServerPermissionReader : CollectorBase<Permission>, Server
         return permission;
     }
 
-    protected override bool IsIn(Permission obj)
+    protected override bool IsExcluded(Permission obj)
     {
-        return _fltStrategy.IsIn(obj.Object);
+        return SecurityFilter.IsIn(obj.Object);
     }
 
     /// <summary>
@@ -310,19 +310,19 @@ internal sealed class LoginReader : CollectorBase<Login>, ServerCollector, IDbLo
 {
     #region Abstract methods implementations
 
-    public override SitObjectType ObjectClass => SitObjectType.Login;
+    public override SitObjectType ObjectKind => SitObjectType.Login;
 
     protected override IDbCommand CreateCommand()
     {
-        return CmdFactory.BuildGetAllLoginsCmd();
+        return Database.BuildGetAllLoginsCmd();
     }
 
     protected override IDisposableConsumer<Login> CreateConsumer()
     {
-        return _snapshot.GetLoginsConsumer();
+        return Writer.GetLoginsConsumer();
     }
 
-    protected override Login ReadRecord(IDataReader dr)
+    protected override Login ReadObject(IDataReader dr)
     {
         // The type is resolved before anything else, so an unsupported type throws before a Login
         // is built. Server roles yield null instead of a Login.
@@ -347,7 +347,7 @@ internal sealed class LoginReader : CollectorBase<Login>, ServerCollector, IDbLo
         login.LoginType = serverPrincipalType;
         // The owning principal column is only read when the server version is at least Version11.
         // Otherwise Owner stays null.
-        login.Owner = (_serverVersion >= SqlServerVersions.Version11)
+        login.Owner = (ServerVersion >= SqlServerVersions.Version11)
             ? SqlHelper.GetValue<int?>(dr, "owning_principal_id")
             : null;
 
@@ -386,25 +386,25 @@ internal sealed class CertificateReader : ObjectLoaderBase<Certificate>, Databas
 {
     #region Abstract methods implementations
 
-    public override SitObjectType ObjectClass => SitObjectType.Certificate;
+    public override SitObjectType ObjectKind => SitObjectType.Certificate;
 
     protected override IDbCommand CreateCommand()
     {
-        return CmdFactory.BuildGetAllCertificatesCmd(Database.Name);
+        return Database.BuildGetAllCertificatesCmd(DbObject.Name);
     }
 
     protected override IDisposableConsumer<Certificate> CreateConsumer()
     {
-        return _snapshot.GetCertificateConsumer();
+        return Writer.GetCertificateConsumer();
     }
 
-    protected override Certificate ReadRecord(IDataReader dr)
+    protected override Certificate ReadObject(IDataReader dr)
     {
         var obj = new Certificate();
         // The certificate is loaded with this database's MajorId, and its path is prefixed with
         // the database name.
-        SecurityLoader.LoadDatabaseObject(obj, "certificate_id", dr, Database.MajorId);
-        obj.Path = SecurityLoader.JoinPrefixedParts(Database.Name, new[] { IdPrefix, @"\Security\Certificates\", obj.Name });
+        SecurityLoader.LoadDatabaseObject(obj, "certificate_id", dr, DbObject.MajorId);
+        obj.Path = SecurityLoader.JoinPrefixedParts(DbObject.Name, new[] { IdPrefix, @"\Security\Certificates\", obj.Name });
         return obj;
     }
 

@@ -5,29 +5,26 @@ using Ellavan.SQLA.Sit.Snapshot.Common;
 
 internal sealed class RemoteServiceBindingStore : ObjectLoaderBase<RemoteServiceBinding>, DatabaseCollector, IDbLoadable
 {
-    public override SitObjectType GetObjectType()
-    {
-        return SitObjectType.RemoteServiceBinding;
-    }
+    public override SitObjectType ObjectKind => SitObjectType.RemoteServiceBinding;
 
     protected override IDbCommand CreateCommand()
     {
-        return Context.CreateRemoteServiceBindingsCommand(Database.Name);
+        return Database.CreateRemoteServiceBindingsCommand(DbObject.Name);
     }
 
     protected override IDisposableConsumer<RemoteServiceBinding> CreateConsumer()
     {
-        return Settings.GetRemoteServiceBindingConsumer();
+        return Writer.GetRemoteServiceBindingConsumer();
     }
 
-    protected override RemoteServiceBinding ReadEntity(IDataReader reader)
+    protected override RemoteServiceBinding ReadObject(IDataReader reader)
     {
         var result = new RemoteServiceBinding();
         // The path below ends with result.Name, so this load must stay ahead of it.
-        SecurityLoader.LoadDatabaseObject(result, FormatStrings.Get(1048347377), reader, Database.MajorId);
+        SecurityLoader.LoadDatabaseObject(result, FormatStrings.Get(1048347377), reader, DbObject.MajorId);
         // The path is prefixed with the current database name, followed by two fixed segments and
         // the binding name.
-        result.Path = SecurityLoader.JoinPrefixedParts(Database.Name, new []
+        result.Path = SecurityLoader.JoinPrefixedParts(DbObject.Name, new []
         {
             FormatStrings.Get(1048354249), 
             FormatStrings.Get(1048347345), 

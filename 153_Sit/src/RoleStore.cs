@@ -8,22 +8,19 @@ using SitRole = Ellavan.SQLA.Sit.ObjectModel.Role;
 
 internal sealed class RoleStore : ObjectLoaderBase<SitRole>, DatabaseCollector, IDbLoadable
 {
-    public override SitObjectType GetObjectType()
-    {
-        return SitObjectType.DatabaseRole;
-    }
+    public override SitObjectType ObjectKind => SitObjectType.DatabaseRole;
 
     protected override IDbCommand CreateCommand()
     {
-        return Context.CreateRolesCommand(Database.Name);
+        return Database.CreateRolesCommand(DbObject.Name);
     }
 
     protected override IDisposableConsumer<SitRole> CreateConsumer()
     {
-        return Settings.GetRoleConsumer();
+        return Writer.GetRoleConsumer();
     }
 
-    protected override SitRole ReadEntity(IDataReader reader)
+    protected override SitRole ReadObject(IDataReader reader)
     {
         // Returns null when the row's type column does not match the expected value, so such rows
         // yield no role here.
@@ -34,12 +31,12 @@ internal sealed class RoleStore : ObjectLoaderBase<SitRole>, DatabaseCollector, 
 
         var result = new SitRole();
         result.MajorId = SqlHelper.GetValue<int>(reader, FormatStrings.Get(1048352482));
-        result.DbScope = Database.MajorId;
+        result.DbScope = DbObject.MajorId;
         result.Name = SqlHelper.GetValue<string>(reader, FormatStrings.Get(1048352479));
         result.Owner = SqlHelper.GetValue<int?>(reader, FormatStrings.Get(1048352448));
         // The role belongs to the current database. DbScope and the parent id both take that
         // database's MajorId.
-        result.ParentId = new ObjectId { Id = Database.MajorId, Type = ObjectType.Database };
+        result.ParentId = new ObjectId { Id = DbObject.MajorId, Type = ObjectType.Database };
         result.Sid = SqlHelper.Convert(SqlHelper.GetValue<byte[]>(reader, FormatStrings.Get(1048352442)));
         result.IsFixedRole = SqlHelper.GetValue<bool>(reader, FormatStrings.Get(1048352428));
 
@@ -56,7 +53,7 @@ internal sealed class RoleStore : ObjectLoaderBase<SitRole>, DatabaseCollector, 
 
         // The path is prefixed with the database name and ends with the role name, so Name must
         // already be set.
-        result.Path = SecurityLoader.JoinPrefixedParts(Database.Name, new[]
+        result.Path = SecurityLoader.JoinPrefixedParts(DbObject.Name, new[]
                                        {
                                            FormatStrings.Get(1048352370), FormatStrings.Get(1048352355), FormatStrings.Get(1048353100),
                                            result.Name

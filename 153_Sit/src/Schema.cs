@@ -3,31 +3,31 @@ using Ellavan.SQLA.Sit.ObjectModel;
 using Ellavan.SQLA.Sit.Snapshot.Common;
 
 /// <summary>
-/// Reads the assembly rows of one database, named by Context.Name, and passes them to the snapshot
+/// Reads the assembly rows of one database, named by DbObject.Name, and passes them to the snapshot
 /// builder's assembly consumer.
 /// </summary>
 internal sealed class AssemblyReader : ObjectLoaderBase<Assembly>, DatabaseCollector, IDbLoadable
 {
-    public override SitObjectType Type => SitObjectType.Assembly;
+    public override SitObjectType ObjectKind => SitObjectType.Assembly;
 
-    protected override IDbCommand NameDbCommand()
+    protected override IDbCommand CreateCommand()
     {
-        return SqlContext.CreateAssemblySelectCommand(Context.Name);
+        return Database.CreateAssemblySelectCommand(DbObject.Name);
     }
 
-    protected override IDisposableConsumer<Assembly> NameConsumer()
+    protected override IDisposableConsumer<Assembly> CreateConsumer()
     {
-        return _snapshotBuilder.GetAssemblieConsumer();
+        return Writer.GetAssemblieConsumer();
     }
 
-    protected override Assembly GenerateObject(IDataReader reader)
+    protected override Assembly ReadObject(IDataReader reader)
     {
         Assembly assembly = new Assembly();
 
         // The common fields must be loaded first, because the path below uses assembly.Name.
-        SecurityLoader.LoadDatabaseObject(assembly, FormatStrings.GetString(1048352335), reader, Context.MajorId);
+        SecurityLoader.LoadDatabaseObject(assembly, FormatStrings.GetString(1048352335), reader, DbObject.MajorId);
         // The path is the database name joined with one fixed segment and the assembly name.
-        assembly.Path = SecurityLoader.JoinPrefixedParts(Context.Name, new[] { FormatStrings.GetString(1048352313), assembly.Name });
+        assembly.Path = SecurityLoader.JoinPrefixedParts(DbObject.Name, new[] { FormatStrings.GetString(1048352313), assembly.Name });
 
         return assembly;
 
@@ -39,25 +39,25 @@ internal sealed class AssemblyReader : ObjectLoaderBase<Assembly>, DatabaseColle
 /// </summary>
 internal sealed class AsymmetricKeyReader : ObjectLoaderBase<AsymmetricKey>, DatabaseCollector, IDbLoadable
 {
-    public override SitObjectType Type => SitObjectType.AsymmetricKey;
+    public override SitObjectType ObjectKind => SitObjectType.AsymmetricKey;
 
-    protected override IDbCommand NameDbCommand()
+    protected override IDbCommand CreateCommand()
     {
-        return SqlContext.CreateAsymmetricKeySelectCommand(Context.Name);
+        return Database.CreateAsymmetricKeySelectCommand(DbObject.Name);
     }
 
-    protected override IDisposableConsumer<AsymmetricKey> NameConsumer()
+    protected override IDisposableConsumer<AsymmetricKey> CreateConsumer()
     {
-        return _snapshotBuilder.GetAsymmetricKeyConsumer();
+        return Writer.GetAsymmetricKeyConsumer();
     }
 
-    protected override AsymmetricKey GenerateObject(IDataReader reader)
+    protected override AsymmetricKey ReadObject(IDataReader reader)
     {
         AsymmetricKey key = new AsymmetricKey();
 
-        SecurityLoader.LoadDatabaseObject(key, FormatStrings.GetString(1048352296), reader, Context.MajorId);
+        SecurityLoader.LoadDatabaseObject(key, FormatStrings.GetString(1048352296), reader, DbObject.MajorId);
         // The key path has two fixed segments before the key name, which must already be loaded.
-        key.Path = SecurityLoader.JoinPrefixedParts(Context.Name, new[] { FormatStrings.GetString(1048352370), FormatStrings.GetString(1048352256), key.Name });
+        key.Path = SecurityLoader.JoinPrefixedParts(DbObject.Name, new[] { FormatStrings.GetString(1048352370), FormatStrings.GetString(1048352256), key.Name });
 
         return key;
     }

@@ -2,7 +2,7 @@ using SchemaObject = Ellavan.SQLA.Sit.ObjectModel.Schema;
 
 internal sealed class SchemaStore : SerializerBase<SchemaObject>
 {
-    public string ObjectTypeName
+    public override string TableName
     {
         get { return FormatStrings.Get(1048355762); }
     }
@@ -11,15 +11,15 @@ internal sealed class SchemaStore : SerializerBase<SchemaObject>
     /// Only the path is set here. GetChildName reads the same path back, so the path also serves as
     /// the child's name.
     /// </summary>
-    public SchemaObject CreateSchema(string path)
+    public override SchemaObject Deserialize(string path)
     {
         var result = new SchemaObject();
-        SerializationHelper.SetPath(path, result);
+        SerializationHelper.Split(path, result);
         return result;
     }
 
-    public string GetChildName(SchemaObject theChild)
+    public override string Serialize(SchemaObject theChild)
     {
-        return SerializationHelper.GetPath(theChild);
+        return SerializationHelper.Join(theChild);
     }
 }

@@ -3,21 +3,18 @@ using System;
 
 internal sealed class SearchPropertyListSerializer : SerializerBase<SearchPropertyList>
 {
-	public string GetTypeName()
-	{
-		return SitEntityNames.SearchPropertyListReader;
-	}
+	public override string TableName => SitEntityNames.SearchPropertyListReader;
 
-	public SearchPropertyList Deserialize(string rowIdentifier)
+	public override SearchPropertyList Deserialize(string rowIdentifier)
 	{
 		SearchPropertyList key = new SearchPropertyList();
-		SerializationHelper.ConvertStringToInstance(rowIdentifier, key);
+		SerializationHelper.Split(rowIdentifier, key);
 		return key;
 	}
 
-	public string GetKeyFor(SearchPropertyList instance)
+	public override string Serialize(SearchPropertyList instance)
 	{
 		// As with symmetric keys, no extra key parts are passed here.
-		return SerializationHelper.BuildKey(instance, Array.Empty<object>());
+		return SerializationHelper.Join(instance, Array.Empty<object>());
 	}
 }

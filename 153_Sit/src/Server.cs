@@ -7,26 +7,23 @@ using Ellavan.SQLA.Sit.Snapshot.Common;
 
 internal sealed class ServiceLoader : ObjectLoaderBase<Service>, DatabaseCollector, IDbLoadable
 {
-  public override SitObjectType Kind
-  {
-    get { return SitObjectType.Service; }
-  }
+  public override SitObjectType ObjectKind => SitObjectType.Service;
 
   protected override IDbCommand CreateCommand()
   {
-    return this.sqlQuery.CreateEntityConnectionCommand(this.serviceData.Name);
+    return this.Database.CreateEntityConnectionCommand(this.DbObject.Name);
   }
 
   protected override IDisposableConsumer<Service> CreateConsumer()
   {
-    return this.snapshot.GetServiceConsumer();
+    return this.Writer.GetServiceConsumer();
   }
 
-  protected override Service MapRecord(IDataReader reader)
+  protected override Service ReadObject(IDataReader reader)
   {
     var service = new Service();
-    SecurityLoader.LoadDatabaseObject(service, "Server/Service", reader, this.serviceData.MajorId);
-    service.Path = SecurityLoader.JoinPrefixedParts(this.serviceData.Name, new String[] { FormatStrings.alm(1048354249), "Services", service.Name });
+    SecurityLoader.LoadDatabaseObject(service, "Server/Service", reader, this.DbObject.MajorId);
+    service.Path = SecurityLoader.JoinPrefixedParts(this.DbObject.Name, new String[] { FormatStrings.alm(1048354249), "Services", service.Name });
 
     return service;
   }
@@ -35,22 +32,19 @@ internal sealed class ServiceLoader : ObjectLoaderBase<Service>, DatabaseCollect
 
 internal sealed class DatabaseLoader : CollectorBase<Database>, ServerCollector, IDbLoadable
 {
-  public override SitObjectType Kind
-  {
-    get { return SitObjectType.Database; }
-  }
+  public override SitObjectType ObjectKind => SitObjectType.Database;
 
   protected override IDbCommand CreateCommand()
   {
-    return this.sqlQuery.CreateDataBaseConnectionCommand();
+    return this.Database.CreateDataBaseConnectionCommand();
   }
 
   protected override IDisposableConsumer<Database> CreateConsumer()
   {
-    return this.snapshot.GetDatabasesConsumer();
+    return this.Writer.GetDatabasesConsumer();
   }
 
-  protected override Database MapRecord(IDataReader reader)
+  protected override Database ReadObject(IDataReader reader)
   {
     var db = new Database();
 
@@ -65,7 +59,7 @@ internal sealed class DatabaseLoader : CollectorBase<Database>, ServerCollector,
 
     // Containment and replica_id are read only at agSqlLevel Version11 or above; below it
     // containment stays null and no database counts as an availability group member.
-    if (this.agSqlLevel >= SqlServerVersions.Version11)
+    if (this.ServerVersion >= SqlServerVersions.Version11)
     {
       db.Containment = GetContainment(SqlHelper.GetValue<Byte>(reader, "containment"));
       db.IsAg = SqlHelper.GetValue<Guid?>(reader, "replica_id") != null;
@@ -77,7 +71,7 @@ internal sealed class DatabaseLoader : CollectorBase<Database>, ServerCollector,
     }
 
     // The traced check runs here so each rejected database is reported once, and owner id and size
-    // are loaded only for accepted ones. A failed load sets IsInvalid, which IsUsable then
+    // are loaded only for accepted ones. A failed load sets IsInvalid, which ShouldRaise then
     // rejects.
     if (IsDatabaseAcceptable(db, true))
       BuildDatabaseDetail(db);
@@ -85,9 +79,9 @@ internal sealed class DatabaseLoader : CollectorBase<Database>, ServerCollector,
     return db;
   }
 
-  protected override Boolean IsUsable(Database db)
+  protected override Boolean ShouldRaise(Database db)
   {
-    // Same rules without tracing, since MapRecord has already reported the reason.
+    // Same rules without tracing, since ReadObject has already reported the reason.
     return IsDatabaseAcceptable(db, false);
   }
 
@@ -106,7 +100,7 @@ internal sealed class DatabaseLoader : CollectorBase<Database>, ServerCollector,
       case (Byte)10: return DbState.OFFLINE_SECONDARY;
 
 
-      // Codes 8 and 9 and anything above 10 have no mapping and throw out of MapRecord.
+      // Codes 8 and 9 and anything above 10 have no mapping and throw out of ReadObject.
       default: throw new InvalidCastException(string.Format(ErrorMessages.UnsupportedCast, state, "state"));
     }
 
@@ -198,7 +192,7 @@ internal sealed class DatabaseLoader : CollectorBase<Database>, ServerCollector,
 
   private void LoadDboId(Database db)
   {
-    using (var cmd = this.sqlQuery.CreateDatabaseDBOIDCommand(db.Name))
+    using (var cmd = this.Database.CreateDatabaseDBOIDCommand(db.Name))
     using (var reader = cmd.ExecuteReader(CommandBehavior.Default))
     {
       // If several rows come back the last one wins; with none, DboId keeps its prior value.
@@ -213,7 +207,7 @@ internal sealed class DatabaseLoader : CollectorBase<Database>, ServerCollector,
 
   private void LoadSize(Database db)
   {
-    using (var cmd = this.sqlQuery.CreateDatabaseSizeCommand(db.Name))
+    using (var cmd = this.Database.CreateDatabaseSizeCommand(db.Name))
     using (var reader = cmd.ExecuteReader(CommandBehavior.Default))
     {
       while (reader.Read())

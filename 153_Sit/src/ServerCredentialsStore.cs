@@ -6,22 +6,19 @@ using Ellavan.SQLA.Sit.Snapshot.Common;
 
 internal sealed class ServerCredentialsStore : CollectorBase<ServerCredentials>, ServerCollector, IDbLoadable
 {
-    public override SitObjectType GetObjectType()
-    {
-        return SitObjectType.ServerCredentials;
-    }
+    public override SitObjectType ObjectKind => SitObjectType.ServerCredentials;
 
     protected override IDbCommand CreateCommand()
     {
-        return Context.CreateServerCredentialsCommand();
+        return Database.CreateServerCredentialsCommand();
     }
 
     protected override IDisposableConsumer<ServerCredentials> CreateConsumer()
     {
-        return Settings.GetServerCredentialsConsumer();
+        return Writer.GetServerCredentialsConsumer();
     }
 
-    protected override ServerCredentials ReadEntity(IDataReader reader)
+    protected override ServerCredentials ReadObject(IDataReader reader)
     {
         var result = new ServerCredentials();
         SecurityLoader.LoadSecurableObject(result, FormatStrings.Get(1048348405), FormatStrings.Get(1048352479), reader, false);

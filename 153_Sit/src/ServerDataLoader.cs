@@ -8,34 +8,31 @@ using SitServer = Ellavan.SQLA.Sit.ObjectModel.Server;
 
 internal sealed class ServerDataLoader : CollectorBase<SitServer>, ServerCollector, IDbLoadable
 {
-    public override SitObjectType ObjectType
-    {
-        get { return SitObjectType.Server; }
-    }
+    public override SitObjectType ObjectKind => SitObjectType.Server;
 
     protected override IDbCommand CreateCommand()
     {
-        return m_Context.GetServer();
+        return Database.GetServer();
     }
     protected override IDisposableConsumer<SitServer> CreateConsumer()
     {
-        return m_Header.GetServerConsumer();
+        return Writer.GetServerConsumer();
     }
     /// <summary>
-    /// Fills and returns the shared m_Server rather than a new object, so each record overwrites
+    /// Fills and returns the shared Server rather than a new object, so each record overwrites
     /// the previous one.
     /// </summary>
-    protected override SitServer ReadRecord(IDataReader reader)
+    protected override SitServer ReadObject(IDataReader reader)
     {
-        m_Server.Name = reader.GetValue<string>(cs_Name);
-        m_Server.MachineName = reader.GetValue<string>("MachineName");
-        m_Server.Version = Version.Parse(reader.GetValue<string>("Version"));
-        m_Server.Path = m_Server.Name;
-        m_Server.MajorId = 0;
-        m_Server.Owner = 1; // sa
+        Server.Name = reader.GetValue<string>(cs_Name);
+        Server.MachineName = reader.GetValue<string>("MachineName");
+        Server.Version = Version.Parse(reader.GetValue<string>("Version"));
+        Server.Path = Server.Name;
+        Server.MajorId = 0;
+        Server.Owner = 1; // sa
 
-        __ParseServerInfo(m_Server);
-        return m_Server;
+        __ParseServerInfo(Server);
+        return Server;
     }
 
     private void __ParseServerInfo(SitServer sitServer)
@@ -44,14 +41,14 @@ internal sealed class ServerDataLoader : CollectorBase<SitServer>, ServerCollect
         sitServer.ContainedDatabaseAuthentication = false;
         sitServer.CommonCriteriaComplianceEnabled = false;
 
-        using (var command = m_Context.GetServerInfo())
+        using (var command = Database.GetServerInfo())
         using (var reader = command.ExecuteReader())
         {
             while (reader.Read())
             {
                 // Checked per row. A cancel stops mid-result, and the using blocks still dispose
                 // the reader and command.
-                m_CancellationToken.ThrowIfCancellationRequested();
+                Cancellation.ThrowIfCancellationRequested();
                 __ParseServerInfo(sitServer, reader);
             }
         }

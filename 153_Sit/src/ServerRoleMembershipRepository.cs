@@ -5,23 +5,20 @@ using Ellavan.SQLA.Sit.Snapshot.Common;
 
 internal sealed class ServerRoleMembershipRepository : CollectorBase<RoleMembership>, ServerCollector, IDbLoadable
 {
-	public override SitObjectType TableKind()
-	{
-		return SitObjectType.ServerRoleMembership;
-	}
+	public override SitObjectType ObjectKind => SitObjectType.ServerRoleMembership;
 
 	protected override IDbCommand CreateCommand()
 	{
-		return SqlContext.CreateServerRoleMembersCommand();
+		return Database.CreateServerRoleMembersCommand();
 	}
 
 	protected override IDisposableConsumer<RoleMembership> CreateConsumer()
 	{
 		// Each row becomes one membership that links a role id to a member id.
-		return Snapshot.GetMembershipsConsumer();
+		return Writer.GetMembershipsConsumer();
 	}
 
-	protected override RoleMembership ReadRecord(IDataReader reader)
+	protected override RoleMembership ReadObject(IDataReader reader)
 	{
 		// Both ids are read as int.
 		return new RoleMembership

@@ -27,7 +27,7 @@ internal sealed class ServerRoleReader : CollectorBase<ServerRole>, ServerCollec
         return this.CachedData.GetServerRolesConsumer();
     }
 
-    protected override ServerRole ReadRecord(IDataReader reader)
+    protected override ServerRole ReadObject(IDataReader reader)
     {
         // Rows of any other principal type yield null. The match is exact and case-sensitive.
         if (SqlHelper.GetValue<string>(reader, "principal_type") != "SERVER_ROLE")

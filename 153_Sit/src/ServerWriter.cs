@@ -7,9 +7,9 @@ internal sealed class ServerWriter : IServerWriter
     private readonly Ellavan.Common.Compression.ZipArchiveStream archiveStream;
     private readonly string TmpDir;
     private readonly ArchiveHelper factory;
-    private readonly Ellavan.SQLA.Common.CancellationToken token;
+    private readonly Ellavan.Common.Sit.Cancellation.CancellationToken token;
 
-    public ServerWriter(Ellavan.Common.Compression.ZipArchiveStream stream, string tmpdir, Ellavan.SQLA.Common.CancellationToken cancellationToken)
+    public ServerWriter(Ellavan.Common.Compression.ZipArchiveStream stream, string tmpdir, Ellavan.Common.Sit.Cancellation.CancellationToken cancellationToken)
     {
         this.archiveStream = stream;
         // Temporary files live in a "flush" subfolder of tmpdir. It is created here if missing, so

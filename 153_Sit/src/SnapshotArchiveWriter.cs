@@ -1,3 +1,4 @@
+using CancellationToken = Ellavan.Common.Sit.Cancellation.CancellationToken;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+using CancellationToken = Ellavan.Common.Sit.Cancellation.CancellationToken;
 using System;
 using System.Data;
 using Ellavan.SQLA.Common;

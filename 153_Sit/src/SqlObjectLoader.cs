@@ -5,19 +5,16 @@ using Ellavan.SQLA.Sit.Snapshot.Common;
 
 internal sealed class SqlObjectLoader : ObjectLoaderBase<SqlObject>, DatabaseCollector, IDbLoadable
 {
-	public override SitObjectType GetObjectKind()
-	{
-		return SitObjectType.SqlObject;
-	}
+	public override SitObjectType ObjectKind => SitObjectType.SqlObject;
 
 	protected override IDbCommand CreateCommand()
 	{
-		return sqlCommandBuilder.GetListSqlObjectsCmd(src.Name);
+		return Database.GetListSqlObjectsCmd(DbObject.Name);
 	}
 
 	protected override IDisposableConsumer<SqlObject> CreateConsumer()
 	{
-		return scope.GetObjectConsumer();
+		return Writer.GetObjectConsumer();
 	}
 
 	protected override SqlObject ReadObject(IDataReader rd)
@@ -25,7 +22,7 @@ internal sealed class SqlObjectLoader : ObjectLoaderBase<SqlObject>, DatabaseCol
 		string value = SqlHelper.GetValue<string>(rd, FormatStrings.alm(1048352497));
 		string value2 = SqlHelper.GetValue<string>(rd, FormatStrings.alm(1048353487));
 		// The type code and its description together decide the mapped type.
-		SqlObjectType soType = SecurityLoader.ToSqlObjectType(value, value2, sqlAudit);
+		SqlObjectType soType = SecurityLoader.ToSqlObjectType(value, value2, Logger);
 		// User tables yield null instead of an object.
 		if (soType == SqlObjectType.USER_TABLE)
 		{
@@ -36,7 +33,7 @@ internal sealed class SqlObjectLoader : ObjectLoaderBase<SqlObject>, DatabaseCol
 		sqlObject.SOTypeCode = value;
 		sqlObject.SOTypeDesc = value2;
 		// Remaining columns are read only after the type fields are set.
-		SecurityLoader.LoadSqlObject(rd, sqlObject, src.MajorId, src.Name);
+		SecurityLoader.LoadSqlObject(rd, sqlObject, DbObject.MajorId, DbObject.Name);
 		return sqlObject;
 	}
 }

@@ -5,7 +5,7 @@ using System.Data;
 using Ellavan.SQLA.Common.Helpers;
 
 /// <summary>
-/// Reads data types for a single database, the one given by DbScoped.
+/// Reads data types for a single database, the one given by DbObject.
 /// </summary>
 internal sealed class SqlTypeReader : ObjectLoaderBase<SqlType>, DatabaseCollector, IDbLoadable
 {
@@ -27,7 +27,7 @@ internal sealed class SqlTypeReader : ObjectLoaderBase<SqlType>, DatabaseCollect
         return this.CachedData.GetTypeConsumer();
     }
 
-    protected override SqlType ReadRecord(IDataReader reader)
+    protected override SqlType ReadObject(IDataReader reader)
     {
         // typeId is reused below as ParentId.Id, tagged as a Schema within this database.
         var typeId = SqlHelper.GetValue<int>(reader, "user_type_id");

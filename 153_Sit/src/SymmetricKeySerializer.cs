@@ -3,22 +3,19 @@ using System;
 
 internal sealed class SymmetricKeySerializer : SerializerBase<SymmetricKey>
 {
-	public string GetTypeName()
-	{
-		return SitEntityNames.SymmetricKeyReader;
-	}
+	public override string TableName => SitEntityNames.SymmetricKeyReader;
 
-	public SymmetricKey Deserialize(string rowIdentifier)
+	public override SymmetricKey Deserialize(string rowIdentifier)
 	{
 		SymmetricKey key = new SymmetricKey();
-		SerializationHelper.ConvertStringToInstance(rowIdentifier, key);
+		SerializationHelper.Split(rowIdentifier, key);
 		return key;
 	}
 
-	public string GetKeyFor(SymmetricKey instance)
+	public override string Serialize(SymmetricKey instance)
 	{
 		// No extra key parts are passed, so the key holds nothing beyond what BuildKey takes from
 		// the instance.
-		return SerializationHelper.BuildKey(instance, Array.Empty<object>());
+		return SerializationHelper.Join(instance, Array.Empty<object>());
 	}
 }

@@ -1,9 +1,10 @@
+using System;
 using Ellavan.SQLA.Sit.ObjectModel;
 
 
 internal sealed class TcpEndPointDescriptor : SerializerBase<TcpEndPoint>
 {
-    public string Category
+    public override string TableName
     {
         get
         {
@@ -11,11 +12,11 @@ internal sealed class TcpEndPointDescriptor : SerializerBase<TcpEndPoint>
         }
     }
 
-    public string GetContent(TcpEndPoint instance)
+    public override string Serialize(TcpEndPoint instance)
     {
         // The extra values follow the common object fields in this fixed order, with enums written
         // through GetEnumValue. A parser must read them back in the same positions.
-        return SerializationHelper.GetFormattedSitObject(instance, new object[]
+        return SerializationHelper.Join(instance, new object[]
         {
             SerializationHelper.GetEnumValue(instance.Protocol),
             SerializationHelper.GetEnumValue(instance.EndPointType),
@@ -25,5 +26,19 @@ internal sealed class TcpEndPointDescriptor : SerializerBase<TcpEndPoint>
             instance.IsDynamicPort,
             instance.IpAddress
         });
+    }
+
+    public override TcpEndPoint Deserialize(string data)
+    {
+        var point = new TcpEndPoint();
+        string[] f = SerializationHelper.Split(data, point, 7);
+        point.Protocol = (EndPointProtocol)Enum.Parse(typeof(EndPointProtocol), f[0]);
+        point.EndPointType = (EndPointType)Enum.Parse(typeof(EndPointType), f[1]);
+        point.State = (EndPointState)Enum.Parse(typeof(EndPointState), f[2]);
+        point.IsAdmin = bool.Parse(f[3]);
+        point.Port = int.Parse(f[4]);
+        point.IsDynamicPort = bool.Parse(f[5]);
+        point.IpAddress = f[6];
+        return point;
     }
 }

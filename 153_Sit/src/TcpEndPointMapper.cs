@@ -12,15 +12,15 @@ internal sealed class TcpEndPointMapper : CollectorBase<TcpEndPoint>, ServerColl
 {
 	protected override System.Data.IDbCommand CreateCommand()
 	{
-		return base.commandFactory.CreateConnectionCommandOfTransport();
+		return Database.CreateConnectionCommandOfTransport();
 	}
 
 	protected override IDisposableConsumer<TcpEndPoint> CreateConsumer()
 	{
-		return base.sqlaReader.GetTcpEndPointsConsumer();
+		return Writer.GetTcpEndPointsConsumer();
 	}
 
-	protected override TcpEndPoint ReadEntity(IDataReader reader)
+	protected override TcpEndPoint ReadObject(IDataReader reader)
 	{
 		TcpEndPoint point = new TcpEndPoint();
 		// Shared endpoint fields load first; the TCP columns below fill only the subclass fields.
@@ -33,8 +33,5 @@ internal sealed class TcpEndPointMapper : CollectorBase<TcpEndPoint>, ServerColl
 		return point;
 	}
 
-	public override SitObjectType GetObjectClass()
-	{
-		return SitObjectType.TcpEndPoint;
-	}
+	public override SitObjectType ObjectKind => SitObjectType.TcpEndPoint;
 }

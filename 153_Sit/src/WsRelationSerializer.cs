@@ -2,13 +2,13 @@ using Ellavan.SQLA.Sit.ObjectModel;
 
 internal sealed class WsRelationSerializer : SerializerBase<WsRelation>
 {
-    public string TypeKey => FormatStrings.Get(1048355037);
+    public override string TableName => FormatStrings.Get(1048355037);
 
     /// <summary>
     /// Fields are child then parent, the same order Serialize writes. A part that is not numeric
     /// makes int.Parse throw.
     /// </summary>
-    public WsRelation Parse(string value)
+    public override WsRelation Deserialize(string value)
     {
         string[] parts = SerializationHelper.Split(value, 2);
         return new WsRelation
@@ -18,7 +18,7 @@ internal sealed class WsRelationSerializer : SerializerBase<WsRelation>
         };
     }
 
-    public string Serialize(WsRelation relation)
+    public override string Serialize(WsRelation relation)
     {
         object[] parts = new object[2];
         parts[0] = relation.Child;

@@ -1,3 +1,4 @@
+using CancellationToken = Ellavan.Common.Sit.Cancellation.CancellationToken;
 using Ellavan.SQLA.Common;
 using Ellavan.SQLA.Sit.Collect;
 using Ellavan.SQLA.Sit.Configuration;

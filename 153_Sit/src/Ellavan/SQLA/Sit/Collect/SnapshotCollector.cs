@@ -14,7 +14,7 @@ using Ellavan.SQLA.Sit.Snapshot;
 using GroupMembersPagedAsyncLookup = Ellavan.SQLA.Sit.Membership.GroupMembersPagedAsyncLookup;
 using LogHelper = Ellavan.SQLA.Common.LogUtils.LogHelper;
 using CollectLogger = Ellavan.SQLA.Common.LogUtils.CollectLogger;
-using CancellationToken = Ellavan.SQLA.Common.CancellationToken;
+using CancellationToken = Ellavan.Common.Sit.Cancellation.CancellationToken;
 
 namespace Ellavan.SQLA.Sit.Collect
 {
@@ -207,7 +207,7 @@ namespace Ellavan.SQLA.Sit.Collect
 					using (var validator = CreateGroupMembersValidator(machineName, token))
 					{
 						var server_details = ResolveObjects(validator);
-						server_details.Initialize();
+						server_details.StartWorker();
 						var databases = new List<ObjectModel.Database>();
 						// Server jobs fill the databases list through the ObjectResolved handler,
 						// so this must finish before the database jobs start.
@@ -215,7 +215,7 @@ namespace Ellavan.SQLA.Sit.Collect
 						ExecuteDatabasesAcquisitionJobs(serverObject, acquisitionJob, databases, server_details);
 						// Memberships are resolved only after both logins and database users have
 						// been registered.
-						server_details.ResolveMemberships();
+						server_details.StopWorker();
 					}
 				}
 			}
@@ -458,7 +458,7 @@ namespace Ellavan.SQLA.Sit.Collect
 			}
 			if (sitObject is ObjectModel.Login login)
 			{
-				server_details.Register(login);
+				server_details.AddLogin(login);
 			}
 		}
 
@@ -491,7 +491,7 @@ namespace Ellavan.SQLA.Sit.Collect
 			var sitObject = args.SitObject;
 			if (sitObject is ObjectModel.User)
 			{
-				databaseAcquisitionDataDetails.Register((ObjectModel.User) sitObject);
+				databaseAcquisitionDataDetails.AddUser((ObjectModel.User) sitObject);
 			}
 		}
 
@@ -540,7 +540,7 @@ namespace Ellavan.SQLA.Sit.Collect
 
 		private CollectContext ResolveObjects(IGroupMembersPagedAsyncLookup asyncLookupProvider)
 		{
-			var serverDetails = new SqlServerObjectResolver(
+			var serverDetails = new GroupMembershipSync(
 				asyncLookupProvider,
 				configuration.MembershipConfiguration,
 				consumer,

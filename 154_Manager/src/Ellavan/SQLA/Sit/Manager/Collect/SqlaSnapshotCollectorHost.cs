@@ -14,7 +14,7 @@ using Ellavan.Common.Sit.Tracer;
 using Ellavan.SQLA.Sit.Collect;
 using Ellavan.SQLA.Sit.Configuration;
 using Ellavan.SQLA.Sit.Snapshot;
-using CancellationTokenSource = Ellavan.SQLA.Common.CancellationTokenSource;
+using CancellationTokenSource = Ellavan.Common.Sit.Cancellation.CancellationTokenSource;
 
 namespace Ellavan.SQLA.Sit.Manager.Collect
 {
