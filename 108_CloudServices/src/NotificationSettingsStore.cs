@@ -1,6 +1,8 @@
 using Ellavan.Auditing.Services;
 using Ellavan.O365.CloudServices;
 using System;
+// The same settings stand in Ellavan.Auditing.Services under this name (3/3 members).
+using NotificationSettings = Ellavan.Auditing.Services.MessageThrottlingNotificationSettings;
 
 internal sealed class NotificationSettingsStore
 {
