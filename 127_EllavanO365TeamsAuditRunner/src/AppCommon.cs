@@ -65,14 +65,14 @@ namespace Ellavan.O365.Teams.AuditRunner
             if (!notificationSettings.EmailRecipients.Any(x => x.IsEnabled))
             {
                 Logger.Warning(AuditRunnerStrings.sNoRecepientsCatch);
-                return CompletionCode.MinorIssue;
+                return CompletionCode.Warning;
             }
 
             Logger.Info(AuditRunnerStrings.sTrialExpirationNotification); 
 
             // The mail is sent as a successful-run message; the returned code comes from
             // processing the send result against the health log.
-            return new EmailSender(new EmailGenerator(EmailType.TrialExpiredWarning, monitoringPlanId, license, notificationSettings, CompletionCode.Success, mpWorkingFolder))
+            return new EmailSender(new EmailGenerator(EmailType.LicenseExpired, monitoringPlanId, license, notificationSettings, CompletionCode.Success, mpWorkingFolder))
                 .SendEmail(cancellationToken)
                 .ProcessResult(healthLog, out var __);
         }

@@ -9,6 +9,7 @@ using Ellavan.O365.Teams.Common.Configuration.Model;
 using Ellavan.O365.Teams.Common.Licenses;
 using Ellavan.O365.Teams.Common.Logging;
 using Ellavan.O365.Teams.Common.Logging.HealthLog;
+using HealthLog = Ellavan.O365.Teams.Common.Logging.HealthLog;
 using Ellavan.O365.Teams.AuditRunner.Workflows;
 
 namespace Ellavan.O365.Teams.AuditRunner
@@ -103,7 +104,7 @@ namespace Ellavan.O365.Teams.AuditRunner
                 license = new LicenseManager(configServer).GetLicense();
                 if (license == null || !license.IsValid())
                 {
-                    completionCode = CompletionCode.MinorIssue;
+                    completionCode = CompletionCode.Warning;
                     var (keepRunning, reportLicenseExpired) = OnInvalidLicense();
 
                     // A missing licence and an invalid one take different paths: only the second
@@ -119,7 +120,7 @@ namespace Ellavan.O365.Teams.AuditRunner
                     {
                         if (reportLicenseExpired)
                         {
-                            completionCode = CompletionCode.MinorIssue;
+                            completionCode = CompletionCode.Warning;
                             healthLog.WriteEvent(HealthLog.Events.CommonErrorAllItemsEvent(Common.Properties.Resources.LicenseExpired));
                             AppCommon.NotifyLicenseExpired(monitoringPlanId, mpWorkingFolder, plan.Notification, license, healthLog, cancellationToken);
                         }
@@ -144,7 +145,7 @@ namespace Ellavan.O365.Teams.AuditRunner
                     healthLog = GetHealthLog(name);
                 }
                 WorkflowHelper.NotifyCommonError(ex, name == null ? HealthLog.Events.CommonErrorWithoutMonitoringPlan: HealthLog.Events.CommonErrorAllItemsEvent, healthLog);
-                completionCode = CompletionCode.MinorIssue;
+                completionCode = CompletionCode.Warning;
             }
             catch (OperationCanceledException)
             {
@@ -156,7 +157,7 @@ namespace Ellavan.O365.Teams.AuditRunner
             catch (Exception ex)
             {
                 WorkflowHelper.NotifyUnexpectedError(ex, plan == null ? HealthLog.Events.CommonErrorWithoutMonitoringPlan : HealthLog.Events.CommonErrorAllItemsEvent, healthLog);
-                completionCode = CompletionCode.MinorIssue;
+                completionCode = CompletionCode.Warning;
             }
             finally
             {

@@ -1,24 +1,17 @@
+using System.Linq;
 using Ellavan.O365.Teams.Collector;
 using Ellavan.O365.Teams.Common;
-using Ellavan.O365.Teams.Common.AzureAD;
-using Ellavan.O365.Teams.Common.Certificate;
-using Ellavan.O365.Teams.Common.Compatibility;
-using Ellavan.O365.Teams.Common.Configuration.Xml;
 using Ellavan.O365.Teams.Common.Logging;
 using Ellavan.O365.Teams.Common.Logging.HealthLog;
-using Ellavan.O365.Teams.Common.Proxy.RemotePowerShell;
-using Ellavan.O365.Teams.Common.Security;
-using Ellavan.O365.Teams.Common.SPO;
 using Ellavan.O365.Teams.Common.Status;
 using Ellavan.O365.Teams.Common.Utils;
 using Ellavan.O365.Teams.Common.Utils.Extensions;
-using Ellavan.O365.Teams.Common.Utils.Utilities;
 using Ellavan.O365.Teams.SIT;
 using Ellavan.O365.Teams.Snapshots;
-using Ellavan.O365.Teams.Snapshots.Storage;
 using Ellavan.O365.Teams.Changes;
 using Ellavan.O365.Teams.Changes.Delivery.AuditCore;
 using Ellavan.O365.Teams.AuditRunner.Workflows;
+using Ellavan.O365.Teams.AuditRunner.Properties;
 
 // ReSharper disable once CheckNamespace
 
@@ -31,6 +24,14 @@ namespace Ellavan.O365.Teams.AuditRunner
     public abstract class SitAuditRunner : AuditRunner
     {
         protected StatusUpdater taskStatusUpdater;
+
+        /// <summary>
+        /// A SIT task; its arguments are the process's (the plan ID first).
+        /// </summary>
+        protected SitAuditRunner()
+            : base(AuditTaskType.Sit, System.Environment.GetCommandLineArgs().Skip(1).ToArray())
+        {
+        }
 
         protected override IHealthLog GetHealthLog()
         {
@@ -54,7 +55,7 @@ namespace Ellavan.O365.Teams.AuditRunner
         {
         }
 
-        protected override (bool licenseIsValid, bool activityRecordsStored) OnInvalidLicense()
+        protected override (bool keepRunning, bool reportLicenseExpired) OnInvalidLicense()
         {
             return (false, false);
         }
@@ -67,13 +68,14 @@ namespace Ellavan.O365.Teams.AuditRunner
         {
             // The general SIT lock is held only while the per-collector locks are taken, so two
             // runs cannot interleave their lock attempts.
-            using (var runningMutex = new ExclusiveAccess(ExclusiveAccess.SIT_GENERAL, monitoringPlainId, cancellationToken, true))
+            using (var runningMutex = new ExclusiveAccess(AppCommon.CoreSitCollectMutex, monitoringPlainId, cancellationToken, true))
             {
                 // Each collector set gets its own lock, so runs covering different sets do not
                 // block each other.
                 if((collectorsToRun & WorkflowHelper.COLLECTORS_SET.AzureAD) == WorkflowHelper.COLLECTORS_SET.AzureAD)
                 {
-                    runningAzureAdSitMutex = new ExclusiveAccess(ExclusiveAccess.SIT_AZUREAD, monitoringPlainId, cancellationToken);
+                    // Created unlocked: TryLock decides whether this run waits or is skipped.
+                    runningAzureAdSitMutex = new ExclusiveAccess(AppCommon.SitCollectAzureAdMutex, monitoringPlainId, cancellationToken, false);
                     if (!runningAzureAdSitMutex.TryLock())
                     {
                         // A scope-change run waits for the lock rather than being skipped, so the
@@ -95,7 +97,7 @@ namespace Ellavan.O365.Teams.AuditRunner
                 {
                     // The lock object is kept in a field so it stays held after this method
                     // returns.
-                    runningSpoSitMutex = new ExclusiveAccess(ExclusiveAccess.SIT_SPO, monitoringPlainId, cancellationToken);
+                    runningSpoSitMutex = new ExclusiveAccess(AppCommon.SitCollectSpoMutex, monitoringPlainId, cancellationToken, false);
                     if (!runningSpoSitMutex.TryLock())
                     {
                         if (isScopeChangedRun)
@@ -118,13 +120,13 @@ namespace Ellavan.O365.Teams.AuditRunner
         protected bool TryLockSitUploadMutex(string monitoringPlainId)
         {
             // The lock is kept in a field so the caller holds it after a successful try.
-            runningSitUploadMutex = new ExclusiveAccess(ExclusiveAccess.SIT_UPLOAD, monitoringPlainId, cancellationToken);
+            runningSitUploadMutex = new ExclusiveAccess(AppCommon.SitUploadMutex, monitoringPlainId, cancellationToken, false);
             return runningSitUploadMutex.TryLock();
         }
 
         protected void LockSitUploadMutex(string monitoringPlainId)
         {
-            runningSitUploadMutex = new ExclusiveAccess(ExclusiveAccess.SIT_UPLOAD, monitoringPlainId, cancellationToken, true);
+            runningSitUploadMutex = new ExclusiveAccess(AppCommon.SitUploadMutex, monitoringPlainId, cancellationToken, true);
         }
 
         protected override void Finish()

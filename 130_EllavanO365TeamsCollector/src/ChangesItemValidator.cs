@@ -6,6 +6,11 @@ namespace Ellavan.O365.Teams.Collector
 {
 	public class ChangesItemValidator : ItemValidator, IItemValidator
 	{
+		public ChangesItemValidator(SingleItemCollectorContext context)
+			: base(context, nameof(TeamsChangesServiceConnector))
+		{
+		}
+
 		/// <summary>
 		/// Fails the item when it is a duplicate, using the changes-processing error text.
 		/// </summary>

@@ -21,6 +21,19 @@ namespace Ellavan.O365.Teams.Common
 
         Cancelled = 0x0010,
 
-        InvalidConfiguration = 0x0020
+        InvalidConfiguration = 0x0020,
+
+        /// <summary>
+        /// An error (warning) outside the collector's own handling: it carries the Error
+        /// (Warning) bit as well, so the plain tests for Error and Warning still see it.
+        /// </summary>
+        CollectorCommonError = 0x0040 | Error,
+
+        CollectorCommonWarning = 0x0080 | Warning,
+
+        /// <summary>
+        /// A warning about the connection to the service, kept apart from the stored results.
+        /// </summary>
+        ConnectionWarning = 0x0100 | Warning
     }
 }

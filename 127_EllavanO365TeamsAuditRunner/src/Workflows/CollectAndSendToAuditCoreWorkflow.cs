@@ -41,7 +41,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
 
         public bool StoreCompletionResult => true;
 
-        public AuditTaskType AuditTaskType => AuditTaskType.SIT;
+        public AuditTaskType AuditTaskType => AuditTaskType.Sit;
 
         public CompletionCode Run(SingleItemCollectorContext context)
         {
@@ -139,7 +139,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
                         // Records are disposed only after both storages have received them.
                         nodesToSave.ForEach(r => r.Dispose()); //dispose after sent and written successfully            
 
-                        collectorCompletionCode |= CompletionCode.Succeeded;
+                        collectorCompletionCode |= CompletionCode.Success;
                     }
                     catch (TeamsCollectorException)
                     {
@@ -225,7 +225,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
 
         private CompletionCode Send(INodeStorageManager storageManager, IHealthLog healthLog, CancellationToken ct)
         {
-            var result = CompletionCode.Succeeded;
+            var result = CompletionCode.Success;
             int counter = 0;
             try
             {                
@@ -246,7 +246,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
 
                         // A support-contact error counts as a warning, and any other collector
                         // error counts as an error.
-                        if (e.Annotation == ErrorMessages.CommonErrorPleaseContactSupport)
+                        if (e.Annotation == ActivityRecordsSender.AUDIT_ARCHIVE_BUSY)
                         {
                             healthLog.WriteEvent(Events.CommonWarningEvent(Resources.UnableToStoreChangesToAuditArchive.AsFormat(e.Message)));
                             result |= CompletionCode.Warning;
@@ -259,7 +259,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
 
                         // These two errors stop all further sending. The failed storage is then
                         // left in place, since the remove step below is skipped.
-                        if (e.Annotation == ErrorMessages.CommonErrorPleaseContactSupport || e.Annotation == ErrorMessages.CommonErrorRestartApplication)
+                        if (e.Annotation == ActivityRecordsSender.AUDIT_ARCHIVE_BUSY || e.Annotation == ActivityRecordsSender.AUDIT_ARCHIVE_UNAVAILABLE)
                         {
                             break;
                         }

@@ -24,7 +24,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
 
         public bool StoreCompletionResult => false;
 
-        public AuditTaskType AuditTaskType => AuditTaskType.Collect;
+        public AuditTaskType AuditTaskType => AuditTaskType.Sit;
 
         /// <summary>
         /// Runs every collector in its own thread for one scope item and ORs their codes together.

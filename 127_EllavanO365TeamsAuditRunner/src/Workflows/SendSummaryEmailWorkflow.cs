@@ -34,7 +34,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
 
         public bool StoreCompletionResult => false;
 
-        public AuditTaskType AuditTaskType => AuditTaskType.SendEmail;
+        public AuditTaskType AuditTaskType => AuditTaskType.Changes;
 
         public CompletionCode Run(AllItemsCollectorContext context)
         {
@@ -46,7 +46,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
                 : WorkflowHelper.ResultsKeeper.GetCompletionResult(context.MonitoringPlanWorkingFolder, true) & ~CompletionCode.ConnectionWarning;
 
             var emailRepositoriesList = _emailsStorageManagersDelegate(context);
-            var emailSenderCode = CompletionCode.Successful;
+            var emailSenderCode = CompletionCode.Success;
             try
             {
                 // Returning here skips DbCleanup, so stored e-mail data and saved results stay in
@@ -57,7 +57,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
                     return emailSenderCode;
                 }
 
-                var generator = new EmailGenerator(EmailType.Summary,
+                var generator = new EmailGenerator(EmailType.Summaries,
                     context.MonitoringPlanId,
                     _license, _notificationSettings,
                     completionCode,
@@ -76,7 +76,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
 
                 // Cleanup runs on success, or when sending failed and no message went out. A
                 // partial failure after some messages were sent keeps the data.
-                if (emailSenderCode == CompletionCode.Successful)
+                if (emailSenderCode == CompletionCode.Success)
                 {
                     DbCleanup(emailRepositoriesList, context.MonitoringPlanWorkingFolder);
                 }
@@ -94,7 +94,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
                 // Stored data is cleared even after an unexpected error, and the run is then
                 // reported as LoggerError.
                 DbCleanup(emailRepositoriesList, context.MonitoringPlanWorkingFolder);
-                return CompletionCode.LoggerError;
+                return CompletionCode.Error;
             }
             finally
             {

@@ -47,7 +47,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
         /// </summary>
         public bool StoreCompletionResult => false;
 
-        public AuditTaskType AuditTaskType => AuditTaskType.SitUploader;
+        public AuditTaskType AuditTaskType => AuditTaskType.SitUpload;
 
         public CompletionCode Run(AllItemsCollectorContext context)
         {
@@ -60,7 +60,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
                 {
                     // Nothing has been collected yet; returning here also runs the finally block,
                     // so unused items are still deleted before leaving.
-                    if (session.State == SessionState.NotStarted)
+                    if (session.State == SessionState.Empty)
                     {
                         Logger.Info("Zero session is not started yet, postpone uploading.");
                         return CompletionCode.Success;
@@ -69,7 +69,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
                     zeroSessionTime = databaseSessionManager.GetZeroSessionDateTime();
                     // An Uploaded session is skipped unless the database session is missing or
                     // older; any other state always proceeds to upload.
-                    if (session.State == SessionState.Uploaded && !NeedsToBeUpdated(zeroSessionTime, session))
+                    if (session.State == SessionState.Old && !NeedsToBeUpdated(zeroSessionTime, session))
                     {
                         return CompletionCode.Success;
                     }
@@ -99,21 +99,21 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
                         // GetLatestSession was built from these same item ids.
                         SitItemSession itemSession = session.SessionsPerItem.First(i => i.ItemId == scopeItem.ItemId);
 
-                        // Only fragments in the Completed state are loaded; all other states are
+                        // Only fragments in the New state are loaded; all other states are
                         // skipped for this run.
-                        if (itemSession.AzureAdSession.State == SessionState.Completed)
+                        if (itemSession.AzureAdSession.State == SessionState.New)
                         {
                             string azureSnapshotFolder = Path.Combine(
                                 context.MonitoringPlanWorkingFolder,
-                                Common.Resources.Constants.SnapshotFolderName,
+                                CommonConfig.BaseSnapshotsDirName,
                                 scopeItem.ItemId,
-                                Common.Resources.Constants.AzureAdFolderName);
+                                CommonConfig.AzureADDataDirName);
                             // A missing snapshot folder for the recorded time is skipped silently,
                             // and the item gets no directory data in this session.
                             if (Common.Utils.SessionHelper.TryGetSession(
                                 itemSession.AzureAdSession.SnapshotTime,
                                 azureSnapshotFolder,
-                                new DateTimeUtil.DateTimeConverter(Common.Resources.Constants.SnapshotPattern),
+                                new DateTimeUtil.DateTimeConverter(Collector.SettingsKeys.SnapshotStateInTimeDataFormat),
                                 out Common.Session aadSession))
                             {
                                 ISnapshotStorage<AzureAdSnapshot> storage = _createAzureAdSnapshotStorage(aadSession, context.HealthLog);
@@ -125,17 +125,17 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
                             }
                         }
 
-                        if (itemSession.SPOSession.State == SessionState.Completed)
+                        if (itemSession.SPOSession.State == SessionState.New)
                         {
                             string spoFolder = Path.Combine(
                                 context.MonitoringPlanWorkingFolder,
-                                Common.Resources.Constants.SnapshotFolderName,
+                                CommonConfig.BaseSnapshotsDirName,
                                 scopeItem.ItemId,
-                                Common.Resources.Constants.SpoFolderName);
+                                CommonConfig.SPODataDirName);
                             if (Common.Utils.SessionHelper.TryGetSession(
                             itemSession.SPOSession.SnapshotTime,
                             spoFolder,
-                            new DateTimeUtil.DateTimeConverter(Common.Resources.Constants.SnapshotPattern),
+                            new DateTimeUtil.DateTimeConverter(Collector.SettingsKeys.SnapshotStateInTimeDataFormat),
                             out Common.Session spoSession))
                             {
                                 ISnapshotStorage<SPOSnapshot> storage = _createSPOSnapshotStorage(spoSession);
@@ -204,7 +204,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
             }
 
             // Database session exists but is older than the collected snapshot: only fragments
-            // newer than the database session are set back to Completed, so they are uploaded
+            // newer than the database session are set back to New, so they are uploaded
             // again.
             if (zeroSessionTime < session.SnapshotTime)
             {
@@ -237,15 +237,15 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
 
         private void ResetState(SitItemSession itemSession, Predicate<SitSessionFragment> predicate)
         {
-            // Resetting means marking a fragment Completed so the upload loop picks it up again;
-            // NotStarted fragments are left alone because they have no snapshot to load.
-            if (predicate(itemSession.AzureAdSession) && itemSession.AzureAdSession.State != SessionState.NotStarted)
+            // Resetting means marking a fragment New so the upload loop picks it up again;
+            // Empty fragments are left alone because they have no snapshot to load.
+            if (predicate(itemSession.AzureAdSession) && itemSession.AzureAdSession.State != SessionState.Empty)
             {
-                itemSession.AzureAdSession.State = SessionState.Completed;
+                itemSession.AzureAdSession.State = SessionState.New;
             }
-            if (predicate(itemSession.SPOSession) && itemSession.SPOSession.State != SessionState.NotStarted)
+            if (predicate(itemSession.SPOSession) && itemSession.SPOSession.State != SessionState.Empty)
             {
-                itemSession.SPOSession.State = SessionState.Completed;
+                itemSession.SPOSession.State = SessionState.New;
             }
         }
     }

@@ -9,6 +9,7 @@ namespace Ellavan.O365.Teams.Collector.AzureAD
     using Common;
     using Common.Logging;
     using Common.Logging.HealthLog;
+    using HealthLog = Common.Logging.HealthLog;
     using Common.Properties;
     using Common.Utils;
     using Common.Utils.Extensions;

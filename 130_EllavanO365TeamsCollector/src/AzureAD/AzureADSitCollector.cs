@@ -2,6 +2,8 @@ namespace Ellavan.O365.Teams.Collector.AzureAD
 {
     using System;
     using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
     using System.Threading;
 
     using AuditCore;
@@ -9,6 +11,7 @@ namespace Ellavan.O365.Teams.Collector.AzureAD
     using Common;
     using Common.Licenses;
     using Common.Logging;
+    using HealthLog = Common.Logging.HealthLog;
     using Common.Utils;
     using Common.Utils.Extensions;
 
@@ -28,6 +31,12 @@ namespace Ellavan.O365.Teams.Collector.AzureAD
         /// The service error code reported when a collection is already in progress.
         /// </summary>
         private const int CollectionInProgressErrorCode = -2146233083;
+
+        /// <summary>
+        /// Holds the service session ID from the start of a SIT collection until the service has
+        /// taken it, so a run that dies in between is resumed by the next one.
+        /// </summary>
+        private const string SitLockFileName = "SitCollection.lock";
 
         /// <summary>
         /// The SIT Name for Azure AD Collector.
@@ -103,6 +112,67 @@ namespace Ellavan.O365.Teams.Collector.AzureAD
         }
 
         /// <summary>
+        /// Gets the time of the session to collect, or <c>null</c> when the local snapshot is still
+        /// current. Otherwise starts (or resumes, through the session ID left in the lock file) the
+        /// service's SIT collection and waits for a service session newer than the local snapshot.
+        /// </summary>
+        /// <param name="checkSnapshotExists">If set, only local sessions that hold a snapshot count.</param>
+        /// <returns>Time of the session</returns>
+        public virtual DateTime? GetAvailableSession(bool checkSnapshotExists)
+        {
+            var settings = CollectorSettings.Current.StateInTimeCollectSettings;
+            DateTime? localSession = SessionHelper.GetSessions(this.workingFolder, this.dateTimeConverter, checkSnapshotExists)
+                .Where(t => t != default(DateTime)).Select(t => (DateTime?)t).FirstOrDefault();
+
+            if (!this.isForcedRun && localSession != null && DateTime.UtcNow - localSession.Value < settings.AzureADSitServiceSessionAcceptableAge)
+            {
+                Logger.Info($"Local SIT snapshot of {localSession.Value} is current, no AD session is needed.");
+                return null;
+            }
+
+            string tempLockFilePath = Path.Combine(this.workingFolder, SitLockFileName);
+            Guid? sessionId = FileUtil.SafeReadTextFile(tempLockFilePath, text => Guid.TryParse(text.Trim(), out Guid id) ? id : (Guid?)null, complain: false);
+
+            try
+            {
+                if (!this.StartSitCollection(sessionId, tempLockFilePath))
+                {
+                    return null;
+                }
+
+                try
+                {
+                    DateTime? serviceSession = this.connector.GetSitSessions(localSession)
+                        .Where(t => localSession == null || t > localSession.Value)
+                        .Select(t => (DateTime?)t).Max();
+
+                    Logger.Info(serviceSession == null ? "No new AD session is available." : $"AD session to collect: {serviceSession.Value}");
+                    return serviceSession;
+                }
+                catch (OperationCanceledException)
+                {
+                    Guid? started = sessionId ?? this.connector.GetSessionId();
+                    if (started != null)
+                    {
+                        this.CancelSitCollection(started.Value);
+                    }
+
+                    throw;
+                }
+            }
+            catch (ServiceBusyException ex)
+            {
+                string message = Common.Properties.Resources.UnableToCollectSit.AsFormat(ex.Message);
+                this.healthLog.WriteEvent(HealthLog.Events.CommonWarningEvent(message));
+                throw new HandledTeamsCollectorException(false);
+            }
+            catch (ServiceException ex)
+            {
+                throw HandleServiceException(this.healthLog, ex, true);
+            }
+        }
+
+        /// <summary>
         /// Obtains the <see cref="Session" /> to collect.
         /// </summary>
         /// <param name="sessionTime">The time of session to collect.</param>
@@ -142,7 +212,7 @@ namespace Ellavan.O365.Teams.Collector.AzureAD
                 {
                     Logger.Info("Failed to obtain the snapshot diagnostics.");
                 }
-                else if (snapshotCollectionResult.StatusValue.Value == SnapshotCollectionResult.Status.Success
+                else if (snapshotCollectionResult.StatusValue.Value == SnapshotCollectionResult.Status.Completed
                          || ((this.session != null) && (this.session.Time != snapshotCollectionResult.SessionTime)))
                 {
                     Logger.Info("No issues.");

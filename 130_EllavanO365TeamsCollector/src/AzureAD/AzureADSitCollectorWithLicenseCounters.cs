@@ -104,7 +104,7 @@ namespace Ellavan.O365.Teams.Collector.AzureAD
                 {
                     Logger.Warning(string.Format($"Will update the license count in the system as {licenseCount.Value}"));
 
-                    LicenseManager licMan = new LicenseManager();
+                    LicenseManager licMan = new LicenseManager(ConfigServerFactory.GetInstance());
 
                     // The plan's licensed usage is replaced with the enabled-user total. Errors
                     // from the update are logged, not rethrown, so collection continues.

@@ -61,7 +61,7 @@ namespace Ellavan.O365.Teams.Collector.SPO
                     // The storage manager is rebuilt each pass so that batches written while the
                     // waiter runs are picked up.
                     NodeStorageManager storageManager = new NodeStorageManager(Path.Combine(
-						workingFolder, WorkingTitles.SPOReportFolderName));
+						workingFolder, Constants.SPOActivityFolder));
                     foreach (INodeStorage storage in storageManager.GetStorages())
                     {
                         foreach (IACNode activityNode in storage)
@@ -87,10 +87,10 @@ namespace Ellavan.O365.Teams.Collector.SPO
                     }
                     // On non-forced runs, or after the waiter thread finishes, the code is read
                     // from the waiter directly, but only if nothing has set it already.
-                    if (completionCode == CompletionCode.Undefined && CollectorSettings.Current.ChangesCollectSettings.CompletionCodeFromSPOStatusNode)
+                    if (completionCode == CompletionCode.None && CollectorSettings.Current.ChangesCollectSettings.CompletionCodeFromSPOStatusNode)
                     {
                         CompletionCode nodeCompletionCode = statusWaiter.CompletionCode;
-                        if (nodeCompletionCode != CompletionCode.Undefined)
+                        if (nodeCompletionCode != CompletionCode.None)
                         {
                             completionCode = nodeCompletionCode;
                             Logger.Info(string.Format("Completion code from SPO status node: {0}", completionCode));
@@ -110,7 +110,7 @@ namespace Ellavan.O365.Teams.Collector.SPO
 
 		public void CleanUp()
 		{
-            OnCleanUp(Path.Combine(workingFolder, WorkingTitles.SPOReportFolderName), "*.bin");
+            OnCleanUp(Path.Combine(workingFolder, Constants.SPOActivityFolder), "*.bin");
 		}
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace Ellavan.O365.Teams.Collector.SPO
                 {
                     try
                     {
-                        TimeSpan? spoStatusWaitInterval = CollectorSettings.Current.ChangesCollectSettings.SPOStatusWaitInterval;
+                        TimeSpan spoStatusWaitInterval = CollectorSettings.Current.ChangesCollectSettings.SPOStatusWaitInterval;
                         // Waits up to the configured interval, checking every 10 seconds; a null
                         // result means no status arrived.
                         CompletionCode? waitResult = waiter.Wait(spoStatusWaitInterval, TimeSpan.FromSeconds(10));

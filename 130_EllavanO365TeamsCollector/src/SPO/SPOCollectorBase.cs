@@ -13,12 +13,17 @@ namespace Ellavan.O365.Teams.Collector.SPO
         protected bool ignoreOldEvents;
         protected CompletionCode completionCode;
 
+        public SPOCollectorBase(SingleItemCollectorContext context, string workingFolder, bool isSit)
+            : base(context, workingFolder, isSit)
+        {
+        }
+
         public virtual CompletionCode Finish(bool closeSession)
 		{
             // Without a received status no cutoff time is passed, so the handler gets a null
             // creation time.
             DateTime? creationTime = ignoreOldEvents ? context.CreationTime : new DateTime?();
-            SPOEventHandler eventHandler = new SPOEventHandler(context.HealthLog, Path.Combine(workingFolder, WorkingTitles.SPOEventFolderName), creationTime);
+            SPOEventHandler eventHandler = new SPOEventHandler(context.HealthLog, Path.Combine(workingFolder, Constants.SPOEventsFolder), creationTime);
             // The handler's result is combined with the stored code by bitwise OR, so flags from
             // both sources are kept.
             return eventHandler.HandleEvents() | completionCode;
@@ -42,7 +47,7 @@ namespace Ellavan.O365.Teams.Collector.SPO
                 }
             }
 
-            string eventFolder = Path.Combine(workingFolder, WorkingTitles.SPOEventFolderName);
+            string eventFolder = Path.Combine(workingFolder, Constants.SPOEventsFolder);
             if (Directory.Exists(eventFolder))
             {
                 foreach (string file in Directory.GetFiles(eventFolder))

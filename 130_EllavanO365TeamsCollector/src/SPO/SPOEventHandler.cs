@@ -135,7 +135,7 @@ namespace Ellavan.O365.Teams.Collector.SPO
                         // Info events still add Success to the result even though they are not
                         // written to the health log.
                         result |= GetCompletionCode(eventType, out var eventLevel);
-                        if (eventLevel == EventLevel.Informational) // do not store "info" messages in HealthLog
+                        if (eventLevel == EventLevel.Info) // do not store "info" messages in HealthLog
                         {
                             Logger.Info("Ignoring \"info\" event " + line);
                             continue;
@@ -185,23 +185,23 @@ namespace Ellavan.O365.Teams.Collector.SPO
             {
                 case EventLogEntryType.Information:
                 case EventLogEntryType.SuccessAudit:
-                    eventLevel = EventLevel.Informational;
+                    eventLevel = EventLevel.Info;
                     return CompletionCode.Success;
 
                 case EventLogEntryType.Warning:
-                    eventLevel = EventLevel.Warning;
-                    return CompletionCode.Warnings;
+                    eventLevel = EventLevel.Warn;
+                    return CompletionCode.Warning;
 
                 case EventLogEntryType.Error:
                 case EventLogEntryType.FailureAudit:
                     eventLevel = EventLevel.Error;
-                    return CompletionCode.Failed;
+                    return CompletionCode.Error;
 
                 // An unknown numeric type counts as info, so it is never written and adds nothing
                 // to the result.
                 default:
                     Logger.Warning($"Unexpected EventLogEntryType: {type}");
-                    eventLevel = EventLevel.Informational;
+                    eventLevel = EventLevel.Info;
                     return CompletionCode.None;
             }
         }
@@ -231,7 +231,7 @@ namespace Ellavan.O365.Teams.Collector.SPO
                 case 4:
                     // affected item isn't specified - write warning or error record without item
                     message = message.AsFormat(string.Join(Environment.NewLine, data.Skip(3)));
-                    _healthLog.WriteEvent(eventLevel == EventLevel.Warning
+                    _healthLog.WriteEvent(eventLevel == EventLevel.Warn
                         ? Events.CommonWarningWithoutItemEvent(message) : Events.CommonErrorWithoutItemEvent(message));
                     break;
                 // Five or more fields: every field from index 4 is joined into the message.
@@ -243,13 +243,13 @@ namespace Ellavan.O365.Teams.Collector.SPO
                     // handle the case when scanner instructs to recollect all items
                     if (data[3].Equals("ALL", StringComparison.OrdinalIgnoreCase))
                     {
-                        _healthLog.WriteEvent(eventLevel == EventLevel.Warning
+                        _healthLog.WriteEvent(eventLevel == EventLevel.Warn
                             ? Events.CommonWarningAllItemsEvent(message)
                             : Events.CommonErrorAllItemsEvent(message));
                         return;
                     }
 
-                    _healthLog.WriteEvent(eventLevel == EventLevel.Warning
+                    _healthLog.WriteEvent(eventLevel == EventLevel.Warn
                         ? Events.CommonWarningEvent(data[3], message) : Events.CommonErrorEvent(data[3], message));
                     break;
             }

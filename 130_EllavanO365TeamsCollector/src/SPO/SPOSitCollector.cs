@@ -23,6 +23,12 @@ namespace Ellavan.O365.Teams.Collector.SPO
         /// </summary>
         public const string SPO_SIT_SESSION_FORMAT = "yyyy-MM-dd_HH-mm-ss-fff";
 
+        /// <summary>
+        /// The SPO snapshot files left in the working folder (the archives the SPO snapshot
+        /// storage loads).
+        /// </summary>
+        private const string ACTIVITY_EVENTS_AVAILABLE = "*.zip";
+
         private readonly string sitStorageFolder;
         private readonly DateTimeConverter fileNameDateFormat;
         private readonly string collectorName = "SPOSITCollector";
@@ -63,6 +69,38 @@ namespace Ellavan.O365.Teams.Collector.SPO
             }
 
             return lastSession;
+        }
+
+        /// <summary>
+        /// The time of the newest snapshot file in the working folder, or null when there is none
+        /// (or no folder yet). While waiting, a miss is not logged again.
+        /// </summary>
+        private DateTime? DoGetAvailableSession(bool isWaiting)
+        {
+            try
+            {
+                DateTime? last = Directory.EnumerateFiles(workingFolder, ACTIVITY_EVENTS_AVAILABLE)
+                    .Where(IsCorrectSessionFormat)
+                    .Select(fileName => (DateTime?)ParseSessionTime(fileName))
+                    .Max();
+                if (last != null)
+                {
+                    Logger.Info("Found the SPO snapshot " + fileNameDateFormat.Convert(last.Value));
+                }
+                else if (!isWaiting)
+                {
+                    Logger.Info("No SPO snapshot in " + workingFolder);
+                }
+                return last;
+            }
+            catch (IOException e)
+            {
+                if (!isWaiting)
+                {
+                    Logger.Info("No SPO snapshot in " + workingFolder + ": " + e.Message);
+                }
+                return null;
+            }
         }
 
         public void ObtainSession(DateTime sessionTime)

@@ -19,6 +19,15 @@ namespace Ellavan.O365.Teams.Common.Storages
     private readonly string _storageFolderPath;
     private readonly INodeSerializer _nodeSerializer;
 
+    /// <summary>
+    /// A storage folder of binary-serialized nodes (the form the collectors and the audit runner
+    /// open it in).
+    /// </summary>
+    public NodeStorageManager(string storageFolderPath)
+      : this(storageFolderPath, new NodeSerializer(NodeSerializationFormat.Binary))
+    {
+    }
+
     internal NodeStorageManager(string storageFolderPath, INodeSerializer nodeSerializer)
     {
       _storageFolderPath = storageFolderPath;

@@ -17,6 +17,11 @@ namespace Ellavan.O365.Teams.Collector.AzureAD.Inegration
     /// </summary>
     public class AzureActivityUpdater : ActivityUpdater
     {
+        public AzureActivityUpdater(Common.Configuration.Model.ScopeItem scopeItem, string monitoringPlanId, string monitoringPlanName)
+            : base(scopeItem, monitoringPlanId, monitoringPlanName)
+        {
+        }
+
         /// <inheritdoc />
         public override IACNode Update(IACNode activityNode)
         {
@@ -96,9 +101,9 @@ namespace Ellavan.O365.Teams.Collector.AzureAD.Inegration
             {
                 case ActionType.Added:
                     return new TeamPropertyCollector();
-                case ActionType.Deleted:
+                case ActionType.Removed:
                     return new ValueChangeCollector();
-                case ActionType.Updated:
+                case ActionType.Modified:
                     return new TeamPropertyFilterCollector();
                 default:
                     return new ChangeCollector();

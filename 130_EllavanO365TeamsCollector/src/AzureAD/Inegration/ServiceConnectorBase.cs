@@ -177,7 +177,7 @@ namespace Ellavan.O365.Teams.Collector.AzureAD.Inegration
                 // Convert HResultExceptions to more useful exceptions
                 var errInfo = new ErrorInfo();
                 errInfo.SetCode(ex.ErrorCode);
-                errInfo.SetMessage(ex.Description);
+                errInfo.SetMessage(ex.GetDescription());
                 throw new ServiceException(_serviceName, request.GetName(), errInfo);
             }
         }

@@ -94,7 +94,7 @@ namespace Ellavan.O365.Teams.Collector.AzureAD.Inegration
                     // 30 min wait and 60 s poll give 1800000 / 30000 = 60 attempts.
                     var retryHelper = new RetryHelper(ex => ex is ServiceBusyException,
                         (int)(versionWaitInterval.TotalMilliseconds / Math.Max(1D, versionPollInterval.TotalMilliseconds / 2D)),
-                        (int)versionPollInterval.TotalMilliseconds, maxDelayMs: 1);
+                        (int)versionPollInterval.TotalMilliseconds, delayMultiplier: 1);
                     // Each attempt's timeout is half the poll interval, matching the divisor
                     // above. With a zero poll interval it is 1 ms.
                     reqData.SetAttribute(AzureAdRequestAttribute.RequestTimeout, (int)Math.Max(1D, versionPollInterval.TotalMilliseconds / 2D));

@@ -13,6 +13,11 @@ namespace Ellavan.O365.Teams.Collector.SPO.Inegration
 	/// </summary>
 	public class SPOActivityUpdater : ActivityUpdater
 	{
+        public SPOActivityUpdater(Common.Configuration.Model.ScopeItem scopeItem, string monitoringPlanId, string monitoringPlanName)
+            : base(scopeItem, monitoringPlanId, monitoringPlanName)
+        {
+        }
+
         public override IACNode Update(IACNode activityNode) 
 		{
 			StringComparison comparison;
