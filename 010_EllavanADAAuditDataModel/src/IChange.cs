@@ -68,7 +68,66 @@ namespace Ellavan.ADA.AuditDataModel
         /// value.
         /// Used e.g for cancellation
         /// </summary>
-        ctModifiedAndRevertedBack
+        ctModifiedAndRevertedBack,
+
+        /// <summary>
+        /// The names other versions' callers give an added object (011's snapshot, event-log, AAL
+        /// and DirSync parsers, 017): the same value as ctAdd. DRAdd marks a group that appeared
+        /// (011 gives it the groupType detail on the new side, as for an add); NewCreated is the
+        /// created case of 011's attribute scope query.
+        /// </summary>
+        Add = ctAdd,
+        Added = ctAdd,
+        ADDED = ctAdd,
+        added = ctAdd,
+        add = ctAdd,
+        ChangeTypeAdd = ctAdd,
+        Create = ctAdd,
+        Created = ctAdd,
+        NewCreated = ctAdd,
+        DRAdd = ctAdd,
+
+        /// <summary>
+        /// The names other versions' callers give a removed object: the same value as ctRemove.
+        /// Del marks a deleted group (011 puts its groupType detail on the old side).
+        /// </summary>
+        Remove = ctRemove,
+        Removed = ctRemove,
+        REMOVED = ctRemove,
+        removed = ctRemove,
+        Delete = ctRemove,
+        Deleted = ctRemove,
+        delete = ctRemove,
+        Del = ctRemove,
+
+        /// <summary>
+        /// The names other versions' callers give a modified object: the same value as ctModify.
+        /// 011's ChangeBuilder.CompareModified sets "validation" on the record of changed
+        /// properties, and its attribute view splits only those records, so it is a modification.
+        /// </summary>
+        Modify = ctModify,
+        Modified = ctModify,
+        MODIFIED = ctModify,
+        modify = ctModify,
+        Update = ctModify,
+        validation = ctModify,
+        AD_CHANGE_MODIFIED = ctModify,
+
+        /// <summary>
+        /// A moved object (011's AlertDump and ExcessChangesRemover) and a renamed one (011's
+        /// DirSync parser calls a deleted-marked entry that carries the new name ModifyWithRename).
+        /// </summary>
+        Moved = ctMove,
+        Rename = ctRename,
+        ModifyWithRename = ctRename,
+
+        /// <summary>
+        /// No change type yet: 011's event parsers start every entry at None/UNKNOWN and drop
+        /// those still at it; NotDefined is the DirSync parser's start value.
+        /// </summary>
+        None = ctNone,
+        NotDefined = ctNone,
+        UNKNOWN = ctNone
     }
 
 

@@ -24,5 +24,13 @@ namespace Ellavan.ADA.AuditDataModel
         /// second hand source of information.
         /// </summary>
         Event,
+
+        /// <summary>
+        /// The names 011 gives the event-log source (WorkstationHelper, NonSystemSubjectFilter)
+        /// and the Exchange admin audit log source (Exchange2010 BaseCmdletProcessor): the same
+        /// values as Event and AAL.
+        /// </summary>
+        EventLog = Event,
+        Exchange = AAL,
     }
 }

@@ -34,9 +34,12 @@ namespace Ellavan.Auditing.Workflow
         private string _scopeName;
         private Func<string> _scopeNameGetter;
 
-        public TenantScopeValidator(string tenantScopeMapFileDirectory, string scopeItemGuid, string scopeName) : this(tenantScopeMapFileDirectory, scopeItemGuid)
+        /// <summary>
+        /// 011's ContainerConfigurationReader names the scope item's arguments guid and name.
+        /// </summary>
+        public TenantScopeValidator(string tenantScopeMapFileDirectory, string guid, string name) : this(tenantScopeMapFileDirectory, guid)
         {
-            _scopeName = scopeName;
+            _scopeName = name;
         }
 
         public TenantScopeValidator(string tenantScopeMapFileDirectory, string scopeItemGuid, Func<string> scopeNameGetter) : this(tenantScopeMapFileDirectory,scopeItemGuid)

@@ -45,7 +45,8 @@ internal enum AuthzResourceManagerFlags : uint
 [Flags]
 internal enum AuthzContextFlags : uint
 {
-    None = 0
+    None = 0,
+    SkipTokenGroups = 2
 }
 
 /// <summary>AuthzAccessCheck flags.</summary>

@@ -18,6 +18,12 @@ namespace Ellavan.Common.StateInTimeUpload
         /// <summary>
         /// Indicates a groups of which is a member.
         /// </summary>   
-        Parents = 2
+        Parents = 2,
+
+        /// <summary>
+        /// The name 011's BulkCopyManager gives an object's own (not by proxy) memberships when it
+        /// removes the object: Parents.
+        /// </summary>
+        Direct = Parents
     };
 }

@@ -17,6 +17,14 @@ namespace Ellavan.Auditing.Services
         {
         }
 
+        /// <summary>
+        /// The default serializer with the given read sharing (006, 011 and 024 read with ReadWrite).
+        /// </summary>
+        public SettingsFileStorage(FileShare fileShareOnRead)
+            : this(DefaultSerializer, fileShareOnRead)
+        {
+        }
+
         public SettingsFileStorage(ISerializer<T> serializer, FileShare fileShareOnRead)
         {
             _serializer = serializer;

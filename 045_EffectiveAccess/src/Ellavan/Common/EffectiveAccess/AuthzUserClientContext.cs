@@ -11,5 +11,14 @@ namespace Ellavan.Common.EffectiveAccess
             : base(resourceManager, global::AuthzContextFlags.None, sid)
         {
         }
+
+        /// <summary>
+        /// 011 and 111 pass false as the third argument: Authz then works out the SID's groups
+        /// itself, as above. True skips the token groups (AUTHZ_SKIP_TOKEN_GROUPS).
+        /// </summary>
+        public AuthzUserClientContext(global::Ellavan.Common.EffectiveAccess.AuthzResourceManager resourceManager, global::System.Security.Principal.SecurityIdentifier sid, bool skipTokenGroups)
+            : base(resourceManager, skipTokenGroups ? global::AuthzContextFlags.SkipTokenGroups : global::AuthzContextFlags.None, sid)
+        {
+        }
     }
 }

@@ -8,6 +8,16 @@ namespace Ellavan.Common.EffectiveAccess
         AccessObjectGuid = 0,
         AccessPropertySetGuid = 1,
         AccessPropertyGuid = 2,
-        AccessMaxLevel = 4
+        AccessMaxLevel = 4,
+        /// <summary>
+        /// The names 011's effective-access request and permission readers give the levels: an
+        /// object (its class), a property set (or control access right) and a property.
+        /// </summary>
+        Object = AccessObjectGuid,
+        Class = AccessObjectGuid,
+        PropertySet = AccessPropertySetGuid,
+        Property_Set = AccessPropertySetGuid,
+        RightsOrPropertySet = AccessPropertySetGuid,
+        Property = AccessPropertyGuid
     }
 }

@@ -7,6 +7,15 @@ namespace Ellavan.Common.Services
         /// </summary>
         Unknown,
         NTAccount,
-        UserPrincipleName
+        UserPrincipleName,
+        /// <summary>
+        /// The names 011 gives the formats Account parses: DOMAIN\user (the SAM-compatible,
+        /// down-level logon name) and user@domain.
+        /// </summary>
+        NT = NTAccount,
+        Sam = NTAccount,
+        DownLevelLogon = NTAccount,
+        Down_Level_Logon_Name = NTAccount,
+        Upn = UserPrincipleName
     }
 }

@@ -24,6 +24,26 @@ namespace Ellavan.Auditing.Services.EllavanLogging
         /// The status 030's WorkflowStatusConverter (and 026) give a run that completed: the lowest
         /// severity, reported as Information.
         /// </summary>
-        Success = Information
+        Success = Information,
+        /// <summary>
+        /// More names other versions' callers give an error record (011 and 017 log failures and
+        /// exceptions with them): the same value as Error.
+        /// </summary>
+        Failure = Error,
+        Fail = Error,
+        error = Error,
+        Exception = Error,
+        /// <summary>
+        /// The name 011's AutoAuditStep gives a failure that stops the audit: CriticalError.
+        /// </summary>
+        CriticalFailure = CriticalError,
+        /// <summary>
+        /// The names 011's summary-report filters (ServiceRecordFilterFactory and the error and
+        /// warning status filters) select records by: the same values without the prefix.
+        /// </summary>
+        StatusSuccess = Information,
+        StatusWarning = Warning,
+        StatusError = Error,
+        StatusCriticalError = CriticalError
     }
 }

@@ -14,9 +14,10 @@ namespace Ellavan.Common.Services.Data
 
         private LinkedList<Pair<K, V>> lruList = new LinkedList<Pair<K, V>>();
 
-        public LruCache(int capacity)
+        public LruCache(int capacity = 0)
         {
-            // Zero or a negative capacity falls back to 1000 entries.
+            // Zero (also when no capacity is given) or a negative capacity falls back to 1000
+            // entries.
             this.capacity = capacity <= 0 ? 1000 : capacity;
         }
 

@@ -122,6 +122,14 @@ namespace Ellavan.Common.Services.IO
         {
             return new StreamReader(this.BeginUsingStream(),encoding);
         }
+        /// <summary>
+        /// No encoding given (011's snapshot readers): StreamReader's own, UTF-8 unless the file
+        /// starts with a byte order mark.
+        /// </summary>
+        public StreamReader BeginUsingStreamReader()
+        {
+            return new StreamReader(this.BeginUsingStream());
+        }
         public StreamReader BeginUsingStreamReaderStd(System.Text.Encoding encoding)
         {
             return new StreamReader(this.BeginUsingStreamStd(), encoding);

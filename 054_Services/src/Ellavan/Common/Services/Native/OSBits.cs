@@ -56,7 +56,10 @@ namespace Ellavan.Common.Services.Native
         {
             X86,
             X64,
-            Unknown
+            Unknown,
+            /// <summary>The lower-case names 011's DB_Utils gives the two architectures.</summary>
+            x86 = X86,
+            x64 = X64
         }
     }
 }

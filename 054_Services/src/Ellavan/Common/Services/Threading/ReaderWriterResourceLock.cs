@@ -27,7 +27,12 @@ namespace Ellavan.Common.Services.Threading
         private Semaphore m_semaphore;
         private Mutex m_writeMutex;
 
-        public ReaderWriterResourceLock(string resourceName, int maxReaders)
+        /// <summary>
+        /// 011 and 014 give only the resource name: their locks share the default reader count.
+        /// </summary>
+        public const int DefaultMaxReaders = 10;
+
+        public ReaderWriterResourceLock(string resourceName, int maxReaders = DefaultMaxReaders)
         {
             m_maxReaders = maxReaders;
             m_name = resourceName.Replace("Global\\", string.Empty);
