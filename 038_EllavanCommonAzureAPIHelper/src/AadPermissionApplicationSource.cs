@@ -14,6 +14,11 @@ namespace Ellavan.Common.AzureApiHelper
 
     private readonly List<IApplicationAuthorizationManager> authorizationManagers;
 
+    /// <summary>No authorization managers (050 checks the registration through its own verifiers).</summary>
+    public AadPermissionApplicationSource() : this(new IApplicationAuthorizationManager[0])
+    {
+    }
+
     public AadPermissionApplicationSource(IEnumerable<IApplicationAuthorizationManager> managers)
     {
       // Copies the managers into a new list, so later changes to the caller's sequence do not

@@ -36,7 +36,7 @@ namespace Ellavan.Common.AzureApiHelper
     {
       bool success = true;
 
-      GraphApiConnection apiConnection = new GraphApiConnection( client, apiEndpointConfig, GraphApiVersion.Version1 );
+      GraphApiConnection apiConnection = new GraphApiConnection( client, apiEndpointConfig, Ellavan.Common.AzureApi.Common.GraphApiVersion.AzureAdGraphV16 );
 
       var application = ApplicationHelper.GetByAppId( apiConnection, appId );
 

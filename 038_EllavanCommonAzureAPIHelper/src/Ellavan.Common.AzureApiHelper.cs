@@ -38,7 +38,7 @@ namespace Ellavan.Common.AzureApiHelper
             IEnumerable<MsGraphDirectoryRole> allRoles;
             try
             {
-                var connection = new MsGraphApiConnection(client, _endpointConfig, GraphApiVersion.Beta);
+                var connection = new MsGraphApiConnection(client, _endpointConfig, Ellavan.Common.AzureApi.Common.GraphApiVersion.MsGraphBeta);
                 appliedRoles = MsGraphRoleManager.GetApplicationRoles(connection, appId).Select(e => new Guid(e.ObjectId)).ToList();
                 allRoles = MsGraphRoleManager.GetAllRoles(connection).Where(e => _roles.Contains(e.displayName, StringComparer.OrdinalIgnoreCase));
             }

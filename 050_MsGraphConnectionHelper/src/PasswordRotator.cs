@@ -7,7 +7,7 @@ using Ellavan.Common.MsGraphConnectionHelper;
 
 using Ellavan.Common.AzureApi;
 
-internal sealed class PasswordRotator : IApplicationRequirementVerifier
+internal sealed class PasswordRotator : Ellavan.Common.MsGraphConnectionHelper.IApplicationRequirementVerifier
 {
 	readonly Action<MsGraphPasswordCredential> _PasswordCreated;
 	readonly MsGraphObjectsApi<MsGraphApplication> _ApplicationsApi = new MsGraphObjectsApi<MsGraphApplication>();

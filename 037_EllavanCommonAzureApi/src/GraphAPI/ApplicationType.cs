@@ -6,6 +6,8 @@ namespace Ellavan.Common.AzureApi.GraphApi
    public enum ApplicationType
     {
         Native,
-        Web
+        Web,
+        // The permission application of Ellavan.Common.AzureAPIHelper (AadPermissionApplicationSource).
+        Permission
     }
 }

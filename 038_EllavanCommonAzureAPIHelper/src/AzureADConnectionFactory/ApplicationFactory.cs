@@ -43,7 +43,7 @@ namespace Ellavan.Common.AzureApiHelper.AzureADConnectionFactory
         /// the access check after an auth-denied error.
         /// </summary>
         private static readonly IGraphApiConnectionFactory _factory =
-            new GraphApiConnectionFactory(GraphApiVersion.Common);
+            new GraphApiConnectionFactory(Ellavan.Common.AzureApi.Common.GraphApiVersion.AzureAdGraphV16);
 
         /// <summary>
         /// Keyed by the metadata's application type. A type missing from this table makes
@@ -142,7 +142,7 @@ namespace Ellavan.Common.AzureApiHelper.AzureADConnectionFactory
             CloudConnectionSettings settings = new CloudConnectionSettings(TimeSpan.FromSeconds(60));
             var cloudConnection = new CloudConnection(tenant, appId, new PasswordAuthorizationProvider(tenant, appId, appSecret, apiEndpointConfig), apiEndpointConfig, settings);
 
-            GraphApiConnection connection = new GraphApiConnection(cloudConnection, apiEndpointConfig, GraphApiVersion.Common);
+            GraphApiConnection connection = new GraphApiConnection(cloudConnection, apiEndpointConfig, Ellavan.Common.AzureApi.Common.GraphApiVersion.AzureAdGraphV16);
             ApplicationWrapper application = new ApplicationWrapper(connection, appId);
 
             // Fails before any authorization change, so nothing is written to the application when
@@ -188,9 +188,9 @@ namespace Ellavan.Common.AzureApiHelper.AzureADConnectionFactory
         {
             apiEndpointConfig = DefaultApiEndpointConfigFactory.Validate(apiEndpointConfig);
 
-            var cloudConnection = new CloudConnection(tenant, appId, new PasswordAuthorizationProvider(tenant, appId, appSecret, apiEndpointConfig), TimeSpan.FromSeconds(60), apiEndpointConfig);
+            var cloudConnection = new CloudConnection(tenant, appId, new PasswordAuthorizationProvider(tenant, appId, appSecret, apiEndpointConfig), apiEndpointConfig, new CloudConnectionSettings(TimeSpan.FromSeconds(60)));
 
-            GraphApiConnection connection = new GraphApiConnection(cloudConnection, apiEndpointConfig, GraphApiVersion.Common);
+            GraphApiConnection connection = new GraphApiConnection(cloudConnection, apiEndpointConfig, Ellavan.Common.AzureApi.Common.GraphApiVersion.AzureAdGraphV16);
             ApplicationWrapper application = new ApplicationWrapper(connection, appId);
 
             // Each verifier gets the raw cloud connection. A verifier that throws stops the call
@@ -470,7 +470,7 @@ namespace Ellavan.Common.AzureApiHelper.AzureADConnectionFactory
             try
             {
                 // A lookup failure counts the same as not found.
-                managementServicePrincipal = ServicePrincipalHelper.GetByAppId(graphApiConnection, AdConstants.AznManagementApiId);
+                managementServicePrincipal = ServicePrincipalHelper.GetByAppId(graphApiConnection, GraphApiConstants.ManagementAPIid);
             }
             catch (Exception)
             {
@@ -485,7 +485,7 @@ namespace Ellavan.Common.AzureApiHelper.AzureADConnectionFactory
             ServicePrincipal graphServicePrincipal = null;
             try
             {
-                graphServicePrincipal = ServicePrincipalHelper.GetByAppId(graphApiConnection, AdConstants.GraphApiId);
+                graphServicePrincipal = ServicePrincipalHelper.GetByAppId(graphApiConnection, GraphApiConstants.AzureADid);
             }
             catch (Exception)
             {

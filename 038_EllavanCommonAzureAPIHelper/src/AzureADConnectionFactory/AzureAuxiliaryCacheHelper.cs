@@ -1,8 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using Ellavan.Common.AzureApiHelper.Common.Services.IO;
-using Ellavan.Common.AzureApiHelper.Common.Services.Threading;
+using EllaVanLib;
+using Ellavan.Common.Services.Threading;
 
 namespace Ellavan.Common.AzureApiHelper.AzureADConnectionFactory
 {

@@ -160,7 +160,7 @@ namespace Ellavan.Common.AzureApiHelper.AzureADConnectionFactory
 					        tenantId = wellKnownCon.TenantId;
 
 				        Trace.TraceInformation($"{nameof(ConnectionFactory)}::{nameof(CreateCloudConnection)} : Verifying integrated connector app...");
-				        app = AzureADApplicationInstaller.VerifyNativeApplicationForMO(new GraphApiConnection(wellKnownCon, apiEndpointConfig, GraphApiVersion.v1_0),
+				        app = AzureADApplicationInstaller.VerifyNativeApplicationForMO(new GraphApiConnection(wellKnownCon, apiEndpointConfig, Ellavan.Common.AzureApi.Common.GraphApiVersion.AzureAdGraphV16),
 						        app?.appId, source);
 
 				        if (app != null)
@@ -251,7 +251,7 @@ namespace Ellavan.Common.AzureApiHelper.AzureADConnectionFactory
 
 			try
             {
-                var daemonServicePrincipal = ServicePrincipalHelper.GetByAppId(con, GraphConstants.MANAGEMENT_API_CLIENT_ID);
+                var daemonServicePrincipal = ServicePrincipalHelper.GetByAppId(con, GraphApiConstants.ManagementAPIid);
                 servicePrincipalApp = daemonServicePrincipal;
             }
             catch (Exception) {}
@@ -262,7 +262,7 @@ namespace Ellavan.Common.AzureApiHelper.AzureADConnectionFactory
 
             try
             {
-                var daemonServicePrincipal = ServicePrincipalHelper.GetByAppId(con, GraphConstants.AZURE_AD_APP_ID);
+                var daemonServicePrincipal = ServicePrincipalHelper.GetByAppId(con, GraphApiConstants.AzureADid);
                 servicePrincipalApp = daemonServicePrincipal;
             }
             catch (Exception) {}

@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security;
+using Ellavan.Common.AzureAd;
+using Ellavan.Common.AzureApi;
 using Ellavan.Common.AzureAd.Authentication;
 
 namespace Ellavan.Common.AzureApiHelper.AzureADConnectionFactory
@@ -67,5 +70,29 @@ namespace Ellavan.Common.AzureApiHelper.AzureADConnectionFactory
             string text = GetWebExceptionText(wex);
             return text.Contains("The user or administrator has not consented to use the application");
         } 
+
+        /// <summary>
+        /// Called after a consent error: signs the user in through a public client and throws
+        /// UserNotGlobalAdminException when the user is not a global administrator, the cause an
+        /// administrator's consent would remove. Any other failure of this check is only traced, so
+        /// the caller rethrows its own error.
+        /// </summary>
+        public static void CheckForInsufficientAuthorizationAndRethrow(IGraphApiConnectionFactory factory, IConnectionCreator connectionCreator,
+            string userName, SecureString userPassword, ApiEndpointConfig apiEndpointConfig)
+        {
+            try
+            {
+                new WellKnownConnectionCreator(factory, apiEndpointConfig, connectionCreator)
+                    .TryGetWellKnownConnection(userName, userPassword, true, out _);
+            }
+            catch (UserNotGlobalAdminException)
+            {
+                throw;
+            }
+            catch (Exception e)
+            {
+                System.Diagnostics.Trace.TraceInformation("ConnectionFactoryErrorHelper: authorization check failed: " + e.Message);
+            }
+        }
     }
 }

@@ -21,5 +21,13 @@ namespace Ellavan.Common.AzureApi.GraphAPI.Models {
       TenantId = tenantId;
       ApplicationId = applicationId;
     }
+
+    /// <summary>
+    /// Takes the id of the given registration (null when there is none); used by
+    /// Ellavan.Common.AzureAPIHelper's ApplicationFactory.
+    /// </summary>
+    public TennantApplication(string tenantId, Application application)
+      : this(tenantId, application?.appId) {
+    }
   }
 }

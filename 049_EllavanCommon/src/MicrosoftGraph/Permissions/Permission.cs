@@ -8,6 +8,11 @@ namespace Ellavan.Common.MicrosoftGraph.Permissions
         /// <summary>
         /// Id and ResourceSvcId are not set here and stay null until assigned.
         /// </summary>
+        /// <summary>A delegated permission (the form 050's permission lists use).</summary>
+        public Permission(string resourceId, string code) : this(resourceId, code, PermissionType.Scope)
+        {
+        }
+
         public Permission(string resourceId, string code, PermissionType type, string resourceDisplayName = "")
         {
             ResourceId = resourceId;

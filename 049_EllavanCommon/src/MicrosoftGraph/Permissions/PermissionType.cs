@@ -6,6 +6,10 @@ namespace Ellavan.Common.MicrosoftGraph.Permissions
     public enum PermissionType
     {
         Role,
-        Scope
+        Scope,
+        // The names Ellavan.Common.MsGraphConnectionHelper (050) reads: an application permission
+        // is a role, a delegated one a scope.
+        Application = Role,
+        Delegation = Scope
     }
 }

@@ -1,4 +1,3 @@
-using Ellavan.Common.AzureApi.Auth;
 using Ellavan.Common.AzureAPIHelper.AzureADConnectionFactory;
 using Ellavan.Common.AzureApiHelper;
 using Ellavan.Common.MicrosoftGraph.MsGraphDataModel;

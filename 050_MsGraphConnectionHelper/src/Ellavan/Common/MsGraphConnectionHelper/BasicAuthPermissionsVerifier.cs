@@ -5,7 +5,7 @@ using System.Linq;
 using Ellavan.Common.AzureApi;
 using Ellavan.Common.AzureApi.GraphApi;
 using Ellavan.Common.AzureApi.GraphApi.Models.MsGraphDataModel;
-using Ellavan.Common.AzureApiHelper.Common.Services.Threading;
+using Ellavan.Common.Services.Threading;
 using Ellavan.Common.MicrosoftGraph;
 using Ellavan.Common.MicrosoftGraph.Models;
 using Ellavan.Common.MicrosoftGraph.MsGraphDataModel;

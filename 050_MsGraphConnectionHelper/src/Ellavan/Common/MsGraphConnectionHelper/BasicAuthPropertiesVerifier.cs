@@ -2,6 +2,8 @@ using Ellavan.Common.AzureApi;
 using System;
 using Ellavan.Common.MicrosoftGraph;
 
+using MsGraphDataModel = Ellavan.Common.MicrosoftGraph.MsGraphDataModel;
+
 namespace Ellavan.Common.MsGraphConnectionHelper
 {
     /// <summary>

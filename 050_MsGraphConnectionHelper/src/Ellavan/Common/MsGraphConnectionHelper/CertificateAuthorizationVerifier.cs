@@ -5,6 +5,8 @@ using System.Linq;
 using Ellavan.Common.AzureApi.CloudAuthentification;
 using Ellavan.Common.MicrosoftGraph;
 
+using MsGraphDataModel = Ellavan.Common.MicrosoftGraph.MsGraphDataModel;
+
 namespace Ellavan.Common.MsGraphConnectionHelper
 {
     /// <summary>

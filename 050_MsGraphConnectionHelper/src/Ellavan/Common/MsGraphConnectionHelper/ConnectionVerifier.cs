@@ -2,6 +2,8 @@ using System.Linq;
 using Ellavan.Common.AzureApi;
 using Ellavan.Common.MicrosoftGraph;
 
+using MsGraphDataModel = Ellavan.Common.MicrosoftGraph.MsGraphDataModel;
+
 namespace Ellavan.Common.MsGraphConnectionHelper
 {
     /// <summary>

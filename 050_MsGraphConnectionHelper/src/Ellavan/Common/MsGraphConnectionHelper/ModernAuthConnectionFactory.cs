@@ -7,6 +7,8 @@ using Ellavan.Common.AzureAd;
 using Ellavan.Common.AzureApi;
 using Ellavan.Common.AzureApi.Common;
 
+using MsGraphDataModel = Ellavan.Common.MicrosoftGraph.MsGraphDataModel;
+
 namespace Ellavan.Common.MsGraphConnectionHelper
 {
     /// <summary>

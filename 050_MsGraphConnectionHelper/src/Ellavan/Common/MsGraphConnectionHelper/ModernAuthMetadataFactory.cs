@@ -18,15 +18,15 @@ namespace Ellavan.Common.MsGraphConnectionHelper
             {
                 // Each type needs the same read check and differs only in the permissions it
                 // requires.
-                case AzureApplicationType.AzureAD:
+                case AzureApplicationType.AzureAd:
                     return GetAzureAdMetadata();
-                case AzureApplicationType.Exchange:
+                case AzureApplicationType.ExchangeOnline:
                     return GetExchangeOnlineMetadata();
-                case AzureApplicationType.ExchangeEwsSit:
+                case AzureApplicationType.ExchangeOnlineStateInTime:
                     // Permissions come from the endpoint configuration, so it must not be null for
                     // this type, or this throws.
                     return GetExchangeOnlineSitMetadata(apiEndpointConfig);
-                case AzureApplicationType.ExchangePowerShell:
+                case AzureApplicationType.ExchangeOnlinePowershell:
                     return GetExchangeOnlinePowershellMetadata();
                 case AzureApplicationType.Teams:
                     return GetTeamsMetadata();

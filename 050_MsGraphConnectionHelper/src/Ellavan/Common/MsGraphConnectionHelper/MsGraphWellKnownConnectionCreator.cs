@@ -8,6 +8,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.Security;
 
+using AzureADConnectionFactory = Ellavan.Common.AzureApiHelper.AzureADConnectionFactory;
+
 namespace Ellavan.Common.MsGraphConnectionHelper
 {
 	/// <summary>
@@ -55,7 +57,7 @@ namespace Ellavan.Common.MsGraphConnectionHelper
 					else
 					{
 						var verifier = new ConnectionVerifier();
-						verifier.Verify(graphApiConnection);
+						verifier.Verify(graphApiConnection, clientId);
 					}
 
 					Trace.TraceInformation($"GetWellKnownConnectionCreaterSuccessed connetion api from ClientId[{clientId}], username [{userName}");
