@@ -4,6 +4,7 @@ using Xunit;
 
 namespace Security.Tests
 {
+    [Collection("AicConfig")]
     public class P001AccessInformationCenterEllavanTests
     {
         private static readonly string ConfigPath = Path.Combine(

@@ -2,7 +2,9 @@
 // AccessInformationCenter.Model.ConfigurationFile that this part uses; the Model library is missing
 // from the tree. The file is AccessInformationCenter.config beside this assembly, in the .NET
 // configuration format: the connection string named "AccessInformationCenter" and the appSettings
-// key "InstallVersion".
+// key "InstallVersion". The members from InitializeConfiguration on are written from the callers in
+// 002 (AccessInformationCenter.Service) and AccessInformationCenter.Web: the appSettings key "BindingUrl"
+// and the other settings of the web layer.
 using System;
 using System.Configuration;
 using System.Data.SqlClient;
@@ -88,6 +90,48 @@ namespace AccessInformationCenter.Model
             }
             databaseName = builder.InitialCatalog;
             return true;
+        }
+
+        public const string BindingUrlKey = "BindingUrl";
+
+        /// <summary>
+        /// The URL the web server listens on, as read by the last InitializeConfiguration.
+        /// </summary>
+        public static string BindingUrl { get; private set; }
+
+        /// <summary>
+        /// Reads the settings the service keeps for its run; a missing or unreadable file throws.
+        /// </summary>
+        public static void InitializeConfiguration()
+        {
+            BindingUrl = Open().AppSettings.Settings[BindingUrlKey]?.Value;
+        }
+
+        /// <summary>
+        /// The connection string of the AccessInformationCenter database; null when the file does not give it.
+        /// </summary>
+        public static string ConnectionString
+        {
+            get { return Open().ConnectionStrings.ConnectionStrings[ConnectionStringName]?.ConnectionString; }
+        }
+
+        /// <summary>
+        /// Read from the file on each call; null when the file does not give it.
+        /// </summary>
+        public static string GetAppSetting(string key)
+        {
+            return Open().AppSettings.Settings[key]?.Value;
+        }
+
+        /// <summary>
+        /// Writes the setting into the file, adding it when absent.
+        /// </summary>
+        public static void SetAppSetting(string key, string value)
+        {
+            Configuration configuration = Open();
+            configuration.AppSettings.Settings.Remove(key);
+            configuration.AppSettings.Settings.Add(key, value);
+            configuration.Save(ConfigurationSaveMode.Modified);
         }
 
         private static Configuration Open()
