@@ -38,5 +38,20 @@ namespace EllaVanLib
             }
             return result;
         }
+
+        /// <summary>A time as the product writes it in file names (054 DateTimeFunctions).</summary>
+        public static string ConstructFileName(System.DateTime time)
+        {
+            return time.ToString(Ellavan.Common.Services.Time.DateTimeFunctions.UnderscoreDateTimeFormatWithoutMs, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The trigger of a change reporter's real-time task: it starts the engine when the system
+        /// starts, and the engine then keeps watching.
+        /// </summary>
+        public static TaskScheduler.Trigger GetRealTimeTrigger()
+        {
+            return new TaskScheduler.Trigger(TaskScheduler.TriggerType.OnSystemStart);
+        }
     }
 }

@@ -82,7 +82,7 @@ namespace EllaVan.ExchangeChangeReporterProvider
 			// keep whatever the existing line holds. Missing options are appended in this call
 			// order.
 			strResult = ReplaceOptionValue(changeReporterConfigurator, strResult, OPTION_DOMAIN_NAME,
-									SessionInterfaces.Shared_Methods.ConvertEncodedManObjNameToNormal(clientProxy.ManagedObjectName));
+									sessioninterfaces.Shared_Methods.ConvertEncodedManObjNameToNormal(clientProxy.ManagedObjectName));
 			strResult = ReplaceOptionValue(changeReporterConfigurator, strResult, OPTION_SMTP_SRV,
 									changeReporterConfigurator.Configuration.Settings.SMTPSettings.ServerName);
 			strResult = ReplaceOptionValue(changeReporterConfigurator, strResult, OPTION_SMTP_SRV_PORT,
@@ -111,7 +111,7 @@ namespace EllaVan.ExchangeChangeReporterProvider
 			strResult = ReplaceOptionValue(changeReporterConfigurator, strResult, OPTION_USE_AUTHENTIFICATION,
 									changeReporterConfigurator.Configuration.Settings.SMTPSettings.UseSmtpAuthChecked);
 			strResult = ReplaceOptionValue(changeReporterConfigurator, strResult, OPTION_USER_PASSWORD,
-									SessionInterfaces.EllaVanEncription.Encrypt(changeReporterConfigurator.Configuration.Settings.SMTPSettings.FIPSUnencryptedUserPassword));
+									sessioninterfaces.EllaVanEncription.Encrypt(changeReporterConfigurator.Configuration.Settings.SMTPSettings.FIPSUnencryptedUserPassword));
 			strResult = ReplaceOptionValue(changeReporterConfigurator, strResult, OPTION_USE_SSL,
 										changeReporterConfigurator.Configuration.Settings.SMTPSettings.UseSSL);
 			strResult = ReplaceOptionValue(changeReporterConfigurator, strResult, OPTION_USE_SSL_IMPLICED,
@@ -201,7 +201,7 @@ namespace EllaVan.ExchangeChangeReporterProvider
             object[] cmdParams = new object[42];
 		
 			cmdParams[0] = OPTION_DOMAIN_NAME;
-			cmdParams[1] = SessionInterfaces.Shared_Methods.ConvertEncodedManObjNameToNormal(clientProxy.ManagedObjectName);
+			cmdParams[1] = sessioninterfaces.Shared_Methods.ConvertEncodedManObjNameToNormal(clientProxy.ManagedObjectName);
 			cmdParams[2] = OPTION_SMTP_SRV;
 			cmdParams[3] = changeReporterConfigurator.Configuration.Settings.SMTPSettings.ServerName;
 			cmdParams[4] = OPTION_SMTP_SRV_PORT;
@@ -238,7 +238,7 @@ namespace EllaVan.ExchangeChangeReporterProvider
 			cmdParams[32] = OPTION_USE_AUTHENTIFICATION;
 			cmdParams[33] = changeReporterConfigurator.Configuration.Settings.SMTPSettings.UseSmtpAuthChecked;
 			cmdParams[34] = OPTION_USER_PASSWORD;
-			cmdParams[35] = SessionInterfaces.EllaVanEncription.Encrypt(changeReporterConfigurator.Configuration.Settings.SMTPSettings.FIPSUnencryptedUserPassword);
+			cmdParams[35] = sessioninterfaces.EllaVanEncription.Encrypt(changeReporterConfigurator.Configuration.Settings.SMTPSettings.FIPSUnencryptedUserPassword);
 			cmdParams[36] = OPTION_USE_SSL;
 			cmdParams[37] = changeReporterConfigurator.Configuration.Settings.SMTPSettings.UseSSL;
 			cmdParams[38] = OPTION_USE_SSL_IMPLICED;

@@ -1,0 +1,49 @@
+// Part of EllaVan.ChangeReporterProviderInterfaces, missing from the tree and written from the
+// providers that call it (090): the console's side of one provider on one managed object, and the
+// notice the console sends a provider when the managed object changes.
+using System;
+
+namespace EllaVan.ChangeReporterProviderInterfaces
+{
+    public interface IChangeReporterProviderClientProxy
+    {
+        /// <summary>The managed object's name, encoded as the console passes it ("__guid__" for "{guid}").</summary>
+        string ManagedObjectName { get; }
+        string ProviderName { get; }
+        string ProviderDisplayName { get; }
+        /// <summary>The provider's own configuration (XML) for this managed object.</summary>
+        string ProviderConfiguration { get; set; }
+        /// <summary>The console's configurator (EllaVan.ChangeReporterConfigurator.ChangeReporterConfigurator).</summary>
+        object ChangeReporterConfigurator { get; }
+        /// <summary>Writes the provider configuration back to the console's store.</summary>
+        void Update();
+        /// <summary>Passes a change of the provider's task settings on to the console.</summary>
+        void UpdateProvider(object sender, EventArgs e);
+    }
+
+    public interface IManagedObject
+    {
+        string DisplayName { get; }
+    }
+
+    public interface IChangeReporterProviderClientProxy2 : IChangeReporterProviderClientProxy
+    {
+        IManagedObject ManagedObject { get; }
+    }
+
+    public enum UpdateActionReference
+    {
+        None,
+        SiteDeleted
+    }
+
+    public class UpdateEventArgs : EventArgs
+    {
+        public UpdateEventArgs(UpdateActionReference updateActionReference)
+        {
+            UpdateActionReference = updateActionReference;
+        }
+
+        public UpdateActionReference UpdateActionReference { get; }
+    }
+}
