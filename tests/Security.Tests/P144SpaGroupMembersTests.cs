@@ -12,6 +12,9 @@ namespace Security.Tests
     /// SharePoint group membership for state-in-time (Ellavan.Spa.Sit.GroupMembers over
     /// Ellavan.Common.SitLib.GroupMembers, logging through Ellavan.Spa.Common.Sit.GroupMembers).
     /// </summary>
+    // Not run beside other tests: Common.Logging reads its configuration section when the lookup's
+    // type starts, and Mono's configuration reader fails when another thread reads at the same time.
+    [Collection("AuditCoreData")]
     public class P144SpaGroupMembersTests
     {
         [Fact]
