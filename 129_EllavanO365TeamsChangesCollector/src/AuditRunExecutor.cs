@@ -8,6 +8,7 @@ using Ellavan.O365.Teams.Common;
 using Ellavan.O365.Teams.Common.Status;
 using Ellavan.O365.Teams.Common.Utils;
 using Ellavan.O365.Teams.Common.Logging;
+using HealthLog = Ellavan.O365.Teams.Common.Logging.HealthLog;
 using Ellavan.O365.Teams.AuditRunner;
 using Ellavan.O365.Teams.AuditRunner.Workflows;
 using SPOEventHandler = Ellavan.O365.Teams.Collector.SPO.SPOEventHandler;
@@ -25,6 +26,12 @@ namespace Ellavan.O365.Teams.ChangesCollector
         private bool forced;
         private bool scopeChanged;
         private Common.Status.StatusUpdater planStatusUpdater;
+
+        public AuditRunExecutor(string[] args)
+            : base(AuditTaskType.Changes, args)
+        {
+        }
+
         /// <summary>
         /// With an invalid license, a forced run returns true for both flags and a scheduled run
         /// returns false for both.
@@ -176,9 +183,9 @@ namespace Ellavan.O365.Teams.ChangesCollector
                     this.healthLog.WriteEvent(HealthLog.Events.TaskCompletedWithWarningsEvent());
             }
 
-            // When the collection never ran, the code stays Undefined and the plan status is left
+            // When the collection never ran, the code stays None and the plan status is left
             // unchanged.
-            if (this.completionCode != CompletionCode.Undefined)
+            if (this.completionCode != CompletionCode.None)
             {
                 this.planStatusUpdater?.Stop(this.completionCode, this.itemStatuses);
             }

@@ -30,9 +30,9 @@ internal sealed class SitCollectionRunner : SitAuditRunner
 
         // DataPart1 takes precedence over DataPart2 when both parameters are given; with neither,
         // all collectors run.
-        var collectors = justUploadDataPart1 ? WorkflowHelper.COLLECTORS_SET.DataPart1 :
-                         justUploadDataPart2 ? WorkflowHelper.COLLECTORS_SET.DataPart2 :
-                         WorkflowHelper.COLLECTORS_SET.AllCollectors;
+        var collectors = justUploadDataPart1 ? WorkflowHelper.COLLECTORS_SET.AzureAD :
+                         justUploadDataPart2 ? WorkflowHelper.COLLECTORS_SET.SPO :
+                         WorkflowHelper.COLLECTORS_SET.All;
 
         var planId = plan.PlanId;
         // The run exits without collecting when the SIT mutex for this plan cannot be taken.
@@ -53,15 +53,15 @@ internal sealed class SitCollectionRunner : SitAuditRunner
                 new StatusManager(
                     configServer,
                     planId,
-                    justUploadDataPart1 ? StatusModes.DataPart1 :
-                    justUploadDataPart2 ? StatusModes.DataPart2 :
-                    StatusModes.COLLECTING_DATA),
+                    justUploadDataPart1 ? StatusManager.SitAzureADStatusNodeName :
+                    justUploadDataPart2 ? StatusManager.SitSPOStatusNodeName :
+                    StatusManager.SitStatusNodeName),
                 cancellationToken);
 
         // When SIT is disabled but DataPart1 is requested, only licence counters are collected
         // instead of the full SIT workflow.
         var collectWorkflow =
-            IsSitDisabled() && collectors.HasFlag(WorkflowHelper.COLLECTORS_SET.DataPart1)
+            IsSitDisabled() && collectors.HasFlag(WorkflowHelper.COLLECTORS_SET.AzureAD)
                 ? WorkflowHelper.Factory.CreateCollectSitForLicenseCountersWorkflow(itemChangedDetector, collectors)
                 : WorkflowHelper.Factory.CreateCollectSitWorkflow(itemChangedDetector, collectors);
         
@@ -79,7 +79,7 @@ internal sealed class SitCollectionRunner : SitAuditRunner
                                                        // Online document-site events are handled only when
                                                        // SIT is enabled and DataPart2 is among the selected
                                                        // collectors.
-                                                       if (!IsSitDisabled() && collectors.HasFlag(WorkflowHelper.COLLECTORS_SET.DataPart2))
+                                                       if (!IsSitDisabled() && collectors.HasFlag(WorkflowHelper.COLLECTORS_SET.SPO))
                                                        {
                                                            var spoLogFolder = Path.Combine(context.MonitoringPlanWorkingFolder, "SIT", "Storage", "SharePoint Online");
 
@@ -111,7 +111,7 @@ internal sealed class SitCollectionRunner : SitAuditRunner
         LockSitUploadMutex(plan.PlanId);
 
         // The health log is replaced with a SIT event log writer before the upload workflow runs.
-        healthLog = new EventLogWriter(AuditTaskType.SIT, plan.Name);
+        healthLog = new EventLogWriter(AuditTaskType.Sit, plan.Name);
 
         var uploaderWorkflow = WorkflowHelper.Factory.CreateSitUploaderWorkflow(configServer, plan);
         var (uploadCompletionCode, uploadItemStatuses) = new WorkflowRunner(plan,
@@ -129,7 +129,7 @@ internal sealed class SitCollectionRunner : SitAuditRunner
                 new StatusManager(
                     configServer,
                     planId,
-                    StatusModes.USER_INFO_UPLOADED),
+                    StatusManager.SitUploadStatusNodeName),
                 cancellationToken);
         taskStatusUpdater2.Stop(uploadCompletionCode, uploadItemStatuses);
     }

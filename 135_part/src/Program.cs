@@ -17,10 +17,27 @@ sealed class TeamsAuditRunner: Ellavan.O365.Teams.AuditRunner.AuditRunner
 {
     private StatusUpdater collectionStatus;
 
-    protected override (bool ContinueReport, bool ContinueGeneration) OnInvalidLicense()
+    // The status nodes: the reporter's own run, then the nodes each collector of the changes
+    // workflow reads (Azure AD item codes, SharePoint Online collector), then the changes
+    // collector's.
+    private const string statusManagerComponentKey = StatusManager.SummariesStatusNodeName;
+    private const string statusManagerGenerationKey = StatusWaiter.AzureADCollectStatusNodeName;
+    private const string statusManagerEmailKey = StatusWaiter.SPOCollectStatusNodeName;
+    private const string statusManagerCollectorKey = StatusManager.DataCollectStatusNodeName;
+
+    // The state under which the per-item totals are written (the changes collector writes its
+    // own under the same name).
+    private const string TotalReportStatusKey = "CollectResults";
+
+    public TeamsAuditRunner(string[] args)
+        : base(AuditTaskType.Changes, args)
+    {
+    }
+
+    protected override (bool keepRunning, bool reportLicenseExpired) OnInvalidLicense()
     {
         // An invalid license skips the report but still lets generation continue.
-        return (ContinueReport: false, ContinueGeneration: true);
+        return (keepRunning: false, reportLicenseExpired: true);
     }
 
     protected override void InitializeRun(CommandLineParser commandLineParameters)
@@ -37,7 +54,7 @@ sealed class TeamsAuditRunner: Ellavan.O365.Teams.AuditRunner.AuditRunner
         // interleave their lock attempts.
         using (var headlineMutex = new ExclusiveAccess("AUDITHEADLINECREATIONMUTEX", planId, cancellationToken, true))
         {
-            runningForcedMutext = new ExclusiveAccess("1C1D8BDC670A4780A540B9DD923170A3", planId, cancellationToken);
+            runningForcedMutext = new ExclusiveAccess("1C1D8BDC670A4780A540B9DD923170A3", planId, cancellationToken, false);
             // Returns without running anything when a forced run already holds this lock for the
             // plan.
             if (!runningForcedMutext.TryLock())
@@ -46,7 +63,7 @@ sealed class TeamsAuditRunner: Ellavan.O365.Teams.AuditRunner.AuditRunner
                 return;
             }
             // Take the summaries mutex
-            runningSummariesMutex = new ExclusiveAccess("33BFCDD37939414C8D3007C00020C0A5", planId, cancellationToken);
+            runningSummariesMutex = new ExclusiveAccess("33BFCDD37939414C8D3007C00020C0A5", planId, cancellationToken, false);
             if (!runningSummariesMutex.TryLock())
             {
                 Logger.Info("Another Instance of SummaryReporter is Running. Exiting.");
@@ -54,7 +71,7 @@ sealed class TeamsAuditRunner: Ellavan.O365.Teams.AuditRunner.AuditRunner
             }
             // Lock here so that the timer for the next run won't fire within
             // the (hopefully) few seconds it takes to run this code.
-            runningScheduledMutex = new ExclusiveAccess("99621A2F454244329D29F10B13E07693", planId, cancellationToken);
+            runningScheduledMutex = new ExclusiveAccess("99621A2F454244329D29F10B13E07693", planId, cancellationToken, false);
             // Failing to get this lock means a scheduled run is active; blocking until it ends and
             // marking the run forced skips collection.
             if (!runningScheduledMutex.TryLock())
@@ -69,7 +86,7 @@ sealed class TeamsAuditRunner: Ellavan.O365.Teams.AuditRunner.AuditRunner
         collectionStatus = new StatusUpdater(new StatusManager(configServer, planId, statusManagerComponentKey), cancellationToken);
 
         // Stage A
-        CompletionCode completionCode = CompletionCode.SUCCESS;
+        CompletionCode completionCode = CompletionCode.Success;
         // Forced runs skip collection and keep SUCCESS as the code passed to the email workflow.
         if (!forced)
         {
@@ -91,13 +108,14 @@ sealed class TeamsAuditRunner: Ellavan.O365.Teams.AuditRunner.AuditRunner
                                              workflow,
                                              collectionStatus,
                                              healthLog,
-                                             cancellationToken).Run((context) =>
+                                             cancellationToken,
+                                             forced).Run(false, (context) =>
                                              {
                                                  // Runs inside the workflow after collection, using
                                                  // the workflow's own health log and creation time.
                                                  var healthLog = context.HealthLog;
                                                  // Method to process SPO events (to be executed within the workflow after collection)
-                                                 var eventsPath = System.IO.Path.Combine(context.MonitoringPlanWorkingFolder, Constants.WorkingFolder,  Constants.SPOWorkingEventsFileName);
+                                                 var eventsPath = System.IO.Path.Combine(context.MonitoringPlanWorkingFolder, CommonConfig.BaseSnapshotsDirName, Constants.SPOEventsFolder);
                                                  var spoEventHandler = new SPOEventHandler(healthLog, eventsPath, context.CreationTime);
                                                  spoEventHandler.HandleEvents();
                                              });
@@ -105,7 +123,7 @@ sealed class TeamsAuditRunner: Ellavan.O365.Teams.AuditRunner.AuditRunner
             var summaryCompletionCode = results.Item1;
             var summaryComponentStatus = results.Item2;
             // Written after the workflow so the total reflects every component that reported.
-            generationStatus.WriteStatus(new StatusRecord(Constants.TotalReportStatusKey, components.ToDictionary(p => p.Key, p => StatusRecord.GetCompleteStateNoExclusion(p.Value))));
+            generationStatus.WriteStatus(new StatusRecord(TotalReportStatusKey, components.ToDictionary(p => p.Key, p => StatusRecord.GetCompleteStateNoExclusion(p.Value))));
 
             // Ask the Collector to stop.
             new StatusUpdater(collectorStatus, cancellationToken).Stop(summaryCompletionCode, summaryComponentStatus);
@@ -120,7 +138,8 @@ sealed class TeamsAuditRunner: Ellavan.O365.Teams.AuditRunner.AuditRunner
                                                      workflowPost,
                                                      collectionStatus,
                                                      healthLog,
-                                                     cancellationToken).Run()
+                                                     cancellationToken,
+                                                     forced).Run(false)
                                                                        .Item1;
         // OR-ing keeps any earlier failure bit even when the email step succeeds.
         this.completionCode |= componentStatusPost;
@@ -130,7 +149,7 @@ sealed class TeamsAuditRunner: Ellavan.O365.Teams.AuditRunner.AuditRunner
     {
         // Only a failed run stops the status updater here; it is null if the run exited before
         // creating it.
-        if (completionCode != CompletionCode.SUCCESS)
+        if (completionCode != CompletionCode.Success)
         {
             collectionStatus?.Stop(completionCode);
         }
