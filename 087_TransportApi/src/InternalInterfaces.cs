@@ -52,4 +52,6 @@ internal interface IIxdevoTaxonomyStore : IDisposable
 internal interface IRefreshable
 {
     void Refresh();
+
+    int GetTaxonomyIntegerId(int taxonomyId);
 }

@@ -23,6 +23,15 @@ internal sealed class TaxonomyCache : IGuidMapStore
 		return _predefinedTaxonomiesDict;
 	}
 
+	// Both maps in one copy; a predefined entry wins over a custom one with the same Guid.
+	public Dictionary<Guid, int> GetIdMapSnapshot()
+	{
+		var snapshot = new Dictionary<Guid, int>(_customTaxonomiesDict);
+		foreach (var pair in _predefinedTaxonomiesDict)
+			snapshot[pair.Key] = pair.Value;
+		return snapshot;
+	}
+
 	private void SetIdMap(Dictionary<Guid, int> value)
 	{
 		_predefinedTaxonomiesDict = value;

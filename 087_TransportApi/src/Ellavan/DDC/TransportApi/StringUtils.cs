@@ -13,7 +13,7 @@ namespace Ellavan.DDC.TransportApi
         /// </summary>
         /// <param name="bytes">The byte array to convert.</param>
         /// <returns>Hexadecimal string representation of the byte array.</returns>
-        public static string ToHexString(byte[] bytes)
+        public static string ToHexString(this byte[] bytes)
         {
             // BitConverter gives uppercase pairs joined by dashes, such as "0A-FF", which become
             // "0AFF". An empty array gives an empty string.
