@@ -74,7 +74,7 @@ internal sealed class ChangeEntryParser
                     res = processor.ProcessObjectChange(result);
                     // Tracing of each element is guarded by the trace level so ToString runs only
                     // when verbose output is on.
-                    if (Ellavan.Common.Services.TraceHelper.TraceLevel >= System.Diagnostics.TraceLevel.Verbose)
+                    if (Ellavan.Common.Services.TraceHelper.TraceLevel >= Ellavan.Common.Services.RichTraceLevel.Verbose)
                     {
                         foreach (ADChangeElem elem in res)
                         {

@@ -6,5 +6,8 @@ internal enum CollectorType
     AdCollectorSettings,
     EventCollectorCollectorSettings,
     ExchCollectorSettings,
-    GpCollectorSettings
+    GpCollectorSettings,
+    // Settings histories of the attribute lists (VersionSettingsHistory).
+    ActiveDirectoryAttributesXml,
+    ActiveDirectorySchemaExtendedAttributesXml
 }

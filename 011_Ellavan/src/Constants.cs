@@ -1,34 +1,92 @@
-// Written from their callers (SitAdditionalPropertiesCreator, the snapshot and report converters,
-// which import "global::Constants"): the names of the directory properties and object classes they
-// read from snapshots. Each property constant is the property's name as stored.
+// Ellavan.ADA.Common.Constants, written from its callers (the converters, settings, audit and logon classes):
+// the names they use. Directory property and object class names are their LDAP names; the others are hidden
+// in the product and, as with the string-decoder stand-in, hold their own name as text.
+// "using global::Constants;" (ActiveDirectoryEventView, AuditCoreActiveDirectoryChangeView) needs the global
+// namespace to exist; nothing is taken from it.
 namespace Constants
 {
-    public static class UserAttributes
-    {
-        public const string AdmCntMembershipCn = "AdmCntMembershipCn";
-        public const string PasswordCannotChanged = "PasswordCannotChanged";
-        public const string distinguishedName = "distinguishedName";
-        public const string guid = "guid";
-        public const string lastLogon = "lastLogon";
-        public const string lockoutTime = "lockoutTime";
-        public const string manager = "manager";
-        public const string managerdn = "managerdn";
-        public const string managerguid = "managerguid";
-        public const string ntSecurityDescriptor = "ntSecurityDescriptor";
-        public const string ntSecurityDescriptorSddl = "ntSecurityDescriptorSddl";
-        public const string pwdLastSet = "pwdLastSet";
-        public const string userAccountControl = "userAccountControl";
-    }
+}
 
-    public static class OrganizationalUnitAttributes
+namespace Ellavan.ADA.Common
+{
+    public static class Constants
     {
-        public const string DistinguishedName = "distinguishedName";
-    }
+        public const string Delimiter = ";";
+        public const string CompressExtension = "CompressExtension";
+        public const string SynchronizationContextName = "SynchronizationContextName";
+        public const string ChangeTimeKey = "ChangeTime";
+        public const string StateSnapshotTimeKey = "StateSnapshotTime";
+        public const string ObjectMembershipIdKey = "ObjectMembershipId";
+        public const string AuditSystemGuidKey = "AuditSystemGuid";
+        public const string ManagedObjectGuidKey = "ManagedObjectGuid";
+        public const string ManagedObjectDisplayNameKey = "ManagedObjectDisplayName";
+        public const string AuditItemTypeKey = "AuditItemType";
+        public const string AuditItemValueKey = "AuditItemValue";
+        public const string RootKeysManagerKey = "RootKeysManagerKey";
+        public const string PROVIDER_SETTINGS_AD_NAME = "PROVIDER_SETTINGS_AD_NAME";
+        public const string PROVIDER_SETTINGS_USE_DCE_PARAMETER = "PROVIDER_SETTINGS_USE_DCE_PARAMETER";
+        public const string PARAM_YES = "PARAM_YES";
+        public const string IGNORE_SCHEMA_SETTING_NAME = "IGNORE_SCHEMA_SETTING_NAME";
+        /// <summary>The RootDSE property naming the partition (AD_Audit_Functions).</summary>
+        public const string AUDIT_CONFIG_ROOT_AD_CLASS = "defaultNamingContext";
+        public const string TO_DO_REMOVE_NO_VISION_EXCEPTION = "TO_DO_REMOVE_NO_VISION_EXCEPTION";
 
-    /// <summary>Directory object classes (LDAP display names).</summary>
-    public static class AdObjectType
+        public static class ModuleSettingsGuids
+        {
+            public const string AdScopeId = "AdScopeId";
+            public const string ExchangeScopeId = "ExchangeScopeId";
+            public const string GroupPolicyChangesScopeId = "GroupPolicyChangesScopeId";
+        }
+
+        public static class UserSecurityFieldName
+        {
+            public const string NTSecurityDescriptorWrite = "NTSecurityDescriptorWrite";
+        }
+
+        public static class BoolProperty
+        {
+            public const string True = "True";
+            public const string False = "False";
+        }
+        public static class UserAttributes
+        {
+            public const string AdmCntMembershipCn = "AdmCntMembershipCn";
+            public const string PasswordCannotChanged = "PasswordCannotChanged";
+            public const string distinguishedName = "distinguishedName";
+            public const string guid = "guid";
+            public const string lastLogon = "lastLogon";
+            public const string lockoutTime = "lockoutTime";
+            public const string manager = "manager";
+            public const string managerdn = "managerdn";
+            public const string managerguid = "managerguid";
+            public const string ntSecurityDescriptor = "ntSecurityDescriptor";
+            public const string ntSecurityDescriptorSddl = "ntSecurityDescriptorSddl";
+            public const string pwdLastSet = "pwdLastSet";
+            public const string userAccountControl = "userAccountControl";
+        }
+
+        public static class OrganizationalUnitAttributes
+        {
+            public const string DistinguishedName = "distinguishedName";
+        }
+
+        /// <summary>Directory object classes (LDAP display names).</summary>
+        public static class AdObjectType
+        {
+            public const string User = "user";
+            public const string OrganizationalUnit = "organizationalUnit";
+        }
+    }
+}
+
+namespace Ellavan.ADA.Common.Packages
+{
+    public static class Constants
     {
-        public const string User = "user";
-        public const string OrganizationalUnit = "organizationalUnit";
+        public const string ObjectTypeKey = "ObjectType";
+        public const string ObjectPathKey = "ObjectPath";
+        public const string ADChangeTypeKey = "ADChangeType";
+        public const string SourceProductIdKey = "SourceProductId";
+        public const string DuplicateIdKey = "DuplicateId";
     }
 }

@@ -88,7 +88,7 @@ sealed class EventLogAuditor
                 {
                     DefaultEventLogSizeBytesInitial = DefaultEventLogSizeBytes;
                 }
-                else if (CurDomainMode < ActiveDirectoryDomainMode.DS_BEHAVIOR_WIN2008)
+                else if (CurDomainMode < ActiveDirectoryDomainMode.Windows2008Domain)
                 {
                     DefaultEventLogSizeBytesInitial = StandardLogSize;
                 }

@@ -6,6 +6,12 @@ using Ellavan.ADA.Common.Utils;
 
 internal sealed class OmitFilter
 {
+	/// <summary>With the domain's omit-store list (BaseCmdletProcessor, AlertDump).</summary>
+	public OmitFilter(string domainName)
+		: this(LoadOmitContainer(domainName))
+	{
+	}
+
 	public OmitFilter(IOmitContainer omitContainer)
 	{
 		this.omitContainer = omitContainer;

@@ -11,6 +11,7 @@ namespace System.Management.Automation
     {
         private readonly object _baseObject;
         private readonly PSMemberInfoCollection<PSPropertyInfo> _properties;
+        private readonly PSMemberInfoCollection<PSMemberInfo> _members;
 
         public PSObject(object obj)
         {
@@ -20,11 +21,15 @@ namespace System.Management.Automation
             }
             _baseObject = obj is PSObject wrapped ? wrapped.BaseObject : obj;
             _properties = new PSMemberInfoCollection<PSPropertyInfo>(() => PSProperty.Adapt(_baseObject));
+            _members = new PSMemberInfoCollection<PSMemberInfo>(() => PSProperty.Adapt(_baseObject));
         }
 
         public object BaseObject => _baseObject;
 
         public PSMemberInfoCollection<PSPropertyInfo> Properties => _properties;
+
+        /// <summary>All members; this stand-in adapts no methods, so they are the properties.</summary>
+        public PSMemberInfoCollection<PSMemberInfo> Members => _members;
 
         public override string ToString()
         {

@@ -233,7 +233,20 @@ namespace Ellavan.ADA.Common {
 
     [Serializable]
     public class ADChanges : IList<ADChangeElem>, IList<IChange> {
+        /// <summary>Directory attributes every object record carries (ObjPropsFilter).</summary>
+        public static class ADParameter {
+            public const string objectGUID = "objectGUID";
+            public const string replUpToDateVector = "replUpToDateVector";
+            public const string WhenCreated = "whenCreated";
+        }
+
         public PaginatedList changes;
+
+        /// <summary>Runs the action on each change in order (EventBasedChangesFilter).</summary>
+        public void ForEach(Action<ADChangeElem> action) {
+            foreach (ADChangeElem change in this.changes)
+                action(change);
+        }
 
         public ADChanges() {
             this.changes = new PaginatedList();

@@ -31,7 +31,11 @@ namespace Ellavan.ADA.Common
 			optionResolveLogonMAC = 2,
 			optionResolveLogonFQDN = 4,
 			optionClearEventLogStrictFiltration = 8,
-			optionCollectEtw = 0x10
+			optionCollectEtw = 0x10,
+			// The names DcCollector uses: logon sessions are the logon events; bit 2 resolves the logon domain
+			// DNS name (DcCollector).
+			optionCollectLogsessionEvents = optionCollectLogonEvents,
+			optionResolveLogonDomainDns = 2
 		}
 
 		/// <summary>

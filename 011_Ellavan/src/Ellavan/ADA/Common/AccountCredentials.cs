@@ -1,10 +1,13 @@
-// Written from its caller (CTaskInfo.DataProcessingAccount): a user name and password.
+// Written from its callers (CTaskInfo.DataProcessingAccount, set from the scope's account in
+// TaskInfoProviderHelper and passed on to the PowerShell, audit and dump callers): a user name and its password.
+using System.Security;
+
 namespace Ellavan.ADA.Common
 {
     public class AccountCredentials
     {
         public string UserName { get; set; }
 
-        public string Password { get; set; }
+        public SecureString Password { get; set; }
     }
 }

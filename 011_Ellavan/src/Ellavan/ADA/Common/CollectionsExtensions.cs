@@ -23,5 +23,21 @@ namespace Ellavan.ADA.Common
                 action(item);
             }
         }
+
+        /// <summary>
+        /// The typed form the callers use with method groups and lambdas (AlertDump, EffectiveAccessManager).
+        /// </summary>
+        public static void ForEach<T>(this System.Collections.Generic.IEnumerable<T> collection, Action<T> action)
+        {
+            if (action == null)
+            {
+                throw new ArgumentNullException("action");
+            }
+
+            foreach (T item in collection)
+            {
+                action(item);
+            }
+        }
     }
 }

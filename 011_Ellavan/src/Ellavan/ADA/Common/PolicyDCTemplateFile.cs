@@ -9,6 +9,13 @@ using System.Diagnostics;
 namespace Ellavan.ADA.Common {
 
     public class PolicyDCTemplateFile {
+        // The security-log section of the domain controller policy's security template (GptTmpl.inf) and its
+        // keys (EventLogAuditor); DC_HIVE_TEXT is the default read for a missing key, the -5 marker it tests for.
+        public const string SECTION_NAME = "Security Log";
+        public const string DC_LOG_SEC_MAXSIZE = "MaximumLogSize";
+        public const string DC_LOG_SEC_RETENTION = "AuditLogRetentionPeriod";
+        public const string DC_LOG_SEC_RETENTION_DAYS = "RetentionDays";
+        public const string DC_HIVE_TEXT = "-5";
         private string str_error;
         private string Str_Domain_Name;
         private string Str_DC_Name;

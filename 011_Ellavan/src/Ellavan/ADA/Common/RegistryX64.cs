@@ -20,6 +20,9 @@ namespace Ellavan.ADA.Common
         [Flags]
         public enum ACCESS_REGISTRY
         {
+            /// <summary>No access flag (Shared).</summary>
+            None = 0,
+
             /// <summary>
             /// STANDARD_RIGHTS_REQUIRED
             /// </summary>

@@ -7,6 +7,8 @@ namespace Ellavan.ADA.Common
     {
         undefined = 0,
         espADCR = 10,
+        // The provider whose folders DirSyncDcListContainer uses when none is named: the AD change reporter.
+        eProvDefault = espADCR,
         espGPCR = 20,
         espECR = 30,
         espFSCR = 40,

@@ -18,6 +18,9 @@ namespace Ellavan.ADA.Common.AAL
 	/// </summary>
 	public static class AALWhoUpdaterServices
 	{
+		/// <summary>The member attribute, lower case as AALMemberUpdater compares it.</summary>
+		public const string ATTRIBUTE_MEMBER = "member";
+
 		/// <summary>
 		/// Merges the who and where tables of every detail into the element; the element's own
 		/// valid entries win over detail entries for the same key.

@@ -161,7 +161,7 @@ namespace Ellavan.ADA.Common.Audit
                         if (
                                 ((currentAce.AceType & AceType.SystemAudit) == AceType.SystemAudit) &&
                                 ((currentAce.AceFlags & AceFlags.SuccessfulAccess) == AceFlags.SuccessfulAccess) &&
-                                ((currentAce.AuditFlags & AuditFlags.Success) == AuditFlags.Success)
+                                ((currentAce.AuditFlags & System.Security.AccessControl.AuditFlags.Success) == System.Security.AccessControl.AuditFlags.Success)
                             )
                         {
                             

@@ -215,7 +215,7 @@ namespace Ellavan.ADA.Common.Audit
 								// which is given the name in that form.
 								Singleton<sAMAccountNameResolver>.Instance.TryQuerySAMAccountName(checkingUserAccountName.Domain, userName, out checkingUserName);
 							}
-							string[] memberOf = Singleton<ActiveDirectoryServices.MembershipResolver>.Instance.GetGroupsSids(domainDN, checkingUserName);
+							IList<string> memberOf = Singleton<ActiveDirectoryServices.MembershipResolver>.Instance.GetGroupsSids(domainDN, checkingUserName);
 							foreach (string adminSID in memberOf)
 							{
 								if (data_hash.Contains(MsaudpolApplier.SID + adminSID))

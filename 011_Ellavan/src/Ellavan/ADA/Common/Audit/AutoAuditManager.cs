@@ -59,7 +59,7 @@ namespace Ellavan.ADA.Common.Audit
 				// Impersonation is entered inside the new thread, because the impersonated
 				// identity applies to the thread that calls it and not to the thread that started
 				// it.
-				_auditThread = new Thread(delegate
+				_auditThread = new Thread((ThreadStart)delegate
 				{
 					using (ImpersonatorSingleton.Instance.ImpersonateContext())
 					{

@@ -30,7 +30,7 @@ namespace Ellavan.ADA.Common.ChangeProcessors
             var list = new List<ADChangeElem>();
             // In verbose mode each element is logged while it is copied. Otherwise the elements
             // are copied without logging.
-            if (TraceHelper.TraceLevel >= TraceLevel.Verbose)
+            if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
             {
                 foreach (ADChangeElem item in changes.changes)
                 {
@@ -85,7 +85,7 @@ namespace Ellavan.ADA.Common.ChangeProcessors
             ActiveDirectoryChangesService.Applay_bDeleted(changes);
             TraceHelper.TraceVerbose("After filtering");
 
-            if (TraceHelper.TraceLevel >= TraceLevel.Verbose)
+            if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
                 changes.ForEach(a =>
                 {
                     TraceHelper.TraceVerbose(a.ToString());

@@ -144,7 +144,7 @@ namespace Ellavan.ADA.Common.Configurations
                 try
                 {
                     Trace.TraceInformation(@"responses stack size is " + response.Entries.Count.ToString());
-                    DirectoryEntry t = DomainConfiguration.Instance.GetForest(domainName).Schema;
+                    DirectoryEntry t = DomainConfiguration.Instance.GetForest(domainName).Schema.GetDirectoryEntry();
                     // One bad entry aborts the rest of the loop, but records built before it are
                     // kept.
                     foreach (SearchResultEntry entry in response.Entries)

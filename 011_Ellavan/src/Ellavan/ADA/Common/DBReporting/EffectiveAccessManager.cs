@@ -16,6 +16,7 @@ using System.Linq;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using DirectorySecurity = System.DirectoryServices.ActiveDirectorySecurity;
+using ObjectType = Ellavan.Common.EffectiveAccess.ObjectType;
 
 namespace Ellavan.ADA.Common.DBReporting
 {

@@ -9,6 +9,8 @@ using Ellavan.Common.StateInTimeUpload;
 
 namespace Ellavan.ADA.Common.DBReporting
 {
+	using ReportingSettings = Ellavan.AuditCoreHelpers.ConfigurationDataModel.ReportingSettings;
+
 	/// <summary>
 	/// Renames stored state sessions of monitored containers whose name has changed.
 	/// </summary>

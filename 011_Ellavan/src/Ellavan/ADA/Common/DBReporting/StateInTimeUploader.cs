@@ -62,7 +62,7 @@ namespace Ellavan.ADA.Common.DBReporting
 			foreach (ScopeCommonSettings scope in _commonContainerConfigurationCopy.ScopeCommonSettings)
 			{
 				Repository.Repository repository = RepositoryFactory.CreateStaRepository(_commonContainerConfigurationCopy.CommonSettings.AuditArchive, scope);
-				CollectorSettingsManager manager = new CollectorSettingsManager(repository);
+				CollectorSettingsManager manager = new CollectorSettingsManager(repository.RealTimeDirectory);
 				SnapshotInformationManager snapshotInformationManager = new SnapshotInformationManager(repository.BaseDirectory, ADSnapshot.GetSnapshotFileExt(), SnapshotType.File, true);
 				CollectorSettings settings = manager.LoadCollectorSettings();
 				// Only the snapshot whose time matches the collector settings counts; a scope
@@ -116,7 +116,7 @@ namespace Ellavan.ADA.Common.DBReporting
 			foreach (var scope in _commonContainerConfigurationCopy.ScopeCommonSettings)
 			{
 				Repository.Repository repository = RepositoryFactory.CreateStaRepository(_commonContainerConfigurationCopy.CommonSettings.AuditArchive, scope);
-				CollectorSettingsManager manager = new CollectorSettingsManager(repository);
+				CollectorSettingsManager manager = new CollectorSettingsManager(repository.RealTimeDirectory);
 				SnapshotInformationManager snapshotInformationManager = new SnapshotInformationManager(repository.BaseDirectory, ADSnapshot.GetSnapshotFileExt(), SnapshotType.File, true);
 
 				var settings = manager.LoadCollectorSettings();

@@ -11,6 +11,9 @@ namespace Ellavan.ADA.Common.EllavanLists
 		// filename --> objects
         public static Dictionary<UserListNames, string> ListName;
 
+        /// <summary>The name of the omitted-users list (UiOmitUserContainer).</summary>
+        public const string OmittedUsers = "OmittedUsers";
+
         static EllaVanListNames()
         {
             ListName = new Dictionary<UserListNames, string>();

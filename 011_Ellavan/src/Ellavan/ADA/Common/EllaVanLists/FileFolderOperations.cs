@@ -144,6 +144,10 @@ namespace Ellavan.ADA.Common.EllavanLists
             return _pathToDataFolder;
         }
 
+        /// <summary>The product code the registry settings are kept under (RegistrySettingsManager); hidden in the
+        /// product, it holds its own name as text.</summary>
+        public const string ProductCode = "ProductCode";
+
         public static string GetProviderProductCode()
         {
             return "ADCR";

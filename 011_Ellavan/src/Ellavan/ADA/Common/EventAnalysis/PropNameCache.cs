@@ -46,7 +46,7 @@ namespace Ellavan.ADA.Common.EventAnalysis
             // This throws on text that is not a GUID. Cache keys use the caller's exact string, so
             // different spellings of the same GUID are cached separately.
             var guidValue = new Guid(guid);
-            SchemaObject propObj = m_schema.FindProperty(guidValue) ?? m_schema.FindClass(guidValue);
+            SchemaObject propObj = (SchemaObject)m_schema.FindProperty(guidValue) ?? m_schema.FindClass(guidValue);
             if (propObj != null)
             {
                 string propName = propObj.Name;

@@ -408,7 +408,7 @@ namespace Ellavan.ADA.Common.EventFileEngine
         private static string GetFullName(string guid, MutexLevel mutexLevel, MutexPrefixes mutexPrefix)
         {
             string guidName = string.Empty;
-            if (mutexLevel == MutexLevel.System)
+            if (mutexLevel == MutexLevel.Global)
                 guidName = _globalPrefix;
 
             guidName += mutexPrefix.ToString();

@@ -49,7 +49,7 @@ namespace Ellavan.ADA.Common.EventFileEngine
                     filenames = FileFunctions.GetEventLogNames(strSavePath, dtFrom, dtTo);
                     if (filenames != null)
                     {
-                        List<EllaVanFileByServer> mergedlist = AdevtFileManager.SeparateEventFiles(filenames);
+                        List<EllaVanFileByServer> mergedlist = new List<EllaVanFileByServer>(AdevtFileManager.SeparateEventFiles(filenames));
                         ProcessSmallDumpsByServer(mergedlist);
                     }
                 }

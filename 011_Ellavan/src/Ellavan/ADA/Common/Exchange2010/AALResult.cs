@@ -212,6 +212,12 @@ namespace Ellavan.ADA.Common.Exchange2010
         [XmlRoot("Event")]
         public class _Event
         {
+            /// <summary>Parameter names of admin audit log events (AALMemberUpdater).</summary>
+            public static class PropNames
+            {
+                public const string Member = "Member";
+            }
+
             private DateTime runDate;
             private DateTime timeWritten;
 

@@ -6,7 +6,9 @@ namespace Ellavan.ADA.Common.Licensing
 	{
 		MspAsIs = 0,
 		OmitInMspAndInLicenseCount = 1,
-		NotOmitMspUsersInLicenseCount = 2
+		NotOmitMspUsersInLicenseCount = 2,
+		// Read by MspLicencedUserCounter: MSP users are left out of the licence count only.
+		OmitInLicenseCount = 3
 	}
 
     public interface IAdObjectCounter

@@ -24,6 +24,7 @@ using Ellavan.AuditCore;
 using Ellavan.Common.ActiveDirectory.Connection;
 using Ellavan.Common.ActiveDirectory.Connectors;
 using Ellavan.AuditCoreHelpers.ConfigServerHelpers;
+using LicenseHelper = Ellavan.AuditCoreHelpers.LicenseHelper;
 
 namespace Ellavan.ADA.Common.Licensing
 {
@@ -160,7 +161,7 @@ namespace Ellavan.ADA.Common.Licensing
         {
             switch (type)
             {
-                case ObjectType.ActiveDirectoryUser:
+                case ObjectType.User:
                     return UntranslatableRes.LicenseUsageCounterActiveDirectoryUsers;
                 case ObjectType.LicensedMailbox:
                     return UntranslatableRes.LicenseUsageCounterLicensedMailboxes;

@@ -17,6 +17,8 @@ namespace Ellavan.ADA.Common.Logging
         SecurityLogEventCollection = 8,
         SecurityLogEventsProcessing = 16,
         AdministrativeLogEventCollection = 32,
-        AdministrativeLogEventsProcessing = 64
+        AdministrativeLogEventsProcessing = 64,
+        // Module of the service itself (AALErrorsLoggerAdapter).
+        Service = 128
     }
 }

@@ -41,7 +41,7 @@ namespace Ellavan.ADA.Common.LogonEventsStorage
             var lookFor = LogonSessionStorageHelper.FilterSubjects(subjects, new UserSubjectFilter());
 
             TraceHelper.TraceVerbose("filtered subjects");
-            if (TraceHelper.TraceLevel >= System.Diagnostics.TraceLevel.Verbose)
+            if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
             {
                 foreach (var x in lookFor)
                 {
@@ -78,7 +78,7 @@ namespace Ellavan.ADA.Common.LogonEventsStorage
                             var workstationData = QueryWorkstations(kvp.Key, queryPolicy);
                             if (workstationData != null)
                             {
-                                if (TraceHelper.TraceLevel >= System.Diagnostics.TraceLevel.Verbose)
+                                if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
                                 {
                                     if (workstationData.RecentLogons.Count > 0)
                                     {

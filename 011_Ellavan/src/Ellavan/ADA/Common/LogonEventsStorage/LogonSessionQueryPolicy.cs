@@ -58,7 +58,7 @@ namespace Ellavan.ADA.Common.LogonEventsStorage
 					}
 				}
 
-				if (TraceHelper.TraceLevel >= TraceLevel.Verbose)
+				if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
 				{
 					foreach (var item in logons)
 					{
@@ -82,7 +82,7 @@ namespace Ellavan.ADA.Common.LogonEventsStorage
 						// its result is empty.
 						if (lastLogons != null)
 						{
-							if (TraceHelper.TraceLevel >= TraceLevel.Verbose)
+							if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
 							{
 								foreach (var lastLogon in lastLogons)
 								{

@@ -86,7 +86,7 @@ namespace Ellavan.ADA.Common.LogonEventsStorage
 								workstations = CreateWorkstationInfo(subject, queryPolicy);
 
 								TraceHelper.TraceVerbose("QueryWorkstations:: CreateWorkstationInfo:");
-								if (TraceHelper.TraceLevel >= TraceLevel.Verbose)
+								if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
 								{
 									foreach (var workstation in workstations)
 									{
@@ -104,7 +104,7 @@ namespace Ellavan.ADA.Common.LogonEventsStorage
 							else
 							{
 								TraceHelper.TraceVerbose("QueryWorkstations:: CreateWorkstationInfo from cache:");
-								if (TraceHelper.TraceLevel >= TraceLevel.Verbose)
+								if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
 								{
 									foreach (var workstation in workstations)
 									{

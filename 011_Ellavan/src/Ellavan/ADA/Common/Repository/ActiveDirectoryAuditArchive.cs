@@ -11,7 +11,7 @@ namespace Ellavan.ADA.Common.Repository
 			string truncatedChangesFolder = Path.Combine(activeDirectoryDirectory, AdAttributeNames.LookupKeyD);
 			// Membership data sits under the active-directory folder, and truncated changes go to
 			// a sibling folder under the same parent.
-			membership = new MembershipAuditArchive(Path.Combine(activeDirectoryDirectory, global::Resources.Strings.MEMBERSHIPFOLDER), truncatedChangesFolder);
+			membership = new MembershipAuditArchive(Path.Combine(activeDirectoryDirectory, ArchiveFolderNames.MEMBERSHIPFOLDER), truncatedChangesFolder);
         }
 
         public override MembershipAuditArchive Membership

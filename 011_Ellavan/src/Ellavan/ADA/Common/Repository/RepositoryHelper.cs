@@ -136,7 +136,7 @@ namespace Ellavan.ADA.Common.Repository
         public static string ConstructStatusDirectoryPath(Guid containerId, Guid auditSystenGuid)
         {
             var configProvider = new CommonContainerConfigurationProvider(containerId, auditSystenGuid);
-            CommonServiceSettings settings = configProvider.GetConfiguration();
+            var settings = configProvider.GetConfiguration();
             // The stored path is used as is, with no environment variable expansion, unlike the
             // other builders in this class.
             string sta = settings.CommonSettings.AuditArchive.ShortTermArchivePath;

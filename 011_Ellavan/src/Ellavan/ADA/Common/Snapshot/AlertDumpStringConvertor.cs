@@ -37,6 +37,17 @@ namespace Ellavan.ADA.Common.Snapshot
         }
 
         /// <summary>
+        /// The properties of a string ConvertToAlertDumpString wrote: the key and value pairs after the object
+        /// id, unescaped (SnapshotPropertiesStorage). A trailing key without a value is left out.
+        /// </summary>
+        public static IEnumerable<KeyValuePair<string, string>> ParseProperties(string dump)
+        {
+            string[] items = dump.Split('#');
+            for (int i = 1; i + 1 < items.Length; i += 2)
+                yield return new KeyValuePair<string, string>(CharacterEscaper.UnescapeString(items[i]), CharacterEscaper.UnescapeString(items[i + 1]));
+        }
+
+        /// <summary>
         /// Expects the object id before the first '#' and each later item to be key and value split
         /// by a tab; a string with no '#' throws, and an item without a tab throws on arr[1].
         /// </summary>

@@ -16,7 +16,7 @@ namespace Ellavan.ADA.Common.Snapshot
         /// <param name="inverseByteString">
         /// Byte storage information in the Snapshot appears inverted: the two hex digits of each byte are stored in reverse order.
         /// </param>
-        public static byte[] GetSnapshotSidBytes(string inverseByteString)
+        public static byte[] GetSnapshotSidBytes(this string inverseByteString)
         {
             List<byte> sidManager = new List<byte>();
 

@@ -11,7 +11,7 @@ using Ellavan.Common.Services.Time;
 
 namespace Ellavan.ADA.Common
 {
-    public static class ADSnaps_Shared_functions
+    public static partial class ADSnaps_Shared_functions
     {
         public const string SNAPSHOT_PREFIX = "snapshot_";
 
@@ -37,7 +37,7 @@ namespace Ellavan.ADA.Common
         }
 
         /// <summary>As TryParseSnapshotDateTime; throws FormatException for a name that holds no time.</summary>
-        public static DateTime ParseSnapshotDateTime(string file)
+        public static DateTime ParseSnapshotDateTime(this string file)
         {
             DateTime timestamp;
             if (!TryParseSnapshotDateTime(file, out timestamp))

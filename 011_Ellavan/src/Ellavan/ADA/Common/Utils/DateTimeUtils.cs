@@ -13,7 +13,7 @@ namespace Ellavan.ADA.Common.Utils
             return dateTime.ToString("yyyyMMddHHmmss.fZ");
         }
 
-        public static DateTime ToSqlISODateTime(string time)
+        public static DateTime ToSqlISODateTime(this string time)
         {
             return DateTime.ParseExact(time, "yyyy-MM-ddTHH:mm:ss.fffzzz", null);
         }

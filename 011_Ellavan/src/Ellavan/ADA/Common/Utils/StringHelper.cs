@@ -5,7 +5,7 @@ namespace Ellavan.ADA.Common.Utils
 {
     public static class StringHelper
     {
-        public static String RemoveDoubles(String strMessage, String splitter)
+        public static String RemoveDoubles(this String strMessage, String splitter)
         {
             Dictionary<string, string> pairs;
             String strResult = String.Empty;

@@ -53,4 +53,24 @@ namespace Ellavan.ADA.Common.IO.Serialization
             }
         }
     }
+    /// <summary>
+    /// Reads a file of serialized legacy records (type L) and gives each converted to the current type T
+    /// (LegacySerializableStorage.Load).
+    /// </summary>
+    public class LegacyStorageReader<T, L> : EnumerableContainer<T>
+    {
+        private readonly ILegacyTypeConverter<T, L> converter;
+
+        public LegacyStorageReader(SerializationBinder binder, string fileName, ILegacyTypeConverter<T, L> converter)
+            : base(binder, fileName)
+        {
+            this.converter = converter;
+        }
+
+        public override IEnumerator<T> GetEnumerator()
+        {
+            foreach (L legacy in new SerializableItemReader<L>(Binder, FileName))
+                yield return converter.Convert(legacy);
+        }
+    }
 }
