@@ -210,7 +210,7 @@ internal sealed class MailboxAuditCollector
 
 			// The error is swallowed only while the connection is still usable; a broken
 			// connection rethrows so the caller can handle it.
-			if (connection.State != PowershellConnectionState.Ready)
+			if (connection.State != PowershellConnectionState.Open)
 			{
 				Trace.TraceError("Connection state is " + connection.State);
 				Trace.TraceError("Failed to restore connection to exchange server");
@@ -231,7 +231,7 @@ internal sealed class MailboxAuditCollector
 				Source = CollectorResources.EventSource
 			});
 
-			if (connection.State != PowershellConnectionState.Ready)
+			if (connection.State != PowershellConnectionState.Open)
 			{
 				Trace.TraceError("Connection state is " + connection.State);
 				Trace.TraceError("Failed to restore connection to exchange server");
@@ -292,7 +292,7 @@ internal sealed class MailboxAuditCollector
 				}
 			}
 
-			if (connection.State != PowershellConnectionState.Ready)
+			if (connection.State != PowershellConnectionState.Open)
 			{
 				Trace.TraceError("Connection state is " + connection.State);
 				Trace.TraceError("Failed to restore connection to exchange server");
@@ -314,7 +314,7 @@ internal sealed class MailboxAuditCollector
 				Source = CollectorResources.EventSource
 			});
 
-			if (connection.State != PowershellConnectionState.Ready)
+			if (connection.State != PowershellConnectionState.Open)
 			{
 				Trace.TraceError("Connection state is " + connection.State);
 				Trace.TraceError("Failed to restore connection to exchange server");
@@ -412,7 +412,7 @@ internal sealed class MailboxAuditCollector
 					}
 				}
 
-				if (connection.State != PowershellConnectionState.Ready)
+				if (connection.State != PowershellConnectionState.Open)
 				{
 					Trace.TraceError("Connection state is " + connection.State);
 					Trace.TraceError("Failed to restore connection to exchange server");
@@ -434,7 +434,7 @@ internal sealed class MailboxAuditCollector
 					Source = CollectorResources.EventSource
 				});
 
-				if (connection.State != PowershellConnectionState.Ready)
+				if (connection.State != PowershellConnectionState.Open)
 				{
 					Trace.TraceError("Connection state is " + connection.State);
 					Trace.TraceError("Failed to restore connection to exchange server");
@@ -780,10 +780,11 @@ internal sealed class MailboxAuditCollector
 		{
 			record = evt;
 
-			// Only hard-delete events get folder paths filled in. The folder index is loaded once,
+			// Only delete events get folder paths filled in (016's parser gives HardDelete and
+			// SoftDelete the one type etDelete). The folder index is loaded once,
 			// on the first event that needs it, and reused across loop passes through the ref
 			// parameter.
-			if (record.Operation != MailboxAuditLogEvent.EventType.HardDelete)
+			if (record.Operation != MailboxAuditLogEvent.EventType.etDelete)
 			{
 				continue;
 			}

@@ -6,13 +6,13 @@ using System.Linq;
 namespace Ellavan.O365.ExchangeAuditServices
 {
     /// <summary>
-    /// For PowerShell credentials the scope is named after the domain part of the user name.
+    /// For PowerShell (account) credentials the scope is named after the domain part of the user name.
     /// </summary>
     public class Office365ScopeNamingHandler : ScopeNamingHandler
     {
         public override string GetValidScopeName(ScopeCommonSettings scopeSettings)
         {
-            if (scopeSettings.CredentialsType == CredentialsType.PowerShell)
+            if (scopeSettings.CredentialsType == CredentialsType.Account)
             {
                 Trace.TraceInformation("Getting tenant name for locale");
 

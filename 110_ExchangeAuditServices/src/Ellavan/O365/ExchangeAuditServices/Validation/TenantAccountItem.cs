@@ -12,6 +12,11 @@ namespace Ellavan.O365.ExchangeAuditServices.Validation
         public string TenantName;
         public string AccountName;
 
+        /// <summary>For the XML serializer that reads and writes tenant_accounts.xml.</summary>
+        public TenantAccountItem()
+        {
+        }
+
         public TenantAccountItem(string AccountName, string TenantName)
         {
             this.TenantName = TenantName;
