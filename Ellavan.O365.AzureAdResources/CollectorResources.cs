@@ -12,5 +12,32 @@ namespace Ellavan.O365.AzureAdResources
         /// "SharePoint Online Audit Service").
         /// </summary>
         public const string EventSource = "Azure AD Audit Service";
+
+        // Added for 102 (its callers name each use): the ids and texts of the Azure AD and Teams
+        // collectors. The audited-system and instance ids are not in the tree; each is a fixed
+        // id of its own here, used the same way by every caller.
+
+        /// <summary>The Azure AD audited system (AzureAdConfigurationProvider.AzureAdAuditedSystemGuid).</summary>
+        public const string AuditedSystemGuidString = "8E0E4B2A-6C0B-4C53-9C1F-2A3D5B7E9A10";
+
+        /// <summary>The Microsoft Teams audited system, whose licence the Teams workflows check.</summary>
+        public const string MsTeamsAuditedSystemGuid = "3C1F7D52-0E8A-4B6D-A2F4-9B5E6C7D8F21";
+
+        /// <summary>The synchronized work item of the management API (audit log) collection.</summary>
+        public const string MaapiAzureExchangeInstanceId = "MaapiAzureExchange_5A7C2E91-4D3B-4F6A-8E1C-0B9D2F4A6C83";
+
+        /// <summary>The synchronized work item of the Azure AD snapshot collection.</summary>
+        public const string SnapshotInstanceId = "AzureAdSnapshot_7B9D1F3A-5C2E-4A8B-9D6F-1E3A5C7B9D42";
+
+        /// <summary>The product code a summary mail carries (ReportMetaInfo.ProductCode).</summary>
+        public const string ProductCode = "AzureAD";
+
+        /// <summary>The source of the Teams collector's service records.</summary>
+        public const string TeamsEventSource = "MS Teams Audit Service";
+
+        /// <summary>{0}: the time the summary workflow ran.</summary>
+        public const string SummaryWorkflowTechMessageFormat = "Azure AD activity summary processed at {0}.";
+
+        public const string FailedToAcquireExecutionLock = "Failed to acquire the execution lock: another collection of this scope item is running.";
     }
 }

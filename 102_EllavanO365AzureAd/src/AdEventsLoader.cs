@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 
 using Ellavan.O365.AzureAd.ManagementApi;
+using Ellavan.O365.AzureAd.EventChangeMatching;
 using Ellavan.Common.Services.IO;
 using System.Collections.Generic;
 

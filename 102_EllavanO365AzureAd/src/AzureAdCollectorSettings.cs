@@ -100,7 +100,7 @@ namespace Ellavan.O365.AzureAd
         {
             return $"PocketLifeTimeSeconds: {PocketLifeTimeSeconds}, " +
                 $"DiffQueryDelaySeconds: {DiffQueryDelaySeconds}, " +
-                $"ExchangeAuditEnabled: {ServicePointManagerConnectionLimit}, " +
+                $"ServicePointManagerConnectionLimit: {ServicePointManagerConnectionLimit}, " +
                 $"DisableGraphApiLogons: {DisableGraphApiLogons}, " +
                 $"DisableManagedAPILogons: {DisableManagedAPILogons}, " +
                 $"DisableValidation: {DisableValidation}, " +

@@ -53,8 +53,8 @@ namespace Ellavan.O365.AzureAd
                         // The service is expected to resolve and store the tenant name, so the
                         // resolver is read again afterwards; the timeout is 180000 ms, that is 3
                         // minutes.
-                        if (UtilityServiceClient.Execute(scopeSettings.ContainerId, scopeSettings.Id, exeName, 180000) !=
-                            WorkflowComponentStatus.Success)
+                        if (UtilityServiceClient.Execute(scopeSettings.ContainerId, scopeSettings.Id, UtilityServiceClient.ResolveTenantNameCommand, 180000) !=
+                            WorkflowComponentStatus.Completed)
                             throw new ApplicationException("Unable to get Tenant ID via service");
 
                         tenantName = resolver.GetTenantName();

@@ -11,6 +11,15 @@ namespace Ellavan.O365.AzureAd
     /// </summary>
     public class AzureAdTenantRepositoryMapper : IScopeRepositoryMapper
     {
+        /// <summary>
+        /// Lost from the tree (DiffQueryRepositoryPathManager and others pass the path alone): maps
+        /// with the in-process naming handler, as AzureAdScopeRepositoryMapper does.
+        /// </summary>
+        public AzureAdTenantRepositoryMapper(string shortTermArchivePath)
+            : this(shortTermArchivePath, new AzureAdScopeNamingHandler(shortTermArchivePath))
+        {
+        }
+
         private readonly string _shortTermArchivePath;
         private readonly ScopeNamingHandler _namingHandler;
 

@@ -13,6 +13,12 @@ namespace Ellavan.O365.AzureAd
     /// </summary>
     public class BufferRepositoryManager : DateTimeFileRepositoryManager
     {
+        /// <summary>Lost from the tree; its callers pass the folder and the kind of buffer, which names the files' extension.</summary>
+        public BufferRepositoryManager(string directory, string extension)
+            : base(directory, extension)
+        {
+        }
+
         public override IList<string> GetFiles()
         {
             var files = System.IO.Directory.Exists(Directory)

@@ -11,6 +11,12 @@ namespace Ellavan.O365.AzureAd
     /// </summary>
     public class ChangeDumpRepositoryManager : DateTimeFileRepositoryManager
     {
+        /// <summary>Lost from the tree; its callers pass the data folder alone: the change dumps are its "dmp" files.</summary>
+        public ChangeDumpRepositoryManager(string directory)
+            : base(directory, "dmp")
+        {
+        }
+
         public override IList<string> GetFiles()
         {
             if (!System.IO.Directory.Exists(Directory))

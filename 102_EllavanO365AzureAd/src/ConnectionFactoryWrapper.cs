@@ -30,7 +30,7 @@ namespace Ellavan.O365.AzureAd
                 var version = connectionSettings.GraphApiVersion;
                 switch (version)
                 {
-                    case GraphApiVersion.AzureGraph:
+                    case GraphApiVersion.AzureAdGraphV16:
                     // Undefined is treated as Azure AD Graph, so settings with no version use the
                     // legacy path.
                     case GraphApiVersion.Undefined:
@@ -44,8 +44,8 @@ namespace Ellavan.O365.AzureAd
                                                                            false);
                         }
 
-                    case GraphApiVersion.MicrosoftGraphV10:
-                    case GraphApiVersion.MicrosoftGraphBeta:
+                    case GraphApiVersion.MsGraphV1:
+                    case GraphApiVersion.MsGraphBeta:
                         {
                             return MsGraphConnectionFactory.CreateCloudConnectionMs(tenant,
                                                                                     password,

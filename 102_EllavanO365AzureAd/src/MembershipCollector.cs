@@ -5,7 +5,7 @@ using Ellavan.Common.AzureApi;
 namespace Ellavan.O365.AzureAd
 {
     /// <summary>
-    /// Holds only the handler; no collection logic is defined in this type.
+    /// Collects the members of groups one group at a time.
     /// </summary>
     public class MembershipCollector : IMembershipCollector<Group>
     {
@@ -14,6 +14,15 @@ namespace Ellavan.O365.AzureAd
         public MembershipCollector(Action<Group> handler)
         {
             _handler = handler;
+        }
+
+        /// <summary>
+        /// Lost from the tree; written from its interface and MembershipBatchCollector: the groups
+        /// are resolved one after the other (a batch of one) and each is handed to the handler.
+        /// </summary>
+        public void Collect(IGraphApiConnection connection, System.Collections.Generic.IEnumerable<Group> groups)
+        {
+            new MembershipBatchCollector(1, TimeSpan.Zero, _handler).Collect(connection, groups);
         }
     }
 }

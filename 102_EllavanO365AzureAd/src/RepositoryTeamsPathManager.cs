@@ -11,6 +11,15 @@ namespace Ellavan.O365.AzureAd
     /// </summary>
     public class RepositoryTeamsPathManager
     {
+        /// <summary>
+        /// Lost from the tree (TeamsLoggingManager, MsTeamsEndpointValidator): maps with the
+        /// in-process naming handler.
+        /// </summary>
+        public RepositoryTeamsPathManager(string shortTermArchivePath, Guid managedObjectId)
+            : this(shortTermArchivePath, managedObjectId, new AzureAdScopeNamingHandler(shortTermArchivePath))
+        {
+        }
+
 
         private readonly MsTeamsAuditLogRepositoryPathManager _pathManager;
 

@@ -10,6 +10,15 @@ namespace Ellavan.O365.AzureAd
     /// </summary>
     public class SnapshotRepositoryManager : DateTimeFileRepositoryManager
     {
+        /// <summary>
+        /// Lost from the tree; its callers pass the snapshot folder alone: the snapshots are the
+        /// files of that folder named by their UTC time, with the snapshot extension.
+        /// </summary>
+        public SnapshotRepositoryManager(string directory)
+            : base(directory, Snapshot.Resources.FilesReasonFilter)
+        {
+        }
+
         public override IList<string> GetFiles()
         {
             if (!System.IO.Directory.Exists(Directory))

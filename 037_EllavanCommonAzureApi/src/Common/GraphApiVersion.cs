@@ -13,6 +13,9 @@ namespace Ellavan.Common.AzureApi.Common
         /// Starts at 10; inserting members above must not shift these values.
         /// </summary>
         MsGraphBeta = 10,
-        MsGraphV1 = 11
+        MsGraphV1 = 11,
+
+        // Added: a version not set (102's ConnectionFactoryWrapper takes it as Azure AD Graph).
+        Undefined = -1
     }
 }

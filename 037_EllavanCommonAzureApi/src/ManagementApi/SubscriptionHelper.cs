@@ -24,7 +24,7 @@ namespace Ellavan.Common.AzureApi.ManagementApi
         public WebhookStatus Webhook { get; set; }
     }
 
-    public class SubscriptionContext
+    public partial class SubscriptionContext
     {
         public SubscriptionContext(Subscription subscription)
         {
@@ -34,7 +34,7 @@ namespace Ellavan.Common.AzureApi.ManagementApi
         public Subscription Subscription { get; }
     }
 
-    internal class SubscriptionHelper
+    internal partial class SubscriptionHelper
     {
         private readonly IAuthenticatedClient _connection;
         private readonly bool _usePublisherIdentifier;
@@ -56,7 +56,7 @@ namespace Ellavan.Common.AzureApi.ManagementApi
             string url = UriHelper.CreateUri("start", type, _usePublisherIdentifier, _hostUrl);
             using (var response = _connection.Post(url, body))
             {
-                return new SubscriptionContext(Read<Subscription>(response.GetResponseStream()));
+                return new SubscriptionContext(Read<Subscription>(response.GetResponseStream())) { Helper = this };
             }
         }
 
@@ -71,7 +71,7 @@ namespace Ellavan.Common.AzureApi.ManagementApi
                 subscriptions = Read<Subscription[]>(response.GetResponseStream()) ?? new Subscription[0];
             }
             foreach (var subscription in subscriptions)
-                yield return new SubscriptionContext(subscription);
+                yield return new SubscriptionContext(subscription) { Helper = this };
         }
 
         public void StopSubscription(SubscriptionType type)

@@ -15,6 +15,13 @@ namespace Ellavan.Common.MicrosoftGraph
     [DataContract]
     public class MsGraphUser : AzureApi.GraphApi.Models.MsGraphDataModel.MsGraphObject, AzureApi.Common.IGraphUser
     {
+        // Added for 102's UserConverter: the values of passwordPolicies it reads, and the names of
+        // the assigned plan fields it traces when one is missing or wrong.
+        public const string DisablePasswordExpirationPolicy = "DisablePasswordExpiration";
+        public const string DisableStrongPasswordPolicy = "DisableStrongPassword";
+        public const string AssignedPlanServicePlanId = "assignedPlans.servicePlanId";
+        public const string AssignedPlanAssignedDateTime = "assignedPlans.assignedDateTime";
+
         /// <summary>
         /// Overrides the base object's path with the collection name under which the service lists
         /// users; callers build request addresses from it, so changing the text changes which

@@ -7,7 +7,6 @@ namespace Ellavan.O365.AzureAd.DiffQuery
     using Ellavan.Common.Services.IO;
     using Ellavan.O365.AzureAdAuditDataModel;
 
-    using ISerializer = Ellavan.Common.Services.IO.ISerializer;
 
     /// <summary>
     /// Builds dump readers and writers under the per-scope folder from

@@ -14,7 +14,7 @@ namespace Ellavan.O365.AzureAd.EventChangeMatching
     /// Keeps collaboration-team identifiers in timestamped files, holding at most MaxFileCount of
     /// them after retention.
     /// </summary>
-    public class TeamsGuidCollectionFileStorage
+    public partial class TeamsGuidCollectionFileStorage
     {
         private const int MaxFileCount = 3;
 

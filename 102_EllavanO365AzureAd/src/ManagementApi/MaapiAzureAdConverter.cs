@@ -457,9 +457,8 @@ namespace Ellavan.O365.AzureAd.ManagementApi
 				}},
 				{AzureAdAuditData.Operation, (e, s, json) =>
 				{
-					//Trim '.' at the end of string
-					s = s.TrimEnd('.');
-					e.Operation = s;
+					//Trim '.' at the end of the stored name; the names below are matched as they come, with it
+					e.Operation = s.TrimEnd('.');
 					if (s.EqualsOrdinalIgnoreCase("Add user."))
 						e.OperationType = MaapiAzureAdOperation.Add;
                     else if (s.EqualsOrdinalIgnoreCase("Delete user."))

@@ -7,7 +7,7 @@ using Ellavan.Common.Services;
 
 namespace Ellavan.O365.AzureAd.ManagementApi
 {
-    internal static class MaapiConversionHelper
+    internal static partial class MaapiConversionHelper
     {
         /// <summary>
         /// Turns Key/Value nodes into properties; non-node entries and nodes without both Key and

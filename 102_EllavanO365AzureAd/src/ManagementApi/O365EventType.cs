@@ -6,6 +6,11 @@ namespace Ellavan.O365.AzureAd.ManagementApi
     public enum O365EventType
     {
         AzureAccountLogon,
-        AzureApplicationAuditEvent
+        AzureApplicationAuditEvent,
+
+        // Lost from the tree; MaapiAzureAdConverter files an event under one of these by its
+        // operation type.
+        AzureAccountModification,
+        AzureOtherEvents
     }
 }

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using RetryExecutionPolicy = Ellavan.Common.AzureApi.RetryExecutionPolicy;
 
 namespace Ellavan.O365.AzureAd.MsGraph
 {

@@ -48,7 +48,7 @@ namespace Ellavan.O365.AzureAd.MsGraph
     /// </summary>
     public MsGraphAuditLogValidator(ScopeCommonSettings scopeCommonSettings, IAuthenticatedClient connection, ApiEndpointConfig apiEndpointConfig) : this(scopeCommonSettings, apiEndpointConfig)
     {
-      _msGraphApiConnection = new MsGraphApiConnection(connection, apiEndpointConfig, GraphApiVersion.Beta);
+      _msGraphApiConnection = new MsGraphApiConnection(connection, apiEndpointConfig, GraphApiVersion.MsGraphBeta);
     }
 
     public void Validate()
@@ -60,7 +60,7 @@ namespace Ellavan.O365.AzureAd.MsGraph
           new MsGraphApiConnection(
             AzureAdHelper.AuthenticatedClientManager.CreateAuthenticatedClient(_scopeCommonSettings,
               new GraphApiConnectionSettings(), _azureApiEndpointConfig, null, AzureApplicationType.Azure365),
-            _azureApiEndpointConfig, GraphApiVersion.Beta);
+            _azureApiEndpointConfig, GraphApiVersion.MsGraphBeta);
       }
       var roles = MsGraphRoleManager.GetUserRoles(_msGraphApiConnection, _scopeCommonSettings.AccountInfo.UserName);
       var allRoles = MsGraphRoleManager.GetAllRoles(_msGraphApiConnection);

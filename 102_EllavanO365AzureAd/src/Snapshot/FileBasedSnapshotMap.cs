@@ -6,6 +6,10 @@ namespace Ellavan.O365.AzureAd.Snapshot
 {
     internal class FileBasedSnapshotMap : SnapshotMap
     {
+        public FileBasedSnapshotMap(Ellavan.Common.Services.IO.PositionableStreamReader stream) : base(stream)
+        {
+        }
+
         protected override SnapshotMapData Parse(string fileName, long fileSize)
         {
             return GetData(fileName, fileSize);

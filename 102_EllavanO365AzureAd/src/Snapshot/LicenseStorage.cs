@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Ellavan.Auditing.Services;
+using Ellavan.Common.Services;
 using Ellavan.O365.AzureAd.Licensing;
 
 namespace Ellavan.O365.AzureAd.Snapshot
@@ -22,6 +23,11 @@ namespace Ellavan.O365.AzureAd.Snapshot
 
          var manager = AzureLicenseManager.Create();
          _objectIdMap = SnapshotObjectIdMapProvider.GetMap(snapshotInfo, new SkuObjectTextConverter(manager));
+      }
+
+      public override Sku FindOne(SearchRequest request)
+      {
+         return FindSkus(request, true).FirstOrDefault();
       }
 
       public override IEnumerable<Sku> FindAll(SearchRequest request)

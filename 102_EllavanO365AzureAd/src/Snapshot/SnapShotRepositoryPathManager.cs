@@ -11,6 +11,15 @@ namespace Ellavan.O365.AzureAd.Snapshot
 	/// </summary>
 	public class SnapshotRepositoryPathManager
 	{
+		/// <summary>
+		/// Lost from the tree (its callers pass the scope item and path alone): maps with the
+		/// in-process naming handler.
+		/// </summary>
+		public SnapshotRepositoryPathManager(Guid scopeItemId, string shortTermArchivePath)
+			: this(scopeItemId, shortTermArchivePath, new AzureAdScopeNamingHandler(shortTermArchivePath))
+		{
+		}
+
 		private readonly RepositoryAzureAdPathManager RepositoryPathManager;
 		private readonly string ScopeItemRepositoryFolderName;
 

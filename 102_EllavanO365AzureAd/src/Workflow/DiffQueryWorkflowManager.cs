@@ -22,7 +22,9 @@ using Ellavan.O365.AzureAd.Snapshot;
 using Ellavan.O365.AzureAdAuditDataModel;
 using Ellavan.O365.AzureAdResources;
 using EllavanLogging = Ellavan.Auditing.Services.EllavanLogging;
+using MsGraphDataModel = Ellavan.Common.AzureApi.GraphApi.Models.MsGraphDataModel;
 using ActionWorkItem = Ellavan.Auditing.Workflow.ActionWorkItem;
+using Ellavan.O365.AzureServiceClient.StateInTime;
 
 namespace Ellavan.O365.AzureAd.Workflow
 {

@@ -80,7 +80,7 @@ namespace Ellavan.O365.AzureAd.Workflow
 				var azureAdRetentionManager = new MaapiEvtRetentionManager(new MaapiRepositoryManager(auditLogPathManager.GetAuditLogPath()));
 				var azureAdEventProcessor = new AuditLogFileEventProcessor<MaapiAzureAdEvent>(
 					auditLogPathManager.GetAuditLogPath(),
-					SubscriptionType.AuditAzureActiveDirectory,
+					SubscriptionType.AzureActiveDirectory,
 					new MaapiAzureAdConverter(),
 					azureAdBookmarkProvider,
 					azureAdRetentionManager,
@@ -136,7 +136,7 @@ namespace Ellavan.O365.AzureAd.Workflow
 				}));
 				var exchangeEventProcessor = new AuditLogFileEventProcessor<MaapiExchangeEvent>(
 					exchangeTenantPathManager.GetExchangeTenantShortTermPath(),
-					SubscriptionType.AuditExchange,
+					SubscriptionType.Exchange,
 					new MaapiExchangeConverter(),
 					exchangeBookmarkProvider,
 					exchangeRetentionManager,

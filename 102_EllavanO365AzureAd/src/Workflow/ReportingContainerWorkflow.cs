@@ -35,7 +35,7 @@ namespace Ellavan.O365.AzureAd.Workflow
         protected sealed override void OnComponentExecuted(ScopeItemWorkflowExecutionResult result)
         {
             if ((result.ExecutionResult.Status == WorkflowComponentStatus.Completed ||
-                 result.ExecutionResult.Status == WorkflowComponentStatus.CompletedWithErrors) &&
+                 result.ExecutionResult.Status == WorkflowComponentStatus.CompletedPartially) &&
                 !CompletionManager.IsInitialCompeleted(result.ScopeItem))
             {
                 CompletionManager.SetInitialCompleted(result.ScopeItem);

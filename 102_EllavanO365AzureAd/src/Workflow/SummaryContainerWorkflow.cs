@@ -129,7 +129,7 @@ namespace Ellavan.O365.AzureAd.Workflow
 
 				// Only an aggregated Error status marks the reports as having errors; other
 				// non-success statuses do not.
-				var hasErrors = status.Status == WorkflowComponentStatus.Error;
+				var hasErrors = status.Status == WorkflowComponentStatus.Failed;
 				var workflowManager = new SummaryContainerWorkflowManager(CommonContainerConfiguration, EventLogger);
 				workflowManager.CreateWorkflow(hasErrors).Run();
 			}

@@ -33,7 +33,7 @@ namespace Ellavan.O365.AzureAd.Workflow
 			{
 				LogError(ex);
 
-				_resultStatusClient.SetStatus(WorkflowComponentStatus.Error, ex.Message);
+				_resultStatusClient.SetStatus(WorkflowComponentStatus.Failed, ex.Message);
 			}
 
 			return null;

@@ -9,6 +9,7 @@ using Ellavan.Common.AzureApi.ManagementApi;
 using Ellavan.Common.Services;
 using Ellavan.O365.AzureAd.ManagementApi;
 using Ellavan.O365.AzureAd.MsGraph.Converter;
+using Account = Ellavan.O365.AzureAd.ManagementApi.Account;
 
 namespace Ellavan.O365.AzureAd.MsGraph.Converter
 {

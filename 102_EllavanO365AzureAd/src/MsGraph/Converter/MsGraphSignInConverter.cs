@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using Ellavan.Common.MicrosoftGraph.Models;
+using GeoPoint = Ellavan.Common.AzureApi.GraphApi.GraphReports.GeoPoint;
 
 namespace Ellavan.O365.AzureAd.MsGraph.Converter
 {

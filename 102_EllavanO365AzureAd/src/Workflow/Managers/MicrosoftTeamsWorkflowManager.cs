@@ -72,7 +72,7 @@ namespace Ellavan.O365.AzureAd.Workflow.Managers
                     new MaapiEvtRetentionManager(new MaapiRepositoryManager(teamsRepositoryPathManager.GetAuditLogPath()));
                 var filter = new MaapiTeamsEventFilter();
                 var eventProcessor = new AuditLogFileEventProcessor<MaapiTeamsEvent>(teamsRepositoryPathManager.GetAuditLogPath(),
-                                                                                     Common.AzureApi.ManagementApi.SubscriptionType.MicrosoftTeams,
+                                                                                     Common.AzureApi.ManagementApi.SubscriptionType.General,
                                                                                      new MaapiTeamsConverter(),
                                                                                      bookmarkProvider,
                                                                                      retentionSettingsManager,

@@ -95,7 +95,7 @@ namespace Ellavan.O365.AzureAd.Workflow.Managers
                 origins.Add(ExchangeEventOrigin.Nomba);
             }
 
-            var msGraphApiConnection = new MsGraphApiConnection(client, endpointConfig, GraphApiVersion.V1_0);
+            var msGraphApiConnection = new MsGraphApiConnection(client, endpointConfig, Ellavan.Common.AzureApi.Common.GraphApiVersion.MsGraphV1);
 
             Trace.TraceInformation("MsGraph Workflow for '{0}' graph connection created.",
                                    settings.ScopeSettings.Id);

@@ -5,7 +5,7 @@ using System.Runtime.Serialization.Json;
 
 namespace Ellavan.Common.AzureApi.GraphApi.GraphReports.ReportsAPI
 {
-    public static class GraphReportsHelper
+    public static partial class GraphReportsHelper
     {
         /// <summary>
         /// Closes the response stream after reading. Throws if the JSON does not fit T; empty data

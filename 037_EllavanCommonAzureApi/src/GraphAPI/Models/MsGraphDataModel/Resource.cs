@@ -23,6 +23,13 @@ namespace Ellavan.Common.AzureApi.GraphApi.Models.MsGraphDataModel
         OrganizationInfo,
         GroupMembers,
         GroupMembersLegacy,
-        DirectoryRoleMembers
+        DirectoryRoleMembers,
+
+        // Added: the kinds 102's diff query keeps a delta link for (DeltaLinkStorageFactory): the
+        // groups of the users (users/groups split mode), the members of the groups, and the
+        // applications.
+        UserMembership,
+        GroupMembership,
+        Applications
     }
 }

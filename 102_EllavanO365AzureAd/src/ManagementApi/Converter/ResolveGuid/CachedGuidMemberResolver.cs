@@ -1,5 +1,6 @@
 using System;
 using Ellavan.Common.AzureApiHelper;
+using Ellavan.Common.Services.Data;
 
 namespace Ellavan.O365.AzureAd.ManagementApi.Converter.ResolveGuid
 {
@@ -9,7 +10,7 @@ namespace Ellavan.O365.AzureAd.ManagementApi.Converter.ResolveGuid
         /// Holds up to 2048 resolved names; failed lookups are not cached, so they reach the chain
         /// again each time.
         /// </summary>
-        private readonly LruCache<Guid, string> cache = new LruCache<Guid, string>(maxCapacity: 2048);
+        private readonly LruCache<Guid, string> cache = new LruCache<Guid, string>(capacity: 2048);
 
         public override bool TryResolveGuid(Guid memberGuid, out string memberName)
         {

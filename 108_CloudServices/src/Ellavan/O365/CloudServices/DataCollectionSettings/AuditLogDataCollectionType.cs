@@ -9,6 +9,11 @@ namespace Ellavan.O365.CloudServices.DataCollectionSettings
     public enum AuditLogDataCollectionType
     {
         PowerShell,
-        ManagementActivityApi
+        ManagementActivityApi,
+
+        // Added: the kinds 102's workflow managers check the Exchange Online collector's settings
+        // for (ManagementApiWorkflowManager, MsGraphApiWorkflowManager).
+        ExchangeOnlineAuditLogApi,
+        MonitoringPlansAndMicrosoftGraphApi
     }
 }
