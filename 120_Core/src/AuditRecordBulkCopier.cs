@@ -8,7 +8,7 @@ using Ellavan.O365.SharePoint.Interfaces.ManagementApi;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Common.Core.AuditArchive;
-using Ellavan.Spa.Common.Core.Delegates;
+using static Ellavan.Spa.Common.Core.Delegates;
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Common.UserAgent.Interfaces;
 using Ellavan.AuditCore;

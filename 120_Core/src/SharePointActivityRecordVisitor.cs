@@ -9,7 +9,7 @@ using Ellavan.Common.AuditCore.AuditArchive.Models;
 using Ellavan.O365.SharePoint.Interfaces.Audit;
 using Ellavan.O365.SharePoint.Interfaces.ManagementApi;
 using Ellavan.O365.Spa.Core;
-using Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
+using static Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
 using Ellavan.O365.Spa.Core.DataClassification;
 using Ellavan.O365.Spa.Core.Services;
 using Ellavan.O365.Spa.Core.Teams;

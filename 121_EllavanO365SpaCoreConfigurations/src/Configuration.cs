@@ -1,5 +1,7 @@
 using System;
 using Ellavan.Spa.Common.Core.Configurations.Interfaces;
+// The managed object's account stands in Ellavan.Spa.Common.
+using Account = Ellavan.Spa.Common.Account;
 
 namespace Ellavan.O365.Spa.Core.Configurations.Interfaces
 {

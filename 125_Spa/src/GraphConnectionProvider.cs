@@ -1,7 +1,7 @@
 using Ellavan.O365.Spa.AzureApi;
 using Ellavan.O365.Spa.AzureApi.GraphApi;
 
-internal sealed class GraphConnectionProvider : GraphDirectoryClient
+internal sealed partial class GraphConnectionProvider : GraphDirectoryClient
 {
     /// <summary>
     /// Every connection gets its own GraphApiConnection wrapper, built from the given cloud

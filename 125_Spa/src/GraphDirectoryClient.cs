@@ -14,7 +14,7 @@ using System.Web;
 /// Base for clients that read directory principals and group or role members through the Graph
 /// connection; every by-id lookup and member listing requests the same select clause.
 /// </summary>
-internal abstract class GraphDirectoryClient : GraphConnectionBase
+internal abstract partial class GraphDirectoryClient : GraphConnectionBase
 {
     /// <summary>
     /// Built once from the data members of SuperPrincipalObject, so adding or renaming a data

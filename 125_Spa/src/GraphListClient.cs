@@ -8,7 +8,7 @@ using Ellavan.O365.Spa.Sit.GroupMembership.Graph;
 /// <summary>
 /// Lists items page by page through a Graph connection built for this tenant.
 /// </summary>
-internal sealed class GraphListClient : GraphConnectionBase
+internal sealed partial class GraphListClient : GraphConnectionBase
 {
     protected override IGraphApiConnection CreateConnection(ICloudConnection cc)
     {

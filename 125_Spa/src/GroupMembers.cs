@@ -133,7 +133,7 @@ internal sealed class PrincipalInfoMapper
 #endregion
 
 #region class GraphObjectsClient : GraphConnectionBase
-sealed class GraphObjectsClient : GraphConnectionBase
+sealed partial class GraphObjectsClient : GraphConnectionBase
 {
     #region constructor
     /// <summary>

@@ -32,14 +32,14 @@ internal sealed class MemberSearchLookup : LookupBase<MemberSearchRequest, Membe
         {
             throw new ArgumentOutOfRangeException("Invalid claim type", claim.Name, null);
         }
-        if (claim.IssuerType == ClaimProvider.Windows || claim.IssuerType == ClaimProvider.SecurityTokenService
-            || claim.IssuerType == ClaimProvider.RoleProvider)
+        if (claim.IssuerType == (byte)ClaimIssuerType.WindowsClaims || claim.IssuerType == (byte)ClaimIssuerType.Sts
+            || claim.IssuerType == (byte)ClaimIssuerType.RoleProvider)
         {
             return false;
         }
         // Example: a user identity with a non-UPN claim type returns false, while a group claim
         // from another issuer returns true.
-        return claim.IdentityType != ClaimIdentityType.User || claim.CompareClaimType(ClaimType.UPN);
+        return claim.IdentityType != (byte)IdentityClaim.Identity || claim.CompareClaimType((byte)ClaimType.LogonName);
     }
 
     public override ISearchImpl<MemberSearchRequest, MemberSearchResult> CreateSearchImpl(MemberSearchRequest request)

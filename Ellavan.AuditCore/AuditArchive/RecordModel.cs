@@ -15,6 +15,14 @@ namespace Ellavan.Common.AuditCore.AuditArchive.Interfaces
         IEnumerable<PropertyValue> Properties { get; }
 
         IEnumerable<PropertyNameValue> NameValueProperties { get; }
+
+        // The changes a record carries (120 SharePoint Online activity records; see RecordChanges.cs).
+        IEnumerable<PropertyChange> Changes { get; }
+        IEnumerable<PropertyMultipleChange> MultipleChanges { get; }
+        IEnumerable<PropertyNameChange> NameChanges { get; }
+        IEnumerable<AttemptPropertyChange> AttemptChanges { get; }
+        IEnumerable<DynamicPropertyChange> DynamicChanges { get; }
+        IEnumerable<PropertyErrorCauseMessage> ErrorCauseMessages { get; }
     }
 }
 
@@ -28,6 +36,7 @@ namespace Ellavan.Common.AuditCore.AuditArchive.Models
     public class NetworkInfo
     {
         public string Workstation { get; set; }
+        public string MacAddress { get; set; }
     }
 
     public class PropertyValue
@@ -48,6 +57,13 @@ namespace Ellavan.Common.AuditCore.AuditArchive.Models
         public IEnumerable<PropertyValue> Properties { get; set; }
 
         public IEnumerable<PropertyNameValue> NameValueProperties { get; set; }
+
+        public IEnumerable<PropertyChange> Changes { get; set; }
+        public IEnumerable<PropertyMultipleChange> MultipleChanges { get; set; }
+        public IEnumerable<PropertyNameChange> NameChanges { get; set; }
+        public IEnumerable<AttemptPropertyChange> AttemptChanges { get; set; }
+        public IEnumerable<DynamicPropertyChange> DynamicChanges { get; set; }
+        public IEnumerable<PropertyErrorCauseMessage> ErrorCauseMessages { get; set; }
     }
 
     public partial class ActivityRecord

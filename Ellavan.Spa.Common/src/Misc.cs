@@ -55,7 +55,23 @@ namespace Ellavan.Spa.Common
         public enum Type
         {
             Custom,
-            Application
+            Application,
+            /// <summary>120's name for a user's own credentials (Custom).</summary>
+            User = Custom,
+            /// <summary>120's Teams search: the service account is a user account (Custom).</summary>
+            ServiceAccount = Custom
+        }
+
+        public Account()
+        {
+        }
+
+        /// <summary>A copy (121's Configuration copies its account).</summary>
+        public Account(Account other)
+        {
+            UserName = other.UserName;
+            Password = other.Password;
+            AccountType = other.AccountType;
         }
 
         public string UserName { get; set; }

@@ -22,6 +22,11 @@ namespace Ellavan.Spa.Common
                 return function();
         }
 
+        /// <summary>The CustomResourceWrapper strategy for a resource its wrapper does not own (120).</summary>
+        public static void NoDisposeStrategy<T>(T resource, bool disposing)
+        {
+        }
+
         /// <summary>Disposes the resource; with ignoreErrors an exception from Dispose is swallowed.</summary>
         public static void SafeDisposeManagedResource(IDisposable resource, bool ignoreErrors)
         {

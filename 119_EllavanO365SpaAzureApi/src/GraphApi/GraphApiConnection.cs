@@ -31,6 +31,14 @@ namespace Ellavan.O365.Spa.AzureApi.GraphApi
         }
 
         /// <summary>
+        /// Initializes Azure AD Graph API connection on the default Graph API version.
+        /// </summary>
+        public GraphApiConnection(ICloudConnection cloudConnection)
+            : this(cloudConnection, DefaultGraphApiVersion)
+        {
+        }
+
+        /// <summary>
         /// Get version of Graph API used for REST web requests.
         /// </summary>
         public GraphApiVersion GraphApiVersion

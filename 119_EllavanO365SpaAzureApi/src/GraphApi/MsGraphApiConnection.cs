@@ -25,6 +25,15 @@ namespace Ellavan.O365.Spa.AzureApi.GraphApi
             graphApiVersion = gApiVersion;
         }
 
+        /// <summary>
+        /// Connection on the default Graph version (its callers in 125 and 126 set GraphApiVersion
+        /// afterwards where they need another).
+        /// </summary>
+        public MsGraphApiConnection(ICloudConnection cloudConnection, string msGraphUrl)
+            : this(cloudConnection, msGraphUrl, DefaultMsGraphApiVersion)
+        {
+        }
+
         public string MsGraphApiResource => msGraphApiResource;
 
         private string GetUrlFormat() => MsGraphApiResource.TrimEnd('/') + "/{0}/{1}/{2}";

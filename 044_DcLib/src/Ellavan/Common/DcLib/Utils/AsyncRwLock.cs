@@ -68,6 +68,102 @@ namespace Ellavan.Common.DcLib.Utils
             }
         }
 
+        /// <summary>
+        /// Begin/End form of AcquireReaderLock (125's TeamSearcher): completes at once (synchronously)
+        /// when no writer holds or, with writer priority, waits for the lock; otherwise a pool thread
+        /// waits. Abort ends a pending wait: End then throws OperationCanceledException.
+        /// </summary>
+        public IAsyncResult BeginAcquireReaderLock(AsyncCallback callback, object state)
+        {
+            var ar = new AcquireAsyncResult(this, callback, state);
+            ILockInfo granted = null;
+            lock (sync)
+            {
+                if (!(writer || (writerPriority && waitingWriters > 0)))
+                {
+                    readers++;
+                    granted = new LockInfo(this, LockType.Reader);
+                }
+            }
+            if (granted != null)
+                ar.Complete(granted, null, true);
+            else
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    ILockInfo info = null;
+                    Exception error = null;
+                    try { info = Acquire(LockType.Reader, TimeSpan.MaxValue, ar); }
+                    catch (Exception e) { error = e; }
+                    ar.Complete(info, error, false);
+                });
+            return ar;
+        }
+
+        public ILockInfo End(IAsyncResult asyncResult)
+        {
+            var ar = asyncResult as AcquireAsyncResult;
+            if (ar == null || ar.Owner != this)
+                throw new ArgumentException("The result was not begun on this AsyncRwLock.", "asyncResult");
+            ar.AsyncWaitHandle.WaitOne();
+            if (ar.Error != null)
+                throw ar.Error;
+            return ar.LockInfo;
+        }
+
+        public void Abort(IAsyncResult asyncResult)
+        {
+            var ar = asyncResult as AcquireAsyncResult;
+            if (ar != null)
+                ar.Cancel();
+        }
+
+        private sealed class AcquireAsyncResult : IAsyncResult, ICancellationToken
+        {
+            private readonly ManualResetEvent done = new ManualResetEvent(false);
+            private readonly AsyncCallback callback;
+            private volatile bool cancelled;
+
+            public AcquireAsyncResult(AsyncRwLock owner, AsyncCallback callback, object state)
+            {
+                Owner = owner;
+                this.callback = callback;
+                AsyncState = state;
+            }
+
+            public AsyncRwLock Owner { get; private set; }
+            public ILockInfo LockInfo { get; private set; }
+            public Exception Error { get; private set; }
+            public object AsyncState { get; private set; }
+            public WaitHandle AsyncWaitHandle => done;
+            public bool CompletedSynchronously { get; private set; }
+            public bool IsCompleted { get; private set; }
+
+            public bool IsCancellationRequested => cancelled;
+            public WaitHandle WaitHandle => done;
+
+            public void ThrowIfCancellationRequested()
+            {
+                if (cancelled)
+                    throw new OperationCanceledException();
+            }
+
+            public void Cancel()
+            {
+                cancelled = true;
+            }
+
+            public void Complete(ILockInfo info, Exception error, bool synchronously)
+            {
+                LockInfo = info;
+                Error = error;
+                CompletedSynchronously = synchronously;
+                IsCompleted = true;
+                done.Set();
+                if (callback != null)
+                    callback(this);
+            }
+        }
+
         private ILockInfo Acquire(LockType type, TimeSpan timeout, ICancellationToken ict)
         {
             DateTime deadline = timeout == TimeSpan.MaxValue ? DateTime.MaxValue : DateTime.UtcNow + timeout;

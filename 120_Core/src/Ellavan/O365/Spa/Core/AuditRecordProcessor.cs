@@ -7,7 +7,7 @@ using Ellavan.O365.Spa.Core.Configurations;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Common.Data;
-using Ellavan.Spa.Common.Utils;
+using static Ellavan.Spa.Common.Utils;
 using Common.Logging;
 
 namespace Ellavan.O365.Spa.Core

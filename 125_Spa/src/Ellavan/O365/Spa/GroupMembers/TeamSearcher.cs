@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Common.Logging;
+// Both Common.Logging and Ellavan.Common.SitLib.Utils declare ILog: the trace handed to the Graph clients is the package's.
+using ILog = global::Common.Logging.ILog;
 using Ellavan.Common.DcLib.Utils;
 using Ellavan.Common.SitLib.AsyncUtil;
 using Ellavan.Common.SitLib.Utils;

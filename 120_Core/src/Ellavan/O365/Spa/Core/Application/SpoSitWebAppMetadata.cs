@@ -18,11 +18,11 @@ namespace Ellavan.O365.Spa.Core.Application
         private readonly List<KeyValuePair<string, string>> mRequiredDelegatedPermissions = new List<KeyValuePair<string, string>>();
         private readonly List<KeyValuePair<string, string>> mRequiredApplicationPermissions = new List<KeyValuePair<string, string>>();
         private readonly List<IApplicationAuthorizationManager> mAppAuthManagers = new List<IApplicationAuthorizationManager>();
-        private readonly List<Common.AzureApi.CloudAuthentification.ICertificate> mCertificates;
+        private readonly List<global::Ellavan.Common.AzureApi.CloudAuthentification.ICertificate> mCertificates;
         private readonly bool mIsTeamsIncluded;
         private readonly bool mIsSit;
 
-        public SpoSitWebAppMetadata(string appName, string appId, List<Common.AzureApi.CloudAuthentification.ICertificate> certificates, bool isTeams, bool isSit)
+        public SpoSitWebAppMetadata(string appName, string appId, List<global::Ellavan.Common.AzureApi.CloudAuthentification.ICertificate> certificates, bool isTeams, bool isSit)
         {
             // An empty or null name falls back to the default label for the current product, so
             // the display name is never empty.

@@ -22,10 +22,10 @@ namespace Ellavan.O365.Spa.Core.AuditArchive
             IUserAgentProcessor<string> userAgentProcessor,
             SharePointServiceProvider serviceProvider)
         {
-            _creator = new ActivityRecordVisitor(auditSystem, managedObject, tenantName, auditItemValue, userAgentProcessor, serviceProvider);
+            _creator = new SharePointActivityRecordVisitor(auditSystem, managedObject, tenantName, auditItemValue, userAgentProcessor, serviceProvider);
         }
 
-        private readonly ActivityRecordVisitor _creator;
+        private readonly SharePointActivityRecordVisitor _creator;
 
         public AuditRecord Source { get; set; }
 

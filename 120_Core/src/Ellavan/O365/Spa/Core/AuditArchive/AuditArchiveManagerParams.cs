@@ -7,7 +7,7 @@ using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Common.Core.AuditArchive;
 using Ellavan.Spa.Common.Core.Configurations.Interfaces;
-using Ellavan.Spa.Common.Core.Delegates;
+using static Ellavan.Spa.Common.Core.Delegates;
 using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Common.Threading;

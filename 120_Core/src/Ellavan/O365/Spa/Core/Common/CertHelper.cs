@@ -9,7 +9,7 @@ using Ellavan.O365.Spa.Core.Interfaces;
 using Ellavan.O365.Spa.Core.SpoCertUtils;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.CertUtils;
-using Ellavan.Spa.Common.Utils;
+using static Ellavan.Spa.Common.Utils;
 
 namespace Ellavan.O365.Spa.Core.Common
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
+using static Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
 using Ellavan.O365.Spa.Core.Configurations.Nodes;
 using HostItemKey = Ellavan.Spa.Common.Core.Configurations.HostItemKey;
 

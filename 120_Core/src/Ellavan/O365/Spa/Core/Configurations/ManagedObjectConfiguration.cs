@@ -20,7 +20,7 @@ namespace Ellavan.O365.Spa.Core.Configurations
     /// settings node. Lock and Unlock only pass through to the lock policy given at construction;
     /// this class never takes that lock itself.
     /// </summary>
-    public class ManagedObjectConfiguration : IManagedObjectConfiguration, ILockPolicy
+    public partial class ManagedObjectConfiguration : IManagedObjectConfiguration, ILockPolicy
     {
         private static readonly ILog Log = LogManager.GetCurrentClassLogger();
 
@@ -66,7 +66,7 @@ namespace Ellavan.O365.Spa.Core.Configurations
         private HashSet<UserAgentApplicationPattern> _userAgentPatterns;
         private Dictionary<AicRightsMappingSource, HashSet<string>> _aicRightsMap;
         private TenantsInfo _tenantsInfo;
-        private Ellavan.Spa.Common.Core.Configurations.Interfaces.Account _account;
+        private Ellavan.Spa.Common.Account _account;
         private readonly bool _managedObjectIsInvalid;
         private HashSet<string> _includedSitSiteCollections;
         private HashSet<string> _includedSitSharingLinkContentTypes;
@@ -319,7 +319,7 @@ namespace Ellavan.O365.Spa.Core.Configurations
         /// Returns the account held by the node configuration, not a value from Parameters.Account.
         /// That parameter is only passed to the loader.
         /// </summary>
-        private Ellavan.Spa.Common.Core.Configurations.Interfaces.Account LoadAccount()
+        private Ellavan.Spa.Common.Account LoadAccount()
         {
             Log.DebugFormat(CultureInfo.InvariantCulture, "Assigning account");
 

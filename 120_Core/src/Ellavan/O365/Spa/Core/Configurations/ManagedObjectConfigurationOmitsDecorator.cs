@@ -203,7 +203,7 @@ namespace Ellavan.O365.Spa.Core.Configurations
         /// <summary>
         /// Always null, like Configuration, so the account never leaves through this wrapper.
         /// </summary>
-        public Ellavan.Spa.Common.Core.Configurations.Interfaces.Account Account
+        public Ellavan.Spa.Common.Account Account
         {
             get
             {

@@ -270,14 +270,14 @@ namespace Ellavan.O365.Spa.Core.Configurations
         /// <summary>
         /// Unlike the hiding wrapper, this one passes the account through, read under the lock.
         /// </summary>
-        public Ellavan.Spa.Common.Core.Configurations.Interfaces.Account Account
+        public Ellavan.Spa.Common.Account Account
         {
             get
             {
-                Ellavan.Spa.Common.Core.Configurations.Interfaces.Account account;
+                Ellavan.Spa.Common.Account account;
                 using (AutoLock autoLock = new AutoLock(policy))
                 {
-                    Ellavan.Spa.Common.Core.Configurations.Interfaces.Account account2 = inner.Account;
+                    Ellavan.Spa.Common.Account account2 = inner.Account;
                     account = account2;
                 }
                 return account;

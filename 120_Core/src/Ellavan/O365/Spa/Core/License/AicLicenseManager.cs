@@ -1,7 +1,7 @@
 using System;
 using Ellavan.Spa.Common.Core.Configurations.Nodes;
 using Ellavan.Spa.Common.Core.License;
-using Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
+using static Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
 using Ellavan.Common.AuditCore.ConfigurationServer;
 
 namespace Ellavan.O365.Spa.Core.License

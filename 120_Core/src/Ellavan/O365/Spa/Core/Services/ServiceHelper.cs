@@ -30,7 +30,7 @@ namespace Ellavan.O365.Spa.Core.Services
     public static class ServiceHelper
     {
         public static IAuthenticatedClient CreateConnection(
-            Ellavan.Spa.Common.Core.Configurations.Interfaces.Account account,
+            Ellavan.Spa.Common.Account account,
             AppProperties appProperties,
             string tenantName,
             ApiEndpointConfig apiConfig)
@@ -39,9 +39,9 @@ namespace Ellavan.O365.Spa.Core.Services
             // ArgumentException.
             switch (account.AccountType)
             {
-                case Ellavan.Spa.Common.Core.Configurations.Interfaces.Account.Type.User:
+                case Ellavan.Spa.Common.Account.Type.User:
                     return CreateUserConnection(account.UserName, account.Password.ToSecureString(), appProperties, apiConfig);
-                case Ellavan.Spa.Common.Core.Configurations.Interfaces.Account.Type.Application:
+                case Ellavan.Spa.Common.Account.Type.Application:
                     return CreateAppConnection(tenantName, account.UserName, account.Password.ToSecureString(), apiConfig);
                 default:
                     throw new ArgumentException(string.Format("Unknown account type {0}", account.AccountType));
@@ -151,7 +151,7 @@ namespace Ellavan.O365.Spa.Core.Services
         /// first certificate; certificates must hold at least one item, or First throws.
         /// </summary>
         public static IAuthenticatedClient CreateConnection(
-            Ellavan.Spa.Common.Core.Configurations.Interfaces.Account account,
+            Ellavan.Spa.Common.Account account,
             string tenantName,
             List<ICertificate> certificates,
             ApiEndpointConfig apiConfig,
@@ -159,7 +159,7 @@ namespace Ellavan.O365.Spa.Core.Services
             bool isTeams)
         {
             IAuthenticatedClient connection;
-            if (account.AccountType == Ellavan.Spa.Common.Core.Configurations.Interfaces.Account.Type.User)
+            if (account.AccountType == Ellavan.Spa.Common.Account.Type.User)
             {
                 var metadata = BasicAuthSpoMetadataFactory.GetSpoSitCertMetaData(certSettings.CertAppName, certSettings.CertAppId,
                     certificates, isTeams);
@@ -197,7 +197,7 @@ namespace Ellavan.O365.Spa.Core.Services
         /// password, application accounts send the password as the client secret.
         /// </summary>
         public static AuthResult GetManagementApiAccessToken(
-            Ellavan.Spa.Common.Core.Configurations.Interfaces.Account account,
+            Ellavan.Spa.Common.Account account,
             string tenant,
             string clientId,
             AppProperties appProperties,
@@ -213,12 +213,12 @@ namespace Ellavan.O365.Spa.Core.Services
 
             switch (account.AccountType)
             {
-                case Ellavan.Spa.Common.Core.Configurations.Interfaces.Account.Type.User:
+                case Ellavan.Spa.Common.Account.Type.User:
                     {
                         result = aadAuthentifiacator.GetToken(resourceUri, clientId, account.UserName, account.Password);
                         break;
                     }
-                case Ellavan.Spa.Common.Core.Configurations.Interfaces.Account.Type.Application:
+                case Ellavan.Spa.Common.Account.Type.Application:
                     {
                         result = aadAuthentifiacator.GetToken(resourceUri, clientId, account.Password);
                         break;

@@ -1,5 +1,7 @@
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core.Tasks;
+// The default data collection task is Running or Completed: 141's status, not the scheduler task's.
+using TaskStatus = Ellavan.Spa.Common.Core.Tasks.TaskStatus;
 using System;
 
 namespace Ellavan.O365.Spa.Core.Tasks

@@ -10,7 +10,7 @@ using Ellavan.O365.Spa.Core.Configurations;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core.Configurations;
 
-using CancellationToken = Ellavan.Spa.Common.CancellationToken;
+// CancellationToken: Ellavan.Spa.Common's token stands in 055 (the alias in src/GlobalUsings.cs).
 
 namespace Ellavan.O365.Spa.Core.Teams
 {

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Ellavan.O365.Spa.Core.Configurations;
-using Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
+using static Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core;
 

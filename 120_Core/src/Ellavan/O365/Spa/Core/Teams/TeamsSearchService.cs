@@ -12,7 +12,10 @@ using Ellavan.O365.Spa.Core.Configurations;
 using Ellavan.O365.Spa.GroupMembers;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core.Configurations.Interfaces;
-using Ellavan.Spa.Common.Utils;
+using static Ellavan.Spa.Common.Utils;
+// Both Azure API libraries declare CloudConnection; the team searcher takes 119's (Ellavan.O365.Spa.AzureApi).
+using CloudConnection = Ellavan.O365.Spa.AzureApi.CloudConnection;
+using CloudAuthentification = Ellavan.Common.AzureApi.CloudAuthentification;
 
 namespace Ellavan.O365.Spa.Core.Teams
 {

@@ -99,7 +99,8 @@ namespace Ellavan.O365.Spa.Sit.GroupMembership
 			{
 				SetIsValid( false );
 			}
-			else if ( array[ 0 ].Substring( 1, 2 ) != "i:" )
+			// Characters 1-2 of every encoded claim prefix ("i:0#.f", "c:0o.c") are ":0".
+			else if ( array[ 0 ].Substring( 1, 2 ) != ":0" )
 			{
 				SetIsValid( false );
 			}

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Ellavan.AuditCore;
-using Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
+using static Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Common.Core.Configurations.Nodes;
 

@@ -4,7 +4,7 @@ using Common.Logging;
 using Ellavan.AuditCore;
 using Ellavan.Common.DcLib;
 using Ellavan.Common.DcLib.Ixdevo;
-using Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
+using static Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
 using Ellavan.O365.Spa.DcLib.Core;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core;

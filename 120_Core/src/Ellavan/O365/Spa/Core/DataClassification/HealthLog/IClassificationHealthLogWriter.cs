@@ -1,7 +1,7 @@
 using System;
 
 using Ellavan.Spa.Common.Core.Health;
-using Ellavan.Spa.Common.Utils;
+using static Ellavan.Spa.Common.Utils;
 
 namespace Ellavan.O365.Spa.Core.DataClassification.HealthLog
 {

@@ -17,7 +17,7 @@ namespace Ellavan.O365.Spa.Sit.GroupMembership.DirectorySettings
 		protected override MsGraphApiVersion GetMsGraphApiVersion()
 		{
 			// Tenant-wide group settings are read from the v1.0 endpoint, unlike the Beta readers.
-			return MsGraphApiVersion.v10;
+			return MsGraphApiVersion.Version1dot0;
 		}
 
 		/// <summary>

@@ -17,7 +17,7 @@ namespace Ellavan.O365.Spa.Sit.GroupMembership.DirectorySettings
 		protected override MsGraphApiVersion GetMsGraphApiVersion()
 		{
 			// Per-object settings are read from the Beta endpoint.
-			return MsGraphApiVersion.Beta;
+			return MsGraphApiVersion.VersionBeta;
 		}
 
 		/// <summary>

@@ -20,7 +20,7 @@ namespace Ellavan.O365.Spa.Sit.GroupMembership.DirectorySettings
 		protected override MsGraphApiVersion GetMsGraphApiVersion()
 		{
 			// Tenant-wide settings here are read from the Beta endpoint.
-			return MsGraphApiVersion.Beta;
+			return MsGraphApiVersion.VersionBeta;
 		}
 
 		/// <summary>

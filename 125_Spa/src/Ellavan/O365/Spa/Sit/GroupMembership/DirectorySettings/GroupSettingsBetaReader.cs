@@ -15,7 +15,7 @@ namespace Ellavan.O365.Spa.Sit.GroupMembership.DirectorySettings {
     }
 
     protected override MsGraphApiVersion GetMsGraphApiVersion() {
-      return MsGraphApiVersion.Beta;
+      return MsGraphApiVersion.VersionBeta;
     }
   }
 }

@@ -20,7 +20,7 @@ namespace Ellavan.O365.Spa.Sit.GroupMembership.DirectorySettings {
     }
 
     protected override MsGraphApiVersion GetMsGraphApiVersion() {
-      return MsGraphApiVersion.V10;
+      return MsGraphApiVersion.Version1dot0;
     }
 
     protected override string GetRelativePath() {
