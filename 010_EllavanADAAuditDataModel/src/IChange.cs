@@ -127,7 +127,18 @@ namespace Ellavan.ADA.AuditDataModel
         /// </summary>
         None = ctNone,
         NotDefined = ctNone,
-        UNKNOWN = ctNone
+        UNKNOWN = ctNone,
+
+        /// <summary>
+        /// Kinds with no counterpart above, new values after ctModifiedAndRevertedBack (011's
+        /// callers only set and compare them): an undeleted (reanimated) object from 011's event
+        /// parser, an object-modified element whose time ProcessChangesMethods keeps, and the
+        /// logon/logoff and computer-status records that 011's duplicate filter compares by time.
+        /// </summary>
+        Undelete = 104,
+        ctOMODIFIED,
+        AD_CHANGE_LOGONLOGOFF,
+        AD_CHANGE_COMPUTERSTATUS
     }
 
 

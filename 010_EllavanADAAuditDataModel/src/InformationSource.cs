@@ -32,5 +32,14 @@ namespace Ellavan.ADA.AuditDataModel
         /// </summary>
         EventLog = Event,
         Exchange = AAL,
+
+        /// <summary>
+        /// A source not known: a new value after Event. 011's AAL who-updater creates its subjects
+        /// with it (IS_Undefined) and 011's NonSystemSubjectFilter lets it pass beside EventLog.
+        /// Windows is 011's name for the Windows event-log source: the same value as Event.
+        /// </summary>
+        Unknown = 3,
+        IS_Undefined = Unknown,
+        Windows = Event,
     }
 }

@@ -130,7 +130,7 @@ internal sealed class AuditStepRunner : IThreadRunable<AuditStepResults>
 
 	AuditStepResults IThreadRunable<AuditStepResults>.PerformAction()
 	{
-		TimeSpanTimeout infiniteTimeSpan = TimeSpanTimeout.InfiniteTimeSpan;
+		TimeSpan infiniteTimeSpan = TimeSpanTimeout.InfiniteTimeSpan;
 		SingleInstance singleInstance = new SingleInstance(singleInstanceName);
 		try
 		{

@@ -642,6 +642,32 @@ internal sealed partial class SchedulePatternParser
     }
 
     /// <summary>
+    /// Written from GetBitLayouts (the layouts are not in the tree): rows of {offset, length} into
+    /// the pattern text per day. A week of 168 hour bits is 42 hex digits, six for each day,
+    /// Sunday first. The alternate and mapped kinds take the same layout; they differ in what
+    /// ConfigureAlternate and ConfigureMapped set (slot order, hex mask, symbols).
+    /// </summary>
+    private Dictionary<PatternBuilder.Weekday, int[,]> GetStandardLayouts()
+    {
+        var layouts = new Dictionary<PatternBuilder.Weekday, int[,]>();
+        for (int day = 0; day < 7; day++)
+        {
+            layouts.Add((PatternBuilder.Weekday)day, new int[,] { { day * 6, 6 } });
+        }
+        return layouts;
+    }
+
+    private Dictionary<PatternBuilder.Weekday, int[,]> GetAlternateLayouts()
+    {
+        return this.GetStandardLayouts();
+    }
+
+    private Dictionary<PatternBuilder.Weekday, int[,]> GetMappedLayouts()
+    {
+        return this.GetStandardLayouts();
+    }
+
+    /// <summary>
     /// This returns null for an unknown key, which would leave BuildDayPatterns with nothing to
     /// iterate. The five keys here mirror ConfigureBuilder.
     /// </summary>

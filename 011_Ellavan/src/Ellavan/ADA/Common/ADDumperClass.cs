@@ -20,6 +20,11 @@ namespace Ellavan.ADA.Common
 			optionReportGPO = 0x04,
 			optionReportLogon = 0x08,
 			optionReportAll = 0x0F,
+			// The options DcCollector hands the native event collector (AD events with logon
+			// collection, else high-water markers). Their native values are not in the tree: these
+			// two new bits above optionReportAll are inferred.
+			CollectADEvents = 0x10,
+			EnableHighWaterMarkers = 0x20,
 		}
 		/// <summary>
 		/// Bit flags that can be combined with OR, for example 1 | 4 = 5 to collect logon events

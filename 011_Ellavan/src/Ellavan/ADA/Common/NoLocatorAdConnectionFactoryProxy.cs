@@ -37,10 +37,10 @@ namespace Ellavan.ADA.Common
         {
             if (directoryContextType == DirectoryContextType.Domain)
             {
-                // Domain controller lists are cached with a time limit, which saves a lookup on
-                // every call.
-                var domainControllersProvider = new DomainControllersProviderCached(cachingEnabled: true, useTimeLimitedCaching: true);
-                var controllers = domainControllersProvider.GetDomainControllers(name, authenticationInfo, useGcForwarders: true);
+                // The provider discovers the controllers and saves the list per domain; the saved
+                // list is used when discovery fails.
+                var domainControllersProvider = new DomainControllersProviderCached();
+                var controllers = domainControllersProvider.GetDomainControllers(name, authenticationInfo);
                 
                 // With no controller found the call fails instead of falling back to the locator.
                 if (controllers.Count == 0)

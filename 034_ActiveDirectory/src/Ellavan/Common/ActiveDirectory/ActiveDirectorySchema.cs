@@ -10,6 +10,12 @@ namespace Ellavan.Common.ActiveDirectory
     /// </summary>
     public class ActiveDirectorySchema
     {
+        /// <summary>
+        /// The object class 011's AlertDump falls back to when a stored class list can't be read:
+        /// "top", the class every directory object derives from (the value is chosen here).
+        /// </summary>
+        public const string UnmarshalObjectClass = "top";
+
         private ISchemaClassesProvider _schemaClassesProvider;
         private ISchemaPropertyLocator _schemaPropertiesProvider;
 

@@ -30,7 +30,7 @@ namespace Ellavan.ADA.Common.AAL
             // This is an iterator, so nothing here runs until enumeration starts. The read lock is
             // held for the whole enumeration and released only when it finishes or the enumerator
             // is disposed, so callers must dispose it, as foreach does.
-            var exLock = ReaderWriterResourceLock.GetOrCreateRecord(DomainName);
+            var exLock = ResourceLockFactory.CreateLock(DomainName);
             try
             {
                 Trace.TraceInformation("Acquiring processing lock...");
@@ -86,7 +86,7 @@ namespace Ellavan.ADA.Common.AAL
         {
             // The lock is taken lazily and held while the caller enumerates, just as for
             // GetAdminAuditLogEvents.
-            var exLock = ReaderWriterResourceLock.GetOrCreateRecord(DomainName);
+            var exLock = ResourceLockFactory.CreateLock(DomainName);
             try
             {
                 Trace.TraceInformation("Acquiring processing lock...");
@@ -131,7 +131,7 @@ namespace Ellavan.ADA.Common.AAL
         /// <returns>List of events</returns>
         public IEnumerable<_Event> GetAalEventsFromFiles(List<string> files)
         {
-            var exLock = ReaderWriterResourceLock.GetOrCreateRecord(DomainName);
+            var exLock = ResourceLockFactory.CreateLock(DomainName);
             try
             {
                 Trace.TraceInformation("Acquiring processing lock...");

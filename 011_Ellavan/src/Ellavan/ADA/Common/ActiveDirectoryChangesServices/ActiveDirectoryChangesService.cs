@@ -4,6 +4,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryChangesServices
 	using System.Collections;
 	using System.Collections.Generic;
 	using System.Linq;
+	using Ellavan.ADA.AuditDataModel;
 
 	public static class ActiveDirectoryChangesService
 	{

@@ -23,7 +23,7 @@ namespace Ellavan.ADA.Common.DBReporting
     public ContainerRenameStateInTimeManager(Ellavan.AuditCoreHelpers.ConfigurationDataModel.ReportingSettings reportingSettings)
     {
       this._svsInstance = ReportingSettingsConverter.ConvertFromCommonReportingSettings(reportingSettings);
-      this._impersonator = ImpersonationFactory.CreateSqlImpersonator(this._svsInstance);
+      this._impersonator = ImpersonationFactory.CreateSqlImpersonator(this._svsInstance.UserName, this._svsInstance.Password, this._svsInstance.WindowsAuthentication);
     }
 
     public List<IManagedObjectConfSession> GetSessions(int productCode)

@@ -179,7 +179,7 @@ namespace Ellavan.ADA.Common.DBReporting
                         GrantedAccessMask = entry.GrantedAccessMask,
                         ObjectGuid = guid,
                         Name = permissionInfo.Name,
-                        Type = permissionInfo.Type
+                        Type = (ConfRepPropertyType)permissionInfo.Type
                     };
                     Guid propertyGuid;
                     if (m_propertySetInfo.IsPartOfPropertySet(entry, out propertyGuid))

@@ -78,7 +78,7 @@ namespace Ellavan.ADA.Common.DBReporting
 				{
 					Guid = schemaClass.SchemaGuid,
 					Name = schemaClass.Name,
-					Type = Ellavan.Common.EffectiveAccess.SchemaObjectType.Class
+					Type = SchemaObjectType.Class
 				});
 			}
 			else if (access.ObjectType.Level == ObjectTypeLevel.Property)
@@ -89,7 +89,7 @@ namespace Ellavan.ADA.Common.DBReporting
 				{
 					Guid = schemaProperty.SchemaGuid,
 					Name = schemaProperty.Name,
-					Type = Ellavan.Common.EffectiveAccess.SchemaObjectType.Property
+					Type = SchemaObjectType.Property
 				});
 			}
 			else if (access.ObjectType.Level == ObjectTypeLevel.RightsOrPropertySet)
@@ -103,7 +103,7 @@ namespace Ellavan.ADA.Common.DBReporting
 					{
 						Guid = schemaClass.SchemaGuid,
 						Name = schemaClass.Name,
-						Type = Ellavan.Common.EffectiveAccess.SchemaObjectType.Class
+						Type = SchemaObjectType.Class
 					});
 				}
 
@@ -115,7 +115,7 @@ namespace Ellavan.ADA.Common.DBReporting
 					{
 						Guid = right.RightsGuid,
 						Name = right.DisplayName,
-						Type = right.Type
+						Type = (SchemaObjectType)right.Type
 					});
 				}
 			}

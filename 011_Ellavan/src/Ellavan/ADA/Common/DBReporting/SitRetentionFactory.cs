@@ -15,7 +15,7 @@ namespace Ellavan.ADA.Common.DBReporting
     /// </summary>
     public static ISitRetentionManager GetRetentionManager(ReportingSettings dbSetting)
     {
-      return new SitRetentionManager(DatabaseManager.CreateConnectionString(dbSetting), ImpersonationFactory.CreateSqlImpersonator(dbSetting));
+      return new SitRetentionManager(DatabaseManager.CreateConnectionString(dbSetting), ImpersonationFactory.CreateSqlImpersonator(dbSetting.UserName, dbSetting.Password, dbSetting.WindowsAuthentication));
     }
   }
 }

@@ -61,7 +61,7 @@ namespace Ellavan.ADA.Common.DirectorySynchronization
                 ADChangeDetails xprop = xincremental.arrDetails[j] as ADChangeDetails;
                 if (xprop.IncrementalValue)
                 {
-                    if (!StringExtensions.EqualsOrdinalIgnoreCase(xprop.strPropName_Full,"DistinguishedName"))
+                    if (!Ellavan.Common.Services.StringExtensions.EqualsOrdinalIgnoreCase(xprop.strPropName_Full,"DistinguishedName"))
                     {
                         prev.arrDetails.Add(xprop);
                         xincremental.arrDetails.RemoveAt(j);

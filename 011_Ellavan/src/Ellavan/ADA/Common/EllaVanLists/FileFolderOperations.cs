@@ -138,7 +138,7 @@ namespace Ellavan.ADA.Common.EllavanLists
                 CollectorPathsProviderHelper.ExecuteAction(
                     action:
                         x => _pathToDataFolder = ((IDataPathResolver)x).ResolveDataPath(
-                            productCode: GetProviderProductCode()));
+                            pathToResolve: GetProviderProductCode()));
             }
 
             return _pathToDataFolder;

@@ -66,8 +66,8 @@ namespace Ellavan.ADA.Common.Exchange2010
             if (oldValueUmEum.Length == 0 && newvalueUmEum.Length > 0)
             {
                 var adcd = this.AdcdCommon(who, when, where, string.Empty, string.Empty, string.Empty, true);
-                adcd.strPropName_Full = Ellavan.Auditing.String.Format(StringResourceKeys.ObjectPropertyValuesModifed_ANotInitialized_BChanged_CBecauseParticularCmdletInvoked, StringResourceKeys.Exchange_UMEnabled);
-                adcd.strPropName = Ellavan.Auditing.String.Format(StringResourceKeys.ObjectPropertyValuesModifed_ANotInitialized_BChanged, StringResourceKeys.Exchange_UMEnabled);
+                adcd.strPropName_Full = StringResourceKeys.Format(StringResourceKeys.ObjectPropertyValuesModifed_ANotInitialized_BChanged_CBecauseParticularCmdletInvoked, StringResourceKeys.Exchange_UMEnabled);
+                adcd.strPropName = StringResourceKeys.Format(StringResourceKeys.ObjectPropertyValuesModifed_ANotInitialized_BChanged, StringResourceKeys.Exchange_UMEnabled);
                 adcd.bShowOnlyPropName = true;
                 adcd.bFromEvent = true;
                 adcd.strOmitDetail = ev.Cmdlet;
@@ -76,8 +76,8 @@ namespace Ellavan.ADA.Common.Exchange2010
             if (oldValueUmEum.Length > 0 && newvalueUmEum.Length == 0)
             {
                 var adcd = this.AdcdCommon(who, when, where, string.Empty, string.Empty, string.Empty, true);
-                adcd.strPropName_Full = Ellavan.Auditing.String.Format(StringResourceKeys.ObjectPropertyValueModifed_AInitialized_BNotChanged_CBecauseParticularCmdletInvoked, StringResourceKeys.Exchange_UMEnabled);
-                adcd.strPropName = Ellavan.Auditing.String.Format(StringResourceKeys.ObjectPropertyValueModifed_AInitialized_BNotChanged, StringResourceKeys.Exchange_UMEnabled);
+                adcd.strPropName_Full = StringResourceKeys.Format(StringResourceKeys.ObjectPropertyValueModifed_AInitialized_BNotChanged_CBecauseParticularCmdletInvoked, StringResourceKeys.Exchange_UMEnabled);
+                adcd.strPropName = StringResourceKeys.Format(StringResourceKeys.ObjectPropertyValueModifed_AInitialized_BNotChanged, StringResourceKeys.Exchange_UMEnabled);
                 adcd.bShowOnlyPropName = true;
                 adcd.strOmitDetail = ev.Cmdlet;
                 listAdditionalDetails.Add(adcd);

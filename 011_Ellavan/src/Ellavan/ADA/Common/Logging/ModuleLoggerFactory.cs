@@ -35,7 +35,7 @@ namespace Ellavan.ADA.Common.Logging
 
             // The reader is lazy: the records file is read on the first filtered entry, not when
             // the logger is built.
-            var ocurrenceFilter = new ServiceRecordOccurrenceFilter(() => recordsLogger.GetRecords(r => true));
+            var ocurrenceFilter = new ServiceRecordOccurrenceFilter(() => ((ILoggerReader)recordsLogger).GetRecords(r => true));
             
             var messageParser = new LegacyMessageParser();
 

@@ -780,6 +780,12 @@ namespace Ellavan.ADA.Common.Properties {
             }
         }
         
+        public static string CollectorSettingsFileName {
+            get {
+                return ResourceManager.GetString("CollectorSettingsFileName", resourceCulture);
+            }
+        }
+        
         public static string CommonDirectoryName {
             get {
                 return ResourceManager.GetString("CommonDirectoryName", resourceCulture);

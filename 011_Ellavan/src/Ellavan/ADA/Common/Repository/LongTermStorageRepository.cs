@@ -67,7 +67,7 @@ namespace Ellavan.ADA.Common.Repository
         {
             IImpersonator impersonateConnection = null;
             if (useCustomAccount)
-                impersonateConnection = ImpersonationFactory.CreateImpersonator(user, password, migrationMode:true);
+                impersonateConnection = ImpersonationFactory.CreateImpersonator(user, password, windowsAuthentication: true);
 
             return new LongTermStorageRepository(path, impersonateConnection);
         }

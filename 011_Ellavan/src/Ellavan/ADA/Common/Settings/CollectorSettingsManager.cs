@@ -23,7 +23,7 @@ namespace Ellavan.ADA.Common.Settings
 
         public CollectorSettingsManager(string realTimeDirectory)
         {
-            settingsFilePath = Path.Combine(realTimeDirectory, Ellavan.Auditing.Properties.Resources.CollectorSettingsFileName);
+            settingsFilePath = Path.Combine(realTimeDirectory, Properties.Resources.CollectorSettingsFileName);
             // The mutex name comes from a SHA1 hash of the full file path, so every process using
             // the same file shares one lock whatever its path length or characters.
             globalWaitHandleName = SynchronizationHelper.CreateGlobalWaitHandleName(Hash.CreateSHA1Hash(settingsFilePath));

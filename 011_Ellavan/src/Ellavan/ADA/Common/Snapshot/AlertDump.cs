@@ -415,7 +415,7 @@ namespace Ellavan.ADA.Common.Snapshot
         /// </summary>
         private static string ConvertObjClass(string source)
         {
-            var convert = ActiveDirectorySchema.UnmarshalObjectClass;
+            var convert = Ellavan.Common.ActiveDirectory.ActiveDirectorySchema.UnmarshalObjectClass;
 
             try
             {

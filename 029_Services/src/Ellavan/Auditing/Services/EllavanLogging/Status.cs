@@ -44,6 +44,14 @@ namespace Ellavan.Auditing.Services.EllavanLogging
         StatusSuccess = Information,
         StatusWarning = Warning,
         StatusError = Error,
-        StatusCriticalError = CriticalError
+        StatusCriticalError = CriticalError,
+        /// <summary>
+        /// 011's names: AuditStepRunner logs the audit settings it found not configured as
+        /// Incompleted (the step goes on, so a warning), and MainInterface reads Forbidden (access
+        /// denied) beside Error. Aliases, not new flags: UpdateStatus ranks statuses by value, and
+        /// a new bit would rank above CriticalError.
+        /// </summary>
+        Incompleted = Warning,
+        Forbidden = Error
     }
 }

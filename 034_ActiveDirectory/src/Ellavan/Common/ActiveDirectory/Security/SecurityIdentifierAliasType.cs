@@ -23,6 +23,16 @@ namespace Ellavan.Common.ActiveDirectory.Security
         /// <summary>
         /// Other type.
         /// </summary>
-        Other
+        Other,
+
+        /// <summary>
+        /// The names 011's RootDomainSidAliasResolver reads: it resolves Domain and Forest aliases
+        /// (their own SID, or the domain SID plus the RID) and WellKnown ones (their own SID). The
+        /// domain-relative aliases here are typed Group or User and the well-known principals
+        /// ForeignSecurityPrincipal, so the names take those values.
+        /// </summary>
+        Domain = Group,
+        Forest = User,
+        WellKnown = ForeignSecurityPrincipal
     }
 }

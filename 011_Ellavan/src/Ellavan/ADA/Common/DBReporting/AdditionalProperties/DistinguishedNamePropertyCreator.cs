@@ -65,13 +65,13 @@ namespace Ellavan.ADA.Common.DBReporting.AdditionalProperties
             {
                 var objectType = GetObjectType(childObject);
 
-                if (StringExtensions.EqualsOrdinalIgnoreCase(TypeManager.GetObjectType(objectType), ResourceStrings.GetString(-1403016113)))
+                if (Ellavan.Common.Services.StringExtensions.EqualsOrdinalIgnoreCase(TypeManager.GetObjectType(objectType), ResourceStrings.GetString(-1403016113)))
                 {
                     propertyValues.AddRange(CreateUserMetaData(childObject, adProperty.m_value));
                     continue;
                 }
 
-                if (StringExtensions.EqualsOrdinalIgnoreCase(TypeManager.GetObjectType(objectType), ResourceStrings.GetString(-1403022292)))
+                if (Ellavan.Common.Services.StringExtensions.EqualsOrdinalIgnoreCase(TypeManager.GetObjectType(objectType), ResourceStrings.GetString(-1403022292)))
                 {
                     var objectName = childObject.GetPropertyValue(ResourceStrings.GetString(-1403023491));
                     if (!childUsers.ContainsKey(objectName))
@@ -91,13 +91,13 @@ namespace Ellavan.ADA.Common.DBReporting.AdditionalProperties
                 {
                     var objectContext = childsEnumerator.Dequeue();
                     var objectType = GetObjectType(objectContext);
-                    if (StringExtensions.EqualsOrdinalIgnoreCase(TypeManager.GetObjectType(objectType), ResourceStrings.GetString(-1403016113)))
+                    if (Ellavan.Common.Services.StringExtensions.EqualsOrdinalIgnoreCase(TypeManager.GetObjectType(objectType), ResourceStrings.GetString(-1403016113)))
                     {
                         propertyValues.AddRange(CreateUserMetaData(objectContext, originalDn));
                         continue;
                     }
 
-                    if (StringExtensions.EqualsOrdinalIgnoreCase(TypeManager.GetObjectType(objectType), ResourceStrings.GetString(-1403022292)))
+                    if (Ellavan.Common.Services.StringExtensions.EqualsOrdinalIgnoreCase(TypeManager.GetObjectType(objectType), ResourceStrings.GetString(-1403022292)))
                     {
                         foreach (var item in organizationalUnitChildrenStorage.GetObjectProperties(objectContext.ObjectId))
                         {

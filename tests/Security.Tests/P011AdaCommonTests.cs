@@ -1,0 +1,123 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using Ellavan.ADA.Common;
+using LogonSessionManagement;
+using LogonSessionManagement.Interfaces.LogonSession;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// 011 Ellavan.ADA.Common: the collectors' command line
+    /// (&lt;container&gt; &lt;auditSystem&gt; [&lt;item&gt; [name] ... &lt;statusFile&gt;] [daily|forced] [incrementalUpdate])
+    /// and the SQLite logon session store the event collection keeps.
+    /// </summary>
+    public class P011AdaCommonTests : IDisposable
+    {
+        private static readonly string Container = "0f8fad5b-d9cb-469f-a165-70867728950e";
+        private static readonly string AuditSystem = "7c9e6679-7425-40de-944b-e07fc1f90ae7";
+        private static readonly string Item = "e4eaaaf2-d142-11e1-b3e4-080027620cdd";
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "P011-" + Guid.NewGuid().ToString("N"));
+
+        public P011AdaCommonTests()
+        {
+            Directory.CreateDirectory(dir);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(dir, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public void CollectorArguments_ReadItemNameStatusFileAndFlags()
+        {
+            AdArguments ad;
+            Assert.True(AdArgumentsParser.TryParse(new[] { Container, AuditSystem, Item, "DC01", "status.xml", "daily", "incrementalUpdate" }, out ad));
+            Assert.Equal(new Guid(Container), ad.ContainerId);
+            Assert.Equal(new Guid(AuditSystem), ad.AuditSystemId);
+            Assert.Equal(new Guid(Item), ad.ScopeItemId);
+            Assert.Equal("DC01", ad.ScopeItemName);
+            Assert.Equal(DataCollectionType.Daily, ad.DataCollectionType);
+            Assert.True(ad.IncrementalUpdateRequired);
+
+            AnalyzerArguments analyzer;
+            Assert.True(AnalyzerArgumentsParser.TryParse(new[] { Container, AuditSystem, Item, "DC01", "status.xml" }, out analyzer));
+            Assert.Equal("DC01", analyzer.ScopeItemName);
+            Assert.Equal("status.xml", analyzer.ErrorFileName);
+            Assert.Equal(DataCollectionType.RealTime, analyzer.DataCollectionType);
+
+            // Without a scope item the container runs whole and the flags stay in the additional arguments.
+            Assert.True(AnalyzerArgumentsParser.TryParse(new[] { Container, AuditSystem, "forced" }, out analyzer));
+            Assert.Equal(Guid.Empty, analyzer.ScopeItemId);
+            Assert.Null(analyzer.ErrorFileName);
+            Assert.Equal(DataCollectionType.Forced, analyzer.DataCollectionType);
+            Assert.Equal(new[] { "forced" }, analyzer.AdditionalArguments);
+        }
+
+        [Fact]
+        public void CollectorArguments_RejectMissingOrMalformedIds_AndKnowTheServiceModes()
+        {
+            AnalyzerArguments analyzer;
+            Assert.False(AnalyzerArgumentsParser.TryParse(new[] { Container }, out analyzer));
+            Assert.False(AnalyzerArgumentsParser.TryParse(new[] { Container, "not-a-guid" }, out analyzer));
+            Assert.Null(analyzer);
+
+            AdArguments ad;
+            Assert.False(AdArgumentsParser.TryParse(new[] { "not-a-guid", AuditSystem }, out ad));
+            Assert.True(AdArgumentsParser.TryParse(new[] { "/removeService" }, out ad));
+            Assert.True(ad.IsRemoveServiceMode);
+            Assert.True(AdArgumentsParser.TryParse(new[] { "/audit" }, out ad));
+            Assert.True(ad.IsAuditMode);
+        }
+
+        [Fact]
+        public void LogonSessionStore_KeepsCommittedFiles_AndFindsSessionsOpenAtTheTime()
+        {
+            string events = Path.Combine(dir, "DC01.evt");
+            File.WriteAllText(events, "x");
+            using (var storage = new LogonSessionStorage(dir))
+            {
+                using (var session = storage.OpenProcessingContext("DC01"))
+                {
+                    Assert.Throws<FileNotFoundException>(() => session.RegisterFile(Path.Combine(dir, "missing.evt")));
+                    session.RegisterFile(events);
+                    session.Commit();
+                }
+            }
+
+            string db = Path.Combine(dir, "LogonSessions.db");
+            using (var connection = new SQLiteConnection("Data Source=" + db))
+            {
+                connection.Open();
+                using (var cmd = connection.CreateCommand())
+                {
+                    cmd.CommandText = "SELECT Context, FileName FROM Files";
+                    using (var reader = cmd.ExecuteReader())
+                    {
+                        Assert.True(reader.Read());
+                        Assert.Equal("DC01", reader.GetString(0));
+                        Assert.Equal(events, reader.GetString(1));
+                        Assert.False(reader.Read());
+                    }
+                    // One session closed before noon, one still open since the morning.
+                    cmd.CommandText = "INSERT INTO Sessions (Computer, UserName, UserDomain, LogonID, SessionType, StartDate, EndDate, FromAddress) VALUES " +
+                        "('WS1', 'bob', 'CORP', 1, " + (int)SessionType.Interactive + ", '2026-01-05 08:00:00.000', '2026-01-05 09:00:00.000', '10.0.0.1'), " +
+                        "('WS1', 'bob', 'CORP', 2, " + (int)SessionType.Interactive + ", '2026-01-05 10:00:00.000', NULL, '10.0.0.2')";
+                    cmd.ExecuteNonQuery();
+                }
+            }
+
+            using (var storage = new LogonSessionStorage(dir))
+            {
+                var noon = new DateTime(2026, 1, 5, 12, 0, 0);
+                var found = storage.GetSessions(new SessionQuery(noon) { UserName = "BOB", Computer = "ws1" }).ToList();
+                Assert.Equal(new[] { "10.0.0.2" }, found.Select(s => s.From.FromAddress));
+                Assert.Null(found[0].SessionEndDate);
+                Assert.Empty(storage.GetSessions(new SessionQuery(noon) { UserName = "alice" }));
+            }
+        }
+    }
+}
