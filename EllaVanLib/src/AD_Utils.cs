@@ -14,6 +14,12 @@ namespace EllaVanLib
             return StringEscaper.EscapeString(str);
         }
 
+        /// <summary>The text with its snapshot escapes undone (054 StringEscaper).</summary>
+        public static string UnescapeString(string str)
+        {
+            return StringEscaper.UnescapeString(str);
+        }
+
         /// <summary>
         /// The value with every reserved character escaped; null is written as empty.
         /// </summary>

@@ -21,6 +21,12 @@ namespace Ellavan.Vma.Common.Configurations
         /// </summary>
         public static readonly Guid CollectorId = new Guid("6a0b3b8e-5d0e-4c1e-9a55-1f4c1d6e0a77");
 
+        /// <summary>
+        /// The product code under which VMA's state-in-time sessions are stored in the reporting
+        /// database (163); the product's own number is not in the tree, so this one names it here.
+        /// </summary>
+        public const int CollectorProductCode = 40;
+
         public const string ConfigurationRoot = @"\Vma";
         public const string SettingsPath = ConfigurationRoot + @"\Settings";
         public const string InstallationsPath = ConfigurationRoot + @"\Installations";

@@ -47,6 +47,16 @@ namespace Ellavan.Vma.Common.Logging
         {
             Trace.WriteLine(message, "Debug");
         }
+
+        public static void TraceVerbose(string message)
+        {
+            Trace.WriteLine(message, "Verbose");
+        }
+
+        public static void TraceError(string message)
+        {
+            Trace.TraceError(message);
+        }
     }
 
     /// <summary>Traces the start and the end (with its duration) of a named step.</summary>

@@ -71,6 +71,28 @@ namespace Ellavan.Vma.Common
             });
         }
 
+        /// <summary>
+        /// Silent stops the per-record progress count while one long step (163's session import)
+        /// runs; Normal counts again.
+        /// </summary>
+        public void SetUpdateMode(UpdateStatusMode mode)
+        {
+            _mode = mode;
+        }
+
+        /// <summary>Counts one more processed record, unless the mode is Silent.</summary>
+        public void IncrementUpdateCount()
+        {
+            if (_mode == UpdateStatusMode.Normal)
+                Interlocked.Increment(ref _updateCount);
+        }
+
+        /// <summary>The records counted so far.</summary>
+        public int UpdateCount => _updateCount;
+
+        private volatile UpdateStatusMode _mode = UpdateStatusMode.Normal;
+        private int _updateCount;
+
         /// <summary>The final state of the run, taken from its result.</summary>
         public void WriteStatus(CollectResult result)
         {
@@ -117,6 +139,12 @@ namespace Ellavan.Vma.Common
                 Trace.TraceError("Unable to write the status: " + ex);
             }
         }
+    }
+
+    public enum UpdateStatusMode
+    {
+        Normal,
+        Silent
     }
 
     /// <summary>Hears each scope item's result and the end of the whole collection.</summary>

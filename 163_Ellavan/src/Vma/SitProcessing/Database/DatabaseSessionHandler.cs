@@ -58,14 +58,7 @@ namespace Ellavan.Vma.SitProcessing.Database
                 CollectorConfigStorePaths.CollectorProductCode,
                 new SitTraceLogger(), 
                 dbConnectionConfiguration.DeadlockRetryConfiguration,
-                cancellationToken,
-                new DatabaseOperatorWithRetryCreationPolicy(
-                    "FallbackToStandardSchedulerExpirationTimeoutSeconds",
-                    dbConnectionConfiguration.ConnectionString, 
-                    dbConnectionConfiguration.ConnectionTimeout,
-                    dbConnectionConfiguration.OperationTimeout,
-                    new DeadlockRetryHelper(dbConnectionConfiguration.DeadlockRetryConfiguration, logger),
-                    cancellationToken));
+                cancellationToken);
         }
         #endregion
 

@@ -10,6 +10,24 @@ namespace Ellavan.Vma.SitProcessing.Database
     /// </summary>
     public class FullImport : Ellavan.Common.SitLib.Upload.Importer.FullImport<SitObjectsAnalyzer>
     {
+        public FullImport(ImportSessionConfiguration isc, DbConnectionConfiguration dbc, ImportTask<SitObjectsAnalyzer> it,
+            Ellavan.Common.SitLib.Upload.IBulkInitiator bulker, IItemSnapshotImport<SitObjectsAnalyzer> itemImporter,
+            Ellavan.Common.SitLib.Upload.DataBase.AclForeignKeyInfo afki, Ellavan.Common.SitLib.Utils.ITraceLogger trace,
+            Ellavan.Common.SitLib.Utils.ICancellationToken cancellationToken)
+            : base(isc, dbc, it, bulker, itemImporter, afki, trace, cancellationToken)
+        {
+        }
+
+        public FullImport(ImportSessionConfiguration isc, DbConnectionConfiguration dbc, ImportTask<SitObjectsAnalyzer> it,
+            Ellavan.Common.SitLib.Upload.IBulkInitiator bulker, IItemSnapshotImport<SitObjectsAnalyzer> itemImporter,
+            Ellavan.Common.SitLib.Upload.DataBase.AclForeignKeyInfo afki, Ellavan.Common.SitLib.Utils.ITraceLogger trace,
+            Ellavan.Common.SitLib.Utils.ICancellationToken cancellationToken,
+            Ellavan.Common.SitLib.Upload.ICreationPolicy<Ellavan.Common.SitLib.Upload.DataBase.IDatabaseOperator> creationPolicy,
+            Ellavan.Common.SitLib.Upload.DataBase.IBulkCopyManagerFactory bulkCopyFactory)
+            : base(isc, dbc, it, bulker, itemImporter, afki, trace, cancellationToken, creationPolicy, bulkCopyFactory)
+        {
+        }
+
         /// <summary>
         /// Raises the <see cref="CommonImport{T}.FarmImportErrors"/> event. 
         /// <para>In case of direct SIT processing no need to save somewhere import errors.</para>

@@ -20,7 +20,7 @@ using Ellavan.Vma.AuditCore.Helpers;
 using Ellavan.Vma.Common;
 using Ellavan.Vma.Common.Logging;
 using Ellavan.Vma.SitProcessing.Snapshot;
-using Ellavan.Vma.SitProcessing.Utils;
+using Ellavan.Vma.SitProcessing.Util;
 
 namespace Ellavan.Vma.SitProcessing.Database
 {
@@ -426,7 +426,7 @@ namespace Ellavan.Vma.SitProcessing.Database
             Guid objGUID;
             TraceHelper.TraceDebug($"Adding to db: {sitObject}");
 
-            ConfRepObject2 confRepObject = ConfObjectConverter.MakeConfObject(mpItemName, forSitProcessing: true);
+            ConfRepComputerObject2 confRepObject = ConfObjectConverter.MakeConfObject(mpItemName, true);
             if (writeVirtualObjectId)
             {
                 // ObjectGUID is set only when writeVirtualObjectId is true; otherwise dbObjectGuid

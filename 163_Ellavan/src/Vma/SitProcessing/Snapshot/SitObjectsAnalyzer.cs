@@ -39,14 +39,14 @@ namespace Ellavan.Vma.SitProcessing.Snapshot
 
         public Dictionary<string, SitObjectPermission> GlobalPermissions { get; } = new Dictionary<string, SitObjectPermission>();
 
-        public HashSet<ACL> AclBag { get; } = new HashSet<ACL>();
+        public System.Collections.Generic.HashSet<ACL> AclBag { get; } = new System.Collections.Generic.HashSet<ACL>();
 
         public Dictionary<string, SitObject> SitObjects { get; } = new Dictionary<string, SitObject>(StringComparer.OrdinalIgnoreCase);
 
         public SitObject Root { get; private set; }
 
-        public HashSet<SitObject> RootGroups { get; private set; } = new HashSet<SitObject>();
-        public HashSet<SitObject> CycleGroups { get; private set; } = new HashSet<SitObject>();
+        public System.Collections.Generic.HashSet<SitObject> RootGroups { get; private set; } = new System.Collections.Generic.HashSet<SitObject>();
+        public System.Collections.Generic.HashSet<SitObject> CycleGroups { get; private set; } = new System.Collections.Generic.HashSet<SitObject>();
 
         SitObjectHandler m_objecthandler;
 
@@ -62,7 +62,7 @@ namespace Ellavan.Vma.SitProcessing.Snapshot
             var unknownFolderIdsChildren = new Dictionary<SitObject, List<string>>();
             var unknownFolderIdsParents = new Dictionary<SitObject, List<string>>();
             List<ValueTuple<SitObject, List<string>>> sitMembers = new List<ValueTuple<SitObject, List<string>>>();
-            var knownPrincipalParents = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            var knownPrincipalParents = new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
             // Workaround: DB SIT model doesn't include Trustee class, but we need to
             // map permissions from objects of this type to objects of their principals.
@@ -96,7 +96,7 @@ namespace Ellavan.Vma.SitProcessing.Snapshot
                         {
                             Match match = Regex.Match(prop.Name, "^PREVIL_([^_]+)?_");
 
-                            if (match.Groups.Count > 1)
+                            if (match.Success)
                             {
                                 var privName = match.Groups[1].Value;
                                 role.Privileges.Add(privName);
@@ -196,7 +196,7 @@ namespace Ellavan.Vma.SitProcessing.Snapshot
                         else
                         {
                             Match match;
-                            if ((match = Regex.Match(prop.Name, @"(\d+)\\ENMACE2\\(.*)")).Groups.Count > 2)
+                            if ((match = Regex.Match(prop.Name, @"(\d+)\\ENMACE2\\(.*)")).Success)
                             {
                                 // Properties sharing the same numeric prefix build one permission.
                                 // For example, 12\ENMACE2\ROLE and 12\ENMACE2\PRINCIPALS both fill
@@ -389,14 +389,14 @@ namespace Ellavan.Vma.SitProcessing.Snapshot
                 {
                     // A group's PropagatedChildren holds its direct children plus every member
                     // reached through nested groups. Duplicates and the group itself are excluded.
-                    sitObject.PropagatedChildren = new HashSet<SitObject>(sitObject.Children);
+                    sitObject.PropagatedChildren = new System.Collections.Generic.HashSet<SitObject>(sitObject.Children);
 
                     foreach (var subObject in sitObject.Children.Where(o => o.IsGroup()))
                     {
                         // A fresh visited set is used for each direct subgroup, so a group
                         // reachable through two subgroups is walked twice. The Contains check
                         // prevents a double entry.
-                        ProcessAddingMember(subObject, new HashSet<SitObject>()).All(member =>
+                        ProcessAddingMember(subObject, new System.Collections.Generic.HashSet<SitObject>()).All(member =>
                         {
                             if (!sitObject.PropagatedChildren.Contains(member) && sitObject != member)
                             {
@@ -502,7 +502,7 @@ namespace Ellavan.Vma.SitProcessing.Snapshot
 
             // Fixing not well-designed members that appear on folder level objects due to adding removing data registration.
             sitMembers.Sort((x, y) => y.Item1.Id.CompareTo(x.Item1.Id));
-            HashSet<string> toRemove = new HashSet<string>();
+            System.Collections.Generic.HashSet<string> toRemove = new System.Collections.Generic.HashSet<string>();
 
             Trace.TraceInformation("Fixing not well-designed members.");
 
@@ -699,7 +699,7 @@ namespace Ellavan.Vma.SitProcessing.Snapshot
         /// <summary>
         /// Registers the principal of the permission and returns true.
         /// </summary>
-        bool KnowPermissionPrincipalAsGroup(SitObjectPermission permission, HashSet<string> knownFolders)
+        bool KnowPermissionPrincipalAsGroup(SitObjectPermission permission, System.Collections.Generic.HashSet<string> knownFolders)
         {
             string searchId = string.Format("{0}\\{1}", permission.Principal.Name, permission.Principal.IsGroup);
 
@@ -736,7 +736,7 @@ namespace Ellavan.Vma.SitProcessing.Snapshot
             return true;
         }
 
-        private void KeyValueMapping(CRVMObject crvmObject, HashSet<string> DomainLocalGroupIds, Dictionary<string, string> foldersToFix)
+        private void KeyValueMapping(CRVMObject crvmObject, System.Collections.Generic.HashSet<string> DomainLocalGroupIds, Dictionary<string, string> foldersToFix)
         {
             if (crvmObject.Type == "DOMAIN") // getting Domain And check for Domain Local Group path
             {
@@ -782,7 +782,7 @@ namespace Ellavan.Vma.SitProcessing.Snapshot
             }
         }
 
-        IEnumerable<SitObject> ProcessAddingMember(SitObject group, HashSet<SitObject> processedGroups)
+        IEnumerable<SitObject> ProcessAddingMember(SitObject group, System.Collections.Generic.HashSet<SitObject> processedGroups)
         {
             var folderChildren = new List<SitObject>();
 
@@ -820,7 +820,7 @@ namespace Ellavan.Vma.SitProcessing.Snapshot
             }
 
             List<SitObject> children = new List<SitObject>();
-            HashSet<SitObject> keepPathObjects = new HashSet<SitObject>();
+            System.Collections.Generic.HashSet<SitObject> keepPathObjects = new System.Collections.Generic.HashSet<SitObject>();
 
             foreach (var nchild in object1.Children)
             {
@@ -1008,7 +1008,7 @@ namespace Ellavan.Vma.SitProcessing.Snapshot
             }
         }
 
-        void updatePath(SitObject object1, bool isRoot, HashSet<SitObject> keepPathObjects, Action<SitObject> processChild)
+        void updatePath(SitObject object1, bool isRoot, System.Collections.Generic.HashSet<SitObject> keepPathObjects, Action<SitObject> processChild)
         {
             foreach (var child in object1.Children)
             {

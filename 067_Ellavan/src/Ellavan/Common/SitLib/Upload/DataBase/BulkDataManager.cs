@@ -907,6 +907,11 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             {
                 FlushSqlPermissions();
             }
+            // 163's nested sets share the membership limit, as in 162's copy of this class.
+            if (nestedSetsList.Count >= bulkLimits.ConfSubjectMembershipBulkCount)
+            {
+                FlushNestedSets();
+            }
         }
 
         /// <summary>
@@ -1023,6 +1028,9 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             // Write sql permissions
             WriteSqlPermissions(_sqlPermissionBulk, _objectPrimaryKeys);
             _sqlPermissionBulk.Clear();
+
+            // Write nested sets (163)
+            FlushNestedSets();
         }
 
         /// <summary>

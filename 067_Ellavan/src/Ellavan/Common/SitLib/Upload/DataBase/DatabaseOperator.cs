@@ -931,6 +931,101 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             PerformOperation(CreateTempTableSqlPermissionTexts(tableName));
         }
 
+        // The privileges and nested-set operations below are 162's copy of this class (kept out of
+        // the build). Its SQL texts for the privileges came from a SQLStatements class lost from the
+        // tree; they are written here, with the session and item ids as parameters.
+
+        /// <summary>
+        /// The highest privilege id of the session's item in the privileges table; 0 when it has none.
+        /// </summary>
+        public virtual int GetPrivilegesMaxId(int sessionId, int itemId, string privilegesTable)
+        {
+            OpenConnection();
+
+            dbCommand.CommandText = string.Format("SELECT ISNULL(MAX(PrivilegesID), 0) FROM [dbo].[{0}] WHERE sessionID = @sessionId AND itemID = @itemId", privilegesTable);
+            dbCommand.CommandType = System.Data.CommandType.Text;
+
+            dbCommand.Parameters.Clear();
+            AddInt32Parameter("@sessionId", sessionId);
+            AddInt32Parameter("@itemId", itemId);
+
+            using (System.Data.Common.DbDataReader reader = this.dbCommand.ExecuteReader())
+            {
+                // When the statement returns no row, 0 is returned as the max id.
+                if (reader.Read())
+                {
+                    var returnValue = (int)reader[0];
+
+                    return returnValue;
+                }
+            }
+
+            return 0;
+        }
+
+        /// <summary>
+        /// Copies the rows of the temporary privileges table into the privileges table under the
+        /// session and item, their ids following the item's highest id.
+        /// </summary>
+        public virtual void AddPrivileges(string privilegesTempTable, int sessionId, int itemId, string privilegesTable)
+        {
+            OpenConnection();
+
+            string columns = string.Join(", ", Enumerable.Range(0, PrivilegesMaskLength).Select(i => "Privileges" + i));
+            dbCommand.CommandText = string.Format(
+                "DECLARE @maxId int = (SELECT ISNULL(MAX(PrivilegesID), 0) FROM [dbo].[{1}] WHERE sessionID = @sessionId AND itemID = @itemId); " +
+                "INSERT INTO [dbo].[{1}] (PrivilegesID, sessionID, itemID, roleType, Name, {2}) " +
+                "SELECT @maxId + 1 + PrivilegesID, @sessionId, @itemId, roleType, Name, {2} FROM [{0}]",
+                privilegesTempTable, privilegesTable, columns);
+            dbCommand.CommandType = System.Data.CommandType.Text;
+
+            dbCommand.Parameters.Clear();
+            AddInt32Parameter("@sessionId", sessionId);
+            AddInt32Parameter("@itemId", itemId);
+
+            dbCommand.ExecuteNonQuery();
+        }
+
+        /// <summary>
+        /// Creates the psecial table for privileges values
+        /// </summary>
+        /// <param name="tableName">Name of the @table.</param>
+        public virtual void CreateTablePrivileges(string tableName)
+        {
+            string columns = string.Join(", ", Enumerable.Range(0, PrivilegesMaskLength).Select(i => "Privileges" + i + " int"));
+            PerformOperation(string.Format("if object_id('{0}', 'U') is null create table [{0}] (PrivilegesID int, roleType int, Name nvarchar(max), {1})", tableName, columns));
+        }
+
+        /// <summary>
+        /// Builds the nested sets.
+        /// </summary>
+        /// <param name="sessionId">The session id.</param>
+        public virtual void BuildNestedSets(int sessionId)
+        {
+            OpenConnection();
+
+            dbCommand.CommandText = @"[dbo].[CollectorNestedSets]";
+            dbCommand.CommandType = System.Data.CommandType.StoredProcedure;
+
+            dbCommand.Parameters.Clear();
+            AddInt32Parameter("@sessionId", sessionId);
+
+            dbCommand.ExecuteNonQuery();
+        }
+
+        /// <summary>The privilege mask columns (Privileges0 to Privileges23) of the privileges tables.</summary>
+        private const int PrivilegesMaskLength = 24;
+
+        private void AddInt32Parameter(string name, int value)
+        {
+            System.Data.Common.DbParameter dbParameter = dbFactory.CreateParameter();
+            dbParameter.ParameterName = name;
+            dbParameter.DbType = System.Data.DbType.Int32;
+            dbParameter.Direction = System.Data.ParameterDirection.Input;
+            dbParameter.Value = value;
+            dbCommand.Parameters.Add(dbParameter);
+        }
+
         /// <summary>
         /// Performs switching for HIDDEN flags, entries in the SELF and PRIVILEGE tables (SwitchObjectsVisibility).
         /// </summary>

@@ -74,6 +74,12 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
 		int GetConfObjectsCount(Guid containerId);
 
 		int AddItem(string name, int session);
+		// From 162's copy of this interface (kept out of the build), for 163's privileges and
+		// nested sets (BulkDataManager.FillPrivileges, FillRoles, BuildNestedSets).
+		int GetPrivilegesMaxId(int sessionId, int itemId, string privilegesTable);
+		void AddPrivileges(string privilegesTempTable, int sessionId, int itemId, string privilegesTable);
+		void CreateTablePrivileges(string tableName);
+		void BuildNestedSets(int sessionId);
 		IDictionary<int, string> GetSessionItems(int sessionId);
 		/// <summary>
 		/// These deletes take AclForeignKeyInfo alongside the session and item ids.

@@ -91,6 +91,64 @@ namespace Ellavan.Common.SitLib.Upload.DataBase.ConfRep
             PermissionObjectId = permissionObjectId;
         }
 
+        // The owner members below are 162's copy of this class (kept out of the build), added here
+        // for 163's importer, which writes the owning object and its level with each entry.
+        private System.Guid ownerObjectId = System.Guid.Empty;
+
+        private int ownerLevel;
+
+        public System.Guid OwnerObjectId
+        {
+            get
+            {
+                return ownerObjectId;
+            }
+            set
+            {
+                ownerObjectId = value;
+            }
+        }
+
+        public int OwnerLevel
+        {
+            get
+            {
+                return ownerLevel;
+            }
+            set
+            {
+                ownerLevel = value;
+            }
+        }
+
+        public ConfRepSecurityEntry(System.Guid subjectId, System.Guid ownerObjectId, int permissionObjectId, int ownerLevel)
+        {
+            SubjectId = subjectId;
+            PermissionObjectId = permissionObjectId;
+            OwnerObjectId = ownerObjectId;
+            OwnerLevel = ownerLevel;
+        }
+
+        public override bool Equals(object other)
+        {
+            // Equality compares all four fields, and GetHashCode hashes the same four fields so
+            // sets and dictionaries stay consistent.
+            if (other is ConfRepSecurityEntry confRepSecurityEntry)
+            {
+                if (SubjectId == confRepSecurityEntry.SubjectId && OwnerObjectId == confRepSecurityEntry.OwnerObjectId && PermissionObjectId == confRepSecurityEntry.PermissionObjectId)
+                {
+                    return OwnerLevel == confRepSecurityEntry.OwnerLevel;
+                }
+                return false;
+            }
+            return false;
+        }
+
+        public override int GetHashCode()
+        {
+            return new System.ValueTuple<System.Guid, System.Guid, int, int>(SubjectId, OwnerObjectId, PermissionObjectId, OwnerLevel).GetHashCode();
+        }
+
         public int PermissionObjectId
         {
             get { return this.permissionObjectId; }
