@@ -11,6 +11,12 @@ namespace ADCRLib
     {
         /// <summary>Set once the domain's audit settings were checked in this process.</summary>
         public static bool AllreadyWasCheckedAudit;
+
+        /// <summary>The names of the product's agents (093: the GP agent that may run a provider's task).</summary>
+        public static class ApplicationName
+        {
+            public static readonly string EllaVanGPOAgent = "EllaVan GPO Agent";
+        }
     }
 
     public static class AD_Audit_Functions

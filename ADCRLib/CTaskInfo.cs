@@ -24,5 +24,15 @@ namespace ADCRLib
         public bool bCollectExchange;
 
         public bool bSCOMIntegrationECR;
+
+        // The GP change reporter's settings (093 GPCRTaskInfoMapper).
+        [XmlArrayItem(typeof(string))]
+        public ArrayList lstPolicyAdminAddrs = new ArrayList();
+
+        public bool bUseAgents;
+
+        public bool bCollectGP;
+
+        public bool bSCOMIntegrationGPCR;
     }
 }

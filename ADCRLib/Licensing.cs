@@ -42,6 +42,14 @@ namespace ADCRLib.Providers
             return isTrial ? LicenseType.Trial : LicenseType.Full;
         }
 
+        /// <summary>True when the provider holds a current licence (093).</summary>
+        public static bool IsThisProviderLicensed(eSessionProvider provider)
+        {
+            bool isTrial = false;
+            LicenseType type = IsThisProviderLicensed(provider, ref isTrial);
+            return type == LicenseType.Trial || type == LicenseType.Full;
+        }
+
         /// <summary>True when the provider with this order in the console holds a current licence.</summary>
         public static bool IsThisProviderLicensed(int providerOrder)
         {

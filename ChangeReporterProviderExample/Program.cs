@@ -18,7 +18,12 @@ namespace ChangeReporterProviderExample
 {
     public static class Program
     {
-        private static readonly string[] ProviderAssemblies = { "EllaVan.ExchangeChangeReporterProvider" };
+        /// <summary>The providers the example loads, by the name its -provider switch takes: assembly, session provider, configuration element.</summary>
+        public static readonly string[][] Providers =
+        {
+            new[] { "Exchange", "EllaVan.ExchangeChangeReporterProvider", "EXCR", "EXCRConfiguration" },
+            new[] { "GP", "EllaVan.GPChangeReporterProvider", "GPO", "GPCRConfiguration" }
+        };
 
         [STAThread]
         public static int Main(string[] args)
@@ -29,13 +34,25 @@ namespace ChangeReporterProviderExample
             if (at >= 0 && at + 1 < args.Length)
                 seconds = int.Parse(args[at + 1]);
 
+            if (Array.IndexOf(args, "-sqlreports") >= 0)
+                return SqlReportViewerExample.Run(args, store, seconds);
+
+            at = Array.IndexOf(args, "-provider");
+            string name = at >= 0 && at + 1 < args.Length ? args[at + 1] : "Exchange";
+            string[] entry = Providers.FirstOrDefault(p => string.Equals(p[0], name, StringComparison.OrdinalIgnoreCase));
+            if (entry == null)
+            {
+                Console.Error.WriteLine("Unknown provider '{0}'; known: {1}", name, string.Join(", ", Providers.Select(p => p[0])));
+                return 2;
+            }
+
             Application.EnableVisualStyles();
             List<Form> windows = new List<Form>();
-            foreach (string assemblyName in ProviderAssemblies)
             {
-                IChangeReporterProviderInterfaces provider = LoadProvider(assemblyName);
+                IChangeReporterProviderInterfaces provider = LoadProvider(entry[1]);
                 Console.WriteLine("Provider {0}: {1}", provider.ProviderType.ProviderName, provider.ProviderType.ProviderDisplayName);
-                ProviderReference reference = CreateReference(provider, store);
+                eSessionProvider sessionProvider = (eSessionProvider)Enum.Parse(typeof(eSessionProvider), entry[2]);
+                ProviderReference reference = CreateReference(provider, store, sessionProvider, entry[3]);
 
                 EllaVanLib.TaskScheduler.Task task = provider.Provider.ScheduleTask(reference);
                 Console.WriteLine("Task '{0}': {1} {2}", task.Name, task.ApplicationName, task.Parameters);
@@ -50,7 +67,7 @@ namespace ChangeReporterProviderExample
                 windows.Add(Host(provider.ProviderType.ProviderDisplayName + " page", view.Control, 860, 700));
 
                 UserControl sessionControl = provider.Provider.SessionControl;
-                ((ISessionControl)sessionControl).Initialize(reference, Session(provider, "Run 2", 0), Session(provider, "Run 1", -1));
+                ((ISessionControl)sessionControl).Initialize(reference, Session(provider, sessionProvider, "Run 2", 0), Session(provider, sessionProvider, "Run 1", -1));
                 windows.Add(Host(provider.ProviderType.ProviderDisplayName + " session", sessionControl, 860, 520));
             }
 
@@ -81,24 +98,24 @@ namespace ChangeReporterProviderExample
         }
 
         /// <summary>The console's side of the provider on a managed object "example.local" with two report recipients.</summary>
-        public static ProviderReference CreateReference(IChangeReporterProviderInterfaces provider, string store)
+        public static ProviderReference CreateReference(IChangeReporterProviderInterfaces provider, string store, eSessionProvider sessionProvider = eSessionProvider.EXCR, string configurationElement = "EXCRConfiguration")
         {
             ChangeReporterConfigurator configurator = new ChangeReporterConfigurator();
             configurator.Configuration.Settings.RepositorySettings.StoreDataPath = store.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             configurator.Configuration.Settings.SMTPSettings.ServerName = "localhost";
             ManagedObject managedObject = new ManagedObject { Name = "example.local", DisplayName = "DC=example,DC=local" };
-            ProviderReference reference = new ProviderReference(configurator, provider, managedObject) { ProviderOrder = (int)eSessionProvider.EXCR };
+            ProviderReference reference = new ProviderReference(configurator, provider, managedObject) { ProviderOrder = (int)sessionProvider };
             configurator.MetaProviders[provider.ProviderType.ProviderName] = reference;
             reference.ProviderConfiguration =
-                "<EXCRConfiguration><EnableProvider>true</EnableProvider><MailAddresses>" +
+                "<" + configurationElement + "><EnableProvider>true</EnableProvider><MailAddresses>" +
                 "<MailAddress>admin@example.local</MailAddress><MailAddress>audit@example.local</MailAddress>" +
-                "</MailAddresses></EXCRConfiguration>";
+                "</MailAddresses></" + configurationElement + ">";
             return reference;
         }
 
-        private static IChangeReporterSession Session(IChangeReporterProviderInterfaces provider, string name, int days)
+        private static IChangeReporterSession Session(IChangeReporterProviderInterfaces provider, eSessionProvider sessionProvider, string name, int days)
         {
-            return new one_session { Name = name, DateTimeGenerated = DateTime.Now.AddDays(days), Status = SessionStatus.Success, ManagedObjectType = provider.ProviderType.ManagedObjectTypeName, Provider = eSessionProvider.EXCR };
+            return new one_session { Name = name, DateTimeGenerated = DateTime.Now.AddDays(days), Status = SessionStatus.Success, ManagedObjectType = provider.ProviderType.ManagedObjectTypeName, Provider = sessionProvider };
         }
 
         private static Form Host(string title, Control control, int width, int height)

@@ -14,6 +14,18 @@ namespace EllaVan.ChangeReporterConfigurator
         /// <summary>The providers the console knows, by provider name (089 and 090 read their ProviderOrder).</summary>
         public Dictionary<string, ProviderReference> MetaProviders { get; } = new Dictionary<string, ProviderReference>();
 
+        /// <summary>The providers of MetaProviders by name (156 offers a report's links to each).</summary>
+        public Dictionary<string, EllaVan.ChangeReporterProviderInterfaces.IChangeReporterProviderInterfaces> ChangeReporterProviders
+        {
+            get
+            {
+                Dictionary<string, EllaVan.ChangeReporterProviderInterfaces.IChangeReporterProviderInterfaces> providers = new Dictionary<string, EllaVan.ChangeReporterProviderInterfaces.IChangeReporterProviderInterfaces>();
+                foreach (KeyValuePair<string, ProviderReference> pair in MetaProviders)
+                    providers[pair.Key] = pair.Value.ProviderInterfaces;
+                return providers;
+            }
+        }
+
         /// <summary>Raised when a provider page writes its configuration back (ProviderReference.Update).</summary>
         public event EventHandler ProviderConfigurationUpdated;
 
@@ -62,5 +74,15 @@ namespace EllaVan.ChangeReporterConfigurator
     public class SQLReportingSettings
     {
         public bool SQLReportingEnabled { get; set; }
+        // The reporting database (093, 027 session importers).
+        public string SQLServer { get; set; } = string.Empty;
+        public string DataBase { get; set; } = string.Empty;
+        public bool IsIntegratedSecurityEnabled { get; set; } = true;
+        public string User { get; set; } = string.Empty;
+        public string Password { get; set; } = string.Empty;
+        /// <summary>The report server (SQL Server Reporting Services) the SQL Report Viewer (156) shows the reports of; this machine's by default.</summary>
+        public string SRSReportServer { get; set; } = "http://localhost/ReportServer";
+        /// <summary>The report upload replaces the data source on the report server even when it is unchanged (156).</summary>
+        public bool OverwriteDataSource { get; set; }
     }
 }

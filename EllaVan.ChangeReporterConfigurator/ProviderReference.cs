@@ -82,6 +82,36 @@ namespace EllaVan.ChangeReporterConfigurator
             get { return ProviderInterfaces.Provider.ScheduleTask(this); }
         }
 
+        /// <summary>The provider's licence and database information (093, 027 session importers).</summary>
+        public sessioninterfaces.IChangeReporterProviderLicInfo ProviderLicInfo
+        {
+            get { return ProviderInterfaces as sessioninterfaces.IChangeReporterProviderLicInfo; }
+        }
+
+        /// <summary>Whether the provider implements T (156).</summary>
+        public bool SupportsInterface<T>() where T : class
+        {
+            return SupportedInterface<T>() != null;
+        }
+
+        /// <summary>The provider's priority among the console's providers: its ProviderOrder (156).</summary>
+        public int ProviderPriority
+        {
+            get { return ProviderOrder; }
+        }
+
+        /// <summary>The provider as one of the optional interfaces it may implement; null when it doesn't.</summary>
+        public T SupportedInterface<T>() where T : class
+        {
+            return ProviderInterfaces as T;
+        }
+
+        /// <summary>The console's reporting database settings.</summary>
+        public SQLReportingSettings SQLReportingSettings
+        {
+            get { return configurator.Configuration.Settings.SQLReportingSettings; }
+        }
+
         public void Update()
         {
             configurator.OnProviderConfigurationUpdated(this);

@@ -34,7 +34,9 @@ namespace EllaVan.ChangeReporterProviderInterfaces
     public enum UpdateActionReference
     {
         None,
-        SiteDeleted
+        SiteDeleted,
+        /// <summary>The provider's managed objects were deleted (093).</summary>
+        OnDeletedManagedObjects
     }
 
     public class UpdateEventArgs : EventArgs

@@ -13,8 +13,15 @@ namespace sessioninterfaces
     public enum eSessionProvider
     {
         undefined = 0,
+        GPO = 20,
         EXCR = 30,
-        Exchange = EXCR
+        Exchange = EXCR,
+        // Event Log Manager (004): its sessions (70, as 011's espEventManager), and how its session
+        // list is opened: kept in files, and allowed to add and update sessions.
+        RUN_REPORT_PARAMETERS_EVENT_MANAGER = 70,
+        PROVIDER_FILES = 0x1000,
+        spcAdd = 0x2000,
+        spcUpdate = 0x4000
     }
 
     public enum SessionStatus
@@ -22,7 +29,12 @@ namespace sessioninterfaces
         Success,
         Warning,
         Error,
-        CriticalError
+        CriticalError,
+        // The states of the Event Log Manager's (004) sessions.
+        sipNormal,
+        sipWarning,
+        sipError,
+        sipRunFail
     }
 
     public interface IChangeReporterSession

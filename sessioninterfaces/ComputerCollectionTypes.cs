@@ -17,6 +17,17 @@ namespace sessioninterfaces.ComputerCollectionTypes
 
         public string Name { get; }
 
+        /// <summary>The platform's place in PlatformCollection.DefaulCollection (4: Windows); -1 for another (004 EventManager).</summary>
+        public int ID
+        {
+            get
+            {
+                for (int i = 0; i < PlatformCollection.DefaulCollection.Count; i++)
+                    if (PlatformCollection.DefaulCollection[i].Name == Name) return i;
+                return -1;
+            }
+        }
+
         public override string ToString() => Name;
     }
 
@@ -33,6 +44,28 @@ namespace sessioninterfaces.ComputerCollectionTypes
     /// <summary>Where computers come from.</summary>
     public abstract class SharedObjectSource
     {
+        /// <summary>The kind of source, as the windows name it (004 EventManager).</summary>
+        public virtual string SourceTypeName => GetType().Name;
+
+        /// <summary>Whether the source is complete; message tells what is wrong when not (004 EventManager).</summary>
+        public virtual bool Validate(out string message)
+        {
+            message = string.Empty;
+            if (string.IsNullOrWhiteSpace(ToString()))
+            {
+                message = "The " + SourceTypeName + " is empty.";
+                return false;
+            }
+            return true;
+        }
+    }
+
+    /// <summary>A source of a whole Active Directory domain, of an older version: it gives no computers (004 EventManager).</summary>
+    public class ADSource : SharedObjectSource
+    {
+        public string Domain { get; set; }
+
+        public override string ToString() => Domain;
     }
 
     /// <summary>One computer given by name.</summary>
@@ -67,7 +100,17 @@ namespace sessioninterfaces.ComputerCollectionTypes
     {
         All = 0,
         Servers = 1,
-        Workstations = 2
+        Workstations = 2,
+        // The kinds the Event Log Manager's container source (004) combines as flags; None is none checked.
+        None = 0,
+        Member = 4,
+        DomainControllers = 8
+    }
+
+    /// <summary>Whether a combination of computer kinds holds a kind (004 EventManager).</summary>
+    public static class ComputerTypeHelper
+    {
+        public static bool IsSet(ComputerType value, ComputerType flag) => flag == ComputerType.None ? value == ComputerType.None : (value & flag) == flag;
     }
 
     /// <summary>The computers of an Active Directory container.</summary>
@@ -81,6 +124,40 @@ namespace sessioninterfaces.ComputerCollectionTypes
         public ComputerType ComputerType { get; set; }
 
         public override string ToString() => CanonicalName;
+
+        public override string SourceTypeName => "Active Directory container";
+
+        /// <summary>"dc.com/OU/Name" as the distinguished name "OU=Name,OU=OU,DC=dc,DC=com" (004 EventManager).</summary>
+        public static string GetDistinguishedName(string canonicalName)
+        {
+            var parts = (canonicalName ?? string.Empty).Trim('/').Split('/');
+            var rdns = new List<string>();
+            for (int i = parts.Length - 1; i > 0; i--) rdns.Add("OU=" + parts[i]);
+            foreach (var dc in parts[0].Split('.')) rdns.Add("DC=" + dc);
+            return string.Join(",", rdns);
+        }
+
+        /// <summary>The LDAP path of a distinguished name (004 EventManager).</summary>
+        public static string GetLdapDistinguishedName(string distinguishedName) => "LDAP://" + distinguishedName;
+
+        /// <summary>The host names of the container's computers (less the excluded containers), read from the directory (004 EventManager).</summary>
+        public List<string> GetComputers()
+        {
+            var result = new List<string>();
+            using (var root = new System.DirectoryServices.DirectoryEntry(GetLdapDistinguishedName(GetDistinguishedName(CanonicalName))))
+            using (var searcher = new System.DirectoryServices.DirectorySearcher(root, "(objectCategory=computer)", new[] { "dNSHostName", "name", "distinguishedName" }))
+            {
+                foreach (System.DirectoryServices.SearchResult item in searcher.FindAll())
+                {
+                    var dn = item.Properties["distinguishedName"].Count > 0 ? (string)item.Properties["distinguishedName"][0] : string.Empty;
+                    if (ExcludeContainers != null && ExcludeContainers.Exists(c => dn.EndsWith(GetDistinguishedName(c), StringComparison.OrdinalIgnoreCase)))
+                        continue;
+                    var name = item.Properties["dNSHostName"].Count > 0 ? item.Properties["dNSHostName"][0] : item.Properties["name"][0];
+                    result.Add(name.ToString());
+                }
+            }
+            return result;
+        }
     }
 
     public class IP
@@ -131,6 +208,14 @@ namespace sessioninterfaces.ComputerCollectionTypes
     {
         public IPRange IncludeRange { get; set; }
         public List<IPRange> ExcludeRanges { get; set; }
+
+        /// <summary>The addresses of the include range that no exclude range holds (004 EventManager).</summary>
+        public static IEnumerable<IPAddress> GetAllAddresses(IPRangeSource source)
+        {
+            foreach (var address in source.IncludeRange.GetAddresses())
+                if (source.ExcludeRanges == null || !source.ExcludeRanges.Exists(r => r.Contains(address)))
+                    yield return address;
+        }
 
         public override string ToString() => IncludeRange.ToString();
     }

@@ -7,6 +7,8 @@ namespace sessioninterfaces
         NotActivated,
         Trial,
         Expired,
-        Full
+        Full,
+        /// <summary>A licence for a period (093: its notice comes from the support checker).</summary>
+        Period
     }
 }

@@ -45,5 +45,12 @@ namespace sessioninterfaces
             Trace.TraceError("{0}: {1}", message, ex);
             MessageBox.Show(owner, message + Environment.NewLine + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
+
+        /// <summary>An error message without an exception (156).</summary>
+        public static void ErrorBox(string message, IWin32Window owner)
+        {
+            Trace.TraceError(message);
+            MessageBox.Show(owner, message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
     }
 }

@@ -15,6 +15,20 @@ namespace sessioninterfaces
             return name;
         }
 
+        /// <summary>The product code under which a provider's settings are kept (its name in eSessionProvider, e.g. "EXCR").</summary>
+        public static string GetProviderProductCode(eSessionProvider provider)
+        {
+            return provider.ToString();
+        }
+
+        /// <summary>A managed object's name in the form WCF passes it ("{guid}" as "__guid__"), the reverse of ConvertEncodedManObjNameToNormal (004 EventManager).</summary>
+        public static string ConvertNormalToEncodedManObjName(string name)
+        {
+            if (name != null && name.Length >= 2 && name.StartsWith("{") && name.EndsWith("}"))
+                return "__" + name.Substring(1, name.Length - 2) + "__";
+            return name;
+        }
+
         /// <summary>The subscription file of a managed object's provider, in the product's common data folder.</summary>
         public static string GetProviderSubscriptionFilePath(string managedObjectName, eSessionProvider provider)
         {
@@ -55,6 +69,12 @@ namespace sessioninterfaces
         public static void RunEllaVanSalesURL(string webCode)
         {
             RunUrl(System.Convert.ToString(EllaVanLib.DB_Utils.GetRegistryDBSetting(webCode, "Change Reporter", "SalesURL")));
+        }
+
+        /// <summary>Opens the sales page of the product when its settings name one (093).</summary>
+        public static void RunEllaVanSalesURL()
+        {
+            RunEllaVanSalesURL("Change Reporter");
         }
 
         /// <summary>Opens the support order page of a product when the product's settings name one.</summary>

@@ -814,7 +814,7 @@ internal sealed class EventAlertProcessor
             // mails are sent holding 2, 2 and 1 bodies.
             if (messageCount % batch.GetRule().AlertsPerMassage == 0)
             {
-                var emailSender = new EmailSender(healthLog, taskInfo, message.ToString());
+                var emailSender = new EventManager.EmailSender(healthLog, taskInfo, message.ToString());
                 var successMessagesCount = emailSender.RealTimeMailing(emails, GetAlertSubject(batch), taskInfo.SmtpUserFrom, Encoding.UTF8);
                 // Adds the number of alerts sent, counted as successful sends times the full batch
                 // size. For the final partial batch the real size, messageCount, is used below.
@@ -834,7 +834,7 @@ internal sealed class EventAlertProcessor
         }
         if (message.Length != 0)
         {
-            var emailSender = new EmailSender(healthLog, taskInfo, message.ToString());
+            var emailSender = new EventManager.EmailSender(healthLog, taskInfo, message.ToString());
             var successMessagesCount = emailSender.RealTimeMailing(emails, GetAlertSubject(batch), taskInfo.SmtpUserFrom, Encoding.UTF8);
             count += successMessagesCount * messageCount;
         }

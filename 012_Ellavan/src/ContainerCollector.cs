@@ -42,7 +42,7 @@ internal sealed class ContainerCollector : ContainerConfigurationSource
     /// Returns a new list on each call, so callers cannot alter the loaded set. An empty result
     /// means no container qualifies.
     /// </summary>
-    public override ICollection<CommonContainerConfiguration> GetContainerConfigurations()
+    public override ICollection<CommonContainerConfiguration> ExecuteInternal()
     {
         CommonContainerConfiguration containerConfiguration;
         var containers = new List<CommonContainerConfiguration>();

@@ -34,14 +34,14 @@ sealed class RiskResultCollector
                 // pass instead of uploading overlapping results.
                 if (!guard.MoveNext())
                 {
-                    throw new OperationAlreadyExecutingException();
+                    throw new OperationAlreadyExecutingException("The operation is currently being executed.");
                 }
 
                 var info = riskCounter.Collect();
 
                 if (!guard.MoveNext())
                 {
-                    throw new OperationAlreadyExecutingException();
+                    throw new OperationAlreadyExecutingException("The operation is currently being executed.");
                 }
 
                 result.Add(new RiskResult

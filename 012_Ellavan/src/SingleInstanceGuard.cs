@@ -7,6 +7,11 @@ using Ellavan.Common.Services.Threading;
 
 internal sealed class SingleInstanceGuard : SingleInstanceGuard2
 {
+    public SingleInstanceGuard(IEnumerable<Ellavan.AuditCoreHelpers.ConfigurationDataModel.CommonContainerConfiguration> containerConfigurations)
+        : base(containerConfigurations)
+    {
+    }
+
     /// <summary>
     /// Returns false when any guarded instance cannot be acquired at once; other exceptions reach
     /// the caller.

@@ -14,7 +14,8 @@ namespace EllaVan.GPChangeReporterProvider
     public class ChangeReporterProvider : ProviderScheduleTaskController<ScheduleTaskAdapter>, 
         IChangeReporterIconPresenter, IChangeReporterProvider, IChangeReporterProviderInterfaces,
         IChangeReporterProviderRunable, IChangeReporterProviderType, IChangeReporterSubscriptionProvider,
-        IChangeReporterWebPresenter, IProductVersion, sessioninterfaces.IChangeReporterProviderLicInfo
+        IChangeReporterWebPresenter, IProductVersion, sessioninterfaces.IChangeReporterProviderLicInfo,
+        IChangeReporterSession2DBImporter
     {
         #region [ Constructor ]
 
@@ -226,7 +227,7 @@ namespace EllaVan.GPChangeReporterProvider
         {
             get
             {
-                return new QuickReportUserControl();
+                return new ADCRLib.QuickReportUserControl();
             }
         }
 

@@ -108,7 +108,7 @@ namespace EllaVan.GPChangeReporterProvider
                             ((EllaVan.ChangeReporterConfigurator.ProviderReference)formView.ClientProxy).ScheduleTask;
                         if (_task.Flags == EllaVanLib.TaskScheduler.TaskFlags.Managed)
                             {
-                            string agent_name = ADCR_Methods.ApplicationName.EllaVanGPOAgent;
+                            string agent_name = ADCRLib.ADCR_Methods.ApplicationName.EllaVanGPOAgent;
                             MessageBox.Show(
     string.Format( ADCRLib.My.Resources.GPcrEnableProviderErrorMessage, agent_name,  "EllaVan Change Reporter "),
                                                 ADCRLib.My.Resources.MainCaption,

@@ -8,10 +8,11 @@ using NWConfig = EllaVan.ChangeReporterConfigurator;
 using EllaVan.SnapInLib;
 using Microsoft.ManagementConsole;
 using sessioninterfaces;
-using Action = sessioninterfaces.Action;
+// (using Action = sessioninterfaces.Action: the alias is unused, and no such type is in the tree)
 
 using ADCRLib;
 using ADCRLib.AdcrProviderPages;
+using ADCRLib.Providers;
 using ADCRLib.Controls.AdvancedFormControls;
 
 using System.IO;
@@ -42,7 +43,7 @@ namespace EllaVan.GPChangeReporterProvider
             InitializeComponent();
             // The handler forwards to the client proxy of the view that is assigned in
             // IFormViewControl.Initialize.
-            ADCRLib.Providers.CommonProviderData.TaskSettings.Updated += new EventHandler(OnTaskUpdated);
+            ADCRLib.AdcrProviderPages.CommonProviderData.TaskSettings.Updated += new EventHandler(OnTaskUpdated);
             Dock = DockStyle.Fill;
 
         }
@@ -69,7 +70,7 @@ namespace EllaVan.GPChangeReporterProvider
             // gets it from Shared_Methods.
             if (licenseType == LicenseType.Period)
             {
-                ADCRLib.SupportLicenseChecker.GetLicenseNotValidLink(ref renewEllavanSupportlinkLabel, (NWConfig.ProviderReference)formView.ClientProxy);
+                ADCRLib.Providers.SupportLicenseChecker.GetLicenseNotValidLink(ref renewEllavanSupportlinkLabel, (NWConfig.ProviderReference)formView.ClientProxy);
             }
             else renewEllavanSupportlinkLabel = sessioninterfaces.Shared_Methods.GetLinkLabel(licenseType, eSessionProvider.GPO);
             linkLabelWithoutSupportLicense.Text = renewEllavanSupportlinkLabel.Text;
@@ -130,7 +131,7 @@ namespace EllaVan.GPChangeReporterProvider
                 // The locked state is set first, then the link text is replaced with the
                 // expiry-based support message.
                 LoadLicenseType();
-                ADCRLib.SupportLicenseChecker.GetSupportNotValidLinkLabel(outSupportExpirationDate, ref linkLabelWithoutSupportLicense);
+                ADCRLib.Providers.SupportLicenseChecker.GetSupportNotValidLinkLabel(outSupportExpirationDate, ref linkLabelWithoutSupportLicense);
                 linkLabelWithoutSupportLicense.Show();
 
                 return;

@@ -2,7 +2,7 @@ using System.Xml.Serialization;
 using ADCRLib;
 
 using EllaVanLib;
-using EllaVanLib.DiagnosticWriter;
+// (using EllaVanLib.DiagnosticWriter: nothing here uses it, and no such namespace is in the tree)
 
 using System.Xml.XPath;
 using EllaVan.ChangeReporterConfigurator;

@@ -4,7 +4,7 @@ using ProviderConfigFileLib;
 
 namespace EllaVan.GPChangeReporterProvider
 {
-    public class ScheduleTaskAdapter : ChangeReporterConfigurator.IScheduleTaskCommandLineCreator
+    public class ScheduleTaskAdapter : ChangeReporterProviderInterfaces.IScheduleTaskCommandLineCreator
     {
         public string CreateTaskScheduleCommandLine(ChangeReporterProviderInterfaces.IChangeReporterProviderClientProxy clientProxy, string strTaskParameters)
         {

@@ -11,7 +11,7 @@ namespace EllaVan.GPChangeReporterProvider
     /// the task already has, or builds a new string from the stored mail, repository and provider
     /// settings.
     /// </summary>
-    public class ScheduleTaskCommandLineCreator : ChangeReporterConfigurator.IScheduleTaskCommandLineCreator
+    public class ScheduleTaskCommandLineCreator : ChangeReporterProviderInterfaces.IScheduleTaskCommandLineCreator
     {
 
         #region Private fields

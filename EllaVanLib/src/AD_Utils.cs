@@ -2,6 +2,7 @@
 // the NOMBA snapshot writer and settings call. EscapeString is the snapshot escaping the product uses
 // elsewhere (054 StringEscaper); EncodeString keeps a value on one line of a snapshot record.
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using Ellavan.Common.Services.IO;
 
@@ -12,6 +13,17 @@ namespace EllaVanLib
         public static string EscapeString(string str)
         {
             return StringEscaper.EscapeString(str);
+        }
+
+        /// <summary>Whether the value matches the pattern, '*' standing for any run of characters, case ignored (004 EventManager).</summary>
+        public static bool IsInWildcards(string value, string wildcard) => Ellavan.Common.Services.Text.RegExHelper.IsInWildcards(value, wildcard);
+
+        /// <summary>The domain's DNS name and the distinguished name of its naming context, read from its RootDSE (004 EventManager).</summary>
+        public static void GetDomainParameters(string domainName, ref string dnsDomainName, ref string dnDomainName)
+        {
+            using (var rootDse = new System.DirectoryServices.DirectoryEntry("LDAP://" + domainName + "/RootDSE"))
+                dnDomainName = (string)rootDse.Properties["defaultNamingContext"].Value;
+            dnsDomainName = string.Join(".", dnDomainName.Split(',').Where(p => p.Trim().StartsWith("DC=", System.StringComparison.OrdinalIgnoreCase)).Select(p => p.Trim().Substring(3)));
         }
 
         /// <summary>The text with its snapshot escapes undone (054 StringEscaper).</summary>

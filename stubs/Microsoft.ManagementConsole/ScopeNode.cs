@@ -15,5 +15,42 @@ namespace Microsoft.ManagementConsole
         public string DisplayName { get; set; }
 
         public object Tag { get; set; }
+
+        public ScopeNode Parent { get; internal set; }
+
+        public ScopeNodeCollection Children
+        {
+            get { return children ?? (children = new ScopeNodeCollection(this)); }
+        }
+
+        private ScopeNodeCollection children;
+
+        public ViewDescriptionCollection ViewDescriptions { get; } = new ViewDescriptionCollection();
+
+        public StandardVerbs EnabledStandardVerbs { get; set; }
+
+        public int ImageIndex { get; set; }
+
+        public int SelectedImageIndex { get; set; }
+
+        protected virtual void OnExpand(AsyncStatus status)
+        {
+        }
+
+        protected virtual void OnRefresh(AsyncStatus status)
+        {
+        }
+
+        /// <summary>What mmc.exe does when the user expands the node.</summary>
+        public void Expand()
+        {
+            OnExpand(new AsyncStatus());
+        }
+
+        /// <summary>What mmc.exe does for the Refresh verb.</summary>
+        public void Refresh()
+        {
+            OnRefresh(new AsyncStatus());
+        }
     }
 }

@@ -20,6 +20,18 @@ namespace Microsoft.ManagementConsole
         {
         }
 
+        protected virtual void OnShutdown(SyncStatus status)
+        {
+        }
+
+        /// <summary>Asks the console to select a node; here it only records it (SelectedScopeNode).</summary>
+        public void SelectScopeNode(ScopeNode scopeNode)
+        {
+            SelectedScopeNode = scopeNode;
+        }
+
+        public ScopeNode SelectedScopeNode { get; private set; }
+
         internal void Initialize(ScopeNode scopeNode)
         {
             ScopeNode = scopeNode;

@@ -11,6 +11,10 @@ namespace EventManager
 	/// </summary>
 	public class ElmDataBaseImporter : DataBaseImporter
 	{
+		public ElmDataBaseImporter(string tempDir) : base(tempDir)
+		{
+		}
+
 		protected override NewEventLogRecord ParseRecord(string record)
 		{
 			NewEventLogRecord result = NewEventLogRecord.Parse(record);

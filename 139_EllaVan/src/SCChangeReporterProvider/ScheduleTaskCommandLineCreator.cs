@@ -11,7 +11,7 @@ using EllaVan.ComputerCollectionCRProviderType;
 
 namespace EllaVan.SCChangeReporterProvider
 {
-    public class ScheduleTaskCommandLineCreator : EllaVan.ChangeReporterConfigurator.IScheduleTaskCommandLineCreator
+    public class ScheduleTaskCommandLineCreator : EllaVan.ChangeReporterProviderInterfaces.IScheduleTaskCommandLineCreator
     {
         private static string ms_ProfileOption = CmdLineParser.OPTION_PROFILE;
 

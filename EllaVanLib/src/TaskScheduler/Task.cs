@@ -11,7 +11,9 @@ namespace EllaVanLib.TaskScheduler
     public enum TaskFlags
     {
         None = 0,
-        Disabled = 4
+        Disabled = 4,
+        /// <summary>The product's own mark of a task that an agent runs (093 turns it off to run the task itself).</summary>
+        Managed = 0x10000
     }
 
     public enum TriggerType

@@ -25,6 +25,19 @@ namespace EllaVanLib.WizardFramework
 
         public List<WizardPage> Pages { get; } = new List<WizardPage>();
 
+        /// <summary>The page shown now (156's name for CurrentPage).</summary>
+        public WizardPage ActivePage
+        {
+            get { return CurrentPage; }
+        }
+
+        /// <summary>Whether the pages' headline banner is shown (156).</summary>
+        public bool HeaderBanner
+        {
+            get { return headlineLabel.Visible; }
+            set { headlineLabel.Visible = value; }
+        }
+
         public WizardPage CurrentPage
         {
             get { return current >= 0 && current < Pages.Count ? Pages[current] : null; }
@@ -45,6 +58,8 @@ namespace EllaVanLib.WizardFramework
                 return false;
             if (current + 1 >= Pages.Count)
             {
+                if (page != null && !page.OnFinish())
+                    return false;
                 DialogResult = DialogResult.OK;
                 return true;
             }
@@ -60,6 +75,14 @@ namespace EllaVanLib.WizardFramework
             current = index;
             pagePanel.Controls.Add(Pages[index]);
             headlineLabel.Text = Pages[index].Headline;
+            Pages[index].OnActivated();
+        }
+
+        /// <summary>Enables or disables one of the wizard's navigation buttons (156 subscription wizard); this sheet has Next only.</summary>
+        public void EnableButton(NavButtonType button, bool enable)
+        {
+            if (button == NavButtonType.Next || button == NavButtonType.Finish)
+                nextButton.Enabled = enable;
         }
     }
 
@@ -82,5 +105,24 @@ namespace EllaVanLib.WizardFramework
         {
             return true;
         }
+
+        /// <summary>Called each time the page is shown (156).</summary>
+        public virtual void OnActivated()
+        {
+        }
+
+        /// <summary>Called when the last page is left with Finish; false keeps the wizard open (156).</summary>
+        public virtual bool OnFinish()
+        {
+            return true;
+        }
+    }
+
+    public enum NavButtonType
+    {
+        Back,
+        Next,
+        Finish,
+        Cancel
     }
 }

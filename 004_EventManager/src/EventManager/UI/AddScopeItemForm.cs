@@ -46,7 +46,7 @@ namespace EventManager.UI
         {
             SharedObjectSource source;
 
-            ISourceControl sourceControl;
+            ISourceSelector sourceControl;
             // Exactly one radio button is checked. If neither the computer nor the directory
             // option is selected, the IP range control is used.
             if (!radioLocalComputerName.Checked)

@@ -163,7 +163,7 @@ namespace Ellavan.ADA.DataRiskCounters
             agents.Add(new DataClassificationStatusCheck());
 
             var containers = Ellavan.AuditCoreHelpers.ConfigurationDataModelHelpers.CommonContainerConfigurationHelper.LoadContainers(new Guid("5e67b2c6-fbce-4b41-9d2e-18ad14afa821"));
-            if (_sessionSettings.GetLevel() == MeasureModuleState.UseLocal)
+            if (_sessionSettings.GetLevel() == Concurrency.UseLocal)
                 agents.Add(new SingleInstanceGuard(containers));
             else
                 agents.Add(new SingleInstanceWaiter(containers));

@@ -14,7 +14,7 @@ namespace EllaVan.PENProvider.PENConfiguration
     /// Writes the scheduled task's settings file for the selected domain or OU and returns that
     /// file's name.
     /// </summary>
-    public class ScheduleTaskCommandLineCreator : EllaVan.ChangeReporterConfigurator.IScheduleTaskCommandLineCreator
+    public class ScheduleTaskCommandLineCreator : EllaVan.ChangeReporterProviderInterfaces.IScheduleTaskCommandLineCreator
     {
         #region variables
 

@@ -1,0 +1,131 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// EventManager.exe (004) started as a process in each of its modes, on a data folder of its own
+    /// holding two ELM tasks. The store holds no licence for ELM, so the licence check stays in force.
+    /// </summary>
+    public class P004EventManagerTests : IDisposable
+    {
+        readonly string data = Path.Combine(Path.GetTempPath(), "p004-" + Guid.NewGuid().ToString("N"));
+
+        string Elm => Path.Combine(data, "ELM");
+
+        public P004EventManagerTests()
+        {
+            foreach (var task in new[] { "Servers", "Workstations" })
+            {
+                Directory.CreateDirectory(Path.Combine(Elm, "Configuration", task));
+                File.WriteAllText(Path.Combine(Elm, "Configuration", task, "TaskInfo.xml"),
+                    "<TaskInfo><Profile>" + task + "</Profile><Computers><TaskSource><Name>host1</Name></TaskSource></Computers></TaskInfo>");
+            }
+            Directory.CreateDirectory(Path.Combine(Elm, "ShortTerm"));
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(data, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        }
+
+        Process Start(params string[] args)
+        {
+            var exe = Path.Combine(Path.GetDirectoryName(typeof(P004EventManagerTests).Assembly.Location), "EventManager.exe");
+            bool mono = Type.GetType("Mono.Runtime") != null;
+            var info = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + string.Join(" ", args.Select(a => "\"" + a + "\"")))
+            {
+                UseShellExecute = false,
+            };
+            info.EnvironmentVariables["ELLAVAN_AUDITCORE_DATA"] = data;
+            info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(data, "eventlog");
+            return Process.Start(info);
+        }
+
+        void Run(params string[] args)
+        {
+            using (var process = Start(args))
+                Assert.True(process.WaitForExit(60000), "EventManager.exe did not end");
+        }
+
+        string Trace(string nameEnd)
+        {
+            var folder = Path.Combine(Elm, "Logs");
+            var file = Directory.Exists(folder) ? Directory.GetFiles(folder).FirstOrDefault(f => f.EndsWith(nameEnd)) : null;
+            return file == null ? string.Empty : File.ReadAllText(file);
+        }
+
+        string EventLog() =>
+            string.Join("\n", Directory.GetFiles(Path.Combine(data, "eventlog"), "*.log", SearchOption.AllDirectories).Select(File.ReadAllText));
+
+        [Fact]
+        public void OutputMode_WritesTheTaskHealthAndSkipsProcessingWithoutLicence()
+        {
+            Run("OutputMode=Servers");
+
+            Assert.Contains("Skipping data processing", Trace("Servers.log"));
+            var log = EventLog();
+            Assert.Contains("Servers: Event collection task started.", log);
+            Assert.Contains("Servers: Event collection task completed successfully.", log);
+        }
+
+        [Fact]
+        public void OutputMode_UnknownTask_KeepsOnlyTheNewestErrorSession()
+        {
+            Run("OutputMode=Ghost");
+            Run("OutputMode=Ghost");
+
+            var sessions = Directory.GetFiles(Path.Combine(Elm, "ShortTerm", "Ghost", "Sessions"));
+            Assert.Single(sessions);
+            Assert.Contains("<Status>Error</Status>", File.ReadAllText(sessions[0]));
+            Assert.Contains("The task 'Ghost' is not configured.", Trace("Ghost.log"));
+        }
+
+        [Fact]
+        public void OutputMode_WithoutShortTermStorage_WritesNothing()
+        {
+            Directory.Delete(Path.Combine(Elm, "ShortTerm"));
+
+            Run("OutputMode=Servers");
+
+            Assert.False(Directory.Exists(Path.Combine(Elm, "Logs")));
+            Assert.False(Directory.Exists(Path.Combine(data, "eventlog")));
+        }
+
+        [Theory]
+        [InlineData("-rebuildsecdbase", "Rebuild.log")]
+        [InlineData("-rebuildsecdbaseex", "Rebuild_ex.log")]
+        public void RebuildModes_StopAtTheLicenceCheck(string mode, string traceName)
+        {
+            Run(mode, Path.Combine(Elm, "ShortTerm"));
+
+            Assert.Contains("Skipping database rebuild. No Event Log Manager license is available.", Trace(traceName));
+        }
+
+        [Fact]
+        public void NoArgument_OpensTheTaskWindow()
+        {
+            using (var process = Start())
+            {
+                try
+                {
+                    // 1799756329 is the (hidden) text traced just before the window is shown.
+                    var until = DateTime.UtcNow.AddSeconds(60);
+                    while (!Trace("EventManager.log").Contains("1799756329") && !process.HasExited && DateTime.UtcNow < until)
+                        Thread.Sleep(200);
+                    Assert.Contains("1799756329", Trace("EventManager.log"));
+                    Assert.False(process.HasExited);
+                }
+                finally
+                {
+                    if (!process.HasExited) process.Kill();
+                    process.WaitForExit();
+                }
+            }
+        }
+    }
+}
