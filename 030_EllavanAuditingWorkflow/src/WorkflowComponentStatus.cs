@@ -14,6 +14,13 @@ namespace Ellavan.Auditing.Workflow
         RunInProgress,
         Completed,
         Failed,
-        CompletedPartially
+        CompletedPartially,
+
+        /// <summary>
+        /// 102's name for a run that failed because the collecting service could not be reached
+        /// (it then logs a record of its own). An alias, not a new value: a failed run, which
+        /// the status converters and stored numbers know.
+        /// </summary>
+        ServiceConnectionFailed = Failed
     }
 }

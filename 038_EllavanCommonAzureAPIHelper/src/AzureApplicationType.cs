@@ -10,5 +10,17 @@ namespace Ellavan.Common.AzureApiHelper
         ExchangeOnlineStateInTime = 3,
         ExchangeOnlinePowershell = 4,
         Teams = 5,
+
+        /// <summary>
+        /// 102's names. The Azure AD collector's own application (its audit log through MS Graph,
+        /// and its sign-in log collector) and the MS Graph application it builds its Teams
+        /// clients with: aliases, so the permissions and verifiers of those types apply. The
+        /// command shell user that its summary run validates has no type above: a new value.
+        /// </summary>
+        Azure365 = AzureAd,
+        GraphApi = AzureAd,
+        LogonsGrapApiCollector = AzureAd,
+        MsGraphApp = Teams,
+        CommandShellUser = 6,
     }
 }

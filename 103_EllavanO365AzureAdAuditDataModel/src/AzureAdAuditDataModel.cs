@@ -329,6 +329,13 @@ namespace Ellavan.O365.AzureAdAuditDataModel
         }
 
         /// <summary>
+        /// An empty detail, filled through its properties (102's builders; XmlSerializer).
+        /// </summary>
+        public AzureAdChangeDetail()
+        {
+        }
+
+        /// <summary>
         /// This is a deep copy: each value in both lists is rebuilt through the AzureAdValue copy
         /// constructor, so changing the copy leaves the source untouched. The order inside each
         /// list is kept. A null detail throws.
@@ -383,6 +390,13 @@ namespace Ellavan.O365.AzureAdAuditDataModel
             {
                 objectGuid = value;
             }
+        }
+
+        /// <summary>
+        /// An empty value, filled through its properties (102's builders; XmlSerializer).
+        /// </summary>
+        public AzureAdValue()
+        {
         }
 
         public AzureAdValue(string value)

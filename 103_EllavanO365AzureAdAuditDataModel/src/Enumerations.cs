@@ -17,13 +17,39 @@ public enum DelayType
 
     // AD object actual state << SID creation in DB time.
     Expired = 4,
+
+    /// <summary>
+    /// 102's flags, new bits: a change held longer than the pocket lifetime, a change that the
+    /// directory query found before the audit log had it, and summary data of such changes.
+    /// </summary>
+    TimedOut = 8,
+    NotYetInAuditLog = 16,
+    Summary = 32,
+
+    /// <summary>
+    /// The names 102 reads them by (the delayed-data handlers) and those of its debug provider,
+    /// which sets them on the same conditions as RealTimeProvider: aliases.
+    /// </summary>
+    AuditCore = NotYetInAuditLog,
+    SystemSummary = Summary,
+    VerySlowProcessed = TimedOut,
+    MergedWithObjectProcessedLater = NotYetInAuditLog,
+    MergedWithSummaryData = Summary,
 }
 
 public enum Origination
 {
 	AzureActiveDirectory,
 	ActiveDirectory,
-	MicrosoftTeams
+	MicrosoftTeams,
+
+	/// <summary>
+	/// 102's names for the same two sources: aliases.
+	/// </summary>
+	AzureAd = AzureActiveDirectory,
+	LocalActiveDirectory = ActiveDirectory,
+	OnPrem = ActiveDirectory,
+	OnPremise = ActiveDirectory
 }
 
 /// <summary>
@@ -61,6 +87,31 @@ public enum ActionType
     /// </summary>
     SuccessfulLogon = 17,
     FailedLogon = 18,
+
+    /// <summary>
+    /// 102's names (diff query, audit log and sign-in changes) for the actions above: aliases.
+    /// NoChange is the record with no action.
+    /// </summary>
+    NoChange = None,
+    Add = Added,
+    Create = Added,
+    Created = Added,
+    CreateValue = Added,
+    Remove = Removed,
+    Delete = Removed,
+    Modify = Modified,
+    Update = Modified,
+    ModifyProperty = Modified,
+    ModifyValue = Modified,
+    Success = SuccessfulLogon,
+    AzureLogonSucceeded = SuccessfulLogon,
+    Failed = FailedLogon,
+    AzureLogonFailed = FailedLogon,
+
+    /// <summary>
+    /// An object disabled; 102's doubles comparer takes it as matching a modification. New value.
+    /// </summary>
+    Disable = 4,
 }
 
 public enum DetailValueType
@@ -68,5 +119,32 @@ public enum DetailValueType
 	SingleValued = 0,
 	MultiValued = 1,
 	PropertyNameOnly = 2,
+
+	/// <summary>
+	/// 102's names for the two value counts: aliases.
+	/// </summary>
+	SingleValue = SingleValued,
+	MultiValue = MultiValued,
+
+	/// <summary>
+	/// 102's kinds of detail with no counterpart above (its builders set the first ones, its node
+	/// converter and filters branch on the others): new values.
+	/// </summary>
+	NotApplicable = 3,
+	Simple,
+	Complex,
+	String,
+	Numeric,
+	List,
+	Text,
+	Value,
+	SingleString,
+	MultiString,
+	Custom,
+	Enum,
+	Property,
+	Resolved,
+	SingleProperty,
+	MultipleProperty,
 }
 } // namespace

@@ -7,6 +7,18 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationDataModel
     public enum CredentialsType
     {
         Account,
-        Application
+        Application,
+
+        /// <summary>
+        /// 102's names. A user name and password (also sent as basic authentication) are an
+        /// account's credentials, an application account an application's: aliases. An
+        /// application signing in with a certificate, and the account the collector itself runs
+        /// under, stand nowhere above: new values.
+        /// </summary>
+        UserCredential = Account,
+        Basic = Account,
+        ApplicationAccount = Application,
+        CertificateBased,
+        CurrentUser
     }
 }
