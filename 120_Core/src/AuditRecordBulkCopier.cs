@@ -26,7 +26,7 @@ internal sealed class AuditRecordBulkCopier : IAuditArchiveBulkDataCopier<AuditR
     private readonly IManagedObject _mo;
     private readonly string _monitoringPlanName;
     private readonly Func<string> _summaryFolderPathResolver;
-    private readonly ICreationPolicy<IACNode> _nodeBuilder;
+    private readonly Ellavan.Common.AuditCore.AuditArchive.Interfaces.ICreationPolicy<IACNode> _nodeBuilder;
     private readonly AuditArchiveBulkDataCopier<AuditRecord> _innerCopier;
     private readonly IUserAgentProcessor<string> _userAgentProcessor;
     private readonly SharePointServiceProvider _serviceProvider;
@@ -36,7 +36,7 @@ internal sealed class AuditRecordBulkCopier : IAuditArchiveBulkDataCopier<AuditR
         string monitoringPlanName,
         Func<string> summaryFolderPathResolver,
         IAuditArchiveGenericWriter auditArchiveWriter,
-        ICreationPolicy<IACNode> nodeBuilder,
+        Ellavan.Common.AuditCore.AuditArchive.Interfaces.ICreationPolicy<IACNode> nodeBuilder,
         TryGetNextRecordStrategy<AuditRecord> getNextRecordStrategy,
         IUserAgentProcessor<string> userAgentProcessor,
         SharePointServiceProvider serviceProvider)

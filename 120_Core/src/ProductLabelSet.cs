@@ -161,5 +161,17 @@ internal sealed class ProductLabelSet
         {
             _description = description;
         }
+
+        /// <summary>The app's name is the label's title (the tertiary and quaternary apps share it).</summary>
+        public string GetAppName()
+        {
+            return GetTitle();
+        }
+
+        /// <summary>The app's id is the label's description, different for every app.</summary>
+        public string GetAppId()
+        {
+            return GetDescription();
+        }
     }
 }

@@ -7,6 +7,10 @@ namespace Ellavan.O365.Spa.Core.Configurations.Interfaces
     private string appName;
     private string appId;
 
+    public AppProperties()
+    {
+    }
+
     /// <summary>
     /// Copy constructor: throws ArgumentNullException on null, otherwise copies both string
     /// references.

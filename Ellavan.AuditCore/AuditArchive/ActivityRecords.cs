@@ -19,6 +19,12 @@ namespace Ellavan.Common.AuditCore.AuditArchive.Interfaces
 
         DateTime Time { get; }
     }
+
+    /// <summary>Gives a new T on every call (120's node factories of archive records).</summary>
+    public interface ICreationPolicy<out T>
+    {
+        T Create();
+    }
 }
 
 namespace Ellavan.Common.AuditCore.AuditArchive.Models
@@ -50,6 +56,31 @@ namespace Ellavan.Common.AuditCore.AuditArchive.Membership
     /// <summary>Builds the record node that the audit archive writer stores.</summary>
     public class ActivityRecordNodeBuilder
     {
+        readonly ICreationPolicy<IACNode> nodeFactory;
+
+        public ActivityRecordNodeBuilder()
+            : this(new NodeFactory())
+        {
+        }
+
+        public ActivityRecordNodeBuilder(ICreationPolicy<IACNode> nodeFactory)
+        {
+            this.nodeFactory = nodeFactory ?? throw new ArgumentNullException(nameof(nodeFactory));
+        }
+
+        /// <summary>The product's (sub-product) code the record is stamped with.</summary>
+        public int ProductId { get; set; }
+
+        public DateTime NodeTime { get; set; }
+
+        public IReadOnlyActivityRecord ActivityRecord { get; set; }
+
+        /// <summary>
+        /// The node of ActivityRecord stamped with NodeTime and ProductId (120's SharePoint Online
+        /// records), built by GetActivityRecordNode; the caller disposes it.
+        /// </summary>
+        public IACNode Create() => Build(ActivityRecord);
+
         /// <summary>The node of the record (null for no record); the caller disposes it.</summary>
         public IACNode Build(IReadOnlyActivityRecord source)
         {
@@ -58,13 +89,13 @@ namespace Ellavan.Common.AuditCore.AuditArchive.Membership
 
         protected virtual IACNode GetActivityRecordNode(IReadOnlyActivityRecord source)
         {
-            var node = ACNodeFactory.CreateNode("ActivityRecord");
-            node.SetAttribute("AuditSystem", source.AuditSystem);
-            node.SetAttribute("ManagedObject", source.ManagedObject);
-            if (source.ManagedObjectName != null)
-                node.SetAttribute("ManagedObjectName", source.ManagedObjectName);
-            node.SetAttribute("Action", source.Action);
-            node.SetAttribute("Time", source.Time.ToUniversalTime().ToString("o"));
+            // The full record (who, where, what, details), as the archive's own builder writes it.
+            var node = new Ellavan.Common.AuditCore.AuditArchive.ActivityRecordNodeBuilder(nodeFactory as NodeFactory ?? new NodeFactory())
+            {
+                NodeTime = NodeTime,
+                ActivityRecord = source
+            }.Create();
+            node.SetAttribute("ProductId", ProductId);
             return node;
         }
     }

@@ -83,9 +83,11 @@ namespace Ellavan.Common.AuditCore.AuditArchive.Models
 namespace Ellavan.Common.AuditCore.AuditArchive
 {
     /// <summary>Creates the nodes of archive records.</summary>
-    public class NodeFactory
+    public class NodeFactory : ICreationPolicy<IACNode>
     {
         public IACNode CreateNode(string name, string nodeType) => ACNodeFactory.CreateNode(name, nodeType);
+
+        public IACNode Create() => ACNodeFactory.CreateNode();
     }
 
     /// <summary>A shared record: data that many activity records refer to by its ReferenceId.</summary>

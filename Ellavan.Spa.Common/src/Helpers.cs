@@ -13,7 +13,7 @@ using Microsoft.Win32;
 
 namespace Ellavan.Spa.Common
 {
-    public static class TimeUtils
+    public static partial class TimeUtils
     {
         /// <summary>Parses the ISO 8601 round-trip text; a UTC time comes back as UTC.</summary>
         public static DateTime ParseFromIsoFormat(string source)
@@ -52,7 +52,7 @@ namespace Ellavan.Spa.Common
     }
 
     /// <summary>Data contract serialization of T to text in the given encoding.</summary>
-    public class DataContractHelper<T>
+    public partial class DataContractHelper<T>
     {
         private readonly Encoding encoding;
 

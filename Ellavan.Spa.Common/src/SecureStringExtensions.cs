@@ -6,7 +6,7 @@ using System.Security;
 
 namespace Ellavan.Spa.Common
 {
-    public static class SecureStringExtensions
+    public static partial class SecureStringExtensions
     {
         public static string GetString(this SecureString value)
         {

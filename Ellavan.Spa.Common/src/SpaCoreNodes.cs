@@ -21,11 +21,20 @@ namespace Ellavan.Spa.Core.Configurations.Interfaces.Nodes
                     {
                         public static class StateInTimeReporting
                         {
+                            public static readonly string Name = "StateInTimeReporting";
                             public static class CollectConfiguration { public static readonly string Name = "CollectConfiguration"; }
                             public static class ResolveAdConfiguration { public static readonly string Name = "ResolveAdConfiguration"; }
-                            public static class ConnectionConfiguration { public static readonly string Name = "ConnectionConfiguration"; }
+                            public static class ConnectionConfiguration { public static readonly string Name = "ConnectionConfiguration"; public static readonly string AdminUrl = "AdminUrl"; }
                             public static class RequestConfiguration { public static readonly string Name = "RequestConfiguration"; }
-                            public static class CertificateConfiguration { public static readonly string Name = "CertificateConfiguration"; }
+                            public static class CertificateConfiguration
+                            {
+                                public static readonly string Name = "CertificateConfiguration";
+                                // The attributes 120 (Ellavan.O365.Spa.Core ConfigurationHelper) reads.
+                                public static readonly string CertAppId = "CertAppId";
+                                public static readonly string CertAppName = "CertAppName";
+                                public static readonly string CertExpired = "CertExpired";
+                                public static readonly string CertExpiredGap = "CertExpiredGap";
+                            }
                             public static class ProxyConfiguration { public static readonly string Name = "ProxyConfiguration"; }
                         }
                     }

@@ -7,5 +7,8 @@ namespace Ellavan.Spa.Common.UserAgent.Interfaces
     public interface IUserAgentProcessor<T>
     {
         void SetPatterns(IReadOnlyCollection<UserAgentApplicationPattern> patterns);
+
+        /// <summary>The application the user agent names (120 SharePointActivityRecordVisitor; 145 implements it).</summary>
+        UserAgentApplication Process(T data);
     }
 }

@@ -8,7 +8,7 @@ using Ellavan.Common.Sit.LockPolicy;
 
 namespace Ellavan.Spa.Common
 {
-    public static class Utils
+    public static partial class Utils
     {
         public static void ExecuteWithLock(ILockPolicy lockPolicy, Action action)
         {
@@ -55,7 +55,7 @@ namespace Ellavan.Spa.Common
         }
     }
 
-    public static class FileUtils
+    public static partial class FileUtils
     {
         /// <summary>Deletes the folder (with its content when recursive); a missing folder is no error.</summary>
         public static void DeleteDirectory(string path, bool recursive)
@@ -105,7 +105,7 @@ namespace Ellavan.Spa.Common
         }
     }
 
-    public static class CollectionExtensions
+    public static partial class CollectionExtensions
     {
         public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
         {

@@ -3,7 +3,7 @@ using System;
 
 namespace Ellavan.Common.AzureApi.CloudAuthentification
 {
-    internal static class Base64Encoder
+    public static class Base64Encoder
     {
         public static string Encode(byte[] content)
         {

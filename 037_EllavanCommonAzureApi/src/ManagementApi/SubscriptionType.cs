@@ -9,6 +9,9 @@ namespace Ellavan.Common.AzureApi.ManagementApi
         Exchange,
         SharePoint,
         General,
-        Unknown
+        Unknown,
+        // The subscription 120 (Ellavan.O365.Spa.Core, SharePoint Online auditing) registers: the
+        // SharePoint audit content.
+        Office365 = SharePoint
     }
 }

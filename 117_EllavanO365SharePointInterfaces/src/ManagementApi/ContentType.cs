@@ -6,5 +6,9 @@ namespace Ellavan.O365.SharePoint.Interfaces.ManagementApi
   public enum ContentType
   {
     SharePoint,
+    // The content types 120 (Ellavan.O365.Spa.Core) asks for: its collection asks for All, the
+    // only content it reads being the audit content (ManagementApiUtils.GetContentType maps Audit).
+    Audit,
+    All = Audit,
   }
 }

@@ -7,6 +7,14 @@ namespace Ellavan.Spa.Common.Core.AuditArchive
 {
 	public class RecordNodeBuilder : ActivityRecordNodeBuilder
 	{
+		public RecordNodeBuilder()
+		{
+		}
+
+		public RecordNodeBuilder(Ellavan.Common.AuditCore.AuditArchive.Interfaces.ICreationPolicy<IACNode> nodeFactory) : base(nodeFactory)
+		{
+		}
+
 		protected override IACNode GetActivityRecordNode(IReadOnlyActivityRecord source)
 		{
 			// The built node is disposed on exit, so a shallow copy is returned to outlive it.

@@ -48,6 +48,12 @@ namespace Ellavan.Spa.Common.Core.Configurations
 
 		public string HealthDataPath => CommonConfigurationHelper.GetHealthDataFolder(DataPath);
 
+		/// <summary>With a lock of its own (120 ConsoleConfiguration).</summary>
+		public CommonConfiguration(IRootNode rootNode, TConfiguration itemConfiguration, string productName)
+			: this(rootNode, itemConfiguration, productName, new Ellavan.Common.Sit.LockPolicy.MonitorResourceLock())
+		{
+		}
+
 		public CommonConfiguration(IRootNode rootNode, TConfiguration itemConfiguration, string productName, ILockPolicy lockPolicy)
 		{
 			// Product name and lock policy are not checked; a null lock policy fails only when

@@ -319,6 +319,22 @@ namespace Ellavan.Spa.Common.Core.Configurations
         /// When nodeRequired is true the node must pass validation; otherwise a null node means the
         /// node is skipped rather than an error.
         /// </summary>
+        /// <summary>
+        /// The collector's item of the value (120: the account's item). A missing item fails
+        /// validation when itemsRequired, and is null otherwise.
+        /// </summary>
+        public static IACNode GetItemNode(ICollectorNode collectorNode, string itemValue, bool itemsRequired)
+        {
+            if (collectorNode == null)
+                throw new ArgumentNullException(nameof(collectorNode));
+
+            var nodes = collectorNode.GetItemNodes(itemValue) ?? new List<IACNode>();
+            IACNode node = nodes.FirstOrDefault();
+            foreach (var other in nodes.Skip(1))
+                other?.Dispose();
+            return IsProcessingNode(node, itemsRequired) ? node : null;
+        }
+
         public static bool IsProcessingNode(IACNode node, bool nodeRequired)
         {
             if (nodeRequired)

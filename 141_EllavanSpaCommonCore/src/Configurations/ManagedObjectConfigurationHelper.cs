@@ -103,6 +103,12 @@ namespace Ellavan.Spa.Common.Core.Configurations
             JsonUtils.SaveObject(fileName, obj, encoding);
         }
 
+        /// <summary>The object saved by SaveJsonConfiguration (120: the tenants file).</summary>
+        public static T LoadJsonConfiguration<T>(string fileName, System.Text.Encoding encoding) where T : class
+        {
+            return SafeClause(fileName, name => new DataContractHelper<T>(encoding).DeserializeFromJson(File.ReadAllText(name, encoding)));
+        }
+
         public static HashSet<int> LoadEventsId(string fileName)
         {
             // ToHashSet enumerates the iterator once, so each invalid ID is logged once per load

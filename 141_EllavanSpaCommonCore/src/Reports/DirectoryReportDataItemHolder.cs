@@ -29,6 +29,10 @@ namespace Ellavan.Spa.Common.Core.Reports
 
         public string GetFolder() => _folder;
 
+        public override bool Exists => System.IO.Directory.Exists(_folder);
+
+        public override void Create() => System.IO.Directory.CreateDirectory(_folder);
+
         public override void Delete()
         {
             _log.DebugFormat(CultureInfo.InvariantCulture,"Deleted folder {0}", _folder);

@@ -118,6 +118,15 @@ namespace Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes
             /// </summary>
             public static readonly string Path = Root.Name + Separator.Value + Name;
 
+            /// <summary>The on-premises SharePoint collector's settings (121 Root: the SPO state-in-time settings share its key name).</summary>
+            public static class WssCollectorSettingsNode
+            {
+                public static class WssSitConfiguration
+                {
+                    public static readonly string Name = "WssSitConfiguration";
+                }
+            }
+
             public static class SpaCollectorSettingsNode
             {
                 /// <summary>
@@ -135,6 +144,8 @@ namespace Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes
                 {
                     public static readonly string Name = "SpaSitConfiguration";
                     public static readonly string Path = Root.CollectorsSettings.SpaCollectorSettingsNode.Path + Separator.Value + Name;
+                    /// <summary>The node's name as 120 (Ellavan.O365.Spa.Core) reads it under a product's settings.</summary>
+                    public static readonly string Value = Name;
                     /// <summary>
                     /// From here on, the values are attribute or child names read relative to
                     /// SpaSitConfiguration.Path, not full paths.

@@ -61,6 +61,9 @@ namespace Ellavan.Spa.Common.Data
         IDataSetReader<T> OpenReader();
 
         void Delete();
+
+        /// <summary>Whether the data set is there (120 AuditArchiveManager).</summary>
+        bool Exists { get; }
     }
 
     public interface INavigableDataSetAccessor<T, TPosition> : IDataSetAccessor<T>

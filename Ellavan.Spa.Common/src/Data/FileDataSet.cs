@@ -139,6 +139,8 @@ namespace Ellavan.Spa.Common.Data
 
         public bool IsExists() => File.Exists(FileName);
 
+        public bool Exists => IsExists();
+
         public IDataSetReader<T> OpenReader() => OpenNavigableReader();
 
         public INavigableDataSetReader<T, long> OpenNavigableReader() => factory.Open(FileName, FileMode.Open, traits);
@@ -172,6 +174,15 @@ namespace Ellavan.Spa.Common.Data
         {
             this.encoding = encoding;
         }
+
+        /// <summary>version: that of the data sets' format (120 ReportDataManager, CacheDataManager).</summary>
+        public DataSetAccessorFactory(Version version, Encoding encoding)
+            : this(encoding)
+        {
+            Version = version;
+        }
+
+        public Version Version { get; }
 
         public IDataSetFactory<T> GetDefaultDataSetFactory<T>(IObjectSerializer<T> serializer)
         {

@@ -299,31 +299,54 @@ namespace Ellavan.Spa.Common.Data
     {
         private const string DateFormat = "yyyyMMdd_HHmmss_fff";
 
-        public sealed class FileParameters
+        /// <summary>The name of a folder: a prefix and the time stamp.</summary>
+        public class Parameters
         {
+            public string Prefix { get; set; } = string.Empty;
+        }
+
+        public sealed class FileParameters : Parameters
+        {
+            public FileParameters()
+            {
+            }
+
             public FileParameters(string prefix, string extension)
             {
                 Prefix = prefix ?? string.Empty;
                 Extension = extension ?? string.Empty;
             }
 
-            public string Prefix { get; }
+            public string Extension { get; set; } = string.Empty;
 
-            public string Extension { get; }
+            /// <summary>The search pattern of the files of this template (prefix*extension).</summary>
+            public string GetFileTemplate() => (Prefix ?? string.Empty) + "*" + (Extension ?? string.Empty);
         }
+
+        /// <summary>The time stamp's format in the names.</summary>
+        public string DateTimeFormat { get; set; } = DateFormat;
 
         public string GenerateFileName(FileParameters parameters, DateTime date)
         {
-            return parameters.Prefix + date.ToString(DateFormat, CultureInfo.InvariantCulture) + parameters.Extension;
+            return parameters.Prefix + date.ToString(DateTimeFormat, CultureInfo.InvariantCulture) + parameters.Extension;
+        }
+
+        public string GetFileName(FileParameters parameters, DateTime date) => GenerateFileName(parameters, date);
+
+        public string GetFolderName(Parameters parameters, DateTime date)
+        {
+            return parameters.Prefix + date.ToString(DateTimeFormat, CultureInfo.InvariantCulture);
         }
 
         public DateTime ExtractFileDate(string fileName, FileParameters parameters)
         {
             var name = Path.GetFileName(fileName);
-            if (!name.StartsWith(parameters.Prefix, StringComparison.OrdinalIgnoreCase) || !name.EndsWith(parameters.Extension, StringComparison.OrdinalIgnoreCase))
+            var prefix = parameters.Prefix ?? string.Empty;
+            var extension = parameters.Extension ?? string.Empty;
+            if (!name.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) || !name.EndsWith(extension, StringComparison.OrdinalIgnoreCase))
                 throw new FormatException("'" + name + "' is not a file of this template.");
-            var stamp = name.Substring(parameters.Prefix.Length, name.Length - parameters.Prefix.Length - parameters.Extension.Length);
-            return DateTime.ParseExact(stamp, DateFormat, CultureInfo.InvariantCulture);
+            var stamp = name.Substring(prefix.Length, name.Length - prefix.Length - extension.Length);
+            return DateTime.ParseExact(stamp, DateTimeFormat, CultureInfo.InvariantCulture);
         }
     }
 
@@ -338,29 +361,5 @@ namespace Ellavan.Spa.Common.Data
         DataStorageItem<TKey, long, long> GetPositionLog(TKey key);
     }
 
-    /// <summary>The report data kept in a data storage, with files named by a name generator.</summary>
-    public abstract class ReportDataItemHolder<TKey, TItem, TPosition> : IReportDataItem<TKey, TItem, TPosition>
-    {
-        protected readonly FileSystemObjectNameGenerator.FileParameters eventFileTemplate;
-        protected readonly FileSystemObjectNameGenerator fileNameGenerator;
-
-        protected ReportDataItemHolder(FileSystemObjectNameGenerator.FileParameters eventFileTemplate, FileSystemObjectNameGenerator fileNameGenerator, DataSetAccessorFactory dataSetAccessorFactory)
-        {
-            this.eventFileTemplate = eventFileTemplate;
-            this.fileNameGenerator = fileNameGenerator;
-            DataSetAccessorFactory = dataSetAccessorFactory;
-        }
-
-        public DataSetAccessorFactory DataSetAccessorFactory { get; }
-
-        protected abstract IDataStorage<TKey, TPosition> GetDataStorage();
-
-        public IEnumerable<DataStorageItem<TKey, TItem, TPosition>> GetItems() => GetDataStorage().GetItems<TItem>();
-
-        public abstract IEnumerable<DataStorageItem<TKey, TItem, TPosition>> GetSortedItems();
-
-        public void AddFile(string fileName, bool move) => GetDataStorage().AddFile(fileName, move);
-
-        public virtual void Delete() => GetDataStorage().Delete();
-    }
+    // ReportDataItemHolder stands in 141 (Reports/ReportDataItemHolder.cs): it is an IFileStorage of 141.
 }

@@ -10,6 +10,8 @@ namespace Ellavan.Common.MicrosoftGraph.Permissions
         // The names Ellavan.Common.MsGraphConnectionHelper (050) reads: an application permission
         // is a role, a delegated one a scope.
         Application = Role,
-        Delegation = Scope
+        Delegation = Scope,
+        // The name 120 (Ellavan.O365.Spa.Core) reads for a delegated permission.
+        Delegated = Scope
     }
 }

@@ -23,6 +23,9 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
     public enum CredentialsType
     {
         Account,
-        Application
+        Application,
+        // The names 120 (Ellavan.O365.Spa.Core) reads.
+        User = Account,
+        App = Application
     }
 }

@@ -34,6 +34,12 @@ namespace Ellavan.O365.Spa.Core
 
         private static readonly ILog m_Log = LogManager.GetCurrentClassLogger();
 
+		/// <summary>The writer is not owned: EventProcessorFactory hands the same writer to every processor it makes.</summary>
+		public AuditRecordProcessor(IManagedObjectConfiguration config, IDataSetWriter<AuditRecord> writer)
+			: this(config, writer, false)
+		{
+		}
+
 		public AuditRecordProcessor(IManagedObjectConfiguration config, IDataSetWriter<AuditRecord> writer, bool ownsWriter)
 		{
 			m_BypassOperations = CreateBypassOperations();

@@ -11,8 +11,8 @@ namespace Ellavan.O365.Spa.Core.Application
     /// </summary>
     public class SpoSitWebAppMetadata : IApplicationMetadata, IAzureApplicationCreationSource
     {
-        private readonly string mDefaultAppId = ProductLabelSet.GetForCurrentProduct().GetQuaternaryLabel().ls();
-        private readonly string mDefaultAppName = ProductLabelSet.GetForCurrentProduct().GetQuaternaryLabel().lq();
+        private readonly string mDefaultAppId = ProductLabelSet.GetForCurrentProduct().GetQuaternaryLabel().GetAppId();
+        private readonly string mDefaultAppName = ProductLabelSet.GetForCurrentProduct().GetQuaternaryLabel().GetAppName();
         private readonly string mAppId;
         private readonly string mAppName;
         private readonly List<KeyValuePair<string, string>> mRequiredDelegatedPermissions = new List<KeyValuePair<string, string>>();

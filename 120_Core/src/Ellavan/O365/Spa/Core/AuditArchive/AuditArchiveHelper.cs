@@ -35,7 +35,7 @@ namespace Ellavan.O365.Spa.Core.AuditArchive
         private static void LogAndSaveException(Exception ex, IDataSetWriter<LogEventInfo> logWriter)
         {
             ExceptionHelper.LogException(_log, ex, "Cannot move Audit records");
-            LogUtils.LogEvent(logWriter, EventsHelper.CannotStoreEventsToAuditArchiveEvent(ex.Message));
+            Ellavan.Spa.Common.Core.Logging.LogUtils.LogEvent(logWriter, EventsHelper.CannotStoreEventsToAuditArchiveEvent(ex.Message));
         }        
     }
 }

@@ -133,7 +133,7 @@ namespace Ellavan.O365.Spa.Core.AuditArchive
             catch (Exception ex)
             {
                 _log.Error("Cannot delete file", ex);
-                LogUtils.LogEvent(_auditArchiveManagerParams.LogWriter, new LogEventFactory().CannotDeleteAuditArchiveFileEvent(ex.Message));
+                Ellavan.Spa.Common.Core.Logging.LogUtils.LogEvent(_auditArchiveManagerParams.LogWriter, new LogEventFactory().CannotDeleteAuditArchiveFileEvent(ex.Message));
             }
         }
 

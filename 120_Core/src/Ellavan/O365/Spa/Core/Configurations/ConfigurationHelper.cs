@@ -82,7 +82,7 @@ namespace Ellavan.O365.Spa.Core.Configurations {
 			// same source node.
 			base.Load(source, configuration.ReportConfiguration);
 
-			using (ICollectorNode collectorNode = new CollectorNode2(source.GetSpaOnlineCollectorNode(true), true)) {
+			using (ICollectorNode collectorNode = new Nodes.CollectorNode2(source.GetSpaOnlineCollectorNode(true), true)) {
 				Configuration(collectorNode, configuration, account, itemsRequired);
 			} // using
 		}

@@ -12,6 +12,10 @@ namespace Ellavan.O365.Spa.Core.Configurations
     /// </summary>
     public class ConfigurationManager : ManagedObjectConfigurationManager<IManagedObjectConfiguration, IManagedObjectNode, HostItemConfiguration<HostItemKey>>
     {
+        public ConfigurationManager(string rootPath)
+            : base(rootPath)
+        {
+        }
 
         /// <summary>
         /// Creates managed object configuration
@@ -22,7 +26,7 @@ namespace Ellavan.O365.Spa.Core.Configurations
                 throw new ArgumentNullException("item");
             // Uses the path passed in rather than GetItemDirectory, so the caller decides where
             // the new configuration is written.
-            return new ConfigurationBuilder(managedObject, path, item.Key.ItemValue).CreateConfiguration(lockPolicy);
+            return new ManagedObjectConfigurationFactory(managedObject, path, item.Key.ItemValue).CreateConfiguration(lockPolicy);
         }
 
         protected override IManagedObjectConfiguration GetManagedObjectConfigurationCore(IManagedObjectNode managedObject, HostItemConfiguration<HostItemKey> item, ILockPolicy lockPolicy, bool lazyLoading)
@@ -95,7 +99,7 @@ namespace Ellavan.O365.Spa.Core.Configurations
         public string GetExcludedEventLogFileName(IManagedObjectNode managedObject, HostItemConfiguration<HostItemKey> item)
         {
             // Skips the null and parameter checks that BuildParameters performs.
-            var azureConfigurationRetriever = new ConfigurationBuilder(managedObject, GetItemDirectory(item), item.Key.ItemValue);
+            var azureConfigurationRetriever = new ManagedObjectConfigurationFactory(managedObject, GetItemDirectory(item), item.Key.ItemValue);
             return azureConfigurationRetriever.BuildParameters().ExcludedEventLogFileName;
         }
 
@@ -113,7 +117,7 @@ namespace Ellavan.O365.Spa.Core.Configurations
         {
             var path = GetItemDirectory(item);
             var itemValue = item.Key.ItemValue;
-            var retriever = new ConfigurationBuilder(managedObject, path, itemValue);
+            var retriever = new ManagedObjectConfigurationFactory(managedObject, path, itemValue);
             return retriever.BuildParameters();
         }
 
@@ -134,7 +138,7 @@ namespace Ellavan.O365.Spa.Core.Configurations
             // There is no null check, so a null item fails here with NullReferenceException.
             var itemValue = item.Key.ItemValue;
 
-            var retriever = new ConfigurationBuilder(managedObject, GetItemDirectory(item), itemValue);
+            var retriever = new ManagedObjectConfigurationFactory(managedObject, GetItemDirectory(item), itemValue);
             return retriever.BuildParameters();
         }
     }

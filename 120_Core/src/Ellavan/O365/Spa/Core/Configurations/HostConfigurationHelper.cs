@@ -18,7 +18,7 @@ namespace Ellavan.O365.Spa.Core.Configurations
                 node => new ManagedObjectNode2(node.ShallowCopy(), true),
                 node => node.GetSpaOnlineCollectorNode(false),
                 new ConfigurationHelper(),
-                managedObjectId
+                managedObjectId == null ? null : new[] { managedObjectId }
                 );
 
             return result;

@@ -9,6 +9,11 @@ namespace Ellavan.O365.Spa.Core.Configurations
     /// </summary>
     public class InstanceConfiguration : HostItemConfiguration<HostItemKey>
     {
+        public InstanceConfiguration(HostItemKey key)
+            : base(key)
+        {
+        }
+
         private bool configured;
         private String tenantId;
         private String tenantName;

@@ -77,6 +77,12 @@ namespace Ellavan.O365.Spa.Core.Configurations
         /// until they are assigned, because UpdateConfiguration only refreshes sets that are
         /// already loaded.
         /// </summary>
+        /// <summary>Everything is read at once (ManagedObjectConfigurationFactory.CreateConfiguration).</summary>
+        internal ManagedObjectConfiguration(Parameters parameters, ILockPolicy lockPolicy)
+            : this(parameters, lockPolicy, false)
+        {
+        }
+
         internal ManagedObjectConfiguration(Parameters parameters, ILockPolicy lockPolicy, bool managedObjectIsInvalid)
         {
             ConfigParameters = parameters;
@@ -371,7 +377,7 @@ namespace Ellavan.O365.Spa.Core.Configurations
                 var loader = new ConfigurationHelper();
                 // isRequired: true is passed so that missing required settings are reported by the
                 // loader rather than leaving an empty configuration.
-                loader.Load(node, config, parameters.Account, isRequired: true);
+                loader.Load(node, config, parameters.Account, itemsRequired: true);
             }
         }
 

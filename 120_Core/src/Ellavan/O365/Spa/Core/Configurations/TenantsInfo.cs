@@ -8,6 +8,10 @@ namespace Ellavan.O365.Spa.Core.Configurations
     [DataContract]
     public class TenantInfo
     {
+        public TenantInfo()
+        {
+        }
+
         /// <summary>
         /// Copies only the two stored time strings, so the copy shares no state with the source.
         /// </summary>

@@ -60,6 +60,11 @@ namespace Ellavan.O365.Spa.Core.DataClassification
 
     public class SensitiveActivityRecord : Ellavan.Spa.Common.Core.AuditArchive.Models.ActivityRecord
     {
+        public SensitiveActivityRecord(Guid auditSystem, Ellavan.Spa.Common.Core.IManagedObject managedObject, int action, DateTime time)
+            : base(auditSystem, managedObject, action, time)
+        {
+        }
+
         public System.Collections.Generic.IEnumerable<System.Tuple<int, string>> Taxonomies { get; set; }
     }
 }

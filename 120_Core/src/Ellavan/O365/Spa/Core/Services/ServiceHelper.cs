@@ -162,12 +162,12 @@ namespace Ellavan.O365.Spa.Core.Services
             if (account.AccountType == Ellavan.Spa.Common.Account.Type.User)
             {
                 var metadata = BasicAuthSpoMetadataFactory.GetSpoSitCertMetaData(certSettings.CertAppName, certSettings.CertAppId,
-                    certificates, isTeams);
+                    certificates, isTeams, isSit: false);
                 connection = CreateUserConnection(account.UserName, account.Password.ToSecureString(), metadata, apiConfig);
             }
             else
             {
-                var metadata = ModernAuthSpoMetadataFactory.GetSpoSitCertMetaData(certificates, isTeams);
+                var metadata = ModernAuthSpoMetadataFactory.GetSpoSitCertMetaData(certificates, isTeams, isSit: false);
                 connection = CreateAppConnection(tenantName, account.UserName, account.Password.ToSecureString(), metadata, apiConfig);
             }
 

@@ -23,7 +23,8 @@ namespace Ellavan.O365.Spa.Core.SpoCertUtils
 
             // A new key storage info is built from the argument, so the certificate keeps its own
             // instance.
-            this.keyStorageInfo = new KeyStorageInfo(keyStorageInfo);
+            this.keyStorageInfo = new KeyStorageInfo(keyStorageInfo.KeyStorageProviderName, keyStorageInfo.KeyStorageProviderType,
+                keyStorageInfo.ContainerName, keyStorageInfo.UseMachineStore);
         }
 
         public IKeyStorageInfo KeyStorageInfo => this.keyStorageInfo;

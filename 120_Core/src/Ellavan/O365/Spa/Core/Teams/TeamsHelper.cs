@@ -28,7 +28,7 @@ namespace Ellavan.O365.Spa.Core.Teams
 
 		public static string GetTeamsChangesFolder(IConsoleConfiguration configuration)
 		{
-			var shortTermFolder = ProductConfigurationHelper.DataPathResolver.ResolveDataPath(Common.DataPathResolver.WellKnownDataPath.ShortTerm);
+			var shortTermFolder = ProductConfigurationHelper.DataPathResolver.ResolveDataPath(Ellavan.Common.DataPathResolver.WellKnownDataPath.ShortTerm);
 
 			// The path is short-term/container/Data/item/.Siem/.use.
 			return Path.Combine(shortTermFolder, configuration.Item.Key.ContainerId,
@@ -37,7 +37,7 @@ namespace Ellavan.O365.Spa.Core.Teams
 
 		public static string GetTeamsSitFolder(string containerId, string itemId)
 		{
-			var shortTermFolder = ProductConfigurationHelper.DataPathResolver.ResolveDataPath(Common.DataPathResolver.WellKnownDataPath.ShortTerm);
+			var shortTermFolder = ProductConfigurationHelper.DataPathResolver.ResolveDataPath(Ellavan.Common.DataPathResolver.WellKnownDataPath.ShortTerm);
 
 			return Path.Combine(shortTermFolder, containerId,
 				"Data", itemId, ".SIT.use");
@@ -53,7 +53,7 @@ namespace Ellavan.O365.Spa.Core.Teams
 
 		public static string GetTeamsEventFolder(string containerId, string itemId)
 		{
-			var uebase = ProductConfigurationHelper.DataPathResolver.ResolveDataPath(Common.DataPathResolver.WellKnownDataPath.ShortTerm);
+			var uebase = ProductConfigurationHelper.DataPathResolver.ResolveDataPath(Ellavan.Common.DataPathResolver.WellKnownDataPath.ShortTerm);
 			var path = Path.Combine(uebase, containerId, "Data");
 			if (itemId != null)
 			{
@@ -65,7 +65,7 @@ namespace Ellavan.O365.Spa.Core.Teams
 		}
 		public static string GetTeamsSitEventFolder(string containerId, string itemId)
 		{
-			var uebase = ProductConfigurationHelper.DataPathResolver.ResolveDataPath(Common.DataPathResolver.WellKnownDataPath.ShortTerm);
+			var uebase = ProductConfigurationHelper.DataPathResolver.ResolveDataPath(Ellavan.Common.DataPathResolver.WellKnownDataPath.ShortTerm);
 			var path = Path.Combine(uebase, containerId, "Data");
 			if (itemId != null)
 			{

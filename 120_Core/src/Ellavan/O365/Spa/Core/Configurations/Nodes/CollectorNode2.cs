@@ -12,6 +12,11 @@ namespace Ellavan.O365.Spa.Core.Configurations.Nodes
     /// </summary>
     public sealed class CollectorNode2 : Ellavan.Spa.Common.Core.Configurations.Nodes.CollectorNode2, ICollectorNode
     {
+        public CollectorNode2(IACNode source, bool ownsNode)
+            : base(source, ownsNode)
+        {
+        }
+
         /// <summary>
         /// When createIfNotExists is false, this uses FindChildByName, which only searches and
         /// creates nothing; when it is true, it uses GetChildByName with true, which can create the

@@ -31,6 +31,12 @@ namespace Ellavan.O365.Spa.Core.Configurations.Nodes
             };
         }
 
+        /// <summary>isAttached: the node is owned, and disposed with this object.</summary>
+        public ManagedObjectNode2(IACNode source, bool isAttached)
+            : base(source, isAttached)
+        {
+        }
+
         /// <inheritdoc cref="IManagedObjectNode"/>
         public IACNode GetSpaOnlineCollectorNode(bool isRequired)
         {
