@@ -21,6 +21,11 @@ namespace Ellavan.ADA.AicIntegration
     {
         private List<AicHostData> hosts;
 
+        public AicDatabaseConfiguration(AicConnectionSettings connectionSettings)
+            : base(connectionSettings)
+        {
+        }
+
         /// <summary>
         /// Gets the hosts.
         /// </summary>

@@ -6,6 +6,7 @@ using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
 using Ellavan.AuditCoreHelpers.LicenseHelper;
 using Ellavan.Auditing.Services;
 using Ellavan.Auditing.Services.EllavanLogging;
+using LicenseUsageManager = Ellavan.ADA.Common.Licensing.LicenseUsageManager;
 
 namespace Ellavan.ADA.AicIntegration
 {
@@ -64,7 +65,7 @@ namespace Ellavan.ADA.AicIntegration
             string resultQuery = null;
             Status result = Status.Failure;
             // Health records are tagged with the AD provider type.
-            string eventReport = ChangeProviderType.AD.ToString();
+            string eventReport = ChangeProviderType.ActiveDirectory.ToString();
             var serviceRecord = new ServiceRecord(message, resultQuery, result, eventReport);
             return serviceRecord;
         }

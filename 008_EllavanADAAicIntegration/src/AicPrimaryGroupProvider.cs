@@ -11,6 +11,11 @@ namespace Ellavan.ADA.AicIntegration
     /// </summary>
     public class AicPrimaryGroupProvider : PrimaryGroupProvider
     {
+        public AicPrimaryGroupProvider(IObjectPropertiesReadOnlyStorage<SecurityIdentifier> sidStorage, IObjectPropertiesReadOnlyStorage<int> primaryStorage)
+            : base(sidStorage, primaryStorage)
+        {
+        }
+
         /// <summary>
         /// Get custom AD primary group
         /// </summary>

@@ -324,12 +324,12 @@ namespace Ellavan.ADA.AicIntegration
         }
 
         /// <summary>
-        /// Returns the iswellknown value when found, matched by name without regard to case, or an
-        /// empty string otherwise.
+        /// Returns the memberextended value when found, matched by name without regard to case, or
+        /// an empty string otherwise.
         /// </summary>
         public static string ReadMemberExtended(IConfRepObject snapshotObject)
         {
-            var wellKnownValue = snapshotObject.MetaInformation.FirstOrDefault(propertyValue => string.Equals(propertyValue.ObjectProperty.ObjectOriginalPropertyName, Constants.Iswellknown, StringComparison.OrdinalIgnoreCase));
+            var wellKnownValue = snapshotObject.MetaInformation.FirstOrDefault(propertyValue => string.Equals(propertyValue.ObjectProperty.ObjectOriginalPropertyName, Constants.Memberextended, StringComparison.OrdinalIgnoreCase));
 
             if (wellKnownValue == null)
             {

@@ -14,6 +14,7 @@ namespace Ellavan.ADA.AicIntegration
     using Ellavan.ADA.Common.Utils;
     using Ellavan.Auditing.Services;
     using Ellavan.Common.Services;
+    using Ellavan.Common.Services.IO;
 
     internal class AicSnaphotMemberReader : IAicSnaphotMemberReader
     {
@@ -25,9 +26,9 @@ namespace Ellavan.ADA.AicIntegration
                                                                                          {
                                                                                              { ObjectClass.FOREIGNSECURITYPRINCIPAL, AicMemberType.User },
                                                                                              { ObjectClass.GROUP, AicMemberType.Group },
-                                                                                             { ObjectClass.PERSON, AicMemberType.Computer },
-                                                                                             { ObjectClass.COMPUTER, AicMemberType.Group },
-                                                                                             { ObjectClass.USER, AicMemberType.Group }
+                                                                                             { ObjectClass.PERSON, AicMemberType.User },
+                                                                                             { ObjectClass.COMPUTER, AicMemberType.Computer },
+                                                                                             { ObjectClass.USER, AicMemberType.User }
                                                                                          };
 
         /// <summary>

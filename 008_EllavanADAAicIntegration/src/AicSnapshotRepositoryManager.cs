@@ -48,7 +48,7 @@ namespace Ellavan.ADA.AicIntegration
         public string GetNew(DateTime dateTime)
         {
             this.CreateSnapshotDirectoryIfNotExist();
-            string name = Path.ChangeExtension(AD_Utils.ConstructFileName(dateTime), Settings.PrefixedFileExtension);
+            string name = Path.ChangeExtension(ADSnaps_Shared_functions.SNAPSHOT_PREFIX + AD_Utils.ConstructFileName(dateTime), Settings.PrefixedFileExtension);
             return Path.Combine(this.GetSnapshotsDirectory(), name);
         }
 

@@ -36,20 +36,20 @@ namespace Ellavan.ADA.AicIntegration
 
             // clean files in snapshots folder
             retentionHelper.PerformFileRetention(
-                path: this.AicSnapshotRepositoryManager.GetSnapshotsDirectory(),
-                filePattern: AicSnapshotRepositoryManager.AicFileExtensionTemplate,
-                retentionPeriod: this.RetentionPeriod,
-                parseDateTime: ADSnaps_Shared_functions.TryParseSnapshotDateTime,
-                performFileAction: this.UsingSafeRetention);
+                directory: this.AicSnapshotRepositoryManager.GetSnapshotsDirectory(),
+                searchPattern: AicIntegration.AicSnapshotRepositoryManager.AicFileExtensionTemplate,
+                days: this.RetentionPeriod,
+                fileParser: ADSnaps_Shared_functions.TryParseSnapshotDateTime,
+                retentionAction: this.UsingSafeRetention);
 
             // Temporary files are deleted directly, even the newest, because they are not
             // snapshots to keep.
             retentionHelper.PerformFileRetention(
-                path: this.AicSnapshotRepositoryManager.GetSnapshotsDirectory(),
-                filePattern: AicSnapshotRepositoryManager.TempFileExtensionTemplate,
-                retentionPeriod: this.RetentionPeriod,
-                parseDateTime: ADSnaps_Shared_functions.TryParseSnapshotDateTime,
-                performFileAction: FileHelper.DeleteFileSafe);
+                directory: this.AicSnapshotRepositoryManager.GetSnapshotsDirectory(),
+                searchPattern: AicIntegration.AicSnapshotRepositoryManager.TempFileExtensionTemplate,
+                days: this.RetentionPeriod,
+                fileParser: ADSnaps_Shared_functions.TryParseSnapshotDateTime,
+                retentionAction: FileHelper.DeleteFileSafe);
         }
 
         /// <summary>

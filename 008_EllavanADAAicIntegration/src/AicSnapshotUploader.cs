@@ -100,9 +100,9 @@ namespace Ellavan.ADA.AicIntegration
                 return;
             }
 
-            // In Profile mode a group whose parsed group type is positive is skipped. A group with
+            // In Security mode a group whose parsed group type is positive is skipped. A group with
             // no group type value, or one that does not parse, is still written.
-            if (IntegrationSettings.UploadedGroupTypes == GroupUploadType.Profile)
+            if ((UploadedGroupTypes)IntegrationSettings.UploadedGroupTypes == UploadedGroupTypes.Security)
             {
                 var groupTypeValue = confObject.PropertyValues.FirstOrDefault(
                     p => p.ObjectProperty.ObjectPropertyName.EqualsOrdinalIgnoreCase(Data.GroupType));

@@ -4,6 +4,8 @@ namespace Ellavan.ADA.Common
     {
         RealTime,
         Daily,
-        Forced
+        Forced,
+        // A scope item run (026 initializes SuperSettings with it).
+        Scope
     }
 }

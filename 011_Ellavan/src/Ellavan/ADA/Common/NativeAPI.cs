@@ -1,4 +1,4 @@
-// Win32 declarations used by ExceptionHelper and the account validation (AccountChecker, AccountUtils);
+// Win32 declarations used by ExceptionHelper, the account validation (AccountChecker, AccountUtils) and 026's COM security set-up;
 // the class is not in the first commit, so it is written from its callers (members called only).
 using System;
 using System.Runtime.InteropServices;
@@ -41,6 +41,29 @@ namespace Ellavan.ADA.Common
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst = 6)]
 			public byte[] Value;
 		}
+
+		// COM security of the process (026's InitializationManager, for a service account): the
+		// values of the Windows RPC_C_AUTHN_LEVEL, RPC_C_IMP_LEVEL and EOLE_AUTHENTICATION_CAPABILITIES.
+		public enum RpcAuthnLevel
+		{
+			Default = 0,
+		}
+
+		public enum RpcImpLevel
+		{
+			Identify = 2,
+		}
+
+		[Flags]
+		public enum EoAuthnCap
+		{
+			DYNAMIC = 0x10,
+			STATIC_CLOAKING = 0x20,
+		}
+
+		[DllImport("ole32.dll")]
+		public static extern int CoInitializeSecurity(IntPtr pVoid, int cAuthSvc, IntPtr asAuthSvc, IntPtr pReserved1,
+			RpcAuthnLevel level, RpcImpLevel impers, IntPtr pAuthList, EoAuthnCap dwCapabilities, IntPtr pReserved3);
 
 		[DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
 		public static extern int FormatMessage(int dwFlags, ref IntPtr lpSource, int dwMessageId, int dwLanguageId,

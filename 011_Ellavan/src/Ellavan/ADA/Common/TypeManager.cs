@@ -30,7 +30,7 @@ namespace Ellavan.ADA.Common
             return objectType.Split(';').Last();
         }
         
-        public static bool IsOfType(string objectType, string desiredType)
+        public static bool IsOfType(this string objectType, string desiredType)
         {
             if (String.IsNullOrEmpty(objectType))
                 return false;

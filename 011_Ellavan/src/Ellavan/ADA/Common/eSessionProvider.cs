@@ -19,6 +19,8 @@ namespace Ellavan.ADA.Common
         espVMI3 = 90,
         espSCM = 100,
         espSPCR = 110,
-        espUB = 120
+        espUB = 120,
+        // The name 026 uses for the AD change reporter provider.
+        ActiveDirectory = espADCR
     }
 }

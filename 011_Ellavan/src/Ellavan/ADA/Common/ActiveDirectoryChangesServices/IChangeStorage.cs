@@ -1,10 +1,11 @@
 namespace Ellavan.ADA.Common.ActiveDirectoryChangesServices
 {
     /// <summary>
-    /// Written from its implementer (ActiveDirectoryChangesStorage): marks a storage of change
-    /// records. No caller goes through it, so it declares nothing more.
+    /// Written from its implementer (ActiveDirectoryChangesStorage) and its caller (026's
+    /// TransactionHandler, which empties it once the changes are buffered).
     /// </summary>
     public interface IChangeStorage<T>
     {
+        void Clear();
     }
 }

@@ -17,6 +17,14 @@ namespace Ellavan.ADA.Common.Logging
 		// (by name); Full stands for every provider.
 		SilentAutoAudit = 16,
 		Agent = 32,
+		// Sources of the records that Ellavan.ADA.Workflow (026) tags by name.
+		EventLog = 64,
+		EventCollector = 128,
+		ADWS = 256,
+		WinAuditDomain = 512,
+		Local = 1024,
+		AD = ActiveDirectory,
+		Exchange = ExchangeServers,
 		Full = Common | ActiveDirectory | GroupPolicy | ExchangeServers
 	}
 }

@@ -19,6 +19,11 @@ namespace Ellavan.ADA.Common.Logging
         AdministrativeLogEventCollection = 32,
         AdministrativeLogEventsProcessing = 64,
         // Module of the service itself (AALErrorsLoggerAdapter).
-        Service = 128
+        Service = 128,
+        // Modules whose errors Ellavan.ADA.Workflow's ErrorReportingHandler (026) checks by name.
+        LogonActivity = 256,
+        RealTimeLogonActivity = 512,
+        MailboxAccess = 1024,
+        PublicFolderAccess = 2048
     }
 }

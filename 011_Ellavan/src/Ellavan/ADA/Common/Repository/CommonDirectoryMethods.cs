@@ -10,7 +10,7 @@ namespace Ellavan.ADA.Common.Repository
         /// Combines the two parts and creates the folder if it does not yet exist, so every read of
         /// a path built this way may touch the disk.
         /// </summary>
-        public static string GetDirectoryName(string repositoryPath, string constName)
+        public static string GetDirectoryName(this string repositoryPath, string constName)
         {
             string result;
             PrepareDirectory(result = Path.Combine(repositoryPath, constName));

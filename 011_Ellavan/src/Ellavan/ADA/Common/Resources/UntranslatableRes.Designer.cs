@@ -694,5 +694,58 @@ namespace Ellavan.ADA.Common.Resources {
                 return ResourceManager.GetString("strSqlUpdateDatabaseVersion", resourceCulture);
             }
         }
+        public static string adcr {
+            get {
+                return ResourceManager.GetString("adcr", resourceCulture);
+            }
+        }
+        
+        public static string ecr {
+            get {
+                return ResourceManager.GetString("ecr", resourceCulture);
+            }
+        }
+        
+        public static string ProviderExecutionBeginning {
+            get {
+                return ResourceManager.GetString("ProviderExecutionBeginning", resourceCulture);
+            }
+        }
+        
+        public static string CollectingData {
+            get {
+                return ResourceManager.GetString("CollectingData", resourceCulture);
+            }
+        }
+        
+        public static string ProcessingEvents {
+            get {
+                return ResourceManager.GetString("ProcessingEvents", resourceCulture);
+            }
+        }
+        
+        public static string ReceivingProcessedData {
+            get {
+                return ResourceManager.GetString("ReceivingProcessedData", resourceCulture);
+            }
+        }
+        
+        public static string BufferingData {
+            get {
+                return ResourceManager.GetString("BufferingData", resourceCulture);
+            }
+        }
+        
+        public static string BufferWriteTransactionBegin {
+            get {
+                return ResourceManager.GetString("BufferWriteTransactionBegin", resourceCulture);
+            }
+        }
+        
+        public static string BufferWriteTransactionEnd {
+            get {
+                return ResourceManager.GetString("BufferWriteTransactionEnd", resourceCulture);
+            }
+        }
     }
 }

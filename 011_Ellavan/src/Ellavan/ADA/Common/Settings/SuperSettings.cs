@@ -15,6 +15,9 @@ namespace Ellavan.ADA.Common.Settings
         {
         }
 
+        /// <summary>Name prefix of the per-domain lock that one AD snapshot collection holds (026).</summary>
+        public const string IDActiveDirectorySnapshotCollector = "Ellavan.ADA.ActiveDirectorySnapshotCollector.";
+
         /// <summary>
         /// This replaces DataCollectionSettings, which is null until the first call. SharedData is
         /// left unchanged.

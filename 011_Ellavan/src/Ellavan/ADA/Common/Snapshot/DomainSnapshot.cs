@@ -29,6 +29,12 @@ namespace Ellavan.ADA.Common.Snapshot
             this.creator = creator;
         }
 
+        /// <summary>With the default storage creator (GUID, type, primary-group and SID maps).</summary>
+        public DomainSnapshot(FileStream stream, string domain)
+            : this(stream, domain, SnapshotStorageHolderCreatorFactory.GetDefaultCreator())
+        {
+        }
+
         /// <summary>
         /// A stream passed in here belongs to the caller; shouldClose stays false, so Dispose does
         /// not close it.

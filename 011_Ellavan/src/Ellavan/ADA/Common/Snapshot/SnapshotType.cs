@@ -10,5 +10,9 @@ namespace Ellavan.ADA.Common.Snapshot
 		/// </summary>
 		File = 0,
 		Directory = 1,
+		// Kinds Ellavan.ADA.Workflow (026) files snapshots under.
+		Raw = 2,
+		Ad = 3,
+		Gp = 4,
 	}
 }

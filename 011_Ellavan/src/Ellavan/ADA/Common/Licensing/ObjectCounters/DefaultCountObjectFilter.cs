@@ -10,6 +10,11 @@ namespace Ellavan.ADA.Common.Licensing.ObjectCounters
     {
         private readonly ActiveDirectoryCommonSettings settings;
 
+        /// <summary>Without settings (026's LicenseHandler): the filter reads none.</summary>
+        public DefaultCountObjectFilter()
+        {
+        }
+
         public DefaultCountObjectFilter(ActiveDirectoryCommonSettings settings)
         {
             this.settings = settings;

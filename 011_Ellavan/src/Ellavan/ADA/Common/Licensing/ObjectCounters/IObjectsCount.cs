@@ -6,6 +6,8 @@ namespace Ellavan.ADA.Common.Licensing.ObjectCounters
     {
         User = 0,
         LicensedMailbox = 1,
+        // The name 026 uses for the same count.
+        Mailbox = LicensedMailbox,
     }
 
     public interface IObjectsCount
