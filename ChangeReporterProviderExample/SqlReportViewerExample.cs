@@ -1,6 +1,6 @@
 // The example's -sqlreports switch (156, SQL Report Viewer): attaches the SQL Report Viewer namespace
 // extension to a console node, builds the report tree of the Exchange provider from its report folder
-// (the .rdl files under <documents>/EllaVan/Change Reporter/Reports/<provider name>), expands it as the
+// (the .rdl files under Reports/<provider name> beside the program), expands it as the
 // console would, and opens the root folder's view and the first report's view in windows. The report
 // server is the reporting settings' address (this machine's by default, or -reportserver URL).
 using System;
@@ -17,15 +17,22 @@ namespace ChangeReporterProviderExample
 {
     public static class SqlReportViewerExample
     {
+        private static System.Threading.Timer exitTimer;
+
         public static int Run(string[] args, string store, int seconds)
         {
+            // Errors the viewer shows in message boxes are also traced: print them. A message box waits for a
+            // click that no one gives here, so with -seconds the process ends a few seconds after that time.
+            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener());
+            if (seconds > 0)
+                exitTimer = new System.Threading.Timer(delegate { Console.WriteLine("(ended after {0} s)", seconds + 5); Environment.Exit(0); }, null, (seconds + 5) * 1000, System.Threading.Timeout.Infinite);
             IChangeReporterProviderInterfaces provider = Program.LoadProvider("EllaVan.ExchangeChangeReporterProvider");
             ProviderReference reference = Program.CreateReference(provider, store);
             int at = Array.IndexOf(args, "-reportserver");
             if (at >= 0 && at + 1 < args.Length)
                 reference.SQLReportingSettings.SRSReportServer = args[at + 1];
             Console.WriteLine("Report server: {0}", reference.SQLReportingSettings.SRSReportServer);
-            Console.WriteLine("Report folder: {0}", Path.Combine(sessioninterfaces.ConfigurationSettings.EllaVanChangeReporterReportFolderPath, provider.ProviderType.ProviderName));
+            Console.WriteLine("Report folder: {0}", Path.Combine(new ReportsManager(reference).BaseDirectory, reference.ProviderName));
 
             ScopeNode extended = new ScopeNode { DisplayName = "Change Reporter" };
             new SQLReportViewer().Attach(extended);

@@ -17,6 +17,8 @@ namespace EllaVan.ChangeReporterConfigurator
         public string CurrentAccountPassword { get; set; }
         /// <summary>Each provider's configuration text for this managed object, by provider name.</summary>
         public Dictionary<string, string> ProviderConfigurations { get; } = new Dictionary<string, string>();
+        /// <summary>The configuration the providers of the managed object share: its computers (089, ComputerCollectionConfigurator).</summary>
+        public string SharedProviderConfiguration { get; set; } = string.Empty;
     }
 
     public class ProviderReference : IChangeReporterProviderClientProxy2

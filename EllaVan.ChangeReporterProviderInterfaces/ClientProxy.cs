@@ -36,7 +36,10 @@ namespace EllaVan.ChangeReporterProviderInterfaces
         None,
         SiteDeleted,
         /// <summary>The provider's managed objects were deleted (093).</summary>
-        OnDeletedManagedObjects
+        OnDeletedManagedObjects,
+        /// <summary>The managed-object type was switched off or on in the console (089).</summary>
+        DisableEntityType,
+        EnableEntityType
     }
 
     public class UpdateEventArgs : EventArgs

@@ -21,7 +21,10 @@ namespace EllaVan.ChangeReporterProviderInterfaces
 
         protected abstract string GetProviderInstallPath();
 
-        protected abstract void SetProviderTrigger(IChangeReporterProviderClientProxy clientProxy, Task providerTask);
+        /// <summary>Sets the task's trigger; a provider that doesn't override it (089) leaves the task without one.</summary>
+        protected virtual void SetProviderTrigger(IChangeReporterProviderClientProxy clientProxy, Task providerTask)
+        {
+        }
 
         /// <summary>The provider's task for the managed object, with its engine, command line and trigger set.</summary>
         public Task ScheduleTask(IChangeReporterProviderClientProxy clientProxy)
@@ -33,8 +36,27 @@ namespace EllaVan.ChangeReporterProviderInterfaces
             return task;
         }
 
+        /// <summary>The saved task of that name. Reading it needs the Windows Task Scheduler, which is not here: it throws, as Task.Save does.</summary>
+        protected Task ProviderTask(string taskName)
+        {
+            throw new System.PlatformNotSupportedException("The Windows Task Scheduler is not available.");
+        }
+
+        /// <summary>Saves the task and closes it.</summary>
+        protected void SaveTask(Task task)
+        {
+            try
+            {
+                task.Save();
+            }
+            finally
+            {
+                task.Close();
+            }
+        }
+
         /// <summary>Rebuilds the task from the current configuration and saves it.</summary>
-        public void UpdateScheduleTask(IChangeReporterProviderClientProxy clientProxy)
+        public virtual void UpdateScheduleTask(IChangeReporterProviderClientProxy clientProxy)
         {
             Task task = ScheduleTask(clientProxy);
             try

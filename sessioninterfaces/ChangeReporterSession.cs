@@ -19,6 +19,9 @@ namespace sessioninterfaces
         // Event Log Manager (004): its sessions (70, as 011's espEventManager), and how its session
         // list is opened: kept in files, and allowed to add and update sessions.
         RUN_REPORT_PARAMETERS_EVENT_MANAGER = 70,
+        // The ELM change-reporter provider (089): its sessions, and its session list kept with its states.
+        ELM = RUN_REPORT_PARAMETERS_EVENT_MANAGER,
+        StatesSessionProvider = 0x8000,
         PROVIDER_FILES = 0x1000,
         spcAdd = 0x2000,
         spcUpdate = 0x4000
@@ -34,7 +37,11 @@ namespace sessioninterfaces
         sipNormal,
         sipWarning,
         sipError,
-        sipRunFail
+        sipRunFail,
+        // The states of the ELM provider's (089) sessions.
+        Warnings,
+        Errors,
+        Fatal
     }
 
     public interface IChangeReporterSession

@@ -17,6 +17,12 @@ namespace sessioninterfaces.ComputerCollectionTypes
 
         public string Name { get; }
 
+        /// <summary>A platform the user added (089, 139 offer those first); the known ones are fixed.</summary>
+        public bool Editable { get; set; }
+
+        /// <summary>Its computers send syslog messages, which the syslog service receives (089).</summary>
+        public bool IsSyslog { get; set; }
+
         /// <summary>The platform's place in PlatformCollection.DefaulCollection (4: Windows); -1 for another (004 EventManager).</summary>
         public int ID
         {
@@ -31,8 +37,22 @@ namespace sessioninterfaces.ComputerCollectionTypes
         public override string ToString() => Name;
     }
 
-    public static class PlatformCollection
+    // Not static: 089 and 139 load the collection as a list (Load).
+    public class PlatformCollection : List<Platform>
     {
+        /// <summary>
+        /// The known platforms (DefaulCollection's first, at their places), then the syslog ones up to index
+        /// 11 (089 reads 1 to 4 and 11).
+        /// </summary>
+        public static PlatformCollection Load()
+        {
+            PlatformCollection collection = new PlatformCollection();
+            collection.AddRange(DefaulCollection);
+            foreach (string name in new[] { "Linux", "Unix", "Mac OS", "VMware ESX", "Cisco", "Network device", "Syslog" })
+                collection.Add(new Platform(name) { IsSyslog = true });
+            return collection;
+        }
+
         /// <summary>The known platforms; UAVR's computers are the Windows ones (index 4).</summary>
         public static readonly IList<Platform> DefaulCollection = new List<Platform>
         {

@@ -4,6 +4,13 @@ namespace sessioninterfaces
 {
     public static class Shared_Methods
     {
+        /// <summary>The names' prefixes of the shared-memory blocks the providers and their engines share (089).</summary>
+        public static class FileMappingKeys
+        {
+            /// <summary>Followed by the managed object's name: set when the ELM engine is to read the event logs' state again.</summary>
+            public const string WINDOWS_LOG_FILE_STATE_DATA = "EllaVan_WindowsLogFileStateData_";
+        }
+
         /// <summary>
         /// A managed object's name as WCF passed it (the braces of "{guid}" written as "__") back in
         /// its own form.

@@ -11,6 +11,8 @@ namespace Microsoft.ManagementConsole
         public static FormView Show(ScopeNode scopeNode, Type viewType, Type controlType)
         {
             FormView view = (FormView)Activator.CreateInstance(viewType);
+            // The view belongs to its node before its control is made and handed the view, as in mmc.exe.
+            view.ScopeNode = scopeNode;
             Control control = (Control)Activator.CreateInstance(controlType);
             view.Control = control;
             IFormViewControl formViewControl = control as IFormViewControl;

@@ -76,12 +76,6 @@ namespace Microsoft.ManagementConsole
         public string Description { get; set; }
 
         public event EventHandler<ActionEventArgs> Triggered;
-
-        public void Trigger()
-        {
-            if (Triggered != null)
-                Triggered(this, new ActionEventArgs(this));
-        }
     }
 
     public class ActionEventArgs : EventArgs

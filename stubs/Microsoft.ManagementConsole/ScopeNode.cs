@@ -41,16 +41,20 @@ namespace Microsoft.ManagementConsole
         {
         }
 
+        /// <summary>mmc.exe's Delete verb (089).</summary>
+        protected virtual void OnDelete(SyncStatus status)
+        {
+        }
+
+        /// <summary>mmc.exe's Rename verb (089).</summary>
+        protected virtual void OnRename(string newText, SyncStatus status)
+        {
+        }
+
         /// <summary>What mmc.exe does when the user expands the node.</summary>
         public void Expand()
         {
             OnExpand(new AsyncStatus());
-        }
-
-        /// <summary>What mmc.exe does for the Refresh verb.</summary>
-        public void Refresh()
-        {
-            OnRefresh(new AsyncStatus());
         }
     }
 }

@@ -2,7 +2,8 @@
 // Windows only; not served). Called members only. In remote mode RefreshReport asks the report server
 // at ServerReport.ReportServerUrl for the report through URL access over HTTP (rendered as HTML) and
 // shows the answer as text; a failure raises ReportError with the exception. Local reports are not
-// rendered.
+// rendered. Its layout holds the controls named "SplitContainer", "HeaderTable" and "Show details" (the
+// button that renders the report), which callers look up by name.
 using System;
 using System.Net;
 using System.Windows.Forms;
@@ -19,9 +20,23 @@ namespace Microsoft.Reporting.WinForms
     {
         private readonly TextBox output = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Dock = DockStyle.Fill };
 
+        // The viewer's layout: a split container (named "SplitContainer") with the parameters area on top (a
+        // header "HeaderTable" and the button "Show details" that renders the report, in a panel) and the
+        // report below. Callers find these by name, add their own buttons beside the button and move the
+        // splitter.
+        private readonly SplitContainer split = new SplitContainer { Name = "SplitContainer", Orientation = Orientation.Horizontal, Dock = DockStyle.Fill };
+        private readonly Panel parametersArea = new Panel { Dock = DockStyle.Fill };
+        private readonly Label header = new Label { Name = "HeaderTable", Text = "Parameters", Location = new System.Drawing.Point(4, 4), AutoSize = true };
+        private readonly Button showDetails = new Button { Name = "Show details", Text = "View Report", Location = new System.Drawing.Point(4, 30), Width = 100 };
+
         public ReportViewer()
         {
-            Controls.Add(output);
+            parametersArea.Controls.Add(header);
+            parametersArea.Controls.Add(showDetails);
+            showDetails.Click += delegate { RefreshReport(); };
+            split.Panel1.Controls.Add(parametersArea);
+            split.Panel2.Controls.Add(output);
+            Controls.Add(split);
             Reset();
         }
 
@@ -32,9 +47,6 @@ namespace Microsoft.Reporting.WinForms
         public LocalReport LocalReport { get; private set; }
 
         public bool ShowFindControls { get; set; }
-
-        /// <summary>The text shown for the last refresh (the rendered report or the error).</summary>
-        public string RenderedText { get { return output.Text; } }
 
         public event HyperlinkEventHandler Hyperlink;
 
@@ -62,12 +74,6 @@ namespace Microsoft.Reporting.WinForms
                 if (ReportError != null)
                     ReportError(this, args);
             }
-        }
-
-        protected void OnHyperlink(HyperlinkEventArgs e)
-        {
-            if (Hyperlink != null)
-                Hyperlink(this, e);
         }
     }
 

@@ -51,7 +51,7 @@ namespace Microsoft.Reporting.WinForms
         }
 
         /// <summary>The URL-access address of the report in the given format, with its parameters.</summary>
-        public string RenderUrl(string format)
+        internal string RenderUrl(string format)
         {
             StringBuilder url = new StringBuilder(ReportServerUrl.ToString().TrimEnd('/'));
             url.Append('?').Append(Uri.EscapeDataString(ReportPath ?? string.Empty).Replace("%2F", "/"));
@@ -62,7 +62,7 @@ namespace Microsoft.Reporting.WinForms
             return url.ToString();
         }
 
-        public string Render(string format)
+        internal string Render(string format)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(RenderUrl(format));
             request.UseDefaultCredentials = true;

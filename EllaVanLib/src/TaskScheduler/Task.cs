@@ -12,6 +12,8 @@ namespace EllaVanLib.TaskScheduler
     {
         None = 0,
         Disabled = 4,
+        /// <summary>The Task Scheduler's own name of Disabled (089).</summary>
+        TASK_FLAG_DISABLED = Disabled,
         /// <summary>The product's own mark of a task that an agent runs (093 turns it off to run the task itself).</summary>
         Managed = 0x10000
     }

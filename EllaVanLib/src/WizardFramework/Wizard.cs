@@ -106,6 +106,12 @@ namespace EllaVanLib.WizardFramework
             return true;
         }
 
+        /// <summary>Called when the user goes back from the page; false keeps it (089).</summary>
+        public virtual bool OnPrevious()
+        {
+            return true;
+        }
+
         /// <summary>Called each time the page is shown (156).</summary>
         public virtual void OnActivated()
         {

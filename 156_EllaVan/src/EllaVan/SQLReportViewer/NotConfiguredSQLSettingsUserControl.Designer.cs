@@ -11,6 +11,11 @@ namespace EllaVan.SQLReportViewer
         private System.ComponentModel.IContainer components;
         private LinkLabel settingAndProfileLinkLabel = null;
         private ReportView view;
+        public NotConfiguredSQLSettingsUserControl()
+        {
+            InitializeComponent();
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && this.components != null)

@@ -25,6 +25,12 @@ namespace EllaVan.SQLReportViewer
         private IContainer components;
         private WebBrowser webBrowser;
 
+        public ReportFolderUserControl()
+        {
+            InitializeComponent();
+            InitializeInstallPathSettings();
+        }
+
         private void InitializeInstallPathSettings()
         {
             installPathSettings = new InstallPathSettings();

@@ -25,6 +25,11 @@ namespace EllaVan.SQLReportViewer
 
         #region Constructors, Initialization
 
+        public ReportUserControl()
+        {
+            InitializeComponent();
+        }
+
         #region Old Constructors
         /// <summary>
         /// view_ must be assigned before the buttons are added, because AddCreateSubscriptionButton

@@ -19,6 +19,12 @@ namespace EllaVan.SQLReportViewer.Reports
       Load += NavigationLinkParametersForm_Load;
       }
 
+    public NavigationLinkParametersForm( NavigationLinkParametersConfiguration configuration )
+      : this( )
+      {
+      Configuration = configuration;
+      }
+
     private void NavigationLinkParametersForm_Load( object sender, EventArgs e )
       {
       try

@@ -32,6 +32,11 @@ namespace EllaVan.SQLReportViewer.Subscription
         private Button btnDelete;
         private ColumnHeader colReport;
 
+		public RootSubscriptionUserControl()
+		{
+			InitializeComponent();
+		}
+
 		public void Initialize(FormView view)
 		{
             // to make license control identical for Console and Tasks

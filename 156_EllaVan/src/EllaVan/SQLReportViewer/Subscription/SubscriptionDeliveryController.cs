@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EllaVan.SubscriptionHelper;
+using SMTPSettings = EllaVan.SubscriptionHelper.SMTPSettings;
 using System.Diagnostics;
 using System.IO;
 using System.Xml.Serialization;

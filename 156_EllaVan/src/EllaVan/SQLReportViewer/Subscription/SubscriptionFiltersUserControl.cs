@@ -72,7 +72,7 @@ namespace EllaVan.SQLReportViewer.Subscription
 			checkBox1 = new System.Windows.Forms.CheckBox();
 			panel = new System.Windows.Forms.Panel();
 			backgroundWorker1 = new System.ComponentModel.BackgroundWorker();
-			reportFiltersUserControl1 = new EllaVan.SQLReportViewer.Subscription.ReportFiltersUserControl();
+			reportFiltersUserControl1 = new EllaVan.SQLReportViewer.ReportFiltersUserControl();
 			panel.SuspendLayout();
 			this.SuspendLayout();
 			//comboBoxExtensions

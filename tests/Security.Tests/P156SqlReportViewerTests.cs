@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using EllaVan.ChangeReporterConfigurator;
+using EllaVan.ChangeReporterProviderInterfaces;
+using EllaVan.SQLReportViewer;
+using EllaVan.SQLReportViewer.Subscription;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// 156 SQL Report Viewer: the report tree a provider's report folder gives (read as the console expands
+    /// it) and the report server it is checked against (SOAP over HTTP to the configured address), and the
+    /// subscription wizard's rule that reports in backup folders (marked by BackupReportsSetupAction) are
+    /// not offered.
+    /// </summary>
+    [Collection("AuditCoreData")]
+    public class P156SqlReportViewerTests : AuditCoreTestBase
+    {
+        private const string Rdl = "<Report xmlns=\"http://schemas.microsoft.com/sqlserver/reporting/2005/01/reportdefinition\"><Body>{0}</Body></Report>";
+
+        // The provider's report folder: Reports/<provider name> in the program folder.
+        private static string ReportFolder(ProviderReference reference)
+        {
+            return Path.Combine(new ReportsManager(reference).BaseDirectory, reference.ProviderName);
+        }
+
+        private ProviderReference ExchangeReference()
+        {
+            var provider = new EllaVan.ExchangeChangeReporterProvider.ChangeReporterProvider();
+            var configurator = new ChangeReporterConfigurator();
+            configurator.Configuration.Settings.RepositorySettings.StoreDataPath = Path.Combine(DataFolder, "store") + Path.DirectorySeparatorChar;
+            var reference = new ProviderReference(configurator, provider, new ManagedObject { Name = "corp.local", DisplayName = "DC=corp,DC=local" });
+            configurator.MetaProviders[provider.ProviderType.ProviderName] = reference;
+            return reference;
+        }
+
+        private static void WriteReport(string folder, string name, string body)
+        {
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, name + ".rdl"), string.Format(Rdl, body));
+        }
+
+        [Fact]
+        public void ReportTreeComesFromTheReportFolderAndIsCheckedOnTheReportServer()
+        {
+            var reference = ExchangeReference();
+            string folder = ReportFolder(reference);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            WriteReport(folder, "Summary", "<Textbox Name=\"T\"/>");
+            WriteReport(Path.Combine(folder, "Audit"), "By User", "<Chart Name=\"C\"/>");
+            var requests = new List<string>();
+            int port;
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/ReportServer/");
+            listener.Start();
+            var server = new Thread(() =>
+            {
+                // The report server's web service: ListChildren of "/" holds folder Exchange, of "/Exchange" report Summary.
+                try
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                        string item = Regex.Match(body, "<Item>([^<]*)</Item>").Groups[1].Value;
+                        lock (requests) requests.Add(context.Request.Url.AbsolutePath + " " + context.Request.Headers["SOAPAction"] + " " + item);
+                        string child = item == "/" ? "Exchange" : "Summary";
+                        byte[] answer = Encoding.UTF8.GetBytes(
+                            "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>" +
+                            "<ListChildrenResponse xmlns=\"http://schemas.microsoft.com/sqlserver/2005/06/30/reporting/reportingservices\"><CatalogItems>" +
+                            "<CatalogItem><Name>" + child + "</Name><Path>" + item.TrimEnd('/') + "/" + child + "</Path><Type>Folder</Type></CatalogItem>" +
+                            "</CatalogItems></ListChildrenResponse></soap:Body></soap:Envelope>");
+                        context.Response.ContentType = "text/xml; charset=utf-8";
+                        context.Response.OutputStream.Write(answer, 0, answer.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (HttpListenerException) { }
+                catch (ObjectDisposedException) { }
+            }) { IsBackground = true };
+            server.Start();
+            try
+            {
+                var root = new NodeReportFolder(reference.ProviderLicInfo, reference);
+                root.Expand();
+
+                Assert.Equal(new[] { "Audit:NodeReportFolder", "Summary:ReportNode" }, root.Children.Select(c => c.DisplayName + ":" + c.GetType().Name).ToArray());
+                Report summary = root.ReportFolder.Reports.Single();
+                Assert.Equal("/Exchange/Summary", SRSReporting.ReportSRSPath(summary));
+                Assert.Equal(ReportType.Chart, new ReportsManager(reference).LoadReportList().Single(r => r.Name == "By User").Type);
+
+                reference.SQLReportingSettings.SRSReportServer = "http://127.0.0.1:" + port + "/ReportServer";
+                using (var client = new ReportServerClient())
+                {
+                    client.Connect(reference.SQLReportingSettings.SRSReportServer);
+                    Assert.True(client.ItemExists(summary));
+                }
+                string action = "http://schemas.microsoft.com/sqlserver/2005/06/30/reporting/reportingservices/ListChildren";
+                // Connect checks the server (its root), then the report's folder and the report are looked up.
+                string asmx = "/ReportServer/ReportService2005.asmx \"" + action + "\" ";
+                Assert.Equal(new[] { asmx + "/", asmx + "/", asmx + "/Exchange" }, requests.ToArray());
+            }
+            finally
+            {
+                listener.Close();
+                Directory.Delete(Path.GetDirectoryName(folder), true);
+            }
+        }
+
+        [Fact]
+        public void SubscriptionWizardOffersNoReportFromABackupFolder()
+        {
+            var reference = ExchangeReference();
+            string folder = ReportFolder(reference);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            WriteReport(folder, "Summary", "<Textbox Name=\"T\"/>");
+            WriteReport(Path.Combine(folder, "Audit"), "By User", "<Textbox Name=\"T\"/>");
+            WriteReport(Path.Combine(folder, "Audit_backup"), "By User Old", "<Textbox Name=\"T\"/>");
+            try
+            {
+                // Mono cannot make the flag file hidden (ArgumentException); the file is made before that.
+                try { BackupReportsSetupAction.BackupFolderInfo.MarkBackupFolder(Path.Combine(folder, "Audit_backup")); }
+                catch (ArgumentException) { }
+                var wizard = new SubscriptionWizard(((ChangeReporterConfigurator)reference.ChangeReporterConfigurator).Configuration, reference);
+                using (var sheet = wizard.CreateSheet())
+                {
+                    ComboBox reports = Find<ComboBox>(sheet.Pages[0]).Single();
+                    Assert.Equal(new[] { "By User", "Summary" }, reports.Items.Cast<Report>().Select(r => r.Name).ToArray());
+                }
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(folder), true);
+            }
+        }
+
+        private static IEnumerable<T> Find<T>(Control parent) where T : Control
+        {
+            foreach (Control control in parent.Controls)
+            {
+                if (control is T found)
+                    yield return found;
+                foreach (T inner in Find<T>(control))
+                    yield return inner;
+            }
+        }
+    }
+}
