@@ -3,6 +3,16 @@ using System;
 namespace Ellavan.DataClassification.Core
 {
 
+	/// <summary>
+	/// Whatever a wrapped reader call threw, rewrapped by DataClassificationDataReader.
+	/// </summary>
+	public class DataClassificationDataReaderException : Exception
+	{
+		public DataClassificationDataReaderException(Exception exc) : base(exc.Message, exc)
+		{
+		}
+	}
+
 	public class DataClassificationDataWriterException : Exception
 	{
 		private readonly ErrorType m_type;

@@ -260,7 +260,7 @@ namespace Ellavan.DataClassification.Core
         }
 
         public HashSet<DataClassificationObject> ReadNewDataObjects(int startingRowNumber, int rowCountPerPage, DateTime classifyDateTime, IEnumerable<DataClassificationObject> supportedSources)
-            => ReadNewDataObjects(supportedSources).ReadPage(startingRowNumber, rowCountPerPage, classifyDateTime);
+            => ReadNewDataObjects(supportedSources).ReadPage(startingRowNumber, startingRowNumber + rowCountPerPage, classifyDateTime);
 
         /// <summary>
         /// Despite its name, this builds a page reader used for normal, new and deleted object
@@ -444,14 +444,14 @@ namespace Ellavan.DataClassification.Core
         {
             // Pages by row number: startingRowNumber marks the first row and rowCountPerPage the
             // size of the page.
-            var result = ReadNewDataObjects(supportedSources).ReadPage(startingRowNumber, rowCountPerPage);
+            var result = ReadNewDataObjects(supportedSources).ReadPage(startingRowNumber, startingRowNumber + rowCountPerPage);
             return result;
         }
         private HashSet<DataClassificationObject> ReadDeletedDataObjectsPage(int startingRowNumber, int rowCountPerPage, IEnumerable<DataClassificationObject> supportedSources)
         {
             // Returns a page of objects marked for deletion, using the same row numbering as other
             // pages.
-            var result = ReadNewDataObjects(supportedSources).ReadPageToDelete(startingRowNumber, rowCountPerPage);
+            var result = ReadNewDataObjects(supportedSources).ReadPageToDelete(startingRowNumber, startingRowNumber + rowCountPerPage);
             return result;
         }
 

@@ -334,6 +334,17 @@ namespace Ellavan.DataClassification.Core
             }
         }
 
+        private void InsertDataUnsafe(DiscoveryScanWriterQuery insertQuery)
+        {
+            using (var cmd = new SqlCommandCreator())
+            {
+                var command = cmd.Create(connection, insertQuery.Text,
+                    this.Configuration.CoreConfiguration.MatchingSettings.SqlCommandTimeout);
+                command.Parameters.AddRange(insertQuery.Parameters);
+                command.ExecuteNonQuery();
+            }
+        }
+
         private void UpdateLastDataObjectIndex(IEnumerable<DataClassificationObject> dataObjects)
         {
             // The input is made into a list first so that the shifted indexes are kept on the same
@@ -357,9 +368,9 @@ namespace Ellavan.DataClassification.Core
             object value = null;
             long result = 0;
 
-            // A complete or undefined upload starts numbering from zero; only other modes continue
+            // A complete upload or none starts numbering from zero; only other modes continue
             // from the row count of the existing objects table.
-            if (this.TableNamesAccessor.DataDiscoveryUpload == DataDiscoveryUploadMode.Complete || this.TableNamesAccessor.DataDiscoveryUpload == DataDiscoveryUploadMode.Undefined)
+            if (this.TableNamesAccessor.DataDiscoveryUpload == DataDiscoveryUploadMode.ForceCompleteUpdate || this.TableNamesAccessor.DataDiscoveryUpload == DataDiscoveryUploadMode.NoNeedUpdate)
                 return result;
 
             using (var cmd = new SqlCommandCreator())
@@ -513,7 +524,7 @@ namespace Ellavan.DataClassification.Core
 
         protected bool HasCompleteUpdate()
         {
-            return TableNamesAccessor.DataDiscoveryUpload == DataDiscoveryUploadMode.Complete;
+            return TableNamesAccessor.DataDiscoveryUpload == DataDiscoveryUploadMode.ForceCompleteUpdate;
         }
 
         private void UpdateInitializeBulkCopy(string storedProcedureName)
@@ -778,7 +789,7 @@ namespace Ellavan.DataClassification.Core
 
                 row[DataObjectClassificationTableColumn.DataClassID] = classId;
                 row[DataObjectClassificationTableColumn.DataObjectID] = prevObject.Index;
-                // The phase is stored as a bool, true for any status other than Original, in a
+                // The phase is stored as a bool, true for any status other than New, in a
                 // column typed as long.
                 row[DataObjectClassificationTableColumn.UploadPhase] = GetPhaseAsNumber(prevObject);
 
@@ -789,7 +800,7 @@ namespace Ellavan.DataClassification.Core
         private bool GetPhaseAsNumber(DataClassificationObject dcObject)
         {
             return
-                dcObject.UploadStatus != SearchDS.DataClassificationResults.UploadStatus.Original;
+                dcObject.UploadStatus != DataDiscoveryObjectUploadStatus.New;
         }
 
         private void CreateOrUpdateDataDiscoveryDatabase()
@@ -860,7 +871,7 @@ namespace Ellavan.DataClassification.Core
 
         private void TraceSqlServerVersion(SqlConnection connection)
         {
-            connection.TraceSqlServerConnectionVersion("Data discovery database version", LogWriter);
+            SqlServerTraceHelper.TraceSqlServerConnectionVersion(connection, "Data discovery database version", LogWriter);
         }
     }
 }

@@ -115,8 +115,8 @@ namespace Ellavan.DataClassification.Core
         {
             this.LogWriter.TraceInformation("Monitoring plan configuration changed.");
 
-            // None means no difference; any other upload mode goes on to update the plans.
-            if (this.AreMonitoringPlanItemsChanged() == DataDiscoveryUploadMode.None)
+            // NoNeedUpdate means no difference; any other upload mode goes on to update the plans.
+            if (this.AreMonitoringPlanItemsChanged() == DataDiscoveryUploadMode.NoNeedUpdate)
                 return;
 
             this.CopyConfigurationAndUpdateMonitoringPlansInternal(this.BackupConfiguration);
@@ -141,7 +141,7 @@ namespace Ellavan.DataClassification.Core
         {
             var dataDiscoveryConfiguration = this.dataDiscoveryConfigurationReader.ReadConfiguration();
             var isChanged = this.AreMonitoringPlanItemsEqual(dataDiscoveryConfiguration);
-            if (isChanged == DataDiscoveryUploadMode.None)
+            if (isChanged == DataDiscoveryUploadMode.NoNeedUpdate)
                 return isChanged;
 
             this.copyConfiguration.Copy(dataDiscoveryConfiguration.UserConfiguration.EllavanAuditorSettings.MonitoringPlanConfiguration,
@@ -152,7 +152,7 @@ namespace Ellavan.DataClassification.Core
 
         /// <summary>
         /// Compares the backup's plans with the freshly read ones and returns
-        /// DataDiscoveryUploadMode.None when they match.
+        /// DataDiscoveryUploadMode.NoNeedUpdate when they match.
         /// </summary>
         private DataDiscoveryUploadMode AreMonitoringPlanItemsEqual(DataDiscoveryConfiguration configuration)
         {

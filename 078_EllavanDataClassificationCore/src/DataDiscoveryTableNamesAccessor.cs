@@ -59,7 +59,7 @@ namespace Ellavan.DataClassification.Core
 		{
 			// Every instance starts with upload off, so the main table names are returned until
 			// Update is called.
-			this.SetDataDiscoveryUpload(DataDiscoveryUploadMode.Off);
+			this.SetDataDiscoveryUpload(DataDiscoveryUploadMode.NoNeedUpdate);
 
 			// Null becomes empty here, but the upload names below are built from the raw argument,
 			// so a null name gives just "_Upload".
@@ -107,14 +107,14 @@ namespace Ellavan.DataClassification.Core
 
 
         /// <summary>
-        /// Only Off picks the main table; every other upload mode picks the upload table.
+        /// Only NoNeedUpdate picks the main table; every other upload mode picks the upload table.
         /// </summary>
         public string DataObjectsTableName =>
-			DataDiscoveryUpload == DataDiscoveryUploadMode.Off ? this.dcObjectTableName : this.dcTempObjectTableName;
+			DataDiscoveryUpload == DataDiscoveryUploadMode.NoNeedUpdate ? this.dcObjectTableName : this.dcTempObjectTableName;
 
 
 		public string DataObjectReferencesTableName =>
-			DataDiscoveryUpload == DataDiscoveryUploadMode.Off
+			DataDiscoveryUpload == DataDiscoveryUploadMode.NoNeedUpdate
 				? this.dcReferenceTableName
 				: this.dcTempReferenceTableName;
 
@@ -151,6 +151,8 @@ namespace Ellavan.DataClassification.Core
 
 		public string RenameMonitoringPlansProcedureName => this.renameMonitoringPlansProcedureName;
 
+
+		public string StoredProcedureParameterAuditorIDName => DataClassificationTableNames.StoredProcedureParameterAuditorID;
 
 		public int StoredProcedureParameterAuditorID => this.storedProcedureParameterAuditorId;
 	}

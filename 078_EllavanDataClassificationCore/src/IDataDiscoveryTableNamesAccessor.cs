@@ -49,5 +49,7 @@ namespace Ellavan.DataClassification.Core
         /// The auditor identifier stored procedure parameter.
         /// </value>
         int StoredProcedureParameterAuditorID { get; }
+
+        string StoredProcedureParameterAuditorIDName { get; }
     }
 }

@@ -1,5 +1,6 @@
 using Ellavan.CommonAPI.Common;
 using System;
+using Ellavan.Common.Services.Impersonation;
 
 namespace Ellavan.DataClassification.Core
 {

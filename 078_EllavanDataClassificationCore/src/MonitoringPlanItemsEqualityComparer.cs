@@ -29,8 +29,8 @@ namespace Ellavan.DataClassification.Core
         #region Public Members
 
         /// <summary>
-        /// Reset when the items or the plan identities differ, ConfigurationOnly when only plan
-        /// names differ, None when all match.
+        /// ForceCompleteUpdate when the items or the plan identities differ, MonitoringPlanUpdate
+        /// when only plan names differ, NoNeedUpdate when all match.
         /// </summary>
         public DataDiscoveryUploadMode Equals(IEnumerable<MonitoringPlan> monitoringPlans, IEnumerable<MonitoringPlan> monitoringPlans2)
         {
@@ -46,26 +46,26 @@ namespace Ellavan.DataClassification.Core
             Log(monitoringPlans2Ordered, monitoringPlans2Items);
 
             // Except works on distinct values, so duplicate items or a different number of copies
-            // of an item do not cause Reset; only an item present on one side alone does.
+            // of an item do not force a complete update; only an item present on one side alone does.
             if (monitoringPlans2Items.Except(monitoringPlansItems).Any() || monitoringPlansItems.Except(monitoringPlans2Items).Any())
             {
-                return DataDiscoveryUploadMode.Reset;
+                return DataDiscoveryUploadMode.ForceCompleteUpdate;
             }
 
-            // A different count, Guid or database name in any pair also forces Reset.
+            // A different count, Guid or database name in any pair also forces a complete update.
             if (!monitoringPlansOrdered.SequenceEqual(monitoringPlans2Ordered, MonitoringPlanEqualityComparer))
             {
-                return DataDiscoveryUploadMode.Reset;
+                return DataDiscoveryUploadMode.ForceCompleteUpdate;
             }
 
             // Reached only when the Guid and database check above passed; the repeated check keeps
             // this branch tied to that rule.
             if (monitoringPlansOrdered.SequenceEqual(monitoringPlans2Ordered, MonitoringPlanEqualityComparer) && !monitoringPlansOrdered.SequenceEqual(monitoringPlans2Ordered, MonitoringPlanNameEqualityComparer))
             {
-                return DataDiscoveryUploadMode.ConfigurationOnly;
+                return DataDiscoveryUploadMode.MonitoringPlanUpdate;
             }
 
-            return DataDiscoveryUploadMode.None;
+            return DataDiscoveryUploadMode.NoNeedUpdate;
         }
 
         private void Log(IEnumerable<MonitoringPlan> monitoringPlans, IEnumerable<string> itemsConverted)

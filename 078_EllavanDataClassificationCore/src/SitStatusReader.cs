@@ -87,7 +87,7 @@ namespace Ellavan.DataClassification.Core
 
         private bool TestIfWorkFinished(SitState x)
         {
-            return x == SitState.Finished;
+            return x == SitState.Completed;
         }
 
         private bool TestIfExistSitDataInCache(IEnumerable<SitSessionStatus> lastSit, IEnumerable<SitSessionStatus> cacheSit)

@@ -4,8 +4,8 @@ using System;
 namespace Ellavan.DataClassification.Core
 {
     /// <summary>
-    /// Turns a page-reader exception caused by a timeout into a Repeat response, so the operation
-    /// is retried; every other exception gets the default response.
+    /// Turns a page-reader exception caused by a timeout into SqlPageReaderTimeout, so the
+    /// operation is retried with a smaller page; every other exception is Unhandled.
     /// </summary>
     internal class SqlTimeoutExceptionHandler : IDataClassificationExceptionHandler
     {
@@ -18,14 +18,14 @@ namespace Ellavan.DataClassification.Core
         {
             if (!(exception is DataObjectsSqlPageReaderException))
             {
-                return ExceptionResponse.Default;
+                return ExceptionResponse.Unhandled;
             }
             DataObjectsSqlPageReaderException reverseApiException = (DataObjectsSqlPageReaderException)exception;
             if (!reverseApiException.HasTimeoutException())
             {
-                return ExceptionResponse.Default;
+                return ExceptionResponse.Unhandled;
             }
-            return ExceptionResponse.Repeat;
+            return ExceptionResponse.SqlPageReaderTimeout;
         }
     }
 }

@@ -205,7 +205,7 @@ namespace Ellavan.DataClassification.Core
             using (DataClassificationWriter)
             {
                 DataClassificationWriter.Open();
-                DataClassificationWriter.UploadSitData(DataDiscoveryUploadMode.FullUpload);
+                DataClassificationWriter.UploadSitData(DataDiscoveryUploadMode.ForceCompleteUpdate);
             }
         }
 
@@ -253,7 +253,7 @@ namespace Ellavan.DataClassification.Core
         private void DoUpload()
         {
             LogWriter.TraceInformation("Upload data...");
-            TableNamesAccessor.Update(DataDiscoveryUploadMode.FullUpload);
+            TableNamesAccessor.Update(DataDiscoveryUploadMode.ForceCompleteUpdate);
 
             // The using blocks dispose the injected reader, writer and caches at the end of the
             // run, yet the same instances are kept in the fields and used by later calls.
@@ -322,7 +322,7 @@ namespace Ellavan.DataClassification.Core
         private void DoIncrementalUpload(LastScanStatus lastScanStatus)
         {
             LogWriter.TraceInformation("Incremental upload of data...");
-            TableNamesAccessor.Update(DataDiscoveryUploadMode.IncrementalUpload);
+            TableNamesAccessor.Update(DataDiscoveryUploadMode.IncrementalUpdate);
 
             using (var reader = DataClassificationDataReader)
             using (var writer = DataClassificationWriter)
@@ -382,7 +382,7 @@ namespace Ellavan.DataClassification.Core
 
         private void UpdateAddedObjects(int addedObjectsCount)
         {
-            UploadSitData(DataDiscoveryUploadMode.IncrementalUpload);
+            UploadSitData(DataDiscoveryUploadMode.IncrementalUpdate);
             UpdateNewDataObjectsCount(addedObjectsCount);
             DeleteHiddenRecords();
         }
@@ -495,7 +495,7 @@ namespace Ellavan.DataClassification.Core
 
         private void UpdateNewDataObjectsCount(int idDataObjectsCount)
         {
-            UpdateCountByClassesInWriter(UpdateObjectsCountAction.Add, idDataObjectsCount);
+            UpdateCountByClassesInWriter(UpdateObjectsCountAction.ToUpdate, idDataObjectsCount);
             DataClassificationWriter.Update(NewObjectsPathsCache.Paths);
         }
 
@@ -588,7 +588,7 @@ namespace Ellavan.DataClassification.Core
 
             pathsCache.Update(dataObjects);
             DataClassificationWriter.UpdateToDelete(pathsCache.Paths);
-            UpdateCountByClassesInWriter(UpdateObjectsCountAction.Delete, dataObjects.Count);
+            UpdateCountByClassesInWriter(UpdateObjectsCountAction.ToDelete, dataObjects.Count);
 
             NewObjectsPathsCache.Update(dataObjects);
         }
@@ -676,7 +676,7 @@ namespace Ellavan.DataClassification.Core
                 // Only a timeout that asks for a retry, while the page can still shrink, is
                 // absorbed; once the page is at its minimum the exception is rethrown, so retries
                 // are bounded.
-                if (TimeoutExceptionHandler.Handle(e) == ExceptionResponse.Retry && !PageBatchReader.HasMinimumPageBatch())
+                if (TimeoutExceptionHandler.Handle(e) == ExceptionResponse.SqlPageReaderTimeout && !PageBatchReader.HasMinimumPageBatch())
                 {
                     PageBatchReader.Recalculate();
                     recalculatePageBatch = true;

@@ -79,7 +79,7 @@ namespace Ellavan.DataClassification.Core
 
         private string GetConnectionString()
         {
-            return SqlConnectionCreator.Create(Configuration.UserConfiguration.EllavanAuditorSettings.Connection, StateInTimeDatabaseConstants.DatabaseName);
+            return SqlConnectionCreator.Create(Configuration.UserConfiguration.EllavanAuditorSettings.Connection, DataClassificationDatabaseConstants.SitDatabaseName);
         }
 
         /// <summary>

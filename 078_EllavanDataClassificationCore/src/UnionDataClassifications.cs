@@ -12,7 +12,7 @@ namespace Ellavan.DataClassification.Core
         /// <summary>
         /// True when the object has at least one id that is not already in the given set.
         /// </summary>
-        public static bool HasNewClassifications(DataClassificationObject dcObject, IEnumerable<int> classifications)
+        public static bool HasNewClassifications(this DataClassificationObject dcObject, IEnumerable<int> classifications)
         {
             return dcObject.Classifications.Except(classifications).Any();
         }
@@ -25,7 +25,7 @@ namespace Ellavan.DataClassification.Core
         /// <summary>
         /// Replaces the folder's list with a new list rather than changing it in place.
         /// </summary>
-        public static void Union(DataClassificationObject dcFolder, DataClassificationObject dcObject)
+        public static void Union(this DataClassificationObject dcFolder, DataClassificationObject dcObject)
         {
             dcFolder.Classifications = Union(dcFolder.Classifications, dcObject).ToList();
         }

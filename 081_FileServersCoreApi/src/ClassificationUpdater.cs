@@ -55,9 +55,9 @@ internal sealed class ClassificationUpdater
                 item.SourcePageId = pageObject.PageId;
                 this.dPlanDataUpdater.Update(item);
                 ObjectIndentLevel.Update(item);
-                // Storage mode marks items NotStored; any other upload mode marks them
-                // NotUploaded.
-                item.UploadStatus = this.daccessor.DataDiscoveryUpload == DataDiscoveryUploadMode.StorageMode ? DataDiscoveryObjectUploadStatus.NotStored : DataDiscoveryObjectUploadStatus.NotUploaded;
+                // An incremental upload marks items IncrementalUpdate; any other upload mode marks
+                // them New.
+                item.UploadStatus = this.daccessor.DataDiscoveryUpload == DataDiscoveryUploadMode.IncrementalUpdate ? DataDiscoveryObjectUploadStatus.IncrementalUpdate : DataDiscoveryObjectUploadStatus.New;
             }
             else
             {

@@ -1,4 +1,5 @@
 using Ellavan.CommonAPI.Common;
+using Ellavan.CommonAPI.Interfaces;
 using Ellavan.DataClassification;
 using Ellavan.DataClassification.Core;
 using Ellavan.DataClassification.Interfaces;
@@ -7,6 +8,15 @@ namespace Ellavan.DDC.FileServersCore
 {
 	public class FileServersDataClassificationEventsObserver : DataClassificationEventsObserver
 	{
+		public FileServersDataClassificationEventsObserver(DataDiscoveryConfiguration configuration, IStateInTimeDataMatcher stateInTimeDataMatcher,
+			IDataClassificationStatusReader statusReader, IDataClassificationStatusWriter statusWriter, IWorkerController workerController,
+			IMemoryManagement memoryManagement, ISitStatusReader sitStatusReader, IDataClassificationVersionValidator versionValidator,
+			IDataDiscoveryDataSourceSupportedProperties supportedProperties, ILogWriter logWriter, IThrottlingCommonEventLogger eventLogger)
+			: base(configuration, stateInTimeDataMatcher, statusReader, statusWriter, workerController, memoryManagement, sitStatusReader,
+				versionValidator, supportedProperties, logWriter, eventLogger)
+		{
+		}
+
 		protected override bool OnShouldUploadData(LastScanStatus lastScanStatus, out DataDiscoveryUploadMode dataDiscoveryUpload)
 		{
 			return base.OnShouldUploadData(lastScanStatus, out dataDiscoveryUpload);
@@ -17,11 +27,11 @@ namespace Ellavan.DDC.FileServersCore
 			// A full plan change restarts the observer; a SIT-only change keeps it running and
 			// refreshes the matcher's plans.
 			var planChangedStatus = this.HasNewMonitoringPlans();
-			if (planChangedStatus == DataDiscoveryUploadMode.Full)
+			if (planChangedStatus == DataDiscoveryUploadMode.ForceCompleteUpdate)
 			{
 				this.Restart();
 			}
-			else if (planChangedStatus == DataDiscoveryUploadMode.SitDataOnly)
+			else if (planChangedStatus == DataDiscoveryUploadMode.MonitoringPlanUpdate)
 			{
 				// HasUploadData stays true only while the matcher updates and is reset to false
 				// when the scope is disposed.

@@ -84,12 +84,12 @@ namespace Ellavan.DDC.FileServersCore
 			using (var diagnostic = new SqlOperationScope(LogWriter))
 			{
 				// The procedure takes 1 for a full upload and 2 for every other mode, including
-				// SitDataOnly.
+				// MonitoringPlanUpdate.
 				var uploadMode = 
 					SqlCommandCreator.CreateParameter(
 						"@uploadDataType",
 						SqlDbType.Int,
-						dataDiscoveryUpload == DataDiscoveryUploadMode.Full
+						dataDiscoveryUpload == DataDiscoveryUploadMode.ForceCompleteUpdate
 							? 1
 							: 2
 					);

@@ -6,6 +6,11 @@ namespace Ellavan.DDC.FileServersCore
 
 	public class FileServersDataRecordConvertor : DataRecordConvertor<DataClassificationObject>
 	{
+		public FileServersDataRecordConvertor(IDataDiscoveryTableNamesAccessor tableNamesAccessor, IDcObjectTypesQueryBuilder typesQueryBuilder)
+			: base(tableNamesAccessor, typesQueryBuilder)
+		{
+		}
+
 		/// <summary>
 		/// Depth is set right after conversion, so every converted object leaves with an
 		/// IndentLevel.

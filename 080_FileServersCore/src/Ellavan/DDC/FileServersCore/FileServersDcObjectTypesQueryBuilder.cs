@@ -7,6 +7,11 @@ namespace Ellavan.DDC.FileServersCore
 	{
 		public static int SourceTypeId = 102;
 
+		public FileServersDcObjectTypesQueryBuilder()
+			: base(_topFolderTypes, _folderTypes)
+		{
+		}
+
 		private readonly static HashSet<int> _topFolderTypes = new HashSet<int>
 		{
 			101, 111

@@ -35,7 +35,7 @@ namespace Ellavan.DDC.FileServersCore
 			{
 				// Only the first part takes the parser prefix; later parts are joined with
 				// backslashes.
-				sb.AppendFormat(@"{0}\{1}", i > 0 ? @"\" : prefix, parts[i]);
+				sb.AppendFormat("{0}{1}", i > 0 ? @"\" : prefix, parts[i]);
 				if (i == 0)
 				{
 					continue;

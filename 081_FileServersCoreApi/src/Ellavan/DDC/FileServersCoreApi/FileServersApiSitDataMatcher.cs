@@ -246,7 +246,7 @@ namespace Ellavan.DDC.FileServersCoreApi
             using (DataClassificationWriter)
             {
                 DataClassificationWriter.Open();
-                DataClassificationWriter.UploadSitData(DataDiscoveryUploadMode.DataRecreate);
+                DataClassificationWriter.UploadSitData(DataDiscoveryUploadMode.ForceCompleteUpdate);
             }
         }
 
@@ -260,7 +260,7 @@ namespace Ellavan.DDC.FileServersCoreApi
             LogWriter.TraceInformation(DiscoveryScanProgress.Stage5);
 
             // Table names are switched to recreate mode before the writer is opened.
-            TableNamesAccessor.Update(DataDiscoveryUploadMode.DataRecreate);
+            TableNamesAccessor.Update(DataDiscoveryUploadMode.ForceCompleteUpdate);
 
             // Each of these dependencies is disposed when the full upload ends, even though they
             // are injected and stored in properties. The same instances are not reusable after
@@ -588,7 +588,7 @@ namespace Ellavan.DDC.FileServersCoreApi
         {
             // The class counts are increased by the number of objects uploaded in this run, and
             // then the paths cached during it are applied.
-            UpdateObjectsCountByClasses(UpdateObjectsCountAction.Add, dataObjectsCount);
+            UpdateObjectsCountByClasses(UpdateObjectsCountAction.ToUpdate, dataObjectsCount);
             DataClassificationWriter.Update(NewObjectsPathsCache.Paths);
         }
 
