@@ -30,6 +30,15 @@ internal sealed class ArchiveInitialCompletionManager : InitialCompletionManager
 	}
 
 	/// <summary>
+	/// Completion is derived from archive contents, so it cannot be set from outside and this
+	/// always throws (as in 006's copy of this class).
+	/// </summary>
+	public override void SetInitialCompleted(ScopeCommonSettings scopeCommonSettings)
+	{
+		throw new NotSupportedException();
+	}
+
+	/// <summary>
 	/// Both conditions are required: a recorded last full collection time later than
 	/// DateTime.MinValue and a collected snapshot.
 	/// </summary>

@@ -4,7 +4,7 @@ using Ellavan.ADA.Common;
 
 sealed class ChangeDetailMatcher : DetailsFilterBase
 {
-	public override bool NeedsFiltering(ADChangeDetails Change)
+	public override bool MatchesDetails(ADChangeDetails Change)
 	{
 		// All four must hold: matching full name, matching omit detail, event origin, name-only
 		// display.
@@ -18,11 +18,11 @@ sealed class ChangeDetailMatcher : DetailsFilterBase
 
 	protected override bool IsRelevant(ADChangeDetails Change)
 	{
-		if (NeedsFiltering(Change))
+		if (MatchesDetails(Change))
 			return true;
 		// Falls back to ChangeDetailsMatcher when this rule does not apply.
 		ChangeDetailsMatcher _helper = new ChangeDetailsMatcher();
 
-		return _helper.NeedsFiltering(Change);
+		return _helper.MatchesDetails(Change);
 	}
 }

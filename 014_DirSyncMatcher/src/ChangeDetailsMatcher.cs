@@ -9,7 +9,7 @@ internal sealed class ChangeDetailsMatcher : DetailsFilterBase
 	/// Matches only details not raised from an event, where either the full or the short property
 	/// name equals the resource string, compared ignoring case.
 	/// </summary>
-	public override bool IsGroupAttributeChanged(ADChangeDetails details)
+	public override bool MatchesDetails(ADChangeDetails details)
 	{
 		return (details.strPropName_Full.Equals(StringResources.GetString(-1000466849), StringComparison.OrdinalIgnoreCase) ||
 				details.strPropName.Equals(StringResources.GetString(-1000466849), StringComparison.OrdinalIgnoreCase))
@@ -18,11 +18,11 @@ internal sealed class ChangeDetailsMatcher : DetailsFilterBase
 
 	/// <summary>
 	/// Relevance is decided by a ChangeDetailMatcher, not by this class's own
-	/// IsGroupAttributeChanged.
+	/// MatchesDetails.
 	/// </summary>
 	protected override bool IsRelevant(ADChangeDetails details)
 	{
 		ChangeDetailMatcher changeDetailMatcher = new ChangeDetailMatcher();
-		return changeDetailMatcher.IsGroupAttributeChanged(details);
+		return changeDetailMatcher.MatchesDetails(details);
 	}
 }

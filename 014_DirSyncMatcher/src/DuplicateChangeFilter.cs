@@ -55,7 +55,7 @@ internal sealed class DuplicateChangeFilter : IChangeFilter
 
         // Only details this rule applies to are removal candidates; other details never make the
         // record fully covered.
-        List<ADChangeDetails> candidates = mod.arrDetails.Cast<ADChangeDetails>().Where(matcher.AppliesTo).ToList();
+        List<ADChangeDetails> candidates = mod.arrDetails.Cast<ADChangeDetails>().Where(matcher.MatchesDetails).ToList();
         if (candidates.Count == 0)
             return false;
 

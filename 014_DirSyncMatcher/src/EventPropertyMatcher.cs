@@ -4,7 +4,7 @@ using Ellavan.ADA.Common;
 
 sealed class EventPropertyMatcher : DetailsFilterBase
 {
-	public override bool NeedsFiltering(ADChangeDetails Change)
+	public override bool MatchesDetails(ADChangeDetails Change)
 	{
 		// Either the full or the short property name may match; only non-event changes are then
 		// filtered.
@@ -18,6 +18,6 @@ sealed class EventPropertyMatcher : DetailsFilterBase
 	protected override bool IsRelevant(ADChangeDetails Change)
 	{
 		ExtendedDetailFilter _helper = new ExtendedDetailFilter();
-		return _helper.NeedsFiltering(Change);
+		return _helper.MatchesDetails(Change);
 	}
 }

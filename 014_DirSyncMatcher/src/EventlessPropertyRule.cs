@@ -4,7 +4,7 @@ using Ellavan.ADA.Common;
 
 internal sealed class EventlessPropertyRule : DetailsFilterBase
 {
-	public override bool MatchesDetail(ADChangeDetails detail)
+	public override bool MatchesDetails(ADChangeDetails detail)
 	{
 		// Either the full or the short property name may match, but only for details not coming
 		// from an event.
@@ -18,6 +18,6 @@ internal sealed class EventlessPropertyRule : DetailsFilterBase
 	protected override bool IsRelevant(ADChangeDetails detail)
 	{
 		var nameRule = new PropertyNameRule();
-		return nameRule.MatchesDetail(detail);
+		return nameRule.MatchesDetails(detail);
 	}
 }

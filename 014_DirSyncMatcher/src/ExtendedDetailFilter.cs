@@ -7,7 +7,7 @@ using System;
 /// </summary>
 internal sealed class ExtendedDetailFilter : DetailsFilterBase
 {
-	public override bool DoesMatch(ADChangeDetails details)
+	public override bool MatchesDetails(ADChangeDetails details)
 	{
 		if (details.strPropName.Equals(StringResources.GetString(-1000465989), StringComparison.OrdinalIgnoreCase) || details.strPropName.Equals(StringResources.GetString(-1000466035), StringComparison.OrdinalIgnoreCase) || details.strPropName_Full.Equals(StringResources.GetString(-1000465989), StringComparison.OrdinalIgnoreCase) || details.strPropName_Full.Equals(StringResources.GetString(-1000466035), StringComparison.OrdinalIgnoreCase))
 		{
@@ -20,13 +20,13 @@ internal sealed class ExtendedDetailFilter : DetailsFilterBase
 	}
 
 	/// <summary>
-	/// A detail is relevant if it passes DoesMatch or the event property matcher accepts it.
+	/// A detail is relevant if it passes MatchesDetails or the event property matcher accepts it.
 	/// </summary>
 	protected override bool IsRelevant(ADChangeDetails details)
 	{
-		if (!DoesMatch(details))
+		if (!MatchesDetails(details))
 		{
-			return new EventPropertyMatcher().DoesMatch(details);
+			return new EventPropertyMatcher().MatchesDetails(details);
 		}
 		return true;
 	}

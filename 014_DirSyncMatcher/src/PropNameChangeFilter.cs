@@ -7,7 +7,7 @@ using System;
 /// </summary>
 internal sealed class PropNameChangeFilter : DetailsFilterBase
 {
-	public override bool DoesMatch(ADChangeDetails details)
+	public override bool MatchesDetails(ADChangeDetails details)
 	{
 		if (details.strPropName_Full.Equals(StringResources.GetString(-1000466910), StringComparison.OrdinalIgnoreCase) || details.strPropName.Equals(StringResources.GetString(-1000466910), StringComparison.OrdinalIgnoreCase))
 		{
@@ -20,6 +20,6 @@ internal sealed class PropNameChangeFilter : DetailsFilterBase
 	{
 		PropertyNameChangeFilter filter = new PropertyNameChangeFilter();
 		ADChangeDetails details = adChange;
-		return filter.DoesMatch(details);
+		return filter.MatchesDetails(details);
 	}
 }

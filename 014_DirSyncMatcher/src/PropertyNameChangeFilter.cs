@@ -9,7 +9,7 @@ internal sealed class PropertyNameChangeFilter : DetailsFilterBase
 	/// All four conditions must hold; the full name and the omitted detail are compared with the
 	/// same resource string.
 	/// </summary>
-	public override bool IsGroupAttributeChanged(ADChangeDetails details)
+	public override bool MatchesDetails(ADChangeDetails details)
 	{
 		return details.strPropName_Full.Equals(StringResources.GetString(-1000466910), StringComparison.OrdinalIgnoreCase) &&
 				details.bFromEvent
@@ -22,12 +22,12 @@ internal sealed class PropertyNameChangeFilter : DetailsFilterBase
 	/// </summary>
 	protected override bool IsRelevant(ADChangeDetails details)
 	{
-		if (IsGroupAttributeChanged(details))
+		if (MatchesDetails(details))
 			return true;
 
 		PropNameChangeFilter one = new PropNameChangeFilter();
 
-		return one.IsGroupAttributeChanged(details);
+		return one.MatchesDetails(details);
 	}
 
 	public override bool MatchesDetailsAgainst(ADChangeDetails details, ADChangeElem elem)

@@ -4,7 +4,7 @@ using Ellavan.ADA.Common;
 
 internal sealed class PropertyNameRule : DetailsFilterBase
 {
-	public override bool MatchesDetail(ADChangeDetails detail)
+	public override bool MatchesDetails(ADChangeDetails detail)
 	{
 		// Unlike EventlessPropertyRule, only the full property name is checked, and the detail
 		// must come from an event.
@@ -17,7 +17,7 @@ internal sealed class PropertyNameRule : DetailsFilterBase
 
 	protected override bool IsRelevant(ADChangeDetails detail)
 	{
-		if (MatchesDetail(detail))
+		if (MatchesDetails(detail))
 		{
 			return true;
 		}
@@ -25,6 +25,6 @@ internal sealed class PropertyNameRule : DetailsFilterBase
 		// Also relevant when the same property arrived without an event, so event and non-event
 		// forms are considered together.
 		var eventlessRule = new EventlessPropertyRule();
-		return eventlessRule.MatchesDetail(detail);
+		return eventlessRule.MatchesDetails(detail);
 	}
 }

@@ -4,7 +4,7 @@ using Ellavan.ADA.Common;
 
 sealed class PropertyOmitMatcher : DetailsFilterBase
 {
-	public override bool NeedsFiltering(ADChangeDetails Change)
+	public override bool MatchesDetails(ADChangeDetails Change)
 	{
 		// Filters only when both full property name and omit detail equal the same resource
 		// string, and the change came from an event shown by name only.
@@ -18,11 +18,11 @@ sealed class PropertyOmitMatcher : DetailsFilterBase
 
 	protected override bool IsRelevant(ADChangeDetails Change)
 	{
-		if (NeedsFiltering(Change))
+		if (MatchesDetails(Change))
 			return true;
 		// Otherwise defers to NonEventPropertyFilter's own rule.
 		NonEventPropertyFilter _helper = new NonEventPropertyFilter();
 
-		return _helper.NeedsFiltering(Change);
+		return _helper.MatchesDetails(Change);
 	}
 }

@@ -4,7 +4,7 @@ using Ellavan.ADA.Common;
 
 internal sealed class PropertyOmitRule : DetailsFilterBase
 {
-	public override bool MatchesDetail(ADChangeDetails detail)
+	public override bool MatchesDetails(ADChangeDetails detail)
 	{
 		// Requires the same resource string in both the full property name and the omit detail,
 		// plus an event origin and a name-only display.
@@ -20,6 +20,6 @@ internal sealed class PropertyOmitRule : DetailsFilterBase
 	protected override bool IsRelevant(ADChangeDetails detail)
 	{
 		var valueFilter = new ValueChangeFilter();
-		return valueFilter.MatchesDetail(detail);
+		return valueFilter.MatchesDetails(detail);
 	}
 }

@@ -11,12 +11,12 @@ internal abstract class DetailsFilterBase : IChangeMatchRule
         description_ = description;
     }
 
-    public abstract bool AppliesTo(ADChangeDetails adDetell);
+    public abstract bool MatchesDetails(ADChangeDetails adDetell);
 
     public virtual bool Matches(ADChangeElem pADModifyAccountElem)
     {
-        // A record is a candidate when at least one of its details passes AppliesTo.
-        return pADModifyAccountElem.arrDetails.Cast<ADChangeDetails>().Any(this.AppliesTo);
+        // A record is a candidate when at least one of its details passes MatchesDetails.
+        return pADModifyAccountElem.arrDetails.Cast<ADChangeDetails>().Any(this.MatchesDetails);
     }
 
     //here we compare ADChangeElem for Reference ADChangeElem by some rule
@@ -54,7 +54,7 @@ internal sealed class NonEventPropertyFilter : DetailsFilterBase
     {
     }
 
-    public override bool AppliesTo(ADChangeDetails adDef)
+    public override bool MatchesDetails(ADChangeDetails adDef)
     {
         // Either the full or the short property name may carry the match, compared without case.
         if (adDef.strPropName_Full.Equals(StringResources.GetString(-1000464900), StringComparison.OrdinalIgnoreCase) ||
@@ -70,6 +70,6 @@ internal sealed class NonEventPropertyFilter : DetailsFilterBase
     protected override bool IsRelevant(ADChangeDetails adDef)
     {
         PropertyOmitMatcher ma = new PropertyOmitMatcher();
-        return ma.AppliesTo(adDef);
+        return ma.MatchesDetails(adDef);
     }
 }

@@ -51,7 +51,7 @@ internal abstract class TimeWindowChangeMatcher : IChangeFilter
 
 	public virtual bool MatchesWithinWindow(ADChangeElem change, ADChangeElem other)
 	{
-		if (!DoesXMatch_YGeneric(change, other))
+		if (!IsSameChange(change, other))
 		{
 			return false;
 		}
@@ -130,5 +130,5 @@ internal abstract class TimeWindowChangeMatcher : IChangeFilter
 		return true;
 	}
 
-	protected abstract bool DoesXMatch_YGeneric(ADChangeElem change, ADChangeElem other);
+	protected abstract bool IsSameChange(ADChangeElem change, ADChangeElem other);
 }

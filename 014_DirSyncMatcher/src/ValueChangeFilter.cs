@@ -7,7 +7,7 @@ using System;
 /// </summary>
 internal sealed class ValueChangeFilter : DetailsFilterBase
 {
-	public override bool DoesMatch(ADChangeDetails details)
+	public override bool MatchesDetails(ADChangeDetails details)
 	{
 		if (details.strPropName_Full.Equals(StringResources.GetString(-1000464916), StringComparison.OrdinalIgnoreCase) || details.strPropName.Equals(StringResources.GetString(-1000464916), StringComparison.OrdinalIgnoreCase))
 		{
@@ -20,6 +20,6 @@ internal sealed class ValueChangeFilter : DetailsFilterBase
 	{
 		PropertyOmitRule rule = new PropertyOmitRule();
 		ADChangeDetails details = adChange;
-		return rule.DoesMatch(details);
+		return rule.MatchesDetails(details);
 	}
 }

@@ -5,6 +5,7 @@ using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.Logging;
 using Ellavan.ADA.Common.Resources;
 using Ellavan.ADA.Workflow;
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 using Ellavan.ADA.Workflow.Common;
 
 using Ellavan.Auditing.Services.EllavanLogging;

@@ -6,6 +6,7 @@ using Ellavan.ADA.Common.Logging;
 using Ellavan.ADA.Common.LogonEventsStorage;
 using Ellavan.ADA.Common.Resources;
 using Ellavan.ADA.Workflow;
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 using Ellavan.Auditing.Services.EllavanLogging;
 
 internal sealed class LogonValidationHandler : IChangeHandler

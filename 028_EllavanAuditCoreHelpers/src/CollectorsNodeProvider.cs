@@ -21,6 +21,12 @@ namespace Ellavan.AuditCoreHelpers
             this.managedObjectId = managedObjectId;
         }
 
+        /// <summary>On the process's configuration server (026's InitializationManager).</summary>
+        public CollectorsNodeProvider(Guid auditedSystemId, Guid managedObjectId)
+            : this(ConfigServerFactory.GetInstance(), auditedSystemId, managedObjectId)
+        {
+        }
+
         /// <summary>
         /// Nothing is cached here, so each access queries the config server again.
         /// </summary>

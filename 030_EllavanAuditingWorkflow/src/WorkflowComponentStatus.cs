@@ -21,6 +21,12 @@ namespace Ellavan.Auditing.Workflow
         /// (it then logs a record of its own). An alias, not a new value: a failed run, which
         /// the status converters and stored numbers know.
         /// </summary>
-        ServiceConnectionFailed = Failed
+        ServiceConnectionFailed = Failed,
+        // The names Ellavan.ADA.Workflow (026) gives the same states.
+        Success = Completed,
+        Succsessfull = Completed,
+        Warning = CompletedPartially,
+        Error = Failed,
+        Fail = Failed
     }
 }

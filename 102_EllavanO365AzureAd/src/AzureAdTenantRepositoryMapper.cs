@@ -23,13 +23,13 @@ namespace Ellavan.O365.AzureAd
         private readonly string _shortTermArchivePath;
         private readonly ScopeNamingHandler _namingHandler;
 
-        public AzureAdTenantRepositoryMapper(string shortTermArchivePath, ScopeNamingHandler namingHandler)
+        public AzureAdTenantRepositoryMapper(string repositoryPath, ScopeNamingHandler scopeNamingHandler)
         {
-            _shortTermArchivePath = shortTermArchivePath;
-            this._namingHandler = namingHandler;
+            _shortTermArchivePath = repositoryPath;
+            this._namingHandler = scopeNamingHandler;
         }
 
-        public string GetRepositoryMapPath(Guid scopeId)
+        public string GetRepositoryMapPath(Guid tenantId)
         {
             // Maps by scope name, with no id generator supplied.
             ScopeNameRepositoryMapper scopeNameRepositoryMapper = new ScopeNameRepositoryMapper(new RepositoryAzureAdPathManager(_shortTermArchivePath).GetRepositoryMapConfigPath(), null);
@@ -40,7 +40,7 @@ namespace Ellavan.O365.AzureAd
                 azureAdLegacyRepositoryValidator,
                 _namingHandler);
 
-            return scopeRepositoryMapper.GetRepositoryMapPath(scopeId);
+            return scopeRepositoryMapper.GetRepositoryMapPath(tenantId);
         }
     }
 }

@@ -16,9 +16,9 @@ namespace Ellavan.O365.AzureAd
 
         private readonly string _rootShortTermArchivePath;
 
-        public RepositoryAzureAdPathManager(string shortTermArchivePath)
+        public RepositoryAzureAdPathManager(string repositoryPath)
         {
-            _rootShortTermArchivePath = shortTermArchivePath;
+            _rootShortTermArchivePath = repositoryPath;
         }
 
         public string GetAuditSystemPath()

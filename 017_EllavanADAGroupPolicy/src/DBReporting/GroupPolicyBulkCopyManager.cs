@@ -119,7 +119,7 @@ namespace Ellavan.ADA.GroupPolicy.DBReporting
         private static BulkCopyManagerGPO CreateBulkManager(string connectionStringName, Guid ruleId, ReportingSettings reportingSetting)
         {
             string connectionString = DatabaseManager.CreateConnectionString(reportingSetting);
-            BulkCopyManagerGPO bulkCopyManager = new BulkCopyManagerGPO(connectionString, connectionStringName, ruleId, ImpersonationFactory.CreateSqlImpersonator(reportingSetting));
+            BulkCopyManagerGPO bulkCopyManager = new BulkCopyManagerGPO(connectionString, connectionStringName, ruleId, ImpersonationFactory.CreateSqlImpersonator(reportingSetting.UserName, reportingSetting.Password, reportingSetting.WindowsAuthentication));
             return bulkCopyManager;
         }
 

@@ -9,5 +9,8 @@ namespace Ellavan.O365.AzureAd.ConfigurationDataModel
     /// </summary>
     public class AzureAdAuditSystemSettings : AuditSystemCommonSettings
     {
+        public AzureAdAuditSystemSettings() : base(ConfigurationServerHelpers.AzureAdConfigurationProvider.AzureAdAuditedSystemGuid)
+        {
+        }
     }
 }

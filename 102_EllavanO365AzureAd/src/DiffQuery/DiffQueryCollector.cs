@@ -26,6 +26,14 @@ namespace Ellavan.O365.AzureAd.DiffQuery
         private readonly Action<DiffQueryPage> processAction;
         private readonly IDiffQueryPaginator diffQueryPaginator;
 
+        // Lost from the tree (DiffQueryWorkflowManager's form): a collector without the proactive
+        // retry mode.
+        public DiffQueryCollector(IAuthenticatedClient azureClient, Action<DiffQueryPage> processAction, TimeSpan interval,
+            DiffQuerySettings settings, ApiEndpointConfig apiEndpointConfig)
+            : this(azureClient, processAction, interval, false, TimeSpan.Zero, settings, apiEndpointConfig)
+        {
+        }
+
         private DiffQueryCollector(IAuthenticatedClient azureClient, Action<DiffQueryPage> processAction, TimeSpan interval,
             bool enableProactiveRetryMode, TimeSpan proactiveRetryModeInterval, DiffQuerySettings settings, ApiEndpointConfig apiEndpointConfig)
         {

@@ -80,7 +80,7 @@ namespace Ellavan.O365.AzureAd.EventChangeMatching
                                 continue;
                             }
 
-                            if (maapiAdEvent.OperationType == OperationType.Update)
+                            if (maapiAdEvent.OperationType == MaapiAzureAdOperation.Modify)
                             {
                                 // The return value is ignored here; the call runs only for its
                                 // effect on the event before it is stored.
@@ -92,7 +92,7 @@ namespace Ellavan.O365.AzureAd.EventChangeMatching
                             List<MaapiProperty> propertiesForChanges;
                             // The assignment inside the condition runs only for updates, so
                             // propertiesForChanges is read only when it was set.
-                            if (maapiAdEvent.OperationType == OperationType.Update && (propertiesForChanges = MaapiBasedChangeCreator.CutAliasProperties(maapiAdEvent).ToList()).Any())
+                            if (maapiAdEvent.OperationType == MaapiAzureAdOperation.Modify && (propertiesForChanges = MaapiBasedChangeCreator.CutAliasProperties(maapiAdEvent).ToList()).Any())
                             {
                                 AzureAdChange changeFromProperties = this.changeCreator.CreateChangeFromProperties(maapiAdEvent, propertiesForChanges);
                                 if (this.IsNotFilteredAtAdditionalFilter(changeFromProperties))

@@ -29,6 +29,22 @@ namespace Ellavan.O365.AzureAd.GraphApiLogons
 
 
 
+        // Lost from the tree: the loads that mirror the saves below, from the same files.
+        public GraphApiLogonsCollectionSettings LoadCollectionSettings()
+        {
+            return LoadGeneric(Path.Combine(_dirPath, "settings.dat"), _settings);
+        }
+
+        public GraphApiLogonsVerifierSettings LoadLongCollectionSettings()
+        {
+            return LoadGeneric(Path.Combine(_dirPath, "vsettings.dat"), _vsettings);
+        }
+
+        public GraphApiLogonsVerifierHistory LoadLongCollectionHistory()
+        {
+            return LoadGeneric(Path.Combine(_dirPath, "VerifierData"), _vhistory);
+        }
+
         public void Save(GraphApiLogonsCollectionSettings cfg)
         {
             SaveGeneric(cfg, _settings, Path.Combine(_dirPath, "settings.dat"));

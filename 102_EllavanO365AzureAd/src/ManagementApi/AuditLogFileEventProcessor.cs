@@ -20,7 +20,7 @@ namespace Ellavan.O365.AzureAd.ManagementApi
     {
         public delegate void LastEventSelector(IEnumerable<T> events, ref DateTime maxEventTime, ref Guid eventGuid);
 
-        internal readonly LastEventSelector SelectLastEvent;
+        internal LastEventSelector SelectLastEvent;
         private readonly string _fileRepositoryPath;
         private readonly SubscriptionType _subscriptionType;
         private readonly List<(DateTime  TimeWritten, string Path)> amendPoints = new List<(DateTime TimeWritten, string Path)>();

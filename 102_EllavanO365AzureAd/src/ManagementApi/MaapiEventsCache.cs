@@ -13,23 +13,23 @@ namespace Ellavan.O365.AzureAd.ManagementApi
 
         private readonly HashSet<System.Guid> localCache;
 
-        public MaapiEventsCache(string path, System.DateTime startTime)
+        public MaapiEventsCache(string directory, System.DateTime startTime)
         {
-            this.eventsCache = new RepositoryEventsCache<T>(path, startTime);
+            this.eventsCache = new RepositoryEventsCache<T>(directory, startTime);
             this.localCache = new HashSet<System.Guid>();
         }
 
         /// <summary>
         /// Only the Id is kept; later events with the same Id count as present.
         /// </summary>
-        public void Add(T eventEntry)
+        public void Add(T item)
         {
-            this.localCache.Add(eventEntry.Id);
+            this.localCache.Add(item.Id);
         }
 
-        public bool Contains(T eventEntry)
+        public bool Contains(T item)
         {
-            return this.eventsCache.Contains(eventEntry) || this.localCache.Contains(eventEntry.Id);
+            return this.eventsCache.Contains(item) || this.localCache.Contains(item.Id);
         }
     }
 }

@@ -8,6 +8,10 @@ namespace Ellavan.O365.AzureAd.ManagementApi
         private string _id;
         private string _path;
 
+        public MailboxAuditLogFolder()
+        {
+        }
+
         public MailboxAuditLogFolder(string id, string path)
         {
             Id = id;

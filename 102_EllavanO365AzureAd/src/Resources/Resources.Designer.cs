@@ -189,5 +189,32 @@ namespace Ellavan.O365.AzureAd.Resources
                 return ResourceManager.GetString("TrialLicenseExpiredError", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string AzureAdScopeItemNotAuditedSystem {
+            get {
+                return ResourceManager.GetString("AzureAdScopeItemNotAuditedSystem", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string StateInTimeDBUploadErrorFormat {
+            get {
+                return ResourceManager.GetString("StateInTimeDBUploadErrorFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string StateInTimeDbWarning {
+            get {
+                return ResourceManager.GetString("StateInTimeDbWarning", resourceCulture);
+            }
+        }
     }
 }

@@ -265,5 +265,158 @@ namespace Ellavan.O365.AzureAd.Resources
                 return ResourceManager.GetString("StatisticGuestUsers", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string AdminRole_SubsytemTxt {
+            get {
+                return ResourceManager.GetString("AdminRole_SubsytemTxt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string AzureADObject {
+            get {
+                return ResourceManager.GetString("AzureADObject", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string CreationWorkflowForTenant_MsgTxt {
+            get {
+                return ResourceManager.GetString("CreationWorkflowForTenant_MsgTxt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string DeltaLinkIsTooOld_SettingsEmpty_MsgTxt {
+            get {
+                return ResourceManager.GetString("DeltaLinkIsTooOld_SettingsEmpty_MsgTxt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string GroupMemberNameSuffix {
+            get {
+                return ResourceManager.GetString("GroupMemberNameSuffix", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string GroupMembership_SubsytemTxt {
+            get {
+                return ResourceManager.GetString("GroupMembership_SubsytemTxt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string NextGenMailBoxSupportAppId {
+            get {
+                return ResourceManager.GetString("NextGenMailBoxSupportAppId", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string ObjectIdSuffix {
+            get {
+                return ResourceManager.GetString("ObjectIdSuffix", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string ProblemExtractingChangesOfType_MsgTxt {
+            get {
+                return ResourceManager.GetString("ProblemExtractingChangesOfType_MsgTxt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string ProcessingCompletedWithLastUpdateTime_MsgTxt {
+            get {
+                return ResourceManager.GetString("ProcessingCompletedWithLastUpdateTime_MsgTxt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string TypeNotImplementedEx {
+            get {
+                return ResourceManager.GetString("TypeNotImplementedEx", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string UpdatedInitialDataCollectionTime_MsgTxt {
+            get {
+                return ResourceManager.GetString("UpdatedInitialDataCollectionTime_MsgTxt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string UpdatedLastDataCollectionTime_MsgTxt {
+            get {
+                return ResourceManager.GetString("UpdatedLastDataCollectionTime_MsgTxt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string UpdatedSince_MsgTxt {
+            get {
+                return ResourceManager.GetString("UpdatedSince_MsgTxt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string UserLogon {
+            get {
+                return ResourceManager.GetString("UserLogon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string User_License_SubsytemTxt {
+            get {
+                return ResourceManager.GetString("User_License_SubsytemTxt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Hidden resource string; its key stands as text (StringDecoder.Standin.cs).
+        /// </summary>
+        public static string User_PasswordChange_SubsytemTxt {
+            get {
+                return ResourceManager.GetString("User_PasswordChange_SubsytemTxt", resourceCulture);
+            }
+        }
     }
 }

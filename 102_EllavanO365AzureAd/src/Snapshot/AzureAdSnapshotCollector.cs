@@ -152,7 +152,7 @@ namespace Ellavan.O365.AzureAd.Snapshot
             // The message is formatted into a resource template and logged as an error for the
             // current scope.
             _logger.LogRecord(
-                new ServiceRecord(string.Format(Resources.Resources.AzureSnapshotCollectingError, message), _scopeSettings.Name, Status.Error, CollectorResources.EventSource)
+                new ServiceRecord(string.Format(AzureAd.Resources.Resources.AzureSnapshotCollectingError, message), _scopeSettings.Name, Status.Error, CollectorResources.EventSource)
                 );
         }
     }

@@ -12,5 +12,9 @@ namespace Ellavan.O365.AzureAd.Snapshot
         DynamicDistribution,
         RoleGroup,
         Microsoft365,
+
+        // Lost from the tree: AzureDatabaseSession stores only the group types that sort before
+        // the dynamic ones.
+        Dynamic = SecurityDynamic,
     }
 }

@@ -18,7 +18,7 @@ namespace Ellavan.O365.AzureAd.Snapshot
         private readonly string _directoryPathToMap;
         private readonly IEnumerable<GroupType> _groupTypes;
 
-        public MembershipSnapshotManager(string directory, string directoryToMap, IEnumerable<GroupType> groupTypes = null)
+        public MembershipSnapshotManager(string directory, string directoryToMap = null, IEnumerable<GroupType> groupTypes = null)
         {
             _directoryPath = directory;
             // A null map directory puts the map files next to the snapshot files.

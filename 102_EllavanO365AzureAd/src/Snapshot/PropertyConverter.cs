@@ -102,6 +102,12 @@ namespace Ellavan.O365.AzureAd.Snapshot
 			return valGuid;
 		}
 
+		// The caller's short form (UserConverter): an absent value is an empty string.
+		public string GetValue(string propName)
+		{
+			return GetValue(propName, string.Empty);
+		}
+
 		public string GetValue(string propName, string defaultValue, bool traceEmpty = false)
 		{
 			if (!TyrGetValue(propName, out string val, traceEmpty))

@@ -8,5 +8,7 @@ namespace Ellavan.O365.AzureAd.Snapshot
         ObjectId,
         GroupType,
         ObjectType,
+        // Lost from the tree: the attribute RealTimeDBStorage searches by (with the value "userguid").
+        csvObjectID,
     }
 }

@@ -11,13 +11,13 @@ namespace Ellavan.O365.AzureAd.Snapshot
         /// Only a Guid attribute searched with a Guid value is accepted, because the map is keyed
         /// by object id; any other criteria throws ArgumentException.
         /// </summary>
-        internal static List<T> SearchObjectId<T>( IDataMap<Guid, T> map, SearchCriteria searchCriteria, bool exitOnOnFindOne )
+        internal static List<T> SearchObjectId<T>( IDataMap<Guid, T> map, SearchCriteria searchCriteria, bool burstOnFirst )
         {
             var result = new List<T>();
             //This hack powered by residual assumption that Guid is object id.
-            if ( searchCriteria.SearchedAttribute == AttributeName.Guid && searchCriteria.Value.ValueType == ValueType.Guid )
+            if ( searchCriteria.SearchedAttribute == SearchedAttribute.ObjectId && searchCriteria.Value.ValueType == ValueType.Guid )
             {
-                result = Search(map, searchCriteria, exitOnOnFindOne);
+                result = Search(map, searchCriteria, burstOnFirst);
             }
             else
             {

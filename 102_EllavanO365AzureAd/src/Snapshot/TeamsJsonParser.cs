@@ -6,6 +6,13 @@ namespace Ellavan.O365.AzureAd.Snapshot
 {
 	public class TeamsJsonParser
 	{
+		/// <summary>The team fields that Parse and Create read (the request's $select).</summary>
+		public static readonly string[] SupportedFields =
+		{
+			"id", "displayName", "description", "visibility", "internalId", "isArchived",
+			"isMembershipLimitedToOwners", "memberSettings", "guestSettings", "messagingSettings"
+		};
+
 		public static void Parse(
 			JsonNode response,
 			Team item)

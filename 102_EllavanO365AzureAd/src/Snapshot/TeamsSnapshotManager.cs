@@ -14,7 +14,7 @@ namespace Ellavan.O365.AzureAd.Snapshot
 	/// Resolves the file names and folders of a teams snapshot; data files and map files may sit in
 	/// different directories.
 	/// </summary>
-	public class TeamsSnapshotManager
+	public partial class TeamsSnapshotManager
 	{
 		private readonly string dataDirectory;
 		private readonly string mapsDirectory;

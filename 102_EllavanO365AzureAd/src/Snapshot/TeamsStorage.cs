@@ -73,7 +73,7 @@ namespace Ellavan.O365.AzureAd.Snapshot
 			SearchCriteria criteria = request.Criteria.First();
 			// Only an ObjectId criterion with a string value is accepted here; anything else
 			// throws ArgumentException. A string id not in the map returns null.
-			if (criteria.SearchedAttribute == SearchAttribute.ObjectId)
+			if (criteria.SearchedAttribute == SearchedAttribute.ObjectId)
 			{
 				if (criteria.Value.ValueType == ValueType.String)
 				{

@@ -12,6 +12,10 @@ namespace Ellavan.O365.AzureAd.StateInTime
     /// </summary>
     public class AzureDatabase : StateInTimeDatabase
     {
+        public AzureDatabase(DatabaseOperator dbOperator, StateInTimeMetadata metadata) : base(dbOperator, metadata)
+        {
+        }
+
         public DirectoryRoleEntityStorage DirectoryRoleStorage
         {
             get

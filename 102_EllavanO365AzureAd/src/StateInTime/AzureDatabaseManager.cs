@@ -28,6 +28,13 @@ namespace Ellavan.O365.AzureAd.StateInTime
 		/// The base metadata gets its container id, container name and product id from the same
 		/// configuration used by the delete and exists calls below.
 		/// </summary>
+		// Lost from the tree (AuditCoreSnapshotSync's form): the container's own state-in-time
+		// database, opened as StateInTimeSnapshotUploadHelper opens it.
+		public AzureDatabaseManager(CommonContainerConfiguration configuration)
+			: this(configuration, StateInTimeSnapshotUploadHelper.CreateDbManager(configuration))
+		{
+		}
+
 		public AzureDatabaseManager(CommonContainerConfiguration configuration, DatabaseOperator @operator) : base(@operator, new Ellavan.Common.DatabaseServices.StateInTime.StateInTimeMetadata()
 		{
 			ContainerId = configuration.AuditSystemSettings.ContainerId,
@@ -107,7 +114,7 @@ namespace Ellavan.O365.AzureAd.StateInTime
 				if (azureSnapshotOption.GroupMembershipEnabled)
 				{
 					string membershipDirectory = SnapshotRepositoryPathManager.GetMembershipDirectory(onItemSessions.Snapshot);
-					MembershipSnapshotHealthManager membershipSnapshotHealthManager = new MembershipSnapshotHealthManager(membershipDirectory, null, true);
+					MembershipSnapshotHealthManager membershipSnapshotHealthManager = new MembershipSnapshotHealthManager(membershipDirectory, null, traceResult: true);
 					// If the membership data in the snapshot directory fails the health check,
 					// group membership is skipped for this scope rather than stopping the upload.
 					if (!membershipSnapshotHealthManager.CheckHealth(true))

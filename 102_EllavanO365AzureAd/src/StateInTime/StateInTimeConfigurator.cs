@@ -212,5 +212,14 @@ namespace Ellavan.O365.AzureAd.StateInTime
 			TraceHelper.TraceVerbose("Node structure:{0}", new object[] { CheckAndCreateNodeIfNotExists().ToStringPresentation(true) });
 			ctxConfigServer.Store(CheckAndCreateNodeIfNotExists(), EnumStoreMode.FullStore);
 		}
+
+		// Lost from the tree: empties a node before its list is written again.
+		private static void RemoveAllNodeChildren(IACNode node)
+		{
+			while (node.GetChildCount() > 0)
+			{
+				node.RemoveChildByIndex(0);
+			}
+		}
 	}
 }

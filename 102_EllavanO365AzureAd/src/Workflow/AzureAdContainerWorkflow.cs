@@ -23,6 +23,11 @@ namespace Ellavan.O365.AzureAd.Workflow
         /// </summary>
         public static readonly TimeSpan Timeout = new TimeSpan(3 * 24, 0, 0);
 
+        protected AzureAdContainerWorkflow(Guid containerId, string subsystemName, TimeSpan waitTimeout)
+            : base(containerId, AzureAdConfigurationProvider.AzureAdAuditedSystemGuid, subsystemName, GetShortTermArchivePath(containerId), waitTimeout)
+        {
+        }
+
         /// <summary>
         /// A null component means the scope is not started.
         /// </summary>
@@ -104,6 +109,12 @@ namespace Ellavan.O365.AzureAd.Workflow
         {
 	        EventLogger.LogRecord(new ServiceRecord(message, scopeName, Status.Warning,
 		        CollectorResources.EventSource));
+        }
+
+        // Lost from the tree: the container-level warning, which names no scope.
+        protected void LogWarning(string message)
+        {
+            LogWarning(message, string.Empty);
         }
 
      }

@@ -6,6 +6,11 @@ namespace Ellavan.O365.AzureAd.Workflow
 {
     public class AzureSnapshotServiceWorkflow : AzureAdContainerWorkflow
     {
+        public AzureSnapshotServiceWorkflow(System.Guid containerId, System.TimeSpan waitTimeout)
+            : base(containerId, Resources.TechnicalResources.AzureAdSnapshotCollectorWorkflowSubsystem, waitTimeout)
+        {
+        }
+
         protected override WorkflowComponent CreateWorkflowComponent(ScopeCommonSettings scopeItem)
         {
             // A null component is returned for a scope item that fails validation.

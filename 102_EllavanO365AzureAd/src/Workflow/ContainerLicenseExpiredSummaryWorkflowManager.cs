@@ -12,7 +12,7 @@ using Ellavan.O365.AzureAdResources;
 
 namespace Ellavan.O365.AzureAd.Workflow
 {
-    internal class ContainerLicenseExpiredSummaryWorkflowManager
+    internal class ContainerLicenseExpiredSummaryWorkflowManager : IContainerLicenseExpiredSummaryWorkflowManager
     {
         private readonly CommonSettings _commonSettings;
         private readonly AuditSystemCommonSettings _auditSystemCommonSettings;

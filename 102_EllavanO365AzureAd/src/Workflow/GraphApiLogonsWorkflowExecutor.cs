@@ -15,7 +15,7 @@ namespace Ellavan.O365.AzureAd.Workflow
         private readonly ILogger _logger;
         private readonly bool _longCollect;
 
-        public GraphApiLogonsWorkflowExecutor(AzureAdSettings settings, AzureAdCollectorSettings collectorSettings, ILogger logger, bool longCollect)
+        public GraphApiLogonsWorkflowExecutor(AzureAdSettings settings, AzureAdCollectorSettings collectorSettings, ILogger logger, bool longCollect = false)
             : base(settings.ScopeSettings.Id, longCollect ? TechnicalResources.GraphApiLogonsLongWorkflowSubsystem : TechnicalResources.GraphApiLogonsWorkflowSubsystem)
         {
             _settings = settings;

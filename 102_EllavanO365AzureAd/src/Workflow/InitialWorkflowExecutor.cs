@@ -49,7 +49,7 @@ namespace Ellavan.O365.AzureAd.Workflow
 				settings.ScopeSettings.Id,
 				settings.CommonSettings.AuditArchive.ShortTermArchivePath);
 
-			return new[]
+			return new SynchronizedExecutor[]
 			{
 				new DiffQueryWorkflowExecutor(settings, collectorSettings, logger),
 				new ManagementApiWorkflowExecutor(settings, collectorSettings, logger),

@@ -6,6 +6,11 @@ namespace Ellavan.O365.AzureAd.Workflow
 {
 	public class ManagementApiScopeItemWorkflow : AzureAdScopeItemWorkflow
 	{
+		public ManagementApiScopeItemWorkflow(System.Guid containerId, System.Guid scopeItemId)
+			: base(new AzureAdWorkflowConfiguration(containerId, scopeItemId))
+		{
+		}
+
 		/// <summary>
 		/// Returns null when the licence check fails, so no executor is scheduled for this scope.
 		/// </summary>

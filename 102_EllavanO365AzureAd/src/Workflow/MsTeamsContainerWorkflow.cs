@@ -17,6 +17,11 @@ namespace Ellavan.O365.AzureAd.Workflow
     {
         public static readonly TimeSpan Timeout = TimeSpan.FromDays(3);
 
+        protected MsTeamsContainerWorkflow(Guid containerId, string subsystemName, TimeSpan waitTimeout)
+            : base(containerId, AzureAdConfigurationProvider.TeamsAuditedSystemGuid, subsystemName, GetShortTermArchiveMainDirectory(containerId), waitTimeout)
+        {
+        }
+
         /// <summary>
         /// Returning null leaves a scope that fails duplicate validation without a workflow
         /// component, so only unique scopes reach the base implementation.
@@ -100,6 +105,14 @@ namespace Ellavan.O365.AzureAd.Workflow
 
     public class MsTeamsDataCollectionContainerWorkflow : MsTeamsContainerWorkflow
     {
+        // The subsystem's name is a hidden string: its key stands as text (StringDecoder.Standin.cs).
+        private const string SubsystemName = "MsTeamsDataCollectionWorkflowSubsystem";
+
+        public MsTeamsDataCollectionContainerWorkflow(Guid containerId, TimeSpan waitTimeout)
+            : base(containerId, SubsystemName, waitTimeout)
+        {
+        }
+
         protected override string GetAdditionalScopeProcessParameters()
         {
             // This parameter is added to each scope process this container starts.

@@ -4,6 +4,10 @@ namespace Ellavan.O365.AzureAd.Workflow
 {
     public class Office365WorkflowConfiguration : AzureAdWorkflowConfiguration
     {
+        public Office365WorkflowConfiguration(System.Guid containerId, System.Guid scopeItemId) : base(containerId, scopeItemId)
+        {
+        }
+
         private ILogger _logger;
         /// <summary>
         /// Built on first access and cached. Records pass through the filter, which compares them

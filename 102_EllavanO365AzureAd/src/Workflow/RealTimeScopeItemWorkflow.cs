@@ -7,6 +7,11 @@ namespace Ellavan.O365.AzureAd.Workflow
 {
     public class RealTimeScopeItemWorkflow : AzureAdScopeItemWorkflow
     {
+        public RealTimeScopeItemWorkflow(System.Guid containerId, System.Guid scopeItemId)
+            : base(new AzureAdWorkflowConfiguration(containerId, scopeItemId))
+        {
+        }
+
         /// <summary>
         /// Returns null when the audited-system licence check fails, so no real-time executor is
         /// built for this scope.

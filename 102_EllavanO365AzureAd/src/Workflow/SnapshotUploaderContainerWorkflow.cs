@@ -8,6 +8,11 @@ namespace Ellavan.O365.AzureAd.Workflow
 {
     public class SnapshotUploaderContainerWorkflow : AzureAdContainerWorkflow
     {
+        public SnapshotUploaderContainerWorkflow(Guid containerId)
+            : base(containerId, Resources.TechnicalResources.AzureAdSitUploadWorkflowSubsystem, Timeout)
+        {
+        }
+
         /// <summary>
         /// No components are created, so this container only runs the upload hook.
         /// </summary>

@@ -6,6 +6,10 @@ namespace Ellavan.O365.AzureAd.Workflow
 {
     public class SummaryAzureAdWorkflowConfiguration : AzureAdWorkflowConfiguration, IDisposable
     {
+        public SummaryAzureAdWorkflowConfiguration(Guid containerId, Guid scopeItemId) : base(containerId, scopeItemId)
+        {
+        }
+
         private ILogger _serviceLogger;
         private ServiceLogger _fileLogger;
         private LoggingManager _loggingManager;

@@ -163,7 +163,7 @@ namespace Ellavan.O365.AzureAd.Workflow
             if (bufferFiles.Count > 0)
             {
                 Trace.TraceInformation(@"Deleting existing buffer files");
-                bufferFiles.ToList().ForEach(Trace.TraceInformation);
+                bufferFiles.ToList().ForEach(file => Trace.TraceInformation(file));
                 cleanupBuffersWorkflow.AddWorkItem(new ActionWorkItem(
                     () => bufferFiles.ToList().ForEach(FileHelper.DeleteFileSafe)));
             }

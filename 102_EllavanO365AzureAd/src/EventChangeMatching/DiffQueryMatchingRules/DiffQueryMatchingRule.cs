@@ -17,6 +17,8 @@ namespace Ellavan.O365.AzureAd.EventChangeMatching.DiffQueryMatchingRules
         MatchByObject,
         MatchByProperty,
         MatchByPropertyGuid,
-        Unknown
+        Unknown,
+        // Lost from the tree: AdEventMatcher takes every event for a change of this rule.
+        Unmatchable
     }
 }

@@ -18,6 +18,13 @@ namespace Ellavan.O365.AzureAd.GraphAPILogons.Collector
         private readonly MsGraphApiConnection _conn;
         private readonly IGraphObjectsApi<MsGraphSignIn> _signInApi;
 
+        // Lost from the tree (GraphApiLogonsWorkflowManager's form): the connection of the client
+        // to the endpoint's Microsoft Graph, in the sign-ins API version.
+        public PageSignInGetter(IAuthenticatedClient client, Ellavan.Common.AzureAd.ApiEndpointConfig apiEndpointConfig, GraphApiVersion version)
+            : this(new MsGraphApiConnection(client, apiEndpointConfig, version))
+        {
+        }
+
         public PageSignInGetter(MsGraphApiConnection conn)
         {
             this._conn = conn;

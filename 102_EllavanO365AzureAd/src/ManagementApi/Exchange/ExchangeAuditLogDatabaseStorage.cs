@@ -28,6 +28,13 @@ namespace Ellavan.O365.AzureAd.ManagementApi.Exchange
         private bool _isDisposed;
         private bool _hasBeenInit;
 
+        // Lost from the tree (ExchangeAuditLogStorageFactory's form): a storage that owns its
+        // connection; the connection opens on first use.
+        public ExchangeAuditLogDatabaseStorage(string connectionString)
+            : this(new SQLiteConnection(connectionString), true)
+        {
+        }
+
         private ExchangeAuditLogDatabaseStorage(SQLiteConnection connection, bool canDisposeConnection)
         {
             _connection = connection;

@@ -19,7 +19,7 @@ namespace Ellavan.O365.AzureAd.MsGraph.Converter
         private const string LoginStatusFailure = "Failure";
         private const string LoginStatusUnknown = "Unknown";
 
-        internal static IEnumerable<LogonEventRestricted> ConvertToLogonEventRestricted(IEnumerable<MsGraphSignIn> source)
+        internal static IEnumerable<LogonEventRestricted> ConvertToLogonEventRestricted(this IEnumerable<MsGraphSignIn> source)
         {
             foreach (MsGraphSignIn item in source)
                 yield return ConvertToLogonEventRestricted(item);

@@ -33,7 +33,7 @@ namespace Ellavan.O365.AzureAd.Workflow.Managers
             // with the connection limit of the last workflow created.
             ServicePointManager.DefaultConnectionLimit = collectorSettings.ServicePointManagerConnectionLimit;
 
-            Workflow workflow = new Workflow(true);
+            Auditing.Workflow.Workflow workflow = new Auditing.Workflow.Workflow(true);
 
             var repositoryPathManager = new RepositoryPathManager(settings.ScopeSettings.Id,
                                                                   settings.CommonSettings.AuditArchive.ShortTermArchivePath);

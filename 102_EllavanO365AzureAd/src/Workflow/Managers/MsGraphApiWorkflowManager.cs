@@ -43,7 +43,7 @@ namespace Ellavan.O365.AzureAd.Workflow.Managers
             Trace.TraceInformation("MsGraph Workflow for '{0}' started.", settings.ScopeSettings.Id);
             ServicePointManager.DefaultConnectionLimit = collectorSettings.ServicePointManagerConnectionLimit;
 
-            Workflow workflow = new Workflow(true);
+            Auditing.Workflow.Workflow workflow = new Auditing.Workflow.Workflow(true);
             var repositoryPathManager = new RepositoryPathManager(settings.ScopeSettings.Id,
                                                                   settings.CommonSettings.AuditArchive.ShortTermArchivePath);
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.Settings;
+using EventFileEngine = Ellavan.ADA.Common.EventFileEngine;
 
 namespace Ellavan.ADA.Exchange
 {
@@ -27,5 +28,7 @@ namespace Ellavan.ADA.Exchange
     public class ExchangeDataCollectionSettingsHelper : DataCollectionSettingsManager<ExchangeDataCollectionSettings>
     {
         public static readonly string ExchangeSettingsFileName = "Ellavan.ADA.ActiveDirectory.Exchange.Settings";
+
+        public ExchangeDataCollectionSettingsHelper() : base(ExchangeSettingsFileName) { }
     }
 }

@@ -17,5 +17,7 @@ namespace Ellavan.ADA.GroupPolicy
     public class GroupPolicyDataCollectionSettingsHelper : DataCollectionSettingsManager<GroupPolicyDataCollectionSettings>
     {
         public static readonly string GroupPolicySettingsFileName = "Ellavan.ADA.GroupPolicy.Settings";
+
+        public GroupPolicyDataCollectionSettingsHelper() : base(GroupPolicySettingsFileName) { }
     }
 }

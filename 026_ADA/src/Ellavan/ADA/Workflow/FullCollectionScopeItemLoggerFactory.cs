@@ -11,7 +11,7 @@ namespace Ellavan.ADA.Workflow
     /// It's need since we do not have interface like IScopeSettingsWrapper
     /// need to create LegacyLogger due to full collection subtasks having nothing to do with WorkPlans.
     /// </summary>
-    public class FullCollectionScopeItemLoggerFactory : ILoggerFactory
+    public class FullCollectionScopeItemLoggerFactory : IScopeItemLoggerFactory
     {
         private readonly ILogger _internalLogger;
         private readonly ActiveDirectoryCommonSettings _settings;

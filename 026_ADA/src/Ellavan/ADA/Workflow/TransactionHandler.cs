@@ -5,6 +5,7 @@ using System.Diagnostics;
 using Ellavan.ADA.AuditDataModel;
 using Ellavan.ADA.Common.IO;
 using Ellavan.ADA.Common;
+using Ellavan.ADA.Common.ActiveDirectoryChangesServices;
 
 namespace Ellavan.ADA.Workflow
 {

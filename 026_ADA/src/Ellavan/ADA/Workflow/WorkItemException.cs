@@ -14,7 +14,7 @@ namespace Ellavan.ADA.Workflow
         /// Chains to a constructor taking message and inner exception, then records the module.
         /// </summary>
         public WorkItemException(string message, string module, System.Exception innerException)
-            : this(message, innerException)
+            : base(message, innerException)
         {
             SetModule(module);
         }

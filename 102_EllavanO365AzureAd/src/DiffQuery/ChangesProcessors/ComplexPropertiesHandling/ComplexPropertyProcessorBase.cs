@@ -26,6 +26,10 @@ namespace Ellavan.O365.AzureAd.DiffQuery.ChangesProcessors.ComplexPropertiesHand
             ErrorHandler = errorHandler;
         }
 
+        internal ComplexPropertyProcessorBase() : this(null)
+        {
+        }
+
         protected T Deserialize<T>(string value)
         {
             return new JsonObjectTextConveter<T>().ConvertFromString(value);
@@ -39,6 +43,16 @@ namespace Ellavan.O365.AzureAd.DiffQuery.ChangesProcessors.ComplexPropertiesHand
         protected bool TryDeserializeCurrentMultiValues<T>(AzureAdChangeDetail propertyChange, out IEnumerable<T> result)
         {
             return TryDeserializeMultiValues(propertyChange.CurrentValues, PropertyName, out result);
+        }
+
+        protected bool TryDeserializePreviousValue<T>(AzureAdChangeDetail propertyChange, out T result)
+        {
+            return TryDeserializeValue(propertyChange.PreviousValues.Count > 0 ? propertyChange.PreviousValues[0] : null, PropertyName, out result);
+        }
+
+        protected bool TryDeserializeCurrentValue<T>(AzureAdChangeDetail propertyChange, out T result)
+        {
+            return TryDeserializeValue(propertyChange.CurrentValues.Count > 0 ? propertyChange.CurrentValues[0] : null, PropertyName, out result);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Ellavan.Common.MicrosoftGraph;
 using Ellavan.O365.AzureAdAuditDataModel;
@@ -11,6 +12,10 @@ namespace Ellavan.O365.AzureAd.DiffQuery.ChangesProcessors.ComplexPropertiesHand
     internal sealed class PasswordProfileProcessor : ComplexPropertyProcessorBase
     {
         public override string PropertyName => "PasswordProfile";
+
+        public PasswordProfileProcessor(Action<string> errorHandler) : base(errorHandler)
+        {
+        }
 
         /// <inheritdoc />
         public override IEnumerable<AzureAdChangeDetail> HandleProperty (AzureAdChangeDetail complexDetail)

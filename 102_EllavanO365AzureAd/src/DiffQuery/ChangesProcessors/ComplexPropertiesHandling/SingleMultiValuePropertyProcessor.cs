@@ -8,6 +8,10 @@ namespace Ellavan.O365.AzureAd.DiffQuery.ChangesProcessors.ComplexPropertiesHand
     /// </summary>
     internal class SingleMultiValuePropertyProcessor : MultiStringComplexPropertyProcessor
     {
+        public SingleMultiValuePropertyProcessor(string propertyName, System.Action<string> logger) : base(propertyName, logger)
+        {
+        }
+
         /// <summary>
         /// Only the detail's shape differs from the base; the other handling is inherited as is.
         /// </summary>

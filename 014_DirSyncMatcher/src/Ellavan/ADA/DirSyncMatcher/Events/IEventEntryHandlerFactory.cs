@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.EventAnalysis;
 
-namespace Ellavan.ADA.DirSyncMatcher.Events
+namespace Ellavan.ADA.DirSyncMatcher
 {
     /// <summary>
     /// Gives handlers that walk events forward or backward over the given changes.

@@ -12,6 +12,7 @@ using Ellavan.Auditing.Workflow;
 using Ellavan.Common.Services;
 using Ellavan.Common.Services.Threading;
 using Ellavan.Common.Services.Time;
+using ChangeMetadata = Ellavan.ADA.Common.NodeHelpers.ChangeMetadata;
 
 namespace Ellavan.ADA.Workflow.Common
 {
@@ -78,8 +79,8 @@ namespace Ellavan.ADA.Workflow.Common
 
         private void UploadToAuditCore(IBufferContext<T> bufferContext, Session session, DateTime timestamp)
         {
-            BufferBookmark lastCommittedBookmark = null;
-            BufferBookmark lastBookmark = null;
+            Ellavan.Common.Services.IO.Bookmark lastCommittedBookmark = null;
+            Ellavan.Common.Services.IO.Bookmark lastBookmark = null;
             var currentBatchMemoryConsumption = 0L;
             var lastObjectPosition = 0L;
 

@@ -60,6 +60,17 @@ namespace Ellavan.ADA.Workflow.Common
         }
 
         /// <summary>
+        /// The changes buffer of one run in the given directory, named after the application and
+        /// the run's start time (ChangesDumps). Missing from the tree; written from its callers
+        /// (AdReportDumper, 006, 015, 017) and the backup buffer below.
+        /// </summary>
+        public static IBuffer<T> CreateBuffer<T>(string directory, DateTime date, eSessionProvider auditedApplication) where T : IChange
+        {
+            var fileName = ChangesDumps.GetDumpFileName(auditedApplication, date);
+            return new CachedBinaryBuffer<T>(Path.Combine(directory, fileName), new ADCRDeserializationBinder());
+        }
+
+        /// <summary>
         /// The file name carries both the audited system id and the dump name, so backups from
         /// different audited systems can share one directory.
         /// </summary>

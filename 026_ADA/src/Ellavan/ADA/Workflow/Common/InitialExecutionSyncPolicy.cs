@@ -1,9 +1,15 @@
+using System;
 using System.Diagnostics;
 
 namespace Ellavan.ADA.Workflow.Common
 {
     public class InitialExecutionSyncPolicy : ExecutionSyncPolicy
     {
+        public InitialExecutionSyncPolicy(string instanceId, Guid containerId)
+            : base(instanceId, containerId)
+        {
+        }
+
         public override bool TrySynchonizeExecution()
         {
             // This message needs for some scripts, do not remove

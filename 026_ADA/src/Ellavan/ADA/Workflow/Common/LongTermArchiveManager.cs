@@ -6,6 +6,7 @@ using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.IO;
 using Ellavan.Common.Services.IO;
 using Ellavan.Common.Services.Impersonation;
+using Ellavan.Common.SitLib.Management.Common.IO;
 
 namespace Ellavan.ADA.Workflow.Common
 {

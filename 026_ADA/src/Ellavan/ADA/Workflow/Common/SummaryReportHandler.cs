@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Ellavan.ADA.AuditDataModel;
 using Ellavan.ADA.Common.NodeHelpers;
-
+using Ellavan.ADA.Common;
 using Ellavan.AuditCoreHelpers.LicenseHelper;
 using Ellavan.Common.Reporting.MailNotification;
 using Ellavan.Common.Reporting.MailNotification.Common;

@@ -21,6 +21,7 @@ namespace Ellavan.ADA.Workflow.Upgrade
             _upgradeManager = new ItemUpgradeDataManager(directory);
             _newVersion = version;
             _newTimestamp = timestamp;
+            _upgradeTimeout = timeout;
         }
 
         public bool UpgradeRequired()

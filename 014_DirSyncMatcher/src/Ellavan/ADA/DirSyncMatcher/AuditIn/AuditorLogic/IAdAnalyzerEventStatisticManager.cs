@@ -1,7 +1,7 @@
 using System;
 using Ellavan.ADA.Common.EventCollector;
 
-namespace Ellavan.ADA.DirSyncMatcher.AuditIn.AuditorLogic
+namespace Ellavan.ADA.DirSyncMatcher
 {
 	/// <summary>
 	/// Loads domain event statistics; disposing frees what it holds.
