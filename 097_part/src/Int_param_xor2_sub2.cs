@@ -6,6 +6,7 @@ using System.Threading;
 using Ellavan.AuditCore;
 using Ellavan.AuditCore.Services;
 using Ellavan.Common.Messaging;
+using Ellavan.Common.Services.Threading;
 using EllaVan.ChangeReporterConfigurator;
 using EllaVan.CommonHelper;
 using EllaVan.CommonHelper.Tracing;
@@ -47,7 +48,7 @@ internal sealed class RequestProcessor :
             Trace.TraceInformation(s);
             StartReports();
             // The handler factory gets the same report service that was just started.
-            dispatcher = new TransportMessageDispatcher(new ReportCommandHandlerFactory(Reports));
+            dispatcher = new TransportMessageDispatcher(new ReportCommandHandlerFactory(Reports), new DispatchOptions());
         }
         catch (Exception e)
         {
@@ -133,21 +134,21 @@ internal sealed class SubscriptionDataReader : ISubscriptionDataReader
 
 internal sealed class CommandMapper
 {
-    public RequestWindow Map(Command message)
+    public TimedRecord Map(Command message)
     {
-        var res = new RequestWindow();
+        var res = new TimedRecord();
         // SubscriptionId must be text that the Guid constructor accepts, or mapping fails with a
         // FormatException.
-        res.SetRequestId(new Guid(GetParameter(message, "SubscriptionId")));
-        res.SetStartTime(GetDateParameter(message, "From"));
-        res.SetEndTime(GetDateParameter(message, "To"));
+        res.SetRecordId(new Guid(GetParameter(message, "SubscriptionId")));
+        res.SetValidFrom(GetDateParameter(message, "From"));
+        res.SetValidUntil(GetDateParameter(message, "To"));
         return res;
     }
 
     private string GetParameter(Command message, string paramName)
     {
         // Parameter names match case-insensitively, and if a name repeats, the first match wins.
-        object val = ((IEnumerable<CommandParameter>)message.Parameters).FirstOrDefault(p => p.Name.ToString().Equals(paramName, StringComparison.OrdinalIgnoreCase)).Value;
+        object val = ((IEnumerable<CommandParameter>)message.Parameters).FirstOrDefault(p => p.Name.ToString().Equals(paramName, StringComparison.OrdinalIgnoreCase))?.Value;
         if (val == null)
             throw new ArgumentException("Invalid message parameter '" + message.Name + "." + paramName + "': ");
 
@@ -245,7 +246,7 @@ internal sealed class ServiceHost : IDisposable
 	/// Настройки службы
 	/// </summary>
 	/// <returns></returns>
-	private bool IsRunServiceMode(string[] args)
+	internal bool IsRunServiceMode(string[] args)
 	{
         // Only the first argument is checked, with an exact case-sensitive match.
         return args.Length > 0 && args[0] == "/runservice";

@@ -14,7 +14,9 @@ namespace Ellavan.CommonAPI.Common
             // Default is the parser's default form; AsSObject reads the SIT status times that the
             // state-in-time services store as "yyyy-MM-ddTHH:mm:ssZ" (DateTimeFunctions.DateTimeToIso8601String).
             AsSObject,
-            Default = StandartFormat
+            Default = StandartFormat,
+            // 076 RunTimestampRecorder stamps its UTC run time in the plain ISO form (with the Z).
+            Basic = AsSObject
         }
         private static readonly string IsoFormat = "yyyy-MM-ddTHH:mm:ssZ";
         private static readonly string IsoFormatWithMilliseconds = IsoFormat + ".fffZ";
