@@ -22,7 +22,8 @@ namespace ChangeReporterProviderExample
         public static readonly string[][] Providers =
         {
             new[] { "Exchange", "EllaVan.ExchangeChangeReporterProvider", "EXCR", "EXCRConfiguration" },
-            new[] { "GP", "EllaVan.GPChangeReporterProvider", "GPO", "GPCRConfiguration" }
+            new[] { "GP", "EllaVan.GPChangeReporterProvider", "GPO", "GPCRConfiguration" },
+            new[] { "ELM", "EllaVan.ELMChangeReporterProvider", "ELM", "ELMConfiguration" }
         };
 
         [STAThread]
@@ -115,6 +116,17 @@ namespace ChangeReporterProviderExample
 
         private static IChangeReporterSession Session(IChangeReporterProviderInterfaces provider, eSessionProvider sessionProvider, string name, int days)
         {
+            // The ELM provider's session page shows its own sessions: the logs of each computer.
+            if (sessionProvider == eSessionProvider.ELM)
+                return new ELMLib.Session
+                {
+                    Name = name, DateTimeGenerated = DateTime.Now.AddDays(days), Status = SessionStatus.Success, ManagedObjectName = "example.local",
+                    Computers =
+                    {
+                        new ELMLib.Computer { Name = "srv1.example.local", LogsList = { new ELMLib.LogStatusString { Name = "System", Status = SessionStatus.Success } } },
+                        new ELMLib.Computer { Name = "srv2.example.local", LogsList = { new ELMLib.LogStatusString { Name = "Security", Status = SessionStatus.Errors, ErrorText = "Access is denied." } } }
+                    }
+                };
             return new one_session { Name = name, DateTimeGenerated = DateTime.Now.AddDays(days), Status = SessionStatus.Success, ManagedObjectType = provider.ProviderType.ManagedObjectTypeName, Provider = sessionProvider };
         }
 

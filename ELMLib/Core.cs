@@ -129,7 +129,10 @@ namespace ELMLib
     {
         Configuration,
         RealTimeAlert,
-        JustInTimeAlert
+        JustInTimeAlert,
+        // The ELM provider's (089) rules: the archiving rule and the alert rules its console node lists.
+        Archiving,
+        ELMRule
     }
 
     [Flags]
@@ -153,7 +156,7 @@ namespace ELMLib
     }
 
     /// <summary>One event filter of a rule: which log, and which events of it.</summary>
-    public class Filter : ICloneable
+    public partial class Filter : ICloneable
     {
         public string Name { get; set; } = string.Empty;
         public bool Enabled { get; set; } = true;
@@ -196,7 +199,7 @@ namespace ELMLib
     }
 
     /// <summary>A rule of a task: what to collect (Configuration) or what to alert on.</summary>
-    public class Rule : ICloneable
+    public partial class Rule : ICloneable
     {
         /// <summary>The classic Windows logs a rule on "all logs" covers.</summary>
         public static readonly string[] DefaultLogNames = { "Application", "Security", "System" };
@@ -224,7 +227,7 @@ namespace ELMLib
     }
 
     /// <summary>The mail settings of a task: the sender and the recipients of its reports.</summary>
-    public class TaskSmtpSettings
+    public partial class TaskSmtpSettings
     {
         public string From { get; set; } = string.Empty;
         public List<string> Emails { get; set; } = new List<string>();
@@ -240,7 +243,7 @@ namespace ELMLib
     /// One collection task (a "managed object" of ELM): its computers, its rules, where it keeps its
     /// repository and whom it mails. Stored as Configuration\&lt;Profile&gt;\TaskInfo.xml.
     /// </summary>
-    public class TaskInfo : ISMTPSettings, IDisposable
+    public partial class TaskInfo : ISMTPSettings, IDisposable
     {
         public const string TaskFileName = "TaskInfo.xml";
         public const string TaskAdditionalInfoFileName = "TaskAdditionalInfo.xml";
@@ -257,13 +260,14 @@ namespace ELMLib
         public List<TaskSource> Computers { get; set; } = new List<TaskSource>();
         public List<Rule> RuleCollection { get; set; } = new List<Rule>();
         public TaskSmtpSettings SmtpSettings { get; set; } = new TaskSmtpSettings();
-        public string SmtpServer { get; set; } = string.Empty;
-        public int SmtpPort { get; set; } = 25;
-        public bool SmtpAuth { get; set; }
-        public string SmtpUserName { get; set; } = string.Empty;
-        public string SmtpPass { get; set; } = string.Empty;
-        public bool SmtpUseSSL { get; set; }
-        public bool UseSSLImplicit { get; set; }
+        // Kept in SmtpSettings, where the ELM provider (089) writes them.
+        public string SmtpServer { get => SmtpSettings.Server; set => SmtpSettings.Server = value; }
+        public int SmtpPort { get => SmtpSettings.Port; set => SmtpSettings.Port = value; }
+        public bool SmtpAuth { get => SmtpSettings.UseAuthentication; set => SmtpSettings.UseAuthentication = value; }
+        public string SmtpUserName { get => SmtpSettings.Login; set => SmtpSettings.Login = value; }
+        public string SmtpPass { get => SmtpSettings.Password; set => SmtpSettings.Password = value; }
+        public bool SmtpUseSSL { get => SmtpSettings.UseSSL; set => SmtpSettings.UseSSL = value; }
+        public bool UseSSLImplicit { get => SmtpSettings.UseSSLImplicit; set => SmtpSettings.UseSSLImplicit = value; }
         public string SmtpUserFrom { get => SmtpSettings.From; set => SmtpSettings.From = value; }
 
         [XmlIgnore]
@@ -272,10 +276,14 @@ namespace ELMLib
 
         /// <summary>The task's computers as sources for the collector.</summary>
         [XmlIgnore]
-        public List<sessioninterfaces.ComputerCollectionTypes.DiscoverySharedObject> SharedObjectList =>
-            Computers.Select(c => new sessioninterfaces.ComputerCollectionTypes.DiscoverySharedObject(
+        public List<sessioninterfaces.ComputerCollectionTypes.DiscoverySharedObject> SharedObjectList
+        {
+            get => Computers.Select(c => new sessioninterfaces.ComputerCollectionTypes.DiscoverySharedObject(
                 sessioninterfaces.ComputerCollectionTypes.PlatformCollection.DefaulCollection.First(),
                 new sessioninterfaces.ComputerCollectionTypes.ComputerNameSource(c.Name))).ToList();
+            // The ELM provider (089) hands the managed object's computers in.
+            set => Computers = value.Select(d => new TaskSource { Name = d.Source.ToString() }).ToList();
+        }
 
         public static string GetTaskFile(string name) => Path.Combine(ProductInfo.GetProductInfo().ConfigurationStorage, name, TaskFileName);
 
@@ -381,7 +389,7 @@ namespace ELMLib
     }
 
     /// <summary>The sessions of one task, one XML file each in &lt;storage&gt;\&lt;task&gt;\Sessions.</summary>
-    public class SessionProvider : IChangeReporterSessionProvider
+    public partial class SessionProvider : IChangeReporterSessionProvider
     {
         string folder;
 

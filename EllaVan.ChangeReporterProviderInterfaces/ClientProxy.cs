@@ -24,6 +24,8 @@ namespace EllaVan.ChangeReporterProviderInterfaces
     public interface IManagedObject
     {
         string DisplayName { get; }
+        /// <summary>The configuration the providers of the managed object share: its computers (089).</summary>
+        string SharedProviderConfiguration { get; }
     }
 
     public interface IChangeReporterProviderClientProxy2 : IChangeReporterProviderClientProxy

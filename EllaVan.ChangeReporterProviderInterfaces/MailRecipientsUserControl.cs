@@ -36,6 +36,13 @@ namespace EllaVan.ChangeReporterProviderInterfaces
                 recipients.Items.Add(mail.Mail);
         }
 
+        /// <summary>With the hint the list's caption shows (089, 139).</summary>
+        public void InitializeMailRecipientsProvider(MailRecipientsProvider mailRecipientsProvider, string hint)
+        {
+            caption.Text = hint;
+            InitializeMailRecipientsProvider(mailRecipientsProvider);
+        }
+
         public void AddRecipient(string mail)
         {
             mail = (mail ?? string.Empty).Trim();

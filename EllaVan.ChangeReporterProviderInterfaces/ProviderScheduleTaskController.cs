@@ -55,6 +55,14 @@ namespace EllaVan.ChangeReporterProviderInterfaces
             }
         }
 
+        /// <summary>Switches the provider's saved task on or off (the managed-object type was enabled or disabled).</summary>
+        protected void ChangeScheduleTaskState(IChangeReporterProviderClientProxy clientProxy, bool enable)
+        {
+            Task task = ProviderTask(ProviderTaskName(clientProxy));
+            task.Flags = enable ? task.Flags & ~TaskFlags.Disabled : task.Flags | TaskFlags.Disabled;
+            SaveTask(task);
+        }
+
         /// <summary>Rebuilds the task from the current configuration and saves it.</summary>
         public virtual void UpdateScheduleTask(IChangeReporterProviderClientProxy clientProxy)
         {

@@ -10,6 +10,12 @@ namespace sessioninterfaces
 {
     public static class ConfigurationSettings
     {
+        /// <summary>The console's name in its providers' task names (089: "ELM" + it).</summary>
+        public static string EllaVanManagamentConsoleName
+        {
+            get { return "EllaVan Management Console"; }
+        }
+
         /// <summary>The folder of the change reporters' reports: EllaVan\Change Reporter\Reports in the user's documents.</summary>
         public static string EllaVanChangeReporterReportFolderPath
         {

@@ -14,7 +14,7 @@ using Microsoft.Win32;
 using EllaVan.ChangeReporterConfigurator;
 using EllaVan.ChangeReporterProviderInterfaces;
 using EllaVanLib;
-using EllaVanLib.AgentsHelper;
+using Ellavan.ADA.Common.AgentsHelper; // EllaVanLib.AgentsHelper's ServiceHelper stands in 011 under this name
 using EllaVanLib.SharedMemory;
 using EllaVanLib.WizardFramework;
 using EllaVanLib.TaskScheduler;
@@ -22,11 +22,14 @@ using ELMLib;
 using EllaVan.ELMChangeReporterProvider.Forms;
 using EllaVan.ChangeReporterSnapIn;
 using sessioninterfaces;
-using ScheduleTaskSchema;
+// using ScheduleTaskSchema;  (names nothing the file uses; the assembly is not in the tree)
 using SyslogLib;
 using System.ServiceProcess;
 using sessioninterfaces.ComputerCollectionTypes;
 using EllaVan.ComputerCollectionCRProviderType;
+// The provider's shared source (090's copy is linked in) and the empty quick report page of ADCRLib.
+using EllaVan.Shared.ChangeReporterProvider;
+using QuickReportUserControl = ADCRLib.QuickReportUserControl;
 
 namespace EllaVan.ELMChangeReporterProvider
 {

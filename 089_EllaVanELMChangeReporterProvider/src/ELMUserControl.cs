@@ -13,9 +13,10 @@ using EllaVan.ChangeReporterConfigurator;
 using EllaVan.ChangeReporterProviderInterfaces;
 using EllaVanLib;
 using EllaVanLib.Controls;
-using EllaVanLib.Utils;
+// using EllaVanLib.Utils;  (names nothing the file uses that the tree holds)
 using sessioninterfaces;
 using MailRecipientsProvider = EllaVan.ChangeReporterProviderInterfaces.MailRecipientsProvider;
+using LicenseHelperNMC = ADCRLib.Providers.LicenseHelperNMC; // stands in ADCRLib
 
 namespace EllaVan.ELMChangeReporterProvider
 {

@@ -9,6 +9,12 @@ namespace EllaVanLib
 {
     public static class DB_Utils
     {
+        /// <summary>The key HKLM\path\subKey (path alone when subKey is empty); null when it is missing (089).</summary>
+        public static RegistryKey GetWorkedRegistryKey(string path, string subKey, bool writable)
+        {
+            return Registry.LocalMachine.OpenSubKey(string.IsNullOrEmpty(subKey) ? path : path + "\\" + subKey, writable);
+        }
+
         /// <summary>The value; null when the key or value is missing, empty on a read error.</summary>
         public static object GetRegistryDBSetting(string product, string fullProductName, string settingName)
         {

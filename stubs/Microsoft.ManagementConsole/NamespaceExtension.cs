@@ -65,6 +65,10 @@ namespace Microsoft.ManagementConsole
 
     public class Action : ActionsPaneItem
     {
+        public Action()
+        {
+        }
+
         public Action(string displayName, string description)
         {
             DisplayName = displayName;
@@ -76,6 +80,13 @@ namespace Microsoft.ManagementConsole
         public string Description { get; set; }
 
         public event EventHandler<ActionEventArgs> Triggered;
+
+        /// <summary>What mmc.exe does when the user clicks the action.</summary>
+        public void Trigger()
+        {
+            if (Triggered != null)
+                Triggered(this, new ActionEventArgs(this));
+        }
     }
 
     public class ActionEventArgs : EventArgs

@@ -1,5 +1,7 @@
 // Stands in for Microsoft.ManagementConsole.ScopeNode (MMC 3.0 SDK): a node of the console's scope
 // tree. Called members only.
+using System.Collections.Generic;
+
 namespace Microsoft.ManagementConsole
 {
     public class ScopeNode
@@ -32,6 +34,17 @@ namespace Microsoft.ManagementConsole
         public int ImageIndex { get; set; }
 
         public int SelectedImageIndex { get; set; }
+
+        /// <summary>The snap-in the node belongs to (the process's one here).</summary>
+        public SnapIn SnapIn
+        {
+            get { return SnapIn.Current; }
+        }
+
+        /// <summary>The texts of the node's other columns in its parent's list view.</summary>
+        public List<string> SubItemDisplayNames { get; } = new List<string>();
+
+        public ActionsPaneItemCollection ActionsPaneItems { get; } = new ActionsPaneItemCollection();
 
         protected virtual void OnExpand(AsyncStatus status)
         {

@@ -24,6 +24,12 @@ namespace EllaVanLib.SharedMemory
             File.WriteAllText(path, text ?? string.Empty);
         }
 
+        /// <summary>Writes a flag, as its text (089: the engine is to read the logs' state again).</summary>
+        public void WriteToSM(bool value)
+        {
+            WriteToSM(value.ToString());
+        }
+
         /// <summary>The last text written to the channel; empty when nothing was written.</summary>
         public string ReadFromSM()
         {

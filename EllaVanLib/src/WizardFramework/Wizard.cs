@@ -50,6 +50,32 @@ namespace EllaVanLib.WizardFramework
             ShowPage(0);
         }
 
+        /// <summary>The wizard's title (089).</summary>
+        public string Title
+        {
+            get { return Text; }
+            set { Text = value; }
+        }
+
+        public void AddPage(WizardPage page)
+        {
+            Pages.Add(page);
+        }
+
+        /// <summary>Shows the first page in a dialog over owner (null: none); OK when the last page was finished (089).</summary>
+        public DialogResult Start(IWin32Window owner)
+        {
+            Start();
+            return ShowDialog(owner);
+        }
+
+        /// <summary>Gives a navigation button the focus (089); this sheet has Next only.</summary>
+        public void FocusButton(NavButtonType button)
+        {
+            if (button == NavButtonType.Next || button == NavButtonType.Finish)
+                nextButton.Focus();
+        }
+
         /// <summary>Moves to the next page when the current one agrees; false when it did not move.</summary>
         public bool Next()
         {
