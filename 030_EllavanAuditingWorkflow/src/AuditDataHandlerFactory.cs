@@ -20,6 +20,15 @@ namespace Ellavan.Auditing.Workflow
         }
 
         /// <summary>
+        /// Same as above for audit data that the converter turns into nodes (102's and 114's
+        /// realtime workflows).
+        /// </summary>
+        public static AuditDataHandler<T> CreateAuditArchiveHandler<T>(String handlerName, Session session, IAuditDataToNodeConverter<T> converter)
+        {
+            return AuditUploadFactory.CreateDataHandler(handlerName, converter, session, GetAuditArchiveUploadSettings(session.AuditSystem));
+        }
+
+        /// <summary>
         /// Gets the audit archive upload settings.
         /// </summary>
         /// <returns>Audit archive upload settings.</returns>

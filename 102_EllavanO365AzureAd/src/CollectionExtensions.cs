@@ -12,6 +12,28 @@ namespace Ellavan.O365.AzureAd
 {
     internal static class CollectionExtensions
     {
+        /// <summary>
+        /// Splits the sequence into arrays of at most size items, in order; the last one may be
+        /// shorter (the Teams membership batches).
+        /// </summary>
+        public static IEnumerable<T[]> Chunk<T>(this IEnumerable<T> items, int size)
+        {
+            if (size < 1)
+                throw new ArgumentOutOfRangeException(nameof(size));
+            var chunk = new List<T>(size);
+            foreach (var item in items)
+            {
+                chunk.Add(item);
+                if (chunk.Count == size)
+                {
+                    yield return chunk.ToArray();
+                    chunk.Clear();
+                }
+            }
+            if (chunk.Count > 0)
+                yield return chunk.ToArray();
+        }
+
         /// <summary>True for a null or empty sequence.</summary>
         public static bool IsNullOrEmpty<T>(this IEnumerable<T> items) => items == null || !items.Any();
 

@@ -3,6 +3,7 @@ using System.Security;
 using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
 using Ellavan.Common.AzureApi;
 using Ellavan.Common.AzureApiHelper;
+using AzureADConnectionFactory = Ellavan.Common.AzureApiHelper.AzureADConnectionFactory;
 using Ellavan.Common.AzureAd;
 using Ellavan.Common.MsGraphConnectionHelper;
 using Ellavan.O365.AzureAd.Resources;

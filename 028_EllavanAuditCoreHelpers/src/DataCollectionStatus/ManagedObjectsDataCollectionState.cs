@@ -8,6 +8,10 @@ namespace Ellavan.AuditCoreHelpers.DataCollectionStatus
         RunInProgress = 0,
         Completed = 1,
         Failed = 2,
-        CompletedPartially = 3
+        CompletedPartially = 3,
+
+        // Added: the state 102's DataCollectionStatusHelper checks for a run skipped because the
+        // account lacked access rights.
+        SkippedDueToAccessRights = 4
     }
 }

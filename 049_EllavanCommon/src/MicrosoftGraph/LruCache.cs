@@ -13,6 +13,11 @@ namespace Ellavan.Common.MicrosoftGraph
         private Dictionary<K, LinkedListNode<IdentityPair<K, V>>> dict = new Dictionary<K, LinkedListNode<IdentityPair<K, V>>>();
         private LinkedList<IdentityPair<K, V>> cacheQueue = new LinkedList<IdentityPair<K, V>>();
 
+        public LruCache()
+            : this(0)
+        {
+        }
+
         public LruCache(int capacity)
         {
             // A non-positive capacity falls back to 1000 entries.

@@ -16,6 +16,13 @@ namespace EllaVan.ExchangeChangeReporterProvider
     public class SessionUserControl : UserControl, ISessionControl
     {
         private System.ComponentModel.IContainer components = null;
+
+        // The designer's constructor was lost from the tree; without it the page's labels stay null.
+        public SessionUserControl()
+        {
+            InitializeComponent();
+        }
+
         private System.Windows.Forms.Label lbSelectedTitle;
         private System.Windows.Forms.Label lbSessionTitle;
         private System.Windows.Forms.PictureBox Icon;

@@ -7,6 +7,7 @@ using Ellavan.Common.AzureApi.Common;
 using Ellavan.Common.AzureApi.GraphApi;
 using Ellavan.Common.AzureApi.GraphApi.GraphReports.SignInsReport;
 using Ellavan.Common.AzureApiHelper;
+using Ellavan.Common.MicrosoftGraph;
 using Ellavan.O365.AzureAd.AzureAdHelper;
 
 namespace Ellavan.O365.AzureAd.GraphAPILogons
@@ -47,7 +48,7 @@ namespace Ellavan.O365.AzureAd.GraphAPILogons
         protected override bool IsInRole(IGraphApiConnection conn, string userID, IEnumerable<string> requiredRoles, out bool isPresentInEveryRequiredRole, out bool isEveryRequiredRoleGranted)
         {
             // Delegates to the sign-in report checker, which sets both out flags.
-            return SignInReportPrerequisiteChecker.Check(conn, userID, requiredRoles, out isPresentInEveryRequiredRole, out isEveryRequiredRoleGranted);
+            return MsGraphSignInReportPrerequisiteChecker.Check(conn, userID, requiredRoles, out isPresentInEveryRequiredRole, out isEveryRequiredRoleGranted);
         }
 
         private static GraphApiConnectionBase CreateConnection(IAuthenticatedClient authClient, ApiEndpointConfig config)

@@ -96,8 +96,8 @@ namespace Ellavan.O365.AzureAd.ManagementApi
         {
             var lastEventId = Guid.Empty;
             var to = response.To;
-            FileHelper.CreateDirectoryIfNotExists(directoryPath: _fileRepositoryPath);
-            var file = FileHelper.CreateTempFile(directoryPath: _fileRepositoryPath);
+            FileHelper.CreateDirectoryIfNotExists(directory: _fileRepositoryPath);
+            var file = FileHelper.CreateTempFile(directory: _fileRepositoryPath);
             try
             {
                 if (response.Content != null)
@@ -118,14 +118,14 @@ namespace Ellavan.O365.AzureAd.ManagementApi
                 {
                 }
 
-                FileHelper.MoveFileSafe(source: file, destPath: destination);
+                FileHelper.MoveFileSafe(sourceFileName: file, destinationFileName: destination);
                 Trace.TraceInformation(message: string.Format(format: Resources.LogCreateInitialFile, destination, to));
             }
             catch
             {
                 // The temporary file is removed on any failure and the exception is rethrown, so
                 // no half-written file is left behind.
-                FileHelper.DeleteFileSafe(path: file);
+                FileHelper.DeleteFileSafe(fileName: file);
                 throw;
             }
         }
@@ -138,8 +138,8 @@ namespace Ellavan.O365.AzureAd.ManagementApi
                 _cache = new MaapiEventsCache<T>(directory: _fileRepositoryPath, LastEventTimeWritten.AddDays(-7));
             // An empty content list returns before any directory or temporary file is created.
             if (!response.Content.Any()) return;
-            FileHelper.CreateDirectoryIfNotExists(directoryPath: _fileRepositoryPath);
-            var temporary = FileHelper.CreateTempFileName(directoryPath: _fileRepositoryPath);
+            FileHelper.CreateDirectoryIfNotExists(directory: _fileRepositoryPath);
+            var temporary = FileHelper.CreateTempFileName(directory: _fileRepositoryPath);
             T lastEvent = null;
             // Captured once so every event in this batch gets the same creation time in the file
             // name.
@@ -154,7 +154,7 @@ namespace Ellavan.O365.AzureAd.ManagementApi
                         try
                         {
                             Trace.TraceInformation(format: Resources.LogContentTimeWritten, serviceEvent.TimeWritten);
-                            TraceHelper.TraceVerbose(message: Resources.LogContentUrl, serviceEvent.Content.ToString());
+                            TraceHelper.TraceVerbose(format: Resources.LogContentUrl, serviceEvent.Content.ToString());
 
                             foreach (var _event in _converter.Convert(serviceEvent))
                             {
@@ -204,7 +204,7 @@ namespace Ellavan.O365.AzureAd.ManagementApi
             }
             catch
             {
-                FileHelper.DeleteFileSafe(path: temporary);
+                FileHelper.DeleteFileSafe(fileName: temporary);
                 throw;
             }
 
@@ -212,15 +212,15 @@ namespace Ellavan.O365.AzureAd.ManagementApi
             {
                 // The file is named after the last written event, which may not be the newest by
                 // time if content arrives out of order.
-                var destination = Path.Combine(_fileRepositoryPath, RepositoryManager.CreateFileName(id: lastEvent.Id, to: lastEvent.TimeWritten, capturedUtcNow));
-                FileHelper.MoveFileSafe(source: temporary, destPath: destination);
+                var destination = Path.Combine(_fileRepositoryPath, RepositoryManager.CreateFileName(id: lastEvent.Id, contentTime: lastEvent.TimeWritten, capturedUtcNow));
+                FileHelper.MoveFileSafe(sourceFileName: temporary, destinationFileName: destination);
                 Trace.TraceInformation(message: string.Format(format: Resources.LogCreateFile, destination, count));
                 AddAmendPoint(path: destination, timewritten: lastEvent.TimeWritten, number: count);
             }
             else
             {
                 Trace.TraceInformation(format: Resources.LogDeleteTemp, temporary);
-                FileHelper.DeleteFileSafe(path: temporary);
+                FileHelper.DeleteFileSafe(fileName: temporary);
             }
         }
 
@@ -259,7 +259,7 @@ namespace Ellavan.O365.AzureAd.ManagementApi
                     if (point.TimeWritten < currentMaxTime)
                     {
                         Trace.TraceInformation(message: Resources.LogAmendRemove + point.Path);
-                        FileHelper.DeleteFileSafe(path: point.Path);
+                        FileHelper.DeleteFileSafe(fileName: point.Path);
                     }
                 });
                 // Uses the same strict comparison as the deletion, so the list and the files on

@@ -18,8 +18,8 @@ namespace Ellavan.O365.AzureAd.ManagementApi
             // string, ignoring case; empty value lists are skipped.
             return properties.FirstOrDefault(predicate: property =>
                 property.CurrentValue.Count > 0 &&
-                property.Name.EqualsOrdinalIgnoreCase(str: Resources.CurrentValue_KeepAzureADUserLinked) &&
-                property.CurrentValue[0].EqualsOrdinalIgnoreCase(str: Resources.True)) != null;
+                property.Name.EqualsOrdinalIgnoreCase(other: Resources.CurrentValue_KeepAzureADUserLinked) &&
+                property.CurrentValue[0].EqualsOrdinalIgnoreCase(other: Resources.True)) != null;
         }
     }
 }

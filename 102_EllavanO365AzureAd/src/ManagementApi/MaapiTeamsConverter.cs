@@ -126,10 +126,10 @@ namespace Ellavan.O365.AzureAd.ManagementApi
                 else if (propName.EqualsOrdinalIgnoreCase("RecordType"))
                 {
                     AuditLogRecordType recordType;
-                    // Same guard as AddonType: numeric strings outside the enum map to None.
+                    // Same guard as AddonType: numeric strings outside the enum map to Unknown.
                     entity.RecordType = Enum.TryParse(e.Properties[propName].GetValue(), true, out recordType) && Enum.IsDefined(typeof(AuditLogRecordType), recordType)
                             ? recordType
-                            : AuditLogRecordType.None;
+                            : AuditLogRecordType.Unknown;
                 }
                 else if (propName.EqualsOrdinalIgnoreCase("UserKey"))
                 {

@@ -91,7 +91,7 @@ namespace Ellavan.O365.AzureAd.Snapshot
             // Users are keyed by UPN, so users sharing the same UPN collide on one key.
             creators.Add(new MapCreator<string, IGraphUser>(
                     keySelector: (user) => user.Upn,
-                    writer: new DefaultBinaryMapStorage<string>(upnMapName, BASE_USER_UPN_MAP_NAME)
+                    mapWriter: new DefaultBinaryMapStorage<string>(upnMapName, BASE_USER_UPN_MAP_NAME)
                     ));
 
             creators.Add(SnapshotObjectIdMapProvider.GetCreator<IGraphUser>(snapshotPath));
@@ -108,7 +108,7 @@ namespace Ellavan.O365.AzureAd.Snapshot
             // Groups are keyed by mail address; groups without mail all produce the same null key.
             creators.Add(new MapCreator<string, IGraphGroup>(
                 keySelector: (group) => group.Mail,
-                writer: new DefaultBinaryMapStorage<string>(nameMapName, BASE_MAP_NAME)));
+                mapWriter: new DefaultBinaryMapStorage<string>(nameMapName, BASE_MAP_NAME)));
 
             creators.Add(SnapshotObjectIdMapProvider.GetCreator<IGraphGroup>(snapshotPath));
 
@@ -136,6 +136,19 @@ namespace Ellavan.O365.AzureAd.Snapshot
 
 
         #endregion
+
+        /// <summary>
+        /// STAND-IN: the collecting body (reading users, groups and SKUs through the Graph
+        /// connection into the snapshot files and their maps) is lost from the tree and is not
+        /// rebuilt yet. The run is logged as a collection error for the scope and reported as
+        /// failed, so the callers take their own failure path (Teams and membership collection
+        /// are skipped).
+        /// </summary>
+        public bool Collect()
+        {
+            LogCollecionError("the snapshot collector is not available in this build");
+            return false;
+        }
 
         /// <summary>
         /// Removes duplicates ignoring case, keeping the first spelling, and strips trailing dots;

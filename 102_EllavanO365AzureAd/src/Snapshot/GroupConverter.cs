@@ -56,8 +56,8 @@ namespace Ellavan.O365.AzureAd.Snapshot
                                       }
                                   });
 
-            result.SecurityEnabled = pc.GetBoolValue(GraphConstants.SecurityEnabledFieldName, required: true);
-            result.MailEnabled = pc.GetBoolValue(GraphConstants.MailEnabledFieldName, required: true);
+            result.SecurityEnabled = pc.GetBoolValue(GraphConstants.SecurityEnabledFieldName, false, traceEmpty: true);
+            result.MailEnabled = pc.GetBoolValue(GraphConstants.MailEnabledFieldName, false, traceEmpty: true);
 
             pc.SafePropAction(GraphConstants.GroupTypesFieldName,
                                x =>
@@ -70,7 +70,7 @@ namespace Ellavan.O365.AzureAd.Snapshot
             result.CreatedDateTime = pc.GetDateTimeValue(
                 GraphConstants.CreatedDateTimeFieldName,
                 DateTimeFunctions.MinValueUtc,
-                required: false);
+                traceEmpty: false);
 
             return result;
         }

@@ -194,7 +194,7 @@ namespace Ellavan.O365.AzureAd.Snapshot
 		private void AppendWriter(GroupMembership membership)
 		{
 			// Serialising only at Verbose level avoids the JSON cost on normal runs.
-			if (TraceHelper.TraceLevel >= TraceLevel.Verbose)
+			if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
 			{
 				var membershipStr = jsonConveter.ConvertToString(membership);
 				Trace.TraceInformation("MembershipCollectingTaskProvider appended Membership: " + membershipStr);

@@ -13,15 +13,15 @@ namespace Ellavan.O365.AzureAd.Snapshot
 		public static void ExecuteDecompressAction(string path, Action action)
 		{
 			string mutexName = GetMutexName(path);
-			// Decompression takes the lock exclusively, while retention takes it shared, so
-			// cleanup cannot delete files that are being unpacked.
-			SynchronizationHelper.SynchronousRun(action, mutexName, exclusive: true);
+			// Decompression and retention take the same mutex, so cleanup cannot delete files
+			// that are being unpacked.
+			SynchronizationHelper.SynchronousRun(action, mutexName);
 		}
 
 		public static void ExecuteRetentionAction(string path, Action action)
 		{
 			string mutexName = GetMutexName(path);
-			SynchronizationHelper.SynchronousRun(action, mutexName, exclusive: false);
+			SynchronizationHelper.SynchronousRun(action, mutexName);
 		}
 
 		private static string GetMutexName(string path)

@@ -25,11 +25,11 @@ namespace Ellavan.O365.AzureAd.Snapshot
 			};
 			PropertyConverter propertyConverter2 = new PropertyConverter(dictionary, id);
 			propertyConverter = propertyConverter2;
-			// The display name is required and may throw when absent; description and visibility
+			// The display name is required and traced when absent; description and visibility
 			// fall back to an empty string.
-			team2.DisplayName = propertyConverter.GetValue("displayName", string.Empty, throwException: true);
-			team2.Description = propertyConverter.GetValue("description", string.Empty, throwException: false);
-			team2.Visibility = propertyConverter.GetValue("visibility", string.Empty, throwException: false);
+			team2.DisplayName = propertyConverter.GetValue("displayName", string.Empty, traceEmpty: true);
+			team2.Description = propertyConverter.GetValue("description", string.Empty, traceEmpty: false);
+			team2.Visibility = propertyConverter.GetValue("visibility", string.Empty, traceEmpty: false);
 			return team2;
 		}
 	}

@@ -227,7 +227,7 @@ namespace Ellavan.O365.AzureAd.Snapshot
 		private void WriteValidTeam(Team team)
 		{
 			// Serialising each team costs time, so it is done only when verbose tracing is on.
-			if (TraceHelper.TraceLevel >= TraceLevel.Verbose)
+			if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
 			{
 				var from_service_as_text = _converter.ConvertToString(team);
 

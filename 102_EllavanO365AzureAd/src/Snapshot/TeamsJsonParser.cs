@@ -27,27 +27,27 @@ namespace Ellavan.O365.AzureAd.Snapshot
 			item.InternalId = propertyParser.GetValue("internalId", true);
 
 
-			// isArchived and isMembershipLimitedToOwners are required, and a missing or
-			// unparseable value throws to the caller of Parse.
+			// isArchived and isMembershipLimitedToOwners are required: a missing or unparseable
+			// value is traced and the default is used.
 			item.IsArchived = propertyParser.GetBoolValue("isArchived", false, true, true);
 			item.IsMembershipLimitedToOwners =
 				propertyParser.GetBoolValue("isMembershipLimitedToOwners",
 					defaultValue: false,
-					throwIfParseFailed: true,
-					throwIfValueMissed: true);
+					traceWrong: true,
+					traceAbsence: true);
 
 			// memberSettings
 			if (response.TryGetJsonNode("memberSettings", out var memberSettings))
 			{
 				var memberPropertyParser = new JsonPropertyParser(memberSettings, item.ObjectId);
-				// Inside a settings node that is present, every flag is required; the default
-				// value is not used when a value is missing, because missing values throw.
-				item.MemberSettings.AllowCreateUpdateChannels = memberPropertyParser.GetBoolValue("allowCreateUpdateChannels", defaultValue: true, throwIfParseFailed: true, throwIfValueMissed: true);
-				item.MemberSettings.AllowCreatePrivateChannels = memberPropertyParser.GetBoolValue("allowCreatePrivateChannels", defaultValue: true, throwIfParseFailed: true, throwIfValueMissed: true);
-				item.MemberSettings.AllowDeleteChannels = memberPropertyParser.GetBoolValue("allowDeleteChannels", defaultValue: true, throwIfParseFailed: true, throwIfValueMissed: true);
-				item.MemberSettings.AllowAddRemoveApps = memberPropertyParser.GetBoolValue("allowAddRemoveApps", defaultValue: true, throwIfParseFailed: true, throwIfValueMissed: true);
-				item.MemberSettings.AllowCreateUpdateRemoveTabs = memberPropertyParser.GetBoolValue("allowCreateUpdateRemoveTabs", defaultValue: true, throwIfParseFailed: true, throwIfValueMissed: true);
-				item.MemberSettings.AllowCreateUpdateRemoveConnectors = memberPropertyParser.GetBoolValue("allowCreateUpdateRemoveConnectors", defaultValue: true, throwIfParseFailed: true, throwIfValueMissed: true);
+				// Inside a settings node that is present, every flag is required: a missing or
+				// unparseable flag is traced and falls back to the default.
+				item.MemberSettings.AllowCreateUpdateChannels = memberPropertyParser.GetBoolValue("allowCreateUpdateChannels", defaultValue: true, traceWrong: true, traceAbsence: true);
+				item.MemberSettings.AllowCreatePrivateChannels = memberPropertyParser.GetBoolValue("allowCreatePrivateChannels", defaultValue: true, traceWrong: true, traceAbsence: true);
+				item.MemberSettings.AllowDeleteChannels = memberPropertyParser.GetBoolValue("allowDeleteChannels", defaultValue: true, traceWrong: true, traceAbsence: true);
+				item.MemberSettings.AllowAddRemoveApps = memberPropertyParser.GetBoolValue("allowAddRemoveApps", defaultValue: true, traceWrong: true, traceAbsence: true);
+				item.MemberSettings.AllowCreateUpdateRemoveTabs = memberPropertyParser.GetBoolValue("allowCreateUpdateRemoveTabs", defaultValue: true, traceWrong: true, traceAbsence: true);
+				item.MemberSettings.AllowCreateUpdateRemoveConnectors = memberPropertyParser.GetBoolValue("allowCreateUpdateRemoveConnectors", defaultValue: true, traceWrong: true, traceAbsence: true);
 			}
 			else
 			{
@@ -62,8 +62,8 @@ namespace Ellavan.O365.AzureAd.Snapshot
 				// Guest flags default to false, while member and messaging flags default to true.
 				var guestPropertyParser = new JsonPropertyParser(guestSettings, item.ObjectId);
 
-				item.GuestSettings.AllowCreateUpdateChannels = guestPropertyParser.GetBoolValue("allowCreateUpdateChannels", defaultValue: false, throwIfParseFailed: true, throwIfValueMissed: true);
-				item.GuestSettings.AllowDeleteChannels = guestPropertyParser.GetBoolValue("allowDeleteChannels", defaultValue: false, throwIfParseFailed: true, throwIfValueMissed: true);
+				item.GuestSettings.AllowCreateUpdateChannels = guestPropertyParser.GetBoolValue("allowCreateUpdateChannels", defaultValue: false, traceWrong: true, traceAbsence: true);
+				item.GuestSettings.AllowDeleteChannels = guestPropertyParser.GetBoolValue("allowDeleteChannels", defaultValue: false, traceWrong: true, traceAbsence: true);
 			}
 			else
 			{
@@ -75,11 +75,11 @@ namespace Ellavan.O365.AzureAd.Snapshot
 			if (response.TryGetJsonNode("messagingSettings", out var messagingSettings))
 			{
 				var messagingPropertyParser = new JsonPropertyParser(messagingSettings, item.ObjectId);
-				item.MessagingSettings.AllowUserEditMessages = messagingPropertyParser.GetBoolValue("allowUserEditMessages", defaultValue: true, throwIfParseFailed: true, throwIfValueMissed: true);
-				item.MessagingSettings.AllowUserDeleteMessages = messagingPropertyParser.GetBoolValue("allowUserDeleteMessages", defaultValue: true, throwIfParseFailed: true, throwIfValueMissed: true);
-				item.MessagingSettings.AllowOwnerDeleteMessages = messagingPropertyParser.GetBoolValue("allowOwnerDeleteMessages", defaultValue: true, throwIfParseFailed: true, throwIfValueMissed: true);
-				item.MessagingSettings.AllowTeamMentions = messagingPropertyParser.GetBoolValue("allowTeamMentions", defaultValue: true, throwIfParseFailed: true, throwIfValueMissed: true);
-				item.MessagingSettings.AllowChannelMentions = messagingPropertyParser.GetBoolValue("allowChannelMentions", defaultValue: true, throwIfParseFailed: true, throwIfValueMissed: true);
+				item.MessagingSettings.AllowUserEditMessages = messagingPropertyParser.GetBoolValue("allowUserEditMessages", defaultValue: true, traceWrong: true, traceAbsence: true);
+				item.MessagingSettings.AllowUserDeleteMessages = messagingPropertyParser.GetBoolValue("allowUserDeleteMessages", defaultValue: true, traceWrong: true, traceAbsence: true);
+				item.MessagingSettings.AllowOwnerDeleteMessages = messagingPropertyParser.GetBoolValue("allowOwnerDeleteMessages", defaultValue: true, traceWrong: true, traceAbsence: true);
+				item.MessagingSettings.AllowTeamMentions = messagingPropertyParser.GetBoolValue("allowTeamMentions", defaultValue: true, traceWrong: true, traceAbsence: true);
+				item.MessagingSettings.AllowChannelMentions = messagingPropertyParser.GetBoolValue("allowChannelMentions", defaultValue: true, traceWrong: true, traceAbsence: true);
 			}
 			else
 			{
@@ -89,8 +89,8 @@ namespace Ellavan.O365.AzureAd.Snapshot
 		}
 
 		/// <summary>
-		/// Returns null when there is no valid Guid id; any field missing after that makes Parse
-		/// throw instead.
+		/// Returns null when there is no valid Guid id; any field missing after that is traced
+		/// and takes its default.
 		/// </summary>
 		public static Team Create(JsonNode response)
 		{

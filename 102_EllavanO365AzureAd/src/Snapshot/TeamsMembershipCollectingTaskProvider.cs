@@ -61,7 +61,7 @@ namespace Ellavan.O365.AzureAd.Snapshot
 		{
 			// Chunk already splits teams into groups of TeamsWorkBatch, so the inner count check
 			// only fires on a full chunk; a shorter last chunk is handled after the loop.
-			foreach (var batch in _teamIdMap.Values.Chunk(_settings.TeamsSettings.TeamsWorkBatch))
+			foreach (var batch in _teamIdMap.Chunk(_settings.TeamsSettings.TeamsWorkBatch))
 			{
 				var tasks = new List<TeamsCollectingBatchTask>();
 
@@ -148,7 +148,7 @@ namespace Ellavan.O365.AzureAd.Snapshot
 		{
 			// The membership is serialized only at verbose trace level, to avoid that cost
 			// otherwise.
-			if (TraceHelper.TraceLevel >= System.Diagnostics.TraceLevel.Verbose)
+			if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
 			{
 				var rawTeamsMembership = this._jsonObjectTextHelper.ConvertToString(membership);
 

@@ -40,7 +40,7 @@ namespace Ellavan.O365.AzureAd.StateInTime
         /// Strips only an exact trailing " \type\" suffix, then trims trailing spaces; any other
         /// name is returned unchanged.
         /// </summary>
-        public static string GetOriginalItemName(string fullItemName, string itemType)
+        public static string GetOriginalItemName(string fullItemName, string itemType = null)
         {
             itemType = " \\" + GetValidItemType(itemType) + "\\";
             if (!fullItemName.EndsWith(itemType))

@@ -100,7 +100,7 @@ namespace Ellavan.O365.AzureAd.StateInTime
 
                     // Lock held by an earlier request: that request is told to cancel, then this
                     // call waits with no time limit until it lets go.
-                    if (!singleInstanceObject.TryMakeSingleInstance())
+                    if (!singleInstanceObject.TryMakeSingleInstance(0))
                     {
                         System.Diagnostics.Trace.TraceInformation("StateInTime: Got a new request to update a state-in-time session for the '{0}' scope, an old request will be canceled immediatley.", scopeCommonSettingse.Id);
                         cancellationToken.Cancel();

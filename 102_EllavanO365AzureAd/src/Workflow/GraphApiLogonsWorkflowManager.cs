@@ -32,7 +32,7 @@ namespace Ellavan.O365.AzureAd.Workflow
             System.Diagnostics.Trace.TraceInformation("Create GraphApiLogons verify workflow for Scope = {0} ", azureAdSettings.ScopeSettings.Id);
             const bool allowPartialExecution = true;
             // Partial execution is allowed, so one failing work item does not stop the others.
-            IWorkflow verifyItemWorkflow = new Ellavan.Auditing.Workflow.Workflow(allowPartialExecution);
+            var verifyItemWorkflow = new Ellavan.Auditing.Workflow.Workflow(allowPartialExecution);
             // Everything inside the action runs when the workflow executes, not when it is built.
             // The client and settings are therefore created fresh on each run, from the files as
             // they are then.
@@ -156,7 +156,7 @@ namespace Ellavan.O365.AzureAd.Workflow
         {
             System.Diagnostics.Trace.TraceInformation("Create GraphApiLogons workflow for Scope = {0} ", azureAdSettings.ScopeSettings.Id);
             const bool allowPartialExecution = true;
-            IWorkflow verifyItemWorkflow = new Ellavan.Auditing.Workflow.Workflow(allowPartialExecution);
+            var verifyItemWorkflow = new Ellavan.Auditing.Workflow.Workflow(allowPartialExecution);
             var localAppDataManager = new RepositoryPathManager(azureAdSettings.ScopeSettings.Id, azureAdSettings.CommonSettings.AuditArchive.ShortTermArchivePath);
             ApiEndpointConfig apiEndpointConfig = ApiEndpointConfigFactory.Create(localAppDataManager.GetAuditSystemPath(), azureAdSettings.ScopeSettings.Id);
             var client = AuthenticatedClientManager.CreateAuthenticatedClient(azureAdSettings.ScopeSettings,

@@ -39,7 +39,7 @@ namespace Ellavan.O365.AzureAd.Workflow
 			var workflow = new Auditing.Workflow.Workflow();
 			// The message is built by a delegate, so the time it reports is read whenever the
 			// status item formats it, not when the workflow is created.
-			workflow.AddWorkItem(CompositeExecutorHelper.CreateStatusWorkItem(_statusManager, _logger, formatMessage: () => string.Format("Operation is performing. Current time is {0}", DateTime.Now)));
+			workflow.AddWorkItem(CompositeExecutorHelper.CreateStatusWorkItem(_statusManager, (ILoggerReader)_logger, successDescriptionProvider: () => string.Format("Operation is performing. Current time is {0}", DateTime.Now)));
 			return workflow;
 		}
 

@@ -94,7 +94,7 @@ namespace Ellavan.O365.AzureAd.Workflow
 					new DateTimeComparer(),
 					new AzureAuditDataDumpInfoUpdater(),
 					DumpInfoServices.SafeDelete),
-				exceptionHandler: new AzureAdExceptionHandler(_logger, eventSource: CollectorResources.EventSource));
+				errorHandler: new AzureAdExceptionHandler(_logger, managedObjectName: null, source: CollectorResources.EventSource));
 
 			AzureAdContainerSettings settings = AzureAdContainerSettingsManager.GetSettings(_containerConfiguration.AuditSystemSettings.ContainerId, _containerConfiguration.CommonSettings.AuditArchive.ShortTermArchivePath);
 			var converter = new AzureADChangeToNodeConverter(_containerConfiguration.CommonSettings.Meta.ProductId, new AzureAdConverterOptions { IncludeOrigination = settings.IncludeOrigination });

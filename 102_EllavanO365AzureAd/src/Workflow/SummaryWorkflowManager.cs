@@ -126,7 +126,7 @@ namespace Ellavan.O365.AzureAd.Workflow
 
             // This is true if the logger holds at least one Success or Failure record. The result
             // is passed to the reporting handler factory.
-            var wfIds = logger.GetRecords(status => status.Status == Status.Failure || status.Status == Status.Success)
+            var wfIds = ((ILoggerReader)logger).GetRecords(status => status.Status == Status.Failure || status.Status == Status.Success)
                 .Select(status => status.Message);
             var handler = (new Reporting.ReportingHandlerFactory()).CreateReportingHandler(configuration.AuditSystemSettings, configuration.CommonSettings,
                 nodeConverter, RegistryConstants.SummaryWorkflowDumpDeserializationPath, _repositoryPath.GetDataPath(), wfIds.Any());
@@ -141,7 +141,7 @@ namespace Ellavan.O365.AzureAd.Workflow
             // Moving this step earlier would remove the input before it is read.
             workflow.AddWorkflow(new Auditing.Workflow.Workflow(new ActionWorkItem(() => dumpsInfoList.SafeDelete())));
             // The status work item is added last, so it comes after the dump deletion.
-            workflow.AddWorkflow(new Auditing.Workflow.Workflow(CompositeExecutorHelper.CreateStatusWorkItem(statusManager, logger,
+            workflow.AddWorkflow(new Auditing.Workflow.Workflow(CompositeExecutorHelper.CreateStatusWorkItem(statusManager, (ILoggerReader)logger,
                 () => string.Format(CollectorResources.SummaryWorkflowTechMessageFormat, DateTime.Now))));
 
             return workflow;

@@ -42,7 +42,7 @@ namespace Ellavan.O365.AzureAd.Utils.SQLite
         /// The transaction must belong to cn, or be null; the command is disposed even if execution
         /// throws.
         /// </summary>
-        public static void ExecuteNonQuery(DbConnection cn, DbTransaction transaction, string sql, DbParameter[] dbParameters)
+        public static void ExecuteNonQuery(DbConnection cn, DbTransaction transaction, string sql, params DbParameter[] dbParameters)
         {
             using (var cmd = cn.CreateCommand())
             {
@@ -69,7 +69,7 @@ namespace Ellavan.O365.AzureAd.Utils.SQLite
             }
         }
 
-        public static object ExecuteScalar(DbConnection cn, DbTransaction transaction, string sql, DbParameter[] dbParameters)
+        public static object ExecuteScalar(DbConnection cn, DbTransaction transaction, string sql, params DbParameter[] dbParameters)
         {
             using (var cmd = cn.CreateCommand())
             {

@@ -25,6 +25,14 @@ namespace Ellavan.Auditing.Services
         {
         }
 
+        /// <summary>
+        /// The given serializer with the default read sharing (102's JSON metadata file).
+        /// </summary>
+        public SettingsFileStorage(ISerializer<T> serializer)
+            : this(serializer, DefaultFileShareOnRead)
+        {
+        }
+
         public SettingsFileStorage(ISerializer<T> serializer, FileShare fileShareOnRead)
         {
             _serializer = serializer;

@@ -30,6 +30,15 @@ namespace Ellavan.Common.AzureApi.GraphApi.Models.MsGraphDataModel
         // applications.
         UserMembership,
         GroupMembership,
-        Applications
+        Applications,
+
+        // Added: the names 102's DiffQueryPageProcessor picks the dump sub-folder by (aliases of
+        // the members above; aad is the directoryObjects delta query).
+        Undefined = Unknown,
+        aad = DirectoryObjects,
+        users = User,
+        groups = Group,
+        organization = OrganizationInfo,
+        directoryroles = DirectoryRoles
     }
 }

@@ -10,6 +10,11 @@ namespace Ellavan.Common.Services
         private readonly char _openBracket;
         private readonly char _closeBracket;
 
+        public NestedBracketsParser()
+            : this(OpenBracketDefault, CloseBracketDefault)
+        {
+        }
+
         public NestedBracketsParser(char openBracket, char closeBracket)
         {
             _openBracket = openBracket;

@@ -25,7 +25,7 @@ namespace Ellavan.O365.AzureAd.ManagementApi.Converter.ResolveGuid
 
             var resolved = base.TryResolveGuid(memberGuid: memberGuid, out memberName);
             if (resolved)
-                cache.Add(key: memberGuid, value: memberName);
+                cache.Add(key: memberGuid, val: memberName);
 
             return resolved;
         }

@@ -36,6 +36,16 @@ namespace Ellavan.Auditing.Services.EllavanLogging
         {
         }
 
+        /// <summary>
+        /// The form 102's container workflows call: no location (a general event), and the event
+        /// source the record was raised under as its source header.
+        /// </summary>
+        public ServiceRecord(string message, Status status, string source, string sourceHeader = null)
+            : this(message, null, status, string.Empty, source, string.Empty)
+        {
+            SourceHeader = sourceHeader;
+        }
+
         public ServiceRecord(string message, string location, Status status, string productModule, string source)
             : this(message, location, status, productModule, source, string.Empty)
         {
@@ -106,6 +116,8 @@ namespace Ellavan.Auditing.Services.EllavanLogging
             get => _registered;
             set => _registered = value;
         }
+
+        public string SourceHeader { get; set; }
 
         public string ErrorCode
         {

@@ -527,6 +527,14 @@ namespace Ellavan.Common.Services.IO
 			this._name = name;
 		}
 
+		/// <summary>
+		/// Added: the form 030's MemoryBufferedWorkflowBuilder builds, named after the item type.
+		/// </summary>
+		public MemoryBuffer()
+			: this(typeof(T).Name)
+		{
+		}
+
 		public IBookmarkBasedReader<T> AcquireContextReader(string contextName)
 		{
 			// Each reader wraps the same shared list, so readers see items written by any writer

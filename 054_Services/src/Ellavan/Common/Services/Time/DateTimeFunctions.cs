@@ -58,17 +58,17 @@ namespace Ellavan.Common.Services.Time
             return DateTime.FromFileTimeUtc(time * 10000L + 116444736000000000L);
         }
 
-        public static string DateTimeToUtcUnderscoreString(DateTime dateTime)
+        public static string DateTimeToUtcUnderscoreString(this DateTime dateTime)
         {
             return dateTime.ToUniversalTime().ToString(UnderscoreDateTimeFormat);
         }
 
-        public static string DateTimeToUtcUnderscoreStringWithoutMs(DateTime dateTime)
+        public static string DateTimeToUtcUnderscoreStringWithoutMs(this DateTime dateTime)
         {
             return dateTime.ToUniversalTime().ToString(UnderscoreDateTimeFormatWithoutMs);
         }
 
-        public static string DateTimeToUnderscoreString(DateTime dateTime)
+        public static string DateTimeToUnderscoreString(this DateTime dateTime)
         {
             return dateTime.ToString(UnderscoreDateTimeFormat);
         }
@@ -97,7 +97,7 @@ namespace Ellavan.Common.Services.Time
                 DateTime.ParseExact(dateTime, UnderscoreDateTimeFormat, null), DateTimeKind.Utc);
         }
 
-        public static string DateTimeToUtcFullUnderscoreString(DateTime dateTime)
+        public static string DateTimeToUtcFullUnderscoreString(this DateTime dateTime)
         {
             return dateTime.ToUniversalTime().ToString(FullUnderscoreDateTimeFormat);
         }
