@@ -1,7 +1,4 @@
 namespace Ellavan.Spa.Common.Sit
 {
-	/// <summary>
-	/// Contravariant in TContext, so a handler for a base context type also fits a derived context.
-	/// </summary>
-	internal delegate void TaskFailedEventHandler<in TContext>(object sender, TaskFailedEventArgs<TContext> e);
+	internal delegate void TaskFailedEventHandler<TContext>(object sender, TaskFailedEventArgs<TContext> e);
 }

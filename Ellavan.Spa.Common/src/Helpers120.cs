@@ -102,6 +102,30 @@ namespace Ellavan.Spa.Common
             return string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH:mm:ss} (UTC{1}{2:hh\\:mm})",
                 local, offset < TimeSpan.Zero ? "-" : "+", offset.Duration());
         }
+
+        // Read by 143 (Ellavan.Spa.Common.Sit): session folder names and stored times. The folder
+        // name is the UTC time to the minute, as 062's SessionHelper names the Common.Sit sessions.
+        public static string ConvertToUniversalTimeZoneString(DateTime time)
+        {
+            return time.ToUniversalTime().ToString("yyyyMMddHHmm", CultureInfo.InvariantCulture);
+        }
+
+        public static bool TryConvertFromUniversalTimeZoneString(string text, out DateTime time)
+        {
+            return DateTime.TryParseExact(text, "yyyyMMddHHmm", CultureInfo.InvariantCulture,
+                DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out time);
+        }
+
+        /// <summary>Ticks of the time in UTC (0 for DateTime.MinValue, which stands for "never").</summary>
+        public static long ConvertToUtcTicks(DateTime time)
+        {
+            return time == DateTime.MinValue ? 0 : time.ToUniversalTime().Ticks;
+        }
+
+        public static DateTime ConvertFromUtcTicks(long ticks)
+        {
+            return ticks == 0 ? DateTime.MinValue : new DateTime(ticks, DateTimeKind.Utc);
+        }
     }
 
     public static partial class TimeUtils

@@ -90,6 +90,9 @@ namespace Ellavan.Spa.Common
         }
 
         public Exception Error { get; }
+
+        /// <summary>The error carried (122, 170 read it so).</summary>
+        public Exception GetException() => Error;
     }
 
     /// <summary>A version kept as text (for serialization) and read as a Version.</summary>

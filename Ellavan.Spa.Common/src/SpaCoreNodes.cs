@@ -4,29 +4,29 @@
 namespace Ellavan.Spa.Core.Configurations.Interfaces.Nodes
 {
     /// <summary>The Spa collector's entry under MetaInformation\Collectors (141 ConfigurationRootNode).</summary>
-    public static class SpaCollectorMetaInformationNode
+    public static partial class SpaCollectorMetaInformationNode
     {
         public static readonly string Name = "SpaCollector";
     }
 
-    public static class AuditedSystems
+    public static partial class AuditedSystems
     {
-        public static class SpaCollectorNode
+        public static partial class SpaCollectorNode
         {
-            public static class ScopeItems
+            public static partial class ScopeItems
             {
-                public static class Item
+                public static partial class Item
                 {
-                    public static class SPAConfiguration
+                    public static partial class SPAConfiguration
                     {
-                        public static class StateInTimeReporting
+                        public static partial class StateInTimeReporting
                         {
                             public static readonly string Name = "StateInTimeReporting";
-                            public static class CollectConfiguration { public static readonly string Name = "CollectConfiguration"; }
-                            public static class ResolveAdConfiguration { public static readonly string Name = "ResolveAdConfiguration"; }
-                            public static class ConnectionConfiguration { public static readonly string Name = "ConnectionConfiguration"; public static readonly string AdminUrl = "AdminUrl"; }
-                            public static class RequestConfiguration { public static readonly string Name = "RequestConfiguration"; }
-                            public static class CertificateConfiguration
+                            public static partial class CollectConfiguration { public static readonly string Name = "CollectConfiguration"; }
+                            public static partial class ResolveAdConfiguration { public static readonly string Name = "ResolveAdConfiguration"; }
+                            public static partial class ConnectionConfiguration { public static readonly string Name = "ConnectionConfiguration"; public static readonly string AdminUrl = "AdminUrl"; }
+                            public static partial class RequestConfiguration { public static readonly string Name = "RequestConfiguration"; }
+                            public static partial class CertificateConfiguration
                             {
                                 public static readonly string Name = "CertificateConfiguration";
                                 // The attributes 120 (Ellavan.O365.Spa.Core ConfigurationHelper) reads.
@@ -35,7 +35,7 @@ namespace Ellavan.Spa.Core.Configurations.Interfaces.Nodes
                                 public static readonly string CertExpired = "CertExpired";
                                 public static readonly string CertExpiredGap = "CertExpiredGap";
                             }
-                            public static class ProxyConfiguration { public static readonly string Name = "ProxyConfiguration"; }
+                            public static partial class ProxyConfiguration { public static readonly string Name = "ProxyConfiguration"; }
                         }
                     }
                 }

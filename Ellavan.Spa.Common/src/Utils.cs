@@ -180,5 +180,11 @@ namespace Ellavan.Spa.Common
             for (uint i = 0; i < count; i++)
                 yield return item;
         }
+
+        /// <summary>Appends the items' texts, separated by ", " (read by 143's CommonStatusStub).</summary>
+        public static System.Text.StringBuilder Append<T>(System.Text.StringBuilder builder, IEnumerable<T> items, Func<T, string> toText)
+        {
+            return builder.Append(string.Join(", ", items.Select(toText)));
+        }
     }
 }

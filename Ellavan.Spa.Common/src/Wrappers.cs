@@ -104,6 +104,18 @@ namespace Ellavan.Spa.Common.Wrappers
             this.lockPolicy = lockPolicy ?? throw new ArgumentNullException(nameof(lockPolicy));
         }
 
+        /// <summary>Whether Get has created the value (122 disposes it only then).</summary>
+        public bool IsValueCreated
+        {
+            get
+            {
+                using (new AutoLock(lockPolicy))
+                {
+                    return created;
+                }
+            }
+        }
+
         public T Get()
         {
             using (new AutoLock(lockPolicy))

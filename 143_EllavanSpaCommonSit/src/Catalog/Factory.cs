@@ -65,7 +65,7 @@ namespace Ellavan.Spa.Common.Sit.Catalog
 		private static void ThrowIfNotDirectoryExist( string folderPath, ICreationPolicy<ImpersonationToken> creationPolicy ) {
 			try
 			{
-				using (new ImpersonationTokenContext( creationPolicy ))
+				using (new ImpersonationTokenContext( creationPolicy.Create() ))
 				{
 					GetFileAttributes( folderPath );
 				}

@@ -1,4 +1,4 @@
-using ReflectionLogger;
+// using ReflectionLogger; (the reflection logger and its MaskValue attribute stand in 055, see GlobalUsings.cs)
 
 namespace Ellavan.Spa.Common.Sit.Config
 {

@@ -1,6 +1,6 @@
 using System;
 
-using Ellavan.Spa.Common.Utils;
+// using Ellavan.Spa.Common.Utils; (Ellavan.Spa.Common.Utils is a class; Throw stands in 055, see GlobalUsings.cs)
 
 namespace Ellavan.Spa.Common.Sit.Config
 {

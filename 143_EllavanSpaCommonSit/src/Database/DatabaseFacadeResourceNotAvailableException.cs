@@ -21,6 +21,12 @@ namespace Ellavan.Spa.Common.Sit.Database
             this.resourceName = resourceName;
         }
 
+        // Lost constructor (DatabaseFacade throws with the resource name alone).
+        public DatabaseFacadeResourceNotAvailableException(string resourceName)
+            : this(resourceName, null)
+        {
+        }
+
         public string ResourceName
         {
             get { return resourceName; }

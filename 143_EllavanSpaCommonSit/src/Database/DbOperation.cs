@@ -14,6 +14,7 @@ namespace Ellavan.Spa.Common.Sit.Database
 		UploadAicSession,
 		DeleteAicHosts,
 		Optimize,
-		Validate
+		Validate,
+		GetHistoricalSessions
 	}
 }

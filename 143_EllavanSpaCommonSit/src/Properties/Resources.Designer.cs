@@ -8,7 +8,7 @@ namespace Ellavan.Spa.Common.Sit.Properties
 {
     [DebuggerNonUserCode]
     [GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
-    internal class Resources
+    internal partial class Resources
     {
         private static ResourceManager resourceMan;
 

@@ -1,7 +1,7 @@
 using System;
 using Common.Logging;
 using Ellavan.Spa.Common.Sit.Config;
-using Ellavan.Spa.Common.Utils;
+// using Ellavan.Spa.Common.Utils; (Ellavan.Spa.Common.Utils is a class; Throw stands in 055, see GlobalUsings.cs)
 
 namespace Ellavan.Spa.Common.Sit.RiskAssessmentService
 {
@@ -13,11 +13,11 @@ namespace Ellavan.Spa.Common.Sit.RiskAssessmentService
     internal class RaServiceProxyStateProcessor : IRaServiceProxyStateProcessor<RaServiceProxyState, RaServiceProxyResult>
     {
         private readonly IRaServiceProxy proxy;
-        private readonly Ellavan.Spa.Common.Provider.IProvider<RiskAssessmentProxySettings> settingsProvider;
+        private readonly IProvider<RiskAssessmentProxySettings> settingsProvider;
         private static readonly ILog Log = LogManager.GetCurrentClassLogger();
         private RaServiceProxyState state;
 
-        public RaServiceProxyStateProcessor(IRaServiceProxy proxy, Ellavan.Spa.Common.Provider.IProvider<RiskAssessmentProxySettings> settingsProvider)
+        public RaServiceProxyStateProcessor(IRaServiceProxy proxy, IProvider<RiskAssessmentProxySettings> settingsProvider)
         {
             this.proxy = proxy;
             this.settingsProvider = settingsProvider;

@@ -1,7 +1,7 @@
 using System;
 using Ellavan.Spa.Common.Provider;
 using Ellavan.Spa.Common.Sit.Config;
-using Ellavan.Spa.Common.Utils;
+// using Ellavan.Spa.Common.Utils; (Ellavan.Spa.Common.Utils is a class; Throw stands in 055, see GlobalUsings.cs)
 
 namespace Ellavan.Spa.Common.Sit.RiskAssessmentService
 {
@@ -9,14 +9,14 @@ namespace Ellavan.Spa.Common.Sit.RiskAssessmentService
     /// Supplies the retry periods from the current common configuration, and falls back to the
     /// settings given at construction.
     /// </summary>
-    internal class RiskAssessmentProxySettingsProvider : Ellavan.Spa.Common.Provider.IProvider<RiskAssessmentProxySettings>
+    internal class RiskAssessmentProxySettingsProvider : IProvider<RiskAssessmentProxySettings>
     {
-        private readonly Ellavan.Spa.Common.Provider.IProvider<CommonConfiguration> commonConfigurationProvider;
+        private readonly IProvider<CommonConfiguration> commonConfigurationProvider;
         private readonly RiskAssessmentProxySettings defaultSettings;
 
-        public RiskAssessmentProxySettingsProvider(Ellavan.Spa.Common.Provider.IProvider<CommonConfiguration> commonConfigurationProvider, RiskAssessmentProxySettings defaultSettings)
+        public RiskAssessmentProxySettingsProvider(IProvider<CommonConfiguration> commonConfigurationProvider, RiskAssessmentProxySettings defaultSettings)
         {
-            this.commonConfigurationProvider = Throw.IfNullElseReturn<Ellavan.Spa.Common.Provider.IProvider<CommonConfiguration>>(commonConfigurationProvider, Ellavan.Spa.Common.Sit.Properties.Resources.CommonConfigurationGetterAsArgumentFailure);
+            this.commonConfigurationProvider = Throw.IfNullElseReturn<IProvider<CommonConfiguration>>(commonConfigurationProvider, Ellavan.Spa.Common.Sit.Properties.Resources.CommonConfigurationGetterAsArgumentFailure);
             // Both arguments are checked here, so Get never needs to handle a null provider or a
             // null default.
             this.defaultSettings = Throw.IfNullElseReturn<RiskAssessmentProxySettings>(defaultSettings, Ellavan.Spa.Common.Sit.Properties.Resources.DefaultRiskAssessmentProxySettingsAsArgumentFailure);

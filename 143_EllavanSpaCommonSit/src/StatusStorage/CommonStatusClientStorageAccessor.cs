@@ -1,3 +1,4 @@
+using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Common.Core.Configurations;
 using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Data;
@@ -5,6 +6,7 @@ using Ellavan.Spa.Common.Sit.StatusStorage.Adapter;
 using Ellavan.Spa.Common.Sit.StatusStorage.Entity;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Ellavan.Spa.Common.Sit.StatusStorage
 {
@@ -40,6 +42,35 @@ namespace Ellavan.Spa.Common.Sit.StatusStorage
         protected override void PassWarningToLogCore(string message)
         {
             _parentDataSetWriter.AppendRecord(_logEventFactory.GetCommonWarning(message));
+        }
+
+        // Lost from this class (ICommonStatus asks for it); the same reconciliation as in
+        // CommonStatusStatusClientStorageAccessor: stale containers and items are dropped, new ones
+        // added with empty statuses, the others kept, and the whole status is written back.
+        public void SetAvailableContainers(IDictionary<Guid, IEnumerable<HostItemKey>> itemsByContainerMap)
+        {
+            CommonStatus status = storageAccessor.Get() ?? new CommonStatus();
+            var actualContainers = itemsByContainerMap.Keys.Select(x => x.ToString()).ToList();
+            status.ContainerStatuses.RemoveAll(x => !actualContainers.Contains(x.Key));
+            foreach (var containerId in actualContainers.Where(x => !status.ContainerStatuses.Any(y => y.Key == x)))
+            {
+                status.ContainerStatuses.Add(new SerializableKeyValuePair<string, ContainerStatus>(containerId, new ContainerStatus()));
+            }
+
+            foreach (var containerItems in itemsByContainerMap)
+            {
+                var itemStatuses = status.ContainerStatuses.FirstOrDefault(x => x.Key == containerItems.Key.ToString())?.Value?.ItemStatuses;
+                if (itemStatuses != null)
+                {
+                    itemStatuses.RemoveAll(x => !containerItems.Value.Contains(x.Key));
+                    foreach (var item in containerItems.Value.Where(x => !itemStatuses.Any(y => y.Key.Equals(x))).ToList())
+                    {
+                        itemStatuses.Add(new SerializableKeyValuePair<HostItemKey, ItemStatus>(item, new ItemStatus()));
+                    }
+                }
+            }
+
+            storageAccessor.Set(status);
         }
 
         public IContainerStatus GetContainerStatus(Guid containerId)

@@ -13,7 +13,7 @@ namespace Ellavan.Spa.Common.Sit.StatusStorage
 	/// </summary>
 	internal static class StatusStorageHelper
 	{
-		public static StatusLevel GetCommonLevel(CommonStatus x)
+		public static StatusLevel GetCommonLevel(this CommonStatus x)
 		{
 			CommonStatus obj = x;
 			if (obj == null)
@@ -23,11 +23,11 @@ namespace Ellavan.Spa.Common.Sit.StatusStorage
 			return StatusStorageHelper.GetStatusesLevel(x);
 		}
 
-		public static StatusLevel GetContainerLevel(CommonStatus x, string y)
+		public static StatusLevel GetContainerLevel(this CommonStatus x, string containerName)
 		{
 			// The container is found by exact, case-sensitive key match; a null record or unknown
 			// name yields None rather than an exception.
-			ContainerStatus containerStatus = ((x != null) ? x.ContainerStatuses.FirstOrDefault((Data.SerializableKeyValuePair<string, ContainerStatus> keyValue) => keyValue.Key.Equals(y))?.Value : null);
+			ContainerStatus containerStatus = ((x != null) ? x.ContainerStatuses.FirstOrDefault((Data.SerializableKeyValuePair<string, ContainerStatus> keyValue) => keyValue.Key.Equals(containerName))?.Value : null);
 			if (containerStatus == null)
 			{
 				return StatusLevel.None;

@@ -1,6 +1,7 @@
 namespace Ellavan.Spa.Common.Sit.Task
 {
     using System;
+    using System.Threading;
     using Ellavan.Spa.Common.Sit.Task.Status;
 
     internal interface ITask<TArgs, TReport> where TArgs : TaskArguments where TReport : TaskReport

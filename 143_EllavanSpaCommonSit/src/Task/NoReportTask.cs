@@ -1,3 +1,4 @@
+using System.Threading;
 using Ellavan.Spa.Common.Sit.Task.Status;
 
 namespace Ellavan.Spa.Common.Sit.Task {

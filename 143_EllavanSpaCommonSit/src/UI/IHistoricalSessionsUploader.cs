@@ -1,6 +1,7 @@
 namespace Ellavan.Spa.Common.Sit.UI
 {
     using System;
+    using System.Threading;
     using System.Collections.Generic;
     using Ellavan.Spa.Common.Sit.Database;
     using Ellavan.Spa.Common.Sit.Task;

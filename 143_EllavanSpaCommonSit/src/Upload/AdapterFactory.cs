@@ -11,7 +11,7 @@ namespace Ellavan.Spa.Common.Sit.Upload
     /// </summary>
     internal static class AdapterFactory
     {
-        public static ICancellationToken                              Create(System.Threading.CancellationToken           x) { return new CancellationTokenAdapter(          x ); }
+        public static Ellavan.Common.SitLib.Utils.ICancellationToken                            Create(System.Threading.CancellationToken           x) { return new CancellationTokenAdapter(          x ); }
         public static Ellavan.Common.SitLib.Utils.ITraceLogger        Create(Ellavan.Spa.Common.Sit.Deprecated.Common.ITraceLogger x) { return new        TraceLoggerAdapter(          x ); }
         public static Ellavan.Common.SitLib.Upload.IBulkInitiator     Create(Ellavan.Spa.Common.Sit.Database.Bulk.IBulkInitiator   x) { return new         BulkInitiatorAdaper(          x ); }
     }

@@ -40,7 +40,7 @@ namespace Ellavan.Spa.Common.Sit.Upload
         }
     }
 
-    internal class CancellationTokenAdapter : ICancellationToken
+    internal class CancellationTokenAdapter : Ellavan.Common.SitLib.Utils.ICancellationToken
     {
         /// <summary>
         /// CancellationToken is a struct; this copy still reports the state of the same source.

@@ -120,5 +120,8 @@ namespace Ellavan.Spa.Common.Data
         bool TryGetValue(TKey key, out TValue value);
 
         void Add(TKey key, TValue value);
+
+        /// <summary>Removes the key's entry (read by 143's metric storage and bulk manager).</summary>
+        bool Remove(TKey key);
     }
 }

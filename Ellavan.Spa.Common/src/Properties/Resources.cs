@@ -6,5 +6,13 @@ namespace Ellavan.Spa.Common.Properties
     {
         /// <summary>Logged in place of an error message that is empty.</summary>
         public static string EventsHelper_DefaultValueForAnEmptyErrorMsg => "No error message was given.";
+
+        // Read by 143 (Ellavan.Spa.Common.Sit's DatabaseFacade); plain texts written from their names.
+        public static string MessageContainerSettingsUnavailable => "The container settings are not available.";
+        public static string MessageSitContainerNotAvailable => "The state-in-time container sessions are not available.";
+        public static string StorageOfMonitoringResultsNotAvailable => "The storage of monitoring results is not available.";
+        public static string MessageIncorrectSrsDatabaseVersion => "The reporting database has an incorrect version.";
+        public static string LogMessageDatabaseVersionSuccessful => "The reporting database version was checked successfully:";
+        public static string MessageReportingDisabled => "Reporting is disabled.";
     }
 }

@@ -98,8 +98,8 @@ namespace Ellavan.Spa.Common.Sit.Catalog.Decorator
 		/// Reader and writer registrations are static, so they are shared by every holder in the
 		/// process.
 		/// </summary>
-		public static ICreationPolicyBinder ReaderDecoratorCreationPolicyBinder { get; } = new CreationPolicyBinder();
-		public static ICreationPolicyBinder WriterDecoratorCreationPolicyBinder { get; } = new CreationPolicyBinder();
+		public static ICreationPolicyBinder ReaderDecoratorCreationPolicyBinder { get; } = new CreationPolicyBinderMap();
+		public static ICreationPolicyBinder WriterDecoratorCreationPolicyBinder { get; } = new CreationPolicyBinderMap();
 
 		private readonly ISnapshotHolder _snapshotHolder;
 	}

@@ -28,7 +28,7 @@ namespace Ellavan.Spa.Common.Sit.Catalog.Session
 			// takes.
 			using (new AutoContextLock<string>(contextLockPolicy, _persistentDictionaryFilePath))
 			{
-				_sessions = PersistentCollections.Factory.GetPersistentDictionary<SnapshotKey, int>(_persistentDictionaryFilePath, FileFormat, false, null, null);
+				_sessions = Ellavan.Spa.Common.Data.PersistentCollections.Factory.GetPersistentDictionary<SnapshotKey, int>(_persistentDictionaryFilePath, FileFormat, false, null, null);
 			}
 		}
 
@@ -361,9 +361,9 @@ namespace Ellavan.Spa.Common.Sit.Catalog.Session
 		private ILog _logger = LogManager.GetLogger<BackgroundTaskManager>();
 		private static Version FileFormat = new Version(1, 0);
 		private static readonly SnapshotKey CompleteSessionMarkKey = new SnapshotKey(
-			snapshotStamp: null,
-			xmlDataType: null,
-			snapshotDate: new DateTime(0, DateTimeKind.Utc));
+			null,
+			null,
+			new DateTime(0, DateTimeKind.Utc));
 		/// <summary>
 		/// The value -1 can never clash with a holder id, since allocated ids are always 1 or
 		/// higher.

@@ -13,11 +13,11 @@ namespace Ellavan.Spa.Common.Sit.Catalog.SnapshotHolder
 		private readonly string pathToTempFile;
 		private readonly IContextLockPolicy<string> lockPolicy;
 
-		private static readonly CreationPolicyBinders.ICreationPolicyBinder rcPolicy =
-			new CreationPolicyBinders.CreationPolicyBinder();
+		private static readonly ICreationPolicyBinder rcPolicy =
+			new CreationPolicyBinderMap();
 
-		private static readonly CreationPolicyBinders.ICreationPolicyBinder wcPolicy =
-			new CreationPolicyBinders.CreationPolicyBinder();
+		private static readonly ICreationPolicyBinder wcPolicy =
+			new CreationPolicyBinderMap();
 
 		public PathSnapshotHolder ( string pathToFile, IContextLockPolicy<string> lockPolicy )
 		{
@@ -131,8 +131,8 @@ namespace Ellavan.Spa.Common.Sit.Catalog.SnapshotHolder
 			}
 		}
 
-		public static CreationPolicyBinders.ICreationPolicyBinder ReaderCreationPolicy => rcPolicy;
+		public static ICreationPolicyBinder ReaderCreationPolicy => rcPolicy;
 
-		public static CreationPolicyBinders.ICreationPolicyBinder WriterCreationPolicy => wcPolicy;
+		public static ICreationPolicyBinder WriterCreationPolicy => wcPolicy;
 	}
 }

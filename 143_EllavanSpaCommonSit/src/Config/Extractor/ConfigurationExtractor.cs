@@ -7,13 +7,13 @@ using Ellavan.Common.AzureApiHelper;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Common.Core.Configurations;
 using Ellavan.Spa.Common.Sit.Config.External;
-using Ellavan.Spa.Core.Common.Configurations.Nodes;
+using Ellavan.Spa.Common.Core.Configurations.Nodes;
 using Ellavan.Spa.Core.Configurations.Interfaces.Nodes;
 using Ellavan.Spa.Common.Core.Configurations.Nodes;
-using ManagedObjectNode2=Ellavan.Spa.Core.Common.Configurations.Nodes.ManagedObjectNode2;
-using IManagedObjectNode=Ellavan.Spa.Core.Common.Configurations.Nodes.IManagedObjectNode;
-using ICollectorItemNode=Ellavan.Spa.Core.Common.Configurations.Nodes.ICollectorItemNode;
-using CollectorItemNode2=Ellavan.Spa.Core.Common.Configurations.Nodes.CollectorItemNode2;
+using ManagedObjectNode2=Ellavan.Spa.Common.Core.Configurations.Nodes.ManagedObjectNode2;
+using IManagedObjectNode=Ellavan.Spa.Common.Core.Configurations.Nodes.IManagedObjectNode;
+using ICollectorItemNode=Ellavan.Spa.Common.Core.Configurations.Nodes.ICollectorItemNode;
+using CollectorItemNode2=Ellavan.Spa.Common.Core.Configurations.Nodes.CollectorItemNode2;
 using Root=Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes.Root;
 using AuditArchiveRoot=Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes.AuditArchiveRoot;
 using ManagedObjects=Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes.ManagedObjects;
@@ -268,7 +268,7 @@ namespace Ellavan.Spa.Common.Sit.Config.Extractor
                     {
                         if (activeStorageNode != null)
                         {
-                            account = new Account(activeStorageNode.GetAttributeString(AuditArchiveRoot.LongTermStorage.ActiveStorage.Account), activeStorageNode.GetAttributeString(AuditArchiveRoot.LongTermStorage.ActiveStorage.Password));
+                            account = new Account(activeStorageNode.GetAttributeString(AuditArchiveRoot.LongTermStorage.ActiveStorage.Account), activeStorageNode.GetAttributeString(AuditArchiveRoot.LongTermStorage.ActiveStorage.Password), Account.Type.UserCredentials);
                         }
                     }
                 }
@@ -487,10 +487,10 @@ namespace Ellavan.Spa.Common.Sit.Config.Extractor
             var classificationSettingsUpdateInterval = this.GetClassificationSettingsUpdateInterval(systemNode);
             // The item configurations use collectSettings.Period, so collectSettings must be
             // non-null at this point.
-            var containerConfiguration = new ContainerConfiguration(rootManagedObjectNode.ManagedObjectName, containerName, isContainerEnabled: costStateInTime, sitReportingEnabled: isSitReportingEnabled, aicEnabled:isAicEnabled, collectSettings: collectSettings, collectAicSettings: collectAicSettings
-                                                                    , databaseSettings: databaseSettings, timeoutsSettings: timeouts, reportingSettings: reportingSettings, aicReportingSettings: aicReportingSettings
-                                                                    , aicTimeoutsSettings: aicTimeouts, classificationSettingsUpdateInterval: classificationSettingsUpdateInterval
-                                                                    , itemConfigurations: GetItemConfiguration(rootManagedObjectNode, systemNode, collectSettings.Period ));
+            var containerConfiguration = new ContainerConfiguration(rootManagedObjectNode.ManagedObjectName, containerName, p_isContainerEnabled: costStateInTime, p_sitReportingEnabled: isSitReportingEnabled, p_aicEnabled:isAicEnabled, p_collectSettings: collectSettings, p_collectAicSettings: collectAicSettings
+                                                                    , p_databaseSettings: databaseSettings, p_timeoutsSettings: timeouts, p_reportingSettings: reportingSettings, p_aicReportingSettings: aicReportingSettings
+                                                                    , p_aicTimeoutsSettings: aicTimeouts, p_classificationSettingsUpdateInterval: classificationSettingsUpdateInterval
+                                                                    , p_itemConfigurationMap: GetItemConfiguration(rootManagedObjectNode, systemNode, collectSettings.Period ));
             return containerConfiguration;
         }
 
@@ -531,7 +531,7 @@ namespace Ellavan.Spa.Common.Sit.Config.Extractor
             // The result starts at the default so that a missing state-in-time reporting node
             // keeps the default.
             bool result = this.m_DefaultContainerConfiguration.SitReportingEnabled;
-            using (var spaCollectorNode = new Ellavan.Spa.Core.Common.Configurations.Nodes.CollectorNode2(node, false))
+            using (var spaCollectorNode = new Ellavan.Spa.Common.Core.Configurations.Nodes.CollectorNode2(node, false))
             using (var stateInTimeReportingNode = spaCollectorNode.GetStateInTimeReportingNode())
             {
                 if (stateInTimeReportingNode != null)
@@ -1117,7 +1117,7 @@ namespace Ellavan.Spa.Common.Sit.Config.Extractor
         private IDictionary<HostItemKey, ItemConfiguration> GetItemConfiguration(IManagedObjectNode mo, IACNode controlNode, TimeSpan collectPeriod)
         {
             var list = new Dictionary<HostItemKey, ItemConfiguration>();
-            using (var controlNode1 = new Ellavan.Spa.Core.Common.Configurations.Nodes.CollectorNode2(controlNode, false))
+            using (var controlNode1 = new Ellavan.Spa.Common.Core.Configurations.Nodes.CollectorNode2(controlNode, false))
             {
                 foreach (var itemNode in controlNode1.GetItemNodes())
                 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
 using Ellavan.Spa.Common.Sit.StatusStorage;
-using Ellavan.Spa.Common.Sit.Common;
+// using Ellavan.Spa.Common.Sit.Common; (no such namespace; declaring it would break the relative `Common.*` using lines of this assembly)
 using System.Data.SqlTypes;
 using Ellavan.Spa.Core.Configurations.Interfaces;
 using Ellavan.Spa.Common.Core.Configurations;

@@ -21,14 +21,14 @@ namespace Ellavan.Spa.Common.Sit.Deprecated.Helpers
             return false;
         }
 
-        public static Boolean CompareWithMinutePrecision(DateTime dt1, DateTime dt2)
+        public static Boolean CompareWithMinutePrecision(this DateTime dt1, DateTime dt2)
         {
             // Seconds and smaller parts are ignored. Kind is not compared, so a UTC and a local
             // value with the same fields count as equal.
             return dt1.Date == dt2.Date && dt1.Hour == dt2.Hour && dt1.Minute == dt2.Minute;
         }
 
-        public static DateTime DiscardSeconds(DateTime dateTime)
+        public static DateTime DiscardSeconds(this DateTime dateTime)
         {
             // Only whole seconds are removed, so milliseconds stay: 10:15:42.500 becomes
             // 10:15:00.500.

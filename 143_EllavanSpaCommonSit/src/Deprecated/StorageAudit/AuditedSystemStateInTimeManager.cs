@@ -495,7 +495,7 @@ namespace Ellavan.Spa.Common.Sit.Deprecated.StorageAudit
                 this.UpdateStatus(StateInTimeState.RunInProgress);
                 // A fresh source is created per command. Stop and RequestStop cancel whichever
                 // source was created most recently.
-                this.cancellationTokenSource = new CancellationTokenSourceAdapter(new CancellationTokenSource());
+                this.cancellationTokenSource = new CancellationTokenSourceAdapter(new System.Threading.CancellationTokenSource());
                 ICancellationToken token = this.cancellationTokenSource.Token;
                 try
                 {

@@ -311,7 +311,7 @@ namespace Ellavan.Spa.Common.Sit.RiskAssessmentService.MetricStorage
             {
                 return _containerMetricsCollection
                                      .Where(x => !x.Value.IsUploaded)
-                                     .Where(CheckNotEmptyGuid)
+                                     .Where(x => CheckNotEmptyGuid(new SerializableKeyValuePair<Guid, ContainerMetrics>(x.Key, x.Value)))
                                      .Select(x => x.Value).ToList();
             }
 

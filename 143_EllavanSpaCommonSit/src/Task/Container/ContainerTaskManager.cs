@@ -81,6 +81,12 @@ namespace Ellavan.Spa.Common.Sit.Task.Container
 			CreateTeamsReport = 22,
 
 			CollectIxdevoData = 23,
+
+			// Lost members, named by the Teams and Entra ID tasks and status report; their numbers
+			// are taken after the last one.
+			CollectTeams = 24,
+			UploadZeroSnapshotToTeamsDb = 25,
+			UploadZeroSnapshotToEntraIdDb = 26,
 		}
 
 		public interface IParameters
@@ -806,7 +812,7 @@ namespace Ellavan.Spa.Common.Sit.Task.Container
 			// Only a successful removal sends metrics, so the audit service is not updated from a
 			// partially cleared session.
 			if (isRiskAssessmentEnabled 
-				&& result == TaskResult.Success)
+				&& result == TaskResult.Succeeded)
 			{
 				ForceScheduledTask(Context.UploadMetricsToAuditCore);
 			}

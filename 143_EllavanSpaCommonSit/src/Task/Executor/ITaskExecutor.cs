@@ -1,6 +1,7 @@
 namespace Ellavan.Spa.Common.Sit.Task.Executor
 {
     using System;
+    using System.Threading;
     using System.Collections.Generic;
 
     internal interface ITaskExecutor<TContext> : IDisposable

@@ -1,6 +1,7 @@
 namespace Ellavan.Spa.Common.Sit.Task.Scheduler
 {
     using System;
+    using System.Threading;
 
     internal interface ITaskScheduler<TContext> : IDisposable
     {

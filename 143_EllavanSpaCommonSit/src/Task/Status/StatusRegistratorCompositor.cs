@@ -1,6 +1,7 @@
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Common.Core.Configurations;
 using System;
+using Ellavan.Common.Sit;
 
 namespace Ellavan.Spa.Common.Sit.Task.Status
 {
@@ -10,6 +11,11 @@ namespace Ellavan.Spa.Common.Sit.Task.Status
     /// </summary>
     internal class StatusRegistratorCompositor : Compositor<IStatusRegistrator> ,IStatusRegistrator
     {
+        public StatusRegistratorCompositor(params IStatusRegistrator[] components)
+            : base(components)
+        {
+        }
+
         /// <summary>
         /// Adding a method to IStatusRegistrator needs a matching forwarding line here, or this
         /// class stops compiling.

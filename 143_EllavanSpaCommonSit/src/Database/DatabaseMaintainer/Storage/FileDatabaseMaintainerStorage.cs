@@ -24,6 +24,37 @@ namespace Ellavan.Spa.Common.Sit.Database.DatabaseMaintainer.Storage
             this.lockPolicy = Throw.IfNullElseReturn(lockPolicy);
         }
 
+        // Put and TryGet were lost from this class (IDatabaseMaintainerStorage asks for them);
+        // written after InMemoryDatabaseMaintainerStorage, over the file: each runs under the lock
+        // and reloads first, and Put saves at once.
+        public void Put(string key, DbKey dbKey, System.DateTime value)
+        {
+            using (new AutoLock(lockPolicy))
+            {
+                collection.Load();
+                IList<SerializableKeyValuePair<string, System.DateTime>> list;
+                var times = collection.TryGetValue(dbKey, out list) ? ToDictionary(list) : new Dictionary<string, System.DateTime>();
+                times[key] = value;
+                collection.Add(dbKey, ToList(times));
+                collection.Save();
+            }
+        }
+
+        public bool TryGet(string key, DbKey dbKey, out System.DateTime value)
+        {
+            using (new AutoLock(lockPolicy))
+            {
+                collection.Load();
+                IList<SerializableKeyValuePair<string, System.DateTime>> list;
+                if (collection.TryGetValue(dbKey, out list))
+                {
+                    return ToDictionary(list).TryGetValue(key, out value);
+                }
+                value = new System.DateTime();
+                return false;
+            }
+        }
+
         public void Remove(DbKey dbKey)
         {
             // Load, remove and save run under one lock so a concurrent write cannot be lost

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Ellavan.AuditCore;
 using Ellavan.Spa.Common.Sit.Deprecated.Common;
 using Ellavan.Spa.Common.Sit.Deprecated.Helpers;
 using Ellavan.Spa.Common.Sit.Deprecated.StorageAuditConfiguration.StateInTime.Configuration;

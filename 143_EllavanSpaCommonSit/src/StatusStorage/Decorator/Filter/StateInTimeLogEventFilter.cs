@@ -17,7 +17,7 @@ namespace Ellavan.Spa.Common.Sit.StatusStorage.Decorator.Filter
     /// Supplies the event ids an administrator chose to ignore for one host item, taken from that
     /// item's managed-object configuration.
     /// </summary>
-    internal class StateInTimeItemLogEventFilterProvider : Provider.IProvider<EventIdSet>
+    internal class StateInTimeItemLogEventFilterProvider : IProvider<EventIdSet>
     {
         private static readonly ILog Logger = LogManager.GetCurrentClassLogger();
 
@@ -95,13 +95,13 @@ namespace Ellavan.Spa.Common.Sit.StatusStorage.Decorator.Filter
     /// </summary>
     internal class StateInTimeLogEventFilter : IStateInTimeLogEventFilter
     {
-        private readonly Provider.IProvider<EventIdSet> stateInTimeItemLogEvenFilter;
+        private readonly IProvider<EventIdSet> stateInTimeItemLogEvenFilter;
 
         private readonly IContextProvider<Guid, IStateInTimeContainerLogEventFilter> containerLogEventFilterProvider;
 
         private readonly IContextProvider<HostItemKey, IStateInTimeItemLogEventFilter> itemLogEventFilterProvider;
 
-        public StateInTimeLogEventFilter(Provider.IProvider<EventIdSet> stateInTimeItemLogEvenFilter,
+        public StateInTimeLogEventFilter(IProvider<EventIdSet> stateInTimeItemLogEvenFilter,
                                                        IContextProvider<Guid, IStateInTimeContainerLogEventFilter> containerLogEventFilterProvider,
                                                        IContextProvider<HostItemKey, IStateInTimeItemLogEventFilter> itemLogEventFilterProvider)
         {
