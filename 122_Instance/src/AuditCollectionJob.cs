@@ -198,7 +198,8 @@ internal sealed class AuditCollectionJob
         healthDataProvider,
         (ICreationPolicy<CustomResourceWrapper<IManagementDataService>>)serviceProvider,
         auditRecordClassifier,
-        cancellationToken);
+        cancellationToken,
+        SystemDateTime.Instance);
       // Errors go to onCollectError and the result falls back to false. Cancellation is excluded
       // from this handling, so it propagates.
       result = ActionHelper.ExecuteNoThrowFunction<bool>(storageManager.StoreEvents, onCollectError, false, new Type[] { ExceptionHelper.OperationCanceledExceptionType });

@@ -6,7 +6,7 @@ using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Common.Data;
 using System;
 
-internal sealed class AuditRecordWriterFactory : LazyFileDataSetWriterFactory<AuditRecord>
+internal sealed partial class AuditRecordWriterFactory : LazyFileDataSetWriterFactory<AuditRecord>
 {
     /// <summary>
     /// Builds the audit record writer for one endpoint, stamped with local time; a null endpoint id

@@ -81,7 +81,7 @@ internal sealed class ChangeSummaryReportTask
 
     private void HandleUnexpectedError(Exception exception)
     {
-        _healthStatusProvider.LogUnexpectedError(exception);
+        Ellavan.O365.Spa.Core.Logging.LogUtils.LogUnexpectedError(_healthStatusProvider, exception);
     }
 
     private HashSet<LogEventLevel> GenerateReport()

@@ -78,7 +78,7 @@ internal sealed partial class ChangeSummaryReportTaskManager : BackgroundTaskMan
         ICreationPolicy<ITimerTaskScheduler> synchronizeTaskScheduler,
         ILogEventFactory logEventFactory,
         Func<IHealthDataProvider, bool> monitoringProcessHandler,
-        CancellationToken aCancellationToken)
+        System.Threading.CancellationToken aCancellationToken)
         : base(aCancellationToken)
     {
         siteUrl = spSiteUrl;
@@ -92,7 +92,7 @@ internal sealed partial class ChangeSummaryReportTaskManager : BackgroundTaskMan
 
         // The service provider is created once per manager, updated on each synchronize run, and
         // disposed in DisposeCore.
-        spService = new SharePointServiceProvider(hostKey.ItemId, spUserAgent, spSiteUrl, aCancellationToken);
+        spService = new SharePointServiceProvider(hostKey.ItemId, spUserAgent, spSiteUrl, new CancellationToken(aCancellationToken));
 
         // The configuration is built once, on first Get, under its own lock. Every accessor below
         // goes through it.
@@ -115,7 +115,8 @@ internal sealed partial class ChangeSummaryReportTaskManager : BackgroundTaskMan
                 schedulerCreationPolicy, 
                 GetThreadingModel(),
                 synchronizeTaskManager, 
-                Log);
+                Log,
+                new CasLock());
         defaultDataCollectionTaskManager.TaskCanceled += OnInstanceInitializationCanceled;
         defaultDataCollectionTaskManager.TaskError += OnInstanceInitializationError;
         defaultDataCollectionTaskManager.TaskStarting += DefaultDataCollectionTaskManagerOnTaskStarting;
@@ -142,12 +143,12 @@ internal sealed partial class ChangeSummaryReportTaskManager : BackgroundTaskMan
         Log.Trace("GetDefaultDataCollectionTaskStatus");
 
         // Running takes priority. Otherwise null means the daily task has not completed yet, so
-        // there is no status to report, and Successful means it has completed.
+        // there is no status to report, and Completed means it has completed.
         TaskStatus? result = defaultDataCollectionTaskManager.IsRunning()
             ? (TaskStatus?) TaskStatus.Running
             : (!IsDefaultDataCollectionTaskCompleted()
                 ? null
-                : (TaskStatus?) TaskStatus.Successful);
+                : (TaskStatus?) TaskStatus.Completed);
 
         if (Log.IsTraceEnabled)
         {
@@ -190,7 +191,7 @@ internal sealed partial class ChangeSummaryReportTaskManager : BackgroundTaskMan
         {
             if (!healthProvider.HasErrors)
             {
-                result.Add(LogEventLevel.Warning);
+                result.Add(LogEventLevel.Warn);
                 result.Add(LogEventLevel.Error);
             }
 
@@ -373,7 +374,7 @@ internal sealed partial class ChangeSummaryReportTaskManager : BackgroundTaskMan
         // status on health providers.
         using(new AutoLock(statusLock))
         {
-            healthProvider.SetDefaultDataCollectionTaskStatus(TaskStatus.Successful, newTaskStatus);
+            healthProvider.SetDefaultDataCollectionTaskStatus(TaskStatus.Completed, newTaskStatus);
 
             // A null or canceled result leaves the per-task health data untouched, so the last
             // completed run's data stays in place.
@@ -401,7 +402,7 @@ internal sealed partial class ChangeSummaryReportTaskManager : BackgroundTaskMan
             // Logs the highest reported level, or the enum default when nothing was reported.
             Log.InfoFormat("Found the following: {0}", taskResult == null || !taskResult.ReportedLogLevels.Any() ? default(LogEventLevel) : taskResult.ReportedLogLevels.Max());
             
-            healthProviderForTask.SetDefaultDataCollectionTaskStatus(TaskStatus.Successful, new HashSet<LogEventLevel>());
+            healthProviderForTask.SetDefaultDataCollectionTaskStatus(TaskStatus.Completed, new HashSet<LogEventLevel>());
             // taskResult cannot be null here, because the caller checks it, but the
             // null-conditional passes null through if this method is ever called directly.
             healthProviderForTask.SetNotReportedLogLevels(taskResult?.ReportedLogLevels);
@@ -469,7 +470,7 @@ internal sealed partial class ChangeSummaryReportTaskManager : BackgroundTaskMan
             var tenantName = GetTenantName(spService, healthProvider);
 
             var configurationSynchronizer = new ConfigurationSynchronizer(spService, tenantName, config,
-                healthProvider, cancellationToken);
+                healthProvider, cancellationToken, SystemDateTime.Instance);
 
             var eventWriterHolder = new EventWriterHolder(
                 confWrapper.Get().GetAuditRecordWriter().GetFileWriter());
@@ -523,7 +524,7 @@ internal sealed partial class ChangeSummaryReportTaskManager : BackgroundTaskMan
             notReportedLogLevels =
                 healthProvider.SetReportedLogLevels(AllStatusesSet);
 
-            healthProvider.SetSynchronizationTaskStatus(TaskStatus.Successful,
+            healthProvider.SetSynchronizationTaskStatus(TaskStatus.Completed,
                 cancellationToken.IsCancellationRequested ? new HashSet<LogEventLevel>() : 
                     GetHealthProviderStatus(healthProvider));
 
@@ -637,7 +638,7 @@ internal sealed partial class ChangeSummaryReportTaskManager : BackgroundTaskMan
             dataManager.SetCache(instanceInitializationInfo.CacheDataManager.GetAuditRecordCacheManager());
             result.SetAuditRecordWriter(new SharePointEventWriterProvider(dataManager));
 
-            result.SetHealthProvider(new HealthProviderProxy(instanceInitializationInfo.HealthProvider)
+            result.SetHealthProvider(new HealthProviderProxy(instanceInitializationInfo.HealthProvider, true)
             {
                 CustomExcludeEvents = new HashSet<int> { 2013, 2012 },            
             });

@@ -56,7 +56,7 @@ internal sealed class UserAgentPatternParser : IUserAgentParser<string, UserAgen
 
         foreach (var pattern in _patterns)
         {
-            var match = pattern.Pattern.Match(userAgent);
+            var match = Regex.Match(userAgent, pattern.Pattern);
             if (match.Success)
             {
                 string userAgentVersion = GetUserAgentVersion(match);
