@@ -15,6 +15,11 @@ namespace Ellavan.ADA.PreflightAudit
     internal class MappingSchema
     {
         /// <summary>
+        /// Name of the node that carries the missing settings back to the caller.
+        /// </summary>
+        internal const string DefaultName = "Configuration";
+
+        /// <summary>
         /// Read-only reference; callers fill the collection through Rules instead of replacing it.
         /// </summary>
         private readonly Collection<Rule> rules = new Collection<Rule>();

@@ -56,6 +56,11 @@ namespace Ellavan.Common.ExchangeServer.AdministratorAuditLogging
             this.password=password;
         }
 
+        // The form the preflight handlers (019) call: the credential's domain goes in front of the user name.
+        public AdminAuditLogConfigManager(string server,System.Net.NetworkCredential credential)
+            :this(server,credential==null?null:(string.IsNullOrEmpty(credential.Domain)?credential.UserName:credential.Domain+"\\"+credential.UserName),credential?.Password){
+        }
+
         public AdminAuditLogSettings Settings{
             get{return settings;}
         }
@@ -164,5 +169,5 @@ namespace Ellavan.Common.ExchangeServer.AdministratorAuditLogging
         }
     }
 
-    public enum LogLevel{Undefined,None,Verbose}
+    public enum LogLevel{Undefined,None,Verbose,Disable}
 }

@@ -27,10 +27,10 @@ namespace Ellavan.ADA.PreflightAudit.Handler
             // parameters are all required.
             var credential = CredentialManager.GetCredential(command.Parameters.First(p => p.Name.EqualsOrdinalIgnoreCase(Protocol.AccountInfo)).Value as IACNode);
             string domainController = command.Parameters.First(p => p.Name.EqualsOrdinalIgnoreCase(Protocol.DomainName)).Value.ToString();
-            var appliedConfiguration = AuditConfigurationConverter.GetAppliedConfiguration(command.Parameters.First(p => p.Name.EqualsOrdinalIgnoreCase(Protocol.Configration)).Value as IACNode);
-            // Only the first child of the applied configuration is used; further children are
+            // Only the first child of the Configuration node is applied; further children are
             // ignored.
-            var appliedAcl = AccessControlListConverter.ConvertAppliedConfiguration(appliedConfiguration.GetChildByIndex(0));
+            var appliedConfiguration = AuditConfigurationConverter.GetAppliedConfiguration((command.Parameters.First(p => p.Name.EqualsOrdinalIgnoreCase(Protocol.Configration)).Value as IACNode).GetChildByIndex(0));
+            var appliedAcl = AccessControlListConverter.ConvertAppliedConfiguration(appliedConfiguration);
             string sddlAcl = null;
             // Schema has no branch, so sddlAcl stays null and the request ends in the write error
             // below.
