@@ -134,7 +134,7 @@ namespace Ellavan.DDC.API
                 api.Id,
                 api.Name,
                 api.TypeId,
-                DataObjectType.Source);
+                DataObjectType.Folder);
             OnUpdate(dcObject, api);
             return dcObject;
         }
@@ -154,12 +154,12 @@ namespace Ellavan.DDC.API
             dcObject.PageUrl = pageUrl;
             dcObject.Type = dataObjectType;
             dcObject.RawType = typeId;
-            // When upload mode is Enabled, new objects are marked Uploaded immediately; in any
-            // other mode they start as Pending.
+            // An incremental upload marks new objects IncrementalUpdate; any other mode marks
+            // them New.
             dcObject.UploadStatus =
-                TableNamesAccessor.DataDiscoveryUpload == DataDiscoveryUploadMode.Enabled
-                    ? DataDiscoveryObjectUploadStatus.Uploaded
-                    : DataDiscoveryObjectUploadStatus.Pending;
+                TableNamesAccessor.DataDiscoveryUpload == DataDiscoveryUploadMode.IncrementalUpdate
+                    ? DataDiscoveryObjectUploadStatus.IncrementalUpdate
+                    : DataDiscoveryObjectUploadStatus.New;
             return dcObject;
         } // CreateDataClassificationObject
 
@@ -288,7 +288,7 @@ namespace Ellavan.DDC.API
                 ixdevoDocument.PageId,
                 ixdevoDocument.PageUrl,
                 ixdevoDocument.Type,
-                DataObjectType.Document);
+                DataObjectType.File);
             dcObject.SourcePageId = ixdevoDocument.SourceId;
             // DateTime.Parse uses the current culture and throws on an unparseable date, which
             // aborts the whole page.

@@ -10,6 +10,8 @@ namespace Ellavan.DDC.SharePointCoreCommon
         Document,
         ListItem,
         Site,
-        List
+        List,
+        Folder,
+        TaxonomyTerm
     }
 }

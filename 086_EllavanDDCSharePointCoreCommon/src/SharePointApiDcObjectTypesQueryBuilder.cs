@@ -7,6 +7,11 @@ namespace Ellavan.DDC.SharePointCoreCommon
 {
     public class SharePointApiDcObjectTypesQueryBuilder : DcObjectTypesQueryBuilder
     {
+        public SharePointApiDcObjectTypesQueryBuilder()
+            : base(ContentType, SiteType)
+        {
+        }
+
         /// <summary>
         /// Holds database codes, not raw scanner codes.
         /// </summary>

@@ -190,7 +190,7 @@ namespace Ellavan.DDC.SharePointCoreCommon
 			using (DataClassificationWriter)
 			{
 				DataClassificationWriter.Open();
-				DataClassificationWriter.UploadSitData(DataDiscoveryUploadMode.Full);
+				DataClassificationWriter.UploadSitData(DataDiscoveryUploadMode.ForceCompleteUpdate);
 			}
 		}
 
@@ -202,7 +202,7 @@ namespace Ellavan.DDC.SharePointCoreCommon
 		private void UploadDataClassificationObjects()
 		{
 			LogWriter.TraceInformation("Uploading Api ddc_object parent structures");
-			TableNamesAccessor.Update(DataDiscoveryUploadMode.Full);
+			TableNamesAccessor.Update(DataDiscoveryUploadMode.ForceCompleteUpdate);
 			// Every helper that is used here is disposed at the end of the upload, including the
 			// shared DataClassificationWriter, so each public entry point has to open it again.
 			using (DataClassificationWriter)
@@ -443,7 +443,7 @@ namespace Ellavan.DDC.SharePointCoreCommon
 
 		private void UpdateCategories()
 		{
-			CancellationSource.CheckCancellationRequest();
+			Ellavan.DataClassification.Core.CancellationSource.CheckCancellationRequest(CancellationSource);
 		}
 
 		private void InsertClasses(IEnumerable<DataClassificationClass> classes)

@@ -116,7 +116,7 @@ namespace Ellavan.DDC.SharePointCoreCommon
         /// </summary>
         protected virtual void OnUploadSitDataForForceCompleteUpdate()
         {
-            SqlParameter auditorIdSqlParameter = SqlCommandCreator.CreateParameter(Id, SqlDbType.Int, TableNamesAccessor.StoredProcedureParameterAuditorID);
+            SqlParameter auditorIdSqlParameter = SqlCommandCreator.CreateParameter(TableNamesAccessor.StoredProcedureParameterAuditorIDName, SqlDbType.Int, TableNamesAccessor.StoredProcedureParameterAuditorID);
             AsyncExecuteStoredProcedure(
                 SharePointCommonTableNamesAccessor.SpCalculateReferencedAttributesName,
                 Configuration.CoreConfiguration.MatchingSettings.SqlCalculateRequiredAttributesCommandTimeout,

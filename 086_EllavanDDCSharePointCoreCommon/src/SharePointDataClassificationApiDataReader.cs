@@ -1,11 +1,25 @@
 using System;
 using Ellavan.DDC.API;
+using Ellavan.CommonAPI.Interfaces;
+using Ellavan.DataClassification;
 using Ellavan.DataClassification.Core;
+using Ellavan.DataClassification.Interfaces;
 
 namespace Ellavan.DDC.SharePointCoreCommon
 {
     public class SharePointDataClassificationApiDataReader : DataClassificationApiDataReader<SharePointDataClassificationObject>
     {
+        public SharePointDataClassificationApiDataReader(
+            DataDiscoveryConfiguration configuration,
+            IDataDiscoveryTableNamesAccessor tableNamesAccessor,
+            IDcObjectTypesQueryBuilder dcObjectTypesQueryBuilder,
+            ILogWriter logWriter,
+            DataClassificationApiSettings apiSettingsConfiguration,
+            IDataClassificationApiStatusReader apiStatusReader)
+            : base(configuration, tableNamesAccessor, dcObjectTypesQueryBuilder, logWriter, apiSettingsConfiguration, apiStatusReader)
+        {
+        }
+
         /// <summary>
         /// Fixed type id that the base reader uses for SharePoint objects.
         /// </summary>

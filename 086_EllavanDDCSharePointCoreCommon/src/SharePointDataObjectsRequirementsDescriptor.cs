@@ -79,7 +79,7 @@ namespace Ellavan.DDC.SharePointCoreCommon
             var requiredParentObjects
                 = new HashSet<DataClassificationObject>(this.CacheDataObjects);
             requiredParentObjects.RemoveWhere(
-                dataObject => dataObject.Type != Ellavan.DataClassification.DataObjectType.Document);
+                dataObject => dataObject.Type != Ellavan.DataClassification.DataObjectType.File);
             // Each call returns the records read for that level, which become the input for the
             // next level up.
             var parents = this.getParentsOnRequirement(requiredParentObjects);

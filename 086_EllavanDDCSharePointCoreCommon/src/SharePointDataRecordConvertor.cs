@@ -20,6 +20,11 @@ namespace Ellavan.DDC.SharePointCoreCommon
         private static readonly string FOLDER_SEPARATOR;
         private static readonly string PATH_SEPARATOR;
 
+        public SharePointDataRecordConvertor(IDataDiscoveryTableNamesAccessor tableNameAccessor, IDcObjectTypesQueryBuilder queryBuilder)
+            : base(tableNameAccessor, queryBuilder)
+        {
+        }
+
         static SharePointDataRecordConvertor()
         {
             // These are matched case-insensitively, so "forms" and "Forms" hit at the same

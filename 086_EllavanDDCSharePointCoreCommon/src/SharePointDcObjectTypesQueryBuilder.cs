@@ -11,6 +11,11 @@ namespace Ellavan.DDC.SharePointCoreCommon
     /// </summary>
     public class SharePointDcObjectTypesQueryBuilder : DcObjectTypesQueryBuilder
     {
+        public SharePointDcObjectTypesQueryBuilder()
+            : base(SP_FodersAnnotation, SPFolders)
+        {
+        }
+
         private static readonly HashSet<int> SP_FodersAnnotation;
         private static readonly HashSet<int> SPFolders;
         private static readonly Dictionary<DataObjectType, DbDataObjectType> ToDbRawType;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Ellavan.AuditCore;
+using Ellavan.CommonAPI.Interfaces;
 using Ellavan.DataClassification;
 
 namespace Ellavan.DDC.SharePointCoreCommon
@@ -13,6 +14,11 @@ namespace Ellavan.DDC.SharePointCoreCommon
     /// </summary>
     public class SharePointSitStatusSubscription : ConfigurationSubscriptionBase
     {
+        public SharePointSitStatusSubscription(Guid supportedDataSourceType, ILogWriter logWriter)
+            : base(SitSessionDataReader.ReadSitStatusNodePath(supportedDataSourceType), logWriter)
+        {
+        }
+
         protected override bool ShouldRaiseEvent(IConfigServerSubscription subscription, bool bInitialData, ISubscribeModification subscriptionModification)
         {
             var modifiedAttributes = GetModifiedStatusAttributes(subscriptionModification);
@@ -29,7 +35,7 @@ namespace Ellavan.DDC.SharePointCoreCommon
             var attributes = subscriptionModification.ModifiedData.AttributesDict;
             // Entries whose value is empty are dropped before either check, so an attribute
             // cleared to empty never counts as modified.
-            return attributes.Where(a => !a.Value.IsEmpty());
+            return attributes.Where(a => !a.Value.Empty);
         }
 
         private bool IsStatusAttributeModified(IACNodeAttribute attr)

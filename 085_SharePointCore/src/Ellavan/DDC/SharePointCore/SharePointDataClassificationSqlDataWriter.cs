@@ -99,9 +99,9 @@ namespace Ellavan.DDC.SharePointCore
       {
         DataObjectType objectType = SharePointDcObjectTypesQueryBuilder.ConvertTo(dataClassificationPathCache.RawType);
 
-        // Only objects of type Current are looked up in the cache, and that lookup throws if the
+        // Only containers (Folder) are looked up in the cache, and that lookup throws if the
         // page id is missing. The parents of other objects are still walked.
-        if (dataClassificationPathCache.Type == Ellavan.DataClassification.DataObjectType.Current)
+        if (dataClassificationPathCache.Type == Ellavan.DataClassification.DataObjectType.Folder)
         {
           DataClassificationObject current = ObjectsCacheReader.ObjectsCache[objectType][dataClassificationPathCache.PageId];
 
