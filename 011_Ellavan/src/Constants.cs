@@ -76,6 +76,16 @@ namespace Ellavan.ADA.Common
             public const string User = "user";
             public const string OrganizationalUnit = "organizationalUnit";
         }
+
+        // Hidden ids and names 026 (LicenseHandler, ShortTermNewNamesMigration) reads: their values are
+        // not in the tree; each holds its own name as text, so parsing one as a Guid fails at run time
+        // and the caller's error path runs.
+        public const string MspWorkflowCreadentialsId = "MspWorkflowCreadentialsId";
+        public const string ExchangeOnlineCredentialsId = "ExchangeOnlineCredentialsId";
+        public const string RealTimeSATGuid1 = "RealTimeSATGuid1";
+        public const string RealTimeSATGuid2 = "RealTimeSATGuid2";
+        public const string RealTimeSATGuid4_IIS = "RealTimeSATGuid4_IIS";
+        public const string RecentFilesDirectory = "RecentFilesDirectory";
     }
 }
 

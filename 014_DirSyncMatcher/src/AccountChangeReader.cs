@@ -35,7 +35,7 @@ internal sealed class AccountChangeReader
 			// is older than the deadline by more than the clock skew.
 			if (_accountsComparer.CompareConditions(change.hWhoChanged) && deadlineFilter.Filter(change))
 			{
-				if (TraceHelper.TraceLevel >= TraceLevel.Debug)
+				if (TraceHelper.TraceLevel >= RichTraceLevel.Debug)
 				{
 					TraceHelper.TraceVerbose("Use Change with Deadline Time: " +
 						maxChangeCollectedTime.DateTimeToUtcUnderscoreString() +

@@ -33,7 +33,7 @@ internal sealed class DirectorySyncCollector
 		var repository = RepositoryFactory.CreateStaRepository(_commonSettings.CommonSettings.AuditArchive, _commonSettings.ScopeSettings);
 		string dcName = DirSyncDcListManager.GetValidDcName(
 			_commonSettings.ScopeSettings.Name,
-			EllaVanListNames.ListName[UserListNames.DirSyncDomainControllers],
+			EllaVanListNames.ListName[UserListNames.DirSyncDcList],
 			null,
 			null);
 		// With no usable domain controller, nothing is collected and no cookie is touched.

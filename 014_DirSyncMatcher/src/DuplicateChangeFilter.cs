@@ -36,7 +36,7 @@ internal sealed class DuplicateChangeFilter : IChangeFilter
                 continue;
             // Add events may differ in time by up to matchInterval (whole seconds, fraction
             // truncated); all other event types must match the exact UTC time.
-            if (eventRecord.ctChangeType == ChangeType._Added)
+            if (eventRecord.ctChangeType == ChangeType.Added)
             {
                 if (!DateTimeUtils.CompareTimes(mod.when, eventRecord.when, (int)matchInterval_.TotalSeconds))
                     continue;

@@ -11,7 +11,7 @@ internal static class ListExtensions2
 	/// <summary>
 	/// Throws on a null list instead of treating it as empty.
 	/// </summary>
-	internal static bool HasItems<T>(List<T> list)
+	internal static bool HasItems<T>(this List<T> list)
 	{
 		if (list == null)
 			throw new ArgumentNullException();

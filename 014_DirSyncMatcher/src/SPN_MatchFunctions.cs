@@ -11,6 +11,13 @@ internal abstract class DetailsFilterBase : IChangeMatchRule
         description_ = description;
     }
 
+    /// <summary>The rules that give no description are named after their class, as NonEventPropertyFilter is.</summary>
+    protected DetailsFilterBase()
+        : this(null)
+    {
+        description_ = GetType().Name;
+    }
+
     public abstract bool MatchesDetails(ADChangeDetails adDetell);
 
     public virtual bool Matches(ADChangeElem pADModifyAccountElem)
@@ -25,7 +32,7 @@ internal abstract class DetailsFilterBase : IChangeMatchRule
     {
         // Only modify events can cover a detail; the detail itself is not compared, any relevant
         // detail in the event is enough.
-        if (refElem.ctChangeType != ChangeType._Modified)
+        if (refElem.ctChangeType != ChangeType.Modified)
             return false;
         foreach (ADChangeDetails adDef in refElem.arrDetails)
         {

@@ -1,6 +1,7 @@
 using System;
 using Ellavan.ADA.Common;
 using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
+using StateInTimeSettings = Ellavan.ADA.Common.StateInTimeSettings;
 
 namespace Ellavan.ADA.GroupPolicy
 {

@@ -30,7 +30,7 @@ internal sealed class LogonValidationHandler : IChangeHandler
 		// nothing.
 		if (changes.Any() && !LogonSessionStorageHelper.ContainLogon(changes))
 		{
-			logger.LogRecord(new ServiceRecord(EllavanLoggingRecords.LogonValidationError, configuration.AuditedSystemName, Status.Info, providerType.ToString()));
+			logger.LogRecord(new ServiceRecord(EllavanLoggingRecords.LogonValidationError, configuration.AuditedSystemName, Status.Information, providerType.ToString()));
 		}
 	}
 }

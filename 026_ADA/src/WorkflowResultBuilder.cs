@@ -53,7 +53,9 @@ internal static class WorkflowResultBuilder
 			workflowComponentExecutionResult.Status = ((!warningsAsErrors) ? WorkflowComponentStatus.Warning : WorkflowComponentStatus.Fail);
 			workflowComponentExecutionResult.Description = stringBuilder.ToString();
 		}
-		else if (status == Status.Info)
+		// 029's Status has no Info apart from Information (Success == Information): a run whose
+		// unique records are all of Information is the one the Info status stood for.
+		else if (status == Status.Information && records.Count > 0)
 		{
 			workflowComponentExecutionResult.Status = WorkflowComponentStatus.Warning;
 		}

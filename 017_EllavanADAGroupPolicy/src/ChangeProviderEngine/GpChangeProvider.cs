@@ -7,7 +7,6 @@ using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.Snapshot;
 using Ellavan.ADA.Common.Settings;
 using Ellavan.ADA.Common.Repository;
-using Ellavan.ADA.GroupPolicy.Repository;
 using Ellavan.Auditing.Services.EllavanLogging;
 using Ellavan.Common.Services;
 using Ellavan.Common.Services.Threading;

@@ -6,6 +6,7 @@ using Ellavan.Common.StateInTimeUpload;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
+using ReportingSettings = Ellavan.ADA.Common.ReportingSettings;
 
 namespace Ellavan.ADA.GroupPolicy.DBReporting
 {

@@ -1,7 +1,7 @@
 using Ellavan.ADA.Common;
-using Ellavan.ADA.Common.ADChangeBuilder;
+using static Ellavan.ADA.Common.ADChangeBuilder;
 using Ellavan.ADA.Common.EllavanLists;
-using Ellavan.ADA.Common.PropertyNamesProcessor;
+using static Ellavan.ADA.Common.PropertyNamesProcessor;
 using Ellavan.Common.Services.Threading;
 using Ellavan.Common.StateInTimeUpload;
 using System;

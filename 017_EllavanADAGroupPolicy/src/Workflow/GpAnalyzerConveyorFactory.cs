@@ -18,6 +18,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
     using Ellavan.ADA.Workflow.Common;
     using Ellavan.Auditing.Services.EllavanLogging;
     using Ellavan.Auditing.Workflow;
+    using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 
     /// <summary>
     /// Assembles the ordered chain of handlers that every detected group-policy change passes

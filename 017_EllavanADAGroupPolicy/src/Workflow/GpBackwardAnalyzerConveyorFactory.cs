@@ -14,6 +14,7 @@ using Ellavan.Auditing.Services.EllavanLogging;
 using Ellavan.Auditing.Workflow;
 using Ellavan.Common.Services.IO;
 using CommonRes = Ellavan.ADA.Common.Properties.Resources;
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 
 namespace Ellavan.ADA.GroupPolicy.Workflow
 {

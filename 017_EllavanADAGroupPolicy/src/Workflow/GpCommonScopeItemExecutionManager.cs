@@ -10,7 +10,6 @@ using Ellavan.Auditing.Services.MarkDescriptors;
 using Ellavan.Auditing.Services.EllavanLogging;
 using Ellavan.Auditing.Workflow;
 using Ellavan.Common.Services.Threading;
-using MarkAction = Ellavan.Common.Marks.MarkAction;
 using Ellavan.Common.Structures.ExceptionBase;
 
 namespace Ellavan.ADA.GroupPolicy.Workflow

@@ -23,5 +23,16 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
             var settingsHelper = new GroupPolicyDataCollectionSettingsHelper();
             return settingsHelper.SettingsExist(commonSettings.AuditArchive, scopeItem);
         }
+
+        /// <summary>
+        /// Added (the abstract member had no override here): completion is the settings file
+        /// IsInitialCompeleted looks for, so the stored settings, or fresh ones, are saved to it.
+        /// </summary>
+        public override void SetInitialCompleted(ScopeCommonSettings scopeItem)
+        {
+            var manager = new GroupPolicyDataCollectionSettingsHelper().CreateSettingsManager(commonSettings.AuditArchive, scopeItem);
+            manager.Load();
+            manager.Save();
+        }
     }
 }

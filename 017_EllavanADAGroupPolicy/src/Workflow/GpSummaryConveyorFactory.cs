@@ -3,6 +3,7 @@ using Ellavan.ADA.Common.Logging;
 using Ellavan.ADA.Workflow;
 using Ellavan.Auditing.Services.EllavanLogging;
 using System.Collections.Generic;
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 
 namespace Ellavan.ADA.GroupPolicy.Workflow
 {

@@ -22,6 +22,7 @@ using Ellavan.Auditing.Services.EllavanLogging;
 using Ellavan.Auditing.Workflow;
 using System;
 using System.Collections.Generic;
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 
 namespace Ellavan.ADA.GroupPolicy.Workflow
 {

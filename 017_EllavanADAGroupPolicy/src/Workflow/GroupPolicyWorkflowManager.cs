@@ -17,6 +17,7 @@ using Ellavan.Auditing.Services.EllavanLogging.LoggerService.Client;
 using Ellavan.Auditing.Workflow;
 using Ellavan.AuditCoreHelpers.LicenseHelper;
 using Ellavan.Common.Services.Threading;
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 
 namespace Ellavan.ADA.GroupPolicy.Workflow
 {

@@ -16,7 +16,9 @@ namespace Ellavan.ADA.Common
 
 		private AuditSystemCommonSettings auditSystemSettings;
 
-		private ReportingSettings reportingSettings;
+		// The configuration server's type (its ReportingSettingsUpdater fills it; 006, 015 and 017 hand it to
+		// TaskInfoProviderHelper.LoadReportingSettings), not Ellavan.ADA.Common.ReportingSettings.
+		private Ellavan.AuditCoreHelpers.ConfigurationDataModel.ReportingSettings reportingSettings;
 
 		/// <summary>
 		/// Created once per instance and never replaced, so every TaskInfo read returns the same
@@ -60,7 +62,7 @@ namespace Ellavan.ADA.Common
 			}
 		}
 
-		public ReportingSettings ReportingSettings
+		public Ellavan.AuditCoreHelpers.ConfigurationDataModel.ReportingSettings ReportingSettings
 		{
 			get
 			{
@@ -89,7 +91,7 @@ namespace Ellavan.ADA.Common
 		{
 			CommonSettings = new CommonSettings();
 			ScopeSettings = new ScopeCommonSettings();
-			ReportingSettings = new ReportingSettings();
+			ReportingSettings = new Ellavan.AuditCoreHelpers.ConfigurationDataModel.ReportingSettings();
 		}
 	}
 }

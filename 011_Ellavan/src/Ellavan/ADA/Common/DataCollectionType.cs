@@ -6,6 +6,13 @@ namespace Ellavan.ADA.Common
         Daily,
         Forced,
         // A scope item run (026 initializes SuperSettings with it).
-        Scope
+        Scope,
+        // Kinds the AD collectors of 006 branch on.
+        FullCollection,
+        DataCollection,
+        Static,
+        LongTerm,
+        Auto,
+        All
     }
 }

@@ -20,7 +20,10 @@ namespace Ellavan.ADA.Common
         espSCM = 100,
         espSPCR = 110,
         espUB = 120,
-        // The name 026 uses for the AD change reporter provider.
-        ActiveDirectory = espADCR
+        // The names the workflows (006, 015, 017, 026) use for the change reporter providers.
+        ActiveDirectory = espADCR,
+        ADChangeReporter = espADCR,
+        GroupPolicy = espGPCR,
+        Exchange = espECR
     }
 }

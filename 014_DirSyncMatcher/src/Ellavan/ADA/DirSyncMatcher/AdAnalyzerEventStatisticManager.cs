@@ -47,8 +47,8 @@ namespace Ellavan.ADA.DirSyncMatcher
             List<string> forest_actualDCNames;
             string dcName;
 
-            var collector = new DomainControllersProviderCached(true, true);
-            var dc = collector.GetDomainControllers(settings.ScopeSettings.Name, null, isIncludeReadOnly: true);
+            var collector = new DomainControllersProviderCached(false, true);
+            var dc = collector.GetDomainControllers(settings.ScopeSettings.Name, null);
 
             forest_actualDCNames = new List<string>();
 
@@ -76,8 +76,8 @@ namespace Ellavan.ADA.DirSyncMatcher
         {
             List<string> forest_actualDCNames = new List<string>();
             var rootDomainCName = ADChangeSecure.GetRootDomainCName(settings.ScopeSettings.Name);
-            var collector = new DomainControllersProviderCached(true, true);
-            var dc = collector.GetDomainControllers(rootDomainCName, null, isIncludeReadOnly: true);
+            var collector = new DomainControllersProviderCached(false, true);
+            var dc = collector.GetDomainControllers(rootDomainCName, null);
             foreach (var domainController in dc)
             {
                 if (domainControllerFilter.Filter(domainController))

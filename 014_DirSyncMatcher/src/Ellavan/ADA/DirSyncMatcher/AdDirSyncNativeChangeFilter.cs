@@ -29,7 +29,7 @@ namespace Ellavan.ADA.DirSyncMatcher
 				var change = changes[i];
 				// Only undetermined changes are filtered; all other change types pass through
 				// untouched.
-				if (change.ctChangeType == ChangeType.Undetermined)
+				if (change.ctChangeType == ChangeType.NotDefined)
 				{
 					// Reverse order for the same reason, since details are removed in place.
 					for (int j = change.arrDetails.Count - 1; j >= 0; j--)

@@ -15,6 +15,7 @@ using Ellavan.Auditing.Services.EventCollector;
 using Ellavan.Auditing.Services.MapServices;
 using Ellavan.Auditing.Services.EllavanLogging;
 using Ellavan.ADA.Common.PocketDumps;
+using Ellavan.ADA.DirSyncMatcher.Pockets;
 using Ellavan.Common.Services;
 using Ellavan.Common.Services.Threading;
 

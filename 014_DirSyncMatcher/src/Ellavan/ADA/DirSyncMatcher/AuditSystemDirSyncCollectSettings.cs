@@ -7,6 +7,11 @@ namespace Ellavan.ADA.DirSyncMatcher
     /// </summary>
     public class AuditSystemDirSyncCollectSettings : AuditSystemCommonSettings
     {
+        public AuditSystemDirSyncCollectSettings(System.Guid auditedSystemId)
+            : base(auditedSystemId)
+        {
+        }
+
         private bool configuration;
         private bool schema;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Ellavan.ADA.Common.ADCollectorEvents;
 using Ellavan.ADA.Common.AAL;
 using Ellavan.ADA.Common.EventAnalysis;
-using Ellavan.ADA.Common.Exchange2010.AALResult;
+using static Ellavan.ADA.Common.Exchange2010.AALResult;
 using Ellavan.ADA.Common.Logging;
 using Ellavan.ADA.Common.Repository;
 using Ellavan.ADA.Common.Resources;

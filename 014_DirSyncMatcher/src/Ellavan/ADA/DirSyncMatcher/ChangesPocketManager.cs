@@ -47,7 +47,7 @@ namespace Ellavan.ADA.DirSyncMatcher
                     {
                         // New and Del changes are taken whole when the object filter and the
                         // initiator match.
-                        case ChangeType.New:
+                        case ChangeType.Created:
                         case ChangeType.Del:
 
                             if ((objectFilter == null || objectFilter.Filter(currentChange)) && m_problematicAccountsComparer.CompareConditions(currentChange.hWhoChanged))
@@ -64,7 +64,7 @@ namespace Ellavan.ADA.DirSyncMatcher
 
                         // Mod changes are split per detail: a copy is built holding only matching
                         // details, and those are marked as repeats.
-                        case ChangeType.Mod:
+                        case ChangeType.Modified:
 
                             problematics = new ADChangeElem(currentChange);
                             // The copy starts empty so it holds only the pocketed details.

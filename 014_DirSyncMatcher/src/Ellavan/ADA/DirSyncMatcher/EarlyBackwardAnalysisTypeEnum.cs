@@ -6,6 +6,9 @@ namespace Ellavan.ADA.DirSyncMatcher
     public enum EarlyBackwardAnalysisTypeEnum : int
     {
         None = 0,
+        // The names the providers give the switched-off analysis.
+        Off = None,
+        Disable = None,
         ByEventTime = 1,
         Simplified = 2,
     }

@@ -161,7 +161,7 @@ namespace Ellavan.ADA.DirSyncMatcher
                 if (!item.bRepeat && matchingStartTime > item.when + delay)
                 {
                     earlySystemChanges.Add(item);
-                    if (TraceHelper.TraceLevel >= 4)
+                    if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
                     {
                         TraceHelper.TraceVerbose("DataChange matches in early backward - " + item.when.DateTimeToUtcUnderscoreString() +
                                                 " : " + item.ToLongString());
@@ -265,7 +265,7 @@ namespace Ellavan.ADA.DirSyncMatcher
                         item.when + acsgSettings.SecurityEventWriteDelay)
                     {
                         earlySystemChanges.Add(item);
-                        if (TraceHelper.TraceLevel >= 4)
+                        if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
                         {
                             TraceHelper.TraceVerbose("DataChange matches in early backward - " + item.when.DateTimeToUtcUnderscoreString() +
                                                     " : " + item.ToLongString());
@@ -324,7 +324,7 @@ namespace Ellavan.ADA.DirSyncMatcher
                             item.when + acsgSettings.SecurityEventWriteDelay)
                         {
                             earlySystemChanges.Add(item);
-                            if (TraceHelper.TraceLevel >= 4)
+                            if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
                             {
                                 TraceHelper.TraceVerbose("DataChange matches in early backward - " + item.when.DateTimeToUtcUnderscoreString() +
                                                         " : " + item.ToLongString());
@@ -334,7 +334,7 @@ namespace Ellavan.ADA.DirSyncMatcher
                         else
                         {
                             otherSystemChanges.Add(item);
-                            if (TraceHelper.TraceLevel >= 5)
+                            if (TraceHelper.TraceLevel >= RichTraceLevel.Debug)
                             {
                                 TraceHelper.TraceDebug("DataChange does not match in early backward - " + item.when.DateTimeToUtcUnderscoreString() +
                                                         " : " + item.ToLongString());
@@ -346,7 +346,7 @@ namespace Ellavan.ADA.DirSyncMatcher
                         if (backwardEventEndTime > item.when + acsgSettings.SecurityEventWriteDelay)
                         {
                             earlySystemChanges.Add(item);
-                            if (TraceHelper.TraceLevel >= 4)
+                            if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
                             {
                                 TraceHelper.TraceVerbose("DataChange matches in early backward - " + item.when.DateTimeToUtcUnderscoreString() +
                                                         " : " + item.ToLongString());
@@ -355,7 +355,7 @@ namespace Ellavan.ADA.DirSyncMatcher
                         else
                         {
                             otherSystemChanges.Add(item);
-                            if (TraceHelper.TraceLevel >= 5)
+                            if (TraceHelper.TraceLevel >= RichTraceLevel.Debug)
                             {
                                 TraceHelper.TraceDebug("DataChange does not match in early backward - " + item.when.DateTimeToUtcUnderscoreString() +
                                                         " : " + item.ToLongString());

@@ -78,7 +78,7 @@ namespace Ellavan.ADA.DirSyncMatcher
                     // stay in readyChanges; others go to otherSystemChanges.
                     if (compareObject.CompareConditions(changeToBeRepeated.hWhoChanged))
                     {
-                        if (TraceHelper.TraceLevel >= 4)
+                        if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
                         {
                             TraceHelper.TraceVerbose(
                                 "DataChange matches in forward. Matching start time - " + matchingStartTime.DateTimeToUtcUnderscoreString() +

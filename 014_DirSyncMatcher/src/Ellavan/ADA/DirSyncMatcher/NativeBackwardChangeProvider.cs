@@ -50,7 +50,7 @@ namespace Ellavan.ADA.DirSyncMatcher
             TraceHelper.TraceVerbose("Loading from pocket");
             foreach (var itemElement in _pocketReader.Load())
             {
-                if (TraceHelper.TraceLevel >= 4)
+                if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
                 {
                     TraceHelper.TraceVerbose(itemElement.ToString());
                 }

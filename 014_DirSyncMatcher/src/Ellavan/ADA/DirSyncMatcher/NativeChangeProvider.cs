@@ -82,7 +82,7 @@ namespace Ellavan.ADA.DirSyncMatcher
             var contaierCount = 0;
             foreach (var adChangeElem in tempChanges)
             {
-                if (TraceHelper.TraceLevel >= 4)
+                if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
                 {
                     TraceHelper.TraceVerbose(adChangeElem.ToString());
                 }
@@ -136,7 +136,7 @@ namespace Ellavan.ADA.DirSyncMatcher
                 int i = 0;
                 foreach (var itemElement in _pocketReader.Load())
                 {
-                    if (TraceHelper.TraceLevel >= 4)
+                    if (TraceHelper.TraceLevel >= RichTraceLevel.Verbose)
                     {
                         TraceHelper.TraceVerbose(itemElement.ToString());
                     }

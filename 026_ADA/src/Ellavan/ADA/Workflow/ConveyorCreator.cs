@@ -68,7 +68,7 @@ namespace Ellavan.ADA.Workflow
             IChangeHandler changeHandler = null;
             if (auditSystemConfiguration.LogonSessionStorageEnabled)
             {
-                changeHandler = new LogonSessionHandler(auditSystemConfiguration, ProviderType, Logger);
+                changeHandler = new LogonValidationHandler(auditSystemConfiguration, ProviderType, Logger);
             }
             else
             {

@@ -75,13 +75,13 @@ namespace Ellavan.ADA.Workflow
             }
 
             // no need to invoke Clear because this logger instance will be disposed soon
-            ILogger logger = _logger;
+            ILoggerReader logger = (ILoggerReader)_logger;
             // scope isn't failed but some errors can exist
             // at first check records of AD logger
-            if (logger.GetRecords(f => IsTrackedModule(f.ModuleName)).Any()
+            if (logger.GetRecords(f => IsTrackedModule(f.ProductModule)).Any()
                 ||
                 // then check records of Ex logger
-                logger.GetRecords(f => IsTrackedModule(f.ModuleName)).Any())
+                logger.GetRecords(f => IsTrackedModule(f.ProductModule)).Any())
             {
                 Trace.TraceInformation("Some errors were found during subtask running");
                 CheckReasonOfFailing();

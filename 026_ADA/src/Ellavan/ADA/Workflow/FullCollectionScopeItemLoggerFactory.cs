@@ -34,7 +34,7 @@ namespace Ellavan.ADA.Workflow
 
             // Each call builds a new legacy logger manager; records go to both the file logger and
             // the internal logger.
-            return new CompositeLoger(ans.GetLogger(), _internalLogger);
+            return new Ellavan.Auditing.Services.EllavanLogging.CompositeLoger(ans.GetLogger(), _internalLogger);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Ellavan.ADA.Workflow
     /// <summary>
     /// Logger for logging execution status of a scope or a workitem (log file and UI).
     /// </summary>
-    public class ResultStatusLogger
+    public partial class ResultStatusLogger
     {
         private readonly string _path;
         private readonly string _domain;

@@ -31,7 +31,7 @@ namespace Ellavan.ADA.Workflow
             // Built with no status loader and the default treat-error-as-failed setting, so errors
             // in the log count as failures.
             ResultStatusLogger resultStatusLogger = new ResultStatusLogger(_path, _domain, _provider);
-            resultStatusLogger.LogResultStatus(_logger);
+            resultStatusLogger.LogResultStatus((ILoggerReader)_logger);
         }
     }
 }

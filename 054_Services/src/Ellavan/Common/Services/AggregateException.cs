@@ -65,6 +65,14 @@ namespace Ellavan.Common.Services
         /// <param name="exceptions">The collection of exceptions the describe the error.</param>
         /// <remarks>This is an overloaded constructor.  It needs to ensure that the proper
         /// constructor is called in the base parent classes.</remarks>
+        /// <summary>
+        /// Added for 115's MailboxPermissionsCollector, which hands over only the exceptions.
+        /// </summary>
+        public AggregateException(IEnumerable<Exception> exceptions)
+            : this("One or more errors occurred.", exceptions)
+        {
+        }
+
         public AggregateException(string message,
                                     IEnumerable<Exception> exceptions)
             : base(message)

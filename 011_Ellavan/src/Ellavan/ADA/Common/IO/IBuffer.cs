@@ -23,5 +23,10 @@ namespace Ellavan.ADA.Common.IO
         /// Removes the stored items; contexts from CreateBufferContext read from this same buffer.
         /// </summary>
         void Clear();
+
+        /// <summary>
+        /// Number of stored items (026's TransactionHandler traces it after each write).
+        /// </summary>
+        long Count();
     }
 }

@@ -23,6 +23,17 @@ namespace Ellavan.ADA.Common.Logging
 		ADWS = 256,
 		WinAuditDomain = 512,
 		Local = 1024,
+		// Sources of the records that 006 (AD analyzer, change reporter, membership) and 022 (state-in-time
+		// service) tag.
+		ActiveDirectoryAnalyzer = 2048,
+		ADChangeReporter = 4096,
+		Membership = 8192,
+		StateInTime = 16384,
+		StateInTimeService = 32768,
+		// The DirSync matcher's records (014), and the name it gives the AD change reporter.
+		DirSync = 65536,
+		ADAnalyzer = ActiveDirectoryAnalyzer,
+		ADCR = ADChangeReporter,
 		AD = ActiveDirectory,
 		Exchange = ExchangeServers,
 		Full = Common | ActiveDirectory | GroupPolicy | ExchangeServers

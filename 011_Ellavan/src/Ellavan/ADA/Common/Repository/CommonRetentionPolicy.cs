@@ -52,6 +52,16 @@ namespace Ellavan.ADA.Common.Repository
             this.repositoryRetentionPolicy = repositoryRetentionPolicy;
         }
 
+        /// <summary>
+        /// For policies that hand in no snapshot policy (006's ActiveDirectoryRetentionPolicy): the
+        /// snapshots of the short-term repository are kept for its short-term period.
+        /// </summary>
+        protected CommonRetentionPolicy(ActiveDirectoryCommonSettings settings, ILogger logger, IRetentionPolicyByDays customRetentionPolicy)
+            : this(settings, logger, customRetentionPolicy, null)
+        {
+            this.repositoryRetentionPolicy = new RepositoryRetentionPolicy(Repository, retentionPolicySettings.StaRetentionPeriod);
+        }
+
         protected virtual Repository Repository
         {
             get { return repository; }

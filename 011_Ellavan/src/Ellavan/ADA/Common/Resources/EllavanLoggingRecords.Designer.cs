@@ -292,5 +292,104 @@ namespace Ellavan.ADA.Common.Resources {
                 return ResourceManager.GetString("TrialLicenseExpiredError", resourceCulture);
             }
         }
+            
+        /// <summary>
+        ///   Looks up a localized string named InformationADDatabaseSnapshotIncremental (read by 006; its text is not in the tree).
+        /// </summary>
+        public static string InformationADDatabaseSnapshotIncremental {
+            get {
+                return ResourceManager.GetString("InformationADDatabaseSnapshotIncremental", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string named InformationADDatabaseSnapshotIncrementalCompleted (read by 006; its text is not in the tree).
+        /// </summary>
+        public static string InformationADDatabaseSnapshotIncrementalCompleted {
+            get {
+                return ResourceManager.GetString("InformationADDatabaseSnapshotIncrementalCompleted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string named InformationADDatabaseSnapshotIncrementalEmpty (read by 006; its text is not in the tree).
+        /// </summary>
+        public static string InformationADDatabaseSnapshotIncrementalEmpty {
+            get {
+                return ResourceManager.GetString("InformationADDatabaseSnapshotIncrementalEmpty", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string named InformationADDatabaseSnapshotUploadingPortionIncremental (read by 006; its text is not in the tree).
+        /// </summary>
+        public static string InformationADDatabaseSnapshotUploadingPortionIncremental {
+            get {
+                return ResourceManager.GetString("InformationADDatabaseSnapshotUploadingPortionIncremental", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string named InformationSitImport (read by 006; its text is not in the tree).
+        /// </summary>
+        public static string InformationSitImport {
+            get {
+                return ResourceManager.GetString("InformationSitImport", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string named SitImportLock (read by 006; its text is not in the tree).
+        /// </summary>
+        public static string SitImportLock {
+            get {
+                return ResourceManager.GetString("SitImportLock", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string named UploadingAD (read by 006; its text is not in the tree).
+        /// </summary>
+        public static string UploadingAD {
+            get {
+                return ResourceManager.GetString("UploadingAD", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string named UploadingPortionComplete (read by 006; its text is not in the tree).
+        /// </summary>
+        public static string UploadingPortionComplete {
+            get {
+                return ResourceManager.GetString("UploadingPortionComplete", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string named UploadingPortionStart (read by 006; its text is not in the tree).
+        /// </summary>
+        public static string UploadingPortionStart {
+            get {
+                return ResourceManager.GetString("UploadingPortionStart", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string named WarningCouldNotFindObjectInDBStorageByType (read by 006; its text is not in the tree).
+        /// </summary>
+        public static string WarningCouldNotFindObjectInDBStorageByType {
+            get {
+                return ResourceManager.GetString("WarningCouldNotFindObjectInDBStorageByType", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string named ProcessedChangesCount (read by 014; its text is not in the tree).
+        /// </summary>
+        public static string ProcessedChangesCount {
+            get {
+                return ResourceManager.GetString("ProcessedChangesCount", resourceCulture);
+            }
+        }
     }
 }

@@ -747,5 +747,59 @@ namespace Ellavan.ADA.Common.Resources {
                 return ResourceManager.GetString("BufferWriteTransactionEnd", resourceCulture);
             }
         }
+            
+        /// <summary>
+        ///   Looks up a localized string similar to Error: {0}.
+        /// </summary>
+        public static string ErrorFormat {
+            get {
+                return ResourceManager.GetString("ErrorFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Last full data collection time is set to the start time {0}..
+        /// </summary>
+        public static string TraceSetLastFullDataCollectionTimeToStartTimeFormat {
+            get {
+                return ResourceManager.GetString("TraceSetLastFullDataCollectionTimeToStartTimeFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Time of snapshot is set from the common settings: {0}..
+        /// </summary>
+        public static string TraceSetTimeOfSnapshotFromCommonSettingsFormat {
+            get {
+                return ResourceManager.GetString("TraceSetTimeOfSnapshotFromCommonSettingsFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Building the workflow..
+        /// </summary>
+        public static string WorkflowBuilding {
+            get {
+                return ResourceManager.GetString("WorkflowBuilding", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The workflow is built..
+        /// </summary>
+        public static string WorkflowBuilt {
+            get {
+                return ResourceManager.GetString("WorkflowBuilt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string named ErrorsRegistry_AutoSolve (read by 014; its text is not in the tree).
+        /// </summary>
+        public static string ErrorsRegistry_AutoSolve {
+            get {
+                return ResourceManager.GetString("ErrorsRegistry_AutoSolve", resourceCulture);
+            }
+        }
     }
 }

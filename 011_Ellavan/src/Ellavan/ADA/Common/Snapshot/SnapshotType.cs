@@ -14,5 +14,11 @@ namespace Ellavan.ADA.Common.Snapshot
 		Raw = 2,
 		Ad = 3,
 		Gp = 4,
+		// Kinds 006 (Summary) and 022 (StateInTime, All) list snapshots under; listed as files.
+		Summary = 5,
+		StateInTime = 6,
+		All = 7,
+		// The name 014 (DirSync workflow) looks the active AD snapshots up under.
+		ADActive = Ad,
 	}
 }

@@ -18,7 +18,7 @@ namespace Ellavan.ADA.Common.Validation
                 {
                     if (status.ItemId == scopeId && status.State == ComponentExecutionState.Failed)
                     {
-                        throw new Exception(status.Description);
+                        throw new ValidationFailedException(status.Description);
                     }
                 }
             }

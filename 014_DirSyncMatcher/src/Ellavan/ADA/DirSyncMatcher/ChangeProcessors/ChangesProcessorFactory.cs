@@ -30,7 +30,7 @@ namespace Ellavan.ADA.DirSyncMatcher.ChangeProcessors
             processors.Add(new ObjectPathProcessor());
             processors.Add(new RenamedObjectsProcessor());
             // The flag is the inverse of the large-data optimization setting.
-            processors.Add(new PropertyNamesProcessor(domainName, !Singleton<RegistryKeysManager>.Instance.ADChangeReporterKeys.LargeDataOptimizationEnabled));
+            processors.Add(new Ellavan.ADA.Common.ChangeProcessors.PropertyNamesProcessor(domainName, !Singleton<RegistryKeysManager>.Instance.ADChangeReporterKeys.LargeDataOptimizationEnabled));
             processors.Add(new ExchangeChangesFilter(domainName));
             processors.Add(new WhoUpdator());
             processors.Add(new ExchangeSystemInitiatorFilter());

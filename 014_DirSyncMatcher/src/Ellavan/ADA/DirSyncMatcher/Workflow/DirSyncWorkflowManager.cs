@@ -268,7 +268,7 @@ namespace Ellavan.ADA.DirSyncMatcher.Workflow
                         Trace.TraceInformation("Storing changes in native dump " + DateTimeFunctions.DateTimeToUnderscoreString(now));
                         // Each change is traced one by one only at Debug level, since that can be
                         // costly for large batches.
-                        if (TraceHelper.TraceLevel >= Ellavan.Common.Services.TraceLevel.Debug)
+                        if (TraceHelper.TraceLevel >= Ellavan.Common.Services.RichTraceLevel.Debug)
                             changeCopy.ForEach(change => TraceHelper.TraceVerbose(change.ToString()));
                         var dumpWriter = NativeDumpsReaderWriterFactory.CreateDumpsWriter(repository.NativeChangesDirectory);
                         dumpWriter.WriteItems(changeCopy, now);

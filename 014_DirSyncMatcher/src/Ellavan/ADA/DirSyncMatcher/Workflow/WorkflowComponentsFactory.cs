@@ -50,7 +50,7 @@ namespace Ellavan.ADA.DirSyncMatcher.Workflow
         public static WorkflowComponent GetUpgradeValidatedComponent(IWorkflowComponentCreator componentCreator, ScopeCommonSettings scopeItem, CommonContainerConfiguration commonConfiguration)
         {
             var component = GetUpgradeComponent(componentCreator, scopeItem, commonConfiguration.CommonSettings, commonConfiguration.AuditSystemSettings);
-            IWorkflowComponentCreator creator = new AdValidationComponentCreator(scopeItem, commonConfiguration, () => component);
+            IWorkflowComponentCreator creator = new AdValidationComponentCreator(scopeItem, commonConfiguration, new WorkflowComponentCreatorFunc(() => component));
             var validatedComponent = creator.Create();
             return validatedComponent;
         }
@@ -61,7 +61,7 @@ namespace Ellavan.ADA.DirSyncMatcher.Workflow
         public static WorkflowComponent GetUpgradeValidationBasedComponent(IWorkflowComponentCreator componentCreator, ScopeCommonSettings scopeItem, CommonContainerConfiguration commonConfiguration)
         {
             var component = GetUpgradeComponent(componentCreator, scopeItem, commonConfiguration.CommonSettings, commonConfiguration.AuditSystemSettings);
-            IWorkflowComponentCreator creator = new AdValidationBasedComponentCreator(scopeItem, commonConfiguration, () => component);
+            IWorkflowComponentCreator creator = new AdValidationBasedComponentCreator(scopeItem, commonConfiguration, new WorkflowComponentCreatorFunc(() => component));
             var validationBasedComponent = creator.Create();
             return validationBasedComponent;
         }

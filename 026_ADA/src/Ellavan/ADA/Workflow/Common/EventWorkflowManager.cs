@@ -91,7 +91,7 @@ namespace Ellavan.ADA.Workflow.Common
                 // append service file creation work item
                 if (!string.IsNullOrEmpty(errorFileName))
                 {
-                    IWorkItem serviceStatusWorkItem = StatusActionFactory.CreateStatusWorkItem(logger, errorFileName, settings.ScopeSettings.Name, ChangeProviderType.EventCollector, null, true);
+                    IWorkItem serviceStatusWorkItem = StatusActionFactory.CreateStatusWorkItem((ILoggerReader)logger, errorFileName, settings.ScopeSettings.Name, ChangeProviderType.EventCollector, null, true);
                     workflow.AddWorkItem(serviceStatusWorkItem);
                     IWorkItem serviceRecordsRetentionWorkItem = ServiceRecordsRetentionFactory.CreateWorkItem(
                         settings, repository.ServiceRecordsDirectory, UntranslatableRes.ServiceRecordsFileEventCollector);

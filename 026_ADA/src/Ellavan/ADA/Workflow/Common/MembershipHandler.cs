@@ -70,7 +70,7 @@ namespace Ellavan.ADA.Workflow.Common
 			{
 				// Repeated newlines and then repeated spaces are collapsed so the error message
 				// fits on one log line.
-				var handlingMessage = string.Format(Resources.STR_ERROR_MEMBERSHIP_REFRESH, StringHelper.RemoveDoubles(StringHelper.RemoveDoubles(ex.Message, Environment.NewLine), " "));
+				var handlingMessage = string.Format(Ellavan.ADA.Common.Properties.Resources.STR_ERROR_MEMBERSHIP_REFRESH, StringHelper.RemoveDoubles(StringHelper.RemoveDoubles(ex.Message, Environment.NewLine), " "));
 				_logger.LogRecord(new ServiceRecord(handlingMessage, _domainName, Status.Failed, ChangeProviderType.AD.ToString()));
 				Trace.TraceError("MEMBERSHIP_HANDLER_ERROR", ex.ToString());
 			}

@@ -1,6 +1,10 @@
 using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.Registry;
 using Ellavan.ADA.Common.Resources;
+using System.Linq;
+using Ellavan.Auditing.Services.EllavanLogging;
+using Ellavan.Auditing.Workflow;
+using Ellavan.Common.Reporting.MailNotification.Common;
 
 namespace Ellavan.ADA.Workflow.Common
 {
@@ -19,6 +23,17 @@ namespace Ellavan.ADA.Workflow.Common
 			}
 
 			return mailSubject;
+		}
+
+		/// <summary>
+		/// The collection state the item's log gives so far (added from ChangeHandlerFactory's calls):
+		/// its records make the result as WorkflowResultBuilder builds it.
+		/// </summary>
+		public static CollectionState GetCollectionState(ILogger logger, string domainName)
+		{
+			var result = WorkflowResultBuilder.BuildResult(((ILoggerReader)logger).GetRecords().ToList(), false);
+			System.Diagnostics.Trace.TraceInformation("Collection state of {0}: {1}", domainName, result.Status);
+			return WorkflowStatusConverter.GetCollectionState(result.Status);
 		}
 	}
 }

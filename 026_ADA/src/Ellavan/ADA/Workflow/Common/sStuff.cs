@@ -87,7 +87,7 @@ public class ScopeProcessInitializer
 
 	public static void InitializeAdConnection(Guid containerId, Guid auditSystemId, Guid scopeItemId)
 	{
-		InitializationManager.InitializeSingletonAdConnectionFactories(containerId, auditSystemId, scopeItemId, nativeChangeProvider: true);
+		InitializationManager.InitializeSingletonAdConnectionFactories(containerId, auditSystemId, scopeItemId, true);
 	}
 
 	private static void InitializeTracers(string scopeItemName)

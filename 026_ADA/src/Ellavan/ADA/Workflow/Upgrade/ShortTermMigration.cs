@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Ellavan.ADA.Common.AAL;
-using Ellavan.ADA.Common.Configuration;
+using static Ellavan.ADA.Common.Configuration;
 using Ellavan.ADA.Common.Repository;
 using Ellavan.ADA.PermTrack;
 using Ellavan.ADA.Properties;

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Ellavan.ADA.Common;
-using Ellavan.ADA.Common.Configuration;
+using static Ellavan.ADA.Common.Configuration;
 using Ellavan.ADA.Common.Repository;
 using Ellavan.ADA.Common.Resources;
 using Ellavan.ADA.Properties;
@@ -62,7 +62,7 @@ namespace Ellavan.ADA.Workflow.Upgrade
 
             foreach (var containerItem in _containersWithItemRemoved)
             {
-                Repository.Repository newRepository;
+                Repository newRepository;
                 // When the audit system itself is this container type, the current scope remains
                 // the owner.
                 if (containerItem == _auditSystemSettings.Id)
@@ -138,7 +138,7 @@ namespace Ellavan.ADA.Workflow.Upgrade
                 return;
             }
 
-            Repository.Repository newRepository = null;
+            Repository newRepository = null;
             // Real-time settings stay with the current scope only for the first container type.
             // Otherwise they go to that type's parent scope.
             if (_auditSystemSettings.Id == new Guid(Constants.RealTimeSATGuid1))

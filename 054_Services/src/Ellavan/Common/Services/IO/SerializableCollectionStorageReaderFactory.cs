@@ -16,6 +16,14 @@ namespace Ellavan.Common.Services.IO
         private const int RetryCount = 3;
         private static readonly TimeSpan RetryDelay = TimeSpan.FromSeconds(1);
 
+        /// <summary>
+        /// Opens the dump once, with the default binder (101's change enumerator).
+        /// </summary>
+        public static IPositionalCollectionReader<T> CreateBinaryReader(string fileName)
+        {
+            return new SerializablePositionalCollectionReader<T>(fileName, new BinarySerializer<T>());
+        }
+
         public static IPositionalCollectionReader<T> CreateRetryBinaryReader(string fileName, SerializationBinder binder)
         {
             var serializer = binder == null ? new BinarySerializer<T>() : new BinarySerializer<T>(binder);
