@@ -111,7 +111,7 @@ internal sealed class EffectivePermissionsRowWriter : ITableColumnsProvider
 
     public void WriteRow(EntityTimestamps entity, ObjectTypeRegistry registry)
     {
-        EffectivePermissionsSchema schema = EffectivePermissionsSchema.AccessMasks;
+        EffectivePermissionsSchema schema = EffectivePermissionsSchema.SubjectsOnObjectsMap;
         DataRowCollector collector = registry.GetOrCreate(schema.ToString());
         // Values go out as strings; index 0 is principal id, 1 access mask, 2 version.
         string[] values = new string[3];

@@ -21,7 +21,7 @@ internal sealed class AceTableWriter : ITableColumnsProvider
 	/// </summary>
 	public void WriteRows(PermissionEntity entity, ObjectTypeRegistry writeTables)
 	{
-		var schema = EffectivePermissionsSchema.Assignments;
+		var schema = EffectivePermissionsSchema.PermissionAccessMask;
 		var tableWriter = writeTables.GetOrCreate(schema.ToString());
 
 		foreach (EntityWrapper item in entity.GetItems())

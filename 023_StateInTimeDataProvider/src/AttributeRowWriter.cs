@@ -68,7 +68,7 @@ internal sealed class AttributeRowWriter
             };
             _unknownProperties.Add(name, schemaProperty);
         }
-        TrackedObject trackedObject = _objectTracker.GetOrAdd(name, schemaProperty.SchemaGuid, SchemaObjectType.Attribute);
+        TrackedObject trackedObject = _objectTracker.GetOrAdd(name, schemaProperty.SchemaGuid, SchemaObjectType.Property);
         _objectTracker.Register(trackedObject);
         // A containers row is written only when the tracker marks the object as new.
         if (trackedObject.IsNew)

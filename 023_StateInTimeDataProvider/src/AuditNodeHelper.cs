@@ -77,7 +77,7 @@ internal static class AuditNodeHelper
         var record = CreateNode(Guid.NewGuid().ToString(), null);
         for (int i = 0; i < schema.Length; i++)
         {
-            if (types[i] == DataType.Integer)
+            if (types[i] == DataType.Int32)
             {
                 // Convert.ToInt32 returns 0 for a null value and throws FormatException for
                 // non-numeric text.

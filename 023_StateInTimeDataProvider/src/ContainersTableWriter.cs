@@ -20,8 +20,8 @@ internal sealed class ContainersTableWriter : ITableColumnsProvider
 
 	public void WriteRow(TrackedObject trackedObject, ObjectTypeRegistry writeTables)
 	{
-		// Rows go to the Users table in the schema.
-		var schema = EffectivePermissionsSchema.Users;
+		// Rows go to the Schema table, the slot SchemaTables gives this writer.
+		var schema = EffectivePermissionsSchema.Schema;
 
 		writeTables.GetOrCreate(schema.ToString()).AddRow(
 			new DataRowContainer(

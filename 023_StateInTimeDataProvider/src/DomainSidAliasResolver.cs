@@ -19,7 +19,7 @@ internal sealed class DomainSidAliasResolver : ISidAliasResolver
         SecurityIdentifierAlias alias = SecurityIdentifierAliasManager.GetSecurityIdentifierAlias(sid);
         if ((object)alias != null)
         {
-            if (alias.Type == SecurityIdentifierAliasType.HardCodedPrincipal || alias.Type == SecurityIdentifierAliasType.LocalAlias)
+            if (alias.Type == SecurityIdentifierAliasType.WellKnown || alias.Type == SecurityIdentifierAliasType.Domain)
             {
                 if (alias.Sid != null)
                 {
@@ -31,7 +31,7 @@ internal sealed class DomainSidAliasResolver : ISidAliasResolver
                     result = domainSid.Value + ResourceStrings.GetString(-655393521) + alias.Rid.ToString();
                 }
             }
-            else if (alias.Type == SecurityIdentifierAliasType.BuiltInLocalGroup)
+            else if (alias.Type == SecurityIdentifierAliasType.Group)
             {
                 // Built-in local groups are assumed to always carry a fixed SID.
                 result = alias.Sid.Value;

@@ -79,7 +79,7 @@ internal sealed class EffectiveAccessChecker: IDisposable
                 if (objectProperties != null)
                 {
                     associatedIdentity = TypeManager.GetObjectType(
-                        objectProperties.GetPropertyValue(ADProperty.ObjectClass));
+                        objectProperties.GetPropertyValue(ADProp.ObjectClass));
                 }
 
                 associatedIdentities.Add(aceSid, associatedIdentity ?? string.Empty);
@@ -176,7 +176,7 @@ internal sealed class EffectiveAccessChecker: IDisposable
                 new AuthzSidAttributes
                 {
                     Sid = sid,
-                    Attributes = SidAttributes.SE_GROUP_ENABLED
+                    Attributes = SidAttributes.SeGroupEnabled
                 });
         }
 
@@ -225,7 +225,7 @@ internal sealed class EffectiveAccessChecker: IDisposable
             var accessResponseSelectProperty =
                 authzClient.GetEffectiveAccess(authzClientContext, securityDescriptor, requestSelectProperty);
 
-            requestSelectProperty.Entries.AddRange(request.Entries.Where(t => t.Level == ObjectTypeLevel.PropertyGroup));
+            requestSelectProperty.Entries.AddRange(request.Entries.Where(t => t.Level == ObjectTypeLevel.PropertySet));
 
             var accessResponsePropertyGroup =
                 authzClient.GetEffectiveAccess(authzClientContext, securityDescriptor, requestSelectProperty);
@@ -234,12 +234,12 @@ internal sealed class EffectiveAccessChecker: IDisposable
             requestSelectProperty.Entries.Add(noteTypeParameter);
             // The empty-GUID property-group entry keeps the property-value entries nested under a
             // group level in the object type list.
-            requestSelectProperty.Entries.Add(new ObjectType
+            requestSelectProperty.Entries.Add(new Ellavan.Common.EffectiveAccess.ObjectType
             {
                 ObjectId = Guid.Empty,
-                Level = ObjectTypeLevel.PropertyGroup
+                Level = ObjectTypeLevel.PropertySet
             });
-            requestSelectProperty.Entries.AddRange(request.Entries.Where(t => t.Level == ObjectTypeLevel.PropertyValue));
+            requestSelectProperty.Entries.AddRange(request.Entries.Where(t => t.Level == ObjectTypeLevel.Property));
 
             var accessResponse = authzClient
                     .GetEffectiveAccess(authzClientContext, securityDescriptor, requestSelectProperty);
@@ -271,11 +271,11 @@ internal sealed class EffectiveAccessChecker: IDisposable
 
         response.Entries.AddRange(
             responsePropertyGroup.Entries.Where(
-                p => p.ObjectType.Level == ObjectTypeLevel.PropertyGroup));
+                p => p.ObjectType.Level == ObjectTypeLevel.PropertySet));
 
         response.Entries.AddRange(
             responsePropertyValue.Entries.Where(
-                p => p.ObjectType.Level == ObjectTypeLevel.PropertyValue));
+                p => p.ObjectType.Level == ObjectTypeLevel.Property));
 
         return response;
     }

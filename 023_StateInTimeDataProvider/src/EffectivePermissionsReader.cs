@@ -92,7 +92,7 @@ internal sealed class EffectivePermissionsReader
         if (securityDescriptorEntity != null && securityDescriptorEntity.IsNew)
         {
             var eaResponses =
-                _accessInfoProviders.GetAccessRequestProvider().GetEffectivePermissions(securityDescriptorEntity, accessEntry.Trustee());
+                _accessInfoProviders.GetAccessRequestProvider().EvaluatePermissions(securityDescriptorEntity, accessEntry.Trustee());
 
             foreach (var trusteePermissions in eaResponses.Permissions)
             {

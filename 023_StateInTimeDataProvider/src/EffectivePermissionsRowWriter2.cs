@@ -18,8 +18,8 @@ internal sealed class EffectivePermissionsRowWriter2 : ITableColumnsProvider
     }
     public void FillRow(EffectiveAccessEntry entry, ObjectTypeRegistry registry, Ellavan.ADA.Common.ADProp property, AccessEntry access)
     {
-        EffectivePermissionsSchema schema = EffectivePermissionsSchema.Data;
-        // Rows always go to the Data schema's collector, found by the schema's name and created on
+        EffectivePermissionsSchema schema = EffectivePermissionsSchema.PropertyValues;
+        // Rows always go to the PropertyValues schema's collector, found by the schema's name and created on
         // first use.
         DataRowCollector collector = registry.GetOrCreate(schema.ToString());
         string sourceText = entry.GetSourceText();

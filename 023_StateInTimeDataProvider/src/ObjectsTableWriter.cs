@@ -26,6 +26,13 @@ internal sealed class ObjectsTableWriter :
 	private readonly IOmitContainer objectPathOmitContainer;
 	private readonly IOmitContainer adTypeOmitContainer;
 
+	/// <summary>
+	/// For SchemaTables, which only reads the columns: nothing to omit or convert is set up.
+	/// </summary>
+	public ObjectsTableWriter()
+	{
+	}
+
 	public ObjectsTableWriter(ListContainersLoader containersLoader)
 	{
 		// The converter leaves out the object GUID and returns two values: the whitespace

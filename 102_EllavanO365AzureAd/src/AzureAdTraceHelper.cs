@@ -12,6 +12,15 @@ namespace Ellavan.O365.AzureAd
     public class AzureAdTraceHelper
     {
         /// <summary>
+        /// Trace-file suffixes; the reporter (104) passes InitItemId for initial runs so that their
+        /// traces stand apart from the regular runs'.
+        /// </summary>
+        public static class InitItemIds
+        {
+            public const string InitItemId = "Initial";
+        }
+
+        /// <summary>
         /// Container configuration is loaded outside the try, so its failures reach the caller;
         /// only tracing setup errors are logged.
         /// </summary>

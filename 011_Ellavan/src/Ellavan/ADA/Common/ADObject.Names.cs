@@ -3,6 +3,8 @@ namespace Ellavan.ADA.Common
     public partial class ADObject
     {
         public const string PROPERTY_GUID = ADProp.ObjectGUID;
+        /// <summary>The DN property key (023 SecurityDescriptorHelper).</summary>
+        public const string g_strDN = ADProp.DistinguishedName;
     }
 
     /// <summary>

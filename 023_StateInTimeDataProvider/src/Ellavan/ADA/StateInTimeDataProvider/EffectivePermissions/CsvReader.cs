@@ -1,11 +1,16 @@
 using Ellavan.Common.Services.IO;
 using System.Collections.Generic;
 using System.Text;
+using System.IO;
 
 namespace Ellavan.ADA.StateInTimeDataProvider.EffectivePermissions
 {
     public class CsvReader : PositionableStreamReader
     {
+        public CsvReader(string path)
+            : base(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read), true)
+        {
+        }
 
         public string[] ReadCsvRow()
         {

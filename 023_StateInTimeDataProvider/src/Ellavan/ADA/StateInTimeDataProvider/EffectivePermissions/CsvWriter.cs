@@ -6,6 +6,10 @@ namespace Ellavan.ADA.StateInTimeDataProvider.EffectivePermissions
 {
     public class CsvWriter : StreamWriter
     {
+        public CsvWriter(string path)
+            : base(path)
+        {
+        }
         /// <summary>
         /// Each value containing a quote or comma is wrapped in quotes with inner quotes doubled,
         /// so a"b,c is written as "a""b,c".

@@ -1,0 +1,84 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Ellavan.Auditing.Workflow;
+using Ellavan.O365.AzureAd;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// 104 Ellavan.O365.AzureAd.Reporter: its argument rules (102's parser, as Main uses it), Main's exits,
+    /// and the container run's per-item start and status read-back (030's components, as 102's
+    /// SummaryContainerWorkflow builds them) against the reporter exe. No licence is stored, so the
+    /// container run itself stops at the licence check.
+    /// </summary>
+    [Collection("AuditCoreData")]
+    public class P104AzureAdReporterTests : AuditCoreTestBase
+    {
+        const string C = "11111111-0000-0000-0000-000000000104", I = "22222222-0000-0000-0000-000000000001";
+        static readonly string Exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ellavan.O365.AzureAd.Reporter.exe");
+
+        [Theory]
+        [InlineData(C, true, false, null, null)]
+        [InlineData(C + " -initial", true, true, null, null)]
+        [InlineData(C + " " + I + " status.bin -initial", true, true, I, "status.bin")]
+        [InlineData(C + " -initial " + I, true, true, I, null)]
+        [InlineData(C + " " + I + " status.bin extra", false, false, null, null)]
+        [InlineData(C + " -initial -initial " + I, false, true, null, null)]
+        [InlineData(C + " not-a-guid", false, false, null, null)]
+        [InlineData("not-a-guid", false, false, null, null)]
+        [InlineData(C + " " + I + " a b c", false, false, null, null)]
+        public void Parser_ContainerFirst_InitialAnywhere_ThenItemAndFile(string line, bool ok, bool initial, string item, string file)
+        {
+            Assert.Equal(ok, AzureAdReporterArgumentsParser.TryParseArguments(line.Split(' '), out var arguments));
+            if (!ok) return;
+            Assert.Equal(new Guid(C), arguments.ContainerId);
+            Assert.Equal(initial, arguments.InitialRun);
+            Assert.Equal(item == null ? Guid.Empty : new Guid(item), arguments.ScopeItemId);
+            Assert.Equal(file, arguments.ErrorFileName);
+        }
+
+        ProcessStartInfo Start(string arguments, bool redirect = true)
+        {
+            bool mono = Type.GetType("Mono.Runtime") != null;
+            var info = new ProcessStartInfo(mono ? "mono" : Exe, (mono ? "\"" + Exe + "\" " : "") + arguments)
+            {
+                UseShellExecute = false, RedirectStandardOutput = redirect, RedirectStandardError = redirect,
+            };
+            info.EnvironmentVariables["ELLAVAN_AUDITCORE_DATA"] = DataFolder;
+            return info;
+        }
+
+        [Fact]
+        public void Main_BadArgumentsExit1_ButAFailedRunIsLoggedAndExits0()
+        {
+            foreach (var (arguments, expected) in new[] { ("not-a-guid", 1), ("\"" + Guid.NewGuid() + "\"", 0) })
+                using (var process = Process.Start(Start(arguments)))
+                {
+                    process.StandardOutput.ReadToEnd();
+                    Assert.True(process.WaitForExit(60000));
+                    Assert.Equal(expected, process.ExitCode);
+                }
+        }
+
+        [Fact]
+        public void ContainerFanOut_StartsTheReporterPerItem_AndReadsEachItemsStatusBack()
+        {
+            Assert.True(File.Exists(Exe), Exe);
+            var items = new[] { (Id: new Guid(I), Name: "contoso.onmicrosoft.com"), (Id: Guid.NewGuid(), Name: "fabrikam.onmicrosoft.com") };
+
+            // One component per item, with the item's own status file, as SummaryContainerWorkflow.CreateWorkflowComponent
+            // makes them (the container's exe started with "container" "item").
+            var results = items.Select(item => new FileBasedWorkflowComponentWithResult(
+                    Start("\"" + C + "\" \"" + item.Id + "\"", false), Path.Combine(DataFolder, "status", item.Id + ".bin"), item.Id, TimeSpan.FromMinutes(2), item.Name)
+                .Run(new Ellavan.Common.Services.Threading.CancellationTokenSource().Token)).ToList();
+
+            // The reporter writes no status here (no Microsoft 365, no licence): the parent reads each item as failed,
+            // under that item's name.
+            Assert.All(results, r => Assert.Equal(WorkflowComponentStatus.Failed, r.Status));
+            Assert.Equal(items.Select(i => "There are no diagnostics about execution result of " + i.Name + " scope"), results.Select(r => r.Description));
+        }
+    }
+}
