@@ -14,6 +14,7 @@ using Ellavan.ADA.Exchange;
 using Ellavan.ADA.Exchange.Activity;
 using Ellavan.ADA.Exchange.Data.ADCollection;
 using Ellavan.ADA.Workflow;
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 using Ellavan.ADA.Workflow.Common;
 using Ellavan.AuditCore.ConfigServer;
 using Ellavan.AuditCore.Node;

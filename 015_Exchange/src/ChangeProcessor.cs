@@ -32,21 +32,21 @@ internal sealed class ChangeProcessor : IChangesProcessor
         var overridePropNamesHash = new Hashtable();
         var overridePropConversionHash = new Hashtable();
         var overridePropNames = string.Empty;
-        overridePropNames = ADChangeBuilder.GetFilePathByExecModule(@"Resign_2013\PropNamesOverrideMapping.csv", _schemaPath);
-        ADChangeBuilder.PropnamesToHash(overridePropNames, overridePropNamesHash, overridePropConversionHash);
+        overridePropNames = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(@"Resign_2013\PropNamesOverrideMapping.csv", _schemaPath);
+        Ellavan.ADA.Common.PropertyNamesProcessor.PropnamesToHash(overridePropNames, overridePropNamesHash, overridePropConversionHash);
 
         var overrideobjNamesHash = new Hashtable();
         var overrideObjConversionHash = new Hashtable();
         var overrideobjNames = string.Empty;
-        overrideobjNames = ADChangeBuilder.GetFilePathByExecModule(@"Resign_2013\ObjNamesOverrideMapping.csv", _schemaPath);
-        ADChangeBuilder.PropnamesToHash(overrideobjNames, overrideobjNamesHash, overrideObjConversionHash);
+        overrideobjNames = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(@"Resign_2013\ObjNamesOverrideMapping.csv", _schemaPath);
+        Ellavan.ADA.Common.PropertyNamesProcessor.PropnamesToHash(overrideobjNames, overrideobjNamesHash, overrideObjConversionHash);
 
         System.Diagnostics.Trace.TraceInformation(@"Permissions file: " + overrideobjNames);
 
-        var filePath = ADChangeBuilder.GetFilePathByExecModule(@"Resign_2013\PropValMapping.csv", _schemaPath);
+        var filePath = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(@"Resign_2013\PropValMapping.csv", _schemaPath);
         var schemaHandler = new PropVal(filePath);
 
-        filePath = ADChangeBuilder.GetFilePathByExecModule(@"Ex2010\PropValMapping.csv", _schemaPath);
+        filePath = Ellavan.ADA.Common.PropertyNamesProcessor.GetFilePathByExecModule(@"Ex2010\PropValMapping.csv", _schemaPath);
         var schema2010Handler = new PropVal(filePath);
 
         // A failure to enumerate servers falls back to an empty list, so version detection then
@@ -142,7 +142,7 @@ internal sealed class ChangeProcessor : IChangesProcessor
 
                             if (is2010)
                             {
-                                propName = PropertyNamesProcessor.MapPropertyName(displayPropNameKey, overrideobjNamesHash);
+                                propName = Ellavan.ADA.Common.PropertyNamesProcessor.MapPropertyName(displayPropNameKey, overrideobjNamesHash);
                             }
 
                             if (is2007)
@@ -151,7 +151,7 @@ internal sealed class ChangeProcessor : IChangesProcessor
                                 // echoed the key unchanged.
                                 if (propName == null || propName == displayPropNameKey)
                                 {
-                                    propName = PropertyNamesProcessor.MapPropertyName(displayPropNameKey, overridePropNamesHash);
+                                    propName = Ellavan.ADA.Common.PropertyNamesProcessor.MapPropertyName(displayPropNameKey, overridePropNamesHash);
                                 }
                             }
 
@@ -166,14 +166,14 @@ internal sealed class ChangeProcessor : IChangesProcessor
                 propName = null;
                 if (is2010)
                 {
-                    propName = PropertyNamesProcessor.MapPropertyName(objectType, overrideobjNamesHash);
+                    propName = Ellavan.ADA.Common.PropertyNamesProcessor.MapPropertyName(objectType, overrideobjNamesHash);
                 }
 
                 if (is2007)
                 {
                     if (propName == null || propName == objectType)
                     {
-                        propName = PropertyNamesProcessor.MapPropertyName(objectType, overridePropNamesHash);
+                        propName = Ellavan.ADA.Common.PropertyNamesProcessor.MapPropertyName(objectType, overridePropNamesHash);
                     }
                 }
 
@@ -277,7 +277,7 @@ internal sealed class ChangeProcessor : IChangesProcessor
     /// </summary>
     private void ConvertPermissionData(string displayPropNameKey, Hashtable overrideobjNamesHash, ref string newValue, ref string oldValue)
     {
-        var _PropName = PropertyNamesProcessor.MapPropertyName(displayPropNameKey, overrideobjNamesHash);
+        var _PropName = Ellavan.ADA.Common.PropertyNamesProcessor.MapPropertyName(displayPropNameKey, overrideobjNamesHash);
         if (_PropName != null)
         {
             _PropName = _PropName.ToLower();

@@ -8,6 +8,7 @@ using Ellavan.ADA.Common.ScopeAndTarget;
 using Ellavan.ADA.Common.Settings;
 using Ellavan.ADA.Exchange;
 using Ellavan.ADA.Workflow;
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 using Ellavan.ADA.Workflow.Common;
 using Ellavan.Auditing.Services.EllavanLogging;
 

@@ -8,9 +8,11 @@ using Ellavan.ADA.Common.ProductConfiguration;
 using Ellavan.ADA.Common.Repository;
 using Ellavan.ADA.Common.ScopeAndTarget;
 using Ellavan.ADA.Common.Settings;
+using Ellavan.ADA.Common.Resources;
 using Ellavan.ADA.Exchange;
 using Ellavan.ADA.Exchange.ChangeProviders;
 using Ellavan.ADA.Workflow;
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 using Ellavan.ADA.Workflow.Common;
 using Ellavan.Auditing.Services.EllavanLogging;
 using Ellavan.Auditing.Workflow;
@@ -42,7 +44,7 @@ sealed class ExchangeCollectorWorkItemFactory
         // Service messages are logged under the real-time changes directory; the composite logger
         // writes to both this log and the reporting logger.
         _loggerManager = new LegacyLoggerManager(settings.TaskInfo.Repository.RealTimeChangesDirectory, UntranslatableRes.ServiceMessagesLogFileNameExchange);
-        _loggerTaskResult = new CompositeLoger(this._loggerManager.GetLogger(), reportingLogger);
+        _loggerTaskResult = new Ellavan.Auditing.Services.EllavanLogging.CompositeLoger(this._loggerManager.GetLogger(), reportingLogger);
 
         _licenseManager = new LicenseManager(settings.AuditSystemSettings.Id);
 

@@ -22,6 +22,7 @@ using Ellavan.AuditCoreHelpers.ConfigurationDataModel.LicenseModel;
 using Ellavan.AuditCoreHelpers.ConfigServerHelpers;
 using Ellavan.AuditCoreHelpers.ScopeNodePropertiesHelper;
 using Ellavan.ADA.Workflow;
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 using Ellavan.ADA.Workflow.Common;
 using Ellavan.Auditing.Services.EllaVanEventLog;
 using Ellavan.Auditing.Workflow;
@@ -48,10 +49,9 @@ internal sealed class ExchangeWorkflowBuilder
     {
         // Aggregates the results of all scope items so that the logger status and the collection
         // state show the combined outcome.
-        WorkflowComponentExecutionResult reportingResults = taskResults
+        WorkflowComponentExecutionResult reportingResults = ComponentsExecutionResultHelper.AggregateResults(taskResults
             .Select(scopeItemResult => scopeItemResult.ExecutionResult)
-            .ToList()
-            .AggregateResults();
+            .ToList());
 
         reportingConveyorLogger.UpdateStatus(SummaryContainerHelper.GetLoggerStatus(reportingResults.Status));
 
@@ -103,7 +103,7 @@ internal sealed class ExchangeWorkflowBuilder
         IChangeHandler handler = new ExchangeSummaryHandlerCreator()
               .CreateSummaryHandler(_auditSystemCommonSettings,
                                     SummaryContainerHelper.GetCollectionState(reportingResults),
-                                    forceResetActivityContainer: false,
+                                    initialDataCollection: false,
                                     RepositoryHelper.ConstructStaPath(_commonSettings.AuditArchive));
 
         // Reading and handling are deferred until the work item runs; building the workflow reads

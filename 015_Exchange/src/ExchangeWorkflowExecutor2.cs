@@ -24,7 +24,7 @@ internal sealed class ExchangeWorkflowExecutor2 : SynchronizedWorkflowExecutor
 
     protected override IWorkflow CreateWorkflow()
     {
-        return new ExchangeCollectorWorkItemFactory(_settings, _logger, _instanceName).ev();
+        return new ExchangeCollectorWorkItemFactory(_settings, _logger, _instanceName).CreateWorkflow();
     }
 
     /// <summary>

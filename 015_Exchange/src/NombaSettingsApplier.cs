@@ -23,6 +23,13 @@ sealed class NombaSettingsApplier
         _auditSystemId = auditSystemId;
     }
 
+    // The container workflows (ExchangeInitialContainerWorkflow, ExchSummaryContainerWorkflow) hand
+    // only the plan's id; the store is the one ExchangeSettingsProvider reads.
+    public NombaSettingsApplier(Guid auditSystemId)
+        : this(ConfigServerFactory.GetInstance(), auditSystemId)
+    {
+    }
+
 
     public static readonly Guid AuditedSystemGuid = ExchangeSettings.ExchangAuditedSystemGuid;
     internal void LoadNombaSettings(ExchangeAuditSystemSettings settings)

@@ -30,6 +30,17 @@ namespace Ellavan.AuditCoreHelpers.ConfigServerHelpers
 
         public const string UsageStatisticsSettingsEnabled = "Enabled";
 
+        /// <summary>
+        /// The non-owner mailbox access (NOMBA) node under the Exchange audited system, as the NOMBA
+        /// worker (099 NombaConfigServerNames) reads it; 015's NombaSettingsApplier reads the same names.
+        /// </summary>
+        public const string NombaNodeName = "NOMBA";
+        public const string NombaEnable = "Enable";
+        public const string MailboxOwnersNotificationNodeName = "MailboxOwnersNotification";
+        public const string MailboxOwnersNotificationEnabled = "Enable";
+        public const string NotifyOnlySelectedMailboxOwners = "NotifyOnlySelectedMailboxOwners";
+        public const string NombaNotifyEmailsOnlyNodeName = "SelectedMailboxOwners";
+
         #region static fields
 
         /// <summary>

@@ -13,6 +13,8 @@ namespace Ellavan.ADA.Common
         Static,
         LongTerm,
         Auto,
-        All
+        All,
+        // The Exchange collector (015) collects the AD snapshot without the snapshot manager in this kind.
+        Managed
     }
 }

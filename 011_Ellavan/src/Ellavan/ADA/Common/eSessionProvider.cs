@@ -24,6 +24,7 @@ namespace Ellavan.ADA.Common
         ActiveDirectory = espADCR,
         ADChangeReporter = espADCR,
         GroupPolicy = espGPCR,
-        Exchange = espECR
+        Exchange = espECR,
+        MicrosoftExchange = espECR
     }
 }

@@ -27,7 +27,7 @@ namespace Ellavan.ADA.Exchange
         {
             // Only synthetic changes are kept, so the later Synthetic check in UpdateAALWho never
             // skips anything today.
-            m_parsedEvents.AddRange(AuditChangeCollector.SelectSynthetic(parsedEvents));
+            m_parsedEvents.AddRange(AuditChangeCollector.FilterRelevantChanges(parsedEvents));
         }
 
         public void ProcessEvent(AALResult._Event evnt)

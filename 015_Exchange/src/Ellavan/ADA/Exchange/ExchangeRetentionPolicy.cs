@@ -1,11 +1,19 @@
 using System;
 using System.Diagnostics;
+using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.Repository;
+using Ellavan.Auditing.Services.EllavanLogging;
 
 namespace Ellavan.ADA.Exchange
 {
     internal sealed class ExchangeRetentionPolicy : CommonRetentionPolicy
     {
+        // As 006's ActiveDirectoryRetentionPolicy: the base builds the repository from the settings.
+        public ExchangeRetentionPolicy(ActiveDirectoryCommonSettings settings, ILogger logger, IRetentionPolicyByDays customRetentionPolicy)
+            : base(settings, logger, customRetentionPolicy)
+        {
+        }
+
         protected override AuditArchive GetAuditArchive()
         {
             return Repository.ExchangeAuditArchive;

@@ -22,6 +22,12 @@ namespace Ellavan.ADA.Workflow
             ProcessingComplete += (sender, e) => _objectsToDispose?.ForEach(f => f?.Dispose());
         }
 
+        // 015's ChangeHandlerBuilder hands the one converter to dispose.
+        public DisposingHandler(IChangeHandler sourceHandler, IDisposable obj2Dispose)
+            : this(sourceHandler, new List<IDisposable> { obj2Dispose })
+        {
+        }
+
         protected override void ProcessCore(IEnumerable<IChange> changes)
         {
             _sourceHandler.Process(changes);

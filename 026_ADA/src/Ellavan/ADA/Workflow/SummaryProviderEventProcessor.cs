@@ -24,6 +24,12 @@ namespace Ellavan.ADA.Workflow
         private readonly ICancellationToken cancellationToken;
         private readonly Action logonProcessor;
 
+        // 015's Exchange collector hands no cancellation token.
+        public SummaryProviderEventProcessor(IEventProcessorsFactory eventProcessorsFactory, ILogger logger, string domainName, Action logonProcessor)
+            : this(eventProcessorsFactory, logger, domainName, logonProcessor, null)
+        {
+        }
+
         public SummaryProviderEventProcessor(IEventProcessorsFactory eventProcessorsFactory, ILogger logger, string domainName, Action logonProcessor, ICancellationToken cancellationToken)
         {
             this.eventProcessorsFactory = eventProcessorsFactory;

@@ -13,6 +13,7 @@ namespace Ellavan.Common.Services
         /// down-level logon name) and user@domain.
         /// </summary>
         NT = NTAccount,
+        netbios = NTAccount,
         Sam = NTAccount,
         DownLevelLogon = NTAccount,
         Down_Level_Logon_Name = NTAccount,

@@ -32,6 +32,10 @@ namespace Ellavan.ADA.Common.Logging
 		StateInTimeService = 32768,
 		// The DirSync matcher's records (014), and the name it gives the AD change reporter.
 		DirSync = 65536,
+		// The Exchange collector (015) tags its records under these names: its own, and the native AD
+		// changes it reads.
+		ActiveDirectoryNative = 131072,
+		ExchCollector = ExchangeServers,
 		ADAnalyzer = ActiveDirectoryAnalyzer,
 		ADCR = ADChangeReporter,
 		AD = ActiveDirectory,

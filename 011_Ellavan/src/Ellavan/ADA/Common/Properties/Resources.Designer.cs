@@ -361,6 +361,20 @@ namespace Ellavan.ADA.Common.Properties {
                 return ResourceManager.GetString("STR_ERROR_MEMBERSHIP_REFRESH", resourceCulture);
             }
         }
+
+        // The two texts 015's ChangeHandlerBuilder strips from a membership refresh error (006 reads
+        // the same pair through ResourceStrings).
+        public static string STR_PARSE_ERROR_PROMT {
+            get {
+                return ResourceManager.GetString("STR_PARSE_ERROR_PROMT", resourceCulture);
+            }
+        }
+
+        public static string STR_PARSE_ERROR_REASON {
+            get {
+                return ResourceManager.GetString("STR_PARSE_ERROR_REASON", resourceCulture);
+            }
+        }
         
         /// <summary>
         ///   Looks up a localized string similar to Error parsing user account control attribute..

@@ -28,7 +28,7 @@ namespace Ellavan.ADA.Exchange.ChangeProcessors
             processors.Add(new InitiatorInfoProcessor());
             processors.Add(new ObjectPathProcessor());
             processors.Add(new RenamedObjectsProcessor());
-            processors.Add(new PropertyNamesProcessor(domainName, true));
+            processors.Add(new Ellavan.ADA.Common.ChangeProcessors.PropertyNamesProcessor(domainName, true));
             processors.Add(new ChangeProcessor(domainName));
             processors.Add(new WhoUpdator());
             processors.Add(new ExchangeSystemInitiatorFilter());

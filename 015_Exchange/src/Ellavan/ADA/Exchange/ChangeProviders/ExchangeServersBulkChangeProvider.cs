@@ -73,7 +73,7 @@ namespace Ellavan.ADA.Exchange.ChangeProviders
                 var chainer = new AuditChangeCollector(_taskInfo.DomainName);
                 // The chained results are kept apart and merged only after the split, so they skip
                 // the Exchange filtering.
-                sysGroupParent.AddRange(chainer.id(exchHosts_ADChanges));
+                sysGroupParent.AddRange(chainer.SelectRelevantElems(exchHosts_ADChanges));
 
                 // filter only Exchange's changes.
                 _activeDirectoryToExchange.SplitActiveDirectoryChanges(exchHosts_ADChanges, activeDirectoryChanges);
@@ -167,9 +167,9 @@ namespace Ellavan.ADA.Exchange.ChangeProviders
 
                 ChangesProcessorFactory.CreateExchangeServersChangesProcessor(_taskInfo.DomainName).ProcessChanges(adChanges);
 
-                AuditChangeCollector.ia(adChanges);
+                AuditChangeCollector.MarkSyntheticChanges(adChanges);
 
-                AuditChangeCollector.ig(adChanges, _taskInfo.DomainName);
+                AuditChangeCollector.FilterOmittedProperties(adChanges, _taskInfo.DomainName);
 
                 // On an exception this line is skipped, so the removed Exchange elements are lost
                 // from adChanges.

@@ -65,7 +65,7 @@ namespace Ellavan.ADA.Exchange.ChangeProviders
             {
                 ntChanges.AddRange(nativeProvider_.GetNativeChanges());
                 var logonCollector = new AuditChangeCollector(taskInfo_.DomainName);
-                logonChanges.AddRange(logonCollector.GetChanges(ntChanges));
+                logonChanges.AddRange(logonCollector.SelectRelevantElems(ntChanges));
 
                 activeDirectoryToExchange_.SplitActiveDirectoryChanges(ntChanges, exchChanges);
 
@@ -133,8 +133,8 @@ namespace Ellavan.ADA.Exchange.ChangeProviders
 
                 ActiveDirectoryToExchange.FilterActiveDirectoryEventBasedChanges(changes_);
                 ChangesProcessorFactory.CreateExchangeServersChangesProcessor(taskInfo_.DomainName).ProcessChanges(changes_);
-                AuditChangeCollector.ProcessCollectedChanges(changes_);
-                AuditChangeCollector.ProcessDomainChanges(changes_, taskInfo_.DomainName);
+                AuditChangeCollector.MarkSyntheticChanges(changes_);
+                AuditChangeCollector.FilterOmittedProperties(changes_, taskInfo_.DomainName);
 
                 changes_.AddRange(eventChanges);
             }

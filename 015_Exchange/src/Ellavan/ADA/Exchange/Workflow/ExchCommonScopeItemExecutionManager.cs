@@ -11,6 +11,13 @@ namespace Ellavan.ADA.Exchange.Workflow
     public abstract class ExchCommonScopeItemExecutionManager : CommonScopeItemExecutionManager
     {
         private ExchangeSettings configuration;
+
+        // The derived managers run one Exchange scope item (003 and 018 create them from their
+        // command lines); their records are tagged as Exchange ones.
+        protected ExchCommonScopeItemExecutionManager(System.Guid containerId, System.Guid scopeId, string errorFileName)
+            : base(containerId, scopeId, Ellavan.ADA.Common.Logging.ChangeProviderType.ExchangeServers, errorFileName)
+        {
+        }
         protected ExchangeSettings Configuration
         {
             get

@@ -10,6 +10,11 @@ namespace Ellavan.ADA.Exchange.Workflow
     /// </summary>
     public class ExchangeInitialScopeItemWorkflow : ExchCommonScopeItemExecutionManager
     {
+        public ExchangeInitialScopeItemWorkflow(System.Guid containerId, System.Guid scopeId, string errorFileName)
+            : base(containerId, scopeId, errorFileName)
+        {
+        }
+
         protected override SynchronizedExecutor CreateExecutor()
         {
             return new ExchangeWorkflowExecutor2(this.scopeItemId, this.Configuration, this.EventLogger, errorFileName);

@@ -10,6 +10,11 @@ namespace Ellavan.ADA.Exchange.Workflow
     /// </summary>
     public class ExchangeScopeItemWorkflow : ExchCommonScopeItemExecutionManager
     {
+        public ExchangeScopeItemWorkflow(System.Guid containerId, System.Guid scopeId, string errorFileName)
+            : base(containerId, scopeId, errorFileName)
+        {
+        }
+
         protected override SynchronizedExecutor CreateExecutor()
         {
             return new ExchangeWorkflowExecutor(this.scopeItemId, this.Configuration, this.EventLogger, errorFileName);

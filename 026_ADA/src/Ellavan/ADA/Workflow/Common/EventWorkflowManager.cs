@@ -40,6 +40,13 @@ namespace Ellavan.ADA.Workflow.Common
         private readonly string errorFileName;
         private readonly Repository repository;
 
+        // 015's Exchange snapshot work item collects the events once, in this process, without
+        // auto-audit.
+        public EventWorkflowManager(ActiveDirectoryCommonSettings configuration, DcOptionsContainer options, ILogger logger)
+            : this(configuration, options, logger, false, false)
+        {
+        }
+
         public EventWorkflowManager(
             ActiveDirectoryCommonSettings configuration, 
             DcOptionsContainer options, 
