@@ -23,7 +23,8 @@ namespace ChangeReporterProviderExample
         {
             new[] { "Exchange", "EllaVan.ExchangeChangeReporterProvider", "EXCR", "EXCRConfiguration" },
             new[] { "GP", "EllaVan.GPChangeReporterProvider", "GPO", "GPCRConfiguration" },
-            new[] { "ELM", "EllaVan.ELMChangeReporterProvider", "ELM", "ELMConfiguration" }
+            new[] { "ELM", "EllaVan.ELMChangeReporterProvider", "ELM", "ELMConfiguration" },
+            new[] { "VMware", "EllaVan.VMI3ChangeReporterProvider", "VMI3", "VMICRConfiguration" }
         };
 
         [STAThread]

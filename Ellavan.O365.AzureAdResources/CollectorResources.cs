@@ -39,5 +39,8 @@ namespace Ellavan.O365.AzureAdResources
         public const string SummaryWorkflowTechMessageFormat = "Azure AD activity summary processed at {0}.";
 
         public const string FailedToAcquireExecutionLock = "Failed to acquire the execution lock: another collection of this scope item is running.";
+
+        /// <summary>The Teams management API collection, as 101's Teams workflow manager names it in its trace.</summary>
+        public const string MsTeamsManagementApi = "MS Teams Management API";
     }
 }

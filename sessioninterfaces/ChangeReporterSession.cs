@@ -21,6 +21,8 @@ namespace sessioninterfaces
         RUN_REPORT_PARAMETERS_EVENT_MANAGER = 70,
         // The ELM change-reporter provider (089): its sessions, and its session list kept with its states.
         ELM = RUN_REPORT_PARAMETERS_EVENT_MANAGER,
+        // The VMware VI3 change-reporter provider (164), as 011's espVMI3.
+        VMI3 = 90,
         StatesSessionProvider = 0x8000,
         PROVIDER_FILES = 0x1000,
         spcAdd = 0x2000,

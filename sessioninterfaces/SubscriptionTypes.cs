@@ -75,7 +75,9 @@ namespace sessioninterfaces.Filter
         Greater,
         GreaterOrEqual,
         Less,
-        LessOrEqual
+        LessOrEqual,
+        // The name the VMware provider (164) uses.
+        Lt = Less
     }
 
     /// <summary>How a condition joins the ones before it.</summary>

@@ -5,6 +5,7 @@ using Ellavan.AuditCore;
 using Ellavan.Auditing.Workflow;
 using Ellavan.O365.AzureAd;
 using Ellavan.O365.AzureAdAuditDataModel;
+using Ellavan.O365.AzureActivityDataProvider;
 using Ellavan.O365.AzureActivityDataProvider.CoreTransport;
 using Ellavan.Auditing.Services;
 using Ellavan.Common.Services;

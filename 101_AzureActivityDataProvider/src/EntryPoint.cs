@@ -5,11 +5,13 @@ using System.Linq;
 using Ellavan.AuditCore;
 using Ellavan.Auditing.Services;
 using Ellavan.Common.AzureApi;
+using RetryExecutionPolicy = Ellavan.Common.AzureApi.RetryExecutionPolicy;
 using Ellavan.Common.AzureApi.DiffQuery;
 using Ellavan.Common.AzureAd;
 using Ellavan.Common.Messaging;
 using Ellavan.Common.MicrosoftGraph;
 using Ellavan.Common.Services;
+using Ellavan.O365.AzureActivityDataProvider;
 using Ellavan.O365.AzureActivityDataProvider.CoreTransport;
 using Ellavan.O365.AzureAd;
 using Ellavan.O365.AzureAd.DiffQuery;
@@ -17,7 +19,6 @@ using Ellavan.O365.AzureAd.DiffQuery.Repository;
 using Ellavan.O365.AzureAd.Snapshot;
 using Ellavan.O365.AzureAdAuditDataModel;
 using AzureAdTeams = Ellavan.O365.AzureAd.Snapshot.Team;
-using Resources = Ellavan.O365.AzureAd.Resources.Resources;
 
 internal sealed class AzureAdTeamDeltaProcessor
 {
@@ -127,7 +128,7 @@ internal sealed class AzureAdTeamDeltaProcessor
         catch (Exception ex)
         {
             Trace.TraceError("Failed to process batched objects. Delta Link: {0}; Diff query value: {1}; Exception: {2}", page.DeltaLink ?? String.Empty, page.DiffQueryValue ?? String.Empty, ex.ToString());
-            callProgress(String.Format(Resources.AzureAuditDataProcessingError, ex.Message));
+            callProgress(String.Format(Ellavan.O365.AzureAd.Resources.Resources.AzureAuditDataProcessingError, ex.Message));
         }
 
         // !!! WARNING - saving of Delta Link should be absolutely the last operation in DQ processing !!!
@@ -205,7 +206,7 @@ internal sealed class AzureAdTeamDeltaProcessor
         catch (Exception ex)
         {
             Trace.TraceError("Scope Monitoring. Global error in ExecuteBatchGet: " + ex.ToString());
-            callProgress(String.Format(Resources.AzureAuditDataProcessingError, ex.Message));
+            callProgress(String.Format(Ellavan.O365.AzureAd.Resources.Resources.AzureAuditDataProcessingError, ex.Message));
         }
     }
 

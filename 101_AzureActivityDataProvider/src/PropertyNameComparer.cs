@@ -14,7 +14,7 @@ internal sealed class PropertyNameComparer : ChangeDetailComparer
 		this.excludeChangesType = new HashSet<string>(excludeChangesType, StringComparer.OrdinalIgnoreCase);
 	}
 
-	protected override bool MatchesPropertyInternalName(AzureAdChangeDetail propertyToEvaluate, AzureAdChangeDetail propertyFilterList)
+	protected override bool PropertyNamesInternalEquals(AzureAdChangeDetail propertyToEvaluate, AzureAdChangeDetail propertyFilterList)
 	{
 		// Both names only need to be in the set, not equal to each other. So "Owner" and "member"
 		// match when both are listed.

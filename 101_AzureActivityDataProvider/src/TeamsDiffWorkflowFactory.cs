@@ -20,6 +20,7 @@ using Ellavan.Common.Services.Time;
 using Ellavan.O365.AzureAdResources;
 using Ellavan.Common.NationalClouds;
 using Ellavan.Common.AzureApiHelper;
+using Resource = Ellavan.Common.AzureApi.GraphApi.Models.MsGraphDataModel.Resource;
 
 internal sealed class TeamsDiffWorkflowFactory : IWorkflowFactory
 {
@@ -191,7 +192,7 @@ internal sealed class TeamsDiffWorkflowFactory : IWorkflowFactory
 		// Validation uses the audit system client with retries off and a fixed Graph version.
 		// Collection uses the configured version instead. A failing Validate ends CollectSnapshot,
 		// which does not catch it.
-		var graphApiConnection = new MsGraphApiConnection(Ellavan.O365.AzureAd.AzureAdHelper.AuthenticatedClientManager.CreateAuditSystemAuthenticatedClient(entireSettings.ScopeSettings, settings.GraphApiConnectionSettings, apiEndpointConfig, repositoryPathManager.GetConnectionCacheFile(), isRetryStrategyEnabled: false), apiEndpointConfig, GraphApiVersion.V11);
+		var graphApiConnection = new MsGraphApiConnection(Ellavan.O365.AzureAd.AzureAdHelper.AuthenticatedClientManager.CreateAuditSystemAuthenticatedClient(entireSettings.ScopeSettings, settings.GraphApiConnectionSettings, apiEndpointConfig, repositoryPathManager.GetConnectionCacheFile(), false), apiEndpointConfig, GraphApiVersion.MsGraphV1);
 		var teamsApiSettings = AzureAdTeamsSettingsManager.GetSettings(entireSettings.CommonSettings.AuditArchive.ShortTermArchivePath);
 
 		var teamsValidator = new TeamsPermissionsValidator(graphApiConnection, teamsApiSettings);

@@ -31,13 +31,13 @@ sealed class CommonSettingsCommandHandler : CommandHandler
 
         // The cache key is the scope item's full name id, the same key the collecting handler
         // uses.
-        var scopeItem = processorUtil.GetScopeItemFullNameId(csCommand.ScopeItem);
+        var scopeItem = processorUtil.GetScopeName(csCommand.ScopeItem);
         WorkflowComponentExecutionResult componentExecutionResult = null;
-        componentExecutionResult = cacheProvider.GetValue(scopeItem);
+        componentExecutionResult = cacheProvider.LoadStatus(scopeItem);
         // When nothing is cached yet, an empty result is built for the scope item so the response
         // has the same shape.
         if (componentExecutionResult == null)
-            componentExecutionResult = ScopeResultBuilder.CreateEmptyWorkflowComponentResult(csCommand.ScopeItem);
+            componentExecutionResult = ScopeResultBuilder.CreateFailedResult(csCommand.ScopeItem);
         SingleInstanceCommandHandler.AppendResultNodes(root, componentExecutionResult);
 
         return new DataResponse(root, false);

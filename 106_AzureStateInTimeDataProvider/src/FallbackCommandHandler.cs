@@ -42,6 +42,6 @@ internal sealed class FallbackCommandHandler : CommandHandler
         ScopeItemHelper.PrepareItemDuplicatesResponse(node, monitoringPlanId, scopeItemId);
 
         // reRunNeeded is always false because this answer is never split into batches.
-        return new DataResponse(resultNode, reRunNeeded: false);
+        return new DataResponse(resultNode, moreData: false);
     }
 }

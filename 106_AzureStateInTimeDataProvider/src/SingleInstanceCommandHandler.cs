@@ -42,7 +42,7 @@ sealed class SingleInstanceCommandHandler : CommandHandler
         var commonSettings = CommonSettingsUpdaterAccumulated.CreateDefaultCommonSettings(AzureAdConfigurationProvider.AzureAdAuditedSystemGuid);
         var cacheProvider = new ResultStore(StoreName, commonSettings);
         var processorUtil = new ScopeNameResolver(csCommand.MonitoringPlan, commonSettings);
-        var scopeItemSession = processorUtil.GetScopeItemFullNameId(csCommand.ScopeItem);
+        var scopeItemSession = processorUtil.GetScopeName(csCommand.ScopeItem);
 
         var instLockName = String.Format(lockNameFormat, reportingComponentName, scopeItemSession);
         var instance = new SingleInstance(instLockName);
@@ -54,20 +54,20 @@ sealed class SingleInstanceCommandHandler : CommandHandler
             if (instance.TryMakeSingleInstance(0))
             {
                 var snapshotCollection = new ScopeResultBuilder(csCommand.MonitoringPlan, csCommand.ScopeItem, commonSettings, cancellationTokenW);
-                var componentExecutionResult = snapshotCollection.CollectNewSnapshot();
+                var componentExecutionResult = snapshotCollection.GetExecutionResult();
                 AppendResultNodes(processingResult, componentExecutionResult);
                 // The new result is cached under the scope item key so that later callers and
                 // CommonSettingsCommandHandler can read it.
-                cacheProvider.SetValue(scopeItemSession, componentExecutionResult);
+                cacheProvider.SaveStatus(scopeItemSession, componentExecutionResult);
             }
             else
             {
                 // While another collection holds the lock, this call waits up to one day for it to
                 // finish before reading the cached result it stored.
                 instance.MakeSingleInstance(TimeSpan.FromDays(1));
-                var componentExecutionResult = cacheProvider.GetValue(scopeItemSession);
+                var componentExecutionResult = cacheProvider.LoadStatus(scopeItemSession);
                 if (componentExecutionResult == null)
-                    componentExecutionResult = ScopeResultBuilder.CreateEmptyWorkflowComponentResult(csCommand.ScopeItem);
+                    componentExecutionResult = ScopeResultBuilder.CreateFailedResult(csCommand.ScopeItem);
                 AppendResultNodes(processingResult, componentExecutionResult);
             }
         }

@@ -48,9 +48,9 @@ abstract class StateInTimeCommandHandlerBase : CommandHandler
         // A batch shorter than BatchSize means the data ran out, so only a full batch returns a
         // cookie and asks for more.
         var gotFullBatch = result.ChildCount >= command.BatchSize;
-        NodeHelper.SetCollected(result, gotFullBatch);
+        NodeHelper.SetBoolAttribute(result, gotFullBatch);
         if (gotFullBatch)
-            NodeHelper.SetCookie(result, SerializeHelper.Serialize<StateInTimeCookie>(cookie));
+            NodeHelper.SetBinaryAttribute(result, SerializeHelper.Serialize<StateInTimeCookie>(cookie));
 
         return new DataResponse(result, gotFullBatch);
     }

@@ -5,7 +5,6 @@ using Ellavan.O365.AzureAd.Snapshot;
 using Ellavan.O365.AzureStateInTimeDataProvider.CoreTransport;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using Resources = Ellavan.O365.AzureStateInTimeDataProvider.Resources;
 
 /// <summary>
 /// This class performs conversion of AzureAD objects to search node.
@@ -26,12 +25,12 @@ internal sealed class TypedNodeBuilder<T> where T : AzureAdObject
         // lookups go through the ID search field.
         var resultNode = ACNodeFactory.CreateNode(System.Guid.NewGuid().ToString());
 
-        resultNode.SetAttribute(Resources.Resources.IDSearchField, objectToConvert.ObjectId);
+        resultNode.SetAttribute(Ellavan.O365.AzureStateInTimeDataProvider.Resources.Resources.IDSearchField, objectToConvert.ObjectId);
 
         string serializedJson = this._jsonConverter.ConvertToString(objectToConvert);
         // The JSON form of the object is stored under the permission field, mirroring the user
         // node layout.
-        resultNode.SetAttribute(Resources.Resources.PermissionField, serializedJson);
+        resultNode.SetAttribute(Ellavan.O365.AzureStateInTimeDataProvider.Resources.Resources.PermissionField, serializedJson);
 
         return resultNode;
     }

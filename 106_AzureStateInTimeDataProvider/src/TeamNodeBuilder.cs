@@ -39,7 +39,7 @@ sealed class TeamNodeBuilder
         // When no group matches, an empty string is stored instead of null.
         attributes[4] = group?.Mail ?? string.Empty;
 
-        var node = NodeHelper.CreateItem(attributes, teamColumns, teamColumnNames);
+        var node = NodeHelper.CreateNodeFromValues(attributes, teamColumns, teamColumnNames);
 
         var memberCounters = ACNodeFactory.CreateNode(KnownActions.GuestSettings);
         memberCounters.SetAttribute(KnownAttributes.AllowCreateUpdateChannels, team.GuestSettings.AllowCreateUpdateChannels);
@@ -109,6 +109,6 @@ sealed class TeamNodeBuilder
             Convert.ToInt32(member.OnPremisesSyncEnabled)
         };
 
-        return NodeHelper.CreateItem(attributes, memberColumns, memberColumnNames);
+        return NodeHelper.CreateNodeFromValues(attributes, memberColumns, memberColumnNames);
     }
 }

@@ -25,7 +25,7 @@ sealed class TeamsCommandHandler : StateInTimeCommandHandlerBase
         if (!cookie.Equals(lastCookie))
         {
             teamsEnumerator = null;
-            snapshot = SnapshotLoader.GetSessionTeams(cookie.Session, cookie.ScopeItem);
+            snapshot = SnapshotLoader.GetTeamsSnapshot(cookie.Session, cookie.ScopeItem);
             if (snapshot != null)
             {
                 if (cookie.LastAccessed != Guid.Empty)

@@ -21,11 +21,11 @@ sealed class UserCountCommandHandler : CommandHandler
 
     private DataResponse CreateResponseInternal(TimestampedCommand csCommand)
     {
-        var root = NodeHelper.CreateResultNode();
+        var root = NodeHelper.CreateRootNode();
 
         // The Count attribute is set only when the snapshot could be read; otherwise the result
         // node is returned without it.
-        if (AzureSnapshotHelper.TryCountEnabledUsers(SnapshotLoader.GetSessionSnapshot(csCommand.GetTimestamp(), csCommand.ScopeItem), out var accounts))
+        if (AzureSnapshotHelper.TryCountEnabledUsers(SnapshotLoader.GetAzureSnapshotInfo(csCommand.GetTimestamp(), csCommand.ScopeItem), out var accounts))
         {
             root.SetAttribute(KnownAttributes.Count, accounts);
             Trace.TraceInformation($"{accounts} enabled users under the scope item collected");

@@ -1,7 +1,6 @@
 using Ellavan.AuditCore;
 using Ellavan.Common.Services.IO;
 using Ellavan.O365.AzureAd.Snapshot;
-using Resources = Ellavan.O365.AzureStateInTimeDataProvider.Resources;
 
 /// <summary>
 /// Converts Azure Active Directory users to search nodes.
@@ -21,12 +20,12 @@ internal sealed class UserNodeBuilder
         // nodes; the object ID is kept in the ID search field.
         var resultNode = ACNodeFactory.CreateNode(System.Guid.NewGuid().ToString());
 
-        resultNode.SetAttribute(Resources.Resources.IDSearchField, user.ObjectId);
+        resultNode.SetAttribute(Ellavan.O365.AzureStateInTimeDataProvider.Resources.Resources.IDSearchField, user.ObjectId);
 
         string serializedJson = this._jsonConverter.ConvertToString(user);
         // The full JSON form of the user is stored under the permission field, so the node holds
         // the whole object, not just its ID.
-        resultNode.SetAttribute(Resources.Resources.PermissionField, serializedJson);
+        resultNode.SetAttribute(Ellavan.O365.AzureStateInTimeDataProvider.Resources.Resources.PermissionField, serializedJson);
 
         return resultNode;
     }

@@ -10,6 +10,8 @@ using EllaVanLib.WizardFramework;
 using EllaVan.VMI3ChangeReporterProvider.Resources;
 using sessioninterfaces;
 using System.IO;
+// The quick report page: the empty one of the providers that have none of their own.
+using QuickReportUserControl = ADCRLib.QuickReportUserControl;
 
 namespace EllaVan.VMI3ChangeReporterProvider
 {
@@ -20,7 +22,7 @@ namespace EllaVan.VMI3ChangeReporterProvider
     };
 
     public class ChangeReporterProvider :
-        ProviderScheduleTaskController<ScheduleTaskCommandLineCreator>, IChangeReporterProviderInterfaces, sessioninterfaces.IChangeReporterProviderLicInfo
+        ProviderScheduleTaskController<ScheduleTaskCommandLineCreator>, IChangeReporterProvider, IChangeReporterProviderType, IChangeReporterProviderInterfaces, sessioninterfaces.IChangeReporterProviderLicInfo
     {
         private string _ProviderName = ProviderResource.ProviderName;
         private string _ProviderDisplayName = ProviderResource.ProviderDisplayName;

@@ -28,6 +28,9 @@ namespace Ellavan.O365.AzureAd.ManagementApi
         internal const string Succeeded = "Succeeded";
         internal const string DisabledAccount = "DisabledAccount";
         internal const string AuthenticationDetail = "AuthenticationDetail";
+        // The Actor name of a record made by an application (101's MicrosoftGraphEventFilter drops
+        // team updates by it), as the management API writes it.
+        internal const string AppValueOfActor = "Application";
     }
     internal static class Aad
     {

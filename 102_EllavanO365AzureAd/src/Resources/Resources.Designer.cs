@@ -71,6 +71,24 @@ namespace Ellavan.O365.AzureAd.Resources
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Microsoft Teams changes collection. (101's MsTeamsDiffQueryWorkflowExecutor)
+        /// </summary>
+        public static string MsTeamsDiffQueryWorkflowExecutorDisplayName {
+            get {
+                return ResourceManager.GetString("MsTeamsDiffQueryWorkflowExecutorDisplayName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Microsoft Teams Azure AD channel monitoring. (101's TeamsRealTimeProvider lock)
+        /// </summary>
+        public static string TeamsAzureAdChannelMonitoring {
+            get {
+                return ResourceManager.GetString("TeamsAzureAdChannelMonitoring", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Failed to collect snapshot data..
         /// </summary>
         public static string AzureSnapshotCollectingError {

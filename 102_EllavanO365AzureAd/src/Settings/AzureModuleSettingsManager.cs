@@ -12,6 +12,9 @@ namespace Ellavan.O365.AzureAd.Settings
 {
     public class AzureModuleSettingsManager
     {
+        // The Azure AD collector (104), which 106's snapshot collection starts for one scope item.
+        public const string ContainerExeFilename = "Ellavan.O365.AzureAd.Reporter.exe";
+
 
         /// <summary>
         /// Reads modules.config from the audited system folder, first writing the default module

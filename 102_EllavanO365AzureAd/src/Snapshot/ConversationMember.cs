@@ -7,6 +7,9 @@ namespace Ellavan.O365.AzureAd.Snapshot
     /// </summary>
     public class ConversationMember : AzureAdObject
     {
+        // The role 106's TeamNodeBuilder gives the owners of a team (Microsoft Graph's role name).
+        public const string RoleOwner = "owner";
+
         public string DisplayName { get; set; }
         public string UPN { get; set; }
         public string Email { get; set; }

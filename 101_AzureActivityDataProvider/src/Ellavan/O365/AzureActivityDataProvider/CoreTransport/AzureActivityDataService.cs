@@ -6,6 +6,12 @@ namespace Ellavan.O365.AzureActivityDataProvider.CoreTransport
 {
 	public class AzureActivityDataService : CoreServiceBase
 	{
+		// The name 105's AzureActivityDataServiceClient opens on the broker.
+		public AzureActivityDataService()
+			: base("Service.AzureActivityRecord", new CommandHandlerFactory(), GetServiceConfigurationPath())
+		{
+		}
+
 		/// <summary>
 		/// Builds the agent settings file path next to the application base directory; a null base
 		/// gives a path relative to the working directory.

@@ -7,6 +7,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
 	{
 		SaveToPocket,
 		Report,
+		Reported,
 		Remove,
 		SaveToPocketNoFilter
 	}

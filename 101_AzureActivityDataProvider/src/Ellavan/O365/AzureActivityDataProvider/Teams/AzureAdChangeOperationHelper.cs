@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ellavan.Common.Services;
+using Ellavan.O365.AzureAd;
 using Ellavan.O365.AzureAdAuditDataModel;
 
 namespace Ellavan.O365.AzureActivityDataProvider.Teams
@@ -24,6 +25,12 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
         public const string MaapiTeamNamePropertyName = "Team name";
         public const string MaapiTeamDescriptionPropertyName = "Team description";
         public const string MaapiTeamAccessPropertyName = "Team access type";
+        // Lost from the tree: the initiator Microsoft Graph gives changes made by the system, the
+        // detail that carries the team GUID of a matched change, and the detail that names the
+        // object as the change's actor.
+        public const string SYSTEM_GUID = "00000000-0000-0000-0000-000000000000";
+        public const string IGNORE_AZUREAD_TEAMGUID_PROPERTYNAME = "TeamGuid";
+        public const string EllavanActor = "EllavanActor";
 
         /// <summary>
         /// Property names in the Graph form that count as team property changes. The comparison
@@ -76,7 +83,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
         /// </summary>
         public static bool CheckMemberChange(AzureAdChange change, bool added, params string[] propertyNames)
         {
-            if (change.Action == ActionType.Change)
+            if (change.Action == ActionType.Modified)
             {
                 HashSet<string> names = propertyNames.Length == 0 ? memberPropertyNames : new HashSet<string>(propertyNames, StringComparer.OrdinalIgnoreCase);
                 foreach (AzureAdChangeDetail detail in change.ChangeDetails)
@@ -127,7 +134,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
         /// </summary>
         public static bool TryGetPropertyChange(AzureAdChange change, string propertyName, out AzureAdChangeDetail foundDetail)
         {
-            if (change.Action == ActionType.Change)
+            if (change.Action == ActionType.Modified)
             {
                 foreach (AzureAdChangeDetail detail in change.ChangeDetails)
                 {
@@ -145,7 +152,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
 
         public static AzureAdChangeDetail GetPropertyChange(AzureAdChange change, string propertyName)
         {
-            if (change.Action == ActionType.Change)
+            if (change.Action == ActionType.Modified)
             {
                 foreach (AzureAdChangeDetail detail in change.ChangeDetails)
                 {

@@ -9,6 +9,13 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
 {
     public class MsTeamsDataAnalysisScopeItemWorkflow : MsTeamsScopeItemWorkflow
     {
+        // As its sibling MsTeamsDataCollectionScopeItemWorkflow (102): the base takes the
+        // configuration of the container and scope item.
+        public MsTeamsDataAnalysisScopeItemWorkflow(Guid containerId, Guid scopeItemId)
+            : base(new Office365WorkflowConfiguration(containerId, scopeItemId))
+        {
+        }
+
         /// <summary>
         /// Returns null when the Teams licence check fails, so no executor is built for this scope.
         /// </summary>

@@ -37,7 +37,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
 
         public IWorkflow CreateWorkflow()
         {
-            var workflow = new Workflow(true);
+            var workflow = new Ellavan.Auditing.Workflow.Workflow(true);
             var workItem = new ActionWorkItem(() =>
                                                   {
                                                       // One timestamp is shared by the dump file name and

@@ -135,7 +135,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
                     maapiTeamsChanges = maapiTeamsChanges.Union(graphChanges);
                 }
 
-                SingleInstance wakeUpSingleInstance = new SingleInstance(SynchronizedWorkflowExecutor.CreateInstanceId(this.scopeSettings.Id, Resources.TeamsAzureAdChannelMonitoring));
+                SingleInstance wakeUpSingleInstance = new SingleInstance(SynchronizedWorkflowExecutor.CreateInstanceId(this.scopeSettings.Id, Ellavan.O365.AzureAd.Resources.Resources.TeamsAzureAdChannelMonitoring));
 
                 using (wakeUpSingleInstance)
                 {
@@ -145,7 +145,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
                     bool firstLock = wakeUpSingleInstance.TryMakeSingleInstance(TimeSpan.FromHours(1));
                     if (!firstLock)
                     {
-                        throw new TimeoutException(nameof(Resources.TeamsAzureAdChannelMonitoring));
+                        throw new TimeoutException(nameof(Ellavan.O365.AzureAd.Resources.Resources.TeamsAzureAdChannelMonitoring));
                     }
 
                     // Load snapshot (the most recent).
@@ -350,7 +350,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
             IReadOnlyDictionary<ActionType, HashSet<string>> pendingChangesMaapiObjectPaths = new Dictionary<ActionType, HashSet<string>>()
             {
                 { ActionType.Created, new HashSet<string>() },
-                { ActionType.Deleted, new HashSet<string>() },
+                { ActionType.Removed, new HashSet<string>() },
             };
 
             // Save to pocket, Get raw Object Id and Raw ExchangeIds.
@@ -358,7 +358,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
             IReadOnlyDictionary<ActionType, HashSet<string>> pendingChangesMsGraphObjectPaths = new Dictionary<ActionType, HashSet<string>>()
             {
                 { ActionType.Created, new HashSet<string>() },
-                { ActionType.Deleted, new HashSet<string>() },
+                { ActionType.Removed, new HashSet<string>() },
             };
 
             // This first pass must finish before the graph loop reads rawObjectPath2Id.
@@ -601,7 +601,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
             // Intentionaly copied code.
             foreach (AzureAdChange change in changes)
             {
-                if (change.Action == ActionType.Created || change.Action == ActionType.Deleted)
+                if (change.Action == ActionType.Created || change.Action == ActionType.Removed)
                 {
                     TraceDebugLazy(() => $"TeamsRealTimeProvider: Found matching candidate: " + AzureAdChangeOperationHelper.Dump(change));
                     candidateChanges.Add(change);
@@ -666,7 +666,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
                         }
 
                         break;
-                    case ActionType.Deleted:
+                    case ActionType.Removed:
                         if (change.Origination == Origination.AuditGeneral)
                         {
                             // Delete should be registered from MAAPI to avoid problems with grop delete where object id is refilled from write cache.
@@ -680,7 +680,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
                         }
 
                         break;
-                    case ActionType.Updated:
+                    case ActionType.Modified:
                         if (change.Origination == Origination.AuditGeneral)
                         {
                             TraceVerboseLazy(() => $"TeamsRealTimeProvider: info: Found AAM (MAAPI) event: " + AzureAdChangeOperationHelper.Dump(change));
@@ -705,7 +705,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
             List<AzureAdChange> result = new List<AzureAdChange>();
             // The whole feed is drained into a list before returning, so the caller works on a
             // finished collection.
-            using (var msGraphChangeProvider = ProviderFactory.eu(this.scopeSettings.Id, this.shortTermArchivePath, eventCookie))
+            using (var msGraphChangeProvider = ProviderFactory.CreateMsGraphProvider(this.scopeSettings.Id, this.shortTermArchivePath, eventCookie))
             {
                 while (msGraphChangeProvider.MoveNext())
                 {
@@ -724,7 +724,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
         {
             // Consume from event hub all changes.
             List<AzureAdChange> result = new List<AzureAdChange>();
-            using (var maapiChangeProvider = ProviderFactory.et(this.scopeSettings.Id, this.shortTermArchivePath, eventCookie))
+            using (var maapiChangeProvider = ProviderFactory.CreateTeamsProvider(this.scopeSettings.Id, this.shortTermArchivePath, eventCookie))
             {
                 while (maapiChangeProvider.MoveNext())
                 {
@@ -850,7 +850,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
 
         private static bool IsDebugTraceEnabled()
         {
-            return TraceHelper.TraceLevel >= TraceLevel.Debug;
+            return TraceHelper.TraceLevel >= RichTraceLevel.Debug;
         }
 
         /// <summary>
@@ -866,7 +866,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
 
         private static bool IsVerboseTraceEnabled()
         {
-            return TraceHelper.TraceLevel >= TraceLevel.Verbose;
+            return TraceHelper.TraceLevel >= RichTraceLevel.Verbose;
         }
 
         /// <summary>

@@ -183,7 +183,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
             cachedGuidIndex = new Dictionary<Guid, IObjectPropertiesContext>();
             cachedInternalIdIndex = new Dictionary<string, IObjectPropertiesContext>();
             var criteria = new SearchRequest();
-            var searchCriteria = new SearchCriteria { SearchedAttribute = SearchedAttribute.ObjectGuid };
+            var searchCriteria = new SearchCriteria { SearchedAttribute = SearchedAttribute.ObjectId };
             searchCriteria.Value.SetValue("UPN");
             criteria.Criteria.Add(searchCriteria);
 

@@ -104,7 +104,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
         private Team GetTeam(Guid guid)
         {
             var request = new SearchRequest();
-            var criteria = new SearchCriteria { SearchedAttribute = SearchedAttribute.ObjectGuid };
+            var criteria = new SearchCriteria { SearchedAttribute = SearchedAttribute.ObjectId };
             criteria.Value.SetValue(guid);
             request.Criteria.Add(criteria);
             return GetSnapshot().Teams.FindOne(request);
@@ -115,7 +115,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
             var request = new SearchRequest();
             // The attribute is ObjectGuid even for internal-id searches; the FindByInternalId call
             // decides how the value is matched.
-            var criteria = new SearchCriteria { SearchedAttribute = SearchedAttribute.ObjectGuid };
+            var criteria = new SearchCriteria { SearchedAttribute = SearchedAttribute.ObjectId };
             criteria.Value.SetValue(internalId);
             request.Criteria.Add(criteria);
             return GetSnapshot().Teams.FindByInternalId(request);
@@ -124,7 +124,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
         private Group GetGroup(Guid guid)
         {
             var request = new SearchRequest();
-            var criteria = new SearchCriteria { SearchedAttribute = SearchedAttribute.ObjectGuid };
+            var criteria = new SearchCriteria { SearchedAttribute = SearchedAttribute.ObjectId };
             criteria.Value.SetValue(guid);
             request.Criteria.Add(criteria);
             return GetSnapshot().Groups.FindOne(request);

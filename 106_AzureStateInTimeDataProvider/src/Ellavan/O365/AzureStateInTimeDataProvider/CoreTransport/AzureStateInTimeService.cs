@@ -6,6 +6,12 @@ namespace Ellavan.O365.AzureStateInTimeDataProvider.CoreTransport
 {
 	public class AzureStateInTimeService : CoreServiceBase
 	{
+		// The name 105's AzureStateInTimeServiceClient opens on the broker.
+		public AzureStateInTimeService()
+			: base("Service.AzureStateInTime", new StateInTimeCommandFactory(), GetServiceConfigurationPath())
+		{
+		}
+
 		public static string GetServiceConfigurationPath()
 		{
 			string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;

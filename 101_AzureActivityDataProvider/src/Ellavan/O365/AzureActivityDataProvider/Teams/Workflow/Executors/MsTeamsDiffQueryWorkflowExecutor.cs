@@ -11,7 +11,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams.Workflow.Executors
 		private readonly AzureAdSettings settings;
 		private readonly ILogger logger;
 
-		public MsTeamsDiffQueryWorkflowExecutor(AzureAdSettings settings, ILogger logger) : base(settings.ScopeSettings.Id, Resources.MsTeamsDiffQueryWorkflowExecutorDisplayName)
+		public MsTeamsDiffQueryWorkflowExecutor(AzureAdSettings settings, ILogger logger) : base(settings.ScopeSettings.Id, Ellavan.O365.AzureAd.Resources.Resources.MsTeamsDiffQueryWorkflowExecutorDisplayName)
 		{
 			this.settings = settings;
 			this.logger = logger;
@@ -34,7 +34,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams.Workflow.Executors
 			}
 			catch(TimeoutException)
 			{
-				string message = Resources.AzureAuditDataProcessingError;
+				string message = Ellavan.O365.AzureAd.Resources.Resources.AzureAuditDataProcessingError;
 				System.Diagnostics.Trace.TraceError(message);
 				throw new TimeoutException(message);
 			}
