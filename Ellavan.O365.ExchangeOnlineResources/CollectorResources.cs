@@ -12,5 +12,73 @@ namespace Ellavan.O365.ExchangeOnlineResources
         /// Service", the Azure AD resources' "Azure AD Audit Service").
         /// </summary>
         public const string EventSource = "Exchange Online Audit Service";
+            // Added for 111 and 114 (their callers name each use): the Exchange Online collector's
+        // configuration node names, lock and file names and texts. Node names are the names the
+        // callers give them.
+
+        /// <summary>
+        /// The Exchange Online audited system (ExchangeOnlineConfigurationProvider.ExchangeOnlineAuditedSystemGuid).
+        /// STAND-IN: the id is not in the tree and is not invented; reading it throws, so the
+        /// configuration providers that build their audited-system Guid from it fail at run time.
+        /// </summary>
+        public static string AuditedSystemGuidString
+        {
+            get { throw new System.NotSupportedException("The Exchange Online audited-system id is not in the tree."); }
+        }
+
+        /// <summary>The product code a summary mail carries (as the Azure AD resources' "AzureAD").</summary>
+        public const string ProductCode = "ExchangeOnline";
+
+        /// <summary>The synchronized work item of the management API (audit log) collection.</summary>
+        public const string MaapiAzureExchangeInstanceId = "MaapiAzureExchange";
+
+        /// <summary>The prefix of the real-time collection's execution lock.</summary>
+        public const string RealtimeMutexPrefix = "ExchangeOnlineRealtime";
+
+        /// <summary>The instance name the Exchange Online container workflows carry.</summary>
+        public const string InstanceNamePrefix = "ExchangeOnline";
+
+        public const string ValidationWorkflowSubsystem = "Exchange Online validation";
+
+        public const string ChangeDumpHandlerNamePrefix = "ChangeDump_";
+
+        public const string PathMapDirectory = "PathMap";
+
+        public const string DataRepository = "Data";
+
+        /// <summary>{0}: the timeout in seconds.</summary>
+        public const string StateInTimeExceptionMessage = "The state-in-time data was not collected within {0} seconds.";
+
+        public const string ExchangeOnlineCertificateNameBase = "ExchangeOnline";
+
+        /// <summary>The PowerShell modules that the remote Exchange Online session needs (their published names).</summary>
+        public const string ExchangeOnlineManagementModuleName = "ExchangeOnlineManagement";
+
+        public const string PowershellPackageManagementModuleName = "PackageManagement";
+
+        public const string ExchangeOnlineManagementModuleNotFound = "The ExchangeOnlineManagement PowerShell module was not found.";
+
+        public const string TracingSettingsNode = "TracingSettings";
+        public const string TracingSettingsLogSize = "LogSize";
+        public const string TracingSettingsFilesCount = "FilesCount";
+        public const string TracingTracelevels = "TraceLevels";
+
+        public const string CloudAccountInfo = "CloudAccountInfo";
+        public const string CloudAccountInfoUserName = "UserName";
+        public const string CloudAccountInfoPassword = "Password";
+
+        public const string NombaNodeName = "Nomba";
+        public const string NombaEnable = "Enabled";
+        public const string NonOwnerSummaryAsCsv = "NonOwnerSummaryAsCsv";
+        public const string MailboxOwnersNotificationNodeName = "MailboxOwnersNotification";
+        public const string NotifyOnlySelectedMailboxOwners = "NotifyOnlySelectedMailboxOwners";
+        public const string NombaNotificationSelectedMailboxOwners = "SelectedMailboxOwners";
+
+        public const string ThrottlingSettingsNodeName = "ThrottlingSettings";
+        public const string Coefficient = "Coefficient";
+        public const string InitialTimeout = "InitialTimeout";
+        public const string IncreaseStep = "IncreaseStep";
+        public const string LastDelayTimestamp = "LastDelayTimestamp";
+        public const string MaxDelayTimeMs = "MaxDelayTimeMs";
     }
 }

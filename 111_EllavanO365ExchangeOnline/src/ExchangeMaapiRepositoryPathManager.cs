@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using Ellavan.AuditCoreHelpers;
 using Ellavan.O365.AzureAd;
+using Ellavan.O365.AzureAd.ManagementApi;
 using Ellavan.O365.ExchangeAuditServices.MailboxAudit;
 using Ellavan.O365.ExchangeOnlineResources;
 

@@ -1,7 +1,7 @@
 namespace Ellavan.O365.ExchangeOnline.StateInTime
 {
-    using Common.DatabaseServices.StateInTime;
-    using Common.StateInTimeUpload;
+    using Ellavan.Common.DatabaseServices.StateInTime;
+    using Ellavan.Common.StateInTimeUpload;
     using MailboxPermissions;
     using MailboxPermissions.Snapshot;
     using ADA.ExchangeServer;

@@ -10,6 +10,15 @@ namespace Ellavan.O365.ExchangeOnline.Workflow.ExecutionManagers
 {
     public class SnapshotUploaderContainerWorkflow : ExchangeOnlineContainerWokflow
     {
+        /// <summary>
+        /// Missing from the tree; 118's Program creates the workflow with the container id (as
+        /// 102's SnapshotUploaderContainerWorkflow).
+        /// </summary>
+        public SnapshotUploaderContainerWorkflow(Guid containerId)
+            : base(containerId, Resources.TechnicalResources.ExchangeOnlineSnapshotUploaderSybsystemName, Timeout)
+        {
+        }
+
         protected override Dictionary<WorkflowComponent, ScopeCommonSettings> CreateWorkflowComponents()
         {
             return new Dictionary<WorkflowComponent, ScopeCommonSettings>();

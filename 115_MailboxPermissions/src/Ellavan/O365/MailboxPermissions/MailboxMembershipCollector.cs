@@ -70,7 +70,7 @@ namespace Ellavan.O365.MailboxPermissions
                 // and each result goes to membershipHandler.
                 ProducerConsumer<Group> groupsProducer = new ProducerConsumer<Group>(
                     new GenericEnumerator<Group, Group>(
-                        groups,
+                        groups.GetEnumerator(),
                         group => WalkforMembers(connection, group)),
                     membershipHandler);
 

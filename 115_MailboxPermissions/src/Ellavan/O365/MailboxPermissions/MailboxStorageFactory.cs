@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Ellavan.ADA.ExchangeServer;
 using Ellavan.Auditing.Services.MapServices;
 using Ellavan.Common.Services;
@@ -28,6 +29,66 @@ namespace Ellavan.O365.MailboxPermissions
 		private MapCreator<T, PSMailbox> GetMapCreator<T>(string directoryPath, Func<PSMailbox, T> keySelector, string fileName)
 		{
 			return new MapCreator<T, PSMailbox>(keySelector, new DefaultBinaryMapStorage<T>(directoryPath, fileName));
+		}
+
+		/// <summary>
+		/// Map files of the keys that MapperIndexesRegistry does not name.
+		/// </summary>
+		private const string DispNameMapIndex = "dispnamemap";
+		private const string ExternalIdMapIndex = "extidmap";
+		private const string CommonIdMapIndex = "guidmap";
+
+		/// <summary>
+		/// Writes the mailbox dump with one map per lookup that the snapshots open (Get*Map below).
+		/// </summary>
+		public ITransactionalWriter<PSMailbox> CreateWriter(string filePath)
+		{
+			var mapCreators = new List<IMapCreator<PSMailbox>>
+			{
+				GetMapCreator(filePath, exchangeKeySelector, MapperIndexesRegistry.ExchIdMapIndex),
+				GetMapCreator(filePath, ownerUpnKeySelector, MapperIndexesRegistry.UpnMapIndex),
+				GetMapCreator(filePath, nameKeySelector, MapperIndexesRegistry.NameMapIndex),
+				GetMapCreator(filePath, displayNnameKeySelector, DispNameMapIndex),
+				GetMapCreator(filePath, sidKeySelector, MapperIndexesRegistry.SidMapIndex),
+				GetMapCreator(filePath, externalDirectoryKeySelector, ExternalIdMapIndex),
+				GetMapCreator(filePath, guidKeySelector, CommonIdMapIndex)
+			};
+			return new MultiMapedDumpTransactionaWriter<PSMailbox>(filePath, GetMailboxSerializer(), mapCreators);
+		}
+
+		public static IDataMap<Guid, PSMailbox> GetExchangeIdMap(string path)
+		{
+			return GetMailboxDump<Guid>(path, MapperIndexesRegistry.ExchIdMapIndex);
+		}
+
+		public static IDataMap<string, PSMailbox> GetUpnMap(string path)
+		{
+			return GetMailboxDump<string>(path, MapperIndexesRegistry.UpnMapIndex);
+		}
+
+		public static IDataMap<string, PSMailbox> GetNameMap(string path)
+		{
+			return GetMailboxDump<string>(path, MapperIndexesRegistry.NameMapIndex);
+		}
+
+		public static IDataMap<string, PSMailbox> GetDispNameMap(string path)
+		{
+			return GetMailboxDump<string>(path, DispNameMapIndex);
+		}
+
+		public static IDataMap<string, PSMailbox> GetSidMap(string path)
+		{
+			return GetMailboxDump<string>(path, MapperIndexesRegistry.SidMapIndex);
+		}
+
+		public static IDataMap<Guid, PSMailbox> GetExternalIdMap(string path)
+		{
+			return GetMailboxDump<Guid>(path, ExternalIdMapIndex);
+		}
+
+		public static IDataMap<Guid, PSMailbox> GetCommonIdMap(string path)
+		{
+			return GetMailboxDump<Guid>(path, CommonIdMapIndex);
 		}
 
 		/// <summary>

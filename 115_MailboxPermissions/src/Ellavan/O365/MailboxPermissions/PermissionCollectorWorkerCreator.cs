@@ -442,19 +442,18 @@ namespace Ellavan.O365.MailboxPermissions
 
             // Entries are checked in this order: already a principal, then object id pattern, then
             // distinguished name pattern, then anything else. Each entry lands in exactly one set.
-            // The pattern's own text is matched as a plain substring, not evaluated as a regex.
             foreach (var sendAs in hierarchicalMapping)
             {
                 if (_snapshot.SecurityPrincipals.Contains(sendAs))
                     continue;
 
-                if (sendAs.Contains(RegexPatterns.ValidObjectId.ToString()))
+                if (RegexPatterns.ValidObjectId.IsMatch(sendAs))
                 {
                     missedGuids.Add(sendAs);
                     continue;
                 }
 
-                if (sendAs.Contains(RegexPatterns.ValidDistinguishedName.ToString()))
+                if (RegexPatterns.ValidDistinguishedName.IsMatch(sendAs))
                 {
                     missedSecurityPrincipals.Add(sendAs);
                     continue;

@@ -29,6 +29,16 @@ namespace Ellavan.O365.MailboxPermissions
             return new SerializablePositionalCollectionReader<PSRoleGroup>(filePath, GetSerializer());
         }
 
+        public static IDataMap<Guid, PSRoleGroup> GetExchangeIdMap(string filePath)
+        {
+            return GetMap<Guid>(filePath, MapperIndexesRegistry.ExchIdMapIndex);
+        }
+
+        public static IDataMap<string, PSRoleGroup> GetNameMap(string filePath)
+        {
+            return GetMap<string>(filePath, MapperIndexesRegistry.NameMapIndex);
+        }
+
         /// <summary>
         /// Opens a lookup map for any key type; the key type and mapIndex must match those the
         /// writer used for that map.

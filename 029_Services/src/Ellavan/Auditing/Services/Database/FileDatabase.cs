@@ -69,6 +69,9 @@ namespace Ellavan.Auditing.Services.Database
                     continue;
                 indexMap.AddEntry(item, position);
             }
+            // The indexes read records back through their own reader, so the record must be on
+            // disk before a lookup.
+            Stream.Flush();
         }
 
 
@@ -96,6 +99,7 @@ namespace Ellavan.Auditing.Services.Database
                     // The position is restored to the end, so later appends do not land inside
                     // existing data.
                     Stream.Position = currentPosition;
+                    Stream.Flush();
 
                     // The record is added to the value index under its new key. Any entry under
                     // the old key is not removed here.

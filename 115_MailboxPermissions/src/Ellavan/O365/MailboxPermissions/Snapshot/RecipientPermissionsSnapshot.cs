@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 namespace Ellavan.O365.MailboxPermissions.Snapshot
 {
 	/// <summary>
-	/// Holds recipient permission entries in a file database whose "Identity" index serves all
+	/// Holds recipient permission entries in a file database whose identity index serves all
 	/// lookups; several entries may share one identity.
 	/// </summary>
 	public class RecipientPermissionsSnapshot : Snapshot<PSRecipientPermission>, IRecipientPermissionsSnapshot
@@ -56,7 +56,7 @@ namespace Ellavan.O365.MailboxPermissions.Snapshot
 
 		public IEnumerable<PSRecipientPermission> FindAllByIdentity(string identity)
 		{
-			if (!storage.Schema.GetIndex("Identity").TryGetData(identity, out var data))
+			if (!storage.Schema.GetIndex(RecipientPermissionStorageFactory.IdentityMapIndex).TryGetData(identity, out var data))
 			{
 				// An unknown identity yields an empty list rather than null.
 				return new List<PSRecipientPermission>();
@@ -70,7 +70,7 @@ namespace Ellavan.O365.MailboxPermissions.Snapshot
 		/// </summary>
 		public IEnumerable<PSRecipientPermission> FindAllByIdentity(IEnumerable<string> identities)
 		{
-			IDataMap<string, PSRecipientPermission> index = storage.Schema.GetIndex("Identity");
+			IDataMap<string, PSRecipientPermission> index = storage.Schema.GetIndex(RecipientPermissionStorageFactory.IdentityMapIndex);
 			foreach (string identity in identities)
 			{
 				if (index.TryGetData(identity, out var data) && data != null)
@@ -87,13 +87,13 @@ namespace Ellavan.O365.MailboxPermissions.Snapshot
 		{
 			// Returns null when the identity is not indexed, since the out value is left at its
 			// default.
-			storage.Schema.GetIndex("Identity").TryGetFirst(identity, out var data);
+			storage.Schema.GetIndex(RecipientPermissionStorageFactory.IdentityMapIndex).TryGetFirst(identity, out var data);
 			return data;
 		}
 
 		public override bool Contains(string identity)
 		{
-			return storage.Schema.GetIndex("Identity").ItemsCount(identity) > 0;
+			return storage.Schema.GetIndex(RecipientPermissionStorageFactory.IdentityMapIndex).ItemsCount(identity) > 0;
 		}
 	}
 }
