@@ -1,0 +1,11 @@
+// Stand-in for the product's hidden string table of Ellavan.O365.Teams.DataCollection (its decoder
+// is not in the tree). It decodes nothing: it returns the key's number as text.
+using System.Globalization;
+
+internal static class StringLookup
+{
+    internal static string bo(int key)
+    {
+        return key.ToString(CultureInfo.InvariantCulture);
+    }
+}
