@@ -22,5 +22,13 @@ namespace Ellavan.Common.AzureApiHelper
         LogonsGrapApiCollector = AzureAd,
         MsGraphApp = Teams,
         CommandShellUser = 6,
+
+        /// <summary>
+        /// 101's name for the application its Teams diff query (TeamsDiffWorkflowFactory) reads
+        /// teams and their members with: an alias of Teams, whose permissions that needs.
+        /// </summary>
+        ActiveAuditing = Teams,
+        // 111's name for the Exchange Online application (MaapiExchangeWorkflowManager): an alias.
+        App = ExchangeOnline,
     }
 }

@@ -24,6 +24,15 @@ namespace Ellavan.Spa.Common.Core.Logging
             _extendedStrings.Assign(extendedStrings);
         }
 
+        /// <summary>
+        /// The form 126 and 143 use: the extra strings are given in order, and the decorator keeps
+        /// a lock of its own.
+        /// </summary>
+        public EventWriterExtendedStringDecorator(IDataSetWriter<LogEventInfo> target, params string[] extendedStrings)
+            : this(target, extendedStrings, new global::Ellavan.Common.Sit.LockPolicy.MonitorResourceLock())
+        {
+        }
+
         private EventWriterExtendedStringDecorator()
         {
             _extendedStrings = new List<string>();

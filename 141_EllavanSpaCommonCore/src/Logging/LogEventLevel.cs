@@ -11,6 +11,12 @@ namespace Ellavan.Spa.Common.Core.Logging
         Info = 3,
         Warn = 4,
         Error = 5,
-        Fatal = 6
+        Fatal = 6,
+        // The names the SIT status code (143, 147) uses for the same levels: Navigation for no
+        // status, Verbose for the lowest logged level.
+        Navigation = None,
+        Verbose = Trace,
+        Warning = Warn,
+        Critical = Fatal
     }
 }

@@ -22,7 +22,7 @@ namespace Ellavan.Spa.Common.Sit.Catalog
 		}
 
 		public static ICollectorSessions GetRemoteCollectorSessions( IProductInfo productInfo, CommonConfiguration config, ImpersonationCache cache ) {
-			var sessionRootPath = productInfo.GetSitRemoteFolderPath( config.RemoteStorageSettings.Path );
+			var sessionRootPath = ProductConfigurationHelper.GetSitRemoteFolderPath( productInfo, config.RemoteStorageSettings.Path );
 			// The plain catalog is built first, then wrapped only when a custom account is set, so
 			// local identity access needs no decorator.
 			ICollectorSessions sesssions = new CatalogCollectorSessions( sessionRootPath, GetCollectorLockPolicy() );
@@ -55,7 +55,8 @@ namespace Ellavan.Spa.Common.Sit.Catalog
 		}
 
 		private static ImpersonationToken CreateImpersonationToken( string userName, string domain, string password, ImpersonationCache cache ) {
-			return cache.Get( userName, domain, password );
+			// The cache takes the account as one name and splits the domain off again itself.
+			return cache.Get( new ImpersonationParameters( domain == null ? userName : domain + "\\" + userName, password ) );
 		}
 
 		/// <summary>

@@ -26,6 +26,9 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
         Application,
         // The names 120 (Ellavan.O365.Spa.Core) reads.
         User = Account,
-        App = Application
+        App = Application,
+        // The names 143 (Ellavan.Spa.Common.Sit) reads.
+        UserCredentials = Account,
+        ApplicationCredentials = Application
     }
 }

@@ -477,11 +477,11 @@ namespace Ellavan.Spa.Common.Sit.Config.Extractor
             var costStateInTime = GetCostStateInTime(systemNode);
             var isAicEnabled = GetAicEnable(systemNode);
             var isSitReportingEnabled = GetSitReportingEnable( systemNode );
-            var collectSettings = GetCollectSettings(systemNode);
-            var collectAicSettings = GetCollectAicSettings(systemNode);
-            var databaseSettings = GetDatabaseSettings(systemNode);
-            var timeouts = GetTimeouts(systemNode);
-            var aicTimeouts = GetAicTimeouts(systemNode);
+            var collectSettings = GetSitConfigurationNodeValue(systemNode, GetCollectSettings, GetDefaultCollectSettings);
+            var collectAicSettings = GetAicConfigurationNodeValue(systemNode, GetCollectAicSettings, GetDefaultCollectAicSettings);
+            var databaseSettings = GetSitConfigurationNodeValue(systemNode, GetDatabaseSettings, GetDefaultDatabaseSettings);
+            var timeouts = GetSitConfigurationNodeValue(systemNode, GetTimeouts, GetDefaultContainerTimeouts);
+            var aicTimeouts = GetAicConfigurationNodeValue(systemNode, GetAicTimeouts, GetDefaultAicContainerTimeouts);
             var reportingSettings = GetReportingSettings(rootManagedObjectNode, commonSettingsNode, collectorMetaInformationNode);
             var aicReportingSettings = GetAicReportingSettings(managedObjectRootNode, commonSettingsNode, collectorMetaInformationNode);
             var classificationSettingsUpdateInterval = this.GetClassificationSettingsUpdateInterval(systemNode);
@@ -1149,12 +1149,13 @@ namespace Ellavan.Spa.Common.Sit.Config.Extractor
                     m_DefaultItemConfiguration.AllFarm);
 
             var account = GetAccount( itemNode );
-            var resolveAdSettings = GetResolveAdSettings( managedItemNode );
-            var collectSettings = GetCollectSettings( itemCfgKey, managedItemNode, mo );
-            var proxySettings = GetProxySettings( managedItemNode );
-            var requestSettings = GetRequestSettings( managedItemNode );
-            var connectionSettings = GetConnectionSettings( managedItemNode, mo );
-            var certificateSettings = GetCertificateSettings( managedItemNode );
+            var resolveAdSettings = GetSitItemConfigurationNodeValue( managedItemNode, GetResolveAdSettings, GetDefaultResolveAdSettings );
+            var externalSettings = GetExternalSettings( itemCfgKey, mo );
+            var collectSettings = GetSitItemConfigurationNodeValue( managedItemNode, n => GetCollectSettings( n, externalSettings ), () => GetDefaultCollectSettings( externalSettings ) );
+            var proxySettings = GetSitItemConfigurationNodeValue( managedItemNode, GetProxySettings, GetDefaultProxySettings );
+            var requestSettings = GetSitItemConfigurationNodeValue( managedItemNode, GetRequestSettings, GetDefaultRequestSettings );
+            var connectionSettings = GetSitItemConfigurationNodeValue( managedItemNode, n => GetConnectionSettings( n, mo ), GetDefaultConnectionSettings );
+            var certificateSettings = GetSitItemConfigurationNodeValue( managedItemNode, GetCertificateSettings, GetDefaultCertificateSettings );
             return new ItemConfiguration( isAllFarm, itemCfgKey.ItemValue, account, collectPeriod, resolveAdSettings, collectSettings, proxySettings, requestSettings, connectionSettings, certificateSettings );
         }
 

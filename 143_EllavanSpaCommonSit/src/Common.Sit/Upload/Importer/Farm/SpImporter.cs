@@ -57,13 +57,13 @@ namespace Ellavan.Spa.Common.Sit.Upload.Importer.Farm
 		}
 
 		/// <summary>
-		/// Only the site-collection pass clears the bag, stored values included, so the next site
-		/// collection starts empty. The shared-scope pass keeps its contents.
+		/// Only the site-collection pass clears the bag, and only its scoped-group membership, so the
+		/// next site collection starts without it. The shared-scope membership, loaded once, stays.
 		/// </summary>
 		protected override void ImportSiteCollectionScopeMembership()
 		{
 			WriteMembership(spGroupOnly: true);
-			mbag.Clear(withStoredValues: true);
+			mbag.Clear(scopedGroupOnly: true);
 		}
 
 		protected void WriteMembership(bool spGroupOnly)

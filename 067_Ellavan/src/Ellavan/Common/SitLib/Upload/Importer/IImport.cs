@@ -15,7 +15,9 @@ namespace Ellavan.Common.SitLib.Upload.Importer
 	public enum SeverityLevel
 	{
 		Warning,
-		Error
+		Error,
+		// The historical session handler's name for Error: both mark the item failed.
+		Critical = Error
 	}
 
 	public delegate void ImportErrorEventHandler(object sender, string mpItemName, SeverityLevel severity, Exception ex);
