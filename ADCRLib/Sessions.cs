@@ -22,6 +22,9 @@ namespace ADCRLib
 
         [XmlIgnore]
         public string FilePath { get; set; }
+
+        [XmlIgnore]
+        public object ProviderInnerObject { get; set; }
     }
 
     public class coll_sess : IChangeReporterSessionProvider

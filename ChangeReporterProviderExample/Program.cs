@@ -24,7 +24,8 @@ namespace ChangeReporterProviderExample
             new[] { "Exchange", "EllaVan.ExchangeChangeReporterProvider", "EXCR", "EXCRConfiguration" },
             new[] { "GP", "EllaVan.GPChangeReporterProvider", "GPO", "GPCRConfiguration" },
             new[] { "ELM", "EllaVan.ELMChangeReporterProvider", "ELM", "ELMConfiguration" },
-            new[] { "VMware", "EllaVan.VMI3ChangeReporterProvider", "VMI3", "VMICRConfiguration" }
+            new[] { "VMware", "EllaVan.VMI3ChangeReporterProvider", "VMI3", "VMICRConfiguration" },
+            new[] { "FS", "EllaVan.FSChangeReporterProvider", "FS", "FSConfiguration" }
         };
 
         [STAThread]

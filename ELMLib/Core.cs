@@ -373,6 +373,8 @@ namespace ELMLib
         public bool IsHiddenSession { get; set; }
         public List<Computer> Computers { get; set; } = new List<Computer>();
         [XmlIgnore] public string FileName { get; set; }
+        /// <summary>ELM keeps its computers in Computers; nothing more goes with the run.</summary>
+        [XmlIgnore] public object ProviderInnerObject => null;
 
         /// <summary>Adds the state of one log of one server; a non-zero code is an error, 7700-7999 a warning.</summary>
         public void AddRecord(string eventFileName, string errorText, string server, string eventLog, int errorCode)

@@ -23,6 +23,11 @@ namespace sessioninterfaces
         ELM = RUN_REPORT_PARAMETERS_EVENT_MANAGER,
         // The VMware VI3 change-reporter provider (164), as 011's espVMI3.
         VMI3 = 90,
+        // The file-server change-reporter provider (092), as 011's espFSCR; its files name it four ways.
+        FS = 40,
+        FileSystem = FS,
+        FSChReporter = FS,
+        Provider_FileSystem = FS,
         StatesSessionProvider = 0x8000,
         PROVIDER_FILES = 0x1000,
         spcAdd = 0x2000,
@@ -43,7 +48,12 @@ namespace sessioninterfaces
         // The states of the ELM provider's (089) sessions.
         Warnings,
         Errors,
-        Fatal
+        Fatal,
+        // The states of the file-server provider's (092) sessions.
+        Completed,
+        Aborted,
+        Unfinished,
+        Failed
     }
 
     public interface IChangeReporterSession
@@ -54,6 +64,8 @@ namespace sessioninterfaces
         string ErrorText { get; }
         string ManagedObjectType { get; }
         eSessionProvider Provider { get; }
+        /// <summary>What the provider keeps with the run (092, 139: its computers, an IComputerList).</summary>
+        object ProviderInnerObject { get; }
     }
 
     public interface IChangeReporterSessionProvider
@@ -69,7 +81,13 @@ namespace sessioninterfaces
         Running,
         Success,
         Failed,
-        CriticalError
+        CriticalError,
+        // The states the file-server provider's (092) pages read.
+        Created,
+        Finished,
+        FinishedWithError,
+        Completed,
+        Error
     }
 
     public interface IChangeReporterSessionReportRunner

@@ -44,6 +44,15 @@ namespace sessioninterfaces
         }
 
         /// <summary>The provider with the given order in the console's provider table; undefined when none has it.</summary>
+        /// <summary>
+        /// Ends the provider's report run when its page stops it (092, 137, 155). The change reporters'
+        /// reports are made in the console's own process (ADCRLib.report_create, stopped by the page
+        /// through Stop), so there is no other process to end.
+        /// </summary>
+        public static void Kill_Session_Process(eSessionProvider provider)
+        {
+        }
+
         public static eSessionProvider GetProviderEnumByOrder(int order)
         {
             return System.Enum.IsDefined(typeof(eSessionProvider), order) ? (eSessionProvider)order : eSessionProvider.undefined;

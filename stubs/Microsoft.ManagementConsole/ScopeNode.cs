@@ -4,7 +4,13 @@ using System.Collections.Generic;
 
 namespace Microsoft.ManagementConsole
 {
-    public class ScopeNode
+    /// <summary>The base of the console's nodes; Tag is the caller's (092 reads it through Node).</summary>
+    public class Node
+    {
+        public object Tag { get; set; }
+    }
+
+    public class ScopeNode : Node
     {
         public ScopeNode()
         {
@@ -15,8 +21,6 @@ namespace Microsoft.ManagementConsole
         }
 
         public string DisplayName { get; set; }
-
-        public object Tag { get; set; }
 
         public ScopeNode Parent { get; internal set; }
 

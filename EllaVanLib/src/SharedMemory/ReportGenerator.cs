@@ -26,7 +26,10 @@ namespace EllaVanLib.SharedMemory
         /// <summary>The name of the shared memory channel with the progress records.</summary>
         public string pbar_values { get; set; }
 
-        public event EventHandler<PercentCompletedEventArgs> PercentCompletedChanged;
+        /// <summary>The handler of PercentCompletedChanged (092 names it).</summary>
+        public delegate void PercentCompletedChangedEventHandler(object sender, PercentCompletedEventArgs e);
+
+        public event PercentCompletedChangedEventHandler PercentCompletedChanged;
 
         public void Progressed_Reporting()
         {

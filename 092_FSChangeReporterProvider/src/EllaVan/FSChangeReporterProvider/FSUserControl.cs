@@ -56,7 +56,7 @@ namespace EllaVan.FSChangeReporterProvider
 
             // The licence is read once at construction. A change of licence is not seen until a
             // new control is created.
-            userHasFullLicense = EllaVanLib.AD_Utils.IsFullVersion(AppResources.ResourceString10());
+            userHasFullLicense = Ellavan.ADA.Common.AD_Utils.IsFullVersion(AppResources.ResourceString10());
         }
 
         /// <summary>
@@ -383,7 +383,7 @@ namespace EllaVan.FSChangeReporterProvider
         {
             // The licence is checked before anything is loaded. When it fails, both configurators
             // stay unloaded and UpdateView is never run.
-            bool licenceValid = sessioninterfaces.LicenseHelperNMC.IsThisProviderLicensed(GetProviderTypeEnum(((EllaVan.ChangeReporterConfigurator.ProviderReference)myFormView.ClientProxy).ProviderName));
+            bool licenceValid = ADCRLib.Providers.LicenseHelperNMC.IsThisProviderLicensed(GetProviderTypeEnum(((EllaVan.ChangeReporterConfigurator.ProviderReference)myFormView.ClientProxy).ProviderName));
 
             if (!licenceValid)
             {
@@ -429,7 +429,7 @@ namespace EllaVan.FSChangeReporterProvider
             sessioninterfaces.LicenseType licType;
             // The link text is always built for FSChReporter, whatever provider name the proxy
             // reports.
-            licType = sessioninterfaces.LicenseHelperNMC.IsThisProviderLicensed(sessioninterfaces.eSessionProvider.FSChReporter, ref licenseFlag);
+            licType = ADCRLib.Providers.LicenseHelperNMC.IsThisProviderLicensed(sessioninterfaces.eSessionProvider.FSChReporter, ref licenseFlag);
             LinkLabel temp_link = sessioninterfaces.Shared_Methods.GetLinkLabel(licType, sessioninterfaces.eSessionProvider.FSChReporter);
             this.provider_configuration_info.Text = temp_link.Text;
             // This clears the link area set in the designer, so only the links of the licence

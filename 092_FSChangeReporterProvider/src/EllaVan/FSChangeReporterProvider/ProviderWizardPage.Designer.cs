@@ -37,7 +37,7 @@ namespace EllaVan.FSChangeReporterProvider
                         InitializeComponent();
 
                         // Check if the console is Full
-                        m_IsFull = AD_Utils.IsFullVersion(AppResources.ResourceString10());
+                        m_IsFull = Ellavan.ADA.Common.AD_Utils.IsFullVersion(AppResources.ResourceString10());
                 }
 
                 protected override void Dispose(bool disposing)

@@ -17,7 +17,7 @@ using System.Web;
 
 namespace EllaVan.FSChangeReporterProvider
 {
-    public class SessionUserControl : UserControl, EllaVan.ChangeReporterConfigurator.ISessionControl
+    public class SessionUserControl : UserControl, sessioninterfaces.ISessionControl
     {
         public SessionUserControl()
         {
@@ -1026,7 +1026,7 @@ namespace EllaVan.FSChangeReporterProvider
         {
             // The path is the report folder, then the provider name, then the standard file name.
             // It depends on the selected server, report type and _formatReport.
-            string savePath = FSCRLib.Funcs.Combine(EllaVan.ChangeReporterConfigurator.ConfigurationSettings.EllaVanChangeReporterReportFolderPath, _providerReference.ProviderName);
+            string savePath = FSCRLib.Funcs.Combine(sessioninterfaces.ConfigurationSettings.EllaVanChangeReporterReportFolderPath, _providerReference.ProviderName);
             savePath = FSCRLib.Funcs.Combine(savePath, Get_Standard_SaveAs_File_Name());
             return savePath;
         }
