@@ -9,6 +9,11 @@ namespace Ellavan.Common.StateInTimeUpload
     {
         Inherited = 1,
         Owner = 2,
-        Explicit = 4
+        Explicit = 4,
+
+        // 111's kinds of entry (Exchange Online mailbox, folder and send permissions): new values.
+        Allowed = 8,
+        Permission = 16,
+        Mixed = 32
     }
 }

@@ -35,6 +35,13 @@ namespace Ellavan.Common.StateInTimeUpload
         PropertySet = 1,
         Property = unchecked(1 << 2),
         ValidatedWrite = unchecked(1 << 3),
-        ExtendedRight = unchecked(1 << 8)
+        ExtendedRight = unchecked(1 << 8),
+
+        // 111's kinds of permission: an extended right (a right with a Guid) is an alias; the
+        // standard (no Guid), folder and send permissions are new values.
+        Extended = ExtendedRight,
+        Standard = unchecked(1 << 9),
+        Folder = unchecked(1 << 10),
+        Permission = unchecked(1 << 11)
     }
 }

@@ -41,7 +41,7 @@ namespace Ellavan.O365.ExchangeOnline
             Trace.TraceInformation("Trying to make single instance by SingleInstance-'" + _noLongerThanInstance.InstanceId + "'.");
             // A false result means another holder already owns this name; the base class decides
             // whether to skip or wait.
-            bool result = _noLongerThanInstance.TryMakeSingleInstance();
+            bool result = _noLongerThanInstance.TryMakeSingleInstance(0);
             Trace.TraceInformation("SingleInstance '{0}': TryMakeSingleInstance result is '{1}'.",
                 _noLongerThanInstance.InstanceId, result);
             return result;

@@ -34,7 +34,7 @@ namespace Ellavan.O365.ExchangeOnline
             Trace.TraceInformation("AdminAuditLogWorkflowManager: Start making workflow for scope Id '{0}'.",
                                    settings.ScopeSettings.Id);
 
-            Workflow workflow = new Workflow(true);
+            Ellavan.Auditing.Workflow.Workflow workflow = new Ellavan.Auditing.Workflow.Workflow(true);
             workflow.AddWorkItem(new ActionWorkItem(() =>
             {
                 var cmdLetExecuter = new ThrottlingManager(settings.ScopeSettings.Id,
@@ -45,7 +45,7 @@ namespace Ellavan.O365.ExchangeOnline
                 // The session imports these two cmdlets plus those the account validator needs;
                 // cmdlets missing here are not available in the session.
                 List<string> cmdlets = new List<string> { "Set-AdminAuditLogConfig", "Get-OrganizationConfig" };
-                cmdlets.AddRange(ExchangeAccountValidator.ImportedCmdlets);
+                cmdlets.AddRange(Ellavan.O365.ExchangeAuditServices.Validation.ExchangeAccountValidator.ImportedCmdlets);
 
                 ApiEndpointConfig endpointConfig =
                         ApiEndpointConfigFactory
@@ -65,7 +65,7 @@ namespace Ellavan.O365.ExchangeOnline
                 try
                 {
                     // Only opens the connection if it is not already connected.
-                    if (connection.State != PowershellConnectionState.Connected)
+                    if (connection.State != PowershellConnectionState.Open)
                         connection.Open();
 
                     var accountValidator = new ExchangeAccountValidator(

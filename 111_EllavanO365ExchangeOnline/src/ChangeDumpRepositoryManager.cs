@@ -7,6 +7,12 @@ namespace Ellavan.O365.ExchangeOnline
 {
     public class ChangeDumpRepositoryManager : DateTimeFileRepositoryManager
     {
+        /// <summary>Lost from the tree; its callers pass the data folder alone: the change dumps are its "dmp" files.</summary>
+        public ChangeDumpRepositoryManager(string directory)
+            : base(directory, "dmp")
+        {
+        }
+
         public override IList<string> GetFiles()
         {
             // A missing directory gives an empty list; otherwise the base order is kept.

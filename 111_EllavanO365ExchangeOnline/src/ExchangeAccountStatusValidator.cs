@@ -38,7 +38,7 @@ namespace Ellavan.O365.ExchangeOnline
                 throw new ExchangeAccountStatusNotFoundException(p.da(-2100827930));
             }
 
-            if (status.State == ComponentExecutionState.Failure)
+            if (status.State == ComponentExecutionState.Failed)
             {
                 // Passes on the stored failure description as the error message.
                 throw new Exception(status.Description);

@@ -8,6 +8,12 @@ namespace Ellavan.O365.ExchangeOnline
 
     internal class ExchangeValidatedProcessWorkflowComponent : ValidatedProcessWorkflowComponent
     {
+        /// <summary>Lost from the tree: the base class's constructor.</summary>
+        public ExchangeValidatedProcessWorkflowComponent(WorkflowComponent processComponent, System.Collections.Generic.List<Ellavan.Auditing.Workflow.Interfaces.IValidator> validatorsList)
+            : base(processComponent, validatorsList)
+        {
+        }
+
         /// <summary>
         /// A missing account status is downgraded to a trace warning and the step still reports
         /// Pass. Any other exception from the base class propagates.
@@ -16,7 +22,7 @@ namespace Ellavan.O365.ExchangeOnline
         {
             var componentExecutionResult = new WorkflowComponentExecutionResult()
             {
-                Status = WorkflowComponentStatus.Pass
+                Status = WorkflowComponentStatus.Completed
             };
 
             try

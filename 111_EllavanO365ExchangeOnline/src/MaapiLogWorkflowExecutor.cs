@@ -44,7 +44,7 @@ namespace Ellavan.O365.ExchangeOnline
             {
                 const string message = "The old collector aborted before finishing processing. Check data collection settings (timeout).";
                 Trace.TraceError(message);
-                throw new TimeoutException(Resources.MaapiExchangeOnlineCommonCollectionError);
+                throw new TimeoutException(Properties.Resources.MaapiExchangeOnlineCommonCollectionError);
             }
         }
 

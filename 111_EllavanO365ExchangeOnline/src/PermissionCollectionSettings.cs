@@ -110,7 +110,7 @@ namespace Ellavan.O365.ExchangeOnline
 		/// <summary>
 		/// Gets or sets the Graph API version in requests.
 		/// </summary>
-		private GraphApiVersion msGraphApiVersion = GraphApiVersion.BetaVersion;
+		private GraphApiVersion msGraphApiVersion = GraphApiVersion.MsGraphBeta;
 		/// <summary>
 		/// Defaults to the beta Graph API version rather than a stable one.
 		/// </summary>

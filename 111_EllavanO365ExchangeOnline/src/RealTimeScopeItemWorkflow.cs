@@ -6,6 +6,12 @@ namespace Ellavan.O365.ExchangeOnline
 {
     public class RealTimeScopeItemWorkflow : ExchangeOnlineScopeItemWorkflow
     {
+        /// <summary>Lost from the tree: the base class's constructor.</summary>
+        public RealTimeScopeItemWorkflow(ExchangeOnlineWorkflowConfiguration configuration)
+            : base(configuration)
+        {
+        }
+
         /// <summary>
         /// Returns null when the license check fails, so no executor exists for this scope without
         /// a valid license.

@@ -100,7 +100,7 @@ namespace Ellavan.O365.ExchangeOnline
                 System.Diagnostics.Trace.TraceError("Failed to build datasource path provider. Fallback to default. {0}", e);
                 pathProvider = CollectorPathsProviderBuilder.GetDataSourceDefaultPathProvider();
             }
-            return pathProvider.GetShortTermPath(AzureAdDataSourceConstants.DataSourceId);
+            return pathProvider.GetShortTermPath(Ellavan.O365.AzureAd.ConfigurationServerHelpers.AzureAdConfigurationProvider.AzureAdAuditedSystemGuid);
         }
 
         public static RepositoryAzureAdPathManager GetAzureAdRepositoryPathManager()

@@ -16,6 +16,7 @@ using Ellavan.O365.AzureAd;
 using Ellavan.O365.AzureAd.Extensions.Service;
 using Ellavan.O365.AzureAd.Resources;
 using System;
+using AzureADConnectionFactory = Ellavan.Common.AzureApiHelper.AzureADConnectionFactory;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Security;
@@ -92,7 +93,7 @@ namespace Ellavan.O365.ExchangeOnline
                 // seconds, that is up to 180 attempts over 15 minutes, before the connection is
                 // returned.
                 AzureADConnectionFactory.ConnectionTestUtils.WaitForAccess(
-                    connection, new GraphApiConnectionFactory(), waitingTimeout: 900, waitingStep: 5, apiEndpointConfig: apiEndpointConfig);
+                    connection, new GraphApiConnectionFactory(), maxTimeSeconds: 900, waitTimeSeconds: 5, apiEndpointConfig: apiEndpointConfig);
 
                 return connection;
             }
@@ -101,7 +102,7 @@ namespace Ellavan.O365.ExchangeOnline
                 Trace.TraceError(ex.ToString());
                 // Only missing PowerShell prerequisites are wrapped in a readable message; any
                 // other failure passes through unchanged.
-                throw new Exception(Resources.PowershellPrerequisitesAreNotMet, ex);
+                throw new Exception(Resources.Resources.PowershellPrerequisitesAreNotMet, ex);
             }
         }
 
@@ -134,8 +135,8 @@ namespace Ellavan.O365.ExchangeOnline
             MsGraphConnectionTestUtils.WaitForAccess(
                 graphApiConnection,
                 new MsGraphObjectsApi<Ellavan.Common.AzureApi.Common.IOrganization>(),
-                waitingTimeout: 900,
-                waitingStep: 5,
+                maxTimeSeconds: 900,
+                waitTimeSeconds: 5,
                 apiEndpointConfig: apiEndpointConfig);
 
             return graphApiConnection;

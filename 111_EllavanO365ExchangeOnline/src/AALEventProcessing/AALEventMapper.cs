@@ -128,24 +128,24 @@ namespace Ellavan.O365.ExchangeOnline.AALEventProcessing
 		/// </summary>
 		public ActionType GetChangeType(string cmdlet)
 		{
-			ActionType result = ActionType.Remove;
+			ActionType result = ActionType.Removed;
 			var cmdletType = this._cmdletNameEventTypes.ItemName(cmdlet);
 			if (null != cmdletType)
 			{
 				switch (cmdletType.ToLower())
 				{
 					case "add":
-						result = ActionType.Add;
+						result = ActionType.Added;
 						break;
 					case "modi":
-						result = ActionType.Modify;
+						result = ActionType.Modified;
 						break;
 					case "remove":
-						result = ActionType.Remove;
+						result = ActionType.Removed;
 						break;
 					default:
 						Trace.TraceWarning(o.UnknownActionWarning + cmdletType);
-						result = ActionType.Remove;
+						result = ActionType.Removed;
 						break;
 				}
 				return result;
@@ -153,19 +153,19 @@ namespace Ellavan.O365.ExchangeOnline.AALEventProcessing
 			//Retreiving action type from the cmdlet name.
 			if (cmdlet.StartsWith(o.AddPrefix, StringComparison.OrdinalIgnoreCase))
 			{
-				result = ActionType.Add;
+				result = ActionType.Added;
 			}
 			else if (cmdlet.StartsWith(o.SetPrefix, StringComparison.OrdinalIgnoreCase))
 			{
-				result = ActionType.Modify;
+				result = ActionType.Modified;
 			}
 			else if (cmdlet.StartsWith(o.RemovePrefix, StringComparison.OrdinalIgnoreCase) || cmdlet.StartsWith(o.DisablePrefix, StringComparison.OrdinalIgnoreCase))
 			{
-				result = ActionType.Remove;
+				result = ActionType.Removed;
 			}
 			else
 			{
-				result = ActionType.Remove;
+				result = ActionType.Removed;
 			}
 			return result;
 		}

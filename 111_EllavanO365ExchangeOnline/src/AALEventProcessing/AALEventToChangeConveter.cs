@@ -112,7 +112,7 @@ namespace Ellavan.O365.ExchangeOnline.AALEventProcessing
 
 				// For add and modify, a parameter with an empty value is skipped unless its type
 				// is Unknown; remove keeps every parameter.
-				if ((result.Action == ActionType.Add || result.Action == ActionType.Modify) &&
+				if ((result.Action == ActionType.Added || result.Action == ActionType.Modified) &&
 				    !(!string.IsNullOrEmpty(p.Value) || detail.PropertyType == DetailValueType.Unknown))
 					continue;
 
@@ -123,7 +123,7 @@ namespace Ellavan.O365.ExchangeOnline.AALEventProcessing
 			}
 
 			//SHP-4489 Calendar permissions for a user.
-			if (!addedDetail && result.Action == ActionType.Remove)
+			if (!addedDetail && result.Action == ActionType.Removed)
 			{
 				var deletedProperty = e.Cmdlet + "/" + o.EmptyPropName;
 				var displayName = this._eventMapper.MapPropName(deletedProperty);
@@ -141,7 +141,7 @@ namespace Ellavan.O365.ExchangeOnline.AALEventProcessing
 			}
 
 			// A remove that produced no details is dropped rather than reported.
-			if ((result.Action == ActionType.Remove) && (result.ChangeDetails.Count == 0))
+			if ((result.Action == ActionType.Removed) && (result.ChangeDetails.Count == 0))
 																			return null;
 			return result;
 		}

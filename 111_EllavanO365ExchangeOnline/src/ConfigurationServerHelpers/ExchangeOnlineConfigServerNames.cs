@@ -74,6 +74,6 @@ namespace Ellavan.O365.ExchangeOnline.ConfigurationServerHelpers
         /// Earliest file time value, so with no stored timestamp any real delay time compares as
         /// later.
         /// </summary>
-        public static readonly long LastDelayTimestamp = Common.Services.Time.DateTimeFunctions.Win32FileTimeMinValue.ToFileTimeUtc();
+        public static readonly long LastDelayTimestamp = Ellavan.Common.Services.Time.DateTimeFunctions.Win32FileTimeMinValue.ToFileTimeUtc();
     }
 }

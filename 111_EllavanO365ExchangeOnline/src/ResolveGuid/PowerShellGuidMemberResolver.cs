@@ -32,7 +32,7 @@ namespace Ellavan.O365.ExchangeOnline.ResolveGuid
                 var conn = this.connection.Value;
                 // Returns false instead of running a command when the connection is not ready, so
                 // an unavailable session only leaves IDs unresolved.
-                if (conn.State != PowershellConnectionState.Ready)
+                if (conn.State != PowershellConnectionState.Open)
                 {
                     return false;
                 }

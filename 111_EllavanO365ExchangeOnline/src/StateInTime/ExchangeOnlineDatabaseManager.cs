@@ -19,6 +19,12 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime
 	{
 		private readonly CommonContainerConfiguration configuration;
 		
+		/// <summary>Lost from the tree: the manager with the container's own bulk copy manager (SnapshotUploaderFactory.CreateDbManager).</summary>
+		public ExchangeOnlineDatabaseManager(CommonContainerConfiguration configuration)
+			: this(configuration, SnapshotUploaderFactory.CreateDbManager(configuration))
+		{
+		}
+
 		public ExchangeOnlineDatabaseManager(CommonContainerConfiguration configuration, SnapshotBulkCopyManager manager)
 			: base(manager, configuration.CommonSettings.Meta.ProductId)
 		{

@@ -8,6 +8,9 @@ namespace Ellavan.Common.Powershell.ModuleInstallation.Exceptions
 		E_FAIL_IMPORT,
 		E_FAIL_GET,
 		E_FAIL_UPDATE,
-		E_FAIL_INSTALL
+		E_FAIL_INSTALL,
+
+		// Added for 111 (ExchangeOnlineModuleInstaller): a module present in a version that fails.
+		InvalidModuleVersion
 	}
 }

@@ -20,7 +20,7 @@ namespace Ellavan.O365.ExchangeOnline.AdminAuditLogProvider.Converters
 
         public Ellavan.ADA.ExchangeServer.AdminAuditLog.AdminAuditLogEvent Convert(Ellavan.O365.AzureAd.ManagementApi.MaapiExchangeEvent exchangeEvent)
         {
-            if (_originDeterminer.DetermineExchangeEventTypeOrigin(exchangeEvent) != ExchangeEventOrigin.Maapi)
+            if (_originDeterminer.DetermineExchangeEventTypeOrigin(exchangeEvent) != ExchangeEventOrigin.ExchangeOnline)
                 return null;
             var _event = new Ellavan.ADA.ExchangeServer.AdminAuditLog.AdminAuditLogEvent
             {

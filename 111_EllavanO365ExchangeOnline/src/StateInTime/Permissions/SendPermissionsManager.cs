@@ -103,7 +103,7 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime.Permissions
 								SecurityPrincipal =
 								{
 									Guid = group.ExchangeObjectId,
-									Sid = group.SecurityIdentifier,
+									Sid = string.IsNullOrEmpty(group.Sid) ? null : new System.Security.Principal.SecurityIdentifier(group.Sid),
 									ObjectType = group.ObjectType
 								},
 								Type = ConfSecurityEntryType.Permission
@@ -281,7 +281,7 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime.Permissions
 						}
 						else
 						{
-							var trusteeAclEntry = CreateConfRepSecurityEntry(trusteeSubj.ExchangeObjectId, trusteeSubj.SecurityIdentifier, trusteeSubj.ObjectType, SendOnBehalf);
+							var trusteeAclEntry = CreateConfRepSecurityEntry(trusteeSubj.ExchangeObjectId, string.IsNullOrEmpty(trusteeSubj.Sid) ? null : new System.Security.Principal.SecurityIdentifier(trusteeSubj.Sid), trusteeSubj.ObjectType, SendOnBehalf);
 							result.Add(trusteeAclEntry);
 							result.Add(trusteeAclEntry);
 						}

@@ -142,6 +142,15 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime.Synchronization
 			StoreConfigurationToStorage();
 		}
 
+		// Lost from the tree: empties a container group before its list is written again.
+		private static void RemoveAllContainerNodes(IACNode node)
+		{
+			while (node.GetChildCount() > 0)
+			{
+				node.RemoveChildByIndex(0);
+			}
+		}
+
 		private IACNode CreateNode(StateInTimeContainerInfo container)
 		{
 			IACNode node = ACNodeFactory.CreateNode(container.ContainerGuid.ToString());

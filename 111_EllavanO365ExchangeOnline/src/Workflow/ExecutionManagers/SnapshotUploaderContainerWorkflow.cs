@@ -43,7 +43,7 @@ namespace Ellavan.O365.ExchangeOnline.Workflow.ExecutionManagers
             {
                 string errorMessage = $"Failed to upload SiT snapshot!\n{ex}";
                 Trace.TraceError(errorMessage);
-                LogWarning($"Failed to upload state-in-time file: " + ex.Message);
+                LogWarning($"Failed to upload state-in-time file: " + ex.Message, null);
             }
         }
     }

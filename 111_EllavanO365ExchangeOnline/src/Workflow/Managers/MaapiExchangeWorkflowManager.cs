@@ -40,7 +40,7 @@ namespace Ellavan.O365.ExchangeOnline.Workflow.Managers
             ApiEndpointConfig apiEndpointConfig = ApiEndpointConfigFactory.Create(settings.CommonSettings.AuditArchive.ShortTermArchivePath, settings.ScopeSettings.Id);
             var pathProvider = RepositoryPathManager.GetAzureAdRepositoryPathManager();
 
-            var client = AzureAdHelper.AuthenticatedClientManager.CreateAuthenticatedClient(settings.ScopeSettings, GraphApiConnectionSettings.Default(), apiEndpointConfig, pathProvider.GetConnectionCacheFile(), AzureApplicationType.App);
+            var client = Ellavan.O365.AzureAd.AzureAdHelper.AuthenticatedClientManager.CreateAuthenticatedClient(settings.ScopeSettings, GraphApiConnectionSettings.Default(), apiEndpointConfig, pathProvider.GetConnectionCacheFile(), AzureApplicationType.App);
 
             var collectorSettingsManager = new ExchangeOnlineCollectorSettingsManager(settings.CommonSettings.AuditArchive.ShortTermArchivePath,client.TenantName);
             // The result of TryLoad is ignored, so collection goes on with whatever
@@ -68,7 +68,7 @@ namespace Ellavan.O365.ExchangeOnline.Workflow.Managers
 
                 AuditLogFileEventProcessor<MaapiExchangeEvent> auditLogFileEventProcessor = new AuditLogFileEventProcessor<MaapiExchangeEvent>(
                     maapiExchangeRepoPathProvider,
-                    SubscriptionType.ExchangeAction,
+                    SubscriptionType.Exchange,
                     new MaapiExchangeConverter(),
                     bookmarkProvider,
                     retentionManager,
@@ -119,7 +119,7 @@ namespace Ellavan.O365.ExchangeOnline.Workflow.Managers
         private static void LogCollectionError(ILogger logger, string message, string scopeName)
         {
             ServiceRecord record = new ServiceRecord(
-                string.Format(Resources.AzureAuditDataCollectionError, message),
+                string.Format(Resources.Resources.AzureAuditDataCollectionError, message),
                 scopeName,
                 Status.Error, CollectorResources.EventSource);
 

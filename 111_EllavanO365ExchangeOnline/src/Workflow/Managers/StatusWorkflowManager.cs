@@ -21,7 +21,7 @@ namespace Ellavan.O365.ExchangeOnline.Workflow.Managers
         }
         public IWorkflow CreateWorkflow()
         {
-            Trace.TraceInformation(Resources.ScopeStatusCollectionStarted, this.scopeConfiguration.Id);
+            Trace.TraceInformation(Resources.Resources.ScopeStatusCollectionStarted, this.scopeConfiguration.Id);
 
             var workflow = new Ellavan.Auditing.Workflow.Workflow(true);
             // Reads the status published over shared memory for the admin audit log collection and

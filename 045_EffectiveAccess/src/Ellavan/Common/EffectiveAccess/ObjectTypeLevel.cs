@@ -18,6 +18,11 @@ namespace Ellavan.Common.EffectiveAccess
         PropertySet = AccessPropertySetGuid,
         Property_Set = AccessPropertySetGuid,
         RightsOrPropertySet = AccessPropertySetGuid,
-        Property = AccessPropertyGuid
+        Property = AccessPropertyGuid,
+
+        // 111's names for the object level (the request's first entry, the one it evaluates): aliases.
+        Root = AccessObjectGuid,
+        Primary = AccessObjectGuid,
+        Default = AccessObjectGuid
     }
 }

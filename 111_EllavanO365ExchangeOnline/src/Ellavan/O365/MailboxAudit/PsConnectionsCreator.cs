@@ -119,8 +119,8 @@ namespace Ellavan.O365.MailboxAudit
             var commandOptions = new ExchangeOnlineCommandOptions
             {
                 ExecutionCallback = throttlingManager.ExecutionAction,
-                TraceCommands = Common.Services.TraceHelper.TraceLevel > Common.Services.TraceLevel.Normal,
-                TraceResponse = Common.Services.TraceHelper.TraceLevel > Common.Services.TraceLevel.Normal
+                TraceCommands = Common.Services.TraceHelper.TraceLevel > Common.Services.RichTraceLevel.Info,
+                TraceResponse = Common.Services.TraceHelper.TraceLevel > Common.Services.RichTraceLevel.Info
             };
 
             // CommandsToRetry is a comma-separated list. Items are added as they stand, without
@@ -132,9 +132,9 @@ namespace Ellavan.O365.MailboxAudit
 
             IPowershellConnection powershellConnection;
 
-            // Only ApplicationCertificate goes down the certificate path; every other credentials
+            // Only CertificateBased goes down the certificate path; every other credentials
             // type signs in with user name and password.
-            if (settings.ScopeSettings.CredentialsType == CredentialsType.ApplicationCertificate)
+            if (settings.ScopeSettings.CredentialsType == CredentialsType.CertificateBased)
             {
                 
                 Trace.TraceInformation($"--Connect via certificate with AppId {settings.ScopeSettings.AppAccountInfo.AppId}");

@@ -8,5 +8,19 @@ namespace Ellavan.O365.CloudServices.DataCollectionSettings
     public class ExchangeOnlineCollectorSettings
     {
         public AuditLogDataCollectionType AuditLogDataCollectionType { get; set; }
+
+        // Added for 111 (MaapiExchangeWorkflowManager): the management API collection's settings
+        // and the retention of its stores, in days. Defaults as 102's Azure AD collector has them.
+        public ExchangeOnlineManagementApiSettings ManagementApiSettings { get; set; } = new ExchangeOnlineManagementApiSettings();
+
+        public int RetentionPeriodDays { get; set; } = 30;
+    }
+
+    /// <summary>The management API event collector's settings (111's EventCollector arguments).</summary>
+    public class ExchangeOnlineManagementApiSettings
+    {
+        public int ServicePointManagerConnectionLimit { get; set; } = 10;
+
+        public bool UseMaapiPublisherIdentifier { get; set; }
     }
 }
