@@ -10,6 +10,8 @@ using Ellavan.ADA.Common.Settings;
 using Ellavan.ADA.Workflow;
 using Ellavan.Auditing.Services.EllavanLogging;
 using Ellavan.Auditing.Workflow;
+// Ellavan.ADA.Common (011) has an IChangeHandler too (the LDAP entry handlers); the change handlers here are 026's.
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 
 /// <summary>
 /// Assembles the incremental collection workflow for one scope: collect changes, apply retention,

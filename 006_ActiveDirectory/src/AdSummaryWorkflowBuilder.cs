@@ -18,6 +18,8 @@ using Ellavan.Auditing.Workflow;
 using Ellavan.Common.Reporting.MailNotification.Common;
 using Ellavan.Common.Services.IO;
 using Ellavan.Common.Services.Time;
+// Ellavan.ADA.Common (011) has an IChangeHandler too (the LDAP entry handlers); the change handlers here are 026's.
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 
 /// <summary>
 /// Builds the two-step run that feeds stored summary files from every scope to one summary handler

@@ -5,6 +5,12 @@ using Ellavan.ADA.DirSyncMatcher.ChangeProcessors;
 
 internal sealed class BackwardAnalyzerChangeProvider : AdBackwardAnalyzerDirSyncChangeProvider
 {
+	public BackwardAnalyzerChangeProvider(Ellavan.ADA.Common.Settings.CollectorSettings collectorSettings, Ellavan.ADA.Common.ActiveDirectoryCommonSettings settings, AdCollectorSettings adCollectorSettings,
+		Ellavan.ADA.Common.Repository.Repository repository, Ellavan.Auditing.Services.EllavanLogging.ILogger logger, NativeBackwardChangeProvider nativeChangeProvider)
+		: base(collectorSettings, settings, adCollectorSettings, repository, logger, nativeChangeProvider)
+	{
+	}
+
 	/// <summary>
 	/// The processor is built for the scope name only.
 	/// </summary>

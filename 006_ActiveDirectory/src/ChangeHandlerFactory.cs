@@ -14,6 +14,8 @@ using Ellavan.ADA.DirSyncMatcher;
 using Ellavan.ADA.Workflow;
 using Ellavan.ADA.Workflow.Common;
 using Ellavan.Auditing.Services.EllavanLogging;
+// Ellavan.ADA.Common (011) has an IChangeHandler too (the LDAP entry handlers); the change handlers here are 026's.
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 
 /// <summary>
 /// Represents writing of collected information about AD changes.
@@ -94,7 +96,7 @@ internal sealed class ChangeHandlerFactory
 
                 // Wrapping ties the converter's disposal to the handler, so the converter lives as
                 // long as the handler.
-                result.Add(new DisposingHandler(adAcwxHandler, activeDirectoryAuditCoreNodeConverter));
+                result.Add(new DisposingHandler(adAcwxHandler, new List<IDisposable> { activeDirectoryAuditCoreNodeConverter }));
             }
             catch (Exception e)
             {

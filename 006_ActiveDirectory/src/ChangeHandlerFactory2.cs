@@ -7,6 +7,8 @@ using Ellavan.ADA.Workflow;
 using Ellavan.ADA.Workflow.Common;
 using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
 using Ellavan.Auditing.Services.EllavanLogging;
+// Ellavan.ADA.Common (011) has an IChangeHandler too (the LDAP entry handlers); the change handlers here are 026's.
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 
 /// <summary>
 /// Builds the per-scope change handler chain: license handling first, then status change handling.

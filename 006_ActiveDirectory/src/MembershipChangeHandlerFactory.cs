@@ -14,6 +14,8 @@ using Ellavan.ADA.DirSyncMatcher;
 using Ellavan.ADA.Workflow;
 using Ellavan.ADA.Workflow.Common;
 using Ellavan.Auditing.Services.EllavanLogging;
+// Ellavan.ADA.Common (011) has an IChangeHandler too (the LDAP entry handlers); the change handlers here are 026's.
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 
 /// <summary>
 /// The factory of the change handler that tracks membership, logons and summary dumps
@@ -136,7 +138,7 @@ internal sealed class MembershipChangeHandlerFactory
 
 			// The wrapper ties the converter's lifetime to the audit handler so both are disposed
 			// together.
-			changeHandlers.Add( new DisposingHandler( smartHandler, converter ) );
+			changeHandlers.Add( new DisposingHandler( smartHandler, new System.Collections.Generic.List<IDisposable> { converter } ) );
 		}
 		catch( Exception ex )
 		{

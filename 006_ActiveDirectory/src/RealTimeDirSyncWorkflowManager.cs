@@ -4,6 +4,12 @@ using Ellavan.ADA.DirSyncMatcher.Workflow;
 
 internal sealed class RealTimeDirSyncWorkflowManager : DirSyncWorkflowManager
 {
+	public RealTimeDirSyncWorkflowManager(Ellavan.ADA.Common.ActiveDirectoryCommonSettings settings, Ellavan.ADA.DirSyncMatcher.AuditSystemDirSyncCollectSettings auditSystemDirSyncCollectSettings,
+		Ellavan.Auditing.Services.EllavanLogging.ILogger logger, string errorFileName = null)
+		: base(settings, auditSystemDirSyncCollectSettings, logger, errorFileName)
+	{
+	}
+
 	/// <summary>
 	/// Changes are processed against the snapshot passed in, for the scope named in the settings.
 	/// </summary>

@@ -14,6 +14,8 @@ using Ellavan.ADA.Common.Settings;
 using Ellavan.ADA.Workflow.Common;
 using Ellavan.ADA.ActiveDirectory;
 using Ellavan.ADA.ActiveDirectory.Workflow;
+// Ellavan.Common.ActiveDirectory (034) has a static class of the same name.
+using ActiveDirectorySettings = Ellavan.ADA.ActiveDirectory.ActiveDirectorySettings;
 
 /// <summary>
 /// Builds the workflow that replays stored native change dumps against the saved snapshot to keep
@@ -43,12 +45,12 @@ internal sealed class StateInTimeWorkflowFactory
     /// </summary>
     public IWorkflow CreateEmptyWorkflow()
     {
-        return new Ellavan.Auditing.Workflow.Workflow(sharedItems:true);
+        return new Ellavan.Auditing.Workflow.Workflow(true);
     }
 
     public IWorkflow CreateWorkflow()
     {
-        var workflow = new Ellavan.Auditing.Workflow.Workflow(sharedItems:true);
+        var workflow = new Ellavan.Auditing.Workflow.Workflow(true);
 
         workflow.AddWorkItem(new ActionWorkItem(RunAdsitIncrementalProcessing));
 

@@ -67,7 +67,7 @@ internal interface IEnumerableSource<T> : IEnumeratorProvider
 
 internal interface IRiskCalculationHolder
 {
-	int Priority();
+	int TransactionBatchSize();
 
 	bool IsEnabled();
 

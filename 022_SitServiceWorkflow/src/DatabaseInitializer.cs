@@ -30,7 +30,7 @@ sealed class DatabaseInitializer
     {
         using (DatabaseTransaction transaction = new DatabaseTransaction(mSqLiteConnection, IsolationLevel.Unspecified, 1))
         {
-            transaction.Start();
+            transaction.BeginInnerTransaction();
             using (SQLiteCommand command = mSqLiteConnection.CreateCommand())
             {
                 // The statements run in this fixed order; the insert built from aliases depends on

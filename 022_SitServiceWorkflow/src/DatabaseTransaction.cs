@@ -94,6 +94,19 @@ internal sealed class DatabaseTransaction : IDbTransaction
             _activeTransaction = this.Connection.BeginTransaction(this._level);
     }
 
+    /// <summary>
+    /// For writers that run their commands on the connection itself: called before each appended
+    /// object, it opens the inner transaction and commits it once the batch size has been reached.
+    /// </summary>
+    internal void CleanupTransactionWhenExceedsMaxSize()
+    {
+        if (GetPendingCount() >= GetBatchSize())
+            this.Commit();
+
+        this.BeginInnerTransaction();
+        SetCounter(GetPendingCount() + 1);
+    }
+
     internal void ExecuteBatchCommand(IDbCommand command)
     {
         command.ExecuteNonQuery();

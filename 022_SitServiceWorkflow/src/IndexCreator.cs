@@ -25,7 +25,7 @@ sealed class IndexCreator
 		// are not committed.
 		using (var transaction = new DatabaseTransaction(_connection, System.Data.IsolationLevel.Unspecified, 1))
 		{
-			transaction.Begin();
+			transaction.BeginInnerTransaction();
 			using (var command = _connection.CreateCommand())
 			{
 				foreach (var objectIndex in _objectIndex)

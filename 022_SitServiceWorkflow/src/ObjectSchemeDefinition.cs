@@ -42,6 +42,10 @@ sealed class ObjectSchemeDefinition : SchemeLoader
         { ADAICConsts.SIT_DISPLAYNAME_PROP, "text" }
     };
 
+    public ObjectSchemeDefinition(string destinationFolder) : base(destinationFolder)
+    {
+    }
+
     protected override string GetSchemeFileName()
     {
         return "Sit_Group_Relation";

@@ -83,6 +83,10 @@ internal sealed class ObjectSchemeProvider : SchemeLoader
       [StringDecoder.GetString(67864941)] = StringDecoder.GetString(67868173),
     };
 
+  public ObjectSchemeProvider(string destinationFolder) : base(destinationFolder)
+  {
+  }
+
   protected override string GetSchemeFileName()
   {
     return StringDecoder.GetString(67868387);

@@ -15,7 +15,7 @@ abstract class SchemeLoader
 	protected abstract string GetSchemeFileName();
 	protected abstract string GetSchemeName();
 
-	protected abstract ObjectScheme GetDefaultScheme();
+	protected abstract ObjectScheme GetObjectScheme();
 
 	protected abstract Dictionary<string, string> GetDefaultValues();
 
@@ -38,7 +38,7 @@ abstract class SchemeLoader
 		if (!File.Exists(schemeFilePath))
 		{
 			System.Diagnostics.Trace.TraceInformation(@"Path ""{0}"" not exists, generating default {1} scheme", schemeFilePath, GetSchemeName());
-			SaveSnapshotScheme(GetDefaultScheme());
+			SaveSnapshotScheme(GetObjectScheme());
 			return LoadDefaultScheme();
 		}
 
@@ -88,7 +88,7 @@ abstract class SchemeLoader
 
 	protected SchemeMappings LoadDefaultScheme()
 	{
-		var defaultScheme = ExtractProperties(GetDefaultScheme());
+		var defaultScheme = ExtractProperties(GetObjectScheme());
 		var detailsPropertyNameToTypes = GetDefaultValues();
 		var definitionPropertyNameToTypes = defaultScheme.GetExtendedMap();
 

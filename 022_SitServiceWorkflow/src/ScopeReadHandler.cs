@@ -50,10 +50,17 @@ internal sealed class ScopeReadHandler : IRiskCalculationHolder, Ellavan.ADA.Com
 
     public int ObjectsCounter { get; private set; }
 
-    public bool IsEnabled
+    public bool IsEnabled()
     {
-        get { return active; }
-        private set { active = value; }
+        return active;
+    }
+
+    /// <summary>
+    /// The number of counted objects.
+    /// </summary>
+    public int TransactionBatchSize()
+    {
+        return ObjectsCounter;
     }
 
     public List<IObjectPropertiesReadContext> GetCollectedContexts()
@@ -61,9 +68,9 @@ internal sealed class ScopeReadHandler : IRiskCalculationHolder, Ellavan.ADA.Com
         return readContextList;
     }
 
-    public Calculation RiskCalculation
+    public Calculation RiskCalculation()
     {
-        get { return calculation; }
+        return calculation;
     }
 
     public void Process(IObjectPropertiesReadContext readContext)
@@ -72,7 +79,7 @@ internal sealed class ScopeReadHandler : IRiskCalculationHolder, Ellavan.ADA.Com
         {
             // Once disabled, later contexts are ignored, so the collected list stays empty after a
             // failure.
-            if (IsEnabled && calculator.GetResult(readContext))
+            if (IsEnabled() && calculator.GetResult(readContext))
             {
                 GetCollectedContexts().Add(readContext);
             }
@@ -80,8 +87,8 @@ internal sealed class ScopeReadHandler : IRiskCalculationHolder, Ellavan.ADA.Com
         catch (Exception ex)
         {
             // The callback runs before the state is reset, so it sees the calculation that failed.
-            onProcessException(ex, RiskCalculation);
-            IsEnabled = false;
+            onProcessException(ex, RiskCalculation());
+            active = false;
             // Clearing both the list and the counter keeps a failed calculation from reporting a
             // partial count.
             GetCollectedContexts().Clear();
@@ -93,7 +100,7 @@ internal sealed class ScopeReadHandler : IRiskCalculationHolder, Ellavan.ADA.Com
     {
         try
         {
-            if (!IsEnabled)
+            if (!IsEnabled())
             {
                 return;
             }
@@ -102,8 +109,8 @@ internal sealed class ScopeReadHandler : IRiskCalculationHolder, Ellavan.ADA.Com
         }
         catch (Exception ex)
         {
-            onProcessException(ex, RiskCalculation);
-            IsEnabled = false;
+            onProcessException(ex, RiskCalculation());
+            active = false;
             GetCollectedContexts().Clear();
             ObjectsCounter = 0;
         }
@@ -173,7 +180,7 @@ internal sealed class ScopeReadHandler : IRiskCalculationHolder, Ellavan.ADA.Com
 
             // Recursion needs the query to be expanded, the object not yet expanded, and the
             // expanded-objects condition to pass.
-            if (RiskCalculation.AttributeScopeQuery.Expanded && !expandedObjects.Contains(expandedReadContext.ObjectId) && this.expandedObjectsConditionComputer.GetResult(expandedReadContext))
+            if (RiskCalculation().AttributeScopeQuery.Expanded && !expandedObjects.Contains(expandedReadContext.ObjectId) && this.expandedObjectsConditionComputer.GetResult(expandedReadContext))
             {
                 SnapshotStuff(processedUserIds, expandedObjects, expandedReadContext, guidsProvider, attributeValueProvider);
             }
@@ -193,7 +200,7 @@ internal sealed class ScopeReadHandler : IRiskCalculationHolder, Ellavan.ADA.Com
         {
             // Only this one property name yields children; for any other name the sequence is
             // empty and nothing is expanded.
-            if (string.Equals(RiskCalculation.AttributeScopeQuery.PropertyName, StringDecoder.GetString(67864110)))
+            if (string.Equals(RiskCalculation().AttributeScopeQuery.PropertyName, StringDecoder.GetString(67864110)))
             {
                 var childObjectPropertiesList = new List<IObjectPropertiesReadContext>();
 

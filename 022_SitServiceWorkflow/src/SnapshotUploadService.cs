@@ -14,6 +14,7 @@ using Ellavan.ADA.Common.Tracing;
 using Ellavan.ADA.Common.DBReporting;
 using Ellavan.ADA.Common.MembershipTracking;
 using Ellavan.Common.StateInTimeUpload;
+using Ellavan.Common.Services.IO;
 using Ellavan.Common.ActiveDirectory;
 using Ellavan.Auditing.Services.EllavanLogging;
 using Ellavan.Auditing.Services;

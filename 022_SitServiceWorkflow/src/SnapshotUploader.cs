@@ -50,9 +50,9 @@ internal sealed class SnapshotUploader : ISnapshotUploaderContext, ISnapshotUplo
         m_repository = RepositoryFactory.CreateStaRepository(commonSettings.AuditArchive, scopeCommonSettings);
         m_snapshot = snapshot;
         var schemeProvider = new ObjectSchemeProvider(m_repository.Common.SitServiceUpdaterSettingsDirectory);
-        m_groupsRowCreator = schemeProvider.GetMappings();
+        m_groupsRowCreator = schemeProvider.LoadScheme();
         var schemeDefinition = new ObjectSchemeDefinition(m_repository.Common.SitServiceUpdaterSettingsDirectory);
-        m_usersRowCreator = schemeDefinition.GetMappings();
+        m_usersRowCreator = schemeDefinition.LoadScheme();
         var schemeLoader = new ObjectSchemeLoader(m_repository.Common.SitServiceUpdaterSettingsDirectory);
         m_schemeDefinition = schemeLoader.Load();
         m_pathBuilder = new StoragePaths(m_repository.BaseDirectory);

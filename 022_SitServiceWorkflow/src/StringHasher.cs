@@ -92,4 +92,22 @@ internal sealed class StringHasher
 
         return normalized;
     }
+
+    /// <summary>
+    /// Case-insensitive hash of a path or name for the snapshot's hash columns (64-bit FNV-1a of the
+    /// lower-cased text); null hashes to null.
+    /// </summary>
+    public static string GetHash(string str)
+    {
+        if (str == null)
+            return null;
+
+        ulong hash = 14695981039346656037UL;
+        foreach (char c in ToLower(str))
+        {
+            hash = (hash ^ c) * 1099511628211UL;
+        }
+
+        return hash.ToString("x16");
+    }
 }

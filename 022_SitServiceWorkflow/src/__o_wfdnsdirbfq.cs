@@ -10,6 +10,9 @@ using Ellavan.ADA.DirSyncMatcher;
 using Ellavan.ADA.SitServiceWorkflow.DataRiskAssessment;
 using Ellavan.Auditing.Services;
 using Ellavan.Auditing.Workflow;
+// The obfuscator's string decoder: its encrypted resource and its ProtectionFlags type are not in
+// the tree, and no string is decoded here. Kept out of the compile; src/StringDecoder.Standin.cs stands in.
+#if OBFUSCATOR_STRING_DECODER
 internal static partial class StringDecoder
 {
 	private static byte[] publicKeyToken;
@@ -480,6 +483,7 @@ internal static partial class StringDecoder
 		}
 	}
 }
+#endif
 internal sealed class CalculationsStore
 {
 	private readonly string directory;

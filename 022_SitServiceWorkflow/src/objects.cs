@@ -79,7 +79,7 @@ internal sealed class CalculationResultFactory
     {
         CalculationResult result = new CalculationResult();
         result.Name = holder.RiskCalculation().Name;
-        result.Result = holder.CalculateValue();
+        result.Result = holder.TransactionBatchSize();
         result.TotalCalculationName = holder.RiskCalculation().TotalCalculationName;
         result.CollectionTime = collectionTime;
         return result;
@@ -191,7 +191,7 @@ internal sealed class NestedSetsWriter
     {
         // All rows from every group go into one transaction. A failure before Commit leaves none
         // of them committed, as far as DatabaseTransaction rolls back.
-        transaction.Begin();
+        transaction.BeginInnerTransaction();
         foreach (Guid current in groups)
         {
             ProcessMembership(current);
@@ -233,7 +233,7 @@ internal sealed class NestedSetsWriter
             sQLiteCommand.Parameters.AddWithValue(StringDecoder.GetString(67872118), nsGroup.Right);
             sQLiteCommand.Parameters.AddWithValue(StringDecoder.GetString(67872069), nsGroup.LastKnownSecurityDisabledId);
             AddParametersForSnapshotAttributes(sQLiteCommand.Parameters, group.Properties, StringDecoder.GetString(67862819), dictionary.GetExtendedMap().Keys);
-            transaction.AddCommand(sQLiteCommand);
+            transaction.ExecuteBatchCommand(sQLiteCommand);
         }
     }
 
@@ -269,7 +269,7 @@ internal sealed class NestedSetsWriter
                 TraceHelper.TraceVerbose(string.Format(StringDecoder.GetString(67872197), group.ObjectGuid, groupMember.ObjectGuid));
             }
 
-            transaction.AddCommand(sQLiteCommand);
+            transaction.ExecuteBatchCommand(sQLiteCommand);
         }
     }
 
@@ -325,7 +325,7 @@ internal sealed class NestedSetsWriter
         // hashes null.
         if (flag)
         {
-            AddSqlParameter(sqliteParameters, StringDecoder.GetString(67864941), StringHasher.Hash(text2));
+            AddSqlParameter(sqliteParameters, StringDecoder.GetString(67864941), StringHasher.GetHash(text2));
         }
     }
 
@@ -375,7 +375,7 @@ internal sealed class SchemaInitializer
         // is committed.
         using (DatabaseTransaction databaseTransaction = new DatabaseTransaction(db, System.Data.IsolationLevel.Unspecified, 1))
         {
-            databaseTransaction.Begin();
+            databaseTransaction.BeginInnerTransaction();
             using (SQLiteCommand command = db.CreateCommand())
             {
                 command.CommandText = SqlCommandConstructor.CreateCommandCreateTable(StringDecoder.GetString(67868651), dictionaryGroup.GetMergedMap());

@@ -1,6 +1,8 @@
 using System;
 using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
 using Ellavan.ADA.Common;
+// 011 has a StateInTimeSettings too; the configuration server's updater fills this one.
+using StateInTimeSettings = Ellavan.AuditCoreHelpers.ConfigurationDataModel.StateInTimeSettings;
 
 namespace Ellavan.ADA.ActiveDirectory
 {

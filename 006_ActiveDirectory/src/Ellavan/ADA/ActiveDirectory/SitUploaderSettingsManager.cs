@@ -37,7 +37,7 @@ namespace Ellavan.ADA.ActiveDirectory
       {
         // The default value 1 maps to ThreadPriority.BelowNormal. BelowNormal is also the fallback
         // passed to Parse.
-        return this.UploaderThreadPriorityInt.Parse<System.Threading.ThreadPriority>(System.Threading.ThreadPriority.BelowNormal);
+        return EnumExtensions.Parse(this.UploaderThreadPriorityInt, System.Threading.ThreadPriority.BelowNormal);
       }
     }
 

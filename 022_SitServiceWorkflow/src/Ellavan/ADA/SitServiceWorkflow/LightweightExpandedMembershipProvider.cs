@@ -10,8 +10,8 @@ using Ellavan.ADA.Common.EllavanLists;
 using Ellavan.ADA.Common.Snapshot;
 using Ellavan.Common.Services;
 using Ellavan.Common.Services.Data;
-using BasicGroup = Ellavan.ADA.Common.DBReporting.BasicGroup;
-using BasicMember = Ellavan.ADA.Common.DBReporting.BasicMember;
+using BasicGroup = Ellavan.ADA.SitServiceWorkflow.BasicGroup;
+using BasicMember = Ellavan.ADA.SitServiceWorkflow.BasicMember;
 
 
 namespace Ellavan.ADA.SitServiceWorkflow

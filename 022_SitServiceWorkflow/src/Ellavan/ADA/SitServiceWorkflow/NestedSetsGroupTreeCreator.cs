@@ -1,5 +1,5 @@
-using BasicGroup = Ellavan.ADA.Common.DBReporting.BasicGroup;
-using BasicMember = Ellavan.ADA.Common.DBReporting.BasicMember;
+using BasicGroup = Ellavan.ADA.SitServiceWorkflow.BasicGroup;
+using BasicMember = Ellavan.ADA.SitServiceWorkflow.BasicMember;
 using System;
 using System.Collections.Generic;
 using Ellavan.Common.Services;

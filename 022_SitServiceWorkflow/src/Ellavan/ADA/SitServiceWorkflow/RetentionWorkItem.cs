@@ -51,7 +51,7 @@ namespace Ellavan.ADA.SitServiceWorkflow
         {
             try
             {
-                SnapshotRetention retention = new SnapshotRetention(_retentionDays);
+                SnapshotRetention retention = new SnapshotRetention(_retentionDays, ADSnapshot.GetSnapshotFileExt());
                 // Keeps the most recent snapshot regardless of age.
                 retention.RetainExceptLast(directoryName);
             }

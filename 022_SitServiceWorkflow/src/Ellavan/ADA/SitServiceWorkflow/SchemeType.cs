@@ -6,6 +6,7 @@ namespace Ellavan.ADA.SitServiceWorkflow
 	public enum SchemeType
 	{
 		Excluded = 0,
-		InObject = 1
+		InObject = 1,
+		InTable = 2
 	}
 }

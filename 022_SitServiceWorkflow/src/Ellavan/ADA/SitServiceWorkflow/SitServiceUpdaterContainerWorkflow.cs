@@ -250,7 +250,7 @@ namespace Ellavan.ADA.SitServiceWorkflow
 
 		IEnumerable<RiskResult> ReadCalculationResult(string fileName)
 		{
-			var res = CalculationConverter.ToRiskResults(new SerializableObjectStorage<List<CalculationResult>>(fileName,
+			var res = CalculationConverter.BuildRiskResults(new SerializableObjectStorage<List<CalculationResult>>(fileName,
 				new XmlObjectSerializer<List<CalculationResult>>()).Read());
 			return res;
 		}

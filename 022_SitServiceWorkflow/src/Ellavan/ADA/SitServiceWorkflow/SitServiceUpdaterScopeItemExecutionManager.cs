@@ -6,6 +6,11 @@ namespace Ellavan.ADA.SitServiceWorkflow
 {
 	public class SitServiceUpdaterScopeItemExecutionManager : AdCommonScopeItemExecutionManager
 	{
+		public SitServiceUpdaterScopeItemExecutionManager(System.Guid containerId, System.Guid scopeId, string errorFileName)
+			: base(containerId, scopeId, errorFileName)
+		{
+		}
+
 		/// <summary>
 		/// Each scope item runs through the State-In-Time updater executor and its workflow
 		/// factory.

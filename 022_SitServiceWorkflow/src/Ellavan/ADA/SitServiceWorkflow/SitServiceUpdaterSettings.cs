@@ -115,7 +115,7 @@ namespace Ellavan.ADA.SitServiceWorkflow
 			{
 				// Falls back to BelowNormal when the stored number cannot be parsed as a
 				// ThreadPriority.
-				return ThreadPriorityInt.Parse(ThreadPriority.BelowNormal);
+				return Ellavan.Common.Services.EnumExtensions.Parse(ThreadPriorityInt, ThreadPriority.BelowNormal);
 			}
 		}
 

@@ -16,6 +16,13 @@ namespace Ellavan.ADA.ActiveDirectory.ChangeProviders
     /// </summary>
     public class AdAnalyzerChangeProvider : AdAnalyzerDirSyncChangeProvider
     {
+        public AdAnalyzerChangeProvider(CollectorSettings collectorSettings, ActiveDirectoryCommonSettings settings, AdCollectorSettings adCollectorSettings, Repository repository, Ellavan.Auditing.Services.EllavanLogging.ILogger logger,
+            Ellavan.Auditing.Services.IPocketWriter<Ellavan.ADA.Common.ADChangeElem> pocketWriter, Ellavan.Auditing.Services.IPocketWriter<Ellavan.ADA.Common.ADChangeElem> backwardPocketWriter,
+            IAdNativeChangeProvider nativeChangeProvider, Ellavan.Common.Services.Threading.ICancellationTokenSource cancellationToken)
+            : base(collectorSettings, settings, adCollectorSettings, repository, logger, pocketWriter, backwardPocketWriter, nativeChangeProvider, cancellationToken)
+        {
+        }
+
         protected override IEventEntryHandlerFactory GetEventEntryHandlerFactory()
         {
             ScopeCommonSettings scopeItemSettings = settings.ScopeSettings;
@@ -104,6 +111,12 @@ namespace Ellavan.ADA.ActiveDirectory.ChangeProviders
     /// </summary>
     public class FullCollectionChangeProvider : AdFullCollectionDirSyncChangeProvider
     {
+        public FullCollectionChangeProvider(CollectorSettings collectorSettings, ActiveDirectoryCommonSettings settings, AdCollectorSettings adCollectorSettings, Repository repository,
+            NativeChangeProvider nativeChangeProvider, Ellavan.Auditing.Services.EllavanLogging.ILogger logger, Ellavan.Common.Services.Threading.ICancellationTokenSource cancellationToken)
+            : base(collectorSettings, settings, adCollectorSettings, repository, nativeChangeProvider, logger, cancellationToken)
+        {
+        }
+
         protected override IEventEntryHandlerFactory GetEventEntryHandlerFactory()
         {
             ScopeCommonSettings scopeItemSettings = settings.ScopeSettings;

@@ -1,5 +1,6 @@
 using Ellavan.AuditCore;
 using Ellavan.AuditCoreHelpers;
+using ConfigServerHelpers = Ellavan.AuditCoreHelpers.ConfigServerHelpers;
 using System;
 using System.Diagnostics;
 

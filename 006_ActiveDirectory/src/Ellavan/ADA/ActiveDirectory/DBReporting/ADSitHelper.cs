@@ -28,7 +28,7 @@ namespace Ellavan.ADA.ActiveDirectory.DBReporting
                 {
                     return null;
                 }
-                return new AuditDatabaseSnapshotService((CommonContainerConfiguration c) => new ActiveDirectoryBulkCopyManager(c));
+                return new AuditDatabaseSnapshotService((CommonContainerConfiguration c) => new ActiveDirectoryBulkCopyManager(c, System.Threading.Thread.CurrentThread.Priority));
             });
         }
 
@@ -77,7 +77,7 @@ namespace Ellavan.ADA.ActiveDirectory.DBReporting
                 {
                     foreach (string sessionItem in sessionItems)
                     {
-                        string itemName = SitDatabaseHelper.GetOriginalItemName(sessionItem);
+                        string itemName = SitDatabaseHelper.GetOriginalItemName(sessionItem, null);
                         if (!configuration.ScopeCommonSettings.Any((ScopeCommonSettings scope) => string.Compare(scope.Name, itemName, StringComparison.OrdinalIgnoreCase) == 0))
                         {
                             Trace.TraceInformation("Deleting item session " + sessionItem);

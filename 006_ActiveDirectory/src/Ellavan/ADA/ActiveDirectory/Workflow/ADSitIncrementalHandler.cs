@@ -17,6 +17,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Security.Principal;
+// Ellavan.ADA.Common (011) has an IChangeHandler too (the LDAP entry handlers); the change handlers here are 026's.
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 
 namespace Ellavan.ADA.ActiveDirectory.Workflow
 {
@@ -65,7 +67,7 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
       {
         try
         {
-          BulkCopyManager bulkCopyManager = new BulkCopyManager(DatabaseManager.CreateConnectionString(this._configuration.ReportingSettings), this._containerName, this._configuration.ContainerId, ImpersonationFactory.CreateSqlImpersonator(this._configuration.ReportingSettings));
+          BulkCopyManager bulkCopyManager = new BulkCopyManager(DatabaseManager.CreateConnectionString(this._configuration.ReportingSettings), this._containerName, this._configuration.ContainerId, Ellavan.Common.Services.Impersonation.ImpersonationFactory.CreateSqlImpersonator(this._configuration.ReportingSettings.UserName, this._configuration.ReportingSettings.Password, this._configuration.ReportingSettings.WindowsAuthentication));
           // The handle is keyed by SQL instance, database and this workflow's GUID, so syncs
           // against the same database run one at a time. The wait below is infinite.
           SingleInstance singleInstance = CommonSitHelper.CreateSitSyncHandle(this._configuration.ReportingSettings.SqlServerInstance, this._configuration.ReportingSettings.Database, new Guid(ADConstants.AD_SYNCED_WORKFLOW_GUID));
@@ -97,12 +99,12 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
                 case PwdExpiringMode.ByUserOnly:
                   expiringPropertyCreator = (IPwdExpiringPropertyCreator) new PwdExpiringCreatorByUserOnly();
                   break;
-                case PwdExpiringMode.ByMaxAge:
+                case PwdExpiringMode.ByPwdMaxAge:
                   expiringPropertyCreator = (IPwdExpiringPropertyCreator) new PwdExpiringCreatorByMaxAge(robj.MaxPwdAgeRaw);
                   break;
               }
               ILockedOutPropertyCreator lockedOutPropertyCreator = (ILockedOutPropertyCreator) null;
-              if (settings.LockedOutMode == LockedOutMode.ByDuration)
+              if (settings.LockedOutMode == LockedOutMode.ByLockoutDuration)
                 lockedOutPropertyCreator = (ILockedOutPropertyCreator) new LockedOutPropertyCreatorByDuration(robj.LockoutDurationRaw);
               SddlParser sddlParser = (SddlParser) null;
               // A forest-root domain resolves SID aliases against its own SID. A child domain uses

@@ -21,6 +21,8 @@ using Ellavan.Auditing.Services.EllavanLogging;
 using Ellavan.Auditing.Workflow;
 using Ellavan.Common.Services.Threading;
 using Ellavan.Common.StateInTimeUpload;
+// Ellavan.ADA.Common (011) has an IChangeHandler too (the LDAP entry handlers); the change handlers here are 026's.
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 
 namespace Ellavan.ADA.ActiveDirectory.Workflow
 {
@@ -122,7 +124,7 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
             // passed; without it the workflow only collects and saves settings.
             if (!string.IsNullOrEmpty(errorFileName))
             {
-                var updateStatusWorkItem = StatusActionFactory.CreateStatusWorkItem(logger, errorFileName, settings.ScopeSettings.Name, ChangeProviderType.ActiveDirectoryAnalyzer);
+                var updateStatusWorkItem = StatusActionFactory.CreateStatusWorkItem((ILoggerReader)logger, errorFileName, settings.ScopeSettings.Name, ChangeProviderType.ActiveDirectoryAnalyzer);
                 result.AddWorkItem(updateStatusWorkItem);
 
                 var serviceRecordsWorkItem = ServiceRecordsRetentionFactory.CreateWorkItem(settings, repository.ServiceRecordsDirectory, UntranslatableRes.ServiceRecordsFileAdAnalyzer);

@@ -1,3 +1,4 @@
+using System;
 using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.ActiveDirectoryModules;
 using Ellavan.ADA.DirSyncMatcher;
@@ -10,6 +11,11 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
 {
     public class AdBackwardAnalyzerScopeItemExecutionManager : AdCommonScopeItemExecutionManager
     {
+        public AdBackwardAnalyzerScopeItemExecutionManager(Guid containerId, Guid scopeId, string errorFileName)
+            : base(containerId, scopeId, errorFileName)
+        {
+        }
+
         /// <summary>
         /// Returns null when the scope is set to run in a single process, so no separate executor
         /// is created.

@@ -15,6 +15,8 @@ using Ellavan.ADA.Workflow.Common;
 using Ellavan.Auditing.Services.EllavanLogging;
 using Ellavan.Auditing.Workflow;
 using Ellavan.Common.Services.IO;
+// Ellavan.ADA.Common (011) has an IChangeHandler too (the LDAP entry handlers); the change handlers here are 026's.
+using IChangeHandler = Ellavan.ADA.Workflow.IChangeHandler;
 using HandlerImpl = ChangeHandlerFactory;
 
 namespace Ellavan.ADA.ActiveDirectory.Workflow
@@ -84,7 +86,7 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
             // Status and service record retention are added only when a status path is given.
             if (!string.IsNullOrEmpty(statusPath))
             {
-                var updateStatusWorkItem = StatusActionFactory.CreateStatusWorkItem(logger, statusPath, settings.ScopeSettings.Name, ChangeProviderType.ActiveDirectoryAnalyzer);
+                var updateStatusWorkItem = StatusActionFactory.CreateStatusWorkItem((ILoggerReader)logger, statusPath, settings.ScopeSettings.Name, ChangeProviderType.ActiveDirectoryAnalyzer);
                 result.AddWorkItem(updateStatusWorkItem);
 
                 var serviceRecordsWorkItem = ServiceRecordsRetentionFactory.CreateWorkItem(settings, repository.ServiceRecordsDirectory, UntranslatableRes.ServiceRecordsFileBackwardAdAnalyzer);

@@ -16,6 +16,14 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
         private ActiveDirectorySettings configuration;
         private CommonContainerConfiguration commonContainerConfiguration;
 
+        /// <summary>
+        /// The derived managers run one AD scope item; their records are tagged as Active Directory ones.
+        /// </summary>
+        protected AdCommonScopeItemExecutionManager(Guid containerId, Guid scopeId, string errorFileName, IServiceRecordsLoggerFactory serviceRecordsLoggerFactory = null)
+            : base(containerId, scopeId, Ellavan.ADA.Common.Logging.ChangeProviderType.ActiveDirectory, errorFileName, serviceRecordsLoggerFactory)
+        {
+        }
+
         protected ActiveDirectorySettings Configuration
         {
             get

@@ -135,7 +135,7 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
                         _forReport.Add(result.ScopeItem);
                     }
 
-                    var collectorSettingsManager = new CollectorSettingsManager(RepositoryFactory.CreateStaRepository(CommonContainerConfiguration.CommonSettings.AuditArchive, result.ScopeItem));
+                    var collectorSettingsManager = new CollectorSettingsManager(RepositoryFactory.CreateStaRepository(CommonContainerConfiguration.CommonSettings.AuditArchive, result.ScopeItem).RealTimeDirectory);
                     var collectorSettings = collectorSettingsManager.LoadCollectorSettings();
                     collectorSettings.Session = Session;
                     // The saved session must match the archive session so later state-in-time

@@ -1,3 +1,4 @@
+using System;
 using Ellavan.ADA.DirSyncMatcher.Workflow;
 using Ellavan.Common.Services;
 using Ellavan.Common.Services.Threading;
@@ -10,6 +11,11 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
     /// </summary>
     public class AdInitialScopeItemWorkflow : AdCommonScopeItemExecutionManager
     {
+        public AdInitialScopeItemWorkflow(Guid containerId, Guid scopeId, string errorFileName)
+            : base(containerId, scopeId, errorFileName)
+        {
+        }
+
         /// <summary>
         /// Abstract method. Defines the way custom ExecutionManagers will create executors.
         /// </summary>

@@ -25,7 +25,7 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
         /// <param name="logger">The logger.</param>
         /// <param name="errorFileName"></param>
         public AdLegacySingleProcessSynchronizedExecutor(ActiveDirectorySettings settings, ILogger logger, string errorFileName)
-            : base(ResourceStrings.GetString(536770216))
+            : base(settings.ScopeSettings.Id, ResourceStrings.GetString(536770216))
         {
             this._settings = settings;
             this._logger = logger;
@@ -42,7 +42,7 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
             var result = new Ellavan.Auditing.Workflow.Workflow(true);
 
             // Records this scope's Active Directory status using the shared error file.
-            result.AddWorkItem(StatusActionFactory.CreateStatusWorkItem(this._logger, this._errorFileName, this._settings.ScopeSettings.Name, ChangeProviderType.ActiveDirectory, null, true));
+            result.AddWorkItem(StatusActionFactory.CreateStatusWorkItem((ILoggerReader)this._logger, this._errorFileName, this._settings.ScopeSettings.Name, ChangeProviderType.ActiveDirectory, null, true));
 
             // Retention applies only to this scope's service records file kind.
             result.AddWorkItem(ServiceRecordsRetentionFactory.CreateWorkItem(_settings, _repository.ServiceRecordsDirectory, UntranslatableRes.ServiceRecordsFileAdAnalyzer));

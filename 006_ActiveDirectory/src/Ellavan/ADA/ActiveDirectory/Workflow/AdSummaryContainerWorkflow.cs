@@ -50,9 +50,9 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
             DataCollectionType dataCollectionType)
             : base(
             containerId,
-            new Guid(ProductInfo.ProductId),
+            ActiveDirectorySettings.ActiveDirectoryAuditedSystemGuid,
             subsystem,
-            RepositoryHelper.ConstructStatusDirectoryPath(containerId, new Guid(ProductInfo.ProductId)),
+            RepositoryHelper.ConstructStatusDirectoryPath(containerId, ActiveDirectorySettings.ActiveDirectoryAuditedSystemGuid),
             waitTimeout,
             new SummaryExecutionSyncPolicy(InstanceId, containerId))
         {
@@ -160,7 +160,7 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
                 }
                 var settingsManager = new CollectorSettingsManager(
                     RepositoryFactory.CreateStaRepository(
-                    CommonContainerConfiguration.CommonSettings.AuditArchive, result.ScopeItem));
+                    CommonContainerConfiguration.CommonSettings.AuditArchive, result.ScopeItem).RealTimeDirectory);
 
                 adCollectorSettings = settingsManager.LoadCollectorSettings();
                 adCollectorSettings.Session = Session;
@@ -222,9 +222,9 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
                 var resultStatus = ComponentsExecutionResultHelper.AggregateResults(
                         results.Select(e => e.ExecutionResult).ToList());
 
-                EventLogger.UpdateStatus(resultStatus.Status.GetLoggerStatus());
+                EventLogger.UpdateStatus(SummaryContainerHelper.GetLoggerStatus(resultStatus.Status));
 
-                var collectionState = resultStatus.GetCollectionState();
+                var collectionState = SummaryContainerHelper.GetCollectionState(resultStatus);
                 var workflowBuilder = new AdSummaryWorkflowBuilder(CommonContainerConfiguration.AuditSystemSettings, CommonContainerConfiguration.CommonSettings);
 
                 workflowBuilder.CreateWorkflow(results, collectionState).Run();

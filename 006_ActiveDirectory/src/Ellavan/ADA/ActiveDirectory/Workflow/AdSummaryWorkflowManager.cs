@@ -70,7 +70,7 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
 
             workflow.AddWorkItem(new CollectorWorkItem(null, lazyHandler));
 
-            var statusWorkItem = StatusActionFactory.CreateStatusWorkItem(_logger, _statusPath, _settings.ScopeSettings.Name, ChangeProviderType.ActiveDirectory, subtasksStatusLoader, true);
+            var statusWorkItem = StatusActionFactory.CreateStatusWorkItem((ILoggerReader)_logger, _statusPath, _settings.ScopeSettings.Name, ChangeProviderType.ActiveDirectory, subtasksStatusLoader, true);
             workflow.AddWorkItem(statusWorkItem);
 
             var realTimeLogManager = new LogFilesRetentionManager(

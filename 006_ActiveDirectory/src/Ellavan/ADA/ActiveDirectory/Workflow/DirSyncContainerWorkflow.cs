@@ -18,9 +18,9 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
 
         public DirSyncContainerWorkflow(Guid containerId, string subsystemName, TimeSpan timeout)
             : base(containerId,
-                  new Guid(ProductInfo.ProductId),
+                  ActiveDirectorySettings.ActiveDirectoryAuditedSystemGuid,
                   subsystemName,
-                  Common.Repository.RepositoryHelper.ConstructStatusDirectoryPath(containerId, new Guid(ProductInfo.ProductId)),
+                  Common.Repository.RepositoryHelper.ConstructStatusDirectoryPath(containerId, ActiveDirectorySettings.ActiveDirectoryAuditedSystemGuid),
                   timeout)
         {
             _waitTimeout = timeout;

@@ -1,3 +1,4 @@
+using System;
 using Ellavan.ADA.Common.Settings;
 using Ellavan.ADA.DirSyncMatcher;
 using Ellavan.Auditing.Services.EllavanLogging;
@@ -8,6 +9,11 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
 {
 	public class DirSyncScopeItemWorkflow : AdCommonScopeItemExecutionManager
 	{
+		public DirSyncScopeItemWorkflow(Guid containerId, Guid scopeId, string errorFileName)
+			: base(containerId, scopeId, errorFileName)
+		{
+		}
+
 		protected override SynchronizedExecutor CreateExecutor()
 		{
 			var collectorSettings = new AdCollectorSettingsManager(Configuration.CommonSettings.AuditArchive.ShortTermArchivePath, Configuration.ScopeSettings.Name);

@@ -8,6 +8,7 @@ using Ellavan.Auditing.Workflow;
 using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.Repository;
 using Ellavan.ADA.Workflow.Common;
+using Ellavan.Auditing.Constants;
 using RegistryKeys = Ellavan.ADA.Common.Registry.RegistryKeys;
 
 namespace Ellavan.ADA.ActiveDirectory.Workflow
@@ -39,9 +40,9 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
 
 		protected override WorkflowComponent CreateWorkflowComponent(Ellavan.AuditCoreHelpers.ConfigurationDataModel.ScopeCommonSettings scopeItem)
 		{
-			string scopeCollectCurrDomain = RegistryMethods.GetRegistryKey(scopeItem.Name, string.Empty, RegistryKeys.CollectCurrentDomain.ToString());
-			string scopeCollectRootDomain = RegistryMethods.GetRegistryKey(scopeItem.Name, string.Empty, RegistryKeys.CollectRootDomain.ToString());
-			string scopeEventTimeout = RegistryMethods.GetRegistryKey(scopeItem.Name, string.Empty, RegistryKeys.EventTimeout.ToString());
+			string scopeCollectCurrDomain = RegistryMethods.GetRegistryKey(scopeItem.Name, string.Empty, RegistryKeys.CollectLogsCurrentDomain.ToString());
+			string scopeCollectRootDomain = RegistryMethods.GetRegistryKey(scopeItem.Name, string.Empty, RegistryKeys.CollectLogsRootDomain.ToString());
+			string scopeEventTimeout = RegistryMethods.GetRegistryKey(scopeItem.Name, string.Empty, RegistryKeys.CollectLogsTimeout.ToString());
 
 			var settingsFromRegKeyManager = new EventCollectorSettingsManager(CommonContainerConfiguration.CommonSettings.AuditArchive.ShortTermArchivePath, scopeItem.Name);
 			EventCollectorSettings eventCollectorSettings = settingsFromRegKeyManager.GetSettings();

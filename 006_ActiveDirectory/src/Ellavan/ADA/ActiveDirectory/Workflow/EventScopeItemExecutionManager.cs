@@ -1,3 +1,4 @@
+using System;
 using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.EventCollector;
 using Ellavan.ADA.Common.Registry;
@@ -18,6 +19,11 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
 	/// </summary>
 	public class EventScopeItemExecutionManager : AdCommonScopeItemExecutionManager
 	{
+		public EventScopeItemExecutionManager(Guid containerId, Guid scopeId, string errorFileName)
+			: base(containerId, scopeId, errorFileName)
+		{
+		}
+
 		protected override SynchronizedExecutor CreateExecutor()
 		{
 			var collectorSettings = new AdCollectorSettingsManager(Configuration.CommonSettings.AuditArchive.ShortTermArchivePath, Configuration.ScopeSettings.Name);

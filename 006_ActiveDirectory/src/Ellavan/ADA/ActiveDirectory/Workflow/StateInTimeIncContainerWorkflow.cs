@@ -7,6 +7,9 @@ using Ellavan.Auditing.Workflow;
 using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.Repository;
 using Ellavan.ADA.Workflow.Common;
+using Ellavan.Auditing.Constants;
+// 011 has a StateInTimeSettings too; the container's audit system settings hold this one.
+using StateInTimeSettings = Ellavan.AuditCoreHelpers.ConfigurationDataModel.StateInTimeSettings;
 using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
 
 namespace Ellavan.ADA.ActiveDirectory.Workflow

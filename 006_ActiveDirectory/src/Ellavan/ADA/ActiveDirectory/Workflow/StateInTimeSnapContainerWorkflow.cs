@@ -14,6 +14,16 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
 {
 	public class StateInTimeSnapContainerWorkflow : AdContainerCommonWorkflow
 	{
+		public StateInTimeSnapContainerWorkflow(Guid containerId, string subsystemName, TimeSpan timeout)
+			: base(
+				containerId,
+				new Guid(Ellavan.Auditing.Constants.SubsystemIDs.AD_Collector_Id),
+				subsystemName,
+				RepositoryHelper.ConstructStatusDirectoryPath(containerId, new Guid(Ellavan.Auditing.Constants.SubsystemIDs.AD_Collector_Id)),
+				timeout)
+		{
+		}
+
 		protected override void LogStop()
 		{
 			//  ignore
@@ -58,7 +68,7 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
 			catch (Exception ex)
 			{
 				Trace.TraceError(string.Format(Resources.Messages.SitUploaderErorr, ex));
-				this.LogWarning(Resources.Messages.SqlUploadIssue + ex.Message);
+				this.LogWarning(Resources.Messages.SqlUploadIssue + ex.Message, string.Empty);
 			}
 
 		}

@@ -1,3 +1,4 @@
+using System;
 using Ellavan.ADA.DirSyncMatcher;
 using Ellavan.Common.Services.Threading;
 using Ellavan.Auditing.Workflow;
@@ -6,6 +7,11 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
 {
     public class StateInTimeSnapScopeItemWorkflow : AdCommonScopeItemExecutionManager
     {
+        public StateInTimeSnapScopeItemWorkflow(Guid containerId, Guid scopeId, string errorFileName)
+            : base(containerId, scopeId, errorFileName)
+        {
+        }
+
         /// <summary>
         /// Snapshot executor for one scope, built from the container and scope settings.
         /// </summary>

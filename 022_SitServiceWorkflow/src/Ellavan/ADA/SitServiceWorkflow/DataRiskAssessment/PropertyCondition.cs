@@ -7,6 +7,10 @@ namespace Ellavan.ADA.SitServiceWorkflow.DataRiskAssessment
     {
         private string _propertyName;
 
+        public PropertyCondition()
+        {
+        }
+
         public PropertyCondition(string propertyName)
         {
             PropertyName = propertyName;

@@ -7,9 +7,13 @@ using Ellavan.ADA.AuditDataModel;
 using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.IO;
 using Ellavan.ADA.Common.IO.Serialization;
+using Ellavan.ADA.Common.Logging;
+using Ellavan.ADA.Common.NodeHelpers;
 using Ellavan.ADA.Common.Repository;
 using Ellavan.ADA.Common.Utils;
+using Ellavan.Auditing.Services.EllavanLogging;
 using Ellavan.Auditing.Workflow;
+using Ellavan.Common.Services;
 using Ellavan.Common.Reporting.MailNotification.Common;
 using Ellavan.Common.Services.Time;
 
@@ -68,6 +72,82 @@ namespace Ellavan.ADA.Workflow.Common
         {
             var fileName = ChangesDumps.GetDumpFileName(auditedApplication, date);
             return new CachedBinaryBuffer<T>(Path.Combine(directory, fileName), new ADCRDeserializationBinder());
+        }
+
+        /// <summary>
+        /// The handler that uploads the run's buffer to the audit core, then the backups left in
+        /// the backup folder by earlier runs. Missing from the tree; written from its callers
+        /// (006, 015, 017) and the private helpers below. Inferred: the backup folder is the
+        /// audit archive directory the callers pass; the batch size and retry policy come from the
+        /// configuration's MetaInformation; when the upload fails, the run's changes are kept in a
+        /// backup buffer in that folder for the next run, and the failure is logged.
+        /// </summary>
+        public static IChangeHandler CreateAuditCoreHandler<T>(IAuditSystemConfiguration cfg, AuditCoreChangesConverter converter, Session session,
+            DateTime startTime, eSessionProvider provider, ChangeProviderType type, IBuffer<T> buffer, string auditArchiveDirectory, ILogger logger) where T : IChange
+        {
+            Directory.CreateDirectory(auditArchiveDirectory);
+            var executor = new TimeoutExecutor(new AttemptTimeoutService(CreateTimeoutSettings(cfg.MetaInformation)).GetAttemptTimeout);
+            var uploader = new AuditCoreChangesUploader<T>(converter, cfg.MetaInformation.ActivityRecordUploadBatchSize, null, null, executor);
+            var backupUploader = CreateAuditCoreBackupChangesUploader(auditArchiveDirectory, provider, session, uploader);
+            var contextName = type.ToString();
+            var handler = new AuditCoreChangesHandler<T>(buffer, contextName, session, uploader, backupUploader);
+            return new BackupOnFailureHandler<T>(handler, buffer, contextName,
+                () => CreateBufferForChangesBackup<T>(auditArchiveDirectory, startTime, provider, session.AuditSystem),
+                e => logger.LogRecord(new ServiceRecord(e.Message, session.AuditItemValue, Status.Failure, contextName)));
+        }
+
+        /// <summary>
+        /// Inferred (see CreateAuditCoreHandler): on a failed upload, copies what is left in the
+        /// live buffer to a backup buffer, clears the live one, logs the failure and rethrows it.
+        /// </summary>
+        private sealed class BackupOnFailureHandler<T> : IChangeHandler where T : IChange
+        {
+            private readonly IChangeHandler _inner;
+            private readonly IBuffer<T> _buffer;
+            private readonly string _contextName;
+            private readonly Func<IBuffer<T>> _createBackup;
+            private readonly Action<Exception> _log;
+
+            public BackupOnFailureHandler(IChangeHandler inner, IBuffer<T> buffer, string contextName, Func<IBuffer<T>> createBackup, Action<Exception> log)
+            {
+                _inner = inner;
+                _buffer = buffer;
+                _contextName = contextName;
+                _createBackup = createBackup;
+                _log = log;
+            }
+
+            public void Process(IEnumerable<IChange> changes)
+            {
+                try
+                {
+                    _inner.Process(changes);
+                }
+                catch (Exception e)
+                {
+                    Trace.TraceError("Audit core upload failed, keeping changes for the next run: {0}", e);
+                    _log(e);
+                    var items = new List<T>();
+                    using (var context = _buffer.CreateBufferContext(_contextName))
+                    {
+                        while (!context.EndOfContext)
+                        {
+                            var item = context.Read();
+                            if (item != null && item.Item != null)
+                            {
+                                items.Add(item.Item);
+                            }
+                        }
+                    }
+                    if (items.Count > 0)
+                    {
+                        _createBackup().Write(items);
+                    }
+                    _buffer.Clear();
+                    // The conveyor still hears of the failure.
+                    throw;
+                }
+            }
         }
 
         /// <summary>

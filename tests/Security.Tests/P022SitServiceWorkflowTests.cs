@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Ellavan.ADA.SitServiceWorkflow.DataRiskAssessment;
+using Ellavan.AuditCore;
+using Xunit;
+
+namespace Security.Tests
+{
+    [Collection("AuditCoreData")]
+    public class P022SitServiceWorkflowTests : AuditCoreTestBase
+    {
+        /// <summary>Stands for the "AcSitServiceWorkflowAgent" service: keeps what it receives.</summary>
+        class Agent : IRequestProcessor
+        {
+            public readonly List<IACNode> Requests = new List<IACNode>();
+            public IACNode ProcessRequest(IACNode request) { lock (Requests) Requests.Add(request); return ACNodeFactory.CreateNode("Ok"); }
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public void RiskReport_ReachesTheAgentThroughTheBroker_WithoutAMaxValueWhereThereIsNoLimit()
+        {
+            var instanceId = Guid.NewGuid();
+            var senderType = typeof(RiskResult).Assembly.GetType("RiskReportSender", true);
+            var sender = Activator.CreateInstance(senderType, instanceId);
+            var time = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+            var results = new List<RiskResult>
+            {
+                new RiskResult { Name = "StaleUsers", Value = 3, MaxValue = 10, CollectionTime = time },
+                new RiskResult { Name = "EmptyGroups", Value = 2, MaxValue = -1, CollectionTime = time },
+            };
+
+            var agent = new Agent();
+            using (CServiceManager.RegisterACService(agent, "AcSitServiceWorkflowAgent"))
+                senderType.GetMethod("SendReport").Invoke(sender, new object[] { results });
+
+            var request = Assert.Single(agent.Requests);
+            Assert.Equal("AC_Request_Processing", request.Name);
+            var report = Assert.Single(request.Children);
+            Assert.Equal("CS_ADA_RiskAssessment_Results", report.NodeType);
+            Assert.Equal(instanceId.ToString(), report.GetAttributeString("instanceId").Trim('{', '}'), StringComparer.OrdinalIgnoreCase);
+            var byName = report.Children.ToDictionary(c => c.Name);
+            Assert.Equal(new[] { "EmptyGroups", "StaleUsers" }, byName.Keys.OrderBy(k => k));
+            Assert.Equal(3, byName["StaleUsers"].GetAttributeInt32("RiskValue"));
+            Assert.Equal(10, byName["StaleUsers"].GetAttributeInt32("MaxValue"));
+            Assert.False(byName["EmptyGroups"].AttributeExists("MaxValue"));
+        }
+    }
+}
