@@ -27,6 +27,11 @@ namespace Ellavan.Auditing.Workflow
         Succsessfull = Completed,
         Warning = CompletedPartially,
         Error = Failed,
-        Fail = Failed
+        Fail = Failed,
+
+        /// <summary>
+        /// 101's AzureActivityCommandHandler: a container run ended by its timeout. A new value.
+        /// </summary>
+        Interrupted = 4
     }
 }

@@ -35,6 +35,14 @@ public enum DelayType
     VerySlowProcessed = TimedOut,
     MergedWithObjectProcessedLater = NotYetInAuditLog,
     MergedWithSummaryData = Summary,
+
+    /// <summary>
+    /// 101's flags (Teams matching): a change known to arrive late, which its matching manager
+    /// waits longer for, and a Teams change on a guest user, which TeamsRealTimeProvider marks.
+    /// New bits.
+    /// </summary>
+    Long = 64,
+    GuestCreated = 128,
 }
 
 public enum Origination
@@ -49,7 +57,15 @@ public enum Origination
 	AzureAd = AzureActiveDirectory,
 	LocalActiveDirectory = ActiveDirectory,
 	OnPrem = ActiveDirectory,
-	OnPremise = ActiveDirectory
+	OnPremise = ActiveDirectory,
+
+	/// <summary>
+	/// 101's TeamsRealTimeProvider sorts Teams changes by these: those from the audit log
+	/// (Management API) and those from MS Graph. New values (its change creator tags its own
+	/// changes AzureAd).
+	/// </summary>
+	AuditGeneral = 3,
+	MsGraph = 4
 }
 
 /// <summary>
@@ -146,5 +162,14 @@ public enum DetailValueType
 	Resolved,
 	SingleProperty,
 	MultipleProperty,
+
+	/// <summary>
+	/// 101's kinds: an object detail (ChangeConverter writes its name only) and a collection
+	/// detail (written with its first old and new value): new values. Its Teams change creator's
+	/// role member lists are multi-valued details: an alias.
+	/// </summary>
+	Object,
+	Collection,
+	Array = MultiValued,
 }
 } // namespace

@@ -39,6 +39,9 @@ namespace Ellavan.Common.AzureApi.GraphApi.Models.MsGraphDataModel
         users = User,
         groups = Group,
         organization = OrganizationInfo,
-        directoryroles = DirectoryRoles
+        directoryroles = DirectoryRoles,
+
+        // Added: the kind 101's TeamsDiffWorkflowFactory keeps the Teams delta link for (new value).
+        Teams = 15
     }
 }
