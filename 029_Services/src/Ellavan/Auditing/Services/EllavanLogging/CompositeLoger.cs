@@ -1,9 +1,8 @@
 namespace Ellavan.Auditing.Services.EllavanLogging
 {
     /// <summary>
-    /// Missing from this assembly; written in the shape of 011's Ellavan.ADA.Common.Logging
-    /// CompositeLoger for 102's callers. Hands each record to every logger it was built with, in
-    /// order.
+    /// Missing from the tree; written from its callers (011's ModuleLoggerFactory, 006, 015, 017,
+    /// 026, 102). Hands each record to every logger it was built with, in order.
     /// </summary>
     public class CompositeLoger : ILogger
     {
