@@ -7,6 +7,11 @@ namespace Ellavan.ADA.ActiveDirectory.Services
     [Serializable]
     public class Group : SecurityPrincipal
     {
+        /// <summary>
+        /// The type name a security group carries (RecipientTypeDetails of a group principal).
+        /// </summary>
+        public const string GroupType = "Group";
+
         Collection<SecurityPrincipal> _members = new Collection<SecurityPrincipal>();
         public Collection<SecurityPrincipal> Members
         {

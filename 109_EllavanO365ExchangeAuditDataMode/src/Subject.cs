@@ -199,6 +199,26 @@ namespace Ellavan.O365.ExchangeAuditDataModel
         /// <summary>
         /// Property name only is filled.
         /// </summary>
-        PropertyNameOnly
+        PropertyNameOnly,
+        /// <summary>
+        /// Value type not known; the detail is kept even with an empty value.
+        /// </summary>
+        Unknown,
+        /// <summary>
+        /// The values of a collection property are collected into one detail.
+        /// </summary>
+        CollectPropertyValue,
+        /// <summary>
+        /// Plain value, not changed by conversion.
+        /// </summary>
+        NoChanges,
+        /// <summary>
+        /// The value is the unique id of an entry.
+        /// </summary>
+        EntryPropertyUid,
+        /// <summary>
+        /// The value is a localizable string.
+        /// </summary>
+        LocalizableString
     }
 }
