@@ -25,6 +25,8 @@ namespace ADCRLib
 
         [XmlIgnore]
         public object ProviderInnerObject { get; set; }
+
+        public string Description { get; set; }
     }
 
     public class coll_sess : IChangeReporterSessionProvider

@@ -25,7 +25,8 @@ namespace ChangeReporterProviderExample
             new[] { "GP", "EllaVan.GPChangeReporterProvider", "GPO", "GPCRConfiguration" },
             new[] { "ELM", "EllaVan.ELMChangeReporterProvider", "ELM", "ELMConfiguration" },
             new[] { "VMware", "EllaVan.VMI3ChangeReporterProvider", "VMI3", "VMICRConfiguration" },
-            new[] { "FS", "EllaVan.FSChangeReporterProvider", "FS", "FSConfiguration" }
+            new[] { "FS", "EllaVan.FSChangeReporterProvider", "FS", "FSConfiguration" },
+            new[] { "PEN", "EllaVan.PENProvider", "PEN_Provider", "PENConfiguration" }
         };
 
         [STAThread]

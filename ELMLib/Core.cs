@@ -375,6 +375,8 @@ namespace ELMLib
         [XmlIgnore] public string FileName { get; set; }
         /// <summary>ELM keeps its computers in Computers; nothing more goes with the run.</summary>
         [XmlIgnore] public object ProviderInnerObject => null;
+        /// <summary>ELM keeps no description of a run.</summary>
+        [XmlIgnore] public string Description => null;
 
         /// <summary>Adds the state of one log of one server; a non-zero code is an error, 7700-7999 a warning.</summary>
         public void AddRecord(string eventFileName, string errorText, string server, string eventLog, int errorCode)

@@ -67,6 +67,8 @@ namespace EllaVan.ChangeReporterConfigurator
         public string UserName { get; set; } = string.Empty;
         public bool UseSmtpAuthChecked { get; set; }
         public string FIPSUnencryptedUserPassword { get; set; } = string.Empty;
+        /// <summary>The same password under the name 137 reads it by.</summary>
+        public string UnencryptedUserPassword { get { return FIPSUnencryptedUserPassword; } set { FIPSUnencryptedUserPassword = value; } }
         public bool UseSSL { get; set; }
         public bool UseSSLImpliced { get; set; }
     }

@@ -12,6 +12,8 @@ namespace EllaVan.ChangeReporterConfigurator
         /// <summary>The name as the console passes it to providers (sessioninterfaces.Shared_Methods decodes it).</summary>
         public string Name { get; set; }
         public string DisplayName { get; set; }
+        /// <summary>The name of the managed object's type (137 tells an organizational unit by it); empty where none is set.</summary>
+        public string TypeName { get; set; } = string.Empty;
         /// <summary>The account the managed object's tasks run as.</summary>
         public string CurrentAccountName { get; set; }
         public string CurrentAccountPassword { get; set; }

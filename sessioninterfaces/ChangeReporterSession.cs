@@ -24,6 +24,10 @@ namespace sessioninterfaces
         // The VMware VI3 change-reporter provider (164), as 011's espVMI3.
         VMI3 = 90,
         // The file-server change-reporter provider (092), as 011's espFSCR; its files name it four ways.
+        // The password expiration notifier (137), as 011's espPen; its files name it three ways.
+        PEN_Provider = 80,
+        PasswordExpirationsProvider = PEN_Provider,
+        PENInventoryDB = PEN_Provider,
         FS = 40,
         FileSystem = FS,
         FSChReporter = FS,
@@ -53,7 +57,9 @@ namespace sessioninterfaces
         Completed,
         Aborted,
         Unfinished,
-        Failed
+        Failed,
+        // A run still going (137's session page).
+        InProgress
     }
 
     public interface IChangeReporterSession
@@ -66,6 +72,8 @@ namespace sessioninterfaces
         eSessionProvider Provider { get; }
         /// <summary>What the provider keeps with the run (092, 139: its computers, an IComputerList).</summary>
         object ProviderInnerObject { get; }
+        /// <summary>What the run did, in words (137's session page); null where the provider keeps none.</summary>
+        string Description { get; }
     }
 
     public interface IChangeReporterSessionProvider

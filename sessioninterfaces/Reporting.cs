@@ -21,6 +21,12 @@ namespace sessioninterfaces
         {
             get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "EllaVan", "Change Reporter", "Reports"); }
         }
+
+        /// <summary>The machine's configuration repository, where the providers keep their sessions (137; as EllaVan.ChangeReporterConfigurator.Repository.GetConfigurationRepositary(true)).</summary>
+        public static string GetChangeReporterRepositoryPath()
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "EllaVan");
+        }
     }
 
     public static class Reporting

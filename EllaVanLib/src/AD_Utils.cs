@@ -8,7 +8,7 @@ using Ellavan.Common.Services.IO;
 
 namespace EllaVanLib
 {
-    public static class AD_Utils
+    public static partial class AD_Utils
     {
         public static string EscapeString(string str)
         {

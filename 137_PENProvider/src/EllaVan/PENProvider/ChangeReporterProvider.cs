@@ -206,7 +206,7 @@ namespace EllaVan.PENProvider
 			// Replaces any session provider set earlier, so later DeleteSession calls use this
 			// store.
 			sessionProv = new PENLib.SessionsNMC();
-			sessionProv.Initialize(EllaVan.ChangeReporterConfigurator.ConfigurationSettings.
+			sessionProv.Initialize(sessioninterfaces.ConfigurationSettings.
 				GetChangeReporterRepositoryPath(),
 				sessioninterfaces.Shared_Methods.ConvertEncodedManObjNameToNormal(clientProxy.ManagedObjectName),
 				_prov);

@@ -15,6 +15,7 @@ namespace EllaVan.PENProvider.Forms
     using EllaVanLib.DirectoryObjectPicker;
     using PENLib;
     using PENLib.Utils;
+    using ADCRLib.Providers;
 
     /// <summary>
     /// Provides form view control from Password Expiration Notifier provider
@@ -1151,7 +1152,7 @@ namespace EllaVan.PENProvider.Forms
         {
             if (objClientProxy == null)
                 objClientProxy = objFormView.ClientProxy;
-            ProviderSetupDialog dlg = new ProviderSetupDialog(objClientProxy, objPenConfigurator, pbLogo);
+            PenConfigurationForm dlg = new PenConfigurationForm(objClientProxy, objPenConfigurator, pbLogo);
             dlg.ShowDialog();
         }
         #endregion

@@ -1006,7 +1006,7 @@ namespace EllaVan.PENProvider.Forms
         }
         private void btnAccount_Click(object sender, EventArgs e)
         {
-            var setupDialog = new ProviderSetupDialog(m_proxy, m_PENConfigurator, null);
+            var setupDialog = new PenConfigurationForm(m_proxy, m_PENConfigurator, null);
             setupDialog.ShowDialog();
         }
         /// <summary>
@@ -1093,7 +1093,7 @@ namespace EllaVan.PENProvider.Forms
                 DisableRegAdvOptions();
                 return;
             }
-            AD_Utils.EditList(m_PENConfigurator.Configuration.lstOUs, DirectoryObjectPicker.SelectionDialogType.OrganizationalUnit, false, ResourceStrings.GetLocalizedText07());
+            AD_Utils.EditList(m_PENConfigurator.Configuration.lstOUs, EllaVanLib.DirectoryObjectPicker.SelectionDialogType.OrganizationalUnit, false, ResourceStrings.GetLocalizedText07());
             if (m_PENConfigurator.Configuration.lstOUs.Count == 0)
             {
                 // Unchecking raises checkBoxOU_CheckedChanged, which clears bFilterByOU and saves

@@ -1,0 +1,11 @@
+// Stand-in for the obfuscator's string decoder, which is not in this part's tree: nothing is
+// decoded here, DecodeString returns the key's number as text.
+using System.Globalization;
+
+internal static class StringDecoder
+{
+    internal static string DecodeString(int id)
+    {
+        return id.ToString(CultureInfo.InvariantCulture);
+    }
+}
