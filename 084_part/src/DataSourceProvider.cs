@@ -119,8 +119,8 @@ internal sealed class DataSourceProvider
         var dataSourceType = FileServersSupportedDataSources.Type;
         var monitoringPlanItemFilters = new FileServersDdcSupportedMonitoringPlanItemTypes();
 
-        // This reader is shared by the configuration reader, the notification managers and every
-        // version validator. They all see the same settings source for this data source type.
+        // This reader feeds the configuration reader. The notification managers, every version
+        // validator and the settings observer read the same core settings file through fileReader.
         var reader = new DataClassificationSettingsReader(fileReader, dataSourceType, monitoringPlanItemFilters, log);
 
         // One object acts as both the session status reader and writer. It is passed twice to
@@ -144,11 +144,11 @@ internal sealed class DataSourceProvider
         var objectsCountByClassesDataWriter = new FileServersObjectsCountByClassesDataWriter(tableNameAccessor);
         // Two separate FileServerNotificationsReader instances fill the two notification roles.
         // The SharePoint factories pass one instance twice.
-        var smartNotificationManager = new SmartEventLogger(logger, new SmartNotificationManager(reader, new FileServerNotificationsReader(log), new FileServerNotificationsReader(log)));
+        var smartNotificationManager = new SmartEventLogger(logger, new SmartNotificationManager(fileReader, new FileServerNotificationsReader(log), new FileServerNotificationsReader(log)));
         var throttlingNotificationsReader = new ThrottlingNotificationsReader(log);
         // Throttling notifications wrap the smart event logger and use their own manager, where
         // one ThrottlingNotificationsReader fills both roles.
-        var throttlingLogger = new ThrottlingCommonEventLogger(smartNotificationManager, new SmartNotificationManager(reader, throttlingNotificationsReader, throttlingNotificationsReader));
+        var throttlingLogger = new ThrottlingCommonEventLogger(smartNotificationManager, new SmartNotificationManager(fileReader, throttlingNotificationsReader, throttlingNotificationsReader));
 
         var folderPathSplitter = new FileServersFolderPathSplitter();
         var objectsCountByClasses = new FileServersObjectsCountByClasses();
@@ -168,7 +168,7 @@ internal sealed class DataSourceProvider
         // This validator feeds only the worker controller given to the events observer. The
         // observer's own validator argument and the settings observer's worker controller each
         // come from a separate CreateVersionValidator call.
-        var versionValidator = factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader);
+        var versionValidator = factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader);
         // The generic writer and reader wrap the file server SQL implementations. The matcher
         // works through these wrappers, while the raw SQL reader is not registered.
         var dataClassificationDataWriter = new DataClassificationDataWriter(fileServersDataClassificationSqlDataWriter, configuration);
@@ -181,20 +181,20 @@ internal sealed class DataSourceProvider
         var eventsObserver = new FileServersDataClassificationEventsObserver(configuration, sitDataMatcher, statusReader, statusReader, factory.CreateWorkerController(versionValidator),
             factory.CreateMemoryManagement(configuration),
             factory.CreateSitStatusReader(dataSourceType, settingsReader, settingsReader),
-            factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader), dataDiscoveryDataSourceSupportedProperties, log, throttlingLogger);
+            factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader), dataDiscoveryDataSourceSupportedProperties, log, throttlingLogger);
         var subscription = new FileServersSitStatusSubscription(dataSourceType, log);
         // The settings observer receives the events observer, the subscription and its own worker
         // controller. For this reason it is built last, after all of them.
         var observer = new DataClassificationSettingsEventsObserver(configuration,
                                                            eventsObserver,
-                                                           factory.CreateWorkerController(factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader)),
-                                                           dataConfigurationReader, reader, subscription, monitoringPlanItemFilters, log);
+                                                           factory.CreateWorkerController(factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader)),
+                                                           dataConfigurationReader, fileReader, subscription, monitoringPlanItemFilters, log);
         // Registers the objects built above. A setter that is not called leaves that service unset
         // in the bundle.
         var services = new DataClassificationServices();
         services.SetSubscription(subscription);
         services.SetDiscoveryConfigurationReader(dataConfigurationReader);
-        services.SetDiscoveryCoreSettingsReader(reader);
+        services.SetDiscoveryCoreSettingsReader(fileReader);
         services.SetSitSessionStatusReader(settingsReader);
         services.SetSitSessionStatusWriter(settingsReader);
         services.SetStatusReader(statusReader);
@@ -251,9 +251,9 @@ internal sealed class DataSourceProvider
         var dataConfigurationReader = new DataDiscoveryConfigurationReader(reader);
 
         var notificationsReader = new SharePointNotificationsReader(log);
-        var smartEventLogger = new SmartEventLogger(logger, new SmartNotificationManager(reader, notificationsReader, notificationsReader));
+        var smartEventLogger = new SmartEventLogger(logger, new SmartNotificationManager(fileReader, notificationsReader, notificationsReader));
         var throttlingNotificationsReader = new ThrottlingNotificationsReader(log);
-        var throttlingLogger = new ThrottlingCommonEventLogger(smartEventLogger, new SmartNotificationManager(reader, throttlingNotificationsReader, throttlingNotificationsReader));
+        var throttlingLogger = new ThrottlingCommonEventLogger(smartEventLogger, new SmartNotificationManager(fileReader, throttlingNotificationsReader, throttlingNotificationsReader));
 
         var configuration = dataConfigurationReader.ReadConfiguration();
         // folderClassifications fills two parameter positions of this writer. It also stands in
@@ -265,7 +265,7 @@ internal sealed class DataSourceProvider
         // DataObjectsRequirementsDescriptor.
         var dataObjectsRequirementsDescriptor = new SharePointDataObjectsRequirementsDescriptor(folderClassifications, sharePointDataClassificationSqlDataReader, configuration, log);
         var factory = new DataMatcherFactory(log);
-        var versionValidator = factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader);
+        var versionValidator = factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader);
         var dataClassificationDataWriter = new DataClassificationDataWriter(sharePointDataClassificationSqlDataWriter, configuration);
         var dataClassificationDataReader = new DataClassificationDataReader(sharePointDataClassificationSqlDataReader, configuration);
         // The matcher also receives the raw SQL writer next to the wrapped writer, and a
@@ -274,18 +274,18 @@ internal sealed class DataSourceProvider
         var eventsObserver = new SharePointDataClassificationEventsObserver(configuration, sitDataMatcher, statusReader, statusReader, factory.CreateWorkerController(versionValidator),
             factory.CreateMemoryManagement(configuration),
             factory.CreateSitStatusReader(dataSourceType, settingsReader, settingsReader),
-            factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader),
+            factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader),
             dataDiscoveryDataSourceSupportedProperties, log,
             throttlingLogger);
         var subscription = new SharePointSitStatusSubscription(dataSourceType, log);
         var observer = new DataClassificationSettingsEventsObserver(configuration, 
                                                            eventsObserver,
-                                                           factory.CreateWorkerController(factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader)),
-                                            dataConfigurationReader, reader, subscription, monitoringPlanItemFilters, log);
+                                                           factory.CreateWorkerController(factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader)),
+                                            dataConfigurationReader, fileReader, subscription, monitoringPlanItemFilters, log);
         var services = new DataClassificationServices();
         services.SetSubscription(subscription);
         services.SetDiscoveryConfigurationReader(dataConfigurationReader);
-        services.SetDiscoveryCoreSettingsReader(reader);
+        services.SetDiscoveryCoreSettingsReader(fileReader);
         services.SetSitSessionStatusReader(settingsReader);
         services.SetSitSessionStatusWriter(settingsReader);
         services.SetStatusReader(statusReader);
@@ -346,9 +346,9 @@ internal sealed class DataSourceProvider
         var dataConfigurationReader = new DataDiscoveryConfigurationReader(reader);
 
         var notificationsReader = new SharePointOnlineNotificationsReader(log);
-        var smartEventLogger = new SmartEventLogger(logger, new SmartNotificationManager(reader, notificationsReader, notificationsReader));
+        var smartEventLogger = new SmartEventLogger(logger, new SmartNotificationManager(fileReader, notificationsReader, notificationsReader));
         var throttlingNotificationsReader = new ThrottlingNotificationsReader(log);
-        var throttlingLogger = new ThrottlingCommonEventLogger(smartEventLogger, new SmartNotificationManager(reader, throttlingNotificationsReader, throttlingNotificationsReader));
+        var throttlingLogger = new ThrottlingCommonEventLogger(smartEventLogger, new SmartNotificationManager(fileReader, throttlingNotificationsReader, throttlingNotificationsReader));
 
         var configuration = dataConfigurationReader.ReadConfiguration();
         // Unlike the on-premises SharePoint writer, this writer does not take
@@ -357,14 +357,14 @@ internal sealed class DataSourceProvider
         var sharePointDataClassificationSqlDataReader = new SharePointDataClassificationSqlDataReader(configuration, tableNameAccessor, queryBuilder, dataRecordConvertor, folderClassifications, log, new SharePointDataObjectsSqlDataRecordFields());
         var dataObjectsRequirementsDescriptor = new SharePointDataObjectsRequirementsDescriptor(folderClassifications, sharePointDataClassificationSqlDataReader, configuration, log);
         var factory = new DataMatcherFactory(log);
-        var versionValidator = factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader);
+        var versionValidator = factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader);
         var dataClassificationDataWriter = new DataClassificationDataWriter(sharePointDataClassificationSqlDataWriter, configuration);
         var dataClassificationDataReader = new DataClassificationDataReader(sharePointDataClassificationSqlDataReader, configuration);
         var sitDataMatcher = new SharePointOnlineStateInTimeDataMatcher(configuration, dataClassificationDataReader, dataClassificationDataWriter, folderClassifications, new DataClassificationPropertiesWriter(), tableNameAccessor, new DataClassificationPageBatchReader(configuration), comparerFactory, dataDiscoveryDataSourceSupportedProperties, log, dataObjectsRequirementsDescriptor, sharePointDataClassificationSqlDataWriter);
         var eventsObserver = new SharePointOnlineDataClassificationEventsObserver(configuration, sitDataMatcher, statusReader, statusReader, factory.CreateWorkerController(versionValidator),
             factory.CreateMemoryManagement(configuration),
             factory.CreateSitStatusReader(dataSourceType, settingsReader, settingsReader),
-            factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader),
+            factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader),
             dataDiscoveryDataSourceSupportedProperties, log,
             throttlingLogger);
         // Online sites use the same subscription class as on-premises SharePoint, keyed by the
@@ -372,12 +372,12 @@ internal sealed class DataSourceProvider
         var subscription = new SharePointSitStatusSubscription(dataSourceType, log);
         var observer = new DataClassificationSettingsEventsObserver(configuration,
                                                            eventsObserver,
-                                                           factory.CreateWorkerController(factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader)),
-                                                           dataConfigurationReader, reader, subscription, monitoringPlanItemFilters, log);
+                                                           factory.CreateWorkerController(factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader)),
+                                                           dataConfigurationReader, fileReader, subscription, monitoringPlanItemFilters, log);
         var services = new DataClassificationServices();
         services.SetSubscription(subscription);
         services.SetDiscoveryConfigurationReader(dataConfigurationReader);
-        services.SetDiscoveryCoreSettingsReader(reader);
+        services.SetDiscoveryCoreSettingsReader(fileReader);
         services.SetSitSessionStatusReader(settingsReader);
         services.SetSitSessionStatusWriter(settingsReader);
         services.SetStatusReader(statusReader);
@@ -436,9 +436,9 @@ internal sealed class DataSourceProvider
         
         var folderClassifications = new FileServersDataFolderClassificationsReader(log);
         var objectsCountByClassesDataWriter = new FileServersObjectsCountByClassesDataWriter(tableNameAccessor);
-        var smartNotificationManager = new SmartEventLogger(logger, new SmartNotificationManager(reader, new FileServerApiNotificationsReader(log), new FileServerApiNotificationsReader(log)));
+        var smartNotificationManager = new SmartEventLogger(logger, new SmartNotificationManager(fileReader, new FileServerApiNotificationsReader(log), new FileServerApiNotificationsReader(log)));
         var throttlingNotificationsReader = new ThrottlingNotificationsReader(log);
-        var throttlingLogger = new ThrottlingCommonEventLogger(smartNotificationManager, new SmartNotificationManager(reader, throttlingNotificationsReader, throttlingNotificationsReader));
+        var throttlingLogger = new ThrottlingCommonEventLogger(smartNotificationManager, new SmartNotificationManager(fileReader, throttlingNotificationsReader, throttlingNotificationsReader));
 
         var folderPathSplitter = new FileServersFolderPathSplitter();
         var objectsCountByClasses = new FileServersObjectsCountByClasses();
@@ -451,7 +451,7 @@ internal sealed class DataSourceProvider
             objectsCountByClassesDataWriter, log);
 
         var factory = new DataMatcherFactory(log);
-        var versionValidator = factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader);
+        var versionValidator = factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader);
         var dataClassificationDataWriter = new DataClassificationDataWriter(fileServersDataClassificationSqlDataWriter, configuration);
         var dataObjectsRequirementsDescriptor = new DataObjectsRequirementsDescriptor();
         // API settings are read once, while the bundle is built. A read failure skips this source,
@@ -479,19 +479,19 @@ internal sealed class DataSourceProvider
             factory.CreateWorkerController(versionValidator),
             factory.CreateMemoryManagement(configuration),
             factory.CreateSitStatusReader(dataSourceType, settingsReader, settingsReader), 
-            factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader),
+            factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader),
             dataDiscoveryDataSourceSupportedProperties, log, throttlingLogger);
         var subscription = new FileServersSitStatusSubscription(dataSourceType, log);
         // Uses the API-specific settings observer. The SharePoint API variants keep the common
         // DataClassificationSettingsEventsObserver.
         var observer = new FileServersApiDataClassificationSettingsEventsObserver(configuration, 
                                                            eventsObserver,
-                                                           factory.CreateWorkerController(factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader)),
-                                                           dataConfigurationReader, reader, subscription, monitoringPlanItemFilters, log);
+                                                           factory.CreateWorkerController(factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader)),
+                                                           dataConfigurationReader, fileReader, subscription, monitoringPlanItemFilters, log);
         var services = new DataClassificationServices();
         services.SetSubscription(subscription);
         services.SetDiscoveryConfigurationReader(dataConfigurationReader);
-        services.SetDiscoveryCoreSettingsReader(reader);
+        services.SetDiscoveryCoreSettingsReader(fileReader);
         services.SetSitSessionStatusReader(settingsReader);
         services.SetSitSessionStatusWriter(settingsReader);
         services.SetStatusReader(statusReader);
@@ -546,9 +546,9 @@ internal sealed class DataSourceProvider
         var dataConfigurationReader = new DataDiscoveryConfigurationReader(reader);
 
         var notificationsReader = new SharePointApiNotificationsReader(log);
-        var smartEventLogger = new SmartEventLogger(logger, new SmartNotificationManager(reader, notificationsReader, notificationsReader));
+        var smartEventLogger = new SmartEventLogger(logger, new SmartNotificationManager(fileReader, notificationsReader, notificationsReader));
         var throttlingNotificationsReader = new ThrottlingNotificationsReader(log);
-        var throttlingLogger = new ThrottlingCommonEventLogger(smartEventLogger, new SmartNotificationManager(reader, throttlingNotificationsReader, throttlingNotificationsReader));
+        var throttlingLogger = new ThrottlingCommonEventLogger(smartEventLogger, new SmartNotificationManager(fileReader, throttlingNotificationsReader, throttlingNotificationsReader));
 
         var configuration = dataConfigurationReader.ReadConfiguration();
         var sharePointDataClassificationSqlDataWriter = new SharePointApiDataClassificationSqlDataWriter(configuration, new DataClassificationDatabaseCreator(configuration), folderClassifications, new DataClassificationPropertiesWriter(), tableNameAccessor, dataSourceType, monitoringPlanItemFilters, queryBuilder, new SharePointObjectsCountByClassesDataWriter(tableNameAccessor), log);
@@ -556,7 +556,7 @@ internal sealed class DataSourceProvider
         // matcher, so it is built after the writer.
         var parentCache = new SharePointApiDataClassificationParentsCache(queryBuilder, sharePointDataClassificationSqlDataWriter, folderClassifications, log);
         var factory = new DataMatcherFactory(log);
-        var versionValidator = factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader);
+        var versionValidator = factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader);
         var dataClassificationDataWriter = new DataClassificationDataWriter(sharePointDataClassificationSqlDataWriter, configuration);
         var apiSettings = new SharePointApiDataClassificationApiSettingsReader(log).Read();
         var dataClassificationApiStatusReader = new SharePointApiDataClassificationApiStatusReader(log);
@@ -593,18 +593,18 @@ internal sealed class DataSourceProvider
                                                                     factory.CreateWorkerController(versionValidator), 
                                                                     factory.CreateMemoryManagement(configuration), 
                                                                     factory.CreateSitStatusReader(dataSourceType, settingsReader, settingsReader), 
-                                                                    factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader), 
+                                                                    factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader), 
                                                                     dataDiscoveryDataSourceSupportedProperties, log,
                                                                     throttlingLogger);
         var subscription = new SharePointSitStatusSubscription(dataSourceType, log);
         var observer = new DataClassificationSettingsEventsObserver(configuration, 
                                                            eventsObserver,
-                                                           factory.CreateWorkerController(factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader)),
-                                            dataConfigurationReader, reader, subscription, monitoringPlanItemFilters, log);
+                                                           factory.CreateWorkerController(factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader)),
+                                            dataConfigurationReader, fileReader, subscription, monitoringPlanItemFilters, log);
         var services = new DataClassificationServices();
         services.SetSubscription(subscription);
         services.SetDiscoveryConfigurationReader(dataConfigurationReader);
-        services.SetDiscoveryCoreSettingsReader(reader);
+        services.SetDiscoveryCoreSettingsReader(fileReader);
         services.SetSitSessionStatusReader(settingsReader);
         services.SetSitSessionStatusWriter(settingsReader);
         services.SetStatusReader(statusReader);
@@ -658,9 +658,9 @@ internal sealed class DataSourceProvider
         var dataConfigurationReader = new DataDiscoveryConfigurationReader(reader);
 
         var notificationsReader = new SharePointOnlineApiNotificationsReader(log);
-        var smartEventLogger = new SmartEventLogger(logger, new SmartNotificationManager(reader, notificationsReader, notificationsReader));
+        var smartEventLogger = new SmartEventLogger(logger, new SmartNotificationManager(fileReader, notificationsReader, notificationsReader));
         var throttlingNotificationsReader = new ThrottlingNotificationsReader(log);
-        var throttlingLogger = new ThrottlingCommonEventLogger(smartEventLogger, new SmartNotificationManager(reader, throttlingNotificationsReader, throttlingNotificationsReader));
+        var throttlingLogger = new ThrottlingCommonEventLogger(smartEventLogger, new SmartNotificationManager(fileReader, throttlingNotificationsReader, throttlingNotificationsReader));
 
         var configuration = dataConfigurationReader.ReadConfiguration();
         var sharePointDataClassificationSqlDataWriter = new SharePointOnlineApiDataClassificationSqlDataWriter(configuration, new DataClassificationDatabaseCreator(configuration), folderClassifications, new DataClassificationPropertiesWriter(), tableNameAccessor, dataSourceType, monitoringPlanItemFilters, queryBuilder, new SharePointObjectsCountByClassesDataWriter(tableNameAccessor), log);
@@ -668,7 +668,7 @@ internal sealed class DataSourceProvider
         // classifications as the matcher.
         var parentCache = new SharePointApiDataClassificationParentsCache(queryBuilder, sharePointDataClassificationSqlDataWriter, folderClassifications, log);
         var factory = new DataMatcherFactory(log);
-        var versionValidator = factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader);
+        var versionValidator = factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader);
         var dataClassificationDataWriter = new DataClassificationDataWriter(sharePointDataClassificationSqlDataWriter, configuration);
         // As with the other API sources, these settings are read once. A failure here drops only
         // the SharePoint Online API bundle.
@@ -703,19 +703,19 @@ internal sealed class DataSourceProvider
                                                                     factory.CreateWorkerController(versionValidator),
                                                                     factory.CreateMemoryManagement(configuration),
                                                                     factory.CreateSitStatusReader(dataSourceType, settingsReader, settingsReader),
-                                                                    factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader),
+                                                                    factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader),
                                                                     dataDiscoveryDataSourceSupportedProperties, log,
                                                                     throttlingLogger);
         // Uses the SharePoint subscription class with the online API data source type.
         var subscription = new SharePointSitStatusSubscription(dataSourceType, log);
         var observer = new DataClassificationSettingsEventsObserver(configuration, 
                                                            eventsObserver,
-                                                           factory.CreateWorkerController(factory.CreateVersionValidator(configuration, reader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader)),
-                                            dataConfigurationReader, reader, subscription, monitoringPlanItemFilters, log);
+                                                           factory.CreateWorkerController(factory.CreateVersionValidator(configuration, fileReader, dataClassificationCacheVersionReader, dataClassificationCacheVersionReader)),
+                                            dataConfigurationReader, fileReader, subscription, monitoringPlanItemFilters, log);
         var services = new DataClassificationServices();
         services.SetSubscription(subscription);
         services.SetDiscoveryConfigurationReader(dataConfigurationReader);
-        services.SetDiscoveryCoreSettingsReader(reader);
+        services.SetDiscoveryCoreSettingsReader(fileReader);
         services.SetSitSessionStatusReader(settingsReader);
         services.SetSitSessionStatusWriter(settingsReader);
         services.SetStatusReader(statusReader);

@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Ellavan.Common.Logger.API;
 using Ellavan.SQLA.Common.ErrorReporting;
 using Ellavan.SQLA.Common.ScopeProvider;
 using Ellavan.SQLA.EventsLibrary.Common;

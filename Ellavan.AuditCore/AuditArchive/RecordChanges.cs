@@ -36,8 +36,10 @@ namespace Ellavan.Common.AuditCore.AuditArchive.Models
     {
     }
 
-    /// <summary>Why a change failed (no caller sets its members).</summary>
+    /// <summary>Why a change failed.</summary>
     public class PropertyErrorCauseMessage
     {
+        /// <summary>The error's code text (152's failed-logon records: the SQL error and state).</summary>
+        public string ErrorId { get; set; }
     }
 }

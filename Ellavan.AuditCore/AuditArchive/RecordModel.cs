@@ -77,6 +77,8 @@ namespace Ellavan.Common.AuditCore.AuditArchive.Models
         public string Where { get; set; }
         public string AuditItemValue { get; set; }
         public string AuditItemType { get; set; }
+        /// <summary>How many like events a record stands for (152's merged SQL trace events).</summary>
+        public int MatchedRecordsCount { get; set; }
     }
 }
 

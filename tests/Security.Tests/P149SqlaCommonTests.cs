@@ -24,7 +24,7 @@ namespace Security.Tests
         {
             public IItemInfo GetItem(string target) { return target == "srv-id" ? new Item() : null; }
             public IItemInfo GetItem(IServer server) { return null; }
-            private class Item : IItemInfo { public string Name => "SQL01\\Prod"; }
+            private class Item : IItemInfo { public string Name => "SQL01\\Prod"; public ItemType ItemType => ItemType.Server; public string ItemTypeDescription => null; public string AgName => null; }
         }
 
         private static string CommonDir => Path.GetDirectoryName(typeof(EventWriter).Assembly.Location);

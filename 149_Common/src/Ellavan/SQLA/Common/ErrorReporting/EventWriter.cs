@@ -225,6 +225,12 @@ namespace Ellavan.SQLA.Common.ErrorReporting
             this.WriteTargetErrorEventInternal(name, message, ex);
         }
 
+        /// <summary>An error with no exception (152 TraceCollector's failed trace setup).</summary>
+        public void WriteTargetErrorEvent(IServer target, string message)
+        {
+            WriteTargetErrorEvent(target, message, null);
+        }
+
         private void WriteTargetErrorEventInternal(string targetName, string message, Exception ex)
         {
             Event ev = new Event()

@@ -8,10 +8,14 @@ namespace Ellavan.SQLA.Common.Helpers
     public static class FileHelper
     {
         /// <summary>
-        /// Reads the file with the serializer; an empty file gives the default object.
+        /// Reads the file with the serializer; a missing or empty file gives the default object
+        /// (152 TraceInfoRw's session file before its first save).
         /// </summary>
         public static T Load<T>(string path, XmlSerializer serializer, Func<T> createDefault)
         {
+            if (!File.Exists(path))
+                return createDefault();
+
             using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 if (stream.Length == 0)

@@ -12,6 +12,9 @@ namespace Ellavan.SQLA.Common.ScopeProvider
         string Name { get; }
 
         bool IsAgMember { get; }
+
+        /// <summary>The availability group's id when IsAgMember (152 SqlTraceReader names its trace files by it).</summary>
+        string GroupId { get; }
     }
 
     /// <summary>
@@ -20,6 +23,20 @@ namespace Ellavan.SQLA.Common.ScopeProvider
     public interface IItemInfo
     {
         string Name { get; }
+
+        // What kind of item it is, as 152's event processors put it on activity records.
+        ItemType ItemType { get; }
+
+        string ItemTypeDescription { get; }
+
+        /// <summary>The availability group's name, for an item of type AvailabilityGroup.</summary>
+        string AgName { get; }
+    }
+
+    public enum ItemType
+    {
+        Server,
+        AvailabilityGroup
     }
 
     public interface IScopeProvider

@@ -19,5 +19,11 @@ namespace Ellavan.SQLA.Common.Utils
             string regex = "^" + Regex.Escape(pattern).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
             return Regex.IsMatch(value ?? string.Empty, regex, RegexOptions.IgnoreCase | RegexOptions.Singleline);
         }
+
+        /// <summary>The text with its escapes undone (054 StringEscaper; 153's omit lists call it).</summary>
+        public static string UnescapeString(string str)
+        {
+            return Ellavan.Common.Services.IO.StringEscaper.UnescapeString(str);
+        }
     }
 }

@@ -13,6 +13,12 @@ namespace Ellavan.SQLA.EventsLibrary.Common
 		private DateTime _setTime;
 
 
+		/// <summary>An empty set with no time yet (MergeEventBuffer's old set).</summary>
+		public DictionaryEventSet(IEqualityComparer<SqlEvent> evComparer)
+			: this(evComparer, DateTime.MinValue)
+		{
+		}
+
 		public DictionaryEventSet(IEqualityComparer<SqlEvent> evComparer, DateTime setTime)
 		{
 			_eventSet = new Dictionary<SqlEvent, int>(evComparer);

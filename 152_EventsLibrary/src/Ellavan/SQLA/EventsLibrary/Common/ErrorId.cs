@@ -11,6 +11,14 @@ namespace Ellavan.SQLA.EventsLibrary.Common
         FailedProcessEvent,
         FailedSaveToStorage,
         FailedCheckOldStorage,
-        ErrorSaveToAa
+        ErrorSaveToAa,
+        // The trace errors TraceEventErrors describes.
+        CannotStartTrace,
+        DailyTraceNotSupported,
+        ViewTraceError,
+        StoreTraceError,
+        DbNameIsNull,
+        DbSchemaIsNull,
+        DbTableIsNull
     }
 }

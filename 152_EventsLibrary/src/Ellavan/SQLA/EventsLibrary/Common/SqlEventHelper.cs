@@ -1,13 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using Ellavan.SQLA.EventsLibrary.Notifications;
-using Ellavan.SQLA.Helper.CS.Event;
-using Ellavan.SQLA.Library.Config;
-using Ellavan.SQLA.Library.DatabaseOperations;
-using Ellavan.Common.AuditCore.AuditArchive.ErrorHandler;
-using Ellavan.SQLA.Library;
-using Ellavan.SQLA.EventsLibrary.Processing;
-using Ellavan.SQLA.EventsLibrary.Processing.Rules;
 
 using Logger = Ellavan.Common.Logger;
 
@@ -19,7 +11,7 @@ namespace Ellavan.SQLA.EventsLibrary.Common
         /// <summary>
         /// A null sqlEvent throws NullReferenceException, so callers must pass an event.
         /// </summary>
-        public static string Str(SqlEvent sqlEvent)
+        public static string Str(this SqlEvent sqlEvent)
         {
             // Null property values print as empty text, leaving a blank after that label.
             return String.Format("EventID : {0} , Server Name : {1}, event sequence : {2}", sqlEvent.EventId, sqlEvent.ServerName, sqlEvent.EventSequence);

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Ellavan.SQLA.Common.ErrorReporting;
 using Ellavan.SQLA.Common.ScopeProvider;
-using Ellavan.SQLA.EventsLibrary.Properties; 
-using Ellavan.SQLA.Common.ExceptionHandling;
 
 namespace Ellavan.SQLA.EventsLibrary.Common
 {

@@ -14,6 +14,11 @@ namespace Ellavan.SQLA.EventsLibrary.Common
         private string _Server;
         private string _TraceName;
         
+        /// <summary>For XmlSerializer (TraceInfoRw's file).</summary>
+        public TraceId()
+        {
+        }
+
         /// <summary>
         /// The server must not be null, because its Id is read here.
         /// </summary>

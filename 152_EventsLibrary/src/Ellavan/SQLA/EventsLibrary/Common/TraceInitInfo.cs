@@ -15,6 +15,11 @@ namespace Ellavan.SQLA.EventsLibrary.Common
         private List<int> _EventIds;
         private List<string> _InitTraceFilters;
         
+        /// <summary>For XmlSerializer (TraceInfoRw's file).</summary>
+        public TraceInitInfo()
+        {
+        }
+
         public TraceInitInfo(string traceName, List<int> eventIds, List<string> initTraceFilters)
         {
             TraceName = traceName;

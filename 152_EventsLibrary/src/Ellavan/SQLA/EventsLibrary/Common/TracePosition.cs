@@ -12,6 +12,11 @@ namespace Ellavan.SQLA.EventsLibrary.Common
         private DateTime _Time;
         private long _Sequence;
 
+        /// <summary>No position yet: DateTime.MinValue and sequence 0 (also what XmlSerializer builds).</summary>
+        public TracePosition()
+        {
+        }
+
         public TracePosition(DateTime time, long sequence)
         {
             Time = time;

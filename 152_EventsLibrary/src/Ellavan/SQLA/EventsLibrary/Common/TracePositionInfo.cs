@@ -12,6 +12,11 @@ namespace Ellavan.SQLA.EventsLibrary.Common
         private TraceId _TraceId;
         private TracePosition _TracePosition;
  
+        /// <summary>For XmlSerializer (TraceInfoRw's file).</summary>
+        public TracePositionInfo()
+        {
+        }
+
         public TracePositionInfo(TraceId traceId, TracePosition tracePosition)
         {
             this.TraceId = traceId;

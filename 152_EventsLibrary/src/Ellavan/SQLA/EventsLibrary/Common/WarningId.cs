@@ -6,6 +6,10 @@ namespace Ellavan.SQLA.EventsLibrary.Common
     public enum WarningId
     {
         FailedReadOmits,
-        ErrorDeleteOldTrace
+        ErrorDeleteOldTrace,
+        // The trace warnings TraceEventErrors describes, and SqlTraceReader's failed session removal.
+        ReadDataWarning,
+        TraceUnsate,
+        EventTracingArgumentError
     }
 }

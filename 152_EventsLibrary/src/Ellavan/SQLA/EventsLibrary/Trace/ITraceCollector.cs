@@ -1,8 +1,6 @@
 using Ellavan.SQLA.Common.ScopeProvider;
 using Ellavan.SQLA.EventsLibrary.Common;
 using Ellavan.SQLA.EventsLibrary.Event.Processors;
-using Ellavan.SQLA.EventsLibrary.Event.Sql;
-using Ellavan.SQLA.EventsLibrary.Event.Sql.Data;
 using Ellavan.SQLA.EventsLibrary.TraceConfig;
 using Ellavan.SQLA.Helper.CS.ChangeProcessing.Interfaces;
 using Ellavan.SQLA.Library.DatabaseManagment;

@@ -7,8 +7,6 @@ using System.Threading;
 using Ellavan.Common.AuditCore.AuditArchive.Interfaces;
 using Ellavan.SQLA.Common;
 using Ellavan.SQLA.Common.ErrorReporting;
-using Ellavan.SQLA.Common.Logger;
-using Ellavan.SQLA.Common.RegExp;
 using Ellavan.SQLA.Common.ScopeProvider;
 using Ellavan.SQLA.EventsLibrary.Common;
 using Ellavan.SQLA.EventsLibrary.Event.Processors;

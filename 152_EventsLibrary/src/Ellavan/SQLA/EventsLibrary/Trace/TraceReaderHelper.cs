@@ -6,10 +6,7 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using Ellavan.SQLA.Library.ServerSessions.Version2;
 using Ellavan.SQLA.EventsLibrary.Common;
-using Ellavan.SQLA.Common.Extensions;
 
-using Ellavan.SQLA.Common.RegExp;
-using Ellavan.SQLA.Common.Logger;
 using Ellavan.SQLA.Library.DatabaseManagment;
 using Ellavan.SQLA.Common;
 

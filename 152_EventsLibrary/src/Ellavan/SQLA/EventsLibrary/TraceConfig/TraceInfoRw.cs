@@ -9,6 +9,8 @@ using Ellavan.SQLA.Helper.CS.ChangeProcessing.Interfaces;
 
 namespace Ellavan.SQLA.EventsLibrary.TraceConfig
 {
+    using Trace = System.Diagnostics.Trace;
+
     /// <summary>
     /// Root of the XML file; public fields and properties here form the stored format, so renaming
     /// them changes what older files can be read.

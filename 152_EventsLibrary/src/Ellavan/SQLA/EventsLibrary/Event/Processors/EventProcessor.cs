@@ -2,17 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Ellavan.Common.AuditCore.AuditArchive.Helpers;
 using Ellavan.Common.AuditCore.AuditArchive.Interfaces;
 using Ellavan.Common.AuditCore.AuditArchive.Models;
 using Ellavan.Common.Logger.Client;
 using Ellavan.SQLA.Common.ScopeProvider;
 using Ellavan.SQLA.EventsLibrary.Common;
 using Ellavan.SQLA.EventsLibrary.Event.Filters;
-using Ellavan.SQLA.ObjectsCollector.Impl.AuditRecordWriter;
 
 namespace Ellavan.SQLA.EventsLibrary.Event.Processors
 {
+    using Trace = System.Diagnostics.Trace;
+
     /// <summary>
     /// Base for trace event processors: filters each event, merges repeats through the buffer and
     /// turns merged sets into activity records. Configure must run before ProcessEvent or

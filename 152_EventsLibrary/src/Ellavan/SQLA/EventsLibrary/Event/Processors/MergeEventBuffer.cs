@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Ellavan.Common.Logger.Client;
+using Ellavan.SQLA.EventsLibrary.Common;
 
 namespace Ellavan.SQLA.EventsLibrary.Event.Processors
 {

@@ -13,6 +13,11 @@ namespace Ellavan.SQLA.EventsLibrary.Event.Processors
     /// </summary>
     public class NtLogonEventProcessor : LogonEventProcessorBase
     {
+        public NtLogonEventProcessor(List<int> excludedDbs)
+            : base(excludedDbs)
+        {
+        }
+
         #region Overrides of EventProcessorBase
 
         public override EventType EventType { get { return EventType.NtLogon; } }

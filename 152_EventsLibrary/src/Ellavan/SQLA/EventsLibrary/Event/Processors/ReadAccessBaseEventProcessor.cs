@@ -12,6 +12,11 @@ namespace Ellavan.SQLA.EventsLibrary.Event.Processors
     /// </summary>
     public abstract class ReadAccessBaseEventProcessor : AuditSchemaObjectAccessBaseEventProcessor
     {
+        protected ReadAccessBaseEventProcessor(Dictionary<OmitType, List<string>> omits)
+            : base(omits)
+        {
+        }
+
         /// <summary>
         /// The matched count is written twice, as MatchedRecordsCount and as a detail property, so
         /// both must be fed the same value.

@@ -12,6 +12,11 @@ namespace Ellavan.SQLA.EventsLibrary.Event.Processors
     /// </summary>
     public class SqlFailedLogonEventProcessor: LogonEventProcessorBase
     {
+        public SqlFailedLogonEventProcessor(List<int> excludedDbs)
+            : base(excludedDbs)
+        {
+        }
+
         #region Overrides of LogonEventProcessorBase
 
         public override EventType EventType { get { return EventType.SqlFailedLogon; } }

@@ -1,0 +1,23 @@
+// Part of Ellavan.DDC.FileServersConfigurationApi, missing from the tree; written from its callers (084 DataSourceProvider).
+using System;
+using System.Collections.Generic;
+using Ellavan.CommonAPI.Diagnostics;
+using Ellavan.CommonAPI.Interfaces;
+using Ellavan.DataClassification;
+using Ellavan.DataClassification.Interfaces;
+using Ellavan.DDC.API;
+
+namespace Ellavan.DDC.FileServersConfigurationApi
+{
+    /// <summary>
+    /// The FileServersApi data source's cache version file, "FileServersApi.CacheVersion.xml" (name chosen here: the tree names none), written
+    /// empty from the template when missing.
+    /// </summary>
+    public class FileServersApiDataDiscoveryCacheVersionFileReader : DataClassificationCacheVersionReader
+    {
+        public FileServersApiDataDiscoveryCacheVersionFileReader(ILogWriter logWriter)
+            : base("FileServersApi.CacheVersion.xml", "<DataClassificationVersion />", logWriter)
+        {
+        }
+    }
+}

@@ -1,0 +1,23 @@
+// Part of Ellavan.DDC.SharePointConfiguration, missing from the tree; written from its callers (084 DataSourceProvider, 088 UpdateHelperFactory).
+using System;
+using System.Collections.Generic;
+using Ellavan.CommonAPI.Diagnostics;
+using Ellavan.CommonAPI.Interfaces;
+using Ellavan.DataClassification;
+using Ellavan.DataClassification.Interfaces;
+using Ellavan.DDC.API;
+
+namespace Ellavan.DDC.SharePointConfiguration
+{
+    /// <summary>
+    /// The SharePoint data source's sent notifications file, "SharePoint.Notifications.xml" (name chosen here: the tree names none), written
+    /// empty from the template when missing.
+    /// </summary>
+    public class SharePointNotificationsReader : NotificationsReaderBase
+    {
+        public SharePointNotificationsReader(ILogWriter logWriter)
+            : base("SharePoint.Notifications.xml", "<DDCNotifications />", logWriter)
+        {
+        }
+    }
+}
