@@ -138,7 +138,16 @@ namespace Ellavan.ADA.AuditDataModel
         Undelete = 104,
         ctOMODIFIED,
         AD_CHANGE_LOGONLOGOFF,
-        AD_CHANGE_COMPUTERSTATUS
+        AD_CHANGE_COMPUTERSTATUS,
+
+        /// <summary>
+        /// 015's AuditChangeCollector: a synthetic change whose monitored attribute got its first
+        /// value (CreatedAttribute) or lost its last one (DeletedAttribute), new values after
+        /// AD_CHANGE_COMPUTERSTATUS; Unknown, the collector's start value, is no change type yet.
+        /// </summary>
+        CreatedAttribute,
+        DeletedAttribute,
+        Unknown = ctNone
     }
 
 

@@ -86,6 +86,14 @@ namespace Ellavan.ADA.Common
         public const string RealTimeSATGuid2 = "RealTimeSATGuid2";
         public const string RealTimeSATGuid4_IIS = "RealTimeSATGuid4_IIS";
         public const string RecentFilesDirectory = "RecentFilesDirectory";
+        // Used by the group policy collector (017): GPO backup folders are named by the policy GUID in braces.
+        public const string GroupPolicyObjectMask = "{*}";
+        public const string GuidFormat = "B";
+        public const string XmlSerializableString = "D";
+        public const string BeginMessage = "Begin: ";
+        public const string EndMessage = "End: ";
+        public const string cltPolicyId = "PolicyId";
+        public const string cltPolicyName = "PolicyName";
     }
 }
 

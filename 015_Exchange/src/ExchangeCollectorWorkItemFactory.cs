@@ -30,7 +30,7 @@ using System.Collections.Concurrent;
 /// <summary>
 /// Builds the work items and handlers that collect Exchange server changes for one scope item.
 /// </summary>
-sealed class ExchangeCollectorWorkItemFactory
+sealed partial class ExchangeCollectorWorkItemFactory
 {
     public ExchangeCollectorWorkItemFactory(ExchangeSettings settings,
                                             ILogger reportingLogger,

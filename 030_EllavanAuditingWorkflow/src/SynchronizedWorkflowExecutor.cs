@@ -11,7 +11,11 @@ namespace Ellavan.Auditing.Workflow
         protected SynchronizedWorkflowExecutor(System.Guid itemId, string workflowId)
             : base(SynchronizedWorkflowExecutor.CreateInstanceId(itemId, workflowId))
         {
+            Id = itemId;
         }
+
+        /// <summary>The item the executor runs for (017's GpInitialWorkflowExecutor names it in its messages).</summary>
+        protected System.Guid Id { get; }
 
         protected abstract IWorkflow CreateWorkflow();
 

@@ -32,6 +32,14 @@ namespace Ellavan.Auditing.Workflow
         /// <summary>
         /// 101's AzureActivityCommandHandler: a container run ended by its timeout. A new value.
         /// </summary>
-        Interrupted = 4
+        Interrupted = 4,
+        // The group policy workflow (017) marks a run that must stop.
+        Critical = Failed,
+        // 113's names for a run that completed, and one that completed only in part.
+        Ok = Completed,
+        Finished = Completed,
+        Incompleted = CompletedPartially,
+        // 021's SitServiceUpdater marks a scope item run that ended with an error.
+        Stopped = Failed
     }
 }

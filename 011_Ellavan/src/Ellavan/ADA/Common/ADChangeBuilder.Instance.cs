@@ -73,7 +73,7 @@ namespace Ellavan.ADA.Common
                 {
                     ADChangeDetails detail = (ADChangeDetails)change.arrDetails[i];
                     string fullName = string.IsNullOrEmpty(detail.strPropName_Full) ? detail.strPropName : detail.strPropName_Full;
-                    if (processOmitOnRename && renamed && fullName != null && omitOnRename.Contains(change.strObjectType, fullName))
+                    if (processOmitOnRename && renamed && fullName != null && (omitOnRenamePropertyContainer ?? omitOnRename).Contains(change.strObjectType, fullName))
                     {
                         change.arrDetails.RemoveAt(i);
                         continue;

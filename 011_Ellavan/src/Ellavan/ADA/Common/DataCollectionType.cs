@@ -15,6 +15,19 @@ namespace Ellavan.ADA.Common
         Auto,
         All,
         // The Exchange collector (015) collects the AD snapshot without the snapshot manager in this kind.
-        Managed
+        Managed,
+        // Kinds the group policy collector (017) branches on.
+        NoDataCollect,
+        Full,
+        Group,
+        Standalone,
+        Snapshot,
+        OneTime,
+        ScheduledAndRealTime,
+        FullSnapshotCollect,
+        FullDataCollect,
+        FullAnalysis,
+        CollectionComponent,
+        AdHoc
     }
 }

@@ -30,6 +30,10 @@ namespace Ellavan.ADA.Common.EllavanLists
             // (!) choose domain source for dirsync
             ListName.Add(UserListNames.DirSyncDcList, @"Configuration\ADA_DirSyncDCList.txt");
 
+            // (!) domain controllers the group policy versions are read from; native GPOs left out
+            ListName.Add(UserListNames.SrvDcList, @"Configuration\ADA_SrvDcList.txt");
+            ListName.Add(UserListNames.OmitNativeGPO, @"Configuration\ADA_OmitNativeGPO.txt");
+
 
 			// (!) path list to find AAL cmdlets
             ListName.Add(UserListNames.AalCmdletPaths, @"Configuration\ADA_AALCmdletPaths.txt");

@@ -13,6 +13,9 @@ namespace Ellavan.ADA.Common.EllavanLists
         ObjectSyntax,
         DirSyncDcList,
         AalADCmdletList,
-        OmitInEcrCmdletList
+        OmitInEcrCmdletList,
+        // Lists the group policy collector (017) reads.
+        SrvDcList,
+        OmitNativeGPO
     }
 }

@@ -40,6 +40,17 @@ namespace Ellavan.ADA.Common.Logging
 		ADCR = ADChangeReporter,
 		AD = ActiveDirectory,
 		Exchange = ExchangeServers,
+		// Sources the group policy collector (017) tags its records with.
+		GpProvider = 262144,
+		GPOStateIn = 524288,
+		GroupPolicyCollector = 1048576,
+		GpTemplate = 2097152,
+		ChangeProvider = 4194304,
+		BackwardADAnalyzer = 8388608,
+		AuditCore = 16777216,
+		Unknown = None,
+		// The state-in-time service (024) tags its records with this name.
+		StorageAudit = 33554432,
 		Full = Common | ActiveDirectory | GroupPolicy | ExchangeServers
 	}
 }

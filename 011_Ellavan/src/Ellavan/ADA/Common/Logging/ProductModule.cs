@@ -24,6 +24,8 @@ namespace Ellavan.ADA.Common.Logging
         LogonActivity = 256,
         RealTimeLogonActivity = 512,
         MailboxAccess = 1024,
-        PublicFolderAccess = 2048
+        PublicFolderAccess = 2048,
+        // Module of the group policy collector (017).
+        GP = 4096
     }
 }

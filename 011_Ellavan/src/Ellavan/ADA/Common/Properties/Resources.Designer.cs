@@ -1159,5 +1159,24 @@ namespace Ellavan.ADA.Common.Properties {
                 return ResourceManager.GetString("SettingsFolderName", resourceCulture);
             }
         }
+            // Read by the group policy collector (017).
+        public static string STR_GroupPolicyDomain {
+            get {
+                return ResourceManager.GetString("STR_GroupPolicyDomain", resourceCulture);
+            }
+        }
+
+        public static string STR_GroupPolicyIsAlreadyStarted {
+            get {
+                return ResourceManager.GetString("STR_GroupPolicyIsAlreadyStarted", resourceCulture);
+            }
+        }
+
+        public static string STR_MEMBERSHIP_REFRESH {
+            get {
+                return ResourceManager.GetString("STR_MEMBERSHIP_REFRESH", resourceCulture);
+            }
+        }
+
     }
 }

@@ -25,6 +25,10 @@ namespace Ellavan.ADA.Common.Registry
         GPOBackup,
         GPOBackupDays,
         SnCompareAlgorithmVersion,
-        ADDumperImportMode
+        ADDumperImportMode,
+        // Read by the group policy event collection (017).
+        GroupPolicyLogTimeSpan,
+        GroupPolicyLogCurrentDomain,
+        GroupPolicyLogRootDomain
     }
 }

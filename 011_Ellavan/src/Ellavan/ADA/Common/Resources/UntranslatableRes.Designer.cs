@@ -801,5 +801,47 @@ namespace Ellavan.ADA.Common.Resources {
                 return ResourceManager.GetString("ErrorsRegistry_AutoSolve", resourceCulture);
             }
         }
+            // Read by the group policy collector (017); hidden in the product, each holds its own name.
+        public static string GpAnalyzerMutexName {
+            get {
+                return ResourceManager.GetString("GpAnalyzerMutexName", resourceCulture);
+            }
+        }
+
+        public static string GpFullWorkflow {
+            get {
+                return ResourceManager.GetString("GpFullWorkflow", resourceCulture);
+            }
+        }
+
+        public static string GpInitialWorkflow {
+            get {
+                return ResourceManager.GetString("GpInitialWorkflow", resourceCulture);
+            }
+        }
+
+        public static string STR_ERROR_DB_TRACKING {
+            get {
+                return ResourceManager.GetString("STR_ERROR_DB_TRACKING", resourceCulture);
+            }
+        }
+
+        public static string STR_ERROR_IMPORT_SNAPSHOT_TO_DB {
+            get {
+                return ResourceManager.GetString("STR_ERROR_IMPORT_SNAPSHOT_TO_DB", resourceCulture);
+            }
+        }
+
+        public static string SingleSystemDirectoryFormat {
+            get {
+                return ResourceManager.GetString("SingleSystemDirectoryFormat", resourceCulture);
+            }
+        }
+
+        public static string gpcr {
+            get {
+                return ResourceManager.GetString("gpcr", resourceCulture);
+            }
+        }
     }
 }

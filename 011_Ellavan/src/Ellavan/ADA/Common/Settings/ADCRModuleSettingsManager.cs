@@ -24,6 +24,27 @@ namespace Ellavan.ADA.Common.Settings {
 		}
 
 		/// <summary>
+		/// Added (callers 003, 013, 018, 021): the container's thread pool limits and scope timeout
+		/// from the audited system's module settings, as 111's and 102's module settings managers
+		/// apply theirs. Failures are only traced; the timeout then stays infinite and the thread
+		/// pool as it was.
+		/// </summary>
+		public static void ApplyContainerThreadingSettings(Guid containerId, Guid auditSystemId, out TimeSpan timeout) {
+			timeout = Ellavan.Common.Services.Threading.TimeSpanTimeout.InfiniteTimeSpan;
+			try {
+				var settings = GetIndividualADCRModuleSettings<CommonModuleSettings>(containerId, auditSystemId, SpecifyRepPath(auditSystemId), "ADCR");
+				if (settings.ScopeRunningTimeout > 0)
+					timeout = TimeSpan.FromSeconds(settings.ScopeRunningTimeout);
+				else
+					Trace.TraceInformation("ScopeRunningTimeout: " + settings.ScopeRunningTimeout);
+				System.Threading.ThreadPool.SetMinThreads(settings.ContainerThreadPoolMinThreads, settings.ContainerThreadPoolMinThreads);
+				System.Threading.ThreadPool.SetMaxThreads(settings.ContainerThreadPoolMaxThreads, settings.ContainerThreadPoolMaxThreads);
+			} catch (Exception ex) {
+				Trace.TraceInformation("ApplyContainerThreadingSettings - error\r\n" + ex);
+			}
+		}
+
+		/// <summary>
 		/// Maps a scope id to its module folder name; any other id throws ArgumentException.
 		/// </summary>
 		private static string SpecifyRepPath(Guid scopeId) {

@@ -20,5 +20,9 @@ namespace Ellavan.ADA.Common.Snapshot
 		All = 7,
 		// The name 014 (DirSync workflow) looks the active AD snapshots up under.
 		ADActive = Ad,
+		// The names the group policy collector (017) files its snapshots under.
+		GroupPolicy = Gp,
+		Full = 8,
+		Native = 9,
 	}
 }

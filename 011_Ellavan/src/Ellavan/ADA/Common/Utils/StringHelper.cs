@@ -5,6 +5,9 @@ namespace Ellavan.ADA.Common.Utils
 {
     public static class StringHelper
     {
+        // The separator the group policy collector (017) removes repeated parts of a message by.
+        public static readonly string StandardSeparator = Environment.NewLine;
+
         public static String RemoveDoubles(this String strMessage, String splitter)
         {
             Dictionary<string, string> pairs;
