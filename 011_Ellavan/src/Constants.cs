@@ -33,9 +33,11 @@ namespace Ellavan.ADA.Common
 
         public static class ModuleSettingsGuids
         {
-            public const string AdScopeId = "AdScopeId";
-            public const string ExchangeScopeId = "ExchangeScopeId";
-            public const string GroupPolicyChangesScopeId = "GroupPolicyChangesScopeId";
+            // The module's audited-system ids (006's, 015's and 017's settings): callers pass the
+            // audited system as the scope of its module settings.
+            public const string AdScopeId = "8C63E732-B569-4357-91A6-3F29BB5E35D2";
+            public const string ExchangeScopeId = "FD9992AF-65F1-4A23-85FF-B5916C250A23";
+            public const string GroupPolicyChangesScopeId = "E1713E21-6A4F-4ef5-B01F-28C7F4FBB40C";
         }
 
         public static class UserSecurityFieldName

@@ -7,9 +7,10 @@ namespace Ellavan.Auditing.Management
 {
     public static class ManagementConstants
     {
-        public const string ActiveDirectoryReportingSubsystemGuid = "ActiveDirectoryReportingSubsystemGuid";
-        public const string ExchangeReportingSubsystemGuid = "ExchangeReportingSubsystemGuid";
-        public const string GroupPolicyReportingSubsystemGuid = "GroupPolicyReportingSubsystemGuid";
+        // The subsystem ids are not in the tree: ids made for this tree (callers parse them as GUIDs).
+        public const string ActiveDirectoryReportingSubsystemGuid = "3D0E5C61-7B42-4A8E-9F0C-1A2B3C4D5E61";
+        public const string ExchangeReportingSubsystemGuid = "3D0E5C61-7B42-4A8E-9F0C-1A2B3C4D5E62";
+        public const string GroupPolicyReportingSubsystemGuid = "3D0E5C61-7B42-4A8E-9F0C-1A2B3C4D5E63";
     }
 
     /// <summary>The licensing product area AdContainerCommonWorkflow asks the expiry message for.</summary>
@@ -23,7 +24,8 @@ namespace Ellavan.ADA.Collector.Graph
 {
     public static class GraphChangeProvider
     {
-        public const string AuditSystemId = "AuditSystemId";
+        // Not in the tree: an id made for this tree (SnapshotChangeProviderBuilder parses it as a GUID).
+        public const string AuditSystemId = "3D0E5C61-7B42-4A8E-9F0C-1A2B3C4D5E64";
     }
 }
 
@@ -33,7 +35,8 @@ namespace Ellavan.ADA.Workflow.NativeChangeProviders
 {
     public static class AdChangeProvider
     {
-        public const string AuditSystemId = "AuditSystemId";
+        // Not in the tree: an id made for this tree (SnapshotChangeProviderBuilder parses it as a GUID).
+        public const string AuditSystemId = "3D0E5C61-7B42-4A8E-9F0C-1A2B3C4D5E64";
     }
 }
 
