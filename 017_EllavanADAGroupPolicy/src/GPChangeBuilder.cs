@@ -3,6 +3,7 @@
 namespace Ellavan.ADA.GroupPolicy
 {
     using System;
+    using Ellavan.ADA.GroupPolicy.Properties;
     using System.Collections;
     using System.Collections.Generic;
     using System.Diagnostics;
@@ -12,6 +13,7 @@ namespace Ellavan.ADA.GroupPolicy
 
     using Ellavan.ADA.AuditDataModel;
     using Ellavan.ADA.Common;
+    using Ellavan.ADA.Common.Data;
     using Ellavan.ADA.Common.EllavanLists;
     using Ellavan.ADA.Common.Registry;
     using Ellavan.ADA.GroupPolicy.ObjectParsing;
@@ -645,7 +647,7 @@ namespace Ellavan.ADA.GroupPolicy
             // entries is therefore reread on every call.
             if (this.ht_Filter.Count == 0)
             {
-                ADChangeBuilder.OmitElementsToHash(ADChangeBuilder.GetFilePathByExecModule(Microsoft.Win32.CEOption.FilterGPOString, _domainName), this.ht_Filter);
+                PropertyNamesProcessor.OmitElementsToHash(PropertyNamesProcessor.GetFilePathByExecModule(Microsoft.Win32.CEOption.FilterGPOString, _domainName), this.ht_Filter);
             }
             string gptDir, gptFile;
 
@@ -718,7 +720,7 @@ namespace Ellavan.ADA.GroupPolicy
         private void CompareGPOs(string strDirBase, string strDirCurrent, GPChanges report)
         {
             this._newGpo = new List<BACKUPEDGPO>();
-            ADChangeBuilder.OmitElementsToHash(ADChangeBuilder.GetFilePathByExecModule(Microsoft.Win32.CEOption.FilterGPOString, _domainName), this.ht_Filter);
+            PropertyNamesProcessor.OmitElementsToHash(PropertyNamesProcessor.GetFilePathByExecModule(Microsoft.Win32.CEOption.FilterGPOString, _domainName), this.ht_Filter);
             
             ArrayList arrOld = this.GetGPOs(strDirBase);
             ArrayList arrNew = this.GetGPOs(strDirCurrent);

@@ -22,7 +22,9 @@ namespace Ellavan.ADA.GroupPolicy
     {
         All,
         Policies,
-        Preferences
+        Preferences,
+        // No filter: ParseGPO returns the whole report.
+        None
     }
 
     /// <summary>

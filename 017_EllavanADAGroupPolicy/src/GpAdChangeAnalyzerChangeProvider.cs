@@ -9,6 +9,12 @@ namespace Ellavan.ADA.GroupPolicy
     /// </summary>
     public class GpAdChangeAnalyzerChangeProvider : AdAnalyzerDirSyncChangeProvider
     {
+        public GpAdChangeAnalyzerChangeProvider(Ellavan.ADA.Common.Settings.CollectorSettings collectorSettings, Ellavan.ADA.Common.ActiveDirectoryCommonSettings settings, Ellavan.ADA.DirSyncMatcher.AdCollectorSettings adCollectorSettings, Ellavan.ADA.Common.Repository.Repository repository, Ellavan.Auditing.Services.EllavanLogging.ILogger logger,
+            Ellavan.Auditing.Services.IPocketWriter<Ellavan.ADA.Common.ADChangeElem> pocketWriter, Ellavan.Auditing.Services.IPocketWriter<Ellavan.ADA.Common.ADChangeElem> backwardPocketWriter, IAdNativeChangeProvider nativeChangeProvider, Ellavan.Common.Services.Threading.ICancellationTokenSource cancellationToken)
+            : base(collectorSettings, settings, adCollectorSettings, repository, logger, pocketWriter, backwardPocketWriter, nativeChangeProvider, cancellationToken)
+        {
+        }
+
         /// <inheritdoc />
         protected override IEventEntryHandlerFactory GetEventEntryHandlerFactory()
         {

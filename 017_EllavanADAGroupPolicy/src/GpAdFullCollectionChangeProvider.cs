@@ -9,6 +9,12 @@ namespace Ellavan.ADA.GroupPolicy
     /// </summary>
     public class GpAdFullCollectionChangeProvider : AdFullCollectionDirSyncChangeProvider
     {
+        public GpAdFullCollectionChangeProvider(Ellavan.ADA.Common.Settings.CollectorSettings collectorSettings, Ellavan.ADA.Common.ActiveDirectoryCommonSettings settings, Ellavan.ADA.DirSyncMatcher.AdCollectorSettings adCollectorSettings, Ellavan.ADA.Common.Repository.Repository repository,
+            NativeChangeProvider nativeChangeProvider, Ellavan.Auditing.Services.EllavanLogging.ILogger logger, Ellavan.Common.Services.Threading.ICancellationTokenSource cancellationToken)
+            : base(collectorSettings, settings, adCollectorSettings, repository, nativeChangeProvider, logger, cancellationToken)
+        {
+        }
+
         /// <inheritdoc />
         protected override IEventEntryHandlerFactory GetEventEntryHandlerFactory()
         {

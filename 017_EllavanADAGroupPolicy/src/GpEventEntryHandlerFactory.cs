@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using Ellavan.ADA.Common;
+using Ellavan.ADA.Common.EventAnalysis;
+using Ellavan.ADA.Common.Registry;
 using Ellavan.ADA.Common.Repository;
 using Ellavan.ADA.DirSyncMatcher;
 using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
@@ -33,6 +37,43 @@ namespace Ellavan.ADA.GroupPolicy
       _scopeItemsSettings = scopeItemSettings;
       _repository = repository;
       _adCollectorSettings = adCollectorSettings;
+    }
+
+    /// <summary>
+    /// Built as the AD factory builds its handlers: the directory service access events and the
+    /// event-based handler write into the same changes list.
+    /// </summary>
+    public IEventEntryHandler GetForwardEventHandler(IList<ADChangeElem> changes)
+    {
+      return new EventEntryCompositeHandler(new IEventEntryHandler[]
+      {
+        new DirectoryServiceAccessEntryHandler(_scopeItemsSettings.Name, _repository, changes),
+        new EventBasedEntryHandler(
+          new EventBasedChangesContainer(changes),
+          new DeletedObjectsSearcher(_scopeItemsSettings.Name),
+          _adCollectorSettings.GenerateChangesFromAllSpecialEvents,
+          Singleton<RegistryKeysManager>.Instance.ADChangeReporterKeys.ProcessAccountManagementMembership,
+          _adCollectorSettings.GenerateChangesFromMembershipEvents,
+          _adCollectorSettings.GenerateChangesFromAccountManagementEvents)
+      });
+    }
+
+    /// <summary>
+    /// Backward handling keeps the same pair with the collector flags off.
+    /// </summary>
+    public IEventEntryHandler GetBackwardEventHandler(IList<ADChangeElem> changes)
+    {
+      return new EventEntryCompositeHandler(new IEventEntryHandler[]
+      {
+        new DirectoryServiceAccessEntryHandler(_scopeItemsSettings.Name, _repository, changes),
+        new EventBasedEntryHandler(
+          new EventBasedChangesContainer(changes),
+          new DeletedObjectsSearcher(_scopeItemsSettings.Name),
+          false,
+          Singleton<RegistryKeysManager>.Instance.ADChangeReporterKeys.ProcessAccountManagementMembership,
+          false,
+          false)
+      });
     }
   }
 }

@@ -71,6 +71,28 @@ namespace Ellavan.ADA.GroupPolicy
 		/// Cached on first successful load and then reused for the life of the process; the file is
 		/// not read again.
 		/// </summary>
+		// The first cells of the two rows an audit setting's change is reported in (old, then new
+		// value; before, then after the changes): hidden in the product, each holds its own name.
+		public string AuditOld
+		{
+			get { return "AuditOld"; }
+		}
+
+		public string AuditNew
+		{
+			get { return "AuditNew"; }
+		}
+
+		public string AuditBeforeChanges
+		{
+			get { return "AuditBeforeChanges"; }
+		}
+
+		public string AuditAfterChanges
+		{
+			get { return "AuditAfterChanges"; }
+		}
+
 		static GpParserNames m_Instanse = null;
 
 		public static GpParserNames Instanse()

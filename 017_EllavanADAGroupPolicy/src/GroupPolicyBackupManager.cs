@@ -4,6 +4,10 @@ namespace Ellavan.ADA.GroupPolicy
 
     internal class GroupPolicyBackupManager : GroupPolicyFileManager
     {
+        public GroupPolicyBackupManager(string repositoryPath) : base(repositoryPath)
+        {
+        }
+
         /// <summary>
         /// Calls Load on every access, so repeated reads hit the repository again.
         /// </summary>

@@ -53,7 +53,7 @@ namespace Ellavan.ADA.GroupPolicy
             Trace.TraceInformation(@"End of GPO processing.");
             TraceHelper.TraceVerbose(@"Detected changes:");
             // The level check avoids formatting every change when verbose tracing is off.
-            if ( TraceHelper.TraceLevel >= TraceLevel.Verbose )
+            if ( TraceHelper.TraceLevel >= Ellavan.Common.Services.RichTraceLevel.Verbose )
             {
                 foreach( GroupPolicyObjectChange change in groupPolicyObjectChanges )
                 {

@@ -6,6 +6,14 @@ namespace Ellavan.ADA.GroupPolicy
     /// </summary>
     public class GroupPolicyContainer : GroupPolicyItem
     {       
+        public GroupPolicyContainer()
+        {
+        }
+
+        public GroupPolicyContainer(GroupPolicyItem parent) : base(parent)
+        {
+        }
+
         public override void ProcessNode(GroupPolicyItemsProcessor processor)
         {
             processor.ProcessNode(this);

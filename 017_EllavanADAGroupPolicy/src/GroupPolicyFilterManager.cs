@@ -1,3 +1,4 @@
+using EllaVanLib;
 using System.Collections.Generic;
 using System.IO;
 using Ellavan.Common.Services.IO;

@@ -15,6 +15,10 @@ namespace Ellavan.ADA.GroupPolicy
     /// </summary>
     internal class GroupPolicyReportManager : GroupPolicyFileManager
     {
+        public GroupPolicyReportManager(string repositoryPath) : base(repositoryPath)
+        {
+        }
+
         /// <summary>
         /// Resolves the policy folder through the base class and then returns its report file, or
         /// null when the folder or the file is missing.

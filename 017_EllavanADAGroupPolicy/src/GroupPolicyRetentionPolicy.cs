@@ -5,6 +5,14 @@ namespace Ellavan.ADA.GroupPolicy
 {
     internal class GroupPolicyRetentionPolicy : CommonRetentionPolicy
     {
+        /// <summary>The snapshots of the given repository are kept for the short-term archive period.</summary>
+        public GroupPolicyRetentionPolicy(Ellavan.ADA.Common.ActiveDirectoryCommonSettings settings, Ellavan.Auditing.Services.EllavanLogging.ILogger logger,
+            IRetentionPolicyByDays customRetentionPolicy, Repository repository)
+            : base(settings, logger, customRetentionPolicy,
+                new RepositoryRetentionPolicy(repository, Ellavan.ADA.Common.Settings.CommonRetentionPolicySettingsFactory.CreateSettings(settings.CommonSettings.AuditArchive).StaRetentionPeriod))
+        {
+        }
+
         protected override AuditArchive GetAuditArchive()
         {
             return Repository.GroupPolicyAuditArchive;

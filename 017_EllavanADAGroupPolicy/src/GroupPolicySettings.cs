@@ -1,7 +1,8 @@
 using System;
 using Ellavan.ADA.Common;
 using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
-using StateInTimeSettings = Ellavan.ADA.Common.StateInTimeSettings;
+// 011 has a StateInTimeSettings too; the configuration server's updater fills this one (as in 006).
+using StateInTimeSettings = Ellavan.AuditCoreHelpers.ConfigurationDataModel.StateInTimeSettings;
 
 namespace Ellavan.ADA.GroupPolicy
 {

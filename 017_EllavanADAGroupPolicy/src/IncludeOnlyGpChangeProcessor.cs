@@ -7,6 +7,7 @@ using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.ChangeProcessors;
 using Ellavan.ADA.Common.ChangesProcessors;
 using Ellavan.ADA.GroupPolicy.ChangeProviderEngine;
+using Ellavan.ADA.GroupPolicy.Workflow;
 
 namespace Ellavan.ADA.GroupPolicy
 {
@@ -14,7 +15,7 @@ namespace Ellavan.ADA.GroupPolicy
     /// Trims collected directory changes down to group policy ones, and trims the details of the
     /// changes that remain.
     /// </summary>
-    class IncludeOnlyGpChangeProcessor : INativeChangeProcessor
+    class IncludeOnlyGpChangeProcessor : INativeChangeProcessor, IChangesProcessor
     {
         public void ProcessChanges(IList<ADChangeElem> changes)
         {

@@ -109,6 +109,10 @@ namespace Ellavan.ADA.GroupPolicy.GPO
 {
 }
 
+namespace Ellavan.ADA.GroupPolicyReportingLibrary.Common
+{
+}
+
 namespace Ellavan.ADA.GroupPolicyReportingLibrary
 {
 }
@@ -234,10 +238,6 @@ namespace Ellavan.GroupPolicyReporting
 }
 
 namespace Ellavan.Utilities
-{
-}
-
-namespace GPReportingLib
 {
 }
 

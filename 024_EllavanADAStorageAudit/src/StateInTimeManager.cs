@@ -69,7 +69,7 @@ namespace Ellavan.ADA.StorageAudit
                 flcc => new AuditDatabaseSnapshotService(f =>
                 {
                     InitializationManager.InitializeOmitListManager(f.Id, flcc.AuditSystemSettings.Id);
-                    return new ActiveDirectoryBulkCopyManager(f);
+                    return new ActiveDirectoryBulkCopyManager(f, Thread.CurrentThread.Priority);
                 }));
             // Each call queues its system's startup on the thread pool before the list is assigned
             // below, so a change event raised that early finds no list and is dropped.

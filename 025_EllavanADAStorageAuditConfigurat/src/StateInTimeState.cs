@@ -11,5 +11,11 @@ namespace Ellavan.ADA.StorageAuditConfiguration
 		Failed,
 		PartialCompleted,
 		Stopped,
+		// The names the state-in-time service (024) gives the same states: a run in progress, a
+		// synchronized (working) state, a cancelled run and one that stopped part way.
+		InProgress = RunInProgress,
+		Working = Completed,
+		Cancelled = Stopped,
+		Interrupted = PartialCompleted,
 	}
 }

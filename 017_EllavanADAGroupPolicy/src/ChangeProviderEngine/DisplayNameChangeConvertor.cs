@@ -7,6 +7,11 @@ namespace Ellavan.ADA.GroupPolicy.ChangeProviderEngine
 {
 	internal class DisplayNameChangeConvertor : GroupPolicyChangeConvertor
 	{
+        public DisplayNameChangeConvertor(IGroupPolicyReportGenerator reportGenerator)
+            : base(reportGenerator)
+        {
+        }
+
 		#region Constants
 		/// <summary>
 		/// Also used by AdChangeDetailMapper to recognise display name details, so both places must

@@ -12,6 +12,12 @@ namespace Ellavan.ADA.GroupPolicy.ChangeProviderEngine
 	/// </summary>
 	public class GpAdNativeChangeProvider : NativeChangeProvider
 	{
+		public GpAdNativeChangeProvider(Ellavan.ADA.Common.Settings.CollectorSettings collectorSettings, Ellavan.AuditCoreHelpers.ConfigurationDataModel.ScopeCommonSettings scopeCommonSettings, Ellavan.ADA.Common.Repository.Repository repository,
+			Ellavan.Auditing.Services.IPocketReader<ADChangeElem> pocketReader, List<Ellavan.Auditing.Services.IPocketWriter<ADChangeElem>> pocketWriterList = null)
+			: base(collectorSettings, scopeCommonSettings, repository, pocketReader, pocketWriterList)
+		{
+		}
+
 		public override List<ADChangeElem> GetChanges()
 		{
 			return filter();

@@ -251,7 +251,7 @@ namespace Ellavan.ADA.GroupPolicy.ChangeProviderEngine
 		{
 			// A full dump of each change is written only at Debug trace level or above, because it
 			// lists every container and detail.
-			if (TraceHelper.TraceLevel >= TraceHelper.TraceLevels.Debug)
+			if (TraceHelper.TraceLevel >= Ellavan.Common.Services.RichTraceLevel.Debug)
 			{
 				policyChanges.Cast<GPChangeElem>().ToList().ForEach(TracePolicyChange);
 			}

@@ -5,6 +5,8 @@ namespace Ellavan.ADA.GroupPolicy.ChangeProviderEngine
 {
     public class GpRealTimeCollectionSettingsManager : DataCollectionSettingsManager<GpRealTimeCollectionSettings>
     {
+        public GpRealTimeCollectionSettingsManager() : base(GpRealTimeCollectorCustomSettingsGroup) { }
+
         /// <summary>
         /// Name of the custom settings group for real-time policy collection.
         /// </summary>

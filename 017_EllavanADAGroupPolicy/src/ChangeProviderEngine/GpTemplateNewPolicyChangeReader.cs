@@ -21,6 +21,14 @@ namespace Ellavan.ADA.GroupPolicy.ChangeProviderEngine
     /// </summary>
     internal class GpTemplateNewPolicyChangeReader : GpTemplateDetailChangeReader
     {
+        public GpTemplateNewPolicyChangeReader(GroupPolicySettings groupPolicySettings, Ellavan.ADA.GroupPolicy.Snapshot.IGpSnapshotCollector gpSnapshotCollector, IGpoVersionReader gpoVersionReader, ILogger logger,
+            Ellavan.Common.Services.Threading.ICancellationTokenSource cancellationToken, IPolicyHistoryCacheConfiguration policyCache,
+            ISnapshotInformationManager snapshotInformationManager, IGpReportReader gpReportReader, IUnsyncedAdChangesPocketAccessor lostAdChangesPocketAccessor,
+            Ellavan.ADA.Common.Repository.Repository repository)
+            : base(groupPolicySettings, gpSnapshotCollector, logger, cancellationToken, gpoVersionReader, policyCache, snapshotInformationManager, gpReportReader, lostAdChangesPocketAccessor, repository)
+        {
+        }
+
         public DateTime TimeOfSnapshot { get; set; }
 
         /// <summary>

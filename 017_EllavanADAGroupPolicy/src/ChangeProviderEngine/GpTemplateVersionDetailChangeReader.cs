@@ -19,6 +19,14 @@ namespace Ellavan.ADA.GroupPolicy.ChangeProviderEngine
     /// </summary>
     internal class GpTemplateVersionDetailChangeReader : GpTemplateDetailChangeReader
     {
+        public GpTemplateVersionDetailChangeReader(GroupPolicySettings groupPolicySettings, Ellavan.ADA.GroupPolicy.Snapshot.IGpSnapshotCollector gpSnapshotCollector, ILogger logger,
+            Ellavan.Common.Services.Threading.ICancellationTokenSource cancellationToken, IGpoVersionReader gpoVersionReader, IPolicyHistoryCacheConfiguration policyCache,
+            ISnapshotInformationManager snapshotInformationManager, IGpReportReader gpReportReader, IUnsyncedAdChangesPocketAccessor lostAdChangesPocketAccessor,
+            Ellavan.ADA.Common.Repository.Repository repository)
+            : base(groupPolicySettings, gpSnapshotCollector, logger, cancellationToken, gpoVersionReader, policyCache, snapshotInformationManager, gpReportReader, lostAdChangesPocketAccessor, repository)
+        {
+        }
+
         public DateTime TimeOfSnapshot { get; set; }
 
         /// <summary>

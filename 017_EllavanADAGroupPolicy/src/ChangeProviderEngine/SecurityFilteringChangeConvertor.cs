@@ -19,6 +19,11 @@ namespace Ellavan.ADA.GroupPolicy.ChangeProviderEngine
     /// </summary>
     internal class SecurityFilteringChangeConvertor : GroupPolicyChangeConvertor
     {
+        public SecurityFilteringChangeConvertor(IGroupPolicyReportGenerator reportGenerator)
+            : base(reportGenerator)
+        {
+        }
+
         private IGpReportReader GpoReportReader { get; set; }
 
         private ISnapshotInformationManager SnapshotInformationManager { get; set; }

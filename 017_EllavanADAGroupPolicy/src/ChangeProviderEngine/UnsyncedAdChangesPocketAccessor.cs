@@ -99,7 +99,7 @@ namespace Ellavan.ADA.GroupPolicy.ChangeProviderEngine
 
                 foreach (var change in this.SynchronousPocket.Read())
                 {
-                    if (TraceHelper.TraceLevel >= TraceLevel.Verbose)
+                    if (TraceHelper.TraceLevel >= Ellavan.Common.Services.RichTraceLevel.Verbose)
                     {
                         TraceHelper.TraceVerbose(change.ToString());
                     }

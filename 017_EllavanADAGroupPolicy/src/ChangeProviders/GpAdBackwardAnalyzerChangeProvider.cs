@@ -13,6 +13,11 @@ namespace Ellavan.ADA.GroupPolicy.ChangeProviders
     /// </summary>
     internal class GpAdBackwardAnalyzerChangeProvider : AdBackwardAnalyzerDirSyncChangeProvider
     {
+        public GpAdBackwardAnalyzerChangeProvider(Ellavan.ADA.Common.Settings.CollectorSettings collectorSettings, Ellavan.ADA.Common.ActiveDirectoryCommonSettings settings, Ellavan.ADA.DirSyncMatcher.AdCollectorSettings adCollectorSettings, Ellavan.ADA.Common.Repository.Repository repository, ILogger logger,
+            NativeBackwardChangeProvider nativeChangeProvider)
+            : base(collectorSettings, settings, adCollectorSettings, repository, logger, nativeChangeProvider)
+        {
+        }
 
         /// <summary>
         /// Change processing is scoped to the name from the scope settings.

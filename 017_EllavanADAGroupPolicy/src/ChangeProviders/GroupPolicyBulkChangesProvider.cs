@@ -1,3 +1,4 @@
+using Ellavan.ADA.Common.Logging;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,3 +1,4 @@
+using Ellavan.Common.Services.Impersonation;
 using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.DBReporting;
 using Ellavan.AuditCoreHelpers.ConfigurationDataModel;

@@ -149,7 +149,7 @@ namespace Ellavan.ADA.GroupPolicy.DBReporting
             if ((this._omitNativeGPOsHash == null) || (this._omitNativeGPOsHash.Count == 0))
             {
                 this._omitNativeGPOsHash = new Hashtable();
-                ADChangeBuilder.OmitElementsToHash(PropertyNamesProcessor.GetFilePathByExecModule(EllaVanListNames.ListName[UserListNames.OmitNativeGPO], this.domainName), this._omitNativeGPOsHash);
+                PropertyNamesProcessor.OmitElementsToHash(PropertyNamesProcessor.GetFilePathByExecModule(EllaVanListNames.ListName[UserListNames.OmitNativeGPO], this.domainName), this._omitNativeGPOsHash);
             }
             return GPChangeBuilder.IsGPOInWildcards(gpo.m_strDisplayName, this._omitNativeGPOsHash);
         }

@@ -71,7 +71,7 @@ namespace Ellavan.ADA.GroupPolicy.ObjectParsing
 
             Hashtable readGpOsProperties = new ADObject().LoadProperties(Strings.MustReadPropertyForGPO, sModuleName);
 
-            GroupPolicyFilterManager gpfm = new GroupPolicyFilterManager(ADChangeBuilder.GetFilePathByExecModule(Strings.FilePathExcludedGPOSettings, sModuleName));
+            GroupPolicyFilterManager gpfm = new GroupPolicyFilterManager(PropertyNamesProcessor.GetFilePathByExecModule(Strings.FilePathExcludedGPOSettings, sModuleName));
             gpfm.Load();
             bool bAddALLheader = false;
             // Elements may be removed inside this loop, and i is stepped back each time so the
@@ -336,12 +336,12 @@ namespace Ellavan.ADA.GroupPolicy.ObjectParsing
                     GPOContainer lastSettingElement = data.Elements[data.Elements.Count - 1];
                     if (!lastSettingElement.bNoMoreHeaders)
                     {
-                        lastSettingElement.Headers.Add(child.InnerText());
+                        lastSettingElement.Headers.Add(HtmlNodeExtensions.InnerText(child));
                     }
                     else
                     {
                         GPOContainer gpContainer = new GPOContainer { Path = lastSettingElement.Path };
-                        gpContainer.Headers.Add(child.InnerText());
+                        gpContainer.Headers.Add(HtmlNodeExtensions.InnerText(child));
                         data.Elements.Add(gpContainer);
                     }
                 }
@@ -550,7 +550,7 @@ namespace Ellavan.ADA.GroupPolicy.ObjectParsing
             {
                 if (node.Attributes["class"].Value.ToString().StartsWith("he0"))
                 {
-                    m_cp_he0 = node.InnerText();
+                    m_cp_he0 = HtmlNodeExtensions.InnerText(node);
                     m_cp_he1h = String.Empty;
                     m_cp_he1 = String.Empty;
                     m_cp_he2 = String.Empty;
@@ -560,7 +560,7 @@ namespace Ellavan.ADA.GroupPolicy.ObjectParsing
 
                 if (node.Attributes["class"].Value.ToString().StartsWith("he1h"))
                 {
-                    m_cp_he1h = node.InnerText();
+                    m_cp_he1h = HtmlNodeExtensions.InnerText(node);
                     m_cp_he1 = String.Empty;
                     m_cp_he2 = String.Empty;
                     m_cp_he3 = String.Empty;
@@ -569,7 +569,7 @@ namespace Ellavan.ADA.GroupPolicy.ObjectParsing
 
                 if (node.Attributes["class"].Value.ToString().StartsWith("he1"))
                 {
-                    m_cp_he1 = node.InnerText();
+                    m_cp_he1 = HtmlNodeExtensions.InnerText(node);
                     m_cp_he2 = String.Empty;
                     m_cp_he3 = String.Empty;
                     m_cp_he4 = String.Empty;
@@ -577,21 +577,21 @@ namespace Ellavan.ADA.GroupPolicy.ObjectParsing
 
                 if (node.Attributes["class"].Value.ToString().StartsWith("he2"))
                 {
-                    m_cp_he2 = node.InnerText();
+                    m_cp_he2 = HtmlNodeExtensions.InnerText(node);
                     m_cp_he3 = String.Empty;
                     m_cp_he4 = String.Empty;
                 }
 
                 if (node.Attributes["class"].Value.ToString().StartsWith("he3"))
                 {
-                    m_cp_he3 = node.InnerText();
+                    m_cp_he3 = HtmlNodeExtensions.InnerText(node);
                     m_cp_he4 = String.Empty;
                 }
 
                 if ((node.Attributes["class"].Value.ToString() == "he5") ||
                     (node.Attributes["class"].Value.ToString() == "he4c"))
                 {
-                    m_cp_he4 = node.InnerText();
+                    m_cp_he4 = HtmlNodeExtensions.InnerText(node);
                 }
 
                 if (node.Attributes["class"].Value.ToString() == "txt")

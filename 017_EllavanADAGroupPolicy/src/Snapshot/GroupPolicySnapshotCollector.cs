@@ -38,7 +38,7 @@ namespace Ellavan.ADA.GroupPolicy.Snapshot
 
             ISnapshotInformation oSnapInfo = new SnapshotInformation
             {
-                Name = GPSnap_Shared.GetGPSnapshotFromADSnapshot(m_oADSnapInfo.Name),
+                Name = GPSnapshot.GetGPSnapshotFromADSnapshot(m_oADSnapInfo.Name),
                 TimeOfSnapshot = ADSnaps_Shared_functions.ParseSnapshotDateTime(m_oADSnapInfo.Name),
                 ErrorLogName = sErrorFileName
             };

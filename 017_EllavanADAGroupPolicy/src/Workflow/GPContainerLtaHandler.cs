@@ -1,3 +1,4 @@
+using Ellavan.Common.SitLib.Management.Common.IO;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -67,7 +68,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
             // новый снимок
             var archivePath = Path.Combine(
                 RepositoryHelper.CreateRepositoryPath(RepositoryHelper.ConstructLtaPath(this.configuration.CommonSettings.AuditArchive), scopeItem.Name),
-                GPSnap_Shared.ConstructFileName(this.publishSnapshotDateTime));
+                GPSnapshot.ConstructFileName(this.publishSnapshotDateTime));
 
             // Retention runs in the finally block, so the archive is trimmed even when the copy
             // throws; the copy exception still propagates to the caller.

@@ -52,7 +52,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 
             // The conveyor is built lazily, so license checks and conveyor setup happen only when
             // the collector work item actually runs.
-            IChangeHandler conveyor = new LazyHandler(() => {
+            Ellavan.ADA.Workflow.IChangeHandler conveyor = new LazyHandler(() => {
                 return new InitialGroupPolicyConveyorFactory(this.setting, conveyorSettingsManager, this.logger, licenseManager).
                     GetConveyor();
             });

@@ -75,7 +75,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 
             var conveyorFactory = new GpAnalyzerConveyorFactory(_groupPolicySettings, this._logger);
             // The chain is built lazily, only when the collector first hands it changes.
-            IChangeHandler conveyor = new LazyHandler(() => conveyorFactory.GetConveyor());
+            Ellavan.ADA.Workflow.IChangeHandler conveyor = new LazyHandler(() => conveyorFactory.GetConveyor());
 
             var collectorWorkitem = new CollectorWorkItem(collector, conveyor);
             // Disposing the work item also disposes the change provider.
@@ -101,7 +101,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
             if (!string.IsNullOrEmpty(this._errorFileName))
             {
                 var statusWorkitem = StatusActionFactory.CreateStatusWorkItem(
-                    this._logger,
+                    (ILoggerReader)this._logger,
                     this._errorFileName,
                     this._groupPolicySettings.ScopeSettings.Name,
                     ChangeProviderType.GroupPolicyCollector,
@@ -129,7 +129,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
             IGpContiniousProviderChangeCollector collector = this.PutAdChangeProvider(changeProvider);
 
             var conveyorFactory = new GpAnalyzerConveyorFactory(_groupPolicySettings, this._logger);
-            IChangeHandler conveyor = new LazyHandler(() => conveyorFactory.GetConveyor());
+            Ellavan.ADA.Workflow.IChangeHandler conveyor = new LazyHandler(() => conveyorFactory.GetConveyor());
 
             IWorkItem collectorWorkitem;
             // Continuous analysis needs both the setting and a cancellation source; otherwise a

@@ -1,3 +1,4 @@
+using Ellavan.ADA.Common.Logging;
 using System;
 using System.Collections.Generic;
 using Ellavan.ADA.Common;
@@ -66,7 +67,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 					_logger));
 			}
 
-			IBuffer<GPChangeElem> entirelyBuff = ConveyorFactoryHelper.CreateBuffer<GPChangeElem>(
+			Ellavan.ADA.Common.IO.IBuffer<GPChangeElem> entirelyBuff = ConveyorFactoryHelper.CreateBuffer<GPChangeElem>(
 				_remoteCollectorRepository.AuditArchiveDirectory, _syncStartTime, DataSourceProvider.GroupPolicySnapshotProvider);
 
 			TransactionHandler<GPChangeElem> dbHandlerTransaction = new TransactionHandler<GPChangeElem>(

@@ -1,3 +1,4 @@
+using System;
 using Ellavan.ADA.Common;
 using Ellavan.ADA.DirSyncMatcher;
 using Ellavan.ADA.GroupPolicy.Configuration;
@@ -16,6 +17,11 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 	/// </summary>
 	public class GpBackwardAnalyzerScopeItemExecutionManager : GpCommonScopeItemExecutionManager
 	{
+        public GpBackwardAnalyzerScopeItemExecutionManager(Guid containerId, Guid scopeId, string errorFileName)
+            : base(containerId, scopeId, errorFileName, null)
+        {
+        }
+
 		/// <summary>
 		/// Returns null when the collector settings ask for a single process; otherwise the
 		/// analysis runs through a synchronized executor.

@@ -67,7 +67,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 			var converterFactory = new GpBackwardAnalyzerConveyorFactory(this.settings, dataCollectionType, logger);
 
 			// The handler chain is built only when first used, not when the workflow is created.
-			IChangeHandler converter = new LazyHandler(() => converterFactory.GetConveyor());
+			Ellavan.ADA.Workflow.IChangeHandler converter = new LazyHandler(() => converterFactory.GetConveyor());
 
 			// The native change provider is disposed with the collect step.
 			workflow.AddWorkItem(new DisposableWorkitem(cp, new CollectorWorkItem(collector, converter)));

@@ -1,3 +1,4 @@
+using System;
 using Ellavan.ADA.GroupPolicy.Configuration;
 using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.ConfigurationChange;
@@ -19,6 +20,11 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 	/// </summary>
 	public abstract class GpCommonScopeItemExecutionManager : CommonScopeItemExecutionManager
 	{
+		protected GpCommonScopeItemExecutionManager(Guid containerId, Guid scopeId, string errorFileName, IServiceRecordsLoggerFactory serviceRecordsLoggerFactory)
+			: base(containerId, scopeId, ChangeProviderType.GroupPolicy, errorFileName, serviceRecordsLoggerFactory)
+		{
+		}
+
 		private GroupPolicySettings configuration;
 		/// <summary>
 		/// Loaded on first access for this container and scope item, then cached for the life of

@@ -1,3 +1,4 @@
+using Ellavan.ADA.Common;
 using System;
 using System.Collections.Generic;
 using Ellavan.Auditing.Services.EllavanLogging;
@@ -140,7 +141,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 			catch (Exception ex)
 			{
 				// Failures are only traced and not rethrown, so callers cannot see them.
-				System.Diagnostics.Trace.TraceError(string.Format(Resources.UntranslatableRes.STR_ERROR_DB_TRACKING, ex));
+				System.Diagnostics.Trace.TraceError(string.Format(Common.Resources.UntranslatableRes.STR_ERROR_DB_TRACKING, ex));
 			}
 		}
 
@@ -176,7 +177,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 			}
 			catch (Exception ex)
 			{
-				System.Diagnostics.Trace.TraceError(String.Format(Resources.UntranslatableRes.STR_ERROR_IMPORT_SNAPSHOT_TO_DB, snapshotInformation.Name, ex));
+				System.Diagnostics.Trace.TraceError(String.Format(Common.Resources.UntranslatableRes.STR_ERROR_IMPORT_SNAPSHOT_TO_DB, snapshotInformation.Name, ex));
 					// Rethrown after tracing so UploadItemSnapshot can return false.
 					throw ;
 			}

@@ -1,3 +1,4 @@
+using System;
 using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.EventCollector;
 using Ellavan.ADA.Common.Settings;
@@ -11,6 +12,11 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 {
     public class GpEventScopeItemExecutionManager : GpCommonScopeItemExecutionManager
     {
+        public GpEventScopeItemExecutionManager(Guid containerId, Guid scopeId, string errorFileName)
+            : base(containerId, scopeId, errorFileName, null)
+        {
+        }
+
         protected override SynchronizedExecutor CreateExecutor()
         {
             AdCollectorSettings adSettings =
@@ -23,7 +29,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
                 return null;
             }
 
-            Settings.EventCollectorSettings eventSettings =
+            Ellavan.ADA.Common.Settings.EventCollectorSettings eventSettings =
                 new EventCollectorSettingsManager(Configuration.CommonSettings.AuditArchive.ShortTermArchivePath,
                     Configuration.ScopeSettings.Name).GetSettings();
 

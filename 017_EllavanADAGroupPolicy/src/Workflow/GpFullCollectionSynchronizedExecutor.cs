@@ -1,3 +1,4 @@
+using Ellavan.ADA.Common.Resources;
 using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.EventCollector;
 using Ellavan.ADA.Common.Settings;

@@ -1,3 +1,4 @@
+using Ellavan.ADA.Common.Resources;
 using System;
 using System.Diagnostics;
 using Ellavan.Auditing.Workflow;

@@ -44,6 +44,19 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
             persistentLoggerManager = new LegacyLoggerManager(settings.TaskInfo.Repository.RealTimeChangesDirectory, UntranslatableRes.ServiceMessagesLogFileNameGroupPolicy);
         }
 
+        /// <summary>
+        /// Collects the group policy snapshot for the last AD snapshot time the collector
+        /// recorded, then writes the scope's status from the records logged into the status path.
+        /// </summary>
+        public IWorkflow CreateWorkflow()
+        {
+            var workflow = new Ellavan.Auditing.Workflow.Workflow(true);
+            workflow.AddWorkItem(CreateCollectWorkItem());
+            workflow.AddWorkItem(Ellavan.ADA.Workflow.Common.StatusActionFactory.CreateStatusWorkItem(
+                (ILoggerReader)_logger, _statusPath, _settings.ScopeSettings.Name, ChangeProviderType.GroupPolicy));
+            return workflow;
+        }
+
         private IWorkItem CreateCollectWorkItem()
         {
             var result = new ActionWorkItem(CollectSnapshot, null);

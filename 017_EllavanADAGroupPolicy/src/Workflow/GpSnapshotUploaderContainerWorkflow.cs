@@ -131,7 +131,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
         {
             var storageRepository =
                 RepositoryFactory.CreateStaRepository(CommonContainerConfiguration.CommonSettings.AuditArchive, result.ScopeItem);
-            var manager = new CollectorSettingsManager(storageRepository);
+            var manager = new CollectorSettingsManager(storageRepository.RealTimeDirectory);
             var settings = manager.LoadCollectorSettings();
             settings.Session = CommonTimeOfSession;
             manager.SaveCollectorSettings(settings);
@@ -145,7 +145,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
             return
                 new CollectorSettingsManager(
                     RepositoryFactory.CreateStaRepository(CommonContainerConfiguration.CommonSettings.AuditArchive,
-                        result.ScopeItem)).LoadCollectorSettings().Session;
+                        result.ScopeItem).RealTimeDirectory).LoadCollectorSettings().Session;
         }
 
         protected virtual void OnSitSnapshotsUploaded(IEnumerable<ScopeItemWorkflowExecutionResult> results)

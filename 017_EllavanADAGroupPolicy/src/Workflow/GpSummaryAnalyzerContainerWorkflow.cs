@@ -98,10 +98,9 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 
                 // The container's overall status and collection state come from the combined
                 // results of all scopes.
-                var finalContainerResult = results
+                var finalContainerResult = ComponentsExecutionResultHelper.AggregateResults(results
                     .Select(r => r.ExecutionResult)
-                    .ToList()
-                    .AggregateResults();
+                    .ToList());
             
                 EventLogger.UpdateStatus(SummaryContainerHelper.GetLoggerStatus(finalContainerResult.Status));
 
@@ -152,7 +151,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
             catch (Exception e)
             {
                 Trace.TraceError("Failed to run summary report on container {0} - {1}", CommonContainerConfiguration.AuditSystemSettings.ContainerName, e);
-                LogWarning("There was an error while running summary report: " + e.Message);
+                LogWarning("There was an error while running summary report: " + e.Message, null);
             }
         }
 
@@ -194,7 +193,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
         {
             // The grouping below costs one Guid parse per change per GPO, so it runs only at
             // verbose tracing.
-            if (TraceHelper.TraceLevel < TraceLevel.Verbose)
+            if (TraceHelper.TraceLevel < Ellavan.Common.Services.RichTraceLevel.Verbose)
             {
                 return;
             }

@@ -42,7 +42,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 		/// <param name="subsystem">Collector type.</param>
 		/// <param name="waitTimeout">Workflow wait timeout.</param>
 		public GpSummaryContainerWorkflow(Guid containerId, string subsystem, TimeSpan waitTimeout, DataCollectionType dataCollectionType)
-			: base(containerId, new Guid(ProductInfo.GroupPolicyProductId), subsystem, RepositoryHelper.ConstructStatusDirectoryPath(containerId, new Guid(ProductInfo.GroupPolicyProductId)), waitTimeout, new SummaryExecutionSyncPolicy(SubsystemNames.GroupPolicy, containerId))
+			: base(containerId, GroupPolicySettings.GroupPolicyAuditedSystemGuid, subsystem, RepositoryHelper.ConstructStatusDirectoryPath(containerId, GroupPolicySettings.GroupPolicyAuditedSystemGuid), waitTimeout, new SummaryExecutionSyncPolicy(SubsystemNames.GroupPolicy, containerId))
 		{
 			this.waitTimeout = waitTimeout;
 			this.dataCollectionType = dataCollectionType;
@@ -140,7 +140,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 			catch (Exception ex)
 			{
 				System.Diagnostics.Trace.TraceError(ex.ToString());
-				LogWarning("Failed to create database handler: " + ex.Message + ".");
+				LogWarning("Failed to create database handler: " + ex.Message + ".", null);
 			}
 		}
 
@@ -164,7 +164,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 			{
 				ex = exp;
 				System.Diagnostics.Trace.TraceError(ex.ToString());
-				LogWarning("Collection of classic snapshots failed: " + ex.Message);
+				LogWarning("Collection of classic snapshots failed: " + ex.Message, null);
 			}
 			return lastCollectedSnapshotInfos;
 		}
@@ -183,7 +183,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 				{
 					// The handle serialises state-in-time writes for this database and product.
 					// The wait is infinite, so this blocks until any other holder releases it.
-					using (var handle = CommonSitHelper.CreateSitSyncHandle(CommonContainerConfiguration.ReportingSettings.SqlServerInstance, CommonContainerConfiguration.ReportingSettings.Database, new Guid(ProductInfo.GroupPolicyProductId)))
+					using (var handle = CommonSitHelper.CreateSitSyncHandle(CommonContainerConfiguration.ReportingSettings.SqlServerInstance, CommonContainerConfiguration.ReportingSettings.Database, GroupPolicySettings.GroupPolicyAuditedSystemGuid))
 					{
 						handle.TryMakeSingleInstance(TimeSpanTimeout.InfiniteTimeSpan);
 						if (isNotFirstSession)
@@ -244,8 +244,8 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 					System.Diagnostics.Trace.TraceInformation("Initial data collection is required, summary email report is skipped.");
 					return;
 				}
-				var result = results.Select(c => c.ExecutionResult).ToList().AggregateResults();
-				EventLogger.UpdateStatus(result.Status.GetLoggerStatus());
+				var result = ComponentsExecutionResultHelper.AggregateResults(results.Select(c => c.ExecutionResult).ToList());
+				EventLogger.UpdateStatus(SummaryContainerHelper.GetLoggerStatus(result.Status));
 				var handlersContextAdd = new List<string>();
 				var dumpFilesContextAdd = new List<DumpInfo>();
 				System.Diagnostics.Trace.TraceInformation("  Constructing audit data provider...");
@@ -280,9 +280,9 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 				//------ Add into SummaryHandler
 				GpSummaryHandlerCreator summaryHandlerCreator = new GpSummaryHandlerCreator();
 				string staPath = RepositoryHelper.ConstructStaPath(this.CommonContainerConfiguration.CommonSettings.AuditArchive);
-				IChangeHandler handler = summaryHandlerCreator.CreateSummaryHandler(
+				Ellavan.ADA.Workflow.IChangeHandler handler = summaryHandlerCreator.CreateSummaryHandler(
 					this.CommonContainerConfiguration.AuditSystemSettings,
-					result.GetCollectionState(),
+					SummaryContainerHelper.GetCollectionState(result),
 					false, staPath);
 				handler.Process(auditDataProvider.CollectAuditData().Cast<IChange>());
 				System.Diagnostics.Trace.TraceInformation("Creating summary email report finished");
@@ -290,7 +290,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 			catch (Exception ex)
 			{
 				System.Diagnostics.Trace.TraceError("Summary email report has been failed {0}: {1}", CommonContainerConfiguration.AuditSystemSettings.ContainerName, ex);
-				LogWarning("Failed to create summary email report: " + ex.Message);
+				LogWarning("Failed to create summary email report: " + ex.Message, null);
 			}
 
 			//------- Create Snapshots in SIT Database
@@ -310,7 +310,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 				SitConfigurationSync.Synchronize(
 						CommonContainerConfiguration,
 						new GroupPolicyLongTermArchiveSnapshotReader(),
-						new Guid(ProductInfo.GroupPolicyProductId),
+						GroupPolicySettings.GroupPolicyAuditedSystemGuid,
 						databaseSnapshotReaderFactory);
 			}
 			catch (Exception ex)

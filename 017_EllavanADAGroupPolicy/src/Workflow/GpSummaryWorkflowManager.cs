@@ -90,7 +90,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow {
                 new LicenseHandler(scopeName, id, this.settings.ScopeSettings.Id).Process(null);
             }));
 
-            var statusWorkItem = StatusActionFactory.CreateStatusWorkItem(this.logger, this.statusPath, this.settings.ScopeSettings.Name, ChangeProviderType.GroupPolicy, statusLoader, true);
+            var statusWorkItem = StatusActionFactory.CreateStatusWorkItem((ILoggerReader)this.logger, this.statusPath, this.settings.ScopeSettings.Name, ChangeProviderType.GroupPolicy, statusLoader, true);
             workflow.AddWorkItem(statusWorkItem);
 
             var logService = new LogFilesRetentionManager(

@@ -48,7 +48,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow {
             var accountScopeValidator = new AccountScopeValidator(scopeItem.AccountInfo, scopeItem.Name);
             IValidator gpmcValidator = new GpmcValidator();
 
-            var root = Path.Combine(commonConfiguration.CommonSettings.AuditArchive.ShortTermArchivePath, string.Format(Resources.UntranslatableRes.SingleSystemDirectoryFormat, commonConfiguration.AuditSystemSettings.Id));
+            var root = Path.Combine(commonConfiguration.CommonSettings.AuditArchive.ShortTermArchivePath, string.Format(Common.Resources.UntranslatableRes.SingleSystemDirectoryFormat, commonConfiguration.AuditSystemSettings.Id));
             // The per-system directory under the short-term archive is created if absent so the
             // tenant scope validator has a root to work in.
             if (!Directory.Exists(root)) {

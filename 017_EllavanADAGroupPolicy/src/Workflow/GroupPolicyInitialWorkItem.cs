@@ -62,7 +62,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
                 EventCollectOptionsFactory.GetSummaryCollectorOptions(_settings.AuditSystemSettings, eventCollectorSettings),
                 EventCollectReportingOptionsFactory.GetSummaryCollectorOptions());
 
-            var workflowManager = new EventWorkflowManager(_settings, dcOptions, _logger, serviceShutDown: false, isAnalyzingContinuousMode: false);
+            var workflowManager = new EventWorkflowManager(_settings, dcOptions, _logger, false, false);
             var workflow = workflowManager.CreateWorkflow();
             workflow.Run();
 

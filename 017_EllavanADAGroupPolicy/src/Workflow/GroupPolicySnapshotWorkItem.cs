@@ -159,8 +159,8 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
                 dcOptions.CollectOptions.TimestampFileName = ADSnapshot.GetTimeStampFile(gpoStorageName);
                 dcOptions.CollectOptions.CollectAAL = false;
 
-                var workflowManager = new EventWorkflowManager(_settings, dcOptions, _logger, serviceShutDown: false,
-                                            isAnalyzingContinuousMode: _gpCollectorSetting.EventsAnalyzeContinuous, cancellationTokenSource: _cancellationTokenSource);
+                var workflowManager = new EventWorkflowManager(_settings, dcOptions, _logger, false,
+                                            _gpCollectorSetting.EventsAnalyzeContinuous, _cancellationTokenSource);
                 var workflow = workflowManager.CreateWorkflow();
                 workflow.Run();
             }

@@ -58,6 +58,43 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
         /// Returns a continuous async work item when EventsAnalyzeContinuous is set, otherwise a
         /// one-shot batch collector; both share the same event processor and subject handler.
         /// </summary>
+        /// <summary>
+        /// The first collection of a scope: the initial work item collects the events and the
+        /// first group policy snapshot and records its time, then the newest AD event files are
+        /// noted for the next collection.
+        /// </summary>
+        public IWorkflow CreateInitialWorkflow()
+        {
+            var workflow = new Ellavan.Auditing.Workflow.Workflow(true);
+            var dataCollectionSettingsManager = new GroupPolicyDataCollectionSettingsHelper().CreateSettingsManager(
+                _settings.CommonSettings.AuditArchive, _settings.ScopeSettings);
+            workflow.AddWorkItem(new GroupPolicyInitialWorkItem(_settings, dataCollectionSettingsManager, CreateSnapshotInformationManager(), _logger));
+            workflow.AddWorkItem(new ActionWorkItem(() => SaveLastProcessedAdEvtFiles(dataCollectionSettingsManager)));
+            return workflow;
+        }
+
+        /// <summary>
+        /// A scheduled collection: the snapshot work item takes the new snapshot (and cancels the
+        /// rest when it has none), then the changes between the last two snapshots are collected
+        /// and handed to the conveyor, built only when the collection runs.
+        /// </summary>
+        public IWorkflow CreateSummaryWorkflow()
+        {
+            var workflow = new Ellavan.Auditing.Workflow.Workflow(true);
+            var cancellationTokenSource = new CancellationTokenSource();
+            workflow.AddWorkItem(new GroupPolicySnapshotWorkItem(_settings, CreateSnapshotInformationManager(), _additionalSettings, _logger,
+                cancellationTokenSource, DataCollectionType.Group));
+            var snapshotInfoProvider = new DataCollectionSnapshotInfoProvider(_settings.TaskInfo.Repository.BaseDirectory);
+            workflow.AddWorkItem(CreateDataCollectionWorkItem(snapshotInfoProvider, new LazyHandler(CreateConveyor), cancellationTokenSource.Token));
+            return workflow;
+        }
+
+        private SnapshotInformationManager CreateSnapshotInformationManager()
+        {
+            return new SnapshotInformationManager(_settings.TaskInfo.Repository.BaseDirectory,
+                ADSnaps_Shared_functions.GPSnapshot_GetSnapshotDirExt(), SnapshotType.GroupPolicy, false);
+        }
+
         private IWorkItem CreateDataCollectionWorkItem(ISnapshotInfoProvider snapshotInfoProvider, LazyHandler lazyHandler, ICancellationToken cancellationToken)
         {
             // Defaults to a handler that does nothing, so logon tracking costs nothing unless it

@@ -9,6 +9,9 @@ namespace Ellavan.ADA.Workflow.Upgrade
     /// </summary>
     public class UpgradeSettingsManager : SettingsFileStorage<UpgradeSettings>
     {
+        // The folder of the scope's repository the group policy upgrade (017) keeps its settings in.
+        public const string UpgradeFolderName = "Upgrade";
+
         private readonly SettingsFileStorage<UpgradeSettings> _helper = new SettingsFileStorage<UpgradeSettings>();
 
         private readonly string _settingsFile;

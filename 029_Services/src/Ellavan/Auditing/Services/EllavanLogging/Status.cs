@@ -37,6 +37,8 @@ namespace Ellavan.Auditing.Services.EllavanLogging
         /// The name 011's AutoAuditStep gives a failure that stops the audit: CriticalError.
         /// </summary>
         CriticalFailure = CriticalError,
+        // 113's name for the same (StateInTimeWorkflowExecutor counts it beside Error).
+        Critical = CriticalError,
         /// <summary>
         /// The names 011's summary-report filters (ServiceRecordFilterFactory and the error and
         /// warning status filters) select records by: the same values without the prefix.
@@ -52,6 +54,8 @@ namespace Ellavan.Auditing.Services.EllavanLogging
         /// a new bit would rank above CriticalError.
         /// </summary>
         Incompleted = Warning,
-        Forbidden = Error
+        Forbidden = Error,
+        // The group policy collector (017) reports a run that ended with errors.
+        RunningWithErrors = Warning
     }
 }
