@@ -49,7 +49,7 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
         public int PageSize { get; private set; }
 
         [DataMember]
-        public byte[] ContinuationMark { get; private set; }
+        public byte[] ContinuationMark { get; set; }
     }
 
     /// <summary>

@@ -14,14 +14,30 @@ namespace Ellavan.Spa.Common
     /// <summary>A context creation policy made from a function.</summary>
     public class ContextCreationPolicyAdapter<T, TContext> : IContextCreationPolicy<T, TContext>
     {
-        private readonly Func<TContext, T> create;
+        private Func<TContext, T> create;
 
+        /// <param name="create">
+        /// May be null when the factory method is set afterwards through FactoryMethod (147's and
+        /// 126's snapshot Factory build the adapter first, as their factory method needs objects
+        /// made from it).
+        /// </param>
         public ContextCreationPolicyAdapter(Func<TContext, T> create)
         {
-            this.create = create ?? throw new ArgumentNullException(nameof(create));
+            this.create = create;
         }
 
-        public T Create(TContext context) => create(context);
+        public Func<TContext, T> FactoryMethod
+        {
+            get => create;
+            set => create = value;
+        }
+
+        public T Create(TContext context)
+        {
+            if (create == null)
+                throw new InvalidOperationException("The factory method is not set.");
+            return create(context);
+        }
     }
 
     public static class ContextCreationPolicyFactory

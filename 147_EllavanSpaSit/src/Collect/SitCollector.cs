@@ -25,6 +25,9 @@ using Ellavan.Spa.Services.Interfaces;
 using Ellavan.Spa.Services.Interfaces.StateInTime;
 
 using TaskScheduler = Ellavan.Spa.Sit.Collect.Task.TaskScheduler;
+using ITaskScheduler = Ellavan.Spa.Sit.Collect.Task.ITaskScheduler;
+// Both service contracts are imported; the collect runs against the SharePoint-side one.
+using IStateInTimeService = Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.IStateInTimeService;
 using LockStatus = Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.Common.LockStatus;
 
 namespace Ellavan.Spa.Sit.Collect

@@ -11,7 +11,7 @@ namespace Ellavan.Spa.Sit.Collect
     using Ellavan.Spa.Sit.Collect.PrincipalProcessor;
     using Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime;
 
-    using Common.Logging;
+    using global::Common.Logging;
 
     public static class SitCollectorFactory
     {
@@ -49,12 +49,11 @@ namespace Ellavan.Spa.Sit.Collect
             ICollectStatus collectStatus, 
             CancellationToken cancellationToken)
         {
-            // Directory lookups are paged and threaded per the configuration; the thread count is
-            // cast to uint, so a negative setting would wrap to a very large number.
+            // Directory lookups are paged and threaded per the configuration.
             var config = new MConfig
             {
                 PageSize = sitConfiguration.ResolveAdRowLimit, 
-                MaxThreads = (uint)sitConfiguration.ResolveAdThreadCount,
+                MaxThreads = sitConfiguration.ResolveAdThreadCount,
                 RetryTimeout = sitConfiguration.ResolveAdRetryTimeout
             };
 

@@ -10,7 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using CancellationToken = Ellavan.Spa.Common.CancellationToken;
+// CancellationToken: aliased in GlobalUsings.cs (the Spa token is System.Threading's here).
 
 namespace Ellavan.Spa.Sit.CollectUsageStatistics
 {

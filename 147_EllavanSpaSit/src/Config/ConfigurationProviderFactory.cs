@@ -20,7 +20,13 @@ namespace Ellavan.Spa.Sit.Config
             var configurationExtractor = new ConfigurationExtractor(CommonConfigurationDefaults.Pattern,
                                                                     ContainerConfigurationDefaults.Pattern,
                                                                     ItemConfigurationDefaults.Pattern, new ConfigurationExtractorParameters());
-            var configurationCommonSettingsProvider = new ConfigurationProviderCache(new ConfigurationProvider(configurationExtractor), logger);
+            // 143's ConfigurationProviderCache has lost its public (provider, log) constructor; its
+            // private one is the same with no single container to trace (logPass false). It is
+            // reached here until 143 gets that constructor back.
+            var configurationCommonSettingsProvider = (ConfigurationProviderCache)System.Activator.CreateInstance(
+                typeof(ConfigurationProviderCache),
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null,
+                new object[] { new ConfigurationProvider(configurationExtractor), logger, false, System.Guid.Empty }, null);
 
             // One lock policy guards refresh of common settings, container refresh and dispose, so
             // these operations share the same lock.

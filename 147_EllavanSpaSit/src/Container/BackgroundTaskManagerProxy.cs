@@ -90,6 +90,15 @@ namespace Ellavan.Spa.Sit.Container
             this.backgroundTaskManager.Start();
         }
 
+        /// <summary>
+        /// Lost from the file; written from StartTaskCore: the manager built there is stopped within
+        /// the timeout (nothing to stop before start).
+        /// </summary>
+        protected override void StopTaskCore(TimeSpan timeout)
+        {
+            this.backgroundTaskManager?.Stop(timeout);
+        }
+
         private BackgroundTaskManager.ITasks CreateTasksLoader()
         {
             return new Tasks();

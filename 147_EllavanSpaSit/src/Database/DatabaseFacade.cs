@@ -11,6 +11,8 @@ using Ellavan.Spa.Common.Sit.Config;
 using Ellavan.Spa.Common.Sit.Database;
 using Ellavan.Spa.Common.Sit.Database.Bulk;
 using Ellavan.Spa.Common.Sit.Deprecated.Adapter;
+// The Deprecated adapter of the same name is visible here too; the configuration class is meant.
+using ContainerConfiguration = Ellavan.Spa.Common.Sit.Config.ContainerConfiguration;
 using Ellavan.Spa.Common.Sit.Deprecated.Common;
 using Ellavan.Spa.Common.Sit.ImpersonationLib;
 using Ellavan.Spa.Sit.Properties;
@@ -90,8 +92,10 @@ namespace Ellavan.Spa.Sit.Database
                 parameters.ProductInfo.SubProductCode,
                 new BulkAdapter(bulkInitiator),
                 new TraceLoggerAdapter(logger),
-                new DeadlockRetryConfiguration(reportSetting.DatabaseSettings.DeadLockRetrySettings.ZeroSessionConfiguration.Count,
-                    reportSetting.DatabaseSettings.DeadLockRetrySettings.ZeroSessionConfiguration.Delay),
+                // The bulk uploader (162) takes its own retry configuration, which also asks whether
+                // only the first error is retried; every deadlock is.
+                new Ellavan.Common.SitLib.Upload.DeadlockRetryConfiguration(reportSetting.DatabaseSettings.DeadLockRetrySettings.ZeroSessionConfiguration.Count,
+                    reportSetting.DatabaseSettings.DeadLockRetrySettings.ZeroSessionConfiguration.Delay, false),
                 cancellationToken);
              
         }
@@ -118,9 +122,9 @@ namespace Ellavan.Spa.Sit.Database
         /// Copies the generic task into the non-generic form, adding the database suffix to every
         /// imported and existing item name.
         /// </summary>
-        private ImportTask ConvertImportTask(ImportTask<ISnapshotHolder> importTask)
+        private ImportTask<ICreationPolicy<ISnapshotReader>> ConvertImportTask(ImportTask<ISnapshotHolder> importTask)
         {
-            var result = new ImportTask();
+            var result = new ImportTask<ICreationPolicy<ISnapshotReader>>();
             result.ImportList.AddRange(ConvertImportList(importTask.ImportList));
             importTask.ExistingItemList.ForEach(item =>
             {

@@ -22,7 +22,7 @@ using Ellavan.Spa.Common.Sit.StatusStorage;
 using Ellavan.Spa.Common.Sit.Task.Container;
 using Ellavan.Spa.Common.Sit.Task.Executor;
 using Ellavan.Spa.Common.Sit.Task.Scheduler;
-using Ellavan.Spa.Common.Utils;
+using static Ellavan.Spa.Common.Utils;
 
 namespace Ellavan.Spa.Sit.Database
 {
@@ -132,7 +132,7 @@ namespace Ellavan.Spa.Sit.Database
 
         public IImpersonationContextRunner GetImpersonationContextRunner(ImpersonationCache impersonationCache)
         {
-            var tokenProvider = GetTokenProvider(impersonationCache);
+            var tokenProvider = GetTokenProvider(new ImpersonationCacheTokenProvider(impersonationCache));
                 var restilt =new ImpersonationContextRunner(tokenProvider);
                 return restilt;
         }
@@ -163,22 +163,24 @@ namespace Ellavan.Spa.Sit.Database
         }
 
         /// <summary>
-        /// Only ValidateDbConnection is mapped to an operation lock status here; the provider
+        /// Only Validate is mapped to an operation lock status here; the provider
         /// decides what any other operation maps to.
         /// </summary>
         public IContextCreationPolicy<IContextLockPolicy<DbKey>, DbOperation> GetDatabaseContextLockProvider(IProvider<CommonConfiguration> commonConfigurationProvider)
         {
+            // 143's DbOperation and LockStatus name these Validate, and NoLock, MonitorLock and
+            // MutextLock (the file named them ValidateDbConnection, Idle, UpdateCache, WaitLocks).
             var operationLockValueMap = new Dictionary<DbOperation, LockStatus>
             {
-                {DbOperation.ValidateDbConnection, LockStatus.UpdateCache}
+                {DbOperation.Validate, LockStatus.MonitorLock}
             };
-            // UpdateCache locks within the process, while WaitLocks uses a named mutex and so
-            // serializes across processes. Idle takes no lock.
+            // MonitorLock locks within the process, while MutextLock uses a named mutex and so
+            // serializes across processes. NoLock takes no lock.
             var statusMap = new Dictionary<LockStatus, IContextLockPolicy<DbKey>>
             {
-                {LockStatus.Idle, new IdleContextLock<DbKey>()},
-                {LockStatus.UpdateCache, new MonitorResourceContextLock<DbKey>()},
-                {LockStatus.WaitLocks, GetInstanceContextLockPolicy(_productInfo)}
+                {LockStatus.NoLock, new IdleContextLock<DbKey>()},
+                {LockStatus.MonitorLock, new MonitorResourceContextLock<DbKey>()},
+                {LockStatus.MutextLock, GetInstanceContextLockPolicy(_productInfo)}
             };
             return new DatabaseContextLockProvider(commonConfigurationProvider, operationLockValueMap, statusMap);
         }
@@ -188,7 +190,7 @@ namespace Ellavan.Spa.Sit.Database
             // A validation stays valid for one minute; after that the facade treats the database
             // connection as needing validation again.
             TimeSpan            totalValidatePeriod = TimeSpan.FromMinutes(1);
-            DatabaseFacade.ITimeouts databaseFacadeTimeouts  = new Timeouts(totalValidatePeriod);
+            DatabaseFacade.ITimeouts databaseFacadeTimeouts  = new Ellavan.Spa.Common.Sit.Database.Timeouts(totalValidatePeriod);
             return databaseFacadeTimeouts;
         }
 

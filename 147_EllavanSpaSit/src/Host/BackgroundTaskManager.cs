@@ -52,6 +52,21 @@ namespace Ellavan.Spa.Sit.Host
 
         private State _state;
 
+        /// <summary>
+        /// The form BackgroundTaskManagerProxy builds it with (lost from the file): the task set,
+        /// the parameters and the containers' executor are kept for the tasks; the status the task
+        /// registrators write to is the parameters' common status, so the parameters are resolved
+        /// here.
+        /// </summary>
+        public BackgroundTaskManager(Tasks tasks, IProvider<Parameters> parameters, ITaskExecutor<HostTask> taskExecutor,
+            ITaskScheduler<HostTask> taskScheduler, ITaskExecutor<Guid> containersTaskExecutor, CancellationToken cancellationToken)
+            : this(taskExecutor, taskScheduler, Throw.IfNullElseReturn(parameters, nameof(parameters)).Get().CommonStatus, cancellationToken)
+        {
+            _tasks = Throw.IfNullElseReturn(tasks, nameof(tasks));
+            _parameters = parameters;
+            _containersTaskExecutor = Throw.IfNullElseReturn(containersTaskExecutor, nameof(containersTaskExecutor));
+        }
+
         public BackgroundTaskManager(ITaskExecutor<HostTask> taskExecutor, ITaskScheduler<HostTask> taskScheduler, ICommonStatus status, CancellationToken cancellationToken)
             : base(
                 taskExecutor,
@@ -194,6 +209,24 @@ namespace Ellavan.Spa.Sit.Host
             _parameters.Get().StateInTimeUIManagerFacadeProvider.Get().UpdateDisplayState();
         }
 
+        /// <summary>
+        /// The synchronize task's arguments, built when the task runs (the call here had lost them
+        /// and handed over only the parameters provider): the host's lock and container maps, and
+        /// from the parameters the configuration providers, the factories, the UI facade (told when
+        /// a historical session reaches remote storage), the common status (told which items each
+        /// container holds) and the display-state refresh.
+        /// </summary>
+        private Synchronize.Arguments CreateSynchronizeArguments()
+        {
+            var parameters = _parameters.Get();
+            return new Synchronize.Arguments(_lockPolicy, parameters.LicenseManager,
+                parameters.CommonConfigurationProvider, parameters.ContainersConfigurationProvider,
+                parameters.StateInTimeUIManagerFacadeProvider.Get(),
+                new ActionConsumer<IDictionary<Guid, IEnumerable<Ellavan.Spa.Common.Core.Configurations.HostItemKey>>>(parameters.CommonStatus.SetAvailableContainers),
+                _containerDatabases, _containerTaskManagers, parameters.ContainerBackgroundTaskManagerFactory,
+                parameters.DatabaseFacadeFactory, parameters.UpdateDisplayState);
+        }
+
         private Refresh.Arguments CreateRefreshArguments()
         {
             return new Refresh.Arguments(_parameters);
@@ -246,7 +279,7 @@ namespace Ellavan.Spa.Sit.Host
                 ExecuteTask(
                     HostTask.Synchronize,
                     _tasks.Synchronize,
-                    () => new Synchronize.Arguments(_parameters),
+                    CreateSynchronizeArguments,
                     (r, p) => _parameters.Get()
                         .StateInTimeUIManagerFacadeProvider.Get()
                         .SetContainersToProcess(p.AllItems.ToDictionary(g => g, g => true)),

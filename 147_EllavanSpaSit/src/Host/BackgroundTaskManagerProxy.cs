@@ -20,6 +20,8 @@ namespace Ellavan.Spa.Sit.Host
 	using Ellavan.Spa.Common.Sit.Database.Bulk;
 	using Ellavan.Spa.Common.Sit.Deprecated;
 	using Ellavan.Spa.Common.Sit.Deprecated.Adapter;
+	// The Deprecated adapter of the same name is visible here too; the configuration class is meant.
+	using ContainerConfiguration = Ellavan.Spa.Common.Sit.Config.ContainerConfiguration;
 	using Ellavan.Spa.Common.Sit.RiskAssessmentService;
 	using Ellavan.Spa.Common.Sit.RiskAssessmentService.MetricStorage;
 	using Ellavan.Spa.Common.Sit.StatusStorage;
@@ -107,6 +109,15 @@ namespace Ellavan.Spa.Sit.Host
 				CancellationToken);
 
 			backgroundTaskManager.Start();
+		}
+
+		/// <summary>
+		/// Lost from the file; written from StartTaskCore: the manager built there is stopped within
+		/// the timeout (nothing to stop before start).
+		/// </summary>
+		protected override void StopTaskCore(TimeSpan timeout)
+		{
+			backgroundTaskManager?.Stop(timeout);
 		}
 
 		private IHistoricalSessionsUploader GetHistoricalSessionUploader(Guid container)
@@ -322,7 +333,7 @@ namespace Ellavan.Spa.Sit.Host
 			var raServiceController = RaServiceProxyFactory.GetProxyController(productInfo.AuditSystemId.ToString(),
 				CreateMetricsStorage(productInfo), configurationProvider,
 				statusRegistratorProvider,
-				riskAssessmentConfiguration, RaMetricsAggregator.GetItemMetricsDictionaryFromSnapshots, cancellationToken);
+				riskAssessmentConfiguration, Ellavan.Spa.Sit.RiskAssessmentService.RaMetricsAggregator.GetItemMetricsDictionaryFromSnapshots, cancellationToken);
 
 			// Start is called here, during GetParameters. The risk-assessment controller therefore
 			// begins running as soon as the lazy parameters are first resolved, before
@@ -355,7 +366,7 @@ namespace Ellavan.Spa.Sit.Host
 				() => Ellavan.Spa.Common.Data.PersistentCollections.Factory.GetPersistentDictionary<Guid, ContainerMetrics>(metricsStorageFileName,
 					majorVersion,
 					true,
-					true));
+					orderLoadedItems: true));
 
 			// The first collection is created eagerly. The creation policy is also handed over so
 			// the decorator can recreate the same file later with the same version and flags.
@@ -387,7 +398,8 @@ namespace Ellavan.Spa.Sit.Host
 
 		private static ImpersonationCache CreateImpersonationCache()
 		{
-			return new ImpersonationCache(CreateImpersonationCacheLockPolicy(), CreateImpersonationCacheLogger());
+			// 055's ImpersonationCache takes its lock only (it logs nothing).
+			return new ImpersonationCache(CreateImpersonationCacheLockPolicy());
 		}
 
 		private static IProvider<StateInTimeUIManagerFacade> CreateStateInTimeUIManagerFacadeProvider(string auditedSystemId,
@@ -415,7 +427,8 @@ namespace Ellavan.Spa.Sit.Host
 
 		private static DataSetWriterConfigurationFactory CreateDataSetWriterConfigurationFactory(IDataSetWriter<LogEventInfo> logWriter)
 		{
-			return new DataSetWriterConfigurationFactory(logWriter);
+			// 143's factory guards its writers with a lock of its own.
+			return new DataSetWriterConfigurationFactory(logWriter, new MonitorResourceLock());
 		}
 
 		private static ICommonStatus CreateCommonStatus(IProductInfo productInfo, TimeSpan throttlingPeriod,

@@ -14,6 +14,8 @@ using Ellavan.Spa.Common.Sit.Database;
 using Ellavan.Spa.Common.Sit.StatusStorage;
 using Ellavan.Spa.Common.Sit.Task.Container;
 using Ellavan.Spa.Common.Sit.Deprecated;
+// The Deprecated adapter of the same name is visible here too; the configuration class is meant.
+using ContainerConfiguration = Ellavan.Spa.Common.Sit.Config.ContainerConfiguration;
 using Ellavan.Spa.Common.Sit.RiskAssessmentService;
 using Ellavan.Spa.Core.Configurations;
 using Ellavan.Spa.Services.Interfaces;

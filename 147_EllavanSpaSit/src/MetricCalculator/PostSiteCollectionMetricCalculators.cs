@@ -27,7 +27,7 @@ namespace Ellavan.Spa.Sit.MetricCalculator
 
             // Each item increments the counter of the current site collection. The key must
             // already exist, or the indexer throws KeyNotFoundException.
-            ListItemsCountConsumer = new ActionConsumer<SPObject>(item =>
+            ListItemsCountConsumer = new DocumentsCount.ActionConsumer<SPObject>(item =>
             {
                 int id = currentSiteCollectionId;
 
@@ -36,9 +36,9 @@ namespace Ellavan.Spa.Sit.MetricCalculator
                 this.documentsCount[id] = count + 1;
             });
 
-            DocumentsCountConsumer = new ActionConsumer<SPObject>(ProcessDocument);
+            DocumentsCountConsumer = new DocumentsCount.ActionConsumer<SPObject>(ProcessDocument);
 
-            EveryoneSharedObjectsCalculator = new ActionConsumer<int>(ProcessEveryoneSharedObjects);
+            EveryoneSharedObjectsCalculator = new DocumentsCount.ActionConsumer<int>(ProcessEveryoneSharedObjects);
         }
 
         public IConsumer<SPObject> ListItemsCountConsumer { get; }

@@ -64,7 +64,9 @@ namespace Ellavan.Spa.Sit.Snapshot
                 return GetCompressedSnapshotReader(compressedSnapshotPath);
             });
 
-            PathSnapshotHolder.ReaderCreationPolicy.Register(policy);
+            // The holder's binder takes 055's ICreationPolicy (context first); the policy is handed
+            // over through its Create.
+            PathSnapshotHolder.ReaderCreationPolicy.Register(new FunctionCreationPolicy<object[], ISnapshotReader>(policy.Create));
         }
 
         /// <summary>
@@ -183,7 +185,7 @@ namespace Ellavan.Spa.Sit.Snapshot
         private static void RegisterSnapshotWriterCreationPolicy()
         {
             var policy = ContextCreationPolicyFactory.Create<ISnapshotWriter, object[]>(GetCompressedSnapshotWriterWrapper);
-            PathSnapshotHolder.WriterCreationPolicy.Register(policy);
+            PathSnapshotHolder.WriterCreationPolicy.Register(new FunctionCreationPolicy<object[], ISnapshotWriter>(policy.Create));
         }
 
         /// <summary>
@@ -204,7 +206,7 @@ namespace Ellavan.Spa.Sit.Snapshot
         private static ZipArchiveStream GetSourceArchiveStream(string targetArchiveFilePath, string sourceArchiveFilePath)
         {
             CreateTargetDirRecursively(targetArchiveFilePath);
-            return new ZipArchiveStream(sourceArchiveFilePath, CompressionMode.ReadCreate, true);
+            return new ZipArchiveStream(sourceArchiveFilePath, CompressionMode.CompressAddInZip, true);
         }
 
         private static void CreateTargetDirRecursively(string filePath)
@@ -246,7 +248,7 @@ namespace Ellavan.Spa.Sit.Snapshot
                 return DecorateSnapshotReader(snapshotReader, impersonationTokenCreationPolicy);
             });
 
-            SnapshotHolderImpersonatingDecorator.ReaderDecoratorCreationPolicyBinder.Register(policy);
+            SnapshotHolderImpersonatingDecorator.ReaderDecoratorCreationPolicyBinder.Register(new FunctionCreationPolicy<object[], ISnapshotReader>(policy.Create));
         }
 
         private static IPathResolver GetPathResolver_Compressed()

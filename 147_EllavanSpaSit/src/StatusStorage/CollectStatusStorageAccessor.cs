@@ -23,9 +23,9 @@ namespace Ellavan.Spa.Sit.StatusStorage
 
         public CollectStatusStorageAccessor(IStorageAccessor<CollectStatus> storageAccessor, IDataSetWriter<LogEventInfo> logger, IStateInTimeCollectLogEventFactory collectLogFactory)
         {
-            _storageAccessor = Common.Throw.IfNullElseReturn(storageAccessor, $"{nameof(storageAccessor)}");
-            _logger = Common.Throw.IfNullElseReturn(logger, $"{nameof(logger)}");
-            _stateInTimeCollectLogEventFactory = Common.Throw.IfNullElseReturn(collectLogFactory, $"{nameof(collectLogFactory)}");
+            _storageAccessor = Ellavan.Common.Sit.Throw.IfNullElseReturn(storageAccessor, $"{nameof(storageAccessor)}");
+            _logger = Ellavan.Common.Sit.Throw.IfNullElseReturn(logger, $"{nameof(logger)}");
+            _stateInTimeCollectLogEventFactory = Ellavan.Common.Sit.Throw.IfNullElseReturn(collectLogFactory, $"{nameof(collectLogFactory)}");
         }
 
         /// <inheritdoc />
@@ -54,7 +54,7 @@ namespace Ellavan.Spa.Sit.StatusStorage
             SetCollectError(errorMessage);
             // The log record is written before the status is raised, so the record exists even if
             // storing the status fails.
-            SetCurrentCollectionStatus(StatusLevel.Error);
+            SetCurrentCollectionStatus(StatusLevel.Failed);
         }
 
         /// <inheritdoc />

@@ -24,7 +24,7 @@ namespace Ellavan.Spa.Sit.StatusStorage
 
         public ContainerLevelStorage(IStorageAccessor<CommonStatus> storageAccessor)
         {
-            _storageAccessor = Common.Throw.IfNullElseReturn(storageAccessor, $"{nameof(storageAccessor)}");
+            _storageAccessor = Ellavan.Common.Sit.Throw.IfNullElseReturn(storageAccessor, $"{nameof(storageAccessor)}");
         }
 
         public LogEventLevel Load(string container)
@@ -36,11 +36,11 @@ namespace Ellavan.Spa.Sit.StatusStorage
                 .FirstOrDefault(pair => pair.Key.Equals(container))?
                 .Value;
 
-            // An unknown container, or no status file yet, reads as Information and writes
+            // An unknown container, or no status file yet, reads as Info and writes
             // nothing.
             if (containerStatus == null)
             {
-                return LogEventLevel.Information;
+                return LogEventLevel.Info;
             }
 
             var level = GetLevel(containerStatus);

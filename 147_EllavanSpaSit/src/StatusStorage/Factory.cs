@@ -13,7 +13,7 @@ using Ellavan.Spa.Common.Sit.StatusStorage.Decorator;
 using Ellavan.Spa.Common.Sit.StatusStorage.Entity;
 using Ellavan.Spa.Common.Sit.StatusStorage.Holder;
 using Ellavan.Spa.Common.Storage;
-using Ellavan.Spa.Common.Utils;
+using static Ellavan.Spa.Common.Utils;
 
 namespace Ellavan.Spa.Sit.StatusStorage
 {

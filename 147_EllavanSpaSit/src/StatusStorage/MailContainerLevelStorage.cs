@@ -7,6 +7,13 @@ namespace Ellavan.Spa.Sit.StatusStorage
     /// </summary>
     internal class MailContainerLevelStorage : ContainerLevelStorage
     {
+        // Lost from the file; the Factory builds it on the host status file's accessor, which the
+        // base class keeps.
+        public MailContainerLevelStorage(Ellavan.Spa.Common.Core.IStorageAccessor<Ellavan.Spa.Common.Sit.StatusStorage.Entity.CommonStatus> storageAccessor)
+            : base(storageAccessor)
+        {
+        }
+
         /// <summary>
         /// Gets mail level from provided container status.
         /// </summary>

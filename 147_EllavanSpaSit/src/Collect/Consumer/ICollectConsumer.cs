@@ -27,7 +27,7 @@ namespace Ellavan.Spa.Sit.Collect.Consumer
     /// <summary>
     /// Takes the objects of one site collection and hands out a consumer for its users.
     /// </summary>
-    interface ISiteCollectionConsumer : Common.Consumer.IDisposableConsumer<SiteContentObject>
+    interface ISiteCollectionConsumer : Ellavan.Common.Sit.Consumer.IDisposableConsumer<SiteContentObject>
     {
         ISharePointUserConsumer GetSharePointUserConsumer();
     }

@@ -29,7 +29,7 @@ namespace Ellavan.Spa.Sit.Collect.PrincipalProcessor
 		private readonly Queue<RequestInfo> _requestsQueue;
 		private readonly Queue<DelayRequest> _delayRequestsQueue;
 		private readonly ICollectStatus _collectStatus;
-		private readonly Ellavan.Spa.Common.CancellationToken _cancellationToken;
+		private readonly System.Threading.CancellationToken _cancellationToken;
 		private volatile Boolean _running = true;
 		private volatile Boolean _hasLiveRequests;
 		private Int32 _lastPrincipalId;
@@ -37,7 +37,7 @@ namespace Ellavan.Spa.Sit.Collect.PrincipalProcessor
 		private readonly Object _mapLock = new Object( );
 		private readonly Int32 MaxAttempts = 10;
 
-		public PrincipalProcessor(IGroupMembersPagedAsyncLookup lookup, MConfig requestParams, IPrincipalConsumer principalConsumer, IMembershipConsumer membershipConsumer, ICollectStatus collectStatus, Ellavan.Spa.Common.CancellationToken cancellationToken) {
+		public PrincipalProcessor(IGroupMembersPagedAsyncLookup lookup, MConfig requestParams, IPrincipalConsumer principalConsumer, IMembershipConsumer membershipConsumer, ICollectStatus collectStatus, System.Threading.CancellationToken cancellationToken) {
 			_lookup = lookup;
 			_requestParams = requestParams;
 			_principalConsumer = principalConsumer;

@@ -4,10 +4,10 @@ namespace Ellavan.Spa.Sit.Collect.Task
     using System.Collections.Generic;
     using System.Threading;
 
-    using Common.Logging;
+    using global::Common.Logging;
     using Ellavan.Spa.Common;
 
-    using CancellationToken = Ellavan.Spa.Common.CancellationToken;
+    using CancellationToken = System.Threading.CancellationToken;
 
     internal partial class TaskScheduler : ITaskScheduler, IDisposable
     {

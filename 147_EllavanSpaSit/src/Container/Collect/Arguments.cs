@@ -16,8 +16,8 @@ namespace Ellavan.Spa.Sit.Container.Collect
         /// <summary>
         /// Settings and storage go to the base arguments; only the service manager is kept here.
         /// </summary>
-        public Arguments(Guid containerId, CollectSettings collectionSettings, CollectionDataStorage collectionDataStorage, ISitServiceManager sitServiceManager)
-            : base(containerId, collectionSettings, collectionDataStorage)
+        public Arguments(Guid container, CollectSettings settings, CollectionDataStorage collectionDataStorage, ISitServiceManager sitServiceManager)
+            : base(container, settings, collectionDataStorage)
         {
             this.sitServiceManager = sitServiceManager;
         }

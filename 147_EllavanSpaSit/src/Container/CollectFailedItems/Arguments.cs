@@ -13,8 +13,8 @@ namespace Ellavan.Spa.Sit.Container.CollectFailedItems
     {
         private readonly ISitServiceManager sitServiceManager;
 
-        public Arguments(Guid containerId, ISitServiceManager sitServiceManager)
-            : base(containerId)
+        public Arguments(Guid container, ISitServiceManager sitServiceManager)
+            : base(container)
         {
             // Kept as given; the task uses it without checking for null.
             this.sitServiceManager = sitServiceManager;

@@ -11,7 +11,7 @@ namespace Ellavan.Spa.Sit.Container.CollectItem
     {
         private readonly ISitServiceManager sitServiceManager;
 
-        public Arguments(Guid containerId, string itemName, ISitServiceManager sitServiceManager) : base(containerId, itemName)
+        public Arguments(Guid container, string sitItemInstanceKey, ISitServiceManager sitServiceManager) : base(container, sitItemInstanceKey)
         {
             // The item name may be null or empty; in that case the task collects the whole
             // container.

@@ -17,12 +17,12 @@ namespace Ellavan.Spa.Sit.Container.CollectItem
                 Arguments taskArguments = (Arguments)arguments;
                 this.ActionCore(taskArguments, status, cancellationToken);
                 // Success is recorded once scheduling returns, not after the collection finishes.
-                status.AddContainerSucceeded(ContainerTaskManager.Context.Scanner.ToString(), taskArguments.ContainerId);
+                status.AddContainerSucceeded(SitServiceContext.Scanner.ToString(), taskArguments.ContainerId);
             }
             catch (Exception ex)
             {
                 // Uses the base arguments, which stay valid when the cast above has failed.
-                status.AddContainerFailed(ContainerTaskManager.Context.Scanner.ToString(), arguments.ContainerId, ex);
+                status.AddContainerFailed(SitServiceContext.Scanner.ToString(), arguments.ContainerId, ex);
             }
         }
 

@@ -3,8 +3,8 @@ using System.Linq;
 using Common.Logging;
 using Ellavan.Spa.Common.Sit.Task.Container.CollectUsageStatistics;
 using Ellavan.Spa.Common.Sit.Task.Status;
-using Ellavan.Spa.Common.Utils.Extensions;
-using CancellationToken = Ellavan.Spa.Common.CancellationToken;
+// (Ellavan.Spa.Common.Utils.Extensions: Utils is a class here (Ellavan.Spa.Common); nothing of that namespace is used.)
+// CancellationToken: aliased in GlobalUsings.cs (the Spa token is System.Threading's here).
 using OperationCanceledException = System.OperationCanceledException;
 
 namespace Ellavan.Spa.Sit.Container.CollectUsageStatistics

@@ -102,11 +102,11 @@ namespace Ellavan.Spa.Sit.Container.SitServiceManager
                 try
                 {
                     item.Value.StartCollect();
-                    statusRegistrator.AddItemSucceeded(ContainerTaskManager.Context.IScheduleCollect.ToString(), item.Key);
+                    statusRegistrator.AddItemSucceeded(SitServiceContext.IScheduleCollect.ToString(), item.Key);
                 }
                 catch (Exception ex)
                 {
-                    statusRegistrator.AddItemFailed(ContainerTaskManager.Context.IScheduleCollect.ToString(), item.Key, ex);
+                    statusRegistrator.AddItemFailed(SitServiceContext.IScheduleCollect.ToString(), item.Key, ex);
                 }
             }
         }
@@ -131,11 +131,11 @@ namespace Ellavan.Spa.Sit.Container.SitServiceManager
                     throw new ArgumentException("Item '" + item + "' isn't registered as a collect item.");
                 }
                 proxy.StartCollect();
-                statusRegistrator.AddItemSucceeded(ContainerTaskManager.Context.IScheduleCollectItem.ToString(), proxyKey);
+                statusRegistrator.AddItemSucceeded(SitServiceContext.IScheduleCollectItem.ToString(), proxyKey);
             }
             catch (Exception ex)
             {
-                statusRegistrator.AddItemFailed(ContainerTaskManager.Context.IScheduleCollectItem.ToString(), proxyKey, ex);
+                statusRegistrator.AddItemFailed(SitServiceContext.IScheduleCollectItem.ToString(), proxyKey, ex);
             }
         }
 
@@ -154,11 +154,11 @@ namespace Ellavan.Spa.Sit.Container.SitServiceManager
                     }
                     // This is recorded under the IScheduleCollect context, not a context of its
                     // own.
-                    statusRegistrator.AddItemSucceeded(ContainerTaskManager.Context.IScheduleCollect.ToString(), item.Key);
+                    statusRegistrator.AddItemSucceeded(SitServiceContext.IScheduleCollect.ToString(), item.Key);
                 }
                 catch (Exception ex)
                 {
-                    statusRegistrator.AddItemFailed(ContainerTaskManager.Context.IScheduleCollect.ToString(), item.Key, ex);
+                    statusRegistrator.AddItemFailed(SitServiceContext.IScheduleCollect.ToString(), item.Key, ex);
                 }
             }
         }
@@ -186,11 +186,11 @@ namespace Ellavan.Spa.Sit.Container.SitServiceManager
                     {
                         FireSnapshotAvailableEvent(item.Key, availableSnapshots);
                     }
-                    statusRegistrator.AddItemSucceeded(ContainerTaskManager.Context.ICheckAvailableSnapshots.ToString(), item.Key);
+                    statusRegistrator.AddItemSucceeded(SitServiceContext.ICheckAvailableSnapshots.ToString(), item.Key);
                 }
                 catch (Exception ex)
                 {
-                    statusRegistrator.AddItemFailed(ContainerTaskManager.Context.ICheckAvailableSnapshots.ToString(), item.Key, ex);
+                    statusRegistrator.AddItemFailed(SitServiceContext.ICheckAvailableSnapshots.ToString(), item.Key, ex);
                 }
             }
         }
@@ -252,11 +252,11 @@ namespace Ellavan.Spa.Sit.Container.SitServiceManager
                 // The null check matters only if a subscriber removes the default empty handler,
                 // since every event starts with one.
                 ItemAdded?.Invoke(this, new HostItemKeyEventArgs(key));
-                statusRegistrator.AddItemSucceeded(ContainerTaskManager.Context.IUpdateConfiguration.ToString(), key);
+                statusRegistrator.AddItemSucceeded(SitServiceContext.IUpdateConfiguration.ToString(), key);
             }
             catch (Exception ex)
             {
-                statusRegistrator.AddItemFailed(ContainerTaskManager.Context.IUpdateConfiguration.ToString(), key, ex);
+                statusRegistrator.AddItemFailed(SitServiceContext.IUpdateConfiguration.ToString(), key, ex);
             }
         }
 
@@ -278,11 +278,11 @@ namespace Ellavan.Spa.Sit.Container.SitServiceManager
                 proxy.Dispose();
                 _proxies.Remove(key);
                 ItemRemoved?.Invoke(this, new HostItemKeyEventArgs(key));
-                statusRegistrator.AddItemSucceeded(ContainerTaskManager.Context.IUpdateConfiguration.ToString(), key);
+                statusRegistrator.AddItemSucceeded(SitServiceContext.IUpdateConfiguration.ToString(), key);
             }
             catch (Exception ex)
             {
-                statusRegistrator.AddItemFailed(ContainerTaskManager.Context.IUpdateConfiguration.ToString(), key, ex);
+                statusRegistrator.AddItemFailed(SitServiceContext.IUpdateConfiguration.ToString(), key, ex);
             }
         }
 

@@ -18,13 +18,13 @@ namespace Ellavan.Spa.Sit.Container.Synchronize
       /// configuration).
       /// </summary>
       public Arguments(
-         Guid containerId,
-         Action<bool, bool, CommonConfiguration, ContainerConfiguration> containerConfigurationRefreshResultHandler,
-         IProvider<ContainerConfiguration> providerOfContainerConfig,
-         IProvider<CommonConfiguration> providerOfCommonConfig) : base(containerId, containerConfigurationRefreshResultHandler)
+         Guid container,
+         Action<bool, bool, CommonConfiguration, ContainerConfiguration> configurationHandler,
+         IProvider<ContainerConfiguration> containerConfigurationProvider,
+         IProvider<CommonConfiguration> commonConfigurationProvider) : base(container, configurationHandler)
       {
-         _containerConfigurationProvider = providerOfContainerConfig;
-         _commonConfigurationProvider    = providerOfCommonConfig;
+         _containerConfigurationProvider = containerConfigurationProvider;
+         _commonConfigurationProvider    = commonConfigurationProvider;
       }
 
       public IProvider<ContainerConfiguration> ContainerConfigurationProvider => _containerConfigurationProvider;

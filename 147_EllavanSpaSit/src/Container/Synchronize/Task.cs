@@ -11,6 +11,11 @@ namespace Ellavan.Spa.Sit.Container.Synchronize
    internal class Task :
       Common.Sit.Task.Container.Synchronize.Task
    {
+      // The two messages this task cancels with; their text is lost with the part of the class
+      // that held them, so they say what failed.
+      private const string NotReceivedContainerConfigurationMessage = "The container configuration was not received";
+      private const string NotReceivedCommonConfigurationMessage = "The common configuration was not received";
+
       protected override void TaskAction(
           Common.Sit.Task.Container.Synchronize.Arguments args,
           ref Common.Sit.Task.Container.Synchronize.Report report,

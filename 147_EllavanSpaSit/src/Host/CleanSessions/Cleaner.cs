@@ -6,6 +6,8 @@ using Ellavan.Spa.Common.Sit;
 using Ellavan.Spa.Common.Sit.Catalog.CollectorSessions;
 using Ellavan.Spa.Common.Sit.Config;
 using Ellavan.Spa.Common.Sit.Deprecated;
+// The Deprecated adapter of the same name is visible here too; the configuration class is meant.
+using ContainerConfiguration = Ellavan.Spa.Common.Sit.Config.ContainerConfiguration;
 using Ellavan.Spa.Common.Sit.Task.Status;
 
 namespace Ellavan.Spa.Sit.Host.CleanSessions

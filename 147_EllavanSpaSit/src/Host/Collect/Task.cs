@@ -81,7 +81,7 @@ namespace Ellavan.Spa.Sit.Host.Collect
 				}
 
 			if (aggregatedEx.Count > 0)
-				throw new Ellavan.Spa.Common.AggregateException(aggregatedEx);
+				throw new System.AggregateException(aggregatedEx);
 		}
 
 		private void CollectInContainer(Arguments arguments, Guid container, Report report)

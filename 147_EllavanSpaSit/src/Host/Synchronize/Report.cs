@@ -62,3 +62,16 @@ namespace Ellavan.Spa.Sit.Host.Synchronize
         }
     }
 }
+
+namespace Ellavan.Spa.Sit.Host.Synchronize
+{
+    /// <summary>
+    /// Written from its one user, Report.GetDescription: the headings of the report's item lists.
+    /// </summary>
+    internal static class LogMessageConsts
+    {
+        public const string GroupMembersReportAddedItems = "Added items";
+        public const string GroupMembersReportRemovedItems = "Removed items";
+        public const string GroupMembersReportValidatedItems = "Validated items";
+    }
+}

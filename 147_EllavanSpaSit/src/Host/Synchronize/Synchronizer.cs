@@ -1,6 +1,6 @@
 namespace Ellavan.Spa.Sit.Host.Synchronize
 {
-    using Common.Logging;
+    using global::Common.Logging;
     using Ellavan.Spa.Common;
     using Ellavan.Spa.Common.Consumer;
     using Ellavan.Spa.Common.Core;

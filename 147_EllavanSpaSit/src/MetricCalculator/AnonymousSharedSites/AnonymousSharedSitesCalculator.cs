@@ -109,8 +109,14 @@ namespace Ellavan.Spa.Sit.MetricCalculator.AnonymousSharedSites
             anonymousSharedSitesCountConsumer.Put(anonymousSharedSites);
         }
 
-        private void Dispose()
+        /// <summary>
+        /// Public, as the calculators' owner (SiteCollectionMetricCalculators) disposes it: the
+        /// anonymously shared site ids go to the writer (PassResultToNextConsumer, otherwise never
+        /// called), then the writer is disposed.
+        /// </summary>
+        public void Dispose()
         {
+            PassResultToNextConsumer();
             anonymousSharedSitesCountConsumer.Dispose();
         }
     }

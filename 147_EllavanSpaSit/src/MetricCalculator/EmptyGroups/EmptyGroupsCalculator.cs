@@ -82,6 +82,22 @@ namespace Ellavan.Spa.Sit.MetricCalculator.EmptyGroups
             }
         }
 
+        /// <summary>
+        /// Lost from the file; written from FlushMetrics and ConsumerDispose: the empty group ids
+        /// go to the writer once, then the writer is disposed and the calculator refuses more.
+        /// </summary>
+        public void Dispose()
+        {
+            if (disposed)
+            {
+                return;
+            }
+
+            FlushMetrics();
+            ConsumerDispose();
+            disposed = true;
+        }
+
         private void FlushMetrics()
         {
             emptyGroupsConsumer.Put(emptyGroups);

@@ -6,14 +6,14 @@ using Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.Objects;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.IdGenerator;
 using Ellavan.Spa.Common.Provider;
-using Ellavan.Spa.Sit.Core.BasicLogic;
+// (Ellavan.Spa.Sit.Core.BasicLogic: nothing of it is used here; a namespace Ellavan.Spa.Sit.Core would capture the relative Core.* names.)
 using Ellavan.Spa.Sit.Collect.Consumer;
 using Ellavan.Spa.Common.Consumer;
 using Ellavan.Spa.Sit.MetricCalculator.AnonymousSharedSites;
 using Ellavan.Spa.Sit.MetricCalculator.SiteCollectionsCount;
 using Ellavan.Spa.Sit.Snapshot.Adapter.Entity;
 using Ellavan.Spa.Sit.Snapshot.Writer;
-using Constants = Ellavan.Spa.Sit.Common.MenuConstants.Constants;
+using Constants = Ellavan.Spa.Sit.Snapshot.Adapter.MenuConstants.Constants;
 
 namespace Ellavan.Spa.Sit.Snapshot.Adapter
 {
@@ -97,6 +97,22 @@ namespace Ellavan.Spa.Sit.Snapshot.Adapter
                 this.siteCollectionsCountCalculator, anonymousSharedSitesProvider,
                 this.CreateSiteCollectionConsumer(),
                 this.CreateSiteCollectionWriterProvider());
+        }
+
+        /// <summary>
+        /// Lost from the file; written from PutCommonMetrics and DisposeUnmanagedResources: the
+        /// farm-wide metrics are put once every web application is done, then the consumers go.
+        /// </summary>
+        public void Dispose()
+        {
+            if (isDisposed)
+            {
+                return;
+            }
+
+            PutCommonMetrics();
+            DisposeUnmanagedResources();
+            isDisposed = true;
         }
 
         /// <summary>

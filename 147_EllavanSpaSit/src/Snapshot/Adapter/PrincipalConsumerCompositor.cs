@@ -6,9 +6,9 @@ using Ellavan.Spa.Common.Consumer;
 using Ellavan.Spa.Common.Converter;
 using Ellavan.Spa.Sit.Snapshot.Adapter.Converter;
 using Ellavan.Spa.Sit.Snapshot.Entity.Common;
-using Ellavan.Spa.Sit.Core.BasicLogic;
+// (Ellavan.Spa.Sit.Core.BasicLogic: nothing of it is used here; a namespace Ellavan.Spa.Sit.Core would capture the relative Core.* names.)
 using MPrincipal = Ellavan.Spa.Sit.Collect.PrincipalProcessor.MPrincipal;
-using Constants = Ellavan.Spa.Sit.Common.MenuConstants.Constants;
+using Constants = Ellavan.Spa.Sit.Snapshot.Adapter.MenuConstants.Constants;
 
 namespace Ellavan.Spa.Sit.Snapshot.Adapter
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Common.Logging;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Consumer;
-using Ellavan.Spa.Sit.Common.MenuConstants;
+using Ellavan.Spa.Sit.Snapshot.Adapter.MenuConstants;
 using Ellavan.Spa.Sit.Snapshot.Adapter.Entity;
 
 namespace Ellavan.Spa.Sit.Snapshot.Adapter
@@ -84,6 +84,20 @@ namespace Ellavan.Spa.Sit.Snapshot.Adapter
             {
                 this.unmappedConsumer.Put(item);
             }
+        }
+
+        /// <summary>
+        /// Lost from the file; written from DisposeManagedResources and ValidateNotDisposed.
+        /// </summary>
+        public void Dispose()
+        {
+            if (isDisposed)
+            {
+                return;
+            }
+
+            DisposeManagedResources();
+            isDisposed = true;
         }
 
         /// <summary>

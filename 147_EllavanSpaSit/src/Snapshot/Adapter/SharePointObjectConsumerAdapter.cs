@@ -96,6 +96,22 @@ namespace Ellavan.Spa.Sit.Snapshot.Adapter
             _collectPrincipalPermissionConsumer.Put(wssLevelPrincipalPermissions);
         }
 
+        /// <summary>
+        /// Lost from the file; written from the helpers below: the site collection's metrics are
+        /// stored once, then the calculator and the consumers are disposed.
+        /// </summary>
+        public void Dispose()
+        {
+            if (_disposed)
+            {
+                return;
+            }
+
+            StorePreMetric();
+            DisposeConsumers();
+            _disposed = true;
+        }
+
         private void StorePreMetric()
         {
             // Metrics come from the calculator's state when this is called, not from any single

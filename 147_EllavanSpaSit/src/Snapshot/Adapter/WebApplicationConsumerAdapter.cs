@@ -21,6 +21,8 @@ using System.Linq;
 using Object = Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.Objects.SiteContentObject;
 using SiteCollection = Ellavan.Spa.Sit.Snapshot.Entity.Common.SiteCollection;
 using SPSiteCollection = Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.Objects.STSiteCollection;
+// Principal names both the snapshot row (Entity.Common) and the collected principal; this file means the collected one.
+using Principal = Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.Objects.Principals.Principal;
 
 namespace Ellavan.Spa.Sit.Snapshot.Adapter
 {

@@ -8,9 +8,14 @@ namespace Ellavan.Spa.Sit.Snapshot.Processor
     /// call reaches all components in registration order.
     /// </summary>
     internal class ScSnapshotProcessorCompositor :
-        Compositor<ISiteCollectionSnapshotProcessor>,
+        Ellavan.Common.Sit.Compositor<ISiteCollectionSnapshotProcessor>,
         ISiteCollectionSnapshotProcessor
     {
+        public ScSnapshotProcessorCompositor(ISiteCollectionSnapshotProcessor[] components)
+            : base(components)
+        {
+        }
+
         public void Process(ISiteCollectionSnapshotReader scSnapshotReader)
         {
             ExecuteActionForAllComponents((processor) => processor.Process(scSnapshotReader));

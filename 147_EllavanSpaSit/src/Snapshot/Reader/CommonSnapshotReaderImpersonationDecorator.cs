@@ -18,12 +18,16 @@ namespace Ellavan.Spa.Sit.Snapshot.Reader
     {
         private readonly ICommonSnapshotReader decoratedReader;
 
+        // The message format this constructor names is lost with the helper that held it; the
+        // argument's name is what it reports.
+        private const string InvalidOperationOnNullReferenceFormat = "{0} must not be null";
+
         public CommonSnapshotReaderImpersonationDecorator(ICommonSnapshotReader snapshotReader, ICreationPolicy<ImpersonationToken> tokenCreationPolicy)
             : base(tokenCreationPolicy)
         {
             // A null reader fails here at construction, so the getters below never need their own
             // null check on decoratedReader.
-            decoratedReader = Throw.IfNullElseReturn(snapshotReader, Throw.Format(InvalidOperationOnNullReferenceFormat, nameof(ICommonSnapshotReader)));
+            decoratedReader = Throw.IfNullElseReturn(snapshotReader, string.Format(InvalidOperationOnNullReferenceFormat, nameof(ICommonSnapshotReader)));
         }
 
         public IProvider<Entity.Common.Farm> GetFarmProvider()

@@ -19,26 +19,26 @@ namespace Ellavan.Spa.Sit.Snapshot.Reader
         {
             // Both arguments are checked here so that a null fails at construction instead of on
             // the first read.
-            _path = Common.Throw.IfNullElseReturn(path, nameof(path));
-            _policy = Common.Throw.IfNullElseReturn(policy, nameof(policy));
+            _path = Ellavan.Common.Sit.Throw.IfNullElseReturn(path, nameof(path));
+            _policy = Ellavan.Common.Sit.Throw.IfNullElseReturn(policy, nameof(policy));
         }
 
         #region ICommonSnapshotReader
-        public Common.Provider.IProvider<Entity.Common.Farm> GetFarmProvider()
+        public Ellavan.Common.Sit.Provider.IProvider<Entity.Common.Farm> GetFarmProvider()
         {
             // The provider wraps the method rather than its result, so the archive entry is read
             // each time the provider is asked for a value, not when the provider is built.
-            return new Common.Provider.ProviderFunction<Entity.Common.Farm>(GetFarmEntity);
+            return new Ellavan.Common.Sit.Provider.ProviderFunction<Entity.Common.Farm>(GetFarmEntity);
         }
 
-        public Common.Provider.IProvider<Version> GetVersionProvider()
+        public Ellavan.Common.Sit.Provider.IProvider<Version> GetVersionProvider()
         {
-            return new Common.Provider.ProviderFunction<Version>(GetVersionEntity);
+            return new Ellavan.Common.Sit.Provider.ProviderFunction<Version>(GetVersionEntity);
         }
 
-        public Common.Provider.IProvider<Entity.Common.CommonMetrics> GetCommonMetricsProvider()
+        public Ellavan.Common.Sit.Provider.IProvider<Entity.Common.CommonMetrics> GetCommonMetricsProvider()
         {
-            return new Common.Provider.ProviderFunction<Entity.Common.CommonMetrics>(GetCommonMetricsEntity);
+            return new Ellavan.Common.Sit.Provider.ProviderFunction<Entity.Common.CommonMetrics>(GetCommonMetricsEntity);
         }
 
         public IEnumerable<Entity.Common.AlternateUrl> GetAlternateUrlProvider()

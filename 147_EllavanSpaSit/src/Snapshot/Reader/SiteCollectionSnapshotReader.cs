@@ -3,7 +3,7 @@ using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Impersonation;
 using Ellavan.Spa.Common.Provider;
 using Ellavan.Spa.Common.Sit.Snapshot.Reader;
-using Ellavan.Spa.Common.Utils.Logging.Interfaces;
+// (Ellavan.Spa.Common.Utils.Logging.Interfaces: Utils is a class here (Ellavan.Spa.Common); nothing of that namespace is used.)
 using Ellavan.Spa.Sit.GroupMembers;
 using Ellavan.Spa.Sit.Snapshot.Entity.SiteCollection;
 using Ellavan.Spa.Sit.Snapshot.PathResolver;
@@ -110,7 +110,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Reader
     {
         private readonly ISiteCollectionSnapshotReader reader;
 
-        public SiteCollectionSnapshotReaderImpersonationDecorator(ISiteCollectionSnapshotReader reader, ICreationPolicy<ImpersonationToken> creationPolicy)
+        public SiteCollectionSnapshotReaderImpersonationDecorator(ISiteCollectionSnapshotReader reader, Ellavan.Common.Sit.CreationPolicy.ICreationPolicy<ImpersonationToken> creationPolicy)
            : base(creationPolicy)
         {
             // Every method forwards to this reader, so a null one is rejected at construction.

@@ -11,7 +11,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Reader
 
         public SnapshotReaderDecorator(ISnapshotReader snapshotReader)
         {
-            _snapshotReader = Common.Throw.IfNullElseReturn(snapshotReader, nameof(snapshotReader));
+            _snapshotReader = Ellavan.Common.Sit.Throw.IfNullElseReturn(snapshotReader, nameof(snapshotReader));
         }
 
         #endregion

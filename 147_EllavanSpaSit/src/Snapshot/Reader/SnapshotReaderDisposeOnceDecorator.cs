@@ -7,16 +7,43 @@ namespace Ellavan.Spa.Sit.Snapshot.Reader
     internal class SnapshotReaderDisposeOnceDecorator : ISnapshotReader
     {
         private readonly ISnapshotReader _snapshotReader;
-        private readonly Common.ILockPolicy _lockPolicy;
+        private readonly Ellavan.Common.Sit.LockPolicy.ILockPolicy _lockPolicy;
         /// <summary>
         /// Records whether the wrapped reader has been released, for use under the lock policy.
         /// </summary>
         private bool _isReaderDisposed;
 
-        public SnapshotReaderDisposeOnceDecorator(ISnapshotReader snapshotReader, Common.ILockPolicy lockPolicy)
+        /// <summary>
+        /// The form the snapshot Factory calls (one wrapper per holder): the wrapper guards its own
+        /// disposed flag with a lock of its own.
+        /// </summary>
+        public SnapshotReaderDisposeOnceDecorator(ISnapshotReader snapshotReader)
+            : this(snapshotReader, new MonitorResourceLock())
         {
-            _snapshotReader = Common.Throw.IfNullElseReturn(snapshotReader, nameof(snapshotReader));
-            _lockPolicy = Common.Throw.IfNullElseReturn(lockPolicy, nameof(lockPolicy));
+        }
+
+        public SnapshotReaderDisposeOnceDecorator(ISnapshotReader snapshotReader, Ellavan.Common.Sit.LockPolicy.ILockPolicy lockPolicy)
+        {
+            _snapshotReader = Ellavan.Common.Sit.Throw.IfNullElseReturn(snapshotReader, nameof(snapshotReader));
+            _lockPolicy = Ellavan.Common.Sit.Throw.IfNullElseReturn(lockPolicy, nameof(lockPolicy));
+        }
+
+        /// <summary>
+        /// Lost from the file; written from its fields: the wrapped reader is disposed once, under
+        /// the lock policy, however often this is called.
+        /// </summary>
+        public void Dispose()
+        {
+            using (new AutoLock(_lockPolicy))
+            {
+                if (_isReaderDisposed)
+                {
+                    return;
+                }
+
+                _snapshotReader.Dispose();
+                _isReaderDisposed = true;
+            }
         }
 
         #region ISnapshotReader Members

@@ -11,9 +11,9 @@ namespace Ellavan.Spa.Sit.Snapshot.Reader
         private readonly ISnapshotReader _snapshotReader;
 
         public SnapshotReaderImpersonationDecorator(ISnapshotReader snapshotReader,
-            Common.ICreationPolicy<ImpersonationToken> impersonationTokenCp) : base(impersonationTokenCp)
+            Ellavan.Common.Sit.CreationPolicy.ICreationPolicy<ImpersonationToken> impersonationTokenCp) : base(impersonationTokenCp)
         {
-            _snapshotReader = Common.Throw.IfNullElseReturn(snapshotReader, nameof(snapshotReader));
+            _snapshotReader = Ellavan.Common.Sit.Throw.IfNullElseReturn(snapshotReader, nameof(snapshotReader));
         }
 
         #region ISnapshotReader Members

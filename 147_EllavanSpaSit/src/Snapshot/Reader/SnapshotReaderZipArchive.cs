@@ -95,6 +95,16 @@ namespace Ellavan.Spa.Sit.Snapshot.Reader
                 }
         }
 
+        /// <summary>
+        /// Lost from the file; written from _CloseArchive: the archive is closed and the reader
+        /// refuses further reads.
+        /// </summary>
+        public void Dispose()
+        {
+            _CloseArchive();
+            _Disposed = true;
+        }
+
         private void _CheckAndThrowIfObjectDisposed()
         {
             if (_Disposed)

@@ -32,75 +32,75 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
         {
             // Every getter returns a new consumer on each call; the caller owns it and must
             // dispose it so its entry is completed in the archive.
-            return Helper.GetZipArchiveDisposableConsumer(commonPath.Farm, contextPolicy, Farm.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<Farm>(commonPath.Farm, contextPolicy, Farm.ConvertToCsv);
         }
 
         public IDisposableConsumer<Level> GetLevelConsumer()
         {
-            return Helper.GetZipArchiveDisposableConsumer(commonPath.Level, contextPolicy, Level.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<Level>(commonPath.Level, contextPolicy, Level.ConvertToCsv);
         }
 
         public IDisposableConsumer<PermissionPolicy> GetPolicyConsumer()
         {
-            return Helper.GetZipArchiveDisposableConsumer(commonPath.Policy, contextPolicy, PermissionPolicy.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<PermissionPolicy>(commonPath.Policy, contextPolicy, PermissionPolicy.ConvertToCsv);
         }
 
         public IDisposableConsumer<Principal> GetPrincipalConsumer()
         {
-            return Helper.GetZipArchiveDisposableConsumer(commonPath.Principal, contextPolicy, Principal.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<Principal>(commonPath.Principal, contextPolicy, Principal.ConvertToCsv);
         }
 
         public IDisposableConsumer<AlternateUrl> GetAlternateUrlConsumer()
         {
-            return Helper.GetZipArchiveDisposableConsumer(commonPath.AlternateUrl, contextPolicy, AlternateUrl.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<AlternateUrl>(commonPath.AlternateUrl, contextPolicy, AlternateUrl.ConvertToCsv);
         }
 
         public IDisposableConsumer<CommonMetrics> GetCommonMetricsConsumer()
         {
-            return Helper.GetZipArchiveDisposableConsumer(commonPath.CommonMetrics, contextPolicy, CommonMetrics.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<CommonMetrics>(commonPath.CommonMetrics, contextPolicy, CommonMetrics.ConvertToCsv);
         }
 
         public IDisposableConsumer<WebApplication> GetWebApplicationConsumer()
         {
-            return Helper.GetZipArchiveDisposableConsumer(commonPath.WebApplication, contextPolicy, WebApplication.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<WebApplication>(commonPath.WebApplication, contextPolicy, WebApplication.ConvertToCsv);
         }
 
         public IDisposableConsumer<SiteCollection> GetSiteCollectionConsumer()
         {
-            return Helper.GetZipArchiveDisposableConsumer(commonPath.SiteCollection, contextPolicy, SiteCollection.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<SiteCollection>(commonPath.SiteCollection, contextPolicy, SiteCollection.ConvertToCsv);
         }
 
         public IDisposableConsumer<Anonymous> GetAnonymousPolicyConsumer()
         {
-            return Helper.GetZipArchiveDisposableConsumer(commonPath.AnonymousPolicy, contextPolicy, Anonymous.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<Anonymous>(commonPath.AnonymousPolicy, contextPolicy, Anonymous.ConvertToCsv);
         }
 
         public IDisposableConsumer<PrincipalPolicy> GetPrincipalPolicyConsumer()
         {
-            return Helper.GetZipArchiveDisposableConsumer(commonPath.PrincipalPolicy, contextPolicy, PrincipalPolicy.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<PrincipalPolicy>(commonPath.PrincipalPolicy, contextPolicy, PrincipalPolicy.ConvertToCsv);
         }
 
         public IDisposableConsumer<TransitPrincipal> GetTransitPrincipalConsumer()
         {
-            return Helper.GetZipArchiveDisposableConsumer(commonPath.TransitPrincipal, contextPolicy, TransitPrincipal.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<TransitPrincipal>(commonPath.TransitPrincipal, contextPolicy, TransitPrincipal.ConvertToCsv);
         }
 
         public IDisposableConsumer<WebApplicationZone> GetWebApplicationZoneConsumer()
         {
-            return Helper.GetZipArchiveDisposableConsumer(commonPath.WebApplicationZone, contextPolicy, WebApplicationZone.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<WebApplicationZone>(commonPath.WebApplicationZone, contextPolicy, WebApplicationZone.ConvertToCsv);
         }
 
         public IDisposableConsumer<PrincipalMembership> GetPrincipalMembershipConsumer()
         {
             // The path, the policy and the CSV converter must all refer to the same record kind;
             // pairing a path with another kind's converter would write rows under the wrong entry.
-            return Helper.GetZipArchiveDisposableConsumer(commonPath.PrincipalMembership, contextPolicy,
+            return Helper.GetZipArchiveDisposableConsumer<PrincipalMembership>(commonPath.PrincipalMembership, contextPolicy,
                 PrincipalMembership.ConvertToCsv);
         }
 
         public IDisposableConsumer<PrincipalPolicyPermission> GetPrincipalPolicyPermissionConsumer()
         {
-            return Helper.GetZipArchiveDisposableConsumer(commonPath.PrincipalPolicyPermission, contextPolicy,
+            return Helper.GetZipArchiveDisposableConsumer<PrincipalPolicyPermission>(commonPath.PrincipalPolicyPermission, contextPolicy,
                 PrincipalPolicyPermission.ConvertToCsv);
         }
     }

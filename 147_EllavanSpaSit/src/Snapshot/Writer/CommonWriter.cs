@@ -30,36 +30,36 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
         {
             // The limit of 1 keeps the farm output to a single record, since a snapshot describes
             // one farm.
-            return new DisposableConsumerPutLimitDecorator<Farm>(_path.Farm.GetDisposableConsumer(Farm.ConvertToCsv), 1);
+            return new DisposableConsumerPutLimitDecorator<Farm>(_path.Farm.GetDisposableConsumer<Farm>(Farm.ConvertToCsv), 1);
         }
 
         public IDisposableConsumer<Level> GetLevelConsumer()
         {
             // Levels can be reported more than once while walking the farm, so the decorator drops
             // repeats before they reach the CSV output.
-            return new DisposableConsumerLevelDistinctDecorator(_path.Level.GetDisposableConsumer(Level.ConvertToCsv));
+            return new DisposableConsumerLevelDistinctDecorator(_path.Level.GetDisposableConsumer<Level>(Level.ConvertToCsv));
         }
 
         public IDisposableConsumer<PermissionPolicy> GetPolicyConsumer()
         {
             // Each call returns a new consumer; the caller owns it and must dispose it so the
             // output is flushed and closed.
-            return _path.Policy.GetDisposableConsumer(PermissionPolicy.ConvertToCsv);
+            return _path.Policy.GetDisposableConsumer<PermissionPolicy>(PermissionPolicy.ConvertToCsv);
         }
 
         public IDisposableConsumer<Principal> GetPrincipalConsumer()
         {
-            return _path.Principal.GetDisposableConsumer(Principal.ConvertToCsv);
+            return _path.Principal.GetDisposableConsumer<Principal>(Principal.ConvertToCsv);
         }
 
         public IDisposableConsumer<PrincipalMembership> GetPrincipalMembershipConsumer()
         {
-            return _path.PrincipalMembership.GetDisposableConsumer(PrincipalMembership.ConvertToCsv);
+            return _path.PrincipalMembership.GetDisposableConsumer<PrincipalMembership>(PrincipalMembership.ConvertToCsv);
         }
 
         public IDisposableConsumer<AlternateUrl> GetAlternateUrlConsumer()
         {
-            return _path.AlternateUrl.GetDisposableConsumer(AlternateUrl.ConvertToCsv);
+            return _path.AlternateUrl.GetDisposableConsumer<AlternateUrl>(AlternateUrl.ConvertToCsv);
         }
 
         public IDisposableConsumer<CommonMetrics> GetCommonMetricsConsumer()
@@ -67,42 +67,42 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
             // Metrics are summed for the whole snapshot, so the limit of 1 allows only one record.
             return
                 new DisposableConsumerPutLimitDecorator<CommonMetrics>(
-                    _path.CommonMetrics.GetDisposableConsumer(CommonMetrics.ConvertToCsv), 1);
+                    _path.CommonMetrics.GetDisposableConsumer<CommonMetrics>(CommonMetrics.ConvertToCsv), 1);
         }
 
         public IDisposableConsumer<Anonymous> GetAnonymousPolicyConsumer()
         {
-            return _path.AnonymousPolicy.GetDisposableConsumer(Anonymous.ConvertToCsv);
+            return _path.AnonymousPolicy.GetDisposableConsumer<Anonymous>(Anonymous.ConvertToCsv);
         }
 
         public IDisposableConsumer<PrincipalPolicy> GetPrincipalPolicyConsumer()
         {
-            return _path.PrincipalPolicy.GetDisposableConsumer(PrincipalPolicy.ConvertToCsv);
+            return _path.PrincipalPolicy.GetDisposableConsumer<PrincipalPolicy>(PrincipalPolicy.ConvertToCsv);
         }
 
         public IDisposableConsumer<TransitPrincipal> GetTransitPrincipalConsumer()
         {
-            return _path.TransitPrincipal.GetDisposableConsumer(TransitPrincipal.ConvertToCsv);
+            return _path.TransitPrincipal.GetDisposableConsumer<TransitPrincipal>(TransitPrincipal.ConvertToCsv);
         }
 
         public IDisposableConsumer<SiteCollection> GetSiteCollectionConsumer()
         {
-            return _path.SiteCollection.GetDisposableConsumer(SiteCollection.ConvertToCsv);
+            return _path.SiteCollection.GetDisposableConsumer<SiteCollection>(SiteCollection.ConvertToCsv);
         }
 
         public IDisposableConsumer<WebApplication> GetWebApplicationConsumer()
         {
-            return _path.WebApplication.GetDisposableConsumer(WebApplication.ConvertToCsv);
+            return _path.WebApplication.GetDisposableConsumer<WebApplication>(WebApplication.ConvertToCsv);
         }
 
         public IDisposableConsumer<WebApplicationZone> GetWebApplicationZoneConsumer()
         {
-            return _path.WebApplicationZone.GetDisposableConsumer(WebApplicationZone.ConvertToCsv);
+            return _path.WebApplicationZone.GetDisposableConsumer<WebApplicationZone>(WebApplicationZone.ConvertToCsv);
         }
 
         public IDisposableConsumer<PrincipalPolicyPermission> GetPrincipalPolicyPermissionConsumer()
         {
-            return _path.PrincipalPolicyPermission.GetDisposableConsumer(PrincipalPolicyPermission.ConvertToCsv);
+            return _path.PrincipalPolicyPermission.GetDisposableConsumer<PrincipalPolicyPermission>(PrincipalPolicyPermission.ConvertToCsv);
         }
     }
 }

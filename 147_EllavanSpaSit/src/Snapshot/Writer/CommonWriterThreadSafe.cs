@@ -30,7 +30,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
 		{
 			// The null check runs here, so a missing writer is reported when the wrapper is built,
 			// not on the first Get call.
-			innerWriter = Ellavan.Spa.Common.Throw.IfNullElseReturn(writer, "Common Writer must not be null.");
+			innerWriter = Ellavan.Common.Sit.Throw.IfNullElseReturn(writer, "Common Writer must not be null.");
 		}
 
 		#endregion

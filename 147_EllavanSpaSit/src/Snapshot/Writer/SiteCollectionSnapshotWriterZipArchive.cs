@@ -33,7 +33,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
         {
             string fullName = _path.EmptyGroups;
 
-            return Helper.GetZipArchiveDisposableConsumer(fullName, _contextCreationPolicy, number => number.ToString());
+            return Helper.GetZipArchiveDisposableConsumer<int>(fullName, _contextCreationPolicy, number => number.ToString());
         }
         /// <summary>
         /// The caller owns the returned consumer and must dispose it so the entry is completed;
@@ -43,49 +43,49 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
         {
             string fullName = _path.SPUser;
 
-            return Helper.GetZipArchiveDisposableConsumer(fullName, _contextCreationPolicy, SPUser.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<SPUser>(fullName, _contextCreationPolicy, SPUser.ConvertToCsv);
         }
 
         public IDisposableConsumer<SPGroup> GetGroupConsumer()
         {
             string fullName = _path.SPGroup;
 
-            return Helper.GetZipArchiveDisposableConsumer(fullName, _contextCreationPolicy, SPGroup.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<SPGroup>(fullName, _contextCreationPolicy, SPGroup.ConvertToCsv);
         }
 
         public IDisposableConsumer<SPObject> GetObjectConsumer()
         {
             string fullName = _path.SPObject;
 
-            return Helper.GetZipArchiveDisposableConsumer(fullName, _contextCreationPolicy, SPObject.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<SPObject>(fullName, _contextCreationPolicy, SPObject.ConvertToCsv);
         }
 
         public IDisposableConsumer<Administrator> GetAdministratorConsumer()
         {
             string fullName = _path.Administrator;
 
-            return Helper.GetZipArchiveDisposableConsumer(fullName, _contextCreationPolicy, Administrator.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<Administrator>(fullName, _contextCreationPolicy, Administrator.ConvertToCsv);
         }
 
         public IDisposableConsumer<SPGroupPermission> GetGroupPermissionConsumer()
         {
             string fullName = _path.SPGroupPermission;
 
-            return Helper.GetZipArchiveDisposableConsumer(fullName, _contextCreationPolicy, SPGroupPermission.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<SPGroupPermission>(fullName, _contextCreationPolicy, SPGroupPermission.ConvertToCsv);
         }
 
         public IDisposableConsumer<SPGroupMembership> GetGroupMembershipConsumer()
         {
             string fullName = _path.SPGroupMembership;
 
-            return Helper.GetZipArchiveDisposableConsumer(fullName, _contextCreationPolicy, SPGroupMembership.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<SPGroupMembership>(fullName, _contextCreationPolicy, SPGroupMembership.ConvertToCsv);
         }
 
         public IDisposableConsumer<PrincipalPermissions> GetPrincipalPermissionConsumer()
         {
             string fullName = _path.PrincipalPermissions;
 
-            return Helper.GetZipArchiveDisposableConsumer(fullName, _contextCreationPolicy, PrincipalPermissions.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<PrincipalPermissions>(fullName, _contextCreationPolicy, PrincipalPermissions.ConvertToCsv);
         }
         /// <summary>
         /// Pre-collection metrics go to the Metric entry, while post-collection metrics go to
@@ -95,28 +95,28 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
         {
             string metric = _path.Metric;
 
-            return Helper.GetZipArchiveDisposableConsumer(metric, _contextCreationPolicy, PreSiteCollectionMetrics.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<PreSiteCollectionMetrics>(metric, _contextCreationPolicy, PreSiteCollectionMetrics.ConvertToCsv);
         }
 
         public IDisposableConsumer<PostSiteCollectionMetrics> GetPostMetricsConsumer()
         {
             string fullName = _path.PostMetric;
 
-            return Helper.GetZipArchiveDisposableConsumer(fullName, _contextCreationPolicy, PostSiteCollectionMetrics.ConvertToCsv);
+            return Helper.GetZipArchiveDisposableConsumer<PostSiteCollectionMetrics>(fullName, _contextCreationPolicy, PostSiteCollectionMetrics.ConvertToCsv);
         }
 
         public IDisposableConsumer<int> GetAnonymousSharedSitesConsumer()
         {
             string fullName = _path.AnonymousSharedSites;
 
-            return Helper.GetZipArchiveDisposableConsumer(fullName, _contextCreationPolicy, number => number.ToString());
+            return Helper.GetZipArchiveDisposableConsumer<int>(fullName, _contextCreationPolicy, number => number.ToString());
         }
 
         public IDisposableConsumer<int> GetEveryoneSharedObjectsConsumer()
         {
             string fullName = _path.EveryoneSharedObjects;
 
-            return Helper.GetZipArchiveDisposableConsumer(fullName, _contextCreationPolicy, number => number.ToString());
+            return Helper.GetZipArchiveDisposableConsumer<int>(fullName, _contextCreationPolicy, number => number.ToString());
         }
     }
 }

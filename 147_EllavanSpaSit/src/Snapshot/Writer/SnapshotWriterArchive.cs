@@ -48,6 +48,20 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
             return new SiteCollectionWriterArchive(this.decoratee.GetSiteCollectionSnapshotWriter(siteCollectionId), pathResolver.GetSiteCollectionPath(siteCollectionId), zipArchiveStream, lockForCopying, snapshotDateDateTimeString);
         }
 
+        /// <summary>
+        /// Lost from the file; written from CopyVersion: the wrapped writer finishes (it writes the
+        /// version file), then the version file is copied into the archive, once.
+        /// </summary>
+        public void Dispose()
+        {
+            if (this.isDisposed)
+                return;
+
+            this.decoratee.Dispose();
+            CopyVersion();
+            this.isDisposed = true;
+        }
+
         private void ThrowDisposedException()
         {
             if (this.isDisposed)

@@ -23,7 +23,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
         /// later call gets the same writer.
         /// </summary>
         private readonly IDictionary<int, ISiteCollectionWriter> _siteCollectionCache;
-        private Common.Provider.IProvider<ICommonWriter> _commonWriterCache;
+        private Ellavan.Common.Sit.Provider.IProvider<ICommonWriter> _commonWriterCache;
 
         public SnapshotWriterCache(ISnapshotWriter snapshotWriter) : this()
         {
@@ -34,7 +34,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
 
             _snapshotWriter = snapshotWriter;
             // The common writer is made only on the first Get call, and later calls reuse it.
-            _commonWriterCache = new Common.Provider.LazyInitializationProvider<ICommonWriter>(() => new CommonWriterCache(_snapshotWriter.GetCommonSnapshotWriter()));
+            _commonWriterCache = new Ellavan.Common.Sit.Provider.LazyInitializationProvider<ICommonWriter>(() => new CommonWriterCache(_snapshotWriter.GetCommonSnapshotWriter()));
         }
 
         private SnapshotWriterCache()

@@ -13,7 +13,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
 
         public SnapshotWriterThreadSafe(ISnapshotWriter snapshotWriter) : this()
         {
-            _snapshotWriter = Common.Throw.IfNullElseReturn(snapshotWriter, $"{nameof(snapshotWriter)}");
+            _snapshotWriter = Ellavan.Common.Sit.Throw.IfNullElseReturn(snapshotWriter, $"{nameof(snapshotWriter)}");
         }
 
         private SnapshotWriterThreadSafe()

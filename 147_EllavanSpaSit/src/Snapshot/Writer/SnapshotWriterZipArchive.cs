@@ -31,9 +31,9 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
         /// </summary>
         public SnapshotWriterZipArchive(string zipFilePath, IPathResolver pathResolver, ILockPolicy lockPolicy) : this()
         {
-            _zipFilePath = Common.Throw.IfNullOrEmptyElseReturn(zipFilePath, $"{nameof(zipFilePath)}");
-            _pathResolver = Common.Throw.IfNullElseReturn(pathResolver, $"{nameof(pathResolver)}");
-            _lockPolicy = Common.Throw.IfNullElseReturn(lockPolicy, $"{nameof(lockPolicy)}");
+            _zipFilePath = Ellavan.Common.Sit.Throw.IfNullOrEmptyElseReturn(zipFilePath, $"{nameof(zipFilePath)}");
+            _pathResolver = Ellavan.Common.Sit.Throw.IfNullElseReturn(pathResolver, $"{nameof(pathResolver)}");
+            _lockPolicy = Ellavan.Common.Sit.Throw.IfNullElseReturn(lockPolicy, $"{nameof(lockPolicy)}");
         }
 
         private SnapshotWriterZipArchive()
@@ -74,7 +74,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
         {
             if (_memberStream == null)
             {
-                _memberStream = new ZipArchiveStream(_zipFilePath, CompressionMode.Create, true);
+                _memberStream = new ZipArchiveStream(_zipFilePath, CompressionMode.Compress, true);
             }
         }
 
@@ -92,6 +92,16 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
                 _memberStream?.Dispose();
                 _memberStream = null;
             }
+        }
+
+        /// <summary>
+        /// Lost from the file; written from CloseArchiveStream: the archive is closed and the writer
+        /// refuses further members.
+        /// </summary>
+        public void Dispose()
+        {
+            CloseArchiveStream();
+            _isDisposed = true;
         }
 
         private void CheckIfDisposed()

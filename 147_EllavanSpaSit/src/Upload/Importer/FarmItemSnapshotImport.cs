@@ -41,6 +41,12 @@ namespace Ellavan.Spa.Sit.Upload.Importer {
 
     class FullFarmItemSnapshotImport : FarmItemSnapshotImport {
 
+        // Lost from the file; FullImport builds it with the base's three values, as
+        // IncrementalFarmItemSnapshotImport passes them on.
+        public FullFarmItemSnapshotImport(ICancellationToken ct, ITraceLogger trace, bool importRiskAssessmentData)
+            : base(ct, trace, importRiskAssessmentData) {
+        }
+
         protected override FarmImporter CreateFarmImporter(string uploadShortcut, BulkDataManager bulkDataManager, ISnapshotReader snapshotReader)
            => new FullFarmImporter(uploadShortcut, bulkDataManager, snapshotReader, ct, trace);
 

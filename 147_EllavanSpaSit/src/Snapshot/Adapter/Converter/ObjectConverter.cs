@@ -10,7 +10,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Adapter.Converter
     using SharePoint.Audit.Services.Interfaces;
     using SharePoint.Audit.Services.Interfaces.StateInTime.Objects;
 
-    using Throw = Common.Throw;
+    using Throw = Ellavan.Common.Sit.Throw;
 
     /// <summary>
     /// Builds the stored object entity from a collected site object, turning its Guid identity into

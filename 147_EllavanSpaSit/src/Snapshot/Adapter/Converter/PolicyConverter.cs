@@ -12,7 +12,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Adapter.Converter
     using SharePoint.Audit.Services.Interfaces.StateInTime;
     using SharePoint.Audit.Services.Interfaces.StateInTime.Common;
 
-    using Throw = Common.Throw;
+    using Throw = Ellavan.Common.Sit.Throw;
 
     /// <summary>
     /// Creates one permission policy entity per collected policy. Every call draws a fresh id and

@@ -9,7 +9,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Adapter.Converter
     using Snapshot.Entity.SiteCollection;
     using SharePoint.Audit.Services.Interfaces.StateInTime.Common;
 
-    using Throw = Common.Throw;
+    using Throw = Ellavan.Common.Sit.Throw;
 
     /// <summary>
     /// Creates a principal permission entity that links a principal, a mapped role and the object

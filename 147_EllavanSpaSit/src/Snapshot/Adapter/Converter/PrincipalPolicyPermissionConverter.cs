@@ -6,7 +6,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Adapter.Converter
     using Common.Converter;
     using Snapshot.Entity.Common;
 
-    using Throw = Common.Throw;
+    using Throw = Ellavan.Common.Sit.Throw;
 
     /// <summary>
     /// Links a policy Guid to its stored policy id for the current daily version.

@@ -7,7 +7,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Adapter.Converter
     using Entity;
     using Snapshot.Entity.Common;
 
-    using Throw = Common.Throw;
+    using Throw = Ellavan.Common.Sit.Throw;
 
     /// <summary>
     /// Creates a principal policy entity from a user policy together with its zone, for one daily

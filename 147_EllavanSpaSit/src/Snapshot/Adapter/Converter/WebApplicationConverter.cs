@@ -8,7 +8,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Adapter.Converter
     using SharePoint.Audit.Services.Interfaces;
     using SharePoint.Audit.Services.Interfaces.StateInTime.Objects;
 
-    using Throw = Common.Throw;
+    using Throw = Ellavan.Common.Sit.Throw;
 
     /// <summary>
     /// Creates a web application entity with a newly drawn id.

@@ -12,6 +12,9 @@ using Ellavan.Spa.Sit.Snapshot.Entity.SiteCollection;
 
 namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 {
+	// Inside this namespace a bare Farm names the namespace itself; the snapshot row is meant.
+	using Farm = Ellavan.Spa.Sit.Snapshot.Entity.Common.Farm;
+
 	internal class FarmObjectsConverter
 	{
 		/// <summary>

@@ -16,12 +16,12 @@ namespace Ellavan.Spa.Sit.Snapshot.Obsolete.Version0_Maia.Reader
         /// Wraps the provider so that each value request runs under the impersonation token the
         /// policy creates.
         /// </summary>
-        public static IProvider<T> Decorate<T>(IProvider<T> provider, ICreationPolicy<ImpersonationToken> policy)
+        public static IProvider<T> Decorate<T>(this IProvider<T> provider, ICreationPolicy<ImpersonationToken> policy)
         {
             return new ImpersonableProvider<T>(provider, policy);
         }
 
-        public static IEnumerable<T> Decorate<T>(IEnumerable<T> enumerable, ICreationPolicy<ImpersonationToken> policy)
+        public static IEnumerable<T> Decorate<T>(this IEnumerable<T> enumerable, ICreationPolicy<ImpersonationToken> policy)
         {
             // The impersonation applies to enumeration of the wrapped sequence.
             return new EnumerableImpersonationDecorator<T>(enumerable, policy);
@@ -31,7 +31,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Obsolete.Version0_Maia.Reader
         /// A missing file gives an empty sequence instead of an error. The check runs once, when
         /// the sequence is built, so a file deleted later still fails when it is opened.
         /// </summary>
-        public static IEnumerable<T> GetEnumerable<T>(string path, Func<string, T> factory)
+        public static IEnumerable<T> GetEnumerable<T>(this string path, Func<string, T> factory)
         {
             if (!File.Exists(path))
                 return Enumerable.Empty<T>();
@@ -53,7 +53,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Obsolete.Version0_Maia.Reader
         /// Unlike GetEnumerable, this checks for no missing entry. Whatever the policy does with an
         /// unknown path happens only on enumeration.
         /// </summary>
-        public static IEnumerable<T> GetZipArchiveEnumerable<T>(string path, IContextCreationPolicy<System.IO.Stream,string> policy, Func<string, T> factory)
+        public static IEnumerable<T> GetZipArchiveEnumerable<T>(this string path, IContextCreationPolicy<System.IO.Stream,string> policy, Func<string, T> factory)
         {
             return new CreationPolicyEnumerable<T>(() => GetEnumerator(path, policy, factory));
         }

@@ -3,7 +3,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Obsolete.Version0_Maia.Reader {
     using System;
     using System.IO;
 
-    using Common.Logging;
+    using global::Common.Logging;
 
     using Ellavan.Common.Compression;
     using Ellavan.Spa.Common;

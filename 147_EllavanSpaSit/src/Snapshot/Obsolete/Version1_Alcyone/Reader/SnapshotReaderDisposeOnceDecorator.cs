@@ -21,6 +21,24 @@ namespace Ellavan.Spa.Sit.Snapshot.Obsolete.Version1_Alcyone.Reader
         /// <summary>
         /// Reads pass straight through and do not check whether the reader has been disposed.
         /// </summary>
+        /// <summary>
+        /// Lost from the file; written from its fields: the wrapped reader is disposed once, under
+        /// the lock policy, however often this is called.
+        /// </summary>
+        public void Dispose()
+        {
+            using (new AutoLock(_lockPolicy))
+            {
+                if (_isDisposed)
+                {
+                    return;
+                }
+
+                _snapshotReader.Dispose();
+                _isDisposed = true;
+            }
+        }
+
         public ICommonSnapshotReader GetCommonSnapshotReader() => _snapshotReader.GetCommonSnapshotReader();
 
         public ISiteCollectionSnapshotReader GetSiteCollectionSnapshotReader(int siteCollectionId) => _snapshotReader.GetSiteCollectionSnapshotReader(siteCollectionId);

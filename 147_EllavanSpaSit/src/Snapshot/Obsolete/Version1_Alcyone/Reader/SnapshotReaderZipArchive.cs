@@ -110,6 +110,16 @@ namespace Ellavan.Spa.Sit.Snapshot.Obsolete.Version1_Alcyone.Reader
 			}
 		}
 
+		/// <summary>
+		/// Lost from the file; written from DisposeZipArchiveFile: the archive is closed and the reader
+		/// refuses further reads.
+		/// </summary>
+		public void Dispose()
+		{
+			DisposeZipArchiveFile();
+			_isDisposed = true;
+		}
+
 		private void FailIfDisposed()
 		{
 			if (_isDisposed)

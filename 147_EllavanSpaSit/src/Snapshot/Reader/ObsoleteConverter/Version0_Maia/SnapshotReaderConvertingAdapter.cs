@@ -23,6 +23,16 @@ namespace Ellavan.Spa.Sit.Snapshot.Reader.ObsoleteConverter.Version0_Maia
         /// The null check guards against a reader that was never assigned; the constructor itself
         /// never leaves it null.
         /// </summary>
+        /// <summary>Lost from the file; written from DisposeReader.</summary>
+        public void Dispose()
+        {
+            if (this.disposed)
+                return;
+
+            DisposeReader();
+            this.disposed = true;
+        }
+
         private void DisposeReader()
         {
             if (this.reader != null)

@@ -14,19 +14,19 @@ namespace Ellavan.Spa.Sit.Snapshot.Reader.ObsoleteConverter.Version1_Alcyone
         public IConverter<ObsoleteEntity.SPUser, SPUser> GetUserConverter()
         {
             // Only id and name are carried over into the current user.
-            return new ConverterFunction<ObsoleteEntity.SPUser, SnapshotConverter.SPUser>(
+            return new ConverterFunction<ObsoleteEntity.SPUser, Snapshot.Entity.SiteCollection.SPUser>(
                 source => new Snapshot.Entity.SiteCollection.SPUser(source.Id, source.Name));
         }
 
         public IConverter<ObsoleteEntity.SPGroup, SPGroup> GetGroupConverter()
         {
-            return new ConverterFunction<ObsoleteEntity.SPGroup, SnapshotConverter.SPGroup>(
+            return new ConverterFunction<ObsoleteEntity.SPGroup, Snapshot.Entity.SiteCollection.SPGroup>(
                 source => new Snapshot.Entity.SiteCollection.SPGroup(source.Id, source.Name));
         }
 
         public IConverter<ObsoleteEntity.SPObject, SPObject> GetObjectConverter()
         {
-            return new ConverterFunction<ObsoleteEntity.SPObject, SnapshotConverter.SPObject>(
+            return new ConverterFunction<ObsoleteEntity.SPObject, Snapshot.Entity.SiteCollection.SPObject>(
                 source => new Snapshot.Entity.SiteCollection.SPObject(source.Id, source.Name, source.Url, EnumConverter.Convert(source.Type), source.ParentId,
                     EnumConverter.Convert(source.AnonymousPolicy), source.HasUniquePermissions,
                     ObsoleteSnapshotConvertingConstants.SiteCollection.SPObject.NativeId));

@@ -42,6 +42,16 @@ namespace Ellavan.Spa.Sit.Snapshot.Reader.ObsoleteConverter.Version1_Alcyone
 				converter.SiteCollectionSnapshotConverter);
 		}
 
+		/// <summary>Lost from the file; written from DisposeReader.</summary>
+		public void Dispose()
+		{
+			if (disposed)
+				return;
+
+			DisposeReader();
+			disposed = true;
+		}
+
 		private void DisposeReader()
 		{
 			if (reader == null)

@@ -1,7 +1,8 @@
 using Ellavan.Spa.Common.Obsolete.Meissa_9_96;
 using System;
 
-namespace Ellavan.Spa.Sit.Snapshot.Obsolete.Version0_Maia.Entity.Farm
+// Its callers (the Maia reader and converter) reach it with the other Maia entities, in Entity.Common.
+namespace Ellavan.Spa.Sit.Snapshot.Obsolete.Version0_Maia.Entity.Common
 {
     /// <summary>
     /// Represents SharePoint farm.

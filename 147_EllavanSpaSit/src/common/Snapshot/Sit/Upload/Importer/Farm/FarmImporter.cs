@@ -3,7 +3,7 @@ using Ellavan.Common.SitLib.Upload.DataBase.ConfRep;
 using Ellavan.Common.SitLib.Upload.DataBase.SRSConfigurationReporting;
 using Ellavan.Common.SitLib.Upload.Importer;
 using Ellavan.Common.SitLib.Upload.Importer.Common;
-using Ellavan.Common.SitLib.Upload.Importer.Common.CommonImporter;
+using static Ellavan.Common.SitLib.Upload.Importer.Common.CommonImporter;
 using Ellavan.Common.SitLib.Utils;
 using Ellavan.Spa.Common.Sit.Upload.Importer.Farm;
 using Ellavan.Spa.Sit.Snapshot;
@@ -212,7 +212,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				Dictionary<Guid, IConfRepSecurityValue2> dictionary2 = new Dictionary<Guid, IConfRepSecurityValue2>();
 				// Each web application gets its user-permissions ACL right away, with one entry
 				// pointing at the user-permissions object just written.
-				confRepSecurityValue = new ConfRepSecurityValue(ConfRepACLType.WebAppUserPermissions, true, new IConfRepSecurityEntry[0]);
+				confRepSecurityValue = new ConfRepSecurityValue2((int)ConfRepACLType.WebAppUserPermissions, true, new IConfRepSecurityEntry[0]);
 				confRepSecurityValue.SecurityEntries.Add(new ConfRepSecurityEntry(System.Guid.Empty, num3));
 				Guid guid = System.Guid.NewGuid();
 				dictionary.Add(num2, guid);
@@ -228,7 +228,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 					{
 						Dictionary<int, Guid> dictionary3 = new Dictionary<int, Guid>();
 						Dictionary<Guid, IConfRepSecurityValue2> dictionary4 = new Dictionary<Guid, IConfRepSecurityValue2>();
-						confRepSecurityValue = new ConfRepSecurityValue(ConfRepACLType.WebAppPoolAdmin, true, new IConfRepSecurityEntry[0]);
+						confRepSecurityValue = new ConfRepSecurityValue2((int)ConfRepACLType.WebAppPoolAdmin, true, new IConfRepSecurityEntry[0]);
 						confRepSecurityValue.SecurityEntries.Add(new ConfRepSecurityEntry(principalInfo.ObjectGuid, 0));
 						Guid guid2 = System.Guid.NewGuid();
 						dictionary3.Add(num2, guid2);
@@ -265,7 +265,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				}, new IConfRepSecurityValue2[0]));
 				Dictionary<int, Guid> dictionary5 = new Dictionary<int, Guid>();
 				Dictionary<Guid, IConfRepSecurityValue2> dictionary6 = new Dictionary<Guid, IConfRepSecurityValue2>();
-				confRepSecurityValue = new ConfRepSecurityValue(ConfRepACLType.FarmAdmin, true, new IConfRepSecurityEntry[0]);
+				confRepSecurityValue = new ConfRepSecurityValue2((int)ConfRepACLType.FarmAdmin, true, new IConfRepSecurityEntry[0]);
 				confRepSecurityValue.SecurityEntries.Add(new ConfRepSecurityEntry(principalInfo2.ObjectGuid, 0));
 				Guid guid3 = System.Guid.NewGuid();
 				dictionary5.Add(commonObjectSegmentId, guid3);
@@ -326,7 +326,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				siteCollections.Add(farmSiteCollectionInfo, farmSiteCollectionInfo);
 				Dictionary<int, Guid> dictionary7 = new Dictionary<int, Guid>();
 				Dictionary<Guid, IConfRepSecurityValue2> dictionary8 = new Dictionary<Guid, IConfRepSecurityValue2>();
-				ConfRepSecurityValue confRepSecurityValue2 = new ConfRepSecurityValue(ConfRepACLType.SiteCollectionAdmins, true, new IConfRepSecurityEntry[0]);
+				ConfRepSecurityValue2 confRepSecurityValue2 = new ConfRepSecurityValue2((int)ConfRepACLType.SiteCollectionAdmins, true, new IConfRepSecurityEntry[0]);
 				// -1 means no primary admin; entry values 1 and 2 tell primary and secondary
 				// admins apart.
 				if (current12.PrimaryAdminId != -1)
@@ -380,7 +380,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				{
 					Dictionary<int, Guid> dictionary9 = new Dictionary<int, Guid>();
 					Dictionary<Guid, IConfRepSecurityValue2> dictionary10 = new Dictionary<Guid, IConfRepSecurityValue2>();
-					confRepSecurityValue2 = new ConfRepSecurityValue(ConfRepACLType.SiteCollectionLock, true, new IConfRepSecurityEntry[0]);
+					confRepSecurityValue2 = new ConfRepSecurityValue2((int)ConfRepACLType.SiteCollectionLock, true, new IConfRepSecurityEntry[0]);
 					confRepSecurityValue2.SecurityEntries.Add(new ConfRepSecurityEntry(System.Guid.Empty, (int)current12.LockStatus));
 					Guid guid5 = System.Guid.NewGuid();
 					if (switcher.UseAclAnchors)
@@ -448,7 +448,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 					int commonObjectId = bdm.Write(foc.ConvertToConfObject(value5, webAppId2, principalInfo7.ObjectId, principalNames[value5.PrincipalId], webAppZones[value5.WebAppId]), webAppId2);
 					Dictionary<int, Guid> dictionary11 = new Dictionary<int, Guid>();
 					Dictionary<Guid, IConfRepSecurityValue2> dictionary12 = new Dictionary<Guid, IConfRepSecurityValue2>();
-					confRepSecurityValue = new ConfRepSecurityValue(ConfRepACLType.WebAppUserPolicy, true, new IConfRepSecurityEntry[0]);
+					confRepSecurityValue = new ConfRepSecurityValue2((int)ConfRepACLType.WebAppUserPolicy, true, new IConfRepSecurityEntry[0]);
 					List<int> list;
 					if (userPolicyPermissions.TryGetValue(current15.Key, out list))
 					{
@@ -482,7 +482,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				int commonObjectId2 = bdm.Write(confRepObjectValue8, webAppId3);
 				Dictionary<int, Guid> dictionary13 = new Dictionary<int, Guid>();
 				Dictionary<Guid, IConfRepSecurityValue2> dictionary14 = new Dictionary<Guid, IConfRepSecurityValue2>();
-				confRepSecurityValue = new ConfRepSecurityValue(ConfRepACLType.AnonymousPolicy, true, new IConfRepSecurityEntry[0]);
+				confRepSecurityValue = new ConfRepSecurityValue2((int)ConfRepACLType.AnonymousPolicy, true, new IConfRepSecurityEntry[0]);
 				confRepSecurityValue.SecurityEntries.Add(new ConfRepSecurityEntry(System.Guid.Empty, (int)current17.Policy));
 				Guid guid7 = System.Guid.NewGuid();
 				dictionary14.Add(guid7, confRepSecurityValue);
@@ -529,7 +529,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 
 			ISiteCollectionSnapshotReader siteCollectionSnapshotReader = snapshotReader.GetSiteCollectionSnapshotReader(segmentId);
 			List<Administrator> list = new List<Administrator>(siteCollectionSnapshotReader.GetAdministratorProvider());
-			ConfRepSecurityValue confRepSecurityValue = new ConfRepSecurityValue(ConfRepACLType.SiteCollectionAdmins, true, new IConfRepSecurityEntry[0]);
+			ConfRepSecurityValue2 confRepSecurityValue = new ConfRepSecurityValue2((int)ConfRepACLType.SiteCollectionAdmins, true, new IConfRepSecurityEntry[0]);
 			foreach (Administrator current in list)
 			{
 				if (principalIdToInfoMap.TryGetValue(current.PrincipalId, out PrincipalInfo rhs))
@@ -567,7 +567,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				}
 				else
 				{
-					objectIdInfo = new ObjectIdInfo(IdSourceType.Local);
+					objectIdInfo = new ObjectIdInfo(IdSourceType.Increment);
 				}
 				// A parent that was first seen only as a parent has now turned up as an object, so
 				// it is no longer counted as missing.
@@ -582,11 +582,11 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				}
 				else if (current2.Id == rootSiteId)
 				{
-					objectIdInfo2 = new ObjectIdInfo(IdSourceType.Reference);
+					objectIdInfo2 = new ObjectIdInfo(IdSourceType.None);
 				}
 				else
 				{
-					objectIdInfo2 = new ObjectIdInfo(IdSourceType.Local);
+					objectIdInfo2 = new ObjectIdInfo(IdSourceType.Increment);
 					if (!hashSet2.Contains(current2.ParentId))
 					{
 						hashSet2.Add(current2.ParentId);
@@ -599,16 +599,16 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				hashSet.Add(current2.Id);
 				// Local ids are only added when first assigned; a second Add for the same snapshot
 				// id would throw, so ids found in dictionary4 are never added again.
-				if (objectIdInfo.IdSource == IdSourceType.Local)
+				if (objectIdInfo.IdSource == IdSourceType.Increment)
 				{
 					dictionary4.Add(current2.Id, writeResult.Id);
 				}
-				if (objectIdInfo2.IdSource == IdSourceType.Local)
+				if (objectIdInfo2.IdSource == IdSourceType.Increment)
 				{
 					dictionary4.Add(current2.ParentId, writeResult.ParentId.Value);
 				}
 				// The root site has no parent entry, so the walk up the chain stops there.
-				if (objectIdInfo2.IdSource != IdSourceType.Reference)
+				if (objectIdInfo2.IdSource != IdSourceType.None)
 				{
 					parentObjectIds.Add(writeResult.Id, writeResult.ParentId.Value);
 				}
@@ -616,7 +616,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				// through the walk below.
 				if (current2.HasUniquePermissions)
 				{
-					dictionary5.Add(writeResult.Id, new ConfRepSecurityValue(ConfRepACLType.SpObjectPermissionLevel, false, new IConfRepSecurityEntry[0]));
+					dictionary5.Add(writeResult.Id, new ConfRepSecurityValue2((int)ConfRepACLType.SpObjectPermissionLevel, false, new IConfRepSecurityEntry[0]));
 				}
 			}
 			// Parents that never appeared as objects get a placeholder row under the id already
@@ -904,12 +904,12 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 
 		#region Private Methods
 		/// <summary>
-		/// Security and distribution groups count as groups; every other principal type is treated
-		/// as a user.
+		/// Directory groups count as groups; every other principal type is treated as a user.
 		/// </summary>
 		private static bool IsGroupPrincipal(Ellavan.Spa.Sit.Snapshot.Entity.Enums.PrincipalType principalType)
 		{
-			return principalType == Ellavan.Spa.Sit.Snapshot.Entity.Enums.PrincipalType.SecurityGroup || principalType == Ellavan.Spa.Sit.Snapshot.Entity.Enums.PrincipalType.DistributionList;
+			// The snapshot keeps both kinds of directory group (security and distribution) as AdGroup.
+			return principalType == Ellavan.Spa.Sit.Snapshot.Entity.Enums.PrincipalType.AdGroup;
 		}
 
 		protected void RaiseSchemaViolationImportErrorEvent(SeverityLevel severity, string url, Guid guid, int id)
