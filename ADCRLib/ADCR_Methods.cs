@@ -36,7 +36,7 @@ namespace ADCRLib
         }
     }
 
-    public static class CommonSharedFunctions
+    public static partial class CommonSharedFunctions
     {
         /// <summary>The install folder of a product's program (registry InstallPath), ending with a separator; empty when not installed.</summary>
         public static string get_path(string productName)

@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 namespace ADCRLib
 {
     [XmlRoot("CTaskInfo")]
-    public class CTaskInfo
+    public partial class CTaskInfo
     {
         public string strDomainName;
         public string strSmtpServer;

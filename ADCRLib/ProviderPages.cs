@@ -161,7 +161,7 @@ namespace ADCRLib.AdcrProviderPages
     {
         public event EventHandler Updated;
 
-        public void OnUpdated(object sender, EventArgs e)
+        public void Update(object sender, EventArgs e)
         {
             if (Updated != null)
                 Updated(sender, e);

@@ -38,7 +38,7 @@ namespace ADCRLib.My
 
 namespace ADCRLib
 {
-    public static class ResourceEx
+    public static partial class ResourceEx
     {
         /// <summary>The GP change reporter's web code.</summary>
         public static string Gpcr { get { return "GPCR"; } }

@@ -26,7 +26,10 @@ namespace ChangeReporterProviderExample
             new[] { "ELM", "EllaVan.ELMChangeReporterProvider", "ELM", "ELMConfiguration" },
             new[] { "VMware", "EllaVan.VMI3ChangeReporterProvider", "VMI3", "VMICRConfiguration" },
             new[] { "FS", "EllaVan.FSChangeReporterProvider", "FS", "FSConfiguration" },
-            new[] { "PEN", "EllaVan.PENProvider", "PEN_Provider", "PENConfiguration" }
+            new[] { "PEN", "EllaVan.PENProvider", "PEN_Provider", "PENConfiguration" },
+            new[] { "AD", "EllaVan.ADChangeReporterProvider", "ADCR", "ADCRConfiguration" },
+            new[] { "SQL", "EllaVan.SQLChangeReporterProvider", "SQL", "SQLConfiguration" },
+            new[] { "SC", "EllaVan.SCChangeReporterProvider", "EllaVanAuditor", "SCConfiguration" }
         };
 
         [STAThread]
@@ -129,6 +132,17 @@ namespace ChangeReporterProviderExample
                         new ELMLib.Computer { Name = "srv1.example.local", LogsList = { new ELMLib.LogStatusString { Name = "System", Status = SessionStatus.Success } } },
                         new ELMLib.Computer { Name = "srv2.example.local", LogsList = { new ELMLib.LogStatusString { Name = "Security", Status = SessionStatus.Errors, ErrorText = "Access is denied." } } }
                     }
+                };
+            // The Windows Server provider's session page shows its own sessions: the servers of the run.
+            if (sessionProvider == eSessionProvider.EllaVanAuditor)
+                return new SCMLib.Sessions.ServerSessionInfo
+                {
+                    Name = name, DateTimeGenerated = DateTime.Now.AddDays(days), Status = SessionStatus.CompletedWithWarnings,
+                    Servers = { Computers =
+                    {
+                        new SCMLib.Sessions.ServerComputer { Name = "srv1.example.local", ScanStatus = SCMLib.Sessions.ServerScanStatus.ssSuccess, PathDump = "srv1.xml" },
+                        new SCMLib.Sessions.ServerComputer { Name = "srv2.example.local", ScanStatus = SCMLib.Sessions.ServerScanStatus.ssWarning, ErrorText = "The audit policy is not set." }
+                    } }
                 };
             return new one_session { Name = name, DateTimeGenerated = DateTime.Now.AddDays(days), Status = SessionStatus.Success, ManagedObjectType = provider.ProviderType.ManagedObjectTypeName, Provider = sessionProvider };
         }

@@ -41,7 +41,7 @@ namespace EllaVan.ChangeReporterConfigurator
         public ChangeReporterSettings Settings { get; set; } = new ChangeReporterSettings();
     }
 
-    public class ChangeReporterSettings
+    public partial class ChangeReporterSettings
     {
         public RepositorySettings RepositorySettings { get; set; } = new RepositorySettings();
         public SMTPSettings SMTPSettings { get; set; } = new SMTPSettings();
@@ -69,6 +69,8 @@ namespace EllaVan.ChangeReporterConfigurator
         public string FIPSUnencryptedUserPassword { get; set; } = string.Empty;
         /// <summary>The same password under the name 137 reads it by.</summary>
         public string UnencryptedUserPassword { get { return FIPSUnencryptedUserPassword; } set { FIPSUnencryptedUserPassword = value; } }
+        /// <summary>The same password under the name 139 reads it by.</summary>
+        public string Internal_FIPS_User_Password { get { return FIPSUnencryptedUserPassword; } set { FIPSUnencryptedUserPassword = value; } }
         public bool UseSSL { get; set; }
         public bool UseSSLImpliced { get; set; }
     }

@@ -21,6 +21,8 @@ namespace EllaVan.ChangeReporterConfigurator
         public Dictionary<string, string> ProviderConfigurations { get; } = new Dictionary<string, string>();
         /// <summary>The configuration the providers of the managed object share: its computers (089, ComputerCollectionConfigurator).</summary>
         public string SharedProviderConfiguration { get; set; } = string.Empty;
+        /// <summary>The providers on the managed object (139 finds its own among them); each reference joins when made.</summary>
+        public List<ProviderReference> ProviderReferences { get; } = new List<ProviderReference>();
     }
 
     public class ProviderReference : IChangeReporterProviderClientProxy2
@@ -33,6 +35,16 @@ namespace EllaVan.ChangeReporterConfigurator
             this.configurator = configurator;
             this.managedObject = managedObject;
             ProviderInterfaces = providerInterfaces;
+            managedObject.ProviderReferences.Add(this);
+        }
+
+        private string sharedProviderConfigurationOverride;
+
+        /// <summary>The shared configuration (the computers) as this provider uses it (139): its own where set, else the managed object's.</summary>
+        public string SharedProviderConfigurationOverride
+        {
+            get { return sharedProviderConfigurationOverride ?? managedObject.SharedProviderConfiguration; }
+            set { sharedProviderConfigurationOverride = value; }
         }
 
         public IChangeReporterProviderInterfaces ProviderInterfaces { get; }

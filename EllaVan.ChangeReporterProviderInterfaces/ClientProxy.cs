@@ -41,16 +41,23 @@ namespace EllaVan.ChangeReporterProviderInterfaces
         OnDeletedManagedObjects,
         /// <summary>The managed-object type was switched off or on in the console (089).</summary>
         DisableEntityType,
-        EnableEntityType
+        EnableEntityType,
+        /// <summary>The console switched the scheduled tasks of many managed objects off or on at once (155, MassUpdates).</summary>
+        DisableScheduleTask,
+        EnableTaskScheduler,
+        /// <summary>027: the provider was switched on or off on its page; its task settings changed.</summary>
+        enable,
+        disable,
+        UpdateProvider
     }
 
-    public class UpdateEventArgs : EventArgs
+    public partial class UpdateEventArgs : EventArgs
     {
         public UpdateEventArgs(UpdateActionReference updateActionReference)
         {
             UpdateActionReference = updateActionReference;
         }
 
-        public UpdateActionReference UpdateActionReference { get; }
+        public UpdateActionReference UpdateActionReference { get; set; }
     }
 }

@@ -14,8 +14,16 @@ namespace EllaVan.ChangeReporterProviderInterfaces
             Icon = icon;
         }
 
+        /// <summary>A shared object type named by its managed-object type's id (155: domain controllers).</summary>
+        public ISharedObjectType(string name, string managedObjectTypeGuid)
+        {
+            Name = name;
+            ManagedObjectTypeGuid = managedObjectTypeGuid;
+        }
+
         public string Name { get; }
         public Icon Icon { get; }
+        public string ManagedObjectTypeGuid { get; }
     }
 
     public interface ISharedObjectTypes

@@ -56,3 +56,23 @@ namespace EllaVan.ComputerCollectionCRProviderType
         }
     }
 }
+
+namespace EllaVan.ComputerCollectionCRProviderType
+{
+    /// <summary>A kind of computer source (a sessioninterfaces.ComputerCollectionTypes.SharedObjectSource type) that a provider takes (139).</summary>
+    public class SharedObjectSourceType
+    {
+        public SharedObjectSourceType(System.Type sourceType)
+        {
+            SourceType = sourceType;
+        }
+
+        public System.Type SourceType { get; }
+    }
+
+    /// <summary>The kinds of computer source a provider takes, in the order the page offers them (139).</summary>
+    public interface ISupportedComputerSources
+    {
+        IEnumerable<SharedObjectSourceType> ComputerSources();
+    }
+}

@@ -22,7 +22,12 @@ namespace EllaVan.SnapInLib
         Edit,
         Delete,
         Deleted,
-        UpdateTime
+        UpdateTime,
+        /// <summary>027: the provider page's settings changed; its SRS reports dialog is asked for.</summary>
+        UpdateConfiguration,
+        AT_OPEN_SRSDIALOG,
+        /// <summary>027: the quick report asks for the AD provider's data collection settings.</summary>
+        EditForAD
     }
 
     public class NotifyEventArgs : EventArgs

@@ -113,25 +113,8 @@ namespace PENLib
         }
     }
 
-    /// <summary>
-    /// The product's licence dialog (its licence link). The product's licensing is not in the tree: it
-    /// says so and changes nothing.
-    /// </summary>
-    public class LicenseHelper
-    {
-        private readonly string productName;
-
-        public LicenseHelper(string productCode, string productName, string[] productCodes, bool showDialog, bool fullVersion, int major, int minor)
-        {
-            this.productName = productName;
-        }
-
-        public void CheckLicense()
-        {
-            MessageBox.Show("The licence of " + productName + " can't be checked or changed here: the product's licensing is not available.",
-                productName, MessageBoxButtons.OK, MessageBoxIcon.Information);
-        }
-    }
+    // The product's licence dialog helper (LicenseHelper) that 137 calls is EllaVanLib.LicenseHelper,
+    // where 139 names it too: it was written here first and moved there.
 }
 
 namespace PENLib.Utils

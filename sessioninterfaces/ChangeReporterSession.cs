@@ -13,6 +13,9 @@ namespace sessioninterfaces
     public enum eSessionProvider
     {
         undefined = 0,
+        // The AD change-reporter provider (027), as 011's espADCR.
+        ADCR = 10,
+        AD = ADCR,
         GPO = 20,
         EXCR = 30,
         Exchange = EXCR,
@@ -28,12 +31,18 @@ namespace sessioninterfaces
         PEN_Provider = 80,
         PasswordExpirationsProvider = PEN_Provider,
         PENInventoryDB = PEN_Provider,
+        // The Windows Server change-reporter provider (139), as 011's espSCM.
+        EllaVanAuditor = 100,
         FS = 40,
         FileSystem = FS,
         FSChReporter = FS,
         Provider_FileSystem = FS,
         StatesSessionProvider = 0x8000,
         PROVIDER_FILES = 0x1000,
+        // The SQL Server change-reporter provider (155), as 011's espSQLCR; and the repository kind its
+        // session list is opened with (its sessions kept in files).
+        SQL = 60,
+        LocalFile = PROVIDER_FILES,
         spcAdd = 0x2000,
         spcUpdate = 0x4000
     }
@@ -59,7 +68,10 @@ namespace sessioninterfaces
         Unfinished,
         Failed,
         // A run still going (137's session page).
-        InProgress
+        InProgress,
+        // The states of the Windows Server provider's (139) sessions.
+        CompletedWithWarnings,
+        CompletedWithErrors
     }
 
     public interface IChangeReporterSession
@@ -94,8 +106,14 @@ namespace sessioninterfaces
         Created,
         Finished,
         FinishedWithError,
+        // A report that stopped with an error before it was finished (155's quick report).
+        NotFinishedWithError,
         Completed,
-        Error
+        Error,
+        // A report the user stopped (139's session page).
+        Aborted,
+        // 027's name of a report being made.
+        InProcess = Running
     }
 
     public interface IChangeReporterSessionReportRunner

@@ -256,3 +256,33 @@ namespace sessioninterfaces.ComputerCollectionTypes
         public override string ToString() => Source.ToString();
     }
 }
+
+namespace sessioninterfaces.ComputerCollectionTypes
+{
+    // The kinds of source the Windows Server provider (139) offers besides the ones above; the
+    // provider names only their types. Each is given by its Active Directory name.
+
+    /// <summary>The computers of an Active Directory site.</summary>
+    public class ADSiteSource : SharedObjectSource
+    {
+        public string Site { get; set; }
+
+        public override string ToString() => Site;
+    }
+
+    /// <summary>The computers of an Active Directory domain.</summary>
+    public class ADDomainSource : SharedObjectSource
+    {
+        public string Domain { get; set; }
+
+        public override string ToString() => Domain;
+    }
+
+    /// <summary>The computers of an organizational unit.</summary>
+    public class OUSource : SharedObjectSource
+    {
+        public string OrganizationalUnit { get; set; }
+
+        public override string ToString() => OrganizationalUnit;
+    }
+}

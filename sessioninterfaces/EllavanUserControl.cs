@@ -10,13 +10,19 @@ namespace sessioninterfaces
         /// <summary>The page's background panel, behind the page's own controls (156's designers size it).</summary>
         protected Panel panel;
 
-        /// <summary>The page's error marks beside its inputs (156's designers initialize it).</summary>
-        protected ErrorProvider EllavanEMC;
+        /// <summary>The product's picture on the page, in its panel (156's designers initialize it, 139's orders it among the panel's controls).</summary>
+        protected PictureBox EllavanEMC;
+
+        /// <summary>The page's licence line, in its panel (139's designer sets its font and size).</summary>
+        protected LinkLabel license;
 
         public EllavanUserControl()
         {
             panel = new Panel { Size = System.Drawing.Size.Empty };
-            EllavanEMC = new ErrorProvider();
+            EllavanEMC = new PictureBox();
+            license = new LinkLabel { AutoSize = true };
+            panel.Controls.Add(EllavanEMC);
+            panel.Controls.Add(license);
             Controls.Add(panel);
         }
 

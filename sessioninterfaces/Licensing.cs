@@ -9,6 +9,8 @@ namespace sessioninterfaces
         Expired,
         Full,
         /// <summary>A licence for a period (093: its notice comes from the support checker).</summary>
-        Period
+        Period,
+        /// <summary>027's name of an installed trial that ended: Expired.</summary>
+        INSTALLED_TRIAL_FINISHED = Expired
     }
 }

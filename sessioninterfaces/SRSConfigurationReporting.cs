@@ -20,7 +20,7 @@ namespace sessioninterfaces.SRSConfigurationReporting
         public DateTime SessionDate { get; }
     }
 
-    public class ConfRepGeneralWorkflow
+    public partial class ConfRepGeneralWorkflow
     {
         protected readonly string connectionString;
         protected readonly string managedObject;

@@ -2,7 +2,7 @@
 // ManagedAgentsHandler; the change-reporter providers, 090).
 namespace sessioninterfaces
 {
-    public static class Shared_Methods
+    public static partial class Shared_Methods
     {
         /// <summary>The names' prefixes of the shared-memory blocks the providers and their engines share (089).</summary>
         public static class FileMappingKeys

@@ -14,6 +14,8 @@ using ADCRLib.Controls.ProviderPageContols;
 using ADCRLib.AdcrProviderPages;
 using ADCRLib.Controls.AdvancedFormControls;
 using ADCRLib.EllaVanRegistry;
+using ADCRLib.Providers;
+using TaskScheduler = EllaVanLib.TaskScheduler;
 using EllaVan.ChangeReporterProviderInterfaces;
 
 namespace EllaVan.ADChangeReporterProvider
@@ -22,7 +24,7 @@ namespace EllaVan.ADChangeReporterProvider
     /// This is the MMC form view page for the ADCR provider. Most settings are saved as soon as
     /// they are changed.
     /// </summary>
-    public class ADCRUserControl : EllavanUserControl, IFormViewControl
+    public partial class ADCRUserControl : EllavanUserControl, IFormViewControl
     {
         private IContainer components;
         private Label label3;
@@ -60,7 +62,7 @@ namespace EllaVan.ADChangeReporterProvider
             InitializeComponent();
             // myView is assigned only in IFormViewControl.Initialize, so this forwarding relies on
             // Initialize having run before TaskSettings raises Updated.
-            ADCRLib.Providers.CommonProviderData.TaskSettings.Updated += (e, notused) =>
+            ADCRLib.AdcrProviderPages.CommonProviderData.TaskSettings.Updated += (e, notused) =>
             {
                 myView.ClientProxy.UpdateProvider(e, notused);
             };
@@ -607,10 +609,10 @@ namespace EllaVan.ADChangeReporterProvider
         {
             // The change goes through the shared TaskSettings, whose Updated event the constructor
             // forwards to ClientProxy.UpdateProvider.
-            EllaVan.ChangeReporterConfigurator.UpdateEventArgs args = new ChangeReporterConfigurator.UpdateEventArgs();
+            UpdateEventArgs args = new UpdateEventArgs();
             args.Tag = myView.ClientProxy;
-            args.UpdateActionReference = ChangeReporterConfigurator.UpdateActionReference.UpdateProvider;
-            ADCRLib.Providers.CommonProviderData.TaskSettings.Update(this, args);
+            args.UpdateActionReference = UpdateActionReference.UpdateProvider;
+            ADCRLib.AdcrProviderPages.CommonProviderData.TaskSettings.Update(this, args);
         }
 
 

@@ -600,6 +600,12 @@ namespace EllaVan.ADChangeReporterProvider
             this.provider = (IChangeReporterProviderClientProxy)provider;
             return GetProviderSnapInNodes(provider); ;
         }
+
+        /// <summary>The exporter's form of SnapInNodes: the same nodes, with no parent.</summary>
+        object IChangeReporterProviderNodeExporter.SnapInNodes(IChangeReporterProviderClientProxy2 provider)
+        {
+            return SnapInNodes(provider, null);
+        }
         
         public object FilterEditor(IChangeReporterProviderClientProxy clientProxy)
         {

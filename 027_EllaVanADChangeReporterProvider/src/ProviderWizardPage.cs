@@ -108,11 +108,11 @@ namespace EllaVan.ADChangeReporterProvider
             string DisplayName = clientProxy2.ManagedObject.DisplayName;
             // Static flag limits the domain audit check to once per process. It is set only after
             // CheckAudit returns, so an exception leaves it false and the next Next retries.
-            if (!sessioninterfaces.ADCR_Methods.AllreadyWasCheckedAudit)
+            if (!ADCRLib.ADCR_Methods.AllreadyWasCheckedAudit)
             {
                 ADCRLib.AD_Audit_Functions.CheckAudit(DisplayName);
             }
-            sessioninterfaces.ADCR_Methods.AllreadyWasCheckedAudit = true;
+            ADCRLib.ADCR_Methods.AllreadyWasCheckedAudit = true;
         }
 
         void SaveConfiguration()

@@ -670,7 +670,7 @@ namespace EllaVan.ADChangeReporterProvider
             try
             {
                 _providerReference = providerReference;
-                _sessionProviderType = providerReference.ProviderOrder;
+                _sessionProviderType = (eSessionProvider)providerReference.ProviderOrder;
                 LoadAllGeneratedSessions();
             }
             catch (Exception ex)
@@ -690,7 +690,7 @@ namespace EllaVan.ADChangeReporterProvider
 
         #region INotifier Members
 
-        public event BaseScopeNode.NotifyEventHandler Notify;
+        public event NotifyEventHandler Notify;
 
         #endregion
 

@@ -11,6 +11,7 @@ using sessioninterfaces;
 using EllaVan.ChangeReporterProviderInterfaces;
 using ADCRLib;
 using ADCRLib.DBReporting;
+using ADCRLib.DBReportingGPO;
 using ADCRLib.ConfigFileEngine;
 using EllaVanLib;
 using EllaVan.ChangeReporterConfigurator;
@@ -22,7 +23,7 @@ namespace EllaVan.ADChangeReporterProvider
 	{
 		WaitingForm wf = null;
 		BackgroundWorker bgWorker = null;
-		IChangeReporterProviderClientProxy clientProxy = null;
+		ProviderReference clientProxy = null;
 		/// <summary>
 		/// Filled on the UI thread before each run so the worker never reads the controls. The
 		/// "Imported" list holds the initial imported sessions, and the "Available" list holds the
@@ -33,7 +34,7 @@ namespace EllaVan.ADChangeReporterProvider
 
 		public SessionImporterController(IChangeReporterProviderClientProxy clientProxy)
 		{	
-			this.clientProxy = clientProxy;	
+			this.clientProxy = (ProviderReference)clientProxy;	
 			bgWorker = new BackgroundWorker();
 			// Must be true, or ReportProgress in DoWork throws InvalidOperationException.
 			bgWorker.WorkerReportsProgress = true;
@@ -82,13 +83,13 @@ namespace EllaVan.ADChangeReporterProvider
 			InitializeSessionImporterUserControl(control);
 		}
 
-		string GetConnectString(IChangeReporterProviderClientProxy clientProxy)
+		string GetConnectString(ProviderReference clientProxy)
 		{
 			string path = Path.Combine(GetProductCode( clientProxy ), clientProxy.ManagedObjectName);
-			return DB_Utils.GetDBConnectString( clientProxy.ChangeReporterConfigurator.Configuration.Settings.LicInfo.TrialPeriodFlag, path );
+			return DB_Utils.GetDBConnectString( ((ChangeReporterConfigurator.ChangeReporterConfigurator)clientProxy.ChangeReporterConfigurator).Configuration.Settings.LicInfo.TrialPeriodFlag, path );
 		}
 
-		string GetProductCode(IChangeReporterProviderClientProxy clientProxy)
+		string GetProductCode(ProviderReference clientProxy)
 		{
 			return clientProxy.ProviderLicInfo.ProductCode;
 		}
@@ -99,9 +100,9 @@ namespace EllaVan.ADChangeReporterProvider
 			return Shared_Methods.ConvertEncodedManObjNameToNormal(pr.ManagedObjectName);
 		}
 
-		string GetStoreDataPath(IChangeReporterProviderClientProxy clientProxy)
+		string GetStoreDataPath(ProviderReference clientProxy)
 		{
-			string storeDataPath = clientProxy.ChangeReporterConfigurator.Configuration.Settings.RepositorySettings.StoreDataPath;
+			string storeDataPath = ((ChangeReporterConfigurator.ChangeReporterConfigurator)clientProxy.ChangeReporterConfigurator).Configuration.Settings.RepositorySettings.StoreDataPath;
 			return Path.Combine( storeDataPath, EllaVan.ChangeReporterConfigurator.ZipFolders.Snapshots);
 		}
 		private void bgWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -274,10 +275,10 @@ namespace EllaVan.ADChangeReporterProvider
 					if (control != null && clientProxy != null)
 					{
 						// Incremental update and import state always take the same checkbox value.
-						clientProxy.ProviderReference.SupportedInterface<IChangeReporterSession2DBImporter>().SetSessionIncrementalUpdate(clientProxy, control.SessionImportEnabled);
+						clientProxy.SupportedInterface<IChangeReporterSession2DBImporter>().SetSessionIncrementalUpdate(clientProxy, control.SessionImportEnabled);
 
 						// Setting feature state
-						clientProxy.ProviderReference.SupportedInterface<IChangeReporterSession2DBImporter>().SetSessionImportState(clientProxy, control.SessionImportEnabled);
+						clientProxy.SupportedInterface<IChangeReporterSession2DBImporter>().SetSessionImportState(clientProxy, control.SessionImportEnabled);
 					}
 				}
 				catch(Exception ex)
@@ -303,7 +304,7 @@ namespace EllaVan.ADChangeReporterProvider
 				// reports it and the lists stay as they were.
 				ProvideDatabaseAccess();
 
-				control.SessionImportEnabled = clientProxy.ProviderReference.SupportedInterface<IChangeReporterSession2DBImporter>().GetDatabaseImportFeatureState(clientProxy);
+				control.SessionImportEnabled = clientProxy.SupportedInterface<IChangeReporterSession2DBImporter>().GetDatabaseImportFeatureState(clientProxy);
 
 				List<DateTime> archivedSessionList = new List<DateTime>();
 

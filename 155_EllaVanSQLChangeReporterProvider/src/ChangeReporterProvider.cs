@@ -154,7 +154,7 @@ IChangeReporterProvider, IChangeReporterProviderInterfaces, IChangeReporterProvi
         /// </summary>
         public Type FormType
         {
-            get { return typeof(Forms.SQLUserControl); }
+            get { return typeof(SQLUserControl); }
         }
 
         /// <summary>

@@ -18,6 +18,9 @@ using ReportResultType = SQLCRLib.ServerSessions.Version1.ReportResultType;
 
 namespace EllaVan.SQLChangeReporterProvider
 {
+	// The configurator type: inside the namespace, the bare name would find the namespace EllaVan.ChangeReporterConfigurator first.
+	using ChangeReporterConfigurator = EllaVan.ChangeReporterConfigurator.ChangeReporterConfigurator;
+
 	/// <summary>
 	/// Summary description for QuickReportUserControl.
 	/// </summary>

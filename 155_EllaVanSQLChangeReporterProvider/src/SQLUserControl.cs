@@ -10,6 +10,7 @@ using EllaVan.SQLChangeReporterProvider.Forms;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using sessioninterfaces;
+using ADCRLib.Providers;
 
 namespace EllaVan.SQLChangeReporterProvider
 {

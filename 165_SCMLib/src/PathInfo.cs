@@ -28,6 +28,29 @@ namespace SCMLib
             return Path.GetDirectoryName(typeof(Funcs).Assembly.Location);
         }
 
+        /// <summary>
+        /// The folder of the edition's task files (139): &lt;data&gt;\&lt;edition&gt;\Xml, where the data folder is the one
+        /// ELLAVAN_AUDITCORE_DATA names (as Ellavan.AuditCore reads it), else EllaVan in the machine's common data.
+        /// </summary>
+        public static string GetXmlPath(EditionType edition)
+        {
+            string data = System.Environment.GetEnvironmentVariable("ELLAVAN_AUDITCORE_DATA");
+            if (string.IsNullOrEmpty(data))
+                data = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "EllaVan");
+            return Path.Combine(Path.Combine(data, edition.ToString()), "Xml");
+        }
+
+        /// <summary>The text without the blanks and NUL characters around it (139: a server's error text); null stays null.</summary>
+        public static string TrimEmptyChars(string text)
+        {
+            return text == null ? null : text.Trim(' ', '\t', '\r', '\n', '\0');
+        }
+
+        public static void CreateDirectory(string path)
+        {
+            Directory.CreateDirectory(path);
+        }
+
         public static string CultureFormatter(System.IFormatProvider provider, string format, params object[] args)
         {
             return string.Format(provider, format, args);

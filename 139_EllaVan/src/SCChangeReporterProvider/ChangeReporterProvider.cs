@@ -636,6 +636,12 @@ namespace EllaVan.SCChangeReporterProvider
             s_managedObjectTypeDescriptors.Add(new IManagedObjectTypeDescriptor(m_managedObjectTypeGUID, m_managedObjectTypeName, m_managedObjectTypeIcon, m_managedObjectTypeProviderDescription, m_managedObjectTypeOrder));
         }
 
+        /// <summary>The provider keeps no rules of its own: no folder.</summary>
+        string IChangeReporterProvidedInfo.ProviderRulesFolderPath
+        {
+            get { return null; }
+        }
+
         public string[] ProviderTaskStatusDescription
         {
             get 

@@ -5,6 +5,7 @@ using Microsoft.ManagementConsole;
 using EllaVanLib.WizardFramework;
 using sessioninterfaces.ComputerCollectionTypes;
 using SCMLib;
+using ISupportedPlatforms = EllaVan.ComputerCollectionCRProviderType.ISupportedPlatforms;
 
 namespace EllaVan.SCChangeReporterProvider
 {
@@ -90,6 +91,12 @@ namespace EllaVan.SCChangeReporterProvider
         public object SnapInNodes(IChangeReporterProviderClientProxy2 provider, object parentNode)
         {
             return BuildSnapInNodes(provider, (ScopeNode)parentNode);
+        }
+
+        /// <summary>The export form of the interface: the same (empty) collection with no parent.</summary>
+        object IChangeReporterProviderNodeExporter.SnapInNodes(IChangeReporterProviderClientProxy2 clientProxy)
+        {
+            return BuildSnapInNodes(clientProxy, null);
         }
 
         private ScopeNodeCollection BuildSnapInNodes(IChangeReporterProviderClientProxy2 clientProxy, ScopeNode parentNode)

@@ -555,6 +555,11 @@ namespace EllaVan.SCChangeReporterProvider
 
         #endregion
 
+        public SessionUserControl()
+        {
+            InitializeComponent();
+        }
+
         private void btnCreateReport_Click(object sender, EventArgs e)
         {
             StartReport(true);

@@ -138,5 +138,14 @@ namespace SCMLib
         }
 
         public static string ShortTermDir => pathInfoProvider.ShortTermPath;
+
+        /// <summary>The product edition the change-reporter parts run as (139).</summary>
+        public static EditionType Edition => EditionType.EllaVanAuditor;
+
+        /// <summary>The licence of the edition (139's console page); showDialog is not used here.</summary>
+        public static ProductLicense LicenseHelper(bool showDialog)
+        {
+            return new ProductLicense(Edition);
+        }
     }
 }

@@ -10,6 +10,11 @@ namespace EllaVan.SCChangeReporterProvider.Forms
     /// </summary>
     public class ConfigureAuditUserControl : UserControl
     {
+        public ConfigureAuditUserControl()
+        {
+            InitializeComponent();
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
