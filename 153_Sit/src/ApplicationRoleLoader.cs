@@ -6,6 +6,13 @@ using ObjectModel = Ellavan.SQLA.Sit.ObjectModel;
 
 internal sealed class ApplicationRoleLoader : ObjectLoaderBase<ObjectModel.ApplicationRole>, DatabaseCollector, IDbLoadable
 {
+    // The column and path-part names, lost with the rest of the class; each is the plain text of
+    // its name.
+    private const string cs_DatabasePrincipalName = "Name";
+    private const string cs_SecurityFolderName = "Security";
+    private const string cs_DatabasePrincipalsFolderName = "Database Principals";
+    private const string cs_ApplicationRolesSubfolderName = "Application Roles";
+
     public override SitObjectType ObjectKind => SitObjectType.ApplicationRole;
 
     protected override IDbCommand CreateCommand()

@@ -4,7 +4,7 @@ using Ellavan.Common.Compression;
 using Ellavan.SQLA.Common;
 using Ellavan.SQLA.Sit.Snapshot.Writer;
 
-internal sealed class ArchiveDatabaseWriter : IDatabaseWriter
+internal sealed partial class ArchiveDatabaseWriter : IDatabaseWriter
 {
     private readonly ZipArchiveStream _container;
     private readonly string _databasePath;

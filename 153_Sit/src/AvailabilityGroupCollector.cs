@@ -9,6 +9,15 @@ using Ellavan.SQLA.Sit.Snapshot.Writer;
 
 internal sealed class AvailabilityGroupCollector : CollectorBase<AvailabilityGroup>, ServerCollector, IDbLoadable
 {
+    // The column names of the availability group command, lost with the rest of the class.
+    private static class MemberNames
+    {
+        internal static class ColNames
+        {
+            internal const string GroupName = "GroupName";
+        }
+    }
+
     public override SitObjectType ObjectKind
     {
         get { return SitObjectType.AvailabilityGroup; }

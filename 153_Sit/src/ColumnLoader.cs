@@ -1,9 +1,6 @@
-using CORE.SIT.Base.Api.ApiException;
 using Ellavan.SQLA.Common;
 using Ellavan.SQLA.Common.Helpers;
-using Ellavan.SQLA.Message;
 using Ellavan.SQLA.Sit.ObjectModel;
-using Ellavan.SQLA.Sit.ObjectModel.Events;
 using Ellavan.SQLA.Sit.Snapshot.Common;
 using System;
 using System.Data;
@@ -41,7 +38,7 @@ internal sealed class ColumnLoader : ObjectLoaderBase<Column>, DatabaseCollector
 
             TypeId = reader.GetValue<int>("system_type_id"),
             IsNullable = reader.GetValue<bool>("is_nullable"),
-            DbScope = this.Scope.MajorId,
+            DbScope = this.DbObject.MajorId,
 
             // object scope is set to object id
             ObjectScope = id,
@@ -51,7 +48,7 @@ internal sealed class ColumnLoader : ObjectLoaderBase<Column>, DatabaseCollector
             {
                 Id = id,
                 Type = ObjectType.Object,
-                DbScope = this.Scope.MajorId
+                DbScope = this.DbObject.MajorId
             }
         };
 
@@ -76,7 +73,7 @@ internal sealed class ColumnLoader : ObjectLoaderBase<Column>, DatabaseCollector
         string owner = reader.GetValue<string>("schema_name");
         string parent = reader.GetValue<string>("object_name");
 
-        string path = SecurityLoader.BuildObjectPath(pType, this.Scope.Name, database, owner, parent);
+        string path = SecurityLoader.BuildObjectPath(pType, this.DbObject.Name, database, owner, parent);
         return path;
     }
 }

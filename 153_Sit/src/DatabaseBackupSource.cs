@@ -10,12 +10,12 @@ internal sealed class DatabaseBackupSource : ObjectLoaderBase<DatabaseBackup>, D
 
     protected override IDbCommand CreateCommand()
     {
-        return this._commandProvider.CreateDatabaseBackupCommand(this._database.Name);
+        return this.Database.CreateDatabaseBackupCommand(this.DbObject.Name);
     }
 
     protected override IDisposableConsumer<DatabaseBackup> CreateConsumer()
     {
-        return this._consumerFactory.GetDatabaseBackupConsumer();
+        return this.Writer.GetDatabaseBackupConsumer();
     }
 
     /// <summary>

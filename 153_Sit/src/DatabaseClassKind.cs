@@ -5,6 +5,8 @@ using Ellavan.SQLA.Sit.ObjectModel;
 /// </summary>
 internal sealed class DatabaseClassKind : ClassKindBase
 {
+    public DatabaseClassKind(string name, string[] granted, string[] denied) : base(name, granted, denied) { }
+
     protected override SecurableTarget ClassKind
     {
         get

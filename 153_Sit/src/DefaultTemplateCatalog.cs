@@ -13,6 +13,8 @@ internal sealed class DefaultTemplateCatalog : ItemIndex
 	public static AccessCheckBase SeventhTemplate;
 	public static AccessCheckBase EighthTemplate;
 
+	public DefaultTemplateCatalog() : base(allTemplates) { }
+
 	/// <summary>
 	/// Runs once, before first use of the type. Every template gets an empty third array.
 	/// </summary>

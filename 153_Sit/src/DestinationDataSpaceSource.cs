@@ -10,12 +10,12 @@ internal sealed class DestinationDataSpaceSource : ObjectLoaderBase<DestinationD
     protected override IDbCommand CreateCommand()
     {
         // Only rows for the database this collector was created for are loaded.
-        return this._commandProvider.CreateDestinationDataSpaceCommand(this._database.Name);
+        return this.Database.CreateDestinationDataSpaceCommand(this.DbObject.Name);
     }
 
     protected override IDisposableConsumer<DestinationDataSpace> CreateConsumer()
     {
-        return this._consumerFactory.GetDestinationDataSpaceConsumer();
+        return this.Writer.GetDestinationDataSpaceConsumer();
     }
 
     /// <summary>

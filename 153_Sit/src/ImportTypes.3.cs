@@ -234,7 +234,7 @@ internal partial class ImportTypes : CommonImporter
 			if (flag3)
 			{
 				this.trace.TraceError(string.Format(CultureInfo.InvariantCulture, string.Format("{0} privilege should be applied to schema in database version {1}, but is missing for schema: {2}", "SELECT WITH GRANT OPTION", this.ServerVersion, so.GetName()), Array.Empty<object>()));
-				RaiseImportErrorWithContext(SeverityLevel.ERROR, so);
+				RaiseImportErrorWithContext(SeverityLevel.Error, so);
 			}
 		}
 		// The child sets are own bits minus the base permission: views and columns lose SELECT,
@@ -415,7 +415,7 @@ internal partial class ImportTypes : CommonImporter
 
 	private static bool IsDirectIdSource(ObjectIdInfo idInfo)
 	{
-		return idInfo.IdSource == IdSourceType.GEN_SQL;
+		return idInfo.IdSource == IdSourceType.None;
 	}
 
 	private static bool IsSqlLogin(Login login)

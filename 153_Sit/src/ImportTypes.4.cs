@@ -130,7 +130,7 @@ internal partial class ImportTypes : CommonImporter
                     FormatObjectId(sitDbObject.ParentId), sitDbObject.Name, sitDbObject.Path, context.GetName(), sitDbObject.ObjectType.ToString());
                 // The warning goes through the unique-error path, so a repeated object is reported
                 // once.
-                RaiseUniqueObjectError(SeverityLevel.Warning2, new PendingObjectEntry(sitDbObject), sitDbObject.ParentId, context);
+                RaiseUniqueObjectError(SeverityLevel.Warning, new PendingObjectEntry(sitDbObject), sitDbObject.ParentId, context);
                 continue;
             }
 

@@ -8,10 +8,10 @@ using Ellavan.SQLA.Sit.ObjectModel;
 using Ellavan.SQLA.Sit.Upload.DataBase.ConfRep;
 
 internal partial class ImportTypes : CommonImporter {
-	private sealed partial class CollectionEnumerable : IEnumerable<KeyValuePair<int, ICollection<AclEntry>>>, IEnumerable, IEnumerator<KeyValuePair<int, ICollection<AclEntry>>>, IDisposable, IEnumerator {
+	private sealed partial class CollectionEnumerable : IEnumerable<KeyValuePair<int, ICollection<global::AclEntry>>>, IEnumerable, IEnumerator<KeyValuePair<int, ICollection<global::AclEntry>>>, IDisposable, IEnumerator {
 		[DebuggerHidden]
 		IEnumerator IEnumerable.GetEnumerator() {
-			return ((IEnumerable<KeyValuePair<int, ICollection<AclEntry>>>)this).GetEnumerator();
+			return ((IEnumerable<KeyValuePair<int, ICollection<global::AclEntry>>>)this).GetEnumerator();
 		}
 	}
 
@@ -32,10 +32,10 @@ internal partial class ImportTypes : CommonImporter {
 		}
 	}
 
-	private sealed partial class ObjectIdEntryEnumerator : IEnumerable<KeyValuePair<int, ICollection<AclEntry>>>, IEnumerable, IEnumerator<KeyValuePair<int, ICollection<AclEntry>>>, IDisposable, IEnumerator {
+	private sealed partial class ObjectIdEntryEnumerator : IEnumerable<KeyValuePair<int, ICollection<global::AclEntry>>>, IEnumerable, IEnumerator<KeyValuePair<int, ICollection<global::AclEntry>>>, IDisposable, IEnumerator {
 		private int state;
 
-		private KeyValuePair<int, ICollection<AclEntry>> current;
+		private KeyValuePair<int, ICollection<global::AclEntry>> current;
 
 		private int initialThreadId;
 
@@ -65,7 +65,7 @@ internal partial class ImportTypes : CommonImporter {
 		void IDisposable.Dispose() {
 		}
 
-		KeyValuePair<int, ICollection<AclEntry>> IEnumerator<KeyValuePair<int, ICollection<AclEntry>>>.Current {
+		KeyValuePair<int, ICollection<global::AclEntry>> IEnumerator<KeyValuePair<int, ICollection<global::AclEntry>>>.Current {
 			[DebuggerHidden]
 			get {
 				return current;
@@ -86,7 +86,7 @@ internal partial class ImportTypes : CommonImporter {
 		}
 
 		[DebuggerHidden]
-		IEnumerator<KeyValuePair<int, ICollection<AclEntry>>> IEnumerable<KeyValuePair<int, ICollection<AclEntry>>>.GetEnumerator() {
+		IEnumerator<KeyValuePair<int, ICollection<global::AclEntry>>> IEnumerable<KeyValuePair<int, ICollection<global::AclEntry>>>.GetEnumerator() {
 			ObjectIdEntryEnumerator iterator;
 			// The same object is reused as its own enumerator only on the first call, made from
 			// the thread that created it, while its state is still -2. Any other call gets a fresh
@@ -109,14 +109,14 @@ internal partial class ImportTypes : CommonImporter {
 
 		[DebuggerHidden]
 		IEnumerator IEnumerable.GetEnumerator() {
-			return ((IEnumerable<KeyValuePair<int, ICollection<AclEntry>>>)this).GetEnumerator();
+			return ((IEnumerable<KeyValuePair<int, ICollection<global::AclEntry>>>)this).GetEnumerator();
 		}
 	}
 
-	private sealed partial class ObjectIdEntryEnumeratorB : IEnumerable<KeyValuePair<int, ICollection<AclEntry>>>, IEnumerable, IEnumerator<KeyValuePair<int, ICollection<AclEntry>>>, IDisposable, IEnumerator {
+	private sealed partial class ObjectIdEntryEnumeratorB : IEnumerable<KeyValuePair<int, ICollection<global::AclEntry>>>, IEnumerable, IEnumerator<KeyValuePair<int, ICollection<global::AclEntry>>>, IDisposable, IEnumerator {
 		private int state;
 
-		private KeyValuePair<int, ICollection<AclEntry>> current;
+		private KeyValuePair<int, ICollection<global::AclEntry>> current;
 
 		private int initialThreadId;
 
@@ -142,7 +142,7 @@ internal partial class ImportTypes : CommonImporter {
 		void IDisposable.Dispose() {
 		}
 
-		KeyValuePair<int, ICollection<AclEntry>> IEnumerator<KeyValuePair<int, ICollection<AclEntry>>>.Current {
+		KeyValuePair<int, ICollection<global::AclEntry>> IEnumerator<KeyValuePair<int, ICollection<global::AclEntry>>>.Current {
 			[DebuggerHidden]
 			get {
 				return current;
@@ -162,7 +162,7 @@ internal partial class ImportTypes : CommonImporter {
 		}
 
 		[DebuggerHidden]
-		IEnumerator<KeyValuePair<int, ICollection<AclEntry>>> IEnumerable<KeyValuePair<int, ICollection<AclEntry>>>.GetEnumerator() {
+		IEnumerator<KeyValuePair<int, ICollection<global::AclEntry>>> IEnumerable<KeyValuePair<int, ICollection<global::AclEntry>>>.GetEnumerator() {
 			ObjectIdEntryEnumeratorB iterator;
 			if (state == -2 && initialThreadId == Environment.CurrentManagedThreadId) {
 				state = 0;
@@ -178,14 +178,14 @@ internal partial class ImportTypes : CommonImporter {
 
 		[DebuggerHidden]
 		IEnumerator IEnumerable.GetEnumerator() {
-			return ((IEnumerable<KeyValuePair<int, ICollection<AclEntry>>>)this).GetEnumerator();
+			return ((IEnumerable<KeyValuePair<int, ICollection<global::AclEntry>>>)this).GetEnumerator();
 		}
 	}
 
-	private sealed partial class ObjectIdEntryEnumeratorC : IEnumerable<KeyValuePair<int, ICollection<AclEntry>>>, IEnumerable, IEnumerator<KeyValuePair<int, ICollection<AclEntry>>>, IDisposable, IEnumerator {
+	private sealed partial class ObjectIdEntryEnumeratorC : IEnumerable<KeyValuePair<int, ICollection<global::AclEntry>>>, IEnumerable, IEnumerator<KeyValuePair<int, ICollection<global::AclEntry>>>, IDisposable, IEnumerator {
 		private int state;
 
-		private KeyValuePair<int, ICollection<AclEntry>> current;
+		private KeyValuePair<int, ICollection<global::AclEntry>> current;
 
 		private int initialThreadId;
 
@@ -211,7 +211,7 @@ internal partial class ImportTypes : CommonImporter {
 		void IDisposable.Dispose() {
 		}
 
-		KeyValuePair<int, ICollection<AclEntry>> IEnumerator<KeyValuePair<int, ICollection<AclEntry>>>.Current {
+		KeyValuePair<int, ICollection<global::AclEntry>> IEnumerator<KeyValuePair<int, ICollection<global::AclEntry>>>.Current {
 			[DebuggerHidden]
 			get {
 				return current;
@@ -231,7 +231,7 @@ internal partial class ImportTypes : CommonImporter {
 		}
 
 		[DebuggerHidden]
-		IEnumerator<KeyValuePair<int, ICollection<AclEntry>>> IEnumerable<KeyValuePair<int, ICollection<AclEntry>>>.GetEnumerator() {
+		IEnumerator<KeyValuePair<int, ICollection<global::AclEntry>>> IEnumerable<KeyValuePair<int, ICollection<global::AclEntry>>>.GetEnumerator() {
 			ObjectIdEntryEnumeratorC iterator;
 			if (state == -2 && initialThreadId == Environment.CurrentManagedThreadId) {
 				state = 0;
@@ -247,11 +247,11 @@ internal partial class ImportTypes : CommonImporter {
 
 		[DebuggerHidden]
 		IEnumerator IEnumerable.GetEnumerator() {
-			return ((IEnumerable<KeyValuePair<int, ICollection<AclEntry>>>)this).GetEnumerator();
+			return ((IEnumerable<KeyValuePair<int, ICollection<global::AclEntry>>>)this).GetEnumerator();
 		}
 	}
 
-	private sealed partial class PermissionApplier<T0> : IEnumerable<KeyValuePair<SecurableKey, T0>>, IEnumerable, IEnumerator<KeyValuePair<SecurableKey, T0>>, IDisposable, IEnumerator where T0 : ICollection<AclEntry> {
+	private sealed partial class PermissionApplier<T0> : IEnumerable<KeyValuePair<SecurableKey, T0>>, IEnumerable, IEnumerator<KeyValuePair<SecurableKey, T0>>, IDisposable, IEnumerator where T0 : ICollection<global::AclEntry> {
 		private int state;
 
 		private KeyValuePair<SecurableKey, T0> current;
@@ -272,9 +272,9 @@ internal partial class ImportTypes : CommonImporter {
 
 		public ImportTypes owner;
 
-		private ImportContext context;
+		private global::ImportContext context;
 
-		public ImportContext Context;
+		public global::ImportContext Context;
 
 		private IEnumerator<KeyValuePair<SecurableKey, T0>> enumerator;
 
@@ -314,41 +314,41 @@ internal partial class ImportTypes : CommonImporter {
 					// a target in both that set and a later branch only gets object handling. A
 					// target matching no branch is still yielded, with nothing recorded or
 					// applied.
-					if (PermissionClassRegistry.GetObjectLevelTargets().Contains(item.Key.GetTarget())) {
+					if (PermissionClassRegistry.GetTableKinds().Contains(item.Key.GetTarget())) {
 						// A null access list is never added to the builder, but it is still passed
 						// to the object handling below, which receives the list as it stands.
 						if (item.Value != null) {
-							aclBuilder.AddAcls(item.Key.GetObjectId(), item.Value, aclType);
+							aclBuilder.AddAcls(item.Key.GetId(), item.Value, aclType);
 						}
-						importer.ApplyObjectAcl<T0>(item.Value, ImportTypes.ToObjectAclType(aclType), item.Key.GetObjectId(), aclBuilder, context, item.Key.GetTarget());
-					} else if (PermissionClassRegistry.GetAclOnlyTargets().Contains(item.Key.GetTarget())) {
+						importer.WriteSubClassAcls<T0>(item.Value, ImportTypes.NormalizeAclType(aclType), item.Key.GetId(), aclBuilder, context, item.Key.GetTarget());
+					} else if (PermissionClassRegistry.GetObjectKinds().Contains(item.Key.GetTarget())) {
 						// Targets that only carry access lists are recorded just for the default
 						// access list type. For any other type the entry is yielded with nothing
 						// recorded.
 						if (aclType == default(ConfRepACLType) && item.Value != null) {
-							aclBuilder.AddAcls(item.Key.GetObjectId(), item.Value, aclType);
+							aclBuilder.AddAcls(item.Key.GetId(), item.Value, aclType);
 						}
 					} else if (item.Key.GetTarget() == (SecurableTarget)PermissionClass.SCHEMA) {
 						// Schemas are not added to the builder here, unlike databases, endpoints
 						// and the server. Only the schema handling sees them, and it gets the list
 						// even when it is null.
-						importer.ApplySchemaAcl<T0>(item.Value, ImportTypes.ToSchemaAclType(aclType), item.Key.GetObjectId(), aclBuilder, context);
+						importer.WriteSchemaAcls<T0>(item.Value, ImportTypes.ResolveSchemaAclType(aclType), item.Key.GetId(), aclBuilder, context);
 					} else if (item.Key.GetTarget() == (SecurableTarget)PermissionClass.DATABASE) {
 						if (item.Value != null) {
-							aclBuilder.AddAcls(item.Key.GetObjectId(), item.Value, aclType);
+							aclBuilder.AddAcls(item.Key.GetId(), item.Value, aclType);
 						}
 						// The list is added to the builder before the database handling runs, so
 						// that handling sees a builder that already holds this object's entries.
-						importer.ApplyDatabaseAcl<T0>(item.Value, ImportTypes.ToDatabaseAclType(aclType), item.Key.GetObjectId(), aclBuilder, context);
+						importer.WriteDatabaseAcls<T0>(item.Value, ImportTypes.ResolveDatabaseAclType(aclType), item.Key.GetId(), aclBuilder, context);
 					} else if (item.Key.GetTarget() == (SecurableTarget)PermissionClass.ENDPOINT) {
 						if (item.Value != null) {
-							aclBuilder.AddAcls(item.Key.GetObjectId(), item.Value, aclType);
+							aclBuilder.AddAcls(item.Key.GetId(), item.Value, aclType);
 						}
 					} else if (item.Key.GetTarget() == (SecurableTarget)PermissionClass.SERVER) {
 						if (item.Value != null) {
-							aclBuilder.AddAcls(item.Key.GetObjectId(), item.Value, aclType);
+							aclBuilder.AddAcls(item.Key.GetId(), item.Value, aclType);
 						}
-						importer.ApplyServerAcl<T0>(item.Value, ImportTypes.ToServerAclType(aclType), item.Key.GetObjectId(), aclBuilder, context);
+						importer.WriteServerAcls<T0>(item.Value, ImportTypes.ResolveServerAclType(aclType), item.Key.GetId(), aclBuilder, context);
 					}
 					// The item is yielded only after its handling has returned. A caller that
 					// stops early leaves later entries unprocessed, and an exception here ends the
@@ -458,7 +458,7 @@ internal partial class ImportTypes : CommonImporter {
 		}
 	}
 
-	private sealed partial class IntKeyedEnumerator<T0> : IEnumerable<KeyValuePair<int, T0>>, IEnumerable, IEnumerator<KeyValuePair<int, T0>>, IDisposable, IEnumerator where T0 : ICollection<AclEntry> {
+	private sealed partial class IntKeyedEnumerator<T0> : IEnumerable<KeyValuePair<int, T0>>, IEnumerable, IEnumerator<KeyValuePair<int, T0>>, IDisposable, IEnumerator where T0 : ICollection<global::AclEntry> {
 		private int state;
 
 		private KeyValuePair<int, T0> current;
@@ -500,7 +500,7 @@ internal partial class ImportTypes : CommonImporter {
 					// Only the object id of the key is kept in each output pair. Keys that differ
 					// only in target therefore yield pairs with the same integer key, and nothing
 					// here removes the duplicates.
-					current = new KeyValuePair<int, T0>(item.Key.GetObjectId(), item.Value);
+					current = new KeyValuePair<int, T0>(item.Key.GetObjectId().Id, item.Value);
 					state = 1;
 					result = true;
 					flag = true;
@@ -565,10 +565,10 @@ internal partial class ImportTypes : CommonImporter {
 		}
 	}
 
-	private sealed partial class SecurableKeyEnumerator : IEnumerable<KeyValuePair<SecurableKey, ICollection<AclEntry>>>, IEnumerable, IEnumerator<KeyValuePair<SecurableKey, ICollection<AclEntry>>>, IDisposable, IEnumerator {
+	private sealed partial class SecurableKeyEnumerator : IEnumerable<KeyValuePair<SecurableKey, ICollection<global::AclEntry>>>, IEnumerable, IEnumerator<KeyValuePair<SecurableKey, ICollection<global::AclEntry>>>, IDisposable, IEnumerator {
 		private int state;
 
-		private KeyValuePair<SecurableKey, ICollection<AclEntry>> current;
+		private KeyValuePair<SecurableKey, ICollection<global::AclEntry>> current;
 
 		private int initialThreadId;
 
@@ -594,7 +594,7 @@ internal partial class ImportTypes : CommonImporter {
 		void IDisposable.Dispose() {
 		}
 
-		KeyValuePair<SecurableKey, ICollection<AclEntry>> IEnumerator<KeyValuePair<SecurableKey, ICollection<AclEntry>>>.Current {
+		KeyValuePair<SecurableKey, ICollection<global::AclEntry>> IEnumerator<KeyValuePair<SecurableKey, ICollection<global::AclEntry>>>.Current {
 			[DebuggerHidden]
 			get {
 				return current;
@@ -614,7 +614,7 @@ internal partial class ImportTypes : CommonImporter {
 		}
 
 		[DebuggerHidden]
-		IEnumerator<KeyValuePair<SecurableKey, ICollection<AclEntry>>> IEnumerable<KeyValuePair<SecurableKey, ICollection<AclEntry>>>.GetEnumerator() {
+		IEnumerator<KeyValuePair<SecurableKey, ICollection<global::AclEntry>>> IEnumerable<KeyValuePair<SecurableKey, ICollection<global::AclEntry>>>.GetEnumerator() {
 			SecurableKeyEnumerator iterator;
 			if (state == -2 && initialThreadId == Environment.CurrentManagedThreadId) {
 				state = 0;
@@ -630,7 +630,7 @@ internal partial class ImportTypes : CommonImporter {
 
 		[DebuggerHidden]
 		IEnumerator IEnumerable.GetEnumerator() {
-			return ((IEnumerable<KeyValuePair<SecurableKey, ICollection<AclEntry>>>)this).GetEnumerator();
+			return ((IEnumerable<KeyValuePair<SecurableKey, ICollection<global::AclEntry>>>)this).GetEnumerator();
 		}
 	}
 

@@ -9,7 +9,7 @@ internal partial class ImportTypes : Ellavan.Common.SitLib.Upload.Importer.Commo
 	{
 		public bool IsEnabled()
 		{
-			return this.isInherited;
+			return this.isMapped;
 		}
 	}
 
@@ -439,7 +439,7 @@ internal partial class ImportTypes : Ellavan.Common.SitLib.Upload.Importer.Commo
 	/// This type holds an object id together with its scope and label. All three are fixed at
 	/// construction.
 	/// </summary>
-	private sealed class PendingObjectEntry
+	private sealed partial class PendingObjectEntry
 	{
 		private readonly Ellavan.SQLA.Sit.ObjectModel.ObjectId objectId;
 		private readonly string label;

@@ -67,17 +67,17 @@ internal partial class ImportTypes : CommonImporter
                 objectInfo = new ObjectIdInfo(objectRecord.GetId());
             }
             else {
-                objectInfo = new ObjectIdInfo(IdSourceType.Database);
+                objectInfo = new ObjectIdInfo(IdSourceType.Increment);
             }
 
             if (objectRecords.TryGetValue(parentId, out SecurableKey parentRecord)) {
                 parentInfo = new ObjectIdInfo(parentRecord.GetId());
             }
             else if (ImportTypes.defaultSidComparer.Equals(parentId, owner)) {
-                parentInfo = new ObjectIdInfo(IdSourceType.Sql);
+                parentInfo = new ObjectIdInfo(IdSourceType.None);
             }
             else {
-                parentInfo = new ObjectIdInfo(IdSourceType.Database);
+                parentInfo = new ObjectIdInfo(IdSourceType.Increment);
             }
 
             // Tells the caller whether the parent was already written in this run.
@@ -92,7 +92,7 @@ internal partial class ImportTypes : CommonImporter
         /// </summary>
         public void RecordPermissionWrite(ObjectId objectId, SecurableObjectId securableId, ObjectId parentId, SecurableTarget target, string name, string displayName, int? principalId, ObjectIdPair pair, WriteResult result) {
             pendingEntries.Remove(objectId);
-            if (pair.GetTargetId().IdSource == IdSourceType.Database) {
+            if (pair.GetTargetId().IdSource == IdSourceType.Increment) {
                 if (!pendingEntries.ContainsKey(parentId)) {
                     pendingEntries.Add(parentId, new PendingObjectEntry(objectId, name, displayName));
                 }
@@ -103,7 +103,7 @@ internal partial class ImportTypes : CommonImporter
             record.SetId(result.Id);
             // A Database source means the object had no record yet. Each Add throws on a duplicate
             // key, so the same object, securable or id cannot be recorded twice as new.
-            if (pair.GetSourceId().IdSource == IdSourceType.Database) {
+            if (pair.GetSourceId().IdSource == IdSourceType.Increment) {
                 objectRecords.Add(objectId, record);
                 securableRecords.Add(securableId, record);
                 recordsById.Add(record.GetId(), record);
@@ -129,7 +129,7 @@ internal partial class ImportTypes : CommonImporter
 
             // A new parent gets its own record, carrying the parent id the write returned.
             // result.ParentId must then have a value, or Value throws.
-            if (pair.GetTargetId().IdSource == IdSourceType.Database) {
+            if (pair.GetTargetId().IdSource == IdSourceType.Increment) {
                 SecurableTarget parentTarget;
                 // Only schema and object parents are supported; any other type throws.
                 if (parentId.Type == ObjectType.Schema) {

@@ -116,7 +116,7 @@ internal partial class ImportTypes : CommonImporter
               FormatObjectId(entry.Value.wx()),
               this.sourceName
             });
-            importer.RaiseImportError(SeverityLevel.WARNING, this.context);
+            importer.RaiseImportError(SeverityLevel.Warning, this.context);
           }
           else if (acl == null)
           {
@@ -125,7 +125,7 @@ internal partial class ImportTypes : CommonImporter
               FormatObjectId(entry.Value.wx()),
               this.sourceName
             });
-            importer.RaiseImportError(SeverityLevel.WARNING, this.context);
+            importer.RaiseImportError(SeverityLevel.Warning, this.context);
           }
           else
           {
@@ -148,7 +148,7 @@ internal partial class ImportTypes : CommonImporter
                   FormatObjectId(entry.Value.wx()),
                   this.sourceName
                 });
-                importer.RaiseImportError(SeverityLevel.WARNING, this.context);
+                importer.RaiseImportError(SeverityLevel.Warning, this.context);
               }
             }
             int? sourceId = acl.GetSourceId();
@@ -159,7 +159,7 @@ internal partial class ImportTypes : CommonImporter
                 FormatObjectId(entry.Value.wx()),
                 this.sourceName
               });
-              importer.RaiseImportError(SeverityLevel.WARNING, this.context);
+              importer.RaiseImportError(SeverityLevel.Warning, this.context);
             }
             else
             {
@@ -177,7 +177,7 @@ internal partial class ImportTypes : CommonImporter
                   this.sourceName
                 });
                 sourceId = acl.GetSourceId();
-                importer.RaiseUniqueError(SeverityLevel.WARNING, sourceId.Value, this.context);
+                importer.RaiseUniqueError(SeverityLevel.Warning, sourceId.Value, this.context);
                 continue;
               }
               BitSet bits = this.rightsResolver.GetOwnBits(entry.Value.wz());

@@ -8,10 +8,8 @@ using Ellavan.Common.SitLib.Utils;
 using Ellavan.SQLA.Sit.ObjectModel;
 using Ellavan.SQLA.Sit.Upload;
 using Ellavan.SQLA.Sit.Upload.DataBase.ConfRep;
-using Ellavan.SQLA.Sit.Upload.Importer.Common;
 using Ellavan.SQLA.Sit.Upload.Importer.Permissions;
 using Ellavan.SQLA.Sit.Upload.Importer.ServerInstance;
-using Ellavan.SQLA.Sit.Upload.Importer.WriterMessages;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Remoting.Metadata.W3cXsd2001;
@@ -188,7 +186,7 @@ internal partial class ImportTypes : CommonImporter
 	/// </summary>
 	protected void ReportSchemaViolation(SeverityLevel severity, string name, string details, int code)
 	{
-		RaiseImportErrorEvent(severity, new SnapshotSchemaViolationException(name, details, code));
+		RaiseImportErrorEvent(severity, new Ellavan.SQLA.Sit.Upload.Importer.ServerInstance.SnapshotSchemaViolationException(name, details, code));
 	}
 
 	protected override void ImportSiteCollectionObjects(CommonImporter.ISegmentInfo segment)
@@ -434,7 +432,7 @@ internal partial class ImportTypes : CommonImporter
 		ClassEntriesEnumerator enumerator = new ClassEntriesEnumerator(-2);
 		enumerator.ResourceId = resourceId;
 		enumerator.PermissionClass = permissionClass;
-		enumerator.MinorId = minorId;
+		enumerator.Offset = minorId;
 		enumerator.Owner = owner;
 		return enumerator;
 	}

@@ -7,7 +7,7 @@ using System.Data;
 /// <summary>
 /// Loads one Index per row. Parent is the owning object in this database, as for columns.
 /// </summary>
-internal sealed class IndexLoader : ObjectLoaderBase<Index>, DatabaseCollector, IDbLoadable
+internal class IndexLoader : ObjectLoaderBase<Index>, DatabaseCollector, IDbLoadable
 {
     public override SitObjectType ObjectKind => SitObjectType.DbIndexes;
 
@@ -30,7 +30,7 @@ internal sealed class IndexLoader : ObjectLoaderBase<Index>, DatabaseCollector, 
             {
                 Id = reader.GetValue<int>("object_id"),
                 Type = ObjectType.Object,
-                DbScope = this.Scope.MajorId
+                DbScope = this.DbObject.MajorId
             }
         };
 

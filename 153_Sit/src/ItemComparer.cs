@@ -5,9 +5,8 @@ internal sealed class ItemComparer : IComparer<AclEntry>
 {
 	public Int32 Compare(AclEntry x, AclEntry y)
 	{
-		// Sorts by class first, then by principal name within the same class.
-		var cmp = x.GetClass().CompareTo(y.GetClass());
-
-		return cmp == 0 ? x.GetPrincipal().GetName().CompareTo(y.GetPrincipal().GetName()) : cmp;
+		// Sorts by principal, so a binary search finds the entry of the same principal (the
+		// importer keeps its rule lists in this order).
+		return x.GetPrincipalId().CompareTo(y.GetPrincipalId());
 	}
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Ellavan.SQLA.Sit.ObjectModel;
 
 
-internal static class ObjectTypeConverter
+internal static partial class ObjectTypeConverter
 {
     /// <summary>
     /// Maps each object type to its path category in the archive. A type with no entry makes

@@ -21,6 +21,11 @@ internal sealed class PermissionKey : Exception
 		this.errorMessage = errorMessage;
 	}
 
+	// PermissionKeyComparer reads the code and message under these names.
+	public int GetClassId() => GetErrorCode();
+
+	public string GetName() => GetErrorMessage();
+
 	public int GetErrorCode()
 	{
 		return errorCode;

@@ -8,7 +8,7 @@ using Ellavan.SQLA.Common.Helpers;
 using Ellavan.SQLA.Sit.ObjectModel;
 using Ellavan.SQLA.Sit.Snapshot.Common;
 
-internal sealed class DatabasePermissionReader : ObjectLoaderBase<Permission>, DatabaseCollector, IDbLoadable
+internal class DatabasePermissionReader : ObjectLoaderBase<Permission>, DatabaseCollector, IDbLoadable
 {
     #region Abstract methods implementations
 
@@ -306,8 +306,12 @@ internal sealed class ServerPermissionReader : CollectorBase<Permission>, Server
     #endregion
 }
 
-internal sealed class LoginReader : CollectorBase<Login>, ServerCollector, IDbLoadable
+internal class LoginReader : CollectorBase<Login>, ServerCollector, IDbLoadable
 {
+    // The first path part of a login, lost with the rest of the class; "." as ServerRoleReader
+    // starts its server-level paths.
+    private const string IdPrefix = ".";
+
     #region Abstract methods implementations
 
     public override SitObjectType ObjectKind => SitObjectType.Login;
@@ -382,8 +386,11 @@ internal sealed class LoginReader : CollectorBase<Login>, ServerCollector, IDbLo
     #endregion
 }
 
-internal sealed class CertificateReader : ObjectLoaderBase<Certificate>, DatabaseCollector, IDbLoadable
+internal class CertificateReader : ObjectLoaderBase<Certificate>, DatabaseCollector, IDbLoadable
 {
+    // The first path part of a certificate, lost with the rest of the class (as LoginReader's).
+    private const string IdPrefix = ".";
+
     #region Abstract methods implementations
 
     public override SitObjectType ObjectKind => SitObjectType.Certificate;

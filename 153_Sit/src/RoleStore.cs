@@ -6,7 +6,7 @@ using Ellavan.SQLA.Sit.Snapshot.Common;
 
 using SitRole = Ellavan.SQLA.Sit.ObjectModel.Role;
 
-internal sealed class RoleStore : ObjectLoaderBase<SitRole>, DatabaseCollector, IDbLoadable
+internal class RoleStore : ObjectLoaderBase<SitRole>, DatabaseCollector, IDbLoadable
 {
     public override SitObjectType ObjectKind => SitObjectType.DatabaseRole;
 

@@ -6,7 +6,7 @@ using Ellavan.SQLA.Sit.Snapshot.Common;
 /// Reads the assembly rows of one database, named by DbObject.Name, and passes them to the snapshot
 /// builder's assembly consumer.
 /// </summary>
-internal sealed class AssemblyReader : ObjectLoaderBase<Assembly>, DatabaseCollector, IDbLoadable
+internal class AssemblyReader : ObjectLoaderBase<Assembly>, DatabaseCollector, IDbLoadable
 {
     public override SitObjectType ObjectKind => SitObjectType.Assembly;
 

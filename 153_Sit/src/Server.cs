@@ -5,7 +5,7 @@ using Ellavan.SQLA.Common.Helpers;
 using Ellavan.SQLA.Sit.ObjectModel;
 using Ellavan.SQLA.Sit.Snapshot.Common;
 
-internal sealed class ServiceLoader : ObjectLoaderBase<Service>, DatabaseCollector, IDbLoadable
+internal class ServiceLoader : ObjectLoaderBase<Service>, DatabaseCollector, IDbLoadable
 {
   public override SitObjectType ObjectKind => SitObjectType.Service;
 
@@ -30,7 +30,7 @@ internal sealed class ServiceLoader : ObjectLoaderBase<Service>, DatabaseCollect
 }
 
 
-internal sealed class DatabaseLoader : CollectorBase<Database>, ServerCollector, IDbLoadable
+internal class DatabaseLoader : CollectorBase<Database>, ServerCollector, IDbLoadable
 {
   public override SitObjectType ObjectKind => SitObjectType.Database;
 
@@ -138,7 +138,7 @@ internal sealed class DatabaseLoader : CollectorBase<Database>, ServerCollector,
     if (db.State != DbState.ONLINE)
     {
       if (trace)
-        this.siteTrace.TraceWarning(string.Format(ErrorMessages.DatabaseIsNotOnline, db.Name, db.State));
+        this.Logger.TraceWarning(string.Format(ErrorMessages.DatabaseIsNotOnline, db.Name, db.State));
 
       return false;
     }
@@ -146,7 +146,7 @@ internal sealed class DatabaseLoader : CollectorBase<Database>, ServerCollector,
     if (db.UserAccess == DbUserAccess.SINGLE_USER)
     {
       if (trace)
-        this.siteTrace.TraceWarning(string.Format(ErrorMessages.DatabaseIsInSingleUser, db.Name, db.UserAccess));
+        this.Logger.TraceWarning(string.Format(ErrorMessages.DatabaseIsInSingleUser, db.Name, db.UserAccess));
 
       return false;
     }
@@ -154,7 +154,7 @@ internal sealed class DatabaseLoader : CollectorBase<Database>, ServerCollector,
     if (db.IsAg)
     {
       if (trace)
-        this.siteTrace.TraceWarning(string.Format(ErrorMessages.DatabaseIsInAvalabilityGroup, db.Name, db.IsAg));
+        this.Logger.TraceWarning(string.Format(ErrorMessages.DatabaseIsInAvalabilityGroup, db.Name, db.IsAg));
 
       return false;
     }
@@ -162,7 +162,7 @@ internal sealed class DatabaseLoader : CollectorBase<Database>, ServerCollector,
     if (db.IsInvalid)
     {
       if (trace)
-        this.siteTrace.TraceWarning(string.Format(ErrorMessages.DatabaseIsInvalid, db.Name, db.IsInvalid));
+        this.Logger.TraceWarning(string.Format(ErrorMessages.DatabaseIsInvalid, db.Name, db.IsInvalid));
 
       return false;
     }
@@ -185,7 +185,7 @@ internal sealed class DatabaseLoader : CollectorBase<Database>, ServerCollector,
     catch (Exception e)
     {
       db.IsInvalid = true;
-      this.siteTrace.TraceWarning(string.Format(ErrorMessages.CannotBuildDatabaseInfo, db.Name, e));
+      this.Logger.TraceWarning(string.Format(ErrorMessages.CannotBuildDatabaseInfo, db.Name, e));
       return;
     }
   }
@@ -198,7 +198,7 @@ internal sealed class DatabaseLoader : CollectorBase<Database>, ServerCollector,
       // If several rows come back the last one wins; with none, DboId keeps its prior value.
       while (reader.Read())
       {
-        this.cancellationToken.ThrowIfCancellationRequested();
+        this.Cancellation.ThrowIfCancellationRequested();
 
         db.DboId = SqlHelper.GetValue<Int32>(reader, ErrorMessages.DboId_QueryColumnName);
       }
@@ -212,7 +212,7 @@ internal sealed class DatabaseLoader : CollectorBase<Database>, ServerCollector,
     {
       while (reader.Read())
       {
-        this.cancellationToken.ThrowIfCancellationRequested();
+        this.Cancellation.ThrowIfCancellationRequested();
 
         // Invariant culture keeps the decimal point as '.' whatever the machine locale. Megabytes
         // become bytes: "2.5" gives 2.5 * 1024 * 1024 = 2621440. A malformed value throws and

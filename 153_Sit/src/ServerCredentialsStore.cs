@@ -4,7 +4,7 @@ using Ellavan.SQLA.Common.Helpers;
 using Ellavan.SQLA.Sit.ObjectModel;
 using Ellavan.SQLA.Sit.Snapshot.Common;
 
-internal sealed class ServerCredentialsStore : CollectorBase<ServerCredentials>, ServerCollector, IDbLoadable
+internal class ServerCredentialsStore : CollectorBase<ServerCredentials>, ServerCollector, IDbLoadable
 {
     public override SitObjectType ObjectKind => SitObjectType.ServerCredentials;
 

@@ -8,6 +8,10 @@ using SitServer = Ellavan.SQLA.Sit.ObjectModel.Server;
 
 internal sealed class ServerDataLoader : CollectorBase<SitServer>, ServerCollector, IDbLoadable
 {
+    // The name column, lost with the rest of the class (the others are named "MachineName" and
+    // "Version").
+    private const string cs_Name = "Name";
+
     public override SitObjectType ObjectKind => SitObjectType.Server;
 
     protected override IDbCommand CreateCommand()

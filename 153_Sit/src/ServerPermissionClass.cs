@@ -5,7 +5,9 @@ using ObjectModel = Ellavan.SQLA.Sit.ObjectModel;
 /// </summary>
 internal sealed class ServerPermissionClass : ClassKindBase
 {
-    protected override SecurableTarget PermissionClass
+    public ServerPermissionClass(string name, string[] granted, string[] denied) : base(name, granted, denied) { }
+
+    protected override SecurableTarget ClassKind
     {
         get { return ObjectModel.PermissionClass.SERVER; }
     }

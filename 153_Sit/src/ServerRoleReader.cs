@@ -7,7 +7,7 @@ using System.Data;
 /// <summary>
 /// Reads server-level principals and keeps only server roles.
 /// </summary>
-internal sealed class ServerRoleReader : CollectorBase<ServerRole>, ServerCollector, IDbLoadable
+internal class ServerRoleReader : CollectorBase<ServerRole>, ServerCollector, IDbLoadable
 {
     public override SitObjectType ObjectKind
     {
@@ -19,12 +19,12 @@ internal sealed class ServerRoleReader : CollectorBase<ServerRole>, ServerCollec
 
     protected override IDbCommand CreateCommand()
     {
-        return this.DataCommand.CreateServerRolesCommand();
+        return this.Database.CreateServerRolesCommand();
     }
 
     protected override IDisposableConsumer<ServerRole> CreateConsumer()
     {
-        return this.CachedData.GetServerRolesConsumer();
+        return this.Writer.GetServerRolesConsumer();
     }
 
     protected override ServerRole ReadObject(IDataReader reader)
@@ -44,7 +44,7 @@ internal sealed class ServerRoleReader : CollectorBase<ServerRole>, ServerCollec
         result.IsDisabled = SqlHelper.GetValue<bool>(reader, "is_disabled");
         // The owner and fixed-role columns are read only on version 11 and later. Older servers
         // get a null owner, and every role is marked fixed.
-        if (SqlServerVersions.Version11 <= this.SqlVersion)
+        if (SqlServerVersions.Version11 <= this.ServerVersion)
         {
             result.Owner = SqlHelper.GetValue<int?>(reader, "owning_principal_id");
             result.IsFixedRole = SqlHelper.GetValue<bool>(reader, "is_fixed_role");

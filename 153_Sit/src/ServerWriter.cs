@@ -2,7 +2,7 @@ using Ellavan.Common.Compression;
 using Ellavan.SQLA.Sit.Snapshot.Writer;
 using System.IO;
 
-internal sealed class ServerWriter : IServerWriter
+internal sealed partial class ServerWriter : IServerWriter
 {
     private readonly Ellavan.Common.Compression.ZipArchiveStream archiveStream;
     private readonly string TmpDir;

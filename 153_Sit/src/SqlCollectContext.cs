@@ -9,7 +9,7 @@ using Ellavan.SQLA.Sit.Configuration;
 /// Builds every SQL command the collectors use. All of them go through NewCommand, so they share
 /// the pool, deadlock retry settings, timeout and cancellation token given here.
 /// </summary>
-internal sealed class SqlCollectContext : ISqlContext
+internal sealed partial class SqlCollectContext : ISqlContext
 {
 	private readonly ISqlConnectionPool _connectionPool;
 	private readonly ConnectInfo _connectInfo;

@@ -3,7 +3,7 @@ using Ellavan.SQLA.Common.Helpers;
 using Ellavan.SQLA.Sit.ObjectModel;
 using Ellavan.SQLA.Sit.Snapshot.Common;
 
-internal sealed class SqlObjectLoader : ObjectLoaderBase<SqlObject>, DatabaseCollector, IDbLoadable
+internal class SqlObjectLoader : ObjectLoaderBase<SqlObject>, DatabaseCollector, IDbLoadable
 {
 	public override SitObjectType ObjectKind => SitObjectType.SqlObject;
 

@@ -7,7 +7,7 @@ using Ellavan.SQLA.Common.Helpers;
 /// <summary>
 /// Reads data types for a single database, the one given by DbObject.
 /// </summary>
-internal sealed class SqlTypeReader : ObjectLoaderBase<SqlType>, DatabaseCollector, IDbLoadable
+internal class SqlTypeReader : ObjectLoaderBase<SqlType>, DatabaseCollector, IDbLoadable
 {
     public override SitObjectType ObjectKind
     {
@@ -19,12 +19,12 @@ internal sealed class SqlTypeReader : ObjectLoaderBase<SqlType>, DatabaseCollect
 
     protected override IDbCommand CreateCommand()
     {
-        return this.DataCommand.CreateTypesCommand(this.DbScoped.Name);
+        return this.Database.CreateTypesCommand(this.DbObject.Name);
     }
 
     protected override IDisposableConsumer<SqlType> CreateConsumer()
     {
-        return this.CachedData.GetTypeConsumer();
+        return this.Writer.GetTypeConsumer();
     }
 
     protected override SqlType ReadObject(IDataReader reader)
@@ -60,9 +60,9 @@ internal sealed class SqlTypeReader : ObjectLoaderBase<SqlType>, DatabaseCollect
 
         // The last path part is schema-qualified: schema "dbo" and type "Phone" give "dbo.Phone",
         // under Programmability and the chosen folder.
-        result.Path = SecurityLoader.JoinPrefixedParts(this.DbScoped.Name, new string[] { "Programmability", lastPathPart, SqlHelper.GetValue<string>(reader, "schema_name") + "." + result.Name });
-        result.DbScope = this.DbScoped.MajorId;
-        result.ParentId = new ObjectId { Id = typeId, Type = ObjectType.Schema, DbScope = this.DbScoped.MajorId };
+        result.Path = SecurityLoader.JoinPrefixedParts(this.DbObject.Name, new string[] { "Programmability", lastPathPart, SqlHelper.GetValue<string>(reader, "schema_name") + "." + result.Name });
+        result.DbScope = this.DbObject.MajorId;
+        result.ParentId = new ObjectId { Id = typeId, Type = ObjectType.Schema, DbScope = this.DbObject.MajorId };
 
         return result;
     }

@@ -1,5 +1,4 @@
 using Ellavan.SQLA.Sit;
-using Ellavan.SQLA.Sit.ActiveRecords;
 using Ellavan.SQLA.Sit.ObjectModel;
 using Ellavan.SQLA.Sit.Snapshot.Common;
 using Ellavan.SQLA.Sit.Snapshot.Writer;
@@ -9,7 +8,7 @@ using System.Data;
 /// <summary>
 /// Tables scanner.
 /// </summary>
-internal sealed class TableSnapshotLoader : ObjectLoaderBase<Table>, DatabaseCollector, IDbLoadable
+internal class TableSnapshotLoader : ObjectLoaderBase<Table>, DatabaseCollector, IDbLoadable
 {
     /// <summary>
     /// Initializes a new instance of the <see cref="TableSnapshotLoader"/> class.

@@ -3,7 +3,7 @@ using Ellavan.SQLA.Sit.Snapshot.Common;
 using Ellavan.SQLA.Sit.Snapshot.Reader;
 using System.IO;
 
-internal sealed class ZipServerReader : IServerReader
+internal sealed partial class ZipServerReader : IServerReader
 {
     private readonly ArchiveHelper _fileNameProvider;
     private readonly ZipArchiveFile2 _zipFile;

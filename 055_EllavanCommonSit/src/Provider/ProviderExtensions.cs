@@ -48,5 +48,14 @@ namespace Ellavan.Common.Sit.Provider
         {
             return new ProviderFunction<TResult>(() => converter(provider.Get()));
         }
+
+        // Written from its caller (154 SqlaSitManagerServiceFactory).
+        /// <summary>
+        /// Narrows a keyed provider to one context: each Get asks the target for that context.
+        /// </summary>
+        public static IProvider<T> AdaptContext<TContext, T>(this IProvider<TContext, T> provider, TContext context)
+        {
+            return new ProviderFunction<T>(() => provider.Get(context));
+        }
     }
 }

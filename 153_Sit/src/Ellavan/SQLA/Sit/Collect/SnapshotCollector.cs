@@ -340,7 +340,7 @@ namespace Ellavan.SQLA.Sit.Collect
 			// Both fields are set here, and GetServerAcquisitions relies on omittedObjectTypes
 			// being set first.
 			this.objectResolver = null;
-			var resolver = new CompositeServerAcquisition();
+			var resolver = new ServerDataLoader();
 			resolver.Execute(acquisitionJob, null, this.cancellationToken, this.logger, serverObject, this.consumer.GetServerWriter());
 			resolver.Complete();
 			this.logger.TraceInformation(string.Format(Resources.ServerDetected, serverName, serverObject.Version));

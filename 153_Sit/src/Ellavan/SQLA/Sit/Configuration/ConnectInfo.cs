@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Ellavan.Common.Sit.ReflectionLogger;
+using static Ellavan.Common.Sit.ReflectionLogger;
 
 namespace Ellavan.SQLA.Sit.Configuration;
 

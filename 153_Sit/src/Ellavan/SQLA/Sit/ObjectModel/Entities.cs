@@ -249,6 +249,8 @@ namespace Ellavan.SQLA.Sit.ObjectModel
         public override SecurableObjectType SecurableType { get { return SecurableObjectType.ObjectOrColumn; } }
         public int TypeId { get; set; }
         public bool IsNullable { get; set; }
+        /// <summary>The id of the object (table, view, function) the column belongs to.</summary>
+        public int ObjectScope { get; set; }
     }
 
     /// <summary>Rows that are snapshot objects without permissions of their own.</summary>
@@ -321,6 +323,18 @@ namespace Ellavan.SQLA.Sit.ObjectModel
         public string PermType { get; set; }
         public string Name { get; set; }
         public PermissionState State { get; set; }
+        // The securables the permission lies on, its own object first (ImportTypes.EnumeratePermissions).
+        public PermissionPath PermissionPath { get { return new PermissionPath(Object); } }
+    }
+
+    public sealed class PermissionPath
+    {
+        public PermissionPath(SecurableObjectId securable)
+        {
+            SecurableObjectPath = new System.Collections.Generic.List<SecurableObjectId> { securable };
+        }
+
+        public System.Collections.Generic.IList<SecurableObjectId> SecurableObjectPath { get; private set; }
     }
 
     public class RoleMembership : SitObject
@@ -354,5 +368,11 @@ namespace Ellavan.SQLA.Sit.ObjectModel
         bool IsAg { get; }
         Containment? Containment { get; }
         int? SourceDatabaseId { get; }
+        DbState State { get; }
+        DbUserAccess UserAccess { get; }
+        bool IsAutoShrink { get; }
+        bool IsReadOnly { get; }
+        bool IsEncrypted { get; }
+        long Size { get; }
     }
 }

@@ -17,7 +17,8 @@ namespace Ellavan.SQLA.Sit.ObjectModel
     {
         DatabaseOwner = 0,
         DefaultAccess = 1,
-        RestrictedAccess = 2
+        RestrictedAccess = 2,
+        Cluster = 3
     }
 
     public enum DbPrincipalAuthType { NONE = 0, INSTANCE = 1, DATABASE = 2, WINDOWS = 3 }

@@ -49,6 +49,15 @@ namespace Ellavan.SQLA.Sit.ObjectModel
         public int MajorId { get; set; }
         public int MinorId { get; set; }
         public SecurableObjectType Type { get; set; }
+
+        public static bool operator ==(SecurableObjectId left, SecurableObjectId right) =>
+            left.MajorId == right.MajorId && left.MinorId == right.MinorId && left.Type == right.Type;
+
+        public static bool operator !=(SecurableObjectId left, SecurableObjectId right) => !(left == right);
+
+        public override bool Equals(object obj) => obj is SecurableObjectId other && this == other;
+
+        public override int GetHashCode() => MajorId ^ (MinorId << 8) ^ (int)Type;
     }
 
     /// <summary>

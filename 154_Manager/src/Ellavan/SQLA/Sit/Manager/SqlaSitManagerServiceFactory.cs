@@ -16,7 +16,6 @@ using Ellavan.Common.Sit.Manager;
 using Ellavan.Common.Sit.Manager.Collect;
 using Ellavan.Common.Sit.Manager.Configuration;
 using Ellavan.Common.Sit.Manager.Data;
-using Ellavan.Common.Sit.OperationAbort;
 using Ellavan.Common.Sit.OperationService;
 using Ellavan.Common.Sit.Provider;
 using Ellavan.Common.Sit.RefreshableProvider;
@@ -24,7 +23,6 @@ using Ellavan.Common.Sit.Sessions;
 using Ellavan.Common.Sit.Sessions.CollectorSessions;
 using Ellavan.Common.Sit.Sessions.CollectorSessions.Extended;
 using Ellavan.Common.Sit.Sessions.Configuration;
-using Ellavan.Common.Sit.Sessions.Contract;
 using Ellavan.Common.Sit.Sessions.ContainerSessions;
 using Ellavan.Common.Sit.Sessions.Factory;
 using Ellavan.Common.Sit.Sessions.Session.Zero;
@@ -105,7 +103,7 @@ namespace Ellavan.SQLA.Sit.Manager
         /// exceptions tagged with their own operation types.
         /// </summary>
         protected override ICreationPolicy<ContainerKey, IContainerDatabaseFacade> CreateContainerDatabaseFacadeCreationPolicy(Parameters parameters) =>
-                    new FunctionCreationPolicy<ContainerKey, IContainerDatabaseFacade>((containerKey) => new SqlaContainerDatabaseFacade(parameters.ConfigurationProvider.ContainerDatabaseConfigurationProvider
+                    new FunctionCreationPolicy<ContainerKey, IContainerDatabaseFacade>((containerKey) => new SqlaContainerDatabaseFacade(containerKey, parameters.ConfigurationProvider.ContainerDatabaseConfigurationProvider
                         .AdaptContext(containerKey)
                         .AddThrowingAbortOperationExceptionProxy(ServiceConstants.ConfigurationOperationType()), //container database configuration provider
                         parameters.ImpersonationCache,

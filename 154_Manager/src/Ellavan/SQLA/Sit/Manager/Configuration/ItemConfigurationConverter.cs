@@ -5,6 +5,8 @@ using Ellavan.Common.Sit.Configuration;
 using Ellavan.Common.Sit.Converter;
 using Ellavan.Common.Sit.Collect;
 using Ellavan.SQLA.Sit.Configuration;
+using RawConfigurationData = Ellavan.Common.Sit.Configuration.RawConfigurationData;
+using NodesReader = Ellavan.Common.Sit.Configuration.NodesReader;
 
 namespace Ellavan.SQLA.Sit.Manager.Configuration
 {
