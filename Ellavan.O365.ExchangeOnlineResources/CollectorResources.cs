@@ -80,5 +80,22 @@ namespace Ellavan.O365.ExchangeOnlineResources
         public const string IncreaseStep = "IncreaseStep";
         public const string LastDelayTimestamp = "LastDelayTimestamp";
         public const string MaxDelayTimeMs = "MaxDelayTimeMs";
+
+        // Added for 113 (its container workflows and executors): the lock name of a container
+        // run ({0}: the workflow instance, {1}: the container) and trace and status texts.
+        public const string ContainerWorkflowInstanceId = "{0}_{1}";
+        public const string TraceAcquireSingleWorkflowInstance = "Acquiring the single workflow instance ";
+        public const string TraceAcquireSingleWorkflowInstanceDelay = " without waiting.";
+        /// <summary>{0}: the instance, {1}: whether it was acquired.</summary>
+        public const string TraceAcquireSingleWorkflowInstanceSuccessOrFailure = "Single workflow instance {0} acquired: {1}.";
+        /// <summary>{0}: the exception.</summary>
+        public const string FailedToUploadSnapshot = "Failed to upload the state-in-time snapshot: {0}";
+        public const string SnapshotHasBeenCorruptedMessage = "The state-in-time snapshot was not uploaded: ";
+        /// <summary>{0}: the exception.</summary>
+        public const string FailedToGetConfiguration = "Failed to read the configuration: {0}";
+        public const string LicenseFailureMessageStateInTime = "The state-in-time data is not collected: the license is not valid.";
+        /// <summary>{0}: the exception.</summary>
+        public const string FatalError = "Fatal error: {0}";
+        public const string NonValidLicenseWarning = "The Exchange Online data is not collected: the license is not valid.";
     }
 }

@@ -51,5 +51,15 @@ namespace Ellavan.O365.ExchangeOnlineResources
         public const string LoadingPathPatternsError = "LoadingPathPatternsError ";
         public const string LoadingO365ServiceAccountPatternError = "LoadingO365ServiceAccountPatternError ";
         public const string UnknownActionWarning = "UnknownActionWarning ";
+
+        /// <summary>
+        /// Added for 113 (ReportingAgent): the names of the context files that list the dumps a
+        /// report run has completed, one per kind of data.
+        /// </summary>
+        public static class FileNamesConstants
+        {
+            public const string CompletedAuditDumpsFilter = "CompletedAuditDumps";
+            public const string CompletedAuditMailboxDumpsFilter = "CompletedAuditMailboxDumps";
+        }
     }
 }

@@ -30,5 +30,10 @@ namespace Ellavan.Common.AzureApiHelper
         ActiveAuditing = Teams,
         // 111's name for the Exchange Online application (MaapiExchangeWorkflowManager): an alias.
         App = ExchangeOnline,
+        // 113's names for the Exchange Online collector's application (its admin audit log,
+        // reporting and database collection clients): aliases.
+        Default = ExchangeOnline,
+        NativeClient = ExchangeOnline,
+        DatabaseCollection = ExchangeOnline,
     }
 }

@@ -219,6 +219,18 @@ namespace Ellavan.O365.ExchangeAuditDataModel
         /// <summary>
         /// The value is a localizable string.
         /// </summary>
-        LocalizableString
+        LocalizableString,
+        /// <summary>
+        /// The detail is a SACL change (114's node converter writes it as its own node type).
+        /// </summary>
+        Sacl,
+        /// <summary>
+        /// The detail holds raw (binary) data.
+        /// </summary>
+        RawData,
+        /// <summary>
+        /// The detail holds a plain old and new value (a folder moved or copied).
+        /// </summary>
+        Value
     }
 }

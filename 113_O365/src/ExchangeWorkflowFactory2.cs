@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using Ellavan.O365.MailboxAudit;
 using Ellavan.O365.MailboxAudit.Repository;
 using Ellavan.O365.MailboxAudit.NodeConverters;
+using Ellavan.O365.ExchangeReportingLibrary;
 
 /// <summary>
 /// Builds the two report workflows from one shared configuration. Each workflow pairs its own path

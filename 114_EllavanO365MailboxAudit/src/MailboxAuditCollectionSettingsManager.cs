@@ -6,6 +6,12 @@ namespace Ellavan.O365.MailboxAudit
     /// </summary>
     internal class MailboxAuditCollectionSettingsManager : MailboxAuditSettingsManager<MailboxAuditCollectionSettings>
     {
+        /// <summary>The settings file is named after the settings' XML root.</summary>
+        public MailboxAuditCollectionSettingsManager(System.Guid managedObjectId, string shortTermArchivePath)
+            : base(managedObjectId, shortTermArchivePath, "MailboxAuditDataCollectionSettings")
+        {
+        }
+
         public override void Load()
         {
             base.Load();

@@ -23,6 +23,7 @@ using Ellavan.O365.MailboxPermissions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using RepositoryPathManager = Ellavan.O365.ExchangeOnline.RepositoryPathManager;
 
 namespace Ellavan.O365.MailboxAudit
 {
@@ -285,7 +286,7 @@ namespace Ellavan.O365.MailboxAudit
                 // consistent with startTime.
                 using (var groupsReader = MailboxStorageFactory.CreateCollectionReader(mailboxRepoItemManager.GetUnifiedGroupsPath()))
                 {
-                    attributesFilter = new Office365GroupsFilter(groupsReader.ReadToEnd().ToList());
+                    attributesFilter = new Office365GroupsFilter(groupsReader.ReadToEnd().Select(g => g.PrimarySmtpAddress).ToList());
                 }
 
                 IFilter<PSMailbox> mailboxFilter = new MailboxTypeFilter(new NombaOnlineSettingsManager(settings.CommonSettings.AuditArchive.ShortTermArchivePath).Load().SupportedMailboxTypes);

@@ -144,7 +144,7 @@ namespace Ellavan.O365.MailboxAudit
             // Leftover buffers from earlier runs are converted again without a data provider;
             // their backup dump takes the date parsed from the buffer file name, so it lines up
             // with the original dump.
-            string[] convertFiles = bufferRepositoryManager.GetFiles();
+            string[] convertFiles = System.Linq.Enumerable.ToArray(bufferRepositoryManager.GetFiles());
             foreach (string convertFile in convertFiles)
             {
                 var convertFileWorkflowFactory = new BinaryBufferedWorkflowBuilder<Change>(convertFile, exceptionHandler);

@@ -9,6 +9,11 @@ namespace Ellavan.O365.MailboxAudit
     /// </summary>
     public class MailboxAuditWorkflowExceptionHandler : WorkflowExceptionHandler
     {
+        public MailboxAuditWorkflowExceptionHandler(ILogger logger, string managedObjectName, string source)
+            : base(logger, managedObjectName, source)
+        {
+        }
+
         protected override string EmailDeliveryFailedMessage
         {
             get { return Resources.Resources.ActivitySummaryDeliveryFailed;}

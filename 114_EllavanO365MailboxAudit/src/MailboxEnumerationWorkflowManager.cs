@@ -209,7 +209,7 @@ namespace Ellavan.O365.MailboxAudit
                 var snapshotMetadataManager = new SnapshotMetadataManager(pathManager.GetSnapshotMetadataPath());
                 snapshotMetadataManager.Save(new SnapshotMetadata
                 {
-                    State = SnapshotState.Completed
+                    State = SnapshotState.Complete
                 });
             }
             catch (Exception unknownException)

@@ -31,6 +31,7 @@ using Ellavan.O365.MailboxAuditLog;
 using Ellavan.O365.MailboxPermissions;
 using Ellavan.O365.MailboxPermissions.Snapshot;
 using AggregateException = Ellavan.Common.Services.AggregateException;
+using RepositoryPathManager = Ellavan.O365.ExchangeOnline.RepositoryPathManager;
 
 namespace Ellavan.O365.MailboxAudit
 {
@@ -66,7 +67,7 @@ namespace Ellavan.O365.MailboxAudit
 
 		public IWorkflow CreateWorkflow()
 		{
-			var workflow = new Workflow( isParallelExecutionEnabled: true );
+			var workflow = new Workflow( true ); // 030's Workflow runs its items in turn
 			workflow.AddWorkItem( new ActionWorkItem( CreatePermissionsSnapshot ) );
 
 			// Removes permission snapshots older than PermissionSnapshotsRetentionDays. It is
@@ -148,7 +149,7 @@ namespace Ellavan.O365.MailboxAudit
 				{
 					CreatePermissionsSnapshot(_nombaSettings, pool);
 					CreatePermissionsSnapshot(pool);
-					SetSnapshotState(SnapshotState.Ready);
+					SetSnapshotState(SnapshotState.Complete);
 				}
 				catch
 				{
@@ -199,7 +200,7 @@ namespace Ellavan.O365.MailboxAudit
 					graphApiConnection = new MsGraphApiConnection( AzureAd.AzureAdHelper.AuthenticatedClientManager.CreateAuthenticatedClient(
 							_nombaSettings.ScopeSettings,
 							GraphApiConnectionSettings.Default(),
-							apiEndpointConfig ),
+							apiEndpointConfig, null ),
 						apiEndpointConfig );
 				}
 				else
@@ -382,7 +383,7 @@ namespace Ellavan.O365.MailboxAudit
 			_logger.LogRecord(new ServiceRecord(
 				string.Format(Resources.Resources.PermissionsGeneralError, errors),
 				_nombaSettings.ScopeSettings.Name,
-				Status.Faulted,
+				Status.Failed,
 				O365.ExchangeOnlineResources.CollectorResources.EventSource));
 		}
 

@@ -31,22 +31,22 @@ namespace Ellavan.O365.MailboxAudit
 			{
 				// Type comparison ignores case, so "usermailbox" and "UserMailbox" are counted
 				// alike.
-				if (String.Equals(mailbox.Type, RecipientTypeDetails.UserMailbox, StringComparison.OrdinalIgnoreCase))
+				if (String.Equals(mailbox.Type, RecipientTypeDetails.UserMailbox.ToString(), StringComparison.OrdinalIgnoreCase))
 				{
 					var userMailboxCount = mailboxStatistics.UserMailboxCount;
 				    mailboxStatistics.UserMailboxCount = userMailboxCount + 1;
 				}
-				else if (String.Equals(mailbox.Type, RecipientTypeDetails.SharedMailbox, StringComparison.OrdinalIgnoreCase))
+				else if (String.Equals(mailbox.Type, RecipientTypeDetails.SharedMailbox.ToString(), StringComparison.OrdinalIgnoreCase))
 				{
 					var sharedMailboxCount = mailboxStatistics.SharedMailboxCount;
 				    mailboxStatistics.SharedMailboxCount = sharedMailboxCount + 1;
 				}
-				else if (String.Equals(mailbox.Type, RecipientTypeDetails.RoomMailbox, StringComparison.OrdinalIgnoreCase))
+				else if (String.Equals(mailbox.Type, RecipientTypeDetails.RoomMailbox.ToString(), StringComparison.OrdinalIgnoreCase))
 				{
 					var roomMailboxCount = mailboxStatistics.RoomMailboxCount;
 				    mailboxStatistics.RoomMailboxCount = roomMailboxCount + 1;
 				}
-				else if (String.Equals(mailbox.Type, RecipientTypeDetails.EquipmentMailbox, StringComparison.OrdinalIgnoreCase))
+				else if (String.Equals(mailbox.Type, RecipientTypeDetails.EquipmentMailbox.ToString(), StringComparison.OrdinalIgnoreCase))
 				{
 					var equipmentMailboxCount = mailboxStatistics.EquipmentMailboxCount;
 				    mailboxStatistics.EquipmentMailboxCount = equipmentMailboxCount + 1;

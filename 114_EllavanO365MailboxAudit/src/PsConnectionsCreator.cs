@@ -99,8 +99,8 @@ namespace Ellavan.O365.MailboxAudit
             ExchangeOnlineCommandOptions commandOptions = new ExchangeOnlineCommandOptions()
             {
                 ExecutionCallback = throttlingManager.ExecutionAction,
-                TraceCommands = TraceHelper.TraceLevel >= Common.Services.TraceLevel.VERBOSE,
-                TraceResponse = TraceHelper.TraceLevel >= Common.Services.TraceLevel.VERBOSE,
+                TraceCommands = TraceHelper.TraceLevel >= Common.Services.RichTraceLevel.Verbose,
+                TraceResponse = TraceHelper.TraceLevel >= Common.Services.RichTraceLevel.Verbose,
             };
             // CommandsToRetry is stored as one comma-separated string. Every piece, including an
             // empty piece from an empty string or a trailing comma, is added as a command name.
@@ -109,7 +109,7 @@ namespace Ellavan.O365.MailboxAudit
                 commandOptions.CommandsToRetry.Add(commandToRetry);
             }
 
-            if (settings.ScopeSettings.CredentialsType == CredentialsType.ApplicationCredentials)
+            if (settings.ScopeSettings.CredentialsType == CredentialsType.CertificateBased)
             {
                 System.Diagnostics.Trace.TraceInformation("Create an Exchange Online PowerShell connection for the tenant ID " + settings.ScopeSettings.AppAccountInfo.AppId);
 
@@ -127,7 +127,7 @@ namespace Ellavan.O365.MailboxAudit
 
                 connection = ExchangeOnlinePowershellConnection.Create(
                     settings.ScopeSettings.AccountInfo.UserName, 
-                    SecureStringServices.SecureStringToString(settings.ScopeSettings.AccountInfo.Password), 
+                    Common.Services.Security.SecureStringServices.SecureStringToString(settings.ScopeSettings.AccountInfo.Password), 
                     connectionOptions, 
                     commandOptions);
             }
@@ -149,16 +149,16 @@ namespace Ellavan.O365.MailboxAudit
             // The certificate subject is the shared base name plus the scope name, so each scope
             // keeps its own certificate in the current user's store.
             var certificateName = CollectorResources.ExchangeOnlineCertificateNameBase + "_" + scope.Name;
-            var managementModule = new ExchangeOnlineManagementModule();
+            var managementModule = new ExchangeOnlineModuleInstaller();
 
             ApiEndpointConfig apiEndpoints = ApiEndpointConfigFactory.Create(arcPath,
                     scope.Id);
             connectionOptions.ExchangeOnlinePowerShellEndpoint = apiEndpoints.ExchangeOnlinePowerShellEndpoint;
-            connectionOptions.ExchangeOnlineManagementModuleInfo = ExchangeOnlineManagementModule.ModuleInfo;
+            connectionOptions.ExchangeOnlineManagementModuleInfo = ExchangeOnlineModuleInstaller.ExchangeOnlineModuleInfo;
 
             // The application registration is checked once before the certificate work begins,
             // using its secret, and again afterwards with the certificate metadata.
-            MsGraphApplicationMetadata msGraphMetadata = ModernAuthMetadataFactory.GetMetadata(AzureApplicationType.ExchangeOnlineApplication, apiEndpoints);
+            MsGraphApplicationMetadata msGraphMetadata = ModernAuthMetadataFactory.GetMetadata(AzureApplicationType.ExchangeOnline, apiEndpoints);
             ModernAuthConnectionFactory.VerifyConnection(
                 scope.Name, scope.AppAccountInfo.AppId, scope.AppAccountInfo.AppSecret, msGraphMetadata, apiEndpoints);
 
@@ -171,13 +171,13 @@ namespace Ellavan.O365.MailboxAudit
                 ICollection<X509Certificate2> certificateList;
                 X509Certificate2 certificate;
 
-                managementModule.Prepare();
+                managementModule.InstallModule();
                 var certificateStorage = new CertificateStorage(StoreLocation.CurrentUser, AuditDiagnosticsConstants.EllavanAuditEncryptionStore);
                 var certGenerator = new PsCertificateGenerator();
 
                 // The validity window starts now in UTC and lasts CertificateDurationDays. It is
                 // built before the lookup even when an existing certificate ends up being reused.
-                CertificateRequest certificateOptions = new CertificateRequest(certificateName, DateTime.UtcNow,
+                ExchangeAuditServices.CertificateRequest certificateOptions = new ExchangeAuditServices.CertificateRequest(certificateName, DateTime.UtcNow,
                     DateTime.UtcNow.AddDays(currentConnectionSettings.CertificateDurationDays));
 
                 if (certificateStorage.TryGetCertificates($"CN={certificateName}",
@@ -222,7 +222,7 @@ namespace Ellavan.O365.MailboxAudit
                 System.Diagnostics.Trace.TraceInformation("Create an Exchange Online PowerShell connection with the certificate thumbprint " + certificate.Thumbprint);
                 connection = ExchangeOnlinePowershellConnection.Create(scope.AppAccountInfo.AppId, certificate.Thumbprint, scope.Name, 
                     connectionOptions, commandOptions);
-            }, Ellavan.Common.AzureApiHelper.Common.Services.Threading.SynchronizationHelper.CreateGlobalWaitHandleName($"{{09ACBC76-89D5-4A90-B1BD-D9AA8146DA1F}}_{scope.Id}_{scope.Name}"), true);
+            }, Ellavan.Common.Services.Threading.SynchronizationHelper.CreateGlobalWaitHandleName($"{{09ACBC76-89D5-4A90-B1BD-D9AA8146DA1F}}_{scope.Id}_{scope.Name}"), true);
 
             return connection;
         }

@@ -8,6 +8,10 @@ namespace Ellavan.O365.MailboxAudit
 {
     public class RealTimeScopeItemWorkflow : MailboxAuditScopeItemWorkflow
     { 
+        public RealTimeScopeItemWorkflow(MailboxAuditWorkflowConfiguration configuration) : base(configuration)
+        {
+        }
+
         /// <summary>
         /// Returns null when the Exchange Online audited-system license check fails. Callers must
         /// treat null as meaning no real-time executor is created.

@@ -8,6 +8,11 @@ namespace Ellavan.O365.MailboxAudit
     /// </summary>
     public class UserNoticeWorkflowExceptionHandler : WorkflowExceptionHandler
     {
+        public UserNoticeWorkflowExceptionHandler(Ellavan.Auditing.Services.EllavanLogging.ILogger logger, string managedObjectName, string source)
+            : base(logger, managedObjectName, source)
+        {
+        }
+
         protected override string EmailDeliveryFailedMessage => Resources.Resources.UserNoticeDeliveryFailed;
     }
 }

@@ -34,7 +34,6 @@ namespace Security.Tests
         {
             listener.Start();
             Task.Run(() => Serve());
-            Globals.MbFullVersion = true;
         }
 
         public void Dispose() { listener.Stop(); }

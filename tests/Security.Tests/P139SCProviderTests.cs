@@ -30,6 +30,10 @@ namespace Security.Tests
             managedObject.SharedProviderConfiguration = "<ComputerCollection><Computer Platform=\"Windows\" Name=\"srv1\" />" +
                 "<Computer Platform=\"SQL Server\" Name=\"sql1\" /><Computer Platform=\"Windows\" Name=\" \" />" +
                 "<Computer Platform=\"Windows\" Name=\"srv2\" /></ComputerCollection>";
+            // The provider's name is a hidden text (its stand-in gives the accessor's name); the task finds the
+            // managed object's computers under SCMLib's provider name, so the provider is given that name here.
+            typeof(ChangeReporterProvider).GetField("m_providerName", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(provider, SCMLib.ResourcesEx.WSCR_PROVIDER_INST_PATH);
             reference = new ProviderReference(configurator, provider, managedObject);
             reference.ProviderConfiguration = "<SCConfiguration><MailAddresses><MailAddress>admin@example.local</MailAddress>" +
                 "<MailAddress Checked=\"false\">off@example.local</MailAddress><MailAddress>audit@example.local</MailAddress>" +

@@ -221,7 +221,7 @@ namespace Ellavan.ADA.GroupPolicy
     /// <summary>Texts of the report parser and the GPO reader (hidden in the product).</summary>
     internal static class Strings
     {
-        public const string FilePathExcludedGPOSettings = @"Configuration\ADA_ExcludedGPOSettings.xml";
+        public const string FilePathExcludedGPOSettings = "FilePathExcludedGPOSettings";
         public const string MustReadPropertyForGPO = "MustReadPropertyForGPO";
         public const string ReportValueArrows2 = "ReportValueArrows2";
         public const string ReportValueBold = "ReportValueBold";

@@ -19,6 +19,20 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationDataModel
         Basic = Account,
         ApplicationAccount = Application,
         CertificateBased,
-        CurrentUser
+        CurrentUser,
+
+        /// <summary>
+        /// 114's name (MailboxPermissionsWorkflowManager): credentials with which no Microsoft Graph
+        /// connection is opened. It stands nowhere above: a new value.
+        /// </summary>
+        EWS,
+
+        /// <summary>
+        /// 113's names: a user name and password (classic, the default sign-in) are an account's
+        /// credentials, modern authentication an application's. Aliases.
+        /// </summary>
+        Classic = Account,
+        Default = Account,
+        Modern = Application
     }
 }

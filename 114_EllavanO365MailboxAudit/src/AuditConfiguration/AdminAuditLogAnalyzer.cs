@@ -98,7 +98,7 @@ namespace Ellavan.O365.MailboxAudit.AuditConfiguration
                 }
                 catch (Exception ex)
                 {
-                    var errorMessage = string.Format(Resources.Resources.ConfigureMailboxAuditError, mailboxIdentity, ex.Message);
+                    var errorMessage = string.Format(MailboxAudit.Resources.Resources.ConfigureMailboxAuditError, mailboxIdentity, ex.Message);
                     errors.Add(
                         new ServiceRecord
                         {

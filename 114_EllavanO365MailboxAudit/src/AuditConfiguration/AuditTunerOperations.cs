@@ -70,7 +70,7 @@ namespace Ellavan.O365.MailboxAudit.AuditConfiguration
       var settings = settingsManager.Settings;
       // Any entry in the list, including the warnings about short retention, sets the status to
       // Error.
-      settings.AuditTunerStatus = verificationErrors.Any() ? MailboxAuditHealthStatus.Error : MailboxAuditHealthStatus.Normal;
+      settings.AuditTunerStatus = verificationErrors.Any() ? MailboxAuditHealthStatus.Error : MailboxAuditHealthStatus.Success;
       
       settingsManager.Save();
     }

@@ -27,7 +27,7 @@ namespace Ellavan.O365.MailboxAudit.NodeConverters
 		public MailboxAuditLogEvent Convert(MaapiExchangeEvent exchangeEvent)
 		{
 			// MailboxAuditLogs can contain any other "Epm"-s (like RecipientTracking), so we need to skip every other messages
-			if (exchangeEventOriginDeterminer.DetermineExchangeEventTypeOrigin(exchangeEvent) != ExchangeEventOrigin.MailboxAuditLog)
+			if (exchangeEventOriginDeterminer.DetermineExchangeEventTypeOrigin(exchangeEvent) != ExchangeEventOrigin.Nomba)
 			{
 				return null;
 			}
@@ -45,7 +45,7 @@ namespace Ellavan.O365.MailboxAudit.NodeConverters
 					Id = exchangeEvent.Folder.Id,
 					PathName = exchangeEvent.Folder.Path
 				},
-				Mailbox = new Mailbox
+				Mailbox = new Ellavan.ADA.ExchangeServer.MailboxAuditLog.Mailbox
 				{
 					Id = exchangeEvent.Mailbox.Id,
 					OwnerUpn = exchangeEvent.Mailbox.OwnerUpn,
@@ -178,7 +178,7 @@ namespace Ellavan.O365.MailboxAudit.NodeConverters
 
 		private static MailboxItemType GetMailboxItemType(MailboxAuditLogEvent mailboxAuditLogEvent)
 		{
-			MailboxItemType mailboxItemType = MailboxItemType.Item;
+			MailboxItemType mailboxItemType = MailboxItemType.MailboxItem;
 			// Folder is OR-ed onto Item, so an event with source folders or a folder id is typed
 			// as both.
 			if (mailboxAuditLogEvent.SourceFolders.Any() || !string.IsNullOrEmpty(mailboxAuditLogEvent.Folder.Id))

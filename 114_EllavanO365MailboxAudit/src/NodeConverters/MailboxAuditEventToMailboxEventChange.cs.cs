@@ -50,7 +50,7 @@ namespace Ellavan.O365.MailboxAudit.NodeConverters
                     return ActionType.Moved;
                 case MailboxAuditLogEvent.EventType.SendAzureAdOnlyAsUser:
                 case MailboxAuditLogEvent.EventType.SendAsDelegate:
-                    return ActionType.Send;
+                    return ActionType.Sent;
                 default:
                     throw new ArgumentException("Unknown audit operation: " + auditOperation.ToString());
             }

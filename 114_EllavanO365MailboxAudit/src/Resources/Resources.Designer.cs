@@ -102,5 +102,65 @@ namespace Ellavan.O365.MailboxAudit.Resources {
                 return ResourceManager.GetString("UserNoticeDeliveryFailed", resourceCulture);
             }
         }
+        
+        public static string DefaultAuditAdmin {
+            get {
+                return ResourceManager.GetString("DefaultAuditAdmin", resourceCulture);
+            }
+        }
+        
+        public static string DefaultAuditDelegate {
+            get {
+                return ResourceManager.GetString("DefaultAuditDelegate", resourceCulture);
+            }
+        }
+        
+        public static string EMPMailboxActionName {
+            get {
+                return ResourceManager.GetString("EMPMailboxActionName", resourceCulture);
+            }
+        }
+        
+        public static string EmptySubject {
+            get {
+                return ResourceManager.GetString("EmptySubject", resourceCulture);
+            }
+        }
+        
+        public static string Folder {
+            get {
+                return ResourceManager.GetString("Folder", resourceCulture);
+            }
+        }
+        
+        public static string TitleOWA {
+            get {
+                return ResourceManager.GetString("TitleOWA", resourceCulture);
+            }
+        }
+        
+        public static string TitleWebConsole {
+            get {
+                return ResourceManager.GetString("TitleWebConsole", resourceCulture);
+            }
+        }
+        
+        public static string TitleOutlook {
+            get {
+                return ResourceManager.GetString("TitleOutlook", resourceCulture);
+            }
+        }
+        
+        public static string TitleService {
+            get {
+                return ResourceManager.GetString("TitleService", resourceCulture);
+            }
+        }
+        
+        public static string TitleService2 {
+            get {
+                return ResourceManager.GetString("TitleService2", resourceCulture);
+            }
+        }
     }
 }

@@ -25,6 +25,15 @@ namespace Ellavan.O365.AzureAd.ManagementApi.Converter
         /// <summary>
         /// No idea what is the type of event
         /// </summary>
-        Other
+        Other,
+
+        // The names 113 and 114 give the same origins: administrator events are Exchange Online's,
+        // mailbox (OWA, management API mailbox audit) events NOMBA's. Aliases.
+        Admin = ExchangeOnline,
+        AdminAuditLog = ExchangeOnline,
+        AdministratorEvents = ExchangeOnline,
+        Owa = Nomba,
+        MailboxEvents = Nomba,
+        Maapi = Nomba
     }
 }

@@ -27,7 +27,21 @@ namespace Ellavan.ADA.ExchangeServer.MailboxAuditLog
             etSendAs,
             etSendOnBehalf,
             etMessageUpdate,
-            etMailboxLogin
+            etMailboxLogin,
+
+            // The newer names (114's converter) of the same events: each stands for the value
+            // that MailboxAuditLogOperationParser gives the Exchange operation of that name. They
+            // are left out of XML, so the files keep the names above.
+            [XmlIgnore] Copy = etCopy,
+            [XmlIgnore] MessageBind = etMessageCreate,
+            [XmlIgnore] FolderAccessed = etFolderOpen,
+            [XmlIgnore] HardDelete = etDelete,
+            [XmlIgnore] Create = etMessageOpen,
+            [XmlIgnore] Move = etMove,
+            [XmlIgnore] SendAsDelegate = etSendAs,
+            [XmlIgnore] SendAzureAdOnlyAsUser = etSendOnBehalf,
+            [XmlIgnore] Update = etMessageUpdate,
+            [XmlIgnore] MailboxLogin = etMailboxLogin
         };
 
         /// <summary>

@@ -117,6 +117,14 @@ namespace Ellavan.Auditing.Services
                 return true;
             }
 
+            // The form that the file and snapshot folder names are written in
+            // (DateTimeToUtcFullUnderscoreString, five fraction digits).
+            if (DateTime.TryParseExact(timestamp, DateTimeFunctions.FullUnderscoreDateTimeFormat, null, DateTimeStyles.None, out result))
+            {
+                result = DateTime.SpecifyKind(result, DateTimeKind.Utc);
+                return true;
+            }
+
             // On failure the result is MinValue and no exception is thrown.
             result = DateTime.MinValue;
             return false;

@@ -6,7 +6,7 @@ using System.Diagnostics;
 
 namespace Ellavan.O365.MailboxAudit
 {
-    internal class ExchangeOnlineModuleInstaller
+    public class ExchangeOnlineModuleInstaller // public: 114's PsConnectionsCreator installs the module too
     {
         /// <summary>
         /// Only stable releases from 3.0.0 through 3.5.1 are accepted.

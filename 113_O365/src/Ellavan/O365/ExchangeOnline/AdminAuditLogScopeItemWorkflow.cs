@@ -21,6 +21,11 @@ namespace Ellavan.O365.ExchangeOnline
 {
 	public class AdminAuditLogScopeItemWorkflow : ExchangeOnlineScopeItemWorkflow
 	{
+		/// <summary>Lost from the tree: the base class's constructor (as 111's RealTimeScopeItemWorkflow).</summary>
+		public AdminAuditLogScopeItemWorkflow(ExchangeOnlineWorkflowConfiguration configuration) : base(configuration)
+		{
+		}
+
 		protected override SynchronizedExecutor CreateExecutor()
 		{
 			// Without a license for the Exchange Online audited system no executor is built and

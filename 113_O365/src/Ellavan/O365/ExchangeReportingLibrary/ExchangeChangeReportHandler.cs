@@ -1,6 +1,7 @@
 using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
 using Ellavan.Auditing.Workflow;
 using Ellavan.Common.Reporting.MailNotification;
+using Ellavan.Common.Reporting.MailNotification.Common;
 using Ellavan.Common.Services.IO;
 using Ellavan.O365.ExchangeAuditDataModel;
 using Ellavan.O365.ExchangeOnlineResources;

@@ -9,6 +9,12 @@ namespace Ellavan.O365.ExchangeReportingLibrary
 {
     public class MailboxAuditTunerContainerWorkflow : MailboxAuditContainerWorkflow
     {
+        /// <summary>Lost from the tree: the base class's constructor, with the tuner's subsystem name.</summary>
+        public MailboxAuditTunerContainerWorkflow(System.Guid containerId, System.TimeSpan waitTimeout)
+            : base(containerId, "Mailbox audit tuner", waitTimeout)
+        {
+        }
+
         protected override WorkflowComponent CreateWorkflowComponent(ScopeCommonSettings scopeItem)
         {
             // This call can save the settings file as a side effect, the same as the admin audit

@@ -51,7 +51,7 @@ namespace Ellavan.O365.ExchangeReportingLibrary
 
       // Picks the event message by license kind: a trial license logs the free-license message,
       // and any other license logs the regular expired message.
-      this.EventLogger.LogRecord(new ServiceRecord(!new LicenseHelper.LicenseManager(this.CommonContainerConfiguration.AuditSystemSettings.Id).Trial ? CollectorsEventLogMessages.O365EC002_Exchange_Online_data_collection_is_not_performed_because_the_license_has_expired : CollectorsEventLogMessages.O365EC005_Exchange_Online_data_collection_is_not_performed_because_the_free_license_has_expired, null, Status.Warning, CollectorResources.EventSource));
+      this.EventLogger.LogRecord(new ServiceRecord(!new Ellavan.AuditCoreHelpers.LicenseHelper.LicenseManager(this.CommonContainerConfiguration.AuditSystemSettings.Id).Trial ? CollectorsEventLogMessages.O365EC002_Exchange_Online_data_collection_is_not_performed_because_the_license_has_expired : CollectorsEventLogMessages.O365EC005_Exchange_Online_data_collection_is_not_performed_because_the_free_license_has_expired, null, Status.Warning, CollectorResources.EventSource));
     }
 
     /// <summary>
@@ -74,7 +74,7 @@ namespace Ellavan.O365.ExchangeReportingLibrary
 
       // The validator checks the collector's output against this scope's account ID and resolved
       // tenant name, so a result produced for another tenant is rejected.
-      var componentValidator = new TenantScopeValidator(repositoryPathManager.GetCollectorPath(), scope.AccountInfo.AccountId.ToString(),
+      var componentValidator = new TenantScopeValidator(repositoryPathManager.GetCollectorPath(), scope.Id.ToString("N"),
         new AccountTenantResolver(repositoryPathManager.GetCollectorPath()).GetTenantName(scope.AccountInfo));
 
       // The wrapper runs the collector process and then applies the validators; the workflow gets
@@ -110,7 +110,7 @@ namespace Ellavan.O365.ExchangeReportingLibrary
 
       var status = result.Status;
       
-      this.EventLogger.UpdateStatus(status.GetLoggerStatus());
+      this.EventLogger.UpdateStatus(WorkflowStatusConverter.GetLoggerStatus(status));
 
       // An Incompleted aggregate status means at least one collector did not finish, and the
       // configuration workflows below are told so through this flag.
@@ -160,14 +160,14 @@ namespace Ellavan.O365.ExchangeReportingLibrary
       {
         Trace.TraceError($"State-In-Time snapshot was not uploaded. {exception}");
 
-        LogWarning("State-In-Time snapshot upload failed: " + exception.Message);
+        LogWarning("State-In-Time snapshot upload failed: " + exception.Message, null);
       }
 
       // A single warning lists every configuration update failure; nothing is logged when all
       // updates succeeded.
       if (exceptions.Any())
       {
-        LogWarning(new Ellavan.Common.Services.AggregateException("Components execution has errors", exceptions).ToString());
+        LogWarning(new Ellavan.Common.Services.AggregateException("Components execution has errors", exceptions).ToString(), null);
       }
     }
 

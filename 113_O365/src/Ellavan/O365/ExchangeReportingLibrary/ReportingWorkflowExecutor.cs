@@ -25,6 +25,8 @@ using Ellavan.O365.ExchangeOnlineResources;
 using Ellavan.O365.ExchangeReportingLibrary.Helpers;
 using Ellavan.O365.MailboxAudit;
 using Ellavan.O365.MailboxAudit.ConfigurationServerHelpers;
+using LoggingManager = Ellavan.O365.ExchangeOnline.LoggingManager;
+using RepositoryPathManager = Ellavan.O365.ExchangeOnline.RepositoryPathManager;
 
 namespace Ellavan.O365.ExchangeReportingLibrary
 {

@@ -25,7 +25,7 @@ namespace Ellavan.O365.ExchangeReportingLibrary
         public IWorkflow CreateWorkflow()
         {
             // There is only one work item, so the parallel setting has no effect on it.
-            var workflow = new Workflow(runWorkItemsInParallel: true);
+            var workflow = new Workflow(true); // 030's Workflow runs its items in turn
             workflow.AddWorkItem(new ActionWorkItem(this.AddSummaryEmailCollectionTask, CommonForAll.DailyEmailTask));
             return workflow;
         }

@@ -112,7 +112,7 @@ namespace Ellavan.O365.ExchangeReportingLibrary
                 Ellavan.O365.ExchangeOnline.ExchangeAccountValidator(
                 PowershellConnectionCreator.CreateLightSession(
                     scope.AccountInfo.UserName,
-                    SecureStringServices.SecureStringToString(scope.AccountInfo.Password),
+                    Ellavan.Common.Services.Security.SecureStringServices.SecureStringToString(scope.AccountInfo.Password),
                     Ellavan.O365.ExchangeAuditServices.Validation.ExchangeAccountValidator.ImportedCmdlets,
                     exchangeOnlineSettings.ConnectionIdleTimeout,
                     exchangeOnlineSettings.CommandExecutionRetryCount,

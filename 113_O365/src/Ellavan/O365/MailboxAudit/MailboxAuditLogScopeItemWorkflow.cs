@@ -23,6 +23,7 @@ using Ellavan.O365.AzureAd.ConfigurationDataModel;
 using Ellavan.Common.NationalClouds;
 using Ellavan.Common.AzureApi;
 using Ellavan.Common.AzureApiHelper;
+using RepositoryPathManager = Ellavan.O365.ExchangeOnline.RepositoryPathManager;
 
 namespace Ellavan.O365.MailboxAudit
 {

@@ -11,5 +11,14 @@ namespace Ellavan.Auditing.Services.EllaVanEventLog
         {
             return true;
         }
+
+        /// <summary>
+        /// Written from its callers (113's executors): only the start of a managed object's run is
+        /// written to the event log; its end is reported through the run's status.
+        /// </summary>
+        public static bool FilterOnlyStart(SystemHealthLogEvents ev)
+        {
+            return ev == SystemHealthLogEvents.evStartMO;
+        }
     }
 }

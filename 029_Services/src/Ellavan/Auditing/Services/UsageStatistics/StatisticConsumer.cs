@@ -7,7 +7,7 @@ namespace Ellavan.Auditing.Services.UsageStatistics
     /// counters it is given by name, keeping the order in which the names first came, and hands
     /// them out as the "Counters" frame of a data collector record.
     /// </summary>
-    public class StatisticConsumer
+    public class StatisticConsumer : IStatisticConsumer
     {
         private readonly List<string> names = new List<string>();
         private readonly Dictionary<string, long> counters = new Dictionary<string, long>();

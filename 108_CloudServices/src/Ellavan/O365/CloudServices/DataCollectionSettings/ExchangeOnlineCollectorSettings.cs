@@ -14,6 +14,15 @@ namespace Ellavan.O365.CloudServices.DataCollectionSettings
         public ExchangeOnlineManagementApiSettings ManagementApiSettings { get; set; } = new ExchangeOnlineManagementApiSettings();
 
         public int RetentionPeriodDays { get; set; } = 30;
+
+        // Added for 113 (ReportingWorkflowExecutor, StateInTimeWorkflowExecutor): whether the long
+        // mailbox enumeration and permission scans run in their own process (112), and the
+        // PowerShell connections they open (the most in the Max mode, else the least).
+        public bool UseStandaloneProcessForLongRunningTasks { get; set; }
+
+        public int MinPowerShellConnections { get; set; } = 1;
+
+        public int MaxPowerShellConnections { get; set; } = 3;
     }
 
     /// <summary>The management API event collector's settings (111's EventCollector arguments).</summary>

@@ -29,5 +29,12 @@ namespace Ellavan.O365.CloudServices.DataCollectionSettings
             settings = new ExchangeOnlineCollectorSettings();
             return false;
         }
+
+        /// <summary>Added for 113 (ExchangeOnlineCollectorsSettingsProvider): writes the tenant's settings.</summary>
+        public void Save(ExchangeOnlineCollectorSettings settings)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(_filePath));
+            _storage.Save(_filePath, settings);
+        }
     }
 }

@@ -9,8 +9,15 @@ namespace Ellavan.O365.ExchangeAuditServices.AdminAuditLog
     /// Derives the admin audit log folders for one managed object under the short-term archive
     /// root.
     /// </summary>
-    public class AdminAuditLogRepositoryPathManager
+    public class AdminAuditLogRepositoryPathManager : IDisposable
     {
+        /// <summary>
+        /// 114 holds it in a using statement; it holds nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
+        }
+
         private readonly Guid managedObjectId;
         private readonly string shortTermArchivePath;
 
