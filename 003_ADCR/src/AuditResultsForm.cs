@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Diagnostics;
 using Ellavan.ADA.Common.Configurations;
-using Ellavan.ADA.Common.Exchange2010.AALChecker;
+using static Ellavan.ADA.Common.Exchange2010.AALChecker;
 using Ellavan.ADA.Common.Audit;
 using System.Linq;
 
@@ -43,7 +43,7 @@ public sealed class AuditResultsForm : Form
         CancelButton = buttonCloseWizardResult;
         
         // This replaces the default help text set in InitializeComponent.
-        textBoxWarnings.Text = path.__n5e5dec7a4e18ec1e230aff33();
+        textBoxWarnings.Text = path.GetHelpText();
     }
 
     /// <summary>

@@ -23,6 +23,7 @@ using Ellavan.ADA.Common.Settings;
 using Ellavan.ADA.Common.Tracing;
 using Ellavan.AuditCoreHelpers.LicenseHelper;
 using Ellavan.ADA.ConfigFileEngine;
+using AgentsHelper = Ellavan.ADA.Common.AgentsHelper;
 
 /// <summary>
 /// Entry point for three modes: agent removal, audit mode (licence check and wizard) and data
@@ -66,7 +67,8 @@ internal static class Program
 				InitializationManager.InitializeDummySingletonAdConnectionFactories(commandLineArguments.ContainerId, commandLineArguments.AuditSystemId, commandLineArguments.ScopeItemId);
 
 				AgentsHelper.AgentRemover agentRemover = new AgentsHelper.AgentRemover();
-				agentRemover.PerformAction(args);
+				// AgentRemover reads its own switch, -AGENTREMOVER, in place of /removeService.
+				agentRemover.PerformAction(new[] { "-AGENTREMOVER" }.Concat(args.Skip(1)).ToArray());
 			}
 			else
 			{
@@ -254,7 +256,7 @@ internal static class Program
 				{
 					if ((arg.IndexOf("/PARENT=") != -1))
 					{
-						string tSubStr = args[1].Substring(7);
+						string tSubStr = args[1].Substring(8);
 						tWindowHandle = Convert.ToInt32(tSubStr);
 					}
 				}

@@ -1,5 +1,7 @@
 using System.Windows.Forms;
 using System.ComponentModel;
+// RegisterItem names the page by the name WizardItem; MainForm.AddPage takes the page itself.
+using WizardItem = WizardPage;
 
 
 /// <summary>

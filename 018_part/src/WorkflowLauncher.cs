@@ -107,7 +107,8 @@ public sealed class WorkflowLauncher
 				}
 				if (commonCommandLineArguments.AuditSystemId == ExchangeSettings.ExchangAuditedSystemGuid)
 				{
-					containerWorkflowExecutionManager = new ExchangeInitialContainerWorkflow(commonCommandLineArguments.ContainerId, "Data collection has been initiated", containerThreadingSettings);
+					// The Exchange container reads its audited system id from the subsystem text.
+					containerWorkflowExecutionManager = new ExchangeInitialContainerWorkflow(commonCommandLineArguments.ContainerId, ExchangeSettings.ExchangAuditedSystemGuid.ToString(), containerThreadingSettings);
 				}
 				tracingExecutionManager.AddExecutionManager(containerWorkflowExecutionManager);
 				// The null-conditional has no effect here, because the manager was already

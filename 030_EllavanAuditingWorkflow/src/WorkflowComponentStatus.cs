@@ -40,6 +40,8 @@ namespace Ellavan.Auditing.Workflow
         Finished = Completed,
         Incompleted = CompletedPartially,
         // 021's SitServiceUpdater marks a scope item run that ended with an error.
-        Stopped = Failed
+        Stopped = Failed,
+        // 013's DirSyncCollector marks a scope item run that failed.
+        Failure = Failed
     }
 }

@@ -7,10 +7,11 @@ namespace Ellavan.Auditing.Management
 {
     public static class ManagementConstants
     {
-        // The subsystem ids are not in the tree: ids made for this tree (callers parse them as GUIDs).
-        public const string ActiveDirectoryReportingSubsystemGuid = "3D0E5C61-7B42-4A8E-9F0C-1A2B3C4D5E61";
-        public const string ExchangeReportingSubsystemGuid = "3D0E5C61-7B42-4A8E-9F0C-1A2B3C4D5E62";
-        public const string GroupPolicyReportingSubsystemGuid = "3D0E5C61-7B42-4A8E-9F0C-1A2B3C4D5E63";
+        // AdContainerCommonWorkflow looks its provider type up by the audited-system id each container
+        // passes (006's, 015's and 017's settings), so each subsystem id is that audited system's id.
+        public const string ActiveDirectoryReportingSubsystemGuid = "8C63E732-B569-4357-91A6-3F29BB5E35D2";
+        public const string ExchangeReportingSubsystemGuid = "FD9992AF-65F1-4A23-85FF-B5916C250A23";
+        public const string GroupPolicyReportingSubsystemGuid = "E1713E21-6A4F-4ef5-B01F-28C7F4FBB40C";
     }
 
     /// <summary>The licensing product area AdContainerCommonWorkflow asks the expiry message for.</summary>

@@ -8,6 +8,9 @@ namespace Ellavan.ADA.Common
     {
         IAddumper callee;
 
+        // Singleton<T> creates its one instance through a non-public parameterless constructor.
+        private AddumperCallerSingleton() { }
+
         public void Initialize(IAddumper addumper)
         {
             callee = addumper;

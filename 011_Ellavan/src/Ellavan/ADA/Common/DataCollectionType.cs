@@ -28,6 +28,15 @@ namespace Ellavan.ADA.Common
         FullDataCollect,
         FullAnalysis,
         CollectionComponent,
-        AdHoc
+        AdHoc,
+        // The analyzer (009) picks its summary container by these names; the parser sets only Daily
+        // (the scheduled summary) and Forced (a summary started on demand), so they name those two (inferred).
+        SummaryMode = Daily,
+        IncrementalSummaryMode = Forced,
+        // The initial collection (018 hands it to 017's GP initial scope-item workflow).
+        Initial = AdHoc + 1,
+        // Kinds for which 003's container run waits for the single-instance lock.
+        DataAnalysis,
+        IncrementalDataCollection
     }
 }

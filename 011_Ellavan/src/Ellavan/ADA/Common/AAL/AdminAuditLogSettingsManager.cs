@@ -14,6 +14,9 @@ namespace Ellavan.ADA.Common.AAL
 	/// </summary>
 	public class AdminAuditLogSettingsManager : Singleton<AdminAuditLogSettingsManager>
 	{
+		// Singleton<T> creates its one instance through a non-public parameterless constructor.
+		private AdminAuditLogSettingsManager() { }
+
 		private string domain;
 		private AdminAuditLogSettings settings;
 

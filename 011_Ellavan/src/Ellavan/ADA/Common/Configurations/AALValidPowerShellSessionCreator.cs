@@ -15,6 +15,9 @@ namespace Ellavan.ADA.Common.Configurations
     /// </summary>
     public class AALValidPowerShellSessionCreator : IConnectionCreator
     {
+        // Singleton<T> creates its one instance through a non-public parameterless constructor.
+        private AALValidPowerShellSessionCreator() { }
+
         private const string ExchangeShellUri = "http://schemas.microsoft.com/powershell/Microsoft.Exchange";
         private readonly Dictionary<string, PowerShellSession> cache = new Dictionary<string, PowerShellSession>(StringComparer.OrdinalIgnoreCase);
 
@@ -63,6 +66,18 @@ namespace Ellavan.ADA.Common.Configurations
             }
             if (session != null && session.SessionRunspace != null)
                 session.SessionRunspace.Dispose();
+        }
+
+        /// <summary>Closes every cached session (the collectors call it once their scope item is done).</summary>
+        public void ReleaseAllConnections()
+        {
+            List<string> servers;
+            lock (cache)
+            {
+                servers = new List<string>(cache.Keys);
+            }
+            foreach (string server in servers)
+                RemoveConnectionFromCache(server);
         }
     }
 }

@@ -9,6 +9,9 @@ namespace Ellavan.ADA.Common.Registry
     /// </summary>
     public class RegistryKeysManager : Singleton<RegistryKeysManager>
     {
+        // Singleton<T> creates its one instance through a non-public parameterless constructor.
+        private RegistryKeysManager() { }
+
         private ADChangeReporterKeys administratorChangeReporter;
         /// <summary>
         /// Throws until InitializeMORegistryNode has run; callers must initialize the

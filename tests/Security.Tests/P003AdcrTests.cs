@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Threading;
+using Ellavan.Auditing.Workflow;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// 003 ADCR (the AD change reporter's mediator) through its Main: the mode its arguments choose.
+    /// Domain controllers can't be had; the plan is 018's, with two scope items.
+    /// </summary>
+    [Collection("AuditCoreData")]
+    public class P003AdcrTests : AuditCoreTestBase
+    {
+        [Fact]
+        public void Main_RemoveService_HandsTheServerAndLogFileToTheAgentRemover()
+        {
+            // The removal mode reads its (empty) plan and scope item ids' settings first.
+            P018InitialCollectionTests.SeedPlan(DataFolder, Guid.Empty);
+            string log = Path.Combine(DataFolder, "agent.log");
+
+            using (var process = P018InitialCollectionTests.Run(DataFolder, "ADCR.exe", "/removeService -SERVER_NAME=DC01.corp.local \"-LOGFILE_NAME=" + log + "\""))
+            {
+                process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(120000));
+                Assert.Equal(0, process.ExitCode);
+            }
+
+            // The remote service manager can't be reached here: the server's entry holds that error.
+            string text = File.ReadAllText(log);
+            Assert.Contains("dc01.corp.local: ", text);
+            Assert.DoesNotContain("invalid parameters", text);
+        }
+
+        [Fact]
+        public void Main_ScopeItemRun_FailsAndReportsItThroughTheStatusFile()
+        {
+            P018InitialCollectionTests.SeedPlan(DataFolder, P018InitialCollectionTests.Plan);
+
+            var result = P018InitialCollectionTests.RunItem(DataFolder, "ADCR.exe", P018InitialCollectionTests.Ad, out string output);
+
+            Assert.Equal(WorkflowComponentStatus.Failed, result.Status);
+            Assert.Contains("Scope corp.local scrubber analysis.", result.Description);
+        }
+
+        [Fact]
+        public void Main_AuditMode_ShowsItsErrorInADialog_InsteadOfExiting()
+        {
+            P018InitialCollectionTests.SeedPlan(DataFolder, Guid.Empty);
+            using (var process = P018InitialCollectionTests.Run(DataFolder, "ADCR.exe", "/audit /PARENT=1"))
+            {
+                var output = new System.Text.StringBuilder();
+                process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                process.BeginOutputReadLine();
+                for (int i = 0; i < 600 && !output.ToString().Contains("Application is terminated"); i++)
+                    Thread.Sleep(100);
+
+                // Audit mode starts without an audited system, which tracing setup can't map: the
+                // error goes to a message box (a collector run would exit 1 here).
+                Assert.Contains("Application is terminated", output.ToString());
+                Assert.False(process.WaitForExit(3000));
+                process.Kill();
+                process.WaitForExit();
+            }
+        }
+    }
+}
