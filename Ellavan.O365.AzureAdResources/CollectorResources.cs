@@ -14,11 +14,14 @@ namespace Ellavan.O365.AzureAdResources
         public const string EventSource = "Azure AD Audit Service";
 
         // Added for 102 (its callers name each use): the ids and texts of the Azure AD and Teams
-        // collectors. The audited-system and instance ids are not in the tree; each is a fixed
-        // id of its own here, used the same way by every caller.
+        // collectors. The instance ids are not in the tree; each is a fixed id of its own here,
+        // used the same way by every caller.
 
-        /// <summary>The Azure AD audited system (AzureAdConfigurationProvider.AzureAdAuditedSystemGuid).</summary>
-        public const string AuditedSystemGuidString = "8E0E4B2A-6C0B-4C53-9C1F-2A3D5B7E9A10";
+        /// <summary>
+        /// The Azure AD audited system (AzureAdConfigurationProvider.AzureAdAuditedSystemGuid): the id under
+        /// which 118's uploader starts the Azure AD upload (its AzureAdWorkloadId).
+        /// </summary>
+        public const string AuditedSystemGuidString = "3b7fe85f-cdb0-4004-acef-c05f8036c49b";
 
         /// <summary>The Microsoft Teams audited system, whose licence the Teams workflows check.</summary>
         public const string MsTeamsAuditedSystemGuid = "3C1F7D52-0E8A-4B6D-A2F4-9B5E6C7D8F21";

@@ -17,14 +17,10 @@ namespace Ellavan.O365.ExchangeOnlineResources
         // callers give them.
 
         /// <summary>
-        /// The Exchange Online audited system (ExchangeOnlineConfigurationProvider.ExchangeOnlineAuditedSystemGuid).
-        /// STAND-IN: the id is not in the tree and is not invented; reading it throws, so the
-        /// configuration providers that build their audited-system Guid from it fail at run time.
+        /// The Exchange Online audited system (ExchangeOnlineConfigurationProvider.ExchangeOnlineAuditedSystemGuid):
+        /// the id under which 118's uploader starts the Exchange Online upload (its ExchangeOnlineWorkloadId).
         /// </summary>
-        public static string AuditedSystemGuidString
-        {
-            get { throw new System.NotSupportedException("The Exchange Online audited-system id is not in the tree."); }
-        }
+        public const string AuditedSystemGuidString = "599052be-ebda-469f-a842-d3d64aeb294d";
 
         /// <summary>The product code a summary mail carries (as the Azure AD resources' "AzureAD").</summary>
         public const string ProductCode = "ExchangeOnline";

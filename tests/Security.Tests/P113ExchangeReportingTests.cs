@@ -35,18 +35,18 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void Program_OnAPlanWithTwoItems_StopsAtTheMissingExchangeOnlineId_ABadModeEndsSilently()
+        public void Program_OnAPlanWithTwoItems_StopsAtTheLicence_ABadModeEndsSilently()
         {
-            string system = @"\\Configuration\ManagedObjects\" + C + @"\AuditedSystems\599052beebda469fa842d3d64aeb294d";
-            foreach (var (path, type) in new[] { (@"\\Configuration\ManagedObjects\" + C, "ManagedObject"), (system, "AuditedSystem"),
+            // 116's plan, with the Exchange Online audited system's two scope items.
+            P116TeamsDataCollectionTests.SeedPlan();
+            string system = @"\\Configuration\ManagedObjects\" + P116TeamsDataCollectionTests.Plan + @"\AuditedSystems\599052beebda469fa842d3d64aeb294d";
+            foreach (var (path, type) in new[] { (system, "AuditedSystem"),
                 (system + @"\ScopeItems\" + I, "ScopeItem"), (system + @"\ScopeItems\11111111222243338444555555555502", "ScopeItem") })
                 ConfigServerFactory.GetInstance().Store(ACNodeFactory.CreateNode(path, type), EnumStoreMode.CreatePath);
 
-            // The container run: the Exchange Online audited-system id is not in the tree, so building
-            // the state-in-time container workflow throws and the process ends with exit 1.
-            var run = P116TeamsDataCollectionTests.Run("112_part", "Ellavan.O365.ExchangeOnline.Permissions.exe", DataFolder, C, "Update");
-            Assert.Equal(1, run.Code);
-            Assert.Contains("The Exchange Online audited-system id is not in the tree.", run.Output);
+            var run = P116TeamsDataCollectionTests.Run("112_part", "Ellavan.O365.ExchangeOnline.Permissions.exe", DataFolder, P116TeamsDataCollectionTests.Plan, "Update");
+            Assert.Contains("LicenseVerifier: no license is found for 599052be-ebda-469f-a842-d3d64aeb294d", run.Output);
+            Assert.Contains("The workflow is stopping.", run.Output);
 
             var bad = P116TeamsDataCollectionTests.Run("112_part", "Ellavan.O365.ExchangeOnline.Permissions.exe", DataFolder, C, "Sideways");
             Assert.Equal(1, bad.Code);

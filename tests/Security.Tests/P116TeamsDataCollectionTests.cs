@@ -43,7 +43,7 @@ namespace Security.Tests
                 "SmtpAuthentication", "false", "SmtpServer", "smtp", "Ssl", "false");
             Store(@"\\Configuration\ManagedObjects\LongTermArchive", "LongTermArchive");
             Store(@"ManagedObjects\MetaInformation", "MetaInformation");
-            foreach (var collector in new[] { "3c1f7d520e8a4b6da2f49b5e6c7d8f21", "8e0e4b2a6c0b4c539c1f2a3d5b7e9a10" })
+            foreach (var collector in new[] { "3c1f7d520e8a4b6da2f49b5e6c7d8f21", "3b7fe85fcdb04004acefc05f8036c49b", "599052beebda469fa842d3d64aeb294d" })
                 Store(@"ManagedObjects\MetaInformation\Collectors\" + collector + @"\ReportingSettings", "", "DatabaseCollectorCode", "1");
             Store(@"ManagedObjects\ProductLicenseState", "ProductLicenseState");
             Store(@"ManagedObjects\ProductLicenseState\ProductLicenseState\RiskAssessment", "");

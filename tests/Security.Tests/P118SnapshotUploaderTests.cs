@@ -17,28 +17,30 @@ namespace Security.Tests
             P116TeamsDataCollectionTests.Run("118_part", "Ellavan.O365.SnapshotUploader.exe", dataFolder, args);
 
         [Fact]
-        public void AzureAdUploadStopsAtTheLicence_ExchangeOnlineUploadFailsWithExit1()
+        public void EachWorkloadsUploadStopsAtTheLicence()
         {
-            // 116's plan, with the Azure AD audited system's two scope items added.
+            // 116's plan, with the Azure AD and Exchange Online audited systems' two scope items added.
             P116TeamsDataCollectionTests.SeedPlan();
-            string system = @"\\Configuration\ManagedObjects\" + Plan + @"\AuditedSystems\8e0e4b2a6c0b4c539c1f2a3d5b7e9a10";
-            ConfigServerFactory.GetInstance().Store(ACNodeFactory.CreateNode(system, "AuditedSystem"), EnumStoreMode.CreatePath);
-            foreach (var item in new[] { "11111111222243338444555555555501", "11111111222243338444555555555502" })
+            foreach (var id in new[] { AzureAd, ExchangeOnline })
             {
-                var node = ACNodeFactory.CreateNode(system + @"\ScopeItems\" + item, "ScopeItem");
-                node.SetAttribute("name", item + ".onmicrosoft.com");
-                ConfigServerFactory.GetInstance().Store(node, EnumStoreMode.CreatePath);
+                string system = @"\\Configuration\ManagedObjects\" + Plan + @"\AuditedSystems\" + id.Replace("-", "");
+                ConfigServerFactory.GetInstance().Store(ACNodeFactory.CreateNode(system, "AuditedSystem"), EnumStoreMode.CreatePath);
+                foreach (var item in new[] { "11111111222243338444555555555501", "11111111222243338444555555555502" })
+                {
+                    var node = ACNodeFactory.CreateNode(system + @"\ScopeItems\" + item, "ScopeItem");
+                    node.SetAttribute("name", item + ".onmicrosoft.com");
+                    ConfigServerFactory.GetInstance().Store(node, EnumStoreMode.CreatePath);
+                }
             }
 
-            var azureAd = Run(DataFolder, Plan, AzureAd);
-            Assert.True(azureAd.Code == 0, azureAd.Output);
-            Assert.Contains("LicenseVerifier: no license is found for 8e0e4b2a-6c0b-4c53-9c1f-2a3d5b7e9a10", azureAd.Output);
-            Assert.Contains("The workflow is stopping.", azureAd.Output);
-
-            // The Exchange Online audited-system id is not in the tree: building the workflow fails, Main logs it, exit 1.
-            var exchangeOnline = Run(DataFolder, Plan, ExchangeOnline);
-            Assert.Equal(1, exchangeOnline.Code);
-            Assert.Contains("Container: exited with exception", exchangeOnline.Output);
+            // Each workload runs its own container upload, which stops at the licence check (no licence here).
+            foreach (var workload in new[] { AzureAd, ExchangeOnline })
+            {
+                var run = Run(DataFolder, Plan, workload);
+                Assert.True(run.Code == 0, run.Output);
+                Assert.Contains("LicenseVerifier: no license is found for " + workload, run.Output);
+                Assert.Contains("The workflow is stopping.", run.Output);
+            }
         }
 
         [Theory]
