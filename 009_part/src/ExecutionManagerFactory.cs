@@ -16,12 +16,13 @@ public sealed class ExecutionManagerFactory
     {
         ScopeItemWorkflowExecutionManager scopeItemExecutionManager = null;
 
-        // Guid.Equals compares values, so the letter case inside the literal does not matter.
-        if (analyzerArguments.AuditSystemId.Equals(new Guid("CDDD5385-665F-4f3f-B533-239E86A4294C")))
+        // The container workflows of ContainerWorkflowFactory start this exe per scope item with their own
+        // audited-system ids (006's and 017's settings), so those are the ids recognised here.
+        if (analyzerArguments.AuditSystemId.Equals(Ellavan.ADA.ActiveDirectory.ActiveDirectorySettings.ActiveDirectoryAuditedSystemGuid))
         {
             scopeItemExecutionManager = new AdAnalyzerScopeItemExecutionManager(analyzerArguments.ContainerId, analyzerArguments.ScopeItemId, analyzerArguments.ErrorFileName, analyzerArguments.DataCollectionType);
         }
-        else if (analyzerArguments.AuditSystemId.Equals(new Guid("4A8C50EC-650B-4576-9C93-E57D8FCB47E2")))
+        else if (analyzerArguments.AuditSystemId.Equals(Ellavan.ADA.GroupPolicy.GroupPolicySettings.GroupPolicyAuditedSystemGuid))
         {
             scopeItemExecutionManager = new GpAnalyzerScopeItemExecutionManager(analyzerArguments.ContainerId, analyzerArguments.ScopeItemId, analyzerArguments.ErrorFileName, analyzerArguments.DataCollectionType);
         }

@@ -68,10 +68,10 @@ internal sealed class Program
     {
         // Setup tracing
         TracingExecutionManager executionManager = new TracingExecutionManager(
-            applicationArgs: args,
-            auditedSystemId: analyzerArgs.AuditSystemId,
-            containerId: analyzerArgs.ContainerId,
-            scopeItemId: analyzerArgs.ScopeItemId,
+            args: args,
+            auditSystem: analyzerArgs.AuditSystemId,
+            container: analyzerArgs.ContainerId,
+            scopeItem: analyzerArgs.ScopeItemId,
             scopeItemName: analyzerArgs.ScopeItemName);
 
         InitializationManager.InitializeOmitListManager(analyzerArgs.ContainerId, analyzerArgs.AuditSystemId);

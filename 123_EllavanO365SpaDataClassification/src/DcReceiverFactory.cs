@@ -23,6 +23,11 @@ namespace Ellavan.O365.Spa.DataClassification
     /// </summary>
     public class DcReceiverFactory : DcReceiverFactoryBase
     {
+        public DcReceiverFactory(string managedObject)
+            : base(managedObject, LogManager.GetLogger(LoggerName.Common), LogManager.GetLogger(LoggerName.Classification))
+        {
+        }
+
         protected override string ContainerSensitiveDataStoragePath =>
             ProductConfigurationHelper.GetContainerIxdevoStoragePath(ProductInfo.Get(), managedObject);
 

@@ -1,4 +1,6 @@
 using Ellavan.O365.Spa.Core.DataClassification;
+using Common.Logging;
+using Ellavan.O365.Spa.Core;
 
 namespace Ellavan.O365.Spa.DataClassification
 {
@@ -7,6 +9,12 @@ namespace Ellavan.O365.Spa.DataClassification
     /// </summary>
     public class DcReceiverManager : DcReceiverManagerBase<SpDocumentOmitList>
     {
+        public DcReceiverManager(IDcReceiverFactory dcReceiverFactory, string managedObject, string ixdevoVersionsFileName,
+            ILockPolicy lockPolicy, bool enableConfigurationLogging)
+            : base(dcReceiverFactory, managedObject, ixdevoVersionsFileName, lockPolicy, LogManager.GetLogger(LoggerName.Common), enableConfigurationLogging)
+        {
+        }
+
         protected override SpDocumentOmitBase<SpDocumentOmitList> CreateDocumentOmit()
         {
             return new SpDocumentOmit();

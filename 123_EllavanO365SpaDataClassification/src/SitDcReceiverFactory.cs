@@ -1,4 +1,5 @@
 using Ellavan.O365.Spa.Core;
+using Common.Logging;
 using Ellavan.O365.Spa.DcLib.Storage;
 using Ellavan.Spa.Common.Core;
 
@@ -6,6 +7,11 @@ namespace Ellavan.O365.Spa.DataClassification
 {
 	public class SitDcReceiverFactory : DcReceiverFactoryBase
 	{
+		public SitDcReceiverFactory(string managedObject)
+			: base(managedObject, LogManager.GetLogger(LoggerName.Sit), LogManager.GetLogger(LoggerName.SitClassification))
+		{
+		}
+
 		protected override string ContainerSensitiveDataStoragePath
 		{
 			get

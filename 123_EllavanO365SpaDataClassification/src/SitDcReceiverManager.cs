@@ -20,6 +20,12 @@ namespace Ellavan.O365.Spa.DataClassification
 	/// </remarks>
 	public class SitDcReceiverManager : DcReceiverManagerBase<SitSpDocumentOmitList>
     {
+		public SitDcReceiverManager(IDcReceiverFactory dcReceiverFactory, string managedObject, string ixdevoVersionsFileName,
+			ILockPolicy lockPolicy, bool enableConfigurationLogging)
+			: base(dcReceiverFactory, managedObject, ixdevoVersionsFileName, lockPolicy, LogManager.GetLogger(Core.LoggerName.Sit), enableConfigurationLogging)
+		{
+		}
+
 		/// <summary>
 		/// Runs the caller's configuration update first, so a configuration staged by it is picked
 		/// up by the GetDcReceiverIfEnabled call that follows. The result may be null.

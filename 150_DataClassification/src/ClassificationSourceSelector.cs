@@ -18,6 +18,8 @@ using Ellavan.SQLA.DcLib.Ixdevo;
 using Ellavan.SQLA.DcLib.Ixdevo.ClApi;
 using EllavanClApi = Ellavan.Common.DcLib.Ixdevo.ClApi;
 using EllavanRestApi = Ellavan.Common.DcLib.Ixdevo.RestApi;
+using Ellavan.SQLA.DataClassification;
+using DcReceiverSettings = Ellavan.SQLA.Common.Services.Interfaces.DcReceiverSettings;
 
 internal sealed partial class ClassificationSourceSelector : VelleNoSqlSourceSelector
 {
@@ -369,8 +371,8 @@ internal sealed partial class ClassificationSourceSelector : VelleNoSqlSourceSel
     {
         switch (severity)
         {
-            case Ellavan.Common.DcLib.SeverityLevel.Info:
-                return Severity.Information;
+            // This tree's Ellavan.Common.DcLib.SeverityLevel (043) holds only Warning and Error, so
+            // the mapping of its Info to Severity.Information cannot be compiled here.
             case Ellavan.Common.DcLib.SeverityLevel.Error:
                 return Severity.Fatal;
             default:

@@ -6,6 +6,11 @@ using System.Configuration;
 /// </summary>
 internal sealed class LoggerConfigElement : ConfigurationElement
 {
+    // The configuration system creates the element through this constructor.
+    public LoggerConfigElement()
+    {
+    }
+
     public LoggerConfigElement(string level, int logSize, int filesCount)
     {
         this.Level = level;

@@ -33,7 +33,7 @@ internal static class LoggingSetup
         ConfigSectionHandler configSectionHandler = null;
         try
         {
-            ConfigSectionHandler cfgHolder = (ConfigSectionHandler)ConfigurationManager.GetSection("configuration/sqlaConfigurationGroup/hostSection");
+            ConfigSectionHandler cfgHolder = (ConfigSectionHandler)ConfigurationManager.GetSection("sqlaConfigurationGroup/hostSection");
             configSectionHandler = cfgHolder;
             // Report is built from the section even when null, which BuildReport allows.
             string outputInformation = ConfigSectionHandler.BuildReport(cfgHolder);

@@ -173,7 +173,7 @@ internal sealed class StatusPublisher : IDisposable
                     {
                         // A container missing from current states defaults to Ok, so the item
                         // state alone then decides its target state.
-                        merged.ContainersStatusesLevels.Add(containerKey, StatusLevel.Ok);
+                        merged.ContainersStatusesLevels.Add(containerKey, StatusLevel.OK);
                         Logger.TraceWarning(string.Format("Container key [{0}] of the item key is not in the current states, we set it to OK", containerKey.Id));
                     }
                 }
@@ -200,7 +200,7 @@ internal sealed class StatusPublisher : IDisposable
             TaskState taskState = new TaskState
             {
                 TaskId = TaskMonitorIds.TaskProcessing,
-                State  = this.GetState(currentContainerState.Value, StatusLevel.Ok)
+                State  = this.GetState(currentContainerState.Value, StatusLevel.OK)
             };
 
             foreach (var currentItemState in statusState.ItemsStatusesLevels)

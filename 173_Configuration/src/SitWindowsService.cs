@@ -171,7 +171,7 @@ sealed class SitWindowsService : ServiceBase
 
 	private void InitComponents()
 	{
-		LoggingSetup.ApplyLoggerConfiguration(LoggingSetup.LoadConfiguration()?.LoggerConfig);
+		LoggingSetup.ApplyLoggerConfiguration(LoggingSetup.LoadConfiguration()?.LoggerConfiguration);
 
 		eventMessageFactory = EventMessageFactory.GetInstance();
 		eventLogListener = new EventLogListener(eventMessageFactory);
@@ -181,7 +181,7 @@ sealed class SitWindowsService : ServiceBase
 		communicationObjectManager = CreateCommunicationObjectManager();
 		communicationObjectManager.Start();
 
-		sitServiceStatusInspector = new StatusPublisher(communicationObjectManager.GetStatusProvider());
+		sitServiceStatusInspector = new StatusPublisher(communicationObjectManager.GetStatusCalculator());
 		sitServiceStatusInspector.Start2();
 
 		CriticalThreadExecute(RunHost, "RunHost");
@@ -207,6 +207,6 @@ sealed class SitWindowsService : ServiceBase
 			FunctionCreationPolicy.Create<ISitEventWriter>(CreateSitEventWriter),
 			ConfigurationHelper.CheckSqlaSitItemTypes,
 			false,
-			TimeSpan.FromMilliseconds(LoggingSetup.LoadConfiguration()?.SitConfig?.ThrottlingInterval ?? 3600000))).Create();
+			TimeSpan.FromMilliseconds(LoggingSetup.LoadConfiguration()?.ErrorsThrottling?.ThrottlingInterval ?? 3600000))).Create();
 	}
 }

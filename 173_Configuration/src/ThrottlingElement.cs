@@ -3,6 +3,11 @@ using System.Configuration;
 
 sealed class ThrottlingElement : ConfigurationElement
 {
+	// The configuration system creates the element through this constructor.
+	public ThrottlingElement()
+	{
+	}
+
 	public ThrottlingElement(int throttlingInterval)
 	{
 		ThrottlingInterval = throttlingInterval;

@@ -1,4 +1,6 @@
-// 147 (Ellavan.Spa.Sit) derives from and uses internal classes of this assembly.
+// 147 (Ellavan.Spa.Sit) and its SharePoint Online fork 126 (Ellavan.O365.Spa.Sit) derive from and use
+// internal classes of this assembly.
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("Ellavan.Spa.Sit")]
+[assembly: InternalsVisibleTo("Ellavan.O365.Spa.Sit")]

@@ -12,7 +12,7 @@ using Ellavan.SQLA.DcLib.Core;
 
 namespace Ellavan.SQLA.DcLib.Ixdevo
 {
-    public class DcReceiver : DcReceiverBase<Document, ContainerStat<ContainerDetails>, VelleNoSqlDocumentQuery, ErrorTarget>
+    public partial class DcReceiver : DcReceiverBase<Document, ContainerStat<ContainerDetails>, VelleNoSqlDocumentQuery, ErrorTarget>
     {
         /// <summary>
         /// Built once and compiled, because UrlChoose matches it for every document URL parsed.
@@ -1108,7 +1108,7 @@ namespace Ellavan.SQLA.DcLib.Ixdevo
         #region indexer + properties
         protected override TimeSpan GetDocumentQueryTimeRange(VelleNoSqlDocumentQuery dq)
         {
-            return ((IDocumentQuery)dq).TimeStampRange;
+            return ((VelleNoSqlDocumentQuery)dq).TimeStampRange;
         }
 
         protected override ErrorTarget MakeCommonTarget()

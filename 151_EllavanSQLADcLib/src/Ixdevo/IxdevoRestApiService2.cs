@@ -11,6 +11,10 @@ namespace Ellavan.SQLA.DcLib.Ixdevo
 {
 	public class IxdevoRestApiService2 : IxdevoRestApiService2<Document, ContainerStat<ContainerDetails>>
 	{
+		public IxdevoRestApiService2(IxdevoConnection conn, Ellavan.Common.SitLib.Utils.ILog trace) : base(conn, trace)
+		{
+		}
+
 		protected override ICollection<ClassifiedDocument<Document>> ConvertDocuments(XmlDocument xd)
 		{
 			string u = null;

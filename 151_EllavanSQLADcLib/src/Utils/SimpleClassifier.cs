@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ellavan.SQLA.Sit.Impl;
 using Ellavan.Common.DcLib;
 using Ellavan.Common.DcLib.Utils;
 using Ellavan.Common.DcLib.Ixdevo;

@@ -10,6 +10,10 @@ namespace Ellavan.SQLA.DcLib.Ixdevo.ClApi
 {
   public class IxdevoClApiService2 : Ellavan.Common.DcLib.Ixdevo.ClApi.IxdevoClApiService2<Document, ContainerStat<ContainerDetails>>
   {
+    public IxdevoClApiService2(IxdevoConnection conn, Ellavan.Common.SitLib.Utils.ILog trace) : base(conn, trace)
+    {
+    }
+
     #region Protected methods
 
     protected override ICollection<ClassifiedDocument<Document>> ConvertDocuments(XmlDocument xd)

@@ -11,7 +11,7 @@ namespace Ellavan.Spa.DcLib.Utils
     /// Lists each web in a snapshot file as a source and pages through its documents under a URL
     /// prefix, keeping one open enumerator per paging token.
     /// </summary>
-    public class SitSnapshotIxdevoService : IIxdevoService<Document>, IDisposable
+    public class SitSnapshotIxdevoService : IIxdevoService<Document, ContainerStat>, IDisposable
     {
         private readonly string _filePath;
         private readonly SnapshoReaderSlim _reader;

@@ -452,6 +452,18 @@ namespace Ellavan.Common.DcLib.Ixdevo
             this.InitHandlers();
             this.InitState();
         }
+
+        /// <summary>A receiver whose document store is the file at docStorPath.</summary>
+        protected DcReceiverBase(IIxdevoService3<TDocument, TContainerStats> ndcs, string docStorPath, ILog trace)
+            : this(ndcs, docStorPath, false, trace)
+        {
+        }
+
+        /// <summary>A standalone receiver whose document store is held in memory.</summary>
+        protected DcReceiverBase(IIxdevoService3<TDocument, TContainerStats> ndcs, ILog trace)
+            : this(ndcs, null, true, trace)
+        {
+        }
         #endregion Constructors
 
         #region Health monitoring

@@ -20,5 +20,13 @@ namespace Ellavan.Common.DcLib.SQLiteWrappers
                 return string.IsNullOrEmpty(dir) ? Path.GetTempPath() : dir;
             }
         }
+
+        /// <summary>
+        /// Sets the folder TempDir gives, for this process (through the same environment variable).
+        /// </summary>
+        public static void SetTempDir(string dir)
+        {
+            Environment.SetEnvironmentVariable("System.Data.SQLite.SQLiteTempFolder", dir);
+        }
     }
 }

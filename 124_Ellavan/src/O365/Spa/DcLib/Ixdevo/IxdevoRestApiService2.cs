@@ -12,6 +12,10 @@ namespace Ellavan.O365.Spa.DcLib.Ixdevo
     /// </summary>
     public class IxdevoRestApiService2: IxdevoRestApiService2<Document>
     {
+        public IxdevoRestApiService2(IxdevoConnection conn, Ellavan.Common.SitLib.Utils.ILog trace) : base(conn, trace)
+        {
+        }
+
         protected override ICollection<Common.DcLib.Ixdevo.ClassifiedDocument<Document>> ConvertDocuments(XmlDocument xd)
         {
             var classifiedDocuments = new List<Common.DcLib.Ixdevo.ClassifiedDocument<Document>>();

@@ -14,6 +14,8 @@ namespace Ellavan.O365.Spa.DcLib.Storage
 
     private sealed class ReconsumePolicy : ReceiverPolicyBase<SourceConsumer>
     {
+      public ReconsumePolicy(DcReceiver dcRcvr) : base(dcRcvr) { }
+
       protected override string GoSetName { get { return "ReceiverYield"; } }
 
       protected override SourceConsumer CreateHandler(SourceSet set)
@@ -95,6 +97,8 @@ namespace Ellavan.O365.Spa.DcLib.Storage
 
     private sealed class EmptySourcePolicy : ReceiverPolicyBase<SourceConsumer>
     {
+      public EmptySourcePolicy(DcReceiver dcRcvr) : base(dcRcvr) { }
+
       protected override string GoSetName { get { return "ReceiverCompleted"; } }
 
       /// <summary>

@@ -13,6 +13,10 @@ namespace Ellavan.O365.Spa.DcLib.Ixdevo.ClApi
     /// </summary>
     public class IxdevoClApiSpService2: IxdevoClApiService2<Document>
     {
+        public IxdevoClApiSpService2(IxdevoConnection conn, Ellavan.Common.SitLib.Utils.ILog trace) : base(conn, trace)
+        {
+        }
+
         protected override ICollection<Common.DcLib.Ixdevo.ClassifiedDocument<Document>> ConvertDocuments(XmlDocument xd)
         {
             var classifiedDocuments = new List<Common.DcLib.Ixdevo.ClassifiedDocument<Document>>();
