@@ -16,7 +16,7 @@ internal sealed class StartupForm<T> : ObjectStore<T>
 
 	public StartupForm(string title, string subtitle, IWin32Window owner)
 	{
-		GetWizardHost().SetTitle(title);
+		GetWizardHost().SetCaption(title);
 		GetWizardHost().SetSubtitle(subtitle);
 		GetWizardHost().SetOwner(owner);
 	}

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Ellavan.Auditing.Workflow;
 using Xunit;
@@ -63,6 +64,27 @@ namespace Security.Tests
                 process.Kill();
                 process.WaitForExit();
             }
+        }
+
+        // DataStoreFactory's interactive store (StartupForm): the dispatched item runs on the work
+        // thread, each finished step goes to the handlers and, the work done, the results to the
+        // watchers.
+        [Fact]
+        public void DataStore_RunsTheItemAndHandsItsResultsToTheWatchers()
+        {
+            var create = typeof(MainForm).Assembly.GetType("DataStoreFactory").GetMethods()
+                .Single(m => m.Name == "Create" && m.GetParameters().Length == 3).MakeGenericMethod(typeof(string));
+            var store = (IEventSource<string>)create.Invoke(null, new object[] { "DC01", "corp.local", null });
+            int handled = 0, watched = 0;
+            string ran = null;
+            store.AddHandler((source, e) => handled++);
+            store.AddWatcher((source, e) => watched++);
+
+            store.Invoke(item => ran = item, "user1");
+
+            Assert.Equal("user1", ran);
+            Assert.Equal(1, handled);
+            Assert.Equal(1, watched);
         }
     }
 }

@@ -73,7 +73,7 @@ namespace Ellavan.SQLA.DcLib.Services
                         // Converts each library taxonomy to the service model type, assuming every
                         // item is castable; a failing cast throws inside the classifier's
                         // callback.
-                        t[index] = new List<Common.DcLib.Taxonomy>(taxonomies).ConvertAll(tax => (Taxonomy) tax);
+                        t[index] = new List<global::Ellavan.Common.DcLib.Taxonomy>(taxonomies).ConvertAll(tax => (Taxonomy) tax);
                     });
             }
         }
@@ -119,9 +119,9 @@ namespace Ellavan.SQLA.DcLib.Services
         private class DocumentQueryAdapter : VelleNoSqlDocumentQuery
         {
             private readonly MsSqlDocument document;
-            private readonly Action<ICollection<Common.DcLib.Taxonomy>> classifyAction;
+            private readonly Action<ICollection<global::Ellavan.Common.DcLib.Taxonomy>> classifyAction;
 
-            public DocumentQueryAdapter(MsSqlDocument doc, Action<ICollection<Common.DcLib.Taxonomy>> classifyAct)
+            public DocumentQueryAdapter(MsSqlDocument doc, Action<ICollection<global::Ellavan.Common.DcLib.Taxonomy>> classifyAct)
             {
                 this.document = doc;
                 this.classifyAction = classifyAct;
@@ -144,7 +144,7 @@ namespace Ellavan.SQLA.DcLib.Services
 
             public DateTime TimeStamp => this.document.TimeStamp;
 
-            public void Classify(ICollection<Common.DcLib.Taxonomy> taxonomies)
+            public void Classify(ICollection<global::Ellavan.Common.DcLib.Taxonomy> taxonomies)
             {
                 this.classifyAction(taxonomies);
             }

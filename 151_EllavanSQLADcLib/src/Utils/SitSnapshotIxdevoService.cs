@@ -94,7 +94,7 @@ namespace Ellavan.SQLA.DcLib.Utils
             int pageId = parentPageId;
             foreach (Table table in databaseReader.GetTables())
             {
-                var cp = new ChildPage(++pageId, GetPath(database.Name, schemaNames[table.ParentId.Id], table.Name));
+                var cp = new ChildPage(++pageId, GetPath(database.Name, schemaNames[table.ParentId.Id], table.Name), null);
                 result.Add(cp);
             }
             // A non-empty token tells the caller the listing is complete, and the next call
@@ -353,7 +353,7 @@ namespace Ellavan.SQLA.DcLib.Utils
 
                 foreach (var stat in stats)
                 {
-                    result.Add(new SourceStat(kv.Value, stat.Key, stat.Value));
+                    result.Add(new SourceStat(srcId: kv.Value, taxId: stat.Key, count: stat.Value));
                 }
             }
             return result;

@@ -14,7 +14,7 @@ namespace Ellavan.SQLA.DcLib.Services.Model
 		/// <summary>
 		/// Maps the shared category type to this model and keeps null as null.
 		/// </summary>
-		public static implicit operator Taxonomy(Common.DcLib.Taxonomy t)
+		public static implicit operator Taxonomy(global::Ellavan.Common.DcLib.Taxonomy t)
 		{
 			return (t != null) ? new Taxonomy(t.Name, t.BitId) : null;
 		}
