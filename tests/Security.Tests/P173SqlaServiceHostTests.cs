@@ -3,7 +3,10 @@ extern alias p173;
 
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Ellavan.Common.Sit.Tracer;
 using Xunit;
 using Forcer = p154::Ellavan.SQLA.Sit.Manager.Forcer;
@@ -11,43 +14,77 @@ using Forcer = p154::Ellavan.SQLA.Sit.Manager.Forcer;
 namespace Security.Tests
 {
     // 154 and 173 are referenced under aliases: their global-namespace types would clash with other
-    // parts' in the tests.
-    public class P173SqlaServiceHostTests
+    // parts' in the tests. The service's data folder is relative to the working directory (its base
+    // path is a hidden string), so each test works in the store's temporary folder.
+    [Collection("AuditCoreData")]
+    public class P173SqlaServiceHostTests : AuditCoreTestBase
     {
         // The service's start work (InitComponents, which OnStart's thread runs after setting up the
-        // logger): settings, event listener and its start event, then the state-in-time host built by
-        // the SQL Server manager factory. The factory's base (060) reads hidden resources that are not
-        // in the tree, so here the start stops there and the status publisher and the data
-        // classification WCF host stay unstarted.
+        // logger): settings, event listener, the state-in-time host built by the SQL Server manager
+        // factory and started, then the status publisher on its status calculator; the data
+        // classification WCF host's failure is caught and traced. Its stop work stops the host.
         [Fact]
-        public void Start_RunsIntoTheStateInTimeManagerFactory()
+        public void Start_StartsTheStateInTimeHostAndStopStopsIt()
         {
             var service = new p173::SitWindowsService();
             Assert.Equal("LorveraSQLAgWindowsService", service.ServiceName);
 
-            var init = typeof(p173::SitWindowsService).GetMethod("InitComponents", BindingFlags.Instance | BindingFlags.NonPublic);
-            var thrown = Assert.Throws<TargetInvocationException>(() => init.Invoke(service, null));
+            InWorkingFolder(() =>
+            {
+                Invoke(service, "InitComponents");
+                var host = (p173::SitServiceHost)Field(service, "communicationObjectManager");
+                Assert.NotNull(host.GetStatusCalculator());
+                Assert.NotNull(Field(service, "sitServiceStatusInspector"));
 
-            var typeInitialization = Assert.IsType<TypeInitializationException>(thrown.InnerException);
-            Assert.Equal("Ellavan.Common.Sit.Manager.BaseSitManagerServiceFactory", typeInitialization.TypeName);
+                Invoke(service, "ServiceWorkStop");
+                Assert.Throws<InvalidOperationException>(() => host.GetStatusCalculator());
+            });
         }
 
-        // Forcer mode: the marker selects it; keys after the marker go to the running service's force
-        // file. A key with a bad container id is dropped, and with nothing left no request is made; a
-        // good key goes to the force consumer, whose factory (060) fails here as above.
+        // Forcer mode: the marker selects it; the keys after it go to the service's force file, which
+        // the running service's FileOperationForcer watches (it starts once the initial services have
+        // run; without a SQL Server licence in the store the configuration refresh stops before that,
+        // so here the request waits in the file). A key with a bad container id is dropped, and with
+        // nothing left no request is made.
         [Fact]
-        public void Forcer_HandsOnlyParsedKeysToTheService()
+        public void Forcer_WritesTheParsedKeysToTheServiceForceFile()
         {
             Assert.True(new p173::CommandLineArgs(new[] { Forcer.CommandLineMark }).IsCommandLineMode());
             Assert.False(new p173::CommandLineArgs(new[] { "-debug" }).IsCommandLineMode());
 
-            var tracer = new RecordingTracer();
-            Forcer.ForceOperationsCommandLine(new[] { Forcer.CommandLineMark, "325066431", "not-a-guid", "Synchronize" }, tracer);
-            Assert.Single(tracer.Warnings);
+            InWorkingFolder(() =>
+            {
+                var tracer = new RecordingTracer();
+                Forcer.ForceOperationsCommandLine(new[] { Forcer.CommandLineMark, "325066431", "not-a-guid", "Synchronize" }, tracer);
+                Assert.Single(tracer.Warnings);
+                Assert.Empty(Directory.GetFiles(DataFolder, "*", SearchOption.AllDirectories));
 
-            Assert.Throws<TypeInitializationException>(() =>
-                Forcer.ForceOperationsCommandLine(new[] { Forcer.CommandLineMark, "325066317", "Synchronize" }, tracer));
+                Forcer.ForceOperationsCommandLine(new[]
+                {
+                    Forcer.CommandLineMark, "325066317", "RefreshConfiguration",
+                    "325066431", "4883be66-46ff-4c8d-a4a7-aea2c12f9060", "CollectSnapshot"
+                }, tracer);
+                string request = File.ReadAllText(Directory.GetFiles(DataFolder, "*", SearchOption.AllDirectories).Single());
+                Assert.Equal(new[] { "RefreshConfiguration", "CollectSnapshot" },
+                    Regex.Matches(request, "<OperationName>(\\w+)</OperationName>").Cast<Match>().Select(m => m.Groups[1].Value));
+                Assert.Contains("<ContainerId>4883be66-46ff-4c8d-a4a7-aea2c12f9060</ContainerId>", request);
+            });
         }
+
+        private void InWorkingFolder(Action action)
+        {
+            string previous = Environment.CurrentDirectory;
+            Directory.CreateDirectory(DataFolder);
+            Environment.CurrentDirectory = DataFolder;
+            try { action(); }
+            finally { Environment.CurrentDirectory = previous; }
+        }
+
+        private static void Invoke(object target, string method) =>
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, null);
+
+        private static object Field(object target, string field) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
         private sealed class RecordingTracer : ITracer
         {

@@ -18,9 +18,19 @@ namespace Ellavan.SQLA.Sit.Manager
         public static string SqlServerUnreadableAuditFileName() => "SqlServerUnreadableAudit.txt";
     }
 
-    /// <summary>The audited systems the manager serves; its id is the member's name.</summary>
-    internal enum AuditedSystemDeclaration
+    /// <summary>
+    /// The audited systems the manager serves; ToString gives the audited system's id, a GUID: the
+    /// store's AuditedSystems\{id} nodes and the licence (LicenseInfoProvider parses it as a Guid) are
+    /// keyed by it. SQL Server's is the one 160's ScopeItemsHelper maps to its "sqlservers" items.
+    /// </summary>
+    internal sealed class AuditedSystemDeclaration
     {
-        Sqla
+        public static readonly AuditedSystemDeclaration Sqla = new AuditedSystemDeclaration("{D8C709F1-5675-45B8-9CA9-79FFFFF603D6}");
+
+        private readonly string id;
+
+        private AuditedSystemDeclaration(string id) => this.id = id;
+
+        public override string ToString() => this.id;
     }
 }
