@@ -88,6 +88,8 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
         SiteCollection = 2,
         Site = 3,
         SPWeb = Site,
+        /// <summary>171's name for a web.</summary>
+        Web = Site,
         SPList = 4,
         SPListItem = 5,
         SPFile = 6,
@@ -253,11 +255,36 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.Objects
     [DataContract]
     public class SiteKey
     {
+        public SiteKey()
+        {
+        }
+
+        /// <summary>A site collection of a web application (171's audit-item tree).</summary>
+        public SiteKey(Guid id, Guid webApplicationId)
+        {
+            Id = id;
+            WebApplicationId = webApplicationId;
+        }
+
         [DataMember]
         public Guid Id { get; set; }
 
         [DataMember]
         public string Url { get; set; }
+
+        [DataMember]
+        public Guid WebApplicationId { get; set; }
+
+        /// <summary>Keys of the same site collection are equal (171 keeps them in sets and dictionaries).</summary>
+        public override bool Equals(object obj)
+        {
+            return obj is SiteKey other && other.Id == Id && other.WebApplicationId == WebApplicationId;
+        }
+
+        public override int GetHashCode()
+        {
+            return Id.GetHashCode();
+        }
     }
 
     /// <summary>A web site within a site collection.</summary>

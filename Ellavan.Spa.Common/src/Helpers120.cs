@@ -116,6 +116,14 @@ namespace Ellavan.Spa.Common
                 DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out time);
         }
 
+        /// <summary>126's snapshot entities: the time written by ConvertToUniversalTimeZoneString; text in another form throws.</summary>
+        public static DateTime ConvertFromUniversalTimeZoneString(string text)
+        {
+            if (!TryConvertFromUniversalTimeZoneString(text, out DateTime time))
+                throw new FormatException("Not a universal time string: " + text);
+            return time;
+        }
+
         /// <summary>Ticks of the time in UTC (0 for DateTime.MinValue, which stands for "never").</summary>
         public static long ConvertToUtcTicks(DateTime time)
         {

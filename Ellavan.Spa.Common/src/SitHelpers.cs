@@ -141,6 +141,12 @@ namespace Ellavan.Spa.Common
         /// Runs every action even when some throw; the exceptions thrown are then raised together
         /// as one AggregateException.
         /// </summary>
+        /// <summary>The same, for the actions listed (126's CollectConsumerAdapter).</summary>
+        public static void AllThrowingAggregatedException(params Action[] actions)
+        {
+            AllThrowingAggregatedException((IEnumerable<Action>)actions);
+        }
+
         public static void AllThrowingAggregatedException(IEnumerable<Action> actions)
         {
             var exceptions = new List<Exception>();

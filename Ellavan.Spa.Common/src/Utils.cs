@@ -81,6 +81,29 @@ namespace Ellavan.Spa.Common
 
     public static class ExceptionHelper
     {
+        /// <summary>
+        /// Runs every action even when some throw (126's snapshot writer disposal); the exceptions of
+        /// type TException are then raised together, under the message, as one AggregateException.
+        /// </summary>
+        public static void ExecuteWithCollectAllException<TException>(IEnumerable<Action> actions, string message)
+            where TException : Exception
+        {
+            var exceptions = new List<Exception>();
+            foreach (var action in actions)
+            {
+                try
+                {
+                    action();
+                }
+                catch (TException ex)
+                {
+                    exceptions.Add(ex);
+                }
+            }
+            if (exceptions.Count > 0)
+                throw new System.AggregateException(message, exceptions);
+        }
+
         /// <summary>The exception type that ends a job on cancellation; callers keep it from their error handlers.</summary>
         public static readonly Type OperationCanceledExceptionType = typeof(OperationCanceledException);
 
@@ -88,6 +111,13 @@ namespace Ellavan.Spa.Common
         public static void LogException(global::Common.Logging.ILog logger, Exception exception, string message)
         {
             logger?.Error(message, exception);
+        }
+
+        /// <summary>The same, in the generic form 172's TaskService calls.</summary>
+        public static void LogException<TException>(global::Common.Logging.ILog logger, TException exception, string message)
+            where TException : Exception
+        {
+            LogException(logger, (Exception)exception, message);
         }
 
         /// <summary>Runs action; an exception of type TException goes to handler (which may rethrow).</summary>

@@ -7,7 +7,7 @@ using System;
 
 namespace Ellavan.Spa.Core
 {
-    public class ProductInfo
+    public partial class ProductInfo
     {
         public Guid AuditSystemId { get; private set; }
 

@@ -21,6 +21,7 @@ using Ellavan.Spa.Sit.Snapshot.Adapter;
 using Ellavan.Spa.Sit.GroupMembers;
 using Xunit;
 using SpaSitConfiguration = Ellavan.Spa.Services.Interfaces.StateInTime.SitConfiguration;
+using CustomAuditItems = Ellavan.Spa.Services.Interfaces.CustomAuditItems;
 
 namespace Security.Tests
 {
@@ -79,7 +80,7 @@ namespace Security.Tests
             public bool IsCollectFinished() => false;
         }
 
-        private sealed class ManagedObject : IManagedObjectConfiguration
+        private sealed class ManagedObject : ManagedObjectSettings, IManagedObjectConfiguration
         {
             public HashSet<string> IncludedWebApplications { get; } = new HashSet<string>();
             public HashSet<string> ExcludedWebApplications { get; } = new HashSet<string>();
@@ -88,6 +89,7 @@ namespace Security.Tests
             public HashSet<string> ExcludedSitSc { get; } = new HashSet<string>();
             public HashSet<string> ExcludedSitItemLocations { get; } = new HashSet<string>();
             public CustomAuditItems SelectedAuditItems { get; set; } = new CustomAuditItems();
+            public string ProviderConfigFile => null;
             public void Lock() => Monitor.Enter(this);
             public void Unlock() => Monitor.Exit(this);
         }

@@ -10,7 +10,6 @@ namespace Ellavan.Spa.Sit.CollectUsageStatistics
     using Ellavan.Spa.Services.Interfaces.StateInTime;
     using Ellavan.Spa.Sit.CollectUsageStatistics.AuditItem;
 
-    using CollectionLogRetention = Ellavan.Spa.Services.Interfaces.StateInTime.CollectionLogRetention;
     using ViewConfiguration = Ellavan.Spa.Services.Interfaces.StateInTime.ViewConfiguration;
 
     internal class AuditedItemFactoryProvider : IContextProvider<CommonConfiguration, AuditItemFactorySiteDataHolder>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Core.Audit;
 using Ellavan.Spa.Services.Interfaces;
 
@@ -11,6 +12,12 @@ namespace Ellavan.Spa.Sit.CollectUsageStatistics
     /// </summary>
     class SPAFarmStatisticsCollector : AuditItemTreeFarmBuilder, IStatisticsSharePointAuditedItemsCollector
     {
+        // The constructor StatisticsAuditedItemsCollector calls, lost from the decompiled file.
+        public SPAFarmStatisticsCollector(ISharePointDataService dataService, IAuditItemFactory auditItemFactory, IEnumerable<CustomAuditItem> excludedItems, bool auditAll, bool auditCentralAdmins, CancellationToken cancellationToken)
+            : base(dataService, auditItemFactory, excludedItems, auditAll, auditCentralAdmins, new Ellavan.Common.Sit.Cancellation.CancellationToken(cancellationToken))
+        {
+        }
+
         public IEnumerable<WebAppAuditItem> GetWebApps(Guid containerId)
         {            
             return GetWebAppItems(containerId);

@@ -7,6 +7,7 @@ using Ellavan.Spa.Common;
 using Ellavan.Spa.Core.Configurations;
 using Ellavan.Spa.Core.Services;
 using Ellavan.Spa.Services.Interfaces;
+using CancellationTokenSource = System.Threading.CancellationTokenSource;
 
 namespace Ellavan.Spa.Sit.CollectUsageStatistics
 {
@@ -59,7 +60,7 @@ namespace Ellavan.Spa.Sit.CollectUsageStatistics
 			}
 			catch (OperationCanceledException)
 			{
-				SetCollectState(CollectStatisticsState.Canceled);
+				SetCollectState(CollectStatisticsState.Cancelled);
 				_collectedStatistics = null;
 				_logger.Info("Collecting statistics was canceled.");
 			}

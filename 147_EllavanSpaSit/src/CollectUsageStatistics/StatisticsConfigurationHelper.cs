@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Common.Logging;
+using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.SharePoint.Audit.Services.Interfaces.Omits;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Core.Configurations;

@@ -15,6 +15,7 @@ using Ellavan.Spa.Common.Sit.Task.Status;
 using Ellavan.Spa.Common.Wrappers;
 using Ellavan.Spa.Core.Configurations.Interfaces;
 using Ellavan.Spa.Services.Interfaces;
+using CommonConfiguration = Ellavan.Spa.Common.Sit.Config.CommonConfiguration;
 using Ellavan.Spa.Sit.CollectUsageStatistics;
 using Ellavan.Spa.Sit.Container.CheckSnapshots;
 using Ellavan.Spa.Sit.Container.CollectFailedItems;

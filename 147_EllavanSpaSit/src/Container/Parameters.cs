@@ -11,6 +11,7 @@ using Ellavan.Spa.Common.Sit.StatusStorage;
 using Ellavan.Spa.Common.Sit.Task.Container;
 using Ellavan.Spa.Common.Storage;
 using Ellavan.Spa.Services.Interfaces;
+using CommonConfiguration = Ellavan.Spa.Common.Sit.Config.CommonConfiguration;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Core.Configurations;
 using Ellavan.Spa.Sit.CollectUsageStatistics;

@@ -19,6 +19,7 @@ using ContainerConfiguration = Ellavan.Spa.Common.Sit.Config.ContainerConfigurat
 using Ellavan.Spa.Common.Sit.RiskAssessmentService;
 using Ellavan.Spa.Core.Configurations;
 using Ellavan.Spa.Services.Interfaces;
+using CommonConfiguration = Ellavan.Spa.Common.Sit.Config.CommonConfiguration;
 
 namespace Ellavan.Spa.Sit.Host
 {

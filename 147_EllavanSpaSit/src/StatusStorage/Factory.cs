@@ -33,6 +33,24 @@ namespace Ellavan.Spa.Sit.StatusStorage
             return new ThreadSafeContextStorageDecorator<string, LogEventLevel>(new MailContainerLevelStorage(GetStatusStorageAccessor(productInfo)), GetHostLockPolicy());
         }
 
+        // For 172 (ServiceHostProxy): the SIT levels of a container and of its items, read from the
+        // host status file under the host lock.
+        public static IContextProvider<string, LogEventLevel> GetContainerEventLevelProvider(IProductInfo productInfo)
+        {
+            return new Provider.ContainerStatusProvider(GetCommonStatusProvider(productInfo));
+        }
+
+        public static IContextProvider<string, System.Collections.Generic.Dictionary<HostItemKey, LogEventLevel>> GetContainerItemsEventLevelsProvider(IProductInfo productInfo)
+        {
+            return new Provider.ItemsStatusProvider(GetCommonStatusProvider(productInfo));
+        }
+
+        private static IProvider<CommonStatus> GetCommonStatusProvider(IProductInfo productInfo)
+        {
+            var accessor = GetStatusStorageAccessor(productInfo);
+            return new Ellavan.Common.Sit.Provider.ProviderFunction<CommonStatus>(() => ExecuteWithLock(GetHostLockPolicy(), () => accessor.Get()));
+        }
+
         internal static ICommonStatus GetCommonStatus(IProductInfo productInfo, TimeSpan collectionInterval, IStateInTimeLogEventFactory logFactory, IDataSetWriter<LogEventInfo> dataSetWriter, IContextCreationPolicy<IDataSetWriter<LogEventInfo>, string> policy, IContextCreationPolicy<IDataSetWriter<LogEventInfo>, HostItemKey> hostPolicy)
         {
             return new CommonStatusLockPolicyDecorator(

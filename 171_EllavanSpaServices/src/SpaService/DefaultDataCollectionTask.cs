@@ -27,6 +27,7 @@ using Ellavan.Spa.Services.Interfaces;
 using Ellavan.Spa.Services.SpaService.ConfigurationUtilities;
 using Ellavan.Spa.Services.SpaService.Properties;
 using Ellavan.Spa.Core;
+using LogEventLevel = Ellavan.Spa.Common.Core.Logging.LogEventLevel;
 
 namespace Ellavan.Spa.Services.SpaService
 {

@@ -23,6 +23,7 @@ using Ellavan.Spa.Services.Interfaces;
 using Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager;
 using Ellavan.Spa.Sit.CollectUsageStatistics;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
+using IBackgroundTaskManager = Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager.IBackgroundTaskManager;
 
 namespace Ellavan.Spa.Services.SpaService
 {

@@ -123,5 +123,8 @@ namespace Ellavan.Spa.Common.Data
 
         /// <summary>Removes the key's entry (read by 143's metric storage and bulk manager).</summary>
         bool Remove(TKey key);
+
+        /// <summary>The keys held (read by 126's ClearCaches task and AIC host cache).</summary>
+        ICollection<TKey> Keys { get; }
     }
 }

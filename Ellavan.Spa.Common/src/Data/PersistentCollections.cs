@@ -175,6 +175,13 @@ namespace Ellavan.Spa.Common.Data.PersistentCollections
         {
             return new PersistentDictionary<TKey, TValue>(fileName, version, recreateOnSchemaMismatch, lockPolicy, orderLoadedItems == true);
         }
+
+        /// <summary>The form 126's container proxy calls: the same, with the lock policy last.</summary>
+        public static PersistentDictionary<TKey, TValue> GetPersistentDictionary<TKey, TValue>(
+            string fileName, Version version, bool recreateOnSchemaMismatch, bool orderLoadedItems, ILockPolicy lockPolicy)
+        {
+            return GetPersistentDictionary<TKey, TValue>(fileName, version, recreateOnSchemaMismatch, lockPolicy, orderLoadedItems);
+        }
     }
 }
 

@@ -43,6 +43,7 @@ namespace Ellavan.Spa.Common.Data.PersistentCollections
         public bool IsExists() => inner.IsExists();
         public void Save() => inner.Save();
         public bool TryGetValue(TKey key, out TValue value) => inner.TryGetValue(key, out value);
+        public ICollection<TKey> Keys => inner.Keys;
         public void Add(TKey key, TValue value) => inner.Add(key, value);
         public bool Remove(TKey key) => inner.Remove(key);
         public void Add(KeyValuePair<TKey, TValue> item) => inner.Add(item);

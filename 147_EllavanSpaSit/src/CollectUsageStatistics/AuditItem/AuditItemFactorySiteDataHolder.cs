@@ -4,6 +4,7 @@ namespace Ellavan.Spa.Sit.CollectUsageStatistics.AuditItem
     using System.Collections.Generic;
 
     using Ellavan.SharePoint.Audit.Services.Interfaces;
+    using EllaVan.SharePoint.Audit.Services.Interfaces;
     using Ellavan.Spa.Core.Audit;
     using Ellavan.Spa.Common;
     using Ellavan.Spa.Services.Interfaces;

@@ -8,6 +8,7 @@ using Ellavan.Spa.Common.Sit.Config;
 using Ellavan.Spa.Common.Sit.Task.Status;
 using Ellavan.Spa.Core.Configurations.Interfaces;
 using Ellavan.Spa.Services.Interfaces;
+using CommonConfiguration = Ellavan.Spa.Common.Sit.Config.CommonConfiguration;
 
 namespace Ellavan.Spa.Sit.Host.Refresh
 {

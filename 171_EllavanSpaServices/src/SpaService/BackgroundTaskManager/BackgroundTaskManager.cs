@@ -32,9 +32,9 @@ using Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask;
 
 using static Ellavan.Spa.Common.Utils;
 
-using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 using Task = Ellavan.Spa.Common.Task;
 using TaskStatus = Ellavan.Spa.Common.Core.Tasks.TaskStatus;
+using LogEventLevel = Ellavan.Spa.Common.Core.Logging.LogEventLevel;
 
 namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
 {

@@ -17,6 +17,7 @@ using Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime;
 
 using HostConfigurationEx = Ellavan.Spa.Common.Core.Configurations.HostConfigurationManager<Ellavan.Spa.Common.Core.Configurations.HostItemKey, Ellavan.Spa.Core.Configurations.SpaServiceConfiguration>;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
+using IStateInTimeService = Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.IStateInTimeService;
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
 {

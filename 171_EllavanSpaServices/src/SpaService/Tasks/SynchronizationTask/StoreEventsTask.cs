@@ -7,6 +7,7 @@ using System.ServiceModel;
 using System.Threading;
 using Common.Logging;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
+using SharePointRole = EllaVan.SharePoint.Audit.Services.Interfaces.SharePointRole;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Common.Core.Audit;
@@ -25,8 +26,8 @@ using Ellavan.Spa.Core.Services;
 using Ellavan.Spa.Core.Membership;
 using Ellavan.Spa.Services.Interfaces;
 using Ellavan.Spa.Sit.GroupMembers;
-using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 using LogUtils = Ellavan.Spa.Common.Core.Logging.LogUtils;
+using AuditConfiguration = Ellavan.Spa.Services.Interfaces.AuditConfiguration;
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
 {
