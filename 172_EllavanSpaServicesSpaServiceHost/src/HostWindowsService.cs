@@ -12,8 +12,6 @@ using Ellavan.Spa.Services.SpaServiceHost.HostManagement;
 using Ellavan.Spa.Services.SpaServiceHost.Services;
 using Ellavan.Spa.Core.Services;
 using SystemServiceProcessServiceBase = System.ServiceProcess.ServiceBase;
-using CancellationToken = Ellavan.Spa.Common.CancellationToken;
-using CancellationTokenSource = Ellavan.Spa.Common.CancellationTokenSource;
 
 namespace Ellavan.Spa.Services.SpaServiceHost
 {

@@ -12,7 +12,6 @@ using Ellavan.Spa.Services.SpaServiceHost.HostManagement;
 using Ellavan.Spa.Services.SpaServiceHost.Services;
 using System.ServiceProcess;
 using ConsoleWindow = Ellavan.Spa.Common.Core.Services.Wrappers.ConsoleWindow;
-using CancellationTokenSource = Ellavan.Spa.Common.CancellationTokenSource;
 using Ellavan.AuditCore.Services;
 
 namespace Ellavan.Spa.Services.SpaServiceHost

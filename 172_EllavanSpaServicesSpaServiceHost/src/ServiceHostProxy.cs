@@ -26,7 +26,7 @@ using Ellavan.Spa.Common.Storage;
 using Ellavan.Spa.Common.Wrappers;
 using Ellavan.Spa.Core;
 using Ellavan.Spa.Core.Configurations;
-using Ellavan.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
+using static Ellavan.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
 using Ellavan.Spa.Core.License;
 using Ellavan.Spa.Core.Logging;
 using Ellavan.Spa.Services.Interfaces;
@@ -37,6 +37,8 @@ using Ellavan.Spa.Sit;
 using Ellavan.Spa.Sit.Config;
 using Ellavan.Spa.Sit.Host;
 using StatusStorageFactory = Ellavan.Spa.Sit.StatusStorage.Factory;
+using LogEventLevel = Ellavan.Spa.Common.Core.Logging.LogEventLevel;
+using IBackgroundTaskManager = Ellavan.Spa.Common.Core.Tasks.IBackgroundTaskManager;
 
 
 
@@ -46,7 +48,7 @@ namespace Ellavan.Spa.Services.SpaServiceHost
     /// Hosts the background task manager and builds two lazily filled sets of dependencies: the
     /// main one in InitializationData and the state-in-time one in SitInitializationData.
     /// </summary>
-    internal class ServiceHostProxy : HostProxy
+    internal partial class ServiceHostProxy : HostProxy
     {
         /// <summary>
         /// Holds the shared services for the host. Members set through Update are owned here:
@@ -290,13 +292,13 @@ namespace Ellavan.Spa.Services.SpaServiceHost
             /// Disposes the current value before storing the new one. Passing the same instance
             /// twice would dispose the instance that is then kept. A null destination is allowed.
             /// </summary>
-            private static void Update<T>(ref T destination, T source) where T : class, IDisposable
+            private static void Update<T>(ref T destination, T source) where T : class
             {
                 Dispose(destination);
                 destination = source;
             }
 
-            private static void Dispose<T>(T disposable) where T : class, IDisposable
+            private static void Dispose<T>(T disposable) where T : class
             {
                 (disposable as IDisposable)?.Dispose();
             }
@@ -451,7 +453,7 @@ namespace Ellavan.Spa.Services.SpaServiceHost
             // A factory supplied by the caller fully replaces the default builder below, and none
             // of these defaults are applied then.
             this.lazyInitializationData = new LazyWrapper<IInitializationData>(
-                initializationDataFactory ?? (() =>
+                initializationDataFactory ?? (Func<IInitializationData>)(() =>
                     {
                         // Each member is created only when it is still null, so values placed in
                         // initializationData earlier are kept. The order also matters: each step

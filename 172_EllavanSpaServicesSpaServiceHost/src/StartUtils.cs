@@ -10,6 +10,8 @@ using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Core;
 using Ellavan.Spa.Core.Configurations;
 using Ellavan.Spa.Services.SpaServiceHost.Configurations;
+using ConfigurationManager = System.Configuration.ConfigurationManager;
+using ProductConfigurationHelper = Ellavan.Spa.Common.Core.ProductConfigurationHelper;
 
 namespace Ellavan.Spa.Services.SpaServiceHost
 {

@@ -10,6 +10,7 @@ using Ellavan.Spa.Common.Core.Health;
 using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Core.Logging;
+using Nodes = Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes;
 
 namespace Ellavan.Spa.Services.SpaServiceHost
 {
@@ -30,7 +31,7 @@ namespace Ellavan.Spa.Services.SpaServiceHost
             _healthDataProvider = healthDataProvider;
             // Commands are expected under a node named after this machine, below the
             // data-collection command root.
-            _subscriptionPath = new[] { Nodes.CommandsRoot.Name, Nodes.CommandsRoot.ManagedObjectsDataCollectionCommand.Name, machineName }.BuildPath();
+            _subscriptionPath = NodeExtensions.BuildPath(Nodes.CommandsRoot.Name, Nodes.CommandsRoot.ManagedObjectsDataCollectionCommand.Name, machineName);
         }
         #endregion
 

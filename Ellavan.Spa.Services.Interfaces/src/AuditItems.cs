@@ -412,8 +412,12 @@ namespace Ellavan.Spa.Services.Interfaces
         [DataMember] public HashSet<WebAuditItem> Webs { get; set; } = new HashSet<WebAuditItem>();
         /// <summary>Days SharePoint keeps the site collection's audit log; 0 for none set.</summary>
         [DataMember] public int AuditLogTrimmingRetention { get; set; }
-        /// <summary>When the last event of the site collection was read.</summary>
-        [DataMember] public DateTime? LastEventTime { get; set; }
+        /// <summary>When the last content event of the site collection was read (MinValue: none yet).</summary>
+        [DataMember] public DateTime LastAuditEventTime { get; set; }
+        /// <summary>When the last security event of the site collection was read.</summary>
+        [DataMember] public DateTime LastSecurityEventTime { get; set; }
+        /// <summary>When the last view event of the site collection was read.</summary>
+        [DataMember] public DateTime LastViewEventTime { get; set; }
 
         public override IEnumerable<AuditItem> Children => Webs;
 
@@ -496,13 +500,17 @@ namespace Ellavan.Spa.Services.Interfaces
         public T NewValue { get; set; }
     }
 
-    /// <summary>Copies, on a merge, the properties of the other tree's item that the instance keeps (the last event time).</summary>
+    /// <summary>Copies, on a merge, the properties of the other tree's item that the instance keeps (the last event times).</summary>
     public class CustomPropertyMerger
     {
         public virtual void Merge(MonitoredAuditItem item, MonitoredAuditItem other)
         {
-            if (item is SiteAuditItem site && other is SiteAuditItem otherSite && otherSite.LastEventTime.HasValue)
-                site.LastEventTime = otherSite.LastEventTime;
+            if (item is SiteAuditItem site && other is SiteAuditItem otherSite)
+            {
+                site.LastAuditEventTime = otherSite.LastAuditEventTime;
+                site.LastSecurityEventTime = otherSite.LastSecurityEventTime;
+                site.LastViewEventTime = otherSite.LastViewEventTime;
+            }
         }
     }
 }

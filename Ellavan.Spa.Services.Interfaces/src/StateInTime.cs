@@ -21,7 +21,12 @@ namespace Ellavan.Spa.Services.Interfaces
         [EnumMember] Cancelled,
         [EnumMember] Faulted,
         /// <summary>The task finished and waits before it may run again.</summary>
-        [EnumMember] Backoff
+        [EnumMember] Backoff,
+        // The states 171's SitInstanceManager sets on its own collect task.
+        [EnumMember] Running,
+        [EnumMember] Waiting,
+        [EnumMember] Completed,
+        [EnumMember] Failed
     }
 
     /// <summary>The level of the last collect's status as the service host reports it.</summary>

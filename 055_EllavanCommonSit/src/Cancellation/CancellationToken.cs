@@ -25,5 +25,11 @@ namespace Ellavan.Common.Sit.Cancellation
         {
             token.ThrowIfCancellationRequested();
         }
+
+        // For 172: the Spa libraries (141) take this token in some places and the framework's in
+        // others (the base BackgroundTaskManager); the original had one type, so both convert.
+        public static implicit operator CancellationToken(System.Threading.CancellationToken token) => new CancellationToken(token);
+
+        public static implicit operator System.Threading.CancellationToken(CancellationToken token) => token == null ? System.Threading.CancellationToken.None : token.token;
     }
 }

@@ -38,6 +38,12 @@ namespace Ellavan.Spa.Common.Core.Tasks
         /// </summary>
         /// <param name="subject"><see cref="IHealthDataProvider"/> object instance.</param>
         /// <param name="owns">Indiccates whether to pass an ownership for wrapping instance to the new <see cref="HealthProviderProxy"/> instance.</param>
+        /// <summary>A proxy that does not own the provider (170, 171, 172 hand in a shared one).</summary>
+        public HealthProviderProxy(IHealthDataProvider subject)
+            : this(subject, false)
+        {
+        }
+
         public HealthProviderProxy(IHealthDataProvider subject, bool owns)
             : base((IDataSetWriter<LogEventInfo>)subject, owns)
         {

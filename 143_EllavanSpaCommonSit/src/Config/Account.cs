@@ -31,7 +31,11 @@ namespace Ellavan.Spa.Common.Sit.Config
 		public enum Type
 		{
 			UserCredentials,
-			ApplicationCredentials
+			ApplicationCredentials,
+			/// <summary>The SharePoint Online collector's name for user credentials (126).</summary>
+			UserName = UserCredentials,
+			/// <summary>The SharePoint Online collector's name for an application's id and client secret (126).</summary>
+			DataProcessor = ApplicationCredentials
 		}
 	}
 }

@@ -7,6 +7,12 @@ namespace Ellavan.Spa.Common.Sit.Config
 	{
 		NoLock,
 		MonitorLock,
-		MutextLock
+		MutextLock,
+		// The SharePoint Online container's (126) names for the locks above.
+		Idle = NoLock,
+		Locked = MonitorLock,
+		Instance = MutextLock,
+		// 126's common configuration default: no lock (the enum's default).
+		Default = NoLock
 	}
 }

@@ -15,7 +15,25 @@ namespace Ellavan.Spa.Common.Sit.Config
 			TeamCount = 0x10uL,
 			TotalFileSize = 0x20uL,
 			MFAEnabled = 0x40uL,
-			AllMetrics = 0x7FuL
+			AllMetrics = 0x7FuL,
+			// The SharePoint Online collector's (126) names for the metrics above and the Teams
+			// metrics it adds.
+			OwnersCount = OwnerUsers,
+			MembersCount = MemberUsers,
+			GuestUsersCount = GuestUsers,
+			Teams = TeamCount,
+			StorageUsed = TotalFileSize,
+			Guests = 0x80uL,
+			TeamDefChannel = 0x100uL,
+			TeamDefChannelGuests = 0x200uL,
+			PrivateChannels = 0x400uL,
+			SharedChannels = 0x800uL,
+			OneOnOneChatClassificationRefiners = 0x1000uL,
+			ChatClassificationRefiners = 0x2000uL,
+			PrivateChannelClassificationRefiners = 0x4000uL,
+			SharedChannelClassificationRefiners = 0x8000uL,
+			TeamClassificationRefiners = 0x10000uL,
+			All = 0x1FFFFuL
 		}
 
 		private readonly bool enabled;

@@ -15,6 +15,10 @@ namespace Ellavan.Spa.Common.Sit.Database
 		DeleteAicHosts,
 		Optimize,
 		Validate,
-		GetHistoricalSessions
+		GetHistoricalSessions,
+		/// <summary>A session import as a whole (the SharePoint Online container locks it instance-wide, 126).</summary>
+		SessionImport,
+		/// <summary>126's DatabaseFacade's name for DeleteAicHosts.</summary>
+		DeleteAicAicHost = DeleteAicHosts
 	}
 }

@@ -1,6 +1,7 @@
 using Common.Logging;
 using Ellavan.Spa.Common.Services;
 using Ellavan.Spa.Services.Interfaces;
+using Ellavan.Spa.Core.Audit;
 
 namespace Ellavan.Spa.Services.SpaServiceHost.Clients {
     /// <summary>
@@ -8,6 +9,12 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Clients {
     /// call reach the caller unchanged.
     /// </summary>
     internal class ConfigurationServiceClient : ClientBaseEx<IConfigurationService>, IConfigurationService {
+        /// <summary>The endpoint comes from the instance program's configuration file (ServiceClientFactory).</summary>
+        public ConfigurationServiceClient(System.Configuration.Configuration configuration)
+            : base(configuration)
+        {
+        }
+
         public ConfigurationServiceClient()
         {
 

@@ -6,6 +6,12 @@ using Ellavan.Spa.Services.Interfaces;
 
 namespace Ellavan.Spa.Services.SpaServiceHost.Clients {
     internal class HealthServiceClient : ClientBaseEx<IHealthService>, IHealthService {
+        /// <summary>The endpoint comes from the instance program's configuration file (ServiceClientFactory).</summary>
+        public HealthServiceClient(System.Configuration.Configuration configuration)
+            : base(configuration)
+        {
+        }
+
 		public IDictionary<LogEventLevel, uint> GetLogEventsSummary()
 		{
 			return Channel.GetLogEventsSummary();

@@ -1,5 +1,5 @@
 using Ellavan.Spa.Common;
-using Ellavan.Spa.Common.Utils.ImportExport;
+// using Ellavan.Spa.Common.Utils.ImportExport; -- nothing of it is used here, and Ellavan.Spa.Common.Utils is a class in this build, so the namespace cannot stand beside it.
 using System.Configuration;
 
 using Ellavan.Spa.Common.Services;

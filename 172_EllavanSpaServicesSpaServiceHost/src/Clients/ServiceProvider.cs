@@ -10,11 +10,11 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Clients
     /// through the policy interface gets the same wrapper as a direct call.
     /// </summary>
     internal sealed class ServiceProvider : IServiceProvider,
-        Ellavan.Spa.Common.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IConfigurationService>>,
-        Ellavan.Spa.Common.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.ITaskService>>,
-        Ellavan.Spa.Common.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IHealthService>>,
-        Ellavan.Spa.Common.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IStateInTimeService>>,
-        Ellavan.Spa.Common.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IStatisticsCollectorService>>,
+        Ellavan.Common.Sit.CreationPolicy.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IConfigurationService>>,
+        Ellavan.Common.Sit.CreationPolicy.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.ITaskService>>,
+        Ellavan.Common.Sit.CreationPolicy.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IHealthService>>,
+        Ellavan.Common.Sit.CreationPolicy.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IStateInTimeService>>,
+        Ellavan.Common.Sit.CreationPolicy.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IStatisticsCollectorService>>,
         IDisposable
     {
         /// <summary>
@@ -30,7 +30,7 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Clients
         /// Starts as CancellationToken.None. Each Get method reads the current value, so a token
         /// assigned later affects only wrappers created after the assignment.
         /// </summary>
-        private Ellavan.Spa.Common.CancellationToken cancellationToken = Ellavan.Spa.Common.CancellationToken.None;
+        private Ellavan.Common.Sit.Cancellation.CancellationToken cancellationToken = Ellavan.Common.Sit.Cancellation.CancellationToken.None;
 
         public ServiceProvider(String assemblyLocation)
         {
@@ -43,7 +43,7 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Clients
             set => this.servicePingConfiguration = value;
         }
 
-        public Ellavan.Spa.Common.CancellationToken CancellationToken
+        public Ellavan.Common.Sit.Cancellation.CancellationToken CancellationToken
         {
             get => this.cancellationToken;
             set => this.cancellationToken = value;
@@ -128,19 +128,19 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Clients
         /// paths identical when changing how wrappers are built.
         /// </summary>
         Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IConfigurationService>
-            Ellavan.Spa.Common.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IConfigurationService>>.Create()
+            Ellavan.Common.Sit.CreationPolicy.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IConfigurationService>>.Create()
         {
             return this.GetConfigurationService();
         }
 
         Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.ITaskService>
-            Ellavan.Spa.Common.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.ITaskService>>.Create()
+            Ellavan.Common.Sit.CreationPolicy.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.ITaskService>>.Create()
         {
             return this.GetTaskService();
         }
 
         Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IHealthService>
-            Ellavan.Spa.Common.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IHealthService>>.Create()
+            Ellavan.Common.Sit.CreationPolicy.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IHealthService>>.Create()
         {
             return this.GetHealthService();
         }
@@ -162,13 +162,13 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Clients
         public void Dispose() { }
 
         Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IStateInTimeService>
-            Ellavan.Spa.Common.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IStateInTimeService>>.Create()
+            Ellavan.Common.Sit.CreationPolicy.ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IStateInTimeService>>.Create()
         {
             return this.GetStateInTimeService();
         }
 
         Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IStatisticsCollectorService>
-            Ellavan.Spa.Common.
+            Ellavan.Common.Sit.CreationPolicy.
             ICreationPolicy<Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.Spa.Services.Interfaces.IStatisticsCollectorService>>.
             Create()
         {

@@ -16,6 +16,12 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Clients
         , Ellavan.Spa.Services.Interfaces.IStateInTimeService
         , IPingService
     {
+        /// <summary>The endpoint comes from the instance program's configuration file (ServiceClientFactory).</summary>
+        public StateInTimeServiceClient(System.Configuration.Configuration configuration)
+            : base(configuration)
+        {
+        }
+
         private static readonly ILog Logger = LogManager.GetCurrentClassLogger();
 
         /// <summary>

@@ -10,6 +10,12 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Clients
     /// </summary>
     internal class StatisticsCollectorServiceClient : Ellavan.Spa.Common.Services.ClientBaseEx<IStatisticsCollectorService>, IStatisticsCollectorService, IPingService
     {
+        /// <summary>The endpoint comes from the instance program's configuration file (ServiceClientFactory).</summary>
+        public StatisticsCollectorServiceClient(System.Configuration.Configuration configuration)
+            : base(configuration)
+        {
+        }
+
         public void StartCollect(Guid sessionId)
         {
             Channel.StartCollect(sessionId);

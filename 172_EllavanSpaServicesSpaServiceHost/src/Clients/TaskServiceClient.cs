@@ -1,6 +1,7 @@
 using System;
 
 using Common.Logging;
+using ChangeSummaryReportParameters = Ellavan.Spa.Common.Core.Tasks.ChangeSummaryReportParameters;
 using Ellavan.Spa.Common.Services;
 
 using Ellavan.Spa.Services.Interfaces;
@@ -12,6 +13,12 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Clients
             , ITaskService
             , IPingService
     {
+        /// <summary>The endpoint comes from the instance program's configuration file (ServiceClientFactory).</summary>
+        public TaskServiceClient(System.Configuration.Configuration configuration)
+            : base(configuration)
+        {
+        }
+
         private static readonly ILog Logger = LogManager.GetCurrentClassLogger();
 
         public ChangeSummaryReportParameters ScheduleDefaultDataCollectionTask(TimeSpan taskDelay, bool generateReport)

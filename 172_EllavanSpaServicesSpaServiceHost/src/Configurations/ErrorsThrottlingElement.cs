@@ -4,6 +4,11 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Configurations
 {
     internal class ErrorsThrottlingElement : ConfigurationElement
     {
+        /// <summary>The configuration system creates the element through this one (it was lost).</summary>
+        public ErrorsThrottlingElement()
+        {
+        }
+
         public ErrorsThrottlingElement(int throttlingInterval)
         {
             this.ThrottlingInterval = throttlingInterval;

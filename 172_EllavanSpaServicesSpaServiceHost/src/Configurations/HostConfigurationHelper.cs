@@ -6,13 +6,13 @@ using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core.Configurations;
 using Ellavan.Spa.Common.Core.Configurations.Nodes;
 using Ellavan.Spa.Core.Common.Configurations.Nodes;
-using Ellavan.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
+using static Ellavan.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
 
-using CollectorItemNode2 = Ellavan.Spa.Core.Common.Configurations.Nodes.CollectorItemNode2;
-using CollectorNode2 = Ellavan.Spa.Core.Common.Configurations.Nodes.CollectorNode2;
-using ConfigurationHelper = Ellavan.Spa.Core.Common.Configurations.ConfigurationHelper;
-using IManagedObjectNode = Ellavan.Spa.Core.Common.Configurations.Nodes.IManagedObjectNode;
-using ManagedObjectNode2 = Ellavan.Spa.Core.Common.Configurations.Nodes.ManagedObjectNode2;
+using CollectorItemNode2 = Ellavan.Spa.Common.Core.Configurations.Nodes.CollectorItemNode2;
+using CollectorNode2 = Ellavan.Spa.Common.Core.Configurations.Nodes.CollectorNode2;
+using ConfigurationHelper = Ellavan.Spa.Common.Core.Configurations.ConfigurationHelper;
+using IManagedObjectNode = Ellavan.Spa.Common.Core.Configurations.Nodes.IManagedObjectNode;
+using ManagedObjectNode2 = Ellavan.Spa.Common.Core.Configurations.Nodes.ManagedObjectNode2;
 
 namespace Ellavan.Spa.Services.SpaServiceHost.Configurations
 {

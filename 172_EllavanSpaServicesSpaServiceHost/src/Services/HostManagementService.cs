@@ -3,11 +3,12 @@ using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using Ellavan.Spa.Common;
+using Ellavan.Spa.Common.Wcf;
 using Ellavan.Spa.Services.SpaServiceHost.HostManagement;
 
 namespace Ellavan.Spa.Services.SpaServiceHost.Services
 {
-	internal class HostManagementService : ServiceHost
+	internal class HostManagementService : System.ServiceModel.ServiceHost
 	{
 		public HostManagementService(HostManagementParams param) : base(typeof(HostManagement.HostManagement))
 		{

@@ -32,7 +32,7 @@ using Ellavan.Spa.Services.Interfaces;
 using Ellavan.Spa.Services.SpaServiceHost.Clients;
 using Ellavan.Spa.Services.SpaServiceHost.Configurations;
 using ConfigurationHelper = Ellavan.Spa.Common.Core.Configurations.ConfigurationHelper;
-using IManagedObjectNode = Ellavan.Spa.Core.Common.Configurations.Nodes.IManagedObjectNode;
+using IManagedObjectNode = Ellavan.Spa.Common.Core.Configurations.Nodes.IManagedObjectNode;
 using IServiceProvider = Ellavan.Spa.Services.SpaServiceHost.Clients.IServiceProvider;
 using LogEventLevel = Ellavan.Spa.Common.Core.Logging.LogEventLevel;
 using ServiceLogEventLevel = Ellavan.Spa.Services.Interfaces.LogEventLevel;
@@ -250,7 +250,16 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Services
 			{
 				ActionHelper.ExecuteNoThrowAction(() =>
 					{
-						reportedLogLevels = SendDefaultDataCollectionReports(changeSummaryParameters, emailReportType, recipients, collectWorkstations, tempFolder);
+						// The report data of the hosts is read here and released after the send.
+						var reportDataContainers = GetChangeSummaryData(changeSummaryParameters);
+						try
+						{
+							reportedLogLevels = SendDefaultDataCollectionReports(reportDataContainers, collectWorkstations, recipients, emailReportType, tempFolder);
+						}
+						finally
+						{
+							Utils.Dispose(reportDataContainers, false);
+						}
 						return;
 					}, ex => LogUnexpectedExceptionToAppLog(ex, "Can't send change summary report")
 					, typeof(OperationCanceledException));

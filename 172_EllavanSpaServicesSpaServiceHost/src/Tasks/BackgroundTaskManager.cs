@@ -36,11 +36,14 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Tasks
 	using Ellavan.Spa.Services.SpaServiceHost.Services;
 	using Ellavan.Spa.Sit;
 	using ServiceTaskStatus = Ellavan.Spa.Services.Interfaces.TaskStatus;
+	using ProductConfigurationHelper = Ellavan.Spa.Core.ProductConfigurationHelper;
+	using ConfigurationManager = Ellavan.Spa.Core.Configurations.ConfigurationManager;
+	using AuditedSystems = Ellavan.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
 
 	/// <summary>
 	/// Represents a host background task manager.
 	/// </summary>
-	internal sealed class BackgroundTaskManager : Common.Core.Tasks.BackgroundTaskManager, IBackgroundTaskManager, IDisposable
+	internal sealed partial class BackgroundTaskManager : Common.Core.Tasks.BackgroundTaskManager, IBackgroundTaskManager, IDisposable
 	{
 		private static readonly global::Common.Logging.ILog Log = global::Common.Logging.LogManager.GetCurrentClassLogger();
 

@@ -42,8 +42,9 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Tasks
             _healthStorage = healthStorage;
             _eventWriter = eventWriter;
             _lockPolicy = lockPolicy;
-            _itemHealthProviders = new ConcurrentDictionary<HostItemKey, HealthProviderProxy>(threadingModel.CreateLockObject());
-            _containerHealthProviders = new ConcurrentDictionary<string, HealthProviderProxy>(threadingModel.CreateLockObject());
+            // The framework dictionary is thread-safe itself and takes no lock object (threadingModel.CreateLockObject()).
+            _itemHealthProviders = new ConcurrentDictionary<HostItemKey, HealthProviderProxy>();
+            _containerHealthProviders = new ConcurrentDictionary<string, HealthProviderProxy>();
         }
 
         public IConfigurationRootNode ConfigurationRootNode

@@ -50,12 +50,16 @@ namespace Ellavan.Spa.Core.Audit
             if (farm == null)
                 return result;
             foreach (var pair in farm.ToList().Sites.Where(_ => _.Value.IsAudited()))
-                result.Add(CreateFilter(pair.Key, pair.Value.LastEventTime ?? DateTime.MinValue));
+                result.Add(CreateFilter(pair.Key, GetLastEventTime(pair.Value)));
             return result;
         }
 
-        /// <summary>Reads and hands on the events of the filter; true in isConfigurationChanged when the last event time moved.</summary>
-        public void StoreEvents(TFilter filter, ref bool isConfigurationChanged)
+        /// <summary>
+        /// Reads and hands on the events of the filter; true in isConfigurationChanged when the last
+        /// event time moved. Returns true once the filter's events are stored (171 StoreEventsTask
+        /// folds it into its collected flag).
+        /// </summary>
+        public bool StoreEvents(TFilter filter, ref bool isConfigurationChanged)
         {
             if (filter == null)
                 throw new ArgumentNullException(nameof(filter));
@@ -64,10 +68,11 @@ namespace Ellavan.Spa.Core.Audit
             using (var dataService = DataServiceFactory.Create().Create())
                 events = ReadEvents(dataService.Get(), filter).ToList();
             if (events.Count == 0)
-                return;
+                return true;
             WriteEvents(events);
             var last = events.Max(GetOccurred);
             isConfigurationChanged |= Configuration.ExecuteWithLock(() => SetLastEventTime(filter.SiteKey, last));
+            return true;
         }
 
         protected abstract TFilter CreateFilter(SiteKey siteKey, DateTime startTime);
@@ -81,11 +86,16 @@ namespace Ellavan.Spa.Core.Audit
         private bool SetLastEventTime(SiteKey siteKey, DateTime last)
         {
             var site = Configuration.AuditConfiguration.MonitoredConfiguration.Farm?.ToList().Sites.TryGetValue(siteKey, null);
-            if (site == null || (site.LastEventTime.HasValue && site.LastEventTime.Value >= last))
+            if (site == null || GetLastEventTime(site) >= last)
                 return false;
-            site.LastEventTime = last;
+            SetLastEventTime(site, last);
             return true;
         }
+
+        /// <summary>The last read event time of this kind of events; each kind keeps its own.</summary>
+        protected abstract DateTime GetLastEventTime(SiteAuditItem site);
+
+        protected abstract void SetLastEventTime(SiteAuditItem site, DateTime last);
     }
 
     /// <summary>The content events, handed to the event processor.</summary>
@@ -102,6 +112,10 @@ namespace Ellavan.Spa.Core.Audit
         public override bool IsCollectEventEnabled() => Configuration.ExecuteWithLock(() => Configuration.CommonConfiguration.AuditContentEvents);
 
         protected override AuditEventFilter CreateFilter(SiteKey siteKey, DateTime startTime) => new AuditEventFilter { SiteKey = siteKey, StartTime = startTime };
+
+        protected override DateTime GetLastEventTime(SiteAuditItem site) => site.LastAuditEventTime;
+
+        protected override void SetLastEventTime(SiteAuditItem site, DateTime last) => site.LastAuditEventTime = last;
 
         protected override IEnumerable<Event> ReadEvents(ISharePointDataService dataService, AuditEventFilter filter) => dataService.GetAuditEvents(filter)?.Events ?? Enumerable.Empty<Event>();
 
@@ -128,6 +142,10 @@ namespace Ellavan.Spa.Core.Audit
         public override bool IsCollectEventEnabled() => Configuration.ExecuteWithLock(() => Configuration.CommonConfiguration.AuditSecurityEvents);
 
         protected override SecurityEventFilter CreateFilter(SiteKey siteKey, DateTime startTime) => new SecurityEventFilter { SiteKey = siteKey, StartTime = startTime };
+
+        protected override DateTime GetLastEventTime(SiteAuditItem site) => site.LastSecurityEventTime;
+
+        protected override void SetLastEventTime(SiteAuditItem site, DateTime last) => site.LastSecurityEventTime = last;
 
         protected override IEnumerable<SecurityEvent> ReadEvents(ISharePointDataService dataService, SecurityEventFilter filter) => dataService.GetSecurityEvents(filter)?.Events ?? Enumerable.Empty<SecurityEvent>();
 
@@ -158,6 +176,10 @@ namespace Ellavan.Spa.Core.Audit
 
         /// <summary>A site collection first read for views starts now (its older views are not collected).</summary>
         protected override ViewEventFilter CreateFilter(SiteKey siteKey, DateTime startTime) => new ViewEventFilter { SiteKey = siteKey, StartTime = startTime == DateTime.MinValue ? dateTimeProvider.Now : startTime };
+
+        protected override DateTime GetLastEventTime(SiteAuditItem site) => site.LastViewEventTime;
+
+        protected override void SetLastEventTime(SiteAuditItem site, DateTime last) => site.LastViewEventTime = last;
 
         protected override IEnumerable<ViewEvent> ReadEvents(ISharePointDataService dataService, ViewEventFilter filter) => dataService.GetViewEvents(filter)?.Events ?? Enumerable.Empty<ViewEvent>();
 

@@ -110,5 +110,11 @@ namespace Ellavan.Spa.Core
         {
             return Ellavan.Spa.Common.Core.ProductConfigurationHelper.GetManagedObjectsConfigurationPath(ProductInfo.Get());
         }
+
+        /// <summary>The product's installation folder, read under its root registry key (171 ServiceHostProxy, BackgroundTaskManager).</summary>
+        public static string GetProductInstallationPath()
+        {
+            return Ellavan.Spa.Common.Core.ProductConfigurationHelper.GetProductInstallationPath(Ellavan.Spa.Common.Core.ProductConfigurationHelper.GetProductRootRegistryKey());
+        }
     }
 }

@@ -9,6 +9,11 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
     {
         private DateTime _lastDataCollectionTime;
 
+        /// <summary>A new status (172 BackgroundTaskManager sets its fields).</summary>
+        public DefaultDataCollectionCollectorStatus()
+        {
+        }
+
         /// <summary>
         /// Copy constructor used by Clone; other must not be null.
         /// </summary>

@@ -14,6 +14,9 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
         StopInProgress,
 	    Completed,
 	    CompletedPartially,
-		Failed
+		Failed,
+        // The item states the on-premises host (172 BackgroundTaskManager) reports by name.
+        Running,
+        Error
     }
 }

@@ -88,6 +88,15 @@ namespace Ellavan.Spa.Common.Core.Reports.Email
 			}
 		}
 
+		/// <summary>With the product's own e-mail notification client (172 TaskService).</summary>
+		public EmailReportHelper(IEnumerable<string> recipients, string managedObject, string computerName,
+			string tempDirectory, ILicenseManager licenseManager, IProductInfo productInfo, string attachmentName,
+			CancellationToken cancellationToken)
+			: this(recipients, managedObject, computerName, tempDirectory, licenseManager, productInfo, attachmentName,
+				new EmailClientFactory(), cancellationToken)
+		{
+		}
+
 		public EmailReportHelper(IEnumerable<string> recipients, string managedObject, string computerName,
 			string tempDirectory, ILicenseManager licenseManager, IProductInfo productInfo, string attachmentName,
 			ICreationPolicy<IEmailNotificationClient> clientFactory, CancellationToken cancellationToken)

@@ -98,6 +98,15 @@ namespace Ellavan.Spa.Common.Sit.Config.Provider
 		private CommonConfiguration commonConfiguration;
 		private System.Collections.Generic.Dictionary<Guid, ContainerConfiguration> containerConfigurations;
 
+		/// <summary>
+		/// Lost from the file; written from its caller (126's container process, which logs only
+		/// its own container): the cache that compares and logs the target container alone.
+		/// </summary>
+		public ConfigurationProviderCache(IConfigurationProvider configurationProvider, ILog log, Guid targetGuid)
+			: this(configurationProvider, log, true, targetGuid)
+		{
+		}
+
 		private ConfigurationProviderCache(
 			IConfigurationProvider configurationProvider,
 			ILog log,

@@ -21,6 +21,15 @@ namespace Ellavan.Spa.Common.Sit.Database.DatabaseMaintainer
 
         private readonly Dictionary<KeyValuePair, DateTime> storage;
 
+        /// <summary>
+        /// Lost from the file; written from GetStorageMinAge, which nothing else reads, and its
+        /// caller (126's container proxy): entries are kept for the storage's maximum age.
+        /// </summary>
+        public InMemoryDatabaseMaintainer(ILog logger)
+            : this(logger, GetStorageMinAge())
+        {
+        }
+
         public InMemoryDatabaseMaintainer(ILog logger, TimeSpan storageMinAge)
         {
             this.logger = logger ?? throw new ArgumentNullException(nameof(logger));

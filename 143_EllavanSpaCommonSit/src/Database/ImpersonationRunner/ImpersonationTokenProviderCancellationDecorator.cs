@@ -13,6 +13,12 @@ namespace Ellavan.Spa.Common.Sit.Database.ImpersonationRunner
             this.target = target;
         }
 
+        /// <summary>The SharePoint Online container's form (126): the impersonation cache itself.</summary>
+        public ImpersonationTokenProviderCancellationDecorator(ImpersonationCache impersonationCache)
+            : this(new ImpersonationCacheTokenProvider(impersonationCache))
+        {
+        }
+
         /// <summary>
         /// Only disposal of the wrapped provider is remapped; all other exceptions pass through
         /// unchanged.

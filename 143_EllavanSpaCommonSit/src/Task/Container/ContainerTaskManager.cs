@@ -87,6 +87,21 @@ namespace Ellavan.Spa.Common.Sit.Task.Container
 			CollectTeams = 24,
 			UploadZeroSnapshotToTeamsDb = 25,
 			UploadZeroSnapshotToEntraIdDb = 26,
+
+			// Named by the SharePoint Online container tasks (126); numbered after the last one.
+			UploadToSitSession = 27,
+			UploadToAicSession = 28,
+			UploadToAicDb = 29,
+			UpdateIxdevoDataContinuous = 30,
+			// The status contexts of 126's ClearSessions, CollectFailedItems, CollectIxdevoData and
+			// CreateTeamsReport tasks.
+			ClearSession = 31,
+			CollectFailed = 32,
+			OnContainerCollectIxdevoData = 33,
+			OnContainerCollectData = 34,
+			RemovingOldAicSessions = 35,
+			UploadToAic = 36,
+			CollectTeamsReportContext = 37,
 		}
 
 		public interface IParameters

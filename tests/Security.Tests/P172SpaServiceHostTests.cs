@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Ellavan.AuditCore;
+using Xunit;
+using CapturingAdapter = Common.Logging.Simple.CapturingLoggerFactoryAdapter;
+using LogManager = Common.Logging.LogManager;
+
+namespace Security.Tests
+{
+    // The SPA services host (172) on a store made here: the configuration root, the Spa collector's
+    // command folder; data collection commands are stored after it has started.
+    [Collection("AuditCoreData")]
+    public class P172SpaServiceHostTests : AuditCoreTestBase
+    {
+        private const string CommandFolder = @"\Commands\ManagedObjectsDataCollectionCommand\SpaCollector";
+
+        private void Seed()
+        {
+            var server = ConfigServerFactory.GetInstance();
+            foreach (var path in new[] { @"\EllavanAuditor\CommonSettings", @"\EllavanAuditor\ManagedObjects", @"\AuditedSystemsAccountsCache", @"\Statuses\ManagedObjectsDataCollectionStatus", @"\AuditArchive", CommandFolder })
+                server.Store(ACNodeFactory.CreateNode(path), EnumStoreMode.CreateAll);
+        }
+
+        private static void StoreCommand(string folder, string name, string nodeType = "DataCollectionCommand")
+        {
+            ConfigServerFactory.GetInstance().Store(ACNodeFactory.CreateNode(folder + "\\" + name, nodeType), EnumStoreMode.CreateAll);
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                Thread.Sleep(100);
+            return condition();
+        }
+
+        // Console mode's start (Program.HostStartupAsConsole): the host proxy on the host configuration
+        // file opens the background task manager, which subscribes to the collector's commands; a
+        // command stored afterwards is received and its container's data collection scheduled.
+        [Fact]
+        public void Open_ACommandStoredAfterwardsSchedulesItsContainersCollection()
+        {
+            Seed();
+            var capture = new CapturingAdapter();
+            var previous = LogManager.Adapter;
+            LogManager.Adapter = capture;
+            var hostFile = Path.Combine(DataFolder, "HostConfiguration.json");
+            var hostConfigurationManager = Ellavan.Spa.Core.Configurations.HostConfigurationManagerFactory.Create(hostFile, new Ellavan.Common.Sit.LockPolicy.NoLockPolicy());
+            hostConfigurationManager.Create();
+            var cancellation = new Ellavan.Common.Sit.Cancellation.CancellationTokenSource();
+            try
+            {
+                using (var proxy = new Ellavan.Spa.Services.SpaServiceHost.ServiceHostProxy(hostConfigurationManager,
+                    Ellavan.Spa.Services.SpaServiceHost.StartUtils.GetEventLogFactory(TimeSpan.FromHours(1)),
+                    Ellavan.Spa.Services.SpaServiceHost.StartUtils.GetSitEventLogFactory(),
+                    new Ellavan.Spa.Common.Configurations.ServicePingConfiguration { Attempts = 1, SleepTimeout = 10 },
+                    null, TimeSpan.FromSeconds(5), cancellation.Token))
+                {
+                    proxy.Open();
+                    Func<string, bool> logged = text => capture.LoggerEvents.Any(e => Convert.ToString(e.MessageObject).Contains(text));
+                    Assert.True(WaitFor(() => logged(@"creating subscription to path [" + CommandFolder + "]")));
+
+                    var container = Guid.NewGuid().ToString();
+                    StoreCommand(CommandFolder, container);
+
+                    Assert.True(WaitFor(() => logged("Command received to collect default data from container '" + container + "'")));
+                    Assert.True(WaitFor(() => logged("Schedule a default data collection task with timeout '00:00:00' for container '" + container + "'")));
+                    cancellation.Cancel();
+                    proxy.Close(TimeSpan.FromSeconds(30));
+                }
+            }
+            finally
+            {
+                LogManager.Adapter = previous;
+            }
+        }
+
+        // The command host hears only the commands under its collector's folder, and only new leaves
+        // in it: a command for another collector does not reach it.
+        [Fact]
+        public void TaskServiceHost_ReceivesOnlyItsCollectorsCommands()
+        {
+            Seed();
+            StoreCommand(@"\Commands\ManagedObjectsDataCollectionCommand", "OtherCollector", string.Empty);
+            var received = new List<string>();
+            using (var host = new Ellavan.Spa.Services.SpaServiceHost.TaskServiceHost(ConfigSubscriptionsMgrFactory.GetInstance(), null, "SpaCollector"))
+            {
+                host.CommandReceived += (s, e) => { lock (received) received.Add(e.Node.Name); };
+                host.Open();
+                StoreCommand(@"\Commands\ManagedObjectsDataCollectionCommand\OtherCollector", "plan-a");
+                StoreCommand(CommandFolder, "plan-b");
+
+                Assert.True(WaitFor(() => { lock (received) return received.Contains("plan-b"); }));
+                Thread.Sleep(500);
+                lock (received)
+                    Assert.Equal(new[] { "plan-b" }, received);
+            }
+        }
+    }
+}
