@@ -19,6 +19,11 @@ namespace Ellavan.Common.Compression
         /// <summary>
         /// Indicate output stream is compressing and adding to a zip file
         /// </summary>
-        CompressAddInZip
+        CompressAddInZip,
+
+        // The SharePoint Online snapshot archive's names (126): a new archive is written with
+        // Create, an existing one is added to with Update.
+        Create = Compress,
+        Update = CompressAddInZip
     }
 }

@@ -7,6 +7,7 @@ using Ellavan.Common.AzureAd;
 using Ellavan.Common.AzureApi;
 using Ellavan.Common.AzureApi.CloudAuthentification;
 using Ellavan.O365.Spa.AzureApi;
+using CloudConnection = Ellavan.O365.Spa.AzureApi.CloudConnection;
 using Ellavan.O365.Spa.Core.Common;
 using Ellavan.O365.Spa.Core.Configurations.Interfaces;
 using Ellavan.O365.Spa.Core.Services;
@@ -146,7 +147,7 @@ namespace Ellavan.O365.Spa.Sit.Collect
     }
 
     public static CloudConnection CreateConnection(IAuthenticatedClient authenticatedWebClient, SnapshotType type, CollectConfiguration config,
-      ApiEndpointConfig endpointConfig, ICertificate certificate)
+      ApiEndpointConfig endpointConfig, ICertificate certificate = null)
     {
       var connectInfo = config.ConnectInfo;
       var requestConfig = config.RequestConfiguration;

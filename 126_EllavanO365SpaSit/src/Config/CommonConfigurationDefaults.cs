@@ -16,18 +16,17 @@ namespace Ellavan.O365.Spa.Sit.Config
         /// </summary>
         private static readonly CommonConfiguration s_Pattern =
             new CommonConfiguration(
-                lockStatus: LockStatus.Default,
-                certificates: new Dictionary<string, CertLocation>(),
-                timeouts:
+                LockStatus.Default,
+                new Dictionary<string, CertLocation>(),
                 new Timeouts(
                     TimeSpan.FromSeconds(10),
                     TimeSpan.FromHours(3),
                     TimeSpan.FromDays(1),
                     TimeSpan.FromDays(3),
                     TimeSpan.FromSeconds(10)),
-                remoteStorage: null,
-                riskAssessment: new RiskAssessmentConfiguration(new RiskAssessmentProxySettings(10, 60, 60, 60)),
-                usageStatistics: new UsageStatisticsConfiguration(
+                null,
+                new RiskAssessmentConfiguration(new RiskAssessmentProxySettings(10, 60, 60, 60)),
+                new UsageStatisticsConfiguration(
                     false, 
                     TimeSpan.FromDays(7), // Interval in which statistics should be collected and sent
                     UsageStatisticsConfiguration.TeamsMetrics.OneOnOneChatClassificationRefiners | UsageStatisticsConfiguration.TeamsMetrics.ChatClassificationRefiners | UsageStatisticsConfiguration.TeamsMetrics.PrivateChannelClassificationRefiners | UsageStatisticsConfiguration.TeamsMetrics.SharedChannelClassificationRefiners | UsageStatisticsConfiguration.TeamsMetrics.TeamClassificationRefiners) // List of Teams metrics that should be collected

@@ -1,6 +1,6 @@
 using Ellavan.O365.Spa.Core;
-using Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
-using Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.Root.CollectorsSettings;
+using static Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
+using static Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.Root.CollectorsSettings;
 using Ellavan.Spa.Common.Sit.Config.Extractor;
 
 namespace Ellavan.O365.Spa.Sit.Config

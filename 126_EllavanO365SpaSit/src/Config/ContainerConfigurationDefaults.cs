@@ -14,19 +14,20 @@ namespace Ellavan.O365.Spa.Sit.Config
         private static readonly ContainerConfiguration s_Pattern;
         static ContainerConfigurationDefaults()
         {
-            // The item map starts empty, and maintenance mode and report settings start null, so
-            // they come only from read configuration.
+            // The item map starts empty, and the id, name and report settings start null, so
+            // they come only from read configuration. (The arguments are given by position: the
+            // names this call had belonged to another form of ContainerConfiguration.)
             s_Pattern =
                 new ContainerConfiguration
                 (
-                    maintenanceMode: null,
-                    spIdentifierMappingFileName: null,
-                    isUserLicensingReportRequired: true,
-                    canAutoDeactivateLicense: false,
-                    isLicenseUsageSamplingRequired: false,
-                    hourlyCollectSettings: new CollectSettings(TimeSpan.FromHours(24), TimeSpan.FromHours(4)),
-                    dailyCollectSettings: new CollectSettings(TimeSpan.FromHours(24), TimeSpan.FromHours(6)),
-                    databaseSettings: new DatabaseSettings(
+                    null,
+                    null,
+                    true,
+                    false,
+                    false,
+                    new CollectSettings(TimeSpan.FromHours(24), TimeSpan.FromHours(4)),
+                    new CollectSettings(TimeSpan.FromHours(24), TimeSpan.FromHours(6)),
+                    new DatabaseSettings(
                         100000,
                         10,
                         2,
@@ -40,7 +41,7 @@ namespace Ellavan.O365.Spa.Sit.Config
                             new DeadlockRetryConfiguration(5, TimeSpan.FromSeconds(1)),
                             new DeadlockRetryConfiguration(5, TimeSpan.FromSeconds(1)))
                     ),
-                    timeouts: new ContainerTimeouts(
+                    new ContainerTimeouts(
                         TimeSpan.FromSeconds(10),
                         TimeSpan.FromMinutes(10),
                         TimeSpan.FromMinutes(60),
@@ -51,8 +52,8 @@ namespace Ellavan.O365.Spa.Sit.Config
                         TimeSpan.FromDays(3),
                         TimeSpan.FromMinutes(10),
                         TimeSpan.FromMinutes(5)),                    
-                    hourlyReportSettings: null,
-                    dailyReportSettings: null,
+                    null,
+                    null,
                     new AicContainerTimeouts(
                         TimeSpan.FromDays(3),
                         TimeSpan.FromMinutes(10),

@@ -2,6 +2,7 @@ using System;
 using Ellavan.Common.SitLib.Upload.Importer;
 using Ellavan.O365.Spa.Core.Configurations;
 using Ellavan.O365.Spa.Core.Configurations.Nodes;
+using IManagedObjectNode = Ellavan.O365.Spa.Core.Configurations.Nodes.IManagedObjectNode;
 using Ellavan.O365.Spa.DataClassification;
 using Ellavan.O365.Spa.Sit.Collect.Manager;
 using Ellavan.O365.Spa.Sit.Status;

@@ -53,6 +53,7 @@ using Ellavan.O365.Spa.DcLib.Storage;
 using Ellavan.O365.Spa.Sit.Container.CreateTeamsReport;
 using Ellavan.O365.Spa.Sit.Container.CollectAic;
 using Ellavan.O365.Spa.Sit.Container.CollectIxdevoData;
+using HostConfigurationHelper = Ellavan.O365.Spa.Core.Configurations.HostConfigurationHelper;
 
 namespace Ellavan.O365.Spa.Sit.Container
 {

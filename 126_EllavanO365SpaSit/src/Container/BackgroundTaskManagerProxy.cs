@@ -68,6 +68,9 @@ using Ellavan.Spa.Common.Sit.UI;
 using CatalogFactory = Ellavan.Spa.Common.Sit.Catalog.Factory;
 using PersistentCollectionsFactory = Ellavan.Spa.Common.Data.PersistentCollections.Factory;
 using StorageAccessorsFactory = Ellavan.Spa.Common.Core.StorageAccessors.Factory;
+using ContainerConfiguration = Ellavan.Spa.Common.Sit.Config.ContainerConfiguration;
+using Timeouts = Ellavan.Spa.Common.Sit.Database.Timeouts;
+using RaMetricsAggregator = Ellavan.O365.Spa.Sit.RiskAssessmentService.RaMetricsAggregator;
 
 namespace Ellavan.O365.Spa.Sit.Container
 {
@@ -220,6 +223,15 @@ namespace Ellavan.O365.Spa.Sit.Container
             // The inner manager starts only after the field is assigned, so Collect calls made
             // from its work already see the instance.
             _containerBackgroundTaskManager.Start();
+        }
+
+        /// <summary>
+        /// Lost from the file; written from StartTaskCore (as in 147's container proxy): the
+        /// manager built there is stopped within the timeout (nothing to stop before start).
+        /// </summary>
+        protected override void StopTaskCore(TimeSpan timeout)
+        {
+            _containerBackgroundTaskManager?.Stop(timeout);
         }
 
         private void OnContainerBackgroundTaskManagerOnZeroSessionUploadedToDatabase(object sender, EventArgs e)

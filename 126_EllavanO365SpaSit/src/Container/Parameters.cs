@@ -4,6 +4,8 @@ using Ellavan.AuditCore;
 using Ellavan.Common.SitLib.Upload.Importer;
 using Ellavan.O365.Spa.Core.Configurations;
 using Ellavan.O365.Spa.Core.Configurations.Nodes;
+using IManagedObjectNode = Ellavan.O365.Spa.Core.Configurations.Nodes.IManagedObjectNode;
+using ManagedObjectNode2 = Ellavan.O365.Spa.Core.Configurations.Nodes.ManagedObjectNode2;
 using Ellavan.O365.Spa.DataClassification;
 using Ellavan.O365.Spa.Sit.Collect.Manager;
 using Ellavan.O365.Spa.Sit.Status;
@@ -151,7 +153,7 @@ namespace Ellavan.O365.Spa.Sit.Container
 				// Everything runs under the parameters lock, so no reader sees a half-swapped
 				// cache: the managed-object node and the root-node container are replaced together
 				// or not at all.
-				using (CustomResourceWrapper<IConfigurationRootNode> customResourceWrapper = WrappersHelper.CreateResourceWrapper(InternalConfigurationRootNodeFactory.Create()))
+				using (ResourceWrapper<IConfigurationRootNode> customResourceWrapper = WrappersHelper.CreateResourceWrapper(InternalConfigurationRootNodeFactory.Create()))
 				{
 					// The managed-object node is taken from the freshly created root, looked up by
 					// the managed object's name. If creation or lookup throws, both resource

@@ -26,7 +26,7 @@ internal class SitObjectClassifier : BaseDocumentClassifier, ISitObjectClassifie
         IDocumentClassifier<ISpDocumentQuery>? classifier,
         Func<bool> isClassificationEnabled,
         IClassifierConfiguration classifierConfiguration,
-        Ellavan.Spa.Common.ILockPolicy lockPolicy,
+        Ellavan.Common.Sit.LockPolicy.ILockPolicy lockPolicy,
         ISpoContainerStatus spoContainerStatus,
         CancellationToken ct)
         : base(

@@ -38,7 +38,7 @@ namespace Ellavan.O365.Spa.Sit.Database
             logger = LogManager.GetLogger(AicLoggerPath.UploadAicLogPath);
         }
 
-        protected override IImport GetFullImporter(Ellavan.Common.SitLib.Upload.Importer.ImportSessionConfiguration importSessionConfiguration, DbConnectionConfiguration dbConnectionConfiguration, Ellavan.Common.SitLib.Upload.Importer.ImportTask<ISnapshotHolder> importTask, IBulkInitiator bulkInitiator, Ellavan.Spa.Common.CancellationToken cancellationToken)
+        protected override IImport GetFullImporter(Ellavan.Common.SitLib.Upload.Importer.ImportSessionConfiguration importSessionConfiguration, DbConnectionConfiguration dbConnectionConfiguration, Ellavan.Common.SitLib.Upload.Importer.ImportTask<ISnapshotHolder> importTask, IBulkInitiator bulkInitiator, System.Threading.CancellationToken cancellationToken)
             => new EventHandleWrapperImporter(
                 new FullImport(
                     importSessionConfiguration,
@@ -54,7 +54,7 @@ namespace Ellavan.O365.Spa.Sit.Database
             DbConnectionConfiguration dbConnectionConfiguration,
             Ellavan.Common.SitLib.Upload.Importer.ImportTask<ISnapshotHolder> importTask,
             IBulkInitiator bulkInitiator,
-            Ellavan.Spa.Common.CancellationToken cancellationToken)
+            System.Threading.CancellationToken cancellationToken)
             => new EventHandleWrapperImporter(
                 new IncrementalImport(
                     importSessionConfiguration,
@@ -67,7 +67,7 @@ namespace Ellavan.O365.Spa.Sit.Database
 
         protected override Ellavan.Common.SitLib.Upload.DataBase.IConfSessionManager GetSessionManager(
             ContainerConfiguration container,
-            Ellavan.Spa.Common.CancellationToken cancellationToken,
+            System.Threading.CancellationToken cancellationToken,
             ILog logger,
             IParameters parameters)
         {
@@ -92,7 +92,7 @@ namespace Ellavan.O365.Spa.Sit.Database
 
         protected override Ellavan.Common.SitLib.Upload.DataBase.IConfDbManager GetDbManager(
             ContainerConfiguration container,
-            Ellavan.Spa.Common.CancellationToken cancellationToken,
+            System.Threading.CancellationToken cancellationToken,
             Ellavan.Common.SitLib.Upload.DataBase.DeadlockPriorityLevel deadlockPriority,
             ILog logger,
             IParameters parameters)
@@ -122,7 +122,7 @@ namespace Ellavan.O365.Spa.Sit.Database
         /// errors are collected and rethrown together as one AggregateException once all items have
         /// been tried.
         /// </summary>
-        private void UploadSnapshotToDatabase(ContainerConfiguration container, AicSessionSnapshotsSynchronizer snapshotsSynchronizer, CollectionDataStorage externalSnapshotStorage, Ellavan.Spa.Common.Sit.Catalog.ContainerSessions.IContainerSessionsExtended testLocalSessions, IContextProvider<HostItemKey, Dictionary<Core.Configurations.AicRightsMappingSource, HashSet<string>>> collectedGroupsStorageProvider, Ellavan.Spa.Common.ILockPolicy cacheLock, Ellavan.Spa.Common.CancellationToken cancellationToken)
+        private void UploadSnapshotToDatabase(ContainerConfiguration container, AicSessionSnapshotsSynchronizer snapshotsSynchronizer, CollectionDataStorage externalSnapshotStorage, Ellavan.Spa.Common.Sit.Catalog.ContainerSessions.IContainerSessionsExtended testLocalSessions, IContextProvider<HostItemKey, Dictionary<Core.Configurations.AicRightsMappingSource, HashSet<string>>> collectedGroupsStorageProvider, Ellavan.Common.Sit.LockPolicy.ILockPolicy cacheLock, System.Threading.CancellationToken cancellationToken)
         {
             IDictionary<SnapshotKey, ISnapshotHolder> groupedSnapshots = null;
             var exceptions = new List<AicItemException>();
@@ -218,7 +218,7 @@ namespace Ellavan.O365.Spa.Sit.Database
         /// and its priorities recomputed before the priority is read. A priority other than 1 means
         /// another tenant owns the item, and nothing is merged.
         /// </summary>
-        private void InsertAic(HostItemKey key, SnapshotKey snapshotKey, ISnapshotHolder snapshotHolder, ContainerConfiguration container, AicSessionSnapshotsSynchronizer snapshotsSynchronizer, Ellavan.Spa.Common.Sit.Catalog.ContainerSessions.IContainerSessionsExtended testLocalSessions, IContextProvider<HostItemKey, Dictionary<Core.Configurations.AicRightsMappingSource, HashSet<string>>> collectedGroupsStorageProvider, Ellavan.Spa.Common.ILockPolicy cacheLock)
+        private void InsertAic(HostItemKey key, SnapshotKey snapshotKey, ISnapshotHolder snapshotHolder, ContainerConfiguration container, AicSessionSnapshotsSynchronizer snapshotsSynchronizer, Ellavan.Spa.Common.Sit.Catalog.ContainerSessions.IContainerSessionsExtended testLocalSessions, IContextProvider<HostItemKey, Dictionary<Core.Configurations.AicRightsMappingSource, HashSet<string>>> collectedGroupsStorageProvider, Ellavan.Common.Sit.LockPolicy.ILockPolicy cacheLock)
         {
             if (!container.ItemConfigurationMap.ContainsKey(key))
             {
@@ -356,7 +356,7 @@ namespace Ellavan.O365.Spa.Sit.Database
                     CreationPolicyFactory.Create(() =>
                         pair.Value.GetReader<Snapshot.Reader.ISnapshotReader>()));
 
-        private void UploadSnapshotToDatabaseAction(ContainerConfiguration container, IContextProvider<HostItemKey, Dictionary<Core.Configurations.AicRightsMappingSource, HashSet<string>>> collectedGroupProvider, Ellavan.Spa.Common.Sit.Catalog.ContainerSessions.IContainerSessionsExtended localTestSession, Ellavan.Spa.Common.CancellationToken cancellationToken)
+        private void UploadSnapshotToDatabaseAction(ContainerConfiguration container, IContextProvider<HostItemKey, Dictionary<Core.Configurations.AicRightsMappingSource, HashSet<string>>> collectedGroupProvider, Ellavan.Spa.Common.Sit.Catalog.ContainerSessions.IContainerSessionsExtended localTestSession, System.Threading.CancellationToken cancellationToken)
         {
             UploadSnapshotToDatabase(container, this.parameters.AicSessionSnapshotsSynchronizer, this.parameters.CollectionAicDataStorage, localTestSession, collectedGroupProvider, parameters.AicTrusteeCacheLock, cancellationToken);
         }
@@ -365,7 +365,7 @@ namespace Ellavan.O365.Spa.Sit.Database
         /// while holding the database context lock for this operation and reporting database, and
         /// the lock is released when the using block ends, even if the action throws.
         /// </summary>
-        private void GetAicResourcesAndRunOperation(Action<ContainerConfiguration, IContextProvider<HostItemKey, Dictionary<Core.Configurations.AicRightsMappingSource, HashSet<string>>>, Ellavan.Spa.Common.Sit.Catalog.ContainerSessions.IContainerSessionsExtended, Ellavan.Spa.Common.CancellationToken> action, DbOperation dbOperation, Ellavan.Spa.Common.CancellationToken cancellationToken)
+        private void GetAicResourcesAndRunOperation(Action<ContainerConfiguration, IContextProvider<HostItemKey, Dictionary<Core.Configurations.AicRightsMappingSource, HashSet<string>>>, Ellavan.Spa.Common.Sit.Catalog.ContainerSessions.IContainerSessionsExtended, System.Threading.CancellationToken> action, DbOperation dbOperation, System.Threading.CancellationToken cancellationToken)
         {
             var container = parameters.ConfigurationProvider.GetOrThrowResourceUnavailableException("Database Facade AIC container configuration resource is unavailable");
 

@@ -11,7 +11,7 @@ using Ellavan.Spa.Common.Sit.Catalog.ContainerSessions;
 using Ellavan.Spa.Common.Sit.Config;
 using Ellavan.Spa.Common.Sit.Database;
 using Ellavan.Spa.Common.Sit.Database.Bulk;
-using Ellavan.Spa.Common.Sit.Database.DatabaseFacade;
+using static Ellavan.Spa.Common.Sit.Database.DatabaseFacade;
 using Ellavan.Spa.Common.Sit.Database.DatabaseMaintainer;
 using Ellavan.Spa.Common.Sit.Database.ImpersonationRunner;
 using Ellavan.Spa.Common.Sit.Database.SessionImportEventHandler;

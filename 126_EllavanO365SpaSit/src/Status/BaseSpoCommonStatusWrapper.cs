@@ -42,6 +42,35 @@ namespace Ellavan.O365.Spa.Sit.Status
 
 		#endregion ICommonStatus
 
+		#region IStatusClient (lost from the file; forwarded like the members above)
+
+		public void Clear(string context)
+		{
+			baseCommonStatus.Clear(context);
+		}
+
+		public void AddError(string context)
+		{
+			baseCommonStatus.AddError(context);
+		}
+
+		public void AddWarning(string context)
+		{
+			baseCommonStatus.AddWarning(context);
+		}
+
+		public void AddError(string context, string message)
+		{
+			baseCommonStatus.AddError(context, message);
+		}
+
+		public void AddWarning(string context, string message)
+		{
+			baseCommonStatus.AddWarning(context, message);
+		}
+
+		#endregion IStatusClient
+
 		/// <summary>
 		/// Routes the general interface to the SPO version, so callers through either interface get
 		/// the same container status.

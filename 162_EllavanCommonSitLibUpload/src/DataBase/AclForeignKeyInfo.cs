@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace Ellavan.Common.SitLib.Upload.DataBase
@@ -16,6 +17,19 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             _aclTypesWithConfObjectFkInInSubject = new List<int>(aclTypesWithConfObjectFkInInSubject);
             _aclTypesWithConfObjectFkInInTemplateType = new List<int>(aclTypesWithConfObjectFkInInTemplateType);
         }
+
+        /// <summary>
+        /// The SharePoint Online form (126): the relations and tables of the ACL types, described
+        /// by the callback and kept in Description; the conf-object lists stay empty.
+        /// </summary>
+        public AclForeignKeyInfo(Action<AclForeignKeyInfoBuilder> describe)
+            : this(new int[0], new int[0])
+        {
+            Description = new AclForeignKeyInfoBuilder();
+            describe?.Invoke(Description);
+        }
+
+        public AclForeignKeyInfoBuilder Description { get; }
 
         public ICollection<int> AclTypesWithConfObjectFkInInSubject
         {

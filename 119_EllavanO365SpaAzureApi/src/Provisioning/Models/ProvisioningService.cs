@@ -26,7 +26,12 @@ namespace Ellavan.O365.Spa.AzureApi.Provisioning.Models
         LockedOut,
 
         [EnumMember]
-        Other
+        Other,
+
+        // Named by 126's SpoLicenseCounter (neither is applied): LockedOut, and no status at all.
+        // Not data members, so the wire form stays as above.
+        Locked = LockedOut,
+        None = -1
     }
 
     /// <summary>

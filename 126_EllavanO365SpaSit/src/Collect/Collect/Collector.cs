@@ -267,7 +267,7 @@ namespace Ellavan.O365.Spa.Sit.Collect.Collect
 		/// Throws KeyNotFoundException if the reply had no object of that type, and
 		/// InvalidCastException if T does not match the stored model.
 		/// </summary>
-		protected T GetValue<T>(string key, Dictionary<string, JsonTypedObject> jsonTypedObjectByType) where T : JsonTypedObject
+		protected T GetValue<T>(string key, IDictionary<string, JsonTypedObject> jsonTypedObjectByType) where T : JsonTypedObject
 		{
 			return (T)jsonTypedObjectByType[key];
 		}

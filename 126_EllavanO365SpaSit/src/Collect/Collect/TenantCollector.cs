@@ -9,6 +9,7 @@ using Ellavan.Common.MicrosoftGraph.MsGraphDataModel;
 using Ellavan.Common.MsGraphConnectionHelper;
 using Ellavan.Common.MsGraphConnectionHelper.Connection;
 using Ellavan.O365.Spa.AzureApi;
+using CloudConnection = Ellavan.O365.Spa.AzureApi.CloudConnection;
 using Ellavan.O365.Spa.Core.Application.MsGraph;
 using Ellavan.O365.Spa.Core.Common;
 using Ellavan.O365.Spa.Core.Services;
@@ -23,6 +24,7 @@ using Ellavan.O365.Spa.Sit.Collect.RequestFactory;
 using Ellavan.O365.Spa.Sit.Collect.RequestLibrary;
 using Ellavan.O365.Spa.Sit.Collect.Snapshot;
 using Ellavan.O365.Spa.Sit.GroupMembership.DirectorySettings;
+using CertHelper = Ellavan.O365.Spa.Core.Common.CertHelper;
 
 namespace Ellavan.O365.Spa.Sit.Collect.Collect
 {
@@ -38,7 +40,7 @@ namespace Ellavan.O365.Spa.Sit.Collect.Collect
       private readonly ApiEndpointConfig _ApiEndpointConfig;
       private readonly global::Common.Logging.ILog _Log;
 
-      public TenantCollector(string spoPrefix, string spName, IRequestFactory requestFactory, IRequestExecutor requestExecutor, CollectConfiguration configuration, CloudConnection cloudConnection, ApiEndpointConfig apiConfig, global::Common.Logging.ILog log, Ellavan.Spa.Common.CancellationToken token)
+      public TenantCollector(string spoPrefix, string spName, IRequestFactory requestFactory, IRequestExecutor requestExecutor, CollectConfiguration configuration, CloudConnection cloudConnection, ApiEndpointConfig apiConfig, global::Common.Logging.ILog log, System.Threading.CancellationToken token)
          : base(spoPrefix, requestFactory, requestExecutor, configuration, log, token)
       {
          // The spName argument, not the spoPrefix passed to the base, is the key used to look up
@@ -337,14 +339,17 @@ namespace Ellavan.O365.Spa.Sit.Collect.Collect
          ConnectInfo connectInfo = configuration.ConnectInfo;
 
          IAuthenticatedClient authenticatedClient;
+         // The metadata factories of this tree ask whether the permissions are for Teams and for
+         // the state-in-time collection (not for read-only and OneDrive access, as these calls
+         // named them): this is the state-in-time collection of the product in use.
          if (connectInfo.CaMode == ConnectMode.Basic)
          {
-            MsGraphApplicationMetadata information = BasicAuthSpoMetadataFactory.GetSpoSitCertMetaData(connectInfo.CertAppName, connectInfo.CertAppId, certificates, isReadOnly: true, needOneDrive: true);
+            MsGraphApplicationMetadata information = BasicAuthSpoMetadataFactory.GetSpoSitCertMetaData(connectInfo.CertAppName, connectInfo.CertAppId, certificates, isTeams: Ellavan.O365.Spa.Core.ProductInfo.isForTeams, isSit: true);
             authenticatedClient = ServiceHelper.CreateUserConnection(connectInfo.UserName, connectInfo.Password, information, this._ApiEndpointConfig);
          }
          else
          {
-            MsGraphApplicationMetadata information = ModernAuthSpoMetadataFactory.GetSpoSitCertMetaData(certificates, isReadOnly: true, needOneDrive: true);
+            MsGraphApplicationMetadata information = ModernAuthSpoMetadataFactory.GetSpoSitCertMetaData(certificates, isTeams: Ellavan.O365.Spa.Core.ProductInfo.isForTeams, isSit: true);
             authenticatedClient = ServiceHelper.CreateAppConnection(connectInfo.CaTenantName, connectInfo.CaAppId, connectInfo.CaClientSecret, information, this._ApiEndpointConfig);
          }
 

@@ -10,6 +10,7 @@ using Ellavan.O365.Spa.Core.Common;
 using Ellavan.O365.Spa.Core.Configurations;
 using Ellavan.O365.Spa.Core.Configurations.Interfaces;
 using Ellavan.O365.Spa.Core.Services;
+using Ellavan.O365.Spa.Sit.Collect.Configuration;
 using Ellavan.O365.Spa.Sit.Config;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.CertUtils;
@@ -17,7 +18,7 @@ using Ellavan.Spa.Common.Core.Configurations;
 using Ellavan.Spa.Common.Core.Configurations.Nodes;
 using Ellavan.Spa.Common.Core.Storage;
 using Ellavan.Spa.Common.Sit.Config.Extractor;
-using Ellavan.Spa.Common.Utils;
+using static Ellavan.Spa.Common.Utils;
 
 namespace Ellavan.O365.Spa.Sit.Collect.Common
 {
@@ -166,7 +167,7 @@ namespace Ellavan.O365.Spa.Sit.Collect.Common
 
           foreach (var item in container.ItemConfigurationMap)
           {
-            if (item.Value.ConnectionSettings.AuthMode != CommonAppMode.ClientSecret)
+            if ((CommonAppMode)item.Value.ConnectionSettings.AuthMode != CommonAppMode.ClientSecret)
             {
               Log.Info(string.Format("Item {0} does not use Common App, cert skiped", item.Key.ItemValue));
               continue;

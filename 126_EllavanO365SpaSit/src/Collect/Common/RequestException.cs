@@ -17,6 +17,14 @@ namespace Ellavan.O365.Spa.Sit.Collect.Common
       _typeName = typeName;
     }
 
+    /// <summary>
+    /// A reply that does not have the expected form, with no error code (Collector's
+    /// DeserializeTypedObject): the code is 0 and the type name empty.
+    /// </summary>
+    public RequestException(string message) : this(message, 0, string.Empty)
+    {
+    }
+
     public long ErrorCode
     {
       get { return _errorCode; }

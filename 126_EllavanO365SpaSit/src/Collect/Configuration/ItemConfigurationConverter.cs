@@ -1,6 +1,7 @@
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Converter;
 using Ellavan.Spa.Common.Sit.Config;
+using Account = Ellavan.Spa.Common.Sit.Config.Account;
 using System;
 using System.Linq;
 
@@ -57,7 +58,7 @@ namespace Ellavan.O365.Spa.Sit.Collect.Configuration
                 ExcludeSiteCollections = from.ItemCollectSettings.ExternalSettings.GetExcludedSiteCollections(),
                 IncludeSiteCollections = from.ItemCollectSettings.ExternalSettings.GetIncludedSiteCollections(),
                 IncludeSharingListContentTypes = from.ItemCollectSettings.ExternalSettings.GetIncludedSharingLinkContentTypes(),
-                SiteType = from.ItemCollectSettings.SiteCollectionType,
+                SiteType = (ScType)from.ItemCollectSettings.SiteCollectionType,
                 OmitUrls = from.ItemCollectSettings.ExternalSettings.GetExcludedItemLocations(),
                 ScRequestModes = from.ItemCollectSettings.ExternalSettings.GetScRequestModeSet()
             };

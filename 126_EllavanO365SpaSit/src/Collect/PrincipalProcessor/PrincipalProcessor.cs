@@ -27,10 +27,10 @@ namespace Ellavan.O365.Spa.Sit.Collect.PrincipalProcessor
     private readonly IPrincipalMap<PrincipalInfo> _azureIdMap = new AzurePrincipalMap();
     private readonly IPrincipalMap<ObjectModel.Principal> _cloudIdMap = new CloudPrincipalMap();
     private readonly List<PrincipalInfo> _failedMembers = new List<PrincipalInfo>();
-    private readonly Ellavan.Spa.Common.CancellationToken _cancellationToken;
+    private readonly System.Threading.CancellationToken _cancellationToken;
     private readonly ILog _logger;
 
-    public PrincipalProcessor(IGroupMembersPagedAsyncLookup lookupApi, MembershipConfiguration membershipConfiguration, IPrincipalConsumer principalConsumer, IMembershipConsumer membershipConsumer, ILog logger, Ellavan.Spa.Common.CancellationToken cancellationToken)
+    public PrincipalProcessor(IGroupMembersPagedAsyncLookup lookupApi, MembershipConfiguration membershipConfiguration, IPrincipalConsumer principalConsumer, IMembershipConsumer membershipConsumer, ILog logger, System.Threading.CancellationToken cancellationToken)
     {
       _lookupApi = lookupApi;
       _logger = logger;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using Ellavan.O365.Spa.Sit.Collect.Common;
@@ -41,6 +42,23 @@ namespace Ellavan.O365.Spa.Sit.Collect.RequestExecution
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Runs the request once, with no retry: a failure is logged with the request's name and
+        /// rethrown, whatever its type.
+        /// </summary>
+        public T ExecuteRequest<T>(Func<T> request, string requestName, IReadOnlyCollection<Type> errorsToPassThrough)
+        {
+            try
+            {
+                return request();
+            }
+            catch (Exception ex)
+            {
+                Log.Error(string.Format("Failed during execution of {0}, exception: {1}", requestName, ex));
+                throw;
+            }
         }
     }
 }

@@ -8,7 +8,6 @@ using System.Threading;
 using Common.Logging;
 using Ellavan.O365.Spa.Sit.Collect.Configuration;
 using Ellavan.Spa.Common;
-using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 namespace Ellavan.O365.Spa.Sit.Collect.RequestExecution
 {

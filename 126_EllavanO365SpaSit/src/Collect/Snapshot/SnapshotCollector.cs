@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Ellavan.O365.Spa.AzureApi;
+using CloudConnection = Ellavan.O365.Spa.AzureApi.CloudConnection;
 using Ellavan.O365.Spa.AzureApi.GraphApi;
 using Ellavan.O365.Spa.Core;
 using Ellavan.O365.Spa.Core.Common;
@@ -28,7 +29,8 @@ using Ellavan.Common.AzureAd;
 using Ellavan.Common.AzureApi;
 using Ellavan.Spa.Common.Sit.Config;
 using Ellavan.Spa.Common.Sit.StatusStorage;
-using CancellationToken = Ellavan.Spa.Common.CancellationToken;
+using PrincipalType = Ellavan.O365.Spa.Sit.Collect.ObjectModel.PrincipalType;
+using LockStatus = Ellavan.O365.Spa.Sit.Collect.ObjectModel.LockStatus;
 
 namespace Ellavan.O365.Spa.Sit.Collect.Snapshot
 {

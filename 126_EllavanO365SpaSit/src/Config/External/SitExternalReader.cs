@@ -1,3 +1,4 @@
+using Ellavan.O365.Spa.Core.Configurations;
 using Ellavan.O365.Spa.Core.Configurations.Interfaces;
 using Ellavan.AuditCore;
 using Ellavan.Spa.Common;

@@ -12,7 +12,7 @@ using Ellavan.Spa.Common.Sit.Config;
 using Ellavan.Spa.Common.Sit.Task;
 using Ellavan.Spa.Common.Sit.Task.Container;
 using Ellavan.Spa.Common.Sit.Task.Status;
-using Ellavan.Spa.Common.Utils;
+using static Ellavan.Spa.Common.Utils;
 
 namespace Ellavan.O365.Spa.Sit.Container.ClearCaches
 {

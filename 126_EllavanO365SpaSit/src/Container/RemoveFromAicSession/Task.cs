@@ -1,4 +1,4 @@
- using Common.Logging;
+ using global::Common.Logging;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core.Configurations;
 using Ellavan.Spa.Common.Provider;
@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using SnapshotHolder = Ellavan.Spa.Common.Sit.Catalog.SnapshotHolder;
 
 
 namespace Ellavan.O365.Spa.Sit.Container.RemoveFromAicSession

@@ -15,6 +15,9 @@ using Ellavan.Spa.Common.Data.PersistentCollections;
 
 namespace Ellavan.O365.Spa.Sit.Snapshot.AIC
 {
+	// The persistent collections' Factory (imported above), not this part's Snapshot.Factory.
+	using Factory = Ellavan.Spa.Common.Data.PersistentCollections.Factory;
+
 	/// <summary>
 	/// Shared on-disk cache of host assignments; every access is guarded by a named mutex so
 	/// separate processes do not read or write the file at the same time.

@@ -16,6 +16,10 @@ using Ellavan.Spa.Common.IdGenerator;
 using Ellavan.Spa.Common.Provider;
 using MPrincipal = Ellavan.O365.Spa.Sit.Collect.PrincipalProcessor.MPrincipal;
 using MRelation = Ellavan.O365.Spa.Sit.Collect.PrincipalProcessor.MRelation;
+using Principal = Ellavan.O365.Spa.Sit.Snapshot.Entity.Common.Principal;
+using Tenant = Ellavan.O365.Spa.Sit.Collect.ObjectModel.Tenant;
+using PrincipalType = Ellavan.O365.Spa.Sit.Snapshot.Entity.Enums.PrincipalType;
+using Level = Ellavan.O365.Spa.Sit.Snapshot.Entity.Common.Level;
 
 namespace Ellavan.O365.Spa.Sit.Snapshot.Adapter
 {

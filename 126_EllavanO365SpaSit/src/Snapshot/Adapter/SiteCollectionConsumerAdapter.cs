@@ -26,6 +26,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Adapter {
     using Ellavan.O365.Spa.Sit.Snapshot.Writer;
     using global::Common.Logging;
     using SharingLink = Ellavan.O365.Spa.Sit.Collect.ObjectModel.SharingLink;
+    using Principal = Ellavan.O365.Spa.Sit.Collect.ObjectModel.Principal;
     using SnapshotSharingLink = Ellavan.O365.Spa.Sit.Snapshot.Entity.SiteCollection.SharingLink;
     using SpoGroupMembership = Ellavan.O365.Spa.Sit.Snapshot.Adapter.Entity.SpoGroupMembership;
     using SnapshotSpoGroupMembership = Ellavan.O365.Spa.Sit.Snapshot.Entity.SiteCollection.SpoGroupMembership;

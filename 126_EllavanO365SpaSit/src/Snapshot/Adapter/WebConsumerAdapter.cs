@@ -14,6 +14,7 @@ using Ellavan.O365.Spa.Sit.Snapshot.Writer;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Consumer;
 using Ellavan.Spa.Common.Provider;
+using SharingLink = Ellavan.O365.Spa.Sit.Collect.ObjectModel.SharingLink;
 
 namespace Ellavan.O365.Spa.Sit.Snapshot.Adapter
 {

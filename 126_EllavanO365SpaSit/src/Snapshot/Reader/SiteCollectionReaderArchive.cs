@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Ellavan.O365.Spa.Sit.Snapshot.Entity;
+using SiteCollection = Ellavan.O365.Spa.Sit.Snapshot.Entity.SiteCollection;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Sit.Snapshot.Reader;
 

@@ -90,5 +90,17 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Reader
             const string mask = "SnapshotReaderArchive.[" + nameof(snapshotLocation) + ": {0}].";
             return new InvalidOperationException($"{mask}{snapshotLocation}Error was caughtech : {ex.Message}", ex);
         }
+        /// <summary>
+        /// Marks the reader disposed (later reads throw ObjectDisposedException) and closes the
+        /// archive it opened, if any. A second call does nothing. (Lost from the file; written from
+        /// the fields and the disposed checks.)
+        /// </summary>
+        public void Dispose()
+        {
+            if (isDisposed)
+                return;
+            isDisposed = true;
+            zipArchiveFile?.Dispose();
+        }
     }
 }

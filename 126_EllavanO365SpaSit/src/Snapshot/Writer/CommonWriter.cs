@@ -83,19 +83,19 @@ internal class CommonWriter : ICommonWriter, IDisposable
 		ThrowIfDisposed();
 		// The level consumer is wrapped in a filter, so levels are deduplicated before reaching
 		// the file, unlike the other consumers.
-		return new LevelDistinctFilter(Helper.GetDisposableConsumerWithHeader(path.Level, Level.ConvertToCsv, Level.Header));
+		return new LevelDistinctFilter(Helper.GetDisposableConsumerWithHeader<Level>(path.Level, Level.ConvertToCsv, Level.Header));
 	}
 
 	public IDisposableConsumer<Principal> GetPrincipalConsumer()
 	{
 		ThrowIfDisposed();
-		return Helper.GetDisposableConsumerWithHeader(path.Principal, Principal.ConvertToCsv, Principal.Header);
+		return Helper.GetDisposableConsumerWithHeader<Principal>(path.Principal, Principal.ConvertToCsv, Principal.Header);
 	}
 
 	public IDisposableConsumer<PrincipalMembership> GetPrincipalMembershipConsumer()
 	{
 		ThrowIfDisposed();
-		return Helper.GetDisposableConsumerWithHeader(path.PrincipalMembership, PrincipalMembership.ConvertToCsv, PrincipalMembership.Header);
+		return Helper.GetDisposableConsumerWithHeader<PrincipalMembership>(path.PrincipalMembership, PrincipalMembership.ConvertToCsv, PrincipalMembership.Header);
 	}
 
 	/// <summary>
@@ -139,31 +139,31 @@ internal class CommonWriter : ICommonWriter, IDisposable
 	public IDisposableConsumer<SiteCollection> GetSiteCollecionConsumer()
 	{
 		ThrowIfDisposed();
-		return Helper.GetDisposableConsumerWithHeader(path.SiteCollection, SiteCollection.ConvertToCsv, SiteCollection.Header);
+		return Helper.GetDisposableConsumerWithHeader<SiteCollection>(path.SiteCollection, SiteCollection.ConvertToCsv, SiteCollection.Header);
 	}
 
 	public IDisposableConsumer<SnapshotProcessorInfo> GetUsedProcessorsConsumer()
 	{
 		ThrowIfDisposed();
-		return Helper.GetDisposableConsumerWithHeader(path.UsedProcessors, SnapshotProcessorInfo.ConvertToCsv, SnapshotProcessorInfo.Header);
+		return Helper.GetDisposableConsumerWithHeader<SnapshotProcessorInfo>(path.UsedProcessors, SnapshotProcessorInfo.ConvertToCsv, SnapshotProcessorInfo.Header);
 	}
 
 	public IDisposableConsumer<PrincipalToSourceRelation> GetPrincipalToSourceRelationConsumer()
 	{
 		ThrowIfDisposed();
-		return Helper.GetDisposableConsumerWithHeader(path.PrincipalToSourceRelations, PrincipalToSourceRelation.ConvertToCsv, PrincipalToSourceRelation.Header);
+		return Helper.GetDisposableConsumerWithHeader<PrincipalToSourceRelation>(path.PrincipalToSourceRelations, PrincipalToSourceRelation.ConvertToCsv, PrincipalToSourceRelation.Header);
 	}
 
 	public IDisposableConsumer<WindowsActiveDirectoryPrincipalSource> GetWindowsActiveDirectoryPrincipalSourceConsumer()
 	{
 		ThrowIfDisposed();
-		return Helper.GetDisposableConsumerWithHeader(path.WindowsActiveDirectoryPrincipalSources, WindowsActiveDirectoryPrincipalSource.ConvertToCsv, WindowsActiveDirectoryPrincipalSource.Header);
+		return Helper.GetDisposableConsumerWithHeader<WindowsActiveDirectoryPrincipalSource>(path.WindowsActiveDirectoryPrincipalSources, WindowsActiveDirectoryPrincipalSource.ConvertToCsv, WindowsActiveDirectoryPrincipalSource.Header);
 	}
 
 	public IDisposableConsumer<TransitPrincipal> GetTransitPrincipalConsumer()
 	{
 		ThrowIfDisposed();
-		return Helper.GetDisposableConsumerWithHeader(path.TransitPrincipal, TransitPrincipal.ConvertToCsv, TransitPrincipal.Header);
+		return Helper.GetDisposableConsumerWithHeader<TransitPrincipal>(path.TransitPrincipal, TransitPrincipal.ConvertToCsv, TransitPrincipal.Header);
 	}
 
 	/// <summary>
@@ -181,7 +181,7 @@ internal class CommonWriter : ICommonWriter, IDisposable
 	/// </summary>
 	private void WriteTenant(Tenant tenant)
 	{
-		using (IDisposableConsumer<Tenant> disposableConsumerWithHeader = Helper.GetDisposableConsumerWithHeader(path.Tenant, Tenant.ConvertToCsv, Tenant.Header))
+		using (IDisposableConsumer<Tenant> disposableConsumerWithHeader = Helper.GetDisposableConsumerWithHeader<Tenant>(path.Tenant, Tenant.ConvertToCsv, Tenant.Header))
 		{
 			disposableConsumerWithHeader.Put(tenant);
 		}
@@ -189,7 +189,7 @@ internal class CommonWriter : ICommonWriter, IDisposable
 
 	private void WriteSnapshotInfo(SnapshotInfo snapshotInfo)
 	{
-		using (IDisposableConsumer<SnapshotInfo> disposableConsumerWithHeader = Helper.GetDisposableConsumerWithHeader(path.SnapshotInfo, SnapshotInfo.ConvertToCsv, SnapshotInfo.Header))
+		using (IDisposableConsumer<SnapshotInfo> disposableConsumerWithHeader = Helper.GetDisposableConsumerWithHeader<SnapshotInfo>(path.SnapshotInfo, SnapshotInfo.ConvertToCsv, SnapshotInfo.Header))
 		{
 			disposableConsumerWithHeader.Put(snapshotInfo);
 		}
@@ -197,7 +197,7 @@ internal class CommonWriter : ICommonWriter, IDisposable
 
 	private void WriteCommonMetrics(CommonMetrics commonMetrics)
 	{
-		using (IDisposableConsumer<CommonMetrics> disposableConsumerWithHeader = Helper.GetDisposableConsumerWithHeader(path.CommonMetric, CommonMetrics.ConvertToCsv, CommonMetrics.Header))
+		using (IDisposableConsumer<CommonMetrics> disposableConsumerWithHeader = Helper.GetDisposableConsumerWithHeader<CommonMetrics>(path.CommonMetric, CommonMetrics.ConvertToCsv, CommonMetrics.Header))
 		{
 			disposableConsumerWithHeader.Put(commonMetrics);
 		}

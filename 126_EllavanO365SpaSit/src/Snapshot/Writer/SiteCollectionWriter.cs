@@ -59,7 +59,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
 
             var path = this.siteCollectionPath.SharingDomainAllowList;
 
-            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumer(path, x => x.ToString());
+            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumer<string>(path, x => x.ToString());
         }
 
         public IDisposableConsumer<string> GetSharingDomainBlockListConsumer()
@@ -68,13 +68,13 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
 
             var path = this.siteCollectionPath.SharingDomainBlockList;
 
-            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumer(path, x => x.ToString());
+            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumer<string>(path, x => x.ToString());
         }
         public IDisposableConsumer<PrincipalPermission> GetPrincipalPermissionConsumer()
         {
             CheckDisposed();
 
-            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader(
+            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader<PrincipalPermission>(
                 this.siteCollectionPath.PrincipalPermission,
                 PrincipalPermission.ConvertToCsv,
                 PrincipalPermission.Header);
@@ -84,7 +84,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
         {
             CheckDisposed();
 
-            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader(
+            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader<SpoGroupMembership>(
                 this.siteCollectionPath.SpoGroupMembership,
                 SpoGroupMembership.ConvertToCsv,
                 SpoGroupMembership.Header);
@@ -94,7 +94,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
         {
             CheckDisposed();
 
-            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader(
+            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader<SpoGroupPermission>(
                 this.siteCollectionPath.SpoGroupPermission,
                 SpoGroupPermission.ConvertToCsv,
                 SpoGroupPermission.Header);
@@ -104,7 +104,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
         {
             CheckDisposed();
 
-            var spoGropConsumer = Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader(
+            var spoGropConsumer = Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader<SpoGroup>(
                 this.siteCollectionPath.SpoGroup,
                 SpoGroup.ConvertToCsv,
                 SpoGroup.Header);
@@ -118,7 +118,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
         {
             CheckDisposed();
 
-            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader(
+            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader<SpoObject>(
                 this.siteCollectionPath.SpoObject,
                 SpoObject.ConvertToCsv,
                 SpoObject.Header);
@@ -128,7 +128,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
         {
             CheckDisposed();
 
-            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader(
+            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader<ObjectsSubtreeInfo>(
                 this.siteCollectionPath.ObjectsSubtreeInfo,
                 ObjectsSubtreeInfo.ConvertToCsv,
                 ObjectsSubtreeInfo.Header);
@@ -138,7 +138,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
         {
             CheckDisposed();
 
-            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader(
+            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader<EffectivePrincipalPermission>(
                 this.siteCollectionPath.EffectivePricncipalPermission,
                 EffectivePrincipalPermission.ConvertToCsv,
                 EffectivePrincipalPermission.Header);
@@ -148,7 +148,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
         {
             CheckDisposed();
 
-            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader(
+            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader<SharingLink>(
                 this.siteCollectionPath.SharingLink,
                 SharingLink.ConvertToCsv,
                 SharingLink.Header);
@@ -158,7 +158,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
         {
             CheckDisposed();
 
-            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader(
+            return Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader<SharingLinkMembership>(
                 this.siteCollectionPath.SharingLinkMembership,
                 SharingLinkMembership.ConvertToCsv,
                 SharingLinkMembership.Header);
@@ -177,7 +177,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
         {
             // The metrics file gets one header and one row. The using block closes it before
             // SetMetrics returns, so wrappers can copy the finished file.
-            using (var consumer = Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader(
+            using (var consumer = Ellavan.Spa.Common.Sit.Snapshot.Writer.Helper.GetDisposableConsumerWithHeader<SiteCollectionMetrics>(
                 this.siteCollectionPath.Metrics,
                 SiteCollectionMetrics.ConvertToCsv,
                 SiteCollectionMetrics.Header))

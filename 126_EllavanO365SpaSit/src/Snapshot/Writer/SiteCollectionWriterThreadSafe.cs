@@ -9,7 +9,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
     /// Decorator that serializes access to _target so one site collection writer can be shared
     /// across threads.
     /// </summary>
-    internal class SiteCollectionWriterThreadSafe : ISiteCollectionWriter
+    internal partial class SiteCollectionWriterThreadSafe : ISiteCollectionWriter
     {
         public SiteCollectionWriterThreadSafe(ISiteCollectionWriter siteCollectionWriter)
         {

@@ -70,6 +70,20 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
                 _cachePath);
         }
 
+        /// <summary>
+        /// Lost from the file; written from CopyToArchive (as 147's SnapshotWriterArchive): the
+        /// target finishes first (it writes the version file), then the version file is copied into
+        /// the archive, once.
+        /// </summary>
+        public void Dispose()
+        {
+            if (_isDisposed)
+                return;
+            _target.Dispose();
+            CopyToArchive();
+            _isDisposed = true;
+        }
+
         private void CheckDisposed()
         {
             if (_isDisposed)

@@ -42,7 +42,7 @@ namespace Ellavan.O365.Spa.Sit.Upload.Importer
     internal class ImportTaskAdapter : Ellavan.Common.SitLib.Upload.Importer.ImportTask<ICreationPolicy<SnapshotRiskReader>>
     {
         public ImportTaskAdapter(
-            Ellavan.Common.SitLib.Upload.Importer.ImportTask<Ellavan.Spa.Common.ICreationPolicy<ISnapshotReader>> task,
+            Ellavan.Common.SitLib.Upload.Importer.ImportTask<Ellavan.Common.Sit.CreationPolicy.ICreationPolicy<ISnapshotReader>> task,
             Func<ISnapshotReader, Func<int, System.Collections.Generic.IEnumerable<Ellavan.O365.Spa.Sit.Snapshot.Processor.PrincipalPermissionRisks.DrillDown.DrillDownSet>>> ddsetProvider)
         {
             // Each list is cleared before copying so the adapter holds exactly the source task's

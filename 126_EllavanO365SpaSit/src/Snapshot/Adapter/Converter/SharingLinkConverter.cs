@@ -11,6 +11,7 @@ using Ellavan.Spa.Common.Consumer;
 using Ellavan.Spa.Common.Converter;
 using Ellavan.Spa.Common.IdGenerator;
 using SharingLinkType = Ellavan.O365.Spa.Sit.Snapshot.Entity.Enums.SharingLinkType;
+using SharingLink = Ellavan.O365.Spa.Sit.Snapshot.Entity.SiteCollection.SharingLink;
 
 namespace Ellavan.O365.Spa.Sit.Snapshot.Adapter.Converter
 {
@@ -93,7 +94,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Adapter.Converter
             var claimId = this.sharingLinkIdGenerator.GenerateIdFromSharingLink(input.AvailableLink.GroupId);
 
             // Without a link claim the parent id is -1, which marks no parent.
-            long? parentLinkId = input.AvailableLink.LinkClaimId != null
+            int? parentLinkId = input.AvailableLink.LinkClaimId != null
                                     ? this.principalIdGenerator.GenerateId(input.AvailableLink.LinkClaimId.Value)
                                     : -1;
 

@@ -14,7 +14,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Adapter.IdGenerator
         /// True when the login name has the guest or site-user claim shape; a null login name is
         /// never either.
         /// </summary>
-        public static bool IsGuestOrSpUser(Principal principal)
+        public static bool IsGuestOrSpUser(this Principal principal)
         {
             if (principal.LoginName == null)
                 return false;

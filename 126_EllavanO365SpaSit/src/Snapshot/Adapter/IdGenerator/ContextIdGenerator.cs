@@ -22,6 +22,20 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Adapter.IdGenerator
         /// </summary>
         private readonly IDictionary<TContext, int> generatedFakeIds;
 
+        /// <summary>
+        /// Lost from the file; written from SiteCollectionConsumerAdapter's calls: an empty map, or
+        /// a seeded one whose new ids follow its highest, with a lock of the generator's own.
+        /// </summary>
+        public ContextIdGenerator()
+            : this(new Dictionary<TContext, int>())
+        {
+        }
+
+        public ContextIdGenerator(IDictionary<TContext, int> idMap)
+            : this(idMap, new IdGeneratorInterlocked(idMap == null || idMap.Count == 0 ? 0 : idMap.Values.Max()), new MonitorResourceLock())
+        {
+        }
+
         public ContextIdGenerator(IDictionary<TContext, int> idMap, IIdGenerator idGenerator, ILockPolicy lockPolicy)
         {
             this.idMap = Throw.IfNullElseReturn(idMap, nameof(idMap));

@@ -156,5 +156,10 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Entity.Enums
         /// </summary>
         SystemLimitedRemoveMask = SystemLimitedViewMask |
                             DeleteListItems,
+
+        // Lost members, named by ObjectClusterBuilderFilterDecorator (the effective rights on a
+        // read-only site collection, and on any other): the read role and full control.
+        View = ReadMask,
+        FullControl = FullMask,
     }
 }

@@ -1,7 +1,6 @@
 using Ellavan.O365.Spa.Sit.Snapshot.Entity.Enums;
 using System;
 using System.Text;
-using CsvHelper = Ellavan.Spa.Common.CsvHelper;
 
 namespace Ellavan.O365.Spa.Sit.Snapshot.Entity.SiteCollection
 {

@@ -4,7 +4,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.PrincipalPermissionRisks
     using Ellavan.O365.Spa.Sit.Snapshot.Reader;
     using Ellavan.O365.Spa.Sit.Snapshot.Writer;
     using Ellavan.Spa.Common;
-    using Common.Logging;
+    using global::Common.Logging;
 
     /// <summary>
     /// Strategy factory for creation of RiskEngine.

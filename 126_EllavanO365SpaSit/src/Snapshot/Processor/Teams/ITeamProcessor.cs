@@ -9,7 +9,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.Teams
     /// </summary>
     interface ITeamProcessor
     {
-        TeamReportInfo Process(string collectionDate, List<Entity.Common.SiteCollection> sites, ISnapshotReader readerFactoryObject);
+        TeamReportInfo Process(string collectionDate, List<Snapshot.Entity.Common.SiteCollection> sites, ISnapshotReader readerFactoryObject);
 
         /// <summary>
         /// These lists and the map are filled by Process, so read them only after Process has run.

@@ -19,7 +19,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Reader.Decorators
         public SiteCollectionMetrics GetMetrics()
         {
             // Same pattern as the other decorators: the context lives only for this eager call.
-            using (new ImpersonationTokenContext(tokenCreationPolicy))
+            using (new ImpersonationTokenContext(tokenCreationPolicy.Create()))
                 return metricReader.GetMetrics();
         }
 

@@ -63,6 +63,18 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Reader.ObsoleteConverter
             private void DisposeUnmanaged() { _snapshotReader?.Dispose(); }
 
             /// <summary>
+            /// Releases the wrapped reader once and marks the adapter disposed. (Lost from the file;
+            /// written from DisposeUnmanaged and the disposed check.)
+            /// </summary>
+            public void Dispose()
+            {
+                if (_disposed)
+                    return;
+                DisposeUnmanaged();
+                _disposed = true;
+            }
+
+            /// <summary>
             /// Guards every public getter so no new reader adapter is built once the instance is
             /// marked disposed.
             /// </summary>

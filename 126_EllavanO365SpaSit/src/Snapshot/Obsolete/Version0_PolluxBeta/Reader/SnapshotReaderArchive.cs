@@ -105,5 +105,17 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Obsolete.Version0_PolluxBeta.Reader
             var text = "Failed to read the archive '" + this._snapshot + "'. Reason: " + ex.Message;
             return new InvalidOperationException(text, ex);
         }
+        /// <summary>
+        /// Marks the reader disposed (later reads throw ObjectDisposedException) and closes the
+        /// archive it opened, if any. A second call does nothing. (Lost from the file; written from
+        /// the fields and the disposed checks.)
+        /// </summary>
+        public void Dispose()
+        {
+            if (_isDisposed)
+                return;
+            _isDisposed = true;
+            _zip?.Dispose();
+        }
     }
 }

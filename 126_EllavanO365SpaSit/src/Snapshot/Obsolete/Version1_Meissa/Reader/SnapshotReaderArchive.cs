@@ -2,7 +2,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Obsolete.Version1_Meissa.Reader
 {
     using System;
     using System.IO;
-    using Common.Logging;
+    using global::Common.Logging;
     using Ellavan.Common.Compression;
     using Ellavan.O365.Spa.Sit.Snapshot.PathResolver;
     using Ellavan.Spa.Common;
@@ -94,6 +94,18 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Obsolete.Version1_Meissa.Reader
         private Exception CreateException(Exception ex)
         {
             return new InvalidOperationException("Error processing snapshot [" + _snapshotFile + ": " + ex.Message, ex);
+        }
+        /// <summary>
+        /// Marks the reader disposed (later reads throw ObjectDisposedException) and closes the
+        /// archive it opened, if any. A second call does nothing. (Lost from the file; written from
+        /// the fields and the disposed checks.)
+        /// </summary>
+        public void Dispose()
+        {
+            if (_isDisposed)
+                return;
+            _isDisposed = true;
+            _archiveFile?.Dispose();
         }
     }
 }

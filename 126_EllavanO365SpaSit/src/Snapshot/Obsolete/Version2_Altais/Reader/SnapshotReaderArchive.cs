@@ -113,5 +113,17 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Obsolete.Version2_Altais.Reader
             // instance method CreateStreamReader.
             _streamReaderContextCreationPolicy = ContextCreationPolicyFactory.Create<StreamReader, string>(CreateStreamReader);
         }
+        /// <summary>
+        /// Marks the reader disposed (later reads throw ObjectDisposedException) and closes the
+        /// archive it opened, if any. A second call does nothing. (Lost from the file; written from
+        /// the fields and the disposed checks.)
+        /// </summary>
+        public void Dispose()
+        {
+            if (_disposed)
+                return;
+            _disposed = true;
+            _zipArchive?.Dispose();
+        }
     }
 }

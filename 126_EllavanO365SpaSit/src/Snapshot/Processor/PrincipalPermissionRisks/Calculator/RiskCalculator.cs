@@ -5,7 +5,7 @@ using Ellavan.O365.Spa.Sit.Snapshot.Entity.SiteCollection;
 using Ellavan.O365.Spa.Sit.Snapshot.Processor.PrincipalPermissionRisks.IndexReader;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Sit.RiskAssessmentService;
-using static Ellavan.Spa.Common.Sit.RiskAssessmentService.MetricStorage;
+using Ellavan.Spa.Common.Sit.RiskAssessmentService.MetricStorage;
 
 namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.PrincipalPermissionRisks.Calculator
 {

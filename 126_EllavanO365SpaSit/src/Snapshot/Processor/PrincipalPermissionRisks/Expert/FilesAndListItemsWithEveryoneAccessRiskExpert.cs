@@ -1,5 +1,6 @@
 using Ellavan.O365.Spa.Sit.Snapshot.Entity.Common;
 using Ellavan.O365.Spa.Sit.Snapshot.Entity.Enums;
+using Ellavan.O365.Spa.Sit.Snapshot.Processor.PrincipalPermissionRisks.Expert.RiskSettings;
 
 namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.PrincipalPermissionRisks.Expert
 {
@@ -9,6 +10,11 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.PrincipalPermissionRisks.Exper
     /// </summary>
     internal class FilesAndListItemsWithEveryoneAccessRiskExpert : RiskExpertBase
     {
+        // Lost from the file; SnapshotRiskExpertFactory builds it with the site collection's settings.
+        public FilesAndListItemsWithEveryoneAccessRiskExpert(SiteCollectionExpertSettings siteCollectionExpertSettings) : base(siteCollectionExpertSettings)
+        {
+        }
+
         public override string RiskName => RiskCatalog.FilesAndListItemsWithEveryoneAccess;
 
 

@@ -1,10 +1,16 @@
 using Ellavan.O365.Spa.Sit.Snapshot.Entity.Common;
 using Ellavan.O365.Spa.Sit.Snapshot.Entity.Enums;
+using Ellavan.O365.Spa.Sit.Snapshot.Processor.PrincipalPermissionRisks.Expert.RiskSettings;
 
 namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.PrincipalPermissionRisks.Expert
 {
     internal partial class TeamsFilesSharedWithAnonymousAndExternalUsersRiskExpert : RiskExpertBase
     {
+        // Lost from the file; SnapshotRiskExpertFactory builds it with the site collection's settings.
+        public TeamsFilesSharedWithAnonymousAndExternalUsersRiskExpert(SiteCollectionExpertSettings siteCollectionExpertSettings) : base(siteCollectionExpertSettings)
+        {
+        }
+
         /// <summary>
         /// Reported under the same catalog name as the combined external and anonymous files risk.
         /// </summary>

@@ -45,7 +45,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.Teams.Writer
             ThrowIfDisposed();
 
 
-            var consumer = Helper.GetDisposableConsumerWithHeader(teamPath.EffectivePrincipalPermission, EffectivePrincipalPermission.ConvertToCsv, EffectivePrincipalPermission.Header);
+            var consumer = Helper.GetDisposableConsumerWithHeader<EffectivePrincipalPermission>(teamPath.EffectivePrincipalPermission, EffectivePrincipalPermission.ConvertToCsv, EffectivePrincipalPermission.Header);
             return consumer;
         }
 
@@ -54,7 +54,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.Teams.Writer
             ThrowIfDisposed();
 
 
-            var consumer = Helper.GetDisposableConsumerWithHeader(teamPath.TeamsObject, TeamsObject.ConvertToCsv, TeamsObject.Header);
+            var consumer = Helper.GetDisposableConsumerWithHeader<TeamsObject>(teamPath.TeamsObject, TeamsObject.ConvertToCsv, TeamsObject.Header);
             return consumer;
         }
 
@@ -63,7 +63,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.Teams.Writer
             ThrowIfDisposed();
 
 
-            var consumer = Helper.GetDisposableConsumerWithHeader(teamPath.TeamObjectSharedBy, TeamObjectSharedBy.ConvertToCsv, TeamObjectSharedBy.Header);
+            var consumer = Helper.GetDisposableConsumerWithHeader<TeamObjectSharedBy>(teamPath.TeamObjectSharedBy, TeamObjectSharedBy.ConvertToCsv, TeamObjectSharedBy.Header);
             return consumer;
         }
     }

@@ -12,7 +12,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.Teams.Writer
     /// Forwards disposal to the wrapped writer, which owns the CSV files; the zip stream and lock
     /// stay with whoever supplied them.
     /// </summary>
-    class TeamWriterArchive : ITeamWriter
+    partial class TeamWriterArchive : ITeamWriter
     {
         private readonly ITeamWriter writerSource;
         private readonly TeamPath teamPath;

@@ -8,7 +8,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.Teams.Writer
     /// <summary>
     /// Wraps consumers for use from several threads and makes disposal run at most once.
     /// </summary>
-    class TeamWriterThreadSafe : ITeamWriter
+    partial class TeamWriterThreadSafe : ITeamWriter
     {
         readonly ITeamWriter teamWriter;
         readonly object disposeSyncRoot;

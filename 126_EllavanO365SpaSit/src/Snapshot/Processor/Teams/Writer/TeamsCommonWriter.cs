@@ -63,7 +63,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.Teams.Writer
             ThrowIfDisposed();
 
 
-            var consumer = Helper.GetDisposableConsumerWithHeader(dataPath.TeamOwner, TeamOwner.ConvertToCsv, TeamOwner.Header);
+            var consumer = Helper.GetDisposableConsumerWithHeader<TeamOwner>(dataPath.TeamOwner, TeamOwner.ConvertToCsv, TeamOwner.Header);
             return consumer;
         }
 
@@ -72,7 +72,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.Teams.Writer
             ThrowIfDisposed();
 
 
-            var consumer = Helper.GetDisposableConsumerWithHeader(dataPath.Team, Team.ConvertToCsv, Team.Header);
+            var consumer = Helper.GetDisposableConsumerWithHeader<Team>(dataPath.Team, Team.ConvertToCsv, Team.Header);
             return consumer;
         }
 
@@ -81,7 +81,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.Teams.Writer
             ThrowIfDisposed();
 
 
-            var consumer = Helper.GetDisposableConsumerWithHeader(dataPath.TeamPrincipal, TeamPrincipal.ConvertToCsv, TeamPrincipal.Header);
+            var consumer = Helper.GetDisposableConsumerWithHeader<TeamPrincipal>(dataPath.TeamPrincipal, TeamPrincipal.ConvertToCsv, TeamPrincipal.Header);
             return consumer;
         }
 
@@ -99,7 +99,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.Teams.Writer
         /// </summary>
         private void WriteTenant(Tenant tenant)
         {
-            using (var consumer = Helper.GetDisposableConsumerWithHeader(dataPath.Tenant, Tenant.ConvertToCsv, Tenant.Header))
+            using (var consumer = Helper.GetDisposableConsumerWithHeader<Tenant>(dataPath.Tenant, Tenant.ConvertToCsv, Tenant.Header))
             {
                 consumer.Put(tenant);
             }
@@ -107,7 +107,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.Teams.Writer
 
         private void WriteSnapInfo(SnapshotInfo snapInfo)
         {
-            using (var consumer = Helper.GetDisposableConsumerWithHeader(dataPath.SnapshotInfo, SnapshotInfo.ConvertToCsv, SnapshotInfo.Header))
+            using (var consumer = Helper.GetDisposableConsumerWithHeader<SnapshotInfo>(dataPath.SnapshotInfo, SnapshotInfo.ConvertToCsv, SnapshotInfo.Header))
             {
                 consumer.Put(snapInfo);
             }

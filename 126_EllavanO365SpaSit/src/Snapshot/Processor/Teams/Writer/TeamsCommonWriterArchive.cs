@@ -13,7 +13,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.Teams.Writer
     /// Writes common data through the wrapped writer, then copies the finished file into the shared
     /// zip.
     /// </summary>
-    class TeamsCommonWriterArchive : ICommonWriter
+    partial class TeamsCommonWriterArchive : ICommonWriter
     {
         private readonly ICommonWriter writerSource;
         private readonly TeamCommonPath dataPath;

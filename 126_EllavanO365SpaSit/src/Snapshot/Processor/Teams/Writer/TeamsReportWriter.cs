@@ -118,7 +118,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.Teams.Writer
             // existing version file is left untouched.
             if (createCleanFolder)
             {
-                using (var consumer = Helper.GetDisposableConsumer(teamPathResolver.GetCommonPath().Version,
+                using (var consumer = Helper.GetDisposableConsumer<Version>(teamPathResolver.GetCommonPath().Version,
                     CsvConverter.ToCsv))
                 {
                     consumer.Put(TeamsReportConstants.Version);

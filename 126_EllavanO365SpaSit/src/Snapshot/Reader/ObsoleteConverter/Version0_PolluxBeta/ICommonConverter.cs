@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
-using ObsoleteCommon = Ellavan.O365.Spa.Sit.Snapshot.Obsolete.Version0_PolluxBeta.Entity.Common;
-using Common = Ellavan.O365.Spa.Sit.Snapshot.Entity.Common;
 using Ellavan.Spa.Common.Converter;
 
 namespace Ellavan.O365.Spa.Sit.Snapshot.Reader.ObsoleteConverter.Version0_PolluxBeta
 {
+    // Inside the namespace, so that "Common" names this alias rather than the namespace Ellavan.Common.
+    using ObsoleteCommon = Ellavan.O365.Spa.Sit.Snapshot.Obsolete.Version0_PolluxBeta.Entity.Common;
+    using Common = Ellavan.O365.Spa.Sit.Snapshot.Entity.Common;
+
     /// <summary>
     /// Converts tenant-wide entities from the Version0_PolluxBeta format to the current common
     /// entities.

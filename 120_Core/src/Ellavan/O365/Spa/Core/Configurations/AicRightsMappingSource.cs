@@ -28,5 +28,18 @@ namespace Ellavan.O365.Spa.Core.Configurations
         /// </summary>
         [XmlEnum("Unknown")]
         Unknown = -1,
+
+        // The SharePoint Online access expert's (126) names for the indicator sets of each right;
+        // kept out of the XML form, which names them as above.
+        [XmlIgnore]
+        ReadPermissionIndicators = Read,
+        [XmlIgnore]
+        WritePermissionIndicators = Write,
+        [XmlIgnore]
+        DeletePermissionIndicators = Delete,
+        [XmlIgnore]
+        ManagePermissionIndicators = Manage,
+        [XmlIgnore]
+        GrantAdminPermissionIndicators = Admin,
     }
 }

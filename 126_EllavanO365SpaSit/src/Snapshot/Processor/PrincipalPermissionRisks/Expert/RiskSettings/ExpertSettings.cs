@@ -47,16 +47,16 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.PrincipalPermissionRisks.Exper
     class CommonRiskSettings : IEquatable<CommonRiskSettings>
     {
         private readonly bool m_o365Group;
-        private readonly Entity.Enums.LockStatus m_siteCollectionLockStatus;
+        private readonly Snapshot.Entity.Enums.LockStatus m_siteCollectionLockStatus;
 
-        public CommonRiskSettings(bool o365Group, Entity.Enums.LockStatus siteCollectionLockStatus)
+        public CommonRiskSettings(bool o365Group, Snapshot.Entity.Enums.LockStatus siteCollectionLockStatus)
         {
             m_o365Group = o365Group;
             m_siteCollectionLockStatus = siteCollectionLockStatus;
         }
 
         public bool AllowGuestsToAccessO365GroupContent => m_o365Group;
-        public Entity.Enums.LockStatus SiteCollectionLockStatus => m_siteCollectionLockStatus;
+        public Snapshot.Entity.Enums.LockStatus SiteCollectionLockStatus => m_siteCollectionLockStatus;
 
         public override bool Equals(object obj)
         {

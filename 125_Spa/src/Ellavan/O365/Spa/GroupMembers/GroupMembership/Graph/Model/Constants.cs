@@ -17,6 +17,9 @@ namespace Ellavan.O365.Spa.GroupMembers.GroupMembership.Graph.Model
     public static class QueryProperties
     {
         public static string UserType = "UserType";
+        // Selected with UserType by 126's Graph request paths (Microsoft Graph's user properties).
+        public static string Id = "Id";
+        public static string AccountEnabled = "AccountEnabled";
     }
     public static class UserTypeValues
     {
