@@ -136,7 +136,7 @@ internal sealed class CollectorNodeStore : IDisposable
     /// </summary>
     public static void StoreCollectorStatus(IConfigServer configSrv, IACNode parent, CollectorStatus status, bool createIfNotExists)
     {
-        using (CollectorStatusNode2 csn2 = new CollectorStatusNode2(parent, createIfNotExists: false))
+        using (CollectorStatusNode2 csn2 = new CollectorStatusNode2(parent, ownsNode: false))
         {
             csn2.SetStatus(status);
             // The child node is obtained after SetStatus, so it reflects the status just set.
@@ -156,7 +156,7 @@ internal sealed class CollectorNodeStore : IDisposable
 
     public static void StoreDailyTaskSchedule(IConfigServer configSrv, IACNode parent, DefaultDataCollectionTaskSchedulerData defValue)
     {
-        using (CollectorStatusNode2 csn2 = new CollectorStatusNode2(parent, createIfNotExists: false))
+        using (CollectorStatusNode2 csn2 = new CollectorStatusNode2(parent, ownsNode: false))
         {
             // A null status leaves the stored status untouched, while the four schedule attributes
             // below are always overwritten.
@@ -186,7 +186,7 @@ internal sealed class CollectorNodeStore : IDisposable
     /// </summary>
     public static DefaultDataCollectionTaskSchedulerData LoadDailyTaskSchedule(IConfigServer configSrv, IACNode parent)
     {
-        using (CollectorStatusNode2 csn2 = new CollectorStatusNode2(parent, createIfNotExists: false))
+        using (CollectorStatusNode2 csn2 = new CollectorStatusNode2(parent, ownsNode: false))
         {
             var result = new DefaultDataCollectionTaskSchedulerData();
             result.Status = csn2.TryGetStatus();

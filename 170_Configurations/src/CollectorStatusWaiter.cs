@@ -96,6 +96,9 @@ internal sealed class CollectorStatusWaiter : ICollectorStatusProvider
         return MonitorServicesStatus(false, true, false);
     }
 
+    // ICollectorStatusProvider and the launcher name the status calculation so.
+    public CollectorStatus GetCurrentStatus() => CalculateStatus();
+
     /// <summary>
     /// Exactly one of the first two flags is true: GetStatus passes a forced monitor run and
     /// CalculateStatus passes a status calculation.

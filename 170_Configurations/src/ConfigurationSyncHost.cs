@@ -29,13 +29,14 @@ using Ellavan.Spa.Common.Provider;
 using Ellavan.Spa.Common.Sit.Config.Provider;
 using Ellavan.Spa.Common.Sit.StatusStorage.StatusProvider;
 using Ellavan.Spa.Common.UserAgent.Interfaces;
+using IManagedObjectNode = Ellavan.O365.Spa.Core.Configurations.Nodes.IManagedObjectNode;
 using Ellavan.Spa.Common.Wrappers;
 
 /// <summary>
 /// Background host that starts the delayed task, periodic synchronization and the daily monitor,
 /// runs default data collection and reports its status to the health log.
 /// </summary>
-internal sealed class ConfigurationSyncHost : BackgroundTaskManager, IHostBackgroundTaskManager<RunRecord, LogLevelFilterResult>
+internal sealed partial class ConfigurationSyncHost : BackgroundTaskManager, IHostBackgroundTaskManager<RunRecord, LogLevelFilterResult>
 {
     private static readonly ILog Logger = LogManager.GetCurrentClassLogger();
 
@@ -96,7 +97,7 @@ internal sealed class ConfigurationSyncHost : BackgroundTaskManager, IHostBackgr
         m_SynchronizeTaskManager.TaskCanceled += OnDataCollectionCanceled;
         m_SynchronizeTaskManager.TaskError += OnDataCollectionError;
 
-        m_DefaultDataCollectionTaskManager = new DefaultDataCollectionTaskManager<DateTime>(m_TimerTaskSchedulerProvider, GetThreadingModel(), m_SynchronizeTaskManager, Logger);
+        m_DefaultDataCollectionTaskManager = new DefaultDataCollectionTaskManager<DateTime>(m_TimerTaskSchedulerProvider, GetThreadingModel(), m_SynchronizeTaskManager, Logger, new CasLock());
         m_DefaultDataCollectionTaskManager.TaskCanceled += OnDefaultDataCollectionTaskCanceled;
         m_DefaultDataCollectionTaskManager.TaskError += OnDefaultDataCollectionTaskError;
         m_DefaultDataCollectionTaskManager.TaskStarting += OnDefaultDataCollectionTaskStarting;
@@ -829,7 +830,7 @@ internal sealed class ConfigurationSyncHost : BackgroundTaskManager, IHostBackgr
         // If any setter or InitializeNodes throws, the partly built container is disposed and the
         // exception rethrown, so the lazy value is not left holding it.
         IApplicationServices services = m_ApplicationServicesProvider.Create();
-        var container = new ConfigurationContainer(services.__n62c4d2100fadb2dfcc8e8cb5(), services.__n1ea7bccac4aea1441f16e72f());
+        var container = new ConfigurationContainer(services.GetLockPolicy(), services.GetConfigurationNodesHolder());
 
         try
         {

@@ -17,8 +17,8 @@ using System.Linq;
 using System.Threading;
 
 using ITimerTask = Ellavan.Spa.Common.Task;
-using CancellationToken = Ellavan.Spa.Common.CancellationToken;
-using CancellationTokenSource = Ellavan.Spa.Common.CancellationTokenSource;
+using CancellationToken = Ellavan.Common.Sit.Cancellation.CancellationToken;
+using CancellationTokenSource = Ellavan.Common.Sit.Cancellation.CancellationTokenSource;
 using DailyTaskNode = Ellavan.O365.Spa.Core.Configurations.Interfaces.Nodes.DailyTaskNode;
 
 internal sealed partial class DailyTaskMonitor : IDisposable

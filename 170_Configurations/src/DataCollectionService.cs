@@ -8,8 +8,8 @@ using Ellavan.O365.Spa.Core.Tasks;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core.Configurations.Nodes;
 
-using CancellationToken = Ellavan.Spa.Common.CancellationToken;
-using CancellationTokenSource = Ellavan.Spa.Common.CancellationTokenSource;
+using CancellationToken = Ellavan.Common.Sit.Cancellation.CancellationToken;
+using CancellationTokenSource = Ellavan.Common.Sit.Cancellation.CancellationTokenSource;
 
 internal sealed class DataCollectionService
 	: ICollectorStatusProvider
@@ -97,6 +97,9 @@ internal sealed class DataCollectionService
 		status.Time = DateTime.UtcNow;
 		return status;
 	}
+
+	// The daily monitor names the current status so (as CollectorStatusWaiter does the reverse).
+	public CollectorStatus CalculateStatus() => GetCurrentStatus();
 
 	public CollectorStatus GetCurrentStatus()
 	{

@@ -27,7 +27,9 @@ using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Core.Properties;
 using Ellavan.Spa.Common.Core.Storage;
 
-using CancellationTokenSource = Ellavan.Spa.Common.CancellationTokenSource;
+using CancellationTokenSource = Ellavan.Common.Sit.Cancellation.CancellationTokenSource;
+// The host configuration section is read through System.Configuration (120 has its own ConfigurationManager).
+using ConfigurationManager = System.Configuration.ConfigurationManager;
 
 /// <summary>
 /// Chooses one of three run modes from the startup switches: one-off collection, registered

@@ -25,6 +25,7 @@ using Ellavan.Spa.Common.Core.Health;
 using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Core.Tasks;
 using Ellavan.Spa.Common.UserAgent.Interfaces;
+using IManagedObjectNode = Ellavan.O365.Spa.Core.Configurations.Nodes.IManagedObjectNode;
 
 internal sealed class InstanceConfigurationSynchronizer : HostConfigurationSynchronizer<HostItemKey, InstanceConfiguration, IManagedObjectNode>
 {

@@ -338,6 +338,11 @@ internal sealed class ServiceHost : IServiceHost, IDisposable
 			configNodeHolderLock = value;
 		}
 
+		// IApplicationServices names the host lock policy and the nodes holder so.
+		ILockPolicy IApplicationServices.GetLockPolicy() => GetHostLockPolicy();
+
+		IConfigurationNodesHolder IApplicationServices.GetConfigurationNodesHolder() => GetNodesHolder();
+
 		/// <summary>
 		/// Releases task managers first, then health tracking, then the event writers they report
 		/// through, then configuration nodes; the writers outlive the health provider that writes

@@ -23,6 +23,7 @@ namespace Ellavan.Spa.Services
     using AuditConfiguration = Ellavan.Spa.Services.Interfaces.AuditConfiguration;
     using AuditOperationStatus = Ellavan.Spa.Services.Interfaces.AuditOperationStatus;
     using IConfigurationService = Ellavan.Spa.Services.Interfaces.IConfigurationService;
+    using LogUtils = Ellavan.Spa.Core.Logging.LogUtils;
 
     [ErrorHandlerBehavior(typeof(ErrorHandler<DefaultLogManager>), DefaultExceptionType = typeof(ServerRuntimeException))]
     [ServiceBehavior(ConcurrencyMode = System.ServiceModel.ConcurrencyMode.Multiple)]

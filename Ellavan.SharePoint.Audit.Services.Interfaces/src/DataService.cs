@@ -111,6 +111,8 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
         [OperationContract] AuditConfigurationUpdateResult GetAsyncSetAuditOperationResult();
         [OperationContract] AsyncState GetAsyncSetAuditOpeationState();
         [OperationContract] AuditConfiguration GetAuditConfiguration();
+        /// <summary>Hands the SharePoint side the event receiver's configuration (the file's text; 171 ConfigurationService).</summary>
+        [OperationContract] void SetEventServiceConfiguration(string configuration);
     }
 }
 

@@ -170,9 +170,11 @@ namespace Ellavan.Spa.Common.Loader
 
 namespace Ellavan.Spa.Common.ContextFactory
 {
-    /// <summary>Creates the object of a context and disposes with itself what it created.</summary>
-    public interface IDisposableContextFactory<T, TContext> : IDisposable
+    /// <summary>
+    /// Creates the object of a context and disposes with itself what it created; a context factory
+    /// too (170's configuration container lists and deletes the health providers through it).
+    /// </summary>
+    public interface IDisposableContextFactory<T, TContext> : IContextFactory<T, TContext>, IDisposable
     {
-        T GetOrCreate(TContext context);
     }
 }

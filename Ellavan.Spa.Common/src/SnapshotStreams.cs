@@ -34,6 +34,12 @@ namespace Ellavan.Spa.Common
         public Version Expected { get; }
 
         public Version Actual { get; }
+
+        /// <summary>Expected, under the name 171's synchronization task reads it.</summary>
+        public Version ExpectedVersion => Expected;
+
+        /// <summary>Actual, under the name 171's synchronization task reads it.</summary>
+        public Version ActualVersion => Actual;
     }
 
     /// <summary>

@@ -111,6 +111,17 @@ namespace Ellavan.Spa.Common
             return true;
         }
 
+        /// <summary>
+        /// Waits for the task or one of the handles (170's data collection service): 0 when the task
+        /// completed first, else 1 + the index of the signalled handle.
+        /// </summary>
+        public static uint WaitAny(Task task, WaitHandle[] waitHandles)
+        {
+            if (task == null) throw new ArgumentNullException(nameof(task));
+            var handles = new[] { task.CompletedHandle }.Concat(waitHandles ?? new WaitHandle[0]).ToArray();
+            return task.IsCompleted ? 0u : (uint)WaitHandle.WaitAny(handles);
+        }
+
         public static bool WaitAll(Task[] tasks, TimeSpan timeout)
         {
             return WaitAll(tasks, timeout, null);

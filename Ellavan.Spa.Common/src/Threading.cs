@@ -129,6 +129,13 @@ namespace Ellavan.Spa.Common.Collections
                 items.Add(item.AddRef());
         }
 
+        /// <summary>Adds a plain item (170's daily monitor): the collection holds its one reference.</summary>
+        public void Add(T item)
+        {
+            using (new AutoLock(lockPolicy))
+                items.Add(new ReferenceCountWrapper<T>(item, ThreadingModel));
+        }
+
         public IEnumerable<ReferenceCountWrapper<T>> GetItems() => GetItems(_ => true);
 
         public IEnumerable<ReferenceCountWrapper<T>> GetItems(Func<T, bool> predicate)

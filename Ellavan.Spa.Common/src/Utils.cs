@@ -79,7 +79,7 @@ namespace Ellavan.Spa.Common
         }
     }
 
-    public static class ExceptionHelper
+    public static partial class ExceptionHelper
     {
         /// <summary>
         /// Runs every action even when some throw (126's snapshot writer disposal); the exceptions of

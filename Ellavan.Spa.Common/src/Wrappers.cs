@@ -69,6 +69,12 @@ namespace Ellavan.Spa.Common
             return new ResourceWrapper<T>(value, owns);
         }
 
+        /// <summary>A wrapper that releases the value with the given strategy (171 ConfigurationSynchronizer).</summary>
+        public static CustomResourceWrapper<T> CreateResourceWrapper<T>(T value, Action<T, bool> disposeStrategy)
+        {
+            return new CustomResourceWrapper<T>(value, disposeStrategy);
+        }
+
         /// <summary>An owning wrapper of the value.</summary>
         public static ResourceWrapper<T> CreateResourceWrapper<T>(this T value)
         {

@@ -49,6 +49,12 @@ namespace Ellavan.Spa.Core.Configurations
         void FlushAuditConfiguration();
         /// <summary>Reads the stored settings again.</summary>
         void UpdateConfiguration();
+        /// <summary>The configuration file the instance's own WCF services load (171 CustomServiceHost).</summary>
+        string ServiceConfigFile { get; }
+        /// <summary>The credentials the instance's state-in-time collector impersonates (171 SitInstanceManager).</summary>
+        Ellavan.Spa.Common.Account Account { get; }
+        /// <summary>Throws when the settings cannot be used (171 SynchronizationTask).</summary>
+        void ValidateConfiguration();
     }
 
     /// <summary>
@@ -71,5 +77,8 @@ namespace Ellavan.Spa.Core.Configurations
 
         /// <summary>The farm the item is imported to; Guid.Empty while it is not.</summary>
         public Guid FarmId { get; set; }
+
+        /// <summary>The name of the item's instance service (171 names its host and its events by it).</summary>
+        public string ServiceName { get; set; }
     }
 }

@@ -28,6 +28,24 @@ namespace Ellavan.Spa.Services.Interfaces
         [DataMember] public TimeSpan Period { get; set; } = TimeSpan.FromDays(30);
     }
 
+    /// <summary>The computer the SharePoint-side agent is deployed to.</summary>
+    [DataContract]
+    public class DeployConfiguration
+    {
+        public DeployConfiguration()
+        {
+        }
+
+        public DeployConfiguration(DeployConfiguration other)
+        {
+            if (other == null)
+                throw new ArgumentNullException(nameof(other));
+            TargetComputer = other.TargetComputer;
+        }
+
+        [DataMember] public string TargetComputer { get; set; }
+    }
+
     [DataContract]
     public class CommonConfiguration
     {
@@ -60,7 +78,11 @@ namespace Ellavan.Spa.Services.Interfaces
             CentralAdministrationUrl = other.CentralAdministrationUrl;
             CollectGroupMemberships = other.CollectGroupMemberships;
             CollectSnapshot = other.CollectSnapshot;
+            DeployConfiguration = new DeployConfiguration(other.DeployConfiguration ?? new DeployConfiguration());
         }
+
+        /// <summary>Where the instance deploys its SharePoint-side agent (171's deploy error names the computer).</summary>
+        [DataMember] public DeployConfiguration DeployConfiguration { get; set; } = new DeployConfiguration();
 
         /// <summary>Audit is on (StartAudit) or off (StopAudit).</summary>
         [DataMember] public bool IsProviderEnabled { get; set; }

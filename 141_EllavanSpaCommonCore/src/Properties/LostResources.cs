@@ -7,6 +7,10 @@ namespace Ellavan.Spa.Common.Core.Properties
         // DataSetCustomReader
         internal static string SID_ERR_WHILE_READING_RECORD => "An error occurred while reading a record.";
         internal static string SID_ERR_WHILE_OPENING_READER => "An error occurred while opening the reader.";
+
+        // 170 HostLauncher (its texts in Resources.resx)
+        public static string UnhandledError => ResourceManager.GetString("UnhandledError", resourceCulture);
+        public static string FatalError => ResourceManager.GetString("FatalError", resourceCulture);
     }
 }
 

@@ -1,11 +1,15 @@
 namespace Ellavan.Spa.Common.Core.Tasks
 {
 	/// <summary>
-	/// Only two states are tracked: Running and Completed.
+	/// The health data tracks Running and Completed. The online host (170) names Completed
+	/// WaitingForNextInterval (it returns there after each run) and reports Starting as the
+	/// collector's Initiating state.
 	/// </summary>
 	public enum TaskStatus
 	{
 		Running,
-		Completed
+		Completed,
+		Starting,
+		WaitingForNextInterval = Completed
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Logging;
 using Ellavan.Spa.Common;
+using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Common.Core.Configurations;
 using Ellavan.Spa.Common.Core.Health;
 using Ellavan.Spa.Common.Core.License;
@@ -76,13 +77,13 @@ namespace Ellavan.Spa.Services.SpaService
             try {
                 var reportedLevels = GenerateReport();
 
-                result = new DefaultDataCollectionTaskResult(cancelled: false);
+                result = new DefaultDataCollectionTaskResult(isCanceled: false);
                 result.ReportedLogLevels.Assign(reportedLevels);
             } catch (OperationCanceledException)
             {
                 // be graceful to the caller
                 Ellavan.Spa.Common.Core.Logging.LogUtils.LogOperationCanceled(Logger);
-                result = new DefaultDataCollectionTaskResult(cancelled: true);
+                result = new DefaultDataCollectionTaskResult(isCanceled: true);
             } catch (Exception ex)
             {
                 Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(logWriter, ex);

@@ -14,6 +14,8 @@ using Ellavan.Spa.Common.Holder;
 using Ellavan.Spa.Common.Provider;
 using Ellavan.Spa.Common.Sit.StatusStorage;
 using Ellavan.Spa.Core;
+using ProductConfigurationHelper = Ellavan.Spa.Core.ProductConfigurationHelper;
+using ConfigurationHelper = Ellavan.Spa.Core.Common.Configurations.ConfigurationHelper;
 using Ellavan.Spa.Core.Audit;
 using Ellavan.Spa.Core.AuditArchive;
 using Ellavan.Spa.Core.Common;

@@ -10,6 +10,7 @@ using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Core.Configurations;
 using Ellavan.Spa.Core.Logging;
+using LogUtils = Ellavan.Spa.Core.Logging.LogUtils;
 using Ellavan.Spa.Services.SpaService.Properties;
 using Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager;
 using System;

@@ -11,6 +11,11 @@ namespace Ellavan.Spa.Services.SpaService
     /// </summary>
     class ViewEventWriterFactory : LazyFileDataSetWriterFactory<ViewEvent>
     {
+        public ViewEventWriterFactory(Func<string> pathGetter)
+            : base(pathGetter)
+        {
+        }
+
         protected override IFileDataSetWriter<ViewEvent> CreateDataSetCore(string path)
         {
             if (path == null)

@@ -37,6 +37,12 @@ namespace Ellavan.Spa.Core.Configurations
 
         public void UpdateConfiguration() => configuration.UpdateConfiguration();
 
+        public string ServiceConfigFile => configuration.ServiceConfigFile;
+
+        public Ellavan.Spa.Common.Account Account => configuration.Account;
+
+        public void ValidateConfiguration() => configuration.ValidateConfiguration();
+
         public void Lock() => configuration.Lock();
 
         public void Unlock() => configuration.Unlock();

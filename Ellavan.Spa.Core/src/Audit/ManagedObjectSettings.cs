@@ -51,6 +51,20 @@ namespace Ellavan.Spa.Core.Configurations
 
         public virtual string EventReceiverConfigFile => SettingsFile == null ? null : Path.Combine(Path.GetDirectoryName(SettingsFile), "EventReceiver.config");
 
+        /// <summary>The configuration file the instance's own services load their endpoints from: the item's provider configuration file.</summary>
+        public string ServiceConfigFile => (this as IManagedObjectConfiguration)?.ProviderConfigFile;
+
+        /// <summary>The account the instance's state-in-time collector impersonates (set by whoever hands the item's credentials in; not kept in the settings file).</summary>
+        public Ellavan.Spa.Common.Account Account { get; set; }
+
+        /// <summary>The settings must name the farm's central administration; otherwise the instance cannot reach SharePoint.</summary>
+        public void ValidateConfiguration()
+        {
+            EnsureLoaded();
+            if (string.IsNullOrEmpty(commonConfiguration?.CentralAdministrationUrl))
+                throw new System.InvalidOperationException("The central administration URL of the farm is not set.");
+        }
+
         public void FlushAuditConfiguration()
         {
             EnsureLoaded();

@@ -17,6 +17,8 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
 		Failed,
         // The item states the on-premises host (172 BackgroundTaskManager) reports by name.
         Running,
-        Error
+        Error,
+        // The item state the online host (170 CollectorStatusBuilder) reports when no error is held.
+        OK
     }
 }

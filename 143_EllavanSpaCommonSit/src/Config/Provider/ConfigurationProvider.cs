@@ -12,7 +12,7 @@ namespace Ellavan.Spa.Common.Sit.Config.Provider
 	/// Innermost provider that holds the two root nodes and extracts configuration from them on
 	/// every Get, with no caching.
 	/// </summary>
-	internal class ConfigurationProvider: IConfigurationProvider
+	internal partial class ConfigurationProvider: IConfigurationProvider
 	{
 		private readonly IConfigurationExtractor configurationExtractor;
 
@@ -229,7 +229,7 @@ namespace Ellavan.Spa.Common.Sit.Config.Provider
 	/// Blocks every Get and Refresh until both root nodes have been set at least once, so callers
 	/// never extract from a half-loaded configuration.
 	/// </summary>
-	internal class ConfigurationProviderInitializationEventDecorator : IConfigurationProvider
+	internal partial class ConfigurationProviderInitializationEventDecorator : IConfigurationProvider
 	{
 		/// <summary>
 		/// Manual reset: once signalled it stays set, and later Sets of either node do not block

@@ -23,7 +23,9 @@ namespace Ellavan.Spa.Common.Sit.Config.Provider
     /// </summary>
     public interface IConfigurationNodesHolder :
         IHolder<IConfigurationRootNode>,
-        IHolder<IAuditArchiveRootNode>
+        IHolder<IAuditArchiveRootNode>,
+        // 170's service host owns and disposes the holder it is handed (SetHostResource).
+        System.IDisposable
     {
     }
 }

@@ -22,6 +22,7 @@ using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Common.Sit;
 using Ellavan.Spa.Common.Wrappers;
 using Ellavan.Spa.Core;
+using ProductConfigurationHelper = Ellavan.Spa.Core.ProductConfigurationHelper;
 using Ellavan.Spa.Core.Audit;
 using Ellavan.Spa.Core.Configurations;
 using Ellavan.Spa.Core.Logging;

@@ -20,6 +20,12 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager
         TaskStatus? GetSynchronizationDataCollectionTaskStatus();
 
         bool IsAgentDeploying();
+
+        /// <summary>Waits for the initialization task; false when it did not run (SitInstanceManager's item predicate).</summary>
+        bool WaitForInitializationTaskExecution();
+
+        /// <summary>Deploys the SharePoint-side agent when it is missing (SitInstanceManager's item cleanup).</summary>
+        void DeployAgentIfNeeded(CancellationToken cancellationToken);
     }
 
     /// <summary>An event writer to files, with the event cache of the same events.</summary>
@@ -87,5 +93,6 @@ namespace Ellavan.Spa.Services.SpaService
         Ellavan.Spa.Common.Data.IFileDataSetWriter<Ellavan.SharePoint.Audit.Services.Interfaces.SecurityEvent> SecurityEventWriter { get; }
         Ellavan.Spa.Common.Data.IFileDataSetWriter<Ellavan.SharePoint.Audit.Services.Interfaces.ViewEvent> ViewEventWriter { get; }
         Ellavan.Spa.Common.Core.Health.IHealthDataProvider HealthProvider { get; }
+        Ellavan.Spa.Core.AuditArchive.AuditArchiveDataFactory AuditArchiveDataFactory { get; }
     }
 }

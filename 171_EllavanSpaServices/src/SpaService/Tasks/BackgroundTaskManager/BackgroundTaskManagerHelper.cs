@@ -86,8 +86,8 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager
                 parameters.ItemKey= initializationData.ItemKey;
                 parameters.HostConfigurationManager= initializationData.HostConfigurationManager;
 
-                IDataSetWriter<LogEventInfo> eventWriter = initializationData.AuditEventWriter;
-                IDataSetWriter<LogEventInfo> securityEventWriter = initializationData.SecurityEventWriter;
+                var eventWriter = initializationData.AuditEventWriter;
+                var securityEventWriter = initializationData.SecurityEventWriter;
                 var viewEventFileWriter = new SharePointEventFileWriter<Ellavan.SharePoint.Audit.Services.Interfaces.ViewEvent, Ellavan.SharePoint.Audit.Services.Interfaces.CustomSharePointEvent>
                 {
                     EventFileWriter = initializationData.ViewEventWriter,
@@ -96,7 +96,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager
 
                 parameters.EventWriters = new EventFileWriterHolder(eventWriter, securityEventWriter, viewEventFileWriter);
 
-                IDataSetWriter<LogEventInfo> healthProvider = initializationData.HealthProvider;
+                var healthProvider = initializationData.HealthProvider;
                 // These two event IDs are excluded by the health provider proxy.
                 parameters.HealthProvider = new HealthProviderProxy(healthProvider)
                 {

@@ -1,13 +1,14 @@
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core.Tasks;
 // The default data collection task is Running or Completed: 141's status, not the scheduler task's.
+// Disposable: 170's service host owns and disposes the manager it is handed (SetHostResource).
 using TaskStatus = Ellavan.Spa.Common.Core.Tasks.TaskStatus;
 using System;
 
 namespace Ellavan.O365.Spa.Core.Tasks
 {
     public interface IBackgroundTaskManager<in TDefaultDataCollectionContext, out TStatusContext>
-        : Ellavan.Spa.Common.Core.Tasks.IBackgroundTaskManager
+        : Ellavan.Spa.Common.Core.Tasks.IBackgroundTaskManager, IDisposable
     {
         /// <summary>
         /// The returned wrapper is reference counted; each holder must release it so the task can
