@@ -39,7 +39,7 @@ using Ellavan.Spa.Core.Logging;
 using Ellavan.Common.DataPathResolver;
 using IManagedObjectNode = Ellavan.O365.Spa.Core.Configurations.Nodes.IManagedObjectNode;
 
-internal sealed class ServiceHost : IServiceHost, IDisposable
+internal sealed partial class ServiceHost : IServiceHost, IDisposable
 {
 	/// <summary>
 	/// Holds every host-wide resource; the disposable ones are set through SetHostResource, so each

@@ -7,6 +7,11 @@ using Ellavan.Common;
 /// </summary>
 public sealed class SslConfigElement : ConfigurationElement
 {
+    // The configuration system builds the element from the host's .config through this one.
+    public SslConfigElement()
+    {
+    }
+
     public SslConfigElement(int sslProtocolMask)
     {
         SslProtocolMask = sslProtocolMask;

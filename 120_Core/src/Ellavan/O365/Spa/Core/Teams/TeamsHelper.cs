@@ -9,6 +9,12 @@ namespace Ellavan.O365.Spa.Core.Teams
 {
 	public static class TeamsHelper
 	{
+		// The host's second-argument words (StartupOptions); their values are not in the tree,
+		// so plain names were chosen here.
+		public const string Command = "teams";
+		public const string CommandWithHandle = "teamswithhandle";
+		public const string ConfigToolModeParameter = "configtool";
+
 		public static void SetForTeams()
 		{
 			// Sets process-wide static state for Teams, so it has to run before any paths or

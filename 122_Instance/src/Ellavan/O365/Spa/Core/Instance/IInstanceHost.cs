@@ -8,9 +8,9 @@ namespace Ellavan.O365.Spa.Core.Instance
 {
     /// <summary>
     /// Host of one monitoring instance, adding access to its background change summary report
-    /// tasks.
+    /// tasks. Its users lock it (AutoLock) while they check and reopen it.
     /// </summary>
-    public interface IInstanceHost : IServiceHost
+    public interface IInstanceHost : IServiceHost, Ellavan.Common.Sit.LockPolicy.ILockPolicy
     {
         IBackgroundTaskManager<ChangeSummaryReportParameters, HashSet<LogEventLevel>> GetTaskManager();
 
