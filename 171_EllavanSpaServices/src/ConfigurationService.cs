@@ -549,6 +549,20 @@ namespace Ellavan.Spa.Services
             }
             UpdateObjectItemStatus(value, startError);
         }
+
+        /// <summary>
+        /// Copies what SharePoint reported for one object (its object error and each operation with
+        /// its errors) into one side of the item's last update result.
+        /// </summary>
+        private static void UpdateErrors(MonitoredItemStatus status, OperationsUpdateResult result)
+        {
+            result.ObjectError = status.ObjectError;
+            result.Operations.Assign(status.Operations.Select(_ => ConvertOperation(_.Key, _.Value)));
+            result.SecurityOperations.Assign(status.SecurityOperations.Select(_ => ConvertOperation(AuditOperationConverter.ConvertOperation(_.Key), _.Value)));
+            result.ViewOperation = status.ViewOperation != null ? ConvertOperation(status.ViewOperation.Operation, status.ViewOperation.Status) : null;
+            result.AuditLogRetention = status.AuditLogRetention != null ? ConvertOperation(status.AuditLogRetention.Operation, status.AuditLogRetention.Status) : null;
+        }
+
         private static void UpdateObjectItemStatus(MonitoredAuditItem configuration, bool startError)
         {
             var value = GetObjectItemStatus(configuration, startError);

@@ -45,7 +45,7 @@ namespace Ellavan.Spa.Services
         public LogEventLevel GetCollectStatusLevel()
         {
             Trace(nameof(GetCollectStatusLevel));
-            var result = GetManager().GetCollectStatusLevel();
+            var result = TypeConverter.Convert(GetManager().GetCollectStatusLevel());
             return result;
         }
 

@@ -92,6 +92,8 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
         [DataMember] public SecurityOperations? SecurityOperations { get; set; }
         /// <summary>Days; null leaves the site collection's audit log retention as it is.</summary>
         [DataMember] public int? AuditLogTrimmingRetention { get; set; }
+        /// <summary>The content operations audited on the site collection (171's AuditConfigurationConverter).</summary>
+        [DataMember] public List<AuditOperation> Operations { get; set; } = new List<AuditOperation>();
         [DataMember] public List<WebAuditConfiguration> WebConfigurations { get; set; } = new List<WebAuditConfiguration>();
     }
 

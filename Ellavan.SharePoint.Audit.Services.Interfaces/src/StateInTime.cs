@@ -296,6 +296,17 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.Objects
 
         [DataMember]
         public Guid Id { get; set; }
+
+        /// <summary>Keys of the same web are equal (171 matches the set-audit results to its webs by them).</summary>
+        public override bool Equals(object obj)
+        {
+            return obj is WebSiteKey other && other.Id == Id && Equals(other.SiteKey, SiteKey);
+        }
+
+        public override int GetHashCode()
+        {
+            return Id.GetHashCode();
+        }
     }
 
     /// <summary>The id of a content object, its parent's (Guid.Empty for none) and the web site it is in.</summary>

@@ -125,10 +125,13 @@ namespace Ellavan.Spa.Services.Interfaces
         [DataMember] public List<OperationStatus<SecurityOperations>> SecurityOperations { get; set; } = new List<OperationStatus<SecurityOperations>>();
         [DataMember] public OperationStatus<bool> ViewOperation { get; set; }
         [DataMember] public OperationStatus<int> AuditLogRetention { get; set; }
+        /// <summary>Why the object itself could not be reached (171 ConfigurationService.UpdateErrors); null when it was.</summary>
+        [DataMember] public string ObjectError { get; set; }
 
         public bool IsContainsError()
         {
-            return Operations.Any(_ => _.ErrorMessages.Count > 0)
+            return !string.IsNullOrEmpty(ObjectError)
+                || Operations.Any(_ => _.ErrorMessages.Count > 0)
                 || SecurityOperations.Any(_ => _.ErrorMessages.Count > 0)
                 || (ViewOperation != null && ViewOperation.ErrorMessages.Count > 0)
                 || (AuditLogRetention != null && AuditLogRetention.ErrorMessages.Count > 0);
@@ -140,6 +143,7 @@ namespace Ellavan.Spa.Services.Interfaces
             SecurityOperations.Clear();
             ViewOperation = null;
             AuditLogRetention = null;
+            ObjectError = null;
         }
     }
 

@@ -5,8 +5,10 @@ namespace Ellavan.Spa.Common.Core.Tasks
     using Ellavan.Spa.Common.Core.Configurations;
 
     /// <summary>
-    /// Provides parameters available to tasks responsible for report generation.
+    /// Provides parameters available to tasks responsible for report generation. The instance
+    /// service (171) returns it to the host (172) over WCF, which serializes its fields.
     /// </summary>
+    [Serializable]
     public class ChangeSummaryReportParameters
     {
         /// <summary>

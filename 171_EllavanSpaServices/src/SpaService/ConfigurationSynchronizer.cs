@@ -54,11 +54,11 @@ namespace Ellavan.Spa.Services.SpaService
 			set;
 		}
 
-		public ConfigurationSynchronizer(IManagedObjectConfiguration managedConfiguration, ISharePointServiceProvider serviceProvider, ICreationPolicy<CustomResourceWrapper<IConfigurationService>> configurationServiceCreationPolicy, ICacheDataManager cacheManager, IDataSetWriter<LogEventInfo> logger, CancellationToken cToken)
+		public ConfigurationSynchronizer(IManagedObjectConfiguration managedConfiguration, ISharePointServiceProvider serviceProvider, ICacheDataManager cacheManager, IDataSetWriter<LogEventInfo> logger, CancellationToken cToken)
 		{
 			m_managedConfiguration = managedConfiguration;
 			m_serviceProvider = serviceProvider;
-			m_configurationServiceCreationPolicy = configurationServiceCreationPolicy;
+			m_configurationServiceCreationPolicy = new ConfigurationServiceCreationPolicy(new CreationPolicyAdapter<CustomResourceWrapper<SharePointConfigurationService>>(serviceProvider.GetConfigurationService), managedConfiguration, logger);
 			m_cacheManager = cacheManager;
 			m_logger = logger;
 			m_cToken = cToken;
@@ -582,7 +582,7 @@ namespace Ellavan.Spa.Services.SpaService
 				ExcludedWebApplications = m_managedConfiguration.ExcludedWebApplications.Clone(CreateStrategy.CreateNoCopy),
 				ExcludedSiteCollections = m_managedConfiguration.ExcludedSiteCollections.Clone(CreateStrategy.CreateNoCopy),
 				ExcludedViewSiteCollections = m_managedConfiguration.ExcludedViewSiteCollections.Clone(CreateStrategy.CreateNoCopy),
-				ExcludedUIOmits = m_managedConfiguration.ExcludedUIOmits.Clone(CreateStrategy.CreateNoCopy<OmitRule>)
+				ExcludedUIOmits = m_managedConfiguration.ExcludedUIOmits.Clone(CreateStrategy.CreateNoCopy)
 			});
 			// Excluded site collections start as content-only exclusions. UI omit rules for all
 			// users with LogicalOr or SkipAll add more, unless the URL is already present.

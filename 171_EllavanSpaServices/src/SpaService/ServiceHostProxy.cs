@@ -36,6 +36,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Event = Ellavan.SharePoint.Audit.Services.Interfaces.Event;
+using SharePointRole = EllaVan.SharePoint.Audit.Services.Interfaces.SharePointRole;
 
 namespace Ellavan.Spa.Services.SpaService
 {
@@ -210,7 +211,7 @@ namespace Ellavan.Spa.Services.SpaService
 
 			var eventProcessorFactory = new EventProcessorFactory(internalData.ManagedObjectConfiguration, GetAuditEventWriter);
 
-			var configurationProxy = new ConfigurationProxy(internalData.BackgroundTaskManager, internalData.ManagedObjectConfiguration);
+			var configurationProxy = new ConfigurationProxy(internalData.ManagedObjectConfiguration, internalData.EventLogAdapter);
 
 			var sitStatusProvider = Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager.SitInstanceManagerStatusProviderFactory.GetSitStatusProvider(internalData.ConsoleConfiguration.HealthDataPath);
 
@@ -454,10 +455,10 @@ namespace Ellavan.Spa.Services.SpaService
 		private static ManagedObject GetManagedObject(IManagedObjectNode managedObjectNode)
 		{
 			var configurationHelper = new ConfigurationHelper();
-			return configurationHelper.GetManagedObject(managedObjectNode);
+			return (ManagedObject)configurationHelper.GetManagedObject(managedObjectNode);
 		}
 
-		private static IManagedObjectConfiguration GetManagedObjectConfiguration(IManagedObjectNode managedObjectNode, HostItemConfiguration<HostItemKey> keyConfiguration)
+		private static IManagedObjectConfiguration GetManagedObjectConfiguration(IManagedObjectNode managedObjectNode, SpaServiceConfiguration keyConfiguration)
 		{
 			var globalConfigurationManager = new ConfigurationManager(GetConfigurationFilePath());
 			return globalConfigurationManager.GetItemConfiguration(managedObjectNode, keyConfiguration, new MonitorResourceLock(), true);

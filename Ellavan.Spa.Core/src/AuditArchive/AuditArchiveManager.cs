@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Ellavan.Common.Sit.Cancellation;
+using Ellavan.Common.Sit.CreationPolicy;
 using Ellavan.Common.Sit.LockPolicy;
+using Ellavan.Spa.Core.Membership;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core.AuditArchive;
@@ -41,6 +43,11 @@ namespace Ellavan.Spa.Core.AuditArchive
 
         public void MoveToArchive(CancellationToken cancellationToken)
         {
+            MoveToArchive(null, cancellationToken);
+        }
+
+        public void MoveToArchive(ICreationPolicy<IMembershipProvider> membershipProviderFactory, CancellationToken cancellationToken)
+        {
             using (new AutoLock(operationLock))
             {
                 var snapshot = Utils.ExecuteWithLock(collectionLock, () => new Pair<IReportDataItem<string, Event, long>, ILogDataHolder<string, string>>(
@@ -48,7 +55,8 @@ namespace Ellavan.Spa.Core.AuditArchive
                 try
                 {
                     var saved = new HashSet<string>();
-                    Save(snapshot.GetFirst(), snapshot.GetSecond(), saved, cancellationToken);
+                    using (var membershipProvider = membershipProviderFactory?.Create())
+                        Save(snapshot.GetFirst(), snapshot.GetSecond(), saved, membershipProvider, cancellationToken);
                     if (DeleteDataAfterCopy)
                         DeleteSavedItems(snapshot.GetFirst(), snapshot.GetSecond(), saved);
                 }
@@ -62,9 +70,11 @@ namespace Ellavan.Spa.Core.AuditArchive
         }
 
         private void Save(IReportDataItem<string, Event, long> reportItem, ILogDataHolder<string, string> positionItems,
-            ICollection<string> saved, CancellationToken cancellationToken)
+            ICollection<string> saved, IMembershipProvider membershipProvider, CancellationToken cancellationToken)
         {
             var copier = parameters.AuditArchiveDataCopierFactory.Create();
+            if (copier is EventBulkCopier eventCopier)
+                eventCopier.MembershipProvider = membershipProvider;
             copier.BulkNodeCount = parameters.BulkNodeCount;
             Log.InfoFormat(parameters.Culture, "Batch count = {0}", copier.BulkNodeCount);
             var wrapper = new WriterWrapper<Event>(copier, parameters.LogWriter, new LogEventFactory(), cancellationToken);

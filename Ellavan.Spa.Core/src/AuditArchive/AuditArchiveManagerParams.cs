@@ -9,6 +9,9 @@ using Ellavan.Spa.Common.Core.AuditArchive;
 using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Core.Configurations;
+using Ellavan.Spa.Core.Logging;
+using Ellavan.Spa.Common.Threading;
+using Ellavan.AuditCore;
 
 namespace Ellavan.Spa.Core.AuditArchive
 {
@@ -51,5 +54,24 @@ namespace Ellavan.Spa.Core.AuditArchive
 
         /// <summary>Read on each access under the configuration lock, so a new setting is seen at once.</summary>
         public int BulkNodeCount => configuration.ExecuteWithLock(() => configuration.GetAuditArchiveConfiguration().BulkNodeCount);
+
+        /// <summary>
+        /// The copier of the instance's events (171 BackgroundTaskManagerHelper): each one made reads the
+        /// archive settings under the configuration lock and writes through the audit archive writer, whose
+        /// waits end on the wait policy (the service's cancellation). Modelled on the Online twin's.
+        /// </summary>
+        public static ICreationPolicy<IAuditArchiveBulkDataCopier<Event>> GetDefaultAuditArchiveCopierFactory(IManagedObject managedObject,
+            Func<string> getItemValueFunc, IConsoleConfiguration configuration, IWaitPolicy waitPolicy, IDataSetWriter<LogEventInfo> logWriter)
+        {
+            if (logWriter == null)
+                throw new ArgumentNullException("logWriter");
+            return CreationPolicyFactory.Create<IAuditArchiveBulkDataCopier<Event>>(() =>
+            {
+                configuration.ExecuteWithLock(configuration.GetAuditArchiveConfiguration);
+                var archiveWriter = new AuditArchiveWriterProxy(AuditArchiveWriterFactory.GetInstance(), waitPolicy) { TimeoutGetter = null };
+                return new EventBulkCopier(managedObject, getItemValueFunc, archiveWriter,
+                    new DataSetCustomReader(new LogEventFactory()).TryGetNextRecordDelegate<Event>(logWriter));
+            });
+        }
     }
 }

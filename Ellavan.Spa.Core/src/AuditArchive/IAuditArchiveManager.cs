@@ -1,4 +1,6 @@
 using Ellavan.Common.Sit.Cancellation;
+using Ellavan.Common.Sit.CreationPolicy;
+using Ellavan.Spa.Core.Membership;
 
 namespace Ellavan.Spa.Core.AuditArchive
 {
@@ -9,6 +11,9 @@ namespace Ellavan.Spa.Core.AuditArchive
     public interface IAuditArchiveManager
     {
         void MoveToArchive(CancellationToken cancellationToken);
+
+        /// <summary>A move whose records get the group memberships of the provider the factory makes (none for a null factory).</summary>
+        void MoveToArchive(ICreationPolicy<IMembershipProvider> membershipProviderFactory, CancellationToken cancellationToken);
 
         /// <summary>The move flag decides whether the queued file is moved or copied.</summary>
         void AddFileToQueue(string fileName, bool move);

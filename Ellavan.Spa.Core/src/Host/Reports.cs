@@ -29,8 +29,11 @@ namespace Ellavan.Spa.Core.Reports
     {
     }
 
-    /// <summary>The report of one host item at its report time: the folder report_yyyy-MM-dd_HHmmss (UTC) under its data path.</summary>
-    public static class RepositoryReportBuilder
+    /// <summary>
+    /// The report of one host item at its report time: the folder report_yyyy-MM-dd_HHmmss_fff (UTC, as AuditDataManager.CreateReport names it) under its data path.
+    /// An instance builds the report (RepositoryReportBuilder.Build.cs).
+    /// </summary>
+    public partial class RepositoryReportBuilder
     {
         private static readonly FileSystemObjectNameGenerator.FileParameters ReportFileParameters =
             new FileSystemObjectNameGenerator.FileParameters { Prefix = "report_", Extension = ".xml" };
@@ -44,7 +47,7 @@ namespace Ellavan.Spa.Core.Reports
         {
             if (parameters == null)
                 throw new ArgumentNullException(nameof(parameters));
-            var generator = new FileSystemObjectNameGenerator { DateTimeFormat = "yyyy-MM-dd_HHmmss" };
+            var generator = new FileSystemObjectNameGenerator { DateTimeFormat = "yyyy-MM-dd_HHmmss_fff" };
             var folder = Path.Combine(parameters.DataPath, generator.GetFolderName(ReportFolderParameters, parameters.ReportTime.ToUniversalTime()));
             var report = new ReportData(folder, generator);
             if (!autoDelete)

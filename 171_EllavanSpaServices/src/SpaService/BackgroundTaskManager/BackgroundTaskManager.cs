@@ -344,6 +344,7 @@ namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
       var reportDataFilePath = manager.CreateReport(triggerTime).GetFolder();
 
       return new ChangeSummaryReportParameters(
+        parametersWrapper.Get().ItemKey,
         storeFolder,
         HealthDataProviderFactory.GetDefaultFileName(reportDataFilePath),
         triggerTime);

@@ -5,6 +5,11 @@ namespace Ellavan.Spa.Services.SpaService.Configurations
 {
     internal class ErrorsThrottlingElement : ConfigurationElement
     {
+        /// <summary>The configuration system creates the element through this one (it was lost).</summary>
+        public ErrorsThrottlingElement()
+        {
+        }
+
         public ErrorsThrottlingElement(int throttlingInterval)
         {
             ThrottlingInterval = throttlingInterval;

@@ -29,11 +29,9 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager
     }
 
     /// <summary>An event writer to files, with the event cache of the same events.</summary>
-    internal interface ISharePointEventFileWriter<TEvent, TCustomEvent>
+    internal interface ISharePointEventFileWriter<TEvent, TCustomEvent> : Ellavan.Spa.Core.Audit.ISharePointEventWriter<TEvent, TCustomEvent>
     {
         Ellavan.Spa.Common.Data.IFileDataSetWriter<TEvent> EventFileWriter { get; }
-
-        Ellavan.Spa.Core.Audit.IEventCacheManager<TEvent, TCustomEvent> Cache { get; }
     }
 }
 

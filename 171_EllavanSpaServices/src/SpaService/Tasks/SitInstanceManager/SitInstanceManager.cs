@@ -314,7 +314,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 		private void MarkAsCompleted(string path)
 		{
 			m_log.Info((object)"Processing sharded sit");
-			PathSnapshotProcessor sp = new PathSnapshotProcessor(path);
+			PathSnapshotProcessor sp = new PathSnapshotProcessor(path, new IdleContextLock<string>());
 			sp.Process();
 			m_log.Info((object)"Sit processing ended");
 		}
