@@ -23,8 +23,8 @@ namespace Ellavan.O365.AzureAdResources
         /// </summary>
         public const string AuditedSystemGuidString = "3b7fe85f-cdb0-4004-acef-c05f8036c49b";
 
-        /// <summary>The Microsoft Teams audited system, whose licence the Teams workflows check.</summary>
-        public const string MsTeamsAuditedSystemGuid = "3C1F7D52-0E8A-4B6D-A2F4-9B5E6C7D8F21";
+        /// <summary>The Microsoft Teams audited system (131's Constants.CollectorID), whose licence the Teams workflows check.</summary>
+        public const string MsTeamsAuditedSystemGuid = "e59614da-fbd6-4470-876e-7a54425adaa8";
 
         /// <summary>The synchronized work item of the management API (audit log) collection.</summary>
         public const string MaapiAzureExchangeInstanceId = "MaapiAzureExchange_5A7C2E91-4D3B-4F6A-8E1C-0B9D2F4A6C83";

@@ -25,8 +25,8 @@ internal sealed class CommandHandlerFactory : Ellavan.Common.Messaging.CommandHa
 	
 	private void MapCommandHandlers()
 	{
-		mapping.Add("AzureActivity", () => new AzureActivityCommandHandler());
-		mapping.Add("AzureAdChange", () => new AzureAdChangeCommandHandler());
+		mapping.Add("CollectTeamsChanges", () => new AzureActivityCommandHandler());
+		mapping.Add("GetTeamsChanges", () => new AzureAdChangeCommandHandler());
 		mapping.Add(CommandGetServiceRecords.CommandText, () => new CommandGetServiceRecordsProcessor());
 		mapping.Add("ItemDuplicates", () => new ItemDuplicatesCommandHandler());
 	}

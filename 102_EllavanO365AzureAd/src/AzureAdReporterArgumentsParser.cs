@@ -19,6 +19,10 @@ namespace Ellavan.O365.AzureAd
         {
             arguments = null;
 
+            // 030's FileBasedWorkflowComponentWithResult ends an item's line with " -ErrorCode <file>", the file unquoted.
+            int errorCodeSwitch = Array.IndexOf(args, "-ErrorCode");
+            if (errorCodeSwitch > 0 && errorCodeSwitch + 1 < args.Length)
+                args = args.Take(errorCodeSwitch).Concat(new[] { string.Join(" ", args, errorCodeSwitch + 1, args.Length - errorCodeSwitch - 1) }).ToArray();
             // container id [-initial] [scopeitemid] [errorfilename]
             if (args.Length < 1 || args.Length > 4)
                 return false;

@@ -16,7 +16,7 @@ internal static class KnownActions
 /// <summary>The attribute names of the answers: the team settings of Microsoft Graph and the user count.</summary>
 internal static class KnownAttributes
 {
-	public const string Count = "Count";
+	public const string Count = "EnabledUsersCount";
 	public const string AllowCreateUpdateChannels = "AllowCreateUpdateChannels";
 	public const string AllowDeleteChannels = "AllowDeleteChannels";
 	public const string AllowAddRemoveApps = "AllowAddRemoveApps";

@@ -28,10 +28,10 @@ internal sealed class StartCommandHandler : CommandHandler
 
         // These names are the attribute keys the response carries, so renaming one changes what
         // readers of the response find.
-        const string RoleAndGroupsSetAttributeName = "RoleAndGrouparSets";
-        const string RoleAssignmentsAttributeName = "RoleAssignments";
-        const string RolesAttributeName = "Roles";
-        const string RoleGroupsAttributeName = "RoleGroups";
+        const string RoleAndGroupsSetAttributeName = "AllUsersCount";
+        const string RoleAssignmentsAttributeName = "EnabledUsersCount";
+        const string RolesAttributeName = "CloudOnlyUsersCount";
+        const string RoleGroupsAttributeName = "GuestUsersCount";
 
         int roleAndGroupsCount, roleAssignmentCount, roleCount, roleGroupCount;
 

@@ -42,7 +42,7 @@ namespace Ellavan.O365.Teams.AuditRunner
         {
             // When SIT or reporting is disabled, events go to a silent log instead of the regular
             // plan log.
-            if (IsSitDisabled())
+            if (plan != null && IsSitDisabled())
             {
                 Logger.Info(Resources.SitDisabledMessage);
                 return GetSilentHealthLog();

@@ -48,6 +48,13 @@ namespace Security.Tests
             Store(scopePath + @"\AccountInfo", null, A("UseDefault", true));
             loader.ReadAccountInfo(out user, out password);
             Assert.Equal("container-user", user);
+
+            // Neither the item nor its container has AccountInfo: the common settings' one.
+            Store(ConfigServerNames.ConfigurationRootName + @"\CommonSettings\AccountInfo", null, A("UserName", "common-user"), A("Password", "p"));
+            var other = Guid.NewGuid();
+            Store(AuditedSystemPath(other, System_), ConfigServerNames.AuditSystemNodeType);
+            new EffectiveAccountInfoLoader(ConfigServerFactory.GetInstance(), other, Scope).ReadAccountInfo(out user, out password);
+            Assert.Equal("common-user", user);
         }
 
         [Fact]

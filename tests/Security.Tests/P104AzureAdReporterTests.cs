@@ -30,6 +30,7 @@ namespace Security.Tests
         [InlineData(C + " not-a-guid", false, false, null, null)]
         [InlineData("not-a-guid", false, false, null, null)]
         [InlineData(C + " " + I + " a b c", false, false, null, null)]
+        [InlineData(C + " " + I + " -ErrorCode /tmp/status file.bin", true, false, I, "/tmp/status file.bin")]
         public void Parser_ContainerFirst_InitialAnywhere_ThenItemAndFile(string line, bool ok, bool initial, string item, string file)
         {
             Assert.Equal(ok, AzureAdReporterArgumentsParser.TryParseArguments(line.Split(' '), out var arguments));

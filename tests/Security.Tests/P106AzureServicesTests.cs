@@ -4,6 +4,7 @@ using Ellavan.Common.Messaging;
 using Ellavan.Common.Messaging.Client;
 using Ellavan.O365.AzureActivityDataProvider.CoreTransport;
 using Ellavan.O365.AzureServiceClient.ActivityData;
+using Ellavan.O365.AzureServiceClient.StateInTime;
 using Ellavan.O365.AzureStateInTimeDataProvider.CoreTransport;
 using Xunit;
 
@@ -42,6 +43,42 @@ namespace Security.Tests
                     Assert.Contains("Unknown Command: NoSuchCommand", error.Message);
                 }
             }
+        }
+
+        [Fact]
+        public void Host_AnswersTheCommandsAndParameters105Sends()
+        {
+            using (var activityService = new AzureActivityDataService())
+            using (var stateInTimeService = new AzureStateInTimeService())
+            {
+                activityService.Start();
+                stateInTimeService.Start();
+                P116TeamsDataCollectionTests.SeedPlan();
+                Guid plan = new Guid(P116TeamsDataCollectionTests.Plan), item = new Guid(P116TeamsDataCollectionTests.Item);
+                var account = ACNodeFactory.CreateNode(@"\\Configuration\CommonSettings\AccountInfo", "");
+                account.SetAttribute("UserName", "admin@contoso.onmicrosoft.com");
+                account.SetAttribute("Password", "");
+                ConfigServerFactory.GetInstance().Store(account, EnumStoreMode.CreatePath);
+
+                // 106 answers (its own plan and item names are hidden strings: it reads no item); 101 reads
+                // the plan and item 105 sends and gets as far as the item's Azure AD look-up.
+                using (var client = new AzureStateInTimeServiceClient())
+                    Assert.Contains("scopeId is missing in containerLKP: " + Guid.Empty, Assert.Throws<ServiceException>(() => client.GetAzureSnapshots(plan, item)).Message);
+                using (var client = new AzureActivityDataServiceClient())
+                    Assert.Contains("scopeId is missing in containerLKP: " + item, Assert.Throws<ServiceException>(() => client.GetTeamsChanges(plan, item)).Message);
+            }
+        }
+
+        [Fact]
+        public void DirectoryObjectReader_TakesTheSessionTime105Sends()
+        {
+            var command = new Command { Name = "GetEnabledUsersCount" };
+            command.Parameters.Add(new CommandParameter("SessionTime", "2026-12-01T08:00:00Z"));
+
+            var read = new DirectoryObjectCommandReader().Read(command);
+
+            var time = (DateTime)read.GetType().GetMethod("GetTimestamp").Invoke(read, null);
+            Assert.Equal(new DateTime(2026, 12, 1, 8, 0, 0, DateTimeKind.Utc), time.ToUniversalTime());
         }
     }
 }

@@ -17,12 +17,12 @@ namespace Security.Tests
             var item = P116TeamsDataCollectionTests.Run("107_part", "Ellavan.O365.Teams.Bootstrapper.exe", DataFolder,
                 P116TeamsDataCollectionTests.Plan, P116TeamsDataCollectionTests.Item);
             Assert.True(item.Code == 0, item.Output);
-            Assert.Contains("LicenseVerifier: no license is found for 3c1f7d52-0e8a-4b6d-a2f4-9b5e6c7d8f21", item.Output);
+            Assert.Contains("LicenseVerifier: no license is found for e59614da-fbd6-4470-876e-7a54425adaa8", item.Output);
 
             var plan = P116TeamsDataCollectionTests.Run("107_part", "Ellavan.O365.Teams.Bootstrapper.exe", DataFolder,
                 P116TeamsDataCollectionTests.Plan);
             Assert.Equal(1, plan.Code);
-            Assert.Contains("Critical exception: System.InvalidOperationException", plan.Output);
+            Assert.Contains("Critical exception: System.InvalidOperationException: Just' how wor", plan.Output);
         }
     }
 }

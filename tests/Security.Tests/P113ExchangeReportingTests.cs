@@ -19,6 +19,7 @@ namespace Security.Tests
         [InlineData(true, null, ExecutionMode.Update, null, C, "Update")]
         [InlineData(true, null, ExecutionMode.Refresh, null, C, "refresh")]
         [InlineData(true, I, ExecutionMode.Refresh, "err.bin", C, I, "Refresh", "err.bin")]
+        [InlineData(true, I, ExecutionMode.Update, "/tmp/status file.bin", C, I, "Update", "-ErrorCode", "/tmp/status", "file.bin")]
         [InlineData(false, null, default(ExecutionMode), null, C, "99")]
         [InlineData(false, null, default(ExecutionMode), null, C, "Sideways")]
         [InlineData(false, null, default(ExecutionMode), null, C, I, "Update")]

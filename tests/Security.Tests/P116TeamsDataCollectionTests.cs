@@ -15,7 +15,7 @@ namespace Security.Tests
     public class P116TeamsDataCollectionTests : AuditCoreTestBase
     {
         internal const string Plan = "6a1e2b3c4d5e4f608a7b1c2d3e4f5a61", Item = "11111111222243338444555555555501";
-        const string NoTeamsLicence = "LicenseVerifier: no license is found for 3c1f7d52-0e8a-4b6d-a2f4-9b5e6c7d8f21";
+        const string NoTeamsLicence = "LicenseVerifier: no license is found for e59614da-fbd6-4470-876e-7a54425adaa8";
 
         [Fact]
         public void ContainerAndItemRuns_StopAtTheMissingTeamsLicence_APrefixedSwitchIsRefused()
@@ -43,7 +43,7 @@ namespace Security.Tests
                 "SmtpAuthentication", "false", "SmtpServer", "smtp", "Ssl", "false");
             Store(@"\\Configuration\ManagedObjects\LongTermArchive", "LongTermArchive");
             Store(@"ManagedObjects\MetaInformation", "MetaInformation");
-            foreach (var collector in new[] { "3c1f7d520e8a4b6da2f49b5e6c7d8f21", "3b7fe85fcdb04004acefc05f8036c49b", "599052beebda469fa842d3d64aeb294d" })
+            foreach (var collector in new[] { "e59614dafbd64470876e7a54425adaa8", "3b7fe85fcdb04004acefc05f8036c49b", "599052beebda469fa842d3d64aeb294d" })
                 Store(@"ManagedObjects\MetaInformation\Collectors\" + collector + @"\ReportingSettings", "", "DatabaseCollectorCode", "1");
             Store(@"ManagedObjects\ProductLicenseState", "ProductLicenseState");
             Store(@"ManagedObjects\ProductLicenseState\ProductLicenseState\RiskAssessment", "");
@@ -51,7 +51,7 @@ namespace Security.Tests
             Store(@"\\Configuration\ManagedObjects\" + Plan + @"\SummaryNotification", "");
             Store(@"\\Configuration\ManagedObjects\" + Plan + @"\ReportingSettings", "");
             Store(@"\\Configuration\CommonSettings\ReportingSettings", "");
-            string system = @"\\Configuration\ManagedObjects\" + Plan + @"\AuditedSystems\3c1f7d520e8a4b6da2f49b5e6c7d8f21";
+            string system = @"\\Configuration\ManagedObjects\" + Plan + @"\AuditedSystems\e59614dafbd64470876e7a54425adaa8";
             Store(system, "AuditedSystem");
             Store(system + @"\ScopeItems\" + Item, "ScopeItem", "name", "contoso.onmicrosoft.com", "type", "0");
             Store(system + @"\ScopeItems\11111111222243338444555555555502", "ScopeItem", "name", "fabrikam.onmicrosoft.com", "type", "0");

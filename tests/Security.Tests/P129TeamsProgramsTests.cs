@@ -34,13 +34,15 @@ namespace Security.Tests
             Assert.Empty(Run("Ellavan.O365.Teams.ChangesCollector.exe", "scheduled", PlanId).Events);
         }
 
-        [Fact]
-        public void SummaryReporter_AnUnknownPlanIsReported()
+        [Theory]
+        [InlineData("Ellavan.O365.Teams.SummaryReporter.exe")]
+        [InlineData("Ellavan.O365.Teams.SitCollectionRunner.exe")]
+        public void AnUnknownPlanIsReported(string exe)
         {
             SeedPlan();
             var unknown = Guid.NewGuid().ToString();
 
-            var run = Run("Ellavan.O365.Teams.SummaryReporter.exe", "unknown", unknown);
+            var run = Run(exe, "unknown", unknown);
 
             Assert.Equal(new[] { LicenceNotFound }, run.Events);
             Assert.Contains(unknown, run.EventText);

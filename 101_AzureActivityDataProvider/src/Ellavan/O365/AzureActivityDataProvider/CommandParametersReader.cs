@@ -29,20 +29,20 @@ namespace Ellavan.O365.AzureActivityDataProvider
             // overwrites the earlier value.
             foreach (var parameter in command.Parameters)
             {
-                if (parameter.Name.EqualsOrdinalIgnoreCase("taskId"))
+                if (parameter.Name.EqualsOrdinalIgnoreCase("ManagedObjectGuid"))
                 {
                     // Guid.Parse throws on a malformed value, which aborts the whole read.
                     result.MonitoringPlan = Guid.Parse(parameter.Value.ToString());
                     continue;
                 }
 
-                if (parameter.Name.EqualsOrdinalIgnoreCase("itemId"))
+                if (parameter.Name.EqualsOrdinalIgnoreCase("ScopeItemGuid"))
                 {
                     result.ScopeId = Guid.Parse(parameter.Value.ToString());
                     continue;
                 }
 
-                if (parameter.Name.EqualsOrdinalIgnoreCase("retrieveResultsCookie"))
+                if (parameter.Name.EqualsOrdinalIgnoreCase("TeamsCookie"))
                 {
                     result.Cookie = TeamsCommonCookie.Deserialize(parameter.Value.ToString());
                     continue;
@@ -66,7 +66,7 @@ namespace Ellavan.O365.AzureActivityDataProvider
                 }
             }
             
-            // Runs after the loop, so a missing "taskId" or "itemId" reaches the provider as
+            // Runs after the loop, so a missing "ManagedObjectGuid" or "ScopeItemGuid" reaches the provider as
             // Guid.Empty.
             var configProvider = new AzureAdConfigurationProvider(result.MonitoringPlan, result.ScopeId);
             result.Configuration = configProvider.GetConfiguration();

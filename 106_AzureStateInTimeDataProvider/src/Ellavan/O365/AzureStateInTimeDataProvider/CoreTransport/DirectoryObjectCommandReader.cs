@@ -16,11 +16,11 @@ namespace Ellavan.O365.AzureStateInTimeDataProvider.CoreTransport
             {
                 parameter = commandParameter;
                 // Names match ordinally and case-insensitively; every parameter other than
-                // CutoffDate is ignored.
-                if (!parameter.Name.EqualsOrdinalIgnoreCase("CutoffDate"))
+                // SessionTime is ignored.
+                if (!parameter.Name.EqualsOrdinalIgnoreCase("SessionTime"))
                     continue;
                 // A value that fails ISO 8601 parsing is skipped silently, leaving the timestamp
-                // unset. If CutoffDate repeats, the last parsable value wins.
+                // unset. If SessionTime repeats, the last parsable value wins.
                 if (DateTimeFunctions.TryParceIso8601String(parameter.Value.ToString(), out dateTime))
                 {
                     nodeCommand.SetTimestamp(dateTime);

@@ -7,7 +7,7 @@ namespace Ellavan.O365.AzureStateInTimeDataProvider.CoreTransport
     public class StateInTimeCommandFactory : CommandHandlerCreator
     {
         /// <summary>
-        /// Lookups ignore case, so "processstart" resolves the same as "ProcessStart". Each entry
+        /// Lookups ignore case, so "getteams" resolves the same as "GetTeams". Each entry
         /// is a factory, giving every call a fresh handler.
         /// </summary>
         private readonly Dictionary<string, Func<CommandHandler>> commandHandlerFuncs =
@@ -28,19 +28,19 @@ namespace Ellavan.O365.AzureStateInTimeDataProvider.CoreTransport
             // Add throws on a duplicate key, so each command name must be registered only once or
             // construction fails.
             commandHandlerFuncs.Add("DropExpiredSessions", () => new DefaultCommandHandler());
-            commandHandlerFuncs.Add("ProcessStart", () => new SecondCommandHandler());
-            commandHandlerFuncs.Add("ProcessStop", () => new TeamsCommandHandler());
+            commandHandlerFuncs.Add("GetAzureSessions", () => new SecondCommandHandler());
+            commandHandlerFuncs.Add("GetTeams", () => new TeamsCommandHandler());
             commandHandlerFuncs.Add("SnapshotCollectionStart", () => new ThirdCommandHandler());
-            commandHandlerFuncs.Add("SnapshotCollectionContinue", () => new UserCountCommandHandler());
-            commandHandlerFuncs.Add("SnapshotCollectionStop", () => new StartCommandHandler());
+            commandHandlerFuncs.Add("GetEnabledUsersCount", () => new UserCountCommandHandler());
+            commandHandlerFuncs.Add("GetUsageInfo", () => new StartCommandHandler());
             commandHandlerFuncs.Add("ContainerCollectionStart", () => new StopCommandHandler());
             commandHandlerFuncs.Add("ContainerCollectionContinue", () => new ScanCommandHandler());
             // Two command names may share one handler type; each name still gets its own entry.
-            commandHandlerFuncs.Add("ContainerCollectionStop", () => new SingleInstanceCommandHandler());
-            commandHandlerFuncs.Add("LoadRemainingRecords", () => new SingleInstanceCommandHandler());
-            commandHandlerFuncs.Add("DirectoryObjectCollectionStart", () => new CommonSettingsCommandHandler());
-            commandHandlerFuncs.Add("DirectoryObjectCollectionContinue", () => new CommonSettingsCommandHandler());
-            commandHandlerFuncs.Add("ErrorCollect", () => new FallbackCommandHandler());
+            commandHandlerFuncs.Add("CollectAzureSnapshot", () => new SingleInstanceCommandHandler());
+            commandHandlerFuncs.Add("CollectTeamsSnapshot", () => new SingleInstanceCommandHandler());
+            commandHandlerFuncs.Add("GetAzureSnapshotCollectionResult", () => new CommonSettingsCommandHandler());
+            commandHandlerFuncs.Add("GetTeamsSnapshotCollectionResult", () => new CommonSettingsCommandHandler());
+            commandHandlerFuncs.Add("CheckItemDuplicate", () => new FallbackCommandHandler());
         }
 
         public override CommandHandler CreateCommandHandler(Command command)
