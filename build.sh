@@ -2,6 +2,11 @@
 # Builds every project in Security.sln and runs the tests under Mono (README: Build and test).
 set -euo pipefail
 cd "$(dirname "$0")"
+# The native stand-ins for the Windows calls on the programs' start paths (stubs/Kernel32, stubs/ole32).
+for lib in Kernel32 ole32; do
+    mkdir -p "stubs/$lib/bin"
+    cc -shared -fPIC -O2 -o "stubs/$lib/bin/lib$lib.so" "stubs/$lib/$lib.c"
+done
 dotnet build Security.sln -c Release -nologo -v q -clp:ErrorsOnly -p:WarningLevel=0
 packages="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')"
 
