@@ -32,6 +32,14 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void TracePath_IsRootedAtTheWorkingFolderWithThePlanAndItemFoldersBelow()
+        {
+            var path = TraceFilePropertiesHelper.GetTracePath("Logs/x/../Trace", Guid.NewGuid(), "Plan/1", Guid.NewGuid(), "corp.local");
+
+            Assert.Equal(Path.Combine(Environment.CurrentDirectory, "Logs", "Trace", "Plan_1", "corp.local"), path);
+        }
+
+        [Fact]
         public void MessageThrottling_NotifiesOncePerIntervalAndRetriesAfterAFailedNotification()
         {
             var notifier = new CountingNotifier { Succeeds = false };

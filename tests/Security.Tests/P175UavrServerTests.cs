@@ -31,7 +31,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// 175 UAVR server: its start (MainService.OnStart after COM security, which needs ole32.dll)
+    /// 175 UAVR server: its start (MainService.OnStart from COM security, through the ole32 stand-in)
     /// reads the managed objects from the store and calls the agent of their computer (the 174 agent's
     /// own Service, hosted here on a loopback port) through ClntUAVRAgent; and the rule by which a
     /// managed object keeps or drops its computers.
@@ -113,6 +113,7 @@ namespace Security.Tests
         /// <summary>In the server's domain: the 174 agent is hosted, and the server's start runs up to its first call of the agents.</summary>
         static void RunServer()
         {
+            ComInitializeHelper.InitializeCOMSecurity();
             var agent = (IUAVRRemoteAgent)Activator.CreateInstance(Type.GetType("Service, Ellavan.UAVR.Agent", true), true);
             var host = new System.ServiceModel.ServiceHost(agent);
             host.AddServiceEndpoint(typeof(IUAVRRemoteAgent), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + AppDomain.CurrentDomain.GetData("port") + "/UAVRAgent");
