@@ -39,7 +39,10 @@ namespace ADCRLib.Providers
                 || license.ExpirationDate < DateTime.Now)
                 return LicenseType.Expired;
             isTrial = license.Type == LicenseInfo.LicenseType.Trial;
-            return isTrial ? LicenseType.Trial : LicenseType.Full;
+            if (isTrial)
+                return LicenseType.Trial;
+            // Only an Enterprise counter is a full licence; a Freeware one is not.
+            return license.Type == LicenseInfo.LicenseType.Enterprise ? LicenseType.Full : LicenseType.Freeware;
         }
 
         /// <summary>True when the provider holds a current licence (093).</summary>

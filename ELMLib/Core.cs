@@ -46,8 +46,15 @@ namespace ELMLib
         public string EventLogSource => "EventManager";
         public string EventLogName => "Ellavan";
         public string ProductCode => "ELM";
-        /// <summary>The full version keeps long archives and imports to SQL; the licence decides elsewhere.</summary>
-        public bool IsFullVersion => true;
+        /// <summary>The full version keeps long archives and imports to SQL: only with a current ELM licence that is not freeware.</summary>
+        public bool IsFullVersion
+        {
+            get
+            {
+                var license = new License.LicenseManager(Ellavan.AuditCore.ConfigServerFactory.GetInstance());
+                return !license.IsUnavailable && !license.IsExpired && !license.IsFreeware;
+            }
+        }
     }
 
     /// <summary>Trace output with a level: a message is written when its level is at most the configured one.</summary>

@@ -10,6 +10,8 @@ namespace sessioninterfaces
         Full,
         /// <summary>A licence for a period (093: its notice comes from the support checker).</summary>
         Period,
+        /// <summary>A freeware licence: not a full one (ADCRLib LicenseHelperNMC).</summary>
+        Freeware,
         /// <summary>027's name of an installed trial that ended: Expired.</summary>
         INSTALLED_TRIAL_FINISHED = Expired
     }

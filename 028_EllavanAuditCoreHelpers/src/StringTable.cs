@@ -1,3 +1,7 @@
+// The obfuscator's string decoder of Ellavan.AuditCoreHelpers (StringTable), moved here whole out of
+// C.cs. Not built (csproj Compile Remove): its encrypted resource and helper types are not in the
+// tree, and no string is decoded. StringTable.Standin.cs is built in its place (returns the key's
+// number as text).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

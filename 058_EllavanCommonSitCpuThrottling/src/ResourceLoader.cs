@@ -1,3 +1,7 @@
+// The obfuscator's string decoder of Ellavan.Common.Sit.CpuThrottling (ResourceLoader), moved here
+// whole out of _Obf_.cs. Not built (csproj Compile Remove): its encrypted resource and the helper
+// halves it calls (AssemblyKeyGenerator, Sequences, ICursor, ResourceFlags) are not in the tree, and no
+// string is decoded. ResourceLoader.Standin.cs is built in its place (returns the key's number).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ using System.Linq;
 using Ellavan.Common.Services.Security;
 using Ellavan.Powershell;
 using Ellavan.Powershell.Exchange;
-using Ellavan.Threading;
+using Ellavan.Common.Services.Threading;
 using NOMBA.Logging;
 using NOMBA.Powershell.Settings;
 using NOMBA.PowershellHelpers;
@@ -67,7 +67,7 @@ internal sealed class MailboxAuditChecker
 	{
 		try
 		{
-			NombaSettings nombaSettings = new NombaSettingsManager(ConfigurationService.GetArchivePath()).Load();
+			NombaSettingsXml nombaSettings = new NombaSettingsManager(ConfigurationService.GetArchivePath()).Load();
 			List<string> supportedMailboxTypes = nombaSettings.SupportedMailboxTypes;
 			MailboxEnumerator mailboxEnumerator = new MailboxEnumerator(arguments.GetTimeout(), supportedMailboxTypes);
 			foreach (PSMailbox psmailbox in mailboxEnumerator.GetMailboxes(connection, arguments.GetServiceHost(), arguments.GetServiceUser()))

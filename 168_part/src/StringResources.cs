@@ -1,3 +1,7 @@
+// The obfuscator's string decoder of Ellavan.WSA.Host (StringResources), moved here whole out of
+// b__14_.cs. Not built (csproj Compile Remove): it reads an encrypted embedded resource that is not in
+// the tree, and no string is decoded. StringResources.Standin.cs is built in its place (decodes
+// nothing).
 using global::System;
 using global::System.Collections.Concurrent;
 using global::System.ComponentModel;

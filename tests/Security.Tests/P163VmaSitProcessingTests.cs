@@ -76,5 +76,21 @@ namespace Security.Tests
             Assert.Equal((1, 4), (tree.LeftIndex, tree.RightIndex));
             Assert.Equal((2, 3), (tree.Children.Single().LeftIndex, tree.Children.Single().RightIndex));
         }
+
+        [Fact]
+        public void SessionHandler_RunsItsDatabaseCallsThroughTheDeadlockRetryingOperator()
+        {
+            var plan = new Ellavan.AuditCoreHelpers.ConfigurationDataModel.CommonContainerConfiguration(System.Guid.NewGuid(), System.Guid.NewGuid());
+            plan.ReportingSettings.SqlServerInstance = "127.0.0.1";
+            plan.ReportingSettings.Database = "VMA";
+            plan.ReportingSettings.WindowsAuthentication = true;
+
+            var handler = new Ellavan.Vma.SitProcessing.Database.DatabaseSessionHandler(plan, new Ellavan.Vma.SitProcessing.Util.CancellationTokenWrapper(System.Threading.CancellationToken.None));
+
+            const System.Reflection.BindingFlags Field = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var manager = handler.GetType().GetField("confSessionManager_", Field).GetValue(handler);
+            var dbOperator = manager.GetType().BaseType.GetField("dbOperator", Field).GetValue(manager);
+            Assert.Equal("RetryingDatabaseOperator", dbOperator.GetType().Name);
+        }
     }
 }

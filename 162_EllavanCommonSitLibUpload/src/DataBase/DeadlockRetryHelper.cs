@@ -24,6 +24,13 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             this._trace = trace;
         }
 
+        // Lost from the tree; 163 DatabaseSessionHandler builds the helper from its deadlock retry
+        // settings (as 067's RetryPolicy takes them).
+        public DeadlockRetryHelper(DeadlockRetryConfiguration configuration, ITraceLogger trace)
+            : this(configuration.Count, configuration.Delay, configuration.FirstErrorOnly, trace)
+        {
+        }
+
         public int RetryCount { get { return _retryCount; } }
         public TimeSpan Delay { get { return _delay; } }
         public bool FirstErrorOnly { get { return _firstErrorOnly; } }

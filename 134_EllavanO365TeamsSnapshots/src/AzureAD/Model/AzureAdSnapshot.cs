@@ -5,7 +5,7 @@ using Ellavan.O365.Teams.Common;
 
 namespace Ellavan.O365.Teams.Snapshots.AzureAD.Model
 {
-    public partial class AzureAdSnapshot : SitSnapshot
+    public class AzureAdSnapshot : SitSnapshot
     {
         private readonly Dictionary<Guid, Team> teams;
         private readonly Dictionary<Guid, User> users;
@@ -28,5 +28,21 @@ namespace Ellavan.O365.Teams.Snapshots.AzureAD.Model
         public Dictionary<Guid, User> Users => users;
 
         public HashSet<TeamMembership> TeamsMembership => membership;
+
+        /// <summary>
+        /// Yields one pair per property name, however many teams or users carry it (the SIT upload
+        /// registers each name once). FriendlyName is null unless something assigned it after construction.
+        /// </summary>
+        public override IEnumerable<(string Name, string FriendlyName)> GetAllProperties()
+        {
+            foreach (var property in Teams.Values.SelectMany(_ => _.Properties).GroupBy(_ => _.InternalName).Select(_ => _.First()))
+            {
+                yield return (property.InternalName, property.FriendlyName);
+            }
+            foreach (var property in Users.Values.SelectMany(_ => _.Properties).GroupBy(_ => _.InternalName).Select(_ => _.First()))
+            {
+                yield return (property.InternalName, property.FriendlyName);
+            }
+        }
     }
 }

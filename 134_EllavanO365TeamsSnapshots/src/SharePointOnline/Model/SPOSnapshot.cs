@@ -8,7 +8,7 @@ namespace Ellavan.O365.Teams.Snapshots.SharePointOnline.Model
     /// The SPO part of a snapshot. Teams and principals are looked up by integer keys, and
     /// ownerships are kept as a list, so duplicates are allowed.
     /// </summary>
-    public partial class SPOSnapshot : SitSnapshot
+    public class SPOSnapshot : SitSnapshot
     {
         private readonly Dictionary<int, Team> _teams;
         private readonly Dictionary<int, Principal> _principals;
@@ -28,5 +28,17 @@ namespace Ellavan.O365.Teams.Snapshots.SharePointOnline.Model
         public Dictionary<int, Principal> Principals => _principals;
 
         public List<Ownership> Ownerships => _ownerships;
+
+        /// <summary>
+        /// The document URL, the team's original id and e-mail, and the sensitivity label: the properties
+        /// the SIT upload writes for this segment (132 SessionTablesUploader).
+        /// </summary>
+        public override IEnumerable<(string Name, string FriendlyName)> GetAllProperties()
+        {
+            yield return Document.URLProperty;
+            yield return Team.OriginalIdProperty;
+            yield return Team.EmailProperty;
+            yield return Document.TaxonomiesProperty;
+        }
     }
 }

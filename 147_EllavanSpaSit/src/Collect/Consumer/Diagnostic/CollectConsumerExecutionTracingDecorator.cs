@@ -12,7 +12,7 @@ namespace Ellavan.Spa.Sit.Collect.Consumer.Diagnostic
     /// Decorator over a collect consumer; each child consumer it hands out is wrapped again so the
     /// whole consumer tree shares one logger.
     /// </summary>
-    internal class CollectConsumerExecutionTracingDecorator : ICollectConsumer
+    internal partial class CollectConsumerExecutionTracingDecorator : ICollectConsumer
     {
         private readonly ICollectConsumer _instance;
 
@@ -56,7 +56,7 @@ namespace Ellavan.Spa.Sit.Collect.Consumer.Diagnostic
     /// <summary>
     /// Farm-level decorator; web application consumers it returns are wrapped in turn.
     /// </summary>
-    internal class FarmConsumerExecutionTracingDecorator : IFarmConsumer
+    internal partial class FarmConsumerExecutionTracingDecorator : IFarmConsumer
     {
         private readonly IFarmConsumer _instance;
 
@@ -82,7 +82,7 @@ namespace Ellavan.Spa.Sit.Collect.Consumer.Diagnostic
         }
     }
 
-    internal class MembershipConsumerExecutionTracingDecorator :
+    internal partial class MembershipConsumerExecutionTracingDecorator :
         IMembershipConsumer
     {
         private readonly IMembershipConsumer _instance;
@@ -96,7 +96,7 @@ namespace Ellavan.Spa.Sit.Collect.Consumer.Diagnostic
         }
     }
 
-    internal class PrincipalConsumerExecutionTracingDecorator : IPrincipalConsumer
+    internal partial class PrincipalConsumerExecutionTracingDecorator : IPrincipalConsumer
     {
         private readonly IPrincipalConsumer _instance;
 
@@ -109,7 +109,7 @@ namespace Ellavan.Spa.Sit.Collect.Consumer.Diagnostic
         }
     }
 
-    internal class SiteCollectionConsumerExecutionTracingDecorator : ISiteCollectionConsumer
+    internal partial class SiteCollectionConsumerExecutionTracingDecorator : ISiteCollectionConsumer
     {
         private readonly ISiteCollectionConsumer _instance;
 
@@ -132,7 +132,7 @@ namespace Ellavan.Spa.Sit.Collect.Consumer.Diagnostic
         }
     }
 
-    internal class WebApplicationConsumerExecutionTracingDecorator : IWebApplicationConsumer
+    internal partial class WebApplicationConsumerExecutionTracingDecorator : IWebApplicationConsumer
     {
         private readonly IWebApplicationConsumer _instance;
 

@@ -58,7 +58,14 @@ namespace Ellavan.Vma.SitProcessing.Database
                 CollectorConfigStorePaths.CollectorProductCode,
                 new SitTraceLogger(), 
                 dbConnectionConfiguration.DeadlockRetryConfiguration,
-                cancellationToken);
+                cancellationToken,
+                new DatabaseOperatorWithRetryCreationPolicy(
+                    SQLProvider.sProvider,
+                    dbConnectionConfiguration.ConnectionString, 
+                    dbConnectionConfiguration.ConnectionTimeout,
+                    dbConnectionConfiguration.OperationTimeout,
+                    new DeadlockRetryHelper(dbConnectionConfiguration.DeadlockRetryConfiguration, logger),
+                    cancellationToken));
         }
         #endregion
 

@@ -72,6 +72,23 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             }
         }
 
+        // Lost from this copy; 162's copy has it and 163 DatabaseSessionHandler calls it: the
+        // operator comes from the caller's creation policy (162's RetryingDatabaseOperator).
+        public ConfSessionManager( string connectionString, string normalMoName, Guid moId, Action<Action> iicp,
+            int connectionTimeout, int operationTimeout, int productCode, ITraceLogger trace, DeadlockRetryConfiguration retryConfig,
+            ICancellationToken cancellationToken, ICreationPolicy<IDatabaseOperator> dbOperatorCreationPolicy )
+            : base(connectionString, iicp, connectionTimeout, operationTimeout, trace, cancellationToken)
+        {
+            this.normalMoName = normalMoName;
+            this.moId = moId;
+            this.productCode = productCode;
+            dbOperator = (DatabaseOperator)dbOperatorCreationPolicy.Create();
+            if (cancellationToken.IsCancellationRequested)
+            {
+                dbOperator.Cancel();
+            }
+        }
+
         /// <summary>
         /// Instantiates a new instance of ConfSessionManager class.
         /// </summary>

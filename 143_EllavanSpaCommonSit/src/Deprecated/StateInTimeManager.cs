@@ -1,5 +1,5 @@
-// Written from its one caller, 143's Deprecated/StateInTimeUIManagerFacade (built in this part, see
-// the csproj), and its sibling 024 StateInTimeManager: the old state-in-time orchestrator of the
+// Written from its one caller, Deprecated/StateInTimeUIManagerFacade, and its sibling 024
+// StateInTimeManager: the old state-in-time orchestrator of the
 // Spa console. It runs the audited system's AuditedSystemStateInTimeManager (143) over the
 // configuration store, with the readers, loggers and failure texts the facade hands in.
 using System;

@@ -1,0 +1,12 @@
+// Stand-in for the obfuscator's hidden string decoder of NOMBA.Logging (StringResolver.Resolve(int)),
+// lost from the decompiled tree with its encrypted strings. It decodes nothing: it returns the key's
+// number as text (the hidden strings are not recreated).
+using System.Globalization;
+
+internal static class StringResolver
+{
+    internal static string Resolve(int key)
+    {
+        return key.ToString(CultureInfo.InvariantCulture);
+    }
+}
