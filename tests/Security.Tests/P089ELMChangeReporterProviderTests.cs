@@ -86,20 +86,6 @@ namespace Security.Tests
             Assert.True(saved.Single(r => r.Type == RuleType.Archiving).Enabled);
         }
 
-        [Theory]
-        [InlineData("Freeware", false)]
-        [InlineData("Enterprise", true)]
-        public void OnlyAnEnterpriseCounterIsAFullLicence(string type, bool full)
-        {
-            var counter = Ellavan.AuditCore.ACNodeFactory.CreateNode(@"\LicenseCounters\ELM");
-            counter.SetAttribute("Type", type);
-            counter.SetAttribute("DataSource", Guid.NewGuid().ToString());
-            counter.SetAttribute("ExpirationDate", EllaVan.CommonHelper.IsoDateTimeParser.ToString(DateTime.Now.AddYears(1)));
-            Ellavan.AuditCore.ConfigServerFactory.GetInstance().Store(counter, Ellavan.AuditCore.EnumStoreMode.CreateAll);
-
-            Assert.Equal(full, sessioninterfaces.FullVersionChecker.MBProividerFullVersion(sessioninterfaces.eSessionProvider.ELM));
-        }
-
         [Fact]
         public void ElmIsNoFullVersionWithoutItsLicence()
         {

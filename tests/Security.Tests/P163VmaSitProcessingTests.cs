@@ -83,7 +83,8 @@ namespace Security.Tests
             var plan = new Ellavan.AuditCoreHelpers.ConfigurationDataModel.CommonContainerConfiguration(System.Guid.NewGuid(), System.Guid.NewGuid());
             plan.ReportingSettings.SqlServerInstance = "127.0.0.1";
             plan.ReportingSettings.Database = "VMA";
-            plan.ReportingSettings.WindowsAuthentication = true;
+            plan.ReportingSettings.UserName = "sa";
+            plan.ReportingSettings.Password = new System.Net.NetworkCredential("", "pw").SecurePassword;
 
             var handler = new Ellavan.Vma.SitProcessing.Database.DatabaseSessionHandler(plan, new Ellavan.Vma.SitProcessing.Util.CancellationTokenWrapper(System.Threading.CancellationToken.None));
 

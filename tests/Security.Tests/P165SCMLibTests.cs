@@ -180,4 +180,24 @@ namespace Security.Tests
             Assert.Throws<InvalidOperationException>(() => client.GetStream());
         }
     }
+
+    /// <summary>The Windows Server change reporter's licence, read from its counter in the store.</summary>
+    [Collection("AuditCoreData")]
+    public class P165SCMLibLicenceTests : AuditCoreTestBase
+    {
+        [Theory]
+        [InlineData("Freeware", false)]
+        [InlineData("Enterprise", true)]
+        public void OnlyAnEnterpriseCounterIsAFullLicence(string type, bool full)
+        {
+            var counter = Ellavan.AuditCore.ACNodeFactory.CreateNode(@"\LicenseCounters\EllaVanAuditor");
+            counter.SetAttribute("Type", type);
+            counter.SetAttribute("DataSource", Guid.NewGuid().ToString());
+            counter.SetAttribute("ExpirationDate", EllaVan.CommonHelper.IsoDateTimeParser.ToString(DateTime.Now.AddYears(1)));
+            Ellavan.AuditCore.ConfigServerFactory.GetInstance().Store(counter, Ellavan.AuditCore.EnumStoreMode.CreateAll);
+
+            Assert.Equal(full, sessioninterfaces.FullVersionChecker.MBProividerFullVersion(sessioninterfaces.eSessionProvider.EllaVanAuditor));
+            Assert.Equal(full, new SCMLib.ProductLicense(SCMLib.EditionType.EllaVanAuditor).CheckLicense());
+        }
+    }
 }
