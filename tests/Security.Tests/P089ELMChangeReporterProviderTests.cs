@@ -85,5 +85,11 @@ namespace Security.Tests
             Assert.All(saved.Where(r => r.Type == RuleType.ELMRule), r => Assert.False(r.IncludingFilters.Single().Enabled));
             Assert.True(saved.Single(r => r.Type == RuleType.Archiving).Enabled);
         }
+
+        [Fact]
+        public void ElmIsNoFullVersionWithoutItsLicence()
+        {
+            Assert.False(ProductInfo.GetProductInfo().IsFullVersion);
+        }
     }
 }
