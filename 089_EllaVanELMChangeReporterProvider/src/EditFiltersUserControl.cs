@@ -314,6 +314,12 @@ namespace EllaVan.ELMChangeReporterProvider
             this.PerformLayout();
         }
 
+        // The designer's constructor was lost from the tree; without it the page stays empty.
+        public EditFiltersUserControl()
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// All subscribers share one delegate field. With none attached, each Invoke in this class
         /// throws NullReferenceException.

@@ -202,6 +202,12 @@ namespace EllaVan.PENProvider.Forms
         }
         #endregion
 
+        // The designer's constructor was lost from the tree; without it the page stays empty.
+        public QuickReportUserControl()
+        {
+            InitializeComponent();
+        }
+
         #region Properties
 
         private string FileName { get; set; }

@@ -224,6 +224,12 @@ namespace EllaVan.PENProvider.Forms
 		}
 		#endregion
 
+		// The designer's constructor was lost from the tree; without it the page stays empty.
+		public SessionUserControl()
+		{
+			InitializeComponent();
+		}
+
 		#region Helper methods
 
         /// <summary>
