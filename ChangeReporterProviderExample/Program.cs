@@ -144,6 +144,17 @@ namespace ChangeReporterProviderExample
                         new SCMLib.Sessions.ServerComputer { Name = "srv2.example.local", ScanStatus = SCMLib.Sessions.ServerScanStatus.ssWarning, ErrorText = "The audit policy is not set." }
                     } }
                 };
+            // The file-server provider's session page shows the servers of the run (its IComputerList).
+            if (sessionProvider == eSessionProvider.FS)
+                return new FSCRLib.OneSession
+                {
+                    Name = name, DateTimeGenerated = DateTime.Now.AddDays(days), Status = SessionStatus.Success, ManagedObjectType = provider.ProviderType.ManagedObjectTypeName,
+                    ProviderInnerObject = new FSCRLib.CompList { ComputerList =
+                    {
+                        new FSCRLib.CompList.Computer { Name = "fs1.example.local", Status = SCMLib.Sessions.ServerScanStatus.ssSuccess, PathDump = "fs1.xml" },
+                        new FSCRLib.CompList.Computer { Name = "fs2.example.local", Status = SCMLib.Sessions.ServerScanStatus.ssWarning, ErrorText = "Access is denied." }
+                    } }
+                };
             return new one_session { Name = name, DateTimeGenerated = DateTime.Now.AddDays(days), Status = SessionStatus.Success, ManagedObjectType = provider.ProviderType.ManagedObjectTypeName, Provider = sessionProvider };
         }
 
