@@ -102,5 +102,23 @@ namespace Security.Tests
                 Assert.Equal(1, process.ExitCode);
             }
         }
+
+        [Fact]
+        public void Main_AdContainerRun_LooksForItsAuditedSystemInThePlan()
+        {
+            SeedPlan(DataFolder, Plan);
+            Store(@"\\Configuration\CommonSettings\Emails", "", "Port", "25", "SmtpServer", "smtp", "SenderAddress", "a@corp.local", "ImplicitSsl", "false", "Ssl", "false", "SmtpAuthentication", "false");
+            Store(@"ManagedObjects\MetaInformation", "MetaInformation");
+            Store(@"ManagedObjects\ProductLicenseState", "ProductLicenseState");
+            Store(@"ManagedObjects\ProductLicenseState\ProductLicenseState\RiskAssessment", "");
+            using (var process = Run(DataFolder, "ADDataCollector.Workflow.exe", Plan.ToString("B") + " " + Ad))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(60000));
+                Assert.Equal(1, process.ExitCode);
+                // The AD container reads the settings of its audited system, whose id is a hidden GUID (006).
+                Assert.Contains("ChildByGuidId('00000000-0000-0000-0000-000536772591')", output);
+            }
+        }
     }
 }

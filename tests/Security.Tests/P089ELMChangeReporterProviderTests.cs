@@ -85,5 +85,16 @@ namespace Security.Tests
             Assert.All(saved.Where(r => r.Type == RuleType.ELMRule), r => Assert.False(r.IncludingFilters.Single().Enabled));
             Assert.True(saved.Single(r => r.Type == RuleType.Archiving).Enabled);
         }
+
+        [Fact]
+        public void RulePageListsTheRulesFiltersAndRecipients()
+        {
+            var rule = new Rule { Name = "Logons", Type = RuleType.ELMRule, AdminEmails = { "a@corp.local" } };
+            rule.IncludingFilters.Add(new Filter { Name = "Logons" });
+            var page = new EditFiltersUserControl();
+            page.InitializeEditFiltersUserControl(rule);
+            var listed = page.Controls.OfType<System.Windows.Forms.ListView>().SelectMany(l => l.Items.Cast<System.Windows.Forms.ListViewItem>()).Select(i => i.Text);
+            Assert.Equal(new[] { "Logons", "a@corp.local" }, listed.OrderBy(t => t, StringComparer.Ordinal));
+        }
     }
 }

@@ -45,5 +45,24 @@ namespace Security.Tests
             Assert.False(File.Exists(Path.Combine(folder, "run40.xml")));
             Assert.True(File.Exists(Path.Combine(folder, "run1.xml")));
         }
+
+        class InstalledFS : FSProvider
+        {
+            protected override string GetProviderInstallPath() => "/opt/fs/";
+        }
+
+        [Fact]
+        public void ConsoleFilesTheProviderUnderItsName_AndItsTaskRunsTheEngineOnTheManagedObject()
+        {
+            IChangeReporterProviderInterfaces provider = new InstalledFS();
+            var configurator = new ChangeReporterConfigurator();
+            var reference = new ProviderReference(configurator, provider, new ManagedObject { Name = "fs1", DisplayName = "fs1" });
+            configurator.MetaProviders[provider.ProviderType.ProviderName] = reference;
+
+            var task = provider.Provider.ScheduleTask(reference);
+
+            Assert.StartsWith("/opt/fs/", task.ApplicationName);
+            Assert.Equal("\"fs1\"", task.Parameters);
+        }
     }
 }

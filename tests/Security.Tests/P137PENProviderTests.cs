@@ -11,8 +11,7 @@ namespace Security.Tests
     /// <summary>
     /// 137 PEN provider: its scheduled task's settings file (PENLib.CTaskInfo) written by its
     /// ScheduleTaskCommandLineCreator for a managed object, as the console hands it in (a ProviderReference).
-    /// The provider's constructor can't run here (its managed-object type GUID is a hidden string), so the
-    /// reference holds a provider object made without it, named "PEN".
+    /// The reference holds a provider object made without its constructor, named "PEN". Its session page.
     /// </summary>
     [Collection("AuditCoreData")]
     public class P137PENProviderTests : AuditCoreTestBase
@@ -66,6 +65,15 @@ namespace Security.Tests
             Assert.True(task.BisOU);
             Assert.Equal("example.local", task.Profile);
             Assert.Equal("example.local/Sales", task.profilenameforsessions);
+        }
+
+        [Fact]
+        public void SessionPageShowsTheRunsErrorWithoutItsMarkup()
+        {
+            EllaVan.ChangeReporterProviderInterfaces.IChangeReporterProviderInterfaces provider = new EllaVan.PENProvider.ChangeReporterProvider();
+            var page = provider.Provider.SessionControl;
+            ((sessioninterfaces.ISessionControl)page).Initialize(null, new ADCRLib.one_session { Name = "Run 2", ProviderInnerObject = "10:00", ErrorText = "<b>Access is denied.</b>" }, null);
+            Assert.Equal("Access is denied.", page.Controls["RebToolTip"].Text);
         }
     }
 }

@@ -42,5 +42,13 @@ namespace Security.Tests
             Assert.Throws<ArgumentException>(() => Parse("site1", "bogus"));
             Assert.Throws<ArgumentException>(() => Parse());
         }
+
+        [Fact]
+        public void HostConfigurationFile_IsNamedFromTheProductInfo()
+        {
+            // HostLauncher.CreateHostConfigurationManager's first step: its product info's audit-system id is a hidden GUID.
+            string file = Ellavan.Spa.Common.Core.ProductConfigurationHelper.GetHostConfigurationFileName(Ellavan.O365.Spa.Core.ProductInfo.Get());
+            Assert.EndsWith(System.IO.Path.Combine("Configuration", "HostConfiguration.json"), file);
+        }
     }
 }
