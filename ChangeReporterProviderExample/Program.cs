@@ -38,8 +38,11 @@ namespace ChangeReporterProviderExample
             string store = args.Length > 0 && !args[0].StartsWith("-") ? args[0] : Path.Combine(Path.GetTempPath(), "crp-example");
             int seconds = 0;
             int at = Array.IndexOf(args, "-seconds");
-            if (at >= 0 && at + 1 < args.Length)
-                seconds = int.Parse(args[at + 1]);
+            if (at >= 0 && at + 1 < args.Length && !int.TryParse(args[at + 1], out seconds))
+            {
+                Console.Error.WriteLine("-seconds takes a whole number of seconds, not '{0}'", args[at + 1]);
+                return 2;
+            }
 
             if (Array.IndexOf(args, "-sqlreports") >= 0)
                 return SqlReportViewerExample.Run(args, store, seconds);

@@ -10,11 +10,11 @@ using Ellavan.DDC.API;
 namespace Ellavan.DDC.FileServersConfiguration
 {
     /// <summary>
-    /// The data source id that monitoring plans carry for FileServers. The tree holds no value: the Guid is
-    /// chosen here.
+    /// The data source id that monitoring plans carry for FileServers: the File Servers audited system of
+    /// 028's CollectorTextLookup, which FSCRLib's CollectorConfigLoader writes under too.
     /// </summary>
     public static class FileServersSupportedDataSources
     {
-        public static readonly Guid Type = new Guid("1d288208-835b-420b-b904-25757d745326");
+        public static readonly Guid Type = new Guid("{285BDBE2-1007-477d-9DF7-DB01E4B72221}");
     }
 }

@@ -118,13 +118,13 @@ namespace sessioninterfaces.ComputerCollectionTypes
 
     public enum ComputerType
     {
-        All = 0,
         Servers = 1,
         Workstations = 2,
         // The kinds the Event Log Manager's container source (004) combines as flags; None is none checked.
         None = 0,
         Member = 4,
-        DomainControllers = 8
+        DomainControllers = 8,
+        All = 16
     }
 
     /// <summary>Whether a combination of computer kinds holds a kind (004 EventManager).</summary>

@@ -5,7 +5,7 @@ using EllaVan.SQLReportViewer;
 
 internal sealed class ReportParameterReader {
     
-    private ReportViewer reportViewer;
+    private ReportViewer reportViewer = new ReportViewer();
 
     private void ResetViewer() {
         reportViewer = new ReportViewer();

@@ -590,7 +590,7 @@ internal sealed class ExternalCollectorRunner
 
     private ProcessStartInfo ProcessStartInfo()
     {
-        return new ProcessStartInfo(CollectorExecutableName)
+        return new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CollectorExecutableName))
         {
             UseShellExecute = false,
             WindowStyle = ProcessWindowStyle.Hidden,

@@ -2,8 +2,8 @@
 // viewer; not served). Called members only. ServerReport speaks the report server's URL-access
 // protocol over HTTP: {ReportServerUrl}?{ReportPath}&rs:Command=Render&rs:Format=…&name=value…; an
 // error page of the server ("rsItemNotFound", …) becomes a ReportServerException with that code.
-// GetParameters hands back the parameters set through SetParameters (the viewer's own prompts are not
-// fetched).
+// GetParameters reads the parameters the report declares from its definition on the server
+// (rs:Command=GetReportDefinition), with the values set through SetParameters.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -39,23 +39,29 @@ namespace Microsoft.Reporting.WinForms
 
         public ReportParameterInfoCollection GetParameters()
         {
-            ReportParameterInfoCollection result = new ReportParameterInfoCollection();
-            foreach (ReportParameter parameter in parameters)
-            {
-                ReportParameterInfo info = new ReportParameterInfo { Name = parameter.Name, DataType = ParameterDataType.String, MultiValue = parameter.Values.Count > 1, Prompt = parameter.Name };
-                foreach (string value in parameter.Values)
-                    info.Values.Add(value);
-                result.Add(info);
-            }
+            System.Xml.XmlDocument definition = new System.Xml.XmlDocument();
+            definition.LoadXml(Get(ItemUrl("GetReportDefinition").ToString()));
+            ReportParameterInfoCollection result = LocalReport.ReadParameters(definition);
+            foreach (ReportParameterInfo info in result)
+                foreach (ReportParameter parameter in parameters.FindAll(p => p.Name == info.Name))
+                    foreach (string value in parameter.Values)
+                        info.Values.Add(value);
             return result;
+        }
+
+        /// <summary>The URL-access address of the report with the given command.</summary>
+        private StringBuilder ItemUrl(string command)
+        {
+            StringBuilder url = new StringBuilder(ReportServerUrl.ToString().TrimEnd('/'));
+            url.Append('?').Append(Uri.EscapeDataString(ReportPath ?? string.Empty).Replace("%2F", "/"));
+            return url.Append("&rs:Command=").Append(command);
         }
 
         /// <summary>The URL-access address of the report in the given format, with its parameters.</summary>
         internal string RenderUrl(string format)
         {
-            StringBuilder url = new StringBuilder(ReportServerUrl.ToString().TrimEnd('/'));
-            url.Append('?').Append(Uri.EscapeDataString(ReportPath ?? string.Empty).Replace("%2F", "/"));
-            url.Append("&rs:Command=Render&rs:Format=").Append(Uri.EscapeDataString(format));
+            StringBuilder url = ItemUrl("Render");
+            url.Append("&rs:Format=").Append(Uri.EscapeDataString(format));
             foreach (ReportParameter parameter in parameters)
                 foreach (string value in parameter.Values)
                     url.Append('&').Append(Uri.EscapeDataString(parameter.Name)).Append('=').Append(Uri.EscapeDataString(value ?? string.Empty));
@@ -64,7 +70,12 @@ namespace Microsoft.Reporting.WinForms
 
         internal string Render(string format)
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(RenderUrl(format));
+            return Get(RenderUrl(format));
+        }
+
+        private string Get(string url)
+        {
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.UseDefaultCredentials = true;
             if (Timeout >= 0)
                 request.Timeout = Timeout;
@@ -96,9 +107,15 @@ namespace Microsoft.Reporting.WinForms
         /// <summary>The report parameters declared in the RDL file at ReportPath (name, type, prompt, multi-value).</summary>
         public ReportParameterInfoCollection GetParameters()
         {
-            ReportParameterInfoCollection result = new ReportParameterInfoCollection();
             System.Xml.XmlDocument document = new System.Xml.XmlDocument();
             document.Load(ReportPath);
+            return ReadParameters(document);
+        }
+
+        /// <summary>The report parameters a report definition (RDL) declares.</summary>
+        internal static ReportParameterInfoCollection ReadParameters(System.Xml.XmlDocument document)
+        {
+            ReportParameterInfoCollection result = new ReportParameterInfoCollection();
             foreach (System.Xml.XmlNode node in document.GetElementsByTagName("ReportParameter"))
             {
                 ReportParameterInfo info = new ReportParameterInfo { Name = node.Attributes["Name"].Value };

@@ -107,6 +107,23 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ContainerControl_KeepsAllApartFromNothingTicked()
+        {
+            var source = new sessioninterfaces.ComputerCollectionTypes.ADContainerSource { ExcludeContainers = new System.Collections.Generic.List<string>() };
+            using (var control = new EventManager.UI.DiscoveryControls.ADUserControl())
+            {
+                control.Initialize(source, "corp.local", "u", "p");
+                var all = (System.Windows.Forms.CheckBox)control.Controls.Find("_chbAll", true).Single();
+                Assert.False(all.Checked);
+                all.Checked = true;
+                var stored = ((sessioninterfaces.ComputerCollectionTypes.ADContainerSource)control.Source).ComputerType;
+                Assert.NotEqual(sessioninterfaces.ComputerCollectionTypes.ComputerType.None, stored);
+                control.Initialize(source, "corp.local", "u", "p");
+                Assert.True(all.Checked);
+            }
+        }
+
+        [Fact]
         public void NoArgument_OpensTheTaskWindow()
         {
             using (var process = Start())

@@ -54,7 +54,8 @@ namespace Security.Tests
             reporting.SetAttribute("Database", "AuditDb");
             plan.AddChild(reporting);
             var systems = ACNodeFactory.CreateNode("AuditedSystems");
-            var system = ACNodeFactory.CreateNode(FileServersSupportedDataSources.Type.ToString());
+            // The File Servers audited system under the id FSCRLib writes (028's CollectorTextLookup).
+            var system = ACNodeFactory.CreateNode(FSCRLib.ConfServer.CollectorConfigLoader.FileServersAuditedSystemGuid.ToString());
             system.SetAttribute("Enabled", true);
             var items = ACNodeFactory.CreateNode("ScopeItems");
             foreach (var type in new[] { "FileShareSD", "WindowsComputerList" })
@@ -124,6 +125,17 @@ namespace Security.Tests
             {
                 service.GetType().GetMethod("StopServices", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, null);
             }
+        }
+
+        [Fact]
+        public void FileServersSource_TakesThePlansFileServersSystem()
+        {
+            StorePlan("DDC", apiEndpoint: false);
+            var source = DataSources(Activator.CreateInstance(Service.GetType("DataSourceProvider"), true))[0];
+
+            var plan = source.GetDiscoveryConfigurationReader().ReadConfiguration().UserConfiguration.EllavanAuditorSettings.MonitoringPlanConfiguration.MonitoringPlans.Single();
+
+            Assert.True(plan.DataSources.Single().Enabled);
         }
 
         [Fact]

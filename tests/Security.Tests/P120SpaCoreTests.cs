@@ -25,6 +25,27 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void InstanceConfiguration_IsWrittenToAndReadFromTheHostConfigurationFile()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "p120-" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                var manager = new Ellavan.Spa.Common.Core.Configurations.HostConfigurationManager<Ellavan.Spa.Common.Core.Configurations.HostItemKey, Ellavan.O365.Spa.Core.Configurations.InstanceConfiguration>(
+                    new Ellavan.Common.Sit.LockPolicy.MutexLockPolicy("p120-" + Guid.NewGuid().ToString("N"), TimeSpan.FromSeconds(5)),
+                    new Ellavan.Spa.Common.Core.Storage.ContextStorageDecorator<string, Ellavan.Spa.Common.Core.Configurations.HostConfiguration<Ellavan.O365.Spa.Core.Configurations.InstanceConfiguration>>(
+                        new Ellavan.Spa.Common.Core.Storage.XmlFileContextStorage<Ellavan.Spa.Common.Core.Configurations.HostConfiguration<Ellavan.O365.Spa.Core.Configurations.InstanceConfiguration>>(), file));
+                manager.Create();
+                var key = new Ellavan.Spa.Common.Core.Configurations.HostItemKey { ContainerId = "c", ItemValue = "contoso", ItemId = "1" };
+                Assert.True(manager.TryAddItem(key, new Ellavan.O365.Spa.Core.Configurations.InstanceConfiguration(key) { FolderName = "contoso", TenantName = "contoso.onmicrosoft.com" }));
+                Assert.Equal("contoso.onmicrosoft.com", manager.TryGetItemByFolder("contoso").TenantName);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void ActivityRecordNode_CarriesProductRecordAndOneChildPerDistinctTaxonomy()
         {
             var builder = new RecordNodeBuilderClassificationDecorator(new NodeFactory(), global::Common.Logging.LogManager.GetLogger("test"))

@@ -122,6 +122,55 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ServerParametersAreTheOnesTheReportDefinitionOnTheServerDeclares()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/ReportServer/");
+            listener.Start();
+            var urls = new List<string>();
+            new Thread(() =>
+            {
+                // ListChildren (SOAP) finds folder Exchange and report Summary; URL access hands back its definition.
+                try
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        string item = Regex.Match(new StreamReader(context.Request.InputStream).ReadToEnd(), "<Item>([^<]*)</Item>").Groups[1].Value;
+                        lock (urls) urls.Add(context.Request.Url.PathAndQuery);
+                        string child = item == "/" ? "Exchange" : "Summary";
+                        byte[] answer = Encoding.UTF8.GetBytes(context.Request.HttpMethod == "GET"
+                            ? string.Format(Rdl, "").Replace("<Body>", "<ReportParameters><ReportParameter Name=\"From\"><DataType>DateTime</DataType><Prompt>From</Prompt></ReportParameter></ReportParameters><Body>")
+                            : "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><ListChildrenResponse xmlns=\"http://schemas.microsoft.com/sqlserver/2005/06/30/reporting/reportingservices\"><CatalogItems>" +
+                              "<CatalogItem><Name>" + child + "</Name><Path>" + item.TrimEnd('/') + "/" + child + "</Path><Type>Folder</Type></CatalogItem></CatalogItems></ListChildrenResponse></soap:Body></soap:Envelope>");
+                        context.Response.ContentType = "text/xml; charset=utf-8";
+                        context.Response.OutputStream.Write(answer, 0, answer.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (HttpListenerException) { }
+                catch (ObjectDisposedException) { }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                var reader = Activator.CreateInstance(typeof(ReportServerClient).Assembly.GetType("ReportParameterReader", true), true);
+                var parameters = (Microsoft.Reporting.WinForms.ReportParameterInfoCollection)reader.GetType().GetMethod("GetServerParameters")
+                    .Invoke(reader, new object[] { "/Exchange/Summary", "http://127.0.0.1:" + port + "/ReportServer" });
+
+                Assert.Equal("From:DateTime", string.Join(",", parameters.Select(p => p.Name + ":" + p.DataType)));
+                Assert.Contains("/ReportServer?/Exchange/Summary&rs:Command=GetReportDefinition", urls);
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+
+        [Fact]
         public void SubscriptionWizardOffersNoReportFromABackupFolder()
         {
             var reference = ExchangeReference();

@@ -71,6 +71,17 @@ namespace Security.Tests
             Assert.Equal(string.Empty, Invoke<string>("GetFirstArgument"));
         }
 
+        [Fact]
+        public void ExternalRunner_StartsTheVmaHostBesideIt()
+        {
+            var type = Type.GetType("ExternalCollectorRunner, VmaCollector", true);
+            var runner = Activator.CreateInstance(type, new object[] { new[] { "--UNKNOWN_FLAG" }, System.Threading.CancellationToken.None });
+            var info = (ProcessStartInfo)type.GetMethod("ProcessStartInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(runner, null);
+            info.EnvironmentVariables["ELLAVAN_AUDITCORE_DATA"] = DataFolder;
+            using (var process = Process.Start(info))
+                Assert.True(process.WaitForExit(60000));
+        }
+
         static bool Valid(params string[] args) => Invoke<bool>("IsValidInvocation", args);
 
         static T Invoke<T>(string method, params string[] args)

@@ -9,6 +9,12 @@ namespace Ellavan.O365.Spa.Core.Configurations
     /// </summary>
     public class InstanceConfiguration : HostItemConfiguration<HostItemKey>
     {
+        /// <summary>For the XML store of the host configuration manager (141), which reads the key back.</summary>
+        public InstanceConfiguration()
+            : base(new HostItemKey())
+        {
+        }
+
         public InstanceConfiguration(HostItemKey key)
             : base(key)
         {
