@@ -66,8 +66,8 @@ internal sealed class ServiceHost : IDisposable
 	private void ProcessArgs(string[] args)
 	{
 		// Non-interactive means the service control manager started the process, so the service
-		// loop runs regardless of arguments.
-		if (!Environment.UserInteractive)
+		// loop runs unless the debug flag asks for the console run.
+		if (!Environment.UserInteractive && !IsDebugFlagSet(args))
 		{
 			RunAnotherService();
 			return;

@@ -50,7 +50,7 @@ namespace Ellavan.Spa.Services.SpaService
         private void LoadCfgFile(string fileName)
         {
             var helper = new ConfigurationHelper(fileName);
-            helper.GetServiceElements(Description.ConfigurationName).ForEach(LoadConfigurationSection);
+            helper.GetServiceElements(Description.ConfigurationName ?? Description.ServiceType.FullName).ForEach(LoadConfigurationSection);
         }
 
         private static ServiceDebugBehavior ApplyDebugBehavior(ServiceDescription description)

@@ -50,7 +50,7 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Services
 		private void LoadConfiguration(string configFile)
 		{
 			var configHelper = new ConfigurationHelper(configFile);
-			configHelper.GetServiceElements(Description.ConfigurationName).ForEach(LoadConfigurationSection);
+			configHelper.GetServiceElements(Description.ConfigurationName ?? Description.ServiceType.FullName).ForEach(LoadConfigurationSection);
 		}
 
 		/// <summary>

@@ -31,7 +31,7 @@ namespace Ellavan.SQLA.Common.Services.DataClassification
         private void ApplyConfiguration(string configPath)
         {
             // Each matching service element is loaded in turn onto the description.
-            foreach (var serviceElement in new ConfigurationHelper(configPath).GetServiceElements(this.Description.ConfigurationName))
+            foreach (var serviceElement in new ConfigurationHelper(configPath).GetServiceElements(this.Description.ConfigurationName ?? this.Description.ServiceType.FullName))
             {
                 this.LoadConfigurationSection(serviceElement);
             }
