@@ -126,6 +126,24 @@ namespace Security.Tests
             }
         }
 
+        // Program's --debug switch: a start that is not interactive (every start under Mono) runs the
+        // services in the console (RunAsDebugService, which then waits for ever), not through ServiceBase.Run.
+        [Fact]
+        public void DebugSwitch_RunsTheServicesInTheConsole()
+        {
+            var host = Activator.CreateInstance(Service.GetType("ServiceHost"), true);
+            host.GetType().GetField("_services", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, new List<DataClassificationServices>());
+            Exception error = null;
+            var run = new Thread(() =>
+            {
+                try { host.GetType().GetMethod("ProcessArgs", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host, new object[] { new[] { "--debug" } }); }
+                catch (Exception e) { error = e; }
+            }) { IsBackground = true };
+            run.Start();
+            Assert.False(run.Join(3000));
+            Assert.Null(error);
+        }
+
         [Fact]
         public void DataSources_LeaveOutTheSourcesThatFail_AndAreBuiltOnce()
         {

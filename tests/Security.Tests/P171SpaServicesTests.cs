@@ -94,8 +94,7 @@ namespace Security.Tests
         // Program's start, with the product's data path pointed at the test folder (Program itself sets the
         // registry's): the item is found by its folder name in the host configuration file, the proxy's
         // initialization runs on the seeded plan node and the instance folder's endpoints file, and the host it
-        // built starts opening its WCF services. Under Mono that ends there: Mono leaves the service
-        // description's ConfigurationName empty, so no <service> of the file is found (a platform gap).
+        // built opens its six WCF services on the file's loopback endpoints.
         [Fact]
         public void Start_FindsTheInstanceByItsFolderAndOpensTheHostItBuilt()
         {
@@ -131,9 +130,7 @@ namespace Security.Tests
                 var cancellation = new SpCancellationTokenSource();
                 using (var proxy = new ServiceHostProxy(hostConfigurationManager.TryGetItemByFolder("instance1"), hostConfigurationManager, TimeSpan.FromHours(1), cancellation.Token))
                 {
-                    var error = Record.Exception(() => proxy.Open());
-                    if (error != null)
-                        Assert.Contains("at least one application endpoint", error.Message);
+                    proxy.Open();
                     Assert.Contains(capture.LoggerEvents, e => Convert.ToString(e.MessageObject) == "Starting service host...");
                     cancellation.Cancel();
                 }

@@ -79,6 +79,33 @@ namespace Security.Tests
 
         // The command host hears only the commands under its collector's folder, and only new leaves
         // in it: a command for another collector does not reach it.
+        // Service mode's host management (HostWindowsService.SetupHostManagement): the WCF endpoint of
+        // SpaServicesHost.exe.config opens, and a ForceCollectSit call reaches the command provider.
+        [Fact]
+        public void HostManagement_OpensAndPassesForceCollectSitToTheCommandProvider()
+        {
+            var provider = new Ellavan.Spa.Services.SpaServiceHost.HostManagement.HostManagementCommandProvider();
+            var service = new Ellavan.Spa.Services.SpaServiceHost.HostWindowsService(provider, new Ellavan.Common.Sit.LockPolicy.NoLockPolicy(), new Ellavan.Common.Sit.Cancellation.CancellationTokenSource());
+            var containers = new List<string>();
+            provider.OnForceCollectSit += (s, e) => containers.Add(e.ContainerId);
+            Invoke(service, "SetupHostManagement", provider);
+            try
+            {
+                var factory = new System.ServiceModel.ChannelFactory<Ellavan.Spa.Services.Interfaces.HostManagement.IHostManagement>(
+                    new System.ServiceModel.BasicHttpBinding(), "http://127.0.0.1:8172/SpaServicesHost/HostManagement");
+                factory.CreateChannel().ForceCollectSit("c1", "http://farm-ca:2013");
+                factory.Close();
+                Assert.Equal(new[] { "c1" }, containers);
+            }
+            finally
+            {
+                Invoke(service, "ShutdownHostManagement");
+            }
+        }
+
+        private static void Invoke(object target, string method, params object[] args) =>
+            target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(target, args);
+
         [Fact]
         public void TaskServiceHost_ReceivesOnlyItsCollectorsCommands()
         {

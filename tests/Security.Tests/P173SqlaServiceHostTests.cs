@@ -22,7 +22,7 @@ namespace Security.Tests
         // The service's start work (InitComponents, which OnStart's thread runs after setting up the
         // logger): settings, event listener, the state-in-time host built by the SQL Server manager
         // factory and started, then the status publisher on its status calculator; the data
-        // classification WCF host's failure is caught and traced. Its stop work stops the host.
+        // classification WCF host opens on 149's endpoint and answers 149's client. Its stop work stops both.
         [Fact]
         public void Start_StartsTheStateInTimeHostAndStopStopsIt()
         {
@@ -35,6 +35,8 @@ namespace Security.Tests
                 var host = (p173::SitServiceHost)Field(service, "communicationObjectManager");
                 Assert.NotNull(host.GetStatusCalculator());
                 Assert.NotNull(Field(service, "sitServiceStatusInspector"));
+                using (var client = new Ellavan.SQLA.Common.Services.DataClassification.DataClassificationClient())
+                    Assert.Equal(@"\\127.0.0.1\share\a.docx", client.GetClassifications("mo1", new[] { new Ellavan.SQLA.Common.Services.Interfaces.DocumentKey { Path = @"\\127.0.0.1\share\a.docx" } }).Single().Path);
 
                 Invoke(service, "ServiceWorkStop");
                 Assert.Throws<InvalidOperationException>(() => host.GetStatusCalculator());
