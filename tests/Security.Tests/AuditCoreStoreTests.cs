@@ -39,6 +39,29 @@ namespace Security.Tests
             info.EnvironmentVariables["ELLAVAN_AUDITCORE_DATA"] = DataFolder;
             return Process.Start(info);
         }
+
+        /// <summary>
+        /// Runs body in a new domain whose process file is the program's own .config (Mono reads a WCF service's
+        /// behaviour and bindings there), with the data folder as "data"; returns body's text, or its error's.
+        /// The domain is not unloaded: Mono's HTTP listener threads outlive a closed host and crash an unload.
+        /// </summary>
+        protected string InProgramDomain(string config, Func<string> body)
+        {
+            var setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, config) };
+            var domain = AppDomain.CreateDomain(config, null, setup);
+            domain.SetData("data", DataFolder);
+            domain.SetData("body", body);
+            domain.DoCallBack(RunBody);
+            return (string)domain.GetData("result");
+        }
+
+        private static void RunBody()
+        {
+            string result;
+            try { result = ((Func<string>)AppDomain.CurrentDomain.GetData("body"))(); }
+            catch (Exception e) { result = e.ToString(); }
+            AppDomain.CurrentDomain.SetData("result", result);
+        }
     }
 
     [Collection("AuditCoreData")]

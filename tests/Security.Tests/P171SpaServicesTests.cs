@@ -94,7 +94,7 @@ namespace Security.Tests
         // Program's start, with the product's data path pointed at the test folder (Program itself sets the
         // registry's): the item is found by its folder name in the host configuration file, the proxy's
         // initialization runs on the seeded plan node and the instance folder's endpoints file, and the host it
-        // built opens its six WCF services on the file's loopback endpoints.
+        // built opens its six WCF services on the file's loopback endpoints (in a domain with the program's .config).
         [Fact]
         public void Start_FindsTheInstanceByItsFolderAndOpensTheHostItBuilt()
         {
@@ -127,19 +127,26 @@ namespace Security.Tests
                     Path.Combine(instanceFolder, SpaConfigurationManager.ProviderConfigFileName));
 
                 Assert.Null(hostConfigurationManager.TryGetItemByFolder("Instance2"));
-                var cancellation = new SpCancellationTokenSource();
-                using (var proxy = new ServiceHostProxy(hostConfigurationManager.TryGetItemByFolder("instance1"), hostConfigurationManager, TimeSpan.FromHours(1), cancellation.Token))
-                {
-                    proxy.Open();
-                    Assert.Contains(capture.LoggerEvents, e => Convert.ToString(e.MessageObject) == "Starting service host...");
-                    cancellation.Cancel();
-                }
             }
             finally
             {
                 LogManager.Adapter = previousAdapter;
                 Ellavan.Spa.Common.Core.ProductConfigurationHelper.DataPathResolver = previousResolver;
             }
+            Assert.Equal("Starting service host...", InProgramDomain("Ellavan.Spa.Services.exe.config", () =>
+            {
+                var capture = new CapturingAdapter();
+                LogManager.Adapter = capture;
+                Ellavan.Spa.Common.Core.ProductConfigurationHelper.DataPathResolver = new TestDataPath((string)AppDomain.CurrentDomain.GetData("data"));
+                var hostConfigurationManager = HostConfigurationManagerFactory.Create(HostConfigurationManagerFactory.GetDefaultFileName(), new NoLockPolicy());
+                var cancellation = new SpCancellationTokenSource();
+                using (var proxy = new ServiceHostProxy(hostConfigurationManager.TryGetItemByFolder("instance1"), hostConfigurationManager, TimeSpan.FromHours(1), cancellation.Token))
+                {
+                    proxy.Open();
+                    cancellation.Cancel();
+                }
+                return capture.LoggerEvents.Select(e => Convert.ToString(e.MessageObject)).Single(m => m == "Starting service host...");
+            }));
         }
 
         // The converter's filter: a web application left out takes its site collections with it; a site

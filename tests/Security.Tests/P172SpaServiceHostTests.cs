@@ -84,23 +84,26 @@ namespace Security.Tests
         [Fact]
         public void HostManagement_OpensAndPassesForceCollectSitToTheCommandProvider()
         {
-            var provider = new Ellavan.Spa.Services.SpaServiceHost.HostManagement.HostManagementCommandProvider();
-            var service = new Ellavan.Spa.Services.SpaServiceHost.HostWindowsService(provider, new Ellavan.Common.Sit.LockPolicy.NoLockPolicy(), new Ellavan.Common.Sit.Cancellation.CancellationTokenSource());
-            var containers = new List<string>();
-            provider.OnForceCollectSit += (s, e) => containers.Add(e.ContainerId);
-            Invoke(service, "SetupHostManagement", provider);
-            try
+            Assert.Equal("c1", InProgramDomain("Ellavan.Spa.Services.SpaServiceHost.exe.config", () =>
             {
-                var factory = new System.ServiceModel.ChannelFactory<Ellavan.Spa.Services.Interfaces.HostManagement.IHostManagement>(
-                    new System.ServiceModel.BasicHttpBinding(), "http://127.0.0.1:8172/SpaServicesHost/HostManagement");
-                factory.CreateChannel().ForceCollectSit("c1", "http://farm-ca:2013");
-                factory.Close();
-                Assert.Equal(new[] { "c1" }, containers);
-            }
-            finally
-            {
-                Invoke(service, "ShutdownHostManagement");
-            }
+                var provider = new Ellavan.Spa.Services.SpaServiceHost.HostManagement.HostManagementCommandProvider();
+                var service = new Ellavan.Spa.Services.SpaServiceHost.HostWindowsService(provider, new Ellavan.Common.Sit.LockPolicy.NoLockPolicy(), new Ellavan.Common.Sit.Cancellation.CancellationTokenSource());
+                var containers = new List<string>();
+                provider.OnForceCollectSit += (s, e) => containers.Add(e.ContainerId);
+                Invoke(service, "SetupHostManagement", provider);
+                try
+                {
+                    var factory = new System.ServiceModel.ChannelFactory<Ellavan.Spa.Services.Interfaces.HostManagement.IHostManagement>(
+                        new System.ServiceModel.BasicHttpBinding(), "http://127.0.0.1:8172/SpaServicesHost/HostManagement");
+                    factory.CreateChannel().ForceCollectSit("c1", "http://farm-ca:2013");
+                    factory.Close();
+                    return string.Join(",", containers);
+                }
+                finally
+                {
+                    Invoke(service, "ShutdownHostManagement");
+                }
+            }));
         }
 
         private static void Invoke(object target, string method, params object[] args) =>

@@ -26,10 +26,19 @@ namespace Security.Tests
         [Fact]
         public void Start_StartsTheStateInTimeHostAndStopStopsIt()
         {
+            Assert.Equal("ok", InProgramDomain("SqlaServiceHost.exe.config", () =>
+            {
+                StartAndStop((string)AppDomain.CurrentDomain.GetData("data"));
+                return "ok";
+            }));
+        }
+
+        private static void StartAndStop(string dataFolder)
+        {
             var service = new p173::SitWindowsService();
             Assert.Equal("LorveraSQLAgWindowsService", service.ServiceName);
 
-            InWorkingFolder(() =>
+            InWorkingFolder(dataFolder, () =>
             {
                 Invoke(service, "InitComponents");
                 var host = (p173::SitServiceHost)Field(service, "communicationObjectManager");
@@ -54,7 +63,7 @@ namespace Security.Tests
             Assert.True(new p173::CommandLineArgs(new[] { Forcer.CommandLineMark }).IsCommandLineMode());
             Assert.False(new p173::CommandLineArgs(new[] { "-debug" }).IsCommandLineMode());
 
-            InWorkingFolder(() =>
+            InWorkingFolder(DataFolder, () =>
             {
                 var tracer = new RecordingTracer();
                 Forcer.ForceOperationsCommandLine(new[] { Forcer.CommandLineMark, "325066431", "not-a-guid", "Synchronize" }, tracer);
@@ -73,11 +82,11 @@ namespace Security.Tests
             });
         }
 
-        private void InWorkingFolder(Action action)
+        private static void InWorkingFolder(string dataFolder, Action action)
         {
             string previous = Environment.CurrentDirectory;
-            Directory.CreateDirectory(DataFolder);
-            Environment.CurrentDirectory = DataFolder;
+            Directory.CreateDirectory(dataFolder);
+            Environment.CurrentDirectory = dataFolder;
             try { action(); }
             finally { Environment.CurrentDirectory = previous; }
         }
