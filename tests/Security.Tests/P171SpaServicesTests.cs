@@ -94,8 +94,7 @@ namespace Security.Tests
         // Program's start, with the product's data path pointed at the test folder (Program itself sets the
         // registry's): the item is found by its folder name in the host configuration file, the proxy's
         // initialization runs on the seeded plan node and the instance folder's endpoints file, and the host it
-        // built starts opening its WCF services. Under Mono that ends there: Mono leaves the service
-        // description's ConfigurationName empty, so no <service> of the file is found (a platform gap).
+        // built opens its six WCF services on the file's loopback endpoints (in a domain with the program's .config).
         [Fact]
         public void Start_FindsTheInstanceByItsFolderAndOpensTheHostItBuilt()
         {
@@ -128,21 +127,26 @@ namespace Security.Tests
                     Path.Combine(instanceFolder, SpaConfigurationManager.ProviderConfigFileName));
 
                 Assert.Null(hostConfigurationManager.TryGetItemByFolder("Instance2"));
-                var cancellation = new SpCancellationTokenSource();
-                using (var proxy = new ServiceHostProxy(hostConfigurationManager.TryGetItemByFolder("instance1"), hostConfigurationManager, TimeSpan.FromHours(1), cancellation.Token))
-                {
-                    var error = Record.Exception(() => proxy.Open());
-                    if (error != null)
-                        Assert.Contains("at least one application endpoint", error.Message);
-                    Assert.Contains(capture.LoggerEvents, e => Convert.ToString(e.MessageObject) == "Starting service host...");
-                    cancellation.Cancel();
-                }
             }
             finally
             {
                 LogManager.Adapter = previousAdapter;
                 Ellavan.Spa.Common.Core.ProductConfigurationHelper.DataPathResolver = previousResolver;
             }
+            Assert.Equal("Starting service host...", InProgramDomain("Ellavan.Spa.Services.exe.config", () =>
+            {
+                var capture = new CapturingAdapter();
+                LogManager.Adapter = capture;
+                Ellavan.Spa.Common.Core.ProductConfigurationHelper.DataPathResolver = new TestDataPath((string)AppDomain.CurrentDomain.GetData("data"));
+                var hostConfigurationManager = HostConfigurationManagerFactory.Create(HostConfigurationManagerFactory.GetDefaultFileName(), new NoLockPolicy());
+                var cancellation = new SpCancellationTokenSource();
+                using (var proxy = new ServiceHostProxy(hostConfigurationManager.TryGetItemByFolder("instance1"), hostConfigurationManager, TimeSpan.FromHours(1), cancellation.Token))
+                {
+                    proxy.Open();
+                    cancellation.Cancel();
+                }
+                return capture.LoggerEvents.Select(e => Convert.ToString(e.MessageObject)).Single(m => m == "Starting service host...");
+            }));
         }
 
         // The converter's filter: a web application left out takes its site collections with it; a site

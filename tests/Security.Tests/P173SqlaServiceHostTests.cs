@@ -22,19 +22,30 @@ namespace Security.Tests
         // The service's start work (InitComponents, which OnStart's thread runs after setting up the
         // logger): settings, event listener, the state-in-time host built by the SQL Server manager
         // factory and started, then the status publisher on its status calculator; the data
-        // classification WCF host's failure is caught and traced. Its stop work stops the host.
+        // classification WCF host opens on 149's endpoint and answers 149's client. Its stop work stops both.
         [Fact]
         public void Start_StartsTheStateInTimeHostAndStopStopsIt()
+        {
+            Assert.Equal("ok", InProgramDomain("SqlaServiceHost.exe.config", () =>
+            {
+                StartAndStop((string)AppDomain.CurrentDomain.GetData("data"));
+                return "ok";
+            }));
+        }
+
+        private static void StartAndStop(string dataFolder)
         {
             var service = new p173::SitWindowsService();
             Assert.Equal("LorveraSQLAgWindowsService", service.ServiceName);
 
-            InWorkingFolder(() =>
+            InWorkingFolder(dataFolder, () =>
             {
                 Invoke(service, "InitComponents");
                 var host = (p173::SitServiceHost)Field(service, "communicationObjectManager");
                 Assert.NotNull(host.GetStatusCalculator());
                 Assert.NotNull(Field(service, "sitServiceStatusInspector"));
+                using (var client = new Ellavan.SQLA.Common.Services.DataClassification.DataClassificationClient())
+                    Assert.Equal(@"\\127.0.0.1\share\a.docx", client.GetClassifications("mo1", new[] { new Ellavan.SQLA.Common.Services.Interfaces.DocumentKey { Path = @"\\127.0.0.1\share\a.docx" } }).Single().Path);
 
                 Invoke(service, "ServiceWorkStop");
                 Assert.Throws<InvalidOperationException>(() => host.GetStatusCalculator());
@@ -52,7 +63,7 @@ namespace Security.Tests
             Assert.True(new p173::CommandLineArgs(new[] { Forcer.CommandLineMark }).IsCommandLineMode());
             Assert.False(new p173::CommandLineArgs(new[] { "-debug" }).IsCommandLineMode());
 
-            InWorkingFolder(() =>
+            InWorkingFolder(DataFolder, () =>
             {
                 var tracer = new RecordingTracer();
                 Forcer.ForceOperationsCommandLine(new[] { Forcer.CommandLineMark, "325066431", "not-a-guid", "Synchronize" }, tracer);
@@ -71,11 +82,11 @@ namespace Security.Tests
             });
         }
 
-        private void InWorkingFolder(Action action)
+        private static void InWorkingFolder(string dataFolder, Action action)
         {
             string previous = Environment.CurrentDirectory;
-            Directory.CreateDirectory(DataFolder);
-            Environment.CurrentDirectory = DataFolder;
+            Directory.CreateDirectory(dataFolder);
+            Environment.CurrentDirectory = dataFolder;
             try { action(); }
             finally { Environment.CurrentDirectory = previous; }
         }
