@@ -23,9 +23,11 @@ namespace Security.Tests
 
             using (var process = P018InitialCollectionTests.Run(DataFolder, "ADCR.exe", "/removeService -SERVER_NAME=DC01.corp.local \"-LOGFILE_NAME=" + log + "\""))
             {
-                process.StandardOutput.ReadToEnd();
+                string output = process.StandardOutput.ReadToEnd();
                 Assert.True(process.WaitForExit(120000));
                 Assert.Equal(0, process.ExitCode);
+                // The server's removal ends with 011's completion text (Properties.Resources), read without failing.
+                Assert.DoesNotContain("Unable to remove ADAgent", output);
             }
 
             // The remote service manager can't be reached here: the server's entry holds that error.

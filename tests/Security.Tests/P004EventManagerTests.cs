@@ -101,9 +101,37 @@ namespace Security.Tests
         [InlineData("-rebuildsecdbaseex", "Rebuild_ex.log")]
         public void RebuildModes_StopAtTheLicenceCheck(string mode, string traceName)
         {
-            Run(mode, Path.Combine(Elm, "ShortTerm"));
+            using (var process = Start(mode, Path.Combine(Elm, "ShortTerm")))
+            {
+                try
+                {
+                    var until = DateTime.UtcNow.AddSeconds(60);
+                    while (!Trace(traceName).Contains("Skipping database rebuild") && !process.HasExited && DateTime.UtcNow < until)
+                        Thread.Sleep(200);
+                    Assert.Contains("Skipping database rebuild. No Event Log Manager license is available.", Trace(traceName));
+                    // The licence message box waits for its OK.
+                    Thread.Sleep(1000);
+                    Assert.False(process.HasExited);
+                }
+                finally
+                {
+                    if (!process.HasExited) process.Kill();
+                    process.WaitForExit();
+                }
+            }
+        }
 
-            Assert.Contains("Skipping database rebuild. No Event Log Manager license is available.", Trace(traceName));
+        // The two rebuild screens (their forms' resource tables applied in InitializeComponent).
+        [Fact]
+        public void RebuildScreens_Open()
+        {
+            var none = new System.Collections.Generic.List<ELMLib.TaskInfo>();
+            using (var viewer = new EventManager.FormEventViewer(none, null, null, data))
+            using (var importer = new EventManager.DbImporter(none, null, null, null))
+            {
+                Assert.Contains(viewer.Controls.Cast<System.Windows.Forms.Control>(), c => c.Name == "viewButton");
+                Assert.Contains(importer.Controls.Cast<System.Windows.Forms.Control>(), c => c.Name == "1799757976");
+            }
         }
 
         [Fact]

@@ -31,6 +31,13 @@ namespace Security.Tests
             try { Directory.Delete(dir, true); } catch (IOException) { }
         }
 
+        // A scope item's health event logger, over the event sources of 011's ADCR_RESOURCES table.
+        [Fact]
+        public void EventLoggerFactory_GivesAScopeItemItsHealthEventLogger()
+        {
+            Assert.NotNull(Ellavan.ADA.Common.EventLogging.EllavanEventLoggerFactory.GetEllavanEventLogger("corp.local", Ellavan.ADA.Common.Logging.ChangeProviderType.GroupPolicy));
+        }
+
         [Fact]
         public void CollectorArguments_ReadItemNameStatusFileAndFlags()
         {

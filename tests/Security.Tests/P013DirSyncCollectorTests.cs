@@ -28,6 +28,19 @@ namespace Security.Tests
             Assert.StartsWith("DirSyncCollector item scan failed. ItemName: corp.local", result.Description);
         }
 
+        // The container run stops at the licence; its status update then finds its subsystem (the exe's
+        // name) in the StatusConfiguration.xml shipped beside the exe.
+        [Fact]
+        public void ContainerRun_StopsAtTheLicence_AndUpdatesItsStatus()
+        {
+            AdaCollectorPlan.Seed(DataFolder, GroupPolicySettings.GroupPolicyAuditedSystemGuid);
+
+            var run = P116TeamsDataCollectionTests.Run("013_part", "DirSyncCollector.exe", DataFolder, AdaCollectorPlan.Plan.ToString("B"), GroupPolicySettings.GroupPolicyAuditedSystemGuid.ToString("B"));
+
+            Assert.Contains("The workflow is stopping.", run.Output);
+            Assert.True(run.Code == 0, run.Output);
+        }
+
         [Fact]
         public void ItemLine_FromEachContainer_SelectsItsDirSyncWorkflow()
         {

@@ -92,6 +92,21 @@ namespace Security.Tests
             Assert.Contains("Initial Data Collection finished with error", output);
         }
 
+        // The GP and Exchange containers stop at the licence; their status update then finds each one's
+        // subsystem in the StatusConfiguration.xml shipped beside the exe.
+        [Theory]
+        [InlineData(Gp)]
+        [InlineData(Exchange)]
+        public void Main_ContainerRun_StopsAtTheLicence_AndUpdatesItsStatus(string system)
+        {
+            AdaCollectorPlan.Seed(DataFolder, new Guid(system));
+
+            var run = P116TeamsDataCollectionTests.Run("018_part", "ADDataCollector.Workflow.exe", DataFolder, AdaCollectorPlan.Plan.ToString("B"), system);
+
+            Assert.Contains("The workflow is stopping.", run.Output);
+            Assert.True(run.Code == 0, run.Output);
+        }
+
         [Fact]
         public void Main_ContainerIdThatIsNoGuid_Exits1()
         {

@@ -61,6 +61,8 @@ namespace Security.Tests
                     proxy.Open();
                     Func<string, bool> logged = text => capture.LoggerEvents.Any(e => Convert.ToString(e.MessageObject).Contains(text));
                     Assert.True(WaitFor(() => logged(@"creating subscription to path [" + CommandFolder + "]")));
+                    // Its state-in-time side (147 on 143's resource table) starts too.
+                    Assert.True(WaitFor(() => logged("Background Task Manager start requested")));
 
                     var container = Guid.NewGuid().ToString();
                     StoreCommand(CommandFolder, container);
