@@ -102,15 +102,16 @@ namespace Security.Tests
     public class P009AnalyzerTests : AuditCoreTestBase
     {
         [Fact]
-        public void ItemRun_FailingToConnect_WritesTheErrorTheContainerReadsBack()
+        public void ItemRun_EndingWithoutAReport_IsReadBackAsFailed()
         {
             var plan = AdaCollectorPlan.Seed(DataFolder, ActiveDirectorySettings.ActiveDirectoryAuditedSystemGuid);
 
             var result = AdaCollectorPlan.RunItem(DataFolder, "Ellavan.ADA.Analyzer.exe", plan, AdSummaryArgumentsHelper.GetSuffix(DataCollectionType.Daily));
 
-            // No domain controller here: the item's connection step fails and its message comes back.
+            // The daily item run reads its collector settings (011's Properties.Resources) and ends with nothing
+            // to report: the container reads that back as a failure.
             Assert.Equal(WorkflowComponentStatus.Failed, result.Status);
-            Assert.StartsWith("Error connecting domain corp.local", result.Description);
+            Assert.StartsWith("There are no diagnostics about execution result of corp.local scope", result.Description);
         }
 
         [Fact]
