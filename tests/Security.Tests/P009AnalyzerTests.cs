@@ -57,12 +57,7 @@ namespace Security.Tests
             Store(system + @"\ScopeItems\{09090909-3333-3333-3333-333333333333}", "ScopeItem", "name", "other.local", "type", "0");
             foreach (var item in new[] { Item.ToString("B"), "{09090909-3333-3333-3333-333333333333}" })
                 Store(system + @"\ScopeItems\" + item + @"\AccountInfo", "AccountInfo", "UserName", @"corp\svc", "Password", "secret");
-            var plan = new CommonContainerConfigurationProvider(Plan, auditedSystem).GetConfiguration();
-            // 028's scope-item finder knows no AD or GP item type: the item is read as the finder reads each one.
-            var scope = new ScopeCommonSettings();
-            new ScopeCommonSettingsUpdater(ConfigServerFactory.GetInstance(), Plan, Item).UpdateSettings(scope);
-            plan.ScopeCommonSettings.Add(scope);
-            return plan;
+            return new CommonContainerConfigurationProvider(Plan, auditedSystem).GetConfiguration();
         }
 
         /// <summary>The item's command line, as the container builds it (026's builder, 030's status-file switch).</summary>

@@ -31,6 +31,14 @@ namespace Security.Tests
             try { Directory.Delete(dir, true); } catch (IOException) { }
         }
 
+        // 003's audit wizard starts tracing before any audited system is chosen.
+        [Fact]
+        public void InitTracing_WithNoAuditedSystemYet_FindsItsTraceName()
+        {
+            var error = Record.Exception(() => Ellavan.ADA.Common.Tracing.AdTraceHelper.InitTracing(Guid.Empty));
+            Assert.False(error is System.Collections.Generic.KeyNotFoundException, error?.ToString());
+        }
+
         [Fact]
         public void CollectorArguments_ReadItemNameStatusFileAndFlags()
         {

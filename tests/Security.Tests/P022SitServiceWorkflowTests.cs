@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using Ellavan.ADA.SitServiceWorkflow;
+using Ellavan.Auditing.Workflow;
 using Ellavan.ADA.SitServiceWorkflow.DataRiskAssessment;
 using Ellavan.AuditCore;
 using Xunit;
@@ -16,6 +19,18 @@ namespace Security.Tests
             public readonly List<IACNode> Requests = new List<IACNode>();
             public IACNode ProcessRequest(IACNode request) { lock (Requests) Requests.Add(request); return ACNodeFactory.CreateNode("Ok"); }
             public void Dispose() { }
+        }
+
+        // 021's container mode: the workflow finds the AD plan's two items and makes a component for each.
+        [Fact]
+        public void ContainerWorkflow_OfAnAdPlan_MakesAComponentForEachItem()
+        {
+            AdaCollectorPlan.Seed(DataFolder, new Guid("8C63E732-B569-4357-91A6-3F29BB5E35D2"));
+            var workflow = new SitServiceUpdaterContainerWorkflow(AdaCollectorPlan.Plan, "--console", TimeSpan.FromMinutes(1));
+
+            var components = (System.Collections.IDictionary)typeof(ContainerWorkflowExecutionManager)
+                .GetMethod("CreateWorkflowComponents", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(workflow, null);
+            Assert.Equal(2, components.Count);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Ellavan.AuditCore;
 using Ellavan.AuditCoreHelpers.ConfigServerHelpers;
@@ -31,6 +32,17 @@ namespace Security.Tests
         }
 
         static KeyValuePair<string, object> A(string name, object value) => new KeyValuePair<string, object>(name, value);
+
+        // The AD and GP containers read their plan's scope items through the finder.
+        [Fact]
+        public void ContainerConfiguration_OfAnAdOrGpPlan_HoldsBothScopeItems()
+        {
+            foreach (var system in new[] { "8C63E732-B569-4357-91A6-3F29BB5E35D2", "E1713E21-6A4F-4ef5-B01F-28C7F4FBB40C" })
+            {
+                var plan = AdaCollectorPlan.Seed(DataFolder, new Guid(system));
+                Assert.Equal(new[] { "corp.local", "other.local" }, plan.ScopeCommonSettings.Select(s => s.Name).OrderBy(n => n));
+            }
+        }
 
         [Fact]
         public void EffectiveAccount_ScopeItemAccountUnlessUseDefault_ThenContainerAccount()

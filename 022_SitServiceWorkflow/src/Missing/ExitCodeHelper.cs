@@ -2,10 +2,11 @@ namespace Ellavan.ADA.SitServiceWorkflow
 {
     /// <summary>
     /// Subsystem id of the SIT service updater: its container workflow and its status folder are keyed
-    /// by it. The tree holds no value; this guid is made up here and only has to stay the same.
+    /// by it. 021's container is started with the AD audited system (006's ActiveDirectoryAuditedSystemGuid),
+    /// whose items its scope-item runs read as AD settings.
     /// </summary>
     internal static class ExitCodeHelper
     {
-        public const string SitDsMatcherName = "05259372-cab5-4ff9-99e7-d7391992feb4";
+        public const string SitDsMatcherName = "8C63E732-B569-4357-91A6-3F29BB5E35D2";
     }
 }

@@ -33,14 +33,10 @@ namespace Ellavan.ADA.Common.Tracing
                 ScopeItemId = scopeItemId,
                 ScopeItemName = scopeItemName
             };
-            // The audit system id formatted with "N" must be one of these keys. Any other id
-            // throws KeyNotFoundException.
+            // The table is keyed by the application's short name; every audited system traced here
+            // (AD, GP, Exchange, or none yet) is the auditor's, "aa".
             var appTypeDictionary = new Dictionary<String, String>() { { "aa", "ADAuditor" }, { "ama", "ADManager" }, { "om", "UserManager" } };
-            // The tree holds no key for the auditor's own audited systems (006's, 015's and 017's ids), whose
-            // collectors all come here: chosen here, they trace under the auditor's name.
-            foreach (var auditorSystemId in new[] { Constants.ModuleSettingsGuids.AdScopeId, Constants.ModuleSettingsGuids.ExchangeScopeId, Constants.ModuleSettingsGuids.GroupPolicyChangesScopeId })
-                appTypeDictionary.Add(new Guid(auditorSystemId).ToString("N"), appTypeDictionary["aa"]);
-            context.TraceSuffix = TraceFilePropertiesHelper.GetTraceFileSuffix(appTypeDictionary[context.AuditSystemId.ToString("N")] + (String.IsNullOrEmpty(suffix) ? String.Empty : "_" + suffix), context.ContainerId, context.ScopeItemId);
+            context.TraceSuffix = TraceFilePropertiesHelper.GetTraceFileSuffix(appTypeDictionary["aa"] + (String.IsNullOrEmpty(suffix) ? String.Empty : "_" + suffix), context.ContainerId, context.ScopeItemId);
             CollectorPathsProviderHelper.ExecuteAction(new Action<ICollectorPathsProvider>(context.ApplyToProvider));
             UpdateSettings();
         }
