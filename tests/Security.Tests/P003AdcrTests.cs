@@ -46,7 +46,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void Main_AuditMode_ShowsItsErrorInADialog_InsteadOfExiting()
+        public void Main_AuditMode_TracesWithNoAuditedSystem_AndRefusesWithoutALicence()
         {
             P018InitialCollectionTests.SeedPlan(DataFolder, Guid.Empty);
             using (var process = P018InitialCollectionTests.Run(DataFolder, "ADCR.exe", "/audit /PARENT=1"))
@@ -54,12 +54,13 @@ namespace Security.Tests
                 var output = new System.Text.StringBuilder();
                 process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
                 process.BeginOutputReadLine();
-                for (int i = 0; i < 600 && !output.ToString().Contains("Application is terminated"); i++)
+                for (int i = 0; i < 600 && !output.ToString().Contains("no license is found"); i++)
                     Thread.Sleep(100);
 
-                // Audit mode starts without an audited system, which tracing setup can't map: the
-                // error goes to a message box (a collector run would exit 1 here).
-                Assert.Contains("Application is terminated", output.ToString());
+                // Audit mode starts tracing without an audited system; no licence is had, and the
+                // refusal waits in a message box.
+                Assert.Contains("LicenseVerifier: no license is found for " + P018InitialCollectionTests.Ad.Trim('{', '}'), output.ToString());
+                Assert.DoesNotContain("Application is terminated", output.ToString());
                 Assert.False(process.WaitForExit(3000));
                 process.Kill();
                 process.WaitForExit();

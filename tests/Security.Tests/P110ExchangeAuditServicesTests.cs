@@ -23,9 +23,8 @@ namespace Security.Tests
     [Collection("AuditCoreData")]
     public class P110ExchangeAuditServicesTests : AuditCoreTestBase
     {
-        // 028's ScopeItemsHelper knows the scope item types of no Exchange Online audited system, so
-        // the scope is stored under one whose "Domain" items it finds (Okta's id).
-        private static readonly Guid Plan = Guid.NewGuid(), AuditedSystem = new Guid("9fa4ecd4-398f-4597-8372-88f6c7541c57");
+        // The Exchange Online audited system.
+        private static readonly Guid Plan = Guid.NewGuid(), AuditedSystem = new Guid("599052be-ebda-469f-a842-d3d64aeb294d");
         private readonly string dir;
 
         public P110ExchangeAuditServicesTests()
@@ -51,7 +50,7 @@ namespace Security.Tests
             string system = @"\\Configuration\ManagedObjects\" + Plan.ToString("N") + @"\AuditedSystems\" + AuditedSystem.ToString("N");
             Store(@"\\Configuration\ManagedObjects\" + Plan.ToString("N"), "ManagedObject");
             Store(system, "AuditedSystem");
-            Store(system + @"\ScopeItems\" + scope.ToString("N"), "Domain", "name", "contoso", "type", "0");
+            Store(system + @"\ScopeItems\" + scope.ToString("N"), "ScopeItem", "name", "contoso", "type", "0");
             Store(system + @"\ScopeItems\" + scope.ToString("N") + @"\AccountInfo", "AccountInfo", "UserName", userName, "Password", "secret");
             return scope;
         }
