@@ -35,7 +35,10 @@ namespace Security.Tests
         [Fact]
         public void InitTracing_WithNoAuditedSystemYet_FindsItsTraceName()
         {
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir; // the default trace folder is relative
             var error = Record.Exception(() => Ellavan.ADA.Common.Tracing.AdTraceHelper.InitTracing(Guid.Empty));
+            Environment.CurrentDirectory = cwd;
             Assert.False(error is System.Collections.Generic.KeyNotFoundException, error?.ToString());
         }
 

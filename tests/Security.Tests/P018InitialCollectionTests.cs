@@ -56,7 +56,7 @@ namespace Security.Tests
             bool mono = Type.GetType("Mono.Runtime") != null;
             var info = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + arguments)
             {
-                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Directory.CreateDirectory(dataFolder).FullName,
             };
             info.EnvironmentVariables["ELLAVAN_AUDITCORE_DATA"] = dataFolder;
             info.EnvironmentVariables["MONO_TRACE_LISTENER"] = "Console.Out";
