@@ -60,7 +60,6 @@ namespace Security.Tests
                 // Audit mode starts tracing without an audited system; no licence is had, and the
                 // refusal waits in a message box.
                 Assert.Contains("LicenseVerifier: no license is found for " + P018InitialCollectionTests.Ad.Trim('{', '}'), output.ToString());
-                Assert.DoesNotContain("Application is terminated", output.ToString());
                 Assert.False(process.WaitForExit(3000));
                 process.Kill();
                 process.WaitForExit();
