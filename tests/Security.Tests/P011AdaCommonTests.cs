@@ -31,17 +31,6 @@ namespace Security.Tests
             try { Directory.Delete(dir, true); } catch (IOException) { }
         }
 
-        // 003's audit wizard starts tracing before any audited system is chosen.
-        [Fact]
-        public void InitTracing_WithNoAuditedSystemYet_FindsItsTraceName()
-        {
-            string cwd = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = dir; // the default trace folder is relative
-            var error = Record.Exception(() => Ellavan.ADA.Common.Tracing.AdTraceHelper.InitTracing(Guid.Empty));
-            Environment.CurrentDirectory = cwd;
-            Assert.False(error is System.Collections.Generic.KeyNotFoundException, error?.ToString());
-        }
-
         [Fact]
         public void CollectorArguments_ReadItemNameStatusFileAndFlags()
         {

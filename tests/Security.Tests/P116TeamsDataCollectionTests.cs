@@ -48,6 +48,7 @@ namespace Security.Tests
             Store(@"ManagedObjects\ProductLicenseState", "ProductLicenseState");
             Store(@"ManagedObjects\ProductLicenseState\ProductLicenseState\RiskAssessment", "");
             Store(@"\\Configuration\ManagedObjects\" + Plan, "ManagedObject", "name", "Teams plan");
+            Store(@"\\Configuration\ManagedObjects\" + Plan + @"\AccountInfo", "AccountInfo", "UserName", "admin@contoso.onmicrosoft.com", "Password", "secret");
             Store(@"\\Configuration\ManagedObjects\" + Plan + @"\SummaryNotification", "");
             Store(@"\\Configuration\ManagedObjects\" + Plan + @"\ReportingSettings", "");
             Store(@"\\Configuration\CommonSettings\ReportingSettings", "");
