@@ -38,8 +38,11 @@ namespace ChangeReporterProviderExample
             string store = args.Length > 0 && !args[0].StartsWith("-") ? args[0] : Path.Combine(Path.GetTempPath(), "crp-example");
             int seconds = 0;
             int at = Array.IndexOf(args, "-seconds");
-            if (at >= 0 && at + 1 < args.Length)
-                seconds = int.Parse(args[at + 1]);
+            if (at >= 0 && at + 1 < args.Length && !int.TryParse(args[at + 1], out seconds))
+            {
+                Console.Error.WriteLine("-seconds takes a whole number of seconds, not '{0}'", args[at + 1]);
+                return 2;
+            }
 
             if (Array.IndexOf(args, "-sqlreports") >= 0)
                 return SqlReportViewerExample.Run(args, store, seconds);
@@ -142,6 +145,17 @@ namespace ChangeReporterProviderExample
                     {
                         new SCMLib.Sessions.ServerComputer { Name = "srv1.example.local", ScanStatus = SCMLib.Sessions.ServerScanStatus.ssSuccess, PathDump = "srv1.xml" },
                         new SCMLib.Sessions.ServerComputer { Name = "srv2.example.local", ScanStatus = SCMLib.Sessions.ServerScanStatus.ssWarning, ErrorText = "The audit policy is not set." }
+                    } }
+                };
+            // The file-server provider's session page shows the servers of the run (its IComputerList).
+            if (sessionProvider == eSessionProvider.FS)
+                return new FSCRLib.OneSession
+                {
+                    Name = name, DateTimeGenerated = DateTime.Now.AddDays(days), Status = SessionStatus.Success, ManagedObjectType = provider.ProviderType.ManagedObjectTypeName,
+                    ProviderInnerObject = new FSCRLib.CompList { ComputerList =
+                    {
+                        new FSCRLib.CompList.Computer { Name = "fs1.example.local", Status = SCMLib.Sessions.ServerScanStatus.ssSuccess, PathDump = "fs1.xml" },
+                        new FSCRLib.CompList.Computer { Name = "fs2.example.local", Status = SCMLib.Sessions.ServerScanStatus.ssWarning, ErrorText = "Access is denied." }
                     } }
                 };
             return new one_session { Name = name, DateTimeGenerated = DateTime.Now.AddDays(days), Status = SessionStatus.Success, ManagedObjectType = provider.ProviderType.ManagedObjectTypeName, Provider = sessionProvider };

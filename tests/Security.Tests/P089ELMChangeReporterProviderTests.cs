@@ -91,5 +91,16 @@ namespace Security.Tests
         {
             Assert.False(ProductInfo.GetProductInfo().IsFullVersion);
         }
+
+        [Fact]
+        public void RulePageListsTheRulesFiltersAndRecipients()
+        {
+            var rule = new Rule { Name = "Logons", Type = RuleType.ELMRule, AdminEmails = { "a@corp.local" } };
+            rule.IncludingFilters.Add(new Filter { Name = "Logons" });
+            var page = new EditFiltersUserControl();
+            page.InitializeEditFiltersUserControl(rule);
+            var listed = page.Controls.OfType<System.Windows.Forms.ListView>().SelectMany(l => l.Items.Cast<System.Windows.Forms.ListViewItem>()).Select(i => i.Text);
+            Assert.Equal(new[] { "Logons", "a@corp.local" }, listed.OrderBy(t => t, StringComparer.Ordinal));
+        }
     }
 }
