@@ -61,11 +61,12 @@ namespace Security.Tests
                 ConfigServerFactory.GetInstance().Store(account, EnumStoreMode.CreatePath);
 
                 // 106 answers (its own plan and item names are hidden strings: it reads no item); 101 reads
-                // the plan and item 105 sends and gets as far as the item's Azure AD look-up.
+                // the plan and Teams item 105 sends and answers: 105's client then writes the answer to its
+                // fixed D:\Temp file, which is no folder here.
                 using (var client = new AzureStateInTimeServiceClient())
                     Assert.Contains("scopeId is missing in containerLKP: " + Guid.Empty, Assert.Throws<ServiceException>(() => client.GetAzureSnapshots(plan, item)).Message);
                 using (var client = new AzureActivityDataServiceClient())
-                    Assert.Contains("scopeId is missing in containerLKP: " + item, Assert.Throws<ServiceException>(() => client.GetTeamsChanges(plan, item)).Message);
+                    Assert.Contains("TeamChanges.txt", Assert.Throws<System.IO.DirectoryNotFoundException>(() => client.GetTeamsChanges(plan, item)).Message);
             }
         }
 
