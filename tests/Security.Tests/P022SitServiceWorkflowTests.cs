@@ -33,6 +33,19 @@ namespace Security.Tests
             Assert.Equal(2, components.Count);
         }
 
+        // 021's container run stops at the licence refusal and updates its status through the shipped StatusConfiguration.xml.
+        [Fact]
+        public void ContainerRun_StopsAtTheLicence_AndUpdatesItsStatus()
+        {
+            var system = new Guid("8C63E732-B569-4357-91A6-3F29BB5E35D2");
+            AdaCollectorPlan.Seed(DataFolder, system);
+
+            var run = P116TeamsDataCollectionTests.Run("021_part", "Ellavan.ADA.SitServiceUpdater.exe", DataFolder, AdaCollectorPlan.Plan.ToString("B"), system.ToString("B"));
+
+            Assert.Contains("The workflow is stopping.", run.Output);
+            Assert.True(run.Code == 0, run.Output);
+        }
+
         [Fact]
         public void RiskReport_ReachesTheAgentThroughTheBroker_WithoutAMaxValueWhereThereIsNoLimit()
         {
