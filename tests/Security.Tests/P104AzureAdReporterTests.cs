@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Ellavan.Auditing.Services.EllavanLogging;
 using Ellavan.Auditing.Workflow;
 using Ellavan.O365.AzureAd;
 using Xunit;
@@ -62,6 +63,30 @@ namespace Security.Tests
                     Assert.True(process.WaitForExit(60000));
                     Assert.Equal(expected, process.ExitCode);
                 }
+        }
+
+        class KeptStatus : WorkflowResultStatusManager
+        {
+            public WorkflowComponentExecutionResult Result;
+            public override void SetStatus(WorkflowComponentStatus status, string description) { }
+            public override void SetStatus(WorkflowComponentExecutionResult result) => Result = result;
+        }
+
+        // An item run's summary: its status is read back from the file logger of its composite (SummaryAzureAdWorkflowConfiguration.Logger).
+        [Fact]
+        public void ItemSummary_ReadsItsStatusFromTheRecordsOfItsCompositeLogger()
+        {
+            var records = new MemoryLogger();
+            var logger = new CompositeLoger(records, new SilencedLogger(new MemoryLogger()));
+            logger.LogRecord(new ServiceRecord("tenant unreachable", "contoso", Status.Error, "AzureAd"));
+            var status = new KeptStatus();
+
+            var workflow = (IWorkflow)typeof(Ellavan.O365.AzureAd.Workflow.ReportingWorkflowExecutor).GetMethod("CreateWorkflow", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(new Ellavan.O365.AzureAd.Workflow.ReportingWorkflowExecutor(new AzureAdSettings(), logger, status), null);
+            workflow.Run();
+
+            Assert.Equal(WorkflowComponentStatus.Failed, status.Result.Status);
+            Assert.Equal("tenant unreachable", status.Result.Description);
         }
 
         [Fact]
