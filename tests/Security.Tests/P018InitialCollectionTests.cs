@@ -9,8 +9,7 @@ namespace Security.Tests
 {
     /// <summary>
     /// 018 ADDataCollector.Workflow (initial collection) through its Main, on a plan with two scope items
-    /// under the AD, Exchange and GP audited systems. Domain controllers can't be had, and the tracing
-    /// setup's P/Invoke into kernel32 fails here first, so a run ends with exit 1.
+    /// under the AD, Exchange and GP audited systems. Domain controllers and a licence can't be had.
     /// </summary>
     [Collection("AuditCoreData")]
     public class P018InitialCollectionTests : AuditCoreTestBase
