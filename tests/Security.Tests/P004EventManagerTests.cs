@@ -121,9 +121,10 @@ namespace Security.Tests
             }
         }
 
-        // The two rebuild screens (their forms' resource tables applied in InitializeComponent).
+        // The two rebuild screens, laid out by their forms' resource tables in InitializeComponent: no
+        // control overlaps another or leaves the form; the viewer's labels have their texts.
         [Fact]
-        public void RebuildScreens_Open()
+        public void RebuildScreens_OpenLaidOut()
         {
             var none = new System.Collections.Generic.List<ELMLib.TaskInfo>();
             using (var viewer = new EventManager.FormEventViewer(none, null, null, data))
@@ -131,6 +132,13 @@ namespace Security.Tests
             {
                 Assert.Contains(viewer.Controls.Cast<System.Windows.Forms.Control>(), c => c.Name == "viewButton");
                 Assert.Contains(importer.Controls.Cast<System.Windows.Forms.Control>(), c => c.Name == "1799757976");
+                foreach (var form in new System.Windows.Forms.Form[] { viewer, importer })
+                {
+                    var bounds = form.Controls.Cast<System.Windows.Forms.Control>().Select(c => c.Bounds).ToList();
+                    Assert.All(bounds, b => Assert.Single(bounds, o => o.IntersectsWith(b)));
+                    Assert.All(bounds, b => Assert.True(form.ClientRectangle.Contains(b), b + " outside " + form.ClientSize));
+                }
+                Assert.All(viewer.Controls.OfType<System.Windows.Forms.Label>(), l => Assert.NotEmpty(l.Text));
             }
         }
 
