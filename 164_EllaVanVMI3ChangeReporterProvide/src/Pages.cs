@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using Microsoft.ManagementConsole;
 using EllaVan.ChangeReporterConfigurator;
 using EllaVan.ChangeReporterProviderInterfaces;
+using ADCRLib.Providers;
 using sessioninterfaces;
 
 namespace EllaVan.VMI3ChangeReporterProvider
@@ -36,19 +37,21 @@ namespace EllaVan.VMI3ChangeReporterProvider
         }
     }
 
-    /// <summary>The console page: the provider on or off and its report recipients; each change is saved to the client proxy.</summary>
+    /// <summary>The console page: the provider on or off and its report recipients; each change is saved to the client proxy.
+    /// Without a licence it is read-only and shows the licence notice instead of the configuration.</summary>
     public class VMI3CRUserControl : UserControl, IFormViewControl
     {
         private readonly VMICRConfigurator configurator = new VMICRConfigurator();
         private readonly CheckBox enabled = new CheckBox { Text = "EnableProvider", Location = new Point(8, 8), AutoSize = true };
         private readonly Label server = new Label { Location = new Point(8, 36), AutoSize = true };
         private readonly MailRecipientsUserControl recipients = new MailRecipientsUserControl { Location = new Point(8, 64), Size = new Size(491, 201) };
+        private readonly LinkLabel licenseLinkLabel = new LinkLabel { Location = new Point(8, 36), AutoSize = true, Visible = false };
         private ProviderFormView formView;
         private bool loading;
 
         public VMI3CRUserControl()
         {
-            Controls.AddRange(new Control[] { enabled, server, recipients });
+            Controls.AddRange(new Control[] { enabled, server, recipients, licenseLinkLabel });
             enabled.CheckedChanged += delegate
             {
                 if (loading)
@@ -70,11 +73,32 @@ namespace EllaVan.VMI3ChangeReporterProvider
             if (formView == null || formView.ClientProxy == null)
                 return;
             loading = true;
-            configurator.Load(formView.ClientProxy.ProviderConfiguration);
-            enabled.Checked = configurator.Configuration.EnableProvider;
-            server.Text = configurator.Configuration.VM_URL + " " + configurator.Configuration.VM_UserName;
-            recipients.InitializeMailRecipientsProvider(configurator.Configuration);
+            if (!LicenseHelperNMC.IsThisProviderLicensed(eSessionProvider.VMI3))
+                ShowLicenseWarning();
+            else
+            {
+                configurator.Load(formView.ClientProxy.ProviderConfiguration);
+                enabled.Checked = configurator.Configuration.EnableProvider;
+                server.Text = configurator.Configuration.VM_URL + " " + configurator.Configuration.VM_UserName;
+                recipients.InitializeMailRecipientsProvider(configurator.Configuration);
+            }
             loading = false;
+        }
+
+        /// <summary>The configuration's controls hidden, the enable box off and disabled, the licence notice in their place.</summary>
+        private void ShowLicenseWarning()
+        {
+            server.Hide();
+            recipients.Hide();
+            enabled.Checked = false;
+            enabled.Enabled = false;
+            bool isTrial = false;
+            LinkLabel linkLabel = Shared_Methods.GetLinkLabel(LicenseHelperNMC.IsThisProviderLicensed(eSessionProvider.VMI3, ref isTrial), eSessionProvider.VMI3);
+            licenseLinkLabel.Text = linkLabel.Text;
+            licenseLinkLabel.Links.Clear();
+            foreach (LinkLabel.Link link in linkLabel.Links)
+                licenseLinkLabel.Links.Add(link);
+            licenseLinkLabel.Show();
         }
 
         private void SaveConfig()

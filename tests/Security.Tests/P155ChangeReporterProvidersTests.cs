@@ -1,7 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using EllaVan.ChangeReporterConfigurator;
 using EllaVan.ChangeReporterProviderInterfaces;
+using Microsoft.ManagementConsole;
 using Xunit;
 using VMI3Provider = EllaVan.VMI3ChangeReporterProvider.ChangeReporterProvider;
 
@@ -39,6 +41,23 @@ namespace Security.Tests
             Assert.EndsWith(" vc1", task.Name);
             Assert.Equal(install + "CRVM.exe", task.ApplicationName);
             Assert.Contains("vc1", task.Parameters);
+        }
+
+        [Fact]
+        public void VMI3ConsolePageWithoutALicenceShowsTheLicenceNoticeAndDisablesTheProvider()
+        {
+            IChangeReporterProviderInterfaces provider = new VMI3Provider();
+            var reference = new ProviderReference(new ChangeReporterConfigurator(), provider, new ManagedObject { Name = "vc1", DisplayName = "vc1" });
+            reference.ProviderConfiguration = "<VMICRConfiguration><EnableProvider>true</EnableProvider></VMICRConfiguration>";
+
+            var view = FormViewHost.Show(new ScopeNode { Tag = reference }, provider.Provider.ViewType, provider.Provider.FormType);
+
+            var controls = view.Control.Controls.Cast<Control>().ToList();
+            var enable = controls.OfType<CheckBox>().Single();
+            Assert.False(enable.Enabled);
+            Assert.False(enable.Checked);
+            Assert.Contains("VMI3 change reporter license is NotActivated", controls.OfType<LinkLabel>().Single().Text);
+            Assert.Contains("<EnableProvider>true</EnableProvider>", reference.ProviderConfiguration);
         }
     }
 }
