@@ -38,6 +38,15 @@ namespace Security.Tests
             Assert.NotNull(Ellavan.ADA.Common.EventLogging.EllavanEventLoggerFactory.GetEllavanEventLogger("corp.local", Ellavan.ADA.Common.Logging.ChangeProviderType.GroupPolicy));
         }
 
+        // Every item run's loggers and settings lie in its scope folder, which the map in the settings folder names.
+        [Fact]
+        public void SettingsPath_OfAScopeItem_IsItsScopeFolderUnderTheDataPath()
+        {
+            string path = Ellavan.ADA.Common.Repository.RepositoryHelper.ConstructSettingsPath(dir, "corp.local", new Guid(Item));
+
+            Assert.Equal(dir, Path.GetDirectoryName(path));
+        }
+
         [Fact]
         public void CollectorArguments_ReadItemNameStatusFileAndFlags()
         {
