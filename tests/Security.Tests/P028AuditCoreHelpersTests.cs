@@ -33,11 +33,11 @@ namespace Security.Tests
 
         static KeyValuePair<string, object> A(string name, object value) => new KeyValuePair<string, object>(name, value);
 
-        // The AD and GP containers read their plan's scope items through the finder.
+        // The AD, GP and Exchange containers read their plan's scope items through the finder.
         [Fact]
-        public void ContainerConfiguration_OfAnAdOrGpPlan_HoldsBothScopeItems()
+        public void ContainerConfiguration_OfAnAdGpOrExchangePlan_HoldsBothScopeItems()
         {
-            foreach (var system in new[] { "8C63E732-B569-4357-91A6-3F29BB5E35D2", "E1713E21-6A4F-4ef5-B01F-28C7F4FBB40C" })
+            foreach (var system in new[] { "8C63E732-B569-4357-91A6-3F29BB5E35D2", "E1713E21-6A4F-4ef5-B01F-28C7F4FBB40C", "FD9992AF-65F1-4A23-85FF-B5916C250A23" })
             {
                 var plan = AdaCollectorPlan.Seed(DataFolder, new Guid(system));
                 Assert.Equal(new[] { "corp.local", "other.local" }, plan.ScopeCommonSettings.Select(s => s.Name).OrderBy(n => n));

@@ -32,7 +32,7 @@ namespace Ellavan.AuditCoreHelpers.ConfigServerHelpers
                 auditedSysTypeDictionary.Add(new Guid(PredefinedAuditedSystems.Cisco), new List<string> { ConfigServerNames.ProjectNodeType });
                 auditedSysTypeDictionary.Add(new Guid(PredefinedAuditedSystems.IIS), new List<string> { ConfigServerNames.ContainerNodeType, ConfigServerNames.ProjectNodeType, ConfigServerNames.ServerNodeType, ConfigServerNames.SiteNodeType, ConfigServerNames.WebAppNodeType, ConfigServerNames.WebSiteNodeType });
                 auditedSysTypeDictionary.Add(new Guid(PredefinedAuditedSystems.EPO), new List<string> { ConfigServerNames.ProjectNodeType });
-                foreach (var system in new[] { PredefinedAuditedSystems.ActiveDirectory, PredefinedAuditedSystems.GroupPolicy, PredefinedAuditedSystems.AzureAd, PredefinedAuditedSystems.ExchangeOnline, PredefinedAuditedSystems.Teams })
+                foreach (var system in new[] { PredefinedAuditedSystems.ActiveDirectory, PredefinedAuditedSystems.GroupPolicy, PredefinedAuditedSystems.Exchange, PredefinedAuditedSystems.AzureAd, PredefinedAuditedSystems.ExchangeOnline, PredefinedAuditedSystems.Teams })
                     auditedSysTypeDictionary.Add(new Guid(system), new List<string> { ConfigServerNames.ScopeItemNodeType });
             }
 
