@@ -66,8 +66,7 @@ internal sealed class SynchronizedWorkflowFactory
         workflow.AddWorkItem(bdUpdateWorkItem);
         if (!string.IsNullOrEmpty(_uapFilesFolder))
         {
-            // The logger passed to the constructor must also implement ILoggerReader, or this cast
-            // throws when a session id is given.
+            // The item manager hands the constructor a CompositeLoger, which is also an ILoggerReader.
             IWorkItem statusWorkItem = StatusActionFactory.CreateStatusWorkItem((ILoggerReader)_logger, _uapFilesFolder, _activeDirectoryCommonSettings.ScopeSettings.Name, ChangeProviderType.StateInTimeService);
             workflow.AddWorkItem(statusWorkItem);
         }

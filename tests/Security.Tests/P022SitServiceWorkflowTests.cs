@@ -46,6 +46,20 @@ namespace Security.Tests
             Assert.True(run.Code == 0, run.Output);
         }
 
+        // 021's item run builds the item's workflow (its status work item reads the item manager's logger back) and runs it.
+        [Fact]
+        public void ItemRun_BuildsTheItemsWorkflow_AndRunsItsRetention()
+        {
+            var system = new Guid("8C63E732-B569-4357-91A6-3F29BB5E35D2");
+            AdaCollectorPlan.Seed(DataFolder, system);
+
+            var run = P116TeamsDataCollectionTests.Run("021_part", "Ellavan.ADA.SitServiceUpdater.exe", DataFolder, AdaCollectorPlan.Plan.ToString("B"),
+                system.ToString("B"), AdaCollectorPlan.Item.ToString("B"), "corp.local", System.IO.Path.Combine(DataFolder, "status.bin"));
+
+            Assert.Contains("Number of work items in the workflow: 4.", run.Output);
+            Assert.Contains("Work item name: Clean outdated files.", run.Output);
+        }
+
         [Fact]
         public void RiskReport_ReachesTheAgentThroughTheBroker_WithoutAMaxValueWhereThereIsNoLimit()
         {

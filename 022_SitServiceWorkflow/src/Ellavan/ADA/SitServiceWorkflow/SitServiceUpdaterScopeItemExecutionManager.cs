@@ -1,4 +1,5 @@
 using Ellavan.ADA.ActiveDirectory.Workflow;
+using Ellavan.Auditing.Services.EllavanLogging;
 using Ellavan.Common.Services;
 using Ellavan.Common.Services.Threading;
 
@@ -18,7 +19,7 @@ namespace Ellavan.ADA.SitServiceWorkflow
 		protected override SynchronizedExecutor CreateExecutor()
 		{
 			var res = new SitServiceUpdaterSynchronizedWorkflowExecutor(
-				CommonSettings, EventLogger, errorFileName);
+				CommonSettings, new CompositeLoger(new MemoryLogger(), new SilencedLogger(EventLogger)), errorFileName);
 			return res;
 		}
 	}
