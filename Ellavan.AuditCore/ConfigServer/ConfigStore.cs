@@ -40,7 +40,12 @@ namespace Ellavan.AuditCore.ConfigServer
                     operation(session);
                 if (session.Changes.Count == 0)
                     return;
-                File.WriteAllBytes(StoreFile, NodeCodec.ToBytes(session.Root));
+                // Written beside the store and moved over it, so that no reader ever finds it half written.
+                File.WriteAllBytes(StoreFile + ".new", NodeCodec.ToBytes(session.Root));
+                if (File.Exists(StoreFile))
+                    File.Replace(StoreFile + ".new", StoreFile, null);
+                else
+                    File.Move(StoreFile + ".new", StoreFile);
                 ChangeJournal.Append(folder, session.Changes);
             }
             ConfigSubscriptionsMgr.Poke(folder);

@@ -131,6 +131,24 @@ namespace Security.Tests
             Assert.NotNull(stored.CheckChildByName("item"));
         }
 
+        // A store is written beside store.dat and moved over it: the file a reader has open is never rewritten.
+        [Fact]
+        public void Store_LeavesTheOldStoreWholeToAReaderThatOpenedIt()
+        {
+            var server = ConfigServerFactory.GetInstance();
+            server.Store(ACNodeFactory.CreateNode(@"\Old"), EnumStoreMode.CreatePath);
+            string file = Path.Combine(DataFolder, "store.dat");
+            byte[] old = File.ReadAllBytes(file);
+            using (var reader = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+            {
+                server.Store(ACNodeFactory.CreateNode(@"\New"), EnumStoreMode.CreatePath);
+                var read = new MemoryStream();
+                reader.CopyTo(read);
+                Assert.Equal(old, read.ToArray());
+            }
+            Assert.NotNull(server.RetrieveByPathIfExists(@"\New"));
+        }
+
         [Fact]
         public void Subscription_HearsOfAChangeMadeByAnotherProcess()
         {
