@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Ellavan.ADA.Exchange.Configuration;
+using Ellavan.ADA.Workflow.NativeChangeProviders;
 using Ellavan.AuditCore;
 using Xunit;
 
@@ -66,6 +67,20 @@ namespace Security.Tests
             Assert.True(settings.AuditSystemSettings.NonOwnerMailboxAccessAuditEnabled);
             Assert.True(settings.AuditSystemSettings.NombaMailboxOwnersNotificationEnabled);
             Assert.Equal(2, settings.AuditSystemSettings.NotifyUsersList.Count);
+        }
+
+        // 015's work item factory hands 026's builder its audited system's id, as 017's workflow manager hands it GP's:
+        // each gets a snapshot change provider.
+        [Fact]
+        public void SnapshotChangeProvider_IsBuiltForTheExchangeAndGroupPolicySystems()
+        {
+            Seed();
+            var settings = new ExchangeSettingsProvider(Plan, Scope).GetConfiguration();
+
+#pragma warning disable 612 // TaskInfo: the collectors still read it
+            Assert.NotNull(SnapshotChangeProviderBuilder.BuildSnapshotChangeProvider(settings.AuditSystemSettings.Id, settings.TaskInfo, null, settings));
+            Assert.NotNull(SnapshotChangeProviderBuilder.BuildSnapshotChangeProvider(Ellavan.ADA.GroupPolicy.GroupPolicySettings.GroupPolicyAuditedSystemGuid, settings.TaskInfo, null, settings));
+#pragma warning restore 612
         }
 
         [Fact]

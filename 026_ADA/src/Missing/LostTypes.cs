@@ -25,8 +25,9 @@ namespace Ellavan.ADA.Collector.Graph
 {
     public static class GraphChangeProvider
     {
-        // Not in the tree: an id made for this tree (SnapshotChangeProviderBuilder parses it as a GUID).
-        public const string AuditSystemId = "3D0E5C61-7B42-4A8E-9F0C-1A2B3C4D5E64";
+        // The Group Policy audited system's (017 GroupPolicySettings), which 017's workflow manager passes:
+        // SnapshotChangeProviderBuilder gives it the MSP user counter.
+        public const string AuditSystemId = "E1713E21-6A4F-4ef5-B01F-28C7F4FBB40C";
     }
 }
 
@@ -36,8 +37,9 @@ namespace Ellavan.ADA.Workflow.NativeChangeProviders
 {
     public static class AdChangeProvider
     {
-        // Not in the tree: an id made for this tree (SnapshotChangeProviderBuilder parses it as a GUID).
-        public const string AuditSystemId = "3D0E5C61-7B42-4A8E-9F0C-1A2B3C4D5E64";
+        // The Exchange audited system's (015 ExchangeSettings), which 015's work item factory passes:
+        // SnapshotChangeProviderBuilder gives it the licensed mailbox counter.
+        public const string AuditSystemId = "FD9992AF-65F1-4A23-85FF-B5916C250A23";
     }
 }
 
