@@ -17,13 +17,15 @@ namespace Security.Tests
 
         string Elm => Path.Combine(data, "ELM");
 
+        // The task health is written once the day's report time (DailyReportTime, 03:00 by default) has passed:
+        // midnight makes the runs independent of the time of day.
         public P004EventManagerTests()
         {
             foreach (var task in new[] { "Servers", "Workstations" })
             {
                 Directory.CreateDirectory(Path.Combine(Elm, "Configuration", task));
                 File.WriteAllText(Path.Combine(Elm, "Configuration", task, "TaskInfo.xml"),
-                    "<TaskInfo><Profile>" + task + "</Profile><Computers><TaskSource><Name>host1</Name></TaskSource></Computers></TaskInfo>");
+                    "<TaskInfo><Profile>" + task + "</Profile><DailyReportTime>00:00:00</DailyReportTime><Computers><TaskSource><Name>host1</Name></TaskSource></Computers></TaskInfo>");
             }
             Directory.CreateDirectory(Path.Combine(Elm, "ShortTerm"));
         }
