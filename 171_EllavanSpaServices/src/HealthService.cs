@@ -29,6 +29,11 @@ namespace Ellavan.Spa.Services
 
         #region Constructors
 
+        public HealthService()
+            : this(GetHealthDataProvider(OperationContext.Current))
+        {
+        }
+
         public HealthService(IHealthDataProvider provider)
         {
             _mHealthDataProvider = provider;
@@ -68,8 +73,8 @@ namespace Ellavan.Spa.Services
         #region Private Implementation
 
         /// <summary>
-        /// Builds a new provider from the host parameters of the given operation context, rather
-        /// than using the one passed to the constructor.
+        /// Builds a new provider from the host parameters of the given operation context (the
+        /// parameterless constructor's, which WCF uses).
         /// </summary>
         private static IHealthDataProvider GetHealthDataProvider(OperationContext operationContext)
         {

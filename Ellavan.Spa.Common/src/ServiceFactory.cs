@@ -1,6 +1,6 @@
 // Written from its callers (172 ServiceProvider, Factory, StartUtils, TaskService,
 // BackgroundTaskManager): how the host service reaches the WCF services of an instance, missing
-// from the tree. WcfConfigurationFactory opens the configuration file of the instance's program;
+// from the tree. WcfConfigurationFactory opens the instance's configuration file it is given;
 // ServiceFactory makes a client from it and pings the service (Attempts times, SleepTimeout
 // milliseconds apart) before it hands the client out. IPingService is the liveness contract that
 // every instance service (171) implements.
@@ -48,7 +48,7 @@ namespace Ellavan.Spa.Common.Services
 {
     using Ellavan.Spa.Services.Interfaces;
 
-    /// <summary>Opens the configuration file of the program at the given path (X.exe reads X.exe.config).</summary>
+    /// <summary>Opens the configuration file at the given path (its callers hand it the instance's SpaService.exe.config).</summary>
     public class WcfConfigurationFactory : ICreationPolicy<Configuration>
     {
         private readonly string _assemblyLocation;
@@ -60,7 +60,7 @@ namespace Ellavan.Spa.Common.Services
 
         public Configuration Create()
         {
-            return ConfigurationManager.OpenExeConfiguration(_assemblyLocation);
+            return ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = _assemblyLocation }, ConfigurationUserLevel.None);
         }
     }
 

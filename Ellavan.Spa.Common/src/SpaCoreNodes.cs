@@ -3,10 +3,14 @@
 // which no file of the tree declares. Each name is its class name, as in 142's node classes.
 namespace Ellavan.Spa.Core.Configurations.Interfaces.Nodes
 {
-    /// <summary>The Spa collector's entry under MetaInformation\Collectors (141 ConfigurationRootNode).</summary>
+    /// <summary>
+    /// The Spa collector's entry under MetaInformation\Collectors (141 ConfigurationRootNode) and its audited
+    /// system's node: named by the on-premises SharePoint audited system's id, as 031's licence counter list
+    /// names the "SharePoint Auditor" (143 parses it as a GUID).
+    /// </summary>
     public static partial class SpaCollectorMetaInformationNode
     {
-        public static readonly string Name = "SpaCollector";
+        public static readonly string Name = "eefd6b4c-6f1e-4300-8ee1-fdf4858a1c72";
     }
 
     public static partial class AuditedSystems

@@ -91,12 +91,10 @@ namespace Security.Tests
 
         private static WebAppAuditItem WebApp(params SiteAuditItem[] sites) => new WebAppAuditItem { Id = Guid.NewGuid(), Status = { State = AuditItemState.Enabled }, Sites = sites.ToList() };
 
-        // Program's start, with the product's data path pointed at the test folder (Program itself sets the
-        // registry's): the item is found by its folder name in the host configuration file, the proxy's
-        // initialization runs on the seeded plan node and the instance folder's endpoints file, and the host it
-        // built opens its six WCF services on the file's loopback endpoints (in a domain with the program's .config).
-        [Fact]
-        public void Start_FindsTheInstanceByItsFolderAndOpensTheHostItBuilt()
+        // The store, the host configuration file and the item's folder ("Instance1", with the endpoints file shipped
+        // in bin) of one item, with the product's data path pointed at the test folder (Program itself sets
+        // the registry's). Also run for 172's clients.
+        internal static void SeedInstance(string dataFolder)
         {
             var server = ConfigServerFactory.GetInstance();
             foreach (var path in new[] { @"\EllavanAuditor\CommonSettings", @"\AuditedSystemsAccountsCache", @"\Statuses\ManagedObjectsDataCollectionStatus", @"\AuditArchive" })
@@ -109,9 +107,8 @@ namespace Security.Tests
 
             var previousResolver = Ellavan.Spa.Common.Core.ProductConfigurationHelper.DataPathResolver;
             var previousAdapter = LogManager.Adapter;
-            var capture = new CapturingAdapter();
-            LogManager.Adapter = capture;
-            Ellavan.Spa.Common.Core.ProductConfigurationHelper.DataPathResolver = new TestDataPath(DataFolder);
+            LogManager.Adapter = new CapturingAdapter();
+            Ellavan.Spa.Common.Core.ProductConfigurationHelper.DataPathResolver = new TestDataPath(dataFolder);
             try
             {
                 var hostFile = HostConfigurationManagerFactory.GetDefaultFileName();
@@ -133,20 +130,78 @@ namespace Security.Tests
                 LogManager.Adapter = previousAdapter;
                 Ellavan.Spa.Common.Core.ProductConfigurationHelper.DataPathResolver = previousResolver;
             }
+        }
+
+        // In a domain with the program's .config (InProgramDomain): the item is found by its folder name in the host
+        // configuration file, the proxy's initialization runs on the seeded plan node and the instance folder's
+        // endpoints file, and the host it built opens its six WCF services; body runs while they are open and is
+        // handed the item.
+        internal static string WithOpenInstance(Func<SpaServiceConfiguration, string> body)
+        {
+            Ellavan.Spa.Common.Core.ProductConfigurationHelper.DataPathResolver = new TestDataPath((string)AppDomain.CurrentDomain.GetData("data"));
+            var hostConfigurationManager = HostConfigurationManagerFactory.Create(HostConfigurationManagerFactory.GetDefaultFileName(), new NoLockPolicy());
+            var item = hostConfigurationManager.TryGetItemByFolder("instance1");
+            var cancellation = new SpCancellationTokenSource();
+            using (var proxy = new ServiceHostProxy(item, hostConfigurationManager, TimeSpan.FromHours(1), cancellation.Token))
+            {
+                proxy.Open();
+                try { return body(item); }
+                finally { cancellation.Cancel(); }
+            }
+        }
+
+        // Program's start: the host it built opens its services on the file's loopback endpoints.
+        [Fact]
+        public void Start_FindsTheInstanceByItsFolderAndOpensTheHostItBuilt()
+        {
+            SeedInstance(DataFolder);
             Assert.Equal("Starting service host...", InProgramDomain("Ellavan.Spa.Services.exe.config", () =>
             {
                 var capture = new CapturingAdapter();
                 LogManager.Adapter = capture;
-                Ellavan.Spa.Common.Core.ProductConfigurationHelper.DataPathResolver = new TestDataPath((string)AppDomain.CurrentDomain.GetData("data"));
-                var hostConfigurationManager = HostConfigurationManagerFactory.Create(HostConfigurationManagerFactory.GetDefaultFileName(), new NoLockPolicy());
-                var cancellation = new SpCancellationTokenSource();
-                using (var proxy = new ServiceHostProxy(hostConfigurationManager.TryGetItemByFolder("instance1"), hostConfigurationManager, TimeSpan.FromHours(1), cancellation.Token))
-                {
-                    proxy.Open();
-                    cancellation.Cancel();
-                }
-                return capture.LoggerEvents.Select(e => Convert.ToString(e.MessageObject)).Single(m => m == "Starting service host...");
+                return WithOpenInstance(item => capture.LoggerEvents.Select(e => Convert.ToString(e.MessageObject)).Single(m => m == "Starting service host..."));
             }));
+        }
+
+        // WCF creates the health service by its type, from the host's parameters: Ping and the log events summary
+        // are answered on the instance's endpoint.
+        [Fact]
+        public void HealthService_IsCreatedByWcfAndAnswers()
+        {
+            SeedInstance(DataFolder);
+            Assert.Equal("answered", InProgramDomain("Ellavan.Spa.Services.exe.config", () => WithOpenInstance(item =>
+            {
+                var factory = new ChannelFactory<IHealthService>(new BasicHttpBinding(), "http://127.0.0.1:8171/SpaService/Health");
+                try
+                {
+                    var health = factory.CreateChannel();
+                    health.Ping();
+                    return health.GetLogEventsSummary() != null ? "answered" : "no summary";
+                }
+                finally { factory.Abort(); }
+            })));
+        }
+
+        // The instance's own settings on its folder as README's set-up makes it: UpdateEventServiceConnection sends the
+        // event receiver connection beside them to the farm, as text.
+        [Fact]
+        public void UpdateEventServiceConnection_SendsTheInstancesEventReceiverConfigToTheFarm()
+        {
+            Directory.CreateDirectory(Path.Combine(DataFolder, "Instance1"));
+            foreach (var file in new[] { SpaConfigurationManager.ProviderConfigFileName, "EventReceiver.config" })
+                File.Copy(Path.Combine(Path.GetDirectoryName(typeof(ServiceHostProxy).Assembly.Location), file), Path.Combine(DataFolder, "Instance1", file));
+            var item = new SpaServiceConfiguration(new HostItemKey { ContainerId = Guid.NewGuid().ToString(), ItemValue = "http://farm-ca:2013", ItemId = "1" }) { FolderName = "Instance1" };
+            var managedObject = new SpaConfigurationManager(DataFolder).GetItemConfiguration(
+                Fake<Ellavan.Spa.Common.Core.Configurations.Nodes.IManagedObjectNode>.Create((name, args) => name == "get_ManagedObjectName" ? "Farm plan" : null), item, new NoLockPolicy(), true);
+            string sent = null;
+            var farm = Fake<Ellavan.SharePoint.Audit.Services.Interfaces.IConfigurationService>.Create((name, args) => { sent = (string)args[0]; return null; });
+            var service = new Ellavan.Spa.Services.ConfigurationService(
+                new Ellavan.Spa.Common.CustomResourceWrapper<Ellavan.SharePoint.Audit.Services.Interfaces.IConfigurationService>(farm, Ellavan.Spa.Common.Utils.NoDisposeStrategy),
+                managedObject, Fake<Ellavan.Spa.Common.Data.IDataSetWriter<Ellavan.Spa.Common.Core.Logging.LogEventInfo>>.Create());
+
+            service.UpdateEventServiceConnection();
+
+            Assert.Contains("contract=\"Ellavan.Spa.Services.Interfaces.IEventService\"", sent);
         }
 
         // The converter's filter: a web application left out takes its site collections with it; a site

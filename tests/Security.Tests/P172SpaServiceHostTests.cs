@@ -15,7 +15,9 @@ namespace Security.Tests
     [Collection("AuditCoreData")]
     public class P172SpaServiceHostTests : AuditCoreTestBase
     {
-        private const string CommandFolder = @"\Commands\ManagedObjectsDataCollectionCommand\SpaCollector";
+        // The Spa collector is named by the on-premises SharePoint audited system's id.
+        private const string CollectorId = "eefd6b4c-6f1e-4300-8ee1-fdf4858a1c72";
+        private const string CommandFolder = @"\Commands\ManagedObjectsDataCollectionCommand\" + CollectorId;
 
         private void Seed()
         {
@@ -108,8 +110,50 @@ namespace Security.Tests
             }));
         }
 
+        // 172's clients on the instance (171) running for its item: the provider is handed the item's config file, as
+        // ServiceHostProxy and TaskService hand it, and the instance's task service answers through it.
+        [Fact]
+        public void ServiceProvider_ReachesTheInstanceRunningForItsItem()
+        {
+            P171SpaServicesTests.SeedInstance(DataFolder);
+            Assert.Equal("False", InProgramDomain("Ellavan.Spa.Services.exe.config", () => P171SpaServicesTests.WithOpenInstance(item =>
+            {
+                var file = new Ellavan.Spa.Core.Configurations.ConfigurationManager(Ellavan.Spa.Core.ProductConfigurationHelper.GetManagedObjectsConfigurationPath()).GetProviderConfigFileName(item);
+                using (var task = Ellavan.Spa.Services.SpaServiceHost.Clients.Factory.GetServiceProvider(file, null, Ellavan.Common.Sit.Cancellation.CancellationToken.None).GetTaskService())
+                    return task.Get().IsAgentDeploying().ToString();
+            })));
+        }
+
+        // The state-in-time facade as 147 builds it for the audited-system id that the host hands on (ServiceHostProxy:
+        // the Spa collector's node name): its start takes the id as the audited system's GUID. (It then stops at the
+        // sync handle's hidden name format, which 143's decoder stand-in leaves undecoded.)
+        [Fact]
+        public void StateInTimeFacade_TakesTheSpaCollectorsIdAsItsAuditedSystemGuid()
+        {
+            var id = Ellavan.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems.SpaCollectorNode.Name;
+            var capture = new CapturingAdapter();
+            var previous = LogManager.Adapter;
+            LogManager.Adapter = capture;
+            try
+            {
+                Func<string, object[], object> build = (method, args) => typeof(Ellavan.Spa.Sit.Host.BackgroundTaskManagerProxy)
+                    .GetMethod(method, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, args);
+                var facade = build("CreateStateInTimeUIManagerFacade", new[] { id, null, build("CreateCollectorSessions", new object[3]) });
+                Invoke(facade, "Start");
+                ((IDisposable)facade).Dispose();
+            }
+            finally
+            {
+                LogManager.Adapter = previous;
+            }
+
+            var logged = capture.LoggerEvents.Select(e => Convert.ToString(e.MessageObject)).ToList();
+            Assert.Contains("Starting " + id + " Audited System StateInTime Manager.", logged);
+            Assert.DoesNotContain(logged, m => m.Contains("at System.Guid"));
+        }
+
         private static void Invoke(object target, string method, params object[] args) =>
-            target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(target, args);
+            target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).Invoke(target, args);
 
         [Fact]
         public void TaskServiceHost_ReceivesOnlyItsCollectorsCommands()
@@ -117,7 +161,7 @@ namespace Security.Tests
             Seed();
             StoreCommand(@"\Commands\ManagedObjectsDataCollectionCommand", "OtherCollector", string.Empty);
             var received = new List<string>();
-            using (var host = new Ellavan.Spa.Services.SpaServiceHost.TaskServiceHost(ConfigSubscriptionsMgrFactory.GetInstance(), null, "SpaCollector"))
+            using (var host = new Ellavan.Spa.Services.SpaServiceHost.TaskServiceHost(ConfigSubscriptionsMgrFactory.GetInstance(), null, CollectorId))
             {
                 host.CommandReceived += (s, e) => { lock (received) received.Add(e.Node.Name); };
                 host.Open();
