@@ -43,7 +43,7 @@ namespace Ellavan.Spa.Services.Interfaces
     }
 
     [ServiceContract]
-    public interface IStateInTimeService
+    public interface IStateInTimeService : IPingService
     {
         [OperationContract]
         LogEventLevel GetCollectStatusLevel();

@@ -11,7 +11,7 @@ using Ellavan.Spa.Sit.CollectUsageStatistics;
 namespace Ellavan.Spa.Services.Interfaces
 {
     [ServiceContract]
-    public interface IStatisticsCollectorService
+    public interface IStatisticsCollectorService : IPingService
     {
         [OperationContract]
         void StartCollect(Guid sessionId);

@@ -111,16 +111,19 @@ namespace Security.Tests
         }
 
         // 172's clients on the instance (171) running for its item: the provider is handed the item's config file, as
-        // ServiceHostProxy and TaskService hand it, and the instance's task service answers through it.
+        // ServiceHostProxy and TaskService hand it, and each client answers its ping (GetPingService) and a call.
         [Fact]
         public void ServiceProvider_ReachesTheInstanceRunningForItsItem()
         {
             P171SpaServicesTests.SeedInstance(DataFolder);
-            Assert.Equal("False", InProgramDomain("Ellavan.Spa.Services.exe.config", () => P171SpaServicesTests.WithOpenInstance(item =>
+            Assert.Equal("False Idle", InProgramDomain("Ellavan.Spa.Services.exe.config", () => P171SpaServicesTests.WithOpenInstance(item =>
             {
                 var file = new Ellavan.Spa.Core.Configurations.ConfigurationManager(Ellavan.Spa.Core.ProductConfigurationHelper.GetManagedObjectsConfigurationPath()).GetProviderConfigFileName(item);
-                using (var task = Ellavan.Spa.Services.SpaServiceHost.Clients.Factory.GetServiceProvider(file, null, Ellavan.Common.Sit.Cancellation.CancellationToken.None).GetTaskService())
-                    return task.Get().IsAgentDeploying().ToString();
+                var provider = Ellavan.Spa.Services.SpaServiceHost.Clients.Factory.GetServiceProvider(file, null, Ellavan.Common.Sit.Cancellation.CancellationToken.None);
+                using (var task = provider.GetTaskService())
+                using (var stateInTime = provider.GetStateInTimeService())
+                using (provider.GetStatisticsCollectorService())
+                    return task.Get().IsAgentDeploying() + " " + stateInTime.Get().GetTaskState();
             })));
         }
 
