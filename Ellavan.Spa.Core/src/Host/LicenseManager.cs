@@ -1,7 +1,8 @@
 // Written from its callers (172 ServiceHostProxy: new LicenseManager(ProductInfo.Get().CollectorId,
 // rootNode)) and modelled on its SharePoint Online twin (120 Ellavan.O365.Spa.Core.License.LicenseManager):
 // the licence of the on-premises SharePoint auditor, read from the licences in the configuration
-// store under the collector's name. With no licence in the store it answers unlicensed.
+// store under the collector's name. With no licences node, or no licence for the collector in it, it throws
+// (the store's ConfigServerException, the licence reader's KeyNotFoundException), as its twin does.
 using Ellavan.Common.AuditCore.ConfigurationServer;
 using Ellavan.Spa.Common.Core.Configurations.Nodes;
 using Ellavan.Spa.Common.Core.License;
