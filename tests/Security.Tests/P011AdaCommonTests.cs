@@ -38,6 +38,18 @@ namespace Security.Tests
             Assert.NotNull(Ellavan.ADA.Common.EventLogging.EllavanEventLoggerFactory.GetEllavanEventLogger("corp.local", Ellavan.ADA.Common.Logging.ChangeProviderType.GroupPolicy));
         }
 
+        // A domain controller whose analysis fails gets an error record with the text 011's EllavanLoggingRecords quotes for it.
+        [Fact]
+        public void DomainControllerAnalysis_ThatFails_RecordsTheErrorsText()
+        {
+            var dc = new Ellavan.ADA.Common.Audit.DomainControllerInfo { Name = "dc01.corp.local", DomainName = "corp.local", DomainDN = "DC=corp,DC=local" };
+            var auditor = Activator.CreateInstance(typeof(AdArgumentsParser).Assembly.GetType("DomainControllerAuditor", true), dc, "Default Domain Policy", Guid.Empty.ToString(), false);
+
+            var data = (Ellavan.ADA.Common.Audit.DomainControllerAuditData)auditor.GetType().GetMethod("AnalyzeDomainController").Invoke(auditor, null);
+
+            Assert.StartsWith("Object name=GPMC index=dc01.corp.local type=Warning status=ERROR", Assert.Single(data.Errors).Message);
+        }
+
         // Every item run's loggers and settings lie in its scope folder, which the map in the settings folder names.
         [Fact]
         public void SettingsPath_OfAScopeItem_IsItsScopeFolderUnderTheDataPath()
