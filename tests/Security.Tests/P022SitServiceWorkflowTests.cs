@@ -58,6 +58,7 @@ namespace Security.Tests
 
             Assert.Contains("Number of work items in the workflow: 4.", run.Output);
             Assert.Contains("Work item name: Clean outdated files.", run.Output);
+            Assert.DoesNotContain("WorkflowConfiguration", run.Output); // its error handler's table is shipped
         }
 
         [Fact]
