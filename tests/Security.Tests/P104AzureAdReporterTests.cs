@@ -5,6 +5,8 @@ using System.Linq;
 using Ellavan.Auditing.Services.EllavanLogging;
 using Ellavan.Auditing.Workflow;
 using Ellavan.O365.AzureAd;
+using Ellavan.O365.AzureAd.ConfigurationServerHelpers;
+using Ellavan.O365.AzureAd.Workflow;
 using Xunit;
 
 namespace Security.Tests
@@ -87,6 +89,24 @@ namespace Security.Tests
 
             Assert.Equal(WorkflowComponentStatus.Failed, status.Result.Status);
             Assert.Equal("tenant unreachable", status.Result.Description);
+        }
+
+        // An item run's diff-query executor on the default settings file that GetSettings writes and then reads
+        // back: its first step (the upgrade check) and its query settings read the nested settings.
+        [Fact]
+        public void DiffQueryExecutor_RunsOnTheDefaultSettingsFile()
+        {
+            P116TeamsDataCollectionTests.SeedPlan();
+            var settings = new AzureAdConfigurationProvider(new Guid(P116TeamsDataCollectionTests.Plan), new Guid(P116TeamsDataCollectionTests.Item)).GetConfiguration();
+            settings.CommonSettings.AuditArchive.ShortTermArchivePath = Path.Combine(DataFolder, "archive");
+            AzureAdCollectorSettingsManager.GetSettings(settings.ScopeSettings.Id, settings.CommonSettings.AuditArchive.ShortTermArchivePath);
+            var collectorSettings = AzureAdCollectorSettingsManager.GetSettings(settings.ScopeSettings.Id, settings.CommonSettings.AuditArchive.ShortTermArchivePath);
+
+            Assert.False(new MeissaUpgradeWorkflowManager(settings, collectorSettings, new MemoryLogger()).CheckMeissaUpgrade());
+            var query = typeof(DiffQueryWorkflowExecutor).Assembly.GetType("Ellavan.O365.AzureAd.Workflow.DiffQueryWorkflowManager")
+                .GetMethod("GetDiffQuerySettings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .Invoke(null, new object[] { collectorSettings, Ellavan.Common.AzureApi.GraphApi.Models.MsGraphDataModel.Resource.Contacts });
+            Assert.Equal(GraphApiConnectionSettings.Default().ContactsGraphApiVersion, query.GetType().GetProperty("GraphApiVersion").GetValue(query));
         }
 
         [Fact]
