@@ -61,6 +61,19 @@ namespace Security.Tests
             }
         }
 
+        // 101's Teams change reader reads a stored file item by item until ReadItem gives null.
+        [Fact]
+        public void BinaryFileReader_GivesNullAtTheEndOfTheFile()
+        {
+            var file = Path.GetTempFileName();
+            using (var writer = new SerializablePositionalCollectionWriter<string>(file, new BinarySerializer<string>()))
+                foreach (var item in new[] { "a", "b" })
+                    writer.WriteItem(item);
+            using (var reader = SerializableCollectionStorageReaderFactory<string>.CreateBinaryReader(file))
+                Assert.Equal(new[] { "a", "b", null }, new[] { reader.ReadItem(), reader.ReadItem(), reader.ReadItem() });
+            File.Delete(file);
+        }
+
         [Fact]
         public void TemporaryFileStream_UndoDropsOnlyWhatItWrote()
         {

@@ -7,7 +7,7 @@ namespace Ellavan.Common.Services.IO
     /// <summary>
     /// Reads items that the serializer wrote one after another into a file or stream.
     /// Position is the byte offset of the next item. A stream handed in stays open on Dispose;
-    /// a file opened by name is closed.
+    /// a file opened by name is closed. At the end of the storage ReadItem gives default(T).
     /// </summary>
     public class SerializablePositionalCollectionReader<T> : IPositionalCollectionReader<T>
     {
@@ -47,7 +47,7 @@ namespace Ellavan.Common.Services.IO
 
         public T ReadItem()
         {
-            return m_serializer.Deserialize(m_stream);
+            return EndOfStorage ? default(T) : m_serializer.Deserialize(m_stream);
         }
 
         public IEnumerable<T> ReadToEnd()
