@@ -17,8 +17,8 @@ namespace Ellavan.Auditing.Services
         /// Initializes a new instance of the class using the specified directory and extension.
         /// </summary>
         /// <param name="directory">A directory to store a file.</param>
-        /// <param name="extension">An extension of a file; "dump" when not given (011, 014, 017 and
-        /// 101 give only the directory), as for the dumps that Factories writes.</param>
+        /// <param name="extension">An extension of a file; "dump" when not given (011, 014 and 017
+        /// give only the directory), as for the dumps that Factories writes.</param>
         public DumpTimeFileManager(string directory, string extension = "dump")
         {
             _directory = directory;

@@ -53,7 +53,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
                                                       var serviceRecordCookie =
                                                           new ExpiredDumpCleaner(_repositoryTeamsPathManager.GetDataPath(), nowTime.AddDays(-_serviceRecordsRetentionWindowDays));
 
-                                                      var timeManager = new DumpTimeFileManager(_repositoryTeamsPathManager.GetDataPath());
+                                                      var timeManager = new DumpTimeFileManager(_repositoryTeamsPathManager.GetDataPath(), "xml");
                                                       var teamsSerializer = new BinarySerializer<AzureAdChange>();
                                                       // Writes go through a transactional writer, so
                                                       // records become visible only on Commit.
