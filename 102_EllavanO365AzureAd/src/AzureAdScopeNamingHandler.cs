@@ -9,6 +9,7 @@ using Ellavan.Common.NationalClouds;
 using Ellavan.Common.Services.Security;
 using Ellavan.Common.Services.Threading;
 using Ellavan.O365.AzureAd.AzureAdHelper;
+using Ellavan.O365.AzureAd.ConfigurationServerHelpers;
 
 namespace Ellavan.O365.AzureAd
 {
@@ -41,14 +42,7 @@ namespace Ellavan.O365.AzureAd
                 // to the name-based fallback instead of failing.
                 try
                 {
-                    var apiEndpointConfig = ApiEndpointConfigFactory.Create(_pathManager.GetAuditSystemPath(), scopeSettings.Id);
-                    tenantName = resolver.ResolveTenantName(
-                        AuthenticatedClientManager.CreateAuditSystemAuthenticatedClient(
-                            scopeSettings,
-                            GraphApiConnectionSettings.Default(),
-                            apiEndpointConfig,
-                            _pathManager.GetConnectionCacheFile(),
-                            false));
+                    tenantName = ResolveTenantName(resolver, scopeSettings);
                 }
                 catch (Exception ex)
                 {
@@ -63,6 +57,29 @@ namespace Ellavan.O365.AzureAd
             }
 
             return tenantName;
+        }
+
+        /// <summary>
+        /// 105's ResolveTenantName command: runs the resolve step for the plan's item, so the name is
+        /// stored where the resolver reads it. 105 calls it by name (102 references 105 for its clients).
+        /// </summary>
+        public static string ResolveTenantName(Guid planId, Guid scopeId)
+        {
+            var settings = new AzureAdConfigurationProvider(planId, scopeId).GetConfiguration();
+            var handler = new AzureAdScopeNamingHandler(settings.CommonSettings.AuditArchive.ShortTermArchivePath);
+            return handler.ResolveTenantName(handler.GetResolver(settings.ScopeSettings), settings.ScopeSettings);
+        }
+
+        private string ResolveTenantName(AccountTenantResolver resolver, ScopeCommonSettings scopeSettings)
+        {
+            var apiEndpointConfig = ApiEndpointConfigFactory.Create(_pathManager.GetAuditSystemPath(), scopeSettings.Id);
+            return resolver.ResolveTenantName(
+                        AuthenticatedClientManager.CreateAuditSystemAuthenticatedClient(
+                            scopeSettings,
+                            GraphApiConnectionSettings.Default(),
+                            apiEndpointConfig,
+                            _pathManager.GetConnectionCacheFile(),
+                            false));
         }
 
         protected AccountTenantResolver GetResolver(ScopeCommonSettings scopeSettings)

@@ -12,7 +12,8 @@ namespace Ellavan.O365.AzureServiceClient
     /// <summary>
     /// Missing from the tree; written from its caller, 102's UtilityServiceClient, which starts this
     /// exe as "Ellavan.O365.AzureServiceClient.exe command planId scopeId" and counts exit code 0 as
-    /// success. The command names a method of the two clients that takes a plan and a scope item.
+    /// success. The command names a method of the two clients that takes a plan and a scope item
+    /// (ResolveTenantName: 102's resolve step, run here).
     /// </summary>
     public static class Program
     {
@@ -36,6 +37,10 @@ namespace Ellavan.O365.AzureServiceClient
                 { "GetTeamsChanges", (p, s) => ActivityData(c => c.GetTeamsChanges(p, s)) },
                 { "CollectTeamsChanges", (p, s) => ActivityData(c => c.CollectTeamsChanges(p, s)) },
                 { "GetServiceRecords", (p, s) => ActivityData(c => c.GetServiceRecords(p, s)) },
+                // 102's naming handler resolves and stores the tenant name; 102 references this exe,
+                // so it is reached by name (its dll stands beside the exe that 102 starts).
+                { "ResolveTenantName", (p, s) => (string)Type.GetType("Ellavan.O365.AzureAd.AzureAdScopeNamingHandler, Ellavan.O365.AzureAd", true)
+                    .GetMethod("ResolveTenantName", new[] { typeof(Guid), typeof(Guid) }).Invoke(null, new object[] { p, s }) },
             };
 
         public static int Main(string[] args)
@@ -60,6 +65,8 @@ namespace Ellavan.O365.AzureServiceClient
             }
             catch (Exception ex)
             {
+                if (ex is System.Reflection.TargetInvocationException && ex.InnerException != null)
+                    ex = ex.InnerException;
                 Trace.TraceError("{0} failed: {1}", args[0], ex);
                 Console.Error.WriteLine("{0} failed: {1}", args[0], ex.Message);
                 return CommandFailed;

@@ -129,6 +129,20 @@ namespace Security.Tests
             }
         }
 
+        // 102's naming handler starts the exe to resolve and store the item's tenant name: the exe runs 102's
+        // resolve step for the plan's item, which signs in and here ends at 051's hidden cloud names.
+        [Fact]
+        public void Exe_ResolveTenantName_RunsTheResolveStepForThePlansItem()
+        {
+            P116TeamsDataCollectionTests.SeedPlan();
+
+            var (code, _, error) = Run("ResolveTenantName", P116TeamsDataCollectionTests.Plan, P116TeamsDataCollectionTests.Item);
+
+            Assert.Equal(2, code);
+            Assert.Contains("ResolveTenantName failed: Could not find any resources", error);
+            Assert.Contains("Ellavan.Common.NationalClouds", error);
+        }
+
         [Fact]
         public void Exe_WithoutTheService_ExitsWith2()
         {
