@@ -1,5 +1,14 @@
 using System;
+using System.IO;
+using System.Data.SQLite;
+using System.Xml.Serialization;
 using Ellavan.AuditCore;
+using Ellavan.Auditing.Services;
+using Ellavan.O365.AzureAd;
+using Ellavan.O365.AzureAd.ConfigurationServerHelpers;
+using Ellavan.O365.AzureAd.Workflow;
+using Ellavan.O365.AzureAdAuditDataModel;
+using Ellavan.O365.AzureActivityDataProvider.Teams;
 using Ellavan.Common.Messaging;
 using Ellavan.Common.Messaging.Client;
 using Ellavan.O365.AzureActivityDataProvider.CoreTransport;
@@ -68,6 +77,38 @@ namespace Security.Tests
                 using (var client = new AzureActivityDataServiceClient())
                     Assert.Contains("TeamChanges.txt", Assert.Throws<System.IO.DirectoryNotFoundException>(() => client.GetTeamsChanges(plan, item)).Message);
             }
+        }
+
+        [Fact]
+        public void TeamsMatchingWorkflow_WritesTheChangeFilesGetTeamsChangesReads()
+        {
+            P116TeamsDataCollectionTests.SeedPlan();
+            var settings = new AzureAdConfigurationProvider(new Guid(P116TeamsDataCollectionTests.Plan), new Guid(P116TeamsDataCollectionTests.Item)).GetConfiguration();
+            string archive = settings.CommonSettings.AuditArchive.ShortTermArchivePath = DataFolder;
+            var teams = new RepositoryTeamsPathManager(archive, settings.ScopeSettings.Id);
+
+            // Test data: collector settings holding the retention, a real-time storage file with the tables its SELECTs read,
+            // a team change that an earlier run left in the raw pocket, and the Data folder (nothing creates it).
+            Directory.CreateDirectory(teams.GetDataPath());
+            using (var file = File.Create(Path.Combine(new RepositoryAzureAdPathManager(archive).GetModulePath(), "AzureAdCollector.SettingsFile.Name")))
+                new XmlSerializer(typeof(AzureAdCollectorSettings)).Serialize(file, new AzureAdCollectorSettings { RetentionSettings = new RetentionSettings() });
+            var storage = new DateTimeFileRepositoryManager(teams.GetRealTimeStoragePath(), "Real_time.sqlite3").CreateFilePath(DateTime.UtcNow);
+            using (var db = new SQLiteConnection("Data Source=" + storage))
+            using (var create = new SQLiteCommand("CREATE TABLE [Objects] ([ObjectId], [LookupProp]); CREATE TABLE [AttrDef] ([Id], [Name]);", db.OpenAndReturn()))
+                create.ExecuteNonQuery();
+            var pocket = new FilePocketWriter<AzureAdChange>(Path.Combine(teams.GetRawPocketPath(), PocketRepositoryManager.CreateFileName()));
+            pocket.Append(new AzureAdChange { Name = "Sales", ObjectPath = "Sales", ObjectType = "Team", TeamGuid = "19:sales", Action = ActionType.Modified, Origination = Origination.AuditGeneral });
+            pocket.Commit();
+
+            var executor = new MsTeamsDataAnalysisWorkflowExecutor(settings, null);
+            executor.Enter();
+            executor.Excecute();
+            executor.Leave();
+
+            var changes = new AzureAdChangeEnumeratorWithCookie<AzureAdChange>(new RepositoryTeamsPathManager(archive, settings.ScopeSettings.Id, new AzureAdScopeNamingHandlerExternal(archive)).GetDataPath());
+            Assert.True(changes.MoveNext());
+            Assert.Equal("Sales", changes.Current.Name);
+            Assert.False(changes.MoveNext());
         }
 
         [Fact]
