@@ -27,7 +27,7 @@ namespace Ellavan.ADA.Workflow
                 catch (Exception ex)
                 {
                     Trace.TraceError("Change handler {0} failed: {1}", handler.GetType().Name, ex);
-                    _logger?.LogRecord(new ServiceRecord(string.Format(EllavanLoggingRecords.ErrorAddInformationSupport, ex.Message), _domainName, Status.Error, _providerType.ToString()));
+                    _logger?.LogRecord(new ServiceRecord(string.Format(EllavanLoggingRecords.ErrorAddInformationSupport, ex.Message, handler.GetType().Name), _domainName, Status.Error, _providerType.ToString()));
                 }
             }
         }
