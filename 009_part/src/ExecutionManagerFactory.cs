@@ -20,11 +20,15 @@ public sealed class ExecutionManagerFactory
         // audited-system ids (006's and 017's settings), so those are the ids recognised here.
         if (analyzerArguments.AuditSystemId.Equals(Ellavan.ADA.ActiveDirectory.ActiveDirectorySettings.ActiveDirectoryAuditedSystemGuid))
         {
-            scopeItemExecutionManager = new AdAnalyzerScopeItemExecutionManager(analyzerArguments.ContainerId, analyzerArguments.ScopeItemId, analyzerArguments.ErrorFileName, analyzerArguments.DataCollectionType);
+            // The parser gives RealTime, Daily or Forced; each manager switches on its own names for them.
+            scopeItemExecutionManager = new AdAnalyzerScopeItemExecutionManager(analyzerArguments.ContainerId, analyzerArguments.ScopeItemId, analyzerArguments.ErrorFileName,
+                analyzerArguments.DataCollectionType == DataCollectionType.RealTime ? DataCollectionType.RealTime : DataCollectionType.FullCollection);
         }
         else if (analyzerArguments.AuditSystemId.Equals(Ellavan.ADA.GroupPolicy.GroupPolicySettings.GroupPolicyAuditedSystemGuid))
         {
-            scopeItemExecutionManager = new GpAnalyzerScopeItemExecutionManager(analyzerArguments.ContainerId, analyzerArguments.ScopeItemId, analyzerArguments.ErrorFileName, analyzerArguments.DataCollectionType);
+            scopeItemExecutionManager = new GpAnalyzerScopeItemExecutionManager(analyzerArguments.ContainerId, analyzerArguments.ScopeItemId, analyzerArguments.ErrorFileName,
+                analyzerArguments.DataCollectionType == DataCollectionType.Daily ? DataCollectionType.FullDataCollect
+                : analyzerArguments.DataCollectionType == DataCollectionType.Forced ? DataCollectionType.FullSnapshotCollect : DataCollectionType.NoDataCollect);
         }
         else
         {

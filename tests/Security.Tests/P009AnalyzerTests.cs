@@ -96,17 +96,17 @@ namespace Security.Tests
     [Collection("AuditCoreData")]
     public class P009AnalyzerTests : AuditCoreTestBase
     {
-        [Fact]
-        public void ItemRun_EndingWithoutAReport_IsReadBackAsFailed()
+        // A daily or forced item run, as its container starts it, runs its audited system's full collection.
+        [Theory]
+        [InlineData("8C63E732-B569-4357-91A6-3F29BB5E35D2", DataCollectionType.Daily, "AdAnalyzerSynchronizedExecutor")]
+        [InlineData("E1713E21-6A4F-4ef5-B01F-28C7F4FBB40C", DataCollectionType.Forced, "GpAnalyzerSynchronizedExecutor")]
+        public void ItemRun_DailyOrForced_RunsTheFullCollection(string system, DataCollectionType mode, string executor)
         {
-            var plan = AdaCollectorPlan.Seed(DataFolder, ActiveDirectorySettings.ActiveDirectoryAuditedSystemGuid);
+            var plan = AdaCollectorPlan.Seed(DataFolder, new Guid(system));
 
-            var result = AdaCollectorPlan.RunItem(DataFolder, "Ellavan.ADA.Analyzer.exe", plan, AdSummaryArgumentsHelper.GetSuffix(DataCollectionType.Daily));
+            var run = P116TeamsDataCollectionTests.Run("009_part", "Ellavan.ADA.Analyzer.exe", DataFolder, AdaCollectorPlan.ItemLine(plan, AdSummaryArgumentsHelper.GetSuffix(mode)));
 
-            // The daily item run reads its collector settings (011's Properties.Resources) and ends with nothing
-            // to report: the container reads that back as a failure.
-            Assert.Equal(WorkflowComponentStatus.Failed, result.Status);
-            Assert.StartsWith("There are no diagnostics about execution result of corp.local scope", result.Description);
+            Assert.Contains("Waiting is finished for executor - " + executor + ".", run.Output);
         }
 
         [Fact]
