@@ -109,6 +109,19 @@ namespace Security.Tests
             Assert.Contains("Waiting is finished for executor - " + executor + ".", run.Output);
         }
 
+        // The GP real-time container stops at the licence; its status update then finds its subsystem (the name
+        // ContainerWorkflowFactory passes) in the StatusConfiguration.xml shipped beside the exe.
+        [Fact]
+        public void ContainerRun_StopsAtTheLicence_AndUpdatesItsStatus()
+        {
+            AdaCollectorPlan.Seed(DataFolder, GroupPolicySettings.GroupPolicyAuditedSystemGuid);
+
+            var run = P116TeamsDataCollectionTests.Run("009_part", "Ellavan.ADA.Analyzer.exe", DataFolder, AdaCollectorPlan.Plan.ToString("B"), GroupPolicySettings.GroupPolicyAuditedSystemGuid.ToString("B"));
+
+            Assert.Contains("The workflow is stopping.", run.Output);
+            Assert.True(run.Code == 0, run.Output);
+        }
+
         [Fact]
         public void ItemLine_FromEachContainer_ParsesToItsItem_AndItsAnalyzer()
         {
