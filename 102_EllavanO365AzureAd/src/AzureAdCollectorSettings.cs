@@ -30,8 +30,8 @@ namespace Ellavan.O365.AzureAd
         private bool _disableValidation;
         private bool _useGraphApiProcessing;
         /// <summary>
-        /// The Graph connection and diff-query settings start at their defaults; the other nested
-        /// settings objects stay null unless the settings file supplies them.
+        /// The retention, Graph connection and diff-query settings start at their defaults; the other
+        /// nested settings objects stay null unless the settings file supplies them.
         /// </summary>
         private AuditLogCollectorSettings _auditLogCollectorSettings;
         private bool _disableManagedAPILogons;
@@ -39,7 +39,7 @@ namespace Ellavan.O365.AzureAd
         private bool _filterSuccessfulDcaLogons;
         private bool _usePublisherIdentifierFeatureManagementApi;
         private bool _exchangeAuditEnabled;
-        private RetentionSettings _retentionSettings;
+        private RetentionSettings _retentionSettings = new RetentionSettings();
         private GraphApiConnectionSettings _graphApiConnectionSettings = GraphApiConnectionSettings.Default();
         private DiffQueryCollectorSettings _diffQueryCollectorSettings = new DiffQueryCollectorSettings();
         private EventsCollectorSettings _eventsCollectorSettings;

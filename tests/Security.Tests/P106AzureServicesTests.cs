@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Data.SQLite;
-using System.Xml.Serialization;
 using Ellavan.AuditCore;
 using Ellavan.Auditing.Services;
 using Ellavan.O365.AzureAd;
@@ -87,15 +85,8 @@ namespace Security.Tests
             string archive = settings.CommonSettings.AuditArchive.ShortTermArchivePath = DataFolder;
             var teams = new RepositoryTeamsPathManager(archive, settings.ScopeSettings.Id);
 
-            // Test data: collector settings holding the retention, a real-time storage file with the tables its SELECTs read,
-            // a team change that an earlier run left in the raw pocket, and the Data folder (nothing creates it).
-            Directory.CreateDirectory(teams.GetDataPath());
-            using (var file = File.Create(Path.Combine(new RepositoryAzureAdPathManager(archive).GetModulePath(), "AzureAdCollector.SettingsFile.Name")))
-                new XmlSerializer(typeof(AzureAdCollectorSettings)).Serialize(file, new AzureAdCollectorSettings { RetentionSettings = new RetentionSettings() });
-            var storage = new DateTimeFileRepositoryManager(teams.GetRealTimeStoragePath(), "Real_time.sqlite3").CreateFilePath(DateTime.UtcNow);
-            using (var db = new SQLiteConnection("Data Source=" + storage))
-            using (var create = new SQLiteCommand("CREATE TABLE [Objects] ([ObjectId], [LookupProp]); CREATE TABLE [AttrDef] ([Id], [Name]);", db.OpenAndReturn()))
-                create.ExecuteNonQuery();
+            // Test data: a team change that an earlier run left in the raw pocket. The collector settings, the Data
+            // folder and the real-time storage are the project's own (default settings, a fresh archive).
             var pocket = new FilePocketWriter<AzureAdChange>(Path.Combine(teams.GetRawPocketPath(), PocketRepositoryManager.CreateFileName()));
             pocket.Append(new AzureAdChange { Name = "Sales", ObjectPath = "Sales", ObjectType = "Team", TeamGuid = "19:sales", Action = ActionType.Modified, Origination = Origination.AuditGeneral });
             pocket.Commit();

@@ -33,6 +33,14 @@ namespace Ellavan.O365.AzureAd.Snapshot.DBStorage
   [ObjectId] GUID NOT NULL, 
   [AttrDefId] INTEGER NOT NULL,
   CONSTRAINT [PK_ObjectAttrLookup] PRIMARY KEY ([ObjectId], [AttrDefId]));");		
+            // The objects and attribute names that CreateIndexes, the selects and InsertProperty use;
+            // [Id] is the row id, which InsertProperty reads back.
+            DbCommonHelper.ExecuteNonQuery(connection, @"CREATE TABLE [Objects] (
+  [ObjectId] GUID NOT NULL,
+  [LookupProp] TEXT);");
+            DbCommonHelper.ExecuteNonQuery(connection, @"CREATE TABLE [AttrDef] (
+  [Id] INTEGER PRIMARY KEY,
+  [Name] TEXT NOT NULL);");
         }
 
         /// <summary>

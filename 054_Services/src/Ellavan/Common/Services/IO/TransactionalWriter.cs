@@ -5,9 +5,9 @@ namespace Ellavan.Common.Services.IO
 {
     /// <summary>
     /// Missing from the tree; written from its callers (102's and 101's Teams file storages).
-    /// Items are appended with the serializer to a temporary file beside the target; Commit moves
-    /// it to the target path, so readers see the file only once it is complete. Disposing without
-    /// Commit deletes the temporary file.
+    /// Items are appended with the serializer to a temporary file beside the target (whose folder is
+    /// created if missing); Commit moves it to the target path, so readers see the file only once it
+    /// is complete. Disposing without Commit deletes the temporary file.
     /// </summary>
     public class TransactionalWriter<T> : ITransactionalWriter<T>
     {
@@ -19,6 +19,7 @@ namespace Ellavan.Common.Services.IO
         {
             _filePath = filePath;
             _tempPath = filePath + ".tmp";
+            FileHelper.CreateDirectoryIfNotExists(System.IO.Path.GetDirectoryName(filePath));
             FileHelper.DeleteFileSafe(_tempPath);
             _writer = new SerializablePositionalCollectionWriter<T>(_tempPath, serializer);
         }
