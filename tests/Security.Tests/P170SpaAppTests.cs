@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using Ellavan.AuditCore;
 using Ellavan.O365.Spa.Core.Configurations.Nodes;
@@ -103,6 +106,47 @@ namespace Security.Tests
                 collector.Join();
                 Assert.Equal("Error", reported.State);
                 Assert.Equal(new[] { "Error", "OK" }, reported.ItemStates.OrderBy(i => i.Key).Select(i => i.Value.State));
+            }
+        }
+
+        /// <summary>The monitor's task manager and timer: each call answers by method name.</summary>
+        private sealed class Fake : RealProxy
+        {
+            private readonly Func<string, object> answer;
+            public Fake(Type type, Func<string, object> answer) : base(type) { this.answer = answer; }
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                return new ReturnMessage(answer(call.MethodName), null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        // configtool's status calculation, answered by the instance's DailyTaskMonitor (ConfigurationSyncHost starts it):
+        // each answer (one status read from the task manager) changes the node the monitor hears, so the requester,
+        // having read its answer, leaves the request finished, and the monitor answers it no more.
+        [Fact]
+        public void StatusCalculation_OnceItsAnswerIsRead_IsAnsweredNoMore()
+        {
+            var server = ConfigServerFactory.GetInstance();
+            var subscriptions = ConfigSubscriptionsMgrFactory.GetInstance();
+            string instance = Guid.NewGuid().ToString();
+            server.Store(ACNodeFactory.CreateNode(@"\Statuses\ManagedObjectsDataCollectionStatus\SPOCollector\" + instance + @"\SharePointOnline"), EnumStoreMode.CreateAll);
+            int answers = 0;
+            var ctor = App.GetType("DailyTaskMonitor", true).GetConstructors()[0];
+            var types = ctor.GetParameters().Select(p => p.ParameterType).ToArray();
+            var timer = new Fake(types[5].GetGenericArguments()[0], n => new List<Ellavan.Spa.Common.ResourceWrapper<Ellavan.Spa.Common.Task>>()).GetTransparentProxy();
+            var tasks = new Fake(types[3], n => n == "GetCurrentStatus" && Interlocked.Increment(ref answers) > 0 ? new LogLevelFilterResult(false) : null).GetTransparentProxy();
+            using (var monitor = (IDisposable)ctor.Invoke(new[] { instance, server, subscriptions, tasks, null, new Fake(types[5], n => timer).GetTransparentProxy() }))
+            using (var stop = new ManualResetEvent(false))
+            using (new Timer(_ => stop.Set(), null, 20000, Timeout.Infinite))
+            {
+                Invoke(monitor, "DailyTaskMonitor", "Start");
+                var waiter = Activator.CreateInstance(App.GetType("CollectorStatusWaiter", true), server, subscriptions, instance, stop);
+                Assert.Equal("OK", ((CollectorStatus)Invoke(waiter, "CollectorStatusWaiter", "CalculateStatus")).State);
+                Thread.Sleep(1000);
+                int read = answers;
+                Thread.Sleep(1000);
+                Assert.Equal(read, answers);
             }
         }
     }

@@ -3,7 +3,8 @@
 // is the requester the instance's DailyTaskMonitor answers: it writes the request to the
 // instance's daily-task node (DailyTaskConfig.SaveDailyTaskScheduler: a collection, or a status
 // calculation), then waits for the status the collector stores there
-// (DailyTaskMonitor.WriteDailyTaskStatusData, built from its levels and task state).
+// (DailyTaskMonitor.WriteDailyTaskStatusData, built from its levels and task state); having read it,
+// it clears the status-calculation flag, so the request stands finished.
 using System;
 using System.Threading;
 using Ellavan.AuditCore;
@@ -84,7 +85,14 @@ internal sealed class CollectorStatusJob : IDisposable
 					_changed.WaitOne();
 				// None reported (the node is gone): the builder's "no status" (OperationCanceledException).
 				if (!IsRequested(reported))
+				{
 					_asyncResult.Result = reported ?? CollectorStatusBuilder.BuildCollectorStatus(null, null);
+					// Answered: the node is left a finished request (its status stays), as the monitor answers a
+					// status calculation whenever its flag is set.
+					_job._request.Status = null;
+					_job._request.IsCalculateStatusTask = false;
+					DailyTaskConfig.SaveDailyTaskScheduler(_job._request, _job._instanceId, _job._configServer, false);
+				}
 			}
 			catch (Exception ex)
 			{
