@@ -22,6 +22,23 @@ namespace Security.Tests
             public Guid Id = new Guid("0f8fad5b-d9cb-469f-a165-70867728950e");
         }
 
+        [Serializable]
+        public class Held { public Held(int n) { N = n; } public int N; }
+        [Serializable]
+        public class Holder { public Held Value = new Held(3); }
+
+        // 029's settings file storage with a binary serializer keeps a type XML can't take (as 011 keeps its real-time settings).
+        [Fact]
+        public void SettingsFileStorage_WithABinarySerializer_KeepsATypeXmlCannotTake()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "P054-" + Guid.NewGuid().ToString("N"));
+            var storage = new Ellavan.Auditing.Services.SettingsFileStorage<Holder>(new BinarySerializer<Holder>());
+            storage.Save(file, new Holder());
+            Assert.True(storage.TryLoad(file, out Holder back));
+            File.Delete(file);
+            Assert.Equal(3, back.Value.N);
+        }
+
         [Fact]
         public void BinaryDeserializer_RebuildsMembersOfASerializedObject()
         {
