@@ -59,6 +59,18 @@ namespace Security.Tests
             Assert.Equal(dir, Path.GetDirectoryName(path));
         }
 
+        // An item run's real-time settings file (011's TempFile, binary): the first load writes the defaults, a save is read back.
+        [Fact]
+        public void CollectorSettings_SavedInTheRealTimeFolder_AreReadBack()
+        {
+            var manager = new Ellavan.ADA.Common.Settings.CollectorSettingsManager(dir);
+            var settings = manager.LoadCollectorSettings();
+            settings.TimeOfSnapshot = new DateTime(2026, 1, 5);
+            manager.SaveCollectorSettings(settings);
+
+            Assert.Equal(new DateTime(2026, 1, 5), new Ellavan.ADA.Common.Settings.CollectorSettingsManager(dir).LoadCollectorSettings().TimeOfSnapshot);
+        }
+
         [Fact]
         public void CollectorArguments_ReadItemNameStatusFileAndFlags()
         {
