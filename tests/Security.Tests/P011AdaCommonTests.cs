@@ -3,6 +3,8 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using Ellavan.ADA.Common;
+using Ellavan.ADA.Common.Logging;
+using Ellavan.Auditing.Services.EllavanLogging;
 using LogonSessionManagement;
 using LogonSessionManagement.Interfaces.LogonSession;
 using Xunit;
@@ -69,6 +71,15 @@ namespace Security.Tests
             manager.SaveCollectorSettings(settings);
 
             Assert.Equal(new DateTime(2026, 1, 5), new Ellavan.ADA.Common.Settings.CollectorSettingsManager(dir).LoadCollectorSettings().TimeOfSnapshot);
+        }
+
+        // The logon import of a domain with no logon files (and no root domain to be had) traces its steps and records no failure.
+        [Fact]
+        public void LogonImport_OfADomainWithNoFiles_RecordsNoFailure()
+        {
+            var logger = new MemoryLogger();
+            new Ellavan.ADA.Common.EventCollector.EventLogLogonProcessor(dir, "corp.local", logger).Process();
+            Assert.Empty(logger.GetRecords());
         }
 
         [Fact]
