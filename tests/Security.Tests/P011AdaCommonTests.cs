@@ -82,6 +82,16 @@ namespace Security.Tests
             Assert.Empty(logger.GetRecords());
         }
 
+        // The event collection of a scope item keeps its statistics in the item's real-time folder of the short-term archive.
+        [Fact]
+        public void EventCollection_UsesTheScopeItemsRealTimeFolder()
+        {
+            var collector = new Ellavan.ADA.Common.EventCollector.EventLogCollector(new Guid(Item), "corp.local", null, dir, null, new MemoryLogger(), null);
+            collector.StartCollectEvents();
+            collector.Wait();
+            Assert.True(Directory.Exists(Path.Combine(Ellavan.ADA.Common.Repository.RepositoryHelper.ConstructSettingsPath(dir, "corp.local", new Guid(Item)), "RealTime")));
+        }
+
         [Fact]
         public void CollectorArguments_ReadItemNameStatusFileAndFlags()
         {

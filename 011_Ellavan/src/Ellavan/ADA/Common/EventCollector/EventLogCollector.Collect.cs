@@ -16,7 +16,7 @@ namespace Ellavan.ADA.Common.EventCollector
         {
             try
             {
-                var repository = new Repository.Repository(_logPath);
+                var repository = Repository.RepositoryFactory.CreateRepository(_logPath, _domainName, _scopeId);
                 var stubFactory = new EventCollectorStubFactory(new EventCollectionStatisticManagerFactory(_scopeId, repository));
                 DomainParameters domain = Singleton<DomainConfiguration>.Instance.GetDomainParameters(_domainName);
                 using (var collector = new DomainEventLogCollector2(_collectionOptions, stubFactory, _logger,
