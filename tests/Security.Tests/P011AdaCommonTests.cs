@@ -92,6 +92,17 @@ namespace Security.Tests
             Assert.True(Directory.Exists(Path.Combine(Ellavan.ADA.Common.Repository.RepositoryHelper.ConstructSettingsPath(dir, "corp.local", new Guid(Item)), "RealTime")));
         }
 
+        // A scope's service records file is read back by its next logger, which holds back a repeat inside the hour.
+        [Fact]
+        public void ServiceRecordsFile_IsReadBack_AndARepeatIsHeldBack()
+        {
+            string file = Path.Combine(dir, "ServiceMessages_active.log");
+            ModuleLoggerFactory.CreateLogger(file, new MemoryLogger()).LogRecord(new ServiceRecord("failed", "corp.local", Status.Error, "Common"));
+            var parent = new MemoryLogger();
+            ModuleLoggerFactory.CreateLogger(file, parent).LogRecord(new ServiceRecord("failed", "corp.local", Status.Error, "Common"));
+            Assert.Empty(parent.GetRecords());
+        }
+
         [Fact]
         public void CollectorArguments_ReadItemNameStatusFileAndFlags()
         {

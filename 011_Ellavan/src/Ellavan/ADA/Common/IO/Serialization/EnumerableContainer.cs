@@ -54,8 +54,8 @@ namespace Ellavan.ADA.Common.IO.Serialization
         }
     }
     /// <summary>
-    /// Reads a file of serialized legacy records (type L) and gives each converted to the current type T
-    /// (LegacySerializableStorage.Load).
+    /// Reads a file of serialized records and gives each as the current type T: a legacy record (type L)
+    /// converted, a current one as it is, as LegacyTypeConvertingReader does (LegacySerializableStorage.Load).
     /// </summary>
     public class LegacyStorageReader<T, L> : EnumerableContainer<T>
     {
@@ -69,8 +69,8 @@ namespace Ellavan.ADA.Common.IO.Serialization
 
         public override IEnumerator<T> GetEnumerator()
         {
-            foreach (L legacy in new SerializableItemReader<L>(Binder, FileName))
-                yield return converter.Convert(legacy);
+            foreach (object item in new SerializableItemReader<object>(Binder, FileName))
+                yield return item is L legacy ? converter.Convert(legacy) : (T)item;
         }
     }
 }
