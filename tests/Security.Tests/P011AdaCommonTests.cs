@@ -3,6 +3,8 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using Ellavan.ADA.Common;
+using Ellavan.ADA.Common.Logging;
+using Ellavan.Auditing.Services.EllavanLogging;
 using LogonSessionManagement;
 using LogonSessionManagement.Interfaces.LogonSession;
 using Xunit;
@@ -57,6 +59,48 @@ namespace Security.Tests
             string path = Ellavan.ADA.Common.Repository.RepositoryHelper.ConstructSettingsPath(dir, "corp.local", new Guid(Item));
 
             Assert.Equal(dir, Path.GetDirectoryName(path));
+        }
+
+        // An item run's real-time settings file (011's TempFile, binary): the first load writes the defaults, a save is read back.
+        [Fact]
+        public void CollectorSettings_SavedInTheRealTimeFolder_AreReadBack()
+        {
+            var manager = new Ellavan.ADA.Common.Settings.CollectorSettingsManager(dir);
+            var settings = manager.LoadCollectorSettings();
+            settings.TimeOfSnapshot = new DateTime(2026, 1, 5);
+            manager.SaveCollectorSettings(settings);
+
+            Assert.Equal(new DateTime(2026, 1, 5), new Ellavan.ADA.Common.Settings.CollectorSettingsManager(dir).LoadCollectorSettings().TimeOfSnapshot);
+        }
+
+        // The logon import of a domain with no logon files (and no root domain to be had) traces its steps and records no failure.
+        [Fact]
+        public void LogonImport_OfADomainWithNoFiles_RecordsNoFailure()
+        {
+            var logger = new MemoryLogger();
+            new Ellavan.ADA.Common.EventCollector.EventLogLogonProcessor(dir, "corp.local", logger).Process();
+            Assert.Empty(logger.GetRecords());
+        }
+
+        // The event collection of a scope item keeps its statistics in the item's real-time folder of the short-term archive.
+        [Fact]
+        public void EventCollection_UsesTheScopeItemsRealTimeFolder()
+        {
+            var collector = new Ellavan.ADA.Common.EventCollector.EventLogCollector(new Guid(Item), "corp.local", null, dir, null, new MemoryLogger(), null);
+            collector.StartCollectEvents();
+            collector.Wait();
+            Assert.True(Directory.Exists(Path.Combine(Ellavan.ADA.Common.Repository.RepositoryHelper.ConstructSettingsPath(dir, "corp.local", new Guid(Item)), "RealTime")));
+        }
+
+        // A scope's service records file is read back by its next logger, which holds back a repeat inside the hour.
+        [Fact]
+        public void ServiceRecordsFile_IsReadBack_AndARepeatIsHeldBack()
+        {
+            string file = Path.Combine(dir, "ServiceMessages_active.log");
+            ModuleLoggerFactory.CreateLogger(file, new MemoryLogger()).LogRecord(new ServiceRecord("failed", "corp.local", Status.Error, "Common"));
+            var parent = new MemoryLogger();
+            ModuleLoggerFactory.CreateLogger(file, parent).LogRecord(new ServiceRecord("failed", "corp.local", Status.Error, "Common"));
+            Assert.Empty(parent.GetRecords());
         }
 
         [Fact]
