@@ -38,20 +38,33 @@ namespace Security.Tests
             return condition();
         }
 
-        // Console mode's start (Program.HostStartupAsConsole): the host proxy on the host configuration
-        // file opens the background task manager, which subscribes to the collector's commands; a
-        // command stored afterwards is received and its container's data collection scheduled.
-        [Fact]
-        public void Open_ACommandStoredAfterwardsSchedulesItsContainersCollection()
+        // The adapter the host runs log to (the classes' loggers are static: they keep the adapter of the first run). It
+        // records the risk-assessment controller's last words half a second late.
+        private static readonly SlowEnd Capture = new SlowEnd();
+
+        private sealed class SlowEnd : CapturingAdapter
+        {
+            public override void AddEvent(Common.Logging.Simple.CapturingLoggerEvent e)
+            {
+                if (Convert.ToString(e.MessageObject) == "Proxy controller's thread is finished")
+                    Thread.Sleep(500);
+                base.AddEvent(e);
+            }
+        }
+
+        // Console mode's run (Program.HostStartupAsConsole): the host proxy on the host configuration file is opened,
+        // whileOpen runs, then the token is cancelled and the host closed; gives what was logged by then.
+        private Func<string, bool> RunHost(Action<Func<string, bool>> whileOpen)
         {
             Seed();
-            var capture = new CapturingAdapter();
+            Capture.Clear();
             var previous = LogManager.Adapter;
-            LogManager.Adapter = capture;
+            LogManager.Adapter = Capture;
             var hostFile = Path.Combine(DataFolder, "HostConfiguration.json");
             var hostConfigurationManager = Ellavan.Spa.Core.Configurations.HostConfigurationManagerFactory.Create(hostFile, new Ellavan.Common.Sit.LockPolicy.NoLockPolicy());
             hostConfigurationManager.Create();
             var cancellation = new Ellavan.Common.Sit.Cancellation.CancellationTokenSource();
+            Func<string, bool> logged = text => Capture.LoggerEvents.Any(e => Convert.ToString(e.MessageObject).Contains(text));
             try
             {
                 using (var proxy = new Ellavan.Spa.Services.SpaServiceHost.ServiceHostProxy(hostConfigurationManager,
@@ -61,24 +74,44 @@ namespace Security.Tests
                     null, TimeSpan.FromSeconds(5), cancellation.Token))
                 {
                     proxy.Open();
-                    Func<string, bool> logged = text => capture.LoggerEvents.Any(e => Convert.ToString(e.MessageObject).Contains(text));
-                    Assert.True(WaitFor(() => logged(@"creating subscription to path [" + CommandFolder + "]")));
-                    // Its state-in-time side (147 on 143's resource table) starts too.
-                    Assert.True(WaitFor(() => logged("Background Task Manager start requested")));
-
-                    var container = Guid.NewGuid().ToString();
-                    StoreCommand(CommandFolder, container);
-
-                    Assert.True(WaitFor(() => logged("Command received to collect default data from container '" + container + "'")));
-                    Assert.True(WaitFor(() => logged("Schedule a default data collection task with timeout '00:00:00' for container '" + container + "'")));
+                    whileOpen(logged);
                     cancellation.Cancel();
                     proxy.Close(TimeSpan.FromSeconds(30));
+                    return logged;
                 }
             }
             finally
             {
                 LogManager.Adapter = previous;
             }
+        }
+
+        // The host opens the background task manager, which subscribes to the collector's commands; a command stored
+        // afterwards is received and its container's data collection scheduled.
+        [Fact]
+        public void Open_ACommandStoredAfterwardsSchedulesItsContainersCollection()
+        {
+            RunHost(logged =>
+            {
+                Assert.True(WaitFor(() => logged(@"creating subscription to path [" + CommandFolder + "]")));
+                // Its state-in-time side (147 on 143's resource table) starts too.
+                Assert.True(WaitFor(() => logged("Background Task Manager start requested")));
+
+                var container = Guid.NewGuid().ToString();
+                StoreCommand(CommandFolder, container);
+
+                Assert.True(WaitFor(() => logged("Command received to collect default data from container '" + container + "'")));
+                Assert.True(WaitFor(() => logged("Schedule a default data collection task with timeout '00:00:00' for container '" + container + "'")));
+            });
+        }
+
+        // The close after the cancel returns once 147's risk-assessment controller has ended, so Program's token
+        // source, disposed next, is no longer waited on by it.
+        [Fact]
+        public void Close_ReturnsOnceTheRiskAssessmentControllerHasEnded()
+        {
+            Assert.True(RunHost(logged => Assert.True(WaitFor(() => logged("Proxy controller's thread is started"))))
+                ("Proxy controller's thread is finished"));
         }
 
         // The command host hears only the commands under its collector's folder, and only new leaves

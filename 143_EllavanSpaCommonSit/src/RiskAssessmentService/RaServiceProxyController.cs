@@ -36,6 +36,10 @@ namespace Ellavan.Spa.Common.Sit.RiskAssessmentService
         /// </summary>
         private readonly IProvider<IStatusRegistrator> m_statusRegistratorProvider;
         private readonly IContextCreationPolicy<IDictionary<SnapshotKey, RiskResultSet>, IDictionary<SnapshotKey, ISnapshotHolder>> m_metricsCreationPolicy;
+        /// <summary>
+        /// The thread Start runs the upload loop on
+        /// </summary>
+        private Thread m_thread;
 
         public RaServiceProxyController(
             IRaServiceProxyStateProcessor<RaServiceProxyState, RaServiceProxyResult> raServiceProxyStateProcessor,
@@ -64,7 +68,16 @@ namespace Ellavan.Spa.Common.Sit.RiskAssessmentService
             log.Debug("Start is called");
             // The thread is a foreground thread, so the process cannot exit until the state
             // becomes Stopped.
-            new Thread(ProcessorThread).Start();
+            (m_thread = new Thread(ProcessorThread)).Start();
+        }
+
+        /// <summary>
+        /// Waits up to the timeout for the controller's thread to end (it ends once the token is
+        /// cancelled); true when it has ended.
+        /// </summary>
+        public bool Join(TimeSpan timeout)
+        {
+            return m_thread.Join(timeout);
         }
 
         /// <summary>

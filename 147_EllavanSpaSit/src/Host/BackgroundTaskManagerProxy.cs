@@ -47,6 +47,8 @@ namespace Ellavan.Spa.Sit.Host
 
 		private BackgroundTaskManager backgroundTaskManager;
 
+		private IProvider<Parameters> parametersProvider;
+
 		private static IDatabaseFacadeFactory databaseFacadeFactory;
 
 		private static readonly Version persistentKeyedCollectionCurrentVersion = new Version(1, 0);
@@ -97,7 +99,7 @@ namespace Ellavan.Spa.Sit.Host
 			// The parameters are built lazily. Configuration, status, storage files and the
 			// risk-assessment controller are only created when the manager first asks for them,
 			// not when the task starts.
-			var parametersProvider = new LazyInitializationProvider<Parameters>(GetParameters);
+			parametersProvider = new LazyInitializationProvider<Parameters>(GetParameters);
 
 			// The inner manager is assigned before Start is called. The public forwarding members
 			// stay no-ops while it is null, because they use the null-conditional operator.
@@ -113,11 +115,19 @@ namespace Ellavan.Spa.Sit.Host
 
 		/// <summary>
 		/// Lost from the file; written from StartTaskCore: the manager built there is stopped within
-		/// the timeout (nothing to stop before start).
+		/// the timeout (nothing to stop before start), then the risk-assessment controller that its
+		/// parameters started is waited for. It ends on the cancelled token, so the host's close
+		/// returns only after it, before the token's source is disposed.
 		/// </summary>
 		protected override void StopTaskCore(TimeSpan timeout)
 		{
-			backgroundTaskManager?.Stop(timeout);
+			if (backgroundTaskManager == null)
+			{
+				return;
+			}
+
+			backgroundTaskManager.Stop(timeout);
+			parametersProvider.Get().RiskAssessmentServiceProxyController.Join(timeout);
 		}
 
 		private IHistoricalSessionsUploader GetHistoricalSessionUploader(Guid container)
