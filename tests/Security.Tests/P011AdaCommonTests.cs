@@ -73,6 +73,23 @@ namespace Security.Tests
             Assert.Equal(new DateTime(2026, 1, 5), new Ellavan.ADA.Common.Settings.CollectorSettingsManager(dir).LoadCollectorSettings().TimeOfSnapshot);
         }
 
+        // A scope item's own collector settings lie in a folder of their own, read by that item alone; an item with none
+        // gets the common defaults, saved in the common settings folder (issue 41: 011's path texts).
+        [Fact]
+        public void CollectorSettings_OfTwoScopeItems_LieInFoldersOfTheirOwn()
+        {
+            new Ellavan.ADA.Common.Settings.EventCollectorSettingsManager(dir, "corp.local").GetSettings();
+            string common = Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Single();
+            string own = Path.Combine(dir, "CollectorSettings", "corp.local", "Settings", "EventCollector");
+            Directory.CreateDirectory(Path.GetDirectoryName(own));
+            File.Move(common, own);
+
+            new Ellavan.ADA.Common.Settings.EventCollectorSettingsManager(dir, "corp.local").GetSettings();
+            Assert.False(File.Exists(common));
+            new Ellavan.ADA.Common.Settings.EventCollectorSettingsManager(dir, "other.local").GetSettings();
+            Assert.True(File.Exists(common));
+        }
+
         // The logon import of a domain with no logon files (and no root domain to be had) traces its steps and records no failure.
         [Fact]
         public void LogonImport_OfADomainWithNoFiles_RecordsNoFailure()
