@@ -45,9 +45,8 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
 
                 if (String.IsNullOrEmpty(value))
                     {
-                    // An empty value is swapped for the placeholder and then restored below. In
-                    // the meantime, parsing the placeholder throws and is caught, so the empty
-                    // input is what gets returned.
+                    // An empty value is swapped for the placeholder ("0", which matches no group
+                    // type) and then restored below, so the empty input is what gets returned.
                     value = Properties.Resources.STR_NO_GROUP_TYPE;
                     }
 
