@@ -294,7 +294,7 @@ namespace Ellavan.ADA.Common.Resources {
         }
             
         /// <summary>
-        ///   Looks up a localized string named InformationADDatabaseSnapshotIncremental (read by 006; its text is not in the tree).
+        ///   Looks up a localized string named InformationADDatabaseSnapshotIncremental (read by 006; its text is made from its name and its callers).
         /// </summary>
         public static string InformationADDatabaseSnapshotIncremental {
             get {
@@ -303,7 +303,7 @@ namespace Ellavan.ADA.Common.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string named InformationADDatabaseSnapshotIncrementalCompleted (read by 006; its text is not in the tree).
+        ///   Looks up a localized string named InformationADDatabaseSnapshotIncrementalCompleted (read by 006; its text is made from its name and its callers).
         /// </summary>
         public static string InformationADDatabaseSnapshotIncrementalCompleted {
             get {
@@ -312,7 +312,7 @@ namespace Ellavan.ADA.Common.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string named InformationADDatabaseSnapshotIncrementalEmpty (read by 006; its text is not in the tree).
+        ///   Looks up a localized string named InformationADDatabaseSnapshotIncrementalEmpty (read by 006; its text is made from its name and its callers).
         /// </summary>
         public static string InformationADDatabaseSnapshotIncrementalEmpty {
             get {
@@ -321,7 +321,7 @@ namespace Ellavan.ADA.Common.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string named InformationADDatabaseSnapshotUploadingPortionIncremental (read by 006; its text is not in the tree).
+        ///   Looks up a localized string named InformationADDatabaseSnapshotUploadingPortionIncremental (read by 006; its text is made from its name and its callers).
         /// </summary>
         public static string InformationADDatabaseSnapshotUploadingPortionIncremental {
             get {
@@ -330,7 +330,7 @@ namespace Ellavan.ADA.Common.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string named InformationSitImport (read by 006; its text is not in the tree).
+        ///   Looks up a localized string named InformationSitImport (read by 006; its text is made from its name and its callers).
         /// </summary>
         public static string InformationSitImport {
             get {
@@ -339,7 +339,7 @@ namespace Ellavan.ADA.Common.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string named SitImportLock (read by 006; its text is not in the tree).
+        ///   Looks up a localized string named SitImportLock (read by 006; its text is made from its name and its callers).
         /// </summary>
         public static string SitImportLock {
             get {
@@ -348,7 +348,7 @@ namespace Ellavan.ADA.Common.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string named UploadingAD (read by 006; its text is not in the tree).
+        ///   Looks up a localized string named UploadingAD (read by 006; its text is made from its name and its callers).
         /// </summary>
         public static string UploadingAD {
             get {
@@ -357,7 +357,7 @@ namespace Ellavan.ADA.Common.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string named UploadingPortionComplete (read by 006; its text is not in the tree).
+        ///   Looks up a localized string named UploadingPortionComplete (read by 006; its text is made from its name and its callers).
         /// </summary>
         public static string UploadingPortionComplete {
             get {
@@ -366,7 +366,7 @@ namespace Ellavan.ADA.Common.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string named UploadingPortionStart (read by 006; its text is not in the tree).
+        ///   Looks up a localized string named UploadingPortionStart (read by 006; its text is made from its name and its callers).
         /// </summary>
         public static string UploadingPortionStart {
             get {
@@ -375,7 +375,7 @@ namespace Ellavan.ADA.Common.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string named WarningCouldNotFindObjectInDBStorageByType (read by 006; its text is not in the tree).
+        ///   Looks up a localized string named WarningCouldNotFindObjectInDBStorageByType (read by 006; its text is made from its name and its callers).
         /// </summary>
         public static string WarningCouldNotFindObjectInDBStorageByType {
             get {
@@ -384,7 +384,7 @@ namespace Ellavan.ADA.Common.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string named ProcessedChangesCount (read by 014; its text is not in the tree).
+        ///   Looks up a localized string named ProcessedChangesCount (read by 014; its text is made from its name and its callers).
         /// </summary>
         public static string ProcessedChangesCount {
             get {

@@ -794,7 +794,7 @@ namespace Ellavan.ADA.Common.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string named ErrorsRegistry_AutoSolve (read by 014; its text is not in the tree).
+        ///   Looks up a localized string named ErrorsRegistry_AutoSolve (read by 014; its text is made from its name and its callers).
         /// </summary>
         public static string ErrorsRegistry_AutoSolve {
             get {
