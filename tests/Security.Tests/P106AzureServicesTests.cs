@@ -103,6 +103,20 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void RealTimeDBStorageFactory_TheNextRunOpensTheLastRunsDatabase()
+        {
+            // 102's internal factory, as the workflow's real-time storage and TeamsGuidCollectionProvider create it.
+            var factory = typeof(Ellavan.O365.AzureAd.Snapshot.RealTimeDBStorage).Assembly.GetType("Ellavan.O365.AzureAd.Snapshot.RealTimeDBStorageFactory", true);
+            string storage = Path.Combine(DataFolder, "$Storage");
+            ((IDisposable)factory.GetMethod("CreateRealTimeStorage").Invoke(Activator.CreateInstance(factory, storage), null)).Dispose();
+            System.Threading.Thread.Sleep(1100); // a new database would be named by a later second
+
+            ((IDisposable)factory.GetMethod("CreateRealTimeStorage").Invoke(Activator.CreateInstance(factory, storage), null)).Dispose();
+
+            Assert.Single(Directory.GetFiles(storage, "*.Real_time.sqlite3"));
+        }
+
+        [Fact]
         public void DirectoryObjectReader_TakesTheSessionTime105Sends()
         {
             var command = new Command { Name = "GetEnabledUsersCount" };

@@ -2,8 +2,10 @@
 // StorageFactory) after 011's SnapshotInformationManager: the snapshots are the files of a
 // date-named file repository, in time order.
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Ellavan.Auditing.Services;
+using Ellavan.Common.Services.Time;
 
 namespace Ellavan.O365.AzureAd.Snapshot
 {
@@ -18,7 +20,8 @@ namespace Ellavan.O365.AzureAd.Snapshot
         }
 
         /// <summary>
-        /// Loaded on first use; a file whose name is not a snapshot time is left out.
+        /// Loaded on first use; a file's time is its name before the repository's extension (which may hold
+        /// dots of its own, as "Real_time.sqlite3" does; the time holds none): a file without one is left out.
         /// </summary>
         public IEnumerable<SnapshotInformation> Snapshots
         {
@@ -37,7 +40,7 @@ namespace Ellavan.O365.AzureAd.Snapshot
             {
                 try
                 {
-                    list.Add(new SnapshotInformation { Name = file, TimeOfSnapshot = DateTimeFileRepositoryManager.GetFileDateTime(file) });
+                    list.Add(new SnapshotInformation { Name = file, TimeOfSnapshot = DateTimeFunctions.UtcUnderscoreStringToDateTime(Path.GetFileName(file).Split('.')[0]) });
                 }
                 catch (System.FormatException)
                 {
