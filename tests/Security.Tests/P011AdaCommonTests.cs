@@ -109,6 +109,22 @@ namespace Security.Tests
             Assert.True(Directory.Exists(Path.Combine(Ellavan.ADA.Common.Repository.RepositoryHelper.ConstructSettingsPath(dir, "corp.local", new Guid(Item)), "RealTime")));
         }
 
+        // The domain's and the root domain's collection statistics of one scope item (014's analyzer keeps both) lie in files of their own.
+        [Fact]
+        public void EventStatistics_OfTheDomainAndOfTheRootDomain_AreBothReadBack()
+        {
+            var repository = Ellavan.ADA.Common.Repository.RepositoryFactory.CreateRepository(dir, "corp.local", new Guid(Item));
+            using (var domain = new Ellavan.ADA.Common.EventCollector.EventCollectionStatisticManagerFactory(new Guid(Item), repository).CreateStatisticManager())
+            using (var root = new Ellavan.ADA.Common.EventCollector.EventCollectionStatisticManagerRootFactory(new Guid(Item), repository).CreateStatisticManager())
+            {
+                domain.UpdateTryTime("dc01.corp.local", DateTime.UtcNow);
+                root.UpdateTryTime("dc01.root.local", DateTime.UtcNow);
+
+                Assert.Equal("dc01.corp.local", Assert.Single(domain.Load()).Key);
+                Assert.Equal("dc01.root.local", Assert.Single(root.Load()).Key);
+            }
+        }
+
         // A scope's service records file is read back by its next logger, which holds back a repeat inside the hour.
         [Fact]
         public void ServiceRecordsFile_IsReadBack_AndARepeatIsHeldBack()

@@ -316,8 +316,8 @@ namespace Ellavan.ADA.Common.EventCollector
     }
     public static class RootEventCollectionStatisticDataSet
     {
-        public const string DataFileName = "DataFileName";
-        public const string BackupDataFileName = "BackupDataFileName";
+        public const string DataFileName = "RootDataFileName";
+        public const string BackupDataFileName = "RootBackupDataFileName";
     }
 }
 
