@@ -101,7 +101,7 @@ internal sealed class GzipFileSource
         var gZipHeader = new[] { 0x1f, 0x8b };
 
         var isGZip = true;
-        using (var fs = File.Open(fileName, FileMode.Open))
+        using (var fs = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
         {
             foreach (var b in gZipHeader)
             {
