@@ -84,7 +84,10 @@ namespace EventManager
                     // delays RunWorkerCompleted, and therefore the closing of the waiting dialog,
                     // until this process acquires it.
                     if (!createdNew)
+                    {
                         mutex.WaitOne();
+                        mutex.ReleaseMutex();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -372,15 +375,26 @@ namespace EventManager
                         // waiting on the mutex, and RunWorkerCompleted then closes it.
                         waiting.ShowDialog(this);
 
-                        using (ProgressBarF progressbar = new ProgressBarF())
-                        {
-                            this.eDatabaseImporter.pBar = progressbar;
-                            // progressbar.Do is given this form as the ILongTask. The wait below
-                            // blocks until RunTask signals waitHandle, and RunTask sets it even
-                            // when the import fails.
-                            progressbar.Do(this);
+                        if (!hlp)
+                            this.mutex.WaitOne();
 
-                            waitHandle.WaitOne();
+                        try
+                        {
+                            using (ProgressBarF progressbar = new ProgressBarF())
+                            {
+                                this.eDatabaseImporter.pBar = progressbar;
+                                // progressbar.Do is given this form as the ILongTask. The wait below
+                                // blocks until RunTask signals waitHandle, and RunTask sets it even
+                                // when the import fails.
+                                waitHandle.Reset();
+                                progressbar.Do(this);
+
+                                waitHandle.WaitOne();
+                            }
+                        }
+                        finally
+                        {
+                            this.mutex.ReleaseMutex();
                         }
                     }
 
