@@ -26,11 +26,11 @@ namespace EventManager
 			eventRow["OpcodeDisplayName"] = newRecord.OpCode;
             // The failure bit is tested first, so a record carrying both audit bits is labelled as
             // a failure.
-            if ((newRecord.HKeywords & 9007199254740992ul) == 9007199254740992ul)
+            if ((newRecord.HKeywords & 4503599627370496ul) == 4503599627370496ul)
             {
                 eventRow["KeywordsDisplayNames"] = newRecord.Keywords + LocHelper.Despatcher_Info.Audit_Failure;
             }
-            else if ((newRecord.HKeywords & 4503599627370496ul) == 4503599627370496ul)
+            else if ((newRecord.HKeywords & 9007199254740992ul) == 9007199254740992ul)
             {
                 eventRow["KeywordsDisplayNames"] = newRecord.Keywords + LocHelper.Despatcher_Info.Audit_Success;
             }
