@@ -487,7 +487,7 @@ namespace EventManager
                         throw new ArgumentException(fileComputerDir, name);
                     }
 
-                    if( string.Compare( eventLogName, processed_event, true ) == 0 )
+                    if( string.Compare( eventLogName.Replace("≤", "/"), processed_event, true ) == 0 )
 					{
 						// Two ranges overlap when an endpoint of either one falls inside the
 						// other. File times are made local because start_date and end_date come
