@@ -113,10 +113,15 @@ namespace EventManager
             // thread gets no signal.
             if (resetEvent == null) return;
 
-            Run();
-            // The event is set only after Run() returns normally. An exception thrown by Run()
-            // skips the Set and leaves the waiter blocked.
-            resetEvent.Set();
+            try
+            {
+                Run();
+            }
+            finally
+            {
+                // The event is set whether Run() returns normally or throws.
+                resetEvent.Set();
+            }
         }
 
 
@@ -258,6 +263,7 @@ namespace EventManager
                                 destinationFile.Write(buffer, 0, len);
                             }
                         }
+                        DeleteFile(fileName);
                     }
                     catch (Exception ex)
                     {
@@ -270,9 +276,7 @@ namespace EventManager
                     finally
                     {
                         if (sourceFile != null) sourceFile.Close();
-                        // Every source that reaches this point is deleted, whether it merged or
-                        // failed.
-                        DeleteFile(fileName);
+                        // Only sources that merged without error are deleted.
                     }
                 }
                 
