@@ -423,12 +423,12 @@ internal sealed class InactiveUserReportMailer
 
                         string key = oUsers.Key.ToString();
                         key = key.ToLower();
-                        int indexOfInvalidPart = key.IndexOf(",CN=", System.StringComparison.Ordinal);
+                        int indexOfInvalidPart = key.IndexOf(",CN=", System.StringComparison.OrdinalIgnoreCase);
                         if (indexOfInvalidPart >= 0)
                         {
                             key = key.Remove(indexOfInvalidPart, key.Length - indexOfInvalidPart);
                         }
-                        indexOfInvalidPart = key.IndexOf(",OU=", System.StringComparison.Ordinal);
+                        indexOfInvalidPart = key.IndexOf(",OU=", System.StringComparison.OrdinalIgnoreCase);
 
                         if (indexOfInvalidPart >= 0)
                         {
@@ -445,8 +445,8 @@ internal sealed class InactiveUserReportMailer
 
                         var searchResult = search.FindOne();
 
-                        deSearch = searchResult.GetDirectoryEntry();
-                        if (deSearch.Properties.Contains("mail"))
+                        deSearch = searchResult?.GetDirectoryEntry();
+                        if (deSearch != null && deSearch.Properties.Contains("mail"))
                         {
                             to = (string)deSearch.Properties["mail"][0];                               
                         }                          
