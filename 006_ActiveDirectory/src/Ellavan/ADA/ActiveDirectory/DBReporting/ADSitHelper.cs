@@ -146,8 +146,10 @@ namespace Ellavan.ADA.ActiveDirectory.DBReporting
             try
             {
                 string format = "Verifying if session is outdated or not: currentTime: '{0}', zeroSessionTime: {1}, ImportDays: {2}";
-                object[] obj = new object[1]
+                object[] obj = new object[3]
                 {
+                currentTime.ToString(),
+                zeroSessionTime.ToString(),
                 importDays.ToString()
                 };
                 Trace.TraceInformation(format, obj);
