@@ -216,8 +216,9 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
                 if (NeedInitial)
                 {
                     Trace.TraceInformation("Container initial will be executed");
-                    return;
                 }
+                else
+                {
 
                 var resultStatus = ComponentsExecutionResultHelper.AggregateResults(
                         results.Select(e => e.ExecutionResult).ToList());
@@ -228,6 +229,7 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
                 var workflowBuilder = new AdSummaryWorkflowBuilder(CommonContainerConfiguration.AuditSystemSettings, CommonContainerConfiguration.CommonSettings);
 
                 workflowBuilder.CreateWorkflow(results, collectionState).Run();
+                }
 
             }
             catch (Exception ex)
