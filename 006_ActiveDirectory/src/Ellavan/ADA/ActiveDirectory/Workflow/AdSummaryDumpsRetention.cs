@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.Repository;
 using Ellavan.ADA.DirSyncMatcher;
@@ -68,12 +69,16 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
         /// </summary>
         private void RemoveDumpWithIndexes(string dumpFilePath)
         {
-            var dumpIndexesPattern = Path.GetFileNameWithoutExtension(dumpFilePath) + @".idx\d+";
+            var dumpName = Path.GetFileNameWithoutExtension(dumpFilePath);
+            var dumpIndexesPattern = dumpName + @".idx*";
+            var dumpIndexesRegex = new Regex("^" + Regex.Escape(dumpName) + @"\.idx\d+$", RegexOptions.IgnoreCase);
 
             var dirName = Path.GetDirectoryName(dumpFilePath);
 
             foreach (var indexFilePath in Directory.GetFiles(dirName, dumpIndexesPattern, SearchOption.TopDirectoryOnly))
             {
+                if (!dumpIndexesRegex.IsMatch(Path.GetFileName(indexFilePath)))
+                    continue;
                 Trace.TraceInformation(@"Remove index file: " + indexFilePath);
                 FileHelper.DeleteFileSafe(indexFilePath);
             }
