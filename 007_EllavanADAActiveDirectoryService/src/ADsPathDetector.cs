@@ -16,9 +16,9 @@ namespace Ellavan.ADA.ActiveDirectory.Services {
         public static bool IsCanonicalName(string path, out string domainPart) {
             domainPart = string.Empty;
             try {
-                // The pattern defines no group named "DomainPart", so the value of domainPart and
-                // the result depend entirely on that lookup.
-                var regex = new Regex(string.Format(@"^((?:[A-z0-9\-]+\.)+)({0})$", "[A-z0-9-]+(?<!\\\\)/.+|[A-z0-9-]+(?<!\\\\)"));
+                // The group named "DomainPart" captures the domain before the first '/'; a name with
+                // no '/' is not canonical (ADPathConverter cuts at that '/'), a domain root "a.com/" is.
+                var regex = new Regex(string.Format(@"^(?<DomainPart>(?:[A-z0-9\-]+\.)+{0})/.*$", "[A-z0-9-]+(?<!\\\\)"));
                 var domainPartGroup = regex.Match(path).Groups["DomainPart"];
                 domainPart = domainPartGroup.Value;
                 return domainPartGroup.Success;
