@@ -60,6 +60,11 @@ namespace Ellavan.ADA.ActiveDirectory.Services
 
             // A cache hit copies the cached member list into the caller's root instance rather
             // than handing back the cached object.
+            if (ReferenceEquals(cached, root))
+            {
+                return;
+            }
+
             root.Members.Clear();
 
             foreach (var m in cached.Members)
@@ -106,11 +111,11 @@ namespace Ellavan.ADA.ActiveDirectory.Services
                             break;
                         }
 
-                        // Here the cached group is added to the group already resolved under the
-                        // same Guid rather than to the group being walked.
+                        // Here the group already resolved under the same Guid is linked to the
+                        // group being walked.
                         if (resolved.TryGetValue(member.Guid,out var owner))
                         {
-                            owner.Members.Add(clone);
+                            group.Members.Add(owner);
 
                             break;
                         }
