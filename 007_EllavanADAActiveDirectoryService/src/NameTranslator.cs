@@ -33,8 +33,13 @@ namespace Ellavan.ADA.ActiveDirectory.Services
         [DllImport("ntdsapi.dll", CharSet = CharSet.Auto)]
         protected static extern uint DsMakePasswordCredentials(string user, string domain, string password, out IntPtr identity);
 
-        [DllImport("ntdsapi.dll", CharSet = CharSet.Auto)]
-        protected static extern uint DsUnBind(IntPtr phDS);
+        protected static uint DsUnBind(IntPtr phDS)
+        {
+            return DsUnBindNative(ref phDS);
+        }
+
+        [DllImport("ntdsapi.dll", EntryPoint = "DsUnBind", CharSet = CharSet.Auto)]
+        private static extern uint DsUnBindNative(ref IntPtr phDS);
 
         public abstract string ConvertName(string name);
 
