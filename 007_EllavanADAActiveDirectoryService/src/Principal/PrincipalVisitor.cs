@@ -29,7 +29,7 @@ namespace Ellavan.ADA.ActiveDirectory.Services.Principal
                 group.Guid
             };
 
-            visited.Add(group.Guid);
+            visitedHere.Add(group.Guid);
 
             var stack1 = new List<Group>(path)
             {
