@@ -85,16 +85,9 @@ namespace Ellavan.ADA.ActiveDirectory.Services
         /// </summary>
         public virtual SecurityPrincipal Clone()
         {
-            var ret = new SecurityPrincipal
-            {
-                Guid = Guid,
-                ObjectType = ObjectType,
-                Name = Name,
-                DistinguishedName = DistinguishedName,
-                Sid = Sid,
-                Properties = Properties == null ?
-                    new Dictionary<string, string>() : new Dictionary<string, string>(Properties),
-            };
+            var ret = (SecurityPrincipal)MemberwiseClone();
+            ret.Properties = Properties == null ?
+                new Dictionary<string, string>() : new Dictionary<string, string>(Properties);
 
             return ret;
         }
