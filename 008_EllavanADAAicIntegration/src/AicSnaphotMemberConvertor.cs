@@ -366,7 +366,7 @@ namespace Ellavan.ADA.AicIntegration
         }
         /// <summary>
         /// Reads the useraccountcontrol value. Returns true only when it parses as an int with the
-        /// 2 bit set. For example, 4098 gives true and 4096 gives false. An empty or non-numeric
+        /// 2 bit clear. For example, 4096 gives true and 4098 gives false. An empty or non-numeric
         /// value gives false.
         /// </summary>
         private static bool IsAccountActive(IObjectPropertiesContext sourceContext)
@@ -385,7 +385,7 @@ namespace Ellavan.ADA.AicIntegration
 
             const int AccountStatus = 2;
 
-            return (intAccountExpirationDate & AccountStatus) == AccountStatus;
+            return (intAccountExpirationDate & AccountStatus) != AccountStatus;
         }
         private void CreateDomainInfoMemberExtended()
         {
