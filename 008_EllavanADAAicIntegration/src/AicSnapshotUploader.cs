@@ -38,6 +38,7 @@ namespace Ellavan.ADA.AicIntegration
         private readonly IRetentionPolicy retentionPolicy;
         private readonly AicIntegrationSettings integrationSettings;
         private readonly HashSet<Guid> groupCache;
+        private readonly HashSet<Guid> appendedGroups = new HashSet<Guid>();
 
         public AicSnapshotUploader(
             SnapshotInformation information,
@@ -114,9 +115,9 @@ namespace Ellavan.ADA.AicIntegration
             }
            
             var guid = new Guid(confObject.ObjectGUID);
-            // The cache holds groups and members alike, so each GUID is written only once per
-            // snapshot, even when a group is also a member of another group.
-            if (GroupCache.Contains(guid))
+            // Each group is written only once per snapshot as a group, even when it was already
+            // written as a member of another group.
+            if (appendedGroups.Contains(guid))
             {
                 return;
             }
@@ -126,6 +127,7 @@ namespace Ellavan.ADA.AicIntegration
             string data = Convertor.ConvertGroupTo(guid, out var personifiedForeignSecurityPrincipals);
             WriteToStream(data);
             GroupCache.Add(guid);
+            appendedGroups.Add(guid);
 
 
             var securityPrincipals = MemberExtendedParser.ParseSecurityPrincipals(
