@@ -99,9 +99,8 @@ namespace Ellavan.ADA.AuditDataModel
                 base.Add(value);
             }
 
-            // Returns the count after the add, which is one more than the new item's index, not
-            // the index that ArrayList.Add returns.
-            return this.Count;
+            // Returns the new item's index, as ArrayList.Add does.
+            return this.Count - 1;
         }
 
 
