@@ -287,10 +287,11 @@ internal static class AdSddlConverter
 
             DecodeAuditObjectSD(Inherit, auditRights, domain);
             // An empty second table means every account counts as present only on the first side,
-            // so its full rights are written out. The same string is passed for both outputs, and
-            // the second side adds nothing because the table is empty.
-            DecodeAccountRightSD(accessRights, new Hashtable(), domain, ref strDACL, ref strDACL);
-            DecodeAccountRightSD(auditRights, new Hashtable(), domain, ref strSACL, ref strSACL);
+            // so its full rights are written out. A separate string takes the second output, which
+            // stays empty because the table is empty.
+            string strUnused = string.Empty;
+            DecodeAccountRightSD(accessRights, new Hashtable(), domain, ref strDACL, ref strUnused);
+            DecodeAccountRightSD(auditRights, new Hashtable(), domain, ref strSACL, ref strUnused);
             text = BuildStrSD(strDACL, strSACL, protectAce, protectAuditAce);
             IdentityReference owner = activeDirectorySecurity.GetOwner(typeof(SecurityIdentifier));
             string str = (!(owner != null)) ? string.Empty : ConvertResolvedName(owner.Value, domain);
@@ -333,8 +334,8 @@ internal static class AdSddlConverter
         string newSACL = string.Empty;
         string text = string.Empty;
         string text2 = string.Empty;
-        text = ((!(sPrevSSDDL != ResourceStrings.GetString(-1402999761))) ? string.Empty : sPrevSSDDL);
-        text2 = ((!(sSSDDL != ResourceStrings.GetString(-1402999761))) ? string.Empty : sSSDDL);
+        text = ((!(sPrevSSDDL != ResourceStrings.GetString(-1402999761))) ? string.Empty : (sPrevSSDDL ?? string.Empty));
+        text2 = ((!(sSSDDL != ResourceStrings.GetString(-1402999761))) ? string.Empty : (sSSDDL ?? string.Empty));
         if (string.IsNullOrEmpty(text2) && string.IsNullOrEmpty(text))
         {
             return;
@@ -400,7 +401,7 @@ internal static class AdSddlConverter
             // the note goes on the side where protection is set.
             if (activeDirectorySecurity.AreAccessRulesProtected != activeDirectorySecurity2.AreAccessRulesProtected)
             {
-                if (activeDirectorySecurity2.AreAccessRulesProtected)
+                if (activeDirectorySecurity.AreAccessRulesProtected)
                 {
                     prevAccessProtect = ResourceStrings.GetString(-1402999773);
                 }
@@ -412,7 +413,7 @@ internal static class AdSddlConverter
 
             if (activeDirectorySecurity.AreAuditRulesProtected != activeDirectorySecurity2.AreAuditRulesProtected)
             {
-                if (activeDirectorySecurity2.AreAuditRulesProtected)
+                if (activeDirectorySecurity.AreAuditRulesProtected)
                 {
                     prevAuditProtect = ResourceStrings.GetString(-1402999325);
                 }
