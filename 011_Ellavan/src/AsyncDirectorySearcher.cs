@@ -86,7 +86,7 @@ sealed class AsyncDirectorySearcher
 
 
 
-                                if (searchResult.MoreData && searchResult.Entries.Any())
+                                if (searchResult.MoreData)
                                 {
                                     var sb = new StringBuilder();
                                     var cookie = initialCookie;
