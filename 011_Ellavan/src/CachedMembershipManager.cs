@@ -5,6 +5,7 @@ using Ellavan.ADA.Common.MembershipTracking;
 using Ellavan.Auditing.Services.EllavanLogging;
 using System;
 using System.Collections.Generic;
+using System.Threading;
 
 /// <summary>
 /// Wraps the legacy manager and gives each distinct group a stable id, shared by all instances
@@ -14,19 +15,22 @@ sealed class CachedMembershipManager : DisposableObject, IMembershipManager
 {
     private static Dictionary<IGroup2, System.Guid> m_groups = new Dictionary<IGroup2, System.Guid>(new GroupComparer());
 
+    private static int m_instanceCount;
+
     private LegacyMembershipManager m_contains;
 
     public CachedMembershipManager(string stateKey)
     {
         m_contains = new LegacyMembershipManager(stateKey);
+        Interlocked.Increment(ref m_instanceCount);
     }
 
     /// <summary>
-    /// Disposing clears the shared static map, which also clears ids held by every other instance.
+    /// Disposing the last live instance clears the shared static map.
     /// </summary>
     protected override void ReleaseManagedResources()
     {
-        if (m_groups != null)
+        if (Interlocked.Decrement(ref m_instanceCount) == 0 && m_groups != null)
             m_groups.Clear();
     }
 
