@@ -213,6 +213,7 @@ namespace Ellavan.ADA.Common.AAL
             foreach (var exch in aalServers)
             {
                 Mutex hMutex = null;
+                bool bMutexOwned = false;
                 string strMutexName = string.Empty;
                 try
                 {
@@ -220,9 +221,10 @@ namespace Ellavan.ADA.Common.AAL
                     // same server at the same time.
                     strMutexName = SynchronizationHelper.CreateGlobalWaitHandleName("AAL_Mutex_for_exchange_"  + exch);
                     hMutex = SynchronizationHelper.CreateAllowEveryoneMutex(strMutexName);
-                    // ReleaseMutex in finally assumes the wait succeeded; if it threw, hMutex is
+                    // ReleaseMutex in finally runs only if the wait succeeded; if it threw, hMutex is
                     // set but not owned.
                     EcrPowerShell.WaitMutexEx(hMutex, true, strMutexName);
+                    bMutexOwned = true;
                     
                     // Read after taking the mutex so snapshots saved by another process while
                     // waiting count as already collected.
@@ -239,7 +241,7 @@ namespace Ellavan.ADA.Common.AAL
                 }
                 finally
                 {
-                    if (hMutex != null)
+                    if (hMutex != null && bMutexOwned)
                         hMutex.ReleaseMutex();
                 }
                 if (bSingleExchangeLogic)
