@@ -166,9 +166,16 @@ namespace Ellavan.ADA.Common.AAL
                 {
                     string serverName = aalFilesTmp.First().ComputerName;
 
-                    MergeFiles(serverName, strAALFolder, aalFilesTmp);
+                    try
+                    {
+                        MergeFiles(serverName, strAALFolder, aalFilesTmp);
 
-                    aalFilesMerged.AddRange(aalFilesTmp);
+                        aalFilesMerged.AddRange(aalFilesTmp);
+                    }
+                    catch (Exception ex)
+                    {
+                        Trace.TraceError("DoMergeRetentionPolicy() : merge failed, source files kept : '{0}'", ex);
+                    }
 
                     aalFilesTmp.Clear();
 
@@ -181,14 +188,20 @@ namespace Ellavan.ADA.Common.AAL
             {
                 string serverName = aalFilesTmp.First().ComputerName;
 
-                MergeFiles(serverName, strAALFolder, aalFilesTmp);
+                try
+                {
+                    MergeFiles(serverName, strAALFolder, aalFilesTmp);
 
-                aalFilesMerged.AddRange(aalFilesTmp);
+                    aalFilesMerged.AddRange(aalFilesTmp);
+                }
+                catch (Exception ex)
+                {
+                    Trace.TraceError("DoMergeRetentionPolicy() : merge failed, source files kept : '{0}'", ex);
+                }
 
                 aalFilesTmp.Clear();
             }
-            // Source files are deleted even if MergeFiles failed and only logged; the failed run's
-            // data is then lost.
+            // Only source files of runs that MergeFiles completed are deleted.
             foreach (var nwFile in aalFilesMerged)
                 FileHelper.DeleteFileSafe(nwFile.FullPath);
         }
@@ -273,6 +286,7 @@ namespace Ellavan.ADA.Common.AAL
             catch (Exception ex)
             {
                 Trace.TraceError("MergeFiles() : error occurred : '{0}'", ex);
+                throw;
             }
             finally
             {
