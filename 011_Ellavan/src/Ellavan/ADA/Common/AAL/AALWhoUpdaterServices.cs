@@ -43,7 +43,7 @@ namespace Ellavan.ADA.Common.AAL
 
 			foreach( ADChangeDetails adcd in adce.arrDetails )
 			{
-				foreach( string who in adcd.hWhoChanged.Keys )
+				foreach( string who in GetADDetailValidWho( adcd ).Keys )
 				{
 					// Only the first time seen for a given account is kept; later details with the
 					// same account do not overwrite it.
@@ -66,7 +66,7 @@ namespace Ellavan.ADA.Common.AAL
 
 			foreach( ADChangeDetails adcd in adce.arrDetails )
 			{
-				foreach( string where in adcd.hWhereChanged.Keys )
+				foreach( string where in GetADDetailValidWhere( adcd ).Keys )
 				{
 					if( !arrWhere.ContainsKey( where ) )
 					{
