@@ -173,10 +173,10 @@ namespace Ellavan.ADA.Common {
             {
                 var root_domain = Singleton<DomainConfiguration>.Instance.GetForest(domain_name).RootDomain;
                 var dse = root_domain.GetDirectoryEntry();
-                dse.RefreshCache(new string[] { "distinguishedName" });
-                string dn = dse.Properties["distinguishedName"][0].ToString();
-                // distinguishedName always ends in a character that is stripped here, so an empty
-                // value would throw and fall to the catch, which returns an empty string.
+                dse.RefreshCache(new string[] { "canonicalName" });
+                string dn = dse.Properties["canonicalName"][0].ToString();
+                // A domain's canonicalName ends in "/", e.g. "corp.example.com/"; it is stripped so
+                // callers get the DNS name. An empty value throws and falls to the catch.
                 return dn.Remove(dn.Length - 1);
             }
             catch (System.Exception) { }
