@@ -38,11 +38,13 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices
                             resultEntry.RefreshCache(new[] { memberOf });
                             foreach (object groupDn in resultEntry.Properties[memberOf])
                             {
-                                // Each memberOf value is cast to byte[] and read as a binary SID,
-                                // so the values must be SID bytes; a string value throws
-                                // InvalidCastException.
-                                SecurityIdentifier sid = new SecurityIdentifier((byte[])groupDn, 0);
-                                result.Add(sid.ToString());
+                                // Each memberOf value is a group distinguished name; the group is
+                                // bound and its binary objectSid is read.
+                                using (DirectoryEntry groupEntry = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry("LDAP://" + (string)groupDn))
+                                {
+                                    SecurityIdentifier sid = new SecurityIdentifier((byte[])groupEntry.Properties["objectSid"].Value, 0);
+                                    result.Add(sid.ToString());
+                                }
                             }
                         }
                     }
