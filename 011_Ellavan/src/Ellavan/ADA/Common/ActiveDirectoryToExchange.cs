@@ -202,7 +202,7 @@ namespace Ellavan.ADA.Common
                     // since its details were already removed above.
                     if (!listExchangeObjectToOmit.Contains(exchangeChange.strObjectType) && !listExchangePathToOmit.Contains(Utils.CharacterEscaper.UnescapeString(exchangeChange.strObjectPath)))
                     {
-                        _exchangeObjPropsFilter.FilterActiveDirectoryObjProps(adChange);
+                        _exchangeObjPropsFilter.FilterActiveDirectoryObjProps(exchangeChange);
                         exchangeChanges.Add(exchangeChange);
                     }
                 }
