@@ -52,6 +52,7 @@ namespace Ellavan.ADA.Common.AgentsHelper
                 {
                     var strNotFound = "Cannot find domain controllers for " + domainName;
                     Trace.TraceWarning(strNotFound);
+                    AddMessageToLog(domainName, strNotFound);
                     return;
                 }
 
