@@ -80,9 +80,9 @@ namespace Ellavan.ADA.Common.AgentsHelper
 
 			int currentAttempt = 0;
 
-			// StartPending is not waited on here, so a service that is still starting falls
-			// straight through.
+			// Every pending state, including StartPending, is waited on here.
 			while (_service.Status == ServiceControllerStatus.ContinuePending ||
+				_service.Status == ServiceControllerStatus.StartPending ||
 				_service.Status == ServiceControllerStatus.PausePending ||
 				_service.Status == ServiceControllerStatus.StopPending)
 			{
