@@ -41,8 +41,7 @@ namespace Ellavan.ADA.Common.Audit
 		}
 
 		/// <summary>
-		/// A null handler is ignored, which leaves errorHandler null; CheckDetectedSettings and
-		/// LogAdjustmentWarnings call it without a check.
+		/// A null handler is ignored, which leaves errorHandler null; errors are then not logged.
 		/// </summary>
 		public AuditLogonEventsStep(AutoAuditSettings settings, PolicyDCTemplateFile policyFile, IErrorHandler<ServiceRecord> errorHandler)
 			: this(settings, policyFile)
@@ -74,14 +73,14 @@ namespace Ellavan.ADA.Common.Audit
 			if (!string.IsNullOrEmpty(logonEventsData.PolicyDataFile.Error))
 			{
 				string message = string.Format(EllavanLoggingRecords.ErrorDetectingAuditLogonEventsSettings, logonEventsData.DomainControllerName, logonEventsData.PolicyDataFile.Error);
-				errorHandler.LogError(new ServiceRecord(message, settings.DomainName, Status.Error, ChangeProviderType.Full.ToString()));
+				errorHandler?.LogError(new ServiceRecord(message, settings.DomainName, Status.Error, ChangeProviderType.Full.ToString()));
 				stepResult.Configured = false;
 				return false;
 			}
 			if (!string.IsNullOrEmpty(logonEventsData.Error))
 			{
 				string message = string.Format(EllavanLoggingRecords.ErrorDetectingAuditLogonEventsSettings, logonEventsData.DomainControllerName, logonEventsData.Error);
-				errorHandler.LogError(new ServiceRecord(message, settings.DomainName, Status.Error, ChangeProviderType.Full.ToString()));
+				errorHandler?.LogError(new ServiceRecord(message, settings.DomainName, Status.Error, ChangeProviderType.Full.ToString()));
 				stepResult.Configured = false;
 				return false;
 			}
@@ -165,7 +164,7 @@ namespace Ellavan.ADA.Common.Audit
 		{
 			foreach (string error in errors)
 			{
-				errorHandler.LogError(new ServiceRecord(error.ToString(), settings.DomainName, Status.Warning, ChangeProviderType.Full.ToString()));
+				errorHandler?.LogError(new ServiceRecord(error.ToString(), settings.DomainName, Status.Warning, ChangeProviderType.Full.ToString()));
 			}
 		}
 
