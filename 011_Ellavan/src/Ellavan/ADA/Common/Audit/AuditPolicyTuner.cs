@@ -415,6 +415,7 @@ namespace Ellavan.ADA.Common.Audit
 					catch (Exception) { }
 				}
 				// End converting
+				string entry = (sidIdentityReference != null && sid == sidIdentityReference.Value) ? MsaudpolApplier.SID + sid : sid;
 				string data = result.PolicyDataFile.GetValue(MsaudpolApplier.UserRightsSign, MsaudpolApplier.ManageAuditingAndSecurityLogPath, string.Empty);
 				// An empty entry is replaced by the account alone. Otherwise the account is put in
 				// front of the existing entries and the rest are kept.
@@ -430,9 +431,9 @@ namespace Ellavan.ADA.Common.Audit
 					}
 					else
 					{
-						result.PolicyDataFile.SetValue(MsaudpolApplier.UserRightsSign, MsaudpolApplier.ManageAuditingAndSecurityLogPath, sid);
+						result.PolicyDataFile.SetValue(MsaudpolApplier.UserRightsSign, MsaudpolApplier.ManageAuditingAndSecurityLogPath, entry);
 						result.ManageAuditingAndSecurityLog = true;
-						result.ManageAuditingAndSecurityLogNewValue = sid;
+						result.ManageAuditingAndSecurityLogNewValue = entry;
 						result.ManageAuditingAndSecurityLogNewValue = ConvertSIDValuesToNames(result.ManageAuditingAndSecurityLogNewValue);
 					}
 					result.IsSetManageAuditingAndSecurityLog = true;
@@ -461,11 +462,11 @@ namespace Ellavan.ADA.Common.Audit
 				}
 				else
 				{
-					if (!data.Contains(sid))
+					if (!new List<string>(data.Split(new Char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)).Contains(entry))
 					{
-						result.PolicyDataFile.SetValue(MsaudpolApplier.UserRightsSign, MsaudpolApplier.ManageAuditingAndSecurityLogPath, sid + "," + data);
+						result.PolicyDataFile.SetValue(MsaudpolApplier.UserRightsSign, MsaudpolApplier.ManageAuditingAndSecurityLogPath, entry + "," + data);
 						result.ManageAuditingAndSecurityLog = true;
-						result.ManageAuditingAndSecurityLogNewValue = sid + "," + data;
+						result.ManageAuditingAndSecurityLogNewValue = entry + "," + data;
 						result.ManageAuditingAndSecurityLogNewValue = ConvertSIDValuesToNames(result.ManageAuditingAndSecurityLogNewValue);
 						result.IsSetManageAuditingAndSecurityLog = true;
 						return;
