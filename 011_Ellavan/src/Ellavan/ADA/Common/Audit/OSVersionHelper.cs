@@ -70,11 +70,11 @@ namespace Ellavan.ADA.Common.Audit
                             }
                             else if (string.Compare(Property.Name, "ServicePackMajorVersion", true) == 0)
                             {
-                                strServicePack = Property.Value as string;
+                                strServicePack = Convert.ToString(Property.Value);
                             }
                             else if (string.Compare(Property.Name, "OSProductSuite", true) == 0)
                             {
-                                strType = Property.Value as string;
+                                strType = Convert.ToString(Property.Value);
                             }
                         }
                         // Stops at the first operating system object that has a caption. Without a
