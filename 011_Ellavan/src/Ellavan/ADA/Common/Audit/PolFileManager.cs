@@ -172,8 +172,15 @@ namespace Ellavan.ADA.Common.Audit
                 // inside the data stays data.
                 if (bufferOriginal[i] == ']' && hy >= pol.m_DataSize)
                 {
-                    pol.m_Data = new byte[hy];
-                    Array.Copy(buffer, pol.m_Data, hy);
+                    int len = hy;
+                    if ((pol.m_KeyType == KeyType.REG_SZ || pol.m_KeyType == KeyType.REG_EXPAND_SZ || pol.m_KeyType == KeyType.REG_MULTI_SZ) &&
+                        len >= 2 && buffer[len - 1] == 0 && buffer[len - 2] == 0)
+                    {
+                        len -= 2;
+                        pol.m_DataSize = len;
+                    }
+                    pol.m_Data = new byte[len];
+                    Array.Copy(buffer, pol.m_Data, len);
                     hy = 0;
                     GetPolCollection(polType)[pol.m_Key.ToLower() + @"\" + pol.m_Value.ToLower()] = pol;
                     pol = null;
