@@ -37,15 +37,15 @@ namespace Ellavan.ADA.Common.ChangeProcessors
                 string oldName = CharacterEscaper.UnescapeString(details.strOldVal);
                 string newName = CharacterEscaper.UnescapeString(details.strNewVal);
 
-                // Cutting at the last comma drops the final component, so only the remaining names
-                // are compared, e.g. "CN=a,OU=x,DC=d" becomes "CN=a,OU=x".
+                // Cutting at the first comma drops the object's own component, so only the parent
+                // containers are compared, e.g. "CN=a,OU=x,DC=d" becomes "OU=x,DC=d".
                 if(oldName.Contains(","))
                 {
-                    oldName = oldName.Remove(oldName.LastIndexOf(","));
+                    oldName = oldName.Substring(oldName.IndexOf(",") + 1);
                 }
                 if(newName.Contains(","))
                 {
-                    newName = newName.Remove(newName.LastIndexOf(","));
+                    newName = newName.Substring(newName.IndexOf(",") + 1);
                 }
 
                 // Zero when the trimmed old and new names match ignoring case, otherwise one.
