@@ -50,9 +50,9 @@ namespace Ellavan.ADA.Common.Configurations
 			if (!string.IsNullOrEmpty(rightsType))
 				result.Type = GetRightsType(rightsType);
 
-			// validAccesses holds ';'-separated GUIDs, for example "a;;b" gives two GUIDs. Empty
+			// appliesTo holds ';'-separated GUIDs, for example "a;;b" gives two GUIDs. Empty
 			// parts are dropped, but a malformed part throws.
-			var appliesTo = entry.GetPropertyValue("validAccesses");
+			var appliesTo = entry.GetPropertyValue("appliesTo");
 			if (!string.IsNullOrEmpty(appliesTo))
 				foreach (var _guid in appliesTo.Split(new[] {';'}, StringSplitOptions.RemoveEmptyEntries))
 					result.AppliesTo.Add(new Guid(_guid));
