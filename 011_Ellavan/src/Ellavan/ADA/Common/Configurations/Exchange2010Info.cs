@@ -22,7 +22,7 @@ namespace Ellavan.ADA.Common.Configurations
         }
 
         /// <summary>
-        /// Lists the children of the configuration naming context's entry and takes the first one
+        /// Lists the children of the Exchange services container and takes the first one
         /// whose objectclass includes msExchOrganizationContainer, compared case-insensitively.
         /// </summary>
         public string GetExchangeOrganizationRDN(string domainName)
@@ -31,7 +31,7 @@ namespace Ellavan.ADA.Common.Configurations
             // searched again on each call.
             if (string.IsNullOrEmpty(organizationRDN))
             {
-                DirectoryEntry servicesContainer = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(@"LDAP://" + domainName + @"/" +
+                DirectoryEntry servicesContainer = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(@"LDAP://" + domainName + @"/" + msExchangeRoot + "," +
                                                                                                                                             ADChangeSecure.GetRootDSEPropertyStringValue(domainName, MsdsConstants.configurationNamingContext));
                 DirectoryEntry conEntry;
                 if (servicesContainer.Children != null)
