@@ -45,9 +45,14 @@ namespace Ellavan.ADA.Common.Configurations
             lock (exchangeServersCache)
             {
                 // The LDAP query runs inside the lock, so concurrent callers wait for the first
-                // lookup; an empty result is cached too and never refreshed.
+                // lookup; an empty result is not cached, so the next call queries again.
                 if (!exchangeServersCache.ContainsKey(forestName))
-                    exchangeServersCache.Add(forestName, GetExchangeServersInForest(domaintName));
+                {
+                    List<ServerCatalog> servers = GetExchangeServersInForest(domaintName);
+                    if (servers.Count == 0)
+                        return retval;
+                    exchangeServersCache.Add(forestName, servers);
+                }
                 retval.AddRange(exchangeServersCache[forestName]);
             }
             return retval;
@@ -132,7 +137,7 @@ namespace Ellavan.ADA.Common.Configurations
             try
             {
                 // Search failures leave response null and an empty list is returned, which the
-                // caller then caches.
+                // caller does not cache.
                 response = (SearchResponse)dc.SendRequest(search, TimeSpan.FromSeconds(100));
             }
             catch (Exception pqe)
@@ -209,11 +214,11 @@ namespace Ellavan.ADA.Common.Configurations
 
                             case "msExchInstallPath":
                                 version = LdapValueFormatter.FormatAttribute(currentKey, Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.LDAPPropertyTypes.SimpleString);
-                                // Adding 3 to the index of "Version" starts the cut inside the
-                                // word, e.g. "Version 15.0 Build" yields "ion 15.0" after trim.
-                                int pos1 = version.IndexOf("Version") + 3;
+                                // The cut starts at the word "Version", e.g. "Version 15.0 Build"
+                                // yields "Version 15.0", the form the version constants hold.
+                                int pos1 = Math.Max(version.IndexOf("Version"), 0);
                                 int pos2 = version.IndexOf(@" Build", pos1);
-                                // If "Version" is absent, pos1 is 2; if " Build" is absent, the
+                                // If "Version" is absent, pos1 is 0; if " Build" is absent, the
                                 // whole install path is kept unchanged.
                                 if (pos2 > pos1)
                                     version = version.Substring(pos1, pos2 - pos1).Trim();
@@ -285,11 +290,10 @@ namespace Ellavan.ADA.Common.Configurations
             foreach (string manager in managersString.Split(';'))
             {
                 dn = manager.ToString().ToLower();
-                // Removing ",dc=" joins the domain labels without separators, so a dot must
-                // already be present for the check below to pass.
+                // Replacing ",dc=" with a dot joins the domain labels into a dotted name.
                 if (dn.Contains(",dc="))
                 {
-                    dn = dn.Replace(",dc=", string.Empty).Trim();
+                    dn = dn.Replace(",dc=", ".").Trim();
                     break;
                 }
             }
