@@ -174,7 +174,7 @@ namespace Ellavan.ADA.Common.Configurations
                                 // The domain value ends at whichever terminator comes first. A
                                 // plain end that is missing (-1) falls back to the logon-server
                                 // terminator.
-                                nEnd = (nEnd < nNetbiosNameEndWithLogonServer && nEnd != -1) ? nEnd : nNetbiosNameEndWithLogonServer;
+                                nEnd = (nEnd != -1 && (nEnd < nNetbiosNameEndWithLogonServer || nNetbiosNameEndWithLogonServer == -1)) ? nEnd : nNetbiosNameEndWithLogonServer;
 
                                 if (nNetbiosStart > -1 && nEnd > -1)
                                 {
