@@ -292,8 +292,8 @@ namespace Ellavan.ADA.Common.DBReporting
 
 		private List<string> SplitPropertyValues(IConfRepPropertyValue propertyValue)
 		{
-			// Split(char[]) splits on each of '*' and '|' separately, so "a*|*b" yields "a", "",
-			// "", "b", and any value containing either character is split too.
+			// The value is split on the whole three-character separator, so "a*|*b" yields "a"
+			// and "b", and a lone '*' or '|' inside a value is kept.
 			string text = "*|*";
 			string value = propertyValue.Value;
 			List<string> list = new List<string>();
@@ -303,7 +303,7 @@ namespace Ellavan.ADA.Common.DBReporting
 			{
 				if (!string.IsNullOrEmpty(value))
 				{
-					string[] collection = value.Split(text.ToCharArray());
+					string[] collection = value.Split(new string[1] { text }, StringSplitOptions.None);
 					list.AddRange(collection);
 				}
 			}
