@@ -679,8 +679,15 @@ namespace Ellavan.ADA.Common.DBReporting
             {
                 if (!_omitPropertiesContainer.Contains(changeElem.strObjectType, property.Name))
                 {
-                    var propertyChange = CreateChangeInstance(changeElem, property);
-                    changeList.Add(propertyChange);
+                    try
+                    {
+                        var propertyChange = CreateChangeInstance(changeElem, property);
+                        changeList.Add(propertyChange);
+                    }
+                    catch (Exception ex)
+                    {
+                        Trace.TraceWarning("CH: exception while adding additional property - " + changeElem.strObjectGuid + ": " + ex.ToString());
+                    }
                 }
             }
 
