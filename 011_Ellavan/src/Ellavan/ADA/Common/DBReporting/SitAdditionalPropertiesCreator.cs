@@ -139,6 +139,7 @@ namespace Ellavan.ADA.Common.DBReporting
                     else if (string.Equals(prop.m_name, Constants.UserAttributes.ntSecurityDescriptorSddl, StringComparison.OrdinalIgnoreCase))
                     {
                         arrNTSecurityDescriptorSddl = this.ReplaceSymbols(prop.m_value);
+                        result.AddRange(this.CreatePasswordCannotChangedProperty(adObject, arrNTSecurityDescriptorSddl));
                     }
                     else if (string.Equals(prop.m_name, Constants.OrganizationalUnitAttributes.DistinguishedName, StringComparison.OrdinalIgnoreCase))
                     {
@@ -150,7 +151,7 @@ namespace Ellavan.ADA.Common.DBReporting
                     }
                     else if (string.Equals(prop.m_name, Constants.UserAttributes.userAccountControl, StringComparison.OrdinalIgnoreCase))
                     {
-                        result.AddRange(this.CreatePasswordCannotChangedProperty(adObject, this.ReplaceSymbols(prop.m_value)));
+                        // Cannot-change-password is derived from the security descriptor SDDL above.
                     }
                     else if (string.Equals(prop.m_name, Constants.UserAttributes.guid, StringComparison.OrdinalIgnoreCase))
                     {
