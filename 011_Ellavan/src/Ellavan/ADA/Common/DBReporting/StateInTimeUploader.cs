@@ -54,6 +54,7 @@ namespace Ellavan.ADA.Common.DBReporting
 			DateTime zeroSessionDateTime = _databaseManager.GetZeroSessionDateTime();
 
 			List<SessionInfo> sessionInfos = new List<SessionInfo>();
+			List<SessionInfo> upToDateSessionInfos = new List<SessionInfo>();
 
 			DateTime minSessionDateTime = DateTime.MinValue;
 			bool needToRemoveZeroSession = false;
@@ -76,6 +77,8 @@ namespace Ellavan.ADA.Common.DBReporting
 					{
 						Trace.TraceInformation("Site '{0}': Last session '{1}' with time '{2}' wasn't uploaded. Re-import this session", scope.Name, snapshot.Name, settings.Session);
 
+						sessionInfos.AddRange(upToDateSessionInfos);
+						upToDateSessionInfos.Clear();
 						sessionInfos.Add(new SessionInfo(scope, snapshot.Name));
 						// An unset session time falls back to the current UTC time; each added
 						// scope overwrites minSessionDateTime, so the last one wins.
@@ -86,6 +89,10 @@ namespace Ellavan.ADA.Common.DBReporting
 						Trace.TraceInformation("Site '{0}': There is no items for snapshot '{1}' with time '{2}' in database. Need to create zero session", scope.Name, snapshot.Name, zeroSessionDateTime);
 						minSessionDateTime = zeroSessionDateTime;
 						sessionInfos.Add(new SessionInfo(scope, snapshot.Name));
+					}
+					else
+					{
+						upToDateSessionInfos.Add(new SessionInfo(scope, snapshot.Name));
 					}
 				}
 			}
