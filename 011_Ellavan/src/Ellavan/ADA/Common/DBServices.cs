@@ -284,11 +284,23 @@ namespace Ellavan.ADA.Common
                     var dataBaseMutex = SynchronizationHelper.CreateAllowEveryoneMutex(SynchronizationHelper.CreateGlobalWaitHandleName(databaseWaitHundleName));
                     try
                     {
-                        dataBaseMutex.WaitOne();
-                        // If the script throws, ReleaseMutex is skipped and only the handle is
-                        // disposed, which leaves the mutex abandoned for the next waiter.
-                        RunDatabaseUpgradeScripts(connection, timeout, scriptPath);
-                        dataBaseMutex.ReleaseMutex();
+                        try
+                        {
+                            dataBaseMutex.WaitOne();
+                        }
+                        catch (System.Threading.AbandonedMutexException)
+                        {
+                            // Ownership passes to this thread even when the previous holder abandoned the mutex.
+                        }
+                        // The mutex is released even if the script throws.
+                        try
+                        {
+                            RunDatabaseUpgradeScripts(connection, timeout, scriptPath);
+                        }
+                        finally
+                        {
+                            dataBaseMutex.ReleaseMutex();
+                        }
                         // checkResult is set but never read after this point.
                         checkResult = true;
                     }
@@ -316,15 +328,28 @@ namespace Ellavan.ADA.Common
             {
                 using (var dataBaseMutex = SynchronizationHelper.CreateAllowEveryoneMutex(SynchronizationHelper.CreateGlobalWaitHandleName(databaseWaitHundleName)))
                 {
-                    dataBaseMutex.WaitOne();
-                    using (SqlConnection sqlConnection = new SqlConnection(connectionString))
+                    try
                     {
-                        // open database connection first
-                        sqlConnection.Open();
-
-                        RunDatabaseUpgradeScripts(sqlConnection, _databaseTimeout.OperationTimeout, scriptPath);
+                        dataBaseMutex.WaitOne();
                     }
-                    dataBaseMutex.ReleaseMutex();
+                    catch (System.Threading.AbandonedMutexException)
+                    {
+                        // Ownership passes to this thread even when the previous holder abandoned the mutex.
+                    }
+                    try
+                    {
+                        using (SqlConnection sqlConnection = new SqlConnection(connectionString))
+                        {
+                            // open database connection first
+                            sqlConnection.Open();
+
+                            RunDatabaseUpgradeScripts(sqlConnection, _databaseTimeout.OperationTimeout, scriptPath);
+                        }
+                    }
+                    finally
+                    {
+                        dataBaseMutex.ReleaseMutex();
+                    }
                 }
             }
             catch (Exception exc)
