@@ -74,6 +74,7 @@ namespace Ellavan.ADA.Common.Data
         private static IEnumerable<T> GetSimilarItems(IList<T> items, IComparer<T> comparer, int index)
         {
             List<T> list = new List<T>();
+            comparer = comparer ?? Comparer<T>.Default;
 
             for (int i = index + 1; i < items.Count; ++i)
             {
