@@ -23,7 +23,7 @@ namespace Ellavan.ADA.Common
 		#region Implementation
 
 		/// <summary>
-		/// Finds crossRef objects under the configuration partition whose netbiosName matches, then
+		/// Finds crossRef objects under the configuration partition whose nCName matches, then
 		/// pairs entries by nCName. Returns an empty list when nothing pairs up.
 		/// </summary>
 		private static IReadOnlyCollection<DomainControllerEntry> GetDomainControllers(string domainName, string dnDomainName, AuthenticationInfo authInfo, string forestName)
@@ -40,7 +40,7 @@ namespace Ellavan.ADA.Common
 			using (DirectoryEntry directoryEntry = AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(path, authInfo))
 			{
 				// The value is escaped so special characters in the name cannot change the filter.
-				var filter = String.Format("(&(objectCategory=crossRef)(netbiosName={0}))", LdapEscaper.Escape(dnDomainName));
+				var filter = String.Format("(&(objectCategory=crossRef)(nCName={0}))", LdapEscaper.Escape(dnDomainName));
 				using (DirectorySearcher s = AdConnectionFactory.AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectorySearcher(directoryEntry, @filter, new string[0], SearchScope.Subtree))
 				{
 					s.PropertiesToLoad.Add("nCName");
@@ -70,7 +70,7 @@ namespace Ellavan.ADA.Common
 								string name;
 								if (!SearchResultReader.TryGetString(sr, "nCName", out name)) break;
 								// Add throws on a duplicate key if two results share an nCName.
-								names.Add("dc=" + name, sr);
+								names.Add(name, sr);
 							}
 						}
 					}
@@ -81,7 +81,7 @@ namespace Ellavan.ADA.Common
 			{
 				SearchResult sr;
 				// A site entry produces a controller only when some other result's nCName equals
-				// it with a "dc=" prefix added; the match is case-sensitive because the dictionary
+				// it; the match is case-sensitive because the dictionary
 				// uses the default comparer.
 				if (names.TryGetValue(site, out sr))
 				{
