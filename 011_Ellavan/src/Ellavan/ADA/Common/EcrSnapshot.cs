@@ -234,7 +234,7 @@ namespace Ellavan.ADA.Common
                     if (property.NewValue.Trim () == property.OldValue.Trim ())
                         continue;
 
-                    if (e.Cmdlet.ToLower ().Contains ("group-dynamicdistributiongroup") && propName.ToLower () == "managedby")
+                    if (e.Cmdlet.ToLower ().Contains ("-dynamicdistributiongroup") && propName.ToLower () == "managedby")
                     {
                         users = AALNameTranslator.DeMultival (property.OldValue);
                         for (i = 0; i < users.Length; i++)
