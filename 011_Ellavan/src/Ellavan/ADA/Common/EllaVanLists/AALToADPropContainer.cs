@@ -55,9 +55,8 @@ namespace Ellavan.ADA.Common.EllavanLists
                     Trace.TraceError(
                         "Exception occured while parsing config from AAL-to-AD mapping file.{0}Cannot apply settings from the file",
                         ex.ToString());
-                    // One bad row discards every row parsed so far, yet later rows are still added
-                    // to the new empty dictionary.
-                    output = new Dictionary<List<string>, string>();
+                    // One bad row discards every row, so no partial mapping is applied.
+                    return new Dictionary<List<string>, string>();
                 }
             }
             return output;
