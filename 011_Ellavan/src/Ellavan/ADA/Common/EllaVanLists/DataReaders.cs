@@ -143,7 +143,7 @@ namespace Ellavan.ADA.Common.EllavanLists
                     interlocker.TryMakeSingleInstance(TimeSpanTimeout.InfiniteTimeSpan);
 
                     // Overwrites the whole file rather than appending.
-                    using (var streamWriter = new StreamWriter(filename, false))
+                    using (var streamWriter = new StreamWriter(filename, false, Encoding.UTF8))
                     {
                         foreach (var key in data.Keys)
                         {
