@@ -110,9 +110,11 @@ namespace Ellavan.ADA.Common.EllavanLists
                                 readPrefixes = false;
                                 break;
                             case delimeterPrefix:
+                                if (enableAddingPrefixValue) prefixValue += s[uPos];
                                 enableAddingPrefixValue = true;
                                 break;
                             case delimeterPrefixAlt:
+                                if (enableAddingPrefixValue) prefixValue += s[uPos];
                                 enableAddingPrefixValue = true;
                                 break;
                             default:
