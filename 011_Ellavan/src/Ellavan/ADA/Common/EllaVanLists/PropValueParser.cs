@@ -245,7 +245,7 @@ namespace Ellavan.ADA.Common.EllavanLists
         /// <summary>
         /// Needs both MASK and OPERAND. All three numbers must parse as Int32, or the exception
         /// aborts the whole MapOrigValue. For example, orig 514, mask 2, AND, value 2 matches. "OR"
-        /// compares the sum and any other operand compares the product.
+        /// compares the bitwise OR and any other operand compares the product.
         /// </summary>
         private bool MapMaskOrOperand(PropAttributeValue expr, string orig)
         {
@@ -264,7 +264,7 @@ namespace Ellavan.ADA.Common.EllavanLists
                             bMasked = ((intOrig & intMask) == intRes);
                             break;
                         case "OR":
-                            bMasked = (((intOrig + intMask) == intRes));
+                            bMasked = (((intOrig | intMask) == intRes));
                             break;
                         default: bMasked = ((intOrig * intMask) == intRes);
                             break;
