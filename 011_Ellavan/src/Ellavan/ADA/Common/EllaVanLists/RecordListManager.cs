@@ -63,7 +63,7 @@ namespace Ellavan.ADA.Common.EllavanLists
 
             Trace.TraceInformation("Finally loaded list {0}",
                 string.Join(";", lst.ToArray()));
-            return lst;
+            return new List<string>(lst);
         }
 
         /// <summary>
@@ -73,6 +73,7 @@ namespace Ellavan.ADA.Common.EllavanLists
         {
             // Mutates the caller's list: entries already in the cache are removed first, so only
             // new records are cached and written.
+            LoadData();
             RemoveAlreadyExistingRecords(dcList);
             if (dcList != null)
             {
