@@ -133,7 +133,7 @@ namespace Ellavan.ADA.Common.EventAnalysis
                     // For 565 events: with no minimum, the object must match; with one minimum,
                     // only the element at the minimum index qualifies; with several, any element
                     // with the minimal difference qualifies.
-                    if (!isObjectTypeMismatch && (eventEntry.m_eventid != 565 || ((minimumCountEq == 0 && eventEntry.CompareToObj (ac)) || (minimumCountEq == 1 && ac.EventDifferent == getMinimum && adChangeElems[indxOfMinimum] == ac) || (minimumCountEq > 1 && ac.EventDifferent == getMinimum))))
+                    if (!isObjectTypeMismatch && (eventEntry.m_eventid != 565 || ((minimumCountEq == 0 && eventEntry.CompareToObj (ac)) || (minimumCountEq == 1 && ac.EventDifferent == getMinimum && _adChangeElemsList[indxOfMinimum] == ac) || (minimumCountEq > 1 && ac.EventDifferent == getMinimum))))
                     {
                     TraceHelper.TraceVerbose ("SetProperty for: path = {0}, dt = {1} ", ac.strObjectPath, eventEntry.m_dt); // if not found
                     ac.hWhoChanged[name] = eventEntry.m_dt; // set correct time for modified property and for the actor
@@ -219,7 +219,7 @@ namespace Ellavan.ADA.Common.EventAnalysis
 
                     // The first element seeds the minimum even when its object does not match the
                     // event.
-                    _adChangeElemsList[0].EventDifferent = Math.Abs ((int)(ele.m_dt.Ticks - snapshotTime.Ticks));
+                    _adChangeElemsList[0].EventDifferent = (int)Math.Min (Math.Abs (ele.m_dt.Ticks - snapshotTime.Ticks), int.MaxValue);
 
                     eventMin = _adChangeElemsList[0].EventDifferent; // store difference in time for future comparison
                 }
@@ -248,9 +248,9 @@ namespace Ellavan.ADA.Common.EventAnalysis
                         // if event change type is the same as change type in the snapshot and if objects are the same (at least by name)
                         // determine the time when modification were done
                         DateTime changeRegistrationTime = ADSnapshot.ParseDateTime (adChangedObject.WhenChanged);
-                        // The tick difference is cast to int, so differences above int.MaxValue
-                        // ticks (about 214 seconds) wrap around.
-                        adChangedObject.EventDifferent = Math.Abs ((int)(ele.m_dt.Ticks - changeRegistrationTime.Ticks)); // compare event and snapshot time
+                        // The tick difference is stored as int, so differences above int.MaxValue
+                        // ticks (about 214 seconds) are capped at int.MaxValue.
+                        adChangedObject.EventDifferent = (int)Math.Min (Math.Abs (ele.m_dt.Ticks - changeRegistrationTime.Ticks), int.MaxValue); // compare event and snapshot time
                         
                         // Store the object with the minimal time difference
                         if (eventMin >= adChangedObject.EventDifferent) // if minimum of difference between snapshot event is less that with the other snapshot
