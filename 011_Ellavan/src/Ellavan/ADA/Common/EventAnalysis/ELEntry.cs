@@ -430,11 +430,10 @@ namespace Ellavan.ADA.Common.EventAnalysis
                         if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
                         {
                             m_eventid = 565;
-                            // This changes the shared configuration object passed in by the
-                            // caller, not a copy. Every entry holding the same instance sees
-                            // version 2001. For this entry, CompareToObj no longer pairs event 565
-                            // with version 2000 and uses its fallback type test instead.
-                            configurationInformation.OsVersion = 2001;
+                            // A fresh configuration object is created, so the caller's instance is
+                            // left untouched. Version 2000 together with event id 565 is the
+                            // pairing that CompareToObj uses for its type comparison.
+                            configurationInformation = new ConfigurationInformation(2000);
                         }
                         if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
                             Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
@@ -1828,7 +1827,7 @@ namespace Ellavan.ADA.Common.EventAnalysis
         {
             /// <summary>
             /// Holds the version number that the parsers and CompareToObj test against 2000, 2003
-            /// and 2008. The field is public and writable, and get565Data changes it.
+            /// and 2008. The field is public and writable.
             /// </summary>
             public ConfigurationInformation(int vers)
             {
