@@ -347,9 +347,9 @@ namespace Ellavan.ADA.Common.EventAnalysis
 
                 if (!adct_created && _createChangesFromEvents)
                 {
-                    // Searches by the target name field, then requires the found SID to equal the
+                    // Searches by the event's SID, then requires the found SID to equal the
                     // event's SID before a record is created.
-                    var elem_adce = _deletedObjectsSearcher.FindBySid(ele.m_user_target);
+                    var elem_adce = _deletedObjectsSearcher.FindBySid(ele.ObjectSid);
                     if (elem_adce != null && elem_adce.ObjectSid == ele.ObjectSid)
                     {
                         var adce = new ADChangeElem(elem_adce);
