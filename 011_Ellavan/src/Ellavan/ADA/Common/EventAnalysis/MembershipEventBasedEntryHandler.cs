@@ -99,10 +99,10 @@ namespace Ellavan.ADA.Common.EventAnalysis
 
 
 
-            // Both names start empty. If the target cannot be resolved to a distinguished name,
-            // the origin stays empty while the display value may still be set.
-            string changedMember = string.Empty;
-            string changedMemberDn = changedMember;
+            // The member starts as the raw target and the origin starts empty. If the target cannot
+            // be resolved to a distinguished name, the origin stays empty while the display value may still be set.
+            string changedMember = ele.m_user_target;
+            string changedMemberDn = string.Empty;
 
             // A target that already carries the SID path prefix is translated directly. If
             // translation fails, the raw target is kept, which makes the rename check below
