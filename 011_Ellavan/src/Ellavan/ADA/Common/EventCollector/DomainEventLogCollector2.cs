@@ -482,9 +482,9 @@ namespace Ellavan.ADA.Common.EventCollector
                 if (m_options.ReportingOptions.UseHighTraceLevel)
                     Trace.TraceInformation(Properties.Resources.STR_COLLECTOR_SAVING_TIMESTAMPS);
 
-                // Requires that InitiateCollectingThreads got far enough to create the timestamp
-                // ledger.
-                m_timestampManager.SaveAndPack(timestamp_file);
+                // Skipped when InitiateCollectingThreads did not get far enough to create the
+                // timestamp ledger.
+                m_timestampManager?.SaveAndPack(timestamp_file);
             }
 
             lock (m_lock)
