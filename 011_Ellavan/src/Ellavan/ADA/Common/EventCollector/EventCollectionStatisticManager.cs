@@ -156,9 +156,9 @@ namespace Ellavan.ADA.Common.EventCollector
                 if (accessLock.TryEnterWriteLock(EventCollectionStatisticManager.WriteLockTimeout))
                 {
                     TraceHelper.TraceDebug(string.Format("EventCollectionStatisticManager.LockedUpdate: lock file accured, scope item id [{0}], domain controller '{1}'", scopeItemId, domainControllerName));
-                    // If both the main and the backup file fail to load, the update is applied to
-                    // an empty set, and the save then replaces the stored records with only what
-                    // this update adds.
+                    // If both the main and the backup file fail to load, the update is traced and
+                    // dropped, so the stored records are not replaced. A missing file (first run)
+                    // starts from the empty set.
                     Dictionary<string, DcEventCollectionStatistic> storageData = EventCollectionStatisticStorage.CreateEmptyStatistic();
                     try
                     {
@@ -167,6 +167,8 @@ namespace Ellavan.ADA.Common.EventCollector
                     catch (Exception e)
                     {
                         System.Diagnostics.Trace.TraceError("EventCollectionStatisticManager.LockedUpdate.Get - Scope item id [" + this.scopeItemId + "]: " + e);
+                        if (!(e is System.IO.FileNotFoundException || e is System.IO.DirectoryNotFoundException))
+                            return;
                     }
                     updateAction(storageData);
                     // Saving inside the lock keeps concurrent writers from overwriting each
