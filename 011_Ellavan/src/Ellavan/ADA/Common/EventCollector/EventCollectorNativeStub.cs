@@ -88,8 +88,8 @@ namespace Ellavan.ADA.Common.EventCollector
         }
 
         /// <summary>
-        /// The fourth and fifth native parameters are copyFileLimit and options, but the caller
-        /// passes _actualTimeInSecs and then copyFileLimit into those positions.
+        /// The fourth and fifth native parameters are copyFileLimit and options, and the caller
+        /// passes copyFileLimit and then 0 into those positions.
         /// </summary>
         [DllImport("addump.dll", CharSet = CharSet.Unicode)]
         private static extern int CopyFilesFromDC(
@@ -246,13 +246,13 @@ namespace Ellavan.ADA.Common.EventCollector
                 internalStats.NumFileCopied = 0;
                 int pfActionSuccessNative;
                 if (IntPtr.Size == 4)
-                    hRes = CopyFilesFromDC(dcName, dcSavePath, checkState, _actualTimeInSecs,
-                        copyFileLimit, user, password == null ? null : SecureStringServices.SecureStringToString(password),
+                    hRes = CopyFilesFromDC(dcName, dcSavePath, checkState, copyFileLimit,
+                        0, user, password == null ? null : SecureStringServices.SecureStringToString(password),
                         out pfActionSuccessNative, out ptrAddumpError, out ptrAddumpWarning,
                         ref internalStats, ref internalCStat, ref internalLastCollectionTime, ref internalDebugCollectionTime);
                 else
-                    hRes = CopyFilesFromDC64(dcName, dcSavePath, checkState, _actualTimeInSecs,
-                        copyFileLimit, user, password == null ? null : SecureStringServices.SecureStringToString(password),
+                    hRes = CopyFilesFromDC64(dcName, dcSavePath, checkState, copyFileLimit,
+                        0, user, password == null ? null : SecureStringServices.SecureStringToString(password),
                         out pfActionSuccessNative, out ptrAddumpError, out ptrAddumpWarning,
                         ref internalStats, ref internalCStat, ref internalLastCollectionTime, ref internalDebugCollectionTime);
                 // Any non-zero native value counts as success. This line sits inside the try, so
