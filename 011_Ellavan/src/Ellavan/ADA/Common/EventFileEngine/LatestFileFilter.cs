@@ -145,6 +145,7 @@ namespace Ellavan.ADA.Common.EventFileEngine
 
                                 }
 
+                                LeaveLatestEventFile(k.files);
                                 last.files[0] = k.files.Last();
                             }
                             else
