@@ -181,7 +181,14 @@ namespace Ellavan.ADA.Common.EventFileEngine
                 if (mutex != null)
                 {
                     Trace.TraceInformation(@"WaitForMutex->Open existing mutex[{0}]", new object[] { mutexName });
-                    mutex.WaitOne();
+                    try
+                    {
+                        mutex.WaitOne();
+                    }
+                    catch (AbandonedMutexException)
+                    {
+                        Trace.TraceInformation(@"WaitForMutex -> AbandonedMutexException [{0}]", new object[] { mutexName });
+                    }
                     mutex.ReleaseMutex();
                     Trace.TraceInformation(@"WaitForMutex-> mutex[{0}] realise", new object[] { mutexName });
                 }
@@ -355,8 +362,8 @@ namespace Ellavan.ADA.Common.EventFileEngine
                     {
                         try
                         {
-                            semaphore.WaitOne();
-                            if (semaphore.Release() == maxCount - 1)
+                            TimeSpan remaining = TimeSpan.FromMinutes(minutes) - (DateTime.Now.ToUniversalTime() - dtBegin);
+                            if (semaphore.WaitOne(remaining > TimeSpan.Zero ? remaining : TimeSpan.Zero) && semaphore.Release() == maxCount - 1)
                             {
                                 Trace.TraceInformation(@"WaitForSemaphore -> semaphore[{0}] close.", new object[] { semaphoreName });
                                 isNew = true;
