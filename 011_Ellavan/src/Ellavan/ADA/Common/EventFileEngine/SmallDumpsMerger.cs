@@ -277,6 +277,9 @@ namespace Ellavan.ADA.Common.EventFileEngine
                     }
                 }
 
+                string strWorkFile = Path.Combine(newFileDetails.FilePath, newFileDetails.FileName);
+                long lngStartLength = File.Exists(strWorkFile) ? new FileInfo(strWorkFile).Length : 0;
+
                 try
                 {
                     bool bChanged = false;
@@ -285,8 +288,8 @@ namespace Ellavan.ADA.Common.EventFileEngine
                     {
                         using (var stream = curReader.BeginUsingStream())
                         {
-                            // An input that alone reaches the size limit on an empty set is still
-                            // appended, but it does not update the range and is not deleted.
+                            // An input that alone reaches the size limit on an empty set is not
+                            // appended, does not update the range and is not deleted.
                             if ((newFileDetails.LongSize == 0) && (stream.Length >= this.longMaxTotalSize))
                             {
                                 bMergeable = false;
@@ -297,7 +300,7 @@ namespace Ellavan.ADA.Common.EventFileEngine
                                 //only non-zero dump files can be here
                                 curWriter.AutoFlush = true;
 
-                                while (!curFileQueue.EndOfStream)
+                                while (bMergeable && !curFileQueue.EndOfStream)
                                 {
                                     bChanged = true;
                                     string strContent = curFileQueue.ReadLine();
@@ -330,6 +333,7 @@ namespace Ellavan.ADA.Common.EventFileEngine
                     else
                     {
                         Trace.TraceInformation("X File {0} is the same it was, nothing added to a new file", Path.Combine(curDetails.FilePath, curDetails.FileName));
+                        newFileDetails.StartDT = DateTime.MinValue;
                     }
                 }
                 catch (Exception ex)
@@ -337,6 +341,13 @@ namespace Ellavan.ADA.Common.EventFileEngine
                     // The path is recorded for deletion, and the rethrow is then swallowed by the
                     // outer catch.
                     this._arrFilesToDelete.Add(Path.Combine(newFileDetails.FilePath, newFileDetails.FileName));
+                    if (File.Exists(strWorkFile))
+                    {
+                        using (FileStream fsTrim = new FileStream(strWorkFile, FileMode.Open, FileAccess.Write))
+                        {
+                            fsTrim.SetLength(lngStartLength);
+                        }
+                    }
                     Trace.TraceError("X Cannot append a file {0} to a new dump file to perform merging operation. Error is {1}\r\n{2}", Path.Combine(curDetails.FilePath, curDetails.FileName), ex.Message, ex.StackTrace);
                     throw;
                 }
