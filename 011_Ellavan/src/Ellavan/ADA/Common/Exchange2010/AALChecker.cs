@@ -222,7 +222,7 @@ namespace Ellavan.ADA.Common.Exchange2010
                     {
                         try
                         {
-                            result = CheckReadinessAALByServer(serverName, server2010.Version, userName, userPwd, ref needConfigAALServers, ref errorsCheck, ref aal_config);
+                            result = CheckReadinessAALByServer(server2010.Name, server2010.Version, userName, userPwd, ref needConfigAALServers, ref errorsCheck, ref aal_config);
                         }
                         catch (Exception ex)
                         {
