@@ -18,9 +18,9 @@ namespace Ellavan.ADA.Common.Exchange2010
                 {
                     return;
                 }
-                // The text before '@' is taken as the domain for the connection and the NetBIOS
+                // The text after '@' is taken as the domain for the connection and the NetBIOS
                 // lookup.
-                string domain = ev.Caller.Substring(0, atSign);
+                string domain = ev.Caller.Substring(atSign + 1);
                 connectionSingleton.OpenConnection(domain);
                 string sAMAccountName;
                 if (sAMAccountNameResolver.Instance.TryQuerySAMAccountName(ev.Caller, out sAMAccountName))
