@@ -100,11 +100,11 @@ namespace Ellavan.ADA.Common.Exchange2010
                     break;
 
                 case 8:
-                    result = "{0}-FolderOwner";
+                    result = string.Format("{0}-FolderOwner", val);
                     break;
 
                 case 9:
-                    result = "{0}-FolderContact";
+                    result = string.Format("{0}-FolderContact", val);
                     break;
 
                 case 7:
@@ -139,14 +139,14 @@ namespace Ellavan.ADA.Common.Exchange2010
         }
 
         /// <summary>
-        /// Returns the text from four characters past the last "Object: ", so "Object: Foo" yields
-        /// ": Foo".
+        /// Returns the text after the last "Object: ", so "Object: Foo" yields
+        /// "Foo".
         /// </summary>
         internal static string TrimAfterLastTag(string val)
         {
             int pos = val.LastIndexOf("Object: ");
             if (pos > -1)
-                return val.Substring(pos + 4);
+                return val.Substring(pos + "Object: ".Length);
             else
                 return val;
         }
