@@ -144,9 +144,9 @@ namespace Ellavan.ADA.Common.Exchange2010
                     XmlSerializer s = new XmlSerializer(typeof(AALResult));
                     s.Serialize(sw, new AALResult());
                     string xmlstr = sw.ToString();
-                    string part1split = ">";
-                    // The prefix is the serialized empty result up to its first '>'. The matching
-                    // closing root tag is added below.
+                    string part1split = "/>";
+                    // The prefix is the serialized empty result up to its self-closing "/>", so it
+                    // ends as an opening root tag. The matching closing root tag is added below.
                     int ind = xmlstr.IndexOf(part1split);
                     if (ind >= 0)
                         strXml = xmlstr.Substring(0, ind) + ">" + strXml;
