@@ -28,10 +28,10 @@ namespace Ellavan.ADA.Common.Exchange2010.DataCollection
             {
                 using (var reader = new StreamReader(filePath))
                 {
-                    // FromTypes is used so that a deserializer is obtained for the settings type;
-                    // it is created on each load and each save.
+                    // The XmlSerializer(Type) constructor is used so that the generated serializer
+                    // assembly is cached and reused across loads and saves.
                     var ser =
-                        XmlSerializer.FromTypes(new[] {typeof (AalDataCollectionSettings)})[0];
+                        new XmlSerializer(typeof (AalDataCollectionSettings));
                     settings = (AalDataCollectionSettings) ser.Deserialize(reader);
                 }
                 return true;
@@ -51,7 +51,7 @@ namespace Ellavan.ADA.Common.Exchange2010.DataCollection
             using (var writer = new StreamWriter(ConfigFilePath()))
             {
                 var ser =
-                    XmlSerializer.FromTypes(new[] {typeof (AalDataCollectionSettings)})[0];
+                    new XmlSerializer(typeof (AalDataCollectionSettings));
                 ser.Serialize(writer, settings);
             }
         }
