@@ -139,10 +139,10 @@ namespace Ellavan.ADA.Common.Exchange2010.DataCollection
                                         moreData = false;
                                         break;
                                     }
-                                    if (minTime > eventUploadTime)
+                                    if (!isFirstRun && minTime > eventUploadTime)
                                         minTime = eventUploadTime;
 
-                                    if (maxTime < eventUploadTime)
+                                    if (!isFirstRun && maxTime < eventUploadTime)
                                         maxTime = eventUploadTime;
 
                                     // On a first run the events are scanned but never written, and
