@@ -351,7 +351,7 @@ namespace Ellavan.ADA.Common.Exchange2010
             try
             {
                 this.PowerShellScriptCore(fqdnExchangeSever, scriptText, false);
-                string scriptOutput = this.PowerShellScriptCore(fqdnExchangeSever, "Get-ExchangeServer | fw AdminDisplayVersion", true);
+                string scriptOutput = this.PowerShellScriptCore(fqdnExchangeSever, "Get-ExchangeAdminAuditLog | fl", true);
                 Trace.TraceInformation("GetAdminAuditLogConfig scriptOutput: " + scriptOutput);
                 Trace.TraceInformation("GetAdminAuditLogConfig Version: " + Version);
                 acfg = AdminAuditLogConfig.ParseAdminAuditLogConfig(scriptOutput);
