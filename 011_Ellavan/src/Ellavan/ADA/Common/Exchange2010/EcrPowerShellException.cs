@@ -6,7 +6,7 @@ using System.Security.Permissions;
 namespace Ellavan.ADA.Common.Exchange2010
 {
     /// <summary>
-    /// ErrorID is a public field and is not written by any custom serialization code here.
+    /// ErrorID is a public field and is written by the custom serialization code here.
     /// </summary>
     [Serializable()]
     public sealed class EcrPowerShellException : Exception, ISerializable              
@@ -36,6 +36,16 @@ namespace Ellavan.ADA.Common.Exchange2010
         private EcrPowerShellException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            this.ErrorID = info.GetString("ErrorID");
+        }
+
+        [SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.SerializationFormatter)]
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            if (info == null)
+                throw new ArgumentNullException("info");
+            info.AddValue("ErrorID", this.ErrorID);
+            base.GetObjectData(info, context);
         }
         #endregion
     }
