@@ -40,7 +40,7 @@ namespace Ellavan.ADA.Common.Exchange2010
                     if (s.Contains(ExchangePath.DomainPlaceholder))
                     {
                         domain = GetDomainName(aalResultEvent.ObjectModified);
-                        newPath = aalResultEvent.ObjectModified.Replace(domain, string.Empty);
+                        newPath = aalResultEvent.ObjectModified.Substring(domain.Length);
                     }
                     else
                     {
