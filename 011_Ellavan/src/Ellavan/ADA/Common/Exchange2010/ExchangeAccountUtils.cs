@@ -95,20 +95,21 @@ namespace Ellavan.ADA.Common.Exchange2010
         }
 
         /// <summary>
-        /// Double-checked cache with one list container per domain, matched case-insensitively; the
-        /// unlocked first check relies on entries never being removed.
+        /// Cache with one list container per domain, matched case-insensitively; every read and
+        /// write of the map is made under its lock.
         /// </summary>
         private static IOmitContainer GetAALContainerByDomainAndCache(string domainName)
         {
-            if (!AALContainersMap.ContainsKey(domainName))            
-                lock(AALContainersMap)
-                    if (!AALContainersMap.ContainsKey(domainName))
-                    {
-                        ListContainersLoader aalLoader = new ListContainersLoader(domainName, null);
-                        AALContainersMap[domainName] = aalLoader.AALUnomitAccountContainer();
-                    }   
+            lock(AALContainersMap)
+            {
+                if (!AALContainersMap.ContainsKey(domainName))
+                {
+                    ListContainersLoader aalLoader = new ListContainersLoader(domainName, null);
+                    AALContainersMap[domainName] = aalLoader.AALUnomitAccountContainer();
+                }
 
-            return AALContainersMap[domainName];
+                return AALContainersMap[domainName];
+            }
         }
     }
 }
