@@ -34,9 +34,9 @@ namespace Ellavan.ADA.Common.Exchange2010
                 using (DirectoryEntry dirEntry = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry("GC://" + domainName))
                 using (DirectorySearcher mySearcher = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectorySearcher(dirEntry))
                 {
-                    // Matches the given value against the name attribute, not the principal name,
+                    // Matches the given value against the user principal name attribute,
                     // searching the global catalog for the domain.
-                    mySearcher.Filter = "(&(objectClass=user)(name=" + EscapeLdapFilterValue(upn) + "))";
+                    mySearcher.Filter = "(&(objectClass=user)(userPrincipalName=" + EscapeLdapFilterValue(upn) + "))";
                     mySearcher.PropertiesToLoad.Add("cn");
                     SearchResult mySearcherSearchResult = mySearcher.FindOne();
                     if (mySearcherSearchResult != null)
