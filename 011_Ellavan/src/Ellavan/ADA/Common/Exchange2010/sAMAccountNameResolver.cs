@@ -35,7 +35,7 @@ namespace Ellavan.ADA.Common.Exchange2010
                 string domain = cn.Substring(0, cn.IndexOf("/"));
                 string address = TransalateCNToDN(cn, domain);
 
-                address = String.Format("LDAP://{0}", domain, address);
+                address = String.Format("LDAP://{0}/{1}", domain, address);
 
                 using (DirectoryEntry dirEntry = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry(address))
                 {
