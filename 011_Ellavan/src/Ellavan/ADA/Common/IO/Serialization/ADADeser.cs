@@ -348,12 +348,13 @@ namespace Ellavan.ADA.Common.IO.Serialization
                     case BinaryHeaderEnum.Assembly:
                     case BinaryHeaderEnum.CrossAppDomainAssembly:
 
-                        // Assembly records define no object and leave done true. recordCount still
-                        // counts them, so a call that starts on an assembly record returns the
-                        // nullObj set before the switch as its result.
+                        // Assembly records define no object. Reading goes on with the next record,
+                        // and they are not counted in recordCount.
                         this.ReadAssembly(input, eBinaryHeaderEnum);
 
-                        break;
+                        done = false;
+
+                        continue;
 
                     case BinaryHeaderEnum.MemberReference:
 
@@ -372,8 +373,8 @@ namespace Ellavan.ADA.Common.IO.Serialization
 
                         // A non-empty array keeps the loop reading until AddToArray has filled its
                         // last element. An empty array pushes no frame, so it ends the record at
-                        // once.
-                        if (iObjValue.val is SerializeEntity[] && ((SerializeEntity[])iObjValue.val).Length != 0)
+                        // once. A primitive array carries its elements inline, so it also ends it.
+                        if (eBinaryHeaderEnum != BinaryHeaderEnum.ArraySinglePrimitive && iObjValue.val is SerializeEntity[] && ((SerializeEntity[])iObjValue.val).Length != 0)
                         {
                             done = false;
                         }
@@ -648,6 +649,13 @@ namespace Ellavan.ADA.Common.IO.Serialization
 
                     se = new SerializeEntity(ObjValMask.omvArr, ReadCount(input));
 
+                    InternalPrimitiveTypeE primitiveElementType = (InternalPrimitiveTypeE)input.ReadByte();
+
+                    for (int element = 0; element < se.GetArraySize(); element++)
+                    {
+                        ((SerializeEntity[])se.val)[element] = this.ReadPrimitive(input, primitiveElementType);
+                    }
+
                     break;
 
                 case BinaryHeaderEnum.ArraySingleObject:
@@ -669,7 +677,7 @@ namespace Ellavan.ADA.Common.IO.Serialization
             this.RecordPosition(objectId, se, position);
 
             result = se;
-            if (se.GetArraySize() > 0)
+            if (se.GetArraySize() > 0 && header != BinaryHeaderEnum.ArraySinglePrimitive)
             {
                 ArrayFrame frame = new ArrayFrame();
                 frame.array = se ;
@@ -759,6 +767,7 @@ namespace Ellavan.ADA.Common.IO.Serialization
 
                 case BinaryTypeEnum.ObjectArray:
                 case BinaryTypeEnum.StringArray:
+                case BinaryTypeEnum.PrimitiveArray:
 
                     position = input.BaseStream.Position;
 
@@ -767,6 +776,12 @@ namespace Ellavan.ADA.Common.IO.Serialization
                     {
                         referenceId = input.ReadInt32();
                         result = new SerializeEntity(referenceId);
+                        return;
+                    }
+
+                    if (eBinaryHeaderEnum == BinaryHeaderEnum.ObjectNull)
+                    {
+                        result = SerializeEntity.nullObj;
                         return;
                     }
 
@@ -955,6 +970,8 @@ namespace Ellavan.ADA.Common.IO.Serialization
                 Trace.TraceInformation("ADCommon: Not found any ADChangeElem object type id");
                 yield break;
             }
+
+            this.ResetReadPosition();
 
             while (true)
             {
