@@ -49,7 +49,8 @@ namespace Ellavan.ADA.Common
                 // Only the first controller returned is used.
                 return GetDirectoryContext(
                     DirectoryContextType.DirectoryServer,
-                    controllers.First());
+                    controllers.First(),
+                    authenticationInfo);
             }
             // Every context type other than Domain goes to the wrapped factory unchanged.
             return _connectionFactory.GetDirectoryContext(directoryContextType, name, authenticationInfo);
