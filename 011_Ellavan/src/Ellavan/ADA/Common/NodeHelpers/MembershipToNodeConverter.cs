@@ -137,8 +137,8 @@ namespace Ellavan.ADA.Common.NodeHelpers
 						groupsGuids.Add(groupEquivalentSnid);
 					}
 					var subject = SubjectHelper.GetPrimarySubject(change);
-					// The subject is not null-checked here, unlike in ConvertSubject.
-					var accountDataNode = ConvertAccountNode(membership, subject.ModificationTime, groupsGuids, metadata);
+					// With no primary subject, the account record uses the change time.
+					var accountDataNode = ConvertAccountNode(membership, subject != null ? subject.ModificationTime : change.ModificationTime, groupsGuids, metadata);
 					membershipNodes.MembershipNodes.Add(accountDataNode);
 
 					_processedMemberships.Add(membership.UserMembershipGuid);
