@@ -102,7 +102,9 @@ namespace Ellavan.ADA.Common
                 // resolves.
                 using (DirectoryEntry defaultPolicy = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectoryEntry("LDAP://" + domainName + "/" + distName))
                 {
-                    var resSearch = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectorySearcher(defaultPolicy, "(&(objectCategory=groupPolicyContainer))", (string[])null, SearchScope.OneLevel).FindAll();
+                    using (var searcher = AdConnectionFactoryCreator.Instance.DirectoryServiceConnectionFactory.GetDirectorySearcher(defaultPolicy, "(&(objectCategory=groupPolicyContainer))", (string[])null, SearchScope.OneLevel))
+                    using (var resSearch = searcher.FindAll())
+                    {
                     bool wasEntryFound = false;
                     foreach (SearchResult result in resSearch)
                     {
@@ -123,6 +125,7 @@ namespace Ellavan.ADA.Common
                     {
                         throw new Exception(String.Format("Policy with such name doesn't exist. (Name: {0}; Domain: {1})",
                               policyName, sidsType));
+                    }
                     }
                 }
 
@@ -196,6 +199,10 @@ namespace Ellavan.ADA.Common
             {
                 _policyName = entry.Properties["displayName"][0].ToString();
             }            
+            if (entry.Properties.Contains("objectGUID"))
+            {
+                setActiveDirectoryObjectId(new Guid((byte[])entry.Properties["objectGUID"][0]));
+            }
         }
 
         public override string ToString()
