@@ -290,17 +290,16 @@ namespace Ellavan.ADA.Common {
                                         strSection_list.Add(strLastSectionName);
                                     }
 
-                                    // Split uses every character of the divider as a separator and
-                                    // keeps all parts, but only the first two are stored. For a
-                                    // line "a=b=c" with a single character divider, the value
-                                    // saved is "b" and "c" is lost.
-                                    string[] value_pair = strIniLine.Split(Str_DIVIDE_VALUE.ToCharArray());
+                                    // Split stops at the first divider character, so the value
+                                    // keeps any later divider characters; leading divider
+                                    // characters left from a multi-character divider are trimmed.
+                                    string[] value_pair = strIniLine.Split(Str_DIVIDE_VALUE.ToCharArray(), 2);
                                     for (int count = 0; count < value_pair.Length; count++) {
                                         value_pair[count] = value_pair[count].Trim();
                                     }
 
                                     if (value_pair.Length > 1) {
-                                        gpoSectionValues[strLastSectionName].Values.Add(new GPOSectionValue(value_pair[0], Str_DIVIDE_VALUE, value_pair[1]));
+                                        gpoSectionValues[strLastSectionName].Values.Add(new GPOSectionValue(value_pair[0], Str_DIVIDE_VALUE, value_pair[1].TrimStart(Str_DIVIDE_VALUE.ToCharArray()).Trim()));
                                         // strValue_list gets one entry per line read, so a name
                                         // appearing in several sections or twice in one section is
                                         // listed more than once.
