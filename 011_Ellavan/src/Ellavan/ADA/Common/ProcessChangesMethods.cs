@@ -143,7 +143,7 @@ namespace Ellavan.ADA.Common
                 {
                     when = ADSnapshot.ParseDateTime(chDetails.WhenChanged);
                     if(!string.IsNullOrEmpty(chDetails.WhenChanged))
-                        if (chDetails.when == DateTime.MinValue || elem.when > when)
+                        if (chDetails.when == DateTime.MinValue || chDetails.when > when)
                             chDetails.when = when;
                     // When nobody is recorded for a listed property, the "_name" key is added so
                     // the who-table is not left empty.
