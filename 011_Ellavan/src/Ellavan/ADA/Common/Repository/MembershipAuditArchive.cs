@@ -37,7 +37,7 @@ namespace Ellavan.ADA.Common.Repository
             List<MembershipDatabase> result = new List<MembershipDatabase>();
             if (Directory.Exists(archiveDirectory))
             {
-                foreach (string fn in Directory.GetFiles(archiveDirectory, "MembershipCache*"))
+                foreach (string fn in Directory.GetFiles(archiveDirectory, "*-" + Path.GetFileName(databaseName)))
                 {
                     result.Add(new MembershipDatabase(fn, fn.ParseSnapshotDateTime()));
                 }
@@ -60,8 +60,8 @@ namespace Ellavan.ADA.Common.Repository
 
         /// <summary>
         /// Does nothing when the current database file does not exist. The copy is named with the
-        /// timestamp prefixed to the current file name, so the "MembershipCache*" pattern only
-        /// matches if the current name starts with it.
+        /// timestamp prefixed to the current file name, which is the pattern the archive listing
+        /// searches for.
         /// </summary>
         public void ArchiveCurrentMembershipDatabase(DateTime timestamp)
         {
