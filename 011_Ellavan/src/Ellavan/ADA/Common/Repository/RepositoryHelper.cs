@@ -137,9 +137,9 @@ namespace Ellavan.ADA.Common.Repository
         {
             var configProvider = new CommonContainerConfigurationProvider(containerId, auditSystenGuid);
             var settings = configProvider.GetConfiguration();
-            // The stored path is used as is, with no environment variable expansion, unlike the
+            // Environment variables in the stored path are expanded, like the
             // other builders in this class.
-            string sta = settings.CommonSettings.AuditArchive.ShortTermArchivePath;
+            string sta = ConstructLegacyPath(settings.CommonSettings.AuditArchive.ShortTermArchivePath);
             string statusDirectoryPath = Path.Combine(sta, UntranslatableRes.STStatusFolder);
             return statusDirectoryPath;
         }
