@@ -36,9 +36,13 @@ namespace Ellavan.ADA.Common.Security {
                 return sddl;
             }
             StringBuilder resultSddl = new StringBuilder();
+            int last = 0;
+            for (; match.Success; match = match.NextMatch())
+            {
+            resultSddl.Append(sddl, last, match.Index - last);
+            last = match.Index + match.Length;
             int index = -1;
-            // Match returns only the first matching ACE, so each group has one capture and the
-            // loop runs once.
+            // Each match is one ACE, so each group has one capture and the loop runs once.
             foreach (Capture capture in match.Groups[1].Captures)
             {
                 index++;
@@ -46,8 +50,8 @@ namespace Ellavan.ADA.Common.Security {
                 string aceType = match.Groups[2].Captures[index].Value;
                 string sid = string.Empty;
 
-                // Only these field values produce output; any other value makes the result an
-                // empty string.
+                // Only these field values are rewritten; any other value keeps the ACE as it
+                // is.
                 switch (relativeAceType.ToUpperInvariant())
                 {
                     case "CA":
@@ -57,7 +61,7 @@ namespace Ellavan.ADA.Common.Security {
                             {
                                 aceType = sid;
                             }
-                            resultSddl.AppendFormat("({0}{1})", relativeAceType, aceType);
+                            resultSddl.Append(sddl, match.Index, match.Groups[2].Index - match.Index).Append(aceType).Append(')');
                         }
                         break;
                     case "OA":
@@ -67,11 +71,16 @@ namespace Ellavan.ADA.Common.Security {
                             {
                                 aceType = sid;
                             }
-                            resultSddl.AppendFormat("({0}{1})", relativeAceType, aceType);
+                            resultSddl.Append(sddl, match.Index, match.Groups[2].Index - match.Index).Append(aceType).Append(')');
                         }
+                        break;
+                    default:
+                        resultSddl.Append(match.Value);
                         break;
                 }
             }
+            }
+            resultSddl.Append(sddl, last, sddl.Length - last);
             return resultSddl.ToString();
         }
 
@@ -112,8 +121,8 @@ namespace Ellavan.ADA.Common.Security {
             {
                 index++;
                 string tmpAceType = capture.Value;
-                string rightsType = match.Groups[3].Captures[index].Value;
-                string aceTypeMid = match.Groups[5].Captures[index].Value;
+                string rightsType = match.Groups[3].Value;
+                string aceTypeMid = match.Groups[4].Captures[index].Value;
                 if (aceTypeMid.Length > 2)
                 {
                     // A full SID is kept as captured together with its GUID.
