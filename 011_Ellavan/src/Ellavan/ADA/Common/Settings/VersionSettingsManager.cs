@@ -46,8 +46,8 @@ namespace Ellavan.ADA.Common.Settings
                 var value = publicField.GetValue(settings);
 
                 // The history is keyed on the file name without its extension, so "Main.xml" and
-                // "Main.config" share entries. A null field value throws here.
-                if (!versionSettingsHistory.TryFindEqualsValue(Path.GetFileNameWithoutExtension(xmlFileName), publicField.Name, value.ToString()))
+                // "Main.config" share entries. A null field value is always copied.
+                if (value == null || !versionSettingsHistory.TryFindEqualsValue(Path.GetFileNameWithoutExtension(xmlFileName), publicField.Name, value.ToString()))
                 {
                     publicField.SetValue(newSettings, value);
                 }
@@ -60,9 +60,9 @@ namespace Ellavan.ADA.Common.Settings
             {
                 var value = publicProperty.GetValue(settings, null);
 
-                // A property that returns null throws at value.ToString(). A property without a
+                // A property that returns null is always copied. A property without a
                 // setter throws at SetValue.
-                if (!versionSettingsHistory.TryFindEqualsValue(Path.GetFileNameWithoutExtension(xmlFileName), publicProperty.Name, value.ToString()))
+                if (value == null || !versionSettingsHistory.TryFindEqualsValue(Path.GetFileNameWithoutExtension(xmlFileName), publicProperty.Name, value.ToString()))
                 {
                     publicProperty.SetValue(newSettings, value, null);
                 }
