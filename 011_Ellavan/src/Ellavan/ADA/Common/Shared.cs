@@ -58,8 +58,7 @@ namespace Ellavan.ADA.Common
                     { "&copy;", "&copy;" }
                 }; 
 
-                // Each key is searched as "<" + key. For example, the key "<P>" is searched as
-                // "<<P>".
+                // Each key is searched as is. For example, the key "<P>" is searched as "<P>".
                 foreach(DictionaryEntry de in tags)
                 {
                     string tag = de.Key.ToString(), 
@@ -68,7 +67,7 @@ namespace Ellavan.ADA.Common
                     bool removeNext = true;
                     do
                     {
-                        int pos = text.IndexOf("<" + tag);
+                        int pos = text.IndexOf(tag);
                         if (pos == -1)
                             break;
 
@@ -86,7 +85,7 @@ namespace Ellavan.ADA.Common
                         // An empty value, as for "</P>", skips removal of the closing tag.
                         if (!String.IsNullOrEmpty(tag2))
                         {
-                            pos = text.IndexOf("</" + tag + ">");
+                            pos = text.IndexOf("</" + tag.Substring(1));
                             if (pos == -1)
                                 break;
 
