@@ -301,6 +301,7 @@ namespace Ellavan.ADA.Common.Snapshot
         /// </summary>
         private static void OnConvertPersistentToOldMultivaluedIncremental(ADChangeDetails change, string persistentValue)
         {
+            persistentValue = persistentValue ?? string.Empty;
             var builder = new StringBuilder();
 
             foreach (var val in change.strNewVal.Split(new []{';'}, StringSplitOptions.RemoveEmptyEntries))
