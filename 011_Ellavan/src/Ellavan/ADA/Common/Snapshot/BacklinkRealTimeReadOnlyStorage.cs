@@ -85,12 +85,12 @@ namespace Ellavan.ADA.Common.Snapshot
 
         /// <summary>
         /// The alert storage is checked first; snapshot storage is consulted only when alerts lack
-        /// the id, and is not null-checked here.
+        /// the id, and only when it is not null.
         /// </summary>
         public bool Contains(T id)
         {
             if (!_alertDumpStorage.Contains(id))
-                return this._snapshotStorage.Contains(id);
+                return this._snapshotStorage != null && this._snapshotStorage.Contains(id);
 
             return true;
         }
