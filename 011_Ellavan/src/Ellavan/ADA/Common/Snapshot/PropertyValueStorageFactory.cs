@@ -76,7 +76,7 @@ namespace Ellavan.ADA.Common.Snapshot
         {
             string alertDumpFileName = null;
 
-            // With no dump file the name stays null and OpenTempFile receives null.
+            // With no dump file an empty temporary file is opened instead.
             if (File.Exists(StringFunctions.MakeAlertDumpFileName(repository.RealTimeDirectory)))
             {
                 // The dump is copied under the per-domain global mutex, and all later reads use
@@ -92,6 +92,11 @@ namespace Ellavan.ADA.Common.Snapshot
                         },
                     @"Global\" + RealTimeMutexPrefix + @"_" + domain,
                     false);
+            }
+
+            if (alertDumpFileName == null)
+            {
+                alertDumpFileName = FileHelper.CreateTempFileName(repository.RealTimeDirectory);
             }
 
             // The copy is opened with DeleteOnClose, so the temporary file disappears once this
@@ -137,9 +142,14 @@ namespace Ellavan.ADA.Common.Snapshot
             var organizationalUnitChildrenSnapshotBuilder = new SnapshotMapStorage();
             var managerUsersSnapshotBuilder = new GuidContentsStorage();
 
-            // If no snapshot exists for this time this returns null, and the loop below then
-            // fails.
+            // If no snapshot exists for this time this returns null, and then null is returned
+            // after the dump reader is closed.
             PositionableStreamReader snapshotReader = OpenSnapshotFile(timeOfSnapshot, repository, domain);
+            if (snapshotReader == null)
+            {
+                alertSnapshotReader.Dispose();
+                return null;
+            }
 
             while (!snapshotReader.EndOfStream)
             {
