@@ -258,7 +258,11 @@ namespace Ellavan.ADA.Common.Snapshot
 					FileHelper.CopyFileSafe(StringFunctions.MakeAlertDumpFileName(repository.RealTimeDirectory), tmpAlerts);
 				}, "Reading timestamp from " + PropertyValueStorageFactory.RealTimeMutexPrefix + " file associated with domain " + domain, false);
 			}
-			// When no change file exists, tmpAlerts is still null when it is opened here.
+			// When no change file exists, an empty temporary file is opened instead.
+			if (tmpAlerts == null)
+			{
+				tmpAlerts = FileHelper.CreateTempFileName(repository.RealTimeDirectory);
+			}
 			PositionableStreamReader positionableStreamReader = PropertyValueStorageFactory.OpenTempFile(tmpAlerts, Encoding.UTF8);
 			SnapshotMapBuilder3 idMapBuilder = new SnapshotMapBuilder3();
 			PropertiesMapBuilder pathMapBuilder = new PropertiesMapBuilder();
@@ -306,8 +310,8 @@ namespace Ellavan.ADA.Common.Snapshot
 				throw new Exception(string.Format("Repeated attempt to put in updated object Id {0}", objectGuid));
 			}
 			TrackedPropertiesContext objectPropertiesStorage = new TrackedPropertiesContext(new ObjectPropertiesContext(objectGuid));
-			this.alertDumpCache.Add(objectGuid, objectPropertiesStorage);
 			this.CalculateMemoryConsumptionAndBackupIfNecessary();
+			this.alertDumpCache.Add(objectGuid, objectPropertiesStorage);
 			return objectPropertiesStorage;
 		}
 
@@ -363,8 +367,8 @@ namespace Ellavan.ADA.Common.Snapshot
 			// Only the first composite is wrapped and cached. Changes are tracked against it and
 			// written out on the next backup.
 			TrackedPropertiesContext objectPropertiesStorage = new TrackedPropertiesContext(list.First<IObjectPropertiesContext>());
-			this.alertDumpCache.Add(objectGuid, objectPropertiesStorage);
 			this.CalculateMemoryConsumptionAndBackupIfNecessary();
+			this.alertDumpCache.Add(objectGuid, objectPropertiesStorage);
 			return new List<IObjectPropertiesContext>
 			{
 				objectPropertiesStorage
@@ -449,9 +453,9 @@ namespace Ellavan.ADA.Common.Snapshot
 
 		private void BackupCache()
 		{
-			// If nothing in the cache is changed, the cache is just dropped and no file is
-			// written.
-			if (!RealTimeStorage.HasNotCachedProperties(this.alertDumpCache))
+			// If nothing in the cache is changed and nothing is deleted, the cache is just dropped
+			// and no file is written.
+			if (!RealTimeStorage.HasNotCachedProperties(this.alertDumpCache) && this.deletedObjects.Count == 0)
 			{
 				this.alertDumpCache.Clear();
 				return;
