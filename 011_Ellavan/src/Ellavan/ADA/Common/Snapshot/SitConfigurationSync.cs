@@ -120,7 +120,7 @@ namespace Ellavan.ADA.Common.Snapshot
 
 			// The creator may return null; then the stored database entry is kept, or an empty one
 			// is added if none exists.
-			var dbSnapshotReader = _dbSnapshotReaderCreator(configuration);
+			var dbSnapshotReader = _dbSnapshotReaderCreator?.Invoke(configuration);
 			if (dbSnapshotReader != null)
 			{
 				try
