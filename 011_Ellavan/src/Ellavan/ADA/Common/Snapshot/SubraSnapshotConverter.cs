@@ -186,8 +186,8 @@ namespace Ellavan.ADA.Common.Snapshot
 
                         if (isValid & isValidSid)
                         {
-                            // Add throws on a duplicate primary group ID, which aborts the pass.
-                            _prisidCache.Add(primaryId, schema);
+                            // A later object with the same primary group ID replaces the earlier entry.
+                            _prisidCache[primaryId] = schema;
                         }
 
                         isValid = false;
