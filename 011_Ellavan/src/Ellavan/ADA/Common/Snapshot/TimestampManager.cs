@@ -57,13 +57,20 @@ namespace Ellavan.ADA.Common.Snapshot
             try
             {
                 // Entries from the second file are loaded first and take precedence; a duplicate
-                // GUID within it throws.
+                // GUID or an unreadable entry within it is skipped with a warning.
                 foreach (var entry in m_ts2FbCollection)
                 {
-                    ParseTsString(entry, out var guid, out var dt);
+                    try
+                    {
+                        ParseTsString(entry, out var guid, out var dt);
 
-                    if (guid == Guid.Empty) continue;
-                    m_timestamps.Add(guid, dt);
+                        if (guid == Guid.Empty) continue;
+                        m_timestamps.Add(guid, dt);
+                    }
+                    catch (Exception ex)
+                    {
+                        Trace.TraceWarning("$Error_parsing_timestamps$ {0}", ex);
+                    }
                 }
 
                 foreach (var entry in m_ts1FbCollection)
