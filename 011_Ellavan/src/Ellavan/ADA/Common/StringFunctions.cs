@@ -75,9 +75,9 @@ namespace Ellavan.ADA.Common
         try
         {
             string res = string.Empty;
-            // An alternation matches either a run of two or more capitals or one letter followed
-            // by lowercase letters. Digits and other characters are dropped at this stage.
-            foreach (Match m in Regex.Matches(s, @"(([A-Z]{2,})|([a-zA-Z][a-z]*))"))
+            // An alternation matches either a run of two or more capitals not followed by a lowercase
+            // letter or one letter followed by lowercase letters. Digits and other characters are dropped at this stage.
+            foreach (Match m in Regex.Matches(s, @"(([A-Z]{2,}(?![a-z]))|([a-zA-Z][a-z]*))"))
             {
                 // Matches longer than one letter become whole words. Single letters are glued onto
                 // the next match, so "ADUser" yields "AD User".
