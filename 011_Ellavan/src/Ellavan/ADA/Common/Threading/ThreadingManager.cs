@@ -25,9 +25,10 @@ namespace Ellavan.ADA.Common.Threading
         handles.Add(asyncResults[asyncResults.Count - 1].AsyncWaitHandle);
       }
 
-      // The WaitAll result is ignored, so after a timeout EndInvoke below still blocks until each
-      // call finishes. WaitAll also accepts at most 64 handles.
-      WaitHandle.WaitAll(handles.ToArray(), timeout);
+      // If not all calls finish within the timeout, a TimeoutException is thrown instead of
+      // waiting for them. WaitAll also accepts at most 64 handles.
+      if (!WaitHandle.WaitAll(handles.ToArray(), timeout))
+        throw new TimeoutException("Not all functions completed within the given timeout.");
 
       for(int i=0; i < funcs.Count(); i++)
       {         
