@@ -331,6 +331,8 @@ namespace Ellavan.ADA.Common
 
                 List<SearchResult> changesFromLostAndFound = new List <SearchResult> ();
 
+                this.deletedLostAndFoundObjects.Clear();
+
                 this.splitFromLostAndFound(deletedObjects, ref changesFromLostAndFound, ref this.deletedLostAndFoundObjects);
 
                 // m_Changes must be set before the Lost And Found pass, because
@@ -363,8 +365,8 @@ namespace Ellavan.ADA.Common
 
                 List<SearchResult> changesFromLostAndFound = new List<SearchResult> ( ) ;
 
-                // deletedLostAndFoundObjects is a field and is never cleared, so repeated calls on
-                // one instance add to it.
+                // deletedLostAndFoundObjects is a field, so it is cleared before each call fills it.
+                this.deletedLostAndFoundObjects.Clear();
                 this.splitFromLostAndFound(deletedObjects, ref changesFromLostAndFound, ref this.deletedLostAndFoundObjects);
 
                 m_Changes = this.GetChangesFromSRC(new SearchResultFormatter(this.GetObjectPath), changesFromLostAndFound);
