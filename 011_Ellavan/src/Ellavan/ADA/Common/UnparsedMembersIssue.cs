@@ -45,9 +45,9 @@ namespace Ellavan.ADA.Common
                                         Format(adce, adcd));
         }
 
-        private static string Format(ADChangeElem a, ADChangeDetails b)
+        private static object[] Format(ADChangeElem a, ADChangeDetails b)
         {
-            String result = string.Format("{0}|{1}|{2}|{3}|{4}|{5}", a.strObjectPath, b.strOldValOrigin, b.strOldVal_Full, b.strNewValOrigin, b.strOldVal, b.strNewVal);
+            object[] result = { a.strObjectPath, b.strOldValOrigin, b.strOldVal_Full, b.strNewValOrigin, b.strOldVal, b.strNewVal };
             return result;
         }
 
