@@ -33,7 +33,7 @@ namespace Ellavan.ADA.Common.Utils
                 if (EscapedCharacters.Contains(character))
                 {
                     result.Append('^');
-                    result.Append(String.Format("{0:x}", (int)character).Replace(' ', '0'));
+                    result.Append(String.Format("{0:x4}", (int)character).Replace(' ', '0'));
                 }
                 else
                 {
