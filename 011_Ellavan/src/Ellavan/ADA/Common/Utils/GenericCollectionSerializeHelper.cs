@@ -34,7 +34,11 @@ namespace Ellavan.ADA.Common.Utils
 
             string localName = typeof(T).Name;
 
+            reader.MoveToContent();
+            bool isEmptyCollection = reader.IsEmptyElement;
             reader.ReadStartElement(collectionName);
+            if (isEmptyCollection)
+                return result;
             while (reader.NodeType != XmlNodeType.EndElement &&
                    0 == string.Compare(reader.LocalName, localName, true))
             {
