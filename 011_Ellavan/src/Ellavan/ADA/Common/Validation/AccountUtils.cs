@@ -85,6 +85,7 @@ namespace Ellavan.ADA.Common.Validation
             catch (Exception ex)
             {
                 Trace.TraceError(ex.Message);
+                throw;
             }
         }
 
