@@ -82,8 +82,8 @@ namespace Ellavan.ADA.Common.Validation
 
                 if (result != null)
                 {
-                    if (result.Properties.Contains("userPrincipalName"))
-                        return (String)result.Properties["userPrincipalName"][0];
+                    if (result.Properties.Contains("sAMAccountName"))
+                        return (String)result.Properties["sAMAccountName"][0];
 
                     throw new ArgumentException(SearchFilterValue(userNameToResolve));
                 }
