@@ -3,7 +3,7 @@ using Ellavan.ADA.Common.Utils;
 using Ellavan.Common.Services.IO;
 
 /// <summary>
-/// Unescapes only lines that contain '#'; any other line is returned unchanged.
+/// Lines that contain '#' are returned unchanged; any other line is unescaped.
 /// </summary>
 internal sealed class EscapedLineReader : Ellavan.Common.Services.IO.PositionableStreamReader
 {
@@ -20,11 +20,11 @@ internal sealed class EscapedLineReader : Ellavan.Common.Services.IO.Positionabl
     }
 
     /// <summary>
-    /// True when the line has no '#', which makes ReadLine return it as read. A null line from the
-    /// end of the stream would throw here.
+    /// True when the line has no '#', which makes ReadLine unescape it. A null line from the end
+    /// of the stream is false, so ReadLine returns null.
     /// </summary>
     private static bool IsCommentString(string line)
     {
-        return !line.Contains(@"#");
+        return line != null && !line.Contains(@"#");
     }
 }
