@@ -98,6 +98,7 @@ internal sealed class GlobalCatalogResolver
 			{
 				Trace.TraceWarning(ResourceStrings.GetString(-1403119857), ex2);
 				// On failure, the configured list is returned unchecked, and it may be empty.
+				globalCatalogs = null;
 				return listedServers;
 			}
 		}
