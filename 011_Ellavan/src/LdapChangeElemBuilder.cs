@@ -56,9 +56,10 @@ internal sealed class LdapChangeElemBuilder : IChangeHandler
             Trace.TraceWarning(ResourceStrings.GetString(-1403031110), guid);
         adChElem.strObjectType = GetObjectClass(se);
         adChElem.ObjectSid = GetSid(se);
-        if (adChElem.strObjectType == GlobalRegistry.NetwConstGrp && null != se && se.Attributes.Contains(ADProp.PROP_GROUP_TYPE))
+        SearchResultEntry groupTypeSource = searchResultEntry.Attributes.Contains(ADProp.PROP_GROUP_TYPE) ? searchResultEntry : se;
+        if (adChElem.strObjectType == GlobalRegistry.NetwConstGrp && null != groupTypeSource && groupTypeSource.Attributes.Contains(ADProp.PROP_GROUP_TYPE))
         {
-            string type = se.Attributes[ADProp.PROP_GROUP_TYPE][0].ToString();
+            string type = groupTypeSource.Attributes[ADProp.PROP_GROUP_TYPE][0].ToString();
             adChElem.strObjectTypeInSchema = Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.nwGroupType.ProcessGroupType(type);
             adChElem.htRWObjProps.Add(ADProp.PROP_GROUP_TYPE, new ADProp(ADProp.PROP_GROUP_TYPE, type));
         }
