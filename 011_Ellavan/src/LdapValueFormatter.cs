@@ -55,9 +55,9 @@ internal sealed class LdapValueFormatter
             foreach (string data in results)
             {
                 string tempData = data;
-                // The "member" values are left unescaped; the name check here uses the full
-                // attribute name, so "member;range=..." does get escaped.
-                if (string.Compare(attribute.Name, "member", true) != 0)
+                // The "member" values are left unescaped; the name check here uses the bare
+                // attribute name, so "member;range=..." is left unescaped too.
+                if (string.Compare(attrName, "member", true) != 0)
                     tempData = CharacterEscaper.EscapeString(tempData);
                 modifiedResults.Add(tempData);
             }
