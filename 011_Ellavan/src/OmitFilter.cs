@@ -30,16 +30,13 @@ internal sealed class OmitFilter
 		foreach (ADChangeDetails details in change.arrDetails)
 		{
 			OmitFilter.AddDerivedProperties(change, details);
-			if (this.omitContainer != null)
+			// Properties listed as omitted for this object type are left out; with no
+			// container, all are copied.
+			if (this.omitContainer == null || !this.omitContainer.Contains(change.strObjectType, details.strPropName))
 			{
-				// Properties listed as omitted for this object type are left out; with no
-				// container, none are copied.
-				if (!this.omitContainer.Contains(change.strObjectType, details.strPropName))
-				{
-					ADProp property = new ADProp(details.strPropName, CharacterEscaper.UnescapeString(details.strNewVal));
-					// The indexer overwrites, so a repeated property name keeps its last value.
-					change.htRWObjProps[details.strPropName] = property;
-				}
+				ADProp property = new ADProp(details.strPropName, CharacterEscaper.UnescapeString(details.strNewVal));
+				// The indexer overwrites, so a repeated property name keeps its last value.
+				change.htRWObjProps[details.strPropName] = property;
 			}
 		}
 		change.arrDetails.Clear();
