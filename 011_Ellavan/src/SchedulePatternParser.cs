@@ -198,20 +198,21 @@ internal sealed partial class SchedulePatternParser
         string str = string.Empty;
         this.ConfigureBuilder(this.CombineKey(configuredNetworkName, daysOfWeekTAG), this.builder);
 
-        // The cache key pairs the combined schedule key with the raw pattern text, both
-        // lower-cased. Patterns that differ only in hex letter case share one entry.
-        if (!this.IsCached(this.CombineKey(configuredNetworkName, daysOfWeekTAG), hoursAndDaysOfWeek))
+        // The cache key pairs the combined schedule key with the raw pattern text and the result
+        // mode, both lower-cased. Patterns that differ only in hex letter case share one entry.
+        string cacheEntry = hoursAndDaysOfWeek + "|" + this.resultMode.ToString();
+        if (!this.IsCached(this.CombineKey(configuredNetworkName, daysOfWeekTAG), cacheEntry))
         {
             str = this.builder.ComputeOutput();
 
             // AddToCache may refuse the entry when the cache is full or the entry is a duplicate.
             // The computed string is still returned either way, so a full cache only costs
             // recomputation.
-            this.AddToCache(this.CombineKey(configuredNetworkName, daysOfWeekTAG), hoursAndDaysOfWeek, str);
+            this.AddToCache(this.CombineKey(configuredNetworkName, daysOfWeekTAG), cacheEntry, str);
             return str;
         }
 
-        return this.GetFromCache(this.CombineKey(configuredNetworkName, daysOfWeekTAG), hoursAndDaysOfWeek);
+        return this.GetFromCache(this.CombineKey(configuredNetworkName, daysOfWeekTAG), cacheEntry);
     }
 
     /// <summary>
@@ -1829,12 +1830,23 @@ internal sealed partial class SchedulePatternParser
                     {
                         if (pila2.Peek() != a[i])
                         {
-                            // The last character closes its range with strArray[0], the first hour
+                            // When the last character starts a new run, the previous run closes at
+                            // its label, and that last run closes with strArray[0], the first hour
                             // label, so the final run of a day ends at the day's wrap point
                             // instead of at a 25th label.
                             if (i == a.Length - 1)
                             {
-                                vDay = vDay + ResourceStrings.GetString(-1403041857) + strArray[0];
+                                string lastRun = strArray[i] + ResourceStrings.GetString(-1403041857) + strArray[0];
+                                if (a[i] == '0')
+                                {
+                                    str = string.IsNullOrEmpty(str) ? lastRun : str + ResourceStrings.GetString(-1403026281) + lastRun;
+                                }
+                                else
+                                {
+                                    str2 = string.IsNullOrEmpty(str2) ? lastRun : str2 + ResourceStrings.GetString(-1403026281) + lastRun;
+                                }
+
+                                vDay = vDay + ResourceStrings.GetString(-1403041857) + strArray[i];
 
                                 if (a[i] == '0')
                                 {
@@ -2037,7 +2049,7 @@ internal sealed partial class SchedulePatternParser
                         {
                             if (i == a.Length - 1)
                             {
-                                vDay = vDay + ResourceStrings.GetString(-1403041857) + strArray[0];
+                                vDay = vDay + ResourceStrings.GetString(-1403041857) + strArray[i];
                                 // A closed run is filed under a[i - 1], the character that just
                                 // ended. Characters with no map entry are dropped silently. The i
                                 // - 1 index is safe only because a run is never closed at i == 0,
@@ -2054,6 +2066,15 @@ internal sealed partial class SchedulePatternParser
                                         string str6 = a[i - 1].ToString().ToUpper();
                                         dictionary[str6] = dictionary[str6] + ResourceStrings.GetString(-1403026281) + vDay;
                                     }
+                                }
+
+                                // The last hour starts a run of its own, which closes with
+                                // strArray[0] and is filed under a[i].
+                                string lastRun = strArray[i] + ResourceStrings.GetString(-1403041857) + strArray[0];
+                                if (dictionary.ContainsKey(a[i].ToString().ToUpper()))
+                                {
+                                    string str6 = a[i].ToString().ToUpper();
+                                    dictionary[str6] = string.IsNullOrEmpty(dictionary[str6]) ? lastRun : dictionary[str6] + ResourceStrings.GetString(-1403026281) + lastRun;
                                 }
                             }
                             else
@@ -2192,7 +2213,17 @@ internal sealed partial class SchedulePatternParser
                         {
                             if (i == a.Length - 1)
                             {
-                                vDay = vDay + ResourceStrings.GetString(-1403041857) + strArray[0];
+                                string lastRun = strArray[i] + ResourceStrings.GetString(-1403041857) + strArray[0];
+                                if (a[i] == '0')
+                                {
+                                    str = string.IsNullOrEmpty(str) ? lastRun : str + ResourceStrings.GetString(-1403026281) + lastRun;
+                                }
+                                else
+                                {
+                                    str2 = string.IsNullOrEmpty(str2) ? lastRun : str2 + ResourceStrings.GetString(-1403026281) + lastRun;
+                                }
+
+                                vDay = vDay + ResourceStrings.GetString(-1403041857) + strArray[i];
 
                                 if (a[i] == '0')
                                 {
