@@ -63,8 +63,8 @@ internal sealed class SidRowStore : IObjectPropertiesStorageMap<SecurityIdentifi
     IEnumerator IEnumerable.GetEnumerator() => (GetEnumerator());
 
     /// <summary>
-    /// Duplicate keys are silently ignored in the first two buckets, but a duplicate RID in the
-    /// same domain makes Dictionary.Add throw.
+    /// Duplicate keys are silently ignored in all three buckets, including a duplicate RID in the
+    /// same domain.
     /// </summary>
     internal void AddRow(SecurityIdentifier sid, MapRow row)
     {
@@ -91,7 +91,12 @@ internal sealed class SidRowStore : IObjectPropertiesStorageMap<SecurityIdentifi
                 _cacheOfAccountSids.Add(domainSid, new Dictionary<Int64, MapRow>());
             }
 
-            _cacheOfAccountSids[domainSid].Add(SidExtensions.GetRid(sid), row);
+            var rid = SidExtensions.GetRid(sid);
+
+            if (!_cacheOfAccountSids[domainSid].ContainsKey(rid))
+            {
+                _cacheOfAccountSids[domainSid].Add(rid, row);
+            }
         }
     }
 
