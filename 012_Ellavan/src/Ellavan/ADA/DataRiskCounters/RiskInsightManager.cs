@@ -18,6 +18,8 @@ namespace Ellavan.ADA.DataRiskCounters
         private static readonly Guid _productId = new Guid("84aa429d-2300-4e1e-aef9-ec05bc024611");
         private static readonly Guid _riskAssesmentProductId = new Guid("5e67b2c6-fbce-4b41-9d2e-18ad14afa821");
         private CounterSettings _sessionSettings;
+        private readonly object _timerLock = new object();
+        private bool _stopRequested;
 
         public void Start()
         {
@@ -29,6 +31,10 @@ namespace Ellavan.ADA.DataRiskCounters
                 // later.
                 var sessionSettings = LoadSessionSettings();
                 _sessionSettings = sessionSettings;
+                lock (_timerLock)
+                {
+                    _stopRequested = false;
+                }
                 // The timer is created even when collection is disabled, so Stop and Dispose still
                 // have a timer to act on.
                 _timer = new Timer(sessionSettings.GetInterval());
@@ -47,7 +53,11 @@ namespace Ellavan.ADA.DataRiskCounters
 
         public void Stop()
         {
-            _timer?.Stop();
+            lock (_timerLock)
+            {
+                _stopRequested = true;
+                _timer?.Stop();
+            }
         }
 
         /// <summary>
@@ -87,8 +97,8 @@ namespace Ellavan.ADA.DataRiskCounters
             try
             {
                 // Stopping first keeps a slow run from overlapping the next tick; the finally
-                // block restarts the timer even after a failure, so the interval counts from the
-                // end of each run.
+                // block restarts the timer even after a failure, unless Stop was called, so the
+                // interval counts from the end of each run.
                 _timer.Stop();
                 PerformCollection();
             }
@@ -98,7 +108,13 @@ namespace Ellavan.ADA.DataRiskCounters
             }
             finally
             {
-                _timer.Start();
+                lock (_timerLock)
+                {
+                    if (!_stopRequested)
+                    {
+                        _timer.Start();
+                    }
+                }
             }
         }
 
