@@ -28,8 +28,8 @@ namespace Ellavan.CommonAPI.Common
         /// </summary>
         public static DateTime Parse(string dateTime, IsoFormatType type = IsoFormatType.StandartFormat)
         {
-            // A null provider makes the parse follow the current culture.
-            if (DateTime.TryParseExact(dateTime, GetFormatString(type), null, DateTimeStyles.None, out var result))
+            // The invariant culture makes the parse match the text written by ToString.
+            if (DateTime.TryParseExact(dateTime, GetFormatString(type), CultureInfo.InvariantCulture, DateTimeStyles.None, out var result))
             {
                 System.DateTime dateTime1 = result;
                 return dateTime1;
