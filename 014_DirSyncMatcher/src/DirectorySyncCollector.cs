@@ -43,22 +43,24 @@ internal sealed class DirectorySyncCollector
 		}
 
 		// The resource suffix is appended to the controller name before the identifier is built.
-		LdapConnection connection = AdConnectionFactoryCreator.Instance.DirectoryServiceProtocolConnectionFactory.GetLdapConnection(
+		using (LdapConnection connection = AdConnectionFactoryCreator.Instance.DirectoryServiceProtocolConnectionFactory.GetLdapConnection(
 			new LdapDirectoryIdentifier(dcName + StringResources.GetString(-1000462415)),
-			AuthType.Negotiate);
-		connection.Bind();
-		Trace.TraceInformation(StringResources.GetString(-1000462450), dcName);
-
-		ActiveDirectorySchema schema = DirectorySchema.GetSchema(connection, GetSchemaCachePath(_commonSettings.ScopeSettings.Name));
-
-		CollectPartition(connection, schema, Path.Combine(repository.RealTimeDirectory, FileFunctions.DomainPartitionCookie), LdapSearchRoots.Domain, onChanges, timeout, _searchParameter);
-		if (_collectSettings.CollectConfiguration)
+			AuthType.Negotiate))
 		{
-			CollectPartition(connection, schema, Path.Combine(repository.RealTimeDirectory, FileFunctions.ConfigurationPartitionCookie), LdapSearchRoots.Configuration, onChanges, timeout, _searchParameter);
-		}
-		if (_collectSettings.CollectSchema)
-		{
-			CollectPartition(connection, schema, Path.Combine(repository.RealTimeDirectory, FileFunctions.SchemaPartitionCookie), LdapSearchRoots.Schema, onChanges, timeout, _searchParameter);
+			connection.Bind();
+			Trace.TraceInformation(StringResources.GetString(-1000462450), dcName);
+
+			ActiveDirectorySchema schema = DirectorySchema.GetSchema(connection, GetSchemaCachePath(_commonSettings.ScopeSettings.Name));
+
+			CollectPartition(connection, schema, Path.Combine(repository.RealTimeDirectory, FileFunctions.DomainPartitionCookie), LdapSearchRoots.Domain, onChanges, timeout, _searchParameter);
+			if (_collectSettings.CollectConfiguration)
+			{
+				CollectPartition(connection, schema, Path.Combine(repository.RealTimeDirectory, FileFunctions.ConfigurationPartitionCookie), LdapSearchRoots.Configuration, onChanges, timeout, _searchParameter);
+			}
+			if (_collectSettings.CollectSchema)
+			{
+				CollectPartition(connection, schema, Path.Combine(repository.RealTimeDirectory, FileFunctions.SchemaPartitionCookie), LdapSearchRoots.Schema, onChanges, timeout, _searchParameter);
+			}
 		}
 	}
 
