@@ -67,14 +67,16 @@ internal sealed class AuditChangeCollector
 
   public static bool MarkSyntheticChanges(IList<ADChangeElem> changes)
   {
+    bool marked = false;
     foreach (ADChangeElem change in changes)
     {
       if (!IsRelevantChange(change))
         continue;
       ADChangeElem change1 = change;
-      change1.ctChangeType = ChangeType.Modify;
+      change1.Synthetic = true;
+      marked = true;
     }
-    return false;
+    return marked;
   }
 
   public static ChangeType GetChangeType(ADChangeElem change)
