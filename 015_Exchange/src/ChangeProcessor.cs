@@ -179,10 +179,9 @@ internal sealed class ChangeProcessor : IChangesProcessor
 
                 if (propName != null)
                 {
-                    // Keeps the lowercased original type before it is replaced by the display
-                    // name; if strObjectType is null this throws, because objectType then held the
-                    // "Permissions" default.
-                    change.strObjectTypeInSchema = change.strObjectType.ToLower();
+                    // Keeps the lowercased type used for mapping before it is replaced by the
+                    // display name; a null strObjectType yields the "Permissions" default.
+                    change.strObjectTypeInSchema = objectType.ToLower();
                     change.strObjectType = propName;
                 }
             }
@@ -318,9 +317,8 @@ internal sealed class ChangeProcessor : IChangesProcessor
 
         if (arrayString.Length > 1)
         {
-            // Removes the last two characters, the trailing ';' and the final character of the
-            // last entry: "a/b;" becomes "a/".
-            arrayString = arrayString.Remove(arrayString.Length - 2);
+            // Removes the trailing ';': "a/b;" becomes "a/b".
+            arrayString = arrayString.Remove(arrayString.Length - 1);
         }
 
         return arrayString;
@@ -376,9 +374,8 @@ internal sealed class ChangeProcessor : IChangesProcessor
 
         if (arrayString.Length > 1)
         {
-            // As in ConvertDNArray, two characters are removed, so the last entry loses its final
-            // character.
-            arrayString = arrayString.Remove(arrayString.Length - 2);
+            // As in ConvertDNArray, the trailing ';' is removed.
+            arrayString = arrayString.Remove(arrayString.Length - 1);
         }
 
         return arrayString;
