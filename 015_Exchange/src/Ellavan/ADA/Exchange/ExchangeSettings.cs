@@ -376,12 +376,13 @@ namespace Ellavan.ADA.Exchange
 
             PropKeyConditions = null;
             string s_PropertyKeyInValue = null;
+            string sSourcePropKey = propKey;
             // найдем в хеше соответствующий ключ
             try
             {
                 foreach (DictionaryEntry de in hashSections)
                 {
-                    if (AD_Utils.IsInWildcards(propKey, de.Key.ToString()))
+                    if (AD_Utils.IsInWildcards(sSourcePropKey, de.Key.ToString()))
                     {
                         s_PropertyKeyInValue = de.Value.ToString();
                         propKey = de.Key.ToString();
