@@ -148,21 +148,22 @@ namespace Ellavan.ADA.Exchange.Workflow
             {
                 const string skippingMessage = "Exchange summary report helper skipping";
                 Trace.TraceInformation(skippingMessage);
-                // While initial collection is pending, no summary is built; returning here still
-                // reaches the wait below because it is outside this try block.
+                // While initial collection is pending, no summary is built; the wait below still
+                // runs because it is outside this try block.
                 if (NeedInitial)
                 {
                     const string skippingSummaryMessage = "Exchange summary report helper finished";
                     Trace.TraceInformation(skippingSummaryMessage);
-                    return;
                 }
+                else
+                {
+                    ExchangeWorkflowBuilder summaryHelper = new ExchangeWorkflowBuilder(CommonContainerConfiguration.AuditSystemSettings, CommonContainerConfiguration.CommonSettings);
+                    // The report is built from the per-item results of this run.
+                    summaryHelper.BuildWorkflow(results, EventLogger).Run();
 
-                ExchangeWorkflowBuilder summaryHelper = new ExchangeWorkflowBuilder(CommonContainerConfiguration.AuditSystemSettings, CommonContainerConfiguration.CommonSettings);
-                // The report is built from the per-item results of this run.
-                summaryHelper.BuildWorkflow(results, EventLogger).Run();
-
-                const string gotSummaryEventMessage = "Exchange summary report generated event entry written";
-                Trace.TraceInformation(gotSummaryEventMessage);
+                    const string gotSummaryEventMessage = "Exchange summary report generated event entry written";
+                    Trace.TraceInformation(gotSummaryEventMessage);
+                }
             }
             catch (Exception ex)
             {
