@@ -160,12 +160,27 @@ namespace Ellavan.ADA.ExchangeServer
             }
 
             computer = arrNameParts[0];
-            UInt32 baseDateContainer = Convert.ToUInt32(arrNameParts[1], 16);
-            timeWritten = DateTimeFunctions.DWORDToTime(baseDateContainer);
-            baseDateContainer = Convert.ToUInt32(arrNameParts[2], 16);
-            fromDate = DateTimeFunctions.DWORDToTime(baseDateContainer);
-            baseDateContainer = Convert.ToUInt32(arrNameParts[3], 16);
-            toDate = DateTimeFunctions.DWORDToTime(baseDateContainer);
+            try
+            {
+                UInt32 baseDateContainer = Convert.ToUInt32(arrNameParts[1], 16);
+                timeWritten = DateTimeFunctions.DWORDToTime(baseDateContainer);
+                baseDateContainer = Convert.ToUInt32(arrNameParts[2], 16);
+                fromDate = DateTimeFunctions.DWORDToTime(baseDateContainer);
+                baseDateContainer = Convert.ToUInt32(arrNameParts[3], 16);
+                toDate = DateTimeFunctions.DWORDToTime(baseDateContainer);
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
+            catch (OverflowException)
+            {
+                return false;
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
 
             return true;
         }
