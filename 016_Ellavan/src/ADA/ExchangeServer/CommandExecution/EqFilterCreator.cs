@@ -23,7 +23,7 @@ namespace Ellavan.ADA.ExchangeServer.CommandExecution
                 filter = null;
                 return false;
             }
-            var cap = _currentSId + _size;
+            var cap = _size > 0 ? _currentSId + _size : (uint)_paramValues.Count;
             List<string> filterValues  = new List<string>();
             for (uint i = _currentSId; i < cap && i < _paramValues.Count; ++i)
             {
