@@ -47,10 +47,18 @@ namespace Ellavan.ADA.ExchangeServer.CommandExecution
                     Thread.Sleep(1000);
                 }
 
-                if (_nestedCommandInputObjects.Count > 0)
+                PSObject psObject = null;
+                lock (_nestedCommandInputObjects)
                 {
-                    PSObject psObject = _nestedCommandInputObjects.First();
-                    _nestedCommandInputObjects.RemoveAt(0);
+                    if (_nestedCommandInputObjects.Count > 0)
+                    {
+                        psObject = _nestedCommandInputObjects.First();
+                        _nestedCommandInputObjects.RemoveAt(0);
+                    }
+                }
+
+                if (psObject != null)
+                {
                     command = _nestedCommandCreatorFunc(psObject, connection);
                 }
                 else
@@ -81,7 +89,10 @@ namespace Ellavan.ADA.ExchangeServer.CommandExecution
             {
                 if (callerId.Equals(_runningCommandIds[i]))
                 {
-                    _nestedCommandInputObjects.AddRange(psObjects);
+                    lock (_nestedCommandInputObjects)
+                    {
+                        _nestedCommandInputObjects.AddRange(psObjects);
+                    }
                     _runningCommandIds.RemoveAt(i);
                     break;
                 }
