@@ -125,9 +125,8 @@ namespace Ellavan.ADA.ExchangeServer.MailboxAuditLog
                 }
                 else if (psPropertyInfo.Name.Equals("MailboxOwnerMasterAccountSid", StringComparison.OrdinalIgnoreCase))
                 {
-                    // The owner SID from this property goes into LogonUserSid, not into
-                    // Mailbox.OwnerSid.
-                    logEvent.LogonUserSid = psPropertyInfo.Value.ToString();
+                    // The owner SID from this property goes into Mailbox.OwnerSid.
+                    logEvent.Mailbox.OwnerSid = psPropertyInfo.Value.ToString();
                 }
                 else if (psPropertyInfo.Name.Equals("MailboxGuid", StringComparison.OrdinalIgnoreCase))
                 {
