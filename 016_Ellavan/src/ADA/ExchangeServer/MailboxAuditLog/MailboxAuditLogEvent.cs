@@ -33,10 +33,10 @@ namespace Ellavan.ADA.ExchangeServer.MailboxAuditLog
             // that MailboxAuditLogOperationParser gives the Exchange operation of that name. They
             // are left out of XML, so the files keep the names above.
             [XmlIgnore] Copy = etCopy,
-            [XmlIgnore] MessageBind = etMessageCreate,
+            [XmlIgnore] MessageBind = etMessageOpen,
             [XmlIgnore] FolderAccessed = etFolderOpen,
             [XmlIgnore] HardDelete = etDelete,
-            [XmlIgnore] Create = etMessageOpen,
+            [XmlIgnore] Create = etMessageCreate,
             [XmlIgnore] Move = etMove,
             [XmlIgnore] SendAsDelegate = etSendAs,
             [XmlIgnore] SendAzureAdOnlyAsUser = etSendOnBehalf,

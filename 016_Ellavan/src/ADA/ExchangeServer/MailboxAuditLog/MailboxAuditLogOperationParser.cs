@@ -44,15 +44,15 @@ namespace Ellavan.ADA.ExchangeServer.MailboxAuditLog
 			{
 				return MailboxAuditLogEvent.EventType.etSendOnBehalf;
 			}
-			// Subject or body changes map to etMessageOpen, and MessageBind maps to
-			// etMessageCreate.
+			// Subject or body changes map to etMessageUpdate, and MessageBind maps to
+			// etMessageOpen.
 			if (operation.Equals("ModifySubjectOrBody", StringComparison.OrdinalIgnoreCase))
 			{
-				return MailboxAuditLogEvent.EventType.etMessageOpen;
+				return MailboxAuditLogEvent.EventType.etMessageUpdate;
 			}
 			if (operation.Equals("MessageBind", StringComparison.OrdinalIgnoreCase))
 			{
-				return MailboxAuditLogEvent.EventType.etMessageCreate;
+				return MailboxAuditLogEvent.EventType.etMessageOpen;
 			}
 			if (operation.Equals("MailboxLogin", StringComparison.OrdinalIgnoreCase))
 			{
