@@ -94,9 +94,19 @@ namespace Ellavan.ADA.ExchangeServer.MailboxAuditLog
                 TraceHelper.TraceVerbose("MailboxAuditLogRepositoryManager. GetFilesImpl. Collect list of data files in " + this.repositoryPath);
                 TraceHelper.TraceVerbose("MailboxAuditLogRepositoryManager. GetFilesImpl. Stat file - " + stat.ToString());
                 files.AddRange(Directory.GetFiles(this.repositoryPath, "*." + (stat ? MailboxAuditLogConsts.StatFileExt : MailboxAuditLogConsts.DataFileExt), SearchOption.TopDirectoryOnly));
-                // A single name that AuditLogEventFile.Parse rejects ends the whole scan; the
-                // catch below then returns the files parsed up to that point, unsorted.
-                files.ForEach(fileName => result.Add(AuditLogEventFile.Parse(fileName)));
+                // A name that AuditLogEventFile.Parse rejects is traced and skipped; the scan
+                // goes on with the remaining files.
+                files.ForEach(fileName =>
+                {
+                    try
+                    {
+                        result.Add(AuditLogEventFile.Parse(fileName));
+                    }
+                    catch (Exception ex)
+                    {
+                        Trace.TraceError("Failed to parse mailbox audit log file name " + fileName + ": " + ex.ToString());
+                    }
+                });
 
                 // Check if we found any files
                 if (files.Count == 0)
