@@ -28,7 +28,7 @@ namespace Ellavan.ADA.ExchangeServer
         private static HashSet<string> supportedMailboxTypesSet;
 
         /// <summary>
-        /// A missing or malformed ExchangeObjectId makes the Guid constructor throw, which fails
+        /// A malformed ExchangeObjectId makes the Guid constructor throw, which fails
         /// the whole mailbox; a malformed ExternalDirectoryObjectId does the same.
         /// </summary>
         internal static PSMailbox ToMailbox(PSObject PSObj)
@@ -42,7 +42,10 @@ namespace Ellavan.ADA.ExchangeServer
                 mbx.ExternalDirectoryObjectId = new Guid(textGuid);
             }
             string ExchangeGuid = PSObj.GetAttribute("ExchangeObjectId");
-            mbx.ExchangeObjectId = new Guid(ExchangeGuid);
+            if (!string.IsNullOrEmpty(ExchangeGuid))
+            {
+                mbx.ExchangeObjectId = new Guid(ExchangeGuid);
+            }
             mbx.Identity = PSObj.GetAttribute("Identity");
             mbx.DisplayName = PSObj.GetAttribute("DisplayName");
             mbx.PrimarySmtpAddress = PSObj.GetAttribute("PrimarySmtpAddress");
