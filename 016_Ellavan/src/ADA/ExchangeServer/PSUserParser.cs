@@ -20,7 +20,8 @@ namespace Ellavan.ADA.ExchangeServer
             user.ObjectCategory = pso.GetAttribute(ADWCommon.EXCHANGE_ATTR_OBJECT_CATEGORY);
             user.Id = pso.GetAttribute(ADWCommon.EXCHANGE_ATTR_ID);
             user.ExchangeObjectId = new Guid(pso.GetAttribute(ADWCommon.EXCHANGE_ATTR_EXCHANGE_OBJECT_ID));
-            user.ExternalDirectoryObjectId = new Guid(pso.GetAttribute(ADWCommon.EXCHANGE_ATTR_EXTERNAL_DIRECTORY_OBJECT_ID));
+            string externalDirectoryObjectId = pso.GetAttribute(ADWCommon.EXCHANGE_ATTR_EXTERNAL_DIRECTORY_OBJECT_ID);
+            user.ExternalDirectoryObjectId = string.IsNullOrEmpty(externalDirectoryObjectId) ? Guid.Empty : new Guid(externalDirectoryObjectId);
             user.OrganizationId = pso.GetAttribute(ADWCommon.EXCHANGE_ATTR_ORGANIZATION_ID);
             user.OriginatingServer = pso.GetAttribute(ADWCommon.EXCHANGE_ATTR_ORIGINATING_SERVER);
             user.RecipientType = pso.GetAttribute(ADWCommon.EXCHANGE_ATTR_RECIPIENT_TYPE);
