@@ -100,7 +100,7 @@ namespace Ellavan.ADA.ExchangeServer.PowershellDataConverter.AdminAuditLog
                     xmlSerializer.Serialize(textWriter, auditEvent);
 
                     string bufData = textWriter.ToString();
-                    if (bufData.StartsWith("<?Xml"))
+                    if (bufData.StartsWith("<?Xml", StringComparison.OrdinalIgnoreCase))
                     {
 
                         int nIndExt = bufData.IndexOf("?>");
