@@ -296,7 +296,7 @@ namespace Ellavan.ADA.ExchangeServer.PowershellDataConverter
             if (ind >= 0)
             {
                 byte[] bufData;
-                int indExt = DataExtractor.LookStringInByteArray( SidStr, data, ind);
+                int indExt = DataExtractor.LookStringInByteArray( SidStr, data, ind + 1);
 
                 if (indExt > ind)
                 {
@@ -310,7 +310,7 @@ namespace Ellavan.ADA.ExchangeServer.PowershellDataConverter
 
                     if (ind > indExt)
                     {
-                        indExt = DataExtractor.LookStringInByteArray(SidStr, data, ind);
+                        indExt = DataExtractor.LookStringInByteArray(SidStr, data, ind + 1);
 
                         if (indExt > ind)
                         {
