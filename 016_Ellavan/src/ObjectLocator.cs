@@ -35,7 +35,7 @@ internal class ObjectLocator : Ellavan.Common.Services.Serialization.Deserialize
             DeserializedMember pa = list.Members[0] as DeserializedMember;
             if (null != pa)
             {
-                if (pa.Name.EqualsOrdinalIgnoreCase("value"))
+                if (pa.Name.EqualsOrdinalIgnoreCase("key"))
                 {
                     DeserializedClass plist = pa.Value as DeserializedClass;
                     if (null != plist)
