@@ -166,6 +166,7 @@ namespace Ellavan.ADA.GroupPolicy.ChangeProviderEngine
 
 		private GPChanges getPolicyChanges(IList<IChange> changes, bool collectRealTimeChanges)
 		{
+			changes = changes ?? new List<IChange>();
 			var unsyncedChanges = new List<ADChangeElem>();
 			// Unsynced real-time changes are read only when requested; otherwise only the audited
 			// changes passed in are used.
