@@ -20,13 +20,13 @@ namespace Ellavan.ADA.GroupPolicy.ChangeProviderEngine
         }
 
         /// <summary>
-        /// StatusFlags maps to gPCFunctionalityVersion and GroupPolicyLink to gPCFileSysPath; the
+        /// StatusFlags maps to flags and GroupPolicyLink to gPCFileSysPath; the
         /// key names do not match the attribute names.
         /// </summary>
         public static readonly Dictionary<PropertyNameType, string> PropertyNames = new Dictionary<PropertyNameType, string>
                                                                                     {
                                                                                         { PropertyNameType.DisplayName, "displayName" },
-                                                                                        { PropertyNameType.StatusFlags, "gPCFunctionalityVersion" },
+                                                                                        { PropertyNameType.StatusFlags, "flags" },
                                                                                         { PropertyNameType.SecurityDescriptor, "nTSecurityDescriptor" },
                                                                                         { PropertyNameType.WmiFilter, "gPCWQLFilter" },
                                                                                         { PropertyNameType.VersionNumber, "versionNumber" },
