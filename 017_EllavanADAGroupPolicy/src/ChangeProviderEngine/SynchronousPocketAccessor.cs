@@ -88,7 +88,10 @@ namespace Ellavan.ADA.GroupPolicy.ChangeProviderEngine
                 if (this.isMutexAcquired)
                 {
                     // Only if pocket reader was read. Release means that dump file can be removed only when previous event batch has alredy been read.
-                    this.PocketReader.Release();
+                    if (this.pocketReader != null)
+                    {
+                        this.pocketReader.Release();
+                    }
                     // The writer is committed before the mutex is released, so no other process
                     // can see a half-written batch.
                     this.PocketWriter.Commit();
