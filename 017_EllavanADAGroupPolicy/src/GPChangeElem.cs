@@ -142,7 +142,7 @@ namespace Ellavan.ADA.GroupPolicy
 
                 if (maskType)
                 {
-                    whoMask += string.Format(mask, subject.ModificationTime.ToLocalTime());
+                    whoMask = string.Format(mask, subject.Initiator, subject.ModificationTime.ToLocalTime());
                 }
                 // Entries are separated by "; " here, whereas GetWhoChangedString uses ", ".
                 result += string.IsNullOrEmpty(result) ? whoMask : "; " + whoMask;
@@ -180,7 +180,7 @@ namespace Ellavan.ADA.GroupPolicy
 
                 if (maskType)
                 {
-                    whoMask += string.Format(mask, subject.ModificationTime.ToLocalTime());
+                    whoMask = string.Format(mask, subject.Initiator, subject.ModificationTime.ToLocalTime());
                 }
                 result += string.IsNullOrEmpty(result) ? whoMask : ", " + whoMask;
             }
