@@ -168,9 +168,7 @@ namespace Ellavan.ADA.GroupPolicy
       // caller must write the Container element around it.
       reader.ReadStartElement("Container");
 
-      reader.ReadStartElement("Name");
-      PolicyName = reader.ReadContentAsString();
-      reader.ReadEndElement(); //Name
+      PolicyName = reader.ReadElementString("Name"); //Name
 
       reader.ReadStartElement("Id");
       var id = reader.ReadContentAsString();
@@ -189,17 +187,11 @@ namespace Ellavan.ADA.GroupPolicy
       ObjectGuid = new Guid(reader.ReadContentAsString());
       reader.ReadEndElement(); //ObjectId
 
-      reader.ReadStartElement("ObjectName");
-      ObjectName = reader.ReadContentAsString();
-      reader.ReadEndElement(); //ObjectName
+      ObjectName = reader.ReadElementString("ObjectName"); //ObjectName
 
-      reader.ReadStartElement("ObjectPath");
-      ObjectPath = reader.ReadContentAsString();
-      reader.ReadEndElement(); //ObjectPath
+      ObjectPath = reader.ReadElementString("ObjectPath"); //ObjectPath
 
-      reader.ReadStartElement("ObjectType");
-      ObjectType = reader.ReadContentAsString();
-      reader.ReadEndElement(); //ObjectType
+      ObjectType = reader.ReadElementString("ObjectType"); //ObjectType
 
       // Replaces the whole property list; the deserialized list is read from the ArrayOfProperty
       // element that follows ObjectType.
