@@ -193,9 +193,15 @@ namespace Ellavan.ADA.GroupPolicy
 			{
 				collection = new List<string>();
 			}
+			reader.MoveToContent();
+			bool isEmptyList = reader.IsEmptyElement;
 			reader.ReadStartElement(collectionName);
+			if (isEmptyList)
+			{
+				return;
+			}
 			// Reads string elements until the closing list tag; an empty list element written by
-			// WriteXml still has a separate end tag.
+			// WriteXml is self-closing and has no separate end tag.
 			while (reader.NodeType != System.Xml.XmlNodeType.EndElement)
 			{
 				string value = (string)m_ValueSerializer.Deserialize(reader);
