@@ -82,7 +82,7 @@ namespace Ellavan.ADA.GroupPolicy
 
         /// <summary>
         /// Returns the first page that has a header span in its settings table, or null when none
-        /// does. Both callers then dereference the result without checking.
+        /// does. GetGroupPolicyStructure then dereferences the result without checking.
         /// </summary>
         HtmlNode GetSettingNode( string reportFile )
         {
@@ -101,10 +101,20 @@ namespace Ellavan.ADA.GroupPolicy
             List<GroupPolicyAttribute> retVal = new List<GroupPolicyAttribute>();
 
             HtmlNode node = GetSettingNode(reportFile);
+            if (node == null)
+            {
+                return retVal;
+            }
 
             // The first row is skipped, and each row after it must have at least two cells, which
             // become the key and the value.
-            foreach (HtmlNode attribute in node.SelectSingleNode("div/div/div/div/table").SelectNodes("tbody/tr[position()>1]"))
+            HtmlNodeCollection rows = node.SelectSingleNode("div/div/div/div/table").SelectNodes("tbody/tr[position()>1]");
+            if (rows == null)
+            {
+                return retVal;
+            }
+
+            foreach (HtmlNode attribute in rows)
             {
                 retVal.Add(ToSummaryAttribute(attribute));
             }
