@@ -105,7 +105,7 @@ namespace Ellavan.ADA.GroupPolicy
                 {
                     ps.Columns.AddRange(setting.Values);
                 }
-                if (!string.IsNullOrEmpty(preffix))
+                if (!string.IsNullOrEmpty(preffix) && ps.Columns.Count > 0)
                 {
                     ps.Columns[0] = string.Format("{0}@{1}", preffix, ps.Columns[0]);
                 }
