@@ -75,7 +75,7 @@ namespace Ellavan.ADA.GroupPolicy.ObjectParsing
 
             // Added only if at least one row contributed a value; a table with only nested or
             // empty rows adds nothing.
-            if (count != settings.Count)
+            if (count != settings.Count && !gpObjects.ContainsValue(gpObj))
                 gpObjects.Add(gpTable, gpObj);
 
         }
