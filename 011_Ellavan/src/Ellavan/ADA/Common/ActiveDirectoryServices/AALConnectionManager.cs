@@ -21,10 +21,9 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices
 		private List<string> _errors;
 
 		/// <summary>
-		/// Static and built from the forest name of the first instance only; later instances with
-		/// another forest reuse this filter.
+		/// Built from this instance's forest name.
 		/// </summary>
-		private static OmitExchangeServerListRecordFilter _omittedServerFilter;
+		private readonly OmitExchangeServerListRecordFilter _omittedServerFilter;
 
 		public AALConnectionManager(string forestName, string user, SecureString pwd, List<string> errors)
 		{
@@ -32,10 +31,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices
 			_pwd = pwd;
 			_errors = errors;
 			_forestName = forestName;
-			if (_omittedServerFilter == null)
-			{
-				_omittedServerFilter = new OmitExchangeServerListRecordFilter2010(forestName);
-			}
+			_omittedServerFilter = new OmitExchangeServerListRecordFilter2010(forestName);
 		}
 
 		public string GetAALValidPowerShellServer(IConnectionObjectValidator validator, IConnectionCreator connectionCreator, IRecordsManager recordsManager)
