@@ -69,6 +69,7 @@ namespace Ellavan.ADA.Common.Exchange2010
             PowerShellSession Session = null;
 
             System.Threading.Mutex mRunspaceResource = null;
+            bool bMutexOwned = false;
 
             StringBuilder sb = new StringBuilder();
             Session = null;
@@ -86,6 +87,7 @@ namespace Ellavan.ADA.Common.Exchange2010
                 // An abandoned mutex is ignored here, so a process that died while holding the
                 // lock does not block later scripts.
                 EcrPowerShell.WaitMutexEx(mRunspaceResource, true, strSyncPsMutexName);
+                bMutexOwned = true;
 
 
                 scriptPrint += ". 1";
@@ -170,7 +172,7 @@ namespace Ellavan.ADA.Common.Exchange2010
                     Monitor.Exit(Session.SessionRunspace);
                 }
 
-                if (mRunspaceResource != null)
+                if (mRunspaceResource != null && bMutexOwned)
                 {
                     mRunspaceResource.ReleaseMutex();
                 }
