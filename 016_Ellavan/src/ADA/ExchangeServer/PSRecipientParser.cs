@@ -23,10 +23,11 @@ namespace Ellavan.ADA.ExchangeServer
       data.PrimarySmtpAddress = pso.GetAttribute("PrimarySmtpAddress");
       data.Identity = pso.GetAttribute("Identity");
       data.Id = pso.GetAttribute("Id");
-      // new Guid throws on a null or malformed value, and these lines sit outside the try, so such
-      // a recipient fails the whole Parse call.
+      // new Guid throws on a null or malformed ExchangeObjectId, and this line sits outside the try,
+      // so such a recipient fails the whole Parse call. An empty ExternalDirectoryObjectId stays empty.
       data.ExchangeObjectId = new Guid(pso.GetAttribute("ExchangeObjectId"));
-      data.ExternalDirectoryObjectId = new Guid(pso.GetAttribute("ExternalDirectoryObjectId"));
+      string externalDirectoryObjectId = pso.GetAttribute("ExternalDirectoryObjectId");
+      data.ExternalDirectoryObjectId = string.IsNullOrEmpty(externalDirectoryObjectId) ? Guid.Empty : new Guid(externalDirectoryObjectId);
       data.RecipientType = pso.GetAttribute("RecipientType");
       data.RecipientTypeDetails = pso.GetAttribute("RecipientTypeDetails");
       // When there is no serialization data, Sid stays null and IsDirSynced stays false.
