@@ -242,8 +242,9 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 				if (NeedInitial)
 				{
 					System.Diagnostics.Trace.TraceInformation("Initial data collection is required, summary email report is skipped.");
-					return;
 				}
+				else
+				{
 				var result = ComponentsExecutionResultHelper.AggregateResults(results.Select(c => c.ExecutionResult).ToList());
 				EventLogger.UpdateStatus(SummaryContainerHelper.GetLoggerStatus(result.Status));
 				var handlersContextAdd = new List<string>();
@@ -286,6 +287,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
 					false, staPath);
 				handler.Process(auditDataProvider.CollectAuditData().Cast<IChange>());
 				System.Diagnostics.Trace.TraceInformation("Creating summary email report finished");
+				}
 			}
 			catch (Exception ex)
 			{
