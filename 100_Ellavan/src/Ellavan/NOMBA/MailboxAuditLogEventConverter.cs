@@ -122,12 +122,6 @@ namespace Ellavan.NOMBA
                 {
                     res.LogonUserDisplayName = p.Value.ToString();
                 }
-                else if (p.Name.Equals("MailboxOwnerMasterAccountSid", StringComparison.OrdinalIgnoreCase))
-                {
-                    // This name is also tested further down, but the first matching branch wins,
-                    // so Mailbox.OwnerSid is never filled from it.
-                    res.LogonUserSid = p.Value.ToString();
-                }
                 else if (p.Name.Equals("MailboxGuid", StringComparison.OrdinalIgnoreCase))
                 {
                     res.Mailbox.Id = new Guid(p.Value.ToString());
