@@ -30,9 +30,8 @@ namespace Ellavan.O365.AzureAd.StateInTime
             Trace.TraceInformation(Ln.Wrap("SIT synchronization information: Started"));
 
             StateInTimeContainerInfo containerSitConfig = null;
-            // A null service means the container is not an audit target; the creator must not be
-            // null, since it is invoked directly.
-            AuditDatabaseSnapshotService snapshotService = m_databaseSnapshotsServiceCreator(config);
+            // A null service, or no creator at all, means the container is not an audit target.
+            AuditDatabaseSnapshotService snapshotService = m_databaseSnapshotsServiceCreator?.Invoke(config);
             if (snapshotService != null)
                 try
                 {

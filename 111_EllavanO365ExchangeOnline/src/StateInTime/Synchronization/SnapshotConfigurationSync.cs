@@ -31,9 +31,8 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime.Synchronization
 			var target = configuration;
 			Trace.TraceInformation("SVS [STM3] Uploading snapshot sessions info to ConfigurationStore");
 			StateInTimeContainerInfo sitInfo = null;
-			// The factory may return null, and it is called even when no factory was passed, so a
-			// null creator throws here.
-			AuditDatabaseSnapshotService dbSnapshotReader = _dbSnapshotReaderCreator(target);
+			// The factory may return null; with no factory passed the reader is null as well.
+			AuditDatabaseSnapshotService dbSnapshotReader = _dbSnapshotReaderCreator?.Invoke(target);
 			if (dbSnapshotReader != null)
 			{
 				try
