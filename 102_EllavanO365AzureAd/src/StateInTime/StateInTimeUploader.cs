@@ -55,6 +55,7 @@ namespace Ellavan.O365.AzureAd.StateInTime
             var sessions =
                 new List<SessionInfo<Snapshot.SnapshotInformation>>()
                     ;
+            var upToDateSessions = new List<SessionInfo<Snapshot.SnapshotInformation>>();
             // DateTime.MinValue here means no zero session exists yet, which makes every scope
             // count as a first import.
             var zeroSnapshotDateTime = m_azureDatabaseManager.GetZeroSessionDateTime();
@@ -79,7 +80,7 @@ namespace Ellavan.O365.AzureAd.StateInTime
                     continue;
 
                 // Sticky across scopes: once one scope's snapshot is new enough, every later scope
-                // is uploaded too. Earlier scopes checked before that point are not added.
+                // is uploaded too, and earlier up-to-date scopes are added back.
                 isChanged |= IsChanged(snapshotInfo.TimeOfSnapshot, zeroSnapshotDateTime);
 
                 if ((zeroSnapshotDateTime == DateTime.MinValue) || isChanged)
@@ -87,6 +88,8 @@ namespace Ellavan.O365.AzureAd.StateInTime
                     System.Diagnostics.Trace.TraceInformation(
                         "StateInTime: Actual snapshot for scope({0}) is {1}.", scope.Name,
                         snapshotInfo.TimeOfSnapshot);
+                    sessions.AddRange(upToDateSessions);
+                    upToDateSessions.Clear();
                     sessions.Add(new SessionInfo<Snapshot.SnapshotInformation>(scope, snapshotInfo.TimeOfSnapshot,
                         snapshotInfo));
                     // The date of the last scope added becomes the date of the whole upload.
@@ -104,6 +107,11 @@ namespace Ellavan.O365.AzureAd.StateInTime
                             scope.Name, zeroSnapshotDateTime);
                         snapshotCreateDateTime = zeroSnapshotDateTime;
                         sessions.Add(new SessionInfo<Snapshot.SnapshotInformation>(scope, snapshotCreateDateTime,
+                            snapshotInfo));
+                    }
+                    else
+                    {
+                        upToDateSessions.Add(new SessionInfo<Snapshot.SnapshotInformation>(scope, snapshotInfo.TimeOfSnapshot,
                             snapshotInfo));
                     }
                 }

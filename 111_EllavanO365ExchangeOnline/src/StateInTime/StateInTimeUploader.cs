@@ -52,6 +52,7 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime
             DateTime timestamp = DateTime.MinValue;
 
             var newSessions = new List<SessionInfo<Snapshot>>();
+            var upToDateSessions = new List<SessionInfo<Snapshot>>();
 
             // DateTime.MinValue means no zero session is stored yet.
             var newSessionDateTime = _dbManager.GetZeroSessionDateTime();
@@ -83,6 +84,8 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime
                 if (newSessionDateTime == DateTime.MinValue || isZeroSessionRemoving)
                 {
                     Trace.TraceInformation("[Item: '{0}'] Snapshots Database collection timestamp has been adjusted to '{1}'", scopeSetting.Name, lastSnapshot.Session);
+                    newSessions.AddRange(upToDateSessions);
+                    upToDateSessions.Clear();
                     newSessions.Add(new SessionInfo<Snapshot>(scopeSetting, lastSnapshot.Session, lastSnapshot));
                     timestamp = lastSnapshot.Session;
                 }
@@ -91,6 +94,10 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime
                     Trace.TraceInformation("[Item: '{0}'] New item has been discovered for database {1}", scopeSetting.Name, newSessionDateTime);
                     timestamp = newSessionDateTime;
                     newSessions.Add(new SessionInfo<Snapshot>(scopeSetting, lastSnapshot.Session, lastSnapshot));
+                }
+                else
+                {
+                    upToDateSessions.Add(new SessionInfo<Snapshot>(scopeSetting, lastSnapshot.Session, lastSnapshot));
                 }
             }
 
