@@ -20,5 +20,17 @@ namespace Security.Tests
             list.RemoveAt(2);
             Assert.Equal(new[] { "item0", "item1", "item3", "item4", "item5", "item6" }, list.Cast<string>().ToArray());
         }
+
+        [Fact]
+        public void PaginatedList_AddReturnsTheIndexOfTheNewItem()
+        {
+            var list = new PaginatedList(2);
+            list.Add("item0");
+            list.Add("item1");
+
+            int index = list.Add("item2");
+
+            Assert.Equal("item2", list[index]);
+        }
     }
 }

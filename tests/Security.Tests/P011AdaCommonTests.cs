@@ -224,5 +224,57 @@ namespace Security.Tests
                 Assert.Empty(storage.GetSessions(new SessionQuery(noon) { UserName = "alice" }));
             }
         }
+
+        // An alert dump line keeps a value that it escapes (a colon) as it was.
+        [Fact]
+        public void AlertDumpLine_OfAValueWithAColon_ReadsBackAsItWas()
+        {
+            var context = new Ellavan.ADA.Common.Snapshot.ObjectPropertiesContext(new Guid(Item));
+            context.UpdatePropertyValue("description", "Site: Berlin");
+
+            string line = Ellavan.ADA.Common.Snapshot.AlertDumpStringConvertor.ConvertToAlertDumpString(context);
+
+            Assert.Equal("Site: Berlin", Ellavan.ADA.Common.Snapshot.AlertDumpStringConvertor.ParseProperties(line).Single(p => p.Key == "description").Value);
+        }
+
+        // The SID rewriting gives a descriptor's ACEs and parts back whole (read by the password-cannot-change property).
+        [Fact]
+        public void SddlParser_KeepsEveryAceAndPartOfAnOrdinaryDescriptor()
+        {
+            string sddl = "O:BAG:BAD:(A;;RP;;;AU)(OD;;CR;ab721a53-1e2f-11d0-9819-00aa0040529b;;WD)";
+            var parser = new Ellavan.ADA.Common.Security.SddlParser(
+                new Ellavan.ADA.Common.Security.RootDomainSidAliasResolver(new System.Security.Principal.SecurityIdentifier("S-1-5-21-1-2-3")));
+
+            Assert.Equal(sddl, parser.ReplaceSidStrings(sddl));
+        }
+
+        // An Exchange admin audit event on an object of the filtered domain passes the domain filter.
+        [Fact]
+        public void CmdletDomainFilter_KeepsAnEventOnAnObjectOfItsDomain()
+        {
+            var filter = new Ellavan.ADA.Common.Exchange2010.CmdletDomainFilter("corp.local");
+
+            Assert.True(filter.Predicate(new Ellavan.ADA.Common.Exchange2010.AALResult._Event { ObjectModified = "corp.local/Users/John Smith" }));
+            Assert.False(filter.Predicate(new Ellavan.ADA.Common.Exchange2010.AALResult._Event { ObjectModified = "other.local/Users/John Smith" }));
+        }
+
+        // A Registry.pol file that is opened and saved again keeps its bytes: a string value gets no second terminator.
+        [Fact]
+        public void PolFile_OpenedAndSavedAgain_KeepsItsStringValues()
+        {
+            string path = Path.Combine(dir, "Registry.pol");
+            var first = new Ellavan.ADA.Common.Audit.PolFileManager();
+            first.OpenPolFile(path, Ellavan.ADA.Common.Audit.PolType.Computer);
+            byte[] text = System.Text.Encoding.Unicode.GetBytes("abc");
+            first.Set(new Ellavan.ADA.Common.Audit.PolValue { m_Key = @"Software\Policies\Test", m_Value = "Name", m_KeyType = Ellavan.ADA.Common.Audit.KeyType.REG_SZ, m_DataSize = text.Length, m_Data = text }, Ellavan.ADA.Common.Audit.PolType.Computer);
+            first.SavePolFile(Ellavan.ADA.Common.Audit.PolType.Computer);
+            byte[] saved = File.ReadAllBytes(path);
+
+            var second = new Ellavan.ADA.Common.Audit.PolFileManager();
+            second.OpenPolFile(path, Ellavan.ADA.Common.Audit.PolType.Computer);
+            second.SavePolFile(Ellavan.ADA.Common.Audit.PolType.Computer);
+
+            Assert.Equal(saved, File.ReadAllBytes(path));
+        }
     }
 }

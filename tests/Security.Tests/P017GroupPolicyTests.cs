@@ -50,5 +50,21 @@ namespace Security.Tests
             Assert.True(GPChangeBuilder.IsGPOInWildcards("Test Policy", omit));
             Assert.False(GPChangeBuilder.IsGPOInWildcards("Default Domain Policy", omit));
         }
+
+        [Fact]
+        public void ParserNamesWithAnEmptyListReadBackAsWritten()
+        {
+            var names = GpParserNames.CreateDefault();
+            names.EmptyTableValues.Clear();
+            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(GpParserNames));
+            var text = new System.IO.StringWriter();
+            serializer.Serialize(text, names);
+
+            var back = (GpParserNames)serializer.Deserialize(new System.IO.StringReader(text.ToString()));
+
+            Assert.Equal(names.ObjectNames, back.ObjectNames);
+            Assert.Empty(back.EmptyTableValues);
+            Assert.Equal("gp_registry.xml", back.SpecialProps["RegistrySettings"]);
+        }
     }
 }

@@ -58,5 +58,21 @@ namespace Security.Tests
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void IsoDateTimeParser_ReadsItsOwnTextUnderAnyCurrentCulture()
+        {
+            var time = new DateTime(2024, 5, 6, 7, 8, 9, 10);
+            var saved = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("ar-SA");
+            try
+            {
+                Assert.Equal(time, IsoDateTimeParser.Parse(IsoDateTimeParser.ToString(time)));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = saved;
+            }
+        }
     }
 }

@@ -34,6 +34,8 @@ namespace Security.Tests
         [InlineData("SendAs", ActionType.Sent, "Message", @"bob@contoso.com\InboxBudget", "SendAsUser")]
         [InlineData("SendOnBehalf", ActionType.Sent, "Message", @"bob@contoso.com\InboxBudget", "SendOnBehalfSmtpAddress")]
         [InlineData("FolderBind", ActionType.Read, "Folder", @"bob@contoso.com\Inbox", null)]
+        [InlineData("MessageBind", ActionType.Read, "Message", @"bob@contoso.com\InboxBudget", null)]
+        [InlineData("ModifySubjectOrBody", ActionType.Modified, "Message", @"bob@contoso.com\InboxBudget", null)]
         [InlineData("UpdateFolderPermissions", ActionType.Modified, "Message", @"bob@contoso.com\InboxBudget", null)]
         [InlineData("SomethingNew", ActionType.Read, "Mailbox", @"bob@contoso.com\Inbox", null)]
         public void Operation_GivesTheChangesActionObjectAndSendDetail(string operation, ActionType action, string objectType, string path, string sendKey)
