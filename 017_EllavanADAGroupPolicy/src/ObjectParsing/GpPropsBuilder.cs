@@ -43,8 +43,11 @@ namespace Ellavan.ADA.GroupPolicy.ObjectParsing
                         
                         // Skips the after-row so it is not handled again as a plain row.
                         i += 1;
-                        pr = GetPropFromGpoSetting(settings[i], beforeAfter);
-                        dict.AddEditProp(pr);
+                        if (settings[i].Values.Count > 1)
+                        {
+                            pr = GetPropFromGpoSetting(settings[i], beforeAfter);
+                            dict.AddEditProp(pr);
+                        }
                     }
                     else
                     {
