@@ -60,11 +60,11 @@ namespace Ellavan.ADA.GroupPolicy.ObjectParsing
 
                 FillGPOStruct(root, gPOStructPreferences, name);
                 // Keeps only containers whose path contains the Preferences part name; the
-                // inverted call below keeps everything else, so the merge joins the two without
+                // non-inverted call below keeps everything else, so the merge joins the two without
                 // overlap.
-                gPOStructPreferences = FilterReportResult(gPOStructPreferences, GPOReportPart.Preferences, false);
+                gPOStructPreferences = FilterReportResult(gPOStructPreferences, GPOReportPart.Preferences, true);
 
-                dictStruct = FilterReportResult(dictStruct, GPOReportPart.Preferences, true);
+                dictStruct = FilterReportResult(dictStruct, GPOReportPart.Preferences, false);
                 dictStruct = MergeGpoStruct(gPOStructPreferences, dictStruct);
                 RemovePoliciesPrefixFromPath(dictStruct);
             }
