@@ -41,6 +41,7 @@ namespace Ellavan.ADA.GroupPolicy.Snapshot
             }
             
 
+            bool gpSnapshotStored = false;
             try
             {
                 // Without GPMC installed, collection is skipped and only a failure record is
@@ -61,6 +62,7 @@ namespace Ellavan.ADA.GroupPolicy.Snapshot
                     var snapshot = gpoSnapshotCollector.Collect();
                     StoreLatestGroupPolicySnapshot(TaskInfo.ContainerId, snapshot,
                         Singleton<SuperSettings>.Instance.SharedData.GroupPolicySnapshotInformation);
+                    gpSnapshotStored = true;
 
                     // Per-policy errors are read from the error log file only after the snapshot
                     // is stored, so a failing log read still leaves the latest record updated.
@@ -69,12 +71,15 @@ namespace Ellavan.ADA.GroupPolicy.Snapshot
             }
             catch (Exception ex)
             {
-                // On any exception the GP record is pointed at the AD snapshot information. The
-                // latest record always names a snapshot, and the exception is logged, not
-                // rethrown.
-                StoreLatestGroupPolicySnapshot(TaskInfo.ContainerId,
-                    Singleton<SuperSettings>.Instance.SharedData.ActiveDirectorySnapshotInformation,
-                    Singleton<SuperSettings>.Instance.SharedData.GroupPolicySnapshotInformation);
+                // On an exception before the GP snapshot is stored, the GP record is pointed at the
+                // AD snapshot information. The latest record always names a snapshot, and the
+                // exception is logged, not rethrown.
+                if (!gpSnapshotStored)
+                {
+                    StoreLatestGroupPolicySnapshot(TaskInfo.ContainerId,
+                        Singleton<SuperSettings>.Instance.SharedData.ActiveDirectorySnapshotInformation,
+                        Singleton<SuperSettings>.Instance.SharedData.GroupPolicySnapshotInformation);
+                }
                 Trace.TraceError("Error on collecting GPO Snapshot. Domain: " + TaskInfo.DomainName + " Message: " +
                                  ex.ToString());
 
