@@ -42,14 +42,14 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
             // as its initial run completes.
             if (mInitialCompletionManager.IsInitialCompeleted(mScopeItem))
             {
+                string suffix = reportNameSuffix;
                 if (collectFullGpSnapshot)
                 {
-                    // This changes the field, so each further Create call on the same instance
-                    // appends "FullUmt" again.
-                    reportNameSuffix += "FullUmt";
+                    // Appends "FullUmt" to a local copy, so the field stays the same across Create calls.
+                    suffix += "FullUmt";
                 }
                 creator = GpWorkflowComponentsFactory.GetDefaultWorkflowComponentCreator(
-                    mScopeItem, mCommonContainerConfiguration, mWaitTimeout, reportNameSuffix);
+                    mScopeItem, mCommonContainerConfiguration, mWaitTimeout, suffix);
             }
             else
             {
