@@ -187,14 +187,14 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
                     var fileInfo = new EllaVanEventFile(adevtPath);
                     EllaVanEventFile currentFilesStatus;
                     // Keeps one file per computer: the first one seen, replaced only by a file
-                    // with an earlier StartDT. With StartDT 10:00 then 09:00, the 09:00 file is
+                    // with a later StartDT. With StartDT 09:00 then 10:00, the 10:00 file is
                     // kept.
                     if (!newestAdevtFiles.TryGetValue(fileInfo.ComputerName, out currentFilesStatus))
                     {
                         newestAdevtFiles.Add(fileInfo.ComputerName, fileInfo);
                         continue;
                     }
-                    if (currentFilesStatus.StartDT <= fileInfo.StartDT)
+                    if (currentFilesStatus.StartDT >= fileInfo.StartDT)
                         continue;
                     newestAdevtFiles[currentFilesStatus.ComputerName] = fileInfo;
                 }
