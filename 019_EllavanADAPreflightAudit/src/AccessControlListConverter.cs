@@ -38,6 +38,20 @@ namespace Ellavan.ADA.PreflightAudit
             throw new ArgumentException("Naming context type '" + type + "' is unidentified");
         }
 
+        private static ActiveDirectorySecurityInheritance GetInheritanceType(KnownAce knownAce)
+        {
+            if (knownAce.InheritanceFlags == InheritanceFlags.None)
+            {
+                return ActiveDirectorySecurityInheritance.None;
+            }
+            bool inheritOnly = (knownAce.PropagationFlags & PropagationFlags.InheritOnly) != 0;
+            if ((knownAce.PropagationFlags & PropagationFlags.NoPropagateInherit) != 0)
+            {
+                return inheritOnly ? ActiveDirectorySecurityInheritance.Children : ActiveDirectorySecurityInheritance.SelfAndChildren;
+            }
+            return inheritOnly ? ActiveDirectorySecurityInheritance.Descendents : ActiveDirectorySecurityInheritance.All;
+        }
+
         /// <summary>
         /// Reads entries in the applied layout: the principal comes from the SID setting, and each
         /// access mask is encoded in a setting name that contains the access-mask part.
@@ -226,7 +240,7 @@ namespace Ellavan.ADA.PreflightAudit
                 }
                 else if (setting.Name.Equals(Constants.InheritanceTypePropertyName, StringComparison.OrdinalIgnoreCase))
                 {
-                    newSetting.Values.Add(knownAce != null ? ((int)knownAce.InheritanceFlags).ToString() : ADVANCED_POLICIES.INCLUDE_SACL_NOAPPLY);
+                    newSetting.Values.Add(knownAce != null ? ((int)GetInheritanceType(knownAce)).ToString() : ADVANCED_POLICIES.INCLUDE_SACL_NOAPPLY);
                 }
                 else
                 {
