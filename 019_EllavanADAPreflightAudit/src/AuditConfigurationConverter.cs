@@ -161,10 +161,11 @@ namespace Ellavan.ADA.PreflightAudit
                     if (matchingRule != null && matchingRule.Syntax == SchemaSyntax.Attribute)
                     {
                         // For attribute-syntax rules the applied value is written and the desired
-                        // one is not; a missing applied setting or empty Values would throw on the
-                        // next line.
+                        // one is not; a missing applied setting or empty Values leaves the
+                        // attribute unset.
                         appliedSetting = appliedConfig.Entries.First().Settings.FirstOrDefault(item => item.Name.Equals(desiredSetting.Name));
-                        configNode.SetAttribute(appliedSetting.Name, appliedSetting.Values.First());
+                        if (appliedSetting != null && appliedSetting.Values.Count > 0)
+                            configNode.SetAttribute(appliedSetting.Name, appliedSetting.Values.First());
                     }
                     else
                     {
