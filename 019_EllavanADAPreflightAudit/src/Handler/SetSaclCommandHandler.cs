@@ -72,9 +72,13 @@ namespace Ellavan.ADA.PreflightAudit.Handler
                                 for (i = sysAceMasksToSet.Count - 1; i >= 0; i--)
                                 {
                                     // A mask is merged only when none of its bits are already
-                                    // present; a mask that overlaps stays in the list and later
-                                    // gets a new entry.
-                                    if ((existingAce.AccessMask & sysAceMasksToSet[i]) == 0)
+                                    // present; a mask already fully present is dropped; a mask that
+                                    // partly overlaps stays in the list and later gets a new entry.
+                                    if ((existingAce.AccessMask & sysAceMasksToSet[i]) == sysAceMasksToSet[i])
+                                    {
+                                        sysAceMasksToSet.RemoveAt(i);
+                                    }
+                                    else if ((existingAce.AccessMask & sysAceMasksToSet[i]) == 0)
                                     {
                                         existingAce.AccessMask |= sysAceMasksToSet[i];
                                         sysAceMasksToSet.RemoveAt(i);
@@ -95,9 +99,9 @@ namespace Ellavan.ADA.PreflightAudit.Handler
                         }
 
                         // Audit flags shifted left by 6 give 0x40 for success and 0x80 for
-                        // failure; the inheritance value mod 2 plus 1 yields ObjectInherit or
-                        // ContainerInherit.
-                        CommonAce clearAce = new CommonAce((AceFlags)((int)sysAceTemplate.AuditFlags << 6 | (int)sysAceTemplate.InheritanceType % 2 + 1), AceQualifier.SystemAudit, totalMask, sid, false, new byte[0]);
+                        // failure; the inheritance type is mapped to the matching inheritance
+                        // flags.
+                        CommonAce clearAce = new CommonAce((AceFlags)((int)sysAceTemplate.AuditFlags << 6) | GetInheritanceAceFlags(sysAceTemplate.InheritanceType), AceQualifier.SystemAudit, totalMask, sid, false, new byte[0]);
                         // Appending at Count keeps the existing entries in their order.
                         sd.SystemAcl.InsertAce(sd.SystemAcl.Count, clearAce);
                         modified = true;
@@ -123,6 +127,23 @@ namespace Ellavan.ADA.PreflightAudit.Handler
             }
             // The response never carries data, so PreflightAuditResponse adds no node for it.
             return new DataResponse(null, false);
+        }
+
+        private static AceFlags GetInheritanceAceFlags(ActiveDirectorySecurityInheritance inheritance)
+        {
+            switch (inheritance)
+            {
+                case ActiveDirectorySecurityInheritance.All:
+                    return AceFlags.ContainerInherit;
+                case ActiveDirectorySecurityInheritance.Descendents:
+                    return AceFlags.ContainerInherit | AceFlags.InheritOnly;
+                case ActiveDirectorySecurityInheritance.SelfAndChildren:
+                    return AceFlags.ContainerInherit | AceFlags.NoPropagateInherit;
+                case ActiveDirectorySecurityInheritance.Children:
+                    return AceFlags.ContainerInherit | AceFlags.InheritOnly | AceFlags.NoPropagateInherit;
+                default:
+                    return AceFlags.None;
+            }
         }
     }
 }
