@@ -55,7 +55,7 @@ sealed class DatabaseInitializer
     {
         // Each alias adds a key and a value to the VALUES list, and the trailing ", " is trimmed
         // afterwards; the column list is fixed, whatever the alias count.
-        StringBuilder stringBuilder = new StringBuilder("INSERT or UPDATE INTO AU_DSC(IDA_NAME, IDA_SID, IDA_FOREST, IDA_CONFIG_DSA, IDA_ROOT, IDA_SCHEMA, IDA_NAMING_CONTEXT_NC, IDA_NAMING_CONTEXT_SCHEMA, IDA_NAMING_CONTEXT_CONFIG, IDA_NAMING_CONTEXT_OTHER) VALUES (");
+        StringBuilder stringBuilder = new StringBuilder("INSERT or REPLACE INTO AU_DSC(IDA_NAME, IDA_SID, IDA_FOREST, IDA_CONFIG_DSA, IDA_ROOT, IDA_SCHEMA, IDA_NAMING_CONTEXT_NC, IDA_NAMING_CONTEXT_SCHEMA, IDA_NAMING_CONTEXT_CONFIG, IDA_NAMING_CONTEXT_OTHER) VALUES (");
         foreach (KeyValuePair<string, string> pair in mDbScheme.GetAliases())
         {
             stringBuilder.Append("'" + EscapeSqlLiteral(pair.Key) + "', '" + EscapeSqlLiteral(pair.Value) + "',");
