@@ -148,9 +148,9 @@ internal sealed class SqliteSnapshotUploader : ISnapshotUploader
                 }
                 else
                 {
-                    // Dashes in column names are replaced by underscores in the parameter name,
-                    // since parameter names cannot contain them.
-                    parameters.AddWithValue(StringDecoder.GetString(67869878) + column.Replace('-', '_'), GetPropertyValue(column, confObject));
+                    // Dashes and spaces in column names are replaced by underscores in the
+                    // parameter name, since parameter names cannot contain them.
+                    parameters.AddWithValue(StringDecoder.GetString(67869878) + column.Replace('-', '_').Replace(' ', '_'), GetPropertyValue(column, confObject));
                 }
             }
         }

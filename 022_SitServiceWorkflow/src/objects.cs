@@ -338,9 +338,9 @@ internal sealed class NestedSetsWriter
 
     private static void AddSqlParameterValue(SQLiteParameterCollection sqliteParameters, string snapshotAttributeName, object snapshotAttributeValue)
     {
-        // Hyphens in attribute names are replaced by underscores, so that for example "a-b"
-        // becomes "..._a_b" and forms a single parameter token in SQLite.
-        sqliteParameters.AddWithValue(StringDecoder.GetString(67869878) + snapshotAttributeName.Replace('-', '_'), snapshotAttributeValue ?? DBNull.Value);
+        // Hyphens and spaces in attribute names are replaced by underscores, so that for example
+        // "a-b" becomes "..._a_b" and forms a single parameter token in SQLite.
+        sqliteParameters.AddWithValue(StringDecoder.GetString(67869878) + snapshotAttributeName.Replace('-', '_').Replace(' ', '_'), snapshotAttributeValue ?? DBNull.Value);
     }
 
     private void ProcessGroup(BasicGroup group, NsGroup nsGroup)

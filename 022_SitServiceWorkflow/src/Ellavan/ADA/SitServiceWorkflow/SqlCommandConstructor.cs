@@ -29,10 +29,10 @@ namespace Ellavan.ADA.SitServiceWorkflow
 			sqlCommandBuilder.Append(sqlQueryFieldsString);
 			sqlCommandBuilder.Append(") VALUES (");
 
-			// Parameter names swap '-' for '_' while the bracketed column keeps it, so "user-id"
+			// Parameter names swap '-' and ' ' for '_' while the bracketed column keeps them, so "user-id"
 			// binds to @user_id and callers must name parameters that way.
 			var mappedColumns = columns
-				.Select(column => $"@{column.Replace('-', '_')}")
+				.Select(column => $"@{column.Replace('-', '_').Replace(' ', '_')}")
 				.ToArray();
 
 			var mappedColumnsQueryString = string.Join(", ", mappedColumns);
