@@ -58,7 +58,7 @@ internal sealed class EffectiveAccessChecker: IDisposable
         var rawSecurityDescriptor = new RawSecurityDescriptor(descriptor);
         
         // Maps each account to the SIDs added to its token: group ACE SIDs it reaches through
-        // membership, or Everyone plus Authenticated Users for a directly listed non-group SID. A
+        // membership, plus Everyone and Authenticated Users for a directly listed non-group SID. A
         // null set means the SID is a group evaluated as itself.
         var discretionaryAclSidList = new Dictionary<SecurityIdentifier, HashSet<SecurityIdentifier>>();
 
@@ -112,10 +112,16 @@ internal sealed class EffectiveAccessChecker: IDisposable
                     discretionaryAclSidList.Add(aceSid, null);
                 }
             }
-            else if(!discretionaryAclSidList.ContainsKey(aceSid))
+            else
             {
-                var ace = new HashSet<SecurityIdentifier> { WorldSid, AuthenticatedUserSid };
-                discretionaryAclSidList.Add(aceSid, ace);
+                if (!discretionaryAclSidList.TryGetValue(aceSid, out var ace))
+                {
+                    ace = new HashSet<SecurityIdentifier>();
+                    discretionaryAclSidList.Add(aceSid, ace);
+                }
+
+                ace.Add(WorldSid);
+                ace.Add(AuthenticatedUserSid);
             }
         }
 
