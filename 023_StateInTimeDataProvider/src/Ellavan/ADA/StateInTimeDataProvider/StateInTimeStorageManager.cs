@@ -73,7 +73,10 @@ namespace Ellavan.ADA.StateInTimeDataProvider
         private void TryToPrepareAndCommit()
         {
             this.coreTransportFlow.Start();
-            this.coreTransportFlow.Wait();
+            // Start resets the flow's event, so a Stop that came before it would leave Wait (and
+            // the Join in Dispose) blocked for good; the flag set by that Stop is checked instead.
+            if (!this.isServiceNeedToStop)
+                this.coreTransportFlow.Wait();
             this.coreTransportFlow.Dispose();
         }
 
@@ -102,6 +105,7 @@ namespace Ellavan.ADA.StateInTimeDataProvider
         public void Dispose()
         {
             this.Stop();
+            this.processingThread?.Join();
             this.coreTransportFlow.Dispose();
         }
 
