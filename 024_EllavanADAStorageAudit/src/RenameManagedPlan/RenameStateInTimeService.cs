@@ -84,7 +84,14 @@ namespace Ellavan.ADA.StorageAudit.RenameManagedPlan
                 mRenameMpSubscription.Subscribe();
 
                 // A full check runs once at start-up before the first timer tick.
-                mRenameStateInTimeManager.CheckAndUpdateAllContainers();
+                try
+                {
+                    mRenameStateInTimeManager.CheckAndUpdateAllContainers();
+                }
+                catch (Exception checkEx)
+                {
+                    Trace.TraceError("Error occurred in RenameStateInTimeService::Sit: {0}", checkEx);
+                }
 
                 StartTimer();
 
