@@ -83,18 +83,19 @@ internal sealed class StateInTimeManager2 : IAuditedSystemStateInTimeManager
 
             ReadConfiguration();
 
-            // This overwrites the saved status, so the decision below reads the status that was
-            // loaded by ReadConfiguration before this call.
-            SetState(StateInTimeState.InProgress);
-
             // A resync is needed when no state was saved yet, or when the saved state shows the
             // last run stopped while InProgress or was Cancelled; Working, Failed and Interrupted
             // are left as they are.
             if (!Configurator.HasStateConfiguration() || IsNeedSyncDatabase(State))
             {
+                // This overwrites the saved status, so the decision above reads the status that was
+                // loaded by ReadConfiguration before this call.
+                SetState(StateInTimeState.InProgress);
+
                 try
                 {
-                    SyncDatabases();
+                    var syncConfiguration = new SnapshotConfigurationSync(StateConfiguration, snapshotReader, SaveDatabaseSnapshotService());
+                    syncConfiguration.Synchronyze(Containers);
                     StateConfiguration.Status = StateInTimeState.Working;
 
                     UpdateStateConfiguration(Configurator, StateConfiguration);
