@@ -228,7 +228,7 @@ internal sealed class AdChangeFilter
         {
             // A container entry is dropped when it begins with the member DN, compared
             // case-insensitively.
-            if (_container.StartsWith(strMemberDN, StringComparison.OrdinalIgnoreCase))
+            if (_container.Trim().StartsWith(strMemberDN, StringComparison.OrdinalIgnoreCase))
                 continue;
 
             alNewContainer.Add(_container.Trim());
@@ -242,9 +242,9 @@ internal sealed class AdChangeFilter
     {
         strGroup = strGroup.Trim();
         strMemberDN = strMemberDN.Trim();
-        strGroup = strGroup + (strGroup.EndsWith("; ") ? string.Empty : "; ") + "d";
+        strGroup = strGroup + (strGroup.EndsWith("; ") ? string.Empty : "; ");
         var s =
-            strGroup.Replace(strMemberDN + ",", string.Empty)
+            strGroup.Replace(strMemberDN + "; ", string.Empty)
                 .TrimEnd(new[] { ' ' })
                 .TrimEnd(new[] { ';' });
         return s;
