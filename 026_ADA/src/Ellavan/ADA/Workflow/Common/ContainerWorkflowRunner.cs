@@ -57,19 +57,22 @@ namespace Ellavan.ADA.Workflow.Common
                 {
                     throw new InvalidOperationException("Invocation has not been started. Use method 'BeginInvoke' to start invocation.");
                 }
-                // If EndInvoke throws, the subscription stays and the started flag stays true, so
-                // later BeginInvoke calls also fail.
-                var result = _nestedContainerWorkflowFunction.EndInvoke(_asyncResult);
+                // If EndInvoke throws, the subscription is still released and the started flag
+                // cleared, so later BeginInvoke calls can start a new run.
+                try
+                {
+                    return _nestedContainerWorkflowFunction.EndInvoke(_asyncResult);
+                }
+                finally
+                {
+                    _subscription?.Dispose();
+                    _subscription = null;
 
-                _subscription?.Dispose();
-                _subscription = null;
+                    _nestedContainerWorkflowFunction = null;
+                    _asyncResult = null;
 
-                _nestedContainerWorkflowFunction = null;
-                _asyncResult = null;
-
-                _isInvokationStarted = false;
-
-                return result;
+                    _isInvokationStarted = false;
+                }
             }
         }
     }
