@@ -109,7 +109,8 @@ namespace Ellavan.ADA.Workflow.Common
             {
                 // Cancels the finishing token so dependents stop, then rethrows the original
                 // exception.
-                finishingToken.Cancel();
+                if (finishingToken != null)
+                    finishingToken.Cancel();
                 throw;
             }
             return workflow;
@@ -170,7 +171,8 @@ namespace Ellavan.ADA.Workflow.Common
             }
             catch
             {
-                finishingToken.Cancel();
+                if (finishingToken != null)
+                    finishingToken.Cancel();
                 throw;
             }
         }
