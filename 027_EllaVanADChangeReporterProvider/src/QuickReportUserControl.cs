@@ -570,7 +570,7 @@ namespace EllaVan.ADChangeReporterProvider
 
 
         /// <summary>
-        /// Called from th1 on success and from Cancel on the UI thread, so it marshals only when
+        /// Called from th1 on success or failure and from Cancel on the UI thread, so it marshals only when
         /// needed.
         /// </summary>
         public void ActionsWhenGeneratingFinished(object sender, ReportResultEventArgs e)
@@ -608,8 +608,8 @@ namespace EllaVan.ADChangeReporterProvider
         }
 
         /// <summary>
-        /// Runs on th1. If Run throws, the exception is dropped and no finish notification is
-        /// raised from this thread.
+        /// Runs on th1. If Run throws, an unsuccessful finish notification is raised from this
+        /// thread; an abort from Cancel raises none here.
         /// </summary>
         public void ReportingVoidForThread()
         {
@@ -620,8 +620,12 @@ namespace EllaVan.ADChangeReporterProvider
                 m_runner.Run();
                 ActionsWhenGeneratingFinished(this, new ReportResultEventArgs(true));
             }
+            catch (ThreadAbortException)
+            {
+            }
             catch
             {
+                try { ActionsWhenGeneratingFinished(this, new ReportResultEventArgs(false)); } catch { }
             }
             finally { System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default; }
 
@@ -629,8 +633,8 @@ namespace EllaVan.ADChangeReporterProvider
 
         /// <summary>
         /// Returns the panel to idle: OK and the report link are enabled again and Cancel is
-        /// disabled. When the runner ends as Failed, the view-report link handler is invoked. It
-        /// opens an existing report file or, if none exists, starts a new run through OK.
+        /// disabled. When the runner ends as Failed and a report file exists, the view-report link
+        /// handler is invoked to open it.
         /// </summary>
         private void ActionsWhenGeneratingFinished_thatSafe(ReportResultEventArgs e)
         {
@@ -652,7 +656,8 @@ namespace EllaVan.ADChangeReporterProvider
             }
             else if (m_runner.Status == SessionReportRunnerStatus.Failed)
             {
-                lk_AllReports_LinkClicked(null, null);
+                if (System.IO.File.Exists(reportFileName))
+                    lk_AllReports_LinkClicked(null, null);
             }
 
             // Reset status
