@@ -170,12 +170,12 @@ namespace EllaVan.ADChangeReporterProvider
                 return strUpdated;
             }
 
-            int nextSpaceIndex = strip.IndexOf(SPACE, index);
+            int nextSpaceIndex = strip.IndexOf(SPACE, index + strFormatOption.Length);
 
             if (nextSpaceIndex == -1)
             {
                 int lastEqualIndex = strip.LastIndexOf(EQUAL);
-                if (lastEqualIndex == index + strFormatOption.Length - 1)
+                if (lastEqualIndex == index + strFormatOption.Length)
                 {
                     nextSpaceIndex = strip.Length;
                 }
@@ -220,9 +220,9 @@ namespace EllaVan.ADChangeReporterProvider
             string sPolAdmins = string.Empty;
 
             // This holds 21 "-{n}={n+1} " pairs with indices 0 to 41, and each pair ends with a
-            // space, the last one too. The string has no leading space. If sTaskParam supplies
+            // space, the last one too. The string starts with a space. If sTaskParam supplies
             // fewer than 42 items, string.Format throws FormatException.
-            string TASK_COMMAND_LINE = "-{0}={1} " +
+            string TASK_COMMAND_LINE = " -{0}={1} " +
                                    "-{2}={3} " +
                                    "-{4}={5} " +
                                    "-{6}={7} " +
