@@ -60,7 +60,7 @@ namespace Ellavan.AuditCoreHelpers.ConfigServerHelpers
             return ContainerReportingSettingsNode.GetAttributeBool(ConfigServerNames.ContainerReportingsSettingsEnabled, false);
         }
 
-        public IACNode ReportingSettingsNode => IsUseContainerSettings() ? CommonReportingSettingsNode : ContainerReportingSettingsNode;
+        public IACNode ReportingSettingsNode => IsUseContainerSettings() ? ContainerReportingSettingsNode : CommonReportingSettingsNode;
 
         /// <summary>
         /// Database and Enabled always come from the container node, whichever node supplies the
