@@ -36,8 +36,8 @@ namespace Ellavan.AuditCoreHelpers.ConfigServerHelpers
         /// <summary>
         /// Both options default to false when the attribute is absent.
         /// </summary>
-        public bool AttachDetailsAsCSV => SummaryNotificationNode.GetAttributeBool(ConfigServerNames.ContainerAttachDetailsAsCSV, false);
+        public bool AttachDetailsAsCSV => SummaryNotificationNode?.GetAttributeBool(ConfigServerNames.ContainerAttachDetailsAsCSV, false) ?? false;
 
-        public bool CompressAttachments => SummaryNotificationNode.GetAttributeBool(ConfigServerNames.ContainerCompressAttachments, false);
+        public bool CompressAttachments => SummaryNotificationNode?.GetAttributeBool(ConfigServerNames.ContainerCompressAttachments, false) ?? false;
     }
 }
