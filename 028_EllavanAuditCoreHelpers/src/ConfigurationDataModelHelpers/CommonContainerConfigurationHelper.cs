@@ -26,8 +26,8 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationDataModelHelpers
 
         /// <summary>
         /// Lists every child of the managed objects root whose node type matches, ignoring case, as
-        /// a container id. The query is lazy and runs after the root node's using block has ended,
-        /// so enumeration reads a disposed node. A child key that is not a Guid throws
+        /// a container id. ToList forces the query while the root node is still open, before the
+        /// using block disposes it. A child key that is not a Guid throws
         /// FormatException.
         /// </summary>
         public static IEnumerable<Guid> GetAllContainers(IConfigServer cfgServer = null)
@@ -36,7 +36,8 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationDataModelHelpers
             {
                 return cfgRootNode.ChildrenDict
                     .Where(x => x.Value.GetNodeType().EqualsOrdinalIgnoreCase(ConfigServerNames.ManagedObjectNodeType))
-                    .Select(x => new Guid(x.Key));
+                    .Select(x => new Guid(x.Key))
+                    .ToList();
             }
         }
 
