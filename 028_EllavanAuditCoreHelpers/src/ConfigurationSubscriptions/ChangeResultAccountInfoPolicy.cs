@@ -16,9 +16,8 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationSubscriptions
         private readonly ChangeManagedObjectAccountInfoPolicy _moPolicy;
         private readonly ChangeCommonAccountInfoPolicy _commonPolicy;
         /// <summary>
-        /// Cached state filled from initial data and then replaced after each change. Both must be
-        /// set before any non-initial notification arrives, because they are dereferenced without
-        /// null checks.
+        /// Cached state filled from initial data and then replaced after each change. Either may be
+        /// null until complete account info has been seen; an unknown old value counts as changed.
         /// </summary>
         private CommonAccountInfo _commonAccountInfo;
         private ManagedObjectAccountInfo _moAccountInfo;
@@ -72,11 +71,11 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationSubscriptions
                         // When the object uses its own account, a change to the common account
                         // does not change the effective credentials, but the cache below is still
                         // updated.
-                        if (_moAccountInfo.UseDefaultAccount)
+                        if (_moAccountInfo != null && _moAccountInfo.UseDefaultAccount)
                         {
                             // Compares against the cached common account; the name comparison is
                             // ordinal and case-sensitive.
-                            if (!_commonAccountInfo.AccountName.Equals(commonAccountInfo.AccountName) || !SecureStringServices.SecureStringEqual(_commonAccountInfo.AccountPassword, commonAccountInfo.AccountPassword))
+                            if (_commonAccountInfo == null || !_commonAccountInfo.AccountName.Equals(commonAccountInfo.AccountName) || !SecureStringServices.SecureStringEqual(_commonAccountInfo.AccountPassword, commonAccountInfo.AccountPassword))
                             {
                                 var resultAccountInfo = AccountInfoFactory.CreateResultAccountInfo(_moAccountInfo, commonAccountInfo);
                                 eventArgs = new ManagedObjectAccountInfoSubscriptionEventArgs(resultAccountInfo);
@@ -94,11 +93,19 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationSubscriptions
                     if (!_moPolicy.TryParceAccountInfo(subscriptionModification, out mOAccountInfo))
                         return createEvent;
 
+                    // Without a cached common account the default credentials are not known yet,
+                    // so the new state is only cached.
+                    if (mOAccountInfo.UseDefaultAccount && _commonAccountInfo == null)
+                    {
+                        _moAccountInfo = mOAccountInfo;
+                        return createEvent;
+                    }
+
                     // Effective values before and after are compared, so toggling use-default
                     // while both accounts hold the same credentials raises no event.
-                    var resultOldInfo = AccountInfoFactory.CreateResultAccountInfo(_moAccountInfo, _commonAccountInfo);
+                    var resultOldInfo = _moAccountInfo == null || (_moAccountInfo.UseDefaultAccount && _commonAccountInfo == null) ? null : AccountInfoFactory.CreateResultAccountInfo(_moAccountInfo, _commonAccountInfo);
                     var resultNewInfo = AccountInfoFactory.CreateResultAccountInfo(mOAccountInfo, _commonAccountInfo);
-                    if (!resultNewInfo.AccountName.Equals(resultOldInfo.AccountName) || !SecureStringServices.SecureStringEqual(resultNewInfo.AccountPassword, resultOldInfo.AccountPassword))
+                    if (resultOldInfo == null || !resultNewInfo.AccountName.Equals(resultOldInfo.AccountName) || !SecureStringServices.SecureStringEqual(resultNewInfo.AccountPassword, resultOldInfo.AccountPassword))
                     {
                         eventArgs = new ManagedObjectAccountInfoSubscriptionEventArgs(resultNewInfo);
                         createEvent = true;
