@@ -54,7 +54,7 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationSubscriptions
         {
             return me.UseDefaultAccount == other.UseDefaultAccount &&
                 me.AccountName.Equals(other.AccountName, StringComparison.OrdinalIgnoreCase) &&
-                SecureStringServices.SecureStringEqual(me.AccountPassword, other.AccountPassword, StringComparison.OrdinalIgnoreCase) &&
+                SecureStringServices.SecureStringEqual(me.AccountPassword, other.AccountPassword, StringComparison.Ordinal) &&
                     me.ManagedObjectGuid == other.ManagedObjectGuid;
         }
     }
