@@ -79,8 +79,9 @@ namespace Ellavan.Auditing.Services.Database
 
         /// <summary>
         /// Only the first record that matches indexKeyValue is changed. It is rewritten at its
-        /// original offset, so the new serialized form must not be longer than the old one, or it
-        /// overwrites the record that follows.
+        /// original offset, so an update whose new serialized form differs in length from the old
+        /// one is refused with an InvalidOperationException: a longer one would overwrite the next
+        /// record, a shorter one would leave the old tail as a broken record for sequential reads.
         /// </summary>
         public void Update<ValueType>(string indexName, string indexKeyValue, ValueType value,
                 Action<T, ValueType> valueSetter, string valueIndexName = null)
@@ -92,7 +93,13 @@ namespace Ellavan.Auditing.Services.Database
                 if (index.TryGetPositions(indexKeyValue, out itemsWrappers)) 
                 {
                     var wrapper = itemsWrappers.First();
+                    var oldBytes = new MemoryStream();
+                    _serializer.Serialize(oldBytes, wrapper.Value);
                     valueSetter(wrapper.Value, value);
+                    var newBytes = new MemoryStream();
+                    _serializer.Serialize(newBytes, wrapper.Value);
+                    if (newBytes.Length != oldBytes.Length)
+                        throw new InvalidOperationException("The updated record differs in length from the stored record.");
                     var currentPosition = Stream.Position;
                     Stream.Position = wrapper.Position;
                     _serializer.Serialize(Stream, wrapper.Value);
