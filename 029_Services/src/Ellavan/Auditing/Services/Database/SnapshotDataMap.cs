@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Ellavan.Common.Services;
 
 namespace Ellavan.Auditing.Services.Database
@@ -30,14 +31,18 @@ namespace Ellavan.Auditing.Services.Database
         /// <returns> Returns True if values for key are found in map or cache. </returns>
         public bool TryGetData(TKey key, out IEnumerable<TValue> values)
         {
-            // The decorated map is checked first, so cached values for a key are returned only
-            // when the map has none; the two sources are never combined.
+            // The decorated map is checked first, and cached values for a key are appended
+            // to the map's values when both sources hold the key.
             if (!_map.TryGetData(key, out values))
             {
                 if (!_cache.TryGetValue(key, out var list))
                     return false;
 
                 values = list;
+            }
+            else if (_cache.TryGetValue(key, out var cached))
+            {
+                values = values.Concat(cached);
             }
 
             return true;
@@ -76,8 +81,8 @@ namespace Ellavan.Auditing.Services.Database
         public int ItemsCount(TKey key)
         {
             var countInMap = _map.ItemsCount(key);
-            // Counts the cached key once, however many values were added under it.
-            var countInCache = _cache.ContainsKey(key) ? 1 : 0;
+            // Counts every value added under the cached key.
+            var countInCache = _cache.TryGetValue(key, out var cached) ? cached.Count : 0;
             return countInMap + countInCache;
         }
 
@@ -86,8 +91,8 @@ namespace Ellavan.Auditing.Services.Database
         /// </summary>
         public int AllItemsCount
         {
-            // The cache adds its number of keys, not its number of values.
-            get { return _map.AllItemsCount + _cache.Count; }
+            // The cache adds its number of values across all keys.
+            get { return _map.AllItemsCount + _cache.Values.Sum(l => l.Count); }
         }
 
         /// <summary>
