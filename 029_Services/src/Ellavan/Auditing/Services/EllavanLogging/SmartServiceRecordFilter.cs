@@ -41,15 +41,22 @@ namespace Ellavan.Auditing.Services.EllavanLogging
             var similarItem = _records.FirstOrDefault(item => item.Message.Equals(record.Message));
             if (similarItem == null)
             {
-                // Only new messages are remembered, so a repeat is always measured against the
-                // first sighting, not the latest.
-                _records.Add(record);
+                // Records are kept newest first, so a repeat is measured against the latest
+                // written sighting, not the first.
+                _records.Insert(0, record);
                 return false;
             }
 
             // For example, a repeat 59 minutes later is suppressed (true), and one 61 minutes
             // later is not. A negative difference also counts as suppressed.
-            return (record.Registered - similarItem.Registered) < new TimeSpan(1, 0, 0);
+            if ((record.Registered - similarItem.Registered) < new TimeSpan(1, 0, 0))
+                return true;
+
+            // A repeat that passes is written, so it becomes the sighting later repeats are
+            // measured against, as the stored records are on the next start.
+            _records.Remove(similarItem);
+            _records.Insert(0, record);
+            return false;
 
         }
     }
