@@ -25,12 +25,13 @@ namespace Ellavan.Auditing.Services
 
         public virtual T Read()
         {
-            // When the main file and its backup are both unreadable, a default object is created
-            // and written back, which also refreshes the backup.
+            // When nothing can be loaded, a default object is created; it is written back only
+            // when the main file does not exist, so an existing file is never replaced here.
             if (!_settingsStorage.TryLoad(_path, out var queueSettings))
             {
                 queueSettings = new T();
-                Write(queueSettings);
+                if (!File.Exists(_path))
+                    Write(queueSettings);
             }
             return queueSettings;
         }
