@@ -65,9 +65,9 @@ namespace Ellavan.Auditing.Workflow
 
         public static void AdjustProcessArguments(ProcessStartInfo processInfo, string errorFileName)
         {
-            // The path is appended without quotes, so a path with spaces is split into several
-            // arguments.
-            processInfo.Arguments = processInfo.Arguments + " -ErrorCode " + errorFileName + "";
+            // The path is appended in quotes, so a path with spaces stays a single
+            // argument.
+            processInfo.Arguments = processInfo.Arguments + " -ErrorCode \"" + errorFileName + "\"";
         }
     }
 }

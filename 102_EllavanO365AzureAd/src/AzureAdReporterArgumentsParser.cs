@@ -19,7 +19,7 @@ namespace Ellavan.O365.AzureAd
         {
             arguments = null;
 
-            // 030's FileBasedWorkflowComponentWithResult ends an item's line with " -ErrorCode <file>", the file unquoted.
+            // 030's FileBasedWorkflowComponentWithResult ends an item's line with " -ErrorCode "<file>""; an unquoted file is split at its spaces.
             int errorCodeSwitch = Array.IndexOf(args, "-ErrorCode");
             if (errorCodeSwitch > 0 && errorCodeSwitch + 1 < args.Length)
                 args = args.Take(errorCodeSwitch).Concat(new[] { string.Join(" ", args, errorCodeSwitch + 1, args.Length - errorCodeSwitch - 1) }).ToArray();

@@ -74,8 +74,8 @@ namespace Ellavan.ADA.Common
 		/// <summary>
 		/// The line a container workflow starts the collector with for one scope item (026's AsItemArgumentsBuilder,
 		/// ended by 030's FileBasedWorkflowComponentWithResult):
-		///   ContainerId=&lt;id&gt;&amp;AuditedSystemId=&lt;id&gt;&amp;ScopeId=&lt;id&gt;&amp;ScopeName="&lt;name&gt;"[ daily|forced] -ErrorCode &lt;statusFile&gt;
-		/// The status file is appended unquoted, so everything after the switch is its path.
+		///   ContainerId=&lt;id&gt;&amp;AuditedSystemId=&lt;id&gt;&amp;ScopeId=&lt;id&gt;&amp;ScopeName="&lt;name&gt;"[ daily|forced] -ErrorCode "&lt;statusFile&gt;"
+		/// Everything after the switch is the status file's path, also when it comes unquoted and split at its spaces.
 		/// </summary>
 		private static bool TryParseItemLine(string[] args, out CommonCommandLineArguments arguments)
 		{

@@ -12,7 +12,7 @@ namespace Ellavan.O365.ExchangeReportingLibrary.Helpers
 		public static bool TryParseArguments(string[] args, out ExchangeOnlinePermissionsArguments arguments)
 		{
 			arguments = null;
-			// 030's FileBasedWorkflowComponentWithResult gives an item "container scope mode -ErrorCode file", the file unquoted.
+			// 030's FileBasedWorkflowComponentWithResult gives an item "container scope mode -ErrorCode "file""; an unquoted file is split at its spaces.
 			if (args.Length > 4 && args[3] == "-ErrorCode")
 				args = new[] { args[0], args[1], args[2], string.Join(" ", args, 4, args.Length - 4) };
 			switch (args.Length)
