@@ -17,8 +17,8 @@ internal sealed class ControlAccessRightParser
         string displayName = string.Empty;
         if (searchResultEntry.Attributes.Contains("rightsGuid"))
         {
-            // The rightsGuid attribute is read as raw bytes, and only the first value is used.
-            rightsGuid = new Guid((byte[])searchResultEntry.Attributes["rightsGuid"].GetValues(typeof(byte[]))[0]);
+            // The rightsGuid attribute is read as a GUID string, and only the first value is used.
+            rightsGuid = new Guid((string)searchResultEntry.Attributes["rightsGuid"].GetValues(typeof(string))[0]);
         }
         if (searchResultEntry.Attributes.Contains("cn"))
         {
