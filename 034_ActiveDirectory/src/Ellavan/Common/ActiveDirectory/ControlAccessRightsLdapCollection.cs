@@ -44,11 +44,12 @@ namespace Ellavan.Common.ActiveDirectory
             // The check and fill take no lock, so two threads enumerating at once can both search.
             if (_controlAccessRights == null)
             {
-                _controlAccessRights = new List<ControlAccessRight>();
-                // Matches every extended right in the container. The list is assigned before it is
-                // filled, so an exception during the search leaves an empty cached list that later
-                // calls return.
-                _controlAccessRights.AddRange(Find("(objectClass=controlAccessRight)"));
+                var rights = new List<ControlAccessRight>();
+                // Matches every extended right in the container. The list is assigned only after it
+                // is filled, so an exception during the search leaves nothing cached and a later
+                // call searches again.
+                rights.AddRange(Find("(objectClass=controlAccessRight)"));
+                _controlAccessRights = rights;
             }
 
             return _controlAccessRights;
