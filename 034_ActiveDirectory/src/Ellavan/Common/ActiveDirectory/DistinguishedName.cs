@@ -141,9 +141,9 @@ namespace Ellavan.Common.ActiveDirectory
                 escapedElements.Add(dn.GetEscapedElement(i));
             }
 
-            // Escaped elements are joined with "/", not ",", so the result is in path form rather
-            // than comma-separated form.
-            return String.Join(@"/", escapedElements.ToArray());
+            // Escaped elements are joined with ",", so the result is in comma-separated
+            // distinguished name form.
+            return String.Join(@",", escapedElements.ToArray());
         }
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace Ellavan.Common.ActiveDirectory
             {
                 var element = path.GetElement(i); 
                 if(!element.StartsWith("DC=", StringComparison.OrdinalIgnoreCase)) break;
-                domainElements.Push(element.Replace("DC=", String.Empty));
+                domainElements.Push(element.Substring(3));
             }
 
             return String.Join(".", domainElements.ToArray());
