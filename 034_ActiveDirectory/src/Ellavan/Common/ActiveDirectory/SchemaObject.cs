@@ -255,10 +255,10 @@ namespace Ellavan.Common.ActiveDirectory
 		public bool Remove(SchemaObject item)
 		{
 			// The item is found by its name, ignoring case. Its GUID is then removed using the
-			// value on the passed item, not the stored one.
-			bool removed = this.byName.Remove(item.Name);
+			// value on the stored item, not the passed one.
+			bool removed = this.byName.TryGetValue(item.Name, out var stored) && this.byName.Remove(item.Name);
 			if (removed)
-				this.byGuid.Remove(item.SchemaGuid);
+				this.byGuid.Remove(stored.SchemaGuid);
 
 			return removed;
 		}
