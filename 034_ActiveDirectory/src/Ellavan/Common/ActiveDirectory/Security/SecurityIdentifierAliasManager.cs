@@ -75,7 +75,7 @@ namespace Ellavan.Common.ActiveDirectory.Security
             // a full SID, because the domain part differs per domain. These entries have a null
             // Sid.
             CertificatePublishers = new SecurityIdentifierAlias("S-1-5-21", 517, SecurityIdentifierAliasType.Group);
-            CertificationAuthoritiesDcom = new SecurityIdentifierAlias("S-1-5-32-552", SecurityIdentifierAliasType.Group);
+            CertificationAuthoritiesDcom = new SecurityIdentifierAlias("S-1-5-32-574", SecurityIdentifierAliasType.Group);
             CreatorGroup = new SecurityIdentifierAlias("S-1-3-1", SecurityIdentifierAliasType.ForeignSecurityPrincipal);
             CreatorOwner = new SecurityIdentifierAlias("S-1-3-0", SecurityIdentifierAliasType.ForeignSecurityPrincipal);
             DomainAdministrators = new SecurityIdentifierAlias("S-1-5-21", 512, SecurityIdentifierAliasType.Group);
@@ -107,7 +107,7 @@ namespace Ellavan.Common.ActiveDirectory.Security
             Replicator = new SecurityIdentifierAlias("S-1-5-32-552", SecurityIdentifierAliasType.Group);
             EnterpriseReadOnlyDomainControllers = new SecurityIdentifierAlias("S-1-5-21", 498, SecurityIdentifierAliasType.Group);
             RasServersGroup = new SecurityIdentifierAlias("S-1-5-21", 553, SecurityIdentifierAliasType.Group);
-            PreW2kCompatibleAccess = new SecurityIdentifierAlias("S-1-5-32-554 ", SecurityIdentifierAliasType.Group);
+            PreW2kCompatibleAccess = new SecurityIdentifierAlias("S-1-5-32-554", SecurityIdentifierAliasType.Group);
             SchemaAdministrators = new SecurityIdentifierAlias("S-1-5-21", 518, SecurityIdentifierAliasType.Group);
             SystemIntegrityLevel = new SecurityIdentifierAlias("S-1-16-16384", SecurityIdentifierAliasType.Other);
             ServerOperators = new SecurityIdentifierAlias("S-1-5-32-549", SecurityIdentifierAliasType.Group);
