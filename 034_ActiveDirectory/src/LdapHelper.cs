@@ -60,8 +60,8 @@ internal sealed class LdapHelper
         {
             string attr;
 
-            // Bounded ranges are requested until a search returns no entry; after that one
-            // open-ended request from the current start fetches the rest and ends the loop.
+            // Bounded ranges are requested until a search returns no ranged values or the server
+            // labels a page open-ended; after no values, one open-ended request ends the loop.
             if (!asterisk)
                 attr = string.Format(EncryptedStringCache.GetString(73456445), baseAttribute, rangeStart, rangeEnd);
             else
@@ -74,18 +74,25 @@ internal sealed class LdapHelper
             if (response.Entries.Any())
             {
                 var entry = response.Entries.First();
+                var returned = entry.Attributes.AttributeNames.Cast<string>()
+                    .FirstOrDefault(n => n.StartsWith(baseAttribute + Separators[0], StringComparison.OrdinalIgnoreCase));
 
-                // The returned attribute name must equal the requested one exactly, otherwise the
-                // page adds nothing.
-                if (entry.Attributes.Contains(attr) && entry.Attributes[attr].Count > 0)
+                // The returned ranged attribute is used whatever its label; a label differing from
+                // the requested one marks the final page.
+                if (returned != null && entry.Attributes[returned].Count > 0)
                 {
-                    var values = new object[entry.Attributes[attr].Count];
-                    response.Entries.First().Attributes[attr].CopyTo(values, 0);
+                    var values = new object[entry.Attributes[returned].Count];
+                    entry.Attributes[returned].CopyTo(values, 0);
                     searchResult.Attributes[attributeName].AddRange(values);
+
+                    if (!string.Equals(returned, attr, StringComparison.OrdinalIgnoreCase))
+                        done = true;
                 }
 
                 if (asterisk)
                     done = true;
+                else if (returned == null)
+                    asterisk = true;
             }
             else
                 asterisk = true;
