@@ -49,7 +49,7 @@ internal sealed class LdapSchemaClassesProvider : ISchemaClassesProvider
         // RootDSE is read again on every call, so each lookup makes an extra directory round trip.
         searcher.SearchRoot = new RootDse(_connection).SchemaNamingContext;
         searcher.SearchScope = SearchScope.OneLevel;
-        searcher.Filter = filter;
+        searcher.Filter = "(&(objectClass=classSchema)" + filter + ")";
         searcher.TombstoneSearch = false;
         searcher.Attributes = new[] { "ldapDisplayName", "schemaIDGUID", "governsID" };
         // The projection is lazy. The search runs immediately, but entries are converted only as
