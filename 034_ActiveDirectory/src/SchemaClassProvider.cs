@@ -25,15 +25,16 @@ internal sealed class SchemaClassProvider : ISchemaClassesProvider
     {
         if (m_classCache == null)
         {
-            m_classCache = new SchemaClassCollection();
+            var cache = new SchemaClassCollection();
             var protoClasses = this.m_schema.FindAllClasses();
             foreach (ActiveDirectorySchemaClass adClass in protoClasses)
             {
-                m_classCache.Add(TransformClass(adClass));
+                cache.Add(TransformClass(adClass));
                 // Each directory class is disposed right after its name, GUID and member names are
                 // copied out.
                 adClass.Dispose();
             }
+            m_classCache = cache;
         }
 
         return this.m_classCache;
