@@ -120,8 +120,9 @@ internal sealed class SchemaPropertyCache : ISchemaPropertyLocator
         {
             return allProperties;
         }
-        // An empty store counts as no cache and falls through to the upstream list.
-        if (GetStore() != null && GetStore().GetProperties().Any())
+        // The store may hold only individually fetched properties, so it serves the full list only
+        // when there is no upstream locator; an empty store counts as no cache.
+        if (locator == null && GetStore() != null && GetStore().GetProperties().Any())
         {
             // Copied into a list so later additions to the store do not show up in this cached
             // snapshot.
