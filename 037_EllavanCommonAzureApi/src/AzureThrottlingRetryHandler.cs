@@ -173,12 +173,11 @@ namespace Ellavan.Common.AzureApi
                     Trace.TraceInformation("Message >> " + innerError?.error?.message?.value);
                 }
 
-                // Takes the value field of the entry whose value equals "RetryAfterInSeconds", so
-                // the result is that text itself, not a number.
+                // Takes the value field of the entry whose item equals "RetryAfterInSeconds".
                 var retryAfterInSeconds = innerError?.error?.values?.FirstOrDefault(x =>
                         x != null
-                        && !string.IsNullOrEmpty(x.value)
-                        && string.Compare("RetryAfterInSeconds", x.value, StringComparison.OrdinalIgnoreCase) == 0)
+                        && !string.IsNullOrEmpty(x.item)
+                        && string.Compare("RetryAfterInSeconds", x.item, StringComparison.OrdinalIgnoreCase) == 0)
                     ?.value;
 
                 var time = 0;
