@@ -55,7 +55,7 @@ namespace Ellavan.Common.AzureApi.CloudAuthentification
             // The password part, with its trailing separator, is left out when empty, so a null
             // and an empty password give the same key. Authority, username and clientId must not
             // be null, as ToLower is called on them.
-            var result = authority.ToLower() + "|" + username.ToLower() + "|" + (string.IsNullOrEmpty(password)? string.Empty:password.ToLower()+ "|") + pass + "|" + clientId.ToLower();
+            var result = authority.ToLower() + "|" + username.ToLower() + "|" + (string.IsNullOrEmpty(password)? string.Empty:password+ "|") + pass + "|" + clientId.ToLower();
             return result;
         }
 
