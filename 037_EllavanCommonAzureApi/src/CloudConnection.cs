@@ -106,11 +106,14 @@ namespace Ellavan.Common.AzureApi
 
         public WebResponse Patch(string url, Stream strm, Dictionary<string, string> addHeaders = null)
         {
-            // A single Read call may return fewer bytes than asked for, and the result is not
-            // checked. The stream must support Length, and reading starts from its current
-            // position.
-            byte[] body = new byte[strm.Length];
-            strm.Read(body, 0, (Int32)strm.Length);
+            // Reading repeats until the stream ends or the body is full. The stream must support
+            // Length, and reading starts from its current position.
+            byte[] body = new byte[strm.Length - strm.Position];
+            int read = 0, n;
+            while (read < body.Length && (n = strm.Read(body, read, body.Length - read)) > 0)
+                read += n;
+            if (read < body.Length)
+                Array.Resize(ref body, read);
             return Patch(url, body, addHeaders);
         }
 
@@ -126,8 +129,12 @@ namespace Ellavan.Common.AzureApi
 
         public WebResponse Post(string url, Stream strm, Dictionary<string, string> addHeaders = null)
         {
-            byte[] body = new byte[strm.Length];
-            strm.Read(body, 0, (Int32)strm.Length);
+            byte[] body = new byte[strm.Length - strm.Position];
+            int read = 0, n;
+            while (read < body.Length && (n = strm.Read(body, read, body.Length - read)) > 0)
+                read += n;
+            if (read < body.Length)
+                Array.Resize(ref body, read);
 
             return Post(url, body, addHeaders);
         }
