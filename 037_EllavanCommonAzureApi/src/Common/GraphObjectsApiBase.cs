@@ -129,7 +129,7 @@ namespace Ellavan.Common.AzureApi.Common
                 using (var ms = new MemoryStream())
                 {
                     // Serialize the object to a memory stream
-                    var ser = new DataContractJsonSerializer(typeof(T));
+                    var ser = new DataContractJsonSerializer(ApiSpecificType);
                     ser.WriteObject(ms, obj);
 
                     // The stream must be rewound after writing, or the read that follows would
@@ -183,7 +183,7 @@ namespace Ellavan.Common.AzureApi.Common
                 using (var ms = new MemoryStream())
                 {
                     // Serialize the object to a memory stream
-                    var ser = new DataContractJsonSerializer(typeof(T));
+                    var ser = new DataContractJsonSerializer(ApiSpecificType);
                     ser.WriteObject(ms, obj);
 
                     ms.Position = 0;
