@@ -15,7 +15,9 @@ namespace Ellavan.Common.AzureApi.Common
 		/// </summary>
 		public static void Post<TRequest>(this IGraphApiConnection connection, TRequest requestEntity, string url)
 		{
-			IGraphApiConnectionExtensions.SendCrudRequest<TRequest>(connection, requestEntity, url);
+			using (WebResponse response = IGraphApiConnectionExtensions.SendCrudRequest<TRequest>(connection, requestEntity, url))
+			{
+			}
 		}
 
 		// Added from its callers (049 MsGraphApplicationHelper): posts the entity and reads the
