@@ -50,12 +50,11 @@ namespace Ellavan.Common.AzureApi.Converters
 				return string.Empty;
 			}
 			string text = "@odata.nextLink";
-			// The start index points just past the marker text itself, so the slice begins at the
-			// closing quote of the key.
-			int num = json.IndexOf(text, System.StringComparison.OrdinalIgnoreCase) + text.Length;
-			// The slice ends at the first colon after the marker, so it covers only the characters
-			// between the key name and that colon.
-			int num2 = json.IndexOf(":", num, System.StringComparison.OrdinalIgnoreCase);
+			// The start index points just past the opening quote of the value that follows the
+			// colon after the marker, so the slice begins at the first character of the link.
+			int num = json.IndexOf("\"", json.IndexOf(":", json.IndexOf(text, System.StringComparison.OrdinalIgnoreCase) + text.Length, System.StringComparison.Ordinal), System.StringComparison.Ordinal) + 1;
+			// The slice ends at the closing quote of the value, so it covers only the link itself.
+			int num2 = json.IndexOf("\"", num, System.StringComparison.Ordinal);
 			return json.Substring(num, num2 - num);
 		}
 
