@@ -13,7 +13,7 @@ namespace Ellavan.Common.AzureApi.DiffQuery
 		private bool lastPage;
 
 		/// <summary>
-		/// Holds only the token text cut from the response, not a full URL.
+		/// Holds the query string cut from the response, token parameter included, not a full URL.
 		/// </summary>
 		public string DeltaLink
 		{

@@ -22,20 +22,20 @@ namespace Ellavan.Common.AzureApi.DiffQuery
         protected override WebResponse GetDiffQueryResponse(string deltaLink, Dictionary<string, string> addHeaders = null)
         {
             string value = DiffQueryResourceSet.directoryObjects.ToString();
-            // The stored link is appended after "?", so it must already be a query string without
-            // a leading "?".
-            string text = "?" + deltaLink;
+            // The stored link is a query string without a leading "?"; the connection joins it to
+            // the url with "&".
+            string text = deltaLink;
             return graphApiConnection.Get(value, text, addHeaders);
         }
 
         protected override Dictionary<string, string> GetDiffQueryHeaders(string deltaLink)
         {
-            // The header name depends on whether a delta link exists; the value is always "true".
+            // The header value depends on whether a delta link exists.
             return new Dictionary<string, string>
             {
                 {
-                    string.IsNullOrEmpty(deltaLink) ? "Prefer" : "Prefer: return=representation",
-                    BoolExtensions.TrueJsonLiteralName
+                    "Prefer",
+                    string.IsNullOrEmpty(deltaLink) ? BoolExtensions.TrueJsonLiteralName : "return=representation"
                 }
             };
         }
@@ -52,9 +52,9 @@ namespace Ellavan.Common.AzureApi.DiffQuery
 
         private string GetUrlFromResponse(string json, DiffQueryResourceSet resource)
         {
-            // The token is read from the text after "directoryObjects/delta?$deltatoken=" up to
-            // the next double quote.
-            string text = resource.ToString() + "/delta?$deltatoken=";
+            // The query string, token parameter included, is read from the text after
+            // "directoryObjects/delta?" up to the next double quote; next and delta links both carry it.
+            string text = resource.ToString() + "/delta?";
             // If the marker is absent IndexOf gives -1, so the start becomes the marker length
             // minus one and the slice takes unrelated text.
             int num = json.IndexOf(text, System.StringComparison.OrdinalIgnoreCase) + text.Length;
