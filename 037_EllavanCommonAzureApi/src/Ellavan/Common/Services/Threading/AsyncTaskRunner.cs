@@ -25,7 +25,7 @@ namespace Ellavan.Common.Services.Threading
             // throws.
             StartOrThrow();
             ResetException();
-            _workItem = new WorkItem(state => action(),null);
+            _workItem = new WorkItem(state => { try { action(); } catch (Exception e) { _invocationException = e; } },null);
             _corePool.QueueUserWorkItem(InvokeLoop);
         }
 
@@ -33,7 +33,7 @@ namespace Ellavan.Common.Services.Threading
         {
             StartOrThrow();
             ResetException();
-            _workItem = new WorkItem(state => action(item),item);
+            _workItem = new WorkItem(state => { try { action(item); } catch (Exception e) { _invocationException = e; } },item);
             _corePool.QueueUserWorkItem(InvokeLoop);
         }
 
@@ -121,7 +121,8 @@ namespace Ellavan.Common.Services.Threading
             }
             finally
             {
-                _invocationException = tempException;
+                if (tempException != null)
+                    _invocationException = tempException;
             }
             
 
