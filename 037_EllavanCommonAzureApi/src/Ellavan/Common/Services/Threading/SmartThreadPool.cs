@@ -50,7 +50,7 @@ namespace Ellavan.Common.Services.Threading
 
         public void QueueUserWorkItem<T>(Action<T> action, T item)
         {
-            QueueUserWorkItem(state => action(item), item);
+            QueueUserWorkItem(new WaitCallback(state => action(item)), item);
         }
 
         public void QueueUserWorkItem(Action action)
