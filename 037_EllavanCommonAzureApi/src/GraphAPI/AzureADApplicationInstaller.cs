@@ -330,9 +330,9 @@ namespace Ellavan.Common.AzureApi.GraphApi
                     throw new Exception(AzureAPIResources.AzureUnexpectedError);
                 }
 
-                // SingleOrDefault throws if sp holds more than one grant for the same resource.
+                // If sp holds more than one grant for the same resource, the first one is used.
                 // Grants are matched by resource only, so scopes for one resource share one grant.
-                var permission = grants.SingleOrDefault(x => (
+                var permission = grants.FirstOrDefault(x => (
                     //search permissions for specified res(app) id
                     string.Compare(x.resourceId, spByAppId.ObjectId, StringComparison.OrdinalIgnoreCase) == 0));
 
@@ -363,10 +363,9 @@ namespace Ellavan.Common.AzureApi.GraphApi
                         mismatched = true;
                     }
 
-                    // Contains is a substring test, so a required scope that is part of a longer
-                    // scope already present counts as granted. Missing scopes are added with a
-                    // space, e.g. "A" plus "B" gives "A B".
-                    if (string.IsNullOrEmpty(permission.scope) || !permission.scope.Contains(savedPermissionKVP.Value))
+                    // Scopes are compared as whole space-separated names. Missing scopes are added
+                    // with a space, e.g. "A" plus "B" gives "A B".
+                    if (string.IsNullOrEmpty(permission.scope) || !permission.scope.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Contains(savedPermissionKVP.Value))
                     {
                         permission.scope = (string.IsNullOrEmpty(permission.scope) ? string.Empty : (permission.scope + " "));
                         permission.scope += savedPermissionKVP.Value;
@@ -545,8 +544,7 @@ namespace Ellavan.Common.AzureApi.GraphApi
 
             // Directory Readers membership lets the service principal read directory resources of the tenant
             var memberOf = GraphObjectsHelper.GetMemberOf(gConn, sp);
-            // Only logs the memberships. The FirstOrDefault below runs on memberOf even when this
-            // branch is skipped.
+            // Only logs the memberships. A null memberOf is treated as no memberships below.
             if (memberOf != null)
             {
                 foreach (var dirObj in memberOf)
@@ -557,7 +555,7 @@ namespace Ellavan.Common.AzureApi.GraphApi
             var globalReader = DirectoryRolesHelper.VerifyDirectoryReadersRoleExists(gConn);
             // Membership is matched on ObjectIdInternal against the role's ObjectId, ignoring
             // case, so the role is added only when no match exists.
-            if (memberOf.FirstOrDefault(dirObj => string.Compare(dirObj.ObjectIdInternal, globalReader.ObjectId, StringComparison.OrdinalIgnoreCase) == 0) == null)
+            if (memberOf == null || memberOf.FirstOrDefault(dirObj => string.Compare(dirObj.ObjectIdInternal, globalReader.ObjectId, StringComparison.OrdinalIgnoreCase) == 0) == null)
             {
                 Trace.TraceInformation("Trace: Add ServicePrincipal's to Directory Readers Role with Id: " + globalReader.ObjectId);
                 DirectoryRolesHelper.AddRoleMember(
