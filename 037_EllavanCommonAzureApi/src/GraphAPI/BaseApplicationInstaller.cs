@@ -154,9 +154,9 @@ namespace Ellavan.Common.AzureApi.GraphApi
             }
 
             var dr = Helpers.DirectoryRolesHelper.VerifyDirectoryReadersRoleExists(gConn);
-            // members is used here without the null check made above. Role ids are compared
+            // A null members list counts as no membership. Role ids are compared
             // case-insensitively.
-            var m = members.FirstOrDefault(u => string.Compare(u.ObjectIdInternal, dr.ObjectId, StringComparison.OrdinalIgnoreCase) == 0);
+            var m = members?.FirstOrDefault(u => string.Compare(u.ObjectIdInternal, dr.ObjectId, StringComparison.OrdinalIgnoreCase) == 0);
             if (m == null)
             {
                 Trace.TraceInformation("> VERIFY: Service Principal object is not the member of '{0}' role, adding ...",
@@ -197,9 +197,9 @@ namespace Ellavan.Common.AzureApi.GraphApi
                     throw new Exception(AzureAPIResources.AzureUnexpectedError);
                 }
 
-                // SingleOrDefault throws if more than one grant already exists for the same
-                // resource.
-                OAuth2PermissionGrant g = svcDelegations.SingleOrDefault(di => string.Compare(di.resourceId, resource.ObjectId, StringComparison.OrdinalIgnoreCase) == 0);
+                // If more than one grant already exists for the same resource, the first one is
+                // used.
+                OAuth2PermissionGrant g = svcDelegations.FirstOrDefault(di => string.Compare(di.resourceId, resource.ObjectId, StringComparison.OrdinalIgnoreCase) == 0);
 
                 if (g == null)
                 {
@@ -227,13 +227,14 @@ namespace Ellavan.Common.AzureApi.GraphApi
                         g.principalId = null;
                         recordChanged = true;
                     }
-                    // This is a substring test on the whole joined string, not a per-scope test.
-                    // Scopes already granted in another order, or only partly granted, get the
-                    // full string appended again, e.g. "y x" becomes "y x x y".
-                    if (string.IsNullOrEmpty(g.scope) || !g.scope.Contains(kv.Value))
+                    // Scopes are compared as whole space-separated names, and only the missing
+                    // ones are appended, e.g. "y" with "x y" required becomes "y x".
+                    var granted = (g.scope ?? string.Empty).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    var missing = kv.Value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where(s => !granted.Contains(s)).ToArray();
+                    if (missing.Length > 0)
                     {
                         g.scope = string.IsNullOrEmpty(g.scope) ? string.Empty : g.scope+" ";
-                        g.scope += kv.Value;
+                        g.scope += string.Join(" ", missing);
                         recordChanged = true;
                     }
                     if (recordChanged)
@@ -311,9 +312,9 @@ namespace Ellavan.Common.AzureApi.GraphApi
             var res = false;
             foreach (var am in authorizationManagers)
             {
-                // Because of ||, once one manager reports a change, the managers after it are
-                // never called.
-                res = res || am.Verify(connection, app);
+                // Each manager is verified first, so a change reported by an earlier one never
+                // skips the managers after it.
+                res = am.Verify(connection, app) || res;
             }
             return res;
         }
