@@ -22,7 +22,7 @@ namespace Ellavan.Common.AzureApi.GraphApi
                 case GraphApiVersion.Version16:
                     return StringConstants.DefaultApiVersion;
                 case GraphApiVersion.VersionBeta:
-                    return StringConstants.HttpsGraphMicrosoftcomBeta;
+                    return "beta";
                 default:
                     return StringConstants.DefaultApiVersion;
             }
