@@ -78,7 +78,7 @@ namespace Ellavan.Common.AzureApi.GraphApi.Helpers
         public static void AddRoleMember(GraphApiConnection gConn, DirectoryRole role, string memberId)
         {
             var urlTemplate = "DirectoryRoles/" + string.Format("{0}/$links/members", role.ObjectId);
-            var addMemberLinkRequest = string.Format("url: \"{0}/{1}/directoryObjects/{2}\"",
+            var addMemberLinkRequest = string.Format("\"url\": \"{0}/{1}/directoryObjects/{2}\"",
                 gConn.AzureADGraphEndpoint,
                 gConn.Tenant,
                 memberId);
