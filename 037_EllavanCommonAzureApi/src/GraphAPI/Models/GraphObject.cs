@@ -54,7 +54,7 @@ namespace Ellavan.Common.AzureApi.GraphApi.Models
                     {
                         // Dictionary.Add throws on a duplicate key, so two members must not share
                         // one Name.
-                        propValues.Add(dma.Name, propertyInfo.GetValue(this, null).ToString());
+                        propValues.Add(dma.Name ?? propertyInfo.Name, propertyInfo.GetValue(this, null).ToString());
                     }
                 }
             }
