@@ -18,7 +18,7 @@ namespace Ellavan.Common.AzureApi.GraphApi.Models
         /// </summary>
         public OAuth2PermissionGrant()
         {
-            this.expiryTime = DateTime.UtcNow.ToString("yyyy-MM-dd hh:mm:ss");
+            this.expiryTime = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
         }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace Ellavan.Common.AzureApi.GraphApi.Models
 
                     if (dma != null && propertyInfo.GetValue(this, null) != null)
                     {
-                        propValues.Add(dma.Name, propertyInfo.GetValue(this, null).ToString());
+                        propValues.Add(dma.Name ?? propertyInfo.Name, propertyInfo.GetValue(this, null).ToString());
                     }
                 }
             }
