@@ -19,8 +19,8 @@ namespace Ellavan.Common.AzureApi.GraphApi
         private readonly PasswordCredential passwordCredential;
         private readonly bool isRewriteRequired;
         /// <summary>
-        /// Despite the name, IsPasswordExpired applies this value as days, so 5 keeps credentials
-        /// started within the last five days.
+        /// IsPasswordExpired applies this value as months, so 5 keeps credentials
+        /// started within the last five months.
         /// </summary>
         private readonly int slidingMonths = 5;
         /// <summary>
@@ -142,9 +142,9 @@ namespace Ellavan.Common.AzureApi.GraphApi
             var startDate = password.StartDate;
             var nowDateTime = DateTime.UtcNow;
 
-            // True when the start is within the last slidingMonths days; future start dates are
+            // True when the start is within the last slidingMonths months; future start dates are
             // kept too.
-            return startDate >= nowDateTime.AddDays(-this.slidingMonths);
+            return startDate >= nowDateTime.AddMonths(-this.slidingMonths);
         }
     }
 }
