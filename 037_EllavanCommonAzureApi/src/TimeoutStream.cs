@@ -41,6 +41,15 @@ namespace Ellavan.Common.AzureApi
             Execute(m_stream.Flush);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                m_stream.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         /// <summary>
         /// The buffer arguments are captured in a closure, so the executor runs the read against
         /// the caller's own array and the returned count comes back unchanged.
