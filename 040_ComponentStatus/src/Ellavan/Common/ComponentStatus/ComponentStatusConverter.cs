@@ -175,11 +175,11 @@ namespace Ellavan.Common.ComponentStatus
 		}
 
 		/// <summary>
-		/// Starts at 0 and only moves down, so with non-negative priorities the result is 0.
+		/// Returns the lowest priority among configured components that reported a status.
 		/// </summary>
 		private static int GetMinimalPriority(IEnumerable<ContainerComponentStatus> statuses, SubsystemStatusConfiguration configuration)
 		{
-			int minimalPriority = 0;
+			int minimalPriority = int.MaxValue;
 
 			foreach(var component in configuration.DependentComponents)
 			{
