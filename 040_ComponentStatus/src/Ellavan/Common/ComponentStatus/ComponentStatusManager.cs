@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
 using Ellavan.Common.Services.IO;
@@ -18,17 +19,24 @@ namespace Ellavan.Common.ComponentStatus
 
 		public void PerformStatusRetention()
 		{
-			foreach (var containerScopeDirectory in ComponentStatusPathManager.GetContainerScopeDirectories(this._directory, _configuration.Id))
+			try
 			{
-				if (this._configuration.ScopeCommonSettings.FirstOrDefault(x => x.Id == containerScopeDirectory.Key) != null)
-					continue;
+				foreach (var containerScopeDirectory in ComponentStatusPathManager.GetContainerScopeDirectories(this._directory, _configuration.Id))
+				{
+					if (this._configuration.ScopeCommonSettings.FirstOrDefault(x => x.Id == containerScopeDirectory.Key) != null)
+						continue;
 
-				Trace.TraceInformation(
-					"Deleting status directory {0}, no scope is present in container configuration.",
-					containerScopeDirectory.Value);
+					Trace.TraceInformation(
+						"Deleting status directory {0}, no scope is present in container configuration.",
+						containerScopeDirectory.Value);
 
-				// A folder whose name does not parse as a Guid is never listed, so it is kept.
-				FileHelper.DeleteDirectorySafe(containerScopeDirectory.Value, false);
+					// A folder whose name does not parse as a Guid is never listed, so it is kept.
+					FileHelper.DeleteDirectorySafe(containerScopeDirectory.Value, false);
+				}
+			}
+			catch (DirectoryNotFoundException)
+			{
+				// No status has been written for this container yet, so there is nothing to retain.
 			}
 		}
 
