@@ -215,14 +215,15 @@ namespace Ellavan.Common.Compression
 
 		/// <summary>
 		/// Appends the numeric value of the level to the mode, so "wb" with a level of 9 gives
-		/// "wb9"; gzopen reads the trailing digit as the compression level.
+		/// "wb9"; gzopen reads the trailing digit as the compression level. A negative (default)
+		/// level appends nothing, so gzopen uses its default level.
 		/// </summary>
 		private static String GetOpenFileModeString(String fileMode, CompressionLevel level)
 		{
 			string format = "{0}{1}";
 			string arg = fileMode;
 			int arg2 = (int)level;
-			return String.Format(format, arg, arg2);
+			return arg2 < 0 ? arg : String.Format(format, arg, arg2);
 		}
 
 		private void OpenGzipFilePointer(String fileName, String flags)
