@@ -211,17 +211,22 @@ namespace Ellavan.Common.Compression
                 // of 0 means end of entry.
                 while (count > 0 && !inflater.IsFinished)
                 {
+                    var noInput = false;
                     if (inflater.IsNeedingInput)
                     {
                         // Input is fed at most 16384 (0x4000) bytes at a time. For a 40000-byte
                         // entry that is reads of 16384, 16384 and 7232.
                         var input = new byte[0x4000];
                         var inputLen = ReadBytesFromBaseStream(input);
+                        noInput = inputLen == 0;
 
                         inflater.SetInput(input, 0, inputLen);
                     }
 
+                    // With no input left, inflate may still hand out output it holds back; only a
+                    // call that gives nothing more ends the loop.
                     var chunkLength = inflater.Inflate(buffer, offset, count);
+                    if (chunkLength == 0 && noInput) break;
                     offset += chunkLength;
                     count -= chunkLength;
 
