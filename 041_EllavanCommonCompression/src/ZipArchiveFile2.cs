@@ -100,15 +100,24 @@ namespace Ellavan.Common.Compression
                 // short return therefore comes only at the end of the entry.
                 while (count > 0 && !m_Inflater.IsFinished)
                 {
+                    var noInput = false;
                     if (m_Inflater.IsNeedingInput)
                     {
                         var readBuffer = new byte[16384];
                         var bytesRead = ReadCompressedBytes(readBuffer);
+                        noInput = bytesRead == 0;
 
                         m_Inflater.SetInput(readBuffer, 0, bytesRead);
                     }
 
                     var inflateResult = m_Inflater.Inflate(buffer, offset, count);
+
+                    // With no input left, inflate may still hand out output it holds back; a call
+                    // that gives nothing and does not finish means the entry's data is cut short.
+                    if (noInput && inflateResult == 0 && !m_Inflater.IsFinished)
+                    {
+                        throw new EndOfStreamException();
+                    }
 
                     offset += inflateResult;
                     count -= inflateResult;
@@ -630,6 +639,7 @@ namespace Ellavan.Common.Compression
     public class ZipArchiveSamples
     {
         private readonly string m_FileName;
+        private string m_RootDirectory;
 
         public ZipArchiveSamples(string archive)
         {
@@ -644,10 +654,14 @@ namespace Ellavan.Common.Compression
                 File.Delete(m_FileName);
             }
 
+            m_RootDirectory = targetDirectory;
+
             using (var zipStream = new ZipArchiveStream(m_FileName, CompressionMode.Compress))
             {
                 ProcessDirectory(targetDirectory, zipStream);
             }
+
+            m_RootDirectory = null;
         }
 
         public void UnZipDirectory(string targetDirectory)
@@ -675,6 +689,8 @@ namespace Ellavan.Common.Compression
                     var fullFileName = GetEntryFilePath(targetDirectory, entry.Name);
 
                     var buffer = new byte[4096];
+
+                    Directory.CreateDirectory(Path.GetDirectoryName(fullFileName));
 
                     using (var destinationFileStream = File.Create(fullFileName))
                     {
@@ -734,14 +750,31 @@ namespace Ellavan.Common.Compression
             AddFileInZipStreaming(fileName, m_FileName, zipStream);
         }
 
-        private static void AddFileInZipStreaming(string filePath, string archiveName, ZipArchiveStream zipStream)
+        private static string GetEntryName(string rootDirectory, FileInfo fileInfo)
+        {
+            if (rootDirectory == null)
+            {
+                return fileInfo.Name;
+            }
+
+            var basePath = Path.GetFullPath(rootDirectory)
+                .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+
+            if (!fileInfo.FullName.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
+            {
+                return fileInfo.Name;
+            }
+
+            return fileInfo.FullName.Substring(basePath.Length).Replace(Path.DirectorySeparatorChar, '/');
+        }
+
+        private void AddFileInZipStreaming(string filePath, string archiveName, ZipArchiveStream zipStream)
         {
             var fileInfo = new FileInfo(filePath);
 
-            // Only the file name is stored, not its relative path. Files in subfolders land at the
-            // archive root, and two files with the same name in different folders produce
-            // duplicate entry names.
-            var entry = new ZipArchiveEntry(fileInfo.Name, false)
+            // The path relative to the zipped folder is stored with '/' separators, so subfolders
+            // keep their structure and same-named files in different folders stay distinct.
+            var entry = new ZipArchiveEntry(GetEntryName(m_RootDirectory, fileInfo), false)
             {
                 ModifiedTime = fileInfo.LastWriteTime,
                 UnCompressedSize = fileInfo.Length
