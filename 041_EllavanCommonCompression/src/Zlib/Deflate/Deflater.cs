@@ -104,6 +104,11 @@ namespace Ellavan.Common.Compression.Zlib.Deflate
             // Keeps only the bytes deflate did not consume, so the next call resumes where this
             // one stopped; when all are used the buffer becomes empty.
             SetInput(bufferedDataToCompress, inputPos, bufferedDataToCompress.Length - inputPos);
+            // A full flush lasts until deflate leaves output space unused, then normal mode resumes.
+            if (flushMode == FlushMode.Z_FULL_FLUSH && detaAvailOut < outputCount)
+            {
+                flushMode = FlushMode.Z_NO_FLUSH;
+            }
             // The out value is returned as the number of bytes written to output.
             return detaAvailOut;
         }
