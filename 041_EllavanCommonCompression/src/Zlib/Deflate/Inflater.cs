@@ -35,9 +35,9 @@ namespace Ellavan.Common.Compression.Zlib.Deflate
 
         public bool IsFinished
         {
-            // Finished also when the last call wrote zero bytes, not only when zlib reported
-            // Z_STREAM_END.
-            get { return (_lastOperation == DeflateOperationCode.Z_STREAM_END) || (_internalAvailOut == 0); }
+            // Finished also when the last call wrote zero bytes while input remained, not only
+            // when zlib reported Z_STREAM_END.
+            get { return (_lastOperation == DeflateOperationCode.Z_STREAM_END) || (_internalAvailOut == 0 && _leftOverBuffer != null && _leftOverBuffer.Length > 0); }
         }
 
         public bool IsNeedingInput
@@ -98,6 +98,9 @@ namespace Ellavan.Common.Compression.Zlib.Deflate
         {
             ThrowIfDisposed();
             DeflateInteropHelper.inflateReset(_unmanagedZStreamWrapper);
+            _lastOperation = null;
+            _internalAvailOut = -1;
+            _leftOverBuffer = null;
         }
 
         public void SetDictionary(byte[] dictionary)
