@@ -80,8 +80,8 @@ namespace Ellavan.Common.Compression.Zlib.Deflate.Interop
                         pinnedOutput[outputOffset],
                         outputCount);
 
-                    // Flush value 0 is Z_NO_FLUSH. Z_OK, Z_STREAM_END and Z_NEED_DICT pass; any
-                    // other code throws.
+                    // Flush value 0 is Z_NO_FLUSH. Z_OK, Z_STREAM_END, Z_NEED_DICT and Z_BUF_ERROR
+                    // pass; any other code throws.
                     operationReturnValue = InflationOperationReturnValueChecks(InflateNativeInterop.inflate(zStreamWrapper.Pointer, 0));
                 }
             }
@@ -350,6 +350,7 @@ namespace Ellavan.Common.Compression.Zlib.Deflate.Interop
                 case DeflateOperationCode.Z_OK:
                 case DeflateOperationCode.Z_STREAM_END:
                 case DeflateOperationCode.Z_NEED_DICT:
+                case DeflateOperationCode.Z_BUF_ERROR: // no progress possible, not fatal
                     return code;
 
                 default:
