@@ -4,12 +4,13 @@ using System.Runtime.InteropServices;
 namespace Ellavan.Common.Compression.Zlib.Deflate.Interop
 {
     /// <summary>
-    /// Owns one block of unmanaged memory the size of the marshalled T. Dispose frees it, and each
-    /// call to Dispose frees the same pointer again.
+    /// Owns one block of unmanaged memory the size of the marshalled T. Dispose frees it once;
+    /// later calls to Dispose do nothing.
     /// </summary>
     internal class UnmanagedMemoryWrapper<T> : IDisposable where T : struct
     {
         private readonly IntPtr _hMem;
+        private bool _disposed;
 
         public UnmanagedMemoryWrapper()
         {
@@ -34,6 +35,9 @@ namespace Ellavan.Common.Compression.Zlib.Deflate.Interop
 
         public void Dispose()
         {
+            if (_disposed)
+                return;
+            _disposed = true;
             Marshal.FreeHGlobal(Pointer);
         }
     }
