@@ -69,6 +69,8 @@ namespace Ellavan.Common.DcLib.Ixdevo.ClApi
         /// </summary>
         protected static IAsyncResult Wrap(IAsyncResult iar) => new TokenAsyncResult(iar);
         protected static IAsyncResult Unwrap(IAsyncResult iar) => AsyncResultBase.CastAsyncResult<TokenAsyncResult>(iar).Inner();
+        private static AsyncCallback WrapCallback(AsyncCallback cb, string token)
+            => cb == null ? null : new AsyncCallback(ar => cb(new TokenAsyncResult(ar, token)));
 
         /// <summary>
         /// Updates the cached server version only when the header carries an IxdevoVersion element;
@@ -120,7 +122,7 @@ namespace Ellavan.Common.DcLib.Ixdevo.ClApi
         #region Classification history
 
         public IAsyncResult BeginReadTaxonomies(AsyncCallback cb, object state)
-            => Wrap(reader.BeginReadTaxonomies(cb, state));
+            => Wrap(reader.BeginReadTaxonomies(WrapCallback(cb, null), state));
 
         public ICollection<Taxonomy> EndReadTaxonomies(IAsyncResult iar)
         {
@@ -156,7 +158,7 @@ namespace Ellavan.Common.DcLib.Ixdevo.ClApi
         #region Data Sources
 
         public IAsyncResult BeginReadSources(AsyncCallback cb, object state)
-            => Wrap(reader.BeginReadSources(cb, state));
+            => Wrap(reader.BeginReadSources(WrapCallback(cb, null), state));
 
         /// <summary>
         /// Filtering sources by type is not supported by this service.
@@ -307,7 +309,7 @@ namespace Ellavan.Common.DcLib.Ixdevo.ClApi
         protected abstract ICollection<ClassifiedDocument<TDocument>> ConvertDocuments(XmlDocument xd);
 
         public IAsyncResult BeginReadChildPages(int parentPageId, string token, AsyncCallback cb, object state)
-            => new TokenAsyncResult(reader.BeginReadChildPages(parentPageId, token, cb, state), token);
+            => new TokenAsyncResult(reader.BeginReadChildPages(parentPageId, token, WrapCallback(cb, token), state), token);
 
         public ICollection<ChildPage> EndReadChildPages(IAsyncResult iar, out string token)
         {
@@ -415,7 +417,7 @@ namespace Ellavan.Common.DcLib.Ixdevo.ClApi
 
             if (iar is TokenAsyncResult iar2)
             {
-                reader.Abort(iar2);
+                reader.Abort(iar2.Inner());
                 return;
             }
             if (iar is CompositeAsyncResult compositeResult)
