@@ -561,7 +561,7 @@ namespace Ellavan.Common.DcLib.Ixdevo
         /// </summary>
         protected virtual bool FilterSources(SourceSet ss, int srcId)
         {
-            if (sourceSetToSources[ss].Contains(srcId))
+            if (sourceSetToSources.ContainsKey(ss) && sourceSetToSources[ss].Contains(srcId))
                 return true;
 
             if (sourcesBlackList.ContainsKey(ss) && sourcesBlackList[ss].Contains(srcId))
@@ -986,6 +986,18 @@ namespace Ellavan.Common.DcLib.Ixdevo
                 {
                     trace.Error("Task can not be started, it is busy");
                     throw new InvalidOperationException();
+                }
+                if (started)
+                {
+                    this.dstorCancelReg.Dispose();
+                    this.cancellationTokenSource = new CancellationTokenSource();
+                    this.cancelToken = CancellationAdapter.ToCancellationToken(cancellationTokenSource.Token);
+                    if (isDocStorInit)
+                    {
+                        // The operator's own source was cancelled by the stop as well.
+                        this.dstor.ResetCancellation();
+                        this.dstorCancelReg = cancellationTokenSource.Token.Register(this.dstor.Cancel);
+                    }
                 }
                 this.stopInvoked = false;
                 this.stopped = false;
