@@ -148,6 +148,13 @@ namespace Ellavan.Common.DcLib.Ixdevo.RestApi
             return AsyncResultBase.CastAsyncResult<WrappedAsyncResult>(iar).GetInnerResult();
         }
 
+        private static AsyncCallback WrapCallback(AsyncCallback cb, object wrapState)
+        {
+            if (cb == null)
+                return null;
+            return ar => cb(new WrappedAsyncResult(ar, wrapState));
+        }
+
         #region INDCTaxonomyService
 
         protected abstract ICollection<ClassifiedDocument<TDocument>> ConvertDocuments(XmlDocument xd);
@@ -155,7 +162,7 @@ namespace Ellavan.Common.DcLib.Ixdevo.RestApi
  
         public IAsyncResult BeginReadTaxonomies(AsyncCallback cb, Object state)
         {
-            return Wrap(this.reader.BeginReadTaxonomies(cb, state));
+            return Wrap(this.reader.BeginReadTaxonomies(WrapCallback(cb, null), state));
         }
 
         public ICollection<Taxonomy> EndReadTaxonomies(IAsyncResult iar)
@@ -193,12 +200,12 @@ namespace Ellavan.Common.DcLib.Ixdevo.RestApi
 
         public IAsyncResult BeginReadSources(AsyncCallback cb, Object state)
         {
-            return Wrap(this.reader.BeginReadSources(cb, state));
+            return Wrap(this.reader.BeginReadSources(WrapCallback(cb, null), state));
         }
 
         public IAsyncResult BeginReadSources(int typeId, AsyncCallback cb, Object state)
         {
-            return Wrap(this.reader.BeginReadSources(typeId, cb, state));
+            return Wrap(this.reader.BeginReadSources(typeId, WrapCallback(cb, null), state));
         }
 
         public ICollection<Source> EndReadSources(IAsyncResult iar)
@@ -237,7 +244,7 @@ namespace Ellavan.Common.DcLib.Ixdevo.RestApi
 
         public IAsyncResult BeginReadSourceStats(AsyncCallback cb, Object state)
         {
-            return Wrap(this.reader.BeginReadSourceStats(cb, state));
+            return Wrap(this.reader.BeginReadSourceStats(WrapCallback(cb, null), state));
         }
 
         public ICollection<SourceStat> EndReadSourceStats(IAsyncResult iar)
@@ -285,7 +292,7 @@ namespace Ellavan.Common.DcLib.Ixdevo.RestApi
                 t = new Token();
 
             return new WrappedAsyncResult(
-                this.reader.BeginReadDocuments(filter, t.PagingReference, cb, state),
+                this.reader.BeginReadDocuments(filter, t.PagingReference, WrapCallback(cb, t), state),
                 t
             );
         }
@@ -344,7 +351,7 @@ namespace Ellavan.Common.DcLib.Ixdevo.RestApi
         public IAsyncResult BeginReadChildPages(int parentPageId, string token, AsyncCallback cb, Object state)
         {
 
-            return new WrappedAsyncResult(this.reader.BeginReadChildPages(parentPageId, token, cb, state), token);
+            return new WrappedAsyncResult(this.reader.BeginReadChildPages(parentPageId, token, WrapCallback(cb, token), state), token);
         }
 
         public ICollection<ChildPage> EndReadChildPages(IAsyncResult iar, out string token)
@@ -405,7 +412,7 @@ namespace Ellavan.Common.DcLib.Ixdevo.RestApi
 
         public IAsyncResult BeginReadContainerStats(int pageId, AsyncCallback cb, Object state)
         {
-            return Wrap(this.reader.BeginReadContainerStats(pageId, cb, state));
+            return Wrap(this.reader.BeginReadContainerStats(pageId, WrapCallback(cb, null), state));
         }
 
         public TContainerStat EndReadContainerStats(IAsyncResult iar)
