@@ -130,9 +130,8 @@ namespace Ellavan.Common.DcLib.Storage
                     // batches run.
                     foreach (var item in items)
                     {
-                        // Narrows each long id to int; values beyond the int range throw in
-                        // checked code and wrap otherwise.
-                        var i = (int) item;
+                        // Binds each id as a full 64-bit value.
+                        var i = item;
                         param.Value = i;
                         cmd.ExecuteNonQuery();
                         Count++;
