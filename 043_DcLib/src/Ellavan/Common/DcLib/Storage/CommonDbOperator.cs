@@ -29,7 +29,16 @@ namespace Ellavan.Common.DcLib.Storage
 			// Only one group may be open at a time. A read-only group takes the reader lock and
 			// opens no transaction, so Commit and Rollback do nothing for it.
 			var currentLock = readOnly ? this.rwLock.AcquireReaderLock(this.cancelToken) : this.rwLock.AcquireWriterLock(this.cancelToken);
-			var tran = readOnly ? null : this.conn.BeginTransaction();
+			ITransaction tran;
+			try
+			{
+				tran = readOnly ? null : this.conn.BeginTransaction();
+			}
+			catch
+			{
+				this.rwLock.ReleaseLock(currentLock);
+				throw;
+			}
 			return this.groupTran = new GroupTransaction(currentLock, tran, this);
 		}
 
@@ -132,7 +141,7 @@ namespace Ellavan.Common.DcLib.Storage
 		public static int ToUnixTime(DateTime dt)
 		{
 			// Whole seconds since the epoch; for example, 1970-01-01 00:01:00 UTC gives 60.
-			return (int)Math.Abs((dt - unixEpoch).TotalSeconds);
+			return (int)(dt - unixEpoch).TotalSeconds;
 		}
 
 		public static DateTime FromUnixTime(int ut)
