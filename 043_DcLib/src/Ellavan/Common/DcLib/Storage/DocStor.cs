@@ -227,6 +227,7 @@ public partial class DocStor : IDisposable
 
         DbConnectionSettings connSettings = dbSettings.Clone();
 
+        Directory.CreateDirectory(PathCombiner.CombinePaths(FolderPath, new string[] { "reset" }));
         string tmpPath = PathCombiner.CombinePaths(FolderPath, new string[] { "reset", Path.GetRandomFileName() });
         DefaultConnectionProvider connProv = new DefaultConnectionProvider(connSettings);
 
