@@ -291,7 +291,7 @@ internal sealed class FileLogRepository : IRepository<long, int>, IDisposable
 
 		// A null or empty name maps to the file without a category part.
 		if (string.IsNullOrEmpty(name))
-			return name;
+			return string.Empty;
 
 		if (name.IndexOfAny(InvalidFileNameChars) == -1)
 			return name;
@@ -319,9 +319,10 @@ internal sealed class FileLogRepository : IRepository<long, int>, IDisposable
 			string fileCategory = category;
 			int index = -1;
 			// Loops until a write succeeds; the first failure moves to index 0, then 1 and so on,
-			// and a cause that affects every name never ends the loop.
+			// and it stops once a name whose file did not exist before the attempt also fails.
 			do
 			{
+				bool existed = File.Exists(this.GetFileName(fileCategory));
 				try
 				{
 					// Retry names are new files, so they get the creation header even if a stale
@@ -335,6 +336,9 @@ internal sealed class FileLogRepository : IRepository<long, int>, IDisposable
 				}
 				catch (Exception)
 				{
+					if (!existed)
+						break;
+
 					index++;
 					fileCategory = string.Format(ResourceStringCache.GetString(-1205225359), category, index);
 				}
