@@ -148,6 +148,9 @@ internal sealed class LoggerCore
                 // through the registry no longer reach it.
                 _listenerRegistry.RemoveListener(listener);
                 listener.Dispose();
+                _traceListeners.Remove(listenerGuid);
+                if (listenerGuid == _defaultListenerGuid)
+                    _defaultListenerGuid = Guid.Empty;
                 // This message is written after removal, so the detached listener does not record
                 // its own detach.
                 Trace(String.Format(ResourceStringCache.GetString(-1205225002), listenerGuid));
