@@ -165,12 +165,11 @@ internal sealed class RepositoryTraceListener<T0, T1> : TraceListenerBase
     {
         // Resets the counter once it reaches 100, so the store size is checked about every hundred
         // messages.
-        if (Interlocked.CompareExchange(ref m_backupTriggerCounter, 0, 100) == 100)
+        if (Interlocked.Increment(ref m_backupTriggerCounter) == 100)
         {
+            Interlocked.Exchange(ref m_backupTriggerCounter, 0);
             UpdateTrigger();
         }
-
-        ++m_backupTriggerCounter;
     }
 
     private void UpdateTrigger()
@@ -198,11 +197,20 @@ internal sealed class RepositoryTraceListener<T0, T1> : TraceListenerBase
         // queued.
         if (Interlocked.CompareExchange(ref m_triggerSyncer, 1, 0) == 0)
         {
-            m_logdb.Backup();
-            // Retention runs after the backup so pruning also covers the copy just made.
-            m_logdb.Retention(m_retentionTrigger);
-
-            m_triggerSyncer = 0;
+            try
+            {
+                m_logdb.Backup();
+                // Retention runs after the backup so pruning also covers the copy just made.
+                m_logdb.Retention(m_retentionTrigger);
+            }
+            catch (Exception)
+            {
+                // A failed pass is skipped; the next trigger tries again.
+            }
+            finally
+            {
+                m_triggerSyncer = 0;
+            }
         }
     }
 
