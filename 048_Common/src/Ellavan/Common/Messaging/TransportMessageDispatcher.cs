@@ -247,7 +247,13 @@ namespace Ellavan.Common.Messaging
                 // a session last accessed before 10:00 on day 1 expires.
                 var expiredTime = now.AddMilliseconds( _options.SessionExpirationTime.TotalMilliseconds * -1 );
 
-                foreach( var session in _sessions )
+                List<KeyValuePair<Session, CommandSession>> snapshot;
+                lock( _sessions )
+                {
+                    snapshot = new List<KeyValuePair<Session, CommandSession>>( _sessions );
+                }
+
+                foreach( var session in snapshot )
                 {
                     if( session.Key.Accessed < expiredTime )
                     {
