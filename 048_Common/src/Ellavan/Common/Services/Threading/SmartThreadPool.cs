@@ -114,12 +114,19 @@ namespace Ellavan.Common.Services.Threading
                         for (int i = 0; i < _workers.Length; i++)
                         {
                             // Each worker blocks in Dequeue forever. An exception thrown by a work
-                            // item is not caught here and ends the thread.
+                            // item is caught here so the thread keeps serving the queue.
                             _workers[i] = new Thread(() =>
                             {
                                 while (true)
                                 {
-                                    _queue.Dequeue().Execute();
+                                    var item = _queue.Dequeue();
+                                    try
+                                    {
+                                        item.Execute();
+                                    }
+                                    catch (Exception)
+                                    {
+                                    }
                                 }
                             })
                             {
