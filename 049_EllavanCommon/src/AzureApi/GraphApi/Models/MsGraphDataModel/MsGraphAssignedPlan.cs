@@ -74,6 +74,19 @@ namespace Ellavan.Common.AzureApi.GraphApi.Models.MsGraphDataModel
             return Equals(obj as MsGraphAssignedPlan);
         }
 
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + (ServicePlanId != null ? ServicePlanId.GetHashCode() : 0);
+                hash = hash * 31 + (AssignedDateTime != null ? AssignedDateTime.GetHashCode() : 0);
+                hash = hash * 31 + (CapabilityStatus != null ? CapabilityStatus.GetHashCode() : 0);
+                hash = hash * 31 + (Service != null ? Service.GetHashCode() : 0);
+                return hash;
+            }
+        }
+
         public bool Equals(MsGraphAssignedPlan other)
         {
             if (other == null)
