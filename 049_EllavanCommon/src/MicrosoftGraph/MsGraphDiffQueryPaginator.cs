@@ -72,8 +72,9 @@ namespace Ellavan.Common.MicrosoftGraph
             if (string.IsNullOrEmpty(deltaLink))
             {
                 // Fields are joined with an encoded comma, e.g. id and displayName become
-                // "id%2CdisplayName"; Groups returns null and joins to an empty string.
-                requestResource = "/v1.0/" + string.Join("%2C", GetResourceApiFields());
+                // "id%2CdisplayName"; Groups returns null and sends no $select.
+                var fields = GetResourceApiFields();
+                requestResource = fields == null ? string.Empty : "?$select=" + string.Join("%2C", fields);
                 if (resource == Resource.GroupMembersLegacy || resource == Resource.DirectoryRoleMembers)
                 {
                     requestResource += "&$filter=gender eq ''&$expand=members($levels=max;$count=true)";
@@ -140,12 +141,11 @@ namespace Ellavan.Common.MicrosoftGraph
         }
 
         /// <summary>
-        /// A page is treated as the last one when the raw text contains "removed" anywhere,
-        /// including inside field values.
+        /// A page is treated as the last one when the raw text contains the delta link annotation.
         /// </summary>
         protected override DiffQueryPage ParseResponse(string response)
         {
-            var lastPage = response.Contains("removed");
+            var lastPage = response.Contains("@odata.deltaLink");
 
             return new DiffQueryPage
             {
@@ -156,7 +156,7 @@ namespace Ellavan.Common.MicrosoftGraph
         }
 
         /// <summary>
-        /// The last page is searched from "delta?", other pages from "$skiptoken="; the returned
+        /// Every page is searched from "delta?", so the token name is kept; the returned
         /// text runs up to the next double quote.
         /// </summary>
         private string GetDeltaLink(string input, bool lastPage)
@@ -168,7 +168,7 @@ namespace Ellavan.Common.MicrosoftGraph
             }
             else
             {
-                searchStart = requestAddress + "/delta?$skiptoken=";
+                searchStart = requestAddress + "/delta?";
             }
             // If the marker is missing IndexOf returns -1, so the start lands at the marker length
             // minus one and the result is unrelated text.
@@ -179,9 +179,9 @@ namespace Ellavan.Common.MicrosoftGraph
 
         private string GetDiffQueryValue(string input)
         {
-            // Skips eight characters past the first '[' and keeps everything through the last ']',
+            // Keeps everything from the first '[' through the last ']',
             // so the result depends on the exact response layout.
-            var valueStart = input.IndexOf("[", StringComparison.OrdinalIgnoreCase) + 8;
+            var valueStart = input.IndexOf("[", StringComparison.OrdinalIgnoreCase);
             var valueEnd = input.LastIndexOf("]", StringComparison.OrdinalIgnoreCase) + 1;
             return input.Substring(valueStart, valueEnd - valueStart);
         }
