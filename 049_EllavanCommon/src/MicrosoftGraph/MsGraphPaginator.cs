@@ -90,9 +90,9 @@ namespace Ellavan.Common.MicrosoftGraph
                     {
                         var body = batchResponseBodyExtractor.Extract(batchOperationResult.Value);
 
-                        // A body carrying "value" with a nested node is treated as a throttled
-                        // reply here, not as a result page.
-                        if (body.Properties.ContainsKey("value"))
+                        // A body carrying "value" whose response has a retry-after is treated as a
+                        // throttled reply here, not as a result page.
+                        if (body.Properties.ContainsKey("value") && HasRetryAfter(batchOperationResult.Value))
                         {
                             var valueValue = body.Properties["value"].GetNodeValue();
 
@@ -241,6 +241,13 @@ namespace Ellavan.Common.MicrosoftGraph
 
             // Missing retry-after gives 0, so there is no extra wait.
             return !response.Properties[MsGraphConst.ResponseNode].GetNodeValue().TryGetProperty(MsGraphConst.RetryAfterOdataParameter, out retryAfter) ? 0 : Convert.ToDouble(retryAfter);
+        }
+
+        private static bool HasRetryAfter(JsonNode response)
+        {
+            string retryAfter;
+
+            return response.Properties[MsGraphConst.ResponseNode].GetNodeValue().TryGetProperty(MsGraphConst.RetryAfterOdataParameter, out retryAfter);
         }
 
         private static string GetOdataQuery(JsonNode valueValue)
