@@ -139,7 +139,7 @@ namespace Ellavan.Common.MicrosoftGraph
             // The JSON body is built by concatenation, so roleTemplateId is inserted unescaped and
             // must not contain quotes or backslashes.
             var body = "{" + Environment.NewLine;
-            body += @"""roleTemplateId"": " + @""""+roleTemplateId+@""", " + Environment.NewLine;
+            body += @"""roleTemplateId"": " + @""""+roleTemplateId+@""" " + Environment.NewLine;
             body += @" }";
 
             var bodyData = Encoding.UTF8.GetBytes(body);
@@ -157,12 +157,12 @@ namespace Ellavan.Common.MicrosoftGraph
 
         public static void AddRoleMember(IGraphApiConnection connection, MsGraphDirectoryRole requiredRole, MsGraphServicePrincipal svc)
         {
-            var endpoint = @"v1.0/directoryRoles/" + requiredRole.ObjectId + @"/members";
+            // Microsoft Graph adds a member through the members/$ref reference path.
+            var endpoint = @"v1.0/directoryRoles/" + requiredRole.ObjectId + @"/members/$ref";
 
             // Membership is added by an @odata.id reference to the principal's directoryObjects
-            // URL, not by an embedded object. The string already ends with a closing brace before
-            // another is appended.
-            var bodyPart = @"""@odata.id"": ""https://graph.microsoft.com/v1.0/directoryObjects/"+svc.ObjectId+@""" } ";
+            // URL, not by an embedded object. The closing brace is appended after the string.
+            var bodyPart = @"""@odata.id"": ""https://graph.microsoft.com/v1.0/directoryObjects/"+svc.ObjectId+@"""";
             var body = "{" + Environment.NewLine + bodyPart + Environment.NewLine + @" }";
 
             var bodyData = Encoding.UTF8.GetBytes(body);
