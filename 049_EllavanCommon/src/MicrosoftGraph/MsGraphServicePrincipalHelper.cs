@@ -67,15 +67,16 @@ namespace Ellavan.Common.MicrosoftGraph
 
         public static IEnumerable<MsGraphOAuth2PermissionGrant> GetServicePrincipalsDelegationGrants(IGraphApiConnection conn, MsGraphServicePrincipal svc)
         {
-            // The filter starts from svc.RelativePath, so the grant query is built on the
-            // principal's own path with clientId set to its object id.
-            var filter = $"{svc.RelativePath}?$filter=clientId eq '{svc.ObjectId}'";
+            // Grants live in a top-level collection, so the query is built on that collection
+            // with clientId set to the principal's object id.
+            var filter = $"v1.0/oauth2PermissionGrants?$filter=clientId eq '{svc.ObjectId}'";
             var delegation = new MsGraphObjectsApi<MsGraphOAuth2PermissionGrant>();
             return delegation.GetAll(conn, filter);
         }
         public static IEnumerable<MsGraphAppRoleAssignment> GetServicePrincipalAppRoleAssignments(IGraphApiConnection conn, MsGraphServicePrincipal svc)
         {
-            var filter = $"{svc.RelativePath}?$filter=principalId eq '{svc.ObjectId}'";
+            // The principal's own assignments are listed under its appRoleAssignments collection.
+            var filter = $"{svc.RelativePath}/{svc.ObjectId}/appRoleAssignments";
             var roleAssignement = new MsGraphObjectsApi<MsGraphAppRoleAssignment>();
             return roleAssignement.GetAll(conn, filter);
         }
