@@ -208,8 +208,8 @@ namespace Ellavan.Common.MsGraphConnectionHelper
             //Apply delegation level permissions
             var requiredDelPermissions = requiredPermissions.Where(p => p.Type == PermissionType.Delegation);
             // Deprecated delegated grants are removed after required ones are applied; a
-            // deprecated permission on the same resource as a required one therefore removes the
-            // grant just written.
+            // deprecated permission on the same resource as a required one therefore takes only
+            // its own scope off the grant just written.
             ApplyDelegationLevelPermissions(connection, application, requiredDelPermissions);
             var deprecatedDelPermissions = deprecatedPermissions.Where(p => p.Type == PermissionType.Delegation);
             ResetDelegationLevelPermissions(connection, application, deprecatedDelPermissions);
@@ -289,9 +289,9 @@ namespace Ellavan.Common.MsGraphConnectionHelper
                         changed = true;
                     }
 
-                    // Substring test, not a token test: a required code that is contained in a
-                    // longer scope already present counts as granted and is not added.
-                    if (string.IsNullOrEmpty(currentGrant.Scope) || !currentGrant.Scope.Contains(requiredPermission.Code))
+                    // Token test: the required code counts as granted only when it is one of the
+                    // space-separated scopes already present.
+                    if (string.IsNullOrEmpty(currentGrant.Scope) || !currentGrant.Scope.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Contains(requiredPermission.Code))
                     {
                         // Scopes are space-separated; the separator is added only when a scope
                         // already exists. Example: "User.Read" plus "Mail.Send" gives "User.Read
@@ -330,11 +330,25 @@ namespace Ellavan.Common.MsGraphConnectionHelper
             {
                 try
                 {
-                    // Removal takes away the whole grant for the resource, including any scopes on
-                    // it that are still required, not just the deprecated code.
+                    // Only the deprecated code is taken off the grant for the resource; the grant
+                    // is deleted when no other scope remains on it.
                     MsGraphOAuth2PermissionGrant currentGrant = endDelegationGrants.SingleOrDefault(g => string.Compare(g.ResourceId, deprecatedPermission.ResourceSvcId, StringComparison.OrdinalIgnoreCase) == 0);
                     if (currentGrant == null)
                     {
+                        continue;
+                    }
+
+                    var scopes = (currentGrant.Scope ?? string.Empty).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                    if (!scopes.Contains(deprecatedPermission.Code))
+                    {
+                        continue;
+                    }
+
+                    scopes.RemoveAll(s => s == deprecatedPermission.Code);
+                    if (scopes.Count > 0)
+                    {
+                        currentGrant.Scope = string.Join(" ", scopes);
+                        MsGraphServicePrincipalHelper.UpdateServicePrincipalsDelegationGrants(connection, application, currentGrant);
                         continue;
                     }
 
