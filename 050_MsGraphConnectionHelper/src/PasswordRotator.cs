@@ -20,6 +20,8 @@ internal sealed class PasswordRotator : Ellavan.Common.MsGraphConnectionHelper.I
 	public void Verify(IGraphApiConnection connection, string applicationId)
 	{
 		var application = _ApplicationsApi.GetByEqualFilter(connection, MsGraphApplicationsAttributeNames.AppId, applicationId);
+		if (application == null)
+			throw new InvalidOperationException($"Application '{applicationId}' was not found.");
 		// Every existing secret is deleted before the new one is created.
 		foreach (var existedPassword in application?.passwordCredentials)
 		{
