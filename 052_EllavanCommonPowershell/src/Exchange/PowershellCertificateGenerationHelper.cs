@@ -74,7 +74,7 @@ namespace Ellavan.Common.Powershell.Exchange
         {
             var psCommand = new PSCommand();
             psCommand.AddScript(
-                "$certificate = New-SelfSignedCertificate -KeySpec Signature -NotAfter $EndDate  -NotBefore $StartDate -FriendlyName $DNName -CertStoreLocation Cert:\\CurrentUser\\My -DnsName ");
+                "$certificate = New-SelfSignedCertificate -KeySpec Signature -NotAfter $EndDate  -NotBefore $StartDate -FriendlyName $DNName -CertStoreLocation Cert:\\CurrentUser\\My -DnsName $DNName");
 
             return psCommand;
         }
@@ -194,8 +194,8 @@ namespace Ellavan.Common.Powershell.Exchange
             var cn = this.FixCN(certificateName);
 
             X509Certificate2Collection oldCertificatesWithSameName = null;
-            // This searches LocalMachine, while the scripts write to the CurrentUser store.
-            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            // This searches CurrentUser, the store the scripts write to.
+            var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite);
             var certificates = store.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, cn, false);
             // remove all certificates with same name
@@ -210,9 +210,9 @@ namespace Ellavan.Common.Powershell.Exchange
 
         private X509Certificate2 TryToGetGeneratedCertificate(string certificateName)
         {
-            // search in LocalMachine store for certificate
+            // search in CurrentUser store for certificate
             var certificateFound = this.FixCN(certificateName);
-            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
+            var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadOnly);
             var certificates = store.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, certificateFound, false);
             // More than one match throws E_NOT_SINGLE, which the retry handler answers by clearing
