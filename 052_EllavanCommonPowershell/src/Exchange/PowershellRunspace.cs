@@ -70,9 +70,8 @@ namespace Ellavan.Common.Powershell.Exchange
                 PowershellHelper.SetExecutionPolicy(powershell);
 
                 var psCommand = new PSCommand();
-                psCommand.AddCommand("Set-ADServerSettings");
-                // The page size is passed as the ViewEntireForest value.
-                psCommand.AddParameter("ViewEntireForest", this._pageSize);
+                psCommand.AddCommand("New-PSSessionOption");
+                // The default session options are used for the remote session.
                 powershell.Commands = psCommand;
                 var adServerSettingsResponse = PowershellHelper.Invoke(proxy);
                 
