@@ -74,21 +74,23 @@ namespace Ellavan.Common.Powershell
                 // threads.
                 if (_threadPool != null) return;
 
-                _threadPool = new Thread[ConnectionsCount];
+                var threadPool = new Thread[ConnectionsCount];
                 _manualResetEvents = new ManualResetEvent[ConnectionsCount];
 
-                for (int i = 0; i < _threadPool.Length; i++)
+                for (int i = 0; i < threadPool.Length; i++)
                 {
                     // Copies the index so that each lambda captures its own value and not the
                     // final loop value.
                     var i1 = i;
                     _manualResetEvents[i] = new ManualResetEvent(false);
-                    _threadPool[i] = new Thread(() => WokerThread(_manualResetEvents[i1]))
+                    threadPool[i] = new Thread(() => WokerThread(_manualResetEvents[i1]))
                     {
                         IsBackground = true,
                     };
-                    _threadPool[i].Start();
+                    threadPool[i].Start();
                 }
+
+                Volatile.Write(ref _threadPool, threadPool);
             }
         }
 
@@ -114,7 +116,14 @@ namespace Ellavan.Common.Powershell
                 {
                     var work = _queue.Dequeue();
                     // Dequeue can return null after CompleteAdding, hence the null check.
-                    work?.Invoke(connection);
+                    try
+                    {
+                        work?.Invoke(connection);
+                    }
+                    catch (Exception e)
+                    {
+                        Trace.TraceError("WokerThread work item failed {0}", new object[] { e });
+                    }
                 }
             }
             catch (Exception e)
