@@ -164,9 +164,9 @@ internal static class PowershellHelper
  internal static void SetTls12Command(PowershellProxy powershell)
  {
  powershell.Commands = new PSCommand();
- // This script only defines Set-Tls12 and never calls it, so running it leaves the registry
- // unchanged.
- powershell.Commands.AddScript("function Set-Tls12{$NetRegKey=\"HKLM:\\SOFTWARE\\Microsoft\\.NetFramework\\v4.0.30319\";New-ItemProperty -Path $NetRegKey -Name 'SchUseStrongCrypto' -Value '1' -PropertyType 'DWord' -Force | Out-Null;New-ItemProperty -Path $NetRegKey -Name 'SystemDefaultTlsVersions' -Value '1' -PropertyType 'DWord' -Force | Out-Null}");
+ // This script defines Set-Tls12 and then calls it, so running it sets the registry
+ // values.
+ powershell.Commands.AddScript("function Set-Tls12{$NetRegKey=\"HKLM:\\SOFTWARE\\Microsoft\\.NetFramework\\v4.0.30319\";New-ItemProperty -Path $NetRegKey -Name 'SchUseStrongCrypto' -Value '1' -PropertyType 'DWord' -Force | Out-Null;New-ItemProperty -Path $NetRegKey -Name 'SystemDefaultTlsVersions' -Value '1' -PropertyType 'DWord' -Force | Out-Null};Set-Tls12");
  Invoke(powershell);
  powershell.Commands.Clear();
  }
