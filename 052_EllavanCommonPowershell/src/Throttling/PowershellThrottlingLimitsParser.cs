@@ -10,7 +10,7 @@ namespace Ellavan.Common.Powershell.Throttling
 	/// </summary>
 	internal class PowershellThrottlingLimitsParser
 	{
-		private static readonly string[] delimiters = new string[1] { Environment.NewLine };
+		private static readonly string[] delimiters = new string[1] { ": " };
 
 		/// <summary>
 		/// Returns true only when a Budget Type line was matched; limits is always assigned, even
