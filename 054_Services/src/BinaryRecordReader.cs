@@ -330,15 +330,17 @@ internal sealed class BinaryRecordReader
     }
 
     /// <summary>
-    /// Loops over every rank and then over that rank's length, so the element count is the sum of
-    /// the lengths. For example, lengths 3 and 4 read 7 elements, named "0".."2" and then "0".."3".
+    /// The element count is the product of the lengths over every rank. For example, lengths 3 and 4
+    /// read 12 elements, named "0".."11".
     /// Kinds not listed add nothing and read nothing.
     /// </summary>
     private void LinkObject(DeserializedClass ins, ArrayRecord index)
     {
+        int count = 1;
         for (int index1 = 0; index1 < index.GetRank(); ++index1)
+            count *= index.GetLengths()[index1];
         {
-            for (int index2 = 0; index2 < index.GetLengths()[index1]; ++index2)
+            for (int index2 = 0; index2 < count; ++index2)
             {
                 switch (index.GetElementKind())
                 {
@@ -357,7 +359,7 @@ internal sealed class BinaryRecordReader
                     case BinaryElementKind.SystemClass:
                         Collection<DeserializedInstance> members2 = ins.Members;
                         DeserializedMember deserializedMember2 = new DeserializedMember();
-                        // Elements are named by their position within the current rank.
+                        // Elements are named by their position in the array.
                         deserializedMember2.SetName(index2.ToString());
                         deserializedMember2.Type.Name = TypeNames.GetTypeName(index.GetElementKind(), index.GetAdditionalInfo());
                         deserializedMember2.SetValue(this.InnerParse());
