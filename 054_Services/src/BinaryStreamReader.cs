@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 /// <summary>
@@ -305,7 +306,7 @@ internal sealed class BinaryStreamReader
                 // throws ArgumentException.
                 return DateTime.FromBinary(this.reader.ReadInt64());
             case PrimitiveTypeCode.Decimal:
-                return this.reader.ReadDecimal();
+                return decimal.Parse(this.reader.ReadString(), CultureInfo.InvariantCulture);
             case PrimitiveTypeCode.Double:
                 return this.reader.ReadDouble();
             case PrimitiveTypeCode.Int16:
