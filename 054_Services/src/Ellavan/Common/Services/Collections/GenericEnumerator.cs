@@ -21,6 +21,7 @@ namespace Ellavan.Common.Services.Collections
 
         public void Dispose()
         {
+            _inner?.Dispose();
             _inner = null;
         }
 
