@@ -44,17 +44,21 @@ namespace Ellavan.Common.Services.Data
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void Add(K key, V val)
         {
-            // Evicts before inserting to stay within capacity; the oldest entry goes even when the
-            // key is already present.
-            if (this.cacheMap.Count >= this.capacity)
+            // Evicts before inserting to stay within capacity; an existing entry for the key is
+            // replaced instead.
+            if (this.cacheMap.TryGetValue(key, out LinkedListNode<Pair<K, V>> existing))
+            {
+                this.lruList.Remove(existing);
+                this.cacheMap.Remove(key);
+            }
+            else if (this.cacheMap.Count >= this.capacity)
             {
                 this.RemoveFirst();
             }
 
             LinkedListNode<Pair<K, V>> cacheItem = new LinkedListNode<Pair<K, V>>(new Pair<K, V>(key, val));
             this.lruList.AddLast(cacheItem);
-            // Adding a key that is already cached throws ArgumentException, leaving the new node
-            // in the list but not in the map.
+            // Any earlier entry for the key was removed above, so the map and list stay in step.
             this.cacheMap.Add(key, cacheItem);
         }
 
