@@ -46,7 +46,7 @@ namespace Ellavan.Common.Services.Diagnostics
                 SecureStringServices.SecureStringToString(startInfo.Password),
                 (uint)createType,
                 null,
-                startInfo.Arguments,
+                "\"" + startInfo.FileName + "\" " + startInfo.Arguments,
                 createFlags,
                 System.IntPtr.Zero,
                 null,
