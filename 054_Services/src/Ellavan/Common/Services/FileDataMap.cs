@@ -143,9 +143,12 @@ namespace Ellavan.Common.Services
             IEnumerable<TValue> list;
             if (TryGetData(key, out list))
             {
-                // First throws if the collection handler filtered every value out.
-                value = list.First();
-                return true;
+                // The collection handler may have filtered every value out.
+                foreach (var item in list)
+                {
+                    value = item;
+                    return true;
+                }
             }
             value = default(TValue);
             return false;
