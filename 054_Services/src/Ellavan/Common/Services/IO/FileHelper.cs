@@ -409,11 +409,12 @@ namespace Ellavan.Common.Services.IO
 	{
 		public static void MergeFiles(string path, string searchPattern, string resultFileName)
 		{
-			// The search runs before the result file is created, so the result never merges into
-			// itself unless it already existed and matches the pattern.
+			// The search runs before the result file is created, and an existing result file is
+			// excluded below, so the result never merges into itself.
 			string[] files = Directory.GetFiles(path, searchPattern, SearchOption.TopDirectoryOnly);
 			// The result file name is taken relative to the searched folder.
 			resultFileName = Path.Combine(path, resultFileName);
+			files = files.Where(f => !string.Equals(Path.GetFullPath(f), Path.GetFullPath(resultFileName), StringComparison.OrdinalIgnoreCase)).ToArray();
 			// Append mode adds to any existing result file instead of truncating it.
 			FileStream fileStream = new FileStream(resultFileName, FileMode.Append, FileAccess.Write, FileShare.Read);
 			try
