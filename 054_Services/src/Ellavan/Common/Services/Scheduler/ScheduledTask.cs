@@ -65,7 +65,15 @@ namespace Ellavan.Common.Services.Scheduler
             // FailCompleted despite the log message.
             if (internalTask != null)
             {
-                isCompletedSuccess = internalTask.Run();
+                try
+                {
+                    isCompletedSuccess = internalTask.Run();
+                }
+                catch
+                {
+                    TaskStatus = TaskStatus.FailCompleted;
+                    throw;
+                }
             }
             else
             {
@@ -73,8 +81,8 @@ namespace Ellavan.Common.Services.Scheduler
             }
 
             LastCompletedTime = DateTime.Now.ToUniversalTime();
-            // Nothing here catches an exception from internalTask.Run, so the status would be left
-            // at Running.
+            // An exception from internalTask.Run sets the status to FailCompleted before it
+            // propagates.
             TaskStatus = isCompletedSuccess ?
                 TaskStatus.SuccessCompleted :
                 TaskStatus.FailCompleted;
@@ -90,6 +98,10 @@ namespace Ellavan.Common.Services.Scheduler
         {
             TaskStatus = TaskStatus.Stopping;
             // Stop runs on a pool thread so the caller doesn't wait for the inner task to stop.
+            if (internalTask == null)
+            {
+                return;
+            }
             var action = new Action(internalTask.Stop);
             action.BeginInvoke(action.EndInvoke, null);
         }
