@@ -18,6 +18,7 @@ namespace Ellavan.Common.Services.Scheduler
 
         private readonly List<IScheduledTask> queuedTasks = new List<IScheduledTask>();
         private readonly object queue = new object();
+        private static readonly HashSet<IScheduledTask> startedTasks = new HashSet<IScheduledTask>();
         private Timer timer;
 
         public TaskScheduler()
@@ -52,8 +53,16 @@ namespace Ellavan.Common.Services.Scheduler
 
         protected static void TryRunTask(IScheduledTask task)
         {
-            // Prevents overlapping runs while a task runs or stops; a status change only after the
-            // run starts could allow a second start on the next tick.
+            // Prevents overlapping runs while a task runs or stops; runs already handed to the pool
+            // are tracked here until they complete, so a late status change cannot allow a second start.
+            lock (startedTasks)
+            {
+                if (startedTasks.Contains(task))
+                {
+                    return;
+                }
+            }
+
             if (task.TaskStatus == TaskStatus.Running ||
                 task.TaskStatus == TaskStatus.Stopping)
             {
@@ -70,9 +79,30 @@ namespace Ellavan.Common.Services.Scheduler
         protected static void RunTaskAsync(IScheduledTask task)
         {
             var action = new Action(task.Run);
-            // EndInvoke as callback completes the async call; exceptions from Run are rethrown
-            // there, on the pool thread.
-            action.BeginInvoke(action.EndInvoke, null);
+            lock (startedTasks)
+            {
+                startedTasks.Add(task);
+            }
+            // EndInvoke in the callback completes the async call; exceptions from Run are rethrown
+            // there, on the pool thread, and traced.
+            action.BeginInvoke(ar =>
+            {
+                try
+                {
+                    action.EndInvoke(ar);
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
+                }
+                finally
+                {
+                    lock (startedTasks)
+                    {
+                        startedTasks.Remove(task);
+                    }
+                }
+            }, null);
         }
 
         public void Dispose()
