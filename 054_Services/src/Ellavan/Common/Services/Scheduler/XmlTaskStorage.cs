@@ -113,9 +113,9 @@ namespace Ellavan.Common.Services.Scheduler
 			// leaves the existing task file untouched.
 			string tempFileName = Path.Combine(directory, $"{task.Id}.xml.tmp");
 
-			// OpenOrCreate does not truncate, so a leftover longer .tmp file would keep its
-			// trailing bytes after the new content.
-			using (var tempFileStream=new FileStream(tempFileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read))
+			// Create truncates a leftover .tmp file, so none of its old bytes remain
+			// after the new content.
+			using (var tempFileStream=new FileStream(tempFileName, FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
 			{
 				serializer.Serialize(tempFileStream, task);
 			}
