@@ -286,17 +286,18 @@ namespace Ellavan.Common.Services.Threading
                         {
                             break;
                         }
+                        bool acquired = false;
                         try
                         {
                             var msTimeout = timeTracker.RemainingMilliseconds;
-                            m_semaphore.WaitOne(msTimeout, false);
+                            acquired = m_semaphore.WaitOne(msTimeout, false);
                         }
                         finally
                         {
 
-                            // Release runs even when WaitOne timed out without a slot, so the
-                            // semaphore count can rise above what was taken.
-                            if (m_semaphore.Release() == m_maxReaders - 1)
+                            // Release runs only when WaitOne took a slot, so the semaphore count
+                            // never rises above what was taken.
+                            if (acquired && m_semaphore.Release() == m_maxReaders - 1)
                             {
                                 result = true;
                             }
