@@ -79,10 +79,15 @@ namespace Ellavan.Common.Services.Threading {
         }
 
         /// <summary>
-        /// Workers block in Dequeue and run forever. An exception from a task is not caught here,
-        /// so it ends the thread.
+        /// Workers block in Dequeue and run forever. An exception from a task is caught here,
+        /// so the thread keeps running.
         /// </summary>
-        private void ThreadRun() { while (true) _queue.Dequeue().Execute(); }
+        private void ThreadRun() {
+            while (true) {
+                var task = _queue.Dequeue();
+                try { task.Execute(); } catch (Exception) { }
+            }
+        }
 
         public static SmartThreadPool CreateThreadPool() {
             return CreateThreadPool(Environment.ProcessorCount);
