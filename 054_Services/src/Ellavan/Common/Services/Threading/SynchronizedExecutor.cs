@@ -88,10 +88,9 @@ namespace Ellavan.Common.Services.Threading {
                 }
             }
 
-            // The check compares against a fresh clock reading, so finishing exactly at the
-            // deadline does not throw, while finishing just after it does, even if all executors
-            // were entered.
-            if (global < DateTime.UtcNow) {
+            // The loop ends when every executor is entered or the deadline has passed, so only
+            // executors that are still left mean a timeout.
+            if (executors.Count > 0) {
                 throw new TimeoutException("Global timeout reached.");
             }
         }
