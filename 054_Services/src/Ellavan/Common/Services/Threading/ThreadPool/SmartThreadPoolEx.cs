@@ -133,7 +133,7 @@ namespace Ellavan.Common.Services.Threading.ThreadPool
             while (!stopped)
             {
                 var op = _queue.Dequeue();
-                busyAmount++;
+                Interlocked.Increment(ref busyAmount);
                 // When this worker is the last free one, readiness is withdrawn so waiters on
                 // ReadyEvent hold off.
                 if (Busy)
@@ -142,8 +142,10 @@ namespace Ellavan.Common.Services.Threading.ThreadPool
                     System.Diagnostics.Trace.TraceInformation(message);
                     _ready.Reset();
                 }
-                op.Execute();
-                busyAmount--;
+                // An exception from a task is caught so the worker keeps running and the count
+                // stays right.
+                try { op.Execute(); } catch (Exception) { }
+                Interlocked.Decrement(ref busyAmount);
                 _ready.Set();
 
                 System.Diagnostics.Trace.TraceInformation("Set to _ready. Not Busy");
