@@ -76,12 +76,12 @@ internal sealed class NativeFileOpener : ISecureFileOpener
         // otherwise a new file is created, and CREATE_NEW fails if one appeared in between.
         if (DriveExists(fileName))
         {
-            // The fileSecurity argument is not passed on, so a new file gets the default security.
+            // The fileSecurity argument applies only to a new file; an existing file keeps its own.
             return OpenExistingFile(fileName);
         }
         else
         {
-            return CreateNewFile(fileName);
+            return fileSecurity == null ? CreateNewFile(fileName) : CreateNewFile(fileName, fileSecurity);
         }
     }
 
