@@ -39,6 +39,7 @@ namespace Ellavan.Common.Sit.Impersonation
         }
         catch
         { }
+        _tokenHandle = IntPtr.Zero;
       }
     }
   }
