@@ -25,7 +25,10 @@ namespace Ellavan.Common.Sit.LockPolicy
 
         public void Lock()
         {
-            _mutex.WaitOne(_timeout);
+            if (!_mutex.WaitOne(_timeout))
+            {
+                throw new TimeoutException("Timed out waiting for the mutex lock.");
+            }
         }
 
         public void Unlock()
