@@ -21,6 +21,9 @@ namespace Ellavan.Common.Sit
 			{typeof(float), x=>x.ToString()},
 			{typeof(char), x=>x.ToString()},
 			{typeof(uint), x=>x.ToString()},
+			{typeof(long), x=>x.ToString()},
+			{typeof(double), x=>x.ToString()},
+			{typeof(decimal), x=>x.ToString()},
 			{typeof(bool), x=>(bool)x?"TRUE":"FALSE"},
 			{typeof(string), x=>(string)x},
 			{typeof(Guid), x=>x.ToString()},
@@ -57,7 +60,7 @@ namespace Ellavan.Common.Sit
 				var pType = pi.PropertyType;
 				// Skips properties of the same type as the owner so a self-referencing property
 				// does not recurse forever; deeper cycles through other types are not guarded.
-				if (pType == objectType)
+				if (pType == objectType || pi.GetIndexParameters().Length > 0)
 				{
 					continue;
 				}
@@ -69,11 +72,11 @@ namespace Ellavan.Common.Sit
 				// declared type.
 				var actualType = value?.GetType() ?? pType;
 
-				// Masked properties pass the mask string with the real type, so a primitive type's
-				// formatter receives the mask string as its value.
+				// Masked properties pass the mask string as a string, so it is printed as is
+				// whatever the real type of the property.
 				if (pi.GetCustomAttributes(typeof(MaskValueAttribute), false).Any())
 				{
-					AppendFullItemDescription(name, MaskedValue, actualType, sb, depth);
+					AppendFullItemDescription(name, MaskedValue, typeof(string), sb, depth);
 				}
 				else
 				{
