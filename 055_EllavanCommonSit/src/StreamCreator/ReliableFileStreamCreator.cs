@@ -47,7 +47,7 @@ namespace Ellavan.Common.Sit.StreamCreator
 
         public Stream OpenWrite()
         {
-            if (!fileOperators.Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory) && !fileOperators.Directory.Exists(directory))
                 fileOperators.Directory.CreateDirectory(directory);
 
             // If the target exists, the temp file is ".new" so the old contents survive until the
