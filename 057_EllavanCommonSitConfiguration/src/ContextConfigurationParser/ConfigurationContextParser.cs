@@ -27,8 +27,8 @@ namespace Ellavan.Common.Sit.Configuration.ContextConfigurationParser
         }
 
         /// <summary>
-        /// Parse never resets the recorded exception. After any failure, every later Get throws a
-        /// new Exception that wraps it.
+        /// Only a successful Parse resets the recorded exception. After a failure, every later Get
+        /// throws a new Exception that wraps it until then.
         /// </summary>
         public virtual TOut Get(TIn context)
         {
@@ -55,6 +55,7 @@ namespace Ellavan.Common.Sit.Configuration.ContextConfigurationParser
                 // Runs only when UpdateMap completes. After a failure, keys that have vanished
                 // stay in the map.
                 map.RemoveNonexistentKeys(existInputs);
+                innerException = null;
             }
             catch (OperationCanceledException)
             {
