@@ -27,7 +27,7 @@ namespace Ellavan.Common.Sit
         Valid = ContainerAvailable,
 
         // The names 057's converter and 060 give the same bits. 057 sets LicenseIsValid,
-        // SQLASitExists (the container's AuditedSystems node), SQLASitIsEnabled,
+        // SQLASitExists (the container's node for its audited system), SQLASitIsEnabled,
         // SITReportingIsEnabled and ReportingIsEnabled.
         LicenseIsValid = LicenseValid,
         SQLASitExists = DataSourceExists,

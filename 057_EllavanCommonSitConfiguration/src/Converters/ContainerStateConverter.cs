@@ -65,24 +65,22 @@ namespace Ellavan.Common.Sit.Configuration.Converters
                                    ? null
                                    : auditedSystemsNode.CheckChildByName(_auditedSystemId)))
                         {
-                            // SQLASitExists only tests for the AuditedSystems node, not for a
-                            // child matching this audited system id.
-                            if (auditedSystemsNode != null)
+                            // SQLASitExists tests for a child matching this audited system id.
+                            if (auditSourceNode != null)
                             {
                                 containerStates[containerKey] |= ContainerState.SQLASitExists;
                             }
 
                             var enabled = auditSourceNode?.CheckAttribute(NodeNames.Root.ManagedObjects.ContainerId.AuditedSystems.Enabled);
 
-                            // This also throws when the AuditedSystems node or the node for this
-                            // system is absent, because enabled is then null. A container
-                            // therefore has to hold this system's node with an Enabled attribute.
-                            if (enabled == null)
+                            // A node for this system has to carry an Enabled attribute; an absent
+                            // node leaves the system flags unset.
+                            if (auditSourceNode != null && enabled == null)
                             {
                                 throw new ArgumentException($"Source '{containerKey}' should have Enabled attribute. Refer to product documentation to resolve.");
                             }
 
-                            if (enabled.GetBool())
+                            if (enabled?.GetBool() ?? false)
                             {
                                 containerStates[containerKey] |= ContainerState.SQLASitIsEnabled;
                             }
