@@ -81,13 +81,14 @@ namespace Ellavan.Common.Sit.Configuration.ConfigurationParser
         {
             // A fresh result per parse clears any error stored by an earlier parse, so Get
             // recovers after a later successful parse.
-            parseResult = new ParseResult<TOut>();
+            ParseResult<TOut> newResult = new ParseResult<TOut>();
             try
             {
-                parseResult.Result = converter.Convert(instance);
+                newResult.Result = converter.Convert(instance);
 
-                TOut result = parseResult.Result;
+                TOut result = newResult.Result;
                 Throw.IfNull(result, "parseResult.Result");
+                parseResult = newResult;
 
                 if (!IsConfigurationChanged())
                     return;
@@ -105,6 +106,8 @@ namespace Ellavan.Common.Sit.Configuration.ConfigurationParser
             }
             catch (Exception ex)
             {
+                newResult.InnerException = ex;
+                parseResult = newResult;
                 SetException(ex);
             }
         }
