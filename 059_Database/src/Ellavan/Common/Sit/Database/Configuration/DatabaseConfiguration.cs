@@ -76,7 +76,7 @@ namespace Ellavan.Common.Sit.Database.Configuration
         {
             return (((((((((this.BulkImportSettings != null ? this.BulkImportSettings.GetHashCode() : 0) * 397) ^
                          (this.UploadConfiguration != null ? this.UploadConfiguration.GetHashCode() : 0)) * 397) ^
-                       (this.ActualItems != null ? this.ActualItems.GetHashCode() : 0)) * 397) ^
+                       (this.ActualItems != null ? this.ActualItems.Aggregate(0, (hash, item) => unchecked((hash * 397) ^ (item != null ? item.GetHashCode() : 0))) : 0)) * 397) ^
                      (this.ConnectionConfiguration != null ? this.ConnectionConfiguration.GetHashCode() : 0)) * 397) ^
                    (this.ZeroSessionDeadlockRetryConfiguration != null ? this.ZeroSessionDeadlockRetryConfiguration.GetHashCode() : 0)) * 397 ^
                    (this.HistoricalSessionDeadlockRetryConfiguration != null ? this.HistoricalSessionDeadlockRetryConfiguration.GetHashCode() : 0);
