@@ -226,14 +226,13 @@ namespace Ellavan.Common.Sit.Database
         {
             // Re-uploading a historical session replaces it. An existing session with the same
             // time is deleted first, so the import never merges into old rows.
-            CheckSessionExistence(configuration, sessionTime, cancellationToken);
-
-            // The session must exist in the remote container sessions. Otherwise the delete above
-            // has already happened and this throws.
+            // The session must exist in the remote container sessions. Otherwise this throws
+            // before anything is deleted.
             if (!TryGetHistoricalSession(sessionTime, sessions, out var session))
             {
                 throw new ArgumentException(string.Format(Strings.SessionNotFoundExceptionFmt, sessionTime));
             }
+            CheckSessionExistence(configuration, sessionTime, cancellationToken);
 
             // An empty session imports nothing, but any old copy has still been deleted.
             if (session.Items.Count > 0)
