@@ -184,6 +184,8 @@ namespace Ellavan.Common.Sit.Manager.CreationRepository
         // After this, upload-state changes from this facade no longer post messages.
         RemoveEventHandler(databaseServices, key);
 
+        _databaseFacades.Remove(key);
+
         _onDeleteDatabaseFacade?.Invoke(key);
       }
     }
