@@ -52,7 +52,7 @@ internal class UIFacadeHistoricalSessionUploadRemoveLogStatus : IHistoricalSessi
 
 		public override int GetHashCode()
 		{
-			return ((ItemKey != null ? ((object)ItemKey).GetHashCode() : 0) * 397) ^ DateTime.GetHashCode();
+			return ((ItemKey != null ? ((object)ItemKey).GetHashCode() : 0) * 397) ^ (DateTime.Ticks / TimeSpan.TicksPerSecond).GetHashCode();
 		}
 	}
 
@@ -157,7 +157,7 @@ internal class UIFacadeHistoricalSessionUploadRemoveLogStatus : IHistoricalSessi
 		// Rebuilds the dictionary from a filtered copy, replacing the field rather than removing
 		// entries in place.
 		_itemStatusDictionary = (from pair in _itemStatusDictionary
-			where !pair.Key.ItemKey.Container.Equals(containerKey) && !pair.Key.DateTime.EqualsUpToSeconds(date)
+			where !(pair.Key.ItemKey.Container.Equals(containerKey) && pair.Key.DateTime.EqualsUpToSeconds(date))
 			select pair).ToDictionary(pair => pair.Key, pair => pair.Value);
 	}
 }
