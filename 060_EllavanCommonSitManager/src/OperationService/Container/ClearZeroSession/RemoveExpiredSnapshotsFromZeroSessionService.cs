@@ -80,16 +80,19 @@ namespace Ellavan.Common.Sit.Manager.OperationService.Container.ClearZeroSession
 
 		private void TryRemoveSnapshot(IZeroSession zeroSession, ZeroSessionSnapshotKey zeroSnapshotKey)
 		{
+			bool locked = false;
 			try
 			{
 				// Deletion happens only while the lock is held. A snapshot that cannot be locked
 				// is skipped.
-				if (zeroSessionSnapshotsSynchronizer.TryLockSnapshotForRemoving(zeroSnapshotKey))
+				locked = zeroSessionSnapshotsSynchronizer.TryLockSnapshotForRemoving(zeroSnapshotKey);
+				if (locked)
 					zeroSession.Delete(zeroSnapshotKey);
 			}
 			finally
 			{
-				zeroSessionSnapshotsSynchronizer.UnlockSnapshotAfterRemoving(zeroSnapshotKey);
+				if (locked)
+					zeroSessionSnapshotsSynchronizer.UnlockSnapshotAfterRemoving(zeroSnapshotKey);
 			}
 		}
 
