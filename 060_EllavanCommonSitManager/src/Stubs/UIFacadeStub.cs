@@ -67,10 +67,11 @@ namespace Ellavan.Common.Sit.Manager.Stubs
 
         public void RemoveUnavailableContainers(ICollection<ContainerKey> availableContainerKeys, ICancellationToken cancellationToken)
         {
-            // Dictionary keys are not evaluated until the loop runs, so the cancellation token can
+            // Stale keys are collected into a list first, and the cancellation token can
             // stop the work between containers.
             var exceptionContainer = _containersState.Select(kv => kv.Key)
                                                            .Where(k => !availableContainerKeys.Contains(k))
+                                                           .ToList()
                                                            .ToCancellableEnumerable(cancellationToken);
 
             // Removing while enumerating the dictionary would throw, so the loop relies on the
