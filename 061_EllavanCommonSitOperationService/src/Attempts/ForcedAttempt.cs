@@ -31,7 +31,7 @@ namespace Ellavan.Common.Sit.OperationService.Attempts
 			=> GetType().Name;
 
 		public override ScheduleAttempt PreviousScheduleAttempt
-			=> m_previosScheduleAttempt;
+			=> previousScheduleAttempt;
 
 		public override void FillAdditionalProperties( StringBuilder builder )
 		{
