@@ -12,8 +12,8 @@ namespace Ellavan.Common.Sit.OperationService.Attempts
     public sealed class RetryAttempt : Attempt
     {
         /// <summary>
-        /// Only this field is serialized, so PreviousScheduleAttempt reads the readonly copy set in
-        /// the constructor and both start with the same value.
+        /// Only this field is serialized, so PreviousScheduleAttempt reads it rather than the readonly
+        /// copy set in the constructor; both start with the same value.
         /// </summary>
         [DataMember(Name = "previousScheduleAttempt")]
         private ScheduleAttempt previousScheduleAttempt;
@@ -60,7 +60,7 @@ namespace Ellavan.Common.Sit.OperationService.Attempts
         {
             get
             {
-                return this.scheduleAttempt;
+                return this.previousScheduleAttempt;
             }
         }
 
