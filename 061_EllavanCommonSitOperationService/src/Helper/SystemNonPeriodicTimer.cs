@@ -78,6 +78,13 @@ namespace Ellavan.Common.Sit.OperationService.Helper
         public void SetNextHandler(ElapsedEventHandler handler)
         {
             CheckDispose();
+
+            // A new handler allows the timer to be started again after it has elapsed.
+            if (_disposing)
+            {
+                _disposing = false;
+                _timer.Elapsed += SetEnabled;
+            }
             
             // Only one caller handler is kept subscribed at a time. Without removing the previous
             // one, both would fire.
@@ -100,8 +107,8 @@ namespace Ellavan.Common.Sit.OperationService.Helper
         {
             CheckDispose();
 
-            // After the first elapse this flag is set, and from then on Start silently does
-            // nothing. Each instance therefore fires at most once.
+            // After an elapse this flag is set, and Start silently does nothing until a new
+            // handler is set. Each handler therefore fires at most once.
             if (_disposing != false)
             {
                 return;
@@ -154,9 +161,10 @@ namespace Ellavan.Common.Sit.OperationService.Helper
         /// <param name="eventArgs">Event arguments.</param>
         private void SetEnabled(object sender, ElapsedEventArgs eventArgs)
         {
-            // Runs on the timer's thread-pool callback. The flag permanently blocks later Starts.
+            // Runs on the timer's thread-pool callback. The flag blocks later Starts until a new
+            // handler is set.
             _disposing = true;
-            // Unsubscribes itself so it only runs on the first elapse.
+            // Unsubscribes itself; SetNextHandler subscribes it again.
             _timer.Elapsed -= SetEnabled;
         }
 
