@@ -484,6 +484,12 @@ namespace Ellavan.Common.Sit.OperationService
             lock (runningState.lockObject)
             {
                 runningState.enabled = true;
+
+                // After a Stop the timer is stopped, so re-arm it from the current configuration.
+                if (!ReferenceEquals(configurationActual, DefaultConfiguration) && !runningState.operationExecuting)
+                {
+                    restartSchedule();
+                }
             }
         }
 
