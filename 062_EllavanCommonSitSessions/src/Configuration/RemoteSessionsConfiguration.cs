@@ -71,7 +71,7 @@ namespace Ellavan.Common.Sit.Sessions.Configuration
         }
 
         /// <summary>
-        /// This text includes the password in clear, unlike the masked property.
+        /// This text masks the password, like the masked property.
         /// </summary>
         public override string ToString()
         {
@@ -79,7 +79,7 @@ namespace Ellavan.Common.Sit.Sessions.Configuration
                 .Append("UseCustomAccount = ").Append("'").Append(UseCustomAccount).Append("' ")
                 .Append("RemoteStoragePath = ").Append("'").Append(RemoteStoragePath).Append("' ")
                 .Append("CustomAccountName = ").Append("'").Append(CustomAccountName).Append("' ")
-                .Append("CustomAccountPassword = ").Append("'").Append(CustomAccountPassword).Append("' ")
+                .Append("CustomAccountPassword = ").Append("'").Append("***").Append("' ")
                 .Append('}').ToString();
         }
     }
