@@ -47,7 +47,9 @@ namespace Ellavan.Common.Sit.Sessions.Session.Historical
 			{
 				/// <exception cref="IOException"/>
 				persistentDictionary.Load();
-				AddIndex(HistoricalSessionSnapshotKey.FakeKey, isCompleteMarker);
+				int isComplete;
+				if (!TryGetValue(HistoricalSessionSnapshotKey.FakeKey, out isComplete) || isComplete != isCompleteMarker)
+					AddIndex(HistoricalSessionSnapshotKey.FakeKey, isCompleteMarker);
 			}
 		}
 
