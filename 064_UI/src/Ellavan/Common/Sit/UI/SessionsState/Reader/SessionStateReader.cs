@@ -47,9 +47,9 @@ namespace Ellavan.Common.Sit.UI.SessionsState.Reader
 					{
 						using (var containersRootNode = allStorageSessionsNode?.CheckChildByName(containerKey.Id.ToString()))
 						{
-							// The latest-session node is returned unmanaged here and is not
-							// covered by the surrounding using blocks.
-							zeroSessionUploadStateNode = GetLatestSessionNode(containersRootNode);
+							// The latest-session node is disposed by its own using block.
+							using (zeroSessionUploadStateNode = GetLatestSessionNode(containersRootNode))
+							{
 							if (zeroSessionUploadStateNode == null)
 							{
 								return zeroSessionUploadState;
@@ -67,6 +67,7 @@ namespace Ellavan.Common.Sit.UI.SessionsState.Reader
 								lastInitiationAttemp.ParseDateTimeFromString(),
 								lastSucceededInitiationAttempt.ParseDateTimeFromString(),
 								ConvertStateStringToSessionState(stateString));
+							}
 						}
 					}
 				}
