@@ -308,7 +308,7 @@ var config = this.configServerProvider.Get();
 				return;
 			}
 
-			foreach (var containerNodePair in containerNodeHolder.GetChildrenDict().ToCancellableEnumerable(cancellationToken))
+			foreach (var containerNodePair in containerNodeHolder.GetChildrenDict().ToList().ToCancellableEnumerable(cancellationToken))
 			{
 				// Children whose names are not GUIDs are not container entries and are left in
 				// place.
