@@ -31,7 +31,8 @@ namespace Ellavan.Common.SitLib.AsyncUtil
 			protected override System.Collections.Generic.IEnumerable<object> CreateEnum()
 			{
 				// Repeats the inner operation until both its result and the converted value are
-				// non-null; it only stops otherwise on an exception.
+				// non-null, or until the inner object reports no more data; it only stops otherwise
+				// on an exception.
 				while (true)
 				{
 					var iar = instance.pas.Begin(OnAsyncEnd, null);
@@ -49,6 +50,8 @@ namespace Ellavan.Common.SitLib.AsyncUtil
 							break;
 						}
 					}
+					if (!instance.pas.MoreDataAvailable)
+						break;
 				}
 
 				// Completion is signalled from inside the enumerator, after Result has been set.
