@@ -185,7 +185,7 @@ namespace Ellavan.Common.SitLib.AsyncUtil
 				{
 					// The first item of a new page is returned now; the rest are served by later
 					// Begin calls.
-					page = ar.Result.GetEnumerator();
+					page = ar.Result?.GetEnumerator();
 					if (page != null && page.MoveNext())
 						return conv(page.Current);
 					else if (!pas.MoreDataAvailable)
