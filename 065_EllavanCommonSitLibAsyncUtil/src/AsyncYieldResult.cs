@@ -91,19 +91,21 @@ namespace Ellavan.Common.SitLib.AsyncUtil
 		/// </summary>
 		private void OnEnd_()
 		{
-			try
+			lock (callLock)
 			{
-				lock (callLock)
+				try
+				{
 					en.MoveNext();
+				}
+				catch (Exception ex)
+				{
+					AsyncException = ex;
+					// An exception from a step completes the operation with AsyncException set, so
+					// End rethrows it.
+					OnComplete();
+				}
+				CallCount++;
 			}
-			catch (Exception ex)
-			{
-				AsyncException = ex;
-				// An exception from a step completes the operation with AsyncException set, so End
-				// rethrows it.
-				OnComplete();
-			}
-			CallCount++;
 		}
 		
 		private void RegisterAbort(Action<IAsyncResult> aa, IAsyncResult iar)
