@@ -122,6 +122,7 @@ namespace Ellavan.Common.SitLib.AsyncUtil.Paging
 
 			void Callback(IAsyncResult iar)
 			{
+				Result = iar;
 				OnComplete(iar.CompletedSynchronously);
 			}
 
