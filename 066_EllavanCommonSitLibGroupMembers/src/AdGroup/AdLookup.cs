@@ -346,11 +346,10 @@ namespace Ellavan.Common.SitLib.GroupMembers.AdGroup
                     IList<string> serializedTrustAttrs = AdHelper.GetPropertyValues<string>(attrs, TrustAttributesAttribute);
                     if (serializedTrustAttrs.Count == 1)
                     {
-                        // The attribute is compared for equality, not as a bit mask, so a trust
-                        // carrying the forest-transitive flag together with other flags is not
-                        // taken as a forest trust.
+                        // The attribute is tested as a bit mask, so a trust carrying the
+                        // forest-transitive flag together with other flags is taken as a forest trust.
                         TrustAttributes trustAttrs = (TrustAttributes)int.Parse(serializedTrustAttrs[0]);
-                        if (trustAttrs == TrustAttributes.ForestTransitive)
+                        if ((trustAttrs & TrustAttributes.ForestTransitive) != 0)
                         {
                             IList<string> partner = AdHelper.GetPropertyValues<string>(attrs, TrustPartnerAttribute);
                             if (partner.Count == 1)
@@ -381,9 +380,9 @@ namespace Ellavan.Common.SitLib.GroupMembers.AdGroup
                     if (serializedTrustAttrs.Count == 1)
                     {
                         TrustAttributes trustAttrs = (TrustAttributes)int.Parse(serializedTrustAttrs[0]);
-                        // Anything that is not exactly forest-transitive is taken as an external
-                        // trust, including values with extra flags.
-                        if (trustAttrs != TrustAttributes.ForestTransitive)
+                        // Anything without the forest-transitive flag is taken as an external
+                        // trust.
+                        if ((trustAttrs & TrustAttributes.ForestTransitive) == 0)
                         {
                             IList<string> dir = AdHelper.GetPropertyValues<string>(attrs, TrustDirectionAttribute);
                             if (dir.Count == 1)
