@@ -489,6 +489,10 @@ namespace Ellavan.Common.SitLib.GroupMembers
                         // This log line repeats the "Start" text after resolving.
                         logger.Info(string.Format("Start resolving SID ({0}) at '{1}'", sidObj, targetName));
                     }
+                    else if (snu == SidNameUse.SidTypeUnknown)
+                    {
+                        AdLookup.ResolveSid(targetName, pi.BinarySid, out snu);
+                    }
 
                     logger.Info(string.Format("Resolved principal type: {0}", snu));
                     // The resolved type decides the outcome: a local user ends the lookup, and
