@@ -1476,8 +1476,8 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             newRow["GrantorObjectId"] = permission.GetGrantorObjectId();
             // Grant-mask ints fill these four columns in order, and deny-mask ints fill the next
             // four. Columns without a matching int keep their default of 0.
-            WriteSqlPermissionMask(newRow, new string[] { "GRANT", "REVOKE", "DENY", "DENY_ADMIN" }, permission.GetGrantMask());
-            WriteSqlPermissionMask(newRow, new string[] { "WITH_GRANT_OPTION", "GRANT_ADMIN", "REVOKE_ADMIN", "WITH_GRANT_OPTION_ADMIN" }, permission.GetDenyMask());
+            WriteSqlPermissionMask(newRow, new string[] { "GRANT", "REVOKE", "DENY", "WITH_GRANT_OPTION" }, permission.GetGrantMask());
+            WriteSqlPermissionMask(newRow, new string[] { "GRANT_ADMIN", "REVOKE_ADMIN", "DENY_ADMIN", "WITH_GRANT_OPTION_ADMIN" }, permission.GetDenyMask());
 
             newTable.Rows.Add(newRow);
         }
