@@ -220,13 +220,14 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
         protected void PerformOperation2(string script)
         {
             OpenConnection();
-            // With StoredProcedure type the provider treats this text as the procedure call; the
-            // single unnamed string parameter carries the script.
+            // The text calls sp_ExecuteSQL; the single string parameter named @stmt carries the
+            // script.
             dbCommand.CommandText = spExecuteSql;
-            dbCommand.CommandType = CommandType.StoredProcedure;
+            dbCommand.CommandType = CommandType.Text;
             dbCommand.Parameters.Clear();
 
             var param = dbFactory.CreateParameter();
+            param.ParameterName = "@stmt";
             param.DbType = DbType.String;
             param.Direction = ParameterDirection.Input;
             param.Value = script;
