@@ -129,12 +129,12 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             dbCommand.CommandText = string.Format(
                 "select top 1 s.Id from Session s " +
                 "inner join ManagedObject mo on s.ManagedObjectId = mo.Id " +
-                "where mo.ManagedObjectId = '{0}' and mo.ManagedComputerId = '{1}' and s.ZeroSession = {2} and (s.CompleteDateTime = '{3}') and mo.ProductCode = {4}", EscapeSqlLiteral(sManagedObject), containerId, bIfZeroSession ? 0 : 1, ToSqlUtcDateTime(Session.SessionDate.ToUniversalTime()), productCode);
+                "where mo.ManagedObjectId = '{0}' and mo.ManagedComputerId = '{1}' and s.ZeroSession = {2} and (s.CompleteDateTime = '{3}') and mo.ProductCode = {4}", EscapeSqlLiteral(sManagedObject), containerId, bIfZeroSession ? 1 : 0, ToSqlUtcDateTime(Session.SessionDate.ToUniversalTime()), productCode);
             // ExecuteScalar returns the first column of the first row; "top 1" guarantees at most
             // one id is used even when times collide.
             dbCommand.CommandType = CommandType.Text;
             object objFirstSessionId = dbCommand.ExecuteScalar();
-            if (objFirstSessionId == DBNull.Value)
+            if (objFirstSessionId == null || objFirstSessionId == DBNull.Value)
                 return;
             
             // DeleteSessionSp runs before DeleteSessionItemSp, and both receive the same id.
@@ -163,7 +163,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
                 "where mo.ManagedObjectId = '{0}' and mo.ManagedComputerId = '{1}' and s.ZeroSession = 1 and (s.CompleteDateTime = '{2}') and mo.ProductCode = {3}", EscapeSqlLiteral(sManagedObject), containerId, ToSqlUtcDateTime(createDate.ToUniversalTime()), productCode);
             dbCommand.CommandType = CommandType.Text;
             object objFirstSessionId = dbCommand.ExecuteScalar();
-            if (objFirstSessionId == DBNull.Value)
+            if (objFirstSessionId == null || objFirstSessionId == DBNull.Value)
                 return;
 
             PerformOperation2(string.Format(CultureInfo.InvariantCulture, "exec DeleteSessionSp {0}", objFirstSessionId));
@@ -567,7 +567,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
         {
             OpenConnection();
             dbCommand.CommandText = string.Format(
-                    "select ComputerName, [Anchor], ComputerFound, SessionId, ScopeProcessed from [{0}] " +
+                    "select ComputerName, [Anchor], ComputerFound, SessionId, ScopeProcessed from [{0}] c " +
                     "where SkipIt = 0 and Processed = 0 and (ComputerFound = 0 or exists (select top 1 1 from [{0}] c1 where c1.ComputerName = c.ComputerName )) " +
                     "select count(*) from [{0}] where SkipIt = 0 and Processed = 1",
                     computerNameTable);
@@ -590,7 +590,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
         {
             OpenConnection();
             dbCommand.CommandText = string.Format(
-                    "select ComputerName, [Anchor], ComputerFound, SessionId, ScopeProcessed from [{0}] " +
+                    "select ComputerName, [Anchor], ComputerFound, SessionId, ScopeProcessed from [{0}] c " +
                     "where SkipIt = 0 and Processed = 0 and (ComputerFound = 0 or exists (select top 1 1 from [{0}] c1 where c1.ComputerName = c.ComputerName )) " +
                     "select count(*) from [{0}] where SkipIt = 0 and Processed = 1",
                     computerNameTable, sessionId);
@@ -649,7 +649,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
                     "insert into #T (IdTypeObjectAcl /*1*/, IdObjectAcl /*2*/, TypeIdTypeObjectAcl /*4*/, SessionId) " +
                     "select distinct 181, [Anchor] /*#*/, {1}, {3} from [{0}] where [Anchor] <> 0 and [Processed] = 0" +
                     "update [{0}] set [Processed] = 1 where [Anchor] <> 0 and [Processed] = 0" +
-                    "-- @TEST select 1 from [{0}] where [Anchor] <> 0 and [Processed] = 0" +
+                    "-- @TEST select 1 from [{0}] where [Anchor] <> 0 and [Processed] = 0\n" +
                     "exec _RETRANSLATE_BASE_TABLE_ANCHOR_KEYS 181, 0, 1, 15, 3, 16 " +
                     "update [{0}] set [Anchor] = pfk.Anchor from [{0}] s inner join #T pfk on (s.[ComputerName] = pfk.[Notes] collate Latin1_General_BIN and pfk.[Status] = 15 and s.[Anchor] <> 0)",
                     permissionTextTable, serverObjectId, objectTypeId, sessionId);
@@ -1360,9 +1360,9 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
 
         private static string GetConfObjectsCountQuery(string mpId)
         {
-            // Returns two columns; ExecuteScalar in GetConfObjectsCount keeps only co.mpId of the
+            // Returns one column; ExecuteScalar in GetConfObjectsCount keeps only co.cnt of the
             // first row.
-            var query = "select co.mpId, co.cnt from (select distinct mpId from MpConfObject mpco inner join ConfObject co on mpco.ConfObjectId = co.AnchorOriginal where mpco.AnchorMp = (select top 1 Anchor from ManagementPack where ManagementPackId = '" +
+            var query = "select co.cnt from (select distinct mpId from MpConfObject mpco inner join ConfObject co on mpco.ConfObjectId = co.AnchorOriginal where mpco.AnchorMp = (select top 1 Anchor from ManagementPack where ManagementPackId = '" +
                         mpId + "')) mpco inner join (select mpId, count(*) cnt from ConfObject group by mpId) co on mpco.mpId = co.mpId";
             return query;
         }
