@@ -123,7 +123,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
         }
 
         /// <summary>
-        /// Returns true when OBJECT_ID finds "&lt;database&gt;.DenormalizedStore". A missing object
+        /// Returns true when OBJECT_ID finds "&lt;database&gt;..DenormalizedStore". A missing object
         /// gives DBNull, which fails the parse and yields false.
         /// </summary>
         private static bool CheckCloudDatabaseReadyness(SqlConnection connection)
@@ -134,7 +134,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             using (var cmd = connection.CreateCommand())
             {
                 cmd.CommandText = query;
-                cmd.Parameters.AddWithValue("@objectName", string.Format("{0}.DenormalizedStore", connection.Database));
+                cmd.Parameters.AddWithValue("@objectName", string.Format("{0}..DenormalizedStore", connection.Database));
 
                 res = cmd.ExecuteScalar();
                 int id;
