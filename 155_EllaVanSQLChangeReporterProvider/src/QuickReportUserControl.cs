@@ -687,13 +687,14 @@ namespace EllaVan.SQLChangeReporterProvider
 		{
 			try
 			{
-				// If Run throws, the catch skips the completion call and the controls stay busy
-				// until Cancel is pressed.
+				// If Run throws, the completion is raised as unsuccessful; an abort from Cancel
+				// raises none here.
 				_sessReportRunner.Run();
 
 				ActionsWhenGeneratingFinished(this, new ReportResultEventArgs(true));
 			}
-			catch {}
+			catch (ThreadAbortException) {}
+			catch { try { ActionsWhenGeneratingFinished(this, new ReportResultEventArgs(false)); } catch { } }
 		}
 
 		#endregion

@@ -555,9 +555,13 @@ namespace EllaVan.ExchangeChangeReporterProvider
                 // reported in a message box.
                 ActionsWhenGeneratingFinished(this, new ReportResultEventArgs(_report_runner.Status == SessionReportRunnerStatus.Success ? true : false));
             }
-            catch
+            catch (System.Threading.ThreadAbortException)
             {
                 // happens after thread->Abort
+            }
+            catch
+            {
+                try { ActionsWhenGeneratingFinished(this, new ReportResultEventArgs(false)); } catch { }
             }
             finally
             {

@@ -743,11 +743,12 @@ namespace EllaVan.FSChangeReporterProvider
             {
                 Cursor.Current = Cursors.WaitCursor;
                 session_runner.Run();
-                // This is reached only when Run returns without throwing. An aborted or failed run
-                // ends in the empty catch.
+                // This is reached only when Run returns without throwing. An aborted run raises
+                // nothing here; a failed run raises an unsuccessful finish.
                 ActionsWhenGeneratingFinished(this, new ReportResultEventArgs(true));
             }
-            catch { }
+            catch (ThreadAbortException) { }
+            catch { try { ActionsWhenGeneratingFinished(this, new ReportResultEventArgs(false)); } catch { } }
             finally { Cursor.Current = Cursors.Default; }
         }
 

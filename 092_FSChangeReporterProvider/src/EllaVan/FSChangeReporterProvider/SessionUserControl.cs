@@ -780,11 +780,12 @@ namespace EllaVan.FSChangeReporterProvider
 
                 _sessionRunner.Run();
 
-                // The success flag is true only when the runner ends Completed. Exceptions from
-                // Run are swallowed, so the completion handler runs only when Run returns.
+                // The success flag is true only when the runner ends Completed. An exception from
+                // Run raises an unsuccessful completion; an abort raises none here.
                 ActionsWhenGeneratingFinished(this, new ReportResultEventArgs(_sessionRunner.Status == SessionReportRunnerStatus.Completed));
             }
-            catch { }
+            catch (ThreadAbortException) { }
+            catch { try { ActionsWhenGeneratingFinished(this, new ReportResultEventArgs(false)); } catch { } }
             finally
             {
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;

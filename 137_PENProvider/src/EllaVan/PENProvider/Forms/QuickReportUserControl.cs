@@ -352,9 +352,9 @@ namespace EllaVan.PENProvider.Forms
         #endregion
 
         /// <summary>
-        /// Body of reportingThread. The finished notification is raised only when Run returns
-        /// normally. When cancel aborts this thread, control goes to catch and finally instead, and
-        /// cancel raises its own false notification.
+        /// Body of reportingThread. When Run throws, a false notification is raised here. When
+        /// cancel aborts this thread, nothing is raised here, and cancel raises its own false
+        /// notification.
         /// </summary>
         public void ReportingVoidForThread()
         {
@@ -364,8 +364,12 @@ namespace EllaVan.PENProvider.Forms
                 _variableReportRunner.Run();
                 ActionsWhenGeneratingFinished(this, new ReportResultEventArgs(true));
             }
-            catch
+            catch (ThreadAbortException)
             { }
+            catch
+            {
+                try { ActionsWhenGeneratingFinished(this, new ReportResultEventArgs(false)); } catch { }
+            }
             finally
             {
                 Cursor.Current = Cursors.Default;
