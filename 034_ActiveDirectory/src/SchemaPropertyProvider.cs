@@ -28,14 +28,15 @@ internal sealed class SchemaPropertyProvider : ISchemaPropertyLocator
 	{
 		if (properties == null)
 		{
-			properties = new SchemaPropertyCollection();
+			var all = new SchemaPropertyCollection();
 			foreach (ActiveDirectorySchemaProperty item in schema.FindAllProperties())
 			{
-				properties.Add(CreateSchemaProperty(item));
+				all.Add(CreateSchemaProperty(item));
 				// Each schema object is disposed once copied, so the returned model holds no
 				// directory handles.
 				item.Dispose();
 			}
+			properties = all;
 		}
 		return properties;
 	}
