@@ -134,9 +134,9 @@ internal sealed class CachingSchemaClassesProvider : ISchemaClassesProvider
             return _classes;
         }
 
-        // An empty cache counts as no cache, so the inner provider is queried and its result is
-        // used to fill the cache.
-        if (GetCacheProvider() != null && GetCacheProvider().GetClasses().Any())
+        // The cache may hold only individually found classes, so it serves the full list only
+        // when there is no inner provider; an empty cache counts as no cache.
+        if (_provider == null && GetCacheProvider() != null && GetCacheProvider().GetClasses().Any())
         {
             _classes = new ReadOnlyCollection<SchemaClass>(GetCacheProvider().GetClasses().ToList());
             return _classes;
