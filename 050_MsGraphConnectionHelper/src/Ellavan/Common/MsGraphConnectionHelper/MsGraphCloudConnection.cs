@@ -98,10 +98,14 @@ namespace Ellavan.Common.MsGraphConnectionHelper
 
 		public WebResponse Patch(string url, Stream strm, Dictionary<string, String> addHeaders = null)
 		{
-			// A single Read may return fewer bytes than asked for. The stream must also support
-			// Length, and the body has to fit in an int.
-			var body = new byte[strm.Length];
-			strm.Read(body, 0, (int)strm.Length);
+			// Reading repeats until the stream ends or the body is full. The stream must support
+			// Length, and reading starts from its current position.
+			var body = new byte[strm.Length - strm.Position];
+			int read = 0, n;
+			while (read < body.Length && (n = strm.Read(body, read, body.Length - read)) > 0)
+				read += n;
+			if (read < body.Length)
+				Array.Resize(ref body, read);
 			return Patch(url, body, addHeaders);
 		}
 
@@ -118,8 +122,12 @@ namespace Ellavan.Common.MsGraphConnectionHelper
 
 		public WebResponse Post(string url, Stream strm, Dictionary<string, String> addHeaders = null)
 		{
-			var body = new byte[strm.Length];
-			strm.Read(body, 0, (int)strm.Length);
+			var body = new byte[strm.Length - strm.Position];
+			int read = 0, n;
+			while (read < body.Length && (n = strm.Read(body, read, body.Length - read)) > 0)
+				read += n;
+			if (read < body.Length)
+				Array.Resize(ref body, read);
 			return Post(url, body, addHeaders);
 		}
 
