@@ -90,15 +90,15 @@ namespace Ellavan.Common.Services.Threading
         }
 
         /// <summary>
-        /// Each thread takes items forever; an exception thrown by an item is not caught here and
-        /// ends that thread.
+        /// Each thread takes items forever; an exception thrown by an item is caught here, so
+        /// the thread keeps running.
         /// </summary>
         private void ProcessingLoop()
         {
             while (true)
             {
                 var item = _queue.Dequeue();
-                item.Invoke();
+                try { item.Invoke(); } catch (Exception) { }
             }
             // ReSharper disable once FunctionNeverReturns
         }
