@@ -46,15 +46,21 @@ namespace Ellavan.Common.MicrosoftGraph
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void Add(K key, V val)
         {
-            // Makes room before inserting, keeping the count at or below capacity.
-            if (this.dict.Count >= this.capacity)
+            // Makes room before inserting, keeping the count at or below capacity; an existing
+            // entry for the key is replaced instead.
+            if (this.dict.TryGetValue(key, out var existing))
+            {
+                cacheQueue.Remove(existing);
+                this.dict.Remove(key);
+            }
+            else if (this.dict.Count >= this.capacity)
             {
                 EvictFirstElem();
             }
 
             var node = new LinkedListNode<IdentityPair<K, V>>(new IdentityPair<K, V>(key, val));
             cacheQueue.AddLast(node);
-            // Dictionary.Add throws ArgumentException if the key is already present.
+            // Any earlier entry for the key was removed above, so the map and list stay in step.
             this.dict.Add(key, node);
         }
 
