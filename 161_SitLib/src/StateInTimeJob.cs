@@ -60,14 +60,13 @@ internal sealed partial class StateInTimeJob
                 // Reloads the containers and the state while the instance lock is held, so the
                 // decisions below use current configuration.
                 SynchronyzeConfiguration();
-                UpdateState(StateInTimeState.RunInProgress);
 
                 // The snapshots are synchronized when no stored state exists yet, or when the
-                // stored status is Scheduled or StopInProgress. At this point the status has just
-                // been set to RunInProgress, so IsStateUpdateSupported reads the status set on the
-                // line above, not the earlier stored value.
+                // stored status is Scheduled or StopInProgress. RunInProgress is set only after
+                // this check, so IsStateUpdateSupported reads the stored value.
                 if (!StateInTimeConfigurationUpdater.HasStateConfiguration() || IsStateUpdateSupported())
                 {
+                    UpdateState(StateInTimeState.RunInProgress);
                     try
                     {
                         SynchronyzeSnapshots();
