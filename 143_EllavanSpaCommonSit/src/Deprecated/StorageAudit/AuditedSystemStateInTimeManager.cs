@@ -233,17 +233,19 @@ namespace Ellavan.Spa.Common.Sit.Deprecated.StorageAudit
                     // running sync releases the handle. The result is not checked.
                     singleInstance.TryMakeSingleInstance(new TimeSpan(0, 0, 0, 0, -1));
                     this.ReloadConfiguration();
-                    // RunInProgress is persisted before work begins. If the process dies mid-run,
-                    // the next Start sees an in-progress status and runs again.
-                    this.UpdateStatus(StateInTimeState.RunInProgress);
                     // A full synchronisation runs when no state exists yet, or when a previous run
-                    // was left RunInProgress or StopInProgress. Otherwise Start only marks
-                    // RunInProgress and loads the state.
+                    // was left RunInProgress or StopInProgress. Otherwise Start only loads the
+                    // state.
                     if (!this.GetConfigurator().HasStateConfiguration() || this.IsInProgress())
                     {
+                        // RunInProgress is persisted before work begins. If the process dies
+                        // mid-run, the next Start sees an in-progress status and runs again.
+                        this.UpdateStatus(StateInTimeState.RunInProgress);
                         try
                         {
-                            this.SynchronizeSnapshots();
+                            // Called directly, not through SynchronizeSnapshots, so a failure
+                            // reaches the catch below and is saved as Failed.
+                            new SnapshotConfigurationSync(this.GetState(), this.readOnly, this.longTermArchiveSnapshotReader, this.GetSnapshotReaderFactory(), this.traceLogger).Synchronyze(this.GetContainers());
                             this.GetState().Status = StateInTimeState.Completed;
                             this.configurationProvider.Refresh();
                             if (!this.readOnly)
