@@ -164,5 +164,17 @@ namespace Security.Tests
                 Assert.Equal(new[] { "alice:1", "bob:1" }, db.ToList());
             }
         }
+
+        [Fact]
+        public void SmartServiceRecordFilter_WritesARepeatedMessageAboutOnceAnHour()
+        {
+            var t0 = new DateTime(2024, 1, 1, 8, 0, 0, DateTimeKind.Utc);
+            var filter = new SmartServiceRecordFilter(() => new List<ServiceRecord>());
+            Func<int, bool> at = m => filter.Filter(new ServiceRecord { Message = "disk full", Registered = t0.AddMinutes(m) });
+            Assert.False(at(0));
+            Assert.True(at(30));
+            Assert.False(at(61));
+            Assert.True(at(62));
+        }
     }
 }

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using Ellavan.Common.AzureApi.Converters;
 using Ellavan.Common.AzureApi.JSON;
 using Xunit;
 
@@ -46,6 +50,21 @@ namespace Security.Tests
             Assert.False(JsonDeserializer.TryDeserialize("{\"id\":tru}", out _));
             Assert.Throws<FormatException>(() => JsonDeserializer.DeserializeValue("[\"a\"] x"));
             Assert.Throws<FormatException>(() => JsonDeserializer.DeserializeValue("\"bad \\q escape\""));
+        }
+
+        private sealed class TextResponse : WebResponse
+        {
+            private readonly string body;
+            public TextResponse(string body) { this.body = body; }
+            public override Stream GetResponseStream() => new MemoryStream(Encoding.UTF8.GetBytes(body));
+        }
+
+        [Fact]
+        public void PagedReply_GivesTheNextPageLink()
+        {
+            var page = WebResponseConverter.ConvertWebResponseToMsGraphResponse(new TextResponse(
+                "{\"@odata.nextLink\":\"https://graph.example/v1.0/users?$skiptoken=X1\",\"value\":[{\"id\":\"1\"}]}"));
+            Assert.Equal("https://graph.example/v1.0/users?$skiptoken=X1", page.NextLink);
         }
     }
 }

@@ -61,5 +61,18 @@ namespace Security.Tests
             Assert.True(connection.Opened);
             Assert.True(connection.Disposed);
         }
+
+        [Fact]
+        public void ConnectionPool_KeepsItsWorker_WhenAWorkItemThrows()
+        {
+            var done = new ManualResetEvent(false);
+            var pool = PowershellConnectionPool.Create(() => new Connection(), 1);
+
+            pool.QueueUserWorkItem(c => throw new InvalidOperationException("work failed"));
+            pool.QueueUserWorkItem(c => done.Set());
+
+            Assert.True(done.WaitOne(TimeSpan.FromSeconds(10)));
+            pool.Dispose();
+        }
     }
 }

@@ -152,5 +152,22 @@ namespace Security.Tests
             Assert.True(terminated);
             Assert.True(DateTime.Now - started < TimeSpan.FromSeconds(20));
         }
+
+        [Serializable]
+        public class Priced { public decimal Amount = 12.5m; public int After = 42; }
+
+        [Fact]
+        public void BinaryDeserializer_ReadsADecimalMemberAndTheMemberAfterIt()
+        {
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, new Priced());
+            stream.Position = 0;
+
+            var root = (DeserializedClass)new BinaryDeserializer().Deserialize(stream);
+
+            var members = root.Members.Cast<DeserializedMember>().ToDictionary(m => m.Name);
+            Assert.Equal(12.5m, ((DeserializedPrimitive)members["Amount"].Value).Value);
+            Assert.Equal(42, ((DeserializedPrimitive)members["After"].Value).Value);
+        }
     }
 }

@@ -195,5 +195,20 @@ namespace Security.Tests
                     Assert.Equal(new OperationKey[] { key }, handler.Forced);
             }
         }
+
+        [Fact]
+        public void StopThenStart_RunsAgainUnderTheUnchangedConfiguration()
+        {
+            using (var service = new Service(MemoryStorage()))
+            {
+                var config = Config(new PereodicScheduleOptions(TimeSpan.FromSeconds(1), false), NoRetryOptions.Instance);
+                service.Start();
+                service.SetConfiguration(config);
+                service.Stop();
+                service.Start();
+                service.SetConfiguration(config);
+                Assert.True(WaitFor(() => service.Runs >= 1), "runs: " + service.Runs);
+            }
+        }
     }
 }

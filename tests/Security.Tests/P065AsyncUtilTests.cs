@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using System.Threading.Tasks;
 using Ellavan.Common.SitLib.AsyncUtil;
 using Ellavan.Common.SitLib.Utils;
 using Xunit;
@@ -21,12 +22,13 @@ namespace Security.Tests
             public void ThrowIfCancellationRequested() { }
         }
 
-        /// <summary>Paged source over fixed pages, each page fetched on a pool thread.</summary>
+        /// <summary>Paged source over fixed pages, each page fetched on a pool thread; once they are
+        /// read it answers with empty pages.</summary>
         private sealed class Pages : IAsyncObject<IEnumerable<string>>
         {
             private readonly Queue<string[]> pages;
             private readonly Func<string[]> next;
-            public Pages(params string[][] pages) { this.pages = new Queue<string[]>(pages); next = () => this.pages.Dequeue(); }
+            public Pages(params string[][] pages) { this.pages = new Queue<string[]>(pages); next = () => this.pages.Count > 0 ? this.pages.Dequeue() : new string[0]; }
             public bool MoreDataAvailable => pages.Count > 0;
             public IAsyncResult Begin(AsyncCallback callback, object state) => next.BeginInvoke(callback, state);
             public IEnumerable<string> End(IAsyncResult iar) => next.EndInvoke(iar);
@@ -47,6 +49,19 @@ namespace Security.Tests
                     items.Add(item);
             }
             Assert.Equal(new[] { "a", "b", "c" }, items);
+        }
+
+        [Fact]
+        public void ConvertedItemsEndWithNullOnceTheSourceIsExhausted()
+        {
+            var converter = new AsyncObjectConverter<string, string>(
+                new AsyncObjectPageConverter<string>((IAsyncObject<IEnumerable<string>>)new Pages(new[] { "a", "b" })), s => s.ToUpperInvariant());
+            var read = new AsyncFunc<string>(converter.Begin, converter.End, converter.Abort);
+            Assert.Equal("A", AsyncFunc<string>.Wait(read, new Token()));
+            Assert.Equal("B", AsyncFunc<string>.Wait(read, new Token()));
+            var last = Task.Run(() => AsyncFunc<string>.Wait(read, new Token()));
+            Assert.True(last.Wait(10000), "the read never completes");
+            Assert.Null(last.Result);
         }
     }
 }
