@@ -98,15 +98,10 @@ namespace Ellavan.Common.MsGraphConnectionHelper
 
 		public WebResponse Patch(string url, Stream strm, Dictionary<string, String> addHeaders = null)
 		{
-			// Reading repeats until the stream ends or the body is full. The stream must support
-			// Length, and reading starts from its current position.
-			var body = new byte[strm.Length - strm.Position];
-			int read = 0, n;
-			while (read < body.Length && (n = strm.Read(body, read, body.Length - read)) > 0)
-				read += n;
-			if (read < body.Length)
-				Array.Resize(ref body, read);
-			return Patch(url, body, addHeaders);
+			// Stream.CopyTo reads until the stream ends, starting from its current position.
+			var body = new MemoryStream();
+			strm.CopyTo(body);
+			return Patch(url, body.ToArray(), addHeaders);
 		}
 
 		public WebResponse Patch(string url, string body, Dictionary<string, String> addHeaders = null)
@@ -122,13 +117,9 @@ namespace Ellavan.Common.MsGraphConnectionHelper
 
 		public WebResponse Post(string url, Stream strm, Dictionary<string, String> addHeaders = null)
 		{
-			var body = new byte[strm.Length - strm.Position];
-			int read = 0, n;
-			while (read < body.Length && (n = strm.Read(body, read, body.Length - read)) > 0)
-				read += n;
-			if (read < body.Length)
-				Array.Resize(ref body, read);
-			return Post(url, body, addHeaders);
+			var body = new MemoryStream();
+			strm.CopyTo(body);
+			return Post(url, body.ToArray(), addHeaders);
 		}
 
 		public WebResponse Post(string url, string body, Dictionary<string, String> addHeaders = null)
