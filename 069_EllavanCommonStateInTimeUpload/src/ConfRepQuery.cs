@@ -145,7 +145,7 @@ if (@@rowcount = 0)
 begin
 insert into [Session] ([Name], [Date])
 values (@Name, getdate())
-select ident_current('Session') as [ID], @Name as [Name], [Date] from [Session] where [ID] = ident_current('Session')
+select [ID], @Name as [Name], [Date] from [Session] where [ID] = scope_identity()
 end
 ";
             }
@@ -212,7 +212,7 @@ select
 	o.ItemName,
 	o.[When],
 	pv.PropertyValueId,
-	ltrim(pn.Name) as Property,
+	ltrim(pv.Name) as Property,
 	pv.OldValue,
 	pv.NewValue
 from [Object] o with (nolock)
@@ -231,7 +231,7 @@ from [Object] o with (nolock)
 		left join PropertyName pn on p.[NameID] = pn.[ID]		
 		outer apply
 		(
-		select top 1 [Value] from PropertyValue PV where PV.PropertyID = p.ID and BeforeValue != 'exists'
+		select top 1 [Value] from PropertyValue PV where PV.PropertyID = p.ID and (BeforeValue != 'exists' or BeforeValue is null)
 		) nv
 		where [p].[ObjectID] = @ObjectID
 	) pv on pv.ObjectID = o.ID
@@ -305,7 +305,7 @@ if not exists (select 1 from [Property] where [ObjectID] = @ObjectID and [NameID
 begin
     insert into [Property] ([ObjectID], [NameID])
     values (@ObjectID, @NameID)
-    select @PropertyID = ident_current('Property')
+    select @PropertyID = scope_identity()
     insert into [PropertyValue] ([PropertyID], [Value], [BeforeValue])
     values (@PropertyID, @Value, @BeforeValue)
 end
@@ -397,7 +397,7 @@ begin
 
 	insert into [Object] ([SessionID], [GUID], [SID], [ObjectType], [ObjectName], [ObjectPath], [When], [WhoType], [WhoName], [WhoSid], [Action], [ItemID], [ItemName]) values 
 	(@SessionID, @GUID, @SID, @ObjectType, @Name, @Path, @When, @WhoType, @WhoName, @WhoSid, @Action, @ItemID, @ItemName) 
-	select @ObjectID = ident_current('Object')
+	select @ObjectID = scope_identity()
 
 end
 
