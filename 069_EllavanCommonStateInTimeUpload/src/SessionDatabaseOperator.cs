@@ -158,10 +158,9 @@ namespace Ellavan.Common.StateInTimeUpload
             }
             catch (Exception exc)
             {
-                // The exception is logged and not rethrown, so a failed delete returns normally to
-                // the caller.
+                // The exception is logged and then rethrown, so callers still see a failed delete.
                 System.Diagnostics.Trace.TraceError("Database create connection error: {0}", exc.ToString());
-
+                throw;
             }
 
         }
