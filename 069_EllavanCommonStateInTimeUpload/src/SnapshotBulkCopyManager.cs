@@ -131,19 +131,17 @@ namespace Ellavan.Common.StateInTimeUpload
         {
             this.OpenConnection();
 
-            // The hierarchical path creates the session but does not load the max-id seeds.
-            // Appending an IConfRepObject later in the same session then starts its object ids at
-            // the seed that InitializeDatabaseStoringSession set, which is -1.
+            // The hierarchical path creates the session and loads the max-id seeds, so objects
+            // appended later in the same session continue from the current database maxima.
             if (this.sessionId == -1)
             {
                 var session = data.Session;
                 this.sessionId = this.databaseOperator.AddSessionReturnId(session, this.sManagedObject, this.productId, this._managedObjectId);
+                GetObjectsMaxIds();
+                GetPropertyValuesMaxIds();
             }
 
-            if (this.hierarchicalSessionItemId == -1)
-            {
-                this.hierarchicalSessionItemId = this.GetItemId(data.Item);
-            }
+            this.hierarchicalSessionItemId = this.GetItemId(data.Item);
 
             Save_HierarchicalDataset_To_BulkOperation(data);
         }
@@ -168,8 +166,7 @@ namespace Ellavan.Common.StateInTimeUpload
         public void Commit()
         {
             // The rows are sent in the order of the tables in this array, and each table is paired
-            // with the name at the same index, so the two arrays must stay aligned. The
-            // hierarchical data table is cleared after the save but is not part of this list.
+            // with the name at the same index, so the two arrays must stay aligned.
             Trace.TraceInformation("Inserting {0} objects to server", new object[] { confRepObjectsDataTable.Rows.Count });
             var tables = new DataTable[]
             {
@@ -180,7 +177,8 @@ namespace Ellavan.Common.StateInTimeUpload
                 Security_AceEntries_DataTable,
                 Security_DataTable,
                 Security_Principals_Members_DataTable,
-                ConfRepObjects_ReferencedPropertyValues_DataTable
+                ConfRepObjects_ReferencedPropertyValues_DataTable,
+                Security_Objects_Data_DataTable
             }.ToArray();
             var tableNames = new string[]
             {
@@ -192,6 +190,7 @@ namespace Ellavan.Common.StateInTimeUpload
                 "[SECURITY]",
                 "SECURITY_PRINCIPALS_NesteD_EntrieS",
                 "CONF_REP_OBJECTS_REFERENCED_PROPERTY_VALUES",
+                "HIERARCHICAL_OBJECTS_DATA",
             }.ToArray();
             this.DatabaseOperator.BulkSave(tables, tableNames);
             // The rows are cleared after the save, but the ACL, permission and membership
