@@ -6,6 +6,8 @@ namespace Ellavan.CommonAPI.Common
     {
         private static char splitChar;
 
+        private readonly char separator;
+
         private string userNameValue;
 
         private string domainValue;
@@ -15,6 +17,7 @@ namespace Ellavan.CommonAPI.Common
         protected UserNameParser(char splitter)
         {
             splitChar = splitter;
+            separator = splitter;
         }
 
         /// <summary>
@@ -23,6 +26,7 @@ namespace Ellavan.CommonAPI.Common
         /// </summary>
         public void Parse(string userName)
         {
+            splitChar = separator;
             OnParse(userName);
         }
 
