@@ -110,9 +110,6 @@ internal sealed class NativeTraceFileOpener : ITraceFileOperator
         const string uncStart = @"\\?\";
         string result = filePath;
 
-        if (!result.StartsWith(uncStart))
-            result = uncStart + result;
-
         var buffer = new System.Text.StringBuilder(32 * 1024);
         IntPtr ptrToFileParts = IntPtr.Zero;
         var length = NativeAPI.GetFullPathNameW(result, (uint)buffer.Capacity, buffer, ref ptrToFileParts);
@@ -121,7 +118,10 @@ internal sealed class NativeTraceFileOpener : ITraceFileOperator
         if (length == 0)
             return filePath;
 
-        return buffer.ToString();
+        result = buffer.ToString();
+        if (!result.StartsWith(uncStart))
+            result = result.StartsWith(@"\\") ? @"\\?\UNC\" + result.Substring(2) : uncStart + result;
+        return result;
     }
 }
 
