@@ -32,7 +32,9 @@ namespace Ellavan.CoreTransport.Services.Logs.Providers.Batch
             // batch is full; with 1000, the 1001st item waits for the next call.
             while (Current.Data.Count != _batchSize && _enumerator.MoveNext())
                 Current.Data.Add(_enumerator.Current);
-            Current.MoreData = _enumerator.Current != null;
+            // Only a full batch can have more behind it. No item is read ahead to tell, because
+            // the source's cookie would then move past an item that this batch does not return.
+            Current.MoreData = Current.Data.Count == _batchSize;
             // Returns false once the source yields nothing, although Current still holds the empty
             // batch.
             return Current.Data.Count > 0;
