@@ -68,10 +68,10 @@ namespace Ellavan.CoreTransport.Services.Logs.Providers
                     }
                 }
 
-                // Records are keyed by their file's timestamp, not their own. List.Sort is
-                // unstable, so order within one file, or across files sharing a timestamp, is not
-                // guaranteed.
-                files.Sort((p1, p2) => p1.Key.CompareTo(p2.Key));
+                // Records are keyed by their file's timestamp, not their own. OrderBy is
+                // stable, so records keep their read order within one file and across files
+                // sharing a timestamp.
+                files = files.OrderBy(p => p.Key).ToList();
 
                 if (Cookie.ServiceRecordId != Guid.Empty)
                 {
