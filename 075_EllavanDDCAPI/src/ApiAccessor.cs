@@ -73,6 +73,7 @@ namespace Ellavan.DDC.API
             var result = new List<IxdevoDocument>();
             long pageReference = 0;
             string lastDatabaseIndexRebuild = string.Empty;
+            bool restartPaging = false;
             do
             {
                 IxdevoApiDocumentsResponse response = ReadSensitiveDocuments(
@@ -80,10 +81,11 @@ namespace Ellavan.DDC.API
                     pageSize,
                     pageReference,
                     lastDatabaseIndexRebuild);
+                restartPaging = response.Documents.DatabaseRebuiltSinceLastRequest;
 
-                // An empty page ends the loop; this also catches a rebuilt index, because
-                // ReadSensitiveDocuments empties the documents of such a response.
-                if (response.Documents.Documents.Count() == 0)
+                // An empty page ends the loop, unless the index was rebuilt: ReadSensitiveDocuments
+                // empties the documents of such a response and paging restarts below.
+                if (response.Documents.Documents.Count() == 0 && !restartPaging)
                 {
                     break;
                 }
@@ -100,7 +102,7 @@ namespace Ellavan.DDC.API
                     result.Clear();
                 }
             }
-            while (pageReference > 0);
+            while (pageReference > 0 || restartPaging);
 
             return result;
         }
