@@ -22,7 +22,7 @@ namespace Ellavan.DDC.API
             _password = password;
             // The trailing slash on the host makes it a directory base, so "integration-api/v1" is
             // appended to the host path instead of replacing its last segment.
-            _baseRequestUri = new Uri(new Uri(_host + "/"), "integration-api/v1");
+            _baseRequestUri = new Uri(new Uri(_host + "/"), "integration-api/v1/");
             LogWriter = logWriter;
         }
 
