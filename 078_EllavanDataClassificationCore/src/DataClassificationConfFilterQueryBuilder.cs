@@ -16,7 +16,7 @@ namespace Ellavan.DataClassification.Core
         private string InsertConfSourcesQueryTemplate => @"INSERT INTO [" + TableNamesAccessor.DataObjectSourcesTableName +
                                                   @"](PageId, Url) VALUES {0}";
 
-        private string DeleteConfSourcesQueryTemplate => @"DELETE FROM [" + TableNamesAccessor.DataObjectSourcesTableName;
+        private string DeleteConfSourcesQueryTemplate => @"DELETE FROM [" + TableNamesAccessor.DataObjectSourcesTableName + @"]";
 
         /// <summary>
         /// Builds one multi-row VALUES list, for example "(1, u1),(2, u2)". PageId is interpolated
