@@ -153,7 +153,7 @@ namespace Ellavan.DataClassification.Core
                 // SELECT TOP 1 1 yields the integer 1 when at least one matching row exists, so
                 // any non-zero scalar means new classified files were found after
                 // classifyDateTime.
-                return (int) command.ExecuteScalar() != 0;
+                return Convert.ToInt32(command.ExecuteScalar()) != 0;
             }
         }
 
@@ -187,12 +187,12 @@ namespace Ellavan.DataClassification.Core
 
                 // Any row with the ToDelete status among file types makes this true; the query
                 // stops at the first match.
-                return (int)command.ExecuteScalar() != 0;
+                return Convert.ToInt32(command.ExecuteScalar()) != 0;
             }
         }
 
         private string MinDataObjectIndexString(IEnumerable<DataClassificationObject> supportedSources)
-            => string.Format(@"SELECT TOP 1 dataObjects.IDInTable FROM DataObjects dataObjects INNER JOIN {1} supportedSources ON supportedSources.PID = dataObjects.PID WHERE dataObjects.Type IN ({0})", 
+            => string.Format(@"SELECT TOP 1 dataObjects.IDInTable FROM DataObjects dataObjects INNER JOIN {1} supportedSources ON supportedSources.PID = dataObjects.PID WHERE dataObjects.Type IN ({0}) order by dataObjects.IDInTable asc", 
                 _dcObjectTypesQueryBuilder.FileFolderTypesQuery(), DataDiscoverySupportedSourcesSqlTempTableReader.SupportedSourcesQuery(supportedSources));
 
         public int ReadMinDataObjectIndex(IEnumerable<DataClassificationObject> supportedSources)
@@ -217,7 +217,7 @@ namespace Ellavan.DataClassification.Core
                 var command = sqlCommandCreator.Create(Connection, commandText, Configuration.CoreConfiguration.MatchingSettings.SqlCommandTimeout);
                 command.Transaction = transaction;
 
-                var result = (int)command.ExecuteScalar();
+                var result = Convert.ToInt32(command.ExecuteScalar());
 
                 return result;
             }
@@ -253,7 +253,7 @@ namespace Ellavan.DataClassification.Core
             {
                 var command = sqlCommandCreator.Create(Connection, commandText, Configuration.CoreConfiguration.MatchingSettings.SqlCommandTimeout);
                 command.Transaction = transaction;
-                var result = (int)command.ExecuteScalar();
+                var result = Convert.ToInt32(command.ExecuteScalar());
 
                 return result;
             }
