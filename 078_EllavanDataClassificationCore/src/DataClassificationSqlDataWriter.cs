@@ -380,11 +380,11 @@ namespace Ellavan.DataClassification.Core
                     this.Configuration.CoreConfiguration.MatchingSettings.SqlCommandTimeout).ExecuteScalar();
             }
 
-            // COUNT(*) returns a value boxed as int in SQL Server, so this cast to long depends on
-            // how the scalar is typed.
+            // COUNT(*) returns a value boxed as int in SQL Server, so it is converted to long
+            // rather than unboxed.
             if (value != DBNull.Value)
             {
-                result = (long)value;
+                result = Convert.ToInt64(value, CultureInfo.InvariantCulture);
             }
 
             return result;
@@ -624,6 +624,7 @@ namespace Ellavan.DataClassification.Core
                     // command timeout.
                     var command = cmd.Create(connection, TableNamesAccessor.DeleteHiddenDataProcedureName,
                         Configuration.CoreConfiguration.MatchingSettings.SqlDeleteHiddenObjectsCommandTimeout);
+                    command.CommandType = CommandType.StoredProcedure;
                     SqlCommandCreator.AddSqlParameter(command,
                         TableNamesAccessor.StoredProcedureParameterAuditorIDName, SqlDbType.Int, TableNamesAccessor.StoredProcedureParameterAuditorID);
 
