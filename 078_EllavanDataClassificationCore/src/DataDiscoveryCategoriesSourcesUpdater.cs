@@ -59,8 +59,8 @@ namespace Ellavan.DataClassification.Core
         }
 
         /// <summary>
-        /// The table name is appended after the closing text rather than placed in it. {0} is later
-        /// filled with 0, so both FROM clauses read [0]. Processing 0 rows are filtered by file
+        /// {0} is later filled with the data object source table name, used by both FROM clauses.
+        /// Processing 0 rows are filtered by file
         /// type and processing 1 rows by parent folder type. UNION drops duplicate rows.
         /// </summary>
         private string QueryGetConfObjectPages => @"SELECT [page_id]
@@ -73,7 +73,7 @@ SELECT [page_id]
       ,[page_url]
 FROM [{0}]
 WHERE processing = 1
-AND parent_type  IN ({2})" + TableNameAccessor.DataObjectSourcesTableName;
+AND parent_type  IN ({2})";
 
         public void Insert(IEnumerable<DataClassificationObject> confObjectPages)
         {
@@ -101,7 +101,7 @@ AND parent_type  IN ({2})" + TableNameAccessor.DataObjectSourcesTableName;
 
             // Duplicates are removed by DataObjectStateEqualityComparer, not by reference.
             var confObjectPages = new HashSet<DataClassificationObject>(new DataObjectStateEqualityComparer());
-            var query = string.Format(QueryGetConfObjectPages, 0, this.DcObjectTypesQueryBuilder.FileTypesQuery(), this.DcObjectTypesQueryBuilder.FolderTypesQuery());
+            var query = string.Format(QueryGetConfObjectPages, this.TableNameAccessor.DataObjectSourcesTableName, this.DcObjectTypesQueryBuilder.FileTypesQuery(), this.DcObjectTypesQueryBuilder.FolderTypesQuery());
 
             using (var cmdCreator = new SqlCommandCreator())
             using (SqlDataReader reader = cmdCreator.Create(this.Connection, query, this.Configuration.CoreConfiguration.MatchingSettings.SqlCommandTimeout).ExecuteReader())
