@@ -15,8 +15,7 @@ namespace Ellavan.DataClassification.Core
     /// </summary>
     internal class DataDiscoveryClassesUpdater
     {
-        private readonly string QueryUpdateClasses = @"
-EXEC sp_addDdcClasses @classes";
+        private readonly string QueryUpdateClasses = @"sp_addDdcClasses";
 
         private DataDiscoveryConfiguration configuration;
         private ICancellationSource cancellationSource;
@@ -65,8 +64,8 @@ EXEC sp_addDdcClasses @classes";
             using (SqlCommandCreator cmdCreator = new SqlCommandCreator())
             {
                 var command = cmdCreator.Create(this.Connection, QueryUpdateClasses, this.Configuration.CoreConfiguration.MatchingSettings.SqlCommandTimeout);
-                // CommandType is StoredProcedure, but the command text is a whole EXEC statement
-                // rather than a bare procedure name.
+                // CommandType is StoredProcedure and the command text the bare procedure name, so
+                // the server gives the table-valued parameter its type from the procedure.
                 command.CommandType = CommandType.StoredProcedure;
                 SqlCommandCreator.AddSqlParameter(command, "@classes", SqlDbType.Structured, CreateDataTable(classes));
                 command.ExecuteNonQuery();
