@@ -13,15 +13,14 @@ namespace Ellavan.DataClassification.Core
     internal class DataDiscoveryCategoriesReader : DataDiscoverySqlPageFilterReader
     {
         /// <summary>
-        /// {0} is a page source that the base reader is expected to fill in. The query text is
-        /// passed to the command unformatted, so any substitution happens outside this class.
+        /// The pages are the ids that the base reader has loaded into #num.
         /// </summary>
         private readonly string QueryFindClassificationsInCategories = @"
 SELECT 
         cr.[classification_id]
         ,cr.[page_id]
 FROM 
-(SELECT [page_id] FROM {0}) AS p
+(SELECT num AS [page_id] FROM #num) AS p
 INNER JOIN
 [dc_classification_rule] AS cr
 ON p.[page_id] = cr.[page_id]";

@@ -38,10 +38,9 @@ namespace Ellavan.DataClassification.Core
 
         private IDataObjectsSqlDataRecordFields DataObjectsSqlDataRecordFields => this.dataObjectsSqlDataRecordFields;
         /// <summary>
-        /// The query ends in "IN" with no list, so the page ids have to be appended by the base
-        /// reader.
+        /// The query filters on the page ids that the base reader has loaded into #num.
         /// </summary>
-        private string QueryGetDataObjects => $@"SELECT {DataObjectsSqlDataRecordFields.ConvertTo()} FROM dc_core WHERE page_id IN";
+        private string QueryGetDataObjects => $@"SELECT {DataObjectsSqlDataRecordFields.ConvertTo()} FROM dc_core WHERE page_id IN (SELECT num FROM #num)";
 
         public HashSet<DataClassificationObject> ReadDataObjects(IEnumerable<int> pageIds)
         {
