@@ -57,8 +57,8 @@ namespace Ellavan.DataClassification.Core
         /// replaces with the parameterised row list.
         /// </summary>
         private string InsertMonitoringPlanQuery =>
-            $@"INSERT [{namesAccessor.MonitoringPlansTableName}] (Id, Name, Database, Guid) " +
-                $@"SELECT Id, Name, Database, Guid FROM (VALUES {{0}}) AS tmp (Id, Name, Database, Guid)";
+            $@"INSERT [{namesAccessor.MonitoringPlansTableName}] (Id, Name, [Database], Guid) " +
+                $@"SELECT Id, Name, [Database], Guid FROM (VALUES {{0}}) AS tmp (Id, Name, [Database], Guid)";
 
         private string DeleteAllMonitoringPlanItemsQuery =>
             $@"DELETE {namesAccessor.MonitoringPlanItemsTableName}";
@@ -69,7 +69,7 @@ namespace Ellavan.DataClassification.Core
         private string ReadMonitoringPlansQuery =>
             $@"SELECT plans.Id as PlanId, " +
                 $@"plans.Name as PlanName, " +
-                $@"plans.Database as PlanDatabase, " +
+                $@"plans.[Database] as PlanDatabase, " +
                 $@"plans.Guid as PlanGuid, " +
                 $@"items.Id as PlanItemId, " +
                 $@"items.Type as PlanItemType, " +
@@ -265,11 +265,12 @@ namespace Ellavan.DataClassification.Core
 
                         MonitoringPlan readMonitoringPlan = idMonitoringPlanKeyValues[temporaryStoredMonitoringPlan.Id];
                         MonitoringPlanItem temporaryReadMonitoringPlanItem =
-                            temporaryStoredMonitoringPlan.DataSources.First().Items.First();
+                            temporaryStoredMonitoringPlan.DataSources.First().Items.FirstOrDefault();
 
                         // An item already held by the plan is skipped, so a repeated item id is
                         // added only once.
-                        if (!IsPluginMonitoringPlanItemStored(readMonitoringPlan, temporaryReadMonitoringPlanItem))
+                        if (temporaryReadMonitoringPlanItem != null &&
+                            !IsPluginMonitoringPlanItemStored(readMonitoringPlan, temporaryReadMonitoringPlanItem))
                         {
                             MonitoringPlanDataSource dataSource = readMonitoringPlan.DataSources.First();
                             // The item list is rebuilt rather than appended to, because
@@ -293,8 +294,8 @@ namespace Ellavan.DataClassification.Core
         }
 
         /// <summary>
-        /// Every column is cast directly, so a NULL anywhere, including the item columns of a plan
-        /// that the left join finds with no items, throws InvalidCastException.
+        /// Every column is cast directly; a row whose item columns are NULL, because the left join
+        /// finds the plan with no items, gets an empty item list.
         /// </summary>
         private MonitoringPlan ReadMonitoringPlan(IDataRecord record)
         {
@@ -313,7 +314,9 @@ namespace Ellavan.DataClassification.Core
             MonitoringPlanDataSource dataSource = new MonitoringPlanDataSource
             {
                 Type = searcherGuid,
-                Items = new[]
+                Items = record[SQLResource.SQLReaderRuleMatchedColRuleId] is DBNull
+                ? new MonitoringPlanItem[0]
+                : new[]
                 {
                     new MonitoringPlanItem
                     {
