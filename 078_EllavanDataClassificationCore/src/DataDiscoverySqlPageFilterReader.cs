@@ -34,9 +34,12 @@ namespace Ellavan.DataClassification.Core
             Connection = connection;
             
             // OnRead is passed as the callback, so the temp-table reader calls back into the
-            // subclass while the transaction that filled the table is still open.
+            // subclass while the transaction that filled the table is still open. That reader runs
+            // the texts it is given: the create, the drop (when the read ends) and the insert whose
+            // {0} takes each batch's values.
             _determinedDataReader = new DataDiscoverySqlTempTableReader(configuration, cancellationSource, connection,
-                TempTableName, NumColumn, PageFilterReaderInputTableType, "InsertFilteredNumIntoTempTable", OnRead, logWriter);
+                $"CREATE TABLE {TempTableName} ({NumColumn} int)", $"DROP TABLE {TempTableName}",
+                $"INSERT INTO {TempTableName} ({NumColumn}) VALUES {{0}}", "InsertFilteredNumIntoTempTable", OnRead, logWriter);
         }
         protected SqlConnection Connection { get { return _connection; } set { _connection = value; } }
         protected DataDiscoveryConfiguration Configuration { get { return _configuration; } set { _configuration = value; } }

@@ -139,7 +139,7 @@ namespace Ellavan.DataClassification.Core
         {
             // Each value is written into the SQL text through its ToString form rather than passed
             // as a parameter.
-            var argument = string.Join("(", itemEnumerable.Select((T x) => { return $"({x})"; }).ToArray());
+            var argument = string.Join(",", itemEnumerable.Select((T x) => { return $"({x})"; }).ToArray());
             
             // InputTableType serves as the format string, and the joined values fill its {0}
             // placeholder.
