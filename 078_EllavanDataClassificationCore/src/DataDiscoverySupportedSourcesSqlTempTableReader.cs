@@ -85,8 +85,10 @@ FETCH NEXT FROM db_cursor INTO @pageId
 
 WHILE @@FETCH_STATUS = 0  
 BEGIN  
+		SET @parentId = NULL
 		SELECT @parentId = ParentID from EllavanAuditCore.Hierarchy(NOLOCK) where PageID = @pageId
 
+		IF @parentId IS NOT NULL
 		MERGE INTO #SupportedPages as target USING 
 		(
 		VALUES (@parentId)
