@@ -24,8 +24,7 @@ namespace Ellavan.DataClassification.Core
 
         private string SelectQueryCountReportData()
         {
-            // Despite the method that exposes it being named DeleteQuery, this text is a SELECT of
-            // the TopFolders sum from the count table.
+            // This text is a SELECT of the TopFolders sum from the count table.
             return ("SELECT SUM(TopFolders) AS TopFolders FROM ")
                    + this.TableNamesAccessor.DataObjectsCountByClassesTableName;
         }
@@ -59,7 +58,7 @@ namespace Ellavan.DataClassification.Core
         /// </summary>
         public string DeleteQuery()
         {
-            return this.SelectQueryCountReportData();
+            return "DELETE FROM " + this.TableNamesAccessor.DataObjectsCountByClassesTableName;
         }
 
         private DataTable DataTable => this.dataTable;
