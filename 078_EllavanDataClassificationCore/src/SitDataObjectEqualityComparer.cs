@@ -13,14 +13,14 @@ namespace Ellavan.DataClassification.Core
                 return false;
             }
 
-            // The path compares case-insensitively here but hashes case-sensitively below, so
-            // paths differing only in case hash apart.
+            // The path compares case-insensitively here and hashes case-insensitively below, so
+            // paths differing only in case hash alike.
             return x.Index.Equals(y.Index) && x.ObjectPath.Equals(y.ObjectPath, StringComparison.OrdinalIgnoreCase);
         }
 
         public int GetHashCode(SitDataObject x)
         {
-            return x.Index.GetHashCode() ^ x.ObjectPath.GetHashCode();
+            return x.Index.GetHashCode() ^ StringComparer.OrdinalIgnoreCase.GetHashCode(x.ObjectPath);
         }
     }
 }
