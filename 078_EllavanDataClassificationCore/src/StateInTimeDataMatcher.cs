@@ -749,16 +749,18 @@ namespace Ellavan.DataClassification.Core
                 var readObjectsCount = dataObjects.Count();
                 LogWriter.TraceInformation("Objects read: {0}", readObjectsCount);
 
+                var nextMinDataObjectIndex = dataObjects.Any() ? dataObjects.Select(x => x.PageId).Max() : minDataObjectIndex + pageBatch;
+
                 uploadDataObjectsBatch(dataObjects);
 
                 batchNumber++;
                 // The next lower bound is the highest PageId actually returned, so gaps in ids
                 // never skip objects. When a page comes back empty, the bound moves one full page
                 // forward; e.g. (99, 599] with nothing found continues at (599, 1099].
-                minDataObjectIndex = dataObjects.Any() ? dataObjects.Select(x => x.PageId).Max() : minDataObjectIndex + pageBatch;
-                // The returned total counts objects read, not objects written, so it includes
-                // objects later dropped by the filters.
-                objectsCount += readObjectsCount;
+                minDataObjectIndex = nextMinDataObjectIndex;
+                // The returned total counts objects left in the set after the batch handler, so it
+                // excludes objects dropped by the filters or deferred.
+                objectsCount += dataObjects.Count();
             }
 
             return objectsCount;
