@@ -79,7 +79,7 @@ internal sealed class ClassificationUpdater
             pageObject = hosts.Where(x => x.PageUrl.StartsWith(item.PageUrl, StringComparison.OrdinalIgnoreCase)).OrderBy((DataClassificationObject x) => x.PageUrl.Length).FirstOrDefault();
             return pageObject is not null;
         }
-        pageObject = hostsByPath.OrderByDescending(x => item.PageUrl.IndexOf(x.PageUrl, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+        pageObject = hostsByPath.OrderByDescending((DataClassificationObject x) => x.PageUrl.Length).FirstOrDefault();
         return pageObject is not null;
     }
 
