@@ -70,7 +70,7 @@ namespace Ellavan.DDC.SharePointCoreCommon
             // First throws InvalidOperationException when no entry matches, so a code with no
             // entry in DataObjects fails here instead of passing through.
             var pair = DataObjects
-                .First(d => d.Value.Equals((DbDataObjectType)dbRawType));
+                .First(d => d.Value.Equals((SharePointApiDbDataObjectType)dbRawType));
 
             return (int) pair.Key;
         }
