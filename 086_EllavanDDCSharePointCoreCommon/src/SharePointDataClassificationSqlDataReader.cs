@@ -44,7 +44,7 @@ namespace Ellavan.DDC.SharePointCoreCommon
         /// </summary>
         private string GetIsLacksPermissionOnSiteCollectionColumnExistingSelectCommandString()
         {
-            return "SELECT IS_PERMISSIONS_TO_READ_SITE_COLLECTION_SECURITY_MISSING FROM INFORMATION_SCHEMA.COLUMNS WHERE " +
+            return "SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE " +
                 "TABLE_NAME = 'SIT' AND COLUMN_NAME = 'IS_PERMISSIONS_TO_READ_SITE_COLLECTION_SECURITY_MISSING'";
         }
 
@@ -70,16 +70,16 @@ namespace Ellavan.DDC.SharePointCoreCommon
         }
 
         /// <summary>
-        /// If no row comes back, ExecuteScalar returns null and the int cast throws, so a database
-        /// without the column fails here rather than returning false.
+        /// If no row comes back, ExecuteScalar returns null, so a database without the column
+        /// returns false.
         /// </summary>
         private bool GetIsLacksPermissionOnSiteCollectionColumnExists()
         {
             using (var command = new SqlCommandCreator())
             {
-                return (int)command
+                return command
                             .Create(Connection, GetIsLacksPermissionOnSiteCollectionColumnExistingSelectCommandString(), Configuration.CoreConfiguration.MatchingSettings.SqlCommandTimeout)
-                            .ExecuteScalar() != 0;
+                            .ExecuteScalar() != null;
             }
         }
 
