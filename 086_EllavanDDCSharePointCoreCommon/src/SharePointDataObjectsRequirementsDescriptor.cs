@@ -150,7 +150,7 @@ namespace Ellavan.DDC.SharePointCoreCommon
                     this.logWriter().TraceInformation("Reading cache objects: {0}",
                         cacheObjectsPath.Count());
                     retrived.AddRange(
-                        this.sqlDataReader().Read(readyToMatch.Select(o => o.ParentPageId)));
+                        this.sqlDataReader().Read(cacheObjectsPath.Select(o => o.ParentPageId)));
                     // Every record read so far, including records from earlier batches, is pushed
                     // into the objects cache again.
                     foreach (var retrivedObj in retrived)
