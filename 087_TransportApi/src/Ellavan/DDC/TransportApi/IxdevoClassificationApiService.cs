@@ -130,7 +130,8 @@ namespace Ellavan.DDC.TransportApi
 
         /// <summary>
         /// Main background thread procedure.
-        /// Executes the service loop until the stop flag is set or an error occurs.
+        /// Executes the service loop until the stop flag is set. An error in one cycle is logged
+        /// and the next cycle still runs.
         /// </summary>
         private void BackgroundThreadProc()
         {
@@ -141,7 +142,15 @@ namespace Ellavan.DDC.TransportApi
                 while ( !this.stopFlag )
                 {
                     // Each cycle runs to completion before the stop flag is checked again.
-                    this.ServiceLoop();
+                    try
+                    {
+                        this.ServiceLoop();
+                    }
+                    catch ( Exception ex )
+                    {
+                        // A failed cycle is logged and the next one runs after the wait.
+                        this.LogWriter.TraceError("IXDEVO Classification Transport Error: " + ex.ToString());
+                    }
                     // This waits up to 10000 ms and returns early once Stop signals. The loop
                     // condition then sees the flag and exits.
                     this.stopEvent.WaitOne(10000);
