@@ -105,8 +105,13 @@ namespace EllaVan.ELMChangeReporterProvider
 
                 // Only the disabled bit changes and the other flags are kept. With EnableProvider
                 // true the bit is cleared (Flags & ~DISABLED); with it false the bit is set.
-                t.Flags = (elmconfigurator.Configuration.EnableProvider) ? t.Flags & ~TaskFlags.TASK_FLAG_DISABLED : t.Flags | TaskFlags.TASK_FLAG_DISABLED;
-                this.SaveTask(t);
+                if (t != null)
+                {
+                    t.Flags = (elmconfigurator.Configuration.EnableProvider) ? t.Flags & ~TaskFlags.TASK_FLAG_DISABLED : t.Flags | TaskFlags.TASK_FLAG_DISABLED;
+                    this.SaveTask(t);
+                }
+                else
+                    Trace.TraceWarning("Schedule task was not found: " + this.ProviderTaskName(proxy));
 
                 EllaVan.ChangeReporterConfigurator.ChangeReporterConfigurator configurator = (EllaVan.ChangeReporterConfigurator.ChangeReporterConfigurator)proxy.ChangeReporterConfigurator;
                 // Calls the base implementation directly; the override in this class would put the
