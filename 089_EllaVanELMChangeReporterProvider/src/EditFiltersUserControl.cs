@@ -406,6 +406,7 @@ namespace EllaVan.ELMChangeReporterProvider
             {
                 ListViewItem item = new ListViewItem();
                 item.Text = text;
+                item.Tag = address;
                 item.SubItems.Add(addressType);
                 item.ImageIndex = 0;
                 addressesListView.Items.Add(item);
@@ -478,9 +479,9 @@ namespace EllaVan.ELMChangeReporterProvider
             foreach (ListViewItem item in addressesListView.Items)
             {
                 MailAddress mailAddress = new MailAddress();
-                // Lower-cased and trimmed so the form can compare new entries to these without
-                // regard to case or spacing.
-                mailAddress.Mail = item.Text.ToLower().Trim();
+                // The row's stored address (an SMS row shows other text), lower-cased and trimmed
+                // so the form can compare new entries to these without regard to case or spacing.
+                mailAddress.Mail = ((string)item.Tag).ToLower().Trim();
                 existingAddresses.Add(mailAddress);
             }
             MailAddressForm form = new MailAddressForm(existingAddresses);
@@ -493,14 +494,14 @@ namespace EllaVan.ELMChangeReporterProvider
         }
 
         /// <summary>
-        /// Rebuilds AdminEmails from the displayed text of each row, in list order.
+        /// Rebuilds AdminEmails from the stored address of each row, in list order.
         /// </summary>
         private void SaveAdminEmails()
         {
             List<string> emails = new List<string>(addressesListView.Items.Count);
             foreach (ListViewItem item in addressesListView.Items)
             {
-                emails.Add(item.Text);
+                emails.Add((string)item.Tag);
             }
             rule.AdminEmails = emails;
         }
