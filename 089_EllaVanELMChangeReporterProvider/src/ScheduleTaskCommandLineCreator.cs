@@ -11,11 +11,10 @@ namespace EllaVan.ELMChangeReporterProvider
     public class ScheduleTaskCommandLineCreator : IScheduleTaskCommandLineCreator
     {
         /// <summary>
-        /// When PROGRAMFILES(X86) is unset, Concat treats the null as empty, so the path starts at
-        /// the root of the current drive.
+        /// When PROGRAMFILES(X86) is unset, as on 32-bit Windows, PROGRAMFILES is used instead.
         /// </summary>
         static string _pathToScheduler = string.Concat(
-            Environment.GetEnvironmentVariable("PROGRAMFILES(X86)"),
+            Environment.GetEnvironmentVariable("PROGRAMFILES(X86)") ?? Environment.GetEnvironmentVariable("PROGRAMFILES"),
             @"\Autobuilder\Event Log\AutomationSupport\ELMScheduleTask.exe");
 
         public string CreateTaskScheduleCommandLine(IChangeReporterProviderClientProxy clientProxy, string strTaskParameters)
@@ -24,9 +23,9 @@ namespace EllaVan.ELMChangeReporterProvider
             // command line is built.
             SaveELMParameters(clientProxy);
 
-            // Only the scheduler path is quoted, because it contains spaces. The managed object
-            // name follows it as the argument.
-            return string.Format("\"{0}\" {1}",
+            // The scheduler path and the managed object name are quoted, because either may contain
+            // spaces. The managed object name follows the path as the argument.
+            return string.Format("\"{0}\" \"{1}\"",
                 _pathToScheduler,
                 clientProxy.ManagedObjectName);
         }

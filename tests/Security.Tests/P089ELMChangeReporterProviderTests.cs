@@ -54,7 +54,7 @@ namespace Security.Tests
             var task = interfaces.Provider.ScheduleTask(reference);
 
             Assert.EndsWith("_(Management_Console_servers)", task.Name);
-            Assert.EndsWith("ELMScheduleTask.exe\" servers", task.Parameters);
+            Assert.EndsWith("ELMScheduleTask.exe\" \"servers\"", task.Parameters);
             var info = TaskInfo.Load("servers");
             Assert.Equal(new[] { "srv1", "srv2" }, info.Computers.Select(c => c.Name));
             Assert.Equal(new[] { "a@corp.local" }, info.SmtpSettings.Emails);
