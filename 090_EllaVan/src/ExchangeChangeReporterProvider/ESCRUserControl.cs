@@ -91,11 +91,13 @@ namespace EllaVan.ExchangeChangeReporterProvider
 			this.InitializeComponent();
 			// The handler reads formView when the event fires, so a TaskSettings update raised
 			// before Initialize would find formView still null.
-			CommonProviderData.TaskSettings.Updated += delegate(object sender, EventArgs args)
-			{
-				this.formView.ClientProxy.UpdateProvider(sender, args);
-			};
+			CommonProviderData.TaskSettings.Updated += this.TaskSettingsUpdated;
 			base.Dock = DockStyle.Fill;
+		}
+
+		private void TaskSettingsUpdated(object sender, EventArgs args)
+		{
+			this.formView.ClientProxy.UpdateProvider(sender, args);
 		}
 
 		/// <summary>
@@ -382,6 +384,10 @@ namespace EllaVan.ExchangeChangeReporterProvider
 
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing)
+			{
+				CommonProviderData.TaskSettings.Updated -= this.TaskSettingsUpdated;
+			}
 			if (disposing && this.components != null)
 			{
 				this.components.Dispose();
