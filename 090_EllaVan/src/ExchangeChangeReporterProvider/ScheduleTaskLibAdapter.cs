@@ -138,7 +138,7 @@ namespace EllaVan.ExchangeChangeReporterProvider
 
             if (optionPosition == -1)
             {
-                optionFullValue = string.Format("{0}={1}", optionName, value);
+                optionFullValue = string.Format("{0}{1}={2}", SPACE, optionName, value);
                 return taskCommandLine.Insert(taskCommandLine.Length, optionFullValue);
             }
 
@@ -193,11 +193,11 @@ namespace EllaVan.ExchangeChangeReporterProvider
 			string exchangeAuditoAccounts = GetAdminsList(ecrConfigurator);
 
 			// There are 42 placeholders, one for each slot of cmdParams. Even slots hold option
-			// names and odd slots hold their values, joined by single spaces. If the counts
-			// differ, string.Format throws FormatException.
-			const string cmdtemplate = @"{0} {1} {2} {3} {4} {5} {6} {7} {8} {9} {10} {11} {12} {13} {14} "
-									 + @"{15} {16} {17} {18} {19} {20} {21} {22} {23} {24} {25} {26} {27} {28} {29} {30} {31} {32} {33} {34} "
-									 + @"{35} {36} {37} {38} {39} {40} {41}";
+			// names and odd slots hold their values, written as name=value pairs joined by single
+			// spaces. If the counts differ, string.Format throws FormatException.
+			const string cmdtemplate = @"{0}={1} {2}={3} {4}={5} {6}={7} {8}={9} {10}={11} {12}={13} {14}="
+									 + @"{15} {16}={17} {18}={19} {20}={21} {22}={23} {24}={25} {26}={27} {28}={29} {30}={31} {32}={33} {34}="
+									 + @"{35} {36}={37} {38}={39} {40}={41}";
             object[] cmdParams = new object[42];
 		
 			cmdParams[0] = OPTION_DOMAIN_NAME;
@@ -209,8 +209,7 @@ namespace EllaVan.ExchangeChangeReporterProvider
 			cmdParams[6] = OPTION_SMTP_SRV_USER;
 			cmdParams[7] = changeReporterConfigurator.Configuration.Settings.SMTPSettings.FromAddress;
 			cmdParams[8] = OPTION_SMTP_SRV_PASS;
-			// These stay empty, so their options are written with no value, and the line gets two
-			// spaces in a row.
+			// These stay empty, so their options are written with no value.
 			cmdParams[9] = smtppassword;
 			cmdParams[10] = OPTION_ADMINS;
 			cmdParams[11] = reportReceiversAccount;
