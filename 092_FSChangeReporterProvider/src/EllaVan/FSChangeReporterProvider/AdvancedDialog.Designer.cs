@@ -167,6 +167,7 @@ namespace EllaVan.FSChangeReporterProvider
             set
             {
                 this._bdcAgent = value;
+                this.cbDCAgent.Checked = value;
             }
         }
 
@@ -179,6 +180,7 @@ namespace EllaVan.FSChangeReporterProvider
             set
             {
                 this._ShadowCopy = value;
+                this.cb_ShadowCopy.Checked = value;
             }
         }
 
@@ -191,6 +193,7 @@ namespace EllaVan.FSChangeReporterProvider
             set
             {
                 this._ProcMode = value;
+                this.cb_SynchronousProcessing.Checked = value == CTaskInfo.ProcessingMode.PM_SYNCHRONOUS;
             }
         }
 
@@ -203,6 +206,7 @@ namespace EllaVan.FSChangeReporterProvider
             set
             {
                 this._Disp = value;
+                this.cbSeparateETLReport.Checked = value == EmailReportDisposition.ERD_ETLReport;
             }
         }
 
