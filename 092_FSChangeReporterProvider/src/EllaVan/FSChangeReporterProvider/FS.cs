@@ -205,11 +205,14 @@ namespace EllaVan.FSChangeReporterProvider
                 System.Threading.Thread.Sleep(5);
                 task = ProviderTask(ProviderTaskName(clientProxy));
             }
-            bool enabled = configurator.Configuration.EnableProvider;
-            task.Flags = enabled
-                ? (task.Flags & ~TaskFlags.Disabled)
-                : (task.Flags | TaskFlags.Disabled);
-            SaveTask(task);
+            if (task != null)
+            {
+                bool enabled = configurator.Configuration.EnableProvider;
+                task.Flags = enabled
+                    ? (task.Flags & ~TaskFlags.Disabled)
+                    : (task.Flags | TaskFlags.Disabled);
+                SaveTask(task);
+            }
             base.UpdateScheduleTask(clientProxy);
         }
 
