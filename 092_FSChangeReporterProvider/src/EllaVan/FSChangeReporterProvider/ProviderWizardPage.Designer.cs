@@ -242,6 +242,15 @@ namespace EllaVan.FSChangeReporterProvider
                 m_config.Load(m_ClientProxy.ProviderConfiguration);
                 m_SelectiveAuditConfig.Load(m_ClientProxy.ProviderConfiguration);
                 InitializeMailRecipientsUserControl();
+                m_AdvancedDialog.Agent = m_config.Configuration.UseAgent;
+                m_AdvancedDialog.ShadowCopy = m_config.Configuration.UseShadowCopy;
+                m_AdvancedDialog.ProcMode = m_config.Configuration.ProcMode;
+                m_AdvancedDialog.ReportDisposition = m_config.Configuration.ReportDisposition;
+                checkBoxEnableProvider.Checked = m_config.Configuration.EnableProvider;
+                checkBox_Modification.CheckState = m_config.Configuration.Modification;
+                checkBox_FailedModification.CheckState = m_config.Configuration.FailedModification;
+                checkBox_Reads.CheckState = m_config.Configuration.Reads;
+                checkBox_FaildReads.CheckState = m_config.Configuration.FailedReads;
             }
 
             /// <summary>
