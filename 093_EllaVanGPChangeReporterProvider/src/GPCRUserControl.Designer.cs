@@ -106,7 +106,7 @@ namespace EllaVan.GPChangeReporterProvider
                         {
                         EllaVanLib.TaskScheduler.Task _task = 
                             ((EllaVan.ChangeReporterConfigurator.ProviderReference)formView.ClientProxy).ScheduleTask;
-                        if (_task.Flags == EllaVanLib.TaskScheduler.TaskFlags.Managed)
+                        if ((_task.Flags & EllaVanLib.TaskScheduler.TaskFlags.Managed) == EllaVanLib.TaskScheduler.TaskFlags.Managed)
                             {
                             string agent_name = ADCRLib.ADCR_Methods.ApplicationName.EllaVanGPOAgent;
                             MessageBox.Show(
@@ -115,7 +115,7 @@ namespace EllaVan.GPChangeReporterProvider
                                                 MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             // remove managed flag 
                           
-                            _task.Flags &= EllaVanLib.TaskScheduler.TaskFlags.Managed;
+                            _task.Flags &= ~EllaVanLib.TaskScheduler.TaskFlags.Managed;
                            
                             string object_user_name = ((EllaVan.ChangeReporterConfigurator.ManagedObject)((EllaVan.ChangeReporterConfigurator.ProviderReference)(this.formView.ClientProxy)).ManagedObject).CurrentAccountName;
                             string object_password = ((EllaVan.ChangeReporterConfigurator.ManagedObject)((EllaVan.ChangeReporterConfigurator.ProviderReference)(formView.ClientProxy)).ManagedObject).CurrentAccountPassword;
