@@ -131,19 +131,19 @@ namespace EllaVan.GPChangeReporterProvider
             // if option isn't contained - add it
             if (nIndex == -1)
             {
-                searchedText = string.Format("{0} = {1}", optionName, optionValue);
+                searchedText = string.Format(" {0} = {1}", optionName, optionValue);
                 newTaskString = taskString.Insert(taskString.Length, searchedText);
 
                 return newTaskString;
             }
 
             // if option was contained - replace it
-            int nIndexSpace = taskString.IndexOf(SPACE, nIndex);
+            int nIndexSpace = taskString.IndexOf(SPACE, nIndex + searchedText.Length);
             if (nIndexSpace == -1)
             {
                 // if option is last in the string
                 int nIndexEqual = taskString.LastIndexOf(EQUAL);
-                if (nIndexEqual == nIndex + searchedText.Length - 1)
+                if (nIndexEqual == nIndex + searchedText.Length - EQUAL.Length)
                 {
                     nIndexSpace = taskString.Length;
                 }
@@ -158,7 +158,7 @@ namespace EllaVan.GPChangeReporterProvider
             // remove old value 
             newTaskString = taskString.Remove(nIndex + searchedText.Length, nLength);
             // add new value
-            string insertedString = string.Format(" {0}", optionValue);
+            string insertedString = string.Format("{0}", optionValue);
             newTaskString = newTaskString.Insert(nIndex + searchedText.Length, insertedString);
 
             return newTaskString;
