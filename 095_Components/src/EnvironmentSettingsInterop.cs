@@ -44,7 +44,7 @@ internal static class EnvironmentSettingsInterop
 
 	/// <summary>Check whether a machine is assigned to the DC's omit list</summary>
 	[DllImport("InteropAPI.dll", EntryPoint = "NLA_IOmitListFilter_IsOmmittedByName", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Unicode)]
-	public static extern int IsOmmittedByName([InAttribute] ComponentBaseHandle filter, [Optional, InAttribute] SecurityToken token, [In, MarshalAs(UnmanagedType.LPWStr)] string name, [Out] bool omitted);
+	public static extern int IsOmmittedByName([InAttribute] ComponentBaseHandle filter, [Optional, InAttribute] SecurityToken token, [In, MarshalAs(UnmanagedType.LPWStr)] string name, [Out] out bool omitted);
 
 	/// <summary>
 	/// The method executes gpupdate.exe instances on machines, that were
