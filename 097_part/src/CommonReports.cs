@@ -40,7 +40,7 @@ namespace EllaVan.CommonReports
     public interface IReportService
     {
         void Start();
-        void NoOp();
+        void Stop();
         /// <summary>Runs the subscription for the window; null when the reader skips it.</summary>
         SubscriptionDateTimeInterval Run(TimedRecord window);
     }
@@ -56,8 +56,11 @@ namespace EllaVan.CommonReports
             subscriptions = new SubscriptionsRoot();
         }
 
-        public void NoOp()
+        /// <summary>Ends the run that Start began: the subscriptions run since are let go, and a
+        /// run before the next Start fails as one before the first Start does.</summary>
+        public void Stop()
         {
+            subscriptions = null;
         }
 
         public SubscriptionDateTimeInterval Run(TimedRecord window)

@@ -35,7 +35,7 @@ internal sealed class RequestProcessor :
     }
     private void StopReports()
     {
-        Reports.NoOp();
+        Reports.Stop();
     }
 
     public void StartListening()
