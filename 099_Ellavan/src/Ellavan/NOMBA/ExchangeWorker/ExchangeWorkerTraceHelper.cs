@@ -20,7 +20,7 @@ namespace Ellavan.NOMBA.ExchangeWorker
 			}
 			catch (Exception e)
 			{
-				Trace.TraceError(@"Cannot initiate tracing with {0} path and {1} name: {2}", path, e.ToString());
+				Trace.TraceError(@"Cannot initiate tracing with {0} path and {1} name: {2}", path, prefix, e.ToString());
 				return;
 			}
 		}
