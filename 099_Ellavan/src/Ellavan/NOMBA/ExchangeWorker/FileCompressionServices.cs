@@ -41,9 +41,9 @@ namespace Ellavan.NOMBA.ExchangeWorker
 		public static void Compress(string path)
 		{
 			Compess(path, path + indicator);
-			// File.Replace moves the original over the .tmp file, so the compressed copy is lost.
-			// The end result at path is the uncompressed data.
-			File.Replace(path, path + indicator, null);
+			// File.Replace moves the .tmp file over the original and removes the .tmp file.
+			// The end result at path is the compressed data.
+			File.Replace(path + indicator, path, null);
 		}
 		public static Stream InitializeStream(string path)
 		{
