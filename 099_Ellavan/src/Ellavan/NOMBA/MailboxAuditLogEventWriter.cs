@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.IO;
@@ -125,7 +126,7 @@ namespace Ellavan.NOMBA
             DateTime now = DateTime.UtcNow;
             string opLine = String.Format(
                 "NOMBARECORD-V2#{0}#{1}#.DC={2}.DC={3}#{4}#{5}+{6}#",
-                now.ToString("MM/dd/yyyy HH:mm:ss"), NombaRepositoryHelper.TimeToDWORD(now), GetExchangeDomainName(), ExchangeServerFqdn, e.Identity, e.OriginatingServer, e.Mailbox.Id.ToString()
+                now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), NombaRepositoryHelper.TimeToDWORD(now), GetExchangeDomainName(), ExchangeServerFqdn, e.Identity, e.OriginatingServer, e.Mailbox.Id.ToString()
                 );
             sw.Write(opLine);
         }
@@ -318,7 +319,7 @@ namespace Ellavan.NOMBA
             // with.
             DateTime lastAccessed = DateTime.SpecifyKind(e.LastAccessed, DateTimeKind.Local).ToUniversalTime();
             sw.Write("#OPERATIONTIME#=");
-            sw.Write(lastAccessed.ToString("MM/dd/yyyy HH:mm:ss"));
+            sw.Write(lastAccessed.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
             sw.Write(" #USERNAME#='");
             sw.Write(AD_Utils.EncodeString(e.LogonUserDisplayName));
             sw.Write("' #USERID#=");
@@ -347,7 +348,7 @@ namespace Ellavan.NOMBA
         {
             DateTime lastAccessed = DateTime.SpecifyKind(e.LastAccessed, DateTimeKind.Local).ToUniversalTime();
             sw.Write("#OPERATIONTIME#=");
-            sw.Write(lastAccessed.ToString("MM/dd/yyyy HH:mm:ss"));
+            sw.Write(lastAccessed.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
             sw.Write(" #USERNAME#='");
             sw.Write(AD_Utils.EncodeString(e.LogonUserDisplayName));
             sw.Write("' #USERID#=");
