@@ -159,6 +159,11 @@ namespace Ellavan.ADA.Powershell.Helper.MailboxAuditLog.IdentityParser
                     data.MailboxGuid = gdMbx;
                 }
 
+                if (record.GetRawData() == null)
+                {
+                    return data;
+                }
+
                 // Read internal GUID
                 byte[] gdBytes = new byte[16];
                 // The layout from the end is 2 trailing bytes, a 6-byte counter, and the 16-byte
