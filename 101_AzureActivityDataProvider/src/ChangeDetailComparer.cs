@@ -76,17 +76,17 @@ internal class ChangeDetailComparer : EqualityComparer<AzureAdChangeDetail>
 
 		var hashCode = 0;
 
-		if (obj.PropertyName != null) hashCode = obj.PropertyName.GetHashCode();
-		if (obj.PropertyNameInternal != null) hashCode = hashCode ^ obj.PropertyNameInternal.GetHashCode();
+		if (obj.PropertyName != null) hashCode = StringComparer.OrdinalIgnoreCase.GetHashCode(obj.PropertyName);
+		if (obj.PropertyNameInternal != null) hashCode = hashCode ^ StringComparer.OrdinalIgnoreCase.GetHashCode(obj.PropertyNameInternal);
 
 		foreach (var detailValue in obj.PreviousValues)
 		{
-			hashCode = hashCode ^ detailValue.GetHashCode();
+			hashCode = hashCode ^ _azureAdValueEqualityComparer.GetHashCode(detailValue);
 		}
 
 		foreach (var detailValue in obj.CurrentValues)
 		{
-			hashCode = hashCode ^ detailValue.GetHashCode();
+			hashCode = hashCode ^ _azureAdValueEqualityComparer.GetHashCode(detailValue);
 		}
 
 		return hashCode;
