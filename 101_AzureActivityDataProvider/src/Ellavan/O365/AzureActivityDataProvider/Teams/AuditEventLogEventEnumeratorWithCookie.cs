@@ -64,6 +64,8 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
 
                     xmlEvent = _xmlReader.ReadEvent();
                 }
+
+                CloseReader();
             }
 
             // if id in cookie is not found. Take all
@@ -71,15 +73,30 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
                 // The id was in none of the files, so reading restarts from the first listed file
                 // and every event in the range is returned again.
                 _xmlReader = null;
+                _fileStreamEnumerator.Dispose();
                 _fileStreamEnumerator = FileHelper.SafeEnumerateFiles(fileNames).GetEnumerator();
 
                 _isInitialized = true;
             }
         }
 
+        /// <summary>
+        /// XmlReader&lt;T&gt; leaves the stream it is handed open, so the stream of the reader's
+        /// file is closed here too.
+        /// </summary>
+        void CloseReader()
+        {
+            if (_xmlReader == null)
+                return;
+
+            _xmlReader.Dispose();
+            _xmlReader = null;
+            _fileStreamEnumerator.Current.Dispose();
+        }
+
         public void Dispose()
         {
-            _xmlReader?.Dispose();
+            CloseReader();
             _fileStreamEnumerator?.Dispose();
 
             _xmlReader = null;
@@ -108,6 +125,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
             // on to the next stream until one yields an event or none remain.
             while (Current == null)
             {
+                CloseReader();
                 if (!_fileStreamEnumerator.MoveNext())
                     return false;
 
