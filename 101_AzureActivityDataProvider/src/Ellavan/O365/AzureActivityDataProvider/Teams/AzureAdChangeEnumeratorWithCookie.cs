@@ -110,6 +110,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams {
                 if (!_fileNameEnumerator.MoveNext())
                     return false;
 
+                _changeReader.Dispose();
                 _changeReader = SerializableCollectionStorageReaderFactory<T>.CreateBinaryReader(_fileNameEnumerator.Current);
                 Current = _changeReader.ReadItem();
             }
