@@ -71,13 +71,13 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
         {
             const bool successfullyReceived = true;
 
-            // Any listed operation is kept untouched, before the update-specific checks below run.
-            if (_eventOperations.Contains(item.Operation))
+            // Any listed operation other than a team update is kept untouched.
+            if (_eventOperations.Contains(item.Operation) && item.Operation != AzureAdAuditedEvents.UpdatedTeam)
             {
                 return false;
             }
 
-            // Only reached when the operation is not in the configured set.
+            // Reached for team updates and for operations not in the configured set.
             if (item.Operation == AzureAdAuditedEvents.UpdatedTeam)
             {
                 // check if actor is an application
