@@ -78,11 +78,13 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
             // Load pocket 
             IEnumerable<AzureAdChange> changesForMatchingInPocket = changesToMatchWithGraph?.Load();
             IEnumerable<AzureAdChange> rawGraphChangesInPocket = rawGraphChangesPocketReader?.Load();
+            bool resultsReady = false;
 
             // Because this method is an iterator, none of its body, including the file loads
             // above, runs until the caller starts enumerating. The finally block runs when
             // enumeration completes, throws, or the enumerator is disposed early. So a caller that
-            // stops partway still saves the cookie and commits both pocket writers.
+            // stops partway still commits both pocket writers, but the cookie is saved only once
+            // every change has been handed out (the caller commits what it got only then).
             try
             {
                 // Provide both audit general and ms graph events.
@@ -208,13 +210,20 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
                         }
                     }
                 }
+
+                // Every change has been handed out and the caller asked for the next one.
+                resultsReady = true;
             }
             finally
             {
                 // The cookie is saved here, after both consume calls have moved its timestamps
-                // forward. It is saved even when an exception, such as the lock timeout, ended the
-                // run.
-                eventCookieManager.Save(eventCookie);
+                // forward. It is not saved when an exception, such as the lock timeout, ended the
+                // run, or when the caller stopped before the last change.
+                if (resultsReady)
+                {
+                    eventCookieManager.Save(eventCookie);
+                }
+
                 // Both writers are committed before their readers are released. This keeps what
                 // this run appended to the pockets for the next run.
                 changesToMatchWithGraphWriter.Commit();
