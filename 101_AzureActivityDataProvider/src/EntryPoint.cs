@@ -98,26 +98,27 @@ internal sealed class AzureAdTeamDeltaProcessor
 
             if (ListExtensions.HasItems(listItems))
             {
-                // ToDictionary throws on a repeated ObjectId, which sends the whole page to the
-                // outer catch: nothing further is updated and the commit is skipped.
-                var dictListItems = listItems.ToDictionary(d => d.ObjectId);
+                // Changes are grouped by ObjectId, so every change for the same team receives the
+                // translated values.
+                var dictListItems = listItems.ToLookup(d => d.ObjectId);
 
                 // Teams that Graph did not return, or whose response was rejected, are left out of
                 // the result, so their stored entries are not updated here.
-                foreach (var entry in GetTeams(dictListItems.Keys))
+                foreach (var entry in GetTeams(dictListItems.Select(g => g.Key)))
                 {
                     Trace.TraceInformation("Translated. Team id (aad id): {0}; internal team id: {1}", entry.ObjectId, entry.InternalId);
 
-                    var listEntry = dictListItems[entry.ObjectId];
+                    foreach (var listEntry in dictListItems[entry.ObjectId])
+                    {
+                        listEntry.UpdatePropertyValue(AzureAdTeamsConstants.TeamInternalIdPropertyName, entry.InternalId);
+                        if (!string.IsNullOrEmpty(entry.Visibility)) {
+                            // Stored as the text "True" or "False"; a missing or empty visibility
+                            // leaves the property as it was.
+                            listEntry.UpdatePropertyValue(AzureAdTeamsConstants.IsPrivatePropertyName, ("Private".EqualsOrdinalIgnoreCase(entry.Visibility)).ToString());
+                        }
 
-                    listEntry.UpdatePropertyValue(AzureAdTeamsConstants.TeamInternalIdPropertyName, entry.InternalId);
-                    if (!string.IsNullOrEmpty(entry.Visibility)) {
-                        // Stored as the text "True" or "False"; a missing or empty visibility
-                        // leaves the property as it was.
-                        listEntry.UpdatePropertyValue(AzureAdTeamsConstants.IsPrivatePropertyName, ("Private".EqualsOrdinalIgnoreCase(entry.Visibility)).ToString());
+                        dataStorage.Update(listEntry);
                     }
-
-                    dataStorage.Update(listEntry);
                 }
             }
 
