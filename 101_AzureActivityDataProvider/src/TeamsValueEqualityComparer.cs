@@ -35,7 +35,10 @@ internal sealed class AzureAdValueComparer : EqualityComparer<AzureAdValue>
 
 	public override int GetHashCode(AzureAdValue obj)
 	{
-		return obj != null ? obj.GetHashCode() : 0;
+		if (obj == null)
+			return 0;
+
+		return string.IsNullOrEmpty(obj.Value) ? obj.ObjectGuid.GetHashCode() : StringComparer.OrdinalIgnoreCase.GetHashCode(obj.Value);
 	}
 }
 
