@@ -68,9 +68,9 @@ namespace Ellavan.O365.AzureAd.DiffQuery.ChangesProcessors
 
             foreach (var changeDetail in modifiedChange.ChangeDetails)
             {
-                // Indexes by property name, so each detail's PropertyName must be a key kept
-                // above, or the indexer throws.
-                var oldValue = originalValues[changeDetail.PropertyName].Item1;
+                // Looks up by property name; a detail whose PropertyName was not kept above
+                // gets a null previous value.
+                var oldValue = originalValues.TryGetValue(changeDetail.PropertyName, out var originalPair) ? originalPair.Item1 : null;
                 // The previous value has no owning object, hence Guid.Empty.
                 changeDetail.PreviousValues.Add(new AzureAdValue
                 {
