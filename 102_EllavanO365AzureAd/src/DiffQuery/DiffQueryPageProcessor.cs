@@ -167,9 +167,8 @@ namespace Ellavan.O365.AzureAd.DiffQuery
                 changesFromAudit = new List<AzureAdChange>();
                 changes = null;
 
-                // Keeps parsing until ParseNext returns null. When a parse throws, changes still
-                // holds the previous batch, so the loop goes on. If that batch was non-null, the
-                // loop does not end on that error.
+                // Keeps parsing until ParseNext returns null. ParseNext has already moved past a
+                // node whose parse throws, so that node is skipped and parsing goes on.
                 do
                 {
                     try
@@ -185,6 +184,7 @@ namespace Ellavan.O365.AzureAd.DiffQuery
                     {
                         Trace.TraceError("Error parsing changes : delta link is {0}. Value is {1}. Exception: {2}", diffQueryResponse.DeltaLink ?? string.Empty, diffQueryResponse.DiffQueryValue ?? string.Empty, ex.ToString());
                         setState(ex.Message);
+                        changes = Enumerable.Empty<AzureAdChange>();
                     }
                 } while (changes != null);
 
