@@ -44,15 +44,15 @@ namespace  Ellavan.O365.AzureAd.DiffQuery
         }
 
         /// <summary>
-        /// Defaults to the cloud directory; only an on-premises flag equal, ignoring case, to the
-        /// Add action name marks it as local.
+        /// Defaults to the cloud directory; only an on-premises flag equal, ignoring case, to
+        /// true marks it as local.
         /// </summary>
         private Origination DefineOrigination(AzureAdQueryHelper queryHelper,AdObject sourceObject)
         {
             Origination origination = Origination.AzureActiveDirectory;
             if (queryHelper.GetObjectProperties(sourceObject.Id, sourceObject.Type).TryGetValue(_onPremKey, out string value))
             {
-                if (value.EqualsOrdinalIgnoreCase(ActionType.Add.ToString()))
+                if (value.EqualsOrdinalIgnoreCase(bool.TrueString))
                     origination = Origination.LocalActiveDirectory;
             }
             return origination;
