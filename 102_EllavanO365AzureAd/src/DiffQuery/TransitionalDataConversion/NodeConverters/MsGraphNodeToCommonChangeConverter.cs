@@ -115,8 +115,8 @@ namespace Ellavan.O365.AzureAd.DiffQuery.TransitionalDataConversion.NodeConverte
         {
             try
             {
-                // Convert.ToDateTime uses the current culture and returns a local-kind time.
-                return Convert.ToDateTime(value);
+                // Convert.ToDateTime uses the current culture and returns a local-kind time, which is converted to UTC.
+                return Convert.ToDateTime(value).ToUniversalTime();
             }
             catch (FormatException)
             {
