@@ -53,6 +53,7 @@ namespace Ellavan.O365.AzureAd.DiffQuery.TransitionalDataConversion.NodeConverte
 
             string key;
             Guid? sObjectId = null;
+            var firstNewIndex = change.Count;
 
             foreach (var prop in node.Properties.Keys)
             {
@@ -108,9 +109,9 @@ namespace Ellavan.O365.AzureAd.DiffQuery.TransitionalDataConversion.NodeConverte
                 }
             }
 
-            // This walks the whole list, so links already in it from earlier calls also get this
-            // node's source id.
-            foreach (var el in change)
+            // This walks only the links added by this call, so links already in it from earlier
+            // calls keep their source id.
+            foreach (var el in change.Skip(firstNewIndex))
             {
                 if (sObjectId != null)
                 {
