@@ -32,8 +32,8 @@ namespace Ellavan.O365.AzureAd.DiffQuery.TransitionalDataConversion.NodeConverte
 			{
 				return false;
 			}
-			// Unrecognised properties are copied into Properties only when their value is a
-			// boolean.
+			// Unrecognised properties are copied into Properties when their value is not
+			// null.
 			foreach (string key in node.Properties.Keys)
 			{
 				text = key;
@@ -77,7 +77,7 @@ namespace Ellavan.O365.AzureAd.DiffQuery.TransitionalDataConversion.NodeConverte
 						continue;
 					}
 					JsonVal jsonVal = node.Properties[text];
-					if (jsonVal.Type != JsonValueType.NULL && jsonVal.Type == JsonValueType.BOOL)
+					if (jsonVal.Type != JsonValueType.NULL)
 					{
 						change.Properties.Add(text, jsonVal.GetValue());
 					}
