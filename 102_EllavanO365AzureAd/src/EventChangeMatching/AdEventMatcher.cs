@@ -298,6 +298,7 @@ namespace Ellavan.O365.AzureAd.EventChangeMatching
                     var curProperty = curEventAuditEvent.Event.Properties.FirstOrDefault(p => p.Name.EqualsOrdinalIgnoreCase(eventAuditProperty));
                     if (curProperty != null)
                     {
+                        curEventAuditEvent.PropertyMatchedByValue = null;
                         matchesResult.Add(curEventAuditEvent);
                     }
                 }
