@@ -494,7 +494,7 @@ namespace Ellavan.O365.AzureAd.EventChangeMatching
             change.Subject.OriginatingServer = maapiEvent.Workload.ToString();  
             // The object type comes from the name container keyed by operation. An empty or null
             // result falls back to AzureADObject.
-            string objectType = this.itemNameContainer.ItemName(maapiEvent.Operation);
+            string objectType = this.itemNameContainer?.ItemName(maapiEvent.Operation);
             change.ObjectType = string.IsNullOrEmpty(objectType) ? TechnicalResources.AzureADObject : objectType;
             // The Guid is resolved in order: the event ObjectId, then a property named object type
             // plus ObjectIdSuffix, then a non-empty Target Guid. If none applies, ObjectGuid stays
