@@ -213,7 +213,7 @@ collectFrom.ToString("dd.MM.yyyy HH:mm:ss"), collectTo.ToString("dd.MM.yyyy HH:m
 
             // Both bounds are held in UTC so window arithmetic and comparisons with datetimeTo use
             // one time base.
-            datetimeFrom = collectFrom.ToUniversalTime();
+            datetimeFrom = collectFrom == DateTime.MinValue ? DateTime.MinValue : collectFrom.ToUniversalTime();
             datetimeTo = collectTo.ToUniversalTime();
 
             // History is cleared so growth decisions never use results from an earlier run.
