@@ -49,7 +49,7 @@ namespace Ellavan.O365.AzureAd.GraphApiLogons
 			CreationTime = creationDateTime.ToUniversalTime();
 			// Each value is 16 hex digits, zero-padded, e.g. minTime 255 becomes 00000000000000FF,
 			// so names of equal length compare in numeric order.
-			FileName = fileName ?? $"{CreationTime.Ticks:X16}_{MinSignInDateTimeMsec:X16}_{MaxSignInDateTimeMsec:X16}.uac";
+			FileName = fileName ?? $"{CreationTime.Ticks:X16}_{MinSignInDateTimeMsec:X16}_{MaxSignInDateTimeMsec:X16}.{LogonFileExtension}";
 		}
 
 		/// <summary>
