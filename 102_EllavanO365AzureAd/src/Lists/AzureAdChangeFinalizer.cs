@@ -187,13 +187,13 @@ namespace Ellavan.O365.AzureAd.Lists
             try
             {
                 string result = String.Empty;
-                // The lookbehind matches only a capital after a lowercase letter, so each match is
-                // one character and the Length > 1 branch is not reached.
-                foreach (Match m in Regex.Matches(str, @"(?<=[a-z])[A-Z]"))
+                // Each match is a capital with the lowercase letters and digits after it; single
+                // capitals are joined without a space, so acronyms stay together.
+                foreach (Match m in Regex.Matches(str, @"[A-Z][a-z0-9]*|[^A-Z]+"))
                 {
                     if (m.Value.Length > 1)
                     {
-                        result = result + m.Value + ", ";
+                        result = result + m.Value + " ";
                         continue;
                     }
                     result += m.Value;
