@@ -34,7 +34,7 @@ namespace Ellavan.O365.AzureAd.ManagementApi
                 return false;
 
             // Dropped when the operation or the actor's identity is on an omit list.
-            if (_omitOperationsContainer.Contains(evt.Operation) || _omitAccountContainer.Contains(evt.Actor.AccountIdentity))
+            if ((_omitOperationsContainer?.Contains(evt.Operation) ?? false) || (_omitAccountContainer?.Contains(evt.Actor.AccountIdentity) ?? false))
                 return true;
 
             if (evt.OperationType == MaapiAzureAdOperation.Modify && evt.Properties != null && evt.Properties.Count > 0)
@@ -42,7 +42,7 @@ namespace Ellavan.O365.AzureAd.ManagementApi
                 // Iterates backwards so RemoveAt does not shift the indexes still to be visited.
                 for (var i = evt.Properties.Count - 1; i >= 0; i--)
                 {
-                    if (_omitPropertiesContainer.Contains(evt.Properties[i].Name) || SamePropertyValues(evt, evt.Properties[i]))
+                    if ((_omitPropertiesContainer?.Contains(evt.Properties[i].Name) ?? false) || SamePropertyValues(evt, evt.Properties[i]))
                         evt.Properties.RemoveAt(i);
                 }
             }
@@ -57,7 +57,7 @@ namespace Ellavan.O365.AzureAd.ManagementApi
         {
             for (var i = evt.Properties.Count - 1; i >= 0; i--)
             {
-                if (_omitPropertiesContainer.Contains(evt.Properties[i].Name) || SamePropertyValues(evt, evt.Properties[i]))
+                if ((_omitPropertiesContainer?.Contains(evt.Properties[i].Name) ?? false) || SamePropertyValues(evt, evt.Properties[i]))
                     evt.Properties.RemoveAt(i);
             }
         }
