@@ -62,12 +62,29 @@ namespace Ellavan.O365.AzureAd.ManagementApi
                 return false;
             }
 
-            // A part that is not valid hex throws here instead of returning false, so TryParse can
-            // still throw.
-            uint uintValue = Convert.ToUInt32(file[0], 16);
+            // A part that is not valid hex makes the name unreadable, so false is returned.
+            uint uintValue;
+            uint eventTimeValue;
+            try
+            {
+                uintValue = Convert.ToUInt32(file[0], 16);
+                eventTimeValue = Convert.ToUInt32(file[1], 16);
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
+            catch (OverflowException)
+            {
+                return false;
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
             creationTimeUTC = DateTimeFunctions.DWORDToTime(uintValue);
 
-            uintValue = Convert.ToUInt32(file[1], 16);
+            uintValue = eventTimeValue;
             eventTimeWrittenUTC = DateTimeFunctions.DWORDToTime(uintValue);
 
             // The result is ignored, so an unreadable third part still succeeds with whatever guid
