@@ -128,9 +128,12 @@ namespace Ellavan.O365.AzureAd.ManagementApi.Exchange
             INSERT INTO EXO_AUDIT_PARAMETERS_REFERENCE_TO_STRINGS (ReferenceID, StringID) VALUES(@ReferenceId, last_insert_rowid());";
 
         /// <summary>
-        /// Only log rows are deleted; their parameter rows stay in the other tables.
+        /// Log rows are deleted first, then parameter strings and links that no longer have a log row.
         /// </summary>
-        private static readonly string RETENTION_QUERY = "DELETE FROM EXO_AUDIT_LOG WHERE TimeWritten <= @RetentionDate;";
+        private static readonly string RETENTION_QUERY = @"
+            DELETE FROM EXO_AUDIT_LOG WHERE TimeWritten <= @RetentionDate;
+            DELETE FROM EXO_AUDIT_PARAMETERS_STRINGS WHERE EventId NOT IN (SELECT ID FROM EXO_AUDIT_LOG);
+            DELETE FROM EXO_AUDIT_PARAMETERS_REFERENCE_TO_STRINGS WHERE StringID NOT IN (SELECT ID FROM EXO_AUDIT_PARAMETERS_STRINGS);";
 
         public string Name => _connectionStringBuilder.DataSource;
 
@@ -324,6 +327,7 @@ namespace Ellavan.O365.AzureAd.ManagementApi.Exchange
 
             _transaction?.Rollback();
             _transaction = null;
+            _events.Clear();
         }
 
         /// <summary>
@@ -354,7 +358,7 @@ namespace Ellavan.O365.AzureAd.ManagementApi.Exchange
             // Name is the data source path, so its folder must exist before SQLite can create the
             // file.
             var dbFileFolder = Path.GetDirectoryName(Name);
-            if (!Directory.Exists(dbFileFolder))
+            if (!string.IsNullOrEmpty(dbFileFolder) && !Directory.Exists(dbFileFolder))
             {
                 Directory.CreateDirectory(dbFileFolder);
             }
@@ -446,8 +450,8 @@ namespace Ellavan.O365.AzureAd.ManagementApi.Exchange
             }
 
             var nameDbParameter = _CreateParameter("@Name", System.Data.DbType.String, name);
-            // Runs in the caller's transaction, so after a rollback the cached id can point to a
-            // row that was never kept.
+            // Runs in the caller's transaction; Rollback clears the cache so no id of a row that
+            // was never kept stays in it.
             var result = DbCommonHelper.ExecuteScalar(connection, transaction, INSERT_ALL_STRING_NAMES_QUERY, nameDbParameter);
             var id = Convert.ToInt32(result);
 
