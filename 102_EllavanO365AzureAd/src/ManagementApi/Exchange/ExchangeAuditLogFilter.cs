@@ -21,16 +21,16 @@ namespace Ellavan.O365.AzureAd.ManagementApi.Exchange
 		/// </summary>
 		public bool Filter(MaapiExchangeEvent e)
 		{
-			if (_omitContainerUsers.Contains(e.UserId))
+			if (_omitContainerUsers != null && _omitContainerUsers.Contains(e.UserId))
 			{
 				return true;
 			}
 			// The operations list acts as an allow list here: listed operations are kept.
-			return !_omitContainerOperations.Contains(e.Operation);
+			return _omitContainerOperations != null && !_omitContainerOperations.Contains(e.Operation);
 		}
 
 		/// <summary>
-		/// A list that fails to load stays null and is only traced, so Filter would then throw on
+		/// A list that fails to load stays null and is only traced, so Filter then skips
 		/// that container.
 		/// </summary>
 		private void InitializeFilters()
