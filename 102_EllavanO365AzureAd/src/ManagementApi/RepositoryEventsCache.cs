@@ -26,7 +26,7 @@ namespace Ellavan.O365.AzureAd.ManagementApi
         {
             _repository = new MaapiRepositoryManager(repositoryFolder);
             // Stored as UTC because the repository filter compares against DateTime.UtcNow.
-            _cacheFromTime = cacheFromTime.ToUniversalTime();
+            _cacheFromTime = cacheFromTime == DateTime.MinValue ? cacheFromTime : cacheFromTime.ToUniversalTime();
         }
 
         /// <summary>
