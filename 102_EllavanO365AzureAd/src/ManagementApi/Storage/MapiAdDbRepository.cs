@@ -89,9 +89,8 @@ namespace Ellavan.O365.AzureAd.ManagementApi.Storage
         }
 
         /// <summary>
-        /// Routes the event to the linked or single table. A failure is traced and the whole
-        /// pending transaction is rolled back without rethrowing, so earlier events in the same
-        /// batch are lost silently.
+        /// Routes the event to the linked or single table. A failure is traced, the whole
+        /// pending transaction is rolled back and the exception is rethrown to the caller.
         /// </summary>
         public void AddAdAuditEvent(MaapiAzureAdEvent adEvent)
         {
@@ -122,6 +121,7 @@ namespace Ellavan.O365.AzureAd.ManagementApi.Storage
             {
                 Trace.TraceError(Resources.MapiAdErrors.AddToDbFail, e);
                 ReleaseTransaction();
+                throw;
             }
         }
 
