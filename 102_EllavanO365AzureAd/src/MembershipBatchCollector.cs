@@ -63,10 +63,14 @@ namespace Ellavan.O365.AzureAd
                     var requestsAmount = 0;
                     while (batchesEnumerator.MoveNext())
                     {
-                        // A failure stops any new groups from being started, but threads already
-                        // running are not awaited before the throw.
+                        // A failure stops any new groups from being started, and threads already
+                        // running are awaited before the throw.
                         if (exceptionThrown != null)
+                        {
+                            foreach (var running in threads)
+                                running.Join();
                             throw exceptionThrown;
+                        }
                         lock (locker)
                         {
                             // Blocks while batchSize groups are in flight until a worker releases
@@ -111,7 +115,11 @@ namespace Ellavan.O365.AzureAd
                     }
 
                     if (exceptionThrown != null)
+                    {
+                        foreach (var running in threads)
+                            running.Join();
                         throw exceptionThrown;
+                    }
 
                     Trace.TraceInformation(AzureADResources.WaitingResultsFromThreads);
                     // Joins every thread so all groups finish before the final check for a
