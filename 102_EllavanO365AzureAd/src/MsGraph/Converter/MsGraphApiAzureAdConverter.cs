@@ -290,7 +290,7 @@ namespace Ellavan.O365.AzureAd.MsGraph.Converter
 			// the event is kept or discarded on that target alone.
 			var target = targets.FirstOrDefault();
 
-			if (Discard(target.Key))
+			if (target.Key == null || Discard(target.Key))
 			{
 				return result;
 			}
