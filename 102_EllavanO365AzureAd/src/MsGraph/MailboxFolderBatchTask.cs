@@ -134,7 +134,7 @@ namespace Ellavan.O365.AzureAd.MsGraph
         private MailboxFolderBatchCommand CreateCommand(MailboxFolder parentFolder)
         {
             var deltaUrl =
-                $"/users/{mailbox}/mailFolders/{parentFolder.ObjectId}/childFolders/delta?$select=id&$deltaToken={InboxWellKnownName}";
+                $"/users/{mailbox}/mailFolders/{parentFolder.ObjectId}/childFolders/delta";
             // A new Guid serves as the request id so several commands from the same mailbox can
             // share a batch without key collisions.
             var request = new BatchRequest(Guid.NewGuid(), deltaUrl, true);
