@@ -16,9 +16,9 @@ namespace Ellavan.O365.AzureAd.MsGraph
             string filter = "$filter=";
             string timeFrom = toStringUniversalTime(from);
             string timeTo = toStringUniversalTime(to);
-            // The quote passed here is two single-quote characters, and both quote slots in the
-            // interval use it.
-            filter += subfilterBetweenTimestamps(timeFrom, timeTo, "''");
+            // No quote is passed: MS Graph takes the timestamps unquoted, as MsGraphQueryBuilder
+            // writes them.
+            filter += subfilterBetweenTimestamps(timeFrom, timeTo, string.Empty);
             return filter;
         }
 
@@ -31,12 +31,12 @@ namespace Ellavan.O365.AzureAd.MsGraph
             // inside each literal is what keeps the operators apart.
             string[] substrings = new string[7];
             substrings[0] = valQuote;
-            substrings[1] = " and createdDateTime ge ";
+            substrings[1] = "createdDateTime ge ";
             substrings[2] = start;
-            substrings[3] = " and createdDateTime le ";
-            substrings[4] = valQuote;
-            substrings[5] = " and ";
-            substrings[6] = end;
+            substrings[3] = " and ";
+            substrings[4] = "createdDateTime le ";
+            substrings[5] = end;
+            substrings[6] = valQuote;
             return string.Concat(substrings);
         }        
 
