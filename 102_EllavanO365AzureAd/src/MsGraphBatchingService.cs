@@ -17,6 +17,7 @@ namespace Ellavan.O365.AzureAd
         private readonly int mBatchSize;
         private readonly Queue<BatchingExecutionItem<string, JsonNode>> mExecutionQueue = new Queue<BatchingExecutionItem<string, JsonNode>>();
         private Thread mBatchExecutionThread;
+        private volatile bool mDisposed;
         private readonly IBatchingPolicy<string, JsonNode> mBatchingPolicy;
 
         /// <summary>
@@ -91,12 +92,12 @@ namespace Ellavan.O365.AzureAd
         }
 
         /// <summary>
-        /// Loops forever holding the queue lock while the policy decides and the batch runs, so new
+        /// Loops until disposed, holding the queue lock while the policy decides and the batch runs, so new
         /// requests cannot enqueue during a batch.
         /// </summary>
         private void ExecuteEnqueued()
         {
-            while(true)
+            while(!mDisposed)
             {
                 lock (mExecutionQueue)
                 {
@@ -193,6 +194,7 @@ namespace Ellavan.O365.AzureAd
 
         public void Dispose()
         {
+            mDisposed = true;
         }
     }
 }
