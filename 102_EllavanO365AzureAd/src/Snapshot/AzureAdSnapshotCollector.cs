@@ -83,9 +83,9 @@ namespace Ellavan.O365.AzureAd.Snapshot
 
         private static List<IMapCreator<IGraphUser>> GetUserMapCretaors(string snapshotPath)
         {
-            // The UPN map file name is generated from the apps base name, while the storage is
+            // The UPN map file name is generated from the UPN base name, and the storage is
             // tagged with the UPN map name.
-            string upnMapName = SnapshotMapManger.GenerateMapName(snapshotPath, BASE_APPS_MAP_NAME);
+            string upnMapName = SnapshotMapManger.GenerateMapName(snapshotPath, BASE_USER_UPN_MAP_NAME);
             var creators = new List<IMapCreator<IGraphUser>>();
 
             // Users are keyed by UPN, so users sharing the same UPN collide on one key.
