@@ -244,7 +244,7 @@ AND sv.[AttrDefId] = ad.[Id]", objectId);
             // Attribute definitions used by objects older than the cutoff are removed first, while
             // those objects still exist to be joined against.
             DbCommonHelper.ExecuteNonQuery(connection, "DELETE FROM [AttrDef] WHERE [Id] IN (SELECT ad.[Id] FROM [ObjectAttrLookup] al, [ObjectAttrStringValue] av, [Objects] o, [AttrDef] ad WHERE al.ObjectId = av.ObjectId AND av.ObjectId = o.ObjectId and ad.Id = av.AttrDefId AND DATETIME(o.[Timestamp]) < DATETIME('{0}'))".Fmt(dateStr));
-            DbCommonHelper.ExecuteNonQuery(connection, "DELETE FROM [Objects] WHERE DATETIME([Timestamp]) < DATETIME('{0}')");
+            DbCommonHelper.ExecuteNonQuery(connection, "DELETE FROM [Objects] WHERE DATETIME([Timestamp]) < DATETIME('{0}')".Fmt(dateStr));
         }
     }
 }
