@@ -228,6 +228,7 @@ namespace Ellavan.O365.AzureAd.Snapshot
 				DbStorageOperationHelper.DeleteObject(_dbConnection, _transaction, objectId);
 				// Removed from the committed set right away, even before Commit.
 				_knownObjects.Remove(objectId);
+				_addedObjects.Remove(objectId);
 			}
 			catch (Exception e)
 			{
