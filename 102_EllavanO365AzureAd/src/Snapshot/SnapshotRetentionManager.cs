@@ -106,16 +106,17 @@ namespace Ellavan.O365.AzureAd.Snapshot
         }
 
         /// <summary>
-        /// Removes every snapshot whose time is older than RetentionDays before now; at 30 days, a
+        /// Removes every snapshot whose time is older than the configured retention days before now
+        /// (RetentionDays when no settings are given); at 30 days, a
         /// run at noon on day 31 drops anything from before noon on day 1.
         /// </summary>
         private void RetainDataFiles()
         {
             var timeOfCurrentSnapshot = DateTime.UtcNow;
             var allSnapshots = GetAllSnapshots();
-            // This value is computed but the cutoff below uses RetentionDays.
-            var dataRetentionSettings = _collectorsSettings == null ? 3 : _collectorsSettings.RetentionSettings.StateInTimeRetentionDays;
-            var timeToRemoveSnapshots = timeOfCurrentSnapshot.AddDays(-RetentionDays);
+            // The cutoff uses the configured retention, or RetentionDays when no settings are given.
+            var dataRetentionSettings = _collectorsSettings == null ? RetentionDays : _collectorsSettings.RetentionSettings.StateInTimeRetentionDays;
+            var timeToRemoveSnapshots = timeOfCurrentSnapshot.AddDays(-dataRetentionSettings);
             var groupsAllFiles = SnapshotInformationHelper.Filter(allSnapshots, DateTime.MinValue, timeToRemoveSnapshots);
             foreach (var file in groupsAllFiles)
             {
