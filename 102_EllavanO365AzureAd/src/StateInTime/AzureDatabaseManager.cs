@@ -122,7 +122,7 @@ namespace Ellavan.O365.AzureAd.StateInTime
 						azureSnapshotOption.GroupMembershipEnabled = false;
 					}
 				}
-				AzureSnapshot azureSnapshot = AzureSnapshotFactory.CreateSnapshot(this.CreateSnapshotInfo(onItemSessions.Snapshot, onItemSessions.ScopeSettings, azureSnapshotOption.GroupMembershipEnabled), this.snapshotOptions);
+				AzureSnapshot azureSnapshot = AzureSnapshotFactory.CreateSnapshot(this.CreateSnapshotInfo(onItemSessions.Snapshot, onItemSessions.ScopeSettings, azureSnapshotOption.GroupMembershipEnabled), azureSnapshotOption);
 				(new AzureSnapshotUploader(base.DatabaseOperator)).Upload(stateInTimeMetadatum, azureSnapshot);
 			}
 		}
