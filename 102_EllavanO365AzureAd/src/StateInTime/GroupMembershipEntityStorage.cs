@@ -72,9 +72,9 @@ namespace Ellavan.O365.AzureAd.StateInTime
 		{
 			DataRow row = groupMembershipTable.NewRow();
 			row["ObjectId"] = e.ObjectId;
-			row["Left"] = e.TreeId;
-			row["Right"] = e.Left;
-			row["Level"] = e.Right;
+			row["TreeId"] = e.TreeId;
+			row["Left"] = e.Left;
+			row["Right"] = e.Right;
 			row["DisplayName"] = e.DisplayName;
 			row["GroupType"] = e.GroupType;
 			row["ItemId"] = e.Item.ItemId;
