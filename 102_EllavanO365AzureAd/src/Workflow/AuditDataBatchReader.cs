@@ -63,7 +63,8 @@ namespace Ellavan.O365.AzureAd.Workflow
             if (_bookmarkedItem == null)
             {
                 _bookmarkedItem = GetNextItem();
-                return _bookmarkedItem;
+                if (_bookmarkedItem.Item == null)
+                    return _bookmarkedItem;
             }
 
             var currentBookmarkedItem = _bookmarkedItem;
