@@ -18,11 +18,11 @@ namespace Ellavan.O365.AzureAd.Workflow
 
         internal static ICollection<Guid> GetGuidICollectionFromString(string e)
         {
-            // Splits on ',', not the ':' used above, so the output of GetStringFromGuidICollection
-            // is not parsed back here. An element that is not a GUID throws FormatException.
+            // Splits on the ':' used above (and on ','), so the output of GetStringFromGuidICollection
+            // is parsed back here. An element that is not a GUID throws FormatException.
             return string.IsNullOrEmpty(e)
                 ? new List<Guid>()
-                : e.Split(',').Select(n => new Guid(n)).ToList();
+                : e.Split(':', ',').Select(n => new Guid(n)).ToList();
         }
     }
 }
