@@ -452,7 +452,7 @@ namespace Ellavan.O365.AzureAdAuditDataModel
             int num = 0;
             if (Value != null)
             {
-                num = Value.GetHashCode();
+                num = StringComparer.OrdinalIgnoreCase.GetHashCode(Value);
             }
             return ObjectGuid.GetHashCode() ^ num;
         }
@@ -486,6 +486,10 @@ namespace Ellavan.O365.AzureAdAuditDataModel
             {
                 return values;
             }
+        }
+
+        public ChangeObjectProperty()
+        {
         }
 
         public ChangeObjectProperty(string key)
