@@ -70,9 +70,10 @@ internal sealed class ReporterProgram
         }
         catch (Exception ex)
         {
-            // Exceptions on the main thread are logged here, and Main then returns normally, so
-            // the exit code is 0 rather than 1.
+            // Exceptions on the main thread are logged here, and the process then ends with
+            // exit code 1.
             Trace.TraceError("Program application failed with exception. Details '{0}'", (object)ex);
+            Environment.Exit(1);
         }
     }
 

@@ -56,9 +56,9 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void Main_BadArgumentsExit1_ButAFailedRunIsLoggedAndExits0()
+        public void Main_BadArgumentsAndAFailedRunExit1()
         {
-            foreach (var (arguments, expected) in new[] { ("not-a-guid", 1), ("\"" + Guid.NewGuid() + "\"", 0) })
+            foreach (var (arguments, expected) in new[] { ("not-a-guid", 1), ("\"" + Guid.NewGuid() + "\"", 1) })
                 using (var process = Process.Start(Start(arguments)))
                 {
                     process.StandardOutput.ReadToEnd();
