@@ -91,7 +91,8 @@ namespace Ellavan.O365.AzureServiceClient
                 return call(client);
         }
 
-        // These write the service's answer to a file of their own (D:\Temp); nothing is printed.
+        // These write the service's answer to a file of their own (in D:\Temp, or the temp folder
+        // where there is none); nothing is printed.
         private static string ActivityData(Action<AzureActivityDataServiceClient> call)
         {
             using (var client = new AzureActivityDataServiceClient())

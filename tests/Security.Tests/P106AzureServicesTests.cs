@@ -68,12 +68,17 @@ namespace Security.Tests
                 ConfigServerFactory.GetInstance().Store(account, EnumStoreMode.CreatePath);
 
                 // 106 answers (its own plan and item names are hidden strings: it reads no item); 101 reads
-                // the plan and Teams item 105 sends and answers: 105's client then writes the answer to its
-                // fixed D:\Temp file, which is no folder here.
+                // the plan and Teams item 105 sends and answers: 105's client then writes the answer to
+                // TeamChanges.txt in the temp folder, there being no D:\Temp here.
                 using (var client = new AzureStateInTimeServiceClient())
                     Assert.Contains("scopeId is missing in containerLKP: " + Guid.Empty, Assert.Throws<ServiceException>(() => client.GetAzureSnapshots(plan, item)).Message);
                 using (var client = new AzureActivityDataServiceClient())
-                    Assert.Contains("TeamChanges.txt", Assert.Throws<System.IO.DirectoryNotFoundException>(() => client.GetTeamsChanges(plan, item)).Message);
+                {
+                    string answer = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "TeamChanges.txt");
+                    System.IO.File.Delete(answer);
+                    client.GetTeamsChanges(plan, item);
+                    Assert.True(System.IO.File.Exists(answer));
+                }
             }
         }
 

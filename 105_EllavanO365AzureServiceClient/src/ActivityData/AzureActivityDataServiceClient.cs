@@ -39,7 +39,7 @@ namespace Ellavan.O365.AzureServiceClient.ActivityData
             ServiceResponse response = _svc.SendRequest(request);
             IACBlob blob = ACNodeFactory.MakeSerializer(NodeSerializationFormat.Xml).Serialize(response.Body, NodeSerializationOpts.Pretty, true);
             // Each call overwrites the same file, so only the last response is kept.
-            File.WriteAllBytes(Path.Combine(@"D:\Temp", @"TeamChanges.txt"), blob.GetData());
+            File.WriteAllBytes(Path.Combine(OutputFolder(), @"TeamChanges.txt"), blob.GetData());
         }
 
         public void CollectTeamsChanges(Guid monitoringPlan, Guid scopeItem)
@@ -50,7 +50,7 @@ namespace Ellavan.O365.AzureServiceClient.ActivityData
             request.Command.Parameters.Add(new CommandParameter("ScopeItemGuid", scopeItem));
             ServiceResponse response = _svc.SendRequest(request);
             IACBlob blob = ACNodeFactory.MakeSerializer(NodeSerializationFormat.Xml).Serialize(response.Body, NodeSerializationOpts.Pretty, true);
-            File.WriteAllBytes(Path.Combine(@"D:\Temp", @"Result.txt"), blob.GetData());
+            File.WriteAllBytes(Path.Combine(OutputFolder(), @"Result.txt"), blob.GetData());
         }
 
         /// <summary>
@@ -70,9 +70,14 @@ namespace Ellavan.O365.AzureServiceClient.ActivityData
             }
             ServiceResponse response = _svc.SendRequest(request);
             IACBlob blob = ACNodeFactory.MakeSerializer(NodeSerializationFormat.Xml).Serialize(response.Body, NodeSerializationOpts.Pretty, true);
-            File.WriteAllBytes(Path.Combine(@"D:\Temp", @"ServiceRecords.txt"), blob.GetData());
+            File.WriteAllBytes(Path.Combine(OutputFolder(), @"ServiceRecords.txt"), blob.GetData());
         }
 
+
+        private static string OutputFolder()
+        {
+            return Directory.Exists(@"D:\Temp") ? @"D:\Temp" : Path.GetTempPath();
+        }
 
         /// <summary>
         /// Releases the poll client; the instance must not be used afterwards.
