@@ -179,7 +179,8 @@ namespace Ellavan.O365.AzureServiceClient.StateInTime
 
         /// <summary>
         /// Returns nothing: the Teams list for the given snapshot is written as pretty XML to a
-        /// fixed file, overwriting any earlier one.
+        /// fixed file (in D:\Temp, or the temp folder where there is none), overwriting any earlier
+        /// one. A response without a body writes nothing.
         /// </summary>
         public void GetTeams(Guid monitoringPlan, Guid scopeItem, DateTime snapshot)
         {
@@ -189,9 +190,13 @@ namespace Ellavan.O365.AzureServiceClient.StateInTime
             request.Command.Parameters.Add(new CommandParameter("ScopeItemGuid", scopeItem));
             request.Command.Parameters.Add(new CommandParameter("SessionTime", DateTimeFunctions.DateTimeToIso8601String(snapshot)));
             ServiceResponse result = _svc.SendRequest(request);
+            if (result.Body == null)
+            {
+                return;
+            }
             IACBlob blob = ACNodeFactory.MakeSerializer(NodeSerializationFormat.Xml).Serialize(result.Body, NodeSerializationOpts.Pretty, true);
 
-           File.WriteAllBytes(Path.Combine(@"D:\Temp", @"Teams.txt"), blob.GetData());
+           File.WriteAllBytes(Path.Combine(Directory.Exists(@"D:\Temp") ? @"D:\Temp" : Path.GetTempPath(), @"Teams.txt"), blob.GetData());
         }
 
         /// <summary>
