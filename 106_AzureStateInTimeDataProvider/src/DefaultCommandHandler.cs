@@ -39,8 +39,8 @@ internal sealed class DefaultCommandHandler : CommandHandler
         var monitoringPlanId = command.MonitoringPlan;
         var scopeItemId = command.ScopeItem;
         SessionsCookie sessionsCookie = null;
-        // On a resume call, the plan and scope item come from the cookie, not the command, and the
-        // time range is not checked.
+        // On a resume call, the plan and scope item come from the cookie, not the command, and only
+        // the upper bound of the time range is checked.
         if (command.Cookie != null)
         {
             sessionsCookie = SerializeHelper.Deserialize<SessionsCookie>(command.Cookie);
@@ -57,7 +57,7 @@ internal sealed class DefaultCommandHandler : CommandHandler
             {
                 // The strict comparison keeps the last date of the previous batch from being sent
                 // again.
-                if (sessionsCookie.LastAccessed < snapshotInformation.TimeOfSnapshot)
+                if (sessionsCookie.LastAccessed < snapshotInformation.TimeOfSnapshot && command.GetUpperBound() >= snapshotInformation.TimeOfSnapshot)
                 {
                     listOfDatesToReturn.Add(snapshotInformation.TimeOfSnapshot);
                 }

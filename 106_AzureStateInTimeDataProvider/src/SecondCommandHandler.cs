@@ -71,9 +71,9 @@ internal sealed class SecondCommandHandler : CommandHandler
 		{
 			if (sessionsCookie != null)
 			{
-				// With a cookie the time range is ignored; the strict comparison keeps the last
-				// date already sent out of the next batch.
-				if (sessionsCookie.LastAccessed < info.TimeOfSnapshot)
+				// With a cookie only the upper bound of the time range is checked; the strict
+				// comparison keeps the last date already sent out of the next batch.
+				if (sessionsCookie.LastAccessed < info.TimeOfSnapshot && listCommand.GetUpperBound() >= info.TimeOfSnapshot)
 				{
 					snapshots.Add(info.TimeOfSnapshot);
 				}
