@@ -39,7 +39,7 @@ namespace Ellavan.O365.ExchangeOnline.AdminAuditLogProvider.Converters
                 _event.CmdletParameters.Add(new Ellavan.ADA.ExchangeServer.AdminAuditLog.CmdletParameter()
                 {
                     Name = param.Name,
-                    Value = param.CurrentValue.First()
+                    Value = param.CurrentValue.FirstOrDefault()
                 });
             }
 
