@@ -160,15 +160,15 @@ namespace Ellavan.O365.ExchangeOnline.Conveyor.AuditCore
         private static IACNode CreateCollectionChangeDetailNode(ChangeDetail source)
         {
             IACNode node = GetChangeDetailNode(source, NodeNames.ChangeDetailCollection);
-            // Unlike the string form, these lists are assumed non-null, and only the first element
-            // is written.
+            // Unlike the string form, these lists are assumed non-null, and all elements are
+            // written joined into one string.
             if (source.PreviousValues.Count > 0)
             {
-                node.SetAttribute(NodeNames.ChangeDeatailPreviousValue, source.PreviousValues[0] ?? string.Empty);
+                node.SetAttribute(NodeNames.ChangeDeatailPreviousValue, CreateStringFromList(source.PreviousValues) ?? string.Empty);
             }
             if (source.CurrentValues.Count > 0)
             {
-                node.SetAttribute(NodeNames.ChangeDeatailCurrentValue, source.CurrentValues[0] ?? string.Empty);
+                node.SetAttribute(NodeNames.ChangeDeatailCurrentValue, CreateStringFromList(source.CurrentValues) ?? string.Empty);
             }
             return node;
         }
