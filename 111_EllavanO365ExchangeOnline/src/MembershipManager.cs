@@ -104,7 +104,7 @@ namespace Ellavan.O365.ExchangeOnline
 
         public static bool IsSecurityEnabled(Group memberGroup)
         {
-            return memberGroup.ObjectType.IndexOf("Security", StringComparison.OrdinalIgnoreCase) <= 0
+            return memberGroup.ObjectType.IndexOf("Security", StringComparison.OrdinalIgnoreCase) >= 0
                 && !memberGroup.ObjectType.EqualsOrdinalIgnoreCase("group")
                 && !memberGroup.ObjectType.EqualsOrdinalIgnoreCase("universalGroup");
         }
