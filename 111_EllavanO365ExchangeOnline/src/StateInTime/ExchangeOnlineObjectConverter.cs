@@ -214,7 +214,6 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime
 			confRepObject3 = confRepObject;
 			objectType = new ConfRepObjectType(confRepObject3.ObjectType);
 			confRepObject3.PropertyValues.Add(ExchangeOnlineObjectConverter.CreatePropertyValue(Resources.Resources.he.ToCamelCase(), Resources.Resources.he.SplitCase(), roleGroup.Name, objectType, confRepObject2));
-			confRepObject3.PropertyValues.Add(ExchangeOnlineObjectConverter.CreatePropertyValue(Resources.Resources.he.ToCamelCase(), Resources.Resources.he.SplitCase(), roleGroup.Name, objectType, confRepObject2));
 			return confRepObject3;
 		}
 		
