@@ -153,7 +153,7 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime
                         ((sp, groups) =>
                         {
                             var sgrp = sp as Group;
-                            if (sgrp == null)
+                            if (sgrp == null || sgrp.Guid == e.Guid)
                                 return;
 
                             // A group nested under another is not a root, so it leaves allGroups
