@@ -79,8 +79,8 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime.Permissions
 				if (group != null
 				    || this._snapshot.GroupSubjects.TryGetFirstByUserPrincipalName(sendAsRecipientPermission.Trustee, out group))
 				{
-					// For a group already seen, nothing is added, so a later Allow or Deny for the
-					// same group is not merged into its masks.
+					// For a group already seen, a later Allow or Deny for the same group is merged
+					// into its masks.
 					if (!flatResult.TryGetValue(group.ExchangeObjectId, out var e))
 					{
 						SecurityGroup securityGroup = this._snapshot.MembershipSnapshot.FindByGuid(group.ExchangeObjectId);
@@ -117,6 +117,10 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime.Permissions
 						{
 							flatResult.Add(group.ExchangeObjectId, e);
 						}
+					}
+					else
+					{
+						AddPermission(e, grantedAccessMask, grantedDenyMask);
 					}
 				}
 				else
@@ -282,7 +286,6 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime.Permissions
 						else
 						{
 							var trusteeAclEntry = CreateConfRepSecurityEntry(trusteeSubj.ExchangeObjectId, string.IsNullOrEmpty(trusteeSubj.Sid) ? null : new System.Security.Principal.SecurityIdentifier(trusteeSubj.Sid), trusteeSubj.ObjectType, SendOnBehalf);
-							result.Add(trusteeAclEntry);
 							result.Add(trusteeAclEntry);
 						}
 					}
