@@ -50,7 +50,7 @@ namespace Ellavan.O365.MailboxAudit
                 ProvideMailboxEventBookmark(mailboxId.ToString(), out mboxEventDate, out mboxEventIdentity);
                 // A mailbox with no saved date gets DateTime.MinValue, so it also falls back to
                 // MaapiEventDate, without an identity.
-                if (mboxEventDate >= _settings.MaapiTimeWritten)
+                if (mboxEventDate >= _settings.MaapiEventDate)
                 {
                     eventBookmark.EventDateTime = mboxEventDate;
                     eventBookmark.Identity = mboxEventIdentity;
