@@ -96,7 +96,7 @@ namespace Ellavan.O365.MailboxAudit
             
             var mailbox = new ActionWorkItem(() =>
             {
-                // Any failure, including connection setup, is only traced here and never reaches
+                // Any failure, including connection setup, is traced here and then passed on to
                 // the workflow.
                 try
                 {
@@ -122,6 +122,7 @@ namespace Ellavan.O365.MailboxAudit
                 catch (Exception e)
                 {
                     System.Diagnostics.Trace.TraceError(e.ToString());
+                    throw;
                 }
             }, "MailboxAuditWorkItem");
             wf.AddWorkItem(mailbox);
