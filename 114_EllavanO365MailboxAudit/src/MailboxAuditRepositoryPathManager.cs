@@ -14,11 +14,11 @@ namespace Ellavan.O365.MailboxAudit
     {
         /// <summary>
         /// BasePathMailboxAudit and BasePathMailboxAuditData are used as format strings in
-        /// BuildMOpath, with no placeholders of their own.
+        /// BuildMOpath, with a {0} placeholder for the mapped managed object folder.
         /// </summary>
         public static readonly string BasePathExchange = @"Exchange Online";
-        private static readonly string BasePathMailboxAudit = BasePathExchange +@"\Auditing";
-        private static readonly string BasePathMailboxAuditData = BasePathExchange +@"\Change Data";
+        private static readonly string BasePathMailboxAudit = BasePathExchange +@"\{0}\Auditing";
+        private static readonly string BasePathMailboxAuditData = BasePathExchange +@"\{0}\Change Data";
 
         private readonly Guid _managedObjectId;
         private readonly string _shortTermArchivePath;
