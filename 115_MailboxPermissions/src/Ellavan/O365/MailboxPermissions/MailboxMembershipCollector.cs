@@ -117,13 +117,13 @@ namespace Ellavan.O365.MailboxPermissions
             _eoSnapshot.SecurityPrincipals.TryAppend(principal);
         }
 
-        private void ProcessNestedSecurityPrincipals(IEnumerable<SecurityPrincipal> addedMembers)
+        private void ProcessNestedSecurityPrincipals(IEnumerable<SecurityPrincipal> addedMembers, Group parent)
         {
             foreach (var member in addedMembers)
             {
                 // Every member is tagged in a first pass, before any of them is handed on, so the
                 // user handler and the snapshot only ever see tagged members.
-                member.Properties.Add("ParentObjectId", member.Guid.ToString());
+                member.Properties.Add("ParentObjectId", parent.Guid.ToString());
             }
             foreach (var member in addedMembers)
             {
@@ -223,7 +223,7 @@ namespace Ellavan.O365.MailboxPermissions
                                     // Group types are reset before the members are recorded, so
                                     // the snapshot entries take the new type from the ObjectType.
                                     ReIndexGroupTypes(value);
-                                    ProcessNestedSecurityPrincipals(value);
+                                    ProcessNestedSecurityPrincipals(value, g);
                                 }
                             }
                             else
