@@ -31,6 +31,9 @@ namespace Ellavan.O365.MailboxPermissions
 		{
 			ThrowExceptionIfRetrievingIsInProgress();
 			ClearException();
+			// Reset on every run, before queuing, so a Wait after a new Start does not see the
+			// previous run's signal.
+			((ManualResetEvent)_workerClass.GetWaitHandle()).Reset();
 			_powershellPool.QueueUserWorkItem(ReadObjects);
 		}
 
@@ -114,6 +117,11 @@ namespace Ellavan.O365.MailboxPermissions
 				// the caller of Wait.
 				_exception = exception;
 			}
+			finally
+			{
+				// Signalled in finally so Wait is released even when the action throws.
+				((ManualResetEvent)_workerClass.GetWaitHandle()).Set();
+			}
 		}
 
 		private sealed class ConnectionTaskWorker
@@ -129,18 +137,7 @@ namespace Ellavan.O365.MailboxPermissions
 
 			public void Execute(IPowershellConnection connection)
 			{
-				// Reset on every run, so a Wait after a new Start does not see the previous run's
-				// signal.
-				_waiterHandler.Reset();
-				try
-				{
-					_statement(connection);
-				}
-				finally
-				{
-					// Signalled in finally so Wait is released even when the action throws.
-					_waiterHandler.Set();
-				}
+				_statement(connection);
 			}
 
 			public WaitHandle GetWaitHandle()
