@@ -35,7 +35,7 @@ namespace Ellavan.O365.MailboxPermissions
 
             // Only the maps in this list are filled while writing; the readers below open whatever
             // map files exist for the path.
-            var mapCreators = new List<IMapCreator<PSRecipient>> { nameMapCreator, upnMapCreator, sidMapCreator };
+            var mapCreators = new List<IMapCreator<PSRecipient>> { nameMapCreator, upnMapCreator, sidMapCreator, exchIdMapCreator };
 
             return new MultiMapedDumpTransactionaWriter<PSRecipient>(filePath, GetSerializer(), mapCreators);
         }
