@@ -59,7 +59,7 @@ namespace Ellavan.O365.MailboxPermissions.Snapshot
 		{
 			IEnumerable<MailboxFolder> enumerable;
 			this.folderMap.TryGetData(identity, out enumerable);
-			MailboxFolder mailboxFolder = enumerable.FirstOrDefault<MailboxFolder>();
+			MailboxFolder mailboxFolder = (enumerable != null) ? enumerable.FirstOrDefault<MailboxFolder>() : null;
 			if (mailboxFolder != null)
 			{
 				// The display name is passed as both path and name, so Path holds no parent
