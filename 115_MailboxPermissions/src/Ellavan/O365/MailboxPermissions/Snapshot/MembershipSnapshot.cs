@@ -42,9 +42,9 @@ public class MembershipSnapshot : Snapshot<SecurityGroup>, IMembershipSnapshot
             if (principal.ObjectType != null && principal.ObjectType.EqualsOrdinalIgnoreCase("unifiedgroup"))
             {
                 var unifiedGroup = exchangeOnlineSnapshot.UnifiedGroups.FindByIdentity(principal.Guid);
-                // Dereferences unifiedGroup without a null check, so FindByIdentity is expected to
-                // always return an object.
-                if (unifiedGroup.Group != null)
+                // FindByIdentity may return null when the group is not in the unified group
+                // snapshot.
+                if (unifiedGroup?.Group != null)
                 {
                     foreach (var member in unifiedGroup.Group?.Members!)
                     {
