@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Runtime.Serialization.Json;
+using System.Text;
 using Common.Logging;
 using Ellavan.Common.AzureAd.Authentication;
 using Ellavan.O365.Spa.AzureApi.Helpers;
@@ -73,8 +74,8 @@ internal class AzureKeyCredentialsErrorHandler
 		AuthResponse authResponse = null;
 		try
 		{
-			using Stream stream = httpWebResponse.GetResponseStream();
-			// Reads the response stream once; a body that cannot be parsed is logged and treated
+			using Stream stream = new MemoryStream(Encoding.UTF8.GetBytes(WebHelper.GetResponseText(httpWebResponse)));
+			// Reads the response text; a body that cannot be parsed is logged and treated
 			// as not handled.
 			authResponse = (AuthResponse)new DataContractJsonSerializer(typeof(AuthResponse)).ReadObject(stream);
 			// Error codes are compared as strings.

@@ -1,19 +1,30 @@
 using Common.Logging;
 using System.Net;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 namespace Ellavan.O365.Spa.AzureApi.Helpers
 {
     class WebHelper
     {
         /// <summary>
+        /// The text read from each response. A response stream that cannot seek gives its body only
+        /// once, and the throttling and key credentials handlers read it in turn.
+        /// </summary>
+        private static readonly ConditionalWeakTable<WebResponse, string> ResponseTexts = new ConditionalWeakTable<WebResponse, string>();
+
+        /// <summary>
         /// Returns null when there is no response or no stream. The text is read with a reader that
-        /// is never disposed, so the stream stays open.
+        /// is never disposed, so the stream stays open; a later call for the same response gets the
+        /// text read first.
         /// </summary>
         public static string GetResponseText(WebResponse response)
         {
             if (response?.GetResponseStream() == null)
                 return null;
+
+            if (ResponseTexts.TryGetValue(response, out var readText))
+                return readText;
 
             string responseText = new StreamReader(response.GetResponseStream()).ReadToEnd();
             try
@@ -26,7 +37,7 @@ namespace Ellavan.O365.Spa.AzureApi.Helpers
             {
             }
 
-            return responseText;
+            return ResponseTexts.GetValue(response, _ => responseText);
         }
 
         /// <summary>
