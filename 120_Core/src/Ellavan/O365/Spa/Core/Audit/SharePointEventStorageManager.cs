@@ -241,7 +241,7 @@ namespace Ellavan.O365.Spa.Core.Audit
 				return true;
 
 			// case 4: Teams General
-			if (record.UserKey.Equals("_xoxo_-1", comparisonType))
+			if (string.Equals(record.UserKey, "_xoxo_-1", comparisonType))
 				return true;
 			
 			return false;
@@ -288,14 +288,13 @@ namespace Ellavan.O365.Spa.Core.Audit
 			{
 				var tmpCache = cache.GetEventCache(tenant);
 				var badRecordsCache = cache.GetNotParsedEventCache(tenant);
-				// The || short-circuits, so when accepted records are saved the unreadable-record
-				// cache is not updated in this call.
-				if ((ValidateToSaving(recordsToCache, tmpCache, force) || ValidateToSaving(badRecords, badRecordsCache, force)))
+				// The | evaluates both sides, so both caches are updated in this call.
+				if ((ValidateToSaving(recordsToCache, tmpCache, force) | ValidateToSaving(badRecords, badRecordsCache, force)))
 				{
 					log.DebugFormat(CultureInfo.InvariantCulture, "The records have been saved to the cache. Tenant ID: {0}", tenant);
-					// Only the event cache is saved explicitly, even when the change came from the
-					// unreadable-record cache.
+					// Both the event cache and the unreadable-record cache are saved.
 					tmpCache.Save();
+					badRecordsCache.Save();
 				}
 			}
 			finally
