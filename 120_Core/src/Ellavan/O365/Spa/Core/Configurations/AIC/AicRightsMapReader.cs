@@ -44,8 +44,8 @@ namespace Ellavan.O365.Spa.Core.Configurations.AIC
                     }
 
                     // An entry with no Permission elements may deserialize with a null array, in
-                    // which case this loop throws.
-                    foreach (string name in map.Permissions)
+                    // which case it contributes no names.
+                    foreach (string name in map.Permissions ?? new string[0])
                     {
                         if (!result[map.Source].Contains(name))
                         {
