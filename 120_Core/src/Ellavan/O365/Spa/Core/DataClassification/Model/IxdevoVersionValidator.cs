@@ -22,7 +22,7 @@ namespace Ellavan.O365.Spa.Core.DataClassification.Model
 
         public bool IsValid(Version actualVersion)
         {
-            var supportedVersion = ReadRanges();
+            var supportedVersion = ReadRanges() ?? Enumerable.Empty<Range<Version>>();
 
             // Accepts when any range contains the version with inclusive bounds: 2.1 fits [2.0,
             // 2.1], and [null, 3.0] accepts everything up to 3.0.
