@@ -47,7 +47,8 @@ namespace Ellavan.O365.Spa.Core.Teams
 			}
 			// The file name has second resolution, for example 20240102030405 plus the suffix, so
 			// two bulks in the same second collide.
-			string fileName = TeamsHelper.GetFileName(DateTime.UtcNow) + ResourceStrings.GetString(977378080);
+			DateTime fileTime = DateTime.UtcNow;
+			string fileName = TeamsHelper.GetFileName(fileTime) + ResourceStrings.GetString(977378080);
 			string tempFilePath = Path.Combine(tempDataFolder, fileName);
 			try
 			{
@@ -75,6 +76,11 @@ namespace Ellavan.O365.Spa.Core.Teams
 					Directory.CreateDirectory(resultFolder);
 				}
 				string resultFile = Path.Combine(resultFolder, fileName);
+				while (File.Exists(resultFile))
+				{
+					fileTime = fileTime.AddSeconds(1);
+					resultFile = Path.Combine(resultFolder, TeamsHelper.GetFileName(fileTime) + ResourceStrings.GetString(977378080));
+				}
 				// The file is moved only after the writer is closed, so the changes folder only
 				// ever gets complete files.
 				File.Move(tempFilePath, resultFile);
