@@ -65,6 +65,7 @@ namespace Ellavan.O365.Spa.Core.Configurations.Interfaces
       AutomaticAuditConfiguration = other.AutomaticAuditConfiguration;
       Enabled = other.Enabled;
       CollectWorkstation = other.CollectWorkstation;
+      UserTenantName = other.UserTenantName;
       SynchronizeTimePeriod = other.SynchronizeTimePeriod;
       SynchronizationTaskWaitTimeout = other.SynchronizationTaskWaitTimeout;
       StartDailyTaskTime = other.StartDailyTaskTime;
