@@ -149,7 +149,7 @@ namespace Ellavan.O365.Spa.DataClassification
 					// True only when consumer settings (enable flags, REST API use or REST API
 					// configuration) changed. A host or user name change is adopted into
 					// _lastConfiguration but returns false here.
-					var receiverIsRestarted = ConfigutationChanged();
+					var receiverIsRestarted = startDcReceiver != null && ConfigutationChanged();
 
 					// A receiver is started only when the caller supplies a start action. Health
 					// queries pass none, so they never create or restart a receiver.
@@ -162,7 +162,8 @@ namespace Ellavan.O365.Spa.DataClassification
 					{
 						// This branch covers the case with no restart. Settings such as intervals
 						// and batch sizes are applied to the live receiver without recreating it.
-						if (ReceiverConfigChanged()
+						if (!HasConsumerConfigurationChanged()
+							&& ReceiverConfigChanged()
 							&& _dcReceiver != null)
                         {
                             using (new AutoLock(_dcReceiverLockPolicy))
@@ -381,9 +382,20 @@ namespace Ellavan.O365.Spa.DataClassification
 		{
 			using (new AutoLock(DcReceiverLockPolicy))
 			{
+				var receiver = _dcReceiver;
 				if (_receiverIsActive)
 				{
-					_dcReceiver?.StopAsync(StopCallback);
+					receiver?.StopAsync(() =>
+					{
+						if (ReferenceEquals(_dcReceiver, receiver))
+						{
+							StopCallback();
+						}
+						else
+						{
+							receiver.Dispose();
+						}
+					});
 				}
 
 				const int maxIterations = 10;
@@ -509,6 +521,11 @@ namespace Ellavan.O365.Spa.DataClassification
 				}
 				else if (AreClassificationApiParametersChanged())
 				{
+					if (ReceiverConfigChanged())
+					{
+						_dcReceiver?.UpdateSettings(_lastConfiguration.DcReceiverConfiguration.Settings);
+					}
+
 					if (this._logConfiguration)
 					{
 						this._nextConfiguration.LogConfiguration(this._logger);
