@@ -22,6 +22,6 @@ internal sealed class SiteFieldsRequest
 
     public void EndGetSiteFields(IAsyncResult result)
     {
-        server.AbortListItems<SiteFieldsObject>(result);
+        server.EndListItems<SiteFieldsObject>(result);
     }
 }
