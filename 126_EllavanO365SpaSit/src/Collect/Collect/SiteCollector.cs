@@ -508,7 +508,7 @@ namespace Ellavan.O365.Spa.Sit.Collect.Collect
 									webContent.Content.Add(link);
 								}
 							}
-							else
+							else if (!skipWrite)
 							{
 								webContent.Content.Add(contentObj);
 							}
