@@ -30,7 +30,7 @@ namespace Ellavan.O365.Spa.Sit.Collect.Common
         /// </summary>
         private static bool HaveTooMuchTeam(long exceptionResult, string message)
         {
-            return exceptionResult == -2146232832 && message == "User isn't team member.";
+            return exceptionResult == -2146232832 && message == ErrorConsts.SPRequestLimitExceededExceptionTypeName;
         }
 
         /// <summary>
