@@ -240,10 +240,10 @@ namespace Ellavan.O365.Spa.Sit.Collect.Manager
 
 		public void CollectAicItems()
 		{
-			Action<Action> collectItemsProxy = this.CollectItemsProxy;
-			if (collectItemsProxy != null)
+			Action<Action> collectAicItemsProxy = this.CollectAicItemsProxy;
+			if (collectAicItemsProxy != null)
 			{
-				collectItemsProxy(new Action(this.baseContainerCollectManager.CollectAicItems));
+				collectAicItemsProxy(new Action(this.baseContainerCollectManager.CollectAicItems));
 			}
 		}
 
