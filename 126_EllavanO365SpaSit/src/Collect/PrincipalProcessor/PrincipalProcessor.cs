@@ -98,7 +98,7 @@ namespace Ellavan.O365.Spa.Sit.Collect.PrincipalProcessor
             // Well-known, external, sharing-link and group-claim principals already hold a fresh
             // id from IsWellKnown. If another caller added the state first, the map's id wins and
             // the fresh one is left unused.
-            el = _cloudIdMap.GetOrAddState(principal, () => CreateState(id, ProcessState.Saved), out created);
+            el = _cloudIdMap.GetOrAddState(principal, () => CreateState(id == -1 ? GetNextId() : id, ProcessState.Saved), out created);
             id = el.Id;
             if (created)
               PutPrincipalToConsumer(principal, id);
