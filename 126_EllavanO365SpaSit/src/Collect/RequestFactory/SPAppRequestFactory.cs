@@ -34,9 +34,9 @@ namespace Ellavan.O365.Spa.Sit.Collect.RequestFactory
             StringBuilder requestBody = new StringBuilder("grant_type=client_credentials");
             requestBody.Append("&client_id=" + Uri.EscapeDataString(ConnectInfo.SPAppClientId + "@" + tenantName));
             requestBody.Append("&client_secret=" + Uri.EscapeDataString(ConnectInfo.SPAppClientSecret));
-            // Resource is built from the site URL without its https scheme, followed by the tenant
+            // Resource is built from the host of the site URL, followed by the tenant
             // name.
-            requestBody.Append("&resource=" + Uri.EscapeDataString(resource + "/" + Url.Replace("https://", string.Empty) + "@" + tenantName));
+            requestBody.Append("&resource=" + Uri.EscapeDataString(resource + "/" + Url.Replace("https://", string.Empty).Split('/')[0] + "@" + tenantName));
 
             const string headerKeyAccessToken = "access_token";
             const string headerKeyExpiresIn = "expires_in";
