@@ -269,8 +269,8 @@ namespace Ellavan.O365.Spa.Sit.Collect.RequestLibrary
         private static string EscapeUrl(string url)
         {
             var tmp = url;
-            tmp = tmp.Replace("%", "&#37;"); // % is the first. otherwise % will be used to represent already used &
-            tmp = tmp.Replace("&", "&amp;");
+            tmp = tmp.Replace("&", "&amp;"); // & is the first. otherwise the & of the % reference would be escaped again
+            tmp = tmp.Replace("%", "&#37;");
             tmp = tmp.Replace("'", "&apos;");
             tmp = tmp.Replace("<", "&lt;");
             tmp = tmp.Replace(">", "&gt;");
