@@ -116,7 +116,17 @@ namespace Ellavan.O365.Spa.Sit.Collect.Snapshot
                             // success path.
                             _principalProcessor.BeginAsyncProcessing();
 
-                            CollectTenant(connection, snapshotType);
+                            try
+                            {
+                                CollectTenant(connection, snapshotType);
+                            }
+                            catch (OperationCanceledException)
+                            {
+                                // A cancelled run ends the processor too, before the consumers
+                                // and lookup are disposed.
+                                _principalProcessor.EndAsyncProcessing();
+                                throw;
+                            }
 
                             _principalProcessor.EndAsyncProcessing();
                         }
@@ -432,12 +442,13 @@ namespace Ellavan.O365.Spa.Sit.Collect.Snapshot
                 }
 
                 // Slot 0 of the wait array always holds the cancellation handle, so a WaitAny
-                // result of 0 means cancellation was signalled and the loop stops without
-                // harvesting further results; any other index means at least one site task
-                // finished.
+                // result of 0 means cancellation was signalled and the running site tasks are
+                // awaited before they are harvested and the cancellation is thrown below; any
+                // other index means at least one site task finished.
                 if (WaitHandle.WaitAny(requestCompletionWaitHandles) == 0)
                 {
-                    break;
+                    foreach (var runningAsyncResult in runningAsyncResults)
+                        runningAsyncResult.AsyncWaitHandle.WaitOne();
                 }
 
                 // The completed results are copied to an array first because the list is modified
