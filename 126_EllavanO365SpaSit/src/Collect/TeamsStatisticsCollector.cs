@@ -137,9 +137,9 @@ namespace Ellavan.O365.Spa.Sit.Collect
             {
                 try
                 {
-                    // The sequence is returned without being enumerated here, so errors raised
-                    // while reading it escape this try and surface in the caller's AddRange.
-                    ownersHashCodes = _graphStatCollector.GetTeamOwnerIds(teamId, ct);
+                    // The sequence is enumerated here, so errors raised while reading it are
+                    // caught by this try.
+                    ownersHashCodes = _graphStatCollector.GetTeamOwnerIds(teamId, ct).ToList();
                     return true;
                 }
                 catch (Exception e)
