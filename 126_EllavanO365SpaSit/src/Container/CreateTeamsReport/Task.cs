@@ -89,12 +89,16 @@ namespace Ellavan.O365.Spa.Sit.Container.CreateTeamsReport
 
                 _logger.Info($"Temp tar folder is: {tempRawTeamsSitFolder} ; teamsReports file path is: {teamsSitPath}");
 
-                ProcessCreatingUnarchivedReport(itemReportPathProvider, args.Item, tempRawTeamsSitFolder, teamsSitPath, zeroSessionSnapshotsByItemIdWrapperResult.Item1,
-                    zeroSessionSnapshotsByItemIdWrapperResult.Item2.Time, statusRegistrator, args.SitObjectClassifier);
-
-                // The snapshot lock is released only after a successful build; on an exception it
-                // is not released here.
-                args.SnapshotSynchronizer.UnlockSnapshotAfterCopyToHistoricalSession(zeroSessionSnapshotsByItemIdWrapperResult.Item2);
+                try
+                {
+                    ProcessCreatingUnarchivedReport(itemReportPathProvider, args.Item, tempRawTeamsSitFolder, teamsSitPath, zeroSessionSnapshotsByItemIdWrapperResult.Item1,
+                        zeroSessionSnapshotsByItemIdWrapperResult.Item2.Time, statusRegistrator, args.SitObjectClassifier);
+                }
+                finally
+                {
+                    // The snapshot lock is released whether or not the build succeeds.
+                    args.SnapshotSynchronizer.UnlockSnapshotAfterCopyToHistoricalSession(zeroSessionSnapshotsByItemIdWrapperResult.Item2);
+                }
                 statusRegistrator.AddItemSucceeded(ContainerTaskManager.Context.OnContainerCollectData.ToString(),
                                                    args.Item);
             }
