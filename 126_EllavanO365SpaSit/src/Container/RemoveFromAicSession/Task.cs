@@ -63,6 +63,10 @@ namespace Ellavan.O365.Spa.Sit.Container.RemoveFromAicSession
                      continue;
                   }
                }
+               else if (!this.isItemWasDeleted(containerConfiguration.ItemConfigurationMap.Keys, key.ItemId))
+               {
+                  continue;
+               }
 
                // A snapshot already locked by someone else is skipped this run and retried on a
                // later run.
