@@ -65,9 +65,9 @@ internal class SitObjectClassifier : BaseDocumentClassifier, ISitObjectClassifie
         var scHealthLogWriter = new SitClassificationHealthLogWriter(_spoContainerStatus);
         try
         {
-            // The result is lazy, so only exceptions from ClassifyDocuments reach these handlers;
-            // cancellation during enumeration surfaces at the caller.
-            return ClassifyAndSetTaxonomies(spoObjectsToClassify, scHealthLogWriter);
+            // The result is materialised here, so exceptions and cancellation during
+            // classification reach these handlers.
+            return ClassifyAndSetTaxonomies(spoObjectsToClassify, scHealthLogWriter).ToList();
         }
         catch (OperationCanceledException)
         {
