@@ -263,7 +263,8 @@ namespace Ellavan.O365.Spa.Sit.Database
                 ItemToAicHostCacheHelper.UpdateCachePriority(containers, aicHostCache);
             }
 
-            var priority = ItemToAicHostCacheHelper.GetAicHostCacheFactory().Create().GetItemPriority(key, uploadingToDbData.HostName);
+            using var priorityCache = ItemToAicHostCacheHelper.GetAicHostCacheFactory().Create();
+            var priority = priorityCache.GetItemPriority(key, uploadingToDbData.HostName);
 
             // Only priority 1 lets this host take the item. Any other value means the item is
             // already owned under another tenant.
