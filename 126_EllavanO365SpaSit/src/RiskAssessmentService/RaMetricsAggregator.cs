@@ -68,7 +68,7 @@ namespace Ellavan.O365.Spa.Sit.RiskAssessmentService
 
                 // This must run after the site-collection metrics are built, because it indexes
                 // the break-inheritance entry by key. With no site collections that entry is
-                // missing and the indexer throws KeyNotFoundException.
+                // missing and InvalidOperationException is thrown, so the snapshot is left out.
                 UpdateForGroupMembersBreakInheritance(commonMetrics, siteCollectionsMetrics);
 
                 // Runs last so the principal-permission results get the snapshot time too.
@@ -172,7 +172,10 @@ namespace Ellavan.O365.Spa.Sit.RiskAssessmentService
         {
             // Overwrites the summed MaxValue with the total site-collection count. For example, 2
             // breaking out of 5 collections gives Value 2 and MaxValue 5.
-            siteCollectionsMetrics[RaRiskTypeName.ScBreakInheritanceScaled.ToStringUniversal()].MaxValue = commonMetrics.SiteCollectionsCount;
+            RiskResult scBreakInheritance;
+            if (!siteCollectionsMetrics.TryGetValue(RaRiskTypeName.ScBreakInheritanceScaled.ToStringUniversal(), out scBreakInheritance))
+                throw new InvalidOperationException("Snapshot contains no site collections.");
+            scBreakInheritance.MaxValue = commonMetrics.SiteCollectionsCount;
         }
 
         private static void GetMetricsRisksFromPrincipalPermissionRiskSnapshot(
