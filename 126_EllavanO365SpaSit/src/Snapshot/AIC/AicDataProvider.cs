@@ -276,7 +276,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.AIC
                     var tenantAdminRootUrl = new Uri(uri.Scheme + Uri.SchemeDelimiter + string.Format(this._siteUrlTemplateAdmin, tenantName, adminUrlName));
                     return tenantAdminRootUrl.MakeRelativeUri(uri);
                 case SiteCollectionType.Personal:
-                    var tenantPersonalRootUrl = new Uri(uri.Scheme + Uri.SchemeDelimiter + string.Format(this._siteUrlTemplateDefault, tenantName, adminUrlName));
+                    var tenantPersonalRootUrl = new Uri(uri.Scheme + Uri.SchemeDelimiter + uri.Authority + string.Format(this._siteUrlTemplateDefault, tenantName, adminUrlName));
                     return tenantPersonalRootUrl.MakeRelativeUri(uri);
                 default: throw new ArgumentOutOfRangeException();
             }
