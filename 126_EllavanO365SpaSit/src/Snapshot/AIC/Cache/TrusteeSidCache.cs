@@ -30,6 +30,8 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.AIC.Cache
 
         private readonly string storageFileName;
 
+        private bool hasUnsavedEntries;
+
         static TrusteeSidCache()
         {
             Log = LogManager.GetCurrentClassLogger();
@@ -59,6 +61,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.AIC.Cache
             try
             {
                 storage.Save();
+                hasUnsavedEntries = false;
             }
             finally
             {
@@ -127,6 +130,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.AIC.Cache
             try
             {
                 storage.Add(key, sid);
+                hasUnsavedEntries = true;
             }
             finally
             {
@@ -140,9 +144,12 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.AIC.Cache
             AutoLock autoLock = new AutoLock(cacheLockPolicy);
             try
             {
-                // Reloads from storage on every lookup so the result reflects the latest saved
-                // file.
-                storage.Load();
+                // Reloads from storage on lookups while no unsaved entries are pending, so the
+                // result reflects the latest saved file.
+                if (!hasUnsavedEntries)
+                {
+                    storage.Load();
+                }
                 string sid;
                 result = storage.TryGetValue(key, out sid) ? sid : null;
             }
