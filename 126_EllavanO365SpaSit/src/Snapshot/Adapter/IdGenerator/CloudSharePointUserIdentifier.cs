@@ -18,7 +18,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Adapter.IdGenerator
         {
             if (principal.LoginName == null)
                 return false;
-            // Splitting on '|' yields three parts for a guest login and one for a site user, as
+            // Splitting on '|' yields three parts for a guest login and for a site user, as
             // the checks below expect.
             var loginNameParts = principal.LoginName.Split('|');
             return IsGuestUser(loginNameParts) || IsSpUser(loginNameParts);
@@ -33,10 +33,10 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Adapter.IdGenerator
 
         private static bool IsSpUser(string[] loginNameParts)
         {
-            // A single part means the login had no '|', yet the prefix demands two, so this is
-            // always false.
-            return loginNameParts.Length == 1
-                   && loginNameParts[0].StartsWith("c:0o.c|federateddirectoryclaimprovider|");
+            // The login must begin with the "c:0o.c|federateddirectoryclaimprovider|" prefix.
+            return loginNameParts.Length >= 3
+                   && loginNameParts[0] == "c:0o.c"
+                   && loginNameParts[1] == "federateddirectoryclaimprovider";
         }
     }
 }
