@@ -124,11 +124,10 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Adapter.IdGenerator
                     foreach (var notAttachItem in notAttachedState)
                     {
                         var principal = groupMembers.FirstOrDefault(x =>
-                            x.Email.Equals(notAttachItem.Key, StringComparison.InvariantCultureIgnoreCase));
-                        if (principal != null)
+                            string.Equals(x.Email, notAttachItem.Key, StringComparison.InvariantCultureIgnoreCase));
+                        if (principal != null && _internalPrincipalByPrincipalDict.TryGetValue(principal.Id, out var principalState))
                         {
-                            var principalId = _internalPrincipalByPrincipalDict
-                                .FirstOrDefault(x => x.Key == principal.Id).Value.InternalPrincipalId;
+                            var principalId = principalState.InternalPrincipalId;
                             var genId = notAttachItem.Value.InternalPrincipalId;
                             //send
                             _transitPrincipalConsumerProvider.Get().Put(new TransitPrincipal(genId, principalId));
@@ -178,7 +177,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Adapter.IdGenerator
                 }
 
                 var info = _internalPrincipalBySiteCollectionIdDict[externalSiteCollectionId]
-                    .FirstOrDefault(x => x.Key.Equals(guestPrincipal.Email));
+                    .FirstOrDefault(x => x.Key.Equals(guestPrincipal.Email, StringComparison.InvariantCultureIgnoreCase));
 
                 // A lookup with no match returns the default pair, whose key and value are null.
                 if (string.IsNullOrEmpty(info.Key) || info.Value == null)
