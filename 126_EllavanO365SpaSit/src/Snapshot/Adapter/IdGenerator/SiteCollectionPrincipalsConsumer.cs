@@ -83,9 +83,9 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Adapter.IdGenerator
 		{
 			using (new AutoLock(this.locker))
 			{
-				// Returns the stored set itself, not a copy, so callers that change it change this
+				// Returns a copy of the stored set, so callers that change it do not change this
 				// consumer's state outside the lock.
-				var hashSet = !this.principalsBySiteCollectionId.ContainsKey(siteCollectionId) ? new HashSet<Principal>() : (this.principalsBySiteCollectionId[siteCollectionId] ?? new HashSet<Principal>());
+				var hashSet = !this.principalsBySiteCollectionId.ContainsKey(siteCollectionId) ? new HashSet<Principal>() : new HashSet<Principal>(this.principalsBySiteCollectionId[siteCollectionId] ?? new HashSet<Principal>());
 				return hashSet;
 			}
 		}
