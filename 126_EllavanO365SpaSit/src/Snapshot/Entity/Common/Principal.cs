@@ -66,7 +66,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Entity.Common
         /// </summary>
         public static Principal ConvertFromCsv(string csv)
         {
-            string[] values = CsvHelper.Split(csv, 9);
+            string[] values = CsvHelper.Split(csv, 10);
             return new Principal
             (
                 int.Parse(values[0]),
