@@ -63,8 +63,22 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.PrincipalPermissionRisks.Exper
             unchecked
             {
                 var hashCode = (int)this.RestrictionMode * 397;
-                hashCode = (hashCode ^ (this.SharingDomainAllowList != null ? this.sharingDomainAllowList.GetHashCode() : 0)) * 397;
-                return hashCode ^ (this.SharingDomainBlockList != null ? this.SharingDomainBlockList.GetHashCode() : 0);
+                hashCode = (hashCode ^ (this.SharingDomainAllowList != null ? GetSequenceHashCode(this.sharingDomainAllowList) : 0)) * 397;
+                return hashCode ^ (this.SharingDomainBlockList != null ? GetSequenceHashCode(this.SharingDomainBlockList) : 0);
+            }
+        }
+
+        private static int GetSequenceHashCode(IEnumerable<string> values)
+        {
+            unchecked
+            {
+                var hashCode = 17;
+                foreach (var value in values)
+                {
+                    hashCode = (hashCode * 397) ^ (value != null ? value.GetHashCode() : 0);
+                }
+
+                return hashCode;
             }
         }
     }
