@@ -94,8 +94,9 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.PrincipalPermissionRisks.Index
 
         public bool IsInThisSubtree(int id)
         {
-            // Files are not checked here.
+            // Every member set is checked here.
             return id == RootId ||
+                   Files.Contains(id) ||
                    Folders.Contains(id) ||
                    Lists.Contains(id) ||
                    Sites.Contains(id) ||
