@@ -201,20 +201,22 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.Teams
 
             foreach (var objectsSubtreeInfo in subtreeInfo)
             {
-                // Only the first entry for the subtree root is copied to its files; other
-                // principals on the same root are not propagated.
+                // Every entry for the subtree root is copied to its files, one per principal.
                 var effectivePrincipalPermissionRoot = effectivePerms
-                    .FirstOrDefault(x => x.ObjectId == objectsSubtreeInfo.RootId);
-                if (effectivePrincipalPermissionRoot == null)
+                    .Where(x => x.ObjectId == objectsSubtreeInfo.RootId).ToList();
+                if (!effectivePrincipalPermissionRoot.Any())
                 {
                     continue;
                 }
 
                 foreach (var fileId in objectsSubtreeInfo.FilesIds)
                 {
-                    allPermOfAllObj.Add(new EffectivePrincipalPermission(fileId,
-                        effectivePrincipalPermissionRoot.PrincipalId,
-                        effectivePrincipalPermissionRoot.Permissions));
+                    foreach (var root in effectivePrincipalPermissionRoot)
+                    {
+                        allPermOfAllObj.Add(new EffectivePrincipalPermission(fileId,
+                            root.PrincipalId,
+                            root.Permissions));
+                    }
                 }
             }
 
