@@ -28,18 +28,28 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Processor.Teams.Writer
         }
 
         /// <summary>
-        /// The unlocked ContainsKey is a fast path; creation rechecks under the lock so each team
+        /// Lookups are made under the lock; creation rechecks under the lock so each team
         /// id gets only one writer.
         /// </summary>
         public ITeamWriter GetTeamReportWriter(int teamId)
         {
             throwIfDisposed();
-            if (!teamWriters.ContainsKey(teamId))
+            ITeamWriter writer;
+            using (new AutoLock(locker))
             {
-                addTeamReportWriter(teamId);
+                if (teamWriters.TryGetValue(teamId, out writer))
+                {
+                    return writer;
+                }
             }
 
-            return teamWriters[teamId];
+            addTeamReportWriter(teamId);
+
+            using (new AutoLock(locker))
+            {
+                throwIfCloseTeamWriters();
+                return teamWriters[teamId];
+            }
         }
 
         /// <summary>
