@@ -24,8 +24,11 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
         public void SetMetrics(SiteCollectionMetrics siteCollectionMetrics)
         {
             // Only one thread at a time can pass metrics to _target.
-            lock (_putSiteCollectionSyncObject)
+            lock (_siteCollectionMetricsLocker)
             {
+                if (_isDisposed)
+                    throw new ObjectDisposedException(GetType().Name);
+
                 _target.SetMetrics(siteCollectionMetrics);
             }
         }
