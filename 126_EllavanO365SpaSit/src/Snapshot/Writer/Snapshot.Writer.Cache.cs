@@ -55,15 +55,20 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
         public ISiteCollectionWriter GetSiteCollectionSnapshotWriter(int siteCollectionId)
         {
             throwIfDisposed();
-            // This unlocked check is only a fast path; addSiteCollectionWriter repeats it under
+            // This check is only a fast path; addSiteCollectionWriter repeats it under
             // the lock so two threads asking for the same id create one writer.
-            if (!m_siteCollectionWriterCache.ContainsKey(siteCollectionId))
+            ISiteCollectionWriter writer;
+            using (new AutoLock(m_lockPolicy))
             {
-                addSiteCollectionWriter(siteCollectionId);
+                if (m_siteCollectionWriterCache.TryGetValue(siteCollectionId, out writer))
+                    return writer;
             }
-            // Dictionary reads happen outside the lock, so a read can overlap a write made under
-            // it.
-            return m_siteCollectionWriterCache[siteCollectionId];
+            addSiteCollectionWriter(siteCollectionId);
+            // Dictionary reads happen under the same lock as writes.
+            using (new AutoLock(m_lockPolicy))
+            {
+                return m_siteCollectionWriterCache[siteCollectionId];
+            }
         }
 
         #endregion Public Methods and Operators
@@ -87,7 +92,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
             using (new AutoLock(m_lockPolicy))
             {
                 throwIfDisposing();
-                // Another thread may have added this id between the unlocked check and taking the
+                // Another thread may have added this id between the first check and taking the
                 // lock.
                 if (m_siteCollectionWriterCache.ContainsKey(siteCollectionId))
                     return;
