@@ -342,6 +342,10 @@ namespace EllaVan.ExchangeChangeReporterProvider
         /// </summary>
         private void InitializeReport()
         {
+            // Without a current session there is nothing to fill in; Initialize then applies the
+            // layout without a report.
+            if (Session == null)
+                return;
             lbSelected.Text = string.Format(_Resources.SessionSelectedTypeLabel, Session.ManagedObjectType);
             lbSelectedTitle.Text = string.Format(ResourcesEx.SessionLabel, Session.Name);
             lbSelectedType.Text = ProviderReference.ManagedObjectDisplayName;
