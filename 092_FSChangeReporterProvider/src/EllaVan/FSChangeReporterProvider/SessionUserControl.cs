@@ -694,18 +694,21 @@ namespace EllaVan.FSChangeReporterProvider
             _sessionRunner.Initialize(_prevSession, _session, path, DateTime.MinValue, DateTime.MinValue, innerData);
         }
 
-        private void PrepareSessionReportRunner()
+        /// <summary>
+        /// False when the runner could not be set up for the chosen server; no report is run then.
+        /// </summary>
+        private bool PrepareSessionReportRunner()
         {
-            SelectReportServers();
+            return SelectReportServers();
         }
 
-        private void SelectReportServers()
+        private bool SelectReportServers()
         {
             if ((this._computers == null) || (comDC.SelectedIndex == -1))
-                return;
+                return false;
 
             if ((this._prevSession == null) || (this._session == null))
-                return;
+                return false;
 
             int index = comDC.SelectedIndex;
 
@@ -725,17 +728,18 @@ namespace EllaVan.FSChangeReporterProvider
             else
             {
                 // The previous session has no server with this name. The runner keeps whatever
-                // settings it had before this call.
+                // settings it had before this call, so no report is run.
                 MessageBox.Show(StringResources.ResourceString11(), StringResources.ResourceString03(), MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return;
+                return false;
             }
 
             sessioninterfaces.ReportType reportType = sessioninterfaces.ReportType.DiscretionaryAccess;
 
-            // The full version casts the combo index straight to ReportType. The two-item list
-            // maps index 1 to NonUniqueAccess and anything else to DiscretionaryAccess.
+            // The full version passes the combo index on as in CreateSessionReportRunner: the
+            // fourth type (index 3) is ReportType value 4. The two-item list maps index 1 to
+            // NonUniqueAccess and anything else to DiscretionaryAccess.
             if (_isFullVersion)
-                reportType = (sessioninterfaces.ReportType)comReportType.SelectedIndex;
+                reportType = (sessioninterfaces.ReportType)(comReportType.SelectedIndex == 3 ? 4 : comReportType.SelectedIndex);
             else if (comReportType.SelectedIndex == 1)
                 reportType = sessioninterfaces.ReportType.NonUniqueAccess;
 
@@ -747,6 +751,7 @@ namespace EllaVan.FSChangeReporterProvider
             // chosen server and format are known. GetFilePath reads _formatReport and comDC, so
             // both must already be set.
             _sessionRunner.Initialize(_prevSession, _session, GetFilePath(), DateTime.MinValue, DateTime.MinValue, innerData);
+            return true;
         }
 
         private IComputer FindPreviousComputer(IComputerList prevComputers, IComputer computer)
@@ -1078,7 +1083,11 @@ namespace EllaVan.FSChangeReporterProvider
 
             // The runner must be prepared on the UI thread before the threads start, because it
             // reads comDC and comReportType.
-            PrepareSessionReportRunner();
+            if (!PrepareSessionReportRunner())
+            {
+                lbComputerNameLabel.Hide();
+                return;
+            }
 
             prbGenerationProgress.Value = prbGenerationProgress.Minimum;
 
