@@ -493,8 +493,9 @@ namespace EllaVan.FSChangeReporterProvider
             sessioninterfaces.ReportType reportType = 0;
             if (isProviderSupportsDomainsSelection)
             {
-                // Assumes the combo index matches the ReportType values 0 to 3.
-                reportType = (sessioninterfaces.ReportType)FlatReportComboBox.SelectedIndex;
+                // The combo index is the ReportType value, except the fourth type (index 3), which
+                // is value 4 as in SessionUserControl.CreateSessionReportRunner.
+                reportType = (sessioninterfaces.ReportType)(FlatReportComboBox.SelectedIndex == 3 ? 4 : FlatReportComboBox.SelectedIndex);
             }
             else if (FlatReportComboBox.SelectedIndex == 1)
                 reportType = (sessioninterfaces.ReportType)2;
