@@ -17,6 +17,9 @@ namespace EllaVan.GPChangeReporterProvider
 		/// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
 		protected override void Dispose(bool disposing)
 			{
+			// The page subscribed to the shared TaskSettings event in its constructor.
+			if (disposing)
+				ADCRLib.AdcrProviderPages.CommonProviderData.TaskSettings.Updated -= new EventHandler(OnTaskUpdated);
 			if (disposing && (components != null))
 				{
 				components.Dispose();

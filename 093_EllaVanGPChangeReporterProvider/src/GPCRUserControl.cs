@@ -206,13 +206,13 @@ namespace EllaVan.GPChangeReporterProvider
         }
 
         /// <summary>
-        /// The Flags value is compared for exact equality, so a task counts as managed only when
-        /// its flags are exactly Managed. A managed task forces reporting off and disables both
-        /// areas; otherwise they follow the enable box.
+        /// A task counts as managed when its flags include Managed, whatever other flags it has.
+        /// A managed task forces reporting off and disables both areas; otherwise they follow the
+        /// enable box.
         /// </summary>
         private void DoUpdateDisabledControls()
         {
-            if (((NWConfig.ProviderReference)formView.ClientProxy).ScheduleTask.Flags != EllaVanLib.TaskScheduler.TaskFlags.Managed)
+            if ((((NWConfig.ProviderReference)formView.ClientProxy).ScheduleTask.Flags & EllaVanLib.TaskScheduler.TaskFlags.Managed) != EllaVanLib.TaskScheduler.TaskFlags.Managed)
             {
                 _MailRecipientsUserControl.Enabled = cbEnable.Checked;
                 panelMainPageUI.Enabled = cbEnable.Checked;
