@@ -167,7 +167,8 @@ namespace EllaVan.GPChangeReporterProvider
         /// <summary>
         /// Builds a new argument string from the settings. Format argument {0}, the DomainName
         /// option name, is not in the template. The domain goes quoted after -f, and later options
-        /// follow as bare name and value pairs separated by single spaces, without " = ".
+        /// follow as "Name = value" pairs separated by single spaces, the form that
+        /// InsertOrReplaceOption finds when the task is edited later.
         /// </summary>
         private string CreateTaskScheduleCommandLineFromPersistedProps(ChangeReporterProviderInterfaces.IChangeReporterProviderClientProxy clientProxy)
         {
@@ -185,7 +186,7 @@ namespace EllaVan.GPChangeReporterProvider
             string strExclideGPOs =  string.Empty;
             string strMailAddresses =  GetMailAddresses(GPCRCfg);
 
-            string template = @"-Take -f ""{1}"" {2} {3} {4} {5} {6} {7} {8} {9} {10} {11} {12} {13} {14} {15} {16} {17} {18} {19} {20} {21} {22} {23} {24} {25} {26} {27} {28} {29}";
+            string template = @"-Take -f ""{1}"" {2} = {3} {4} = {5} {6} = {7} {8} = {9} {10} = {11} {12} = {13} {14} = {15} {16} = {17} {18} = {19} {20} = {21} {22} = {23} {24} = {25} {26} = {27} {28} = {29}";
 
             // databasestoring and CollectExtensionSF are fixed to false here, whatever the
             // settings say.
