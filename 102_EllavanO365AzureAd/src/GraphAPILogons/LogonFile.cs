@@ -86,11 +86,18 @@ namespace Ellavan.O365.AzureAd.GraphApiLogons
 				return false;
 			}
 
-			// Convert.ToInt64 throws FormatException or OverflowException on a non-hex segment, so
-			// a malformed name with three parts throws instead of returning false.
-			creationDateTime = new DateTime(Convert.ToInt64(pathSegments[0], 16), DateTimeKind.Utc);
-			time = Convert.ToInt64(pathSegments[1], 16);
-			optional = Convert.ToInt64(pathSegments[2], 16);
+			// A segment that is not valid hex, or creation ticks out of range, makes the name
+			// unreadable, so false is returned.
+			try
+			{
+				creationDateTime = new DateTime(Convert.ToInt64(pathSegments[0], 16), DateTimeKind.Utc);
+				time = Convert.ToInt64(pathSegments[1], 16);
+				optional = Convert.ToInt64(pathSegments[2], 16);
+			}
+			catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentException)
+			{
+				return false;
+			}
 
 			return true;
 		}
