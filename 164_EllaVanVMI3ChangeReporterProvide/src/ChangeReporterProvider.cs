@@ -97,6 +97,12 @@ namespace EllaVan.VMI3ChangeReporterProvider
                 System.Threading.Thread.Sleep(5);
                 task = ProviderTask(ProviderTaskName(clientProxy));
             }
+            // A task that is still missing after the retry is left alone, as in 092's FS.
+            if (task == null)
+            {
+                base.UpdateScheduleTask(clientProxy);
+                return;
+            }
             bool itsOK = configurator.Configuration.EnableProvider;
             // Only the Disabled flag changes: it is cleared when the provider is enabled and set
             // otherwise; other flags stay as they are.
