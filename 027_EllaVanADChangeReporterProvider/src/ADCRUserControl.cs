@@ -62,10 +62,7 @@ namespace EllaVan.ADChangeReporterProvider
             InitializeComponent();
             // myView is assigned only in IFormViewControl.Initialize, so this forwarding relies on
             // Initialize having run before TaskSettings raises Updated.
-            ADCRLib.AdcrProviderPages.CommonProviderData.TaskSettings.Updated += (e, notused) =>
-            {
-                myView.ClientProxy.UpdateProvider(e, notused);
-            };
+            ADCRLib.AdcrProviderPages.CommonProviderData.TaskSettings.Updated += TaskSettingsUpdated;
 
             this.Dock = DockStyle.Fill;
             // The licence is read once. Later enable and agent logic uses this cached flag.
@@ -74,8 +71,15 @@ namespace EllaVan.ADChangeReporterProvider
             helpIcon2.ToolTipText = Resources.AgentsWorkInReadOnlyDescription;
         }
 
+        private void TaskSettingsUpdated(object sender, EventArgs e)
+        {
+            myView.ClientProxy.UpdateProvider(sender, e);
+        }
+
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+                ADCRLib.AdcrProviderPages.CommonProviderData.TaskSettings.Updated -= TaskSettingsUpdated;
             if (disposing && (components != null))
             {
                 components.Dispose();
