@@ -230,11 +230,13 @@ namespace Ellavan.Spa.Sit.RiskAssessmentService
             CommonMetrics commonMetrics,
             IDictionary<string, RiskResult> metricsDictionary)
         {
-            // Throws KeyNotFoundException when the snapshot has no site collections, because no
-            // site collection added this key; that exception is not caught by the snapshot loop.
+            // Throws InvalidOperationException when the snapshot has no site collections, because
+            // no site collection added this key; the snapshot loop then leaves the snapshot out.
             // The per-collection MaxValue is always 0 here, so the total becomes the site
             // collection count, e.g. 3 of 10 collections with broken inheritance gives 3/10.
-            RiskResult riskResult = metricsDictionary["PermissionsBreaks"];
+            RiskResult riskResult;
+            if (!metricsDictionary.TryGetValue("PermissionsBreaks", out riskResult))
+                throw new InvalidOperationException("Snapshot contains no site collections.");
             riskResult.MaxValue = commonMetrics.SiteCollectionsCount;
         }
 
@@ -244,7 +246,9 @@ namespace Ellavan.Spa.Sit.RiskAssessmentService
         {
             // Same rule as PermissionsBreaks: each site collection adds 1 when link sharing is
             // enabled, and the maximum is the site collection count from the common metrics.
-            RiskResult riskResult = metricsDictionary["ShareByLink"];
+            RiskResult riskResult;
+            if (!metricsDictionary.TryGetValue("ShareByLink", out riskResult))
+                throw new InvalidOperationException("Snapshot contains no site collections.");
             riskResult.MaxValue = commonMetrics.SiteCollectionsCount;
         }
     }
