@@ -14,7 +14,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
     internal class SnapshotWriterCache : ISnapshotWriter
     {
         /// <summary>
-        /// Guards only creation of site collection writers; reads of the dictionary take no lock.
+        /// Guards creation of site collection writers and reads of the dictionary.
         /// </summary>
         private readonly object _lock;
         private readonly ISnapshotWriter _snapshotWriter;
@@ -52,14 +52,16 @@ namespace Ellavan.Spa.Sit.Snapshot.Writer
         /// <inheritdoc />
         public ISiteCollectionWriter GetSiteCollectionSnapshotWriter(int siteCollectionId)
         {
-            // Checked without the lock as a fast path; the check is repeated under the lock before
-            // any insert.
-            if (!_siteCollectionCache.ContainsKey(siteCollectionId))
+            // Dictionary reads happen under the same lock as writes.
+            lock (_lock)
             {
-                CreateSiteCollectionSnapshotWriter(siteCollectionId);
-            }
+                if (!_siteCollectionCache.ContainsKey(siteCollectionId))
+                {
+                    CreateSiteCollectionSnapshotWriter(siteCollectionId);
+                }
 
-            return _siteCollectionCache[siteCollectionId];
+                return _siteCollectionCache[siteCollectionId];
+            }
         }
 
         /// <inheritdoc />
