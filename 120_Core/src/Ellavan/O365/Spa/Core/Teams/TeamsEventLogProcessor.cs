@@ -223,7 +223,8 @@ namespace Ellavan.O365.Spa.Core.Teams
 
 			// filename gets timestamp
 			// get the directory name using hardcoded names and master item id from config
-			var name = TeamsHelper.GetFileName(DateTime.UtcNow);
+			var fileTime = DateTime.UtcNow;
+			var name = TeamsHelper.GetFileName(fileTime);
 			var directoryPath = TeamsHelper.GetTeamsEventTempFolder(_masterItemId);
 			string path = Path.Combine(directoryPath, name);
 			try
@@ -244,6 +245,13 @@ namespace Ellavan.O365.Spa.Core.Teams
 					}
 
 					var destFile = Path.Combine(folderDest, name);
+					// Names have second resolution: a save in the same second takes the next free one.
+					var destTime = fileTime;
+					while (File.Exists(destFile))
+					{
+						destTime = destTime.AddSeconds(1);
+						destFile = Path.Combine(folderDest, TeamsHelper.GetFileName(destTime));
+					}
 
 					// then move the file to the output folder
 					File.Move(path, destFile);
