@@ -109,5 +109,14 @@ namespace Security.Tests
             var e = Assert.Throws<DataObjectsSqlPageReaderException>(() => reader.ReadDeletedDataObjects(0, 10, new DataClassificationObject[0]));
             Assert.False(e.HasTimeoutException());
         }
+
+        [Fact]
+        public void CountByClassesDeleteQuery_ClearsTheCountTable()
+        {
+            var writer = new Ellavan.DDC.FileServersConfiguration.FileServersObjectsCountByClassesDataWriter(
+                new Ellavan.DDC.FileServersConfiguration.FileServersDataDiscoveryTableNamesAccessor());
+
+            Assert.Equal("DELETE FROM DataClassificationObjectsCountByClasses", writer.DeleteQuery());
+        }
     }
 }

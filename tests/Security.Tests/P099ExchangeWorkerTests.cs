@@ -112,5 +112,31 @@ namespace Security.Tests
 
             Assert.Contains("exch01.corp.local", errors);
         }
+
+        [Fact]
+        public void CompressLeavesTheCompressedDataAtThePath()
+        {
+            string path = Path.Combine(dir, "snapshot.bin");
+            File.WriteAllText(path, "snapshot data");
+
+            FileCompressionServices.Compress(path);
+
+            Assert.False(File.Exists(path + ".tmp"));
+            Assert.True(FileCompressionServices.IsFileCompressed(path));
+            using (var reader = new StreamReader(FileCompressionServices.InitializeStream(path)))
+                Assert.Equal("snapshot data", reader.ReadToEnd());
+        }
+
+        [Fact]
+        public void LogonIdentityWithoutStoreIdParsesToTheMailboxGuid()
+        {
+            // 100's identity parser, as the collector reads an audit record: raw codec (first
+            // byte 0), record kind Logon (5), nothing after it.
+            var mailbox = Guid.NewGuid();
+            var info = new Ellavan.ADA.Powershell.Helper.MailboxAuditLog.IdentityParser.IdentityParser().Parse(Convert.ToBase64String(new byte[] { 0, 5 }), mailbox);
+
+            Assert.Equal(mailbox, info.MailboxGuid);
+            Assert.Equal(0, info.Counter);
+        }
     }
 }

@@ -103,5 +103,28 @@ namespace Security.Tests
             Assert.Equal("bob", permission.User);
             Assert.Throws<ArgumentException>(() => parser.Parse(new[] { Row("SendAs") }).ToList());
         }
+
+        [Fact]
+        public void RecipientWriter_FillsTheExchangeIdMap_SoARecipientIsFoundByItsObjectId()
+        {
+            var path = Paths().GetRecipientPath();
+            var exchangeId = Guid.NewGuid();
+            using (var writer = new RecipientStorageFactory().CreateWriter(path))
+            {
+                writer.Append(new PSRecipient { Name = "ann", PrimarySmtpAddress = "ann@contoso.test", Sid = "S-1-5-21-1-2-3-1001", ExchangeObjectId = exchangeId });
+                writer.Commit();
+            }
+
+            var recipients = new RecipientSnapshot(path);
+            try
+            {
+                Assert.Equal("ann", recipients.FindByExchangeObjectId(exchangeId).Name);
+                Assert.Null(recipients.FindByExchangeObjectId(Guid.NewGuid()));
+            }
+            finally
+            {
+                recipients.Dispose();
+            }
+        }
     }
 }

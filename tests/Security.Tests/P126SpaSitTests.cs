@@ -4,6 +4,8 @@ using Ellavan.O365.Spa.Sit.Collect.Common;
 using Ellavan.O365.Spa.Sit.Snapshot.Adapter.IdGenerator;
 using Ellavan.O365.Spa.Sit.Snapshot.Entity.Enums;
 using Ellavan.O365.Spa.Sit.Snapshot.Entity.SiteCollection;
+using Ellavan.O365.Spa.Sit.Snapshot.Entity.Common;
+using SnapshotPrincipal = Ellavan.O365.Spa.Sit.Snapshot.Entity.Common.Principal;
 using Xunit;
 
 namespace Security.Tests
@@ -56,6 +58,28 @@ namespace Security.Tests
             // The same code with another message is the plain request exception.
             var other = Assert.Throws<RequestException>(() => RequestExceptionHelper.ThrowRequestException("m", -2146232832, "other"));
             Assert.Equal(-2146232832, other.ErrorCode);
+        }
+
+        [Fact]
+        public void SharePointRequestLimitBecomesTheTooManyResourcesException()
+        {
+            // SharePoint reports its request limit with the SPException code and this type name;
+            // the list and item collectors catch RequestUsesTooManyResourcesException to retry
+            // with a lighter request.
+            var limit = Assert.Throws<RequestUsesTooManyResourcesException>(() => RequestExceptionHelper.ThrowRequestException("m", -2146232832, "Microsoft.SharePoint.SPRequestLimitExceededException"));
+            Assert.Equal(-2146232832, limit.ErrorCode);
+        }
+
+        [Fact]
+        public void PrincipalRecordComesBackAsWritten()
+        {
+            // All ten columns ConvertToCsv writes are read back, the last (WellKnownType) too.
+            var written = new SnapshotPrincipal(12, "i:0#.f|membership|ann@contoso.com", "Ann, \"A\"", "aad-1",
+                "ann@contoso.com", string.Empty, false, true, PrincipalType.AadUser, WellKnownType.None);
+            var read = SnapshotPrincipal.ConvertFromCsv(SnapshotPrincipal.ConvertToCsv(written));
+            Assert.Equal(written, read);
+            Assert.True(read.IsOffice365Group);
+            Assert.Equal(PrincipalType.AadUser, read.Type);
         }
     }
 }
