@@ -75,9 +75,8 @@ internal sealed class AzureAdTeamDeltaProcessor
 
             var listItems = new List<IObjectPropertiesContext>();
             Boolean dataRead = false;
-            // A failure on one change is logged and reported, and the loop goes on; dataRead keeps
-            // its last value, so a throw on the first call ends the loop because dataRead is still
-            // false.
+            // A failure on one change is logged and reported, and the loop goes on: the processor
+            // has already moved past the change that threw.
             do
             {
                 try
@@ -93,6 +92,7 @@ internal sealed class AzureAdTeamDeltaProcessor
                 {
                     Trace.TraceError("Failed to parse objects. Delta Link: {0}; Diff query value: {1}; Exception: {2}", page.DeltaLink ?? String.Empty, page.DiffQueryValue ?? String.Empty, ex.ToString());
                     callProgress(ex.Message);
+                    dataRead = true;
                 }
             } while (dataRead);
 
