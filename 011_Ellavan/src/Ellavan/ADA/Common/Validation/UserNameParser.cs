@@ -8,20 +8,24 @@ namespace Ellavan.ADA.Common.Validation
     public abstract class UserNameParser
     {
         /// <summary>
-        /// The splitter is static, so every construction overwrites it for all instances; parse
-        /// right after creating a parser.
+        /// The splitter is static, so every construction overwrites it for all instances; Parse
+        /// sets it back to this parser's own separator.
         /// </summary>
         static char userNameSplitter;
+
+        readonly char separator;
 
         protected UserNameParser(char splitter)
         {
             userNameSplitter = splitter;
+            separator = splitter;
         }
 
         protected abstract void OnParse(string userName);
 
         public void Parse(string userName)
         {
+            userNameSplitter = separator;
             OnParse(userName);
         }
 
