@@ -113,23 +113,23 @@ internal sealed class NativeFileOpener : ISecureFileOpener
     /// <returns>The filename with a \\?\ prefix</returns>
     private static string TranslateFilename(string fileName)
     {
-        string prefixedFileName = fileName;
-        // A name that already carries the prefix is not prefixed a second time.
-        if (!prefixedFileName.StartsWith("\\\\?\\"))
-        {
-            prefixedFileName = "\\\\?\\" + prefixedFileName;
-        }
-
         // 32768 characters covers the longest path that the prefix allows.
         StringBuilder str = new StringBuilder(32768);
         IntPtr filePart = IntPtr.Zero;
-        if (GetFullPathNameW(prefixedFileName, (UInt32)str.Capacity, str, ref filePart) == 0)
+        if (GetFullPathNameW(fileName, (UInt32)str.Capacity, str, ref filePart) == 0)
         {
             // On failure the untranslated name is returned, and the later open may then fail or be
             // limited to short paths.
             return fileName;
         }
-        return str.ToString();
+        // The name is resolved first, then prefixed; one that already carries the prefix is not
+        // prefixed a second time, and a UNC name takes the \\?\UNC\ form.
+        string prefixedFileName = str.ToString();
+        if (!prefixedFileName.StartsWith("\\\\?\\"))
+        {
+            prefixedFileName = prefixedFileName.StartsWith("\\\\") ? "\\\\?\\UNC\\" + prefixedFileName.Substring(2) : "\\\\?\\" + prefixedFileName;
+        }
+        return prefixedFileName;
     }
 
     private static FileStream CreateNewFile(string fileName)
