@@ -131,19 +131,19 @@ namespace EllaVan.GPChangeReporterProvider
             // if option isn't contained - add it
             if (nIndex == -1)
             {
-                searchedText = string.Format("{0} = {1}", optionName, optionValue);
+                searchedText = string.Format(" {0} = {1}", optionName, optionValue);
                 newTaskString = taskString.Insert(taskString.Length, searchedText);
 
                 return newTaskString;
             }
 
             // if option was contained - replace it
-            int nIndexSpace = taskString.IndexOf(SPACE, nIndex);
+            int nIndexSpace = taskString.IndexOf(SPACE, nIndex + searchedText.Length);
             if (nIndexSpace == -1)
             {
                 // if option is last in the string
                 int nIndexEqual = taskString.LastIndexOf(EQUAL);
-                if (nIndexEqual == nIndex + searchedText.Length - 1)
+                if (nIndexEqual == nIndex + searchedText.Length - EQUAL.Length)
                 {
                     nIndexSpace = taskString.Length;
                 }
@@ -158,7 +158,7 @@ namespace EllaVan.GPChangeReporterProvider
             // remove old value 
             newTaskString = taskString.Remove(nIndex + searchedText.Length, nLength);
             // add new value
-            string insertedString = string.Format(" {0}", optionValue);
+            string insertedString = string.Format("{0}", optionValue);
             newTaskString = newTaskString.Insert(nIndex + searchedText.Length, insertedString);
 
             return newTaskString;
@@ -167,7 +167,8 @@ namespace EllaVan.GPChangeReporterProvider
         /// <summary>
         /// Builds a new argument string from the settings. Format argument {0}, the DomainName
         /// option name, is not in the template. The domain goes quoted after -f, and later options
-        /// follow as bare name and value pairs separated by single spaces, without " = ".
+        /// follow as "Name = value" pairs separated by single spaces, the form that
+        /// InsertOrReplaceOption finds when the task is edited later.
         /// </summary>
         private string CreateTaskScheduleCommandLineFromPersistedProps(ChangeReporterProviderInterfaces.IChangeReporterProviderClientProxy clientProxy)
         {
@@ -185,7 +186,7 @@ namespace EllaVan.GPChangeReporterProvider
             string strExclideGPOs =  string.Empty;
             string strMailAddresses =  GetMailAddresses(GPCRCfg);
 
-            string template = @"-Take -f ""{1}"" {2} {3} {4} {5} {6} {7} {8} {9} {10} {11} {12} {13} {14} {15} {16} {17} {18} {19} {20} {21} {22} {23} {24} {25} {26} {27} {28} {29}";
+            string template = @"-Take -f ""{1}"" {2} = {3} {4} = {5} {6} = {7} {8} = {9} {10} = {11} {12} = {13} {14} = {15} {16} = {17} {18} = {19} {20} = {21} {22} = {23} {24} = {25} {26} = {27} {28} = {29}";
 
             // databasestoring and CollectExtensionSF are fixed to false here, whatever the
             // settings say.
