@@ -60,10 +60,11 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer
         public ISiteCollectionWriter GetSiteCollectionSnapshotWriter(int siteCollectionId)
         {
             m_getSiteCollectionSnapshotWriterBefore?.Invoke(siteCollectionId);
-            // Same rule as the common writer: a null from the After hook, or no hook, falls back
-            // to a fresh call on the wrapped writer.
-            return m_getSiteCollectionSnapshotWriterAfter?.Invoke(siteCollectionId, m_snapshotWriter.GetSiteCollectionSnapshotWriter(siteCollectionId))
-                    ?? m_snapshotWriter.GetSiteCollectionSnapshotWriter(siteCollectionId);
+            // The wrapped writer is called once; a null from the After hook, or no hook, falls back
+            // to that result.
+            var siteCollectionWriter = m_snapshotWriter.GetSiteCollectionSnapshotWriter(siteCollectionId);
+            return m_getSiteCollectionSnapshotWriterAfter?.Invoke(siteCollectionId, siteCollectionWriter)
+                    ?? siteCollectionWriter;
         }
 
         public Action DisposeBefore { get => m_disposeBefore; set => m_disposeBefore = value; }
