@@ -60,6 +60,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
             // The collector threads write to the shared result through this locked action.
             var lockedAction = CommonUtil.GetLockedAction();
             var threads = new List<Thread>();
+            int runningThreads = collectors.Length;
             foreach (var collector in collectors)
             {
                 CompletionCode collectorCompletionCode = default;
@@ -183,9 +184,9 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
                         }
                         finally
                         {
-                            // Each thread disposes the shared emails storage manager when it
-                            // finishes.
-                            activityRecordsStorage.Dispose();
+                            // The last thread to finish disposes the shared emails storage manager.
+                            if (Interlocked.Decrement(ref runningThreads) == 0)
+                                activityRecordsStorage.Dispose();
                             lockedAction(() =>
                             {
                                 res |= collectorCompletionCode;
@@ -200,8 +201,8 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
                 threads.Add(collectorThread);
             }
             
-            // The loop polls each thread with a one-second join so cancellation can end the wait
-            // while threads are still running.
+            // The loop polls each thread with a one-second join so cancellation is noticed early;
+            // all threads are then awaited before sending.
             while (!context.CancellationToken.IsCancellationRequested && threads.Any(t => t.IsAlive))
             {
                 foreach (Thread t in threads)
@@ -209,6 +210,7 @@ namespace Ellavan.O365.Teams.AuditRunner.Workflows
                     t.Join(TimeSpan.FromSeconds(1));
                 }
             }
+            threads.ForEach(t => t.Join());
 
             try
             {
