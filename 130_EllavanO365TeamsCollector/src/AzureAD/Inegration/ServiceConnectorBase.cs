@@ -295,6 +295,8 @@ namespace Ellavan.O365.Teams.Collector.AzureAD.Inegration
         {
             using (IACNode errorNode = response.CheckChildByName("GlobalError"))
             {
+                if (errorNode == null)
+                    return null;
                 Logger.Info("GlobalError" + errorNode.ToStringPresentation(false));
                 // An ErrorCode of zero means success, so no ErrorInfo is built and the caller
                 // falls back to a generic error.
