@@ -351,9 +351,8 @@ namespace Ellavan.O365.Teams.Common.Logging
 
         public override int GetHashCode()
         {
-            // Hashes the name with its case, so ids differing only in case can land in different
-            // hash buckets even though Equals treats them as equal.
-            return m_name.GetHashCode();
+            // Hashes the name without regard to case, matching Equals.
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(m_name);
         }
 
         public override string ToString()
