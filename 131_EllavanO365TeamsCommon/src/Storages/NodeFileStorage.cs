@@ -218,9 +218,9 @@ namespace Ellavan.O365.Teams.Common.Storages
         /// </summary>
         internal static string CreateStorageFileName(DateTime date, string usingDirectory)
         {
-            // Together with ParseCreationFileDate this round-trips the date; without AM/PM in the
-            // format, afternoon times parse as morning.
-            string fileBaseName = date.ToString("yyyy_MM_dd-hh_mm_ss_fff") + StorageExtension;
+            // Together with ParseCreationFileDate this round-trips the date; hours use the 24-hour
+            // format.
+            string fileBaseName = date.ToString("yyyy_MM_dd-HH_mm_ss_fff", CultureInfo.InvariantCulture) + StorageExtension;
             return Path.Combine(usingDirectory, fileBaseName);
         }
 
@@ -232,7 +232,7 @@ namespace Ellavan.O365.Teams.Common.Storages
         private static DateTime ParseCreationFileDate(string path)
         {
             // Throws FormatException for any file name not produced by CreateStorageFileName.
-            return DateTime.ParseExact(Path.GetFileNameWithoutExtension(path), "yyyy_MM_dd-hh_mm_ss_fff",
+            return DateTime.ParseExact(Path.GetFileNameWithoutExtension(path), "yyyy_MM_dd-HH_mm_ss_fff",
                 CultureInfo.InvariantCulture);
         }
 
