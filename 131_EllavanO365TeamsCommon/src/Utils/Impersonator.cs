@@ -51,6 +51,7 @@ namespace Ellavan.O365.Teams.Common.Utils
             catch
             {
                 Dispose();
+                throw;
             }
             finally
             {
@@ -145,7 +146,7 @@ namespace Ellavan.O365.Teams.Common.Utils
         }
 
         /// <summary>
-        /// A zero token is taken as disposed, whether from Dispose or a failed constructor.
+        /// A zero token is taken as disposed.
         /// </summary>
         private WindowsImpersonationContext ImpersonateImpl()
         {
