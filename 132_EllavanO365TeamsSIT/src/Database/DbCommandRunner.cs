@@ -35,8 +35,8 @@ namespace Ellavan.O365.Teams.SIT.Database
         }
 
         /// <summary>
-        /// Does not open the connection itself and does not reset the command type, so it relies on
-        /// a prior Run having opened the connection.
+        /// Does not open the connection itself, so it relies on a prior Run having opened the
+        /// connection; the command type is set to text.
         /// </summary>
         public void PerformOperation(string script)
         {
@@ -45,6 +45,7 @@ namespace Ellavan.O365.Teams.SIT.Database
                 _impersonatorForDbContextCreation.Impersonate(() =>
                 {
                     _command.CommandText = script;
+                    _command.CommandType = CommandType.Text;
                     _command.ExecuteNonQuery();
                 });
             }
