@@ -35,7 +35,7 @@ namespace Ellavan.O365.Teams.SIT.Database
             {
                 new DbParam("@monPlanName", DbType.String, ParameterDirection.Input, monitoringPlanName),
                 new DbParam("@monPlanId", DbType.Guid, ParameterDirection.Input, monitoringPlanId),
-                new DbParam("@sessionDateTime", DbType.DateTime, ParameterDirection.Input, sessionTime.ToString()),
+                new DbParam("@sessionDateTime", DbType.DateTime, ParameterDirection.Input, sessionTime),
                 new DbParam("@productCode", DbType.Int32, ParameterDirection.Input, SitProductCode),
                 new DbParam("@RETURN_VALUE", DbType.Int32, ParameterDirection.Output)
             });
