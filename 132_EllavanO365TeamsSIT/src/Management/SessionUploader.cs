@@ -77,6 +77,8 @@ namespace Ellavan.O365.Teams.SIT.Management
             // Every segment is uploaded inside one Init and End pair.
             _dbBulkOperator.InitBulkOperation();
 
+            var uploadedCount = 0;
+
             foreach (var segment in _segments)
             {
                 try
@@ -95,7 +97,12 @@ namespace Ellavan.O365.Teams.SIT.Management
 
                 // Cancellation is checked only between segments. When it fires, EndBulkOperation
                 // is skipped and the remaining segments stay in the list.
-                cancellationToken.ThrowIfCancellationRequested();
+                uploadedCount++;
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    _segments.RemoveRange(0, uploadedCount);
+                    cancellationToken.ThrowIfCancellationRequested();
+                }
             }
 
             _segments.Clear();
