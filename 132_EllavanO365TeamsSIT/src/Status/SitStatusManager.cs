@@ -53,7 +53,7 @@ namespace Ellavan.O365.Teams.SIT.Status
         {
             using (var statusNode = _configServer.RetrieveByPath(ConfigurationServerPaths.AuditData))
             using (var collectorStatusNode = statusNode.GetChildNodeByPath(CollectorStatusNodePath))
-            using (var databaseStatusNode = collectorStatusNode.GetChildNodeByPath(DatabaseStatusNodePath))
+            using (var databaseStatusNode = statusNode.GetChildNodeByPath(DatabaseStatusNodePath))
             {
                 // Even it creates node is may consider as a healthy state.
                 // Because when one of databases is selected it creates new session nodes.
