@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Ellavan.O365.Teams.Snapshots.AzureAD
 {
-    public class AzureADSnapshotStorage : ISnapshotStorage<AzureAdSnapshot>
+    public partial class AzureADSnapshotStorage : ISnapshotStorage<AzureAdSnapshot>
     {
         /// <summary>
         /// Yields one property per column the mapping marks for storage, keyed "EntityType.Column"
