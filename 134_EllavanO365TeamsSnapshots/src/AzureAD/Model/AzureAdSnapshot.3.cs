@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace Ellavan.O365.Teams.Snapshots.AzureAD.Model
 {
-    public class AzureAdSnapshot : SitSnapshot
+    public partial class AzureAdSnapshot : SitSnapshot
     {
         protected override IEnumerable<(string, string)> GetSnapshotAdditionalInfo()
         {
