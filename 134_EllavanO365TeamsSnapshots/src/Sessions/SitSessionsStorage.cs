@@ -101,7 +101,9 @@ namespace Ellavan.O365.Teams.Snapshots.Sessions
         {
             // Matches any folder whose name ends with the item id, so an id that is a suffix of
             // another id can pick up the wrong folder.
-            var directory = Directory.GetDirectories(_baseDirectory).FirstOrDefault(d => d.EndsWith(itemId));
+            var directory = Directory.Exists(_baseDirectory)
+                ? Directory.GetDirectories(_baseDirectory).FirstOrDefault(d => d.EndsWith(itemId))
+                : null;
 
             if (string.IsNullOrEmpty(directory))
             {
