@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Ellavan.O365.Teams.Snapshots.SharePointOnline.Model
 {
-    public class SPOSnapshot : SitSnapshot
+    public partial class SPOSnapshot : SitSnapshot
     {
         /// <summary>
         /// Summary is the document URL plus the team's original id and email, in that fixed order.
