@@ -200,7 +200,7 @@ namespace Ellavan.O365.Teams.Snapshots.SharePointOnline
                         var tabs = CsvHelper.Split(line, filterCount);
                         add(tabs);
                     }
-                    catch (ArgumentException ex)
+                    catch (Exception ex) when ((ex is ArgumentException) || (ex is IndexOutOfRangeException))
                     {
                         Logger.Debug(ex.ToString());
                         throw new TeamsCollectorException("Invalid data in file: " + entry.FullName +
