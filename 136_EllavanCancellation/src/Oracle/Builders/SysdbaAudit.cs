@@ -123,9 +123,9 @@ namespace Ellavan.Cancellation.Oracle.Builders
                 }
                 if ((objectType == q.dd(1696338656)) || (objectType == q.dd(1696338673)))
                 {
-                    // Unlike the other branches, this one reads index + 1 without a bounds check,
-                    // so a statement ending on this keyword throws.
-                    if (!tokens[objectNamePositionIndex + 1].Equals(q.dd(1696341363)))
+                    // A statement ending on this keyword has no next word, so it counts as a
+                    // database change.
+                    if ((tokens.Count <= (objectNamePositionIndex + 1)) || !tokens[objectNamePositionIndex + 1].Equals(q.dd(1696341363)))
                     {
                         return ObjectType.Database;
                     }
