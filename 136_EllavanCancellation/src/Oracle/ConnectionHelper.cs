@@ -90,7 +90,7 @@ namespace Ellavan.Cancellation.Oracle
         public string ResolveReturnCode(int returnCode)
         {
             // The code is always passed as negative or zero, so 1017 and -1017 both query -1017.
-            var sql = string.Format("SELECT NW_RESOLVE_ERROR({0}) aErrorString, NW_RESOLVE_WARNING({0}) aWarningString FROM dual",
+            var sql = string.Format("BEGIN :1 := NW_RESOLVE_ERROR({0}); :2 := NW_RESOLVE_WARNING({0}); END;",
                 returnCode > 0 ? -returnCode : returnCode);
 
             using (var command = this.connection.CreateCommand())
@@ -325,13 +325,14 @@ namespace Ellavan.Cancellation.Oracle
                 cmd.CommandType = CommandType.Text;
                 cmd.Connection = this.connection;
 
-                // Only the first column of the first row is read; no row gives null. The reader
-                // itself is not disposed here.
-                OracleDataReader reader = cmd.ExecuteReader();
-                if (reader.Read() && reader.HasRows)
+                // Only the first column of the first row is read; no row gives null.
+                using (OracleDataReader reader = cmd.ExecuteReader())
                 {
-                    log.Debug(string.Format("RunQuery result: sql = {0}, result = {1}", sql, reader[0]));
-                    retval = reader[0].ToString();
+                    if (reader.Read() && reader.HasRows)
+                    {
+                        log.Debug(string.Format("RunQuery result: sql = {0}, result = {1}", sql, reader[0]));
+                        retval = reader[0].ToString();
+                    }
                 }
             }
 
