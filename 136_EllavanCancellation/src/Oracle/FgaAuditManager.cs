@@ -43,8 +43,8 @@ namespace Ellavan.Cancellation.Oracle
 			// Values are upper-cased and single quotes doubled so they sit inside the SQL
 			// literals; the column list doubles as the row schema.
 			var settingsTable = new QueryTable(
-				"SELECT " + string.Join(",", requiredColumns) + " FROM ALL_AUDIT_POLICIES POLICIES WHERE POLICIES.OBJECT_NAME = '" + sensitiveDataObject.Schema.ToUpperInvariant().Replace("'", "''")
-				+ "' AND POLICIES.POLICY_NAME = '" + sensitiveDataObject.Name.ToUpperInvariant().Replace("'", "''") + "'", requiredColumns);
+				"SELECT " + string.Join(",", requiredColumns) + " FROM ALL_AUDIT_POLICIES POLICIES WHERE POLICIES.OBJECT_SCHEMA = '" + sensitiveDataObject.Schema.ToUpperInvariant().Replace("'", "''")
+				+ "' AND POLICIES.OBJECT_NAME = '" + sensitiveDataObject.Name.ToUpperInvariant().Replace("'", "''") + "'", requiredColumns);
 
 			// Counts matching policy rows so that "no policy at all" can be told apart from
 			// "policy with gaps".
