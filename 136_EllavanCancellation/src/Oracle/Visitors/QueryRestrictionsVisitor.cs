@@ -87,7 +87,7 @@ namespace Ellavan.Cancellation.Oracle.Visitors
 
         public void Visit(LogonsAuditObject auditObject)
         {
-            if (!_isFirstOp)
+            if (!_isFirstOp && (auditObject.FailedLogons || auditObject.SuccessfulLogons))
             {
                 _result.Append(" OR ");
             }
@@ -178,7 +178,8 @@ namespace Ellavan.Cancellation.Oracle.Visitors
 
         public void Visit(SensitiveAuditObject auditObject)
         {
-            if (!_isFirstOp)
+            if (!_isFirstOp && (auditObject.SensitiveData.Reads || auditObject.SensitiveData.FailedReads ||
+                auditObject.SensitiveData.Modifies || auditObject.SensitiveData.FailedModifies))
             {
                 _result.Append(" OR ");
             }
