@@ -218,6 +218,8 @@ namespace EllaVan.PENProvider
 
 		private void InitializeSupportedManagedObjectTypes()
 		{
+			if (m_ManagedObjectTypeCollection.Count > 0)
+				return;
 			m_ManagedObjectTypeCollection.Add(
 				new IManagedObjectTypeDescriptor(
 					m_ManagedObjectTypeGUID, m_ManagedObjectTypeName, m_ManagedObjectTypeIcon, m_ManagedObjectTypeProviderDescription,
