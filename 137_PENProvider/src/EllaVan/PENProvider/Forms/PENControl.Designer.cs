@@ -570,7 +570,10 @@ namespace EllaVan.PENProvider.Forms
         {
             if (this.bFirstInit)
                 return;
-            this.objPenConfigurator.Configuration._nDayExpPeriodNotify[0] = int.Parse(this.ebFirstInterval.Text);
+            int nFirstDays;
+            if (!int.TryParse(this.ebFirstInterval.Text, out nFirstDays))
+                return;
+            this.objPenConfigurator.Configuration._nDayExpPeriodNotify[0] = nFirstDays;
             this.SaveChanges();
         }
 
@@ -581,7 +584,10 @@ namespace EllaVan.PENProvider.Forms
         {
             if (this.bFirstInit)
                 return;
-            this.objPenConfigurator.Configuration.DayExpPeriodAdmNotify = int.Parse(this.tbAdmNotificationDays.Text);
+            int nAdmDays;
+            if (!int.TryParse(this.tbAdmNotificationDays.Text, out nAdmDays))
+                return;
+            this.objPenConfigurator.Configuration.DayExpPeriodAdmNotify = nAdmDays;
             this.SaveChanges();
         }
 
@@ -592,7 +598,9 @@ namespace EllaVan.PENProvider.Forms
         {
             if (this.bFirstInit)
                 return;
-            int nDays = int.Parse(this.cntbFirstInterval.Text);
+            int nDays;
+            if (!int.TryParse(this.cntbFirstInterval.Text, out nDays))
+                return;
             this.objPenConfigurator.Configuration._nDayExpPeriodNotify[1] = nDays;
             this.SaveChanges();
         }
@@ -604,7 +612,9 @@ namespace EllaVan.PENProvider.Forms
         {
             if (this.bFirstInit)
                 return;
-            int nDays = int.Parse(this.cntbSecondInterval.Text);
+            int nDays;
+            if (!int.TryParse(this.cntbSecondInterval.Text, out nDays))
+                return;
             this.objPenConfigurator.Configuration._nDayExpPeriodNotify[2] = nDays;
             this.SaveChanges();
         }
@@ -616,7 +626,9 @@ namespace EllaVan.PENProvider.Forms
         {
             if (this.bFirstInit)
                 return;
-            int nAdmNtfctnDays = int.Parse(this.cntbThirdInterval.Text);
+            int nAdmNtfctnDays;
+            if (!int.TryParse(this.cntbThirdInterval.Text, out nAdmNtfctnDays))
+                return;
             this.objPenConfigurator.Configuration._nDayExpPeriodNotify[3] = nAdmNtfctnDays;
             this.SaveChanges();
         }
@@ -1081,7 +1093,10 @@ namespace EllaVan.PENProvider.Forms
         {
             if (this.bFirstInit)
                 return;
-            objPenConfigurator.Configuration.nDayAccountExpPeriod = int.Parse(ebDayOfAccExpNotify.Text);
+            int nAccDays;
+            if (!int.TryParse(ebDayOfAccExpNotify.Text, out nAccDays))
+                return;
+            objPenConfigurator.Configuration.nDayAccountExpPeriod = nAccDays;
             this.SaveChanges();
         }
 
