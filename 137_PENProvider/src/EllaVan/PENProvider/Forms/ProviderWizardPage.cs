@@ -557,14 +557,19 @@ namespace EllaVan.PENProvider.Forms
 
         private void m_bwRetrieveGroupName_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Raised on the thread that started the worker, here the UI thread, so the control can
-            // be set directly.
+            // Raised on the thread that started the worker, here the UI thread, so the control and
+            // the configuration can be set directly.
             checkBoxGroup.Enabled = true;
+            m_PENConfigurator.Configuration.lstGroups.Clear();
+            string savedGroupSid = e.Error == null ? e.Result as string : null;
+            if (!String.IsNullOrEmpty(savedGroupSid))
+                m_PENConfigurator.Configuration.lstGroups.Add(savedGroupSid);
+            StoreConfigurationToProvider();
         }
 
         private void m_bwRetrieveGroupName_DoWork(object sender, DoWorkEventArgs e)
         {
-            GetGroupNameFromDomainName(e.Argument);
+            e.Result = AD_Utils.GetGroupSID(e.Argument as string, "Domain Users");
         }
         #endregion
 
@@ -696,17 +701,6 @@ namespace EllaVan.PENProvider.Forms
 
             // Saves the values forced above: the OU list, the filter flags and the template paths.
             StoreConfigurationToProvider();
-        }
-
-        private void GetGroupNameFromDomainName(object data)
-        {
-            // Runs on the worker thread and touches only the configuration, never controls. The
-            // group list always ends up either empty or holding the one SID found for "Domain
-            // Users" in the given domain.
-            m_PENConfigurator.Configuration.lstGroups.Clear();
-            string savedGroupSid = AD_Utils.GetGroupSID(data as string, "Domain Users");
-            if (!String.IsNullOrEmpty(savedGroupSid))
-                m_PENConfigurator.Configuration.lstGroups.Add(savedGroupSid);
         }
 
         private void MoveOUControlsUp()
@@ -981,27 +975,42 @@ namespace EllaVan.PENProvider.Forms
             // Index 0 always exists once the page has loaded. Indices 1 to 3 are written only from
             // boxes that are enabled in password-list mode, and entering that mode makes the array
             // four entries long.
-            m_PENConfigurator.Configuration._nDayExpPeriodNotify[0] = int.Parse(textBoxNotUser.Text);
+            int nDays;
+            if (!int.TryParse(textBoxNotUser.Text, out nDays))
+                return;
+            m_PENConfigurator.Configuration._nDayExpPeriodNotify[0] = nDays;
             StoreConfigurationToProvider();
         }
         private void returturnNotifyChanged(object sender, EventArgs e)
         {
-            m_PENConfigurator.Configuration._nDayExpPeriodNotify[1] = int.Parse(textBoxNotRetrn.Text);
+            int nDays;
+            if (!int.TryParse(textBoxNotRetrn.Text, out nDays))
+                return;
+            m_PENConfigurator.Configuration._nDayExpPeriodNotify[1] = nDays;
             StoreConfigurationToProvider();
         }
         private void pwdChangedNotifyChanged(object sender, EventArgs e)
         {
-            m_PENConfigurator.Configuration.DayExpPeriodAdmNotify = int.Parse(textBoxNotPwd.Text);
+            int nDays;
+            if (!int.TryParse(textBoxNotPwd.Text, out nDays))
+                return;
+            m_PENConfigurator.Configuration.DayExpPeriodAdmNotify = nDays;
             StoreConfigurationToProvider();
         }
         private void unlockedNotifyChanged(object sender, EventArgs e)
         {
-            m_PENConfigurator.Configuration._nDayExpPeriodNotify[2] = int.Parse(textBoxNotUnlck.Text);
+            int nDays;
+            if (!int.TryParse(textBoxNotUnlck.Text, out nDays))
+                return;
+            m_PENConfigurator.Configuration._nDayExpPeriodNotify[2] = nDays;
             StoreConfigurationToProvider();
         }
         private void notifyAdminsChanged(object sender, EventArgs e)
         {
-            m_PENConfigurator.Configuration._nDayExpPeriodNotify[3] = int.Parse(textBoxNotifyAdmins.Text);
+            int nDays;
+            if (!int.TryParse(textBoxNotifyAdmins.Text, out nDays))
+                return;
+            m_PENConfigurator.Configuration._nDayExpPeriodNotify[3] = nDays;
             StoreConfigurationToProvider();
         }
         private void btnAccount_Click(object sender, EventArgs e)
@@ -1377,8 +1386,11 @@ namespace EllaVan.PENProvider.Forms
 
         private void textBoxAccountExpTemplate_LostFocus(object sender, EventArgs e)
         {
-            // Non-numeric text throws here, and nothing is saved.
-            m_PENConfigurator.Configuration.nDayAccountExpPeriod = Int32.Parse(textBoxAccountExpTemplate.Text);
+            // Non-numeric text is not saved.
+            int nDays;
+            if (!Int32.TryParse(textBoxAccountExpTemplate.Text, out nDays))
+                return;
+            m_PENConfigurator.Configuration.nDayAccountExpPeriod = nDays;
 
             StoreConfigurationToProvider();
         }
