@@ -103,7 +103,7 @@ namespace Ellavan.Powershell
             {
                 try
                 {
-                    result = InvokePipeline(pipeline);
+                    result = InvokePipeline(cpn == 1 ? pipeline : CopyPipeline(pipeline));
                     success = true;
                 }
                 catch (Exception ex)
@@ -120,6 +120,18 @@ namespace Ellavan.Powershell
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// A pipeline can be invoked only once, so a retry runs a new pipeline on the same runspace
+        /// with the same commands.
+        /// </summary>
+        private Pipeline CopyPipeline(Pipeline pipeline)
+        {
+            var copy = _runspace.CreatePipeline();
+            foreach (var command in pipeline.Commands)
+                copy.Commands.Add(command);
+            return copy;
         }
 
         public virtual void Dispose()
