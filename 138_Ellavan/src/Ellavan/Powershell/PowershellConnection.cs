@@ -87,9 +87,10 @@ namespace Ellavan.Powershell
                 {
                     Command commandToSetNullExecPolicy = new Command("set-executionpolicy");
                     commandToSetNullExecPolicy.Parameters.Add("Scope", "Process");
-                    commandToSetNullExecPolicy.Parameters.Add("executionpolicy", _userpassword);                    
+                    commandToSetNullExecPolicy.Parameters.Add("executionpolicy", "Unrestricted");
                     commandToSetNullExecPolicy.Parameters.Add("force","True");
                     _psShell.Commands.AddCommand(commandToSetNullExecPolicy);
+                    _psShell.Commands.AddStatement().AddCommand("set-variable").AddParameter("Name", "UserCredential").AddParameter("Value", new PSCredential(_username, _userpassword));
 
                     // Single quotes are doubled so the user name stays inside the PowerShell
                     // single-quoted literal.
