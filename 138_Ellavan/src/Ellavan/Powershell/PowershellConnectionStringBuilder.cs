@@ -98,15 +98,15 @@ namespace Ellavan.Powershell
 				// Only non-empty names and positive numbers are appended; zero or negative Port
 				// and ThrottleLimit are treated as unset.
 				if(!string.IsNullOrEmpty(ComputerName))
-			SB.AppendFormat("Computername, ", PowershellHelpers.CommonHelper.EscapeString(ComputerName));
+			SB.AppendFormat("Computername={0}, ", PowershellHelpers.CommonHelper.EscapeString(ComputerName));
 		if (!string.IsNullOrEmpty(ConfigurationName))
-			SB.AppendFormat("Configurationname, ", ConfigurationName);
+			SB.AppendFormat("Configurationname={0}, ", ConfigurationName);
 		if (!string.IsNullOrEmpty(ConnectionUri))
-			SB.AppendFormat("Connectionuri, ", ConnectionUri);
+			SB.AppendFormat("Connectionuri={0}, ", ConnectionUri);
 		if (Port > 0)
-			SB.AppendFormat("Port, ",(int)Port);
+			SB.AppendFormat("Port={0}, ",(int)Port);
 		if (ThrottleLimit > 0)
-			SB.AppendFormat("Throttlelimit, ", ThrottleLimit);
+			SB.AppendFormat("Throttlelimit={0}, ", ThrottleLimit);
 		// SSL and Kerberos flags are appended as bare tokens with no separator, in this fixed
 		// order.
 		if (UseSSL)
