@@ -21,8 +21,8 @@ namespace Ellavan.Powershell.PowershellHelpers
 			// double the apostrophes produced by the later replacements too.
 			return 	val
 				.Replace("'", "''")
-				.Replace("â€œ", "'")
-				.Replace("â€", "'");
+				.Replace("â€œ", "''")
+				.Replace("â€", "''");
 		}
 
 	}
