@@ -26,9 +26,9 @@ namespace Ellavan.Powershell.PowershellHelpers
 			if (psObj == null) return null;
 			var attr = psObj.Properties[prop];
 			if (attr == null) return null;
-			// A property that exists but holds a null value throws here rather than returning
+			// A property that exists but holds a null value also returns
 			// null.
-			return attr.Value.ToString();
+			return attr.Value?.ToString();
 		}
 
 		/// <summary>
