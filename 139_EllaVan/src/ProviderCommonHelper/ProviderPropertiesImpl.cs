@@ -102,7 +102,7 @@ namespace EllaVan.ProviderCommonHelper
         private T ReturnValue<T, U>(U value)
         {
            ThrowIfCannotCastFromUToT<T, U>();
-           return (T)Convert.ChangeType(value, typeof(T));
+           return (T)(object)value;
         }
         private void ThrowIfCannotCastFromUToT<T, U>()
         {
