@@ -120,7 +120,7 @@ namespace EllaVan.SCChangeReporterProvider.Forms
             this._automaticallyCBox.TabIndex = 6;
             this._automaticallyCBox.Text = "Configure audit automatically (recommended)";
             this._automaticallyCBox.UseVisualStyleBackColor = true;
-            this._automaticallyCBox.CheckedChanged += new System.EventHandler((s, e) => this.m_checkBoxStateChanged(this._automaticallyCBox.Checked));
+            this._automaticallyCBox.CheckedChanged += new System.EventHandler((s, e) => { var handler = this.m_checkBoxStateChanged; if (handler != null) handler(this._automaticallyCBox.Checked); });
             // 
             // _configureAutomaticallyLbl
             // 
