@@ -7,8 +7,8 @@ using EllaVanLib;
 namespace EllaVan.SCChangeReporterProvider
 {
     /// <summary>
-    /// Wizard page for mail recipients. Unlike the audit page, it loads the configuration once, on
-    /// Load. It saves after each recipient change rather than on navigation.
+    /// Wizard page for mail recipients. It loads the configuration on Load and again each time the
+    /// page is shown. It saves after each recipient change rather than on navigation.
     /// </summary>
     public class MailRecipientsWizardPage : WizardPage
     {
@@ -37,15 +37,24 @@ namespace EllaVan.SCChangeReporterProvider
                 ConfigurationResources.GetText28());
             // Every add or remove goes straight back to the proxy, so the stored configuration
             // always matches the list shown.
+            m_MailRecipientsControl.MailRecipientsChangedEvent -= new MailRecipientsUserControl.MailRecipientsChanged(MailRecipientsChangedHandler);
             m_MailRecipientsControl.MailRecipientsChangedEvent += new MailRecipientsUserControl.MailRecipientsChanged(MailRecipientsChangedHandler);
 
         }
 
         private void MailRecipientsWizardPage_Load(object sender, EventArgs e)
         {
-            // Load fires when the control is first created, so this page does not pick up later
-            // changes made to the proxy configuration by other pages.
+            // Load fires when the control is first created; later changes made to the proxy
+            // configuration by other pages are picked up when the page is shown again.
             Reset();
+        }
+
+        private void MailRecipientsWizardPage_VisibleChanged(object sender, EventArgs e)
+        {
+            if (this.Visible)
+            {
+                Reset();
+            }
         }
 
         private void Reset()
@@ -104,6 +113,7 @@ namespace EllaVan.SCChangeReporterProvider
             this.Name = StringTable.LookupString(111606589);
             this.Size = new System.Drawing.Size(500, 350);
             this.Load += new System.EventHandler(this.MailRecipientsWizardPage_Load);
+            this.VisibleChanged += new System.EventHandler(this.MailRecipientsWizardPage_VisibleChanged);
             this.ResumeLayout(false);
             this.PerformLayout();
         }
