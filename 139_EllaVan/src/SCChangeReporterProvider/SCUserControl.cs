@@ -163,6 +163,7 @@ namespace EllaVan.SCChangeReporterProvider
             // throws InvalidCastException.
             this.mailRecipientsControl.InitializeMailRecipientsProvider((MailRecipientsProvider)CC.Configuration, ConfigurationResources.GetText28());
      
+            this.mailRecipientsControl.MailRecipientsChangedEvent -= new MailRecipientsUserControl.MailRecipientsChanged(MailRecipientsChangedHandler);
             this.mailRecipientsControl.MailRecipientsChangedEvent += new MailRecipientsUserControl.MailRecipientsChanged(MailRecipientsChangedHandler);
         }
 
