@@ -278,12 +278,17 @@ namespace EllaVan.SCChangeReporterProvider
 
 		private void StartReport(bool isFull)
 		{
+            if (prevSession != null && session != null && cbServers.SelectedIndex != -1)
+            {
+                ReportPath = GetReportPath();
+            }
             string reportFile = ReportPath;
             // A full build always regenerates; the view link builds only when no report file
             // exists yet. Errors from building are swallowed here.
             if (isFull || !File.Exists(reportFile))
             {
             
+                ReportRunnerStatus = SessionReportRunnerStatus.Running;
                 try
                 {
                     CreateReport();
@@ -343,7 +348,7 @@ namespace EllaVan.SCChangeReporterProvider
             string PackageName = EllaVanLib.AD_Utils.ConstructFileName(prevSession.DateTimeGenerated) + "_" + EllaVanLib.AD_Utils.ConstructFileName(session.DateTimeGenerated);
             string AgregatName = string.Empty;
 
-            AgregatName = _computerList.ComputerList[cbServers.SelectedIndex].Name;               
+            AgregatName = cbServers.Text;
 
             // Server name, separator, time pair and extension. The replacements below remove or
             // substitute characters in this combined name.
@@ -419,13 +424,13 @@ namespace EllaVan.SCChangeReporterProvider
 
 			if ((prevSession == null) || (session == null)) return;
 
-			int agregatIndex = cbServers.SelectedIndex;
-            _computerList.SelectServer = _computerList.ComputerList[agregatIndex].Name;
-            _computerList.SelectDump = _computerList.ComputerList[agregatIndex].PathDump;
+			IComputer selectedAgregat = GetComputerByName(_computerList, computerName);
+            _computerList.SelectServer = selectedAgregat.Name;
+            _computerList.SelectDump = selectedAgregat.PathDump;
 
 			IComputerList scanList = (IComputerList)session.ProviderInnerObject;
 
-            var scanAgregat = GetCompiteterByName(scanList, _computerList.ComputerList[agregatIndex]);
+            var scanAgregat = GetCompiteterByName(scanList, selectedAgregat);
             if (scanAgregat != null)
             {
                 scanList.SelectServer = scanAgregat.Name;
