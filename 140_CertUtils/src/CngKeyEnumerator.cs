@@ -6,6 +6,9 @@ using System.Security.Cryptography;
 
 internal static class CngKeyEnumerator
 {
+    [DllImport("ncrypt.dll")]
+    private static extern int NCryptFreeBuffer(IntPtr pvInput);
+
     /// <summary>
     /// Lists every key of the provider; Silent suppresses any UI, MachineKey switches from per-user
     /// to machine-wide keys.
@@ -52,7 +55,7 @@ internal static class CngKeyEnumerator
 
                 // The structure is copied out before its native memory is released.
                 ContainerInfo key = (ContainerInfo)Marshal.PtrToStructure(keyName, typeof(ContainerInfo));
-                NativeCng.NCryptFreeObject(keyName);
+                NCryptFreeBuffer(keyName);
                 keys.Add(key);
             }
 
@@ -69,7 +72,7 @@ internal static class CngKeyEnumerator
             // throws.
             if (enumState != IntPtr.Zero)
             {
-                NativeCng.NCryptFreeObject(enumState);
+                NCryptFreeBuffer(enumState);
             }
         }
     }
