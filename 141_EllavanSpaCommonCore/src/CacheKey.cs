@@ -55,8 +55,8 @@ namespace Ellavan.Spa.Common.Core
 		public override int GetHashCode()
 		{
 			// A null field adds 0. For example, both fields null gives a hash of 0.
-			int itemHash = ItemValue != null ? ItemValue.GetHashCode() : 0;
-			int containerHash = ContainerId != null ? ContainerId.GetHashCode() : 0;
+			int itemHash = ItemValue != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(ItemValue) : 0;
+			int containerHash = ContainerId != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(ContainerId) : 0;
 			return (itemHash * 397) ^ containerHash;
 		}
 
