@@ -32,7 +32,7 @@ namespace Ellavan.Spa.Common.Core.Configurations
 			}
             Dictionary<HostItemKey, ManagedObjectParameters<TManagedObjectNode>> managedObjectParametersDictionary = new Dictionary<HostItemKey, ManagedObjectParameters<TManagedObjectNode>>();
 			IEnumerable<IACNode> managedObjectNodes = ((managedObjectIds != null) ? (from id in managedObjectIds
-				select configurationRootNode.GetManagedObjectNode(id)) : configurationRootNode.GetManagedObjectNodes());
+				select configurationRootNode.GetManagedObjectNode(id)).ToList() : configurationRootNode.GetManagedObjectNodes());
 			try
 			{
 				foreach (IACNode managedObjectNode in managedObjectNodes)
