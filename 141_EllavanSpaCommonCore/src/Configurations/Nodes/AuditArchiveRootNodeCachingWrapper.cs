@@ -40,7 +40,7 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
       }
 
       var target = this._activeStorageNode;
-      var result = target.ShallowCopy();
+      var result = target?.ShallowCopy();
       return result;
     }
 
