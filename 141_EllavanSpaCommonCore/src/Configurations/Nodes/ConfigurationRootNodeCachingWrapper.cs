@@ -143,7 +143,13 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
             // As with managed objects, the cache key is the returned node's Name, so it must equal
             // collectorId.
             if (!CollectorMetaInformationExists(collectorId))
-                SetCollectorMetaInformationNode(this.target.GetCollectorMetaInformationNode(collectorId));
+            {
+                var metaInformationNode = this.target.GetCollectorMetaInformationNode(collectorId);
+                if (metaInformationNode == null)
+                    return null;
+
+                SetCollectorMetaInformationNode(metaInformationNode);
+            }
 
             return GetCollectorMetaInformationNodeFromCache(collectorId).ShallowCopy();
         }
