@@ -38,14 +38,18 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
         public IACNode GetZeroSessionSettingsNode()
         {
             // The deadlock retry node sits between the base path and each session settings node.
-            string path = NodeExtensions.BuildPath(_basePath, AuditedSystems.CollectorNode.SPAConfiguration.StateInTimeReporting.DatabaseConfiguration.DeadLockRetryConfiguration.ZeroSessionConfiguration.Name);
+            string path = NodeExtensions.BuildPath(_basePath,
+                AuditedSystems.CollectorNode.SPAConfiguration.StateInTimeReporting.DatabaseConfiguration.DeadLockRetryConfiguration.Name,
+                AuditedSystems.CollectorNode.SPAConfiguration.StateInTimeReporting.DatabaseConfiguration.DeadLockRetryConfiguration.ZeroSessionConfiguration.Name);
             // Yields null when the node is absent; nothing is created.
             return configServer.RetrieveByPathIfExists(path);
         }
 
         public IACNode GetHistoricalSessionSettingsNode()
         {
-            string path = NodeExtensions.BuildPath(_basePath, AuditedSystems.CollectorNode.SPAConfiguration.StateInTimeReporting.DatabaseConfiguration.DeadLockRetryConfiguration.HistoricalSessionConfiguration.Name);
+            string path = NodeExtensions.BuildPath(_basePath,
+                AuditedSystems.CollectorNode.SPAConfiguration.StateInTimeReporting.DatabaseConfiguration.DeadLockRetryConfiguration.Name,
+                AuditedSystems.CollectorNode.SPAConfiguration.StateInTimeReporting.DatabaseConfiguration.DeadLockRetryConfiguration.HistoricalSessionConfiguration.Name);
             return configServer.RetrieveByPathIfExists(path);
         }
     }
