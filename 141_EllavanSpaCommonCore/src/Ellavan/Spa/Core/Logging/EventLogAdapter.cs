@@ -64,9 +64,8 @@ namespace Ellavan.Spa.Core.Logging
 		{
 			get
 			{
-                // Returns the live list rather than a copy, so callers enumerate it outside the
-                // lock.
-                return _lockPolicy.ExecuteWithLock(() => _insertionString);
+                // Returns a copy taken under the lock, so callers can enumerate it outside the lock.
+                return _lockPolicy.ExecuteWithLock(() => new List<string>(_insertionString));
 			}
             set
             {
@@ -118,9 +117,8 @@ namespace Ellavan.Spa.Core.Logging
         {
             string info;
 
-            // When the constructor got no strings this stays zero, so strings assigned later
-            // through ExtendedString are never added.
-            if (_sinsertionStringCount > 0)
+            // Uses the current list, so strings assigned later through ExtendedString are added.
+            if (_insertionString.Count > 0)
             {
                 int i = 0;
                 foreach (var eachinfo in _insertionString)
