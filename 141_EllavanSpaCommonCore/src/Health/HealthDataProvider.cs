@@ -85,7 +85,11 @@ namespace Ellavan.Spa.Common.Core.Health
         /// <seealso cref="IDataSetWriter{T}.Delete()"/>
         public void Delete()
         {
-            healthDataStorageAccessor.Delete();
+            using (AutoLock locker = new AutoLock(lockPolicy))
+            {
+                healthDataStorageAccessor.Delete();
+                healthData = null;
+            }
         }
 
         #endregion
@@ -517,7 +521,7 @@ namespace Ellavan.Spa.Common.Core.Health
             }
             catch (Exception e)
             {
-                logger.Error(string.Format(CultureInfo.InvariantCulture, string.Format("Saving of component health data has failed.\n Exception:\n {0}", e)));
+                logger.Error(string.Format(CultureInfo.InvariantCulture, "Saving of component health data has failed.\n Exception:\n {0}", e));
 
                 // By default a save error is only logged, and the in-memory data keeps its changes
                 // even though the store does not have them.
