@@ -89,6 +89,8 @@ namespace Ellavan.Spa.Common.Core.HostHealth
 
 				binValues.LogEventsSummary.Assign(value.LogEventsSummary);
 				binValues.NotReportedLogLevels.Assign(value.NotReportedLogLevels);
+
+				target.Set(binValues);
 			}
 
 			public void Delete()
