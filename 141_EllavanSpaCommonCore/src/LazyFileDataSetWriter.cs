@@ -85,10 +85,14 @@ namespace Ellavan.Spa.Common.Core
 
         public void AppendRecord(T record)
         {
-            // The lock covers only fetching or creating the writer. The append itself runs outside
-            // this lock and relies on the synchronized writer.
-            IDataSetWriter<T> dataSet = GetDataSet();
-            dataSet.AppendRecord(record);
+            // The lock covers fetching or creating the writer and the append itself, so a
+            // concurrent Close cannot detach the writer in between.
+            lockPolicy.ExecuteWithLock(() =>
+            {
+                IDataSetWriter<T> dataSet = CreateWriterIfItDoesNotExists();
+                dataSet.AppendRecord(record);
+                return true;
+            });
         }
 
         public void Flush()
