@@ -101,7 +101,7 @@ namespace Ellavan.Spa.Common.Core.Logging
 
         private ICollection<string> GetExtendedStringsCopy()
         {
-            return _extendedStrings;
+            return new List<string>(_extendedStrings);
         }
 
         #region Private fields
