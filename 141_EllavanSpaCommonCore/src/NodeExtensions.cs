@@ -535,7 +535,9 @@ namespace Ellavan.Spa.Common.Core
 		{
 			if (source == null) throw new ArgumentNullException("source");
 
-			return source.CheckChildByName(childName) != null;
+			using (var child = source.CheckChildByName(childName)) {
+				return child != null;
+			}
 		}
 
 		/// <summary>
