@@ -287,9 +287,8 @@ namespace Ellavan.Spa.Common.Core.Reports.Email
 
 		private IDictionary<AuditChangeType, int> GetChangedNodeByTypeCounts(IEmailNotificationClient client, IEnumerable<IACNode> changes)
 		{
-			// Unknown is left out of the keys, so a node whose changeType is missing (read as 0)
-			// or not a defined type makes the indexer below throw KeyNotFoundException, unless
-			// Unknown is 0.
+			// Unknown is left out of the keys, so a node whose changeType is Unknown, missing
+			// (read as 0) or not a defined type is passed on but not counted.
 			var allTypes = Enum.GetValues(typeof(AuditChangeType))
 								 .Cast<AuditChangeType>()
 								 .Where(val => val != AuditChangeType.Unknown);
@@ -313,7 +312,10 @@ namespace Ellavan.Spa.Common.Core.Reports.Email
 					processed++;
 
 					var changeType = (AuditChangeType)node.GetAttributeInt32("changeType", 0);
-					counts[changeType]++;
+					if (counts.ContainsKey(changeType))
+					{
+						counts[changeType]++;
+					}
 					// Example: with a limit of 100 and 250 changes, batches of 100 and 100 go out
 					// here and the last 50 go out after the loop. A limit of 0 throws
 					// DivideByZeroException.
