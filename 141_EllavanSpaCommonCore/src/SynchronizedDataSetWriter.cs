@@ -73,9 +73,9 @@ namespace Ellavan.Spa.Common.Core
         public void Dispose()
         {
             logger.Debug("Locking");
-            // The writer is closed under the lock before the policy reference is dropped. After
+            // The writer wrapper is disposed under the lock before the policy reference is dropped. After
             // that, calls that lock through the policy run with a null policy.
-            this.Close();
+            Utils.ExecuteWithLock(this.m_lockPolicy, (Action)(() => this.m_writer.Dispose()));
             this.m_lockPolicy = null;
         }
 
