@@ -15,6 +15,7 @@ namespace Ellavan.Spa.Common.Core.Tasks
     {
         private readonly IScheduledTaskManager _taskManager;
         private readonly ITimerTaskScheduler _timer;
+        private readonly object _scheduleSync = new object();
 
         protected ConcurrentTaskManager(ICreationPolicy<ITimerTaskScheduler> timerFactory, IThreadingModel threadingModel)
         {
@@ -92,18 +93,24 @@ namespace Ellavan.Spa.Common.Core.Tasks
 
         protected virtual ReferenceCountWrapper<Task> ScheduleTaskCore(TimeSpan dueTime, TTaskContext context, CancellationToken token)
         {
-            // The start time is set on the shared timer before scheduling, so concurrent calls
-            // from different threads can interleave between setting it and scheduling.
-            _timer.StartTime = dueTime;
-            return _taskManager.ScheduleTask(new Task(() => RunTask(context, null, token), token));
+            // The start time is set on the shared timer before scheduling; both steps run under
+            // one lock so concurrent calls cannot interleave between them.
+            lock (_scheduleSync)
+            {
+                _timer.StartTime = dueTime;
+                return _taskManager.ScheduleTask(new Task(() => RunTask(context, null, token), token));
+            }
         }
 
         protected virtual void SchedulePeriodicTaskCore(TimeSpan dueTime, TTaskContext context, Func<TimeSpan> nextPeriodGetter, CancellationToken token)
         {
-            _timer.StartTime = dueTime;            
-            // The returned wrapper is released at once because periodic runs are tracked only
-            // through the task manager; callers get no handle to them.
-            _taskManager.ScheduleTask(new Task(() => RunTask(context, nextPeriodGetter, token), token)).Release();
+            lock (_scheduleSync)
+            {
+                _timer.StartTime = dueTime;            
+                // The returned wrapper is released at once because periodic runs are tracked only
+                // through the task manager; callers get no handle to them.
+                _taskManager.ScheduleTask(new Task(() => RunTask(context, nextPeriodGetter, token), token)).Release();
+            }
         }
 
         protected abstract void RunTaskCore(TTaskContext context, Reference<bool> handleException, CancellationToken token);
