@@ -63,10 +63,10 @@ namespace Ellavan.Spa.Common.Sit.Catalog.Decorator
                 var decoratedItems = GetDecoratedItems();
 
                 var item = _catalog.Create(key);
-                var decoratedItem = item;
+                var decoratedItem = Decorate(item);
                 // Dictionary.Add throws if the key is already cached, after the wrapped catalog
                 // has already created the item.
-                decoratedItems.Add(key, item);
+                decoratedItems.Add(key, decoratedItem);
 
                 return decoratedItem;
             }
