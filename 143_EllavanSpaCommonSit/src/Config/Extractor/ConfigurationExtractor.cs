@@ -923,7 +923,12 @@ namespace Ellavan.Spa.Common.Sit.Config.Extractor
 
         private DeadlockRetryConfiguration GetDefaultZeroSessionRetryConfiguration()
         {
-            var result = new DeadlockRetryConfiguration(this.m_DefaultContainerConfiguration.DatabaseSettings.DeadLockRetrySettings.HistoricalSessionConfiguration.Count, this.m_DefaultContainerConfiguration.DatabaseSettings.DeadLockRetrySettings.HistoricalSessionConfiguration.Delay);
+            var zeroSessionDefaults = this.m_DefaultContainerConfiguration.DatabaseSettings.DeadLockRetrySettings.ZeroSessionConfiguration;
+            if (zeroSessionDefaults == null)
+            {
+                return null;
+            }
+            var result = new DeadlockRetryConfiguration(zeroSessionDefaults.Count, zeroSessionDefaults.Delay);
             return result;
         }
 
@@ -1183,9 +1188,9 @@ namespace Ellavan.Spa.Common.Sit.Config.Extractor
                 case CredentialsType.ApplicationCredentials:
                     using (var appAccInfoNode = itemNode.GetAppAccountInfoNode())
                     {
-                        // Unlike the user branch, this branch does not check appAccInfoNode for
-                        // null before reading its type.
-                        if (appAccInfoNode.NodeType != null && appAccInfoNode.NodeType.Equals(global::Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes.AuditedSystems.CollectorNode.ScopeItems.Item.AppAccountInfo.Type))
+                        // Like the user branch, a missing app account info node leaves the
+                        // account null.
+                        if (appAccInfoNode != null && appAccInfoNode.NodeType != null && appAccInfoNode.NodeType.Equals(global::Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes.AuditedSystems.CollectorNode.ScopeItems.Item.AppAccountInfo.Type))
                         {
                             account = new Account(appAccInfoNode.GetAttributeString(global::Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes.AuditedSystems.CollectorNode.ScopeItems.Item.AppAccountInfo.AppID),
                                 appAccInfoNode.GetAttributeString(global::Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes.AuditedSystems.CollectorNode.ScopeItems.Item.AppAccountInfo.AppSecret), Account.Type.ApplicationCredentials );
