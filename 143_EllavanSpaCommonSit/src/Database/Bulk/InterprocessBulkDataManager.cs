@@ -287,7 +287,10 @@ namespace Ellavan.Spa.Common.Sit.Database.Bulk
                     throw new ObjectDisposedException(null);
                 }
 
-                _bulkManager.Reject_IfDisposed();
+                if (bulkStage)
+                {
+                    _bulkManager.Reject_IfDisposed();
+                }
             }
 
         }
