@@ -410,17 +410,21 @@ namespace Ellavan.Spa.Common.Sit.Database
 
                     bool hasImportFailures;
                     // Runs with throwsOnFailure false, so a general import error is reported to
-                    // the handler and swallowed. The snapshots below are recorded as uploaded even
-                    // then.
+                    // the handler and swallowed. The snapshots below are then not recorded as
+                    // uploaded.
                     Import(importer,
                             parameters.ImportZeroSessionHandlerFactory.Create(CreateHostItemKeys(containerSessions.ZeroSession.Items.Keys, containerConfiguration)),
                             out hasImportFailures,
                             false);
 
                     // Records what was uploaded so the next GetSnapshotsToUpload call can skip
-                    // these snapshots. It runs only if Import returned without throwing.
-                    parameters.CollectionDataStorage.UploadSnapshots(snapshotsToUpload,
-                                                                     containerConfiguration.ItemConfigurationMap.Keys.Select(hostItemKey => hostItemKey.ItemId));
+                    // these snapshots. It runs only if Import returned without throwing and
+                    // reported no failures.
+                    if (!hasImportFailures)
+                    {
+                        parameters.CollectionDataStorage.UploadSnapshots(snapshotsToUpload,
+                                                                         containerConfiguration.ItemConfigurationMap.Keys.Select(hostItemKey => hostItemKey.ItemId));
+                    }
                 }
             }
             finally
@@ -626,10 +630,13 @@ namespace Ellavan.Spa.Common.Sit.Database
                 {
                     throw;
                 }
+
+                // A swallowed general failure counts as an upload failure.
+                hasUploadFailures = true;
+                return;
             }
 
-            // Reached after success, after item failures, or after a swallowed general failure.
-            // The value depends on the handler having set Failed in OnCommonOperationFailed.
+            // Reached after success or after item failures.
             hasUploadFailures = importHandler.Failed;
         }
 
@@ -784,7 +791,10 @@ namespace Ellavan.Spa.Common.Sit.Database
         {
             var containerConfiguration = parameters.ConfigurationProvider.GetOrThrowResourceUnavailableException(Common.Properties.Resources.MessageContainerSettingsUnavailable);
 
-            CheckIfDatabaseDisabled(containerConfiguration, throwsOnFailure);
+            if (CheckIfDatabaseDisabled(containerConfiguration, throwsOnFailure))
+            {
+                return;
+            }
             ValidateDatabaseCore(containerConfiguration, token);
 
             // Local sessions are fetched after validation and before the lock. Their absence
