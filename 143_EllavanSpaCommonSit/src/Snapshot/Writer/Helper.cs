@@ -65,6 +65,8 @@ namespace Ellavan.Spa.Common.Sit.Snapshot.Writer
           
             decoratedConsumer.AfterDisposeDecorator = () =>
             {
+                // The file is created on the first Put, so it exists only if items were written.
+                isEntryCreated = File.Exists(filePath);
                 if (isEntryCreated)
                 {
                     CopyFileToArchive(filePath, archiveStream, lockPolicy, writerConsumerName);
