@@ -183,13 +183,21 @@ namespace Ellavan.Spa.Common.Sit.Task.Container
         }
 
         /// <summary>
-        /// Removes the whole entry, including any upload flag set alongside the copy.
+        /// Clears only the copy bit when an upload flag is set alongside the copy, else removes the entry.
         /// </summary>
         public void UnlockSnapshotAfterCopyToAicSession(SnapshotKey snapshotKey)
         {
             lock (_lock)
             {
-                _snapshotStatuses.Remove(snapshotKey);
+                if (_snapshotStatuses.TryGetValue(snapshotKey, out var status)
+                    && IsSnapshotStatus(status, AicSnapshotStatus.UploadingToDatabase))
+                {
+                    _snapshotStatuses[snapshotKey] = status & ~AicSnapshotStatus.CopyToAicSession;
+                }
+                else
+                {
+                    _snapshotStatuses.Remove(snapshotKey);
+                }
             }
             LOGGER.Debug($"Snapshot {snapshotKey} was copied into storage.");
         }
