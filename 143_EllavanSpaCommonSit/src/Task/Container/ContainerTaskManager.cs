@@ -674,9 +674,9 @@ namespace Ellavan.Spa.Common.Sit.Task.Container
 					updatedPeriod = settings.TimeoutsSettings.UploadingZeroSessionToDbPeriod;
 					break;
 				case Context.CreateHistoricalSession:
-					// The configured period is used as is here, without the cap applied by
-					// GetCreatingPeriod when the task is first scheduled.
-					updatedPeriod = settings.TimeoutsSettings.CreatingHistoricalSessionsPeriod;
+					// The same cap applied by GetCreatingPeriod when the task is first scheduled
+					// is applied here.
+					updatedPeriod = GetCreatingPeriod(settings);
 					break;
 				case Context.UploadToRemoteStorage:
 					updatedPeriod = settings.TimeoutsSettings.UploadingToRemoteStoragePeriod;
