@@ -62,10 +62,11 @@ namespace Ellavan.Spa.Common.Sit.Task.Container.CreateHistoricalSession
             // The session is keyed by this timestamp, and the same value is used to delete it if
             // any step fails.
             var historicalSessionCreationDateTime = DateTime.UtcNow;
+            ISession newSession = null;
 
             try
             {
-                ISession newSession = localSessions.Create(historicalSessionCreationDateTime);
+                newSession = localSessions.Create(historicalSessionCreationDateTime);
 
                 this.CreateHistoricalSession(newSession, snapshotKeys, items, arguments.ZeroSessionSynchronizer);
                 // The last-created date is saved only after every copy succeeded, so a failed run
@@ -84,6 +85,12 @@ namespace Ellavan.Spa.Common.Sit.Task.Container.CreateHistoricalSession
                 // A partial session is removed on failure, and the exception is not rethrown; the
                 // failure reaches callers only through the status.
                 localSessions.Delete(historicalSessionCreationDateTime);
+
+                if (newSession == null)
+                {
+                    foreach (SnapshotKey lockedKey in snapshotKeys)
+                        arguments.ZeroSessionSynchronizer.UnlockSnapshotAfterCopyToHistoricalSession(lockedKey);
+                }
             }
         }
 
@@ -98,11 +105,13 @@ namespace Ellavan.Spa.Common.Sit.Task.Container.CreateHistoricalSession
         private void CreateHistoricalSession(ISession newSession, HashSet<SnapshotKey> snapshotKeys, IDictionary<SnapshotKey, ISnapshotHolder> items, ZeroSessionSnapshotsSynchronizer synchronizer)
         {
             SnapshotKey actualKey = null;
+            var visitedKeys = new HashSet<SnapshotKey>();
             ISnapshotHolder targetHolder = null;
 
             foreach (SnapshotKey snapshotKey in snapshotKeys)
             {
                 actualKey = snapshotKey;
+                visitedKeys.Add(actualKey);
 
                 try
                 {
@@ -130,12 +139,18 @@ namespace Ellavan.Spa.Common.Sit.Task.Container.CreateHistoricalSession
                     newSession.Delete(actualKey);
 
                     this._log.Info(string.Format(S._ ("Unhandled exception in CreateHistoricalSession container task (unable to copy {0})."), e));
+
+                    foreach (SnapshotKey remainingKey in snapshotKeys)
+                    {
+                        if (!visitedKeys.Contains(remainingKey))
+                            synchronizer.UnlockSnapshotAfterCopyToHistoricalSession(remainingKey);
+                    }
                     throw;
                 }
                 finally
                 {
                     // Every key returned by the locking pass reaches this unlock as the loop
-                    // visits it. Keys after a failing one are not visited and stay locked.
+                    // visits it. Keys after a failing one are unlocked in the catch block.
                     synchronizer.UnlockSnapshotAfterCopyToHistoricalSession(actualKey);
                 }
             }
