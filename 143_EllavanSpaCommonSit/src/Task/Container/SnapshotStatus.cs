@@ -16,10 +16,10 @@ namespace Ellavan.Spa.Common.Sit.Task.Container
 
         UploadingToAuditCore = 1 << 3,
 
-        CalculatingMetrics = 22,
+        CalculatingMetrics = 1 << 4,
 
-        Removing = 50,
+        Removing = 1 << 5,
         
-        Unknown = 100
+        Unknown = 1 << 6
     }
 }
