@@ -283,12 +283,17 @@ namespace Ellavan.Spa.Common.Sit.Task.Executor
 		{
 			try
 			{
-				CancellationToken cancellationToken = _executeTasks[context].GetCancellationSource()
+				ExecutionBag bag;
+				lock (_syncLocker)
+				{
+					bag = _executeTasks[context];
+				}
+				CancellationToken cancellationToken = bag.GetCancellationSource()
 						.Token;
 				// A cancel requested before the thread pool picked the job up reports cancellation
 				// without running the action. This includes a cancel that comes before a restart.
 				cancellationToken.ThrowIfCancellationRequested();
-				_executeTasks[context].GetAction()(cancellationToken);
+				bag.GetAction()(cancellationToken);
 			}
 			catch (OperationCanceledException)
 			{
