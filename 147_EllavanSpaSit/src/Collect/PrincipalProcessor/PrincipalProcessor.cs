@@ -113,6 +113,7 @@ namespace Ellavan.Spa.Sit.Collect.PrincipalProcessor
 
 						lock(_principalLock) {
 							_principalsQueue.Enqueue(new PrincipalExt { Info = info, Id = id });
+							_hasLiveRequests = true;
 						}
 					}
 				}
@@ -388,10 +389,13 @@ namespace Ellavan.Spa.Sit.Collect.PrincipalProcessor
 			for ( var i = 0; i < count; i++ ) {
 				RequestInfo item;
 				Boolean pendingRequest;
-				var result = GetNewItem(out item, out pendingRequest);
-				// This flag keeps the main loop alive while delayed retries are still waiting for
-				// their time.
-				_hasLiveRequests = pendingRequest;
+				Boolean result;
+				lock(_principalLock) {
+					result = GetNewItem(out item, out pendingRequest);
+					// This flag keeps the main loop alive while delayed retries are still waiting for
+					// their time.
+					_hasLiveRequests = pendingRequest;
+				}
 				if ( !result ) {
 					break;
 				}
