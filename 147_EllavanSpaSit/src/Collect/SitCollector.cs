@@ -207,7 +207,7 @@ namespace Ellavan.Spa.Sit.Collect
                 // A failure here, for example an unreachable service or farm, is stored and
                 // rethrown by Collect after the scheduler has drained.
                 _exception = e;
-                _logger.Error(string.Format(Resources.FailedToExecuteActionFormat, Environment.NewLine, e));
+                _logger.Error(string.Format(Resources.FailedToExecuteActionFormat, nameof(CollectSite), Environment.NewLine, e));
             }
         }
 
