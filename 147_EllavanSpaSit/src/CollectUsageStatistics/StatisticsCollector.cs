@@ -129,7 +129,7 @@ namespace Ellavan.Spa.Sit.CollectUsageStatistics
 			
 			// Items are cloned under the configuration lock so that later reads do not race with
 			// configuration updates.
-			var selectedAuditItems = _managedObjectConfiguration.ExecuteWithLock(() => new { AuditItems = _managedObjectConfiguration.SelectedAuditItems.Items.Select(x => x.Clone()) });
+			var selectedAuditItems = _managedObjectConfiguration.ExecuteWithLock(() => new { AuditItems = _managedObjectConfiguration.SelectedAuditItems.Items.Select(x => x.Clone()).ToList() });
 
 			var storeForAuditedItemsSerializer = new AuditedItemFactoryProvider().Get(_managedObjectConfiguration.CommonConfiguration);
 			var sitesCollector = new StatisticsAuditedItemsCollector(
@@ -175,6 +175,7 @@ namespace Ellavan.Spa.Sit.CollectUsageStatistics
 			}
 			catch (Exception ex)
 			{
+				SetCollectState(ex is OperationCanceledException ? CollectStatisticsState.Cancelled : CollectStatisticsState.Failed);
 				_logger.Error(ex);
 			}
 		}
@@ -202,6 +203,7 @@ namespace Ellavan.Spa.Sit.CollectUsageStatistics
 					if (attempt >= FetchRetryTimeoutsCount)
 					{
 						_logger.Error($"Failed to collect statistics for '{_itemIdForStatistics}'. {ex}");
+						SetCollectState(CollectStatisticsState.Failed);
 						break;
 					}
 
