@@ -140,7 +140,8 @@ namespace Ellavan.Spa.Sit.Container.SitServiceManager
 
             try
             {
-                CancelTaskInInstance();
+                _cancelCollect = true;
+                InvalidTaskState();
             }
             catch (OperationCanceledException ex)
             {
@@ -239,9 +240,8 @@ namespace Ellavan.Spa.Sit.Container.SitServiceManager
                 _hostAvailabilityChecked = true;
             }
 
-            // Nothing in this class sets _cancelCollect to true, so this branch only runs when the
-            // flag is set elsewhere; a successful CancelCollect call goes straight to
-            // CancelTaskInInstance.
+            // CancelCollect sets _cancelCollect and signals this thread, so the cancel request is
+            // sent and retried here.
             if (_cancelCollect)
             {
                 if (CancelTaskInInstance())
@@ -410,6 +410,7 @@ namespace Ellavan.Spa.Sit.Container.SitServiceManager
         {
             _periodCheckInstanceTaskState = _defaultFrequenceCountUpdateSitState;
             _retryCount = 0;
+            _cancelCollect = false;
             Trace($"Active stated? is canceled.");
         }
 
