@@ -326,7 +326,16 @@ namespace Ellavan.Spa.Sit.Host.Synchronize
             // Add throws on a duplicate key. The selection excludes existing keys, so this only
             // happens if the dictionary changes during the run.
             _databaseFacades.Add(containerId, databaseFacade);
-            _databaseFacades[containerId].Start();
+            try
+            {
+                _databaseFacades[containerId].Start();
+            }
+            catch
+            {
+                databaseFacade.UpdateZeroSessionHandler -= _updateZeroSessionHandle;
+                _databaseFacades.Remove(containerId);
+                throw;
+            }
         }
 
         private void SendDataItems()
