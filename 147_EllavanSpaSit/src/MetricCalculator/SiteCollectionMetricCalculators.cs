@@ -77,7 +77,7 @@ namespace Ellavan.Spa.Sit.MetricCalculator
         public void Dispose()
         {
             EmptyGroupsCalculator?.Dispose();
-            AnonymousSharedSitesCalculator.Dispose();
+            AnonymousSharedSitesCalculator?.Dispose();
         }
     }
 }
