@@ -238,7 +238,9 @@ namespace Ellavan.Spa.Sit.Snapshot.Adapter
         private static IDisposableConsumer<SharePointGroup> CreateGroupConsumer(IDisposableConsumer<Sit.Snapshot.Entity.SiteCollection.SPGroup> consumer, MetricCalculator.EmptyGroups.IEmptyGroupsCalculator emptyGroupsCalculator, MetricCalculator.GroupsCount.IGroupsCountCalculator groupsCount)
         {
             var converter = CreateGroupConverter();
-            return new DisposableConsumerAdapter<SharePointGroup, Sit.Snapshot.Entity.SiteCollection.SPGroup>(consumer, converter);
+            return new DisposableConsumerAdapter<SharePointGroup, Sit.Snapshot.Entity.SiteCollection.SPGroup>(
+                new DisposableConsumerCompositor<Sit.Snapshot.Entity.SiteCollection.SPGroup>(consumer, new ConsumerDisposeAdapter<Sit.Snapshot.Entity.SiteCollection.SPGroup>(emptyGroupsCalculator), new ConsumerDisposeAdapter<Sit.Snapshot.Entity.SiteCollection.SPGroup>(groupsCount)),
+                converter);
         }
 
         /// <summary>
