@@ -346,8 +346,8 @@ namespace Ellavan.Spa.Sit.Snapshot.Processor.EveryoneSharedObjects
                 // An object with unique permissions is its own root, so it maps to the unsigned
                 // form of its key. An inheriting object takes its parent's root, and the parent is
                 // looked up under both signs because it may have been rejected. If the parent has
-                // not been seen yet, the object falls back to its direct parent, so this needs
-                // parents enumerated before their children.
+                // not been seen yet, the object falls back to its direct parent, which the loop
+                // below resolves to its root.
                 if (obj.HasUniquePermissions) retVal.Add(id, Math.Abs(id));
                 else if (retVal.TryGetValue(parentId, out var pp))
                     retVal.Add(id, pp);
@@ -358,7 +358,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Processor.EveryoneSharedObjects
 
             // Follows each value through the map until it reaches an entry that maps to itself.
             var tmp = default(int);
-            foreach (var item in retVal)
+            foreach (var item in retVal.ToList())
             {
                 var parentId = item.Value;
                 var parentId2 = -1 * parentId;
@@ -369,6 +369,8 @@ namespace Ellavan.Spa.Sit.Snapshot.Processor.EveryoneSharedObjects
                     parentId = tmp;
                     parentId2 = -1 * parentId;
                 }
+
+                retVal[item.Key] = parentId;
             }
 
             return retVal;
