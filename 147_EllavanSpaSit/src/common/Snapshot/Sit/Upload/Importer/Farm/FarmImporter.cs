@@ -32,6 +32,8 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 		#region Private Fields
 		private Dictionary<ISegmentInfo, FarmSiteCollectionInfo> siteCollections = new Dictionary<ISegmentInfo, FarmSiteCollectionInfo>();
 		private Dictionary<int, WebAppInfo> webApps = new Dictionary<int, WebAppInfo>();
+		private Dictionary<int, List<Guid>> webAppPolicyAclIds = new Dictionary<int, List<Guid>>();
+		private Dictionary<int, List<Guid>> anonymousPolicyAclIds = new Dictionary<int, List<Guid>>();
 		#endregion Private Fields
 
 		#region Public Constructors
@@ -187,7 +189,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 					base.RaiseSchemaViolationImportErrorEvent(SeverityLevel.Error);
 				}
 			}
-			Dictionary<int, List<System.Guid>> webAppPolicyAclIds = new Dictionary<int, List<System.Guid>>();
+			webAppPolicyAclIds = new Dictionary<int, List<System.Guid>>();
 			foreach (WebApplication current7 in commonSnapshotReader.GetWebApplicationProvider())
 			{
 				ICollection<Zone> collection4;
@@ -426,7 +428,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 					base.RaiseSchemaViolationImportErrorEvent(SeverityLevel.Error);
 				}
 			}
-			Dictionary<int, List<Guid>> anonymousPolicyAclIds = new Dictionary<int, List<Guid>>();
+			anonymousPolicyAclIds = new Dictionary<int, List<Guid>>();
 			foreach (KeyValuePair<int, PrincipalPolicy> current15 in principalPolicies)
 			{
 				PrincipalPolicy value5 = current15.Value;
@@ -443,9 +445,9 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				}
 				else
 				{
-					// The policy is written under its web application; principalNames and
-					// webAppZones are read with indexers, which throw when a key is absent.
-					int commonObjectId = bdm.Write(foc.ConvertToConfObject(value5, webAppId2, principalInfo7.ObjectId, principalNames[value5.PrincipalId], webAppZones[value5.WebAppId]), webAppId2);
+					// The policy is written under its web application; principalNames is read with
+					// an indexer, and a web application without zones gets an empty zone list.
+					int commonObjectId = bdm.Write(foc.ConvertToConfObject(value5, webAppId2, principalInfo7.ObjectId, principalNames[value5.PrincipalId], webAppZones.TryGetValue(value5.WebAppId, out ICollection<Zone> policyZones) ? policyZones : new List<Zone>()), webAppId2);
 					Dictionary<int, Guid> dictionary11 = new Dictionary<int, Guid>();
 					Dictionary<Guid, IConfRepSecurityValue2> dictionary12 = new Dictionary<Guid, IConfRepSecurityValue2>();
 					confRepSecurityValue = new ConfRepSecurityValue2((int)ConfRepACLType.WebAppUserPolicy, true, new IConfRepSecurityEntry[0]);
@@ -478,7 +480,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 			foreach (Anonymous current17 in commonSnapshotReader.GetAnonymousPolicyProvider())
 			{
 				int webAppId3 = webApps[current17.WebAppId].ObjectId;
-				IConfRepObjectValue2 confRepObjectValue8 = foc.ConvertToConfObject(current17, webAppId3, webAppZones[current17.WebAppId]);
+				IConfRepObjectValue2 confRepObjectValue8 = foc.ConvertToConfObject(current17, webAppId3, webAppZones.TryGetValue(current17.WebAppId, out ICollection<Zone> anonymousZones) ? anonymousZones : new List<Zone>());
 				int commonObjectId2 = bdm.Write(confRepObjectValue8, webAppId3);
 				Dictionary<int, Guid> dictionary13 = new Dictionary<int, Guid>();
 				Dictionary<Guid, IConfRepSecurityValue2> dictionary14 = new Dictionary<Guid, IConfRepSecurityValue2>();
@@ -505,7 +507,20 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 			List<Guid> siteCollectionAclIds = new List<Guid>();
 			// Throws KeyNotFoundException when the site collection's web application was not
 			// imported.
-			_ = webApps[farmSiteCollectionInfo.WebAppId];
+			WebAppInfo webAppInfo = webApps[farmSiteCollectionInfo.WebAppId];
+			siteCollectionAclIds.Add(webAppInfo.UserPermissionsAclId);
+			if (webAppInfo.PoolAdmAclId.HasValue)
+			{
+				siteCollectionAclIds.Add(webAppInfo.PoolAdmAclId.Value);
+			}
+			if (webAppPolicyAclIds.TryGetValue(farmSiteCollectionInfo.WebAppId, out List<Guid> userPolicyAclIds))
+			{
+				siteCollectionAclIds.AddRange(userPolicyAclIds);
+			}
+			if (anonymousPolicyAclIds.TryGetValue(farmSiteCollectionInfo.WebAppId, out List<Guid> anonymousAclIds))
+			{
+				siteCollectionAclIds.AddRange(anonymousAclIds);
+			}
 			// The admin ACL is always applied; the lock ACL only when a lock status was known at
 			// import time.
 			siteCollectionAclIds.Add(farmSiteCollectionInfo.AdmAclId);
@@ -779,8 +794,8 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				RaiseSchemaViolationImportErrorEvent(SeverityLevel.Error, farmSiteCollectionInfo.Url, farmSiteCollectionInfo.PersistentId, farmSiteCollectionInfo.Id);
 			}
 			bdm.WriteSecurity(dictionary2, dictionary3, dictionary5.Keys);
-			// The admin and lock ACLs of the site collection are written to every object in it,
-			// along with the object's own permissions.
+			// The admin and lock ACLs of the site collection and the ACLs of its web application
+			// are written to every object in it, along with the object's own permissions.
 			foreach (Guid current11 in siteCollectionAclIds)
 			{
 				Dictionary<int, Guid> dictionary9 = new Dictionary<int, Guid>();
