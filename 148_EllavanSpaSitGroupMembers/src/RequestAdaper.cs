@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.IO;
 using System.Xml.Serialization;
 using Common.Logging;
@@ -12,6 +13,8 @@ namespace Ellavan.Spa.Sit.GroupMembers
 {
     public static class RequestAdaper
     {
+        private static readonly ConcurrentDictionary<System.Type, XmlSerializer> Serializers =
+            new ConcurrentDictionary<System.Type, XmlSerializer>();
         /// <summary>
         /// Maps a contract request onto the library request, converting the principal and passing
         /// page size and continuation mark as they are.
@@ -50,12 +53,12 @@ namespace Ellavan.Spa.Sit.GroupMembers
                 // both directions, so its values never reach the contract result.
                 xao.Add(typeof(Ellavan.Common.SitLib.GroupMembers.PrincipalInfo), "AdditionalAttributes",
                     new XmlAttributes {XmlIgnore = true});
-                var serializer = new XmlSerializer(typeof(T), xao);
+                var serializer = Serializers.GetOrAdd(typeof(T), t => new XmlSerializer(t, xao));
                 serializer.Serialize(temp, input);
                 // Rewind before reading, otherwise the deserializer would start at the end of the
                 // stream.
                 temp.Position = 0;
-                var deserializer = new XmlSerializer(typeof(K), xao);
+                var deserializer = Serializers.GetOrAdd(typeof(K), t => new XmlSerializer(t, xao));
                 return (K) deserializer.Deserialize(temp);
             }
         }
