@@ -53,11 +53,13 @@ namespace Ellavan.SQLA.Common.Services.Common
         }
 
         /// <summary>
-        /// Looks up the named endpoint behaviour by key; an empty or unknown name has to resolve in
-        /// the collection for the loop to run.
+        /// Looks up the named endpoint behaviour by key; a missing name, or one with no matching
+        /// behaviour in the collection, adds no behaviours.
         /// </summary>
         private static void InitializeBehavior(string behaviorConfiguration, ServiceEndpoint endpoint, ServiceModelSectionGroup serviceModelSection)
         {
+            if (behaviorConfiguration == null || !serviceModelSection.Behaviors.EndpointBehaviors.ContainsKey(behaviorConfiguration))
+                return;
             foreach (BehaviorExtensionElement behaviorElement in serviceModelSection.Behaviors.EndpointBehaviors[behaviorConfiguration])
             {
                 // CreateBehavior is non-public on behaviour elements, so it is reached through
