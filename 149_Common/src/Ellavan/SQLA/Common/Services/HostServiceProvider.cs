@@ -25,7 +25,7 @@ namespace Ellavan.SQLA.Common.Services
         /// </summary>
         private volatile bool _needCheckHost;
         /// <summary>
-        /// Null while the wait thread runs, then true or false; stays null if the wait thread
+        /// Null while the wait thread runs, then true or false; set to false if the wait thread
         /// throws.
         /// </summary>
         private bool? _hostServiceIsActive;
@@ -118,6 +118,7 @@ namespace Ellavan.SQLA.Common.Services
             }
             catch (Exception ex)
             {
+                _hostServiceIsActive = false;
                 _eventWriter.WriteErrorEvent("ellavan SQLA Host service is unavailable.", ex);
             }
         }
@@ -131,8 +132,7 @@ namespace Ellavan.SQLA.Common.Services
                 // connects at once.
                 if (_needCheckHost0 && _needCheckHost)
                 {
-                    // Spins until the wait thread sets a result; if that thread threw, this loop
-                    // ends only on cancellation.
+                    // Spins until the wait thread sets a result or cancellation is requested.
                     while (!_hostServiceIsActive.HasValue)
                     {
                         var token1 = _cancellationToken;
