@@ -281,9 +281,8 @@ internal sealed partial class ClassificationSourceSelector : VelleNoSqlSourceSel
         try
         {
             var result = _dcReceiver.BeginRefresh(null, null);
-            // The refresh result is ended through EndClassify, the same call used for classify
-            // results.
-            _dcReceiver.EndClassify(result);
+            // The refresh result is ended through EndRefresh, the call paired with BeginRefresh.
+            _dcReceiver.EndRefresh(result);
             _logger.TraceInformation("RefreshCompleted");
         }
         catch (Exception ex)
