@@ -699,7 +699,7 @@ namespace Ellavan.SQLA.DcLib.Ixdevo
                 {
                     // Each page's details are cached as they arrive, so later name and id lookups
                     // for this source skip the service.
-                    containerDetailsCache.AddDetails(sourceId, page.Name, page.Id, stat.Details);
+                    containerDetailsCache.AddDetails(sourceId, GetTableName(page.Name), page.Id, stat.Details);
                     var taxonomies = new List<Taxonomy>();
                     foreach (var taxCount in stat.TaxCount)
                     {
