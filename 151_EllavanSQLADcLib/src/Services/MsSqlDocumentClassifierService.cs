@@ -39,7 +39,7 @@ namespace Ellavan.SQLA.DcLib.Services
             var tax = new ICollection<Taxonomy>[docList.Count];
             return
                 new ClassifyAsyncResult(
-                    GetClassifier(classifierRef).BeginClassify(AsDocumentQuery(tax, docList), cb, state),
+                    GetClassifier(classifierRef).BeginClassify(AsDocumentQuery(tax, docList), cb == null ? null : (AsyncCallback)(inner => cb(new ClassifyAsyncResult(inner, classifierRef, tax))), state),
                     classifierRef,
                     tax);
         }
