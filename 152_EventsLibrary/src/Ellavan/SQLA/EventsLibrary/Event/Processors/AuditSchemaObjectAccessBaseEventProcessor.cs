@@ -65,8 +65,8 @@ namespace Ellavan.SQLA.EventsLibrary.Event.Processors
 			}
 
 			// Brackets and underscores are prefixed with '/', e.g. "a_b[1]" becomes "a/_b/[1/]".
-			return value.Replace("[", "/[").Replace("]", "/]").Replace('*', '%').Replace("_", "/_")
-				.Replace("%", "/%");
+			return value.Replace("[", "/[").Replace("]", "/]").Replace("_", "/_")
+				.Replace("%", "/%").Replace('*', '%');
 		}
 
 		protected override string GetObjectPath(SqlEvent sqlEvent)
