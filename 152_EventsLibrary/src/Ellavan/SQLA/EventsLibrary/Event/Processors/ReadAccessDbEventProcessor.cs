@@ -30,8 +30,8 @@ namespace Ellavan.SQLA.EventsLibrary.Event.Processors
         protected override List<string> GetAccessFilter()
         {
             var accessFilter = GetBaseReadAccessFilters();
-            // Adds "DatabaseID <> 7" for a Dbid of 7, next to the shared read-access conditions.
-            accessFilter.Add(string.Format("DatabaseID <> {0}",Dbid));
+            // Adds "DatabaseID = 7" for a Dbid of 7, next to the shared read-access conditions.
+            accessFilter.Add(string.Format("DatabaseID = {0}",Dbid));
             return accessFilter;
         }
         #endregion
