@@ -26,7 +26,7 @@ internal sealed partial class SqlTraceReader
             if (!traceOpen)
                 return;
 
-            int sequence = GetMaxSequenceInStorage(logPath);
+            int sequence = GetMaxSequenceInStorage(path);
             if (status == 1)
             {
                 string query1 = string.Format(StringResolver.GetCachedString(1469253985), sequence);
