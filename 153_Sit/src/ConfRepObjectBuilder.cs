@@ -1302,7 +1302,11 @@ internal sealed class ConfRepObjectBuilder
         confRepObject.ObjectType = PermissionClassNames.GetPermissionName(target);
         confRepObject.ComputerName = computerName;
 
-        ConfRepObjectValue2 result = new ConfRepObjectValue2(confRepObject, RetrieveKeyedProperties(targetId));
+        List<IConfRepObjectPropertyValue> properties = new List<IConfRepObjectPropertyValue>(
+            ConvertToPropertyValues(ConfigurationReportingPropery.Type, objectType));
+        properties.AddRange(RetrieveKeyedProperties(targetId));
+
+        ConfRepObjectValue2 result = new ConfRepObjectValue2(confRepObject, properties);
 
         return result;
     }
@@ -1316,7 +1320,7 @@ internal sealed class ConfRepObjectBuilder
     {
         IList<IConfRepObjectPropertyValue> result = new List<IConfRepObjectPropertyValue>();
 
-        // Without a target id the record has no properties at all, not even Type.
+        // Without a target id this list is empty; the caller adds Type ahead of it.
         if (targetId.HasValue)
         {
             result.Add(ConfObjectConverter.MakePropertyValue(
