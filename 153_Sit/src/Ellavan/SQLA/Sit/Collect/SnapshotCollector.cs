@@ -267,10 +267,14 @@ namespace Ellavan.SQLA.Sit.Collect
 					handles[i + 1] = jobs[i].AsyncWaitHandle;
 				}
 				int index = WaitHandle.WaitAny(handles);
-				// On cancellation the loop exits without calling EndInvoke on jobs still running.
+				// On cancellation the loop calls EndInvoke on jobs still running before it exits.
 				// Those jobs observe the same token inside ExtractNextDatabase.
 				if (index == 0)
 				{
+					foreach (var running in jobs)
+					{
+						extract.EndInvoke(running);
+					}
 					break;
 				}
 				// More than one job may have finished by the time WaitAny returns, so every
