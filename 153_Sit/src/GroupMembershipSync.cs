@@ -120,6 +120,7 @@ internal sealed class GroupMembershipSync : CollectContext
         lock (queueLock)
         {
             newPrincipalInfosQueue.Enqueue(info);
+            isMembershipRequestEnqueued = true;
         }
     }
 
@@ -222,9 +223,13 @@ internal sealed class GroupMembershipSync : CollectContext
             SearchState searchSession;
             bool hasPendingRequests;
 
-            var sessionFound = TryGetSearchSessionToStart(out searchSession, out hasPendingRequests);
-            // This is true while any queue is non-empty, including retries that are not yet due.
-            isMembershipRequestEnqueued = hasPendingRequests;
+            bool sessionFound;
+            lock (queueLock)
+            {
+                sessionFound = TryGetSearchSessionToStart(out searchSession, out hasPendingRequests);
+                // This is true while any queue is non-empty, including retries that are not yet due.
+                isMembershipRequestEnqueued = hasPendingRequests;
+            }
 
             if (!sessionFound)
             {
