@@ -51,6 +51,7 @@ internal partial class ImportTypes : CommonImporter
 
             var visitedDbCredIds = new LinkedList<ObjectId>();
             visitedDbCredIds.AddLast(keyedDbCred.Key);
+            var walkedDbCredIds = new HashSet<ObjectId> { keyedDbCred.Key };
             while (true)
             {
                 // Owners are looked up in ret first, so reaching any resolved credential ends the
@@ -71,6 +72,12 @@ internal partial class ImportTypes : CommonImporter
                 // A credential owning itself ends the walk with knownOwnerInfo still null, so it
                 // is stored with a null entry.
                 if (dbCred.GetSecurableId() == dbScopedCred.GetSecurableId())
+                {
+                    break;
+                }
+
+                // An ownership cycle ends the walk the same way, with a null entry.
+                if (!walkedDbCredIds.Add(dbCred.GetOwnerId()))
                 {
                     break;
                 }
