@@ -63,7 +63,7 @@ internal sealed class PermissionClassRegistry : ICloneable
         },
         {
             SecurableSubClasses.Column,
-            new List<SecurableSubClasses> { SecurableSubClasses.InternalTable, SecurableSubClasses.View, SecurableSubClasses.Table, SecurableSubClasses.ExternalTable, SecurableSubClasses.FileTable, SecurableSubClasses.HistoryTable, SecurableSubClasses.MsShippedTable, SecurableSubClasses.DroppedLedgerTable, SecurableSubClasses.SchemaVersionedTable, SecurableSubClasses.DedicatedAdministrationConnection, SecurableSubClasses.Schema, SecurableSubClasses.Database, SecurableSubClasses.Server }
+            new List<SecurableSubClasses> { SecurableSubClasses.InternalTable, SecurableSubClasses.View, SecurableSubClasses.Table, SecurableSubClasses.ExternalTable, SecurableSubClasses.FileTable, SecurableSubClasses.HistoryTable, SecurableSubClasses.MsShippedTable, SecurableSubClasses.DroppedLedgerTable, SecurableSubClasses.SchemaVersionedTable, SecurableSubClasses.Schema, SecurableSubClasses.Database, SecurableSubClasses.Server }
         },
         {
             SecurableSubClasses.TableTypeColumn,
