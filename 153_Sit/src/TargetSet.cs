@@ -242,7 +242,11 @@ internal sealed class TargetSet
             return BitSet.Empty;
         }
 
-        return result.Except(_myColumnlessPermissionMask[key]);
+        if (!_myColumnlessPermissionMask.TryGetValue(key, out var columnless)) {
+            return BitSet.Empty;
+        }
+
+        return result & columnless;
     }
 
     /// <summary>
@@ -276,6 +280,7 @@ internal sealed class TargetSet
         _descendants.Clear();
         _myPermissionMask.Clear();
         _myColumnlessPermissionMask.Clear();
+        _containsPermissionMaskCache.Clear();
 
         var permissionTypes = new Dictionary<SecurableTarget, List<string>>(_securableComparer);
         var chains = new Dictionary<PermissionKey, List<PermissionKey>>(_permissionKeyComparer);
