@@ -106,7 +106,7 @@ namespace Ellavan.SQLA.Sit.Manager.Collect
                     // Unregistering in finally stops the callback from cancelling a source that
                     // the using blocks are about to dispose. It is null-safe in case registration
                     // itself threw.
-                    registreredcancellationWaitHandle?.Unregister(cancellationToken.WaitHandle);
+                    registreredcancellationWaitHandle?.Unregister(null);
                 }
             }
         }
