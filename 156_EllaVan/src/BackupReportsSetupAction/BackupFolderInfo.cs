@@ -23,6 +23,7 @@ namespace BackupReportsSetupAction
                 // Disposing right away releases the handle and leaves an empty file. Only the
                 // file's presence is checked.
                 using (flagFile.Create()) { }
+                flagFile.Refresh();
             }
             flagFile.Attributes |= FileAttributes.Hidden;
         }
