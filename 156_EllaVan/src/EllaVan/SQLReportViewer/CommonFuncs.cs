@@ -14,7 +14,7 @@ namespace EllaVan.SQLReportViewer
     /// </summary>
     public static bool IsSettingsConfigured(SQLReportingSettings settings, bool throwException, bool checkDatabase)
     {
-      bool res = false;
+      bool res = true;
       if (checkDatabase)
       {
         string errorText;
