@@ -142,7 +142,7 @@ namespace EllaVan.SQLReportViewer
 
             // invoke indexing event
             if (this.ItemsIndexed != null)
-                this.ItemsIndexed(this, reportList.Count);
+                this.ItemsIndexed(this, reportList != null ? reportList.Count : 0);
 
             Trace.TraceInformation("RestoreStructure(overwriteDS='{0}')", overwriteDS);
 
@@ -209,7 +209,7 @@ namespace EllaVan.SQLReportViewer
                     // The model is generated only when no item of that name exists; an existing
                     // model is never compared or regenerated. For a folder "X" the model source is
                     // "Implementation/X#Model.xml" and the target is "Implementation/X".
-                    if (!m_SRS.ItemExists(itemName, String.Format("/{0}", SRSReporting.ReportFolder(reportList[0]))))
+                    if (!m_SRS.ItemExists(itemName, "Implementation/" + SRSReporting.ReportFolder(reportList[0])))
                     {
                         Trace.TraceInformation("Uploading folder " + itemName + " to EllaVanHome");
                         m_SRS.GenerateModel("Implementation/"
