@@ -304,7 +304,8 @@ namespace EllaVan.SQLReportViewer
                 (view_.GetReport().Type == ReportType.Chart ? view_.GetReport().Type.ToString():ReportType.Report.ToString()));
             if (view_.GetProviderReference().SQLReportingSettings.SQLReportingEnabled == false)
                 ShowSettingsNotConfigured();
-            LoadReport();
+            else
+                LoadReport();
         }
 
         /// <summary>
@@ -332,16 +333,22 @@ namespace EllaVan.SQLReportViewer
             if (srsLibrary_ == null)
                 srsLibrary_ = new ReportServerClient();
             reportServerUrl_ = view_.GetProviderReference().SQLReportingSettings.SRSReportServer;
-            // new Uri throws on a null or malformed server setting.
-            reportViewer.ServerReport.ReportServerUrl = new Uri(reportServerUrl_);
-            reportViewer.ServerReport.ReportPath = GetSRSSettings().ReportSRSPath(view_.GetReport());
+            reportViewer.Invoke(new MethodInvoker(delegate
+            {
+                // new Uri throws on a null or malformed server setting.
+                reportViewer.ServerReport.ReportServerUrl = new Uri(reportServerUrl_);
+                reportViewer.ServerReport.ReportPath = GetSRSSettings().ReportSRSPath(view_.GetReport());
+            }));
             srsLibrary_.Connect(reportServerUrl_);
         }
 
         private void DisposeSRSLibrary()
         {
             if (srsLibrary_ != null)
+            {
                 srsLibrary_.Dispose();
+                srsLibrary_ = null;
+            }
         }
 
         private void InitSRSReport(Report report)
@@ -413,6 +420,8 @@ namespace EllaVan.SQLReportViewer
                 {
                     SetLoadState(LoadState.LoadError);
                     ShowSettingsNotConfigured();
+                    Cursor = oldCursor;
+                    return;
                 }
                 catch (Exception excp)
                 {
