@@ -352,7 +352,7 @@ namespace EllaVan.SQLReportViewer {
           DataTable dt = new DataTable();
           adap.Fill(dt);
           foreach( DataRow item in dt.Rows ) {
-            listView1.Items.Add(item[1].ToString());
+            listView1.Items.Add(item[0].ToString());
           }
         }
       }
