@@ -122,7 +122,7 @@ namespace EllaVan.SQLReportViewer.Subscription
 
             // The provider switch is added only for a non-empty provider name.
             if (!String.IsNullOrEmpty(providerName))
-                arguments += String.Format(@" {0}{1}{2}", providerParameter, argumentIndicator, QuoteArgument(providerName));
+                arguments += String.Format(@" {0}{1}{2}{3}", switchIndicator, providerParameter, argumentIndicator, QuoteArgument(providerName));
                     
             processStartInfo.Arguments = arguments;
             processStartInfo.CreateNoWindow = true;
