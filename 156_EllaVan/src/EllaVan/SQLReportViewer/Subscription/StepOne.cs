@@ -83,9 +83,10 @@ namespace EllaVan.SQLReportViewer.Subscription
         {
             Cbo_Report.Items.Clear();
             Cbo_Report.Items.AddRange(_reports.ToArray());
-            // Assumes at least one report. On an empty list, setting index 0 throws. Setting it
+            // Index 0 is selected only when there is at least one report. Setting it
             // here also fires SelectedIndexChanged, which fills txtPath.
-            Cbo_Report.SelectedIndex = 0;
+            if (Cbo_Report.Items.Count > 0)
+                Cbo_Report.SelectedIndex = 0;
 
             DisplayWarningNotStableReport();
         }
@@ -116,6 +117,10 @@ namespace EllaVan.SQLReportViewer.Subscription
 
         public override bool OnNext()
         {
+            // With no report to choose the page stays: StepThree reads the chosen report.
+            if (Cbo_Report.SelectedItem == null)
+                return false;
+
             // Uniqueness is checked only when leaving the page. On a clash, the subscription is
             // left untouched.
             if (IsSubscriptionExist(txtName.Text))
@@ -144,7 +149,7 @@ namespace EllaVan.SQLReportViewer.Subscription
             if (txtName.Text.IndexOfAny(Path.GetInvalidFileNameChars()) != -1)
                 noInvalidChars = false;
             Match matches = regular.Match(txtName.Text);
-            bool isDublicateValue = matches.Success;
+            bool isDublicateValue = !matches.Success;
             if (!noInvalidChars)
             {
                 Wizard.EnableButton(NavButtonType.Next, false);
