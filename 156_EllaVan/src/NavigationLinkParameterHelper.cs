@@ -75,8 +75,15 @@ internal static class NavigationLinkParameterHelper
 
     private static void SetParameterValue(ReportParameter parameter, NavigationLinkParameter linkParameter)
     {
-        // Only the first value is replaced. A parameter with an empty Values list throws here.
-        parameter.Values[0] = linkParameter.Value;
+        // Only the first value is replaced. A parameter with an empty Values list gets the value added.
+        if (parameter.Values.Count == 0)
+        {
+            parameter.Values.Add(linkParameter.Value);
+        }
+        else
+        {
+            parameter.Values[0] = linkParameter.Value;
+        }
     }
 
     private static ReportParameter FindParameter(List<ReportParameter> parameters, NavigationLinkParameter linkParameter)
