@@ -57,7 +57,7 @@ internal sealed class PolicyManager : IDisposable
 		{
 			cachedRolePredicate = IsTargetRole;
 		}
-		return Array.Find(roles, cachedRolePredicate);
+		return Array.Find(roles, r => r != null && r.Name == roleName);
 	}
 
 	public static bool HasRoleNamed(Policy policy, string roleName)
