@@ -179,9 +179,7 @@ internal sealed class ReportHtmlBuilder
     {
         List<Report> reports = folder.Reports;
 
-        reports.RemoveAll(report => report.IsOnTop);
-
-        return folder.Reports;
+        return reports.FindAll(report => !report.IsOnTop);
     }
 
     private static void AppendReport(InstallPathSettings configuration, StringBuilder xmlBuilder, Report report)
