@@ -40,8 +40,8 @@ public class ApplicationFilterListNode : IACNodeCompatible
         set
         {
             _appListNode.Dispose();
-            _appListNode=value;
             UpdateNodeSection("AppList", value);
+            _appListNode = new ApplicationFiltersNode(_node.GetChildByName("AppList"));
         }
     }
 
