@@ -70,10 +70,10 @@ namespace Ellavan.UAVR.ConfigurationModel.MonitoredItems
                 // The old wrapper is disposed before being replaced; a caller must not keep using
                 // an action object it read earlier from this property.
                 _removeFromListActionNode.Dispose();
-                _removeFromListActionNode = value;
-                // The wrapper field alone does not change the tree, so the child node is also
-                // replaced with a copy of the new value's data.
+                // The child node is replaced with a copy of the new value's data, and the field
+                // then wraps that stored child so later edits through the getter reach the tree.
                 SetChild(RemoveFromListActionNode.RemoveFromListActionName, value);
+                _removeFromListActionNode = new RemoveFromListActionNode(_acNode.GetChildByName(RemoveFromListActionNode.RemoveFromListActionName));
             }
         }
 
