@@ -86,9 +86,9 @@ namespace Ellavan.UAVR.ConfigurationModel
 				{
 					// The credentials reuse the SMTP user name and password attribute names on the
 					// CustomUser child.
-					var userData = _node.GetChildByName(ConfigurationSettingsKeys.CustomUser);
-					var userName = userData.GetAttributeString(AttributeNames.SmtpUserName, string.Empty);
-					var password = userData.GetAttributeString(AttributeNames.SmtpPass, string.Empty);
+					var userData = _node.CheckChildByName(ConfigurationSettingsKeys.CustomUser);
+					var userName = userData != null ? userData.GetAttributeString(AttributeNames.SmtpUserName, string.Empty) : string.Empty;
+					var password = userData != null ? userData.GetAttributeString(AttributeNames.SmtpPass, string.Empty) : string.Empty;
 					result = new System.Net.NetworkCredential(userName, password);
 				}
 				return result;
