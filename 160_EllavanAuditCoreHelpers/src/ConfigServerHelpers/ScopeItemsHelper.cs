@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Ellavan.AuditCore;
 using Ellavan.Common.DataPathResolver;
 using Ellavan.Common.Services;
@@ -25,33 +26,34 @@ namespace Ellavan.AuditCoreHelpers.ConfigServerHelpers
             // at once may each build their own copy before one wins.
             if (scopeItemsTypesByAuditedSystemID == null)
             {
-                scopeItemsTypesByAuditedSystemID = new Dictionary<Guid, List<string>>();
+                Dictionary<Guid, List<string>> table = new Dictionary<Guid, List<string>>();
                 // Several IDs map to the same kind. An ID added twice would make Add throw on the
                 // first call.
-                scopeItemsTypesByAuditedSystemID.Add(new Guid(@"{5ADA29BA-8C1B-468D-A642-849E328E6FEF}"), new List<string>()
+                table.Add(new Guid(@"{5ADA29BA-8C1B-468D-A642-849E328E6FEF}"), new List<string>()
                 {
                     "users"
                 });
-                scopeItemsTypesByAuditedSystemID.Add(new Guid(@"{5ADA29BA-8C1B-468D-A642-849E328E6FFF}"), new List<string>()
+                table.Add(new Guid(@"{5ADA29BA-8C1B-468D-A642-849E328E6FFF}"), new List<string>()
                 {
                     "users"
                 });
-                scopeItemsTypesByAuditedSystemID.Add(new Guid(@"{D8C709F1-5675-45B8-9CA9-79EFFFF5FC32}"), new List<string>()
+                table.Add(new Guid(@"{D8C709F1-5675-45B8-9CA9-79EFFFF5FC32}"), new List<string>()
                 {
                     "machines"
                 });
-                scopeItemsTypesByAuditedSystemID.Add(new Guid(@"{D8C709F1-5675-45B8-9CA9-79EFFFF5FD04}"), new List<string>()
+                table.Add(new Guid(@"{D8C709F1-5675-45B8-9CA9-79EFFFF5FD04}"), new List<string>()
                 {
                     "machines"
                 });
-                scopeItemsTypesByAuditedSystemID.Add(new Guid(@"{D8C709F1-5675-45B8-9CA9-79EFFFF5FD61}"), new List<string>()
+                table.Add(new Guid(@"{D8C709F1-5675-45B8-9CA9-79EFFFF5FD61}"), new List<string>()
                 {
                     "machines"
                 });
-                scopeItemsTypesByAuditedSystemID.Add(new Guid(@"{D8C709F1-5675-45B8-9CA9-79FFFFF603D6}"), new List<string>()
+                table.Add(new Guid(@"{D8C709F1-5675-45B8-9CA9-79FFFFF603D6}"), new List<string>()
                 {
                     "sqlservers"
                 });
+                Volatile.Write(ref scopeItemsTypesByAuditedSystemID, table);
             }
 
             List<string> sTypes;
