@@ -38,13 +38,13 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationDataModelHelpers
         public static IEnumerable<Guid> GetAllContainers(IConfigServer cfgServer = null)
         {
             IConfigServer configServer = cfgServer ?? ConfigServerFactory.GetInstance();
-            // The root node is disposed when this block exits, but the returned query runs lazily
-            // over its ChildrenDict, so enumeration happens after disposal.
+            // The root node is disposed when this block exits, so the query over its ChildrenDict
+            // is evaluated into a list before disposal.
             using (var root = configServer.RetrieveByPath(ConfigServerNames.ManagedObjectsPath))
             {
                 // Only children whose node type matches ManagedObjectNodeType ignoring case count
                 // as containers; every such key must parse as a Guid or enumeration throws.
-                return root.ChildrenDict.Where(q => q.Value.GetNodeType().EqualsOrdinalIgnoreCase(ConfigServerNames.ManagedObjectNodeType)).Select(q => new Guid(q.Key));
+                return root.ChildrenDict.Where(q => q.Value.GetNodeType().EqualsOrdinalIgnoreCase(ConfigServerNames.ManagedObjectNodeType)).Select(q => new Guid(q.Key)).ToList();
             }
         }
 
@@ -118,9 +118,9 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationDataModelHelpers
             var containers = new List<CommonContainerConfiguration>();
             var scope = new HashSet<Guid>();
 
-            // Passes null for the config server, so the scan uses the factory instance rather than
-            // the configServer argument, which is only used for the providers below.
-            foreach (var item in GetScopedItems(null, new[] { auditedSystem }, null))
+            // Passes the configServer argument, which is also used for the providers below; a null
+            // argument falls back to the factory instance.
+            foreach (var item in GetScopedItems(null, new[] { auditedSystem }, configServer))
             {
                 // Only the container id is kept; the HashSet collapses containers that would
                 // otherwise repeat.
