@@ -21,7 +21,7 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationSubscriptions
         ChangeCommonAccountInfoPolicy _changeCommonAccInfo;
         /// <summary>
         /// These caches are filled from initial data. They stay null until that data arrives, and
-        /// the change branches below read them without a null check.
+        /// the managed object change branch below reads them without a null check.
         /// </summary>
         CommonAccountInfo _cachedGlobalInfo;
         ManagedObjectAccountInfo _cachedManagedObjectAccInfo;
@@ -86,10 +86,11 @@ namespace Ellavan.AuditCoreHelpers.ConfigurationSubscriptions
                         // A common change matters only while the object uses the default account.
                         // The cache is still updated either way, so later comparisons use the
                         // newest values.
-                        if (_cachedManagedObjectAccInfo.UseDefaultAccount)
+                        if (_cachedManagedObjectAccInfo != null && _cachedManagedObjectAccInfo.UseDefaultAccount)
                         {
                             //при изменении глобального аккаунта, так как используем его
-                            if (!_cachedGlobalInfo.AccountName.Equals(modifiedAccInfo.AccountName) ||
+                            if (_cachedGlobalInfo == null ||
+                                !_cachedGlobalInfo.AccountName.Equals(modifiedAccInfo.AccountName) ||
                                 !SecureStringServices.SecureStringEqual(_cachedGlobalInfo.AccountPassword, modifiedAccInfo.AccountPassword))
                             {
                                 ManagedObjectAccountInfo resulAccountInfo = AccountInfoFactory.CreateResultAccountInfo(
