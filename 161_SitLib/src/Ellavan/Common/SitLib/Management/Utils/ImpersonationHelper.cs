@@ -21,9 +21,9 @@ namespace Ellavan.Common.SitLib.Management.Utils
             if (!userName.Contains('@'))
             {
                 var names = userName.Split('\\');
-                userName = domainName = names[0];
                 if (names.Length > 1)
                 {
+                    domainName = names[0];
                     userName = names[1];
                 }
             }
