@@ -108,11 +108,19 @@ namespace Ellavan.Common.SitLib.Management.Utils
         {
             string prevName = null;
             List<SingleInstanceWrapper> instances = new List<SingleInstanceWrapper>();
-            foreach (var name in names.Distinct())
+            try
             {
-                    prevName = name;
-                    bool wait = true;
-                    instances.Add(Lock(prevName, cancellationToken, ref wait));
+                foreach (var name in names.Distinct())
+                {
+                        prevName = name;
+                        bool wait = true;
+                        instances.Add(Lock(prevName, cancellationToken, ref wait));
+                }
+            }
+            catch
+            {
+                new SingleInstaceCollection(instances).Dispose();
+                throw;
             }
 
             return new SingleInstaceCollection(instances);
