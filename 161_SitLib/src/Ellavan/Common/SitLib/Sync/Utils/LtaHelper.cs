@@ -34,7 +34,7 @@ namespace Ellavan.Common.SitLib.Sync.Utils
             {
                 // Only the last part of the source path is kept, so the copy lands directly under
                 // storePath with the same name.
-                var targetPath = Path.Combine(storePath, Path.GetFileName(snapshoPathName));
+                var targetPath = Path.Combine(storePath, Path.GetFileName(snapshoPathName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)));
 
                 // If the source is neither a file nor a directory, nothing is copied and no error
                 // is raised.
@@ -53,9 +53,9 @@ namespace Ellavan.Common.SitLib.Sync.Utils
         {
             Access(configuration, () =>
             {
-                // The target path is built the same way as in StoreSnapshot so that a stored
-                // snapshot can be found again.
-                var targetPath = Path.Combine(storePath, Path.GetFileName(snapshoPathName));
+                // The target path is built from the last part of the source path, as in StoreSnapshot,
+                // so that a stored snapshot can be found again.
+                var targetPath = Path.Combine(storePath, Path.GetFileName(snapshoPathName.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)));
                 if (File.Exists(targetPath))
                 {
                     File.Delete(targetPath);
