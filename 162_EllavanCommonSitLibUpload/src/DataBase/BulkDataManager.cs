@@ -1647,7 +1647,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
 					// privileges has 2 words, so the role qualifies only when they hold -1 and (1
 					// << 8) - 1 = 255.
 					isAll &= privileges[itemIndex] ==
-							 (itemIndex < privileges.Length - 1 ? -1 : (1 << lastBitsCount) - 1);
+							 (itemIndex < privileges.Length - 1 || lastBitsCount == 0 ? -1 : (1 << lastBitsCount) - 1);
 				}
 
 				if (isAll)
