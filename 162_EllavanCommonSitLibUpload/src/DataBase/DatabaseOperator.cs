@@ -251,9 +251,9 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
 
             dbParameter = dbFactory.CreateParameter();
             dbParameter.ParameterName = "@date_time";
-            dbParameter.DbType = System.Data.DbType.DateTime;
+            dbParameter.DbType = System.Data.DbType.DateTime2;
             dbParameter.Direction = System.Data.ParameterDirection.Input;
-            dbParameter.Value = Session.SessionDate.ToString();
+            dbParameter.Value = Session.SessionDate.ToUniversalTime();
             dbCommand.Parameters.Add(dbParameter);
 
             dbParameter = dbFactory.CreateParameter();
@@ -307,7 +307,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             object sessionResult = dbCommand.ExecuteScalar();
             // DBNull means the lookup found the session row without an id value, and nothing is
             // deleted.
-            if (sessionResult == DBNull.Value)
+            if (sessionResult == null || sessionResult == DBNull.Value)
             {
                 return;
             }
@@ -329,7 +329,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             dbCommand.CommandType = System.Data.CommandType.Text;
 
             object sessionResult = dbCommand.ExecuteScalar();
-            if (sessionResult == DBNull.Value)
+            if (sessionResult == null || sessionResult == DBNull.Value)
             {
                 return;
             }
