@@ -251,10 +251,10 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
                             }
                             else
                             {
-                                // Retries stop only when the counter equals the limit exactly, so
-                                // a deadlock's double step can pass over it. With limit 3, a
+                                // Retries stop once the counter reaches or passes the limit, so
+                                // a deadlock's double step cannot skip over it. With limit 3, a
                                 // deadlock followed by another deadlock gives 2 then 4.
-                                if (deadLockErrorCount == this.deadLockErrorCount)
+                                if (deadLockErrorCount >= this.deadLockErrorCount)
                                 {
                                     throw;
                                 }
