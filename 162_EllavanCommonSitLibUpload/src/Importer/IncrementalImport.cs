@@ -104,7 +104,7 @@ namespace Ellavan.Common.SitLib.Upload.Importer
                 trace.TraceInformation(string.Format(Properties.Resources.DatabaseCollectionFinalizingExceptionMessage, isc.MonitoringPlanName, ex));
                 // Reached only after dm was assigned if the failure came later than its
                 // constructor; if construction threw, dm is null here.
-                dm.EndBulk();
+                dm?.EndBulk();
                 trace.TraceInformation(Properties.Resources.ClosingDatabaseCollection1Message + isc.MonitoringPlanName + Properties.Resources.ClosingDatabaseCollection2Message);
                 throw;
             }
@@ -158,7 +158,7 @@ namespace Ellavan.Common.SitLib.Upload.Importer
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 trace.TraceInformation(string.Format(Properties.Resources.DatabaseCollectionFinalizingExceptionMessage, isc.MonitoringPlanName, ex));
-                dm.EndBulk();
+                dm?.EndBulk();
                 trace.TraceInformation(Properties.Resources.ClosingDatabaseCollection1Message + isc.MonitoringPlanName + Properties.Resources.ClosingDatabaseCollection2Message);
                 throw;
             }
