@@ -111,10 +111,9 @@ namespace Ellavan.Vma.SitProcessing.Database
                 {
                     if (sitRootObject.Path == string.Empty)
                         sitRootObject.Path = "*";
-                    // This checks Name but sets Path, so an empty name with a non-empty path still
-                    // ends with Path "*".
+                    // An empty name gets the same placeholder, and the path is left as it is.
                     if (sitRootObject.Name == string.Empty)
-                        sitRootObject.Path = "*";
+                        sitRootObject.Name = "*";
                     // A domain root with no children is skipped entirely, so it never receives a
                     // database id.
                     if (!sitRootObject.Children.Any())
