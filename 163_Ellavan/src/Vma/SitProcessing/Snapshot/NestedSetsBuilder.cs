@@ -47,7 +47,7 @@ namespace Ellavan.Vma.SitProcessing.Snapshot
             foreach (var group in cycleGroups)
             {
                 // Check that we haven't added group when traversing the root groups tree.
-                if (result.Any(tree => tree.SitObject.PropagatedChildren.Contains(group)))
+                if (result.Any(tree => tree.SitObject.PropagatedChildren?.Contains(group) ?? false))
                 {
                     // Skip cycle group as we already have it as a child in the root group's membership tree.
                     TraceHelper.TraceVerbose($@"Group {group.Path} was skipped as we have already placed it into another group.");
