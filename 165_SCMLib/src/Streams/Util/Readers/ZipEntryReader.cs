@@ -46,7 +46,7 @@ namespace SCMLib.Streams.Util.Readers {
                 // bring to entry position
                 for (var j = 0; j <= entryIndex; j++) {
                     var entry = zipInput.GetNextEntry();
-                    if (entry == null || entry.IsDirectory) {
+                    if (entry == null || (j == entryIndex && entry.IsDirectory)) {
                         throw new ArgumentException();
                     }
                 }
