@@ -110,6 +110,7 @@ namespace SCMLib.Streams.Util.Readers {
                 using (var zipFile = new ZipArchiveFile2(currentFile)) {
                     entryCount = zipFile.EntriesCount;
                 }
+                isInitialized = true;
                 return true;
             }
 
@@ -143,6 +144,7 @@ namespace SCMLib.Streams.Util.Readers {
                 entryCount = 0;
                 entryIndex = -1;
                 input?.Dispose();
+                input = null;
                 isInitialized = false;
             }
         }
