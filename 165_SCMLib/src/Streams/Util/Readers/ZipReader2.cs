@@ -165,8 +165,8 @@ namespace SCMLib.Streams.Util.Readers
 				indexEntry = -1;
 				if (inputConveyer != null) {
 					inputConveyer.Dispose();
+					inputConveyer = null;
 				}
-				inited = false;
 			}
 
 			/// <summary>
