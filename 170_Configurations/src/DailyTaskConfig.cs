@@ -172,8 +172,8 @@ internal static class DailyTaskConfig
 
     public static bool IsCollectorNodeName(string nodeName)
     {
-        // This compares against a fixed literal rather than the collector node name.
-        return String.Equals(nodeName, "IgnorableConfigurationNodeName");
+        // This compares against the collector node name.
+        return String.Equals(nodeName, SharePointOnlineCollectorDailyName);
     }
 
     /// <summary>

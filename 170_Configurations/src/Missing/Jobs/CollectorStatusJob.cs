@@ -14,7 +14,7 @@ using Ellavan.Spa.Common.Core.Configurations.Nodes;
 internal sealed class CollectorStatusJob : IDisposable
 {
 	// The state DailyTaskConfig.IsCollectorNodeName names: a request not yet answered.
-	private const string Requested = "IgnorableConfigurationNodeName";
+	private static readonly string Requested = DailyTaskConfig.SharePointOnlineCollectorDailyName;
 
 	private readonly IConfigServer _configServer;
 	private readonly IConfigSubscriptionsMgr _subscriptionsMgr;
