@@ -351,6 +351,7 @@ internal sealed partial class ServiceHost : IServiceHost, IDisposable
 		public void Dispose()
 		{
 			SetHostResource(ref collectorTaskManager, null);
+			SetHostResource(ref pullMessageTaskManager, null);
 			SetHostResource(ref spoAuditCache, null);
 			SetHostResource(ref healthDataProvider, null);
 			SetHostResource(ref healthDataContextFactory, null);
