@@ -161,7 +161,7 @@ namespace Ellavan.Spa.Services.SpaService
 			var data = m_managedConfiguration.ExecuteWithLock(() => new
 			{
 				CommonConfiguration = new CommonConfiguration(m_managedConfiguration.CommonConfiguration), 
-				AuditItems = m_managedConfiguration.SelectedAuditItems.Items.Select((CustomAuditItem item) => item.Clone())
+				AuditItems = m_managedConfiguration.SelectedAuditItems.Items.Select((CustomAuditItem item) => item.Clone()).ToList()
 			});
 			AuditItemFactory auditItemFactory = CreateAuditItemFactory(data.CommonConfiguration);
 			// When no content, security or view auditing is enabled, only Central Administration
@@ -422,7 +422,7 @@ namespace Ellavan.Spa.Services.SpaService
 
 		private static IEnumerable<KeyValuePair<SiteKey, ChangeItem<SiteAuditItem>>> GetJoinedSiteCollectionItems(IEnumerable<KeyValuePair<SiteKey, SiteAuditItem>> newItems, MonitoredConfiguration oldItems)
 		{
-			IDictionary<SiteKey, SiteAuditItem> monitoredSiteCollections = oldItems.Farm.ToList().Sites.Where((KeyValuePair<SiteKey, SiteAuditItem> p) => p.Value.IsAudited()).ToDictionary((KeyValuePair<SiteKey, SiteAuditItem> pair) => pair.Key, (KeyValuePair<SiteKey, SiteAuditItem> pair) => pair.Value);
+			IDictionary<SiteKey, SiteAuditItem> monitoredSiteCollections = oldItems.Farm == null ? new Dictionary<SiteKey, SiteAuditItem>() : oldItems.Farm.ToList().Sites.Where((KeyValuePair<SiteKey, SiteAuditItem> p) => p.Value.IsAudited()).ToDictionary((KeyValuePair<SiteKey, SiteAuditItem> pair) => pair.Key, (KeyValuePair<SiteKey, SiteAuditItem> pair) => pair.Value);
 			IDictionary<SiteKey, ChangeItem<SiteAuditItem>> result = new Dictionary<SiteKey, ChangeItem<SiteAuditItem>>();
 			foreach (KeyValuePair<SiteKey, SiteAuditItem> newItem in newItems)
 			{
@@ -566,7 +566,7 @@ namespace Ellavan.Spa.Services.SpaService
 				m_log.WarnFormat(CultureInfo.InvariantCulture, "Site {0}. Audit Log retention option for the site collection has not been set yet. Force update configuration. Audit Log retention option must have value.", someId.ToString(), siteCollection.AuditLogTrimmingRetention);
 				isAutoAuditEnabled = false;
 			}
-			else if (!(serviceConfiguration.AuditLogTrimmingRetention.Value <= siteCollection.AuditLogTrimmingRetention) || serviceConfiguration.AuditLogTrimmingRetention.Value <= 0)
+			else if (!(serviceConfiguration.AuditLogTrimmingRetention.Value >= siteCollection.AuditLogTrimmingRetention) || serviceConfiguration.AuditLogTrimmingRetention.Value <= 0)
 			{
 				Guid someId = siteCollection.Id;
 				m_log.WarnFormat(CultureInfo.InvariantCulture, "Site {0}. Difference in Audit Log retention option for the site collection. ServiceValue:{1}. NewValue:{2}. Audit Log retention option from service must be more than Audit Log retention option from new configuration. Force update configuration.", someId.ToString(), serviceConfiguration.AuditLogTrimmingRetention, siteCollection.AuditLogTrimmingRetention);
