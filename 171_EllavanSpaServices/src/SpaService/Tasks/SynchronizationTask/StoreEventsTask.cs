@@ -175,7 +175,28 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
                     // can only come from the handlers in CollectSiteAuditEvent.
                     foreach (var activeThread in activeThreads.Where(s => s.Value.IsCompleted).ToArray())
                     {
-                        auditAction.EndInvoke(activeThread.Value);
+                        try
+                        {
+                            auditAction.EndInvoke(activeThread.Value);
+                        }
+                        catch (Exception)
+                        {
+                            activeThreads.Remove(activeThread.Key);
+                            foreach (var otherThread in activeThreads)
+                            {
+                                try
+                                {
+                                    auditAction.EndInvoke(otherThread.Value);
+                                }
+                                catch (Exception)
+                                {
+                                    // Already logged inside CollectSiteAuditEvent.
+                                }
+                            }
+                            FlushAuditConfiguration();
+                            FlushData();
+                            throw;
+                        }
                         activeThreads.Remove(activeThread.Key);
                         --usedThreads;
                     }
@@ -235,7 +256,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
                     // Writes to the shared flag, so one failed security filter also makes
                     // isSiteCollected false for every later filter of this site, and for all sites
                     // that run later.
-                    wasAuditEventCollected &= ActionHelper.ExecuteNoThrowFunction(
+                    var isSecurityStored = ActionHelper.ExecuteNoThrowFunction(
                         () => securityStorageManager.StoreEvents(eventFilter, ref isConfigurationChanged),
                         ex =>
                         {
@@ -247,6 +268,10 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
                             LogUtils.LogEvent(healthDataProvider, EventsHelper.GetCollectSecurityEventsUnexpectedError(ex.Message));
                         },
                         false, ExceptionHelper.OperationCanceledExceptionType);
+                    if (!isSecurityStored)
+                    {
+                        wasAuditEventCollected = false;
+                    }
                     isSiteCollected &= wasAuditEventCollected;
                     logger.Debug(string.Format(@"[{0}] Current site result: {1}", siteCollectionId, isSiteCollected));
                 }
@@ -287,8 +312,10 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
                 }
 
                 // Old events are deleted only after a fully successful pass, so nothing is removed
-                // while a filter of the site has failed to store its newer events.
-                if (isSiteCollected)
+                // while a filter of the site has failed to store its newer events, and only when
+                // retention is enabled.
+                if (isSiteCollected && configuration.ExecuteWithLock(() =>
+                    new SharePointEventRetention(configuration.CommonConfiguration.SharePointEventRetention).Enabled))
                 {
                     SiteAuditItem siteCollection;
                     if (siteCollections.TryGetValue(siteKey, out siteCollection))
