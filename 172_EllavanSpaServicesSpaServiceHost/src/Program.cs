@@ -22,8 +22,8 @@ namespace Ellavan.Spa.Services.SpaServiceHost
         {
             try
             {
-                // Any exception during startup, including bad arguments, is swallowed by the catch
-                // below and the process exits quietly.
+                // Any exception during startup, including bad arguments, is written to the error
+                // stream by the catch below and the process exits with a failure code.
                 var startupOptions = StartupOptions.Parse(args);
                 var cancellationTokenSource = new CancellationTokenSource();
 
@@ -41,8 +41,10 @@ namespace Ellavan.Spa.Services.SpaServiceHost
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Console.Error.WriteLine(ex);
+                Environment.ExitCode = 1;
                 return;
             }
         }
