@@ -842,6 +842,10 @@ namespace Ellavan.Spa.Services.SpaServiceHost
                 // This must follow the previous line so the adapter wraps the newly created writer
                 // and not the disposed one.
                 this.initializationData.Init(new EventLogAdapter(initializationData.EventLogWriter, new MonitorResourceLock()));
+                if (this.initializationData.HealthProvider != null)
+                {
+                    this.initializationData.Init(CreateHostHealthProvider(this.initializationData.HealthDataAccessor, this.initializationData.EventLogWriter2, this.initializationData.HealthDataProviderLock));
+                }
 
                 // The proxy is shared. The task manager raises manual collection through it, and
                 // the command provider's forced collection is wired to it.
