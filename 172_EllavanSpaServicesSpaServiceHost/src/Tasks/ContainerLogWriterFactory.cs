@@ -132,9 +132,14 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Tasks
         {
             // Only writers whose container id is absent from the given list are refreshed; an
             // empty list refreshes every cached writer.
-            foreach (var contaiterId in _logWriters.Keys.Except(containers))
+            Dictionary<string, EventWriterHostDecorator> writers;
+            using (new AutoLock(_writersLockPolicy))
             {
-                RefreshLogWriter(contaiterId);
+                writers = _logWriters.Keys.Except(containers).ToDictionary(id => id, id => _logWriters[id]);
+            }
+            foreach (var writer in writers)
+            {
+                RefreshLogWriter(writer.Value, writer.Key);
             }
         }
 
