@@ -11,6 +11,7 @@ namespace UAVR.Facades.Handlers
     using UAVR.ServerLib;
     using UavrServer.ManagedObjectManagement;
 
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     internal class ManagedAgentsHandler : BaseHandler, IManagedAgents
     {
         private readonly ManagedObjectCollection managedObjectCollection;
@@ -38,9 +39,9 @@ namespace UAVR.Facades.Handlers
             // Security mode None means named-pipe callers are not authenticated, which limits this
             // binding to clients on the same machine.
             NetNamedPipeBinding binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
-            // The host is built from the type, not from this instance, so WCF creates its own
-            // handler objects for calls.
-            serviceHost = new ServiceHost(typeof(ManagedAgentsHandler));
+            // The host is built from this instance, so calls are served by this configured
+            // handler object.
+            serviceHost = new ServiceHost(this);
             serviceHost.AddServiceEndpoint(typeof(IManagedAgents), binding, Constants.AgentStatusHost);
             serviceHost.Open();
 
