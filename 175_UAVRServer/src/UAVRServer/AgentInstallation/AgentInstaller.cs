@@ -99,10 +99,11 @@ namespace UAVRServer.AgentInstallation
                     Directory.CreateDirectory(adminShare);
                 }
 
-                // Path.GetFileName is applied to the source argument, so msiSourceDir is treated
-                // as a file path. The copy overwrites any existing file.
-                remoteInstallationPackage = String.Format(@"{0}\{1}", adminShare, Path.GetFileName(msiSourceDir));
-                File.Copy(msiSourceDir, remoteInstallationPackage, true);
+                // The package is the MSI file found in msiSourceDir. The copy overwrites any
+                // existing file.
+                string msiFile = Directory.GetFiles(msiSourceDir, "*.msi")[0];
+                remoteInstallationPackage = String.Format(@"{0}\{1}", adminShare, Path.GetFileName(msiFile));
+                File.Copy(msiFile, remoteInstallationPackage, true);
             }
             catch (Exception ex)
             {
