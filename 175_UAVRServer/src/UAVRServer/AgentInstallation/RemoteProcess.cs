@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Management;
 using Ellavan.UAVR.Common.WMI;
 using Ellavan.UAVR.ConfigServer;
@@ -15,6 +16,9 @@ namespace UAVRServer.AgentInstallation
         private readonly ProcessStopEventTracker stopTracker;
         private readonly TimeSpan timeout;
         private volatile uint processId;
+        private readonly object syncRoot = new object();
+        private readonly List<StopEventProperties> earlyStopEvents = new List<StopEventProperties>();
+        private bool processStarted;
 
         public uint? ExitCode;
 
@@ -33,12 +37,26 @@ namespace UAVRServer.AgentInstallation
             // Monitoring starts before launch so a process that exits at once still raises a stop
             // event that is caught.
             stopTracker.StartMonitoring();
-            processId = launcher.Start();
+            uint startedProcessId = launcher.Start();
+            bool stoppedBeforeStartReturned = false;
+            lock (syncRoot)
+            {
+                processId = startedProcessId;
+                processStarted = true;
+                foreach (StopEventProperties early in earlyStopEvents)
+                {
+                    if (early.ProcessId == startedProcessId)
+                    {
+                        ExitCode = early.ExitStatus;
+                        stoppedBeforeStartReturned = true;
+                    }
+                }
+            }
             InstallationRemoteProcessLogger.Debug("Remote process has been started on {0}, process id {1}", new object[] { computerName, processId });
 
             // The wait ends on the first event for which OnProcessStopped returns true, or fails
             // after the timeout.
-            if (!stopTracker.WaitEvent(timeout))
+            if (!stopTracker.WaitEvent(stoppedBeforeStartReturned ? TimeSpan.Zero : timeout) && !stoppedBeforeStartReturned)
             {
                 throw new TimeoutException(InstallationMessages.RemoteProcessTimeout);
             }
@@ -70,7 +88,16 @@ namespace UAVRServer.AgentInstallation
             StopEventProperties properties = new StopEventProperties(eventData.Properties);
             // Read once from the volatile field, since events can arrive on another thread while
             // Start is still assigning it.
-            uint? currentProcessId = processId;
+            uint? currentProcessId;
+            lock (syncRoot)
+            {
+                if (!processStarted)
+                {
+                    earlyStopEvents.Add(properties);
+                    return false;
+                }
+                currentProcessId = processId;
+            }
             InstallationRemoteProcessLogger.Debug("Process stop event received for {0}", new object[] { properties.ProcessName });
 
             if (properties.ProcessId == currentProcessId)
