@@ -57,7 +57,8 @@ namespace UavrServer.ManagedObjectManagement.ComputerManagement
         public ComputerDefinition[] GetCurrentComputerList()
         {
             var computerList = new List<ComputerDefinition>();
-            // This reads the keys without taking the lock.
+            // This reads the keys under the lock.
+            lock (myComputersLockObject)
             foreach (ComputerDefinition item in myComputers.Keys)
             {
                 computerList.Add(
