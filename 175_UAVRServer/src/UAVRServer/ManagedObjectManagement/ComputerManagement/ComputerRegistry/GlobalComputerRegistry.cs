@@ -22,6 +22,9 @@ namespace UavrServer.ManagedObjectManagement.ComputerManagement.ComputerRegistry
     {
         readonly IPersistenceProvider<SharedComputerRegistryRecord> provider;
         readonly object lockObj = new object();
+        readonly object saveLock = new object();
+        long saveVersion;
+        long savedVersion;
 
         /// <summary>
         /// Replaced as a whole by Load rather than edited in place, so readers under the lock
@@ -245,9 +248,11 @@ namespace UavrServer.ManagedObjectManagement.ComputerManagement.ComputerRegistry
         public void Save()
         {
             List<SharedComputerRegistryRecord> recordsForSave;
+            long version;
 
             lock (lockObj)
             {
+                version = ++saveVersion;
                 recordsForSave = computers.Values.Select(x => new SharedComputerRegistryRecord(x.ComputerUniqId,
                     x.Owners, x.InstallInfo.Settings, x.State)
                 {
@@ -255,7 +260,15 @@ namespace UavrServer.ManagedObjectManagement.ComputerManagement.ComputerRegistry
                 }).ToList();
             }
 
-            provider.Save(recordsForSave);
+            lock (saveLock)
+            {
+                // A snapshot older than the one already written is dropped.
+                if (version < savedVersion)
+                    return;
+
+                provider.Save(recordsForSave);
+                savedVersion = version;
+            }
         }
 
         /// <summary>
