@@ -436,11 +436,11 @@ namespace UAVRServer.ManagedObjectManagement
         /// <returns>Dictionary in which key is Id of source and value is its adress</returns>
         public Dictionary<string, string> GetFailedItems()
         {
-            // The lock covers only the return, and callers receive the same dictionary instance
-            // that this class keeps updating.
+            // Callers receive a copy taken under the lock, not the dictionary that this class
+            // keeps updating.
             lock (m_fail_items_sync_root)
             {
-                return m_failedItems;
+                return new Dictionary<string, string>(m_failedItems);
             }
         }
 
