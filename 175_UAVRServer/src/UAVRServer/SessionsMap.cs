@@ -41,6 +41,8 @@ namespace UAVRServer
                 // The file is read again on every call, so changes made by another holder of the
                 // same lock are picked up.
                 IDictionary<Guid, ItemInfo> map = ReadSessionsMapState();
+                if (map == null)
+                    return;
 
                 // A duplicate guid keeps the stored values and leaves the file unchanged; only a
                 // warning is written.
@@ -66,6 +68,8 @@ namespace UAVRServer
             return ExecuteFuncUnderLock(() =>
             {
                 IDictionary<Guid, ItemInfo> map = ReadSessionsMapState();
+                if (map == null)
+                    return null;
 
                 if (map.ContainsKey(guid))
                 {
@@ -85,6 +89,8 @@ namespace UAVRServer
             ExecuteFuncUnderLock(delegate
             {
                 IDictionary<Guid, ItemInfo> map = ReadSessionsMapState();
+                if (map == null)
+                    return;
 
                 if (map.ContainsKey(guid))
                 {
@@ -108,8 +114,7 @@ namespace UAVRServer
                     return result;
 
                 // Lines that do not split into exactly three parts are skipped. An exception in
-                // parsing or adding ends the loop, and the entries read before it are still
-                // returned.
+                // parsing or adding ends the read, and no map is returned.
                 foreach (var line in File.ReadAllLines(_sessionMapFileName))
                 {
                     KeyValuePair<Guid, ItemInfo> activityInfo;
@@ -121,12 +126,12 @@ namespace UAVRServer
             }
             catch (Exception ex)
             {
-                // Read errors are swallowed, so a caller may see a partial or empty map and save
-                // it over the file.
+                // Read errors are logged and null is returned, so callers do not save over the file.
                 _logger.Warning(String.Format("Sessions map file read error {0}", ex));
 
                 _eventLogger.AppendRecord(EventsHelper.GetCommonWarningWithoutMoEvent(
                     String.Format(StringResources.UnableToReadSessionsMapFile, ex.Message)));
+                return null;
 
             }
             return result;
