@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Ellavan.Common.Services;
 using Ellavan.AuditCore;
 
@@ -23,17 +24,18 @@ namespace Ellavan.AuditCoreHelpers.ConfigServerHelpers
             // The map is built once, on first call, and shared by all callers.
             if (auditedSysTypeDictionary == null)
             {
-                auditedSysTypeDictionary = new Dictionary<Guid, List<string>>();
-                auditedSysTypeDictionary.Add(new Guid(PredefinedAuditedSystems.Jiras), new List<string> { ConfigServerNames.ProjectNodeType });
-                auditedSysTypeDictionary.Add(new Guid(PredefinedAuditedSystems.Confluence), new List<string> { ConfigServerNames.ProjectNodeType });
-                auditedSysTypeDictionary.Add(new Guid(PredefinedAuditedSystems.Okta), new List<string> { ConfigServerNames.DomainNodeType });
-                auditedSysTypeDictionary.Add(new Guid(PredefinedAuditedSystems.SQLServer), new List<string> { ConfigServerNames.DomainNodeType });
-                auditedSysTypeDictionary.Add(new Guid(PredefinedAuditedSystems.Slack), new List<string> { ConfigServerNames.DomainNodeType });
-                auditedSysTypeDictionary.Add(new Guid(PredefinedAuditedSystems.Cisco), new List<string> { ConfigServerNames.ProjectNodeType });
-                auditedSysTypeDictionary.Add(new Guid(PredefinedAuditedSystems.IIS), new List<string> { ConfigServerNames.ContainerNodeType, ConfigServerNames.ProjectNodeType, ConfigServerNames.ServerNodeType, ConfigServerNames.SiteNodeType, ConfigServerNames.WebAppNodeType, ConfigServerNames.WebSiteNodeType });
-                auditedSysTypeDictionary.Add(new Guid(PredefinedAuditedSystems.EPO), new List<string> { ConfigServerNames.ProjectNodeType });
+                var table = new Dictionary<Guid, List<string>>();
+                table.Add(new Guid(PredefinedAuditedSystems.Jiras), new List<string> { ConfigServerNames.ProjectNodeType });
+                table.Add(new Guid(PredefinedAuditedSystems.Confluence), new List<string> { ConfigServerNames.ProjectNodeType });
+                table.Add(new Guid(PredefinedAuditedSystems.Okta), new List<string> { ConfigServerNames.DomainNodeType });
+                table.Add(new Guid(PredefinedAuditedSystems.SQLServer), new List<string> { ConfigServerNames.DomainNodeType });
+                table.Add(new Guid(PredefinedAuditedSystems.Slack), new List<string> { ConfigServerNames.DomainNodeType });
+                table.Add(new Guid(PredefinedAuditedSystems.Cisco), new List<string> { ConfigServerNames.ProjectNodeType });
+                table.Add(new Guid(PredefinedAuditedSystems.IIS), new List<string> { ConfigServerNames.ContainerNodeType, ConfigServerNames.ProjectNodeType, ConfigServerNames.ServerNodeType, ConfigServerNames.SiteNodeType, ConfigServerNames.WebAppNodeType, ConfigServerNames.WebSiteNodeType });
+                table.Add(new Guid(PredefinedAuditedSystems.EPO), new List<string> { ConfigServerNames.ProjectNodeType });
                 foreach (var system in new[] { PredefinedAuditedSystems.ActiveDirectory, PredefinedAuditedSystems.GroupPolicy, PredefinedAuditedSystems.Exchange, PredefinedAuditedSystems.AzureAd, PredefinedAuditedSystems.ExchangeOnline, PredefinedAuditedSystems.Teams })
-                    auditedSysTypeDictionary.Add(new Guid(system), new List<string> { ConfigServerNames.ScopeItemNodeType });
+                    table.Add(new Guid(system), new List<string> { ConfigServerNames.ScopeItemNodeType });
+                Volatile.Write(ref auditedSysTypeDictionary, table);
             }
 
             if (auditedSysTypeDictionary.TryGetValue(auditedSystemId, out var sctrListForAuditedSys))
