@@ -127,7 +127,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
                     // A role counts as "all privileges" when every full 32-bit word is -1 and the
                     // last word has exactly its lastBitsCount low bits set.
                     isAll &= privileges[itemIndex] ==
-                             (itemIndex < privileges.Length - 1 ? -1 : (1 << lastBitsCount) - 1);
+                             (itemIndex < privileges.Length - 1 || lastBitsCount == 0 ? -1 : (1 << lastBitsCount) - 1);
                 }
 
                 if (isAll)
