@@ -82,7 +82,7 @@ namespace Ellavan.Common.SitLib.Upload.DataBase
             dbParameter.ParameterName = "SessionDateTime";
             dbParameter.DbType = DbType.DateTime;
             dbParameter.Direction = ParameterDirection.Input;
-            dbParameter.Value = Session.SessionDate.ToString();
+            dbParameter.Value = Session.SessionDate.ToUniversalTime();
             dbCommand.Parameters.Add(dbParameter);
 
             dbParameter = dbFactory.CreateParameter();
