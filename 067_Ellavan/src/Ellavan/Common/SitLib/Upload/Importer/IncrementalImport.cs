@@ -116,7 +116,7 @@ namespace Ellavan.Common.SitLib.Upload.Importer
 				trace.TraceInformation(string.Format(
 					"The import operation for '{0}' monitoring plan was canceled due to next error: '{1}'",
 					sessionConfiguration.MonitoringPlanName, exception));
-				bdm.FinishBulk();
+				bdm?.FinishBulk();
 				trace.TraceInformation("Finishing Bulk for '" + sessionConfiguration.MonitoringPlanName + "' monitor" +
 									   "ing plan.");
 				throw;
@@ -179,7 +179,7 @@ namespace Ellavan.Common.SitLib.Upload.Importer
 				trace.TraceInformation(string.Format(
 					"The import operation for '{0}' monitoring plan was canceled due to next error: '{1}'",
 					sessionConfiguration.MonitoringPlanName, exception));
-				bdm.FinishBulk();
+				bdm?.FinishBulk();
 				trace.TraceInformation("Finishing Bulk for '" + sessionConfiguration.MonitoringPlanName + "' monitor" +
 									   "ing plan.");
 				throw;
