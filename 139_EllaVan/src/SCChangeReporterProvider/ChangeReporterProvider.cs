@@ -35,8 +35,8 @@ namespace EllaVan.SCChangeReporterProvider
         public ChangeReporterProvider()
         {
             m_changeReporterProvider2 = new ChangeReporterProvider2(this);
-            // The descriptor list is static, so every new instance appends one more entry to the
-            // list all instances share.
+            // The descriptor list is static, so only the first instance fills the list all
+            // instances share.
             InitManagedObjectTypeDescriptors();
         }
 
@@ -633,6 +633,8 @@ namespace EllaVan.SCChangeReporterProvider
 
         private void InitManagedObjectTypeDescriptors()
         {
+            if (s_managedObjectTypeDescriptors.Count > 0)
+                return;
             s_managedObjectTypeDescriptors.Add(new IManagedObjectTypeDescriptor(m_managedObjectTypeGUID, m_managedObjectTypeName, m_managedObjectTypeIcon, m_managedObjectTypeProviderDescription, m_managedObjectTypeOrder));
         }
 
