@@ -57,6 +57,8 @@ namespace Ellavan.Spa.Common.Sit.Deprecated.StorageAudit
 
         private readonly bool readOnly;
 
+        private volatile bool stopped;
+
         public AuditedSystemStateInTimeManager(
             IConfigServer configServer,
             string systemId,
@@ -139,9 +141,9 @@ namespace Ellavan.Spa.Common.Sit.Deprecated.StorageAudit
             try
             {
                 this.traceLogger.TraceVerbose("Begin UpdateStatusJob");
-                // The timer is stopped while the sync runs and restarted in finally. A sync that
-                // takes longer than a minute therefore never overlaps with the next tick, and the
-                // timer restarts even if the sync throws.
+                // The timer is stopped while the sync runs and restarted in finally unless Stop
+                // was called meanwhile. A sync that takes longer than a minute therefore never
+                // overlaps with the next tick, and the timer restarts even if the sync throws.
                 this.statusTimer.Stop();
                 this.SynchronizeState();
                 this.traceLogger.TraceVerbose("Return empty on reserved");
@@ -154,7 +156,10 @@ namespace Ellavan.Spa.Common.Sit.Deprecated.StorageAudit
             }
             finally
             {
-                this.statusTimer.Start();
+                if (!this.stopped)
+                {
+                    this.statusTimer.Start();
+                }
             }
         }
 
@@ -225,6 +230,7 @@ namespace Ellavan.Spa.Common.Sit.Deprecated.StorageAudit
             {
                 // The timer starts before the initial run, so periodic sync continues even if the
                 // startup work below throws.
+                this.stopped = false;
                 this.StartTimer();
                 this.traceLogger.TraceVerbose("Starting " + this.systemId + " Audited System StateInTime Manager.");
                 using (var singleInstance = SitConfigurationSync.CreateSitSyncHandle(new Guid(this.systemId)))
@@ -286,6 +292,7 @@ namespace Ellavan.Spa.Common.Sit.Deprecated.StorageAudit
         {
             try
             {
+                this.stopped = true;
                 this.StopTimer();
                 // This cancels a command currently in ExecuteCommand, if one has ever created a
                 // token source. A token source from an earlier finished command may also be
