@@ -20,7 +20,7 @@ internal sealed class AsyncDocumentClassifier : IDocumentClassifier<VelleNoSqlDo
 
     public IAsyncResult BeginClassify(IEnumerable<VelleNoSqlDocumentQuery> documents, AsyncCallback asyncCallback, object data)
     {
-        var serviceResult = _classifierService.BeginClassify(_access, CreateList(documents), asyncCallback, data);
+        var serviceResult = _classifierService.BeginClassify(_access, CreateList(documents), asyncCallback == null ? null : (AsyncCallback)(inner => asyncCallback(new ClassifyAsyncResult(inner, documents))), data);
         // The caller's sequence is stored as given, not copied, so EndClassify sees whatever it
         // yields when enumerated again.
         return new ClassifyAsyncResult(serviceResult,  documents);
