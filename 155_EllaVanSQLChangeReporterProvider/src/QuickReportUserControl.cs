@@ -464,11 +464,10 @@ namespace EllaVan.SQLChangeReporterProvider
 				ssFrom = _GetSessionFrom();
 				ssTo = _GetSessionTo();
 
-				// && binds tighter than ||, so a From snapshot later than the To snapshot is
-				// rejected only when the picked start is before the picked end. A missing session
-				// or identical snapshots are always rejected, and any exception from aligning or
-				// lookup ends in the same message.
-				if (ssFrom == null || ssTo == null || ssFrom.DateTimeGenerated == ssTo.DateTimeGenerated || ssFrom.DateTimeGenerated > ssTo.DateTimeGenerated && StartDate.Value < EndDate.Value)
+				// A missing session, identical snapshots or a From snapshot later than the To
+				// snapshot are rejected, and any exception from aligning or lookup ends in the same
+				// message.
+				if (ssFrom == null || ssTo == null || ssFrom.DateTimeGenerated == ssTo.DateTimeGenerated || ssFrom.DateTimeGenerated > ssTo.DateTimeGenerated)
 				{
 					throw new ArgumentException();
 				}
