@@ -50,8 +50,8 @@ public class ApplicationFilterConfigurationNode : IACNodeCompatible
         set
         {
             _includeFilterListNode.Dispose();
-            _includeFilterListNode = value;
             UpdateNodeSection("Include", value);
+            _includeFilterListNode = new ApplicationFilterListNode(_node.GetChildByName("Include"));
         }
     }
     public ApplicationFilterListNode Exclude
@@ -63,8 +63,8 @@ public class ApplicationFilterConfigurationNode : IACNodeCompatible
         set
         {
             _excludeFilterListNode.Dispose();
-            _excludeFilterListNode = value;
             UpdateNodeSection("Exclude", value);
+            _excludeFilterListNode = new ApplicationFilterListNode(_node.GetChildByName("Exclude"));
         }
     }
 

@@ -76,13 +76,13 @@ namespace Ellavan.UAVR.ConfigurationModel
 		public VideoConfigurationNode VideoConfiguration
 		{
 			get { return _videoSettings; }
-			// Disposes the old wrapper, keeps the new object and writes a deep copy of its node
-			// into the tree, so later edits to the object must be set again to reach the tree.
+			// Disposes the old wrapper, writes a deep copy of the new object's node into the tree
+			// and wraps that copy, so later edits through the getter reach the tree.
 			set 
 			{
 				_videoSettings.Dispose();
-				_videoSettings = value;
 				SetNode(AttributeNames.VideoConfiguration, value);
+				_videoSettings = new VideoConfigurationNode(_node.GetChildByName(AttributeNames.VideoConfiguration));
 			}
 		}
 
@@ -92,8 +92,8 @@ namespace Ellavan.UAVR.ConfigurationModel
 			set 
 			{
 				_sessionSettings.Dispose();
-				_sessionSettings = value;
 				SetNode(AttributeNames.SessionConfiguration, value);
+				_sessionSettings = new SessionConfigurationNode(_node.GetChildByName(AttributeNames.SessionConfiguration));
 			}
 		}
 
@@ -103,8 +103,8 @@ namespace Ellavan.UAVR.ConfigurationModel
 			set 
 			{
 				_userFilterSettings.Dispose();
-				_userFilterSettings = value;
 				SetNode(AttributeNames.UserFilterConfiguration, value);
+				_userFilterSettings = new UserFilterConfigurationNode(_node.GetChildByName(AttributeNames.UserFilterConfiguration));
 			}
 		}
 
@@ -114,8 +114,8 @@ namespace Ellavan.UAVR.ConfigurationModel
 			set 
 			{
 				_appFilterSettings.Dispose();
-				_appFilterSettings = value;
 				SetNode(AttributeNames.ApplicationFilterConfiguration, value);
+				_appFilterSettings = new ApplicationFilterConfigurationNode(_node.GetChildByName(AttributeNames.ApplicationFilterConfiguration));
 			}
 		}
 

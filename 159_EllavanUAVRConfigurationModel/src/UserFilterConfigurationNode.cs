@@ -54,13 +54,13 @@ namespace Ellavan.UAVR.ConfigurationModel
 		public UserFilterEntries IncludeFilter
 		{
 			get { return _includeFilter; }
-			// Disposes the old wrapper, then stores the given object and also copies its node into
-			// the tree under the IncludeFilter name.
+			// Disposes the old wrapper, copies the given object's node into the tree under the
+			// IncludeFilter name, and then wraps that stored copy.
 			set
 			{
 				_includeFilter.Dispose();
-				_includeFilter = value;
 				SetNode(AttributeNames.IncludeFilter, value);
+				_includeFilter = new UserFilterEntries(_node.GetChildByName(AttributeNames.IncludeFilter));
 			}
 		}
 
@@ -70,8 +70,8 @@ namespace Ellavan.UAVR.ConfigurationModel
 			set
 			{
 				_excludeFilter.Dispose();
-				_excludeFilter = value;
 				SetNode(AttributeNames.ExcludeFilter, value);
+				_excludeFilter = new UserFilterEntries(_node.GetChildByName(AttributeNames.ExcludeFilter));
 			}
 		}
 
