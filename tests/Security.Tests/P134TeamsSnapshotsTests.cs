@@ -135,5 +135,28 @@ namespace Security.Tests
             }
             return new Session(DateTime.Now, sessionFolder);
         }
+
+        [Fact]
+        public void Sessions_EmptyWhileNothingWasCollected()
+        {
+            // A new plan: no Working folder yet, so the upload is postponed, not failed.
+            var session = new SitSessionsStorage(folder).GetLatestSession(new[] { "item-1" });
+
+            Assert.Equal(SessionState.Empty, session.State);
+            Assert.Equal(SessionState.Empty, session.SessionsPerItem.Single().State);
+        }
+
+        [Fact]
+        public void SpoSnapshot_ShortTeamRowIsReportedAsInvalidData()
+        {
+            // Five columns, the least the reader asks for, but no team key in the sixth.
+            var session = Archive("s3",
+                ("common/team", "9;https://t.example/sites/sales;Sales;" + Guid.NewGuid() + ";true"),
+                ("common/principal", ""),
+                ("common/teamOwner", ""));
+
+            var error = Assert.Throws<TeamsCollectorException>(() => new SPOSnapshotStorage(session).Load());
+            Assert.Contains("common/team", error.Message);
+        }
     }
 }

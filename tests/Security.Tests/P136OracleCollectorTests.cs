@@ -98,5 +98,20 @@ namespace Security.Tests
             Assert.Equal("CORP\\jdoe", get("ChangeOwner"));
             Assert.Equal("DROP TABLE EMP", ((IDictionary<string, string>)get("PropertiesAsDetails"))["SQL Text"]);
         }
+
+        [Fact]
+        public void SensitiveObjectWithNoActionsAfterAnotherCategory_AddsNoDanglingOr()
+        {
+            var visitor = New("Ellavan.Cancellation.Oracle.Visitors.QueryRestrictionsVisitor");
+            var tables = New("Ellavan.Cancellation.Oracle.Knowledge.TablesAuditObject", "ORCL", string.Empty, false);
+            var noActions = New("Ellavan.Cancellation.Oracle.Builders.SensitiveDataObject", "SCOTT", "EMP", false, false, false, false);
+            var sensitive = New("Ellavan.Cancellation.Oracle.Knowledge.SensitiveAuditObject", "ORCL", string.Empty, false, noActions,
+                Enum.ToObject(Collector.GetType("Ellavan.Cancellation.Oracle.Enums.AuditTypes", true), 1));
+            foreach (var auditObject in new[] { tables, sensitive })
+                auditObject.GetType().GetMethod("AcceptVisitor", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(auditObject, new[] { visitor });
+
+            var restrictions = (string)visitor.GetType().GetMethod("GetResultRestrictions", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(visitor, null);
+            Assert.Equal("(ACTION# IN (1, 15, 12, 85, 200))", restrictions);
+        }
     }
 }

@@ -75,5 +75,14 @@ namespace Security.Tests
             ((sessioninterfaces.ISessionControl)page).Initialize(null, new ADCRLib.one_session { Name = "Run 2", ProviderInnerObject = "10:00", ErrorText = "<b>Access is denied.</b>" }, null);
             Assert.Equal("Access is denied.", page.Controls["RebToolTip"].Text);
         }
+
+        [Fact]
+        public void SecondProviderInstanceAddsNoObjectTypeTwice()
+        {
+            var first = new EllaVan.PENProvider.ChangeReporterProvider();
+            int count = first.ManagedObjectTypeDescriptors.Count;
+            new EllaVan.PENProvider.ChangeReporterProvider();
+            Assert.Equal(count, first.ManagedObjectTypeDescriptors.Count);
+        }
     }
 }

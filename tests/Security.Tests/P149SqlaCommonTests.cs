@@ -5,6 +5,7 @@ using System.ServiceModel;
 using Ellavan.SQLA.Common.ErrorReporting;
 using Ellavan.SQLA.Common.ErrorReporting.Common;
 using Ellavan.SQLA.Common.ScopeProvider;
+using Ellavan.SQLA.Common.Services;
 using Ellavan.SQLA.Common.Services.Common;
 using Ellavan.SQLA.Common.Services.Interfaces;
 using Ellavan.SQLA.Common.StateProvider;
@@ -105,6 +106,22 @@ namespace Security.Tests
             {
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
                 foreach (var f in Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(dir) + "*")) File.Delete(f);
+            }
+        }
+
+        [Fact]
+        public void DataClassificationClient_FailsAtOnceWhenTheHostServiceStatusCannotBeRead()
+        {
+            // The host service is not installed here, so reading its status throws in the wait thread.
+            using (var cancellation = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(30)))
+            {
+                var writer = EventWriter.GetEventWriter(new HealthProvider(new Listener(), null), "mo-1", "Plan A", new Scope(), "task-1");
+                var provider = new HostServiceProvider(true, writer, new Ellavan.SQLA.Common.CancellationToken(cancellation.Token));
+
+                provider.CheckHostService();
+
+                Assert.Throws<InvalidOperationException>(() => provider.GetDataClassificationClient());
+                Assert.False(cancellation.IsCancellationRequested);
             }
         }
     }

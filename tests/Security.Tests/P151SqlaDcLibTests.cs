@@ -93,5 +93,39 @@ namespace Security.Tests
 
             Assert.Equal(new[] { "3:2", "7:1" }, stats.Select(s => s.TaxonomyId + ":" + s.Count).OrderBy(s => s));
         }
+
+        /// <summary>A classifier that completes at once and calls back with its own result, as an asynchronous one does when it is done.</summary>
+        private sealed class CallingBackClassifier : IDocumentClassifier<VelleNoSqlDocumentQuery>
+        {
+            public IAsyncResult BeginClassify(IEnumerable<VelleNoSqlDocumentQuery> docList, AsyncCallback cb, object state)
+            {
+                foreach (var doc in docList)
+                    doc.Classify(doc.Table == "Cards" ? new[] { new Taxonomy("Card numbers", 3) } : new Taxonomy[0]);
+                var result = Task.FromResult(state);
+                cb?.Invoke(result);
+                return result;
+            }
+            public void EndClassify(IAsyncResult iar) { }
+            public void Abort(IAsyncResult iar) { }
+        }
+
+        private sealed class CallingBackService : MsSqlDocumentClassifierService
+        {
+            protected override IDocumentClassifier<VelleNoSqlDocumentQuery> GetClassifier(object classifierRef) => new CallingBackClassifier();
+        }
+
+        [Fact]
+        public void ClientAndService_EndTheClassificationFromTheCompletionCallback()
+        {
+            var client = DcFactory.CreateClassifier("mo-1", new CallingBackService());
+            var queries = new[] { new Query("Orders"), new Query("Cards") };
+            Exception error = null;
+
+            client.BeginClassify(queries, iar => { try { client.EndClassify(iar); } catch (Exception e) { error = e; } }, null);
+
+            Assert.Null(error);
+            Assert.Empty(queries[0].Result);
+            Assert.Equal("Card numbers", Assert.Single(queries[1].Result).Name);
+        }
     }
 }

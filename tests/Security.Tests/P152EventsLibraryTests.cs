@@ -177,5 +177,18 @@ namespace Security.Tests
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
             }
         }
+
+        // The per-database read-access trace is the trace of its own database: its filter keeps
+        // that database's events, next to the shared read-access conditions.
+        [Fact]
+        public void ReadAccessDbProcessor_TracesOnlyItsOwnDatabase()
+        {
+            var processor = new ReadAccessDbEventProcessor(7, new Dictionary<OmitType, List<string>>());
+            processor.Configure(Guid.NewGuid(), null, new SimpleEventBuffer(), Srv, "plan", new Item(), 0);
+
+            Assert.Equal("Read Access DBID:7", processor.InitInfo.TraceName);
+            Assert.Contains("DatabaseID = 7", processor.InitInfo.InitTraceFilters);
+            Assert.DoesNotContain("DatabaseID <> 7", processor.InitInfo.InitTraceFilters);
+        }
     }
 }

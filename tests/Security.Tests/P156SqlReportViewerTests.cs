@@ -208,5 +208,59 @@ namespace Security.Tests
                     yield return inner;
             }
         }
+
+        // A name of letters, digits, spaces and . _ / - is taken (Next enabled); any other character refuses it.
+        [Fact]
+        public void SubscriptionWizardTakesAValidNameAndRefusesOneWithOtherCharacters()
+        {
+            var reference = ExchangeReference();
+            string folder = ReportFolder(reference);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            WriteReport(folder, "Summary", "<Textbox Name=\"T\"/>");
+            try
+            {
+                var wizard = new SubscriptionWizard(((ChangeReporterConfigurator)reference.ChangeReporterConfigurator).Configuration, reference);
+                using (var sheet = wizard.CreateSheet())
+                {
+                    // The name box is the one limited to 60 characters; Next is the sheet's button.
+                    TextBox name = Find<TextBox>(sheet.Pages[0]).Single(t => t.MaxLength == 60);
+                    Button next = Find<Button>(sheet).Single(b => b.Text == "Next >");
+                    name.Text = "Daily changes";
+                    Assert.True(next.Enabled);
+                    name.Text = "Daily changes #1";
+                    Assert.False(next.Enabled);
+                }
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(folder), true);
+            }
+        }
+
+        // A provider whose report folder holds no report still gets the wizard; its first page is not left.
+        [Fact]
+        public void SubscriptionWizardOpensForAProviderWithNoReports()
+        {
+            var reference = ExchangeReference();
+            string folder = ReportFolder(reference);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var wizard = new SubscriptionWizard(((ChangeReporterConfigurator)reference.ChangeReporterConfigurator).Configuration, reference);
+                using (var sheet = wizard.CreateSheet())
+                {
+                    Assert.Empty(Find<ComboBox>(sheet.Pages[0]).Single().Items);
+                    // With no report chosen the page is not left (the next page reads the report).
+                    Assert.False(sheet.Pages[0].OnNext());
+                }
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(folder), true);
+            }
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Ellavan.AuditCore;
 using Ellavan.UAVR.ConfigurationModel;
 using Xunit;
@@ -28,6 +29,17 @@ namespace Security.Tests
             Assert.Equal(5000u, session.IdleTimeout);
             Assert.Equal(3600000u, session.MaxSessionLength);
             Assert.True(session.PrivacyMessageEnabled);
+        }
+
+        [Fact]
+        public void AppListAssignedToAFilterListIsEditedInTheTreeThroughItsGetter()
+        {
+            var list = new ApplicationFilterListNode(ACNodeFactory.CreateNode("Include"));
+            list.AppList = new ApplicationFiltersNode(ACNodeFactory.CreateNode("any"));
+            list.AppList.Add(new ApplicationFilterItemNode(ACNodeFactory.CreateNode("app1")) { Application = "notepad.exe" });
+
+            var stored = new ApplicationFilterListNode(list.GetNode());
+            Assert.Equal(new[] { "notepad.exe" }, stored.AppList.Select(a => a.Application).ToArray());
         }
     }
 }

@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using Ellavan.AuditCore;
 using Ellavan.Common.SitLib.Management.Configuration;
 using Ellavan.Common.SitLib.Management.Diagnostics;
+using Ellavan.Common.SitLib.Sync.Utils;
 using Xunit;
 
 namespace Security.Tests
@@ -58,6 +60,28 @@ namespace Security.Tests
                 Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
             }
             Assert.Equal("Update", commandName);
+        }
+
+        [Fact]
+        public void DeletingAnLtaSnapshotGivenWithATrailingSeparatorKeepsTheRestOfTheStore()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "lta-" + Guid.NewGuid().ToString("N"));
+            var store = Path.Combine(root, "store");
+            Directory.CreateDirectory(Path.Combine(store, "snap1"));
+            File.WriteAllText(Path.Combine(store, "snap1", "a.txt"), "a");
+            Directory.CreateDirectory(Path.Combine(store, "snap2"));
+            try
+            {
+                LtaHelper.DeleteSnapshot(new Ellavan.AuditCoreHelpers.ConfigurationDataModel.AuditArchiveSettings(), store,
+                    Path.Combine(root, "snap1") + Path.DirectorySeparatorChar);
+
+                Assert.False(Directory.Exists(Path.Combine(store, "snap1")));
+                Assert.True(Directory.Exists(Path.Combine(store, "snap2")));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
         }
     }
 }

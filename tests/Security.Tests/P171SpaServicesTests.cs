@@ -365,5 +365,18 @@ namespace Security.Tests
                     changed.Add(reader.GetNextRecord().SiteId);
             Assert.Equal(new[] { removed, added }.OrderBy(_ => _), changed.OrderBy(_ => _));
         }
+
+        // A site's audit-log retention at SharePoint that is at least the configured one keeps automatic
+        // audit; only a shorter one is a mismatch ("from service must be more than ... from new configuration").
+        [Fact]
+        public void AutoAudit_ServiceRetentionNotShorterThanConfigured_IsAccepted()
+        {
+            var check = typeof(ConfigurationSynchronizer).GetMethod("IsAutoAuditEnabled", BindingFlags.NonPublic | BindingFlags.Static);
+            Func<int, int, bool> enabled = (configured, service) => (bool)check.Invoke(null, new object[]
+                { new SiteAuditItem { AuditLogTrimmingRetention = configured }, new SiteCollectionConfiguration { AuditLogTrimmingRetention = service } });
+            Assert.True(enabled(30, 60));
+            Assert.True(enabled(30, 30));
+            Assert.False(enabled(60, 30));
+        }
     }
 }

@@ -8,6 +8,7 @@ using System.ServiceModel;
 using Ellavan.AuditCore;
 using Ellavan.Common.DataPathResolver;
 using Ellavan.UAVR.Agent.Interfaces;
+using Ellavan.UAVR.AuditArchive;
 using Ellavan.UAVR.Common.EventLog;
 using Ellavan.UAVR.Common.Helpers;
 using Ellavan.UAVR.Configuration;
@@ -167,6 +168,27 @@ namespace Security.Tests
             Assert.Equal(new[] { kept }, change.SameItems);
             Assert.Equal(new[] { "id-4" }, change.NewItems.Select(x => x.ComputerIdentity.UniqId));
             Assert.Equal(new[] { gone }, change.OldItems);
+        }
+
+        // A sessions file with a line that cannot be read is left as it is: adding a session after it does
+        // not write back only the sessions read before that line.
+        [Fact]
+        public void SessionsMap_AnUnreadableLine_DoesNotEraseTheSessionsAfterIt()
+        {
+            Directory.CreateDirectory(DataFolder);
+            string file = Path.Combine(DataFolder, "sessions.map");
+            var map = (ISessionsMap)Activator.CreateInstance(typeof(ISessionsMap).Assembly.GetType("UAVRServer.SessionsMap", true),
+                file, new MonitorResourceLock(), new EmptyLogger(), new EmptyLogWriter());
+            Guid first = Guid.NewGuid(), last = Guid.NewGuid();
+            map.AddSession(first, new ItemInfo { ItemValue = "pc1", ItemType = "IPDiscovery" });
+            map.AddSession(last, new ItemInfo { ItemValue = "pc2", ItemType = "IPDiscovery" });
+            var lines = File.ReadAllLines(file).ToList();
+            lines.Insert(1, lines[1].Replace(last.ToString(), "not-a-guid"));
+            File.WriteAllLines(file, lines);
+
+            map.AddSession(Guid.NewGuid(), new ItemInfo { ItemValue = "pc3", ItemType = "IPDiscovery" });
+
+            Assert.Contains(last.ToString(), File.ReadAllText(file));
         }
     }
 }
