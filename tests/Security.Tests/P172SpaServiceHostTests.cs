@@ -64,7 +64,8 @@ namespace Security.Tests
             var hostConfigurationManager = Ellavan.Spa.Core.Configurations.HostConfigurationManagerFactory.Create(hostFile, new Ellavan.Common.Sit.LockPolicy.NoLockPolicy());
             hostConfigurationManager.Create();
             var cancellation = new Ellavan.Common.Sit.Cancellation.CancellationTokenSource();
-            Func<string, bool> logged = text => Capture.LoggerEvents.Any(e => Convert.ToString(e.MessageObject).Contains(text));
+            // The adapter adds events under a lock on its list; the check reads them under the same lock.
+            Func<string, bool> logged = text => { lock (Capture.LoggerEvents) return Capture.LoggerEvents.Any(e => Convert.ToString(e.MessageObject).Contains(text)); };
             try
             {
                 using (var proxy = new Ellavan.Spa.Services.SpaServiceHost.ServiceHostProxy(hostConfigurationManager,
