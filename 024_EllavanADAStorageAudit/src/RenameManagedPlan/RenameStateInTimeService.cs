@@ -21,6 +21,8 @@ namespace Ellavan.ADA.StorageAudit.RenameManagedPlan
 	{
         private readonly Timer mTimer;
 
+        private volatile bool mDisposed;
+
 	    private readonly RenameManagedPlanSubscription mRenameMpSubscription = new RenameManagedPlanSubscription();
 	    private readonly RenameStateInTimeManager mRenameStateInTimeManager = new RenameStateInTimeManager();
 
@@ -33,7 +35,7 @@ namespace Ellavan.ADA.StorageAudit.RenameManagedPlan
 
         /// <summary>
         /// The timer is stopped while the check runs so that runs never overlap; finally restarts
-        /// it even after an error.
+        /// it even after an error, unless the service was disposed meanwhile.
         /// </summary>
         private void OnTimerEvent(object sender, ElapsedEventArgs e)
         {
@@ -52,7 +54,8 @@ namespace Ellavan.ADA.StorageAudit.RenameManagedPlan
             }
             finally
             {
-                mTimer.Start();
+                if (!mDisposed)
+                    mTimer.Start();
             }
         }
 
@@ -112,8 +115,9 @@ namespace Ellavan.ADA.StorageAudit.RenameManagedPlan
                     mRenameMpSubscription.Unsubscribe();
                 }
 
-                // The timer is stopped last, so a tick already in progress can still finish and
-                // restart it.
+                // The timer is stopped last; a tick already in progress can still finish but does
+                // not restart it.
+                mDisposed = true;
                 StopTimer();
             }
             catch (Exception ex)
