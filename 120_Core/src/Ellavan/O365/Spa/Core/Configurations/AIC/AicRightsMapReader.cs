@@ -10,6 +10,8 @@ namespace Ellavan.O365.Spa.Core.Configurations.AIC
     {
         private static readonly ILog _logger = LogManager.GetCurrentClassLogger();
         private static readonly string _rootElementName = "Mapping";
+        private static readonly XmlSerializer _xmlSerializer =
+            new XmlSerializer(typeof(RightsMapping[]), new XmlRootAttribute { ElementName = _rootElementName });
 
         /// <summary>
         /// Builds a set of permission names for each source and merges entries that repeat a
@@ -20,12 +22,9 @@ namespace Ellavan.O365.Spa.Core.Configurations.AIC
             var result = new Dictionary<AicRightsMappingSource, HashSet<string>>();
             using (FileStream fs = File.OpenRead(fileName))
             {
-                var xmlSerializer =
-                    new XmlSerializer(typeof(RightsMapping[]), new XmlRootAttribute { ElementName = _rootElementName });
-
                 // The document root is expected to be a "Mapping" element that holds the
                 // RightsMapping items.
-                RightsMapping[] mapping = (RightsMapping[])xmlSerializer.Deserialize(fs);
+                RightsMapping[] mapping = (RightsMapping[])_xmlSerializer.Deserialize(fs);
 
                 for (int i = 0; i < mapping.Length; i++)
                 {
