@@ -73,8 +73,8 @@ namespace EllaVan.ADChangeReporterProvider
         //Описание провайдера относительно объекта управления
         private string m_ManagedObjProviderDescription = Resource.ManObjProvDescription;
         /// <summary>
-        /// Static, so every instance shares this list, and each construction appends one more
-        /// descriptor through Initialize. The getter at ManagedObjectTypeDescriptors hands out this
+        /// Static, so every instance shares this list; only the first construction fills it
+        /// through Initialize. The getter at ManagedObjectTypeDescriptors hands out this
         /// same list, not a copy.
         /// </summary>
         private static List<IManagedObjectTypeDescriptor> m_ManagedObjectTypeDescriptors = new List<IManagedObjectTypeDescriptor>();
@@ -101,6 +101,8 @@ namespace EllaVan.ADChangeReporterProvider
 
         private void Initialize()
         {
+            if (m_ManagedObjectTypeDescriptors.Count > 0)
+                return;
             m_ManagedObjectTypeDescriptors.Add(new IManagedObjectTypeDescriptor(m_ManagedObjectTypeGUID, m_ManagedObjectTypeName, m_ManagedObjectTypeIcon, m_ManagedObjProviderDescription, m_ProviderSortOrder));
         }
 
