@@ -660,8 +660,9 @@ namespace EllaVan.ELMChangeReporterProvider
         
         private void InitDescriptorsList()
         {
-            // The list is static, so every instance constructed adds one more descriptor to the
-            // shared list.
+            // The list is static, so only the first instance constructed fills the shared list.
+            if (_descriptors.Count > 0)
+                return;
             _descriptors.Add(new IManagedObjectTypeDescriptor(_providerTypeGUID,
                                                               _entityTypeName,
                                                               _providerTypeIcon,
