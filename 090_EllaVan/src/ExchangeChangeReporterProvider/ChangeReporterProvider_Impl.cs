@@ -21,8 +21,7 @@ namespace EllaVan.ExchangeChangeReporterProvider
         private IChangeReporterSessionReportRunner ReporterSessionReportRunner;
 
         /// <summary>
-        /// Static, so every instance shares this list, and each construction appends one more
-        /// descriptor to it.
+        /// Static, so every instance shares this list; only the first construction fills it.
         /// </summary>
         private static List<IManagedObjectTypeDescriptor> _managedObjectTypeGuids = new List<IManagedObjectTypeDescriptor>();
 
@@ -114,6 +113,8 @@ namespace EllaVan.ExchangeChangeReporterProvider
 
         private void RegisterManagedObjectTypeGuids()
         {
+            if (_managedObjectTypeGuids.Count > 0)
+                return;
             _managedObjectTypeGuids.Add(new IManagedObjectTypeDescriptor(managedObjectTypeGUID, managedObjectTypeName, managedObjectTypeIcon, managedObjectTypeProviderDescription, managedObjectTypeOrder));
         }
 
