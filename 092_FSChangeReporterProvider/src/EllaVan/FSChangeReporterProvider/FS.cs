@@ -41,8 +41,7 @@ namespace EllaVan.FSChangeReporterProvider
 
 
         /// <summary>
-        /// This list is static, so every instance shares it. Each constructor call appends one more
-        /// descriptor to it.
+        /// This list is static, so every instance shares it. Only the first constructor call fills it.
         /// </summary>
         private static List<IManagedObjectTypeDescriptor> _managedObjectTypeDescriptors = new List<IManagedObjectTypeDescriptor>();
 
@@ -291,6 +290,8 @@ namespace EllaVan.FSChangeReporterProvider
         private void SetyManagedObjectTypeDescriptors()
         {
             List<IManagedObjectTypeDescriptor> managedObjectTypeDescriptors = _managedObjectTypeDescriptors;
+            if (managedObjectTypeDescriptors.Count > 0)
+                return;
             managedObjectTypeDescriptors.Add(new IManagedObjectTypeDescriptor(__managedObjectTypeGUID, __managedObjectTypeName, __managedObjectTypeIcon, __managedObjectTypeProviderDescription, __managedObjectTypePriority));
         }
         #endregion
