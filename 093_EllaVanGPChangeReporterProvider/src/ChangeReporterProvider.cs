@@ -20,12 +20,14 @@ namespace EllaVan.GPChangeReporterProvider
         #region [ Constructor ]
 
         /// <summary>
-        /// Each new instance appends one more descriptor to the static list below, so every
-        /// instance reads the same growing list.
+        /// Only the first instance fills the static list below, so every instance reads the same
+        /// one-entry list.
         /// </summary>
         public ChangeReporterProvider()
         {
             #region [ Manages object types ]
+            if (ManagedObjectTypeDescriptors.Count > 0)
+                return;
             ManagedObjectTypeDescriptors.Add(
                 new IManagedObjectTypeDescriptor(
                     ManagedObjectTypeGUID,
