@@ -36,8 +36,7 @@ IChangeReporterProvider, IChangeReporterProviderInterfaces, IChangeReporterProvi
         private string description = Strings.Description();
         private Icon icon = Resources.GetIcon();
         /// <summary>
-        /// Static, so every instance shares one list, and each constructor call appends another
-        /// descriptor to it.
+        /// Static, so every instance shares one list, and only the first constructor call fills it.
         /// </summary>
         private static List<IManagedObjectTypeDescriptor> managedObjectTypeDescriptors = new List<IManagedObjectTypeDescriptor>();
         private static string providerRegKeyPath = ProviderStrings.ProviderRegKeyPath();
@@ -372,6 +371,8 @@ IChangeReporterProvider, IChangeReporterProviderInterfaces, IChangeReporterProvi
         /// </summary>
         private void InitManagedObjectTypeDescriptors()
         {
+            if (ManagedObjectTypeDescriptors.Count > 0)
+                return;
             // The descriptor carries taskPeriodDefault (60) as the default task period.
             ManagedObjectTypeDescriptors.Add(new IManagedObjectTypeDescriptor(managedObjectTypeGUID, ManagedObjectTypeName, ManagedObjectTypeIcon, ManagedObjectTypeProviderDescription, taskPeriodDefault));
         }
