@@ -30,8 +30,7 @@ namespace EllaVan.VMI3ChangeReporterProvider
         private System.Drawing.Icon _ProviderIcon = ProviderResource.VMIIcon;
        
         /// <summary>
-        /// This list is static and shared by all instances; each constructor call adds one more
-        /// descriptor to it.
+        /// This list is static and shared by all instances; only the first constructor call fills it.
         /// </summary>
         private static List<IManagedObjectTypeDescriptor> _ManagedObjectTypeDescriptors = new List<IManagedObjectTypeDescriptor>();
         private int _ManagedObjectOrder = 90;
@@ -359,6 +358,8 @@ namespace EllaVan.VMI3ChangeReporterProvider
 
         private void InitializeManagedObjectTypeDescriptors()
         {
+            if (_ManagedObjectTypeDescriptors.Count > 0)
+                return;
             _ManagedObjectTypeDescriptors.Add(new IManagedObjectTypeDescriptor(_ManagedObjectTypeGUID,
                 _ManagedObjectTypeName, _ManagedObjectIcon, _ManagedObjectTypeProviderDescription, _ManagedObjectOrder));
         }
