@@ -413,9 +413,9 @@ namespace EllaVan.FSChangeReporterProvider
                         CorrectIntervalFromTimeOnControl(); CorrectIntervalSecondFromTimeOnControl();
                         // The request is rejected when either side is missing, when both sides
                         // resolve to the same snapshot, or when the old snapshot is later than the
-                        // new one although the first moment is earlier.
+                        // new one.
                         if (oldSession == null || newSession == null || oldSession.DateTimeGenerated == newSession.DateTimeGenerated
-                            || (oldSession.DateTimeGenerated > newSession.DateTimeGenerated && cbIntervalTo.Value < dateTimePickerFlatTo.Value))
+                            || oldSession.DateTimeGenerated > newSession.DateTimeGenerated)
                         {
                             throw new ArgumentException();
                         }
