@@ -71,11 +71,13 @@ namespace Ellavan.Common.Sit.Configuration.NodesReader
             var containers = managedObjects.GetChildrenDict().Select(item => item.Value).ToCancellableEnumerable(this.cancellationToken);
             foreach (var container in containers)
             {
-                if (container
-                    .CheckChildByName(NodeNames.Root.ManagedObjects.ContainerId.AuditedSystems.Name)
-                    ?.CheckChildByName(this.auditedSystemId) != null)
+                using (var auditedSystems = container.CheckChildByName(NodeNames.Root.ManagedObjects.ContainerId.AuditedSystems.Name))
+                using (var auditedSystem = auditedSystems?.CheckChildByName(this.auditedSystemId))
                 {
-                    result.Add(container);
+                    if (auditedSystem != null)
+                    {
+                        result.Add(container);
+                    }
                 }
             }
             return result;
