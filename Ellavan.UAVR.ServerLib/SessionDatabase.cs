@@ -114,10 +114,7 @@ namespace Ellavan.UAVR.ServerLib
             lock (syncRoot)
                 return Load().Where(x => x.startTime < before)
                     .GroupBy(x => x.server ?? string.Empty, StringComparer.OrdinalIgnoreCase)
-                    .ToDictionary(x => x.Key, x => x.Select(s => s.FullUserName ?? string.Empty).Distinct(StringComparer.OrdinalIgnoreCase)
-                        .Where(user => Directory.Exists(Path.Combine(StoragePath, x.Key, user.Replace('\\', '.')))).ToList())
-                    .Where(x => x.Value.Count > 0)
-                    .ToDictionary(x => x.Key, x => x.Value);
+                    .ToDictionary(x => x.Key, x => x.Select(s => s.FullUserName ?? string.Empty).Distinct(StringComparer.OrdinalIgnoreCase).ToList());
         }
 
         public void DeleteSessions(DateTime before)

@@ -98,8 +98,13 @@ namespace UAVRServer.Tasks.SessionRetention
 
                 foreach (var rootVideoPath in videoDirs)
                 {
-                    // This throws if a listed folder is missing, which stops retention for all
-                    // remaining hosts.
+                    // A listed folder that is missing, such as for a session that never recorded
+                    // video, is skipped.
+                    if (!Directory.Exists(rootVideoPath))
+                    {
+                        continue;
+                    }
+
                     string[] dirs = Directory.GetDirectories(rootVideoPath);
 
                     for (int di = 0; di < dirs.Length; di++)
@@ -203,7 +208,10 @@ namespace UAVRServer.Tasks.SessionRetention
                     DeleteIfEmpty(rootVideoPath);
                 }
 
-                DeleteIfEmpty(rootPath);
+                if (Directory.Exists(rootPath))
+                {
+                    DeleteIfEmpty(rootPath);
+                }
             }
         }
 
