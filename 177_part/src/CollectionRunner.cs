@@ -170,7 +170,10 @@ internal sealed partial class CollectionRunner
                     // LoadFullConfigurationFail, or when not every recipient received it. They are
                     // kept only when delivery was complete but the message was not sent.
                     needSendInitialEmail = initialSendResult.Item1 == CollectResult.LoadFullConfigurationFail || !initialSendResult.Item2;
-                    result |= initialSendResult.Item1;
+                    if (initialSendResult.Item1 != CollectResult.LoadFullConfigurationFail)
+                    {
+                        result |= initialSendResult.Item1;
+                    }
 
                     if (!needSendInitialEmail)
                     {
@@ -344,7 +347,7 @@ internal sealed partial class CollectionRunner
                         // The new handle replaces the old one under the same key, and
                         // currentThreadCount is left unchanged, because the item still occupies
                         // its slot.
-                        asyncCollectProcessor[item.Key] = handler.BeginInvoke(item.Key, new string[] { this.GetItemPath(item.Key.GetCollectPath()), parameter }, null, null);
+                        asyncCollectProcessor[item.Key] = handler.BeginInvoke(item.Key, new string[] { this.GetItemPath(item.Key.GetCollectPath()), parameter, writeSystemInfo ? "-si" : string.Empty, sendNotifications ? "-sn" : string.Empty }, null, null);
                     }
                     else
                     {
