@@ -338,7 +338,7 @@ internal static class CollectorHost
         {
             if (_exclusiveSummaryAccess == null)
             {
-                _exclusiveSummaryAccess = new ExclusiveAccess(new SingleInstance(singleInstanceName.Replace(@"Global\", @"Local\")), token);
+                _exclusiveSummaryAccess = new ExclusiveAccess(new SingleInstance((singleInstanceName + "Summary").Replace(@"Global\", @"Local\")), token);
             }
 
             if (isWait)
