@@ -97,6 +97,7 @@ namespace Ellavan.Vma.Common.EmailNotifier
                 LicenseType = LicenseManager.Type,
                 DaysLeft = LicenseManager.DaysLeft,
                 ProductDisplayName = ProductInfo.Get().ProductName,
+                ProductCode = ProductInfo.Get().ProductName,
                 ComputerFqdn = Environment.MachineName,
             };
             Guid.TryParse(HostInfo.ProductInstallationId, out var moGuid);
