@@ -51,7 +51,7 @@ namespace Ellavan.UAVR.AuditArchive
             // The captured result is read only after a successful attempt; a failure that is not
             // retried throws instead.
             var result = default(T);
-            DoHandlingBusy(() => result = function());
+            DoHandlingBusy(() => { result = function(); });
             return result;
         }
 
