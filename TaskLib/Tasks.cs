@@ -95,7 +95,7 @@ namespace TaskLib
 
         public abstract bool Enabled { get; }
 
-        public bool IsReady => DateTime.Now >= nextRun;
+        public virtual bool IsReady => DateTime.Now >= nextRun;
 
         public DateTime NextRun => nextRun;
 

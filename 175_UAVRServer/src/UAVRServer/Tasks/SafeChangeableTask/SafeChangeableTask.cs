@@ -61,7 +61,7 @@ namespace UAVRServer.Tasks.SafeChangeableTask {
         /// <summary>
         /// Not ready until a job has been set, and then follows that job's readiness.
         /// </summary>
-        public Boolean IsReady {
+        public override Boolean IsReady {
             get {
                 return m_task != null && m_task.IsReady;
             }
