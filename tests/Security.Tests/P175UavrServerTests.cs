@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.ServiceModel;
+using System.Threading;
 using Ellavan.AuditCore;
 using Ellavan.Common.DataPathResolver;
 using Ellavan.UAVR.Agent.Interfaces;
@@ -17,8 +18,10 @@ using Ellavan.UAVR.ServerLib;
 using Ellavan.UAVR.ServerLib.Configuration;
 using Ellavan.UAVR.ServerLib.Configuration.Loaders;
 using Ellavan.UAVR.ServerLib.Configuration.Tracker;
+using TaskLib;
 using UAVR.Common;
 using UAVR.Tasks.Common;
+using UAVR.Tasks.Common.DeferedProcessing;
 using UavrServer.ManagedObjectManagement;
 using UavrServer.ManagedObjectManagement.ComputerManagement.ComputerRegistry;
 using UavrServer.Tasks;
@@ -27,6 +30,7 @@ using UAVRServer.ManagedObjectManagement;
 using UAVRServer.ManagedObjectManagement.ComputerManagement;
 using UAVRServer.ManagedObjectManagement.ComputerManagement.ComputerRegistry;
 using UAVRServer.Persistence;
+using UAVRServer.Tasks.SessionRetention;
 using Xunit;
 
 namespace Security.Tests
@@ -189,6 +193,59 @@ namespace Security.Tests
             map.AddSession(Guid.NewGuid(), new ItemInfo { ItemValue = "pc3", ItemType = "IPDiscovery" });
 
             Assert.Contains(last.ToString(), File.ReadAllText(file));
+        }
+
+        // Retention goes on past a user whose recordings folder is missing: another user's old day
+        // folder is deleted and the old sessions leave the database.
+        [Fact]
+        public void Retention_AUserWithoutARecordingsFolder_DoesNotStopTheRest()
+        {
+            string storage = Path.Combine(DataFolder, "storage"), oldDay = Path.Combine(storage, "srv", "dom.kept", "2020", "0101");
+            Directory.CreateDirectory(oldDay);
+            var db = new SessionDatabase(new EmptyLogger(), new EmptyLogWriter()) { StoragePath = storage };
+            foreach (var user in new[] { @"dom\gone", @"dom\kept" })
+                db.AddSession(new SessionInfo { id = Guid.NewGuid(), server = "srv", FullUserName = user, startTime = new DateTime(2020, 1, 1) });
+
+            new SessionRetentionExecutor(new EmptyLogger(), db, null, new EmptyLogWriter(), "mo").PerformSessionRetention(new DateTime(2021, 1, 1));
+
+            Assert.False(Directory.Exists(oldDay));
+            Assert.Empty(db.GetLastRecievedSessions(null));
+        }
+
+        // A session's record that the importer uploads reaches the audit archive through 157's
+        // busy-retry writer.
+        [Fact]
+        public void ArchiveWriter_PutOneRecord_WritesTheRecord()
+        {
+            string id = new RetryBusyUploader(1, 10, 2).GetAuditArchiveWriter().PutOneRecord(ACNodeFactory.CreateNode("Record"));
+
+            Assert.Contains(id, File.ReadAllText(Directory.GetFiles(Path.Combine(DataFolder, "AuditArchive")).Single()));
+        }
+
+        class CountingTask : BaseDeferedTask
+        {
+            public int Runs;
+            public CountingTask() : base(new EmptyLogger(), "task", TaskType.RetentionTask, TimeSpan.FromHours(1)) { }
+            public override bool Enabled => true;
+            protected override bool Perform() { Runs++; ReSchedule(TimeSpan.FromHours(1)); return true; }
+        }
+
+        // A managed object's task chain keeps its task's schedule: a task that set its next run an
+        // hour ahead is not run again at the processor's next checks.
+        [Fact]
+        public void TaskChain_RunsItsTaskOnlyWhenTheTaskIsDue()
+        {
+            var task = new CountingTask();
+            var chain = (IDeferredTask)Activator.CreateInstance(typeof(ISessionsMap).Assembly.GetType("UAVRServer.Tasks.SafeChangeableTask.SafeChangeableTask", true),
+                new EmptyLogger(), Mo, TaskType.RetentionTask);
+            chain.GetType().GetMethod("SetNextTask").Invoke(chain, new object[] { task });
+            var processor = new CompositeProcessor(new EmptyLogger(), 1, TimeSpan.FromMilliseconds(50), TimeSpan.FromMilliseconds(50));
+            processor.Start();
+            processor.EnqueueDeferredTask(chain);
+            Thread.Sleep(1000);
+            processor.Stop(true, TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(5));
+
+            Assert.Equal(1, task.Runs);
         }
     }
 }
