@@ -1,5 +1,5 @@
-// The entry point, missing from the tree: the shortest start that ServiceHost implies (see
-// ../shared/PLAN.md, Layout). ServiceHost decides between the service and the --debug console loop.
+// The entry point, missing from the tree: the shortest start that ServiceHost implies.
+// ServiceHost decides between the service and the --debug console loop.
 internal static class Program
 {
     private static void Main(string[] args)

@@ -2,7 +2,7 @@ using Ellavan.O365.AzureActivityDataProvider.CoreTransport;
 using Ellavan.O365.AzureStateInTimeDataProvider.CoreTransport;
 
 /// <summary>
-/// The host of the two Azure broker services is not in the tree (PLAN.md "Layout"): the shortest
+/// The host of the two Azure broker services is not in the tree: the shortest
 /// start that creates them, registers them on the broker ("Service.AzureActivityRecord",
 /// "Service.AzureStateInTime") and serves until the process ends.
 /// </summary>

@@ -1,4 +1,4 @@
-// Ellavan.Spa.Common.* is a fork of Ellavan.Common.Sit.* (see ../shared/PLAN.md): the types this
+// Ellavan.Spa.Common.* is a fork of Ellavan.Common.Sit.*: the types this
 // assembly reaches through its parent namespace Ellavan.Spa.Common stand in 055 under these
 // namespaces, with the same names and arity (as in 141).
 global using Ellavan.Common.Sit.LockPolicy;

@@ -1,4 +1,4 @@
-// Missing from the tree: the start of the UAVR server service (PLAN.md, Layout: the shortest Main
+// Missing from the tree: the start of the UAVR server service (the shortest Main
 // that runs the service class, so that mono-service or the Service Control Manager hosts it).
 using System.ServiceProcess;
 
