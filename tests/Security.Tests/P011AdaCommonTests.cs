@@ -74,7 +74,7 @@ namespace Security.Tests
         }
 
         // A scope item's own collector settings lie in a folder of their own, read by that item alone; an item with none
-        // gets the common defaults, saved in the common settings folder (issue 41: 011's path texts).
+        // gets the common defaults, saved in the common settings folder (011's path texts).
         [Fact]
         public void CollectorSettings_OfTwoScopeItems_LieInFoldersOfTheirOwn()
         {
