@@ -1,6 +1,6 @@
 // Written from its caller (BackgroundTaskManager: new FileEventWriter<T>(fileDataSetWriter) in the
 // IFileEventWriter list its report task closes and reads). The same class stands internal in
-// 122_Instance/src/Missing/FileEventWriter.cs (it belongs beside 141's IFileEventWriter); this
+// 122_Instance/src/Ellavan/Spa/Common/Core/Reports/FileEventWriter.cs (it belongs beside 141's IFileEventWriter); this
 // assembly does not reference 122, so it holds its own copy until the one class stands in 141.
 using Ellavan.Spa.Common.Data;
 
