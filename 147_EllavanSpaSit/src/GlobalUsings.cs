@@ -1,7 +1,7 @@
 // Ellavan.Spa.Common.* is a fork of Ellavan.Common.Sit.* (see ../shared/PLAN.md): the types this
 // assembly reaches through Ellavan.Spa.Common and its sub-namespaces stand in 055 under these
 // namespaces, with the same names and arity (as in 141, 143 and 120). The empty namespaces its
-// using lines name are declared in src/LostNamespaces.cs.
+// using lines name are declared in src/ImportedNamespaces.cs.
 global using Ellavan.Common.Sit.LockPolicy;
 global using Ellavan.Common.Sit.CreationPolicy;
 global using Ellavan.Common.Sit.Converter;
