@@ -16,6 +16,6 @@ public enum SitObjectType
 {
     Unknown = 0,
     ApplicationRole, Assembly, AsymmetricKey, AvailabilityGroup, Certificate, Column, Contract, Database, DatabasePermission, DatabaseRole, DbBackupsUsed, DbDestinationDataSpaces, DbFiles, DbIndexes, ExternalLanguage, FullTextStopList, HttpEndPoint, Login, RemoteServiceBinding, Server, ServerCredentials, ServerPermission, ServerRole, ServerRoleMembership, Service, SqlObject, SqlType, SymmetricKey, Table, TcpEndPoint,
-    // The kinds of the extractors SnapshotCollector names with no collect job of their own (Lost/Extractors.cs).
+    // The kinds of the extractors SnapshotCollector names with no collect job of their own (src/Ellavan/SQLA/Sit/Collect/Extractors.cs).
     ServerTrigger, BackupDevice, LinkedServer, Proxy, Operator, Job, FulltextCatalog, Constraint, Ddl, Dml, Filegroup, Sequence, Function, Key, PartitionScheme, PartitionFunction, Rule, Schema, StoredProcedure, Signature, DatabaseAuditSpecification, Trigger, User, Uddt, View, Synonym, XmlSchemaCollection, Default, SecurityPolicy
 }
