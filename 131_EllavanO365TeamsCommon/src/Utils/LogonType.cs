@@ -1,5 +1,5 @@
 // The logon type and provider names Impersonator passes to NativeMethods.LogonUser, missing from
-// the tree; they stand for the LOGON32 values NativeMethods holds (Impersonator.2.cs).
+// the tree; they stand for the LOGON32 values NativeMethods holds (Impersonator.NativeMethods.cs).
 namespace Ellavan.O365.Teams.Common.Utils
 {
     internal static class LogonType
