@@ -27,7 +27,7 @@ namespace Ellavan.Common.AzureApi.GraphApi.GraphReports.ReportsAPI
         /// The name starts with a non-Latin letter, so typing it by hand will not find this
         /// constant.
         /// </summary>
-        public const string СreatedDateTimeFilterParamName = "createdDateTime";
+        public const string CreatedDateTimeFilterParamName = "createdDateTime";
         public const string UserIdFilterParamName = "userId";
         public const string UserPrincipalNameFilterParamName = "userPrincipalName";
         public const string AppIdFilterParamName = "appId";
