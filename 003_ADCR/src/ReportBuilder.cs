@@ -95,7 +95,7 @@ internal sealed class ReportBuilder : IPageInfo
     /// <returns></returns>
     private string convertErrorMessage(string errorMessage)
     {
-        return TextSanitizer.vs(errorMessage);
+        return TextSanitizer.ToPlainText(errorMessage);
     }
 
     /// <summary>

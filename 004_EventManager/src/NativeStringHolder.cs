@@ -11,7 +11,7 @@ internal sealed class NativeStringHolder : IDisposable
     }
 
     /// <summary>"OU=Name,OU=OU,DC=dc,DC=com" as "dc.com/OU/Name".</summary>
-    public string rq(string distinguishedName)
+    public string ToCanonicalName(string distinguishedName)
     {
         var rdns = (distinguishedName ?? string.Empty).Split(',').Select(r => r.Trim()).Where(r => r.Length > 0).ToList();
         var domain = string.Join(".", rdns.Where(r => r.StartsWith("DC=", StringComparison.OrdinalIgnoreCase)).Select(r => r.Substring(3)));

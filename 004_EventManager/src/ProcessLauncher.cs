@@ -165,7 +165,7 @@ internal sealed class ProcessLauncher
 		string result;
 		using (NativeStringHolder helper = new NativeStringHolder(IntPtr.Zero))
 		{
-			result = helper.rq(DN);
+			result = helper.ToCanonicalName(DN);
 		}
 		return result;
 	}

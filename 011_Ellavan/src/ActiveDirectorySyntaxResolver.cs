@@ -18,7 +18,7 @@ internal sealed class ActiveDirectorySyntaxResolver
         // the array order must follow the enum order.
         for (int index = 0; index < _syntaxCount; index++)
         {
-            if (_syntaxMatchers[index].qm(new SyntaxMatcher(attributeSyntax, omSyntax, omObjectClass)))
+            if (_syntaxMatchers[index].Matches(new SyntaxMatcher(attributeSyntax, omSyntax, omObjectClass)))
             {
                 return (ActiveDirectorySyntax)index;
             }

@@ -7,7 +7,7 @@ using System.Security.Principal;
 using Ellavan.ADA.Common.Audit;
 
 /// <summary>
-/// Checks (qc) and sets (qd) the object-level audit of the domain, configuration and schema naming contexts
+/// Checks (CheckAuditSettings) and sets (SetAuditSettings) the object-level audit of the domain, configuration and schema naming contexts
 /// for AuditStepRunner. A container is right when AD_Audit_Functions.IsAuditEnabled accepts its SACL: success
 /// audit for Everyone, container-inherited, covering the 852067 mask.
 /// </summary>
@@ -20,7 +20,7 @@ internal sealed class AuditRuleEvaluator
 	/// and are checked only with the domain level (or the root domain asked for); schema only when collected.
 	/// Returns true when every checked container is right; read failures go to <paramref name="errors"/>.
 	/// </summary>
-	public bool qc(bool processRootDomain, bool processDomainLevel, bool collectSchema, string rootDomainName, string domainName, ref AuditOblectLevelSettings levelSettings, ArrayList errors)
+	public bool CheckAuditSettings(bool processRootDomain, bool processDomainLevel, bool collectSchema, string rootDomainName, string domainName, ref AuditOblectLevelSettings levelSettings, ArrayList errors)
 	{
 		if (levelSettings == null)
 		{
@@ -59,10 +59,10 @@ internal sealed class AuditRuleEvaluator
 	}
 
 	/// <summary>
-	/// Adds the missing audit rule to each container qc found wrong. Returns false when any could not be set;
+	/// Adds the missing audit rule to each container CheckAuditSettings found wrong. Returns false when any could not be set;
 	/// the reasons go to <paramref name="errors"/>.
 	/// </summary>
-	public bool qd(bool processDomainLevel, bool collectSchema, string rootDomainName, string domainName, AuditOblectLevelSettings levelSettings, ArrayList errors)
+	public bool SetAuditSettings(bool processDomainLevel, bool collectSchema, string rootDomainName, string domainName, AuditOblectLevelSettings levelSettings, ArrayList errors)
 	{
 		bool result = true;
 		if (!levelSettings.IsRightDomainSettings)

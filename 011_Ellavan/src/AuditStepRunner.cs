@@ -59,7 +59,7 @@ internal sealed class AuditStepRunner : IThreadRunable<AuditStepResults>
 		// Domain-level settings are processed only when the configured domain is the forest root
 		// (names compared ignoring case).
 		bool processDomainLevel = string.Compare(rootDomainName, settings.DomainName, ignoreCase: true) == 0;
-		bool flag = ruleEvaluator.qc(settings.ProcessRootDomain, processDomainLevel, settings.CollectSchema, rootDomainName, settings.DomainName, ref objectLevelSettings, arrayList);
+		bool flag = ruleEvaluator.CheckAuditSettings(settings.ProcessRootDomain, processDomainLevel, settings.CollectSchema, rootDomainName, settings.DomainName, ref objectLevelSettings, arrayList);
 		// Warnings are reported only when the evaluator gave no errors. Errors mark the step
 		// unconfigured and force true, so PerformAction skips the adjustment.
 		if (arrayList.Count == 0)
@@ -85,7 +85,7 @@ internal sealed class AuditStepRunner : IThreadRunable<AuditStepResults>
 		Trace.TraceInformation(ResourceStrings.GetString(-1403057086));
 		ArrayList arrayList = new ArrayList();
 		bool processDomainLevel = string.Compare(rootDomainName, settings.DomainName, ignoreCase: true) == 0;
-		bool flag = ruleEvaluator.qd(processDomainLevel, settings.CollectSchema, rootDomainName, settings.DomainName, objectLevelSettings, arrayList);
+		bool flag = ruleEvaluator.SetAuditSettings(processDomainLevel, settings.CollectSchema, rootDomainName, settings.DomainName, objectLevelSettings, arrayList);
 		if (!settings.SupressAdjustmentWarnings)
 		{
 			LogErrors(arrayList);

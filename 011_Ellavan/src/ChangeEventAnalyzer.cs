@@ -108,7 +108,7 @@ internal sealed class ChangeEventAnalyzer
             {
                 // A null result from the resolver means no object could be found, so the entry is
                 // dropped.
-                newChange = AdObjectResolver.xn(entry, this._reader);
+                newChange = AdObjectResolver.TryCreateChangeElement(entry, this._reader);
 
                 if (newChange == null)
                 {
@@ -116,7 +116,7 @@ internal sealed class ChangeEventAnalyzer
                 }
             }
 
-            AdObjectResolver.xm(newChange, entry, whoChanged);
+            AdObjectResolver.MarkModifiedBy(newChange, entry, whoChanged);
             // Details copied from the template are replaced so that only this entry's details
             // remain.
             newChange.arrDetails.Clear();

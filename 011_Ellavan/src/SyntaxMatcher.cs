@@ -42,7 +42,7 @@ internal sealed class SyntaxMatcher
     /// True when the other triple has the same syntax OID and oMSyntax, and, where this one names an
     /// oMObjectClass, the same oMObjectClass.
     /// </summary>
-    public bool qm(SyntaxMatcher other)
+    public bool Matches(SyntaxMatcher other)
     {
         if (!string.Equals(_attributeSyntax, other._attributeSyntax, StringComparison.Ordinal) || _omSyntax != other._omSyntax)
             return false;

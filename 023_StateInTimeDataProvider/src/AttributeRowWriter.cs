@@ -81,8 +81,8 @@ internal sealed class AttributeRowWriter
     private EffectiveAccessEntry WriteValue(AccessEntry entry, ObjectTypeRegistry registry, ADProp property, TrackedObject trackedObject)
     {
         string value = ResolveValue(entry, property.m_name, property.m_value);
-        EffectiveAccessEntry accessEntry = _entityFactory.rd(value);
-        _entityFactory.re(accessEntry, entry, trackedObject);
+        EffectiveAccessEntry accessEntry = _entityFactory.CreateEntry(value);
+        _entityFactory.Populate(accessEntry, entry, trackedObject);
         _rowWriter.FillRow(accessEntry, registry, property, entry);
         return accessEntry;
     }

@@ -2,7 +2,7 @@
 // (InstallerHelper.DownloadAndRunWithLog): the watcher of an installer's log, named by the id passed
 // to the installer. The log's place and form are hidden in the product's strings: the watcher looks for
 // a file in the temporary folder whose name holds the id and keeps its last line; the result codes
-// (hm, hl) are not read from it and stay 0, so the installer's exit code decides.
+// (InstallerResult, PackageResult) are not read from it and stay 0, so the installer's exit code decides.
 using System.IO;
 using System.Linq;
 
@@ -16,7 +16,7 @@ internal sealed class InstallLogReader
     }
 
     /// <summary>True when the log was found and read; its last line goes into the state.</summary>
-    public bool gt(ref InstallLogState state)
+    public bool TryRead(ref InstallLogState state)
     {
         string log = Directory.GetFiles(Path.GetTempPath(), "*" + logId + "*").FirstOrDefault();
         if (log == null)
@@ -31,10 +31,10 @@ internal sealed class InstallLogReader
 internal sealed class InstallLogState
 {
     /// <summary>The installer's own result code, as its log gives it (0: none).</summary>
-    public int hm;
+    public int InstallerResult;
 
     /// <summary>The result code of the installer's last package, as its log gives it (0: none).</summary>
-    public int hl;
+    public int PackageResult;
 
     public string LastLine { get; set; }
 

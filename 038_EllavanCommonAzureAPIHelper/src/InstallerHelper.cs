@@ -314,7 +314,7 @@ internal sealed class InstallerHelper
 
             while (!process.WaitForExit(timeOut * 1000))
             {
-                if (logMonitor.gt(ref monitorResult))
+                if (logMonitor.TryRead(ref monitorResult))
                 {
                     Trace.TraceInformation($"{ResourceLookup.co(-363069161)}{monitorResult.ToString()}");
                 }
@@ -324,13 +324,13 @@ internal sealed class InstallerHelper
                 }
             }
 
-            Trace.TraceInformation($"{ResourceLookup.co(-363068952)}{monitorResult.hm.ToString()}");
-            Trace.TraceInformation($"{ResourceLookup.co(-363069004)}{monitorResult.hl.ToString()}");
+            Trace.TraceInformation($"{ResourceLookup.co(-363068952)}{monitorResult.InstallerResult.ToString()}");
+            Trace.TraceInformation($"{ResourceLookup.co(-363069004)}{monitorResult.PackageResult.ToString()}");
             Trace.TraceInformation(ResourceLookup.co(-363068666) + process.ExitCode.ToString());
             // Get exit code based on given priority
             int exitCode =
-                monitorResult.hm != 0 ? monitorResult.hm :
-                monitorResult.hl != 0 ? monitorResult.hl :
+                monitorResult.InstallerResult != 0 ? monitorResult.InstallerResult :
+                monitorResult.PackageResult != 0 ? monitorResult.PackageResult :
                 process.ExitCode;
             if (exitCode != 0)
             {

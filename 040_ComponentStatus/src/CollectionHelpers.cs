@@ -8,7 +8,7 @@ internal static class CollectionHelpers
     /// <summary>
     /// True when the list has items; a null list throws instead of counting as empty.
     /// </summary>
-    internal static bool cf<T>(List<T> list)
+    internal static bool HasItems<T>(List<T> list)
     {
         if (list == null)
         {

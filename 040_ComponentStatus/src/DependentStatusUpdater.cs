@@ -34,14 +34,14 @@ internal sealed class DependentStatusUpdater : IComponentStatusUpdater
             }
             // Kept when it has a container status or scope statuses; one with neither adds nothing
             // to merge.
-            if (status.ContainerStatus != null || CollectionHelpers.cf<ItemStatus>(status.ScopeStatuses))
+            if (status.ContainerStatus != null || CollectionHelpers.HasItems<ItemStatus>(status.ScopeStatuses))
             {
                 list.Add(status);
             }
         }
         // When nothing was gathered, nothing is written, so the previously recorded state stays in
         // place.
-        if (CollectionHelpers.cf<ContainerComponentStatus>(list))
+        if (CollectionHelpers.HasItems<ContainerComponentStatus>(list))
         {
             CommonStatus status2 = _converter.Convert(list, _configuration, out var scopeStatuses);
             _reporter.ReportStatus(status2, scopeStatuses);

@@ -9,9 +9,9 @@ using Ellavan.Common.ExchangeServer.AdministratorAuditLogging;
 /// as live Exchange objects or, over remoting, deserialized (lists, text), so each is read by its
 /// text form.
 /// </summary>
-internal static class a
+internal static class AdminAuditLogSettingsReader
 {
-    internal static AdminAuditLogSettings ac(PSObject config)
+    internal static AdminAuditLogSettings Read(PSObject config)
     {
         var settings = new AdminAuditLogSettings();
         bool enabled;

@@ -88,7 +88,7 @@ namespace Ellavan.Common.ExchangeServer.AdministratorAuditLogging
                 command.CommandText=StringTable.am(-829283044);
                 ICollection<PSObject> results=command.Execute();
                 if(results.Any()){
-                    return a.ac(results.First());
+                    return AdminAuditLogSettingsReader.Read(results.First());
                 }
             }
             throw new System.Exception(LocalizedStrings.GetResourceString());

@@ -11,7 +11,7 @@ namespace Ellavan.DDC.SharePointCoreCommon
     /// </summary>
     public static class ClassificationKeys
     {
-        public static int cx(DataObjectType type)
+        public static int GetLevel(DataObjectType type)
         {
             switch (type)
             {
@@ -28,7 +28,7 @@ namespace Ellavan.DDC.SharePointCoreCommon
 
         public static void Apply(DataClassificationObject dcObject)
         {
-            dcObject.IndentLevel = cx(SharePointDcObjectTypesQueryBuilder.ConvertTo(dcObject.RawType));
+            dcObject.IndentLevel = GetLevel(SharePointDcObjectTypesQueryBuilder.ConvertTo(dcObject.RawType));
         }
 
         public static void SetLastModified(SharePointDataClassificationObject dcObject)

@@ -166,11 +166,11 @@ namespace Ellavan.DDC.SharePointCoreCommon
 
             // Site-collection counts go into Servers, site counts into Shares and list counts into
             // TopFolders of the group.
-            Update(item, siteCollectionObject.PageUrl, ClassificationKeys.cx(DataObjectType.SiteCollection),
+            Update(item, siteCollectionObject.PageUrl, ClassificationKeys.GetLevel(DataObjectType.SiteCollection),
                 dataClassificationGroup.Servers);
-            Update(item, siteObject.PageUrl, ClassificationKeys.cx(DataObjectType.Site), dataClassificationGroup.Shares);
+            Update(item, siteObject.PageUrl, ClassificationKeys.GetLevel(DataObjectType.Site), dataClassificationGroup.Shares);
 
-            Update(item, url, ClassificationKeys.cx(DataObjectType.List), dataClassificationGroup.TopFolders);
+            Update(item, url, ClassificationKeys.GetLevel(DataObjectType.List), dataClassificationGroup.TopFolders);
         }
 
         private bool TryGetParentFolder(DataObjectType type, DataClassificationObject folder,

@@ -2,9 +2,9 @@ using System;
 using Ellavan.Common.Services;
 
 /// <summary>
-/// Missing from the tree; written from Program.Main, which keeps its (obfuscated) member names:
-/// bj parses, bd is the container (monitoring plan) id, bf the workload id that picks the
-/// workflow, bh the arguments as given (traced). The command line follows the sibling O365
+/// Missing from the tree; written from Program.Main: TryParse parses, GetContainerId is the
+/// container (monitoring plan) id, GetWorkloadId the workload id that picks the workflow, GetArgs
+/// the arguments as given (traced). The command line follows the sibling O365
 /// programs' parsers (029's Arguments, 102's AzureAdReporterArgumentsParser): the container id
 /// first, then the workload id, both GUIDs, nothing more.
 /// </summary>
@@ -23,17 +23,17 @@ internal sealed class CommandLine
 		this.args = args;
 	}
 
-	public Guid bd()
+	public Guid GetContainerId()
 	{
 		return containerId;
 	}
 
-	public Guid bf()
+	public Guid GetWorkloadId()
 	{
 		return workloadId;
 	}
 
-	public string[] bh()
+	public string[] GetArgs()
 	{
 		return args;
 	}
@@ -41,7 +41,7 @@ internal sealed class CommandLine
 	/// <summary>
 	/// &lt;container id&gt; &lt;workload id&gt;; false when the count is not two or either is not a GUID.
 	/// </summary>
-	public static bool bj(string[] args, out CommandLine commandLine)
+	public static bool TryParse(string[] args, out CommandLine commandLine)
 	{
 		commandLine = null;
 		if (args == null || args.Length != 2)

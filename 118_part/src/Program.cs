@@ -19,17 +19,17 @@ internal sealed class Program
 		AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(OnUnhandledException);
 		// When parsing fails, the process exits with code 1 before any tracing is set up, so
 		// nothing is logged for it.
-		if (!CommandLine.bj(args, out var item))
+		if (!CommandLine.TryParse(args, out var item))
 		{
 			Environment.Exit(1);
 		}
 		// Only the directory and mail workload ids are dispatched; any other id parsed from the
 		// command line falls through and Main returns normally, so the exit code is 0.
-		if (AzureAdWorkloadId == item.bf())
+		if (AzureAdWorkloadId == item.GetWorkloadId())
 		{
 			RunAzureAd(item);
 		}
-		else if (ExchangeOnlineWorkloadId == item.bf())
+		else if (ExchangeOnlineWorkloadId == item.GetWorkloadId())
 		{
 			RunExchangeOnline(item);
 		}
@@ -45,16 +45,16 @@ internal sealed class Program
 	{
 		try
 		{
-			Guid guid2 = context.bd();
-			Guid guid = context.bf();
+			Guid guid2 = context.GetContainerId();
+			Guid guid = context.GetWorkloadId();
 			string tracePrefix = guid.ToString();
 			// Tracing is initialised before the arguments are traced and the workflow runs, so
 			// those steps' output goes to the workload's trace.
 			ExchangeOnlineTraceHelper.InitContainerTracing(guid2, tracePrefix);
-			string[] args = context.bh();
+			string[] args = context.GetArgs();
 			ArgumentsTraceHelper.TraceArguments(args);
-			ExchangeOnlineModuleSettingsManager.ApplyContainerThreadingSettings(context.bd(), out _);
-			new Ellavan.O365.ExchangeOnline.Workflow.ExecutionManagers.SnapshotUploaderContainerWorkflow(context.bd()).Execute();
+			ExchangeOnlineModuleSettingsManager.ApplyContainerThreadingSettings(context.GetContainerId(), out _);
+			new Ellavan.O365.ExchangeOnline.Workflow.ExecutionManagers.SnapshotUploaderContainerWorkflow(context.GetContainerId()).Execute();
 		}
 		catch (Exception ex)
 		{
@@ -67,14 +67,14 @@ internal sealed class Program
 	{
 		try
 		{
-			Guid guid2 = context.bd();
-			Guid guid = context.bf();
+			Guid guid2 = context.GetContainerId();
+			Guid guid = context.GetWorkloadId();
 			string tracePrefix = guid.ToString();
 			AzureAdTraceHelper.InitContainerTracing(guid2, tracePrefix);
-			string[] args = context.bh();
+			string[] args = context.GetArgs();
 			ArgumentsTraceHelper.TraceArguments(args);
 			AzureModuleSettingsManager.ApplyContainerThreadingSettings(out _);
-			new Ellavan.O365.AzureAd.Workflow.SnapshotUploaderContainerWorkflow(context.bd()).Execute();
+			new Ellavan.O365.AzureAd.Workflow.SnapshotUploaderContainerWorkflow(context.GetContainerId()).Execute();
 		}
 		catch (Exception ex)
 		{

@@ -87,7 +87,7 @@ internal partial class ImportTypes : CommonImporter
           // get their second argument.
           this.sourceName = string.Empty;
           if (this.context != null)
-            this.sourceName = this.context.xn();
+            this.sourceName = this.context.GetDatabaseName();
           this.sourceEnumerator = this.objectPermissions.GetEnumerator();
           this.state = -3;
         }
@@ -103,17 +103,17 @@ internal partial class ImportTypes : CommonImporter
         while (this.sourceEnumerator.MoveNext())
         {
           KeyValuePair<ObjectId, SecurableKey> entry = this.sourceEnumerator.Current;
-          // Entries whose wz() is DATABASE or OBJECT are passed over without a warning or a rule.
-          if (entry.Value.wz() == (SecurableTarget) PermissionClass.DATABASE || entry.Value.wz() == (SecurableTarget) PermissionClass.OBJECT)
+          // Entries whose GetTarget() is DATABASE or OBJECT are passed over without a warning or a rule.
+          if (entry.Value.GetTarget() == (SecurableTarget) PermissionClass.DATABASE || entry.Value.GetTarget() == (SecurableTarget) PermissionClass.OBJECT)
             continue;
           AclEntry acl;
           // A missing key and a key mapped to null are reported with different messages. In both
           // cases the entry yields nothing and the walk goes on.
-          if (!this.objectAcls.TryGetValue(entry.Value.wx(), out acl))
+          if (!this.objectAcls.TryGetValue(entry.Value.GetObjectId(), out acl))
           {
             importer.trace.TraceError(Resources.Sqla_UnknownPrincipalInDbObjPermissionProtoNoException, new object[2]
             {
-              FormatObjectId(entry.Value.wx()),
+              FormatObjectId(entry.Value.GetObjectId()),
               this.sourceName
             });
             importer.RaiseImportError(SeverityLevel.Warning, this.context);
@@ -122,7 +122,7 @@ internal partial class ImportTypes : CommonImporter
           {
             importer.trace.TraceError(Resources.Sqla_UnknownPermissionesInDbObjPermissionProtoNoException, new object[2]
             {
-              FormatObjectId(entry.Value.wx()),
+              FormatObjectId(entry.Value.GetObjectId()),
               this.sourceName
             });
             importer.RaiseImportError(SeverityLevel.Warning, this.context);
@@ -135,17 +135,17 @@ internal partial class ImportTypes : CommonImporter
               // Only enabled ACLs are checked against their parent. When the parent's class covers
               // this entry's class, the entry is dropped without a warning. A missing parent
               // warns, but the entry is still processed.
-              if (this.objectPermissions.TryGetValue(entry.Value.xb(), out parent))
+              if (this.objectPermissions.TryGetValue(entry.Value.GetParentId(), out parent))
               {
-                if (this.rightsResolver.IsCoveredBy(parent.wz(), entry.Value.wz()))
+                if (this.rightsResolver.IsCoveredBy(parent.GetTarget(), entry.Value.GetTarget()))
                   continue;
               }
               else
               {
                 importer.trace.TraceError(Resources.Sqla_ObjTargetIdNotFound, new object[3]
                 {
-                  FormatObjectId(entry.Value.xb()),
-                  FormatObjectId(entry.Value.wx()),
+                  FormatObjectId(entry.Value.GetParentId()),
+                  FormatObjectId(entry.Value.GetObjectId()),
                   this.sourceName
                 });
                 importer.RaiseImportError(SeverityLevel.Warning, this.context);
@@ -156,7 +156,7 @@ internal partial class ImportTypes : CommonImporter
             {
               importer.trace.TraceError(Resources.Sqla_PrincipalConformityNotFound, new object[2]
               {
-                FormatObjectId(entry.Value.wx()),
+                FormatObjectId(entry.Value.GetObjectId()),
                 this.sourceName
               });
               importer.RaiseImportError(SeverityLevel.Warning, this.context);
@@ -173,14 +173,14 @@ internal partial class ImportTypes : CommonImporter
                 importer.trace.TraceError(Resources.Sqla_PrincipalConformityNotImported, new object[3]
                 {
                   sourceId.Value,
-                  FormatObjectId(entry.Value.wx()),
+                  FormatObjectId(entry.Value.GetObjectId()),
                   this.sourceName
                 });
                 sourceId = acl.GetSourceId();
                 importer.RaiseUniqueError(SeverityLevel.Warning, sourceId.Value, this.context);
                 continue;
               }
-              BitSet bits = this.rightsResolver.GetOwnBits(entry.Value.wz());
+              BitSet bits = this.rightsResolver.GetOwnBits(entry.Value.GetTarget());
               // Empty own bits drop the entry silently. Otherwise exactly one rule is yielded for
               // the entry, built from the token's retry count and the bits array { bits, bits,
               // Empty }.
@@ -378,11 +378,11 @@ internal partial class ImportTypes : CommonImporter
         {
           KeyValuePair<SecurableObjectId, SecurableKey> keyValuePair = this.sourceEnumerator.Current;
           ICollection<global::AclEntry> acls;
-          if (this.aclsByClass.TryGetValue(keyValuePair.Value.wz(), out acls) && this.allowedIds.Contains(keyValuePair.Value.xc()))
+          if (this.aclsByClass.TryGetValue(keyValuePair.Value.GetTarget(), out acls) && this.allowedIds.Contains(keyValuePair.Value.GetId()))
           {
             // The yielded collection is the same instance stored in aclsByClass, so every
             // securable of one class shares it, and a consumer that changes it changes it for all.
-            // Entries whose xc() is not in AllowedIds are skipped silently.
+            // Entries whose GetId() is not in AllowedIds are skipped silently.
             this.current = new KeyValuePair<SecurableKey, ICollection<global::AclEntry>>(keyValuePair.Value, acls);
             this.state = 1;
             finished = true;

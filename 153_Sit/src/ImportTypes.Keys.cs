@@ -1,8 +1,7 @@
 // Written from their callers in the importer: the record of one securable written to the store
 // (SecurableKey) and the database being imported as one segment (ImportContext), nested types of
 // ImportTypes lost from Ellavan.SQLA.Sit. The decompiled callers read some fields under more than
-// one getter name (a few still under their obfuscated names); each name is kept as a getter of the
-// same field.
+// one getter name; each name is kept as a getter of the same field.
 using Ellavan.Common.SitLib.Upload.Importer.Common;
 using Ellavan.SQLA.Sit.ObjectModel;
 
@@ -31,24 +30,20 @@ internal partial class ImportTypes
 
         /// <summary>The id the store gave the securable's node.</summary>
         public int GetId() => id;
-        public int xc() => id;
         public void SetId(int value) => id = value;
         public void SetNodeId(int value) => id = value;
 
         public ObjectId GetObjectId() => objectId;
-        public ObjectId wx() => objectId;
 
         public SecurableObjectId GetSecurableId() => securableId;
 
         public SecurableTarget GetTarget() => target;
         public SecurableTarget GetTargetClass() => target;
-        public SecurableTarget wz() => target;
 
         /// <summary>The securable's parent (its schema for schema-scoped objects, its owner for credentials).</summary>
         public ObjectId GetParentId() => parentId;
         public ObjectId GetSchemaId() => parentId;
         public ObjectId GetOwnerId() => parentId;
-        public ObjectId xb() => parentId;
 
         public int? GetPrincipalId() => principalId;
     }
@@ -89,7 +84,6 @@ internal partial class ImportTypes
         public string GetServerName() => server.Name;
         public string GetDatabaseName() => database.Name;
         public string GetName() => database.Name;
-        public string xn() => database.Name;
         public string GetPath() => database.Path;
         public ObjectId GetObjectId() => database.ObjectId;
 

@@ -616,7 +616,7 @@ internal sealed partial class ConfigurationSyncHost : BackgroundTaskManager, IHo
 
             ConfigurationContainer container = m_ConfigurationContainer.Get();
             var auditSyncJob = new AuditSyncJob(container.GetManagedObject().Name, container.GetConfigServer(), CancellationToken);
-            auditSyncJob.mr(CollectorStatusBuilder.DefaultTimeout);
+            auditSyncJob.SetInterval(CollectorStatusBuilder.DefaultTimeout);
 
             // Loops until the host's cancellation token is signaled; one failed iteration is
             // logged and the next one begins at once.
@@ -624,7 +624,7 @@ internal sealed partial class ConfigurationSyncHost : BackgroundTaskManager, IHo
             {
                 try
                 {
-                    auditSyncJob.ms();
+                    auditSyncJob.RunIteration();
                 }
                 catch (Hrx hrx)
                 {

@@ -1,10 +1,10 @@
 // Written from its caller (AttributeRowWriter.WriteValue, whose row goes out through
 // EffectivePermissionsRowWriter2.FillRow as sequence, row, text): like EffectivePermissionsMapper's
-// CreateEntry/Populate, one member creates the entry, the other fills it. rd/re are the names the caller uses.
+// CreateEntry/Populate, one member creates the entry, the other fills it. CreateEntry/Populate are their names here too.
 internal sealed class EntityFactory
 {
     /// <summary>Creates an entry holding the property value as its source text.</summary>
-    public EffectiveAccessEntry rd(string value)
+    public EffectiveAccessEntry CreateEntry(string value)
     {
         EffectiveAccessEntry entry = new EffectiveAccessEntry();
         entry.SetSourceText(value);
@@ -12,7 +12,7 @@ internal sealed class EntityFactory
     }
 
     /// <summary>The sequence number is the trustee's id, the row number the tracked attribute's id.</summary>
-    public void re(EffectiveAccessEntry accessEntry, AccessEntry entry, TrackedObject trackedObject)
+    public void Populate(EffectiveAccessEntry accessEntry, AccessEntry entry, TrackedObject trackedObject)
     {
         accessEntry.SetSequenceNumber(entry.PrincipalId());
         accessEntry.SetRowNumber(trackedObject.Id());

@@ -1,5 +1,5 @@
-// Written from its caller (ConfigurationSyncHost.RunDelayedTask: mr once with the status
-// timeout, then ms in a loop until the host's token is cancelled, an Hrx only ending one
+// Written from its caller (ConfigurationSyncHost.RunDelayedTask: SetInterval once with the status
+// timeout, then RunIteration in a loop until the host's token is cancelled, an Hrx only ending one
 // iteration); missing from the tree. Each iteration waits the interval, then checks that the
 // managed object's node can still be read from the configuration server.
 using System;
@@ -20,13 +20,13 @@ internal sealed class AuditSyncJob
 	}
 
 	/// <summary>Sets the time one iteration waits before its check.</summary>
-	public void mr(TimeSpan interval)
+	public void SetInterval(TimeSpan interval)
 	{
 		_interval = interval;
 	}
 
 	/// <summary>One iteration; returns at once when the token is cancelled.</summary>
-	public void ms()
+	public void RunIteration()
 	{
 		if (_cancellationToken.WaitHandle.WaitOne(_interval))
 			return;

@@ -27,14 +27,14 @@ namespace Ellavan.O365.MailboxPermissions
         }
 
         /// <summary>Resolves by SID.</summary>
-        public IEnumerable<PSSecurityPrincipal> fm(IPowershellConnection connection, IEnumerable<SecurityIdentifier> sids)
+        public IEnumerable<PSSecurityPrincipal> ResolveMissing(IPowershellConnection connection, IEnumerable<SecurityIdentifier> sids)
         {
             var missing = sids.Where(sid => !this.snapshot.ContainsSecurityIdentifier(sid)).Select(sid => sid.Value).Distinct().ToList();
             return this.Resolve(connection, GetSecurityPrincipalCreatorFactory.GetCreatorBySid(this.batchSize, missing), missing.Count);
         }
 
         /// <summary>Resolves by identity (name, UPN or distinguished name).</summary>
-        public IEnumerable<PSSecurityPrincipal> fm(IPowershellConnection connection, IEnumerable<string> identities)
+        public IEnumerable<PSSecurityPrincipal> ResolveMissing(IPowershellConnection connection, IEnumerable<string> identities)
         {
             var missing = identities.Where(id => !this.snapshot.Contains(id)).Distinct().ToList();
             return this.Resolve(connection, GetSecurityPrincipalCreatorFactory.GetCreatorByIdentity(this.batchSize, missing), missing.Count);

@@ -252,7 +252,7 @@ namespace Ellavan.O365.MailboxPermissions
             {
                 var resolver = new BatchSecurityPrincipalResolver(_snapshot.SecurityPrincipals,
                     (int)_collectorSettings.GetSecurityPrincipalBatchSize);
-                var groups = resolver.fm(connection, sids);
+                var groups = resolver.ResolveMissing(connection, sids);
                 foreach (var securityPrincipal in groups)
                     _snapshot.SecurityPrincipals.TryAppend(securityPrincipal);
 
@@ -577,7 +577,7 @@ namespace Ellavan.O365.MailboxPermissions
 
             var resolver = new BatchSecurityPrincipalResolver(_snapshot.SecurityPrincipals,
                 (int)_collectorSettings.GetSecurityPrincipalBatchSize);
-            var resolvedId = resolver.fm(connection, missedSaLookupIds);
+            var resolvedId = resolver.ResolveMissing(connection, missedSaLookupIds);
             foreach (var securityPrincipal in resolvedId)
             {
                 _snapshot.SecurityPrincipals.TryAppend(securityPrincipal);

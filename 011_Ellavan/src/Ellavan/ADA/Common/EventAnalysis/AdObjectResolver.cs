@@ -37,14 +37,8 @@ namespace Ellavan.ADA.Common.EventAnalysis
 			return result;
 		}
 
-		/// <summary>The record ChangeEventAnalyzer creates for an entry with no change of its object.</summary>
-		public static ADChangeElem xn(ELEntry entry, IAdChangeSearcher reader)
-		{
-			return TryCreateChangeElement(entry, reader);
-		}
-
 		/// <summary>Sets the entry's actor and time on the record, as a Modify.</summary>
-		public static void xm(ADChangeElem change, ELEntry entry, string whoChanged)
+		public static void MarkModifiedBy(ADChangeElem change, ELEntry entry, string whoChanged)
 		{
 			change.ctChangeType = ChangeType.Modify;
 			change.hWhoChanged = new Hashtable();
