@@ -6,17 +6,17 @@ using Ellavan.O365.SharePoint.Interfaces.ManagementApi;
 /// </summary>
 internal sealed class SubscriptionService : IConfigurationService
 {
-    private readonly Ellavan.Common.AzureApi.ManagementApi.SubscriptionManager wk;
+    private readonly Ellavan.Common.AzureApi.ManagementApi.SubscriptionManager subscriptionManager;
 
     public SubscriptionService(Ellavan.Common.AzureApi.IAuthenticatedClient client, Ellavan.Common.AzureAd.ApiEndpointConfig endpoint)
     {
-        wk = new Ellavan.Common.AzureApi.ManagementApi.SubscriptionManager(client, true, endpoint);
+        subscriptionManager = new Ellavan.Common.AzureApi.ManagementApi.SubscriptionManager(client, true, endpoint);
     }
 
     public bool StartSubscription()
     {
         // A null context means registration produced no result, so it is reported as not enabled.
-        var context = wk.Register(Ellavan.Common.AzureApi.ManagementApi.SubscriptionType.Office365);
+        var context = subscriptionManager.Register(Ellavan.Common.AzureApi.ManagementApi.SubscriptionType.Office365);
         if (context == null)
             return false;
 
@@ -26,6 +26,6 @@ internal sealed class SubscriptionService : IConfigurationService
 
     public void StopSubscription()
     {
-        this.wk.Unregister(Ellavan.Common.AzureApi.ManagementApi.SubscriptionType.Office365);
+        this.subscriptionManager.Unregister(Ellavan.Common.AzureApi.ManagementApi.SubscriptionType.Office365);
     }
 }

@@ -10,11 +10,11 @@ namespace Ellavan.Common.MicrosoftGraph
 {
     public class MsGraphBatcher : VelleNoGraphBatcher
     {
-        private readonly IGraphApiConnection nw;
+        private readonly IGraphApiConnection graphConnection;
 
         public MsGraphBatcher(IGraphApiConnection msGraphConn)
         {
-            nw = msGraphConn;
+            graphConnection = msGraphConn;
         }
 
 
@@ -228,7 +228,7 @@ namespace Ellavan.Common.MicrosoftGraph
             var httpResponseArray = Encoding.UTF8.GetBytes(json);
 
             //Perform the actual batch request and get result
-            using (var res = nw.Post(p.cg(1955789851), httpResponseArray, null, null))
+            using (var res = graphConnection.Post(p.cg(1955789851), httpResponseArray, null, null))
             using (
                 var reader = new StreamReader(res.GetResponseStream()))
             {

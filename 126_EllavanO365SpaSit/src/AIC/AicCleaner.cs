@@ -26,11 +26,11 @@ namespace Ellavan.O365.Spa.Sit.AIC
     /// </summary>
     public class AicCleaner
     {
-        private static readonly ILog lw = LogManager.GetCurrentClassLogger();
+        private static readonly ILog Log = LogManager.GetCurrentClassLogger();
 
         public static void CleanAicFilesAndFolders()
         {
-            lw.InfoFormat("CleanAicFilesAndFolders() method is started...");
+            Log.InfoFormat("CleanAicFilesAndFolders() method is started...");
 
             try
             {
@@ -38,15 +38,15 @@ namespace Ellavan.O365.Spa.Sit.AIC
             }
             catch (Exception e)
             {
-                lw.Warn(e);
+                Log.Warn(e);
             }
 
-            lw.InfoFormat("CleanAicFilesAndFolders() method is ended.");
+            Log.InfoFormat("CleanAicFilesAndFolders() method is ended.");
         }
 
         public static void CleanupAicDatabase()
         {
-            lw.InfoFormat("CleanupAicDatabase() method is started...");
+            Log.InfoFormat("CleanupAicDatabase() method is started...");
 
             try
             {
@@ -54,10 +54,10 @@ namespace Ellavan.O365.Spa.Sit.AIC
             }
             catch (Exception e)
             {
-                lw.Warn(e);
+                Log.Warn(e);
             }
 
-            lw.InfoFormat("CleanupAicDatabase() method is ended.");
+            Log.InfoFormat("CleanupAicDatabase() method is ended.");
         }
 
         private static void RemoveUnusedAicFilesAndFolders()
@@ -106,11 +106,11 @@ namespace Ellavan.O365.Spa.Sit.AIC
 
                 using (ItemToAicHostCache aicHostCache = ItemToAicHostCacheHelper.GetAicHostCacheFactory().Create())
                 {
-                    lw.Info("Removing AIC data from database...");
+                    Log.Info("Removing AIC data from database...");
 
                     RemoveAicDataFromDb(GetItemsToRemove(aicHostCache, containerToItemMap, containerConfiguration), reportingSettings, aicHostCache);
 
-                    lw.Info("All unused AIC data has been removed from database.");
+                    Log.Info("All unused AIC data has been removed from database.");
                 }
             }
         }
@@ -174,7 +174,7 @@ namespace Ellavan.O365.Spa.Sit.AIC
             // Dictionary.Add cannot throw on a duplicate that both lists produced.
             itemsToRemove.AddRange(itemsWithDisabledIntegration.Where(x => !itemsToRemove.ContainsKey(x.Key)));
 
-            lw.Info($"Found total {itemsToRemove.Count} unused hosts.");
+            Log.Info($"Found total {itemsToRemove.Count} unused hosts.");
 
             return itemsToRemove;
         }
@@ -189,7 +189,7 @@ namespace Ellavan.O365.Spa.Sit.AIC
                 return itemsWithDisabledAicIntegration;
             }
 
-            lw.Info("Searching for containers with disabled integration and their hosts");
+            Log.Info("Searching for containers with disabled integration and their hosts");
 
             foreach (var containerGroup in cachedItems.GroupBy(x => x.Key.ContainerId))
             {
@@ -202,7 +202,7 @@ namespace Ellavan.O365.Spa.Sit.AIC
                 itemsWithDisabledAicIntegration.AddRange(itemsHostsSet);
             }
 
-            lw.Info($"Found total {itemsWithDisabledAicIntegration.Count} unused hosts");
+            Log.Info($"Found total {itemsWithDisabledAicIntegration.Count} unused hosts");
 
             return itemsWithDisabledAicIntegration;
         }
@@ -221,7 +221,7 @@ namespace Ellavan.O365.Spa.Sit.AIC
                 // missing data.
                 if (!containers.TryGetValue(containerId, out ContainerConfiguration containerConfiguration))
                 {
-                    lw.Error($"Configuration for container {containerId} is not found.");
+                    Log.Error($"Configuration for container {containerId} is not found.");
 
                     return itemHostSet;
                 }
@@ -237,12 +237,12 @@ namespace Ellavan.O365.Spa.Sit.AIC
                     // other containers also use the host, and those containers have AIC integration enabled. So, we cant delete any file in this case.
                     if (!CheckOtherContainerWithAicEnabled(cachedItem.Value.HostName, cachedItem.Key, existingCache, containers))
                     {
-                        lw.Info($"Found host {cachedItem.Value.HostName} for deletion in a container {cachedItem.Key}");
+                        Log.Info($"Found host {cachedItem.Value.HostName} for deletion in a container {cachedItem.Key}");
                         itemHostSet.Add(cachedItem.Key, cachedItem.Value);
                     }
                     else
                     {
-                        lw.Info($"Skipping host {cachedItem.Value.HostName} for deletion in a container " +
+                        Log.Info($"Skipping host {cachedItem.Value.HostName} for deletion in a container " +
                                 $"{cachedItem.Key} as other container who use same host has Aic integration enabled.");
                     }
                 }
@@ -250,7 +250,7 @@ namespace Ellavan.O365.Spa.Sit.AIC
             catch (Exception ex)
             {
                 // Any items added before the failure are still returned and will be removed.
-                lw.Error($"Error while applying config file for AIC & WDC. Container = {containerId} ", ex);
+                Log.Error($"Error while applying config file for AIC & WDC. Container = {containerId} ", ex);
 
                 return itemHostSet;
             }
@@ -278,7 +278,7 @@ namespace Ellavan.O365.Spa.Sit.AIC
 
                 if (CheckOtherContainerWithAicEnabled(cachedItem.Value.HostName, cachedItem.Key, existingCache, containers))
                 {
-                    lw.Info($"Skipping host {cachedItem.Value.HostName} for deletion in a container " +
+                    Log.Info($"Skipping host {cachedItem.Value.HostName} for deletion in a container " +
                             $"{cachedItem.Key} as other container who use same host has Aic integration enabled.");
 
                     continue;
@@ -308,7 +308,7 @@ namespace Ellavan.O365.Spa.Sit.AIC
 
                 itemToAicHostCache.Delete(cachedItem.Key);
 
-                lw.Info("Cached AIC for host " + cachedItem.Value.HostName + " has been removed.");
+                Log.Info("Cached AIC for host " + cachedItem.Value.HostName + " has been removed.");
             }
             // The cache is persisted once after all deletions, not per item.
             itemToAicHostCache.Store();
@@ -364,8 +364,8 @@ namespace Ellavan.O365.Spa.Sit.AIC
 
             var aicCacheFolder = Ellavan.Spa.Common.Core.ProductConfigurationHelper.GetAicCacheFolderName(ProductInfo.Get());
 
-            lw.Info("Start local folder cleanup: " + localFolder);
-            lw.Info("Start local folder cleanup: " + aicCacheFolder);
+            Log.Info("Start local folder cleanup: " + localFolder);
+            Log.Info("Start local folder cleanup: " + aicCacheFolder);
 
             // GetDirectories throws if either root folder is missing. The exception ends the
             // cleanup and is logged by CleanAicFilesAndFolders.
@@ -398,7 +398,7 @@ namespace Ellavan.O365.Spa.Sit.AIC
                 // happened.
                 if (!containers.Contains(containerGuid) && DeleteDirectory(directoryPath))
                 {
-                    lw.Info(string.Format(logString, containerGuid, directoryPath));
+                    Log.Info(string.Format(logString, containerGuid, directoryPath));
                 }
             }
         }
@@ -419,7 +419,7 @@ namespace Ellavan.O365.Spa.Sit.AIC
             }
             catch (Exception e)
             {
-                lw.Error(e);
+                Log.Error(e);
             }
 
             return false;

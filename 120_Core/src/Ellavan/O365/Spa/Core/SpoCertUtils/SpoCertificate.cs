@@ -13,13 +13,13 @@ namespace Ellavan.O365.Spa.Core.SpoCertUtils
     /// </summary>
     public class SpoCertificate : ICertificate
     {
-        private X509Certificate2 xc;
+        private X509Certificate2 certificate;
 
         private readonly IKeyStorageInfo keyStorageInfo;
 
-        public SpoCertificate(X509Certificate2 xc, IKeyStorageInfo keyStorageInfo)
+        public SpoCertificate(X509Certificate2 certificate, IKeyStorageInfo keyStorageInfo)
         {
-            this.xc = xc;
+            this.certificate = certificate;
 
             // A new key storage info is built from the argument, so the certificate keeps its own
             // instance.
@@ -29,19 +29,19 @@ namespace Ellavan.O365.Spa.Core.SpoCertUtils
 
         public IKeyStorageInfo KeyStorageInfo => this.keyStorageInfo;
 
-        public CertificateInfo CertificateInfo => new CertificateInfo(this.xc.RawData, this.xc.GetCertHash());
+        public CertificateInfo CertificateInfo => new CertificateInfo(this.certificate.RawData, this.certificate.GetCertHash());
 
         /// <summary>
         /// The thumbprint is the raw certificate hash encoded with Base64Encoder, not as
         /// hexadecimal text.
         /// </summary>
-        public string Thumbprint => Base64Encoder.Encode(this.xc.GetCertHash());
+        public string Thumbprint => Base64Encoder.Encode(this.certificate.GetCertHash());
 
         public byte[] Sign(string message)
         {
             // The message is signed as UTF-8 bytes, so the receiving side must use the same
             // encoding to verify it.
-            return new SignHelper(this.xc, this.KeyStorageInfo).Sign(Encoding.UTF8.GetBytes(message));
+            return new SignHelper(this.certificate, this.KeyStorageInfo).Sign(Encoding.UTF8.GetBytes(message));
         }
     }
 }
