@@ -48,7 +48,7 @@ internal sealed class ExternalLanguageLoader : global::ObjectLoaderBase<global::
     public override global::SitObjectType ObjectKind => global::SitObjectType.ExternalLanguage;
 
     protected override global::System.Data.IDbCommand CreateCommand() {
-        global::System.Data.IDbCommand command = this.Database.__n9ff8c59681a0fd455c9cbacd(this.DbObject.Name);
+        global::System.Data.IDbCommand command = this.Database.CreateExternalLanguagesCommand(this.DbObject.Name);
         return command;
     }
 

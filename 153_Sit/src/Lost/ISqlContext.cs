@@ -36,7 +36,7 @@ internal interface ISqlContext
     IDbCommand CreateCommandOfSymmetricKey(string database);
     IDbCommand BuildGetAllDatabasePermissionsCmd(string database);
     IDbCommand BuildGetAllCertificatesCmd(string database);
-    IDbCommand __n9ff8c59681a0fd455c9cbacd(string database);
+    IDbCommand CreateExternalLanguagesCommand(string database);
     IDbCommand CreateDatabaseBackupCommand(string database);
     IDbCommand CreateDestinationDataSpaceCommand(string database);
     IDbCommand CreateTypesCommand(string database);

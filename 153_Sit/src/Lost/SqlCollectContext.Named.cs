@@ -41,7 +41,7 @@ internal sealed partial class SqlCollectContext
     public IDbCommand CreateCommandOfSymmetricKey(string database) => Lost(nameof(CreateCommandOfSymmetricKey));
     public IDbCommand BuildGetAllDatabasePermissionsCmd(string database) => Lost(nameof(BuildGetAllDatabasePermissionsCmd));
     public IDbCommand BuildGetAllCertificatesCmd(string database) => Lost(nameof(BuildGetAllCertificatesCmd));
-    public IDbCommand __n9ff8c59681a0fd455c9cbacd(string database) => Lost(nameof(__n9ff8c59681a0fd455c9cbacd));
+    public IDbCommand CreateExternalLanguagesCommand(string database) => Lost(nameof(CreateExternalLanguagesCommand));
     public IDbCommand CreateDatabaseBackupCommand(string database) => Lost(nameof(CreateDatabaseBackupCommand));
     public IDbCommand CreateDestinationDataSpaceCommand(string database) => Lost(nameof(CreateDestinationDataSpaceCommand));
     public IDbCommand CreateTypesCommand(string database) => Lost(nameof(CreateTypesCommand));
