@@ -1,4 +1,4 @@
-// Written from their callers (WizardPage's events, WizardPage.2.cs's handlers): the arguments the
+// Written from their callers (WizardPage's events, WizardContracts.cs's handlers): the arguments the
 // wizard pages get when they are left; not in the tree.
 using System;
 using System.ComponentModel;
