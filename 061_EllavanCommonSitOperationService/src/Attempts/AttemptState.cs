@@ -16,7 +16,7 @@ namespace Ellavan.Common.Sit.OperationService.Attempts
 		[EnumMember]
 		Finished = 3,
 
-		// The same three states under the names that AttemptState.2.cs (Scheduled, InProgress)
+		// The same three states under the names that AttemptState.OtherNames.cs (Scheduled, InProgress)
 		// and OperationServiceCore.OnStart (Initiated, Running) use. Without [EnumMember] they
 		// are not written to the wire; the named states above are.
 		Scheduled = Planned,
