@@ -1,5 +1,5 @@
 // Written from its callers (DcReceiver.cs Consume, the ReconsumePolicy and EmptySourcePolicy of
-// DcReceiver.2.cs): the policy base that reads each source set's document feed page by page, the
+// DcReceiver.SourcePolicies.cs): the policy base that reads each source set's document feed page by page, the
 // work queue the reconsume policy asks about the reading session, and the receiver's cancellation
 // token under the name the receiver uses.
 using System;
