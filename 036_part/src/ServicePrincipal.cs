@@ -59,13 +59,11 @@ public sealed class ServicePrincipal
     /// </summary>
     public List<string> GetTags()
     {
-        var list = this._tags;
-        return list;
+        return this._tags;
     }
 
     public List<string> GetRoles()
     {
-        var list = this._roles;
-        return list;
+        return this._roles;
     }
 }
