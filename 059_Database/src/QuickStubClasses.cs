@@ -205,7 +205,7 @@ internal sealed class ImpersonationContextRunner : IImpersonationContextRunner
     if (impersonate)
       return action => this.RunImpersonated(action, userName, domain);
     // Null means no impersonation wrapper, so callers have to handle a null result.
-    return (Action<Action>) null;
+    return null;
   }
 
   private void RunImpersonated(Action action, string userName, string domain)

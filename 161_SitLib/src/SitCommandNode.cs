@@ -63,7 +63,7 @@ internal sealed class SitCommandNode : SubscriptionWatcher
 
   private bool TryRetrieveNode(string nodePath, out IACNode node)
   {
-    node = (IACNode) null;
+    node = null;
     string path = Path.Combine(StateInTimeConfigurationPaths.UpdateSITCommandNodeName, this.computerName);
     // Only this computer's entry triggers a load. The comparison ignores case and the separator
     // (Path.Combine gives '/' under Mono, the store reports '\' and a leading '\').

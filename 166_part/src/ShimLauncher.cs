@@ -23,7 +23,7 @@ internal sealed class ShimLauncher
   internal static void Main(string[] args)
   {
     AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(ShimLauncher.OnUnhandledException);
-    SCMLib.Watcher watcher = (SCMLib.Watcher) null;
+    SCMLib.Watcher watcher = null;
     try
     {
       if (!ShimLauncher.TryParseArguments(args, out DcsShimData shimData))
@@ -69,9 +69,9 @@ internal sealed class ShimLauncher
 
   private static void RunShim(DcsShimData shimData)
   {
-    EventWaitHandle stopEvent = (EventWaitHandle) null;
-    DcsShimListenerClient shimListenerClient = (DcsShimListenerClient) null;
-    EventWaitHandle selfStopEvent = (EventWaitHandle) null;
+    EventWaitHandle stopEvent = null;
+    DcsShimListenerClient shimListenerClient = null;
+    EventWaitHandle selfStopEvent = null;
     try
     {
       try
@@ -180,7 +180,7 @@ internal sealed class ShimLauncher
     DataType type = DataType.State;
     string str1 = string.Empty;
     bool flag1 = false;
-    string str2 = (string) null;
+    string str2 = null;
     int index;
     for (index = 0; index < args.Length; ++index)
     {
@@ -228,7 +228,7 @@ internal sealed class ShimLauncher
     // Without an mp_id the process exits quietly, before logging is set up.
     if (string.IsNullOrEmpty(str1))
     {
-      shimData = (DcsShimData) null;
+      shimData = null;
       return false;
     }
     // State collection always counts as a check collection; Event and Event2 count as one only

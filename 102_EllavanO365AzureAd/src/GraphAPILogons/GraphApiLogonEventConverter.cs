@@ -113,7 +113,7 @@ namespace Ellavan.O365.AzureAd.GraphApiLogons
       catch (Exception ex)
       {
         Trace.TraceInformation("[AZURE AD ERROR] Error converting signin event to azuraeAdChange " + ex?.ToString());
-        azureAdChange = (AzureAdChange) null;
+        azureAdChange = null;
       }
       return azureAdChange;
     }

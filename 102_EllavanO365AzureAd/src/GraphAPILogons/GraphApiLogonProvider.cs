@@ -55,7 +55,7 @@ namespace Ellavan.O365.AzureAd.GraphApiLogons
             {
               while (true)
               {
-                Exception errorOut = (Exception) null;
+                Exception errorOut = null;
                 GraphApiLogonEvent graphApiLogonEvent = xmlReader.SafeReadEvent(out errorOut);
                 // A read error is only logged; reading goes on, and only a null event ends the
                 // file.
@@ -74,7 +74,7 @@ namespace Ellavan.O365.AzureAd.GraphApiLogons
             }
           }
           Trace.TraceInformation("[AZURE AD] Finished processing file: " + current.FileName);
-          current = (LogonFile) null;
+          current = null;
         }
       }
       finally

@@ -17,7 +17,7 @@ namespace Ellavan.ADA.ExchangeServer
     /// <summary>
     /// Lazily built from Sid on first read of SecurityIdentifier and then kept.
     /// </summary>
-    private SecurityIdentifier secIdentifier = (SecurityIdentifier) null;
+    private SecurityIdentifier secIdentifier = null;
     private string alias;
     private string displayName;
     private string distinguishedName;

@@ -19,7 +19,7 @@ namespace Ellavan.ADA.ExchangeServer
     /// Cache for the SecurityIdentifier property and not a data member, so it is rebuilt after
     /// deserialization.
     /// </summary>
-    private SecurityIdentifier secIdentifier = (SecurityIdentifier) null;
+    private SecurityIdentifier secIdentifier = null;
     private string name;
     private string displayName;
     private string distinguishedName;

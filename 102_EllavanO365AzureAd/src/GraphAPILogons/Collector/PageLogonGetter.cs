@@ -30,7 +30,7 @@ namespace Ellavan.O365.AzureAd.GraphApiLogons.Collector
             }
             else
             {
-                string pageLink = (string)null;
+                string pageLink = null;
                 logons = GraphReportsHelper.GetAll<LogonEventRestricted>(this.connection, (IGraphAPIReportURLBuilder)reportUrlBuilder, ref pageLink);
                 // With a single page, success means nothing was left to fetch. A leftover
                 // next-page link means the range held more than one page.

@@ -62,7 +62,7 @@ namespace Ellavan.ADA.ActiveDirectory.DBReporting
     public override void UploadSession(IEnumerable<SessionInfo> sessions, DateTime session, bool currentSession, ICancellationToken cancellationToken = null)
     {
       string settingsDirectory = this.GetSettingsDirectory();
-      ISnapshotUploaderContext uploaderContex = (ISnapshotUploaderContext) null;
+      ISnapshotUploaderContext uploaderContex = null;
       // The lock name includes the configuration Id, so uploads for one configuration never
       // overlap. Other configurations can upload at the same time.
       using (SingleInstance singleInstance = new SingleInstance(string.Format("{0}_{1}", (object) EllavanLoggingRecords.SitImportLock, (object) (this._configuration.Id).ToString())))

@@ -92,7 +92,7 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
                 Trace.TraceWarning(EllavanLoggingRecords.WarningCouldNotFindObjectInDBStorageByType);
                 robj = DomainDnsObject.CreateDefault();
               }
-              IPwdExpiringPropertyCreator expiringPropertyCreator = (IPwdExpiringPropertyCreator) null;
+              IPwdExpiringPropertyCreator expiringPropertyCreator = null;
               // Any other mode leaves the creator null.
               switch (settings.PwdExpiringMode)
               {
@@ -103,10 +103,10 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
                   expiringPropertyCreator = (IPwdExpiringPropertyCreator) new PwdExpiringCreatorByMaxAge(robj.MaxPwdAgeRaw);
                   break;
               }
-              ILockedOutPropertyCreator lockedOutPropertyCreator = (ILockedOutPropertyCreator) null;
+              ILockedOutPropertyCreator lockedOutPropertyCreator = null;
               if (settings.LockedOutMode == LockedOutMode.ByLockoutDuration)
                 lockedOutPropertyCreator = (ILockedOutPropertyCreator) new LockedOutPropertyCreatorByDuration(robj.LockoutDurationRaw);
-              SddlParser sddlParser = (SddlParser) null;
+              SddlParser sddlParser = null;
               // A forest-root domain resolves SID aliases against its own SID. A child domain uses
               // a resolver built on the null SID.
               sddlParser = robj.IsForestRootDomain ? new SddlParser((ISidAliasResolver) new RootDomainSidAliasResolver(robj.Sid)) : new SddlParser((ISidAliasResolver) new ChildDomainSidAliasResolver(new SecurityIdentifier(WellKnownSidType.NullSid, (SecurityIdentifier) null)));

@@ -30,7 +30,7 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
 
     protected override SynchronizedExecutor CreateExecutor()
     {
-      SynchronizedExecutor executor = (SynchronizedExecutor) null;      
+      SynchronizedExecutor executor = null;      
       // Collector settings are re-read each time an executor is created, so changes to the
       // settings file take effect then.
       AdCollectorSettingsManager collectorSettingsManager = new AdCollectorSettingsManager(this.Configuration.CommonSettings.AuditArchive.ShortTermArchivePath, this.Configuration.ScopeSettings.Name);

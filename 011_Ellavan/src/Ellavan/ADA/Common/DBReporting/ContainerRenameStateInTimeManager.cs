@@ -47,7 +47,7 @@ namespace Ellavan.ADA.Common.DBReporting
       if (this._sitOperator == null)
         return;
       this._sitOperator.CloseConnection();
-      this._sitOperator = (SessionDatabaseOperator) null;
+      this._sitOperator = null;
     }
   }
 }
