@@ -858,7 +858,7 @@ internal sealed class EventAlertProcessor
 
     private string GetAlertMessage(AlertBatch batch, NewEventLogRecord rec, ADChangeSecure adClient, string hostName)
     {
-        var message = new StringBuilder((string)(batch.GetRule().CustomTemplate.Body));
+        var message = new StringBuilder(batch.GetRule().CustomTemplate.Body);
 
         var eventCategory = rec.EventCategory.ToString();
         var eventLogName = batch.GetLogName();

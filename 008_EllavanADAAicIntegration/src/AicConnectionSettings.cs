@@ -28,7 +28,7 @@ namespace Ellavan.ADA.AicIntegration
         {
             get
             {
-                return (int)connectTimeout;
+                return connectTimeout;
             }
             set
             {

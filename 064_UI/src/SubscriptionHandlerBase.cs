@@ -86,7 +86,7 @@ abstract class SubscriptionHandlerBase : IDisposable
     {
         // True if any bit of the flag is set, not all of them; both values are widened to uint
         // first.
-        return ((uint) Convert.ToUInt32(originalValue) & (uint) Convert.ToUInt32(flagValue)) != 0U;
+        return (Convert.ToUInt32(originalValue) & Convert.ToUInt32(flagValue)) != 0U;
     }
 
     /// <summary>

@@ -276,8 +276,8 @@ namespace Ellavan.Cancellation
                 return false;
             // The audit source picks which session-ID set applies; the comparison ignores case.
             if (row.AuditSource.Equals(q.dd(1696338338), StringComparison.OrdinalIgnoreCase))
-                return this._unifiedSessionIdDictionary.ContainsValue((long) row.SessionId);
-            return this._sessionIdDictionary.ContainsValue((long) row.SessionId);
+                return this._unifiedSessionIdDictionary.ContainsValue(row.SessionId);
+            return this._sessionIdDictionary.ContainsValue(row.SessionId);
 		}
     }
 }

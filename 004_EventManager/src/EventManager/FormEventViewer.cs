@@ -269,7 +269,7 @@ namespace EventManager
 			min = convert_date_time( ( ( DateTime )numericalEndDate.Value ).AddDays( 1 ) );
 			numericalEndDate.Value = min.Subtract(new TimeSpan(0,0,1));
 			// A start later than the end is rejected before any file is chosen.
-			if( ( ((DateTime) numericalEndDate.Value) - ((DateTime) numericalStartDate.Value) ).Ticks < 0 )
+			if( ( numericalEndDate.Value - numericalStartDate.Value ).Ticks < 0 )
 			{
 				if (Quiet_Mode_Rep_Creating == false)
 				MessageBox.Show( MessageTexts.tb(), MessageTexts.sr(), MessageBoxButtons.OK,  MessageBoxIcon.Error);
@@ -282,7 +282,7 @@ namespace EventManager
 			dlg.Filter = "Ellavan Event Files| *.elf";
 			dlg.Title = ResourceStrings.GetText15();
 			dlg.FileName = Funcs.EvtFileName(cmbComputers.Text, cmbEventLogs.Text.Replace('/', '-'),
-				( (DateTime)numericalStartDate.Value ), ( (DateTime)numericalEndDate.Value ) ) + ".elf";
+				numericalStartDate.Value, numericalEndDate.Value ) + ".elf";
 
 			try
 			{

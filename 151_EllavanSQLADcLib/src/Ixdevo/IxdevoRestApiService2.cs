@@ -24,7 +24,7 @@ namespace Ellavan.SQLA.DcLib.Ixdevo
 			var nodes = xd["AIDD-CATALOG-DOC"]["domains"]["entities"].ChildNodes;
 			foreach (XmlNode node in nodes)
 			{
-				var currUrl = ((string)node["url"].InnerText);
+				var currUrl = node["url"].InnerText;
 				// Only the last entity's url survives in u after the loop, but each document reads
 				// u in its own pass.
 				u = currUrl;

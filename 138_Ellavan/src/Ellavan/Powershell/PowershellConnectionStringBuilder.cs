@@ -104,7 +104,7 @@ namespace Ellavan.Powershell
 		if (!string.IsNullOrEmpty(ConnectionUri))
 			SB.AppendFormat("Connectionuri={0}, ", ConnectionUri);
 		if (Port > 0)
-			SB.AppendFormat("Port={0}, ",(int)Port);
+			SB.AppendFormat("Port={0}, ",Port);
 		if (ThrottleLimit > 0)
 			SB.AppendFormat("Throttlelimit={0}, ", ThrottleLimit);
 		// SSL and Kerberos flags are appended as bare tokens with no separator, in this fixed

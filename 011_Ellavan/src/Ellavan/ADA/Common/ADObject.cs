@@ -621,7 +621,7 @@ namespace Ellavan.ADA.Common
                             if (typedProps == null && loadedProps.ContainsKey(ResourceStrings.GetString(-1403020020)))
                                 typedProps = (Hashtable)loadedProps[ResourceStrings.GetString(-1403020020)];
                             if (typedProps != null && typedProps.ContainsKey(objVal))
-                                rem.Add((string)objVal);
+                                rem.Add(objVal);
                         }
                     }
                     foreach (var item in rem)

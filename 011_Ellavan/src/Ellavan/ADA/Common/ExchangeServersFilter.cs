@@ -22,7 +22,7 @@ namespace Ellavan.ADA.Common
             foreach (var propName in new ArrayList(elem.htRWObjProps.Keys))
             {
                 //does not touch user, no need to filter out non-acount type for it
-                if ((string)elem.strObjectType == NativeADAttributeName.User)
+                if (elem.strObjectType == NativeADAttributeName.User)
                     continue;
                 
                 name = (string)propName;

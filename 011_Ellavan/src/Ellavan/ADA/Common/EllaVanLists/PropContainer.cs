@@ -49,8 +49,7 @@ namespace Ellavan.ADA.Common.EllavanLists
             {
                 if (AD_Utils.IsInWildcards(prop, item.Key))
                 {
-                    string sOutProp = (string)item.Value;
-                    return sOutProp;
+                    return item.Value;
                 }
             }
             return null;

@@ -92,7 +92,7 @@ namespace Ellavan.ADA.Common.Tracing
                 {
                     // The cast throws if the value is not a DWORD, and the catch then keeps the
                     // defaults.
-                    num = (int)registryKey.GetValue((String)"LogSize", (object)num);
+                    num = (int)registryKey.GetValue("LogSize", (object)num);
                     tracingSettings.LogSize =num ;
                 }
             }

@@ -122,7 +122,7 @@ namespace Ellavan.Common.DcLib.Storage
                         // Cancellation is checked once per row, so a long read can be stopped
                         // partway.
                         if (reader.Read())
-                            result.Add(new Taxonomy(reader.GetInt64(0), ToNullableString(reader.GetValue(1)), (int)reader.GetInt32(2)));
+                            result.Add(new Taxonomy(reader.GetInt64(0), ToNullableString(reader.GetValue(1)), reader.GetInt32(2)));
                         else if (!reader.NextResult())
                             break;
                     }

@@ -48,18 +48,18 @@ namespace Ellavan.SQLA.EventsLibrary.Common
 			// XOR lets equal values cancel. LoginName "sa" and NtLoginName "SA" hash alike and
 			// together contribute 0.
 			int hash =
-				  (int)obj.EventId
+				  obj.EventId
 				^ StrHashCode(obj.LoginName)
 				^ StrHashCode(obj.NtLoginName)
 				^ StrHashCode(obj.ServerName)
 				^ StrHashCode(obj.HostName)
-				^ (int)obj.Error
+				^ obj.Error
 				^ obj.State
 				^ StrHashCode(obj.ApplicationName)
 				^ obj.DatabaseID
 				^ StrHashCode(obj.ObjectName)
 				^ StrHashCode(obj.ParentName)
-				^ (int)obj.Permissions.GetHashCode()
+				^ obj.Permissions.GetHashCode()
 				^ StrHashCode(obj.OperationTag)
 				;
 
