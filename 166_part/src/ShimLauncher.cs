@@ -46,7 +46,7 @@ internal sealed class ShimLauncher
       // listener.
       ShimLauncher.InitializeLogging(shimData.MpId, IsCheckDataCollection);
       Tracer.Init(25U);
-      Tracer.TraceFormatInfo("Program::Main args = {0}", (object) string.Join(" ", args));
+      Tracer.TraceFormatInfo("Program::Main args = {0}", string.Join(" ", args));
       Tracer.TraceInfo("Shim data: " + shimData.ToString());
       (watcher = new SCMLib.Watcher()).Start();
       Tracer.TraceFormatInfo("SCM_Shim signal handler was registered successfully.", Array.Empty<object>());
@@ -54,7 +54,7 @@ internal sealed class ShimLauncher
     }
     catch (Exception ex)
     {
-      Tracer.TraceFormatInfo("Error:{0}.", (object) ex);
+      Tracer.TraceFormatInfo("Error:{0}.", ex);
     }
     finally
     {
@@ -86,7 +86,7 @@ internal sealed class ShimLauncher
         }
         // A fresh GUID makes the event name unique per shim process; the name is passed to the
         // host so it can find this process's own stop event.
-        string name = string.Format((IFormatProvider) CultureInfo.InvariantCulture, "Global\\SCM_Shim_Event_{0}", (object) Guid.NewGuid().ToString());
+        string name = string.Format((IFormatProvider) CultureInfo.InvariantCulture, "Global\\SCM_Shim_Event_{0}", Guid.NewGuid().ToString());
         selfStopEvent = new EventWaitHandle(false, EventResetMode.ManualReset, name);
         shimListenerClient = DcsShimListenerClient.Instance;
         Process currentProcess = Process.GetCurrentProcess();
@@ -120,7 +120,7 @@ internal sealed class ShimLauncher
       catch (RemotingException ex)
       {
         string message = "Unable to connect to server";
-        Tracer.TraceFormatInfo(message + ". Error: {0}.", (object) ex);
+        Tracer.TraceFormatInfo(message + ". Error: {0}.", ex);
         Ellavan.AuditCore.IConfigServer instance = Ellavan.AuditCore.ConfigServerFactory.GetInstance();
         // siteName stays null when no ShimDCManager node exists for this plan id.
         string siteName = instance.RetrieveByPathIfExists("ShimDCManager|" + shimData.MpId)?.AttributesDict["Site_name"].GetString();
@@ -144,7 +144,7 @@ internal sealed class ShimLauncher
       }
       catch (Exception ex)
       {
-        Tracer.TraceFormatInfo("Failed channel unregistration and cleanup: {0}", (object) ex);
+        Tracer.TraceFormatInfo("Failed channel unregistration and cleanup: {0}", ex);
       }
     }
   }
@@ -158,7 +158,7 @@ internal sealed class ShimLauncher
       string source = Assembly.GetExecutingAssembly().GetName().Name;
       // With mpId "42" for state data this gives "<assembly>_DCS_DcsShimState_42".
       if (!string.IsNullOrEmpty(str1))
-        source = Funcs.CultureFormatter((IFormatProvider) CultureInfo.InvariantCulture, "{0}_DCS_{1}", (object) source, (object) str1);
+        source = Funcs.CultureFormatter((IFormatProvider) CultureInfo.InvariantCulture, "{0}_DCS_{1}", source, str1);
       Ellavan.Common.Logger.Client.Logger.AddDirectoryListener(new DirectoryListenerInfo()
       {
         Name = source,
@@ -171,7 +171,7 @@ internal sealed class ShimLauncher
     }
     catch (Exception ex)
     {
-      Tracer.TraceFormatInfo("Unable to check property Software\\Wow6432Node\\Ellavan\\Auditor\\ApplicationServer\\LogLevel. Reason: {0}.", (object) ex.Message);
+      Tracer.TraceFormatInfo("Unable to check property Software\\Wow6432Node\\Ellavan\\Auditor\\ApplicationServer\\LogLevel. Reason: {0}.", ex.Message);
     }
   }
 
@@ -223,7 +223,7 @@ internal sealed class ShimLauncher
         }
       }
       // Any argument not recognised above stops parsing with an exception, which Main traces.
-      throw new NotSupportedException(string.Format("Unknown command [{0}]: {1}", (object) index, (object) args[index]));
+      throw new NotSupportedException(string.Format("Unknown command [{0}]: {1}", (object) index, args[index]));
     }
     // Without an mp_id the process exits quietly, before logging is set up.
     if (string.IsNullOrEmpty(str1))

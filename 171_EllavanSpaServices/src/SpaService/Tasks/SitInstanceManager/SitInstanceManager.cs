@@ -129,7 +129,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 			}
 			catch (Exception exception)
 			{
-				m_log.Error((object)exception);
+				m_log.Error(exception);
 				lock (m_syncObject)
 				{
 					m_managerProvider.SetState(InstanceTaskStates.Failed);
@@ -166,7 +166,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 			}
 			catch (Exception exception)
 			{
-				m_log.Error((object)exception);
+				m_log.Error(exception);
 				lock (m_syncObject)
 				{
 					m_managerProvider.SetState(InstanceTaskStates.Failed);
@@ -240,12 +240,12 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 				// One UTC timestamp names both the final and the temporary shard folder, so the
 				// later move keeps the same name.
 				DateTime timeset = DateTime.UtcNow;
-				m_log.Info((object)$"Start collecting samples for SharePoint audit data in Time In Site. Top time boundary for collecting samples is {timeset}.");
+				m_log.Info($"Start collecting samples for SharePoint audit data in Time In Site. Top time boundary for collecting samples is {timeset}.");
 				string newSnapShotShardFileName = GetSnapShotShardFileName(snapShotName, timeset);
 				string tmpSnapShotShardFileName = GetSnapShotShardFileName(tmpSnapShotName, timeset);
 				CreateDirectory(((ICommonConfiguration)m_configuration).SitDataPath);
 				CreateDirectory(newSnapShotShardFileName, tmpSnapShotName);
-				m_log.Info((object)("Temporary folder used for Time In Site snapshot generation: " + tmpSnapShotName + ", the temporary snapshot will be moved to " + snapShotName + " upon successful collection"));
+				m_log.Info("Temporary folder used for Time In Site snapshot generation: " + tmpSnapShotName + ", the temporary snapshot will be moved to " + snapShotName + " upon successful collection");
 				// When members are resolved locally rather than on the agent, the lookup runs
 				// under the instance account, so its credentials are turned into a token first.
 				if (!sit.ResolveAdOnAgent)
@@ -256,11 +256,11 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 				{
 					using (ISitCollector collector = SitCollectorFactory.GetSitCollector(newSnapShotShardFileName, tmpSnapShotShardFileName, m_service.Create(instance), groupMembers, sit, instance, m_status, m_tokenSource.Token, m_log))
 					{
-						m_log.Info((object)"Start collecting SharePoint audit data to Time In Site snapshot");
+						m_log.Info("Start collecting SharePoint audit data to Time In Site snapshot");
 						collector.Collect();
 					}
 				}
-				m_log.Info((object)"Start Sharded Snapshot processing");
+				m_log.Info("Start Sharded Snapshot processing");
 				// Snapshot processing must finish in the temporary folder before the move, so
 				// SitDataPath only ever receives completed snapshots.
 				MarkAsCompleted(tmpSnapShotShardFileName);
@@ -280,7 +280,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 				// logged and does not enter the general failure branch.
 				try
 				{
-					m_log.Info((object)"The snapshot collection was cancelled");
+					m_log.Info("The snapshot collection was cancelled");
 					CancelCleanup(snapShotName, tmpSnapShotName);
 					lock (m_syncObject)
 					{
@@ -289,12 +289,12 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 				}
 				catch (Exception exception3)
 				{
-					m_log.Error((object)$"Failed to clean up temporary snapshot files after collection was cancelled: {exception3}");
+					m_log.Error($"Failed to clean up temporary snapshot files after collection was cancelled: {exception3}");
 				}
 			}
 			catch (Exception exception)
 			{
-				m_log.Error((object)$"Collection of SharePoint audit data to Time In Site snapshot failed:{Environment.NewLine}{exception}");
+				m_log.Error($"Collection of SharePoint audit data to Time In Site snapshot failed:{Environment.NewLine}{exception}");
 				// Only the temporary folder is cleaned; CancelCleanup ignores the final snapshot
 				// path.
 				CancelCleanup(snapShotName, tmpSnapShotName);
@@ -313,10 +313,10 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 
 		private void MarkAsCompleted(string path)
 		{
-			m_log.Info((object)"Processing sharded sit");
+			m_log.Info("Processing sharded sit");
 			PathSnapshotProcessor sp = new PathSnapshotProcessor(path, new IdleContextLock<string>());
 			sp.Process();
-			m_log.Info((object)"Sit processing ended");
+			m_log.Info("Sit processing ended");
 		}
 
 		private IGroupMembersPagedAsyncLookup GetSitGroupMembersLookupPaged(IManagedObjectConfiguration instance, SitConfiguration sit, ImpersonationToken token, ILog log)
@@ -409,7 +409,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 			{
 				string errorMessageDetailed = string.Format(Resources.FailedToCleanTemporaryFolderFormat, directory, Environment.NewLine, exception);
 				string warningMessageShort = string.Format(Resources.FailedToCleanTemporaryFolderFormat, directory, Environment.NewLine, exception.Message);
-				m_log.Error((object)errorMessageDetailed);
+				m_log.Error(errorMessageDetailed);
 				m_status.AddCollectWarning(warningMessageShort);
 			}
 		}

@@ -28,7 +28,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 		{
 			SitInstanceManagerStatus retVal;
 			InstanceTaskStates tmpState;
-			m_log.Info((object)"Getting initial task state");
+			m_log.Info("Getting initial task state");
 			using AutoLock locker = new AutoLock(m_lockPolicy);
 			retVal = GetStateInternal();
 			tmpState = ModifyTaskState(retVal);
@@ -71,7 +71,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 			{
 				status = new SitInstanceManagerStatus();
 			}
-			m_log.Info((object)("Current state of the task: " + status.ToString()));
+			m_log.Info("Current state of the task: " + status.ToString());
 			return status;
 		}
 
@@ -87,7 +87,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 			System.DateTime UpdateTime = System.DateTime.UtcNow;
 			SitInstanceManagerStatus status = new SitInstanceManagerStatus(state, UpdateTime);
 			m_statusAccessor.Set(status);
-			m_log.Info((object)("set the task to a new state: " + status.ToString()));
+			m_log.Info("set the task to a new state: " + status.ToString());
 		}
 	}
 }

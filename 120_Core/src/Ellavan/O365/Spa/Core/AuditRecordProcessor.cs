@@ -73,7 +73,7 @@ namespace Ellavan.O365.Spa.Core
 				// Site exclusion applies to every record that passes the operation check.
 				if (IsExcludedSite(source))
 				{
-					m_Log.Debug((object)("Detected excluded site, skipping: " + source.ObjectId));
+					m_Log.Debug("Detected excluded site, skipping: " + source.ObjectId);
 					return;
 				}
 				// Item and account exclusions apply only to the view-type operations; other
@@ -82,12 +82,12 @@ namespace Ellavan.O365.Spa.Core
 				{
 					if (IsExcludedItem(source))
 					{
-						m_Log.Debug((object)("Detected excluded item, skipping: " + source.ObjectId));
+						m_Log.Debug("Detected excluded item, skipping: " + source.ObjectId);
 						return;
 					}
 					if (IsExcludedAccount(source))
 					{
-						m_Log.Debug((object)("Detected excluded account, skipping: " + source.UserId));
+						m_Log.Debug("Detected excluded account, skipping: " + source.UserId);
 						return;
 					}
 				}
