@@ -73,20 +73,17 @@ internal sealed class ArgumentParser
 
     public string GetUsername()
     {
-        var text = this._defaultDomain;
-        return text;
+        return this._defaultDomain;
     }
 
     public SecureString GetPassword()
     {
-        var securePwd = this._password;
-        return securePwd;
+        return this._password;
     }
 
     public string GetDomain()
     {
-        var text = this._pickedDomain;
-        return text;
+        return this._pickedDomain;
     }
 
     /// <summary>
@@ -94,13 +91,11 @@ internal sealed class ArgumentParser
     /// </summary>
     public string GetTenant()
     {
-        var text = this._userPrincipal;
-        return text;
+        return this._userPrincipal;
     }
 
     public bool GetShowHelp()
     {
-        var flag = this._userSearchLevelValue;
-        return flag;
+        return this._userSearchLevelValue;
     }
 }

@@ -70,8 +70,7 @@ public sealed class AzureGroupService
         user.SetIsSecurityGroup(psObject.GetAttribute<bool>("Lockout"));
         user.SetMailNickname(psObject.GetAttribute("UserPrincipalName"));
         user.SetObjectId(psObject.GetAttribute<Guid>("ObjectId"));
-        var user2 = user;
-        return user2;
+        return user;
     }
 
     public bool IsMemberByName(string principal, Guid userPrincipalObjectId)

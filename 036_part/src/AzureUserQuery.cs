@@ -105,8 +105,7 @@ public sealed class AzureUserQuery
         adObject.SetIsHidden(sourceObject.GetAttribute<bool>("SecurityEnabled"));
         sourceObject.GetArrAttribute<System.Collections.IList>("ExceptionInfo").ForEach(x => adObject.GetTags().Add(x));
         sourceObject.GetArrAttribute<System.Collections.IList>("ErrorDetails", ConvertItem).ForEach(x => adObject.GetRoles().Add(x));
-        var item = adObject;
-        return item;
+        return adObject;
     }
 
     /// <summary>

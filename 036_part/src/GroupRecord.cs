@@ -24,8 +24,7 @@ public sealed class GroupRecord
 
     public string GetDisplayName()
     {
-        var text = this._displayName;
-        return text;
+        return this._displayName;
     }
 
     public void SetDisplayName(string text)
@@ -38,8 +37,7 @@ public sealed class GroupRecord
     /// </summary>
     public bool GetIsEnabled()
     {
-        var flag = this._isDirSynched;
-        return flag;
+        return this._isDirSynched;
     }
 
     public void SetIsEnabled(bool flag)
@@ -52,8 +50,7 @@ public sealed class GroupRecord
     /// </summary>
     public bool GetIsSecurityGroup()
     {
-        var flag = this._isLockedOut;
-        return flag;
+        return this._isLockedOut;
     }
 
     public void SetIsSecurityGroup(bool flag)
@@ -67,8 +64,7 @@ public sealed class GroupRecord
     /// </summary>
     public string GetMailNickname()
     {
-        var text = this._userPrincipalName;
-        return text;
+        return this._userPrincipalName;
     }
 
     public void SetMailNickname(string text)
@@ -78,8 +74,7 @@ public sealed class GroupRecord
 
     public Guid GetObjectId()
     {
-        var guid = this._userPrincipalObjectId;
-        return guid;
+        return this._userPrincipalObjectId;
     }
 
     public void SetObjectId(Guid uuid)

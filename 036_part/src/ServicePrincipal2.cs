@@ -18,8 +18,7 @@ public sealed class ServicePrincipal2
 
     public string GetAppName()
     {
-        var text = this._displayName;
-        return text;
+        return this._displayName;
     }
 
     public void SetAppName(string text)
@@ -29,8 +28,7 @@ public sealed class ServicePrincipal2
 
     public Guid GetAppId()
     {
-        var uuid = this._identifier;
-        return uuid;
+        return this._identifier;
     }
 
     public void SetAppId(Guid uuid)
@@ -40,8 +38,7 @@ public sealed class ServicePrincipal2
 
     public string GetHomepage()
     {
-        var text = this._userPrincipalName;
-        return text;
+        return this._userPrincipalName;
     }
 
     public void SetHomepage(string text)

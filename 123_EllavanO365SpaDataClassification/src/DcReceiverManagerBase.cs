@@ -263,8 +263,7 @@ namespace Ellavan.O365.Spa.DataClassification
 		{
 			using (new AutoLock(_dcReceiverLockPolicy))
 			{
-				var result = _lastConfiguration;
-				return result;
+				return _lastConfiguration;
 			}
 		}
 

@@ -147,8 +147,7 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime
 			objectType = new ConfRepObjectType(securityPrincipal.RecipientTypeDetails);
 			confRepObject3.PropertyValues.Add(ExchangeOnlineObjectConverter.CreatePropertyValue(Resources.Resources.he.ToCamelCase(), Resources.Resources.he.SplitCase(), securityPrincipal.DisplayName, objectType, confRepObject2));
 			confRepObject3.PropertyValues.Add(ExchangeOnlineObjectConverter.CreatePropertyValue(Resources.Resources.tm.ToCamelCase(), Resources.Resources.tm.SplitCase(), securityPrincipal.IsDirSynced.ToString(), objectType, confRepObject2));
-			IConfRepObject result = confRepObject3;
-			return result;
+			return confRepObject3;
 		}
 		
 		internal static IConfRepObject Convert(UnifiedGroup unifiedGroup, IConfRepSession session, IConfRepItem item)

@@ -250,8 +250,7 @@ namespace EllaVan.SCChangeReporterProvider
                 {
                     if (string.Equals(peer.Name, Name, StringComparison.OrdinalIgnoreCase))
                     {
-                        IComputer result = peer;
-                        return result;
+                        return peer;
                     }
                 }
             

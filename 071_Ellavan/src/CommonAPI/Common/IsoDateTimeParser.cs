@@ -31,8 +31,7 @@ namespace Ellavan.CommonAPI.Common
             // The invariant culture makes the parse match the text written by ToString.
             if (DateTime.TryParseExact(dateTime, GetFormatString(type), CultureInfo.InvariantCulture, DateTimeStyles.None, out var result))
             {
-                System.DateTime dateTime1 = result;
-                return dateTime1;
+                return result;
             }
             throw new ArgumentException(dateTime);
         }

@@ -257,8 +257,7 @@ namespace Ellavan.O365.Spa.Sit.Collect.RequestLibrary
         /// <returns>A generic guid</returns>
         private static string GetGuid(string inputString)
         {
-            var tmp = inputString;
-            return tmp;
+            return inputString;
         }
 
         /// <summary>

@@ -169,8 +169,7 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
           containerContainer =>
           {
             var node = containerContainer.TryGetChildByName(AccountsCache.Containers.Items.Name);
-            var result = node;
-            return result;
+            return node;
           })
       };
       var nodesFinder = new ACNodeChainToTarget(storageNodesFinderPolicy, targetContainerFinderCollectionPolicies, this.configServer);

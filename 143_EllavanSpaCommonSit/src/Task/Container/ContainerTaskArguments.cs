@@ -29,8 +29,7 @@ namespace Ellavan.Spa.Common.Sit.Task.Container
             get
             {
                 // Guid is a value type, so callers get a copy and cannot alter the stored ID.
-                Guid b = this.bed;
-                return b;
+                return this.bed;
             }
         }
     }

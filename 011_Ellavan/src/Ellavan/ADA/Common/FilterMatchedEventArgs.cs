@@ -17,8 +17,7 @@ namespace Ellavan.ADA.Common
         {
             get
             {
-                var item = _item;
-                return item;
+                return _item;
             }
         }
     }

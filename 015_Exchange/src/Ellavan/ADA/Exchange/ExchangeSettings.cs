@@ -499,8 +499,7 @@ namespace Ellavan.ADA.Exchange
         }
         private string GetOSShedule(string bitsHex)
         {
-            string value = bitsHex;
-            return value;
+            return bitsHex;
         }
 
         /// <summary>

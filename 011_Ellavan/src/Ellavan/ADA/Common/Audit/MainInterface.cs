@@ -69,8 +69,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                bool result = this.collectSchema;
-                return result;
+                return this.collectSchema;
             }
 
             set
@@ -83,8 +82,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                string result = this.domainName;
-                return result;
+                return this.domainName;
             }
 
             set
@@ -97,8 +95,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                string result = this.domainDN;
-                return result;
+                return this.domainDN;
             }
 
             set
@@ -111,8 +108,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                bool result = this.excAutoAuditEnabled;
-                return result;
+                return this.excAutoAuditEnabled;
             }
 
             set
@@ -125,8 +121,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                bool result = this.adAutoAuditEnabled;
-                return result;
+                return this.adAutoAuditEnabled;
             }
 
             set
@@ -139,8 +134,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                bool result = this.gpAutoAuditEnabled;
-                return result;
+                return this.gpAutoAuditEnabled;
             }
 
             set
@@ -153,8 +147,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                bool result = this.processRootDomain;
-                return result;
+                return this.processRootDomain;
             }
 
             set
@@ -167,8 +160,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                bool result = this.supressAdjustmentWarnings;
-                return result;
+                return this.supressAdjustmentWarnings;
             }
 
             set
@@ -181,8 +173,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                bool result = this.supressConflictWarnings;
-                return result;
+                return this.supressConflictWarnings;
             }
 
             set
@@ -195,8 +186,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                bool result = this.adjustRequired;
-                return result;
+                return this.adjustRequired;
             }
 
             set
@@ -212,8 +202,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                string result = this.userName;
-                return result;
+                return this.userName;
             }
         }
 
@@ -225,8 +214,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                SecureString result = this.userPwd;
-                return result;
+                return this.userPwd;
             }
         }
 
@@ -235,8 +223,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                int result = this.maxLogSize;
-                return result;
+                return this.maxLogSize;
             }
 
             set
@@ -288,8 +275,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                bool result = this.ifNeedSetRetention;
-                return result;
+                return this.ifNeedSetRetention;
             }
 
             set
@@ -302,8 +288,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                bool result = this.ifNeedSetMaxSize;
-                return result;
+                return this.ifNeedSetMaxSize;
             }
 
             set
@@ -316,8 +301,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                int result = this.retention;
-                return result;
+                return this.retention;
             }
 
             set
@@ -330,8 +314,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                int result = this.maxSize;
-                return result;
+                return this.maxSize;
             }
 
             set
@@ -377,8 +360,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                IEnumerable<DomainControllerAuditData> result = this.domainControllersAuditData;
-                return result;
+                return this.domainControllersAuditData;
             }
 
             set
@@ -391,8 +373,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                AutoAuditSettings result = this.auditSettings;
-                return result;
+                return this.auditSettings;
             }
 
             set
@@ -432,8 +413,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                List<AuditConflict> result = this.auditConflicts;
-                return result;
+                return this.auditConflicts;
             }
 
             set
@@ -446,8 +426,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                List<ServiceRecord> result = this.errors;
-                return result;
+                return this.errors;
             }
 
             set
@@ -460,8 +439,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                PolicyDCTemplateFile result = this.chosenPolicyFile;
-                return result;
+                return this.chosenPolicyFile;
             }
 
             set
@@ -474,8 +452,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                string result = this.dcName;
-                return result;
+                return this.dcName;
             }
 
             set
@@ -488,8 +465,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                string result = this.domainName;
-                return result;
+                return this.domainName;
             }
 
             set
@@ -519,8 +495,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                string result = this.excStackTrace;
-                return result;
+                return this.excStackTrace;
             }
 
             set
@@ -533,8 +508,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                bool result = this.ifException;
-                return result;
+                return this.ifException;
             }
 
             set
@@ -547,8 +521,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                string result = this.excMessage;
-                return result;
+                return this.excMessage;
             }
 
             set
@@ -561,8 +534,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                string result = this.policyId;
-                return result;
+                return this.policyId;
             }
 
             set
@@ -575,8 +547,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                string result = this.domainControllerName;
-                return result;
+                return this.domainControllerName;
             }
 
             set
@@ -589,8 +560,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                string result = this.domainName;
-                return result;
+                return this.domainName;
             }
 
             set
@@ -603,8 +573,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                RegistryData result = this.registryValues;
-                return result;
+                return this.registryValues;
             }
 
             set
@@ -617,8 +586,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                PolicyData result = this.policyValues;
-                return result;
+                return this.policyValues;
             }
 
             set
@@ -631,8 +599,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                SecLogData result = this.seclogValues;
-                return result;
+                return this.seclogValues;
             }
 
             set
@@ -645,8 +612,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                ResultsData result = this.resultValues;
-                return result;
+                return this.resultValues;
             }
 
             set
@@ -666,8 +632,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                string result = this.name;
-                return result;
+                return this.name;
             }
 
             set
@@ -680,8 +645,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                string result = this.domainName;
-                return result;
+                return this.domainName;
             }
 
             set
@@ -694,8 +658,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                string result = this.domainDN;
-                return result;
+                return this.domainDN;
             }
 
             set
@@ -708,8 +671,7 @@ namespace Ellavan.ADA.Common.Audit
         {
             get
             {
-                ActiveDirectoryDomainMode result = this.domainMode;
-                return result;
+                return this.domainMode;
             }
 
             set

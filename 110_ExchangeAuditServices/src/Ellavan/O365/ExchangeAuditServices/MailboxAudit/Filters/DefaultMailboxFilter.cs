@@ -16,8 +16,7 @@ namespace Ellavan.O365.ExchangeAuditServices.MailboxAudit.Filters
 
         public IEnumerable<ADA.ExchangeServer.PSMailbox> Filter(IEnumerable<ADA.ExchangeServer.PSMailbox> items)
         {
-            IEnumerable<ADA.ExchangeServer.PSMailbox> filteredItems = items;
-            return filteredItems;
+            return items;
         }
 
         public bool Filter(PSMailbox item)

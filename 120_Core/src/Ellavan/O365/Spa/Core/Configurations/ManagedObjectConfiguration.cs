@@ -363,8 +363,7 @@ namespace Ellavan.O365.Spa.Core.Configurations
                 LoadConfiguration(configuration);
             }
 
-            var result = configuration;
-            return result;
+            return configuration;
         }
 
         private void LoadConfiguration(Ellavan.O365.Spa.Core.Configurations.Interfaces.Configuration config)

@@ -23,8 +23,7 @@ namespace Ellavan.O365.Spa.Core.Configurations.Nodes
         {
             get
             {
-                CollectorStatus status = currentStatus;
-                return status;
+                return currentStatus;
             }
             set
             {
@@ -36,8 +35,7 @@ namespace Ellavan.O365.Spa.Core.Configurations.Nodes
         {
             get
             {
-                string stopEventName = stopEvent;
-                return stopEventName;
+                return stopEvent;
             }
             set
             {
@@ -49,8 +47,7 @@ namespace Ellavan.O365.Spa.Core.Configurations.Nodes
         {
             get
             {
-                bool isRemoteDailyTask = remoteDailyTask;
-                return isRemoteDailyTask;
+                return remoteDailyTask;
             }
             set
             {
@@ -62,8 +59,7 @@ namespace Ellavan.O365.Spa.Core.Configurations.Nodes
         {
             get
             {
-                bool isCalculateStatusTask = calculateStatusTask;
-                return isCalculateStatusTask;
+                return calculateStatusTask;
             }
             set
             {
@@ -75,8 +71,7 @@ namespace Ellavan.O365.Spa.Core.Configurations.Nodes
         {
             get
             {
-                bool isForced = forced;
-                return isForced;
+                return forced;
             }
             set
             {
