@@ -23,9 +23,8 @@ namespace Ellavan.Cancellation.Oracle.Builders
         internal override ActionType GetActionType()
         {
             int action = Row.Action;
-            // Compares against the literal values of LogoffValueNum and LogoffByCleanupValueNum;
-            // both map to the same Logoff action.
-            if (action != 101 && action != 102)
+            // LogoffValueNum and LogoffByCleanupValueNum both map to the same Logoff action.
+            if (action != LogoffValueNum && action != LogoffByCleanupValueNum)
             {
                 return ActionType.Undefined;
             }

@@ -24,7 +24,7 @@ namespace Ellavan.Cancellation.Oracle.Builders
         {
             switch (Row.Action)
             {
-                case 100:
+                case LogonValueNum:
                     // Only logons distinguish failure; logoffs ignore the return code.
                     if (Row.ReturnCode != 0)
                     {

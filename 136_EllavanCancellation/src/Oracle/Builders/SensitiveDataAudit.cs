@@ -24,29 +24,27 @@ namespace Ellavan.Cancellation.Oracle.Builders
         {
             switch (Row.Action)
             {
-                // Cases use the literal values of the constants above, so changing a constant does
-                // not change this mapping.
-                case 2:
+                case InsertValueNum:
                     if (Row.ReturnCode != 0)
                     {
                         return ActionType.FailedAdd;
                     }
                     return ActionType.Added;
-                case 7:
+                case DeleteValueNum:
                     if (Row.ReturnCode != 0)
                     {
                         return ActionType.FailedRemove;
                     }
                     return ActionType.Removed;
-                case 6:
-                case 189:
-                case 205:
+                case UpdateValueNum:
+                case MergeValueNum:
+                case FlashbackTableValueNum:
                     if (Row.ReturnCode != 0)
                     {
                         return ActionType.FailedModify;
                     }
                     return ActionType.Modified;
-                case 3:
+                case SelectValueNum:
                     if (Row.ReturnCode != 0)
                     {
                         return ActionType.FailedRead;
@@ -62,12 +60,12 @@ namespace Ellavan.Cancellation.Oracle.Builders
             // Any of the six handled codes is reported as data; all other codes are Undefined.
             switch (Row.Action)
             {
-                case 2:
-                case 3:
-                case 6:
-                case 7:
-                case 189:
-                case 205:
+                case InsertValueNum:
+                case SelectValueNum:
+                case UpdateValueNum:
+                case DeleteValueNum:
+                case MergeValueNum:
+                case FlashbackTableValueNum:
                     return ObjectType.Data;
                 default:
                     return ObjectType.Undefined;
