@@ -104,7 +104,7 @@ namespace Security.Tests
         {
             var plan = AdaCollectorPlan.Seed(DataFolder, new Guid(system));
 
-            var run = P116TeamsDataCollectionTests.Run("009_part", "Ellavan.ADA.Analyzer.exe", DataFolder, AdaCollectorPlan.ItemLine(plan, AdSummaryArgumentsHelper.GetSuffix(mode)));
+            var run = P116TeamsDataCollectionTests.Run("Ellavan.ADA.Analyzer", "Ellavan.ADA.Analyzer.exe", DataFolder, AdaCollectorPlan.ItemLine(plan, AdSummaryArgumentsHelper.GetSuffix(mode)));
 
             Assert.Contains("Waiting is finished for executor - " + executor + ".", run.Output);
         }
@@ -116,7 +116,7 @@ namespace Security.Tests
         {
             AdaCollectorPlan.Seed(DataFolder, GroupPolicySettings.GroupPolicyAuditedSystemGuid);
 
-            var run = P116TeamsDataCollectionTests.Run("009_part", "Ellavan.ADA.Analyzer.exe", DataFolder, AdaCollectorPlan.Plan.ToString("B"), GroupPolicySettings.GroupPolicyAuditedSystemGuid.ToString("B"));
+            var run = P116TeamsDataCollectionTests.Run("Ellavan.ADA.Analyzer", "Ellavan.ADA.Analyzer.exe", DataFolder, AdaCollectorPlan.Plan.ToString("B"), GroupPolicySettings.GroupPolicyAuditedSystemGuid.ToString("B"));
 
             Assert.Contains("The workflow is stopping.", run.Output);
             Assert.True(run.Code == 0, run.Output);

@@ -35,7 +35,7 @@ namespace Security.Tests
         {
             AdaCollectorPlan.Seed(DataFolder, GroupPolicySettings.GroupPolicyAuditedSystemGuid);
 
-            var run = P116TeamsDataCollectionTests.Run("013_part", "DirSyncCollector.exe", DataFolder, AdaCollectorPlan.Plan.ToString("B"), GroupPolicySettings.GroupPolicyAuditedSystemGuid.ToString("B"));
+            var run = P116TeamsDataCollectionTests.Run("DirSyncCollector", "DirSyncCollector.exe", DataFolder, AdaCollectorPlan.Plan.ToString("B"), GroupPolicySettings.GroupPolicyAuditedSystemGuid.ToString("B"));
 
             Assert.Contains("The workflow is stopping.", run.Output);
             Assert.True(run.Code == 0, run.Output);

@@ -100,7 +100,7 @@ namespace Security.Tests
         {
             AdaCollectorPlan.Seed(DataFolder, new Guid(system));
 
-            var run = P116TeamsDataCollectionTests.Run("018_part", "ADDataCollector.Workflow.exe", DataFolder, AdaCollectorPlan.Plan.ToString("B"), system);
+            var run = P116TeamsDataCollectionTests.Run("ADDataCollector.Workflow", "ADDataCollector.Workflow.exe", DataFolder, AdaCollectorPlan.Plan.ToString("B"), system);
 
             Assert.Contains("The workflow is stopping.", run.Output);
             Assert.True(run.Code == 0, run.Output);

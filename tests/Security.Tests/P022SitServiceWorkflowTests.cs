@@ -40,7 +40,7 @@ namespace Security.Tests
             var system = new Guid("8C63E732-B569-4357-91A6-3F29BB5E35D2");
             AdaCollectorPlan.Seed(DataFolder, system);
 
-            var run = P116TeamsDataCollectionTests.Run("021_part", "Ellavan.ADA.SitServiceUpdater.exe", DataFolder, AdaCollectorPlan.Plan.ToString("B"), system.ToString("B"));
+            var run = P116TeamsDataCollectionTests.Run("Ellavan.ADA.SitServiceUpdater", "Ellavan.ADA.SitServiceUpdater.exe", DataFolder, AdaCollectorPlan.Plan.ToString("B"), system.ToString("B"));
 
             Assert.Contains("The workflow is stopping.", run.Output);
             Assert.True(run.Code == 0, run.Output);
@@ -53,7 +53,7 @@ namespace Security.Tests
             var system = new Guid("8C63E732-B569-4357-91A6-3F29BB5E35D2");
             AdaCollectorPlan.Seed(DataFolder, system);
 
-            var run = P116TeamsDataCollectionTests.Run("021_part", "Ellavan.ADA.SitServiceUpdater.exe", DataFolder, AdaCollectorPlan.Plan.ToString("B"),
+            var run = P116TeamsDataCollectionTests.Run("Ellavan.ADA.SitServiceUpdater", "Ellavan.ADA.SitServiceUpdater.exe", DataFolder, AdaCollectorPlan.Plan.ToString("B"),
                 system.ToString("B"), AdaCollectorPlan.Item.ToString("B"), "corp.local", System.IO.Path.Combine(DataFolder, "status.bin"));
 
             Assert.Contains("Number of work items in the workflow: 4.", run.Output);

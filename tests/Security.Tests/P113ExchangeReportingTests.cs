@@ -45,13 +45,13 @@ namespace Security.Tests
                 (system + @"\ScopeItems\" + I, "ScopeItem"), (system + @"\ScopeItems\11111111222243338444555555555502", "ScopeItem") })
                 ConfigServerFactory.GetInstance().Store(ACNodeFactory.CreateNode(path, type), EnumStoreMode.CreatePath);
 
-            var run = P116TeamsDataCollectionTests.Run("112_part", "Ellavan.O365.ExchangeOnline.Permissions.exe", DataFolder, P116TeamsDataCollectionTests.Plan, "Update");
+            var run = P116TeamsDataCollectionTests.Run("Ellavan.O365.ExchangeOnline.Permissions", "Ellavan.O365.ExchangeOnline.Permissions.exe", DataFolder, P116TeamsDataCollectionTests.Plan, "Update");
             Assert.Contains("LicenseVerifier: no license is found for 599052be-ebda-469f-a842-d3d64aeb294d", run.Output);
             Assert.Contains("The workflow is stopping.", run.Output);
             // The status update after the run finds its subsystem in the shipped StatusConfiguration.xml.
             Assert.True(run.Code == 0, run.Output);
 
-            var bad = P116TeamsDataCollectionTests.Run("112_part", "Ellavan.O365.ExchangeOnline.Permissions.exe", DataFolder, C, "Sideways");
+            var bad = P116TeamsDataCollectionTests.Run("Ellavan.O365.ExchangeOnline.Permissions", "Ellavan.O365.ExchangeOnline.Permissions.exe", DataFolder, C, "Sideways");
             Assert.Equal(1, bad.Code);
             Assert.Equal("", bad.Output);
         }

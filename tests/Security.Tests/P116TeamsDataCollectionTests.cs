@@ -22,17 +22,17 @@ namespace Security.Tests
         {
             SeedPlan();
 
-            var container = Run("116_part", "Ellavan.O365.Teams.DataCollection.exe", DataFolder, Plan);
+            var container = Run("Ellavan.O365.Teams.DataCollection", "Ellavan.O365.Teams.DataCollection.exe", DataFolder, Plan);
             Assert.True(container.Code == 0, container.Output);
             Assert.Contains(NoTeamsLicence, container.Output);
             Assert.Contains("The workflow is stopping.", container.Output);
 
-            var item = Run("116_part", "Ellavan.O365.Teams.DataCollection.exe", DataFolder, Plan, Item, "VALIDATE");
+            var item = Run("Ellavan.O365.Teams.DataCollection", "Ellavan.O365.Teams.DataCollection.exe", DataFolder, Plan, Item, "VALIDATE");
             Assert.True(item.Code == 0, item.Output);
             Assert.Contains(NoTeamsLicence, item.Output);
 
             // Only the whole word is the switch: "--validate" stays an argument and is no scope item id.
-            Assert.Equal(1, Run("116_part", "Ellavan.O365.Teams.DataCollection.exe", DataFolder, Plan, "--validate").Code);
+            Assert.Equal(1, Run("Ellavan.O365.Teams.DataCollection", "Ellavan.O365.Teams.DataCollection.exe", DataFolder, Plan, "--validate").Code);
         }
 
         /// <summary>The store a Teams plan's collection reads: common settings and the plan's Teams audited system with two scope items.</summary>

@@ -14,7 +14,7 @@ namespace Security.Tests
         const string Plan = P116TeamsDataCollectionTests.Plan, AzureAd = "3b7fe85f-cdb0-4004-acef-c05f8036c49b", ExchangeOnline = "599052be-ebda-469f-a842-d3d64aeb294d";
 
         static P116TeamsDataCollectionTests.ProgramRun Run(string dataFolder, params string[] args) =>
-            P116TeamsDataCollectionTests.Run("118_part", "Ellavan.O365.SnapshotUploader.exe", dataFolder, args);
+            P116TeamsDataCollectionTests.Run("Ellavan.O365.SnapshotUploader", "Ellavan.O365.SnapshotUploader.exe", dataFolder, args);
 
         [Fact]
         public void EachWorkloadsUploadStopsAtTheLicence()
