@@ -58,19 +58,19 @@ internal static class AdSddlConverter
             }
             if (fullSDDL.Contains(ResourceStrings.GetString(-1402999741)))
             {
-                int num = fullSDDL.IndexOf(ResourceStrings.GetString(-1402999741));
-                int num2 = num;
+                int markerIndex = fullSDDL.IndexOf(ResourceStrings.GetString(-1402999741));
+                int saclStart = markerIndex;
 
                 // A marker at position 0 means there is no access part, so the whole string is
                 // treated as the audit part.
-                if (num2 > 0)
+                if (saclStart > 0)
                 {
-                    dacl = fullSDDL.Substring(0, num2);
-                    sacl = fullSDDL.Substring(num2, fullSDDL.Length - num2);
+                    dacl = fullSDDL.Substring(0, saclStart);
+                    sacl = fullSDDL.Substring(saclStart, fullSDDL.Length - saclStart);
                     result = true;
                     return result;
                 }
-                if (num2 == 0)
+                if (saclStart == 0)
                 {
                     dacl = string.Empty;
                     sacl = fullSDDL;
@@ -112,44 +112,44 @@ internal static class AdSddlConverter
     {
         int startIndex = 0;
         string empty = string.Empty;
-        int num = 0;
+        int closeIndex = 0;
         while (true)
         {
-            int num2 = startIndex;
+            int searchStart = startIndex;
             // After a removal startIndex is not advanced, because the next entry has shifted into
             // the same position; it is advanced past the closing bracket only when the entry is
             // kept.
             startIndex = newdacl.IndexOf('(', startIndex);
             // The closing bracket is searched from where the previous opening search began, so it
             // pairs with the entry just found as long as entries do not nest.
-            num = newdacl.IndexOf(')', num2);
-            if (startIndex < 0 || num <= 0)
+            closeIndex = newdacl.IndexOf(')', searchStart);
+            if (startIndex < 0 || closeIndex <= 0)
             {
                 break;
             }
 
-            empty = newdacl.Substring(startIndex, num - startIndex + 1);
+            empty = newdacl.Substring(startIndex, closeIndex - startIndex + 1);
             if (newsacl.Contains(empty))
             {
                 string text = string.Empty;
-                string text2 = string.Empty;
+                string trimmedNewsacl = string.Empty;
                 text = newdacl.Remove(startIndex, empty.Length);
                 int startIndex2 = newsacl.IndexOf(empty);
-                text2 = newsacl.Remove(startIndex2, empty.Length);
+                trimmedNewsacl = newsacl.Remove(startIndex2, empty.Length);
                 newdacl = text;
-                newsacl = text2;
+                newsacl = trimmedNewsacl;
                 empty = string.Empty;
             }
             else
             {
-                startIndex = num + 1;
+                startIndex = closeIndex + 1;
             }
         }
 
         // Both searches returning -1 means the string was scanned to its end; any other exit, such
         // as an opening bracket with no closing one, is reported as a warning and counts as not
         // equal.
-        if (startIndex == -1 && num == -1)
+        if (startIndex == -1 && closeIndex == -1)
         {
             if (newdacl != newsacl)
             {
@@ -183,19 +183,19 @@ internal static class AdSddlConverter
         }
 
         bool result = false;
-        bool flag = false;
+        bool daclMatched = false;
         string text = string.Empty;
-        string text2 = string.Empty;
-        string text3 = string.Empty;
-        string text4 = string.Empty;
-        result = SplitSDDL(oldSDDL, ref text3, ref text4);
+        string newSaclPart = string.Empty;
+        string oldDaclPart = string.Empty;
+        string oldSaclPart = string.Empty;
+        result = SplitSDDL(oldSDDL, ref oldDaclPart, ref oldSaclPart);
         // The non-short-circuit & makes the second split run even if the first failed, so both
         // sets of outputs are always filled before the check.
-        if (SplitSDDL(newSDDL, ref text, ref text2) & result)
+        if (SplitSDDL(newSDDL, ref text, ref newSaclPart) & result)
         {
-            flag = RemoveSameACE(ref text3, ref text);
-            bool flag2 = RemoveSameACE(ref text4, ref text2);
-            if (flag && flag2)
+            daclMatched = RemoveSameACE(ref oldDaclPart, ref text);
+            bool saclMatched = RemoveSameACE(ref oldSaclPart, ref newSaclPart);
+            if (daclMatched && saclMatched)
             {
                 oldSDDL = string.Empty;
                 newSDDL = string.Empty;
@@ -204,8 +204,8 @@ internal static class AdSddlConverter
 
             // Only the unmatched leftovers are written back, with the access part first, so
             // callers see just the differing entries.
-            oldSDDL = text3 + text4;
-            newSDDL = text + text2;
+            oldSDDL = oldDaclPart + oldSaclPart;
+            newSDDL = text + newSaclPart;
         }
 
         return false;
@@ -280,9 +280,9 @@ internal static class AdSddlConverter
             // Inherit is reused for the audit pass, so it is cleared to keep access rules out of
             // the audit decoding.
             Inherit.Clear();
-            foreach (ActiveDirectoryAuditRule item2 in authorizationRuleCollection)
+            foreach (ActiveDirectoryAuditRule auditRule in authorizationRuleCollection)
             {
-                AddSetToAccountRight(auditRights, Inherit, item2, item2.IdentityReference);
+                AddSetToAccountRight(auditRights, Inherit, auditRule, auditRule.IdentityReference);
             }
 
             DecodeAuditObjectSD(Inherit, auditRights, domain);
@@ -294,16 +294,16 @@ internal static class AdSddlConverter
             DecodeAccountRightSD(auditRights, new Hashtable(), domain, ref strSACL, ref strUnused);
             text = BuildStrSD(strDACL, strSACL, protectAce, protectAuditAce);
             IdentityReference owner = activeDirectorySecurity.GetOwner(typeof(SecurityIdentifier));
-            string str = (!(owner != null)) ? string.Empty : ConvertResolvedName(owner.Value, domain);
+            string ownerName = (!(owner != null)) ? string.Empty : ConvertResolvedName(owner.Value, domain);
             // With no access or audit text the result is the owner name alone, with no separator
             // in front of it.
             if (string.IsNullOrEmpty(text))
             {
-                strSD += str;
+                strSD += ownerName;
                 return;
             }
 
-            strSD = strSD + text + ResourceStrings.GetString(-1402999364) + str;
+            strSD = strSD + text + ResourceStrings.GetString(-1402999364) + ownerName;
         }
         catch (Exception ex)
         {
@@ -333,10 +333,10 @@ internal static class AdSddlConverter
         string newDACL = string.Empty;
         string newSACL = string.Empty;
         string text = string.Empty;
-        string text2 = string.Empty;
+        string currentSDDL = string.Empty;
         text = ((!(sPrevSSDDL != ResourceStrings.GetString(-1402999761))) ? string.Empty : (sPrevSSDDL ?? string.Empty));
-        text2 = ((!(sSSDDL != ResourceStrings.GetString(-1402999761))) ? string.Empty : (sSSDDL ?? string.Empty));
-        if (string.IsNullOrEmpty(text2) && string.IsNullOrEmpty(text))
+        currentSDDL = ((!(sSSDDL != ResourceStrings.GetString(-1402999761))) ? string.Empty : (sSSDDL ?? string.Empty));
+        if (string.IsNullOrEmpty(currentSDDL) && string.IsNullOrEmpty(text))
         {
             return;
         }
@@ -347,14 +347,14 @@ internal static class AdSddlConverter
         Hashtable auditRights2 = new Hashtable();
         string newSDDL = string.Empty;
         string oldSDDL = string.Empty;
-        text2 = text2.Replace('=', ':');
-        text2 = text2.Replace('*', ';');
+        currentSDDL = currentSDDL.Replace('=', ':');
+        currentSDDL = currentSDDL.Replace('*', ';');
         text = text.Replace('=', ':');
         text = text.Replace('*', ';');
         // The naming is crossed: newSDDL holds the previous descriptor and oldSDDL the current
         // one. The order does not matter here, because only the true/false result is used.
         newSDDL = text;
-        oldSDDL = text2;
+        oldSDDL = currentSDDL;
         if (RemoveSameItem(ref newSDDL, ref oldSDDL))
         {
             strPrevSD = string.Empty;
@@ -371,17 +371,17 @@ internal static class AdSddlConverter
             try
             {
                 activeDirectorySecurity.SetSecurityDescriptorSddlForm(text, AccessControlSections.All);
-                activeDirectorySecurity2.SetSecurityDescriptorSddlForm(text2, AccessControlSections.All);
+                activeDirectorySecurity2.SetSecurityDescriptorSddlForm(currentSDDL, AccessControlSections.All);
             }
             catch (Exception ex)
             {
                 Trace.TraceWarning(ResourceStrings.GetString(-1402999159) + ex);
-                strSD = text2;
+                strSD = currentSDDL;
                 strPrevSD = text;
                 return;
             }
 
-            string newSDDL2 = text2;
+            string newSDDL2 = currentSDDL;
             string oldSDDL2 = activeDirectorySecurity2.GetSecurityDescriptorSddlForm(AccessControlSections.All);
             // Neither call's result is read, and both strings are locals, so the output is not
             // affected.
@@ -428,9 +428,9 @@ internal static class AdSddlConverter
                 AddSetToAccountRight(accessRights, Inherit, item, item.IdentityReference);
             }
 
-            foreach (ActiveDirectoryAccessRule item2 in authorizationRuleCollection2)
+            foreach (ActiveDirectoryAccessRule newAccessRule in authorizationRuleCollection2)
             {
-                AddSetToAccountRight(accessRights2, Inherit2, item2, item2.IdentityReference);
+                AddSetToAccountRight(accessRights2, Inherit2, newAccessRule, newAccessRule.IdentityReference);
             }
 
             DecodeAccessObjectSD(Inherit, accessRights, sDomain);
@@ -439,14 +439,14 @@ internal static class AdSddlConverter
             AuthorizationRuleCollection authorizationRuleCollection4 = activeDirectorySecurity2.GetAuditRules(true, bRaw, typeof(SecurityIdentifier));
             Inherit.Clear();
             Inherit2.Clear();
-            foreach (ActiveDirectoryAuditRule item3 in authorizationRuleCollection3)
+            foreach (ActiveDirectoryAuditRule prevAuditRule in authorizationRuleCollection3)
             {
-                AddSetToAccountRight(auditRights, Inherit, item3, item3.IdentityReference);
+                AddSetToAccountRight(auditRights, Inherit, prevAuditRule, prevAuditRule.IdentityReference);
             }
 
-            foreach (ActiveDirectoryAuditRule item4 in authorizationRuleCollection4)
+            foreach (ActiveDirectoryAuditRule newAuditRule in authorizationRuleCollection4)
             {
-                AddSetToAccountRight(auditRights2, Inherit2, item4, item4.IdentityReference);
+                AddSetToAccountRight(auditRights2, Inherit2, newAuditRule, newAuditRule.IdentityReference);
             }
 
             DecodeAuditObjectSD(Inherit, auditRights, sDomain);
@@ -459,20 +459,20 @@ internal static class AdSddlConverter
             strSD = BuildStrSD(newDACL, newSACL, newAccessProtect, newAuditProtect);
             IdentityReference owner = activeDirectorySecurity.GetOwner(typeof(SecurityIdentifier));
             IdentityReference owner2 = activeDirectorySecurity2.GetOwner(typeof(SecurityIdentifier));
-            string text3 = (!(owner != null)) ? string.Empty : ConvertResolvedName(owner.Value, sDomain);
-            string text4 = (!(owner2 != null)) ? string.Empty : ConvertResolvedName(owner2.Value, sDomain);
+            string prevOwner = (!(owner != null)) ? string.Empty : ConvertResolvedName(owner.Value, sDomain);
+            string newOwner = (!(owner2 != null)) ? string.Empty : ConvertResolvedName(owner2.Value, sDomain);
             // The owner is appended only when it changed. A side with no other text gets a
             // standalone owner prefix instead of the separator.
-            if (text4 != text3)
+            if (newOwner != prevOwner)
             {
-                if (!string.IsNullOrEmpty(text3))
+                if (!string.IsNullOrEmpty(prevOwner))
                 {
-                    strPrevSD = ((!string.IsNullOrEmpty(strPrevSD)) ? (strPrevSD + ResourceStrings.GetString(-1402999364) + text3) : (ResourceStrings.GetString(-1402999220) + text3));
+                    strPrevSD = ((!string.IsNullOrEmpty(strPrevSD)) ? (strPrevSD + ResourceStrings.GetString(-1402999364) + prevOwner) : (ResourceStrings.GetString(-1402999220) + prevOwner));
                 }
 
-                if (!string.IsNullOrEmpty(text4))
+                if (!string.IsNullOrEmpty(newOwner))
                 {
-                    strSD = ((!string.IsNullOrEmpty(strSD)) ? (strSD + ResourceStrings.GetString(-1402999364) + text4) : (ResourceStrings.GetString(-1402999220) + text4));
+                    strSD = ((!string.IsNullOrEmpty(strSD)) ? (strSD + ResourceStrings.GetString(-1402999364) + newOwner) : (ResourceStrings.GetString(-1402999220) + newOwner));
                 }
             }
         }
@@ -729,20 +729,20 @@ internal static class AdSddlConverter
         string text = default;
         DictionaryEntry current = default;
         DictionaryEntry dictionaryEntry = default;
-        bool flag = false;
-        IDictionaryEnumerator enumerator2 = ObjSD.GetEnumerator();
+        bool labelWritten = false;
+        IDictionaryEnumerator accountEnumerator = ObjSD.GetEnumerator();
         try
         {
-            while (enumerator2.MoveNext())
+            while (accountEnumerator.MoveNext())
             {
-                dictionaryEntry = (DictionaryEntry)enumerator2.Current;
+                dictionaryEntry = (DictionaryEntry)accountEnumerator.Current;
                 // For an account found on both sides, its section is written only when at least
                 // one label differs; an identical account adds nothing.
                 if (ObjSD2.Contains(dictionaryEntry.Key))
                 {
                     text = string.Empty;
                     text = ResourceStrings.GetString(-1403017152) + ConvertResolvedName(dictionaryEntry.Key.ToString(), sDomain) + ResourceStrings.GetString(-1402998954);
-                    string text12 = string.Empty;
+                    string changedGroups = string.Empty;
                     Hashtable hashtable = (Hashtable)ObjSD2[dictionaryEntry.Key];
                     dictionaryEnumerator = ((Hashtable)dictionaryEntry.Value).GetEnumerator();
                     try
@@ -757,14 +757,14 @@ internal static class AdSddlConverter
                                 {
                                     while (enumerator.MoveNext())
                                     {
-                                        string text2 = (string)enumerator.Current;
-                                        if (!flag)
+                                        string unmatchedLabel = (string)enumerator.Current;
+                                        if (!labelWritten)
                                         {
-                                            flag = true;
-                                            text12 = text12 + current.Key.ToString() + ResourceStrings.GetString(-1403011736);
+                                            labelWritten = true;
+                                            changedGroups = changedGroups + current.Key.ToString() + ResourceStrings.GetString(-1403011736);
                                         }
 
-                                        text12 = text12 + text2 + ResourceStrings.GetString(-1403022632);
+                                        changedGroups = changedGroups + unmatchedLabel + ResourceStrings.GetString(-1403022632);
                                     }
                                 }
                                 finally
@@ -776,18 +776,18 @@ internal static class AdSddlConverter
                                     }
                                 }
 
-                                if (flag)
+                                if (labelWritten)
                                 {
                                     // The flag is shared by every group and account, so it is
                                     // reset here; otherwise the next group would get no label
                                     // before its first item.
-                                    text12 = text12.Remove(text12.Length - 2, 2);
-                                    flag = false;
+                                    changedGroups = changedGroups.Remove(changedGroups.Length - 2, 2);
+                                    labelWritten = false;
                                 }
                             }
                             else
                             {
-                                string text3 = string.Empty;
+                                string changedLabels = string.Empty;
                                 ArrayList arrayList2 = (ArrayList)current.Value;
                                 ArrayList arrayList3 = (ArrayList)hashtable[current.Key];
                                 enumerator = arrayList2.GetEnumerator();
@@ -795,16 +795,16 @@ internal static class AdSddlConverter
                                 {
                                     while (enumerator.MoveNext())
                                     {
-                                        string text4 = (string)enumerator.Current;
-                                        if (!arrayList3.Contains(text4))
+                                        string label = (string)enumerator.Current;
+                                        if (!arrayList3.Contains(label))
                                         {
-                                            if (!flag)
+                                            if (!labelWritten)
                                             {
-                                                flag = true;
-                                                text3 = text3 + current.Key.ToString() + ResourceStrings.GetString(-1403011736);
+                                                labelWritten = true;
+                                                changedLabels = changedLabels + current.Key.ToString() + ResourceStrings.GetString(-1403011736);
                                             }
 
-                                            text3 = text3 + text4 + ResourceStrings.GetString(-1403022632);
+                                            changedLabels = changedLabels + label + ResourceStrings.GetString(-1403022632);
                                         }
                                     }
                                 }
@@ -817,23 +817,23 @@ internal static class AdSddlConverter
                                     }
                                 }
 
-                                if (flag)
+                                if (labelWritten)
                                 {
-                                    text3 = text3.Remove(text3.Length - 2, 2);
-                                    flag = false;
+                                    changedLabels = changedLabels.Remove(changedLabels.Length - 2, 2);
+                                    labelWritten = false;
                                 }
 
                                 // The group separator is inserted only between non-empty groups,
                                 // so a group with no differences leaves no empty entry behind.
-                                if (!string.IsNullOrEmpty(text3))
+                                if (!string.IsNullOrEmpty(changedLabels))
                                 {
-                                    if (!string.IsNullOrEmpty(text12))
+                                    if (!string.IsNullOrEmpty(changedGroups))
                                     {
-                                        text12 = text12 + ResourceStrings.GetString(-1403026281) + text3;
+                                        changedGroups = changedGroups + ResourceStrings.GetString(-1403026281) + changedLabels;
                                     }
                                     else
                                     {
-                                        text12 += text3;
+                                        changedGroups += changedLabels;
                                     }
                                 }
                             }
@@ -848,9 +848,9 @@ internal static class AdSddlConverter
                         }
                     }
 
-                    if (!string.IsNullOrEmpty(text12))
+                    if (!string.IsNullOrEmpty(changedGroups))
                     {
-                        strSD = strSD + text + text12 + ResourceStrings.GetString(-1402998929);
+                        strSD = strSD + text + changedGroups + ResourceStrings.GetString(-1402998929);
                     }
 
                     continue;
@@ -869,8 +869,8 @@ internal static class AdSddlConverter
                         {
                             while (enumerator.MoveNext())
                             {
-                                string text5 = (string)enumerator.Current;
-                                strSD = strSD + text5 + ResourceStrings.GetString(-1403022632);
+                                string accountLabel = (string)enumerator.Current;
+                                strSD = strSD + accountLabel + ResourceStrings.GetString(-1403022632);
                             }
                         }
                         finally
@@ -912,7 +912,7 @@ internal static class AdSddlConverter
         }
         finally
         {
-            disposable = (enumerator2 as IDisposable);
+            disposable = (accountEnumerator as IDisposable);
             if (disposable != null)
             {
                 disposable.Dispose();
@@ -928,13 +928,13 @@ internal static class AdSddlConverter
             strSD = strSD.Remove(strSD.Length - 1, 1);
         }
 
-        flag = false;
-        enumerator2 = ObjSD2.GetEnumerator();
+        labelWritten = false;
+        accountEnumerator = ObjSD2.GetEnumerator();
         try
         {
-            while (enumerator2.MoveNext())
+            while (accountEnumerator.MoveNext())
             {
-                DictionaryEntry current3 = (DictionaryEntry)enumerator2.Current;
+                DictionaryEntry current3 = (DictionaryEntry)accountEnumerator.Current;
                 if (!ObjSD.Contains(current3.Key))
                 {
                     strRSD = strRSD + ResourceStrings.GetString(-1403017152) + ConvertResolvedName(current3.Key.ToString(), sDomain) + ResourceStrings.GetString(-1402998954);
@@ -950,8 +950,8 @@ internal static class AdSddlConverter
                             {
                                 while (enumerator.MoveNext())
                                 {
-                                    string text6 = (string)enumerator.Current;
-                                    strRSD = strRSD + text6 + ResourceStrings.GetString(-1403022632);
+                                    string otherAccountLabel = (string)enumerator.Current;
+                                    strRSD = strRSD + otherAccountLabel + ResourceStrings.GetString(-1403022632);
                                 }
                             }
                             finally
@@ -985,9 +985,9 @@ internal static class AdSddlConverter
                 }
                 else
                 {
-                    string text7 = string.Empty;
-                    text7 = ResourceStrings.GetString(-1403017152) + ConvertResolvedName(current3.Key.ToString(), sDomain) + ResourceStrings.GetString(-1402998954);
-                    string text8 = string.Empty;
+                    string otherHeader = string.Empty;
+                    otherHeader = ResourceStrings.GetString(-1403017152) + ConvertResolvedName(current3.Key.ToString(), sDomain) + ResourceStrings.GetString(-1402998954);
+                    string otherChangedGroups = string.Empty;
                     Hashtable hashtable2 = (Hashtable)current3.Value;
                     Hashtable hashtable3 = (Hashtable)ObjSD[current3.Key];
                     dictionaryEnumerator = hashtable2.GetEnumerator();
@@ -1003,14 +1003,14 @@ internal static class AdSddlConverter
                                 {
                                     while (enumerator.MoveNext())
                                     {
-                                        string text10 = (string)enumerator.Current;
-                                        if (!flag)
+                                        string otherUnmatchedLabel = (string)enumerator.Current;
+                                        if (!labelWritten)
                                         {
-                                            flag = true;
-                                            text8 = text8 + current.Key.ToString() + ResourceStrings.GetString(-1403011736);
+                                            labelWritten = true;
+                                            otherChangedGroups = otherChangedGroups + current.Key.ToString() + ResourceStrings.GetString(-1403011736);
                                         }
 
-                                        text8 = text8 + text10 + ResourceStrings.GetString(-1403022632);
+                                        otherChangedGroups = otherChangedGroups + otherUnmatchedLabel + ResourceStrings.GetString(-1403022632);
                                     }
                                 }
                                 finally
@@ -1022,15 +1022,15 @@ internal static class AdSddlConverter
                                     }
                                 }
 
-                                if (flag)
+                                if (labelWritten)
                                 {
-                                    text8 = text8.Remove(text8.Length - 2, 2);
-                                    flag = false;
+                                    otherChangedGroups = otherChangedGroups.Remove(otherChangedGroups.Length - 2, 2);
+                                    labelWritten = false;
                                 }
                             }
                             else
                             {
-                                string text9 = string.Empty;
+                                string otherChangedLabels = string.Empty;
                                 ArrayList arrayList4 = (ArrayList)current.Value;
                                 ArrayList arrayList5 = (ArrayList)hashtable3[current.Key];
                                 enumerator = arrayList4.GetEnumerator();
@@ -1038,16 +1038,16 @@ internal static class AdSddlConverter
                                 {
                                     while (enumerator.MoveNext())
                                     {
-                                        string text11 = (string)enumerator.Current;
-                                        if (!arrayList5.Contains(text11))
+                                        string otherLabel = (string)enumerator.Current;
+                                        if (!arrayList5.Contains(otherLabel))
                                         {
-                                            if (!flag)
+                                            if (!labelWritten)
                                             {
-                                                flag = true;
-                                                text9 = text9 + current.Key.ToString() + ResourceStrings.GetString(-1403011736);
+                                                labelWritten = true;
+                                                otherChangedLabels = otherChangedLabels + current.Key.ToString() + ResourceStrings.GetString(-1403011736);
                                             }
 
-                                            text9 = text9 + text11 + ResourceStrings.GetString(-1403022632);
+                                            otherChangedLabels = otherChangedLabels + otherLabel + ResourceStrings.GetString(-1403022632);
                                         }
                                     }
                                 }
@@ -1060,24 +1060,24 @@ internal static class AdSddlConverter
                                     }
                                 }
 
-                                // Unlike the matching block above, this trim also requires text9
+                                // Unlike the matching block above, this trim also requires otherChangedLabels
                                 // to be non-empty, so a flag left set by an earlier group is not
                                 // used to cut characters from an empty string.
-                                if (flag && !string.IsNullOrEmpty(text9))
+                                if (labelWritten && !string.IsNullOrEmpty(otherChangedLabels))
                                 {
-                                    text9 = text9.Remove(text9.Length - 2, 2);
-                                    flag = false;
+                                    otherChangedLabels = otherChangedLabels.Remove(otherChangedLabels.Length - 2, 2);
+                                    labelWritten = false;
                                 }
 
-                                if (!string.IsNullOrEmpty(text9))
+                                if (!string.IsNullOrEmpty(otherChangedLabels))
                                 {
-                                    if (!string.IsNullOrEmpty(text8))
+                                    if (!string.IsNullOrEmpty(otherChangedGroups))
                                     {
-                                        text8 = text8 + ResourceStrings.GetString(-1403026281) + text9;
+                                        otherChangedGroups = otherChangedGroups + ResourceStrings.GetString(-1403026281) + otherChangedLabels;
                                     }
                                     else
                                     {
-                                        text8 += text9;
+                                        otherChangedGroups += otherChangedLabels;
                                     }
                                 }
                             }
@@ -1092,16 +1092,16 @@ internal static class AdSddlConverter
                         }
                     }
 
-                    if (!string.IsNullOrEmpty(text8))
+                    if (!string.IsNullOrEmpty(otherChangedGroups))
                     {
-                        strRSD = strRSD + text7 + text8 + ResourceStrings.GetString(-1402998929);
+                        strRSD = strRSD + otherHeader + otherChangedGroups + ResourceStrings.GetString(-1402998929);
                     }
                 }
             }
         }
         finally
         {
-            disposable = (enumerator2 as IDisposable);
+            disposable = (accountEnumerator as IDisposable);
             if (disposable != null)
             {
                 disposable.Dispose();
@@ -1144,7 +1144,7 @@ internal static class AdSddlConverter
     private static string BuildStrSD(string strDACL, string strSACL, string protectAce, string protectAce2)
     {
         string text = string.Empty;
-        string text2 = string.Empty;
+        string auditSection = string.Empty;
         string empty = string.Empty;
         if (!string.IsNullOrEmpty(strDACL) || !string.IsNullOrEmpty(protectAce))
         {
@@ -1161,20 +1161,20 @@ internal static class AdSddlConverter
 
         if (!string.IsNullOrEmpty(strSACL) || !string.IsNullOrEmpty(protectAce2))
         {
-            text2 = ResourceStrings.GetString(-1402998972);
+            auditSection = ResourceStrings.GetString(-1402998972);
             if (!string.IsNullOrEmpty(strSACL))
             {
-                text2 = ((!string.IsNullOrEmpty(protectAce2)) ? (text2 + protectAce2 + ResourceStrings.GetString(-1403026281) + strSACL) : (text2 + strSACL));
+                auditSection = ((!string.IsNullOrEmpty(protectAce2)) ? (auditSection + protectAce2 + ResourceStrings.GetString(-1403026281) + strSACL) : (auditSection + strSACL));
             }
             else
             {
-                text2 += protectAce2;
+                auditSection += protectAce2;
             }
         }
 
-        if (!string.IsNullOrEmpty(text) || !string.IsNullOrEmpty(text2))
+        if (!string.IsNullOrEmpty(text) || !string.IsNullOrEmpty(auditSection))
         {
-            empty = ((string.IsNullOrEmpty(text)) ? text2 : ((!string.IsNullOrEmpty(text2)) ? (text + ResourceStrings.GetString(-1403026281) + text2) : text));
+            empty = ((string.IsNullOrEmpty(text)) ? auditSection : ((!string.IsNullOrEmpty(auditSection)) ? (text + ResourceStrings.GetString(-1403026281) + auditSection) : text));
         }
 
         return empty;

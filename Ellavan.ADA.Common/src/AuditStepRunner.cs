@@ -59,7 +59,7 @@ internal sealed class AuditStepRunner : IThreadRunable<AuditStepResults>
 		// Domain-level settings are processed only when the configured domain is the forest root
 		// (names compared ignoring case).
 		bool processDomainLevel = string.Compare(rootDomainName, settings.DomainName, ignoreCase: true) == 0;
-		bool flag = ruleEvaluator.CheckAuditSettings(settings.ProcessRootDomain, processDomainLevel, settings.CollectSchema, rootDomainName, settings.DomainName, ref objectLevelSettings, arrayList);
+		bool settingsRight = ruleEvaluator.CheckAuditSettings(settings.ProcessRootDomain, processDomainLevel, settings.CollectSchema, rootDomainName, settings.DomainName, ref objectLevelSettings, arrayList);
 		// Warnings are reported only when the evaluator gave no errors. Errors mark the step
 		// unconfigured and force true, so PerformAction skips the adjustment.
 		if (arrayList.Count == 0)
@@ -69,11 +69,11 @@ internal sealed class AuditStepRunner : IThreadRunable<AuditStepResults>
 		else
 		{
 			stepResult.Configured = false;
-			flag = true;
+			settingsRight = true;
 			LogErrors(arrayList);
 		}
-		Trace.TraceInformation(ResourceStrings.GetString(-1403056995), flag);
-		return flag;
+		Trace.TraceInformation(ResourceStrings.GetString(-1403056995), settingsRight);
+		return settingsRight;
 	}
 
 	/// <summary>
@@ -85,18 +85,18 @@ internal sealed class AuditStepRunner : IThreadRunable<AuditStepResults>
 		Trace.TraceInformation(ResourceStrings.GetString(-1403057086));
 		ArrayList arrayList = new ArrayList();
 		bool processDomainLevel = string.Compare(rootDomainName, settings.DomainName, ignoreCase: true) == 0;
-		bool flag = ruleEvaluator.SetAuditSettings(processDomainLevel, settings.CollectSchema, rootDomainName, settings.DomainName, objectLevelSettings, arrayList);
+		bool allRulesSet = ruleEvaluator.SetAuditSettings(processDomainLevel, settings.CollectSchema, rootDomainName, settings.DomainName, objectLevelSettings, arrayList);
 		if (!settings.SupressAdjustmentWarnings)
 		{
 			LogErrors(arrayList);
 		}
 		// Suppressed warnings are not logged but still mark the step as not configured.
-		if (!flag || arrayList.Count > 0)
+		if (!allRulesSet || arrayList.Count > 0)
 		{
 			stepResult.Configured = false;
 		}
-		Trace.TraceInformation(ResourceStrings.GetString(-1403057040), flag);
-		return flag;
+		Trace.TraceInformation(ResourceStrings.GetString(-1403057040), allRulesSet);
+		return allRulesSet;
 	}
 
 	private void ReportSettingsWarnings(AuditOblectLevelSettings levelSettings)

@@ -21,10 +21,10 @@ internal sealed class BufferContextReader<T> : IBufferContext<T>, IDisposable
 
     public Ellavan.Common.Services.IO.BookmarkedItem<T> Read()
     {
-        T obj = _reader.Read();
+        T item = _reader.Read();
         // The bookmark points past the record just read; committing it marks that record as
         // consumed.
-        return new Ellavan.Common.Services.IO.BookmarkedItem<T>(obj, new Ellavan.Common.Services.IO.Bookmark(_reader.Position));
+        return new Ellavan.Common.Services.IO.BookmarkedItem<T>(item, new Ellavan.Common.Services.IO.Bookmark(_reader.Position));
     }
     public bool EndOfContext => _reader.EndOfStorage;
 

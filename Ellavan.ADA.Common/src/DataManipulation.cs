@@ -137,29 +137,29 @@ sealed class DirectoryAttributeProcessor : IAttributeProcessor
     /// </summary>
     private static Dictionary<string, string> ReadSidNameValues(TextReader reader)
     {
-        string str;
+        string line;
         string key;
         Dictionary<string, string> result = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-        while ((str = reader.ReadLine()) != null)
+        while ((line = reader.ReadLine()) != null)
         {
             try
             {
-                if (String.IsNullOrEmpty(str))
+                if (String.IsNullOrEmpty(line))
                     continue;
 
-                str = str.Trim();
-                if (String.IsNullOrEmpty(str)) continue;
+                line = line.Trim();
+                if (String.IsNullOrEmpty(line)) continue;
                 // The line is already trimmed and not empty here, so index 0 exists.
-                if (str.TrimStart()[0] == commentChar) continue;
-                if (str.IndexOf(separator)==-1)
+                if (line.TrimStart()[0] == commentChar) continue;
+                if (line.IndexOf(separator)==-1)
                 {
-                    result[str]=String.Empty;
+                    result[line]=String.Empty;
                 }
                 else 
                 {
-                    key = str.Substring(0, str.IndexOf(separator));
-                    string value = str.Substring(str.IndexOf(separator) + 1);
+                    key = line.Substring(0, line.IndexOf(separator));
+                    string value = line.Substring(line.IndexOf(separator) + 1);
 
                     key = key.Trim();
                     value = value.Trim();
@@ -170,7 +170,7 @@ sealed class DirectoryAttributeProcessor : IAttributeProcessor
             catch (Exception e)
             {
                 Trace.TraceWarning(ResourceStrings.GetString(-1403142922),
-                    str, e.ToString());
+                    line, e.ToString());
             }
         }
         return result;

@@ -322,10 +322,10 @@ internal sealed class DcCollector
 						// Each line has the form "name | dd.MM.yyyy HH:mm:ss.ffffff". A line
 						// without '|' makes IndexOf return -1 and Substring throw, which ends the
 						// whole load.
-						string text2 = text.Substring(0, text.IndexOf("|")).Trim();
+						string entryName = text.Substring(0, text.IndexOf("|")).Trim();
 						DateTime dateTime = DateTime.ParseExact(text.Substring(text.IndexOf("|") + 1).Trim(), "dd.MM.yyyy HH:mm:ss.ffffff", DateTimeFormatInfo.InvariantInfo);
 						// The ledger records each name together with its parsed time.
-						this.ledger.RecordLatest(text2, dateTime);
+						this.ledger.RecordLatest(entryName, dateTime);
 					}
 				}
 				while (!streamReader.EndOfStream);
@@ -359,20 +359,20 @@ internal sealed class DcCollector
 		}
 		// This formatted code is the key looked up in the omit list and the code attached to the
 		// log record.
-		string text2 = hresult.ToString("0x#######0");
+		string hresultCode = hresult.ToString("0x#######0");
 		if (this.omitContainer != null && this.options.ReportingOptions.UseSmartErrorReporting)
 		{
-			bool flag = false;
+			bool isListedCode = false;
 			// The omit container is locked for the lookup. The error code is passed to the log
 			// only when it is listed.
 			lock (this.omitContainer)
 			{
-				if (this.omitContainer.Contains(text2))
+				if (this.omitContainer.Contains(hresultCode))
 				{
-					flag = true;
+					isListedCode = true;
 				}
 			}
-			this.LogWarning(text, flag ? text2 : string.Empty);
+			this.LogWarning(text, isListedCode ? hresultCode : string.Empty);
 		}
 		else
 		{
@@ -381,7 +381,7 @@ internal sealed class DcCollector
 		Trace.TraceError("Error {0} : {1}", new object[]
 		{
 			text,
-			text2
+			hresultCode
 		});
 	}
 
@@ -427,38 +427,38 @@ internal sealed class DcCollector
 		{
 			Array values = Enum.GetValues(typeof(ErrorTypes));
 			ArrayList arrayList2 = new ArrayList();
-			foreach (object obj in values)
+			foreach (object errorTypeValue in values)
 			{
-				ErrorTypes errorTypes = (ErrorTypes)obj;
-				int num = 0;
+				ErrorTypes errorTypes = (ErrorTypes)errorTypeValue;
+				int searchOffset = 0;
 				string text = DcCollector.GetErrorPrefix(errorTypes);
 				if (!string.IsNullOrEmpty(text))
 				{
-					while (-1 != (num = message.IndexOf(text, num)))
+					while (-1 != (searchOffset = message.IndexOf(text, searchOffset)))
 					{
-						arrayList2.Add(num);
+						arrayList2.Add(searchOffset);
 						// The search restarts one character later, so every occurrence is found.
-						num++;
+						searchOffset++;
 					}
 				}
 			}
 			// Offsets from both prefixes are merged into text order before the message is cut.
 			arrayList2.Sort();
-			int num2 = 0;
-			IEnumerator enumerator2 = arrayList2.GetEnumerator();
+			int segmentStart = 0;
+			IEnumerator offsetEnumerator = arrayList2.GetEnumerator();
 			{
-				while (enumerator2.MoveNext())
+				while (offsetEnumerator.MoveNext())
 				{
-					object obj2 = enumerator2.Current;
-					int num3 = (int)obj2;
-					if (num3 - num2 > 0)
+					object boxedOffset = offsetEnumerator.Current;
+					int prefixOffset = (int)boxedOffset;
+					if (prefixOffset - segmentStart > 0)
 					{
-						arrayList.Add(message.Substring(num2, num3 - num2));
+						arrayList.Add(message.Substring(segmentStart, prefixOffset - segmentStart));
 					}
-					num2 = num3;
+					segmentStart = prefixOffset;
 				}
 			}
-			arrayList.Add(message.Substring(num2, message.Length - num2));
+			arrayList.Add(message.Substring(segmentStart, message.Length - segmentStart));
 		}
 		catch (Exception ex)
 		{
@@ -577,8 +577,8 @@ internal sealed class DcCollector
 			{
 				return;
 			}
-			object obj = this.syncRoot;
-			lock (obj)
+			object syncObject = this.syncRoot;
+			lock (syncObject)
 			{
 				if (this.stats == null)
 				{
@@ -592,8 +592,8 @@ internal sealed class DcCollector
 
 		public void TakeStats(out DcFileCopyStats stats)
 		{
-			object obj = this.syncRoot;
-			lock (obj)
+			object syncObject = this.syncRoot;
+			lock (syncObject)
 			{
 				stats = this.stats;
 				this.stats = null;
@@ -602,8 +602,8 @@ internal sealed class DcCollector
 
 		public bool TryGetProgress(out ulong numLeft, out DateTime lTime)
 		{
-			object obj = this.syncRoot;
-			lock (obj)
+			object syncObject = this.syncRoot;
+			lock (syncObject)
 			{
 				numLeft = this.numFilesLeft;
 				lTime = this.lastOperationTime;

@@ -16,7 +16,7 @@ internal static class ExchangeAuditChecker
 	{
 		ThrowHelper.ThrowIfNull(server, ResourceStrings.GetString(-1403061391));
 		noWarnings = true;
-		bool flag = true;
+		bool isValid = true;
 		EcrPowerShell ecrPowerShell = new EcrPowerShell(server, userName, password);
 		try
 		{
@@ -25,15 +25,15 @@ internal static class ExchangeAuditChecker
 		catch
 		{
 			// Any exception from the session check counts as a failed connection.
-			flag = false;
+			isValid = false;
 		}
-		if (flag)
+		if (isValid)
 		{
 			EcrPowerShell.AdminAuditLogConfig adminAuditLogConfig = ecrPowerShell.GetAdminAuditLogConfig(string.Empty);
-			flag &= IsAdminAuditEnabled(adminAuditLogConfig, server);
+			isValid &= IsAdminAuditEnabled(adminAuditLogConfig, server);
 			noWarnings = warningFormatter.FormatWarnings(adminAuditLogConfig, server).Count == 0;
 		}
-		return flag;
+		return isValid;
 	}
 
 	public static bool IsAdminAuditEnabled(EcrPowerShell.AdminAuditLogConfig config, string server)

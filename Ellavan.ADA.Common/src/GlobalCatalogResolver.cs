@@ -68,24 +68,24 @@ internal sealed class GlobalCatalogResolver
 					// Configured names are kept only if they match a global catalog or, failing
 					// that, a controller. The directory's spelling is stored, and names matching
 					// neither are dropped.
-					foreach (string item2 in listedServers)
+					foreach (string listedServer in listedServers)
 					{
-						bool flag = false;
+						bool isGlobalCatalog = false;
 						foreach (GlobalCatalog catalog in forest.GlobalCatalogs)
 						{
-							if (item2.EqualsCaseInsensitive(catalog.Name))
+							if (listedServer.EqualsCaseInsensitive(catalog.Name))
 							{
 								globalCatalogs.Add(catalog.Name);
-								flag = true;
+								isGlobalCatalog = true;
 								break;
 							}
 						}
-						if (!flag && domain != null)
+						if (!isGlobalCatalog && domain != null)
 						{
-							var array2 = new DomainControllersProviderCached(false, true).GetDomainControllers(target.domainDnsName, null, true);
-							foreach (string text in array2)
+							var domainControllers = new DomainControllersProviderCached(false, true).GetDomainControllers(target.domainDnsName, null, true);
+							foreach (string text in domainControllers)
 							{
-								if (item2.EqualsCaseInsensitive(text))
+								if (listedServer.EqualsCaseInsensitive(text))
 								{
 									globalCatalogs.Add(text);
 								}

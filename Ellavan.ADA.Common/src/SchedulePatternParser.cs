@@ -195,7 +195,7 @@ internal sealed partial class SchedulePatternParser
             this.builder = PatternBuilder.GetInstance();
         }
 
-        string str = string.Empty;
+        string output = string.Empty;
         this.ConfigureBuilder(this.CombineKey(configuredNetworkName, daysOfWeekTAG), this.builder);
 
         // The cache key pairs the combined schedule key with the raw pattern text and the result
@@ -203,13 +203,13 @@ internal sealed partial class SchedulePatternParser
         string cacheEntry = hoursAndDaysOfWeek + "|" + this.resultMode.ToString();
         if (!this.IsCached(this.CombineKey(configuredNetworkName, daysOfWeekTAG), cacheEntry))
         {
-            str = this.builder.ComputeOutput();
+            output = this.builder.ComputeOutput();
 
             // AddToCache may refuse the entry when the cache is full or the entry is a duplicate.
             // The computed string is still returned either way, so a full cache only costs
             // recomputation.
-            this.AddToCache(this.CombineKey(configuredNetworkName, daysOfWeekTAG), cacheEntry, str);
-            return str;
+            this.AddToCache(this.CombineKey(configuredNetworkName, daysOfWeekTAG), cacheEntry, output);
+            return output;
         }
 
         return this.GetFromCache(this.CombineKey(configuredNetworkName, daysOfWeekTAG), cacheEntry);
@@ -221,7 +221,7 @@ internal sealed partial class SchedulePatternParser
     /// </summary>
     private bool IsCached(string a, string b)
     {
-        bool flag2;
+        bool found;
         try
         {
             if (this.cache != null)
@@ -245,10 +245,10 @@ internal sealed partial class SchedulePatternParser
         }
         catch (Exception)
         {
-            flag2 = false;
+            found = false;
         }
 
-        return flag2;
+        return found;
     }
 
     /// <summary>
@@ -259,7 +259,7 @@ internal sealed partial class SchedulePatternParser
     /// </summary>
     private bool AddToCache(string a, string b, string d)
     {
-        bool flag;
+        bool added;
         try
         {
             if (this.cache == null)
@@ -300,10 +300,10 @@ internal sealed partial class SchedulePatternParser
         }
         catch (Exception)
         {
-            flag = false;
+            added = false;
         }
 
-        return flag;
+        return added;
     }
 
     /// <summary>
@@ -313,7 +313,7 @@ internal sealed partial class SchedulePatternParser
     /// </summary>
     private string GetFromCache(string a, string b)
     {
-        string str2;
+        string cachedOutput;
         try
         {
             if (this.cache != null)
@@ -338,10 +338,10 @@ internal sealed partial class SchedulePatternParser
         }
         catch (Exception)
         {
-            str2 = string.Empty;
+            cachedOutput = string.Empty;
         }
 
-        return str2;
+        return cachedOutput;
     }
 
     /// <summary>
@@ -350,7 +350,7 @@ internal sealed partial class SchedulePatternParser
     /// </summary>
     private bool RemoveFromCache(string a)
     {
-        bool flag;
+        bool removed;
         try
         {
             if (this.cache != null)
@@ -369,10 +369,10 @@ internal sealed partial class SchedulePatternParser
         }
         catch (Exception)
         {
-            flag = false;
+            removed = false;
         }
 
-        return flag;
+        return removed;
     }
 
     /// <summary>
@@ -381,7 +381,7 @@ internal sealed partial class SchedulePatternParser
     /// </summary>
     private bool RemoveFromCache(string a, string b)
     {
-        bool flag2;
+        bool removed;
         try
         {
             if (this.cache != null)
@@ -409,10 +409,10 @@ internal sealed partial class SchedulePatternParser
         }
         catch (Exception)
         {
-            flag2 = false;
+            removed = false;
         }
 
-        return flag2;
+        return removed;
     }
 
     /// <summary>
@@ -1403,19 +1403,19 @@ internal sealed partial class SchedulePatternParser
             {
                 try
                 {
-                    string str = string.Empty;
+                    string swapped = string.Empty;
                     int i = 0;
                     while (i < this.patternText.Length)
                     {
                         string next = i + 1 >= this.patternText.Length ? string.Empty : this.patternText[i + 1].ToString();
                         char ch2 = this.patternText[i];
-                        str = str + next + ch2;
+                        swapped = swapped + next + ch2;
                         i += 2;
                     }
 
-                    if (!string.IsNullOrEmpty(str))
+                    if (!string.IsNullOrEmpty(swapped))
                     {
-                        this.patternText = str;
+                        this.patternText = swapped;
                     }
                 }
                 catch
@@ -1497,20 +1497,20 @@ internal sealed partial class SchedulePatternParser
         /// </summary>
         private string JoinDayOutputs()
         {
-            string str = string.Empty;
+            string joined = string.Empty;
             foreach (KeyValuePair<Weekday, string> keyValuePair in this.dayOutputs)
             {
-                if (string.IsNullOrEmpty(str))
+                if (string.IsNullOrEmpty(joined))
                 {
-                    str = keyValuePair.Value;
+                    joined = keyValuePair.Value;
                 }
                 else
                 {
-                    str = str + (!string.IsNullOrEmpty(keyValuePair.Value) ? ResourceStrings.GetString(-1403026281) + keyValuePair.Value : string.Empty);
+                    joined = joined + (!string.IsNullOrEmpty(keyValuePair.Value) ? ResourceStrings.GetString(-1403026281) + keyValuePair.Value : string.Empty);
                 }
             }
 
-            return str;
+            return joined;
         }
 
         /// <summary>
@@ -1716,11 +1716,11 @@ internal sealed partial class SchedulePatternParser
             StringBuilder sb = new StringBuilder(a.Keys.Count);
             if (this.scheduleKind == ScheduleKind.DiaDaSemana)
             {
-                foreach (string str in this.GetHourKeys())
+                foreach (string hourKey in this.GetHourKeys())
                 {
-                    if (a.ContainsKey(str))
+                    if (a.ContainsKey(hourKey))
                     {
-                        sb.Append(a[str].ToString(ResourceStrings.GetString(-1403071482)));
+                        sb.Append(a[hourKey].ToString(ResourceStrings.GetString(-1403071482)));
                     }
                 }
 
@@ -1728,11 +1728,11 @@ internal sealed partial class SchedulePatternParser
             }
             else
             {
-                foreach (string str2 in this.GetExtendedKeys())
+                foreach (string extendedKey in this.GetExtendedKeys())
                 {
-                    if (a.ContainsKey(str2))
+                    if (a.ContainsKey(extendedKey))
                     {
-                        sb.Append(a[str2].ToString());
+                        sb.Append(a[extendedKey].ToString());
                     }
                 }
 
@@ -1776,8 +1776,8 @@ internal sealed partial class SchedulePatternParser
                 return this.EncodeHoursStandard(a);
             }
 
-            string str;
-            string str2;
+            string offRuns;
+            string onRuns;
             string[] strArray = this.GetHourKeys();
             if (this.IsUniform(a[0], a) && a[0] == '0')
             {
@@ -1815,8 +1815,8 @@ internal sealed partial class SchedulePatternParser
             }
             else
             {
-                str = string.Empty;
-                str2 = string.Empty;
+                offRuns = string.Empty;
+                onRuns = string.Empty;
                 string vDay = strArray[0];
                 Stack<char> pila2 = new Stack<char>(a.Length);
 
@@ -1839,33 +1839,33 @@ internal sealed partial class SchedulePatternParser
                                 string lastRun = strArray[i] + ResourceStrings.GetString(-1403041857) + strArray[0];
                                 if (a[i] == '0')
                                 {
-                                    str = string.IsNullOrEmpty(str) ? lastRun : str + ResourceStrings.GetString(-1403026281) + lastRun;
+                                    offRuns = string.IsNullOrEmpty(offRuns) ? lastRun : offRuns + ResourceStrings.GetString(-1403026281) + lastRun;
                                 }
                                 else
                                 {
-                                    str2 = string.IsNullOrEmpty(str2) ? lastRun : str2 + ResourceStrings.GetString(-1403026281) + lastRun;
+                                    onRuns = string.IsNullOrEmpty(onRuns) ? lastRun : onRuns + ResourceStrings.GetString(-1403026281) + lastRun;
                                 }
 
                                 vDay = vDay + ResourceStrings.GetString(-1403041857) + strArray[i];
 
                                 if (a[i] == '0')
                                 {
-                                    if (string.IsNullOrEmpty(str2))
+                                    if (string.IsNullOrEmpty(onRuns))
                                     {
-                                        str2 = str2 + vDay;
+                                        onRuns = onRuns + vDay;
                                     }
                                     else
                                     {
-                                        str2 = str2 + ResourceStrings.GetString(-1403026281) + vDay;
+                                        onRuns = onRuns + ResourceStrings.GetString(-1403026281) + vDay;
                                     }
                                 }
-                                else if (string.IsNullOrEmpty(str))
+                                else if (string.IsNullOrEmpty(offRuns))
                                 {
-                                    str = str + vDay;
+                                    offRuns = offRuns + vDay;
                                 }
                                 else
                                 {
-                                    str = str + ResourceStrings.GetString(-1403026281) + vDay;
+                                    offRuns = offRuns + ResourceStrings.GetString(-1403026281) + vDay;
                                 }
                             }
                             else
@@ -1873,22 +1873,22 @@ internal sealed partial class SchedulePatternParser
                                 vDay = vDay + ResourceStrings.GetString(-1403041857) + strArray[i];
                                 if (a[i] == '0')
                                 {
-                                    if (string.IsNullOrEmpty(str2))
+                                    if (string.IsNullOrEmpty(onRuns))
                                     {
-                                        str2 = str2 + vDay;
+                                        onRuns = onRuns + vDay;
                                     }
                                     else
                                     {
-                                        str2 = str2 + ResourceStrings.GetString(-1403026281) + vDay;
+                                        onRuns = onRuns + ResourceStrings.GetString(-1403026281) + vDay;
                                     }
                                 }
-                                else if (string.IsNullOrEmpty(str))
+                                else if (string.IsNullOrEmpty(offRuns))
                                 {
-                                    str = str + vDay;
+                                    offRuns = offRuns + vDay;
                                 }
                                 else
                                 {
-                                    str = str + ResourceStrings.GetString(-1403026281) + vDay;
+                                    offRuns = offRuns + ResourceStrings.GetString(-1403026281) + vDay;
                                 }
 
                                 vDay = strArray[i];
@@ -1909,22 +1909,22 @@ internal sealed partial class SchedulePatternParser
                                 vDay = vDay + ResourceStrings.GetString(-1403041857) + strArray[0];
                                 if (a[i] == '0')
                                 {
-                                    if (string.IsNullOrEmpty(str))
+                                    if (string.IsNullOrEmpty(offRuns))
                                     {
-                                        str = str + vDay;
+                                        offRuns = offRuns + vDay;
                                     }
                                     else
                                     {
-                                        str = str + ResourceStrings.GetString(-1403026281) + vDay;
+                                        offRuns = offRuns + ResourceStrings.GetString(-1403026281) + vDay;
                                     }
                                 }
-                                else if (string.IsNullOrEmpty(str2))
+                                else if (string.IsNullOrEmpty(onRuns))
                                 {
-                                    str2 = str2 + vDay;
+                                    onRuns = onRuns + vDay;
                                 }
                                 else
                                 {
-                                    str2 = str2 + ResourceStrings.GetString(-1403026281) + vDay;
+                                    onRuns = onRuns + ResourceStrings.GetString(-1403026281) + vDay;
                                 }
                             }
                         }
@@ -1938,57 +1938,57 @@ internal sealed partial class SchedulePatternParser
                 // The two run lists are wrapped separately, one with onPrefix and one with
                 // offPrefix. Only non-empty lists are wrapped, which is what the empty checks
                 // below rely on.
-                if (!string.IsNullOrEmpty(str2))
+                if (!string.IsNullOrEmpty(onRuns))
                 {
-                    str2 = this.onPrefix + ResourceStrings.GetString(-1403001622)
-                                    + str2 + ResourceStrings.GetString(-1403014022);
+                    onRuns = this.onPrefix + ResourceStrings.GetString(-1403001622)
+                                    + onRuns + ResourceStrings.GetString(-1403014022);
                 }
 
-                if (!string.IsNullOrEmpty(str))
+                if (!string.IsNullOrEmpty(offRuns))
                 {
-                    str = this.offPrefix + ResourceStrings.GetString(-1403001622)
-                                   + str + ResourceStrings.GetString(-1403014022);
+                    offRuns = this.offPrefix + ResourceStrings.GetString(-1403001622)
+                                   + offRuns + ResourceStrings.GetString(-1403014022);
                 }
 
                 // resultMode filters the combined result. Nulo joins both lists with a separator.
                 // Assume returns only the onPrefix list. Any other mode returns only the offPrefix
                 // list. With only one list present, a mode that excludes it yields an empty day,
                 // which JoinDayOutputs then drops.
-                if (!string.IsNullOrEmpty(str2) && !string.IsNullOrEmpty(str))
+                if (!string.IsNullOrEmpty(onRuns) && !string.IsNullOrEmpty(offRuns))
                 {
                     if (this.resultMode == ResultMode.Nulo)
                     {
-                        return str2 + ResourceStrings.GetString(-1403022632) + str;
+                        return onRuns + ResourceStrings.GetString(-1403022632) + offRuns;
                     }
                     else if (this.resultMode == ResultMode.Assume)
                     {
-                        return str2;
+                        return onRuns;
                     }
                     else
                     {
-                        return str;
+                        return offRuns;
                     }
                 }
-                else if (!string.IsNullOrEmpty(str2))
+                else if (!string.IsNullOrEmpty(onRuns))
                 {
                     if (this.resultMode == ResultMode.Nulo || this.resultMode == ResultMode.Assume)
                     {
-                        return str2;
+                        return onRuns;
                     }
                     else
                     {
                         return string.Empty;
                     }
                 }
-                else if (!string.IsNullOrEmpty(str))
+                else if (!string.IsNullOrEmpty(offRuns))
                 {
                     if (this.resultMode == ResultMode.Nulo)
                     {
-                        return str;
+                        return offRuns;
                     }
                     else if (this.resultMode == ResultMode.AssumeVazio)
                     {
-                        return str;
+                        return offRuns;
                     }
                     else
                     {
@@ -2009,8 +2009,8 @@ internal sealed partial class SchedulePatternParser
         /// </summary>
         private string EncodeHoursStandard(string a)
         {
-            string str;
-            string str2;
+            string offRuns;
+            string onRuns;
             string[] strArray = this.GetHourKeys();
 
             // Only ConfigureMapped turns the key map on; Reset turns it off again.
@@ -2024,18 +2024,18 @@ internal sealed partial class SchedulePatternParser
                 {
                     if (this.IsUniform(pair.Key[0], a))
                     {
-                        string str3 = pair.Value + ResourceStrings.GetString(-1403001622) + strArray[0] + ResourceStrings.GetString(-1403041857) +
+                        string uniformRange = pair.Value + ResourceStrings.GetString(-1403001622) + strArray[0] + ResourceStrings.GetString(-1403041857) +
                                       strArray[0] + ResourceStrings.GetString(-1403014022);
-                        return str3;
+                        return uniformRange;
                     }
                 }
 
                 // Map keys are upper-cased so that lower-case hex in the pattern still finds its
                 // run list. Each list starts empty and collects the ranges for its character.
                 Dictionary<string, string> dictionary = new Dictionary<string, string>();
-                foreach (string str4 in this.keyMap.Keys)
+                foreach (string mapKey in this.keyMap.Keys)
                 {
-                    dictionary.Add(str4.ToUpper(), string.Empty);
+                    dictionary.Add(mapKey.ToUpper(), string.Empty);
                 }
 
                 string vDay = strArray[0];
@@ -2058,13 +2058,13 @@ internal sealed partial class SchedulePatternParser
                                 {
                                     if (string.IsNullOrEmpty(dictionary[a[i - 1].ToString().ToUpper()]))
                                     {
-                                        string str6 = a[i - 1].ToString().ToUpper();
-                                        dictionary[str6] = dictionary[str6] + vDay;
+                                        string runKey = a[i - 1].ToString().ToUpper();
+                                        dictionary[runKey] = dictionary[runKey] + vDay;
                                     }
                                     else
                                     {
-                                        string str6 = a[i - 1].ToString().ToUpper();
-                                        dictionary[str6] = dictionary[str6] + ResourceStrings.GetString(-1403026281) + vDay;
+                                        string runKey = a[i - 1].ToString().ToUpper();
+                                        dictionary[runKey] = dictionary[runKey] + ResourceStrings.GetString(-1403026281) + vDay;
                                     }
                                 }
 
@@ -2073,8 +2073,8 @@ internal sealed partial class SchedulePatternParser
                                 string lastRun = strArray[i] + ResourceStrings.GetString(-1403041857) + strArray[0];
                                 if (dictionary.ContainsKey(a[i].ToString().ToUpper()))
                                 {
-                                    string str6 = a[i].ToString().ToUpper();
-                                    dictionary[str6] = string.IsNullOrEmpty(dictionary[str6]) ? lastRun : dictionary[str6] + ResourceStrings.GetString(-1403026281) + lastRun;
+                                    string runKey = a[i].ToString().ToUpper();
+                                    dictionary[runKey] = string.IsNullOrEmpty(dictionary[runKey]) ? lastRun : dictionary[runKey] + ResourceStrings.GetString(-1403026281) + lastRun;
                                 }
                             }
                             else
@@ -2084,13 +2084,13 @@ internal sealed partial class SchedulePatternParser
                                 {
                                     if (string.IsNullOrEmpty(dictionary[a[i - 1].ToString().ToUpper()]))
                                     {
-                                        string str6 = a[i - 1].ToString().ToUpper();
-                                        dictionary[str6] = dictionary[str6] + vDay;
+                                        string runKey = a[i - 1].ToString().ToUpper();
+                                        dictionary[runKey] = dictionary[runKey] + vDay;
                                     }
                                     else
                                     {
-                                        string str6 = a[i - 1].ToString().ToUpper();
-                                        dictionary[str6] = dictionary[str6] + ResourceStrings.GetString(-1403026281) + vDay;
+                                        string runKey = a[i - 1].ToString().ToUpper();
+                                        dictionary[runKey] = dictionary[runKey] + ResourceStrings.GetString(-1403026281) + vDay;
                                     }
                                 }
 
@@ -2109,13 +2109,13 @@ internal sealed partial class SchedulePatternParser
                                 {
                                     if (string.IsNullOrEmpty(dictionary[a[i - 1].ToString().ToUpper()]))
                                     {
-                                        string str6 = a[i - 1].ToString().ToUpper();
-                                        dictionary[str6] = dictionary[str6] + vDay;
+                                        string runKey = a[i - 1].ToString().ToUpper();
+                                        dictionary[runKey] = dictionary[runKey] + vDay;
                                     }
                                     else
                                     {
-                                        string str6 = a[i - 1].ToString().ToUpper();
-                                        dictionary[str6] = dictionary[str6] + ResourceStrings.GetString(-1403026281) + vDay;
+                                        string runKey = a[i - 1].ToString().ToUpper();
+                                        dictionary[runKey] = dictionary[runKey] + ResourceStrings.GetString(-1403026281) + vDay;
                                     }
                                 }
                             }
@@ -2198,8 +2198,8 @@ internal sealed partial class SchedulePatternParser
             }
             else
             {
-                str = string.Empty;
-                str2 = string.Empty;
+                offRuns = string.Empty;
+                onRuns = string.Empty;
                 string vDay = strArray[0];
                 Stack<char> stack2 = new Stack<char>(a.Length);
 
@@ -2216,33 +2216,33 @@ internal sealed partial class SchedulePatternParser
                                 string lastRun = strArray[i] + ResourceStrings.GetString(-1403041857) + strArray[0];
                                 if (a[i] == '0')
                                 {
-                                    str = string.IsNullOrEmpty(str) ? lastRun : str + ResourceStrings.GetString(-1403026281) + lastRun;
+                                    offRuns = string.IsNullOrEmpty(offRuns) ? lastRun : offRuns + ResourceStrings.GetString(-1403026281) + lastRun;
                                 }
                                 else
                                 {
-                                    str2 = string.IsNullOrEmpty(str2) ? lastRun : str2 + ResourceStrings.GetString(-1403026281) + lastRun;
+                                    onRuns = string.IsNullOrEmpty(onRuns) ? lastRun : onRuns + ResourceStrings.GetString(-1403026281) + lastRun;
                                 }
 
                                 vDay = vDay + ResourceStrings.GetString(-1403041857) + strArray[i];
 
                                 if (a[i] == '0')
                                 {
-                                    if (string.IsNullOrEmpty(str2))
+                                    if (string.IsNullOrEmpty(onRuns))
                                     {
-                                        str2 = str2 + vDay;
+                                        onRuns = onRuns + vDay;
                                     }
                                     else
                                     {
-                                        str2 = str2 + ResourceStrings.GetString(-1403026281) + vDay;
+                                        onRuns = onRuns + ResourceStrings.GetString(-1403026281) + vDay;
                                     }
                                 }
-                                else if (string.IsNullOrEmpty(str))
+                                else if (string.IsNullOrEmpty(offRuns))
                                 {
-                                    str = str + vDay;
+                                    offRuns = offRuns + vDay;
                                 }
                                 else
                                 {
-                                    str = str + ResourceStrings.GetString(-1403026281) + vDay;
+                                    offRuns = offRuns + ResourceStrings.GetString(-1403026281) + vDay;
                                 }
                             }
                             else
@@ -2250,22 +2250,22 @@ internal sealed partial class SchedulePatternParser
                                 vDay = vDay + ResourceStrings.GetString(-1403041857) + strArray[i];
                                 if (a[i] == '0')
                                 {
-                                    if (string.IsNullOrEmpty(str2))
+                                    if (string.IsNullOrEmpty(onRuns))
                                     {
-                                        str2 = str2 + vDay;
+                                        onRuns = onRuns + vDay;
                                     }
                                     else
                                     {
-                                        str2 = str2 + ResourceStrings.GetString(-1403026281) + vDay;
+                                        onRuns = onRuns + ResourceStrings.GetString(-1403026281) + vDay;
                                     }
                                 }
-                                else if (string.IsNullOrEmpty(str))
+                                else if (string.IsNullOrEmpty(offRuns))
                                 {
-                                    str = str + vDay;
+                                    offRuns = offRuns + vDay;
                                 }
                                 else
                                 {
-                                    str = str + ResourceStrings.GetString(-1403026281) + vDay;
+                                    offRuns = offRuns + ResourceStrings.GetString(-1403026281) + vDay;
                                 }
 
                                 vDay = strArray[i];
@@ -2281,22 +2281,22 @@ internal sealed partial class SchedulePatternParser
                                 vDay = vDay + ResourceStrings.GetString(-1403041857) + strArray[0];
                                 if (a[i] == '0')
                                 {
-                                    if (string.IsNullOrEmpty(str))
+                                    if (string.IsNullOrEmpty(offRuns))
                                     {
-                                        str = str + vDay;
+                                        offRuns = offRuns + vDay;
                                     }
                                     else
                                     {
-                                        str = str + ResourceStrings.GetString(-1403026281) + vDay;
+                                        offRuns = offRuns + ResourceStrings.GetString(-1403026281) + vDay;
                                     }
                                 }
-                                else if (string.IsNullOrEmpty(str2))
+                                else if (string.IsNullOrEmpty(onRuns))
                                 {
-                                    str2 = str2 + vDay;
+                                    onRuns = onRuns + vDay;
                                 }
                                 else
                                 {
-                                    str2 = str2 + ResourceStrings.GetString(-1403026281) + vDay;
+                                    onRuns = onRuns + ResourceStrings.GetString(-1403026281) + vDay;
                                 }
                             }
                         }
@@ -2307,56 +2307,56 @@ internal sealed partial class SchedulePatternParser
                     }
                 }
 
-                if (!string.IsNullOrEmpty(str2))
+                if (!string.IsNullOrEmpty(onRuns))
                 {
-                    str2 = this.onPrefix + ResourceStrings.GetString(-1403001622)
-                                    + str2 + ResourceStrings.GetString(-1403014022);
+                    onRuns = this.onPrefix + ResourceStrings.GetString(-1403001622)
+                                    + onRuns + ResourceStrings.GetString(-1403014022);
                 }
 
-                if (!string.IsNullOrEmpty(str))
+                if (!string.IsNullOrEmpty(offRuns))
                 {
-                    str = this.offPrefix + ResourceStrings.GetString(-1403001622)
-                                   + str + ResourceStrings.GetString(-1403014022);
+                    offRuns = this.offPrefix + ResourceStrings.GetString(-1403001622)
+                                   + offRuns + ResourceStrings.GetString(-1403014022);
                 }
 
                 // This applies the same resultMode filtering as the alternate encoding: Nulo joins
                 // both lists, Assume keeps the onPrefix list, and other modes keep the offPrefix
                 // list.
-                if (!string.IsNullOrEmpty(str2) && !string.IsNullOrEmpty(str))
+                if (!string.IsNullOrEmpty(onRuns) && !string.IsNullOrEmpty(offRuns))
                 {
                     if (this.resultMode == ResultMode.Nulo)
                     {
-                        return str2 + ResourceStrings.GetString(-1403022632) + str;
+                        return onRuns + ResourceStrings.GetString(-1403022632) + offRuns;
                     }
                     else if (this.resultMode == ResultMode.Assume)
                     {
-                        return str2;
+                        return onRuns;
                     }
                     else
                     {
-                        return str;
+                        return offRuns;
                     }
                 }
-                else if (!string.IsNullOrEmpty(str2))
+                else if (!string.IsNullOrEmpty(onRuns))
                 {
                     if (this.resultMode == ResultMode.Nulo || this.resultMode == ResultMode.Assume)
                     {
-                        return str2;
+                        return onRuns;
                     }
                     else
                     {
                         return string.Empty;
                     }
                 }
-                else if (!string.IsNullOrEmpty(str))
+                else if (!string.IsNullOrEmpty(offRuns))
                 {
                     if (this.resultMode == ResultMode.Nulo)
                     {
-                        return str;
+                        return offRuns;
                     }
                     else if (this.resultMode == ResultMode.AssumeVazio)
                     {
-                        return str;
+                        return offRuns;
                     }
                     else
                     {
@@ -2373,17 +2373,17 @@ internal sealed partial class SchedulePatternParser
         /// <summary>
         /// Character i of the day pattern fills the slot named by slotKeys[i]. The day pattern must
         /// be at least as long as slotKeys (24 entries) for every key present in the dictionary, or
-        /// str[i] throws. Keys missing from the dictionary are skipped without reading a character.
+        /// dayPattern[i] throws. Keys missing from the dictionary are skipped without reading a character.
         /// Each character is parsed as one hex digit, so 'F' stores 15.
         /// </summary>
         private void FillSlots(Dictionary<string, int> a, Weekday b)
         {
-            string str = this.dayPatterns[b];
+            string dayPattern = this.dayPatterns[b];
             for (int i = 0; i < this.slotKeys.Length; i++)
             {
                 if (a.ContainsKey(this.slotKeys[i]))
                 {
-                    a[this.slotKeys[i]] = int.Parse(str[i].ToString(), NumberStyles.HexNumber);
+                    a[this.slotKeys[i]] = int.Parse(dayPattern[i].ToString(), NumberStyles.HexNumber);
                 }
             }
         }
@@ -2471,18 +2471,18 @@ internal sealed partial class SchedulePatternParser
         /// </summary>
         private bool AllDaysEqual(Dictionary<Weekday, string> a)
         {
-            bool flag = true;
-            string str = a[Weekday.Sunday];
-            foreach (string str2 in a.Values)
+            bool allEqual = true;
+            string sundayPattern = a[Weekday.Sunday];
+            foreach (string dayPattern in a.Values)
             {
-                if (string.Compare(str, str2, true) != 0)
+                if (string.Compare(sundayPattern, dayPattern, true) != 0)
                 {
-                    flag = false;
+                    allEqual = false;
                     break;
                 }
             }
 
-            return flag;
+            return allEqual;
         }
 
         /// <summary>
@@ -2494,11 +2494,11 @@ internal sealed partial class SchedulePatternParser
         private string ExtractDayPattern(KeyValuePair<Weekday, int[,]> a)
         {
             StringBuilder builder;
-            string str3;
+            string maskBits;
             string strBinaryChar = string.Empty;
-            string str2;
+            string hourText;
             int i;
-            string str4;
+            string maskedBits;
             int j;
             int k;
             int slot;
@@ -2535,32 +2535,32 @@ internal sealed partial class SchedulePatternParser
                     // Convert.ToString(..., 2) drops leading zeros. The mask bits are padded back
                     // to four digits below so that bit positions line up. For example, mask '3'
                     // becomes "11" before padding and "0011" after.
-                    str3 = Convert.ToString(long.Parse(this.hexInput[i].ToString(), NumberStyles.HexNumber), 2);
+                    maskBits = Convert.ToString(long.Parse(this.hexInput[i].ToString(), NumberStyles.HexNumber), 2);
                     long number1 = long.Parse(this.hexInput[i].ToString(), NumberStyles.HexNumber);
                     long number2 = long.Parse(strBinaryChar[i].ToString(), NumberStyles.HexNumber);
-                    str4 = Convert.ToString(number1 & number2, 2);
-                    if ((str3.Length != 1) || (str3[0] != '0'))
+                    maskedBits = Convert.ToString(number1 & number2, 2);
+                    if ((maskBits.Length != 1) || (maskBits[0] != '0'))
                     {
-                        if (str3.Length < 4)
+                        if (maskBits.Length < 4)
                         {
                             for (h = 0; h < 4; h++)
                             {
-                                if (str3.Length >= 4)
+                                if (maskBits.Length >= 4)
                                 {
                                     break;
                                 }
 
-                                str3 = ResourceStrings.GetString(-1403012102) + str3;
+                                maskBits = ResourceStrings.GetString(-1403012102) + maskBits;
                             }
                         }
 
                         // The AND result is shorter when its high bits are zero. It is left-padded
                         // until it reaches the number of set bits in the mask. Positions the
                         // padding still does not reach are written as '0' in the loop below.
-                        if (str4.Length < str3.Length)
+                        if (maskedBits.Length < maskBits.Length)
                         {
                             pos = 0;
-                            foreach (char ch in str3)
+                            foreach (char ch in maskBits)
                             {
                                 if (ch == '1')
                                 {
@@ -2570,27 +2570,27 @@ internal sealed partial class SchedulePatternParser
 
                             for (p = 0; p < pos; p++)
                             {
-                                if (str3[p] == '1')
+                                if (maskBits[p] == '1')
                                 {
-                                    if (str4.Length >= pos)
+                                    if (maskedBits.Length >= pos)
                                     {
                                         break;
                                     }
 
-                                    str4 = ResourceStrings.GetString(-1403012102) + str4;
+                                    maskedBits = ResourceStrings.GetString(-1403012102) + maskedBits;
                                 }
                             }
                         }
 
                         // Only positions where the mask has a 1 are copied, so the output holds
                         // exactly one bit per set mask bit.
-                        for (j = 0; j < str3.Length; j++)
+                        for (j = 0; j < maskBits.Length; j++)
                         {
-                            if (str3[j] == '1')
+                            if (maskBits[j] == '1')
                             {
-                                if (j < str4.Length)
+                                if (j < maskedBits.Length)
                                 {
-                                    builder.Append(str4[j]);
+                                    builder.Append(maskedBits[j]);
                                 }
                                 else
                                 {
@@ -2612,7 +2612,7 @@ internal sealed partial class SchedulePatternParser
                 {
                     if ((builder.Length > 0) && ((builder.Length / 4) == 24))
                     {
-                        str2 = string.Empty;
+                        hourText = string.Empty;
                         if (this.useAlternateSymbols)
                         {
                             // Under alternate symbols each 4-bit group is compared with one fixed
@@ -2624,33 +2624,33 @@ internal sealed partial class SchedulePatternParser
                                                           ResourceStrings.GetString(-1403071454), true) ==
                                     0)
                                 {
-                                    str2 = str2 + ResourceStrings.GetString(-1403012102);
+                                    hourText = hourText + ResourceStrings.GetString(-1403012102);
                                 }
                                 else
                                 {
-                                    str2 = str2 + ResourceStrings.GetString(-1403026748);
+                                    hourText = hourText + ResourceStrings.GetString(-1403026748);
                                 }
                             }
                         }
                         else
                         {
-                            string str7 = string.Empty;
+                            string hourBits = string.Empty;
                             for (num6 = 0; num6 < 24; num6++)
                             {
-                                str7 = builder.ToString(num6 * 4, 4);
+                                hourBits = builder.ToString(num6 * 4, 4);
                                 // Under standard symbols each 4-bit group is parsed as binary and
                                 // formatted with a resource format string. For example, "1111"
                                 // gives 15 before formatting.
-                                str2 = str2 + Convert.ToInt32(str7, 2).ToString(ResourceStrings.GetString(-1403071482));
+                                hourText = hourText + Convert.ToInt32(hourBits, 2).ToString(ResourceStrings.GetString(-1403071482));
                             }
                         }
 
                         // The builder is only replaced when regrouping produced text, so an empty
                         // result keeps the bits.
-                        if (!string.IsNullOrEmpty(str2))
+                        if (!string.IsNullOrEmpty(hourText))
                         {
                             builder.Length = 0;
-                            builder.Append(str2);
+                            builder.Append(hourText);
                         }
                     }
 
@@ -2667,36 +2667,36 @@ internal sealed partial class SchedulePatternParser
         /// </summary>
         private bool IsUniform(char a, string b)
         {
-            bool flag;
+            bool allMatch;
             try
             {
                 if (string.IsNullOrEmpty(b))
                 {
-                    flag = false;
+                    allMatch = false;
                 }
                 else
                 {
-                    string str = a.ToString().ToLower();
-                    string str2 = b.ToLower();
+                    string expectedChar = a.ToString().ToLower();
+                    string lowerText = b.ToLower();
 
-                    for (int i = 0; i < str2.Length; i++)
+                    for (int i = 0; i < lowerText.Length; i++)
                     {
-                        char ch = str2[i];
-                        if (string.Compare(str, ch.ToString(), true) != 0)
+                        char ch = lowerText[i];
+                        if (string.Compare(expectedChar, ch.ToString(), true) != 0)
                         {
                             return false;
                         }
                     }
 
-                    flag = true;
+                    allMatch = true;
                 }
             }
             catch
             {
-                flag = false;
+                allMatch = false;
             }
 
-            return flag;
+            return allMatch;
         }
 
         public enum Weekday

@@ -131,36 +131,36 @@ internal sealed class SqlitePositionStore : IDisposable, ISerializeEntityStorage
 
 	public int GetFirstObjectIDOfType(int typeIndex)
 	{
-		object obj = null;
+		object firstObjectId = null;
 		using (DbCommand dbCommand = connection.CreateCommand())
 		{
 			dbCommand.CommandText = ResourceStrings.GetString(-1403111440);
 			dbCommand.Parameters.Add(SQLiteHelper.CreateParameter(ResourceStrings.GetString(-1403111877), typeIndex));
-			obj = dbCommand.ExecuteScalar();
+			firstObjectId = dbCommand.ExecuteScalar();
 		}
 		// -1 signals that no matching object ID exists.
-		if (obj == null)
+		if (firstObjectId == null)
 		{
 			return -1;
 		}
-		return Convert.ToInt32(obj);
+		return Convert.ToInt32(firstObjectId);
 	}
 
 	public int GetNextObjectIDOfType(int objectId, int typeIndex)
 	{
-		object obj = null;
+		object nextObjectId = null;
 		using (DbCommand dbCommand = connection.CreateCommand())
 		{
 			dbCommand.CommandText = ResourceStrings.GetString(-1403111492);
 			dbCommand.Parameters.Add(SQLiteHelper.CreateParameter(ResourceStrings.GetString(-1403111902), objectId));
 			dbCommand.Parameters.Add(SQLiteHelper.CreateParameter(ResourceStrings.GetString(-1403111877), typeIndex));
-			obj = dbCommand.ExecuteScalar();
+			nextObjectId = dbCommand.ExecuteScalar();
 		}
-		if (obj == null)
+		if (nextObjectId == null)
 		{
 			return -1;
 		}
-		return Convert.ToInt32(obj);
+		return Convert.ToInt32(nextObjectId);
 	}
 
 	public void Dispose()

@@ -259,10 +259,10 @@ namespace Ellavan.ADA.Common
             // Puts the smaller level in v1, so the argument order does not matter.
             if (v1 > v2)
             {
-                int num = v2;
-                int num2 = v1;
-                v2 = num2;
-                v1 = num;
+                int lowerLevel = v2;
+                int higherLevel = v1;
+                v2 = higherLevel;
+                v1 = lowerLevel;
             }
             // Only keys 0 and 1 are set. A key with no entry reads as null from a Hashtable and is
             // skipped, so a larger v2 adds no further checks.

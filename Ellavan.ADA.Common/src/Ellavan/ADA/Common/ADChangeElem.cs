@@ -259,27 +259,27 @@ public class ADChangeElem : ICloneable, IChange, ICloneable<IChange>
 			foreach (object obj in this.arrDetails)
 			{
 				ADChangeDetails adchangeDetails = (ADChangeDetails)obj;
-				foreach (object obj2 in adchangeDetails.hWhereChanged.Keys)
+				foreach (object whereKey in adchangeDetails.hWhereChanged.Keys)
 				{
-					string text = (string)obj2;
+					string text = (string)whereKey;
 					if (this.hWhereChanged.ContainsKey(text))
 					{
 						// Union of locations per key, without duplicates. The list stored for the
 						// first detail is the same object that detail holds, so later merges also
 						// add to that detail's own list.
 						List<string> list = (List<string>)adchangeDetails.hWhereChanged[text];
-						List<string> list2 = (List<string>)this.hWhereChanged[text];
-						foreach (string text2 in list)
+						List<string> mergedLocations = (List<string>)this.hWhereChanged[text];
+						foreach (string location in list)
 						{
-							if (!list2.Contains(text2))
+							if (!mergedLocations.Contains(location))
 							{
-								list2.Add(text2);
+								mergedLocations.Add(location);
 							}
 						}
 						continue;
 					}
-					List<string> list3 = (List<string>)adchangeDetails.hWhereChanged[text];
-					this.hWhereChanged[text] = list3;
+					List<string> detailLocations = (List<string>)adchangeDetails.hWhereChanged[text];
+					this.hWhereChanged[text] = detailLocations;
 				}
 			}
 		}
@@ -293,10 +293,10 @@ public class ADChangeElem : ICloneable, IChange, ICloneable<IChange>
 			string text = string.Empty;
 			// Uses the renamed path when there is one. The name is the text after the last
 			// backslash, or empty when there is no backslash; for example, "a\b\c" gives "c".
-			string text2 = ((!string.IsNullOrEmpty(this.strObjectPath_New)) ? this.strObjectPath_New : this.strObjectPath);
-			if (text2.Contains("\\"))
+			string objectPath = ((!string.IsNullOrEmpty(this.strObjectPath_New)) ? this.strObjectPath_New : this.strObjectPath);
+			if (objectPath.Contains("\\"))
 			{
-				text = text2.Substring(text2.LastIndexOf('\\') + 1);
+				text = objectPath.Substring(objectPath.LastIndexOf('\\') + 1);
 			}
 			return text;
 		}
@@ -392,20 +392,20 @@ public class ADChangeElem : ICloneable, IChange, ICloneable<IChange>
 	{
 		// Subjects stored directly win. Details are checked only for Modified changes, and the
 		// loop stops at the first detail that has any subject.
-		bool flag = this.Subjects.Count > 0;
-		if (!flag && this.ctChangeType == ChangeType.Modified)
+		bool hasSubject = this.Subjects.Count > 0;
+		if (!hasSubject && this.ctChangeType == ChangeType.Modified)
 		{
 			foreach (object obj in this.arrDetails)
 			{
 				ADChangeDetails adchangeDetails = (ADChangeDetails)obj;
-				flag |= adchangeDetails.Subjects.Count > 0;
-				if (flag)
+				hasSubject |= adchangeDetails.Subjects.Count > 0;
+				if (hasSubject)
 				{
 					break;
 				}
 			}
 		}
-		return flag;
+		return hasSubject;
 	}
 
 	public override string ToString()

@@ -163,17 +163,17 @@ namespace Ellavan.ADA.Common
                 {
                     while (dataReader.Read())
                     {
-                        object obj1 = dataReader.GetValue(0);
-                        object obj2 = dataReader.GetValue(1);
+                        object scriptKey = dataReader.GetValue(0);
+                        object scriptValue = dataReader.GetValue(1);
 
                         try
                         {
-                            dict.Add(Convert.ToInt32(obj1), obj2.ToString());
+                            dict.Add(Convert.ToInt32(scriptKey), scriptValue.ToString());
                         }
                         catch (Exception ex)
                         {
                             Trace.TraceError("GetScriptList(): key=\"{0}\" exception=\"{1}\"",
-                                obj1.ToString(), ex.ToString());
+                                scriptKey.ToString(), ex.ToString());
                         }
                     }
                 }

@@ -102,7 +102,7 @@ namespace Ellavan.ADA.Common
             Trace.TraceInformation("Started ProcessModifiedAndRevertedBack");
             try
             {
-                int flag = Singleton<RegistryKeysManager>.Instance.ADChangeReporterKeys.MonitorModifiedAndRevertedBack;
+                int monitorSetting = Singleton<RegistryKeysManager>.Instance.ADChangeReporterKeys.MonitorModifiedAndRevertedBack;
 
                 foreach (ADChangeElem elem in changes)
                 {
@@ -114,7 +114,7 @@ namespace Ellavan.ADA.Common
                         {
                             // A flag of 1 keeps the detail but marks its values as unknown. Any
                             // other flag value drops the detail.
-                            if (flag == 1)
+                            if (monitorSetting == 1)
                                 detail.bValuesUnknown = true;
                             else
                                 detail.bDeleted = true;

@@ -97,20 +97,20 @@ namespace Ellavan.ADA.Common
                 // the split yields one part and the whole DN is used as a SID lookup instead.
                 string delimiter = GetDelimiter(pathDN);
                 string[] parts = pathDN.Split ( new string[] { delimiter } , StringSplitOptions.None );
-                SearchResult obj;
+                SearchResult deletedObject;
                 if ( parts.Length == 1 )
                 {
-                    obj = GetDeletedObjectBySid ( pathDN );
+                    deletedObject = GetDeletedObjectBySid ( pathDN );
                 }
                 else
                 {
-                    obj = GetDeletedObjectByGuid ( parts[1] );
+                    deletedObject = GetDeletedObjectByGuid ( parts[1] );
                 }
               
                 // The lookup can return null when nothing matches, and the recursion then
                 // dereferences that null. The exception reaches the per-object catch in
                 // GetChangesFromSRC.
-                accumulateParentDNs ( ref list, obj );
+                accumulateParentDNs ( ref list, deletedObject );
             }
         }
 

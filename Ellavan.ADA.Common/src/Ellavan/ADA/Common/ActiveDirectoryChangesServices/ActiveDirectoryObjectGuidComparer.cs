@@ -34,10 +34,10 @@ namespace Ellavan.ADA.Common.ActiveDirectoryChangesServices
 		/// </summary>
 		public int Compare(ADChangeElem x, ADChangeElem y)
 		{
-			Guid guid1 = new Guid(x.strObjectGuid);
-			Guid guid2 = new Guid(y.strObjectGuid);
+			Guid xGuid = new Guid(x.strObjectGuid);
+			Guid yGuid = new Guid(y.strObjectGuid);
 
-			return guid1.CompareTo(guid2);
+			return xGuid.CompareTo(yGuid);
 		}
 
 		#endregion

@@ -37,7 +37,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices
 		public string GetAALValidPowerShellServer(IConnectionObjectValidator validator, IConnectionCreator connectionCreator, IRecordsManager recordsManager)
 		{
 			PowerShellSession validConnection = null;
-			bool flag = true;
+			bool saveFoundServer = true;
 			bool isInAttributeAuditList = true;
 			try
 			{
@@ -45,9 +45,9 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices
 				List<string> serversFQDN = FilterData(recordsManager.LoadData(), _omittedServerFilter);
 				if (FindValidPowerShellSessionAndIsInAttributeAuditList(validator, connectionCreator, serversFQDN, out validConnection, out isInAttributeAuditList))
 				{
-					// A hit among saved servers needs no new save, so flag stops the SaveData call
+					// A hit among saved servers needs no new save, so saveFoundServer stops the SaveData call
 					// below.
-					flag = false;
+					saveFoundServer = false;
 				}
 				else if (!FindValidPowerShellSessionAndIsInAttributeAuditList(validator, connectionCreator, GetExchange2010ServersFQDN(_forestName), out validConnection, out isInAttributeAuditList))
 				{
@@ -55,7 +55,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices
 				}
 				// Only a server found through the forest-wide lookup is saved, so the next run
 				// tries it first.
-				if (flag && validConnection != null)
+				if (saveFoundServer && validConnection != null)
 				{
 					recordsManager.SaveData(new List<string> { validConnection.ServerFQDN });
 				}

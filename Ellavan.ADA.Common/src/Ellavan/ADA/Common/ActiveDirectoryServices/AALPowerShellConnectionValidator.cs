@@ -20,21 +20,21 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices
         private bool ValidatePowerShellConnetion(string serverFQDN, string userName, SecureString userPwd, out bool isInAttributeAuditList)
         {
             Exception error = null;
-            bool flag = false;
+            bool isValid = false;
             // Stays true if the check throws before setting it, so a thrown error alone never
             // flags the audit list.
             isInAttributeAuditList = true;
             try
             {
                 bool result = ExchangeAuditChecker.TestExchangeConnection(serverFQDN, userName, userPwd, out isInAttributeAuditList);
-                flag = result;
+                isValid = result;
             }
             catch (Exception ex)
             {
                 error = ex;
                 Trace.TraceError(Properties.Resources.FailedToValidateExchange2010AAL, serverFQDN, error);
             }
-            return flag;
+            return isValid;
         }
     }
 }

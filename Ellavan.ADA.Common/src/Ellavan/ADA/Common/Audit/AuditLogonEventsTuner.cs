@@ -106,18 +106,18 @@ namespace Ellavan.ADA.Common.Audit
 		public bool AutoSetAuditLogonEventSettings(List<AuditLogonEventsData> logonData, out ArrayList errors)
 		{
 			errors = new ArrayList();
-			bool flag = true;
+			bool allSet = true;
 			if (logonData != null)
 			{
 				foreach (AuditLogonEventsData data in logonData)
 				{
 					ArrayList dataErrors = new ArrayList();
 					// &= still runs every entry after a failure.
-					flag &= AutoSetAuditLogonEventSettings(data, out dataErrors);
+					allSet &= AutoSetAuditLogonEventSettings(data, out dataErrors);
 					errors.AddRange(dataErrors);
 				}
 			}
-			return flag;
+			return allSet;
 		}
 
 		/// <summary>

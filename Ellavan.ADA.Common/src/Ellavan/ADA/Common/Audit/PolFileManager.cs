@@ -124,7 +124,7 @@ namespace Ellavan.ADA.Common.Audit
             const int CONST_HEADER_SIZE = 8;
 
             PolValue pol = null;
-            string str = string.Empty;
+            string fieldText = string.Empty;
             byte[] buffer = new byte[bufferOriginal.Length];
             int hy = 0;
             PolParseState st = default(PolParseState);
@@ -143,11 +143,11 @@ namespace Ellavan.ADA.Common.Audit
                     switch (st)
                     {
                         case PolParseState.KeyName:
-                            pol.m_Key = str;
+                            pol.m_Key = fieldText;
                             st = PolParseState.ValueName;
                             break;
                         case PolParseState.ValueName:
-                            pol.m_Value = str;
+                            pol.m_Value = fieldText;
                             st = PolParseState.KeyType;
                             break;
                         case PolParseState.KeyType:
@@ -164,7 +164,7 @@ namespace Ellavan.ADA.Common.Audit
                             throw new Exception("Parsing error");
                     }
 
-                    str = string.Empty;
+                    fieldText = string.Empty;
                     continue;
                 }
 
@@ -184,7 +184,7 @@ namespace Ellavan.ADA.Common.Audit
                     hy = 0;
                     GetPolCollection(polType)[pol.m_Key.ToLower() + @"\" + pol.m_Value.ToLower()] = pol;
                     pol = null;
-                    str = string.Empty;
+                    fieldText = string.Empty;
                     continue;
                 }
 
@@ -213,7 +213,7 @@ namespace Ellavan.ADA.Common.Audit
 
                 if (ch != (char)0)
                 {
-                    str += ch.ToString();
+                    fieldText += ch.ToString();
                 }
             }
         }

@@ -94,9 +94,9 @@ namespace Ellavan.ADA.Common.DBReporting
 			{
 				return objectTypeIds[objectTypeName];
 			}
-			int num = DatabaseOperator.AddObjectTypeReturnId(objectTypeName);
-			objectTypeIds.Add(objectTypeName, num);
-			return num;
+			int objectTypeId = DatabaseOperator.AddObjectTypeReturnId(objectTypeName);
+			objectTypeIds.Add(objectTypeName, objectTypeId);
+			return objectTypeId;
 		}
 
 		public override void SaveChangesToDatabase(List<IConfRepChange> ChangesList, ICancellationToken cancellationToken = null)
@@ -356,7 +356,7 @@ namespace Ellavan.ADA.Common.DBReporting
 		{
 			int @event;
 			List<string> list = SplitPropertyValues(propertyValue);
-			int num = 0;
+			int valueIndex = 0;
 			// Existing values are removed first so the insert replaces them. An originPropertyId
 			// of -1 means nothing is inserted.
 			DatabaseOperator.RemoveMultiPropertyValues(zeroSessionId, propertyValue, out var originPropertyId, out var originMultivaluedPropertyId);
@@ -368,20 +368,20 @@ namespace Ellavan.ADA.Common.DBReporting
 				{
 					DatabaseOperator databaseOperator = DatabaseOperator;
 					int managedObjectId = zeroSessionId;
-					int num2 = originPropertyId;
-					int num3 = originMultivaluedPropertyId;
+					int propertyId = originPropertyId;
+					int multivaluedPropertyId = originMultivaluedPropertyId;
 					lastPropertyValueId = (@event = lastPropertyValueId + 1);
-					databaseOperator.AddMultiPropertyValue(managedObjectId, num2, num3, @event, 0, propertyValue.ObjectProperty.ObjectOriginalPropertyName, propertyValue.ObjectProperty.ObjectPropertyName, list[0]);
+					databaseOperator.AddMultiPropertyValue(managedObjectId, propertyId, multivaluedPropertyId, @event, 0, propertyValue.ObjectProperty.ObjectOriginalPropertyName, propertyValue.ObjectProperty.ObjectPropertyName, list[0]);
 					return;
 				}
 				foreach (string item in list)
 				{
 					DatabaseOperator databaseOperator2 = DatabaseOperator;
 					int managedObjectId2 = zeroSessionId;
-					int num3 = originPropertyId;
+					int itemPropertyId = originPropertyId;
 					int value = originMultivaluedPropertyId;
 					lastPropertyValueId = (@event = lastPropertyValueId + 1);
-					databaseOperator2.AddMultiPropertyValue(managedObjectId2, num3, value, @event, ++num, propertyValue.ObjectProperty.ObjectOriginalPropertyName, propertyValue.ObjectProperty.ObjectPropertyName, item);
+					databaseOperator2.AddMultiPropertyValue(managedObjectId2, itemPropertyId, value, @event, ++valueIndex, propertyValue.ObjectProperty.ObjectOriginalPropertyName, propertyValue.ObjectProperty.ObjectPropertyName, item);
 				}
 			}
 		}

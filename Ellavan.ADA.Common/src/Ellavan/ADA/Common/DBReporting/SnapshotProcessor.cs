@@ -101,13 +101,13 @@ namespace Ellavan.ADA.Common.DBReporting
 
                 ADObject adO = new ADObject(tempString, domain);
                 adO.FillFields();
-                IConfRepObject obj = processor.GetADObject(adO);
+                IConfRepObject convertedObject = processor.GetADObject(adO);
 
-                if (obj != null)
+                if (convertedObject != null)
                 {
-                    objectHolder.Add(obj);
+                    objectHolder.Add(convertedObject);
 
-                    obj.Session = session;
+                    convertedObject.Session = session;
                     // The reader waits without a timeout only when the local holder reaches the
                     // intermediate batch size; otherwise it takes the event only if it is already
                     // free. While an upload runs, objects build up locally. For example, with 500,

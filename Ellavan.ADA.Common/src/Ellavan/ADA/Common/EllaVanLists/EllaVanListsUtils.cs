@@ -58,7 +58,7 @@ namespace Ellavan.ADA.Common.EllavanLists
 		{
             bool parsed = false;
 
-            ContainerItem obj = new ContainerItem();
+            ContainerItem containerItem = new ContainerItem();
 
 			string buffer = data.Trim();
 
@@ -70,15 +70,15 @@ namespace Ellavan.ADA.Common.EllavanLists
                 // Splits the untrimmed data; each part is trimmed when pushed.
                 string[] temp = data.Split(PrefixDelimiter);
 
-                foreach (var str in temp)
+                foreach (var part in temp)
                 {
-                    container.Push(str.Trim()); 
+                    container.Push(part.Trim()); 
                 }
 
                 buffer = container.Pop();
                 // A stack enumerates newest first, so the prefixes come out in reverse of their
                 // order in the row.
-                obj.Prefixes = container.ToArray();
+                containerItem.Prefixes = container.ToArray();
             }
 			
 			if (!parseProp && buffer.Contains(ObjectPropertyDelimiter))
@@ -86,16 +86,16 @@ namespace Ellavan.ADA.Common.EllavanLists
                 parsed = true;
 
                 string[] values = buffer.Split(ObjectPropertyDelimiter);
-				obj.ObjectType = values[0].Trim();
-				obj.PropertyName = values[1].Trim();
+				containerItem.ObjectType = values[0].Trim();
+				containerItem.PropertyName = values[1].Trim();
 			}
 
 		    if (!parsed)
 		    {
-		        obj.ObjectType = buffer.Trim();
+		        containerItem.ObjectType = buffer.Trim();
 		    }
 
-			return obj;
+			return containerItem;
 		}
 
 		public static string CreateObjectTypePropertyString(string type, string property)

@@ -17,16 +17,16 @@ namespace Ellavan.ADA.Common.EllavanLists
 
 		protected override ContainerItem Parse(string data)
 		{
-            ContainerItem obj = null;
+            ContainerItem containerItem = null;
 
             if (!data.Contains('.'))
             {
 
                 // Prefixes before ':' are kept and the remainder becomes the object type.
-                obj = EllaVanListsUtils.ParseOmitListRow(data, false, true);
+                containerItem = EllaVanListsUtils.ParseOmitListRow(data, false, true);
             }
 
-			return obj;
+			return containerItem;
 		}
 	}
 

@@ -14,14 +14,14 @@ namespace Ellavan.ADA.Common.EllavanLists
 
         protected override ContainerItem Parse(string data)
         {
-            ContainerItem obj = null;
+            ContainerItem containerItem = null;
 
             if (!data.Contains('.'))
             {
-                obj = EllaVanListsUtils.ParseOmitListRow(data, false, true);
+                containerItem = EllaVanListsUtils.ParseOmitListRow(data, false, true);
             }
 
-            return obj;
+            return containerItem;
         }
     }
 }

@@ -37,11 +37,11 @@ namespace Ellavan.ADA.Common.EventCollector
         /// </summary>
         public DcReportingOptions Clone()
         {
-            DcReportingOptions obj = new DcReportingOptions();
-            obj.SuppressWarnings = SuppressWarnings;
-            obj.UseHighTraceLevel = UseHighTraceLevel;
-            obj.UseSmartErrorReporting = UseSmartErrorReporting;
-            return obj;
+            DcReportingOptions copy = new DcReportingOptions();
+            copy.SuppressWarnings = SuppressWarnings;
+            copy.UseHighTraceLevel = UseHighTraceLevel;
+            copy.UseSmartErrorReporting = UseSmartErrorReporting;
+            return copy;
         }
     }
 }

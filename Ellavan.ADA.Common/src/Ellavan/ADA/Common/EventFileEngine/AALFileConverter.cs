@@ -19,21 +19,21 @@ namespace Ellavan.ADA.Common.EventFileEngine
                 try
                 {
                     string strServer = string.Empty;
-                    DateTime dateTime1 = DateTime.MinValue;
-                    DateTime dateTime2 = DateTime.MinValue;
+                    DateTime startTime = DateTime.MinValue;
+                    DateTime endTime = DateTime.MinValue;
                     DateTime timeWritten = DateTime.MinValue;
                     // Expected name: server_start_end[_written]. Each time is a hex DWORD, so a
                     // name like DC1_5F5E1000_5F5E2000 yields server DC1.
-                    if (ParseFileName(Path.GetFileNameWithoutExtension(fileName), ref dateTime1, ref dateTime2, ref strServer, ref timeWritten))
+                    if (ParseFileName(Path.GetFileNameWithoutExtension(fileName), ref startTime, ref endTime, ref strServer, ref timeWritten))
                     {
                         image = new EllaVanEventFile
                         {
-                            StartDT = dateTime1.ToUniversalTime(),
-                            EndDT = dateTime2.ToUniversalTime(),
+                            StartDT = startTime.ToUniversalTime(),
+                            EndDT = endTime.ToUniversalTime(),
                             ComputerName = strServer,
                             FileName = Path.GetFileName(fileName),
                             FilePath = Path.GetDirectoryName(fileName),
-                            TimeWritten = timeWritten == DateTime.MinValue ? dateTime2.ToUniversalTime() : timeWritten.ToUniversalTime()
+                            TimeWritten = timeWritten == DateTime.MinValue ? endTime.ToUniversalTime() : timeWritten.ToUniversalTime()
                         };
                     }
                 }

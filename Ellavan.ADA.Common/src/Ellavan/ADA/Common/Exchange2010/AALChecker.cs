@@ -78,16 +78,16 @@ namespace Ellavan.ADA.Common.Exchange2010
                 }
                 while (strList2.IndexOf("  ") >= 0);
 
-                List<string> list1 = new List<string>(strList1.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries));
-                List<string> list2 = new List<string>(strList2.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries));
+                List<string> firstNames = new List<string>(strList1.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries));
+                List<string> secondNames = new List<string>(strList2.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries));
                 // Equal counts plus containment still pass for duplicates that differ, e.g.
                 // "a,a,b" against "a,b,b".
-                if (list2.Count != list1.Count)
+                if (secondNames.Count != firstNames.Count)
                     return false;
 
-                foreach (string item in list1)
+                foreach (string item in firstNames)
                 {
-                    if (!list2.Contains(item))
+                    if (!secondNames.Contains(item))
                         return false;
                 }
                 return true;

@@ -166,9 +166,9 @@ namespace Ellavan.ADA.Common.Snapshot
                 foreach (var objectPropertiesContext in storageObjects)
                 {
                     IObjectPropertiesContext domainDnsContext = objectPropertiesContext;
-                    string str;
-                    if (!domainDnsContext.TryGetPropertyValue("objectClass", out str)) continue;
-                    if (string.Equals(str, "domainDNS"))
+                    string objectClass;
+                    if (!domainDnsContext.TryGetPropertyValue("objectClass", out objectClass)) continue;
+                    if (string.Equals(objectClass, "domainDNS"))
                     {
                         domainDns = domainDnsContext;
                         return true;

@@ -60,12 +60,12 @@ namespace Ellavan.ADA.Common.Snapshot
 					}
 					hashSet.Add(currentObjectContext2.ObjectId);
 					Queue<IObjectPropertiesContext> contexts2 = new Queue<IObjectPropertiesContext>();
-					List<IObjectPropertiesContext> list2 = this.AlertDumpStorage.GetObjectProperties(currentObjectContext2.ObjectId).ToList<IObjectPropertiesContext>();
-					if (list2.Count > 0)
+					List<IObjectPropertiesContext> changeContexts = this.AlertDumpStorage.GetObjectProperties(currentObjectContext2.ObjectId).ToList<IObjectPropertiesContext>();
+					if (changeContexts.Count > 0)
 					{
-						foreach (IObjectPropertiesContext item2 in list2)
+						foreach (IObjectPropertiesContext changeContext in changeContexts)
 						{
-							contexts2.Enqueue(item2);
+							contexts2.Enqueue(changeContext);
 						}
 					}
 					if (contexts2.Count > 0)
@@ -438,14 +438,14 @@ namespace Ellavan.ADA.Common.Snapshot
 
 		private void CalculateMemoryConsumptionAndBackupIfNecessary()
 		{
-			long num = 0L;
+			long totalLength = 0L;
 			foreach (KeyValuePair<Guid, TrackedPropertiesContext> keyValuePair in this.alertDumpCache)
 			{
-				num += keyValuePair.Value.GetTotalLength();
+				totalLength += keyValuePair.Value.GetTotalLength();
 			}
 			// Backup threshold: the summed GetTotalLength of all cached contexts, above
 			// 50,000,000.
-			if (num > 50000000L)
+			if (totalLength > 50000000L)
 			{
 				this.BackupCache();
 			}

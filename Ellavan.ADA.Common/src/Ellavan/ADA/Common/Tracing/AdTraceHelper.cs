@@ -50,22 +50,22 @@ namespace Ellavan.ADA.Common.Tracing
             string cns;
             var text = traceSuffix;
             string tracePath = TraceFilePropertiesHelper.GetTracePath(provider.GetLogsPath(auditSystemId), containerId, containerName, scopeItemId, scopeItemName);
-            string str = tracePath;
+            string folderPath = tracePath;
             string traceFileSuffix = text;
-            ReopenableTraceManager.InitTracing(str, traceFileSuffix);
+            ReopenableTraceManager.InitTracing(folderPath, traceFileSuffix);
             string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location);
             if (String.IsNullOrEmpty(traceSuffix))
             {
-                string str2 = fileNameWithoutExtension;
-                cns = str2;
+                string entryFileName = fileNameWithoutExtension;
+                cns = entryFileName;
             }
             else {
-                string str3 = fileNameWithoutExtension;
-                cns = str3 + "_"+ traceSuffix;
+                string entryBaseName = fileNameWithoutExtension;
+                cns = entryBaseName + "_"+ traceSuffix;
             }
-            string text3 = cns;
-            text3 += "_dumps";
-            ADDumperClass.PrepareTracing(tracePath, text3);
+            string dumpsFileName = cns;
+            dumpsFileName += "_dumps";
+            ADDumperClass.PrepareTracing(tracePath, dumpsFileName);
         }
 
         public static void UpdateSettings()
@@ -82,7 +82,7 @@ namespace Ellavan.ADA.Common.Tracing
         {
             RegistryKey registryKey;
             TracingSettings tracingSettings = TracingSettingsFactory.CreateDefaultTracingSettings();
-            int num = 100;
+            int logSize = 100;
             try
             {
                 
@@ -92,8 +92,8 @@ namespace Ellavan.ADA.Common.Tracing
                 {
                     // The cast throws if the value is not a DWORD, and the catch then keeps the
                     // defaults.
-                    num = (int)registryKey.GetValue("LogSize", (object)num);
-                    tracingSettings.LogSize =num ;
+                    logSize = (int)registryKey.GetValue("LogSize", (object)logSize);
+                    tracingSettings.LogSize =logSize ;
                 }
             }
             catch

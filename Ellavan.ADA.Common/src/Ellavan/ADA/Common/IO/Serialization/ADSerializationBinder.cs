@@ -516,12 +516,12 @@ namespace Ellavan.ADA.Common.IO.Serialization
 		/// </summary>
 		public T Read()
 		{
-			T obj = default(T);
+			T record = default(T);
 			if (this.EndOfStorage == false)
 			{
-				obj = (T)formatter.Deserialize(stream);
+				record = (T)formatter.Deserialize(stream);
 			}
-			return obj;
+			return record;
 		}
 
 		public long Position
