@@ -77,13 +77,13 @@ namespace Ellavan.Spa.Sit.Database
         protected override IConfSessionManager GetSessionManager(ContainerConfiguration reportSetting,
             CancellationToken cancellationToken, ILog logger, IParameters parameters)
         {
-            var str = GetConnectionString(reportSetting.ReportingSettings);
+            var reportingConnectionString = GetConnectionString(reportSetting.ReportingSettings);
             var impersonationContextRunner =
                 GetImpersonationContextRunner(reportSetting.ReportingSettings);
             var bulkInitiator = GetBulkInitiator(reportSetting.ReportingSettings);
 
             return new ConfSessionManagerAdapter(
-                str,
+                reportingConnectionString,
                 reportSetting.Name,
                 new Guid(reportSetting.Id),
                 impersonationContextRunner,

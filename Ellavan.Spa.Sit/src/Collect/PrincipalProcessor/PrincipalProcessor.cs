@@ -289,8 +289,8 @@ namespace Ellavan.Spa.Sit.Collect.PrincipalProcessor
 							WhenRequestFailed(request.RequestInfo.Principal, e);
 							var failedFor = request.RequestInfo.ParentPrincipal?.Info;
 							var what = request.RequestInfo.Principal.Info;
-							var str = $"Non-fatal error occured while processing member search results. [{MembershipHelper.ToString(failedFor)}] -> [{MembershipHelper.ToString(what)}]. {$"Search for {MembershipHelper.ToString(principal)} operation failed. Skipping the request because exceeded number of attempts ({info.AttemptsCount})"}";
-							Log.Error(str, e);
+							var errorMessage = $"Non-fatal error occured while processing member search results. [{MembershipHelper.ToString(failedFor)}] -> [{MembershipHelper.ToString(what)}]. {$"Search for {MembershipHelper.ToString(principal)} operation failed. Skipping the request because exceeded number of attempts ({info.AttemptsCount})"}";
+							Log.Error(errorMessage, e);
 						}
 						else {
 							info.AttemptsCount++;
@@ -307,8 +307,8 @@ namespace Ellavan.Spa.Sit.Collect.PrincipalProcessor
 						WhenRequestFailed(request.RequestInfo.Principal, e);
 						var failedFor = request.RequestInfo.ParentPrincipal?.Info;
 						var what = request.RequestInfo.Principal.Info;
-						var str = $"Non-fatal error occured while processing member search results. [{MembershipHelper.ToString(failedFor)}] -> [{MembershipHelper.ToString(what)}]. Search for members of {MembershipHelper.ToString(principal)} failed";
-						Log.Error(str, e);
+						var errorMessage = $"Non-fatal error occured while processing member search results. [{MembershipHelper.ToString(failedFor)}] -> [{MembershipHelper.ToString(what)}]. Search for members of {MembershipHelper.ToString(principal)} failed";
+						Log.Error(errorMessage, e);
 						activeRequests.Remove(request);
 					}
 				}
@@ -418,8 +418,8 @@ namespace Ellavan.Spa.Sit.Collect.PrincipalProcessor
 						WhenRequestFailed(item.Principal, e);
 						var failedFor = item.ParentPrincipal?.Info;
 						var what = item.Principal.Info;
-						var str = $"Non-fatal error occured while processing member search results. [{MembershipHelper.ToString(failedFor)}] -> [{MembershipHelper.ToString(what)}]";
-						Log.Error(str, e);
+						var errorMessage = $"Non-fatal error occured while processing member search results. [{MembershipHelper.ToString(failedFor)}] -> [{MembershipHelper.ToString(what)}]";
+						Log.Error(errorMessage, e);
 						i--;
 					}
 				} else {
@@ -538,9 +538,9 @@ namespace Ellavan.Spa.Sit.Collect.PrincipalProcessor
 			MakeObjectTransact(info, type, id, -1);
 		}
 		private void MakeObjectTransact(PrincipalInfo info, PrincipalType type, Int32 id, Int32 transactId) {
-			var obj =  GetObject(info, type, id, transactId);
-			Log.Debug($"Making object transact: {obj.Name}, {obj.GlobalId}, {obj.TransitId}");
-			_principalConsumer.Put(obj);
+			var principalObject =  GetObject(info, type, id, transactId);
+			Log.Debug($"Making object transact: {principalObject.Name}, {principalObject.GlobalId}, {principalObject.TransitId}");
+			_principalConsumer.Put(principalObject);
 		}
 		private void MakeRelationTransact(Int32 parent, Int32 child) {
 			var rel = new MRelation { Parent = parent, Child = child };

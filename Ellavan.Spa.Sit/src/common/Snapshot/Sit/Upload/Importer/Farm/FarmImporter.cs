@@ -110,7 +110,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 			foreach (Principal current4 in commonSnapshotReader.GetPrincipalProvider())
 			{
 				IConfRepObjectValue2 confRepObjectValue = foc.ConvertToConfObject(current4, commonObjectSegmentId);
-				int num = bdm.Write(confRepObjectValue, commonObjectSegmentId);
+				int principalObjectId = bdm.Write(confRepObjectValue, commonObjectSegmentId);
 				Guid objectGuid = new Guid(((IConfRepObject)confRepObjectValue.ConfRepObject).ObjectGUID);
 				// A duplicate principal id is reported and only its first row is mapped; the
 				// object is still written.
@@ -118,11 +118,11 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				{
 					PrincipalInfo value = new PrincipalInfo(current4.Id, !IsGroupPrincipal(current4.Type))
 					{
-						ObjectId = num,
+						ObjectId = principalObjectId,
 						ObjectGuid = objectGuid
 					};
 					principalIdToInfoMap.Add(current4.Id, value);
-					principalObjectIdToInfoMap.Add(num, value);
+					principalObjectIdToInfoMap.Add(principalObjectId, value);
 				}
 				else
 				{
@@ -203,24 +203,24 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 					});
 				}
 				IConfRepObjectValue2 confRepObjectValue2 = foc.ConvertToConfObject(current7, commonObjectSegmentId, collection4, principalIdToInfoMap);
-				int num2 = bdm.Write(confRepObjectValue2, commonObjectSegmentId);
+				int webAppObjectId = bdm.Write(confRepObjectValue2, commonObjectSegmentId);
 				WebAppInfo webAppInfo = new WebAppInfo(current7.Id)
 				{
-					ObjectId = num2
+					ObjectId = webAppObjectId
 				};
 				webApps.Add(current7.Id, webAppInfo);
-				int num3 = bdm.Write(foc.ConvertToUserPermissionsConfObject(current7, num2), num2);
-				Dictionary<int, Guid> dictionary = new Dictionary<int, Guid>();
-				Dictionary<Guid, IConfRepSecurityValue2> dictionary2 = new Dictionary<Guid, IConfRepSecurityValue2>();
+				int userPermissionsObjectId = bdm.Write(foc.ConvertToUserPermissionsConfObject(current7, webAppObjectId), webAppObjectId);
+				Dictionary<int, Guid> userPermissionsAclTargets = new Dictionary<int, Guid>();
+				Dictionary<Guid, IConfRepSecurityValue2> userPermissionsAcls = new Dictionary<Guid, IConfRepSecurityValue2>();
 				// Each web application gets its user-permissions ACL right away, with one entry
 				// pointing at the user-permissions object just written.
 				confRepSecurityValue = new ConfRepSecurityValue2((int)ConfRepACLType.WebAppUserPermissions, true, new IConfRepSecurityEntry[0]);
-				confRepSecurityValue.SecurityEntries.Add(new ConfRepSecurityEntry(System.Guid.Empty, num3));
-				Guid guid = System.Guid.NewGuid();
-				dictionary.Add(num2, guid);
-				dictionary2.Add(guid, confRepSecurityValue);
-				bdm.WriteSecurity(dictionary, dictionary2, new int[0]);
-				webAppInfo.UserPermissionsAclId = guid;
+				confRepSecurityValue.SecurityEntries.Add(new ConfRepSecurityEntry(System.Guid.Empty, userPermissionsObjectId));
+				Guid userPermissionsAclGuid = System.Guid.NewGuid();
+				userPermissionsAclTargets.Add(webAppObjectId, userPermissionsAclGuid);
+				userPermissionsAcls.Add(userPermissionsAclGuid, confRepSecurityValue);
+				bdm.WriteSecurity(userPermissionsAclTargets, userPermissionsAcls, new int[0]);
+				webAppInfo.UserPermissionsAclId = userPermissionsAclGuid;
 				// -1 means no managed account; otherwise the account must be a known principal to
 				// get a pool admin ACL.
 				if (current7.ManagedPrincipalId != -1)
@@ -228,15 +228,15 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 					PrincipalInfo principalInfo;
 					if (principalIdToInfoMap.TryGetValue(current7.ManagedPrincipalId, out principalInfo))
 					{
-						Dictionary<int, Guid> dictionary3 = new Dictionary<int, Guid>();
-						Dictionary<Guid, IConfRepSecurityValue2> dictionary4 = new Dictionary<Guid, IConfRepSecurityValue2>();
+						Dictionary<int, Guid> poolAdminAclTargets = new Dictionary<int, Guid>();
+						Dictionary<Guid, IConfRepSecurityValue2> poolAdminAcls = new Dictionary<Guid, IConfRepSecurityValue2>();
 						confRepSecurityValue = new ConfRepSecurityValue2((int)ConfRepACLType.WebAppPoolAdmin, true, new IConfRepSecurityEntry[0]);
 						confRepSecurityValue.SecurityEntries.Add(new ConfRepSecurityEntry(principalInfo.ObjectGuid, 0));
-						Guid guid2 = System.Guid.NewGuid();
-						dictionary3.Add(num2, guid2);
-						dictionary4.Add(guid2, confRepSecurityValue);
-						bdm.WriteSecurity(dictionary3, dictionary4, new int[0]);
-						webAppInfo.PoolAdmAclId = new Guid?(guid2);
+						Guid poolAdminAclGuid = System.Guid.NewGuid();
+						poolAdminAclTargets.Add(webAppObjectId, poolAdminAclGuid);
+						poolAdminAcls.Add(poolAdminAclGuid, confRepSecurityValue);
+						bdm.WriteSecurity(poolAdminAclTargets, poolAdminAcls, new int[0]);
+						webAppInfo.PoolAdmAclId = new Guid?(poolAdminAclGuid);
 					}
 					else
 					{
@@ -253,9 +253,9 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 			{
 				// The indexer throws when an alternate URL names a web application that was not
 				// imported.
-				int num4 = webApps[current9.WebAppId].ObjectId;
-				IConfRepObjectValue2 confRepObjectValue4 = foc.ConvertToConfObject(current9, num4);
-				bdm.Write(confRepObjectValue4, num4);
+				int urlWebAppObjectId = webApps[current9.WebAppId].ObjectId;
+				IConfRepObjectValue2 confRepObjectValue4 = foc.ConvertToConfObject(current9, urlWebAppObjectId);
+				bdm.Write(confRepObjectValue4, urlWebAppObjectId);
 			}
 			PrincipalInfo principalInfo2;
 			if (principalIdToInfoMap.TryGetValue(farm.FarmAdminAccountId, out principalInfo2))
@@ -265,14 +265,14 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				{
 					confRepObjectPropertyValue
 				}, new IConfRepSecurityValue2[0]));
-				Dictionary<int, Guid> dictionary5 = new Dictionary<int, Guid>();
-				Dictionary<Guid, IConfRepSecurityValue2> dictionary6 = new Dictionary<Guid, IConfRepSecurityValue2>();
+				Dictionary<int, Guid> farmAdminAclTargets = new Dictionary<int, Guid>();
+				Dictionary<Guid, IConfRepSecurityValue2> farmAdminAcls = new Dictionary<Guid, IConfRepSecurityValue2>();
 				confRepSecurityValue = new ConfRepSecurityValue2((int)ConfRepACLType.FarmAdmin, true, new IConfRepSecurityEntry[0]);
 				confRepSecurityValue.SecurityEntries.Add(new ConfRepSecurityEntry(principalInfo2.ObjectGuid, 0));
-				Guid guid3 = System.Guid.NewGuid();
-				dictionary5.Add(commonObjectSegmentId, guid3);
-				dictionary6.Add(guid3, confRepSecurityValue);
-				bdm.WriteSecurity(dictionary5, dictionary6, new int[0]);
+				Guid farmAdminAclGuid = System.Guid.NewGuid();
+				farmAdminAclTargets.Add(commonObjectSegmentId, farmAdminAclGuid);
+				farmAdminAcls.Add(farmAdminAclGuid, confRepSecurityValue);
+				bdm.WriteSecurity(farmAdminAclTargets, farmAdminAcls, new int[0]);
 			}
 			else
 			{
@@ -320,14 +320,14 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 			{
 				WebAppInfo webAppInfo2 = webApps[current12.WebAppId];
 				IConfRepObjectValue2 confRepObjectValue6 = foc.ConvertToConfObject(current12, webAppInfo2.ObjectId, principalIdToInfoMap);
-				int num5 = bdm.Write(confRepObjectValue6, webAppInfo2.ObjectId);
+				int siteCollectionObjectId = bdm.Write(confRepObjectValue6, webAppInfo2.ObjectId);
 				FarmSiteCollectionInfo farmSiteCollectionInfo = new FarmSiteCollectionInfo(current12.Id, current12.Url, current12.SharePointId, current12.RootId, current12.WebAppId)
 				{
-					ObjectId = num5
+					ObjectId = siteCollectionObjectId
 				};
 				siteCollections.Add(farmSiteCollectionInfo, farmSiteCollectionInfo);
-				Dictionary<int, Guid> dictionary7 = new Dictionary<int, Guid>();
-				Dictionary<Guid, IConfRepSecurityValue2> dictionary8 = new Dictionary<Guid, IConfRepSecurityValue2>();
+				Dictionary<int, Guid> siteAdminAclTargets = new Dictionary<int, Guid>();
+				Dictionary<Guid, IConfRepSecurityValue2> siteAdminAcls = new Dictionary<Guid, IConfRepSecurityValue2>();
 				ConfRepSecurityValue2 confRepSecurityValue2 = new ConfRepSecurityValue2((int)ConfRepACLType.SiteCollectionAdmins, true, new IConfRepSecurityEntry[0]);
 				// -1 means no primary admin; entry values 1 and 2 tell primary and secondary
 				// admins apart.
@@ -365,34 +365,34 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 						RaiseSchemaViolationImportErrorEvent(SeverityLevel.Error, farmSiteCollectionInfo.Url, farmSiteCollectionInfo.PersistentId, farmSiteCollectionInfo.Id);
 					}
 				}
-				Guid guid4 = System.Guid.NewGuid();
+				Guid siteAdminAclGuid = System.Guid.NewGuid();
 				// With ACL anchors the ACL is tied to an anchor row; without them it is written
 				// with no object and only later applied to objects by id.
 				if (switcher.UseAclAnchors)
 				{
 					int key = bdm.WriteAclAnchor(mpItemName, o.ge(-843014475));
-					dictionary7.Add(key, guid4);
+					siteAdminAclTargets.Add(key, siteAdminAclGuid);
 				}
-				dictionary8.Add(guid4, confRepSecurityValue2);
-				bdm.WriteSecurity(dictionary7, dictionary8, new int[0]);
-				farmSiteCollectionInfo.AdmAclId = guid4;
+				siteAdminAcls.Add(siteAdminAclGuid, confRepSecurityValue2);
+				bdm.WriteSecurity(siteAdminAclTargets, siteAdminAcls, new int[0]);
+				farmSiteCollectionInfo.AdmAclId = siteAdminAclGuid;
 				// A lock ACL is made only when the lock status is known; its entry holds the
 				// status as a number.
 				if (current12.LockStatus != Snapshot.Entity.Enums.LockStatus.Unknown)
 				{
-					Dictionary<int, Guid> dictionary9 = new Dictionary<int, Guid>();
-					Dictionary<Guid, IConfRepSecurityValue2> dictionary10 = new Dictionary<Guid, IConfRepSecurityValue2>();
+					Dictionary<int, Guid> lockAclTargets = new Dictionary<int, Guid>();
+					Dictionary<Guid, IConfRepSecurityValue2> lockAcls = new Dictionary<Guid, IConfRepSecurityValue2>();
 					confRepSecurityValue2 = new ConfRepSecurityValue2((int)ConfRepACLType.SiteCollectionLock, true, new IConfRepSecurityEntry[0]);
 					confRepSecurityValue2.SecurityEntries.Add(new ConfRepSecurityEntry(System.Guid.Empty, (int)current12.LockStatus));
-					Guid guid5 = System.Guid.NewGuid();
+					Guid lockAclGuid = System.Guid.NewGuid();
 					if (switcher.UseAclAnchors)
 					{
 						int key2 = bdm.WriteAclAnchor(mpItemName, o.ge(-843014475));
-						dictionary9.Add(key2, guid5);
+						lockAclTargets.Add(key2, lockAclGuid);
 					}
-					dictionary10.Add(guid5, confRepSecurityValue2);
-					bdm.WriteSecurity(dictionary9, dictionary10, new int[0]);
-					farmSiteCollectionInfo.LockAclId = new Guid?(guid5);
+					lockAcls.Add(lockAclGuid, confRepSecurityValue2);
+					bdm.WriteSecurity(lockAclTargets, lockAcls, new int[0]);
+					farmSiteCollectionInfo.LockAclId = new Guid?(lockAclGuid);
 				}
 			}
 			Dictionary<int, int> permissionPolicyIds = new Dictionary<int, int>();
@@ -448,8 +448,8 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 					// The policy is written under its web application; principalNames is read with
 					// an indexer, and a web application without zones gets an empty zone list.
 					int commonObjectId = bdm.Write(foc.ConvertToConfObject(value5, webAppId2, principalInfo7.ObjectId, principalNames[value5.PrincipalId], webAppZones.TryGetValue(value5.WebAppId, out ICollection<Zone> policyZones) ? policyZones : new List<Zone>()), webAppId2);
-					Dictionary<int, Guid> dictionary11 = new Dictionary<int, Guid>();
-					Dictionary<Guid, IConfRepSecurityValue2> dictionary12 = new Dictionary<Guid, IConfRepSecurityValue2>();
+					Dictionary<int, Guid> userPolicyAclTargets = new Dictionary<int, Guid>();
+					Dictionary<Guid, IConfRepSecurityValue2> userPolicyAcls = new Dictionary<Guid, IConfRepSecurityValue2>();
 					confRepSecurityValue = new ConfRepSecurityValue2((int)ConfRepACLType.WebAppUserPolicy, true, new IConfRepSecurityEntry[0]);
 					List<int> list;
 					if (userPolicyPermissions.TryGetValue(current15.Key, out list))
@@ -459,20 +459,20 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 							confRepSecurityValue.SecurityEntries.Add(new ConfRepSecurityEntry(principalInfo7.ObjectGuid, permissionPolicyIds[current16]));
 						}
 					}
-					Guid guid6 = System.Guid.NewGuid();
-					dictionary12.Add(guid6, confRepSecurityValue);
+					Guid userPolicyAclGuid = System.Guid.NewGuid();
+					userPolicyAcls.Add(userPolicyAclGuid, confRepSecurityValue);
 					// The same user-policy ACL is applied to both the policy object and its web
 					// application.
-					dictionary11.Add(commonObjectId, guid6);
-					dictionary11.Add(webAppId2, guid6);
-					bdm.WriteSecurity(dictionary11, dictionary12, new int[0]);
+					userPolicyAclTargets.Add(commonObjectId, userPolicyAclGuid);
+					userPolicyAclTargets.Add(webAppId2, userPolicyAclGuid);
+					bdm.WriteSecurity(userPolicyAclTargets, userPolicyAcls, new int[0]);
 					List<Guid> collection6;
 					if (!webAppPolicyAclIds.TryGetValue(value5.WebAppId, out collection6))
 					{
 						collection6 = new List<Guid>();
 						webAppPolicyAclIds.Add(value5.WebAppId, collection6);
 					}
-					collection6.Add(guid6);
+					collection6.Add(userPolicyAclGuid);
 				}
 			}
 			// Anonymous policies are applied to both the policy object and the web application,
@@ -482,22 +482,22 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				int webAppId3 = webApps[current17.WebAppId].ObjectId;
 				IConfRepObjectValue2 confRepObjectValue8 = foc.ConvertToConfObject(current17, webAppId3, webAppZones.TryGetValue(current17.WebAppId, out ICollection<Zone> anonymousZones) ? anonymousZones : new List<Zone>());
 				int commonObjectId2 = bdm.Write(confRepObjectValue8, webAppId3);
-				Dictionary<int, Guid> dictionary13 = new Dictionary<int, Guid>();
-				Dictionary<Guid, IConfRepSecurityValue2> dictionary14 = new Dictionary<Guid, IConfRepSecurityValue2>();
+				Dictionary<int, Guid> anonymousAclTargets = new Dictionary<int, Guid>();
+				Dictionary<Guid, IConfRepSecurityValue2> anonymousAcls = new Dictionary<Guid, IConfRepSecurityValue2>();
 				confRepSecurityValue = new ConfRepSecurityValue2((int)ConfRepACLType.AnonymousPolicy, true, new IConfRepSecurityEntry[0]);
 				confRepSecurityValue.SecurityEntries.Add(new ConfRepSecurityEntry(System.Guid.Empty, (int)current17.Policy));
-				Guid guid7 = System.Guid.NewGuid();
-				dictionary14.Add(guid7, confRepSecurityValue);
-				dictionary13.Add(commonObjectId2, guid7);
-				dictionary13.Add(webAppId3, guid7);
-				bdm.WriteSecurity(dictionary13, dictionary14, new int[0]);
+				Guid anonymousAclGuid = System.Guid.NewGuid();
+				anonymousAcls.Add(anonymousAclGuid, confRepSecurityValue);
+				anonymousAclTargets.Add(commonObjectId2, anonymousAclGuid);
+				anonymousAclTargets.Add(webAppId3, anonymousAclGuid);
+				bdm.WriteSecurity(anonymousAclTargets, anonymousAcls, new int[0]);
 				List<Guid> collection7;
 				if (!anonymousPolicyAclIds.TryGetValue(current17.WebAppId, out collection7))
 				{
 					collection7 = new List<Guid>();
 					anonymousPolicyAclIds.Add(current17.WebAppId, collection7);
 				}
-				collection7.Add(guid7);
+				collection7.Add(anonymousAclGuid);
 			}
 		}
 
@@ -529,9 +529,9 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				siteCollectionAclIds.Add(farmSiteCollectionInfo.LockAclId.Value);
 			}
 
-			Dictionary<int, Guid> dictionary2 = new Dictionary<int, Guid>();
-			Dictionary<Guid, IConfRepSecurityValue2> dictionary3 = new Dictionary<Guid, IConfRepSecurityValue2>();
-			Dictionary<int, int> dictionary4 = new Dictionary<int, int>();
+			Dictionary<int, Guid> objectAclIds = new Dictionary<int, Guid>();
+			Dictionary<Guid, IConfRepSecurityValue2> newAcls = new Dictionary<Guid, IConfRepSecurityValue2>();
+			Dictionary<int, int> localIds = new Dictionary<int, int>();
 			Dictionary<int, int> parentObjectIds = new Dictionary<int, int>();
 			HashSet<int> hashSet = new HashSet<int>();
 			HashSet<int> hashSet2 = new HashSet<int>();
@@ -572,13 +572,13 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 			}, true);
 			IList<IConfRepObjectPropertyValue> propertyList = foc.ConvertSiteCollectionAdminList(segmentId, list, principalIdToInfoMap);
 			bdm.AddObjectData(objectId, new ConfRepObjectValue2(null, propertyList, new IConfRepSecurityValue2[0]));
-			Dictionary<int, IConfRepSecurityValue2> dictionary5 = new Dictionary<int, IConfRepSecurityValue2>();
+			Dictionary<int, IConfRepSecurityValue2> uniqueAcls = new Dictionary<int, IConfRepSecurityValue2>();
 			foreach (SPObject current2 in siteCollectionSnapshotReader.GetObjectProvider())
 			{
 				ObjectIdInfo objectIdInfo;
-				if (dictionary4.TryGetValue(current2.Id, out int num))
+				if (localIds.TryGetValue(current2.Id, out int objectLocalId))
 				{
-					objectIdInfo = new ObjectIdInfo(num);
+					objectIdInfo = new ObjectIdInfo(objectLocalId);
 				}
 				else
 				{
@@ -588,12 +588,12 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				// it is no longer counted as missing.
 				hashSet2.Remove(current2.Id);
 				ObjectIdInfo objectIdInfo2;
-				// A parent already in dictionary4 is passed by its id; the root site's parent is
+				// A parent already in localIds is passed by its id; the root site's parent is
 				// passed as a reference to the site collection; any other unseen parent gets a new
 				// local id and is held as missing until it turns up itself.
-				if (dictionary4.TryGetValue(current2.ParentId, out int num2))
+				if (localIds.TryGetValue(current2.ParentId, out int parentLocalId))
 				{
-					objectIdInfo2 = new ObjectIdInfo(num2);
+					objectIdInfo2 = new ObjectIdInfo(parentLocalId);
 				}
 				else if (current2.Id == rootSiteId)
 				{
@@ -613,14 +613,14 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				WriteResult writeResult = bdm.Write(scc.ConvertToConfObject(current2, farmSiteCollectionInfo.Url, objectId, computerName), objectIdInfo, objectIdInfo2, isLinked);
 				hashSet.Add(current2.Id);
 				// Local ids are only added when first assigned; a second Add for the same snapshot
-				// id would throw, so ids found in dictionary4 are never added again.
+				// id would throw, so ids found in localIds are never added again.
 				if (objectIdInfo.IdSource == IdSourceType.Increment)
 				{
-					dictionary4.Add(current2.Id, writeResult.Id);
+					localIds.Add(current2.Id, writeResult.Id);
 				}
 				if (objectIdInfo2.IdSource == IdSourceType.Increment)
 				{
-					dictionary4.Add(current2.ParentId, writeResult.ParentId.Value);
+					localIds.Add(current2.ParentId, writeResult.ParentId.Value);
 				}
 				// The root site has no parent entry, so the walk up the chain stops there.
 				if (objectIdInfo2.IdSource != IdSourceType.None)
@@ -631,7 +631,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				// through the walk below.
 				if (current2.HasUniquePermissions)
 				{
-					dictionary5.Add(writeResult.Id, new ConfRepSecurityValue2((int)ConfRepACLType.SpObjectPermissionLevel, false, new IConfRepSecurityEntry[0]));
+					uniqueAcls.Add(writeResult.Id, new ConfRepSecurityValue2((int)ConfRepACLType.SpObjectPermissionLevel, false, new IConfRepSecurityEntry[0]));
 				}
 			}
 			// Parents that never appeared as objects get a placeholder row under the id already
@@ -639,7 +639,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 			// warning.
 			foreach (int current3 in hashSet2)
 			{
-				bdm.Write(dictionary4[current3], scc.ConvertUnknownParentToConfObject(current3, segmentId, objectId, computerName));
+				bdm.Write(localIds[current3], scc.ConvertUnknownParentToConfObject(current3, segmentId, objectId, computerName));
 				trace.TraceError(o.ge(-843014758), new object[]
 				{
 					current3,
@@ -647,21 +647,21 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				});
 				RaiseImportErrorEvent(SeverityLevel.Warning, new MissingParentException(farmSiteCollectionInfo.Url, farmSiteCollectionInfo.PersistentId, farmSiteCollectionInfo.Id));
 			}
-			Dictionary<int, PrincipalInfo> dictionary7 = new Dictionary<int, PrincipalInfo>();
+			Dictionary<int, PrincipalInfo> siteGroups = new Dictionary<int, PrincipalInfo>();
 			foreach (SPGroup current4 in siteCollectionSnapshotReader.GetGroupProvider())
 			{
 				IConfRepObjectValue2 confRepObjectValue = scc.ConvertToConfObject(current4, objectId, computerName);
-				int num3 = bdm.Write(confRepObjectValue);
+				int groupObjectId = bdm.Write(confRepObjectValue);
 				PrincipalInfo value = new PrincipalInfo(current4.Id, false)
 				{
-					ObjectId = num3,
+					ObjectId = groupObjectId,
 					ObjectGuid = new Guid(((IConfRepObject)confRepObjectValue.ConfRepObject).ObjectGUID)
 				};
 				// A duplicate group id is reported and keeps its first entry, but each row is
 				// still written and added to principalObjectIdToInfoMap.
-				if (!dictionary7.ContainsKey(current4.Id))
+				if (!siteGroups.ContainsKey(current4.Id))
 				{
-					dictionary7.Add(current4.Id, value);
+					siteGroups.Add(current4.Id, value);
 				}
 				else
 				{
@@ -672,21 +672,21 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 					});
 					RaiseSchemaViolationImportErrorEvent(SeverityLevel.Error, farmSiteCollectionInfo.Url, farmSiteCollectionInfo.PersistentId, farmSiteCollectionInfo.Id);
 				}
-				principalObjectIdToInfoMap.Add(num3, value);
+				principalObjectIdToInfoMap.Add(groupObjectId, value);
 			}
-			Dictionary<int, PrincipalInfo> dictionary8 = new Dictionary<int, PrincipalInfo>();
+			Dictionary<int, PrincipalInfo> siteUsers = new Dictionary<int, PrincipalInfo>();
 			foreach (SPUser current5 in siteCollectionSnapshotReader.GetUserProvider())
 			{
 				IConfRepObjectValue2 confRepObjectValue2 = scc.ConvertToConfObject(current5, objectId, computerName);
-				int num4 = bdm.Write(confRepObjectValue2);
+				int userObjectId = bdm.Write(confRepObjectValue2);
 				PrincipalInfo value2 = new PrincipalInfo(current5.Id, true)
 				{
-					ObjectId = num4,
+					ObjectId = userObjectId,
 					ObjectGuid = new Guid(((IConfRepObject)confRepObjectValue2.ConfRepObject).ObjectGUID)
 				};
-				if (!dictionary8.ContainsKey(current5.Id))
+				if (!siteUsers.ContainsKey(current5.Id))
 				{
-					dictionary8.Add(current5.Id, value2);
+					siteUsers.Add(current5.Id, value2);
 				}
 				else
 				{
@@ -697,15 +697,15 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 					});
 					RaiseSchemaViolationImportErrorEvent(SeverityLevel.Error, farmSiteCollectionInfo.Url, farmSiteCollectionInfo.PersistentId, farmSiteCollectionInfo.Id);
 				}
-				principalObjectIdToInfoMap.Add(num4, value2);
+				principalObjectIdToInfoMap.Add(userObjectId, value2);
 			}
 			foreach (SPGroupPermission current6 in siteCollectionSnapshotReader.GetGroupPermissionProvider())
 			{
 				// The object's id is looked up with an indexer and throws for an object not in the
 				// snapshot; permissions on objects without unique permissions are skipped.
-				if (dictionary5.TryGetValue(dictionary4[current6.SpObjectId], out IConfRepSecurityValue2 confRepSecurityValue2))
+				if (uniqueAcls.TryGetValue(localIds[current6.SpObjectId], out IConfRepSecurityValue2 confRepSecurityValue2))
 				{
-					if (dictionary7.TryGetValue(current6.SpGroupId, out PrincipalInfo principalInfo))
+					if (siteGroups.TryGetValue(current6.SpGroupId, out PrincipalInfo principalInfo))
 					{
 						confRepSecurityValue2.SecurityEntries.Add(new ConfRepSecurityEntry(principalInfo.ObjectGuid, permissionLevelIdMap[current6.SpLevelId]));
 					}
@@ -724,13 +724,13 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 			// wins when both share an id.
 			foreach (PrincipalPermissions current7 in siteCollectionSnapshotReader.GetPrincipalPermissionsProvider())
 			{
-				if (dictionary5.TryGetValue(dictionary4[current7.SpObjectId], out IConfRepSecurityValue2 confRepSecurityValue3))
+				if (uniqueAcls.TryGetValue(localIds[current7.SpObjectId], out IConfRepSecurityValue2 confRepSecurityValue3))
 				{
 					if (principalIdToInfoMap.TryGetValue(current7.PrincipalId, out PrincipalInfo principalInfo2))
 					{
 						confRepSecurityValue3.SecurityEntries.Add(new ConfRepSecurityEntry(principalInfo2.ObjectGuid, permissionLevelIdMap[current7.LevelId]));
 					}
-					else if (dictionary8.TryGetValue(current7.PrincipalId, out principalInfo2))
+					else if (siteUsers.TryGetValue(current7.PrincipalId, out principalInfo2))
 					{
 						confRepSecurityValue3.SecurityEntries.Add(new ConfRepSecurityEntry(principalInfo2.ObjectGuid, permissionLevelIdMap[current7.LevelId]));
 					}
@@ -745,65 +745,65 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 					}
 				}
 			}
-			foreach (KeyValuePair<int, IConfRepSecurityValue2> current8 in dictionary5)
+			foreach (KeyValuePair<int, IConfRepSecurityValue2> current8 in uniqueAcls)
 			{
 				// Value lists that aclIdMap treats as equal share one ACL id, and only the first
-				// one is added to dictionary3 to be written; the others just point at it.
+				// one is added to newAcls to be written; the others just point at it.
 				if (!aclIdMap.TryGetValue(current8.Value, out Guid value3))
 				{
 					value3 = System.Guid.NewGuid();
 					aclIdMap.Add(current8.Value, value3);
-					dictionary3.Add(value3, current8.Value);
+					newAcls.Add(value3, current8.Value);
 				}
-				dictionary2.Add(current8.Key, value3);
+				objectAclIds.Add(current8.Key, value3);
 			}
 			// Resolves inherited ACLs: from each object, walk up parentObjectIds until an object
 			// that already has an ACL id, then give that ACL id to every object passed on the way.
 			// Example: chain 7→5→3 where only 3 has unique permissions; 7 and 5 both get 3's ACL
 			// id.
-			foreach (KeyValuePair<int, int> current9 in dictionary4)
+			foreach (KeyValuePair<int, int> current9 in localIds)
 			{
-				int num5 = current9.Value;
+				int ancestorId = current9.Value;
 				LinkedList<int> linkedList = new LinkedList<int>();
-				// The walk stops at the first ancestor found in dictionary2, so objects added
+				// The walk stops at the first ancestor found in objectAclIds, so objects added
 				// earlier in this loop act as shortcuts for later chains; an object with no such
-				// ancestor is left out of dictionary2.
+				// ancestor is left out of objectAclIds.
 				do
 				{
-					if (dictionary2.TryGetValue(num5, out Guid value4))
+					if (objectAclIds.TryGetValue(ancestorId, out Guid value4))
 					{
 						foreach (int current10 in linkedList)
 						{
-							dictionary2.Add(current10, value4);
+							objectAclIds.Add(current10, value4);
 						}
 						break;
 					}
-					linkedList.AddLast(num5);
+					linkedList.AddLast(ancestorId);
 				}
-				while (parentObjectIds.TryGetValue(num5, out num5));
+				while (parentObjectIds.TryGetValue(ancestorId, out ancestorId));
 			}
-			// Any object whose whole parent chain holds no ACL stays out of dictionary2, so the
+			// Any object whose whole parent chain holds no ACL stays out of objectAclIds, so the
 			// shortfall in count is the number of objects left without permissions.
-			if (dictionary2.Count < dictionary4.Count)
+			if (objectAclIds.Count < localIds.Count)
 			{
 				trace.TraceError(o.ge(-843015018), new object[]
 				{
-					dictionary4.Count - dictionary2.Count,
+					localIds.Count - objectAclIds.Count,
 					segmentId
 				});
 				RaiseSchemaViolationImportErrorEvent(SeverityLevel.Error, farmSiteCollectionInfo.Url, farmSiteCollectionInfo.PersistentId, farmSiteCollectionInfo.Id);
 			}
-			bdm.WriteSecurity(dictionary2, dictionary3, dictionary5.Keys);
+			bdm.WriteSecurity(objectAclIds, newAcls, uniqueAcls.Keys);
 			// The admin and lock ACLs of the site collection and the ACLs of its web application
 			// are written to every object in it, along with the object's own permissions.
 			foreach (Guid current11 in siteCollectionAclIds)
 			{
-				Dictionary<int, Guid> dictionary9 = new Dictionary<int, Guid>();
-				foreach (KeyValuePair<int, int> current12 in dictionary4)
+				Dictionary<int, Guid> sharedAclTargets = new Dictionary<int, Guid>();
+				foreach (KeyValuePair<int, int> current12 in localIds)
 				{
-					dictionary9.Add(current12.Value, current11);
+					sharedAclTargets.Add(current12.Value, current11);
 				}
-				bdm.WriteSecurity(dictionary9, new Dictionary<Guid, IConfRepSecurityValue2>(), new int[0]);
+				bdm.WriteSecurity(sharedAclTargets, new Dictionary<Guid, IConfRepSecurityValue2>(), new int[0]);
 			}
 			// Members are looked up among farm principals first, then among site-collection users;
 			// the group must be a site-collection group.
@@ -816,7 +816,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				}
 				else
 				{
-					if (!dictionary8.TryGetValue(current13.PrincipalId, out principalInfo3))
+					if (!siteUsers.TryGetValue(current13.PrincipalId, out principalInfo3))
 					{
 						trace.TraceError(o.ge(-842996886), new object[]
 						{
@@ -828,7 +828,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 					}
 					objectId2 = principalInfo3.ObjectId;
 				}
-				if (dictionary7.TryGetValue(current13.SpGroupId, out principalInfo3))
+				if (siteGroups.TryGetValue(current13.SpGroupId, out principalInfo3))
 				{
 					int objectId3 = principalInfo3.ObjectId;
 					mbag.AddMemberOfSpGroup(objectId2, objectId3);
@@ -849,7 +849,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 			{
 				foreach (int current14 in siteCollectionSnapshotReader.GetEveryoneSharedObjectsProvider())
 				{
-					if (!dictionary4.TryGetValue(current14, out int objectId4))
+					if (!localIds.TryGetValue(current14, out int objectId4))
 					{
 						trace.TraceError(o.ge(-842996766), new object[]
 						{
@@ -865,7 +865,7 @@ namespace Ellavan.Spa.Sit.Upload.Importer.Farm
 				}
 				foreach (int current15 in siteCollectionSnapshotReader.GetAnonymousSharedSitesProvider())
 				{
-					if (!dictionary4.TryGetValue(current15, out int objectId5))
+					if (!localIds.TryGetValue(current15, out int objectId5))
 					{
 						trace.TraceError(o.ge(-842996853), new object[]
 						{
