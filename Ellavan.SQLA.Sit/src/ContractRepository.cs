@@ -18,11 +18,11 @@ internal sealed class ContractRepository : ObjectLoaderBase<Contract>, DatabaseC
 
 	protected override Contract ReadObject(IDataReader reader)
 	{
-		var obj = new Contract();
-		// Joins the database name, a fixed segment, "contracts" and obj.Name, so it must come
+		var contract = new Contract();
+		// Joins the database name, a fixed segment, "contracts" and contract.Name, so it must come
 		// after the load above.
-		SecurityLoader.LoadDatabaseObject(obj, "ClrObject", reader, DbObject.MajorId);
-		obj.Path = SecurityLoader.JoinPrefixedParts(DbObject.Name, new[] { FormatStrings.Get(1048354249), "contracts", obj.Name });
-		return obj;
+		SecurityLoader.LoadDatabaseObject(contract, "ClrObject", reader, DbObject.MajorId);
+		contract.Path = SecurityLoader.JoinPrefixedParts(DbObject.Name, new[] { FormatStrings.Get(1048354249), "contracts", contract.Name });
+		return contract;
 	}
 }

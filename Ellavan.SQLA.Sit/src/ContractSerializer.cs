@@ -7,9 +7,9 @@ internal sealed class ContractSerializer : SerializerBase<Contract>
 
     public override Contract Deserialize(string item)
     {
-        var obj = new Contract();
-        SerializationHelper.Split(item, obj);
-        return obj;
+        var contract = new Contract();
+        SerializationHelper.Split(item, contract);
+        return contract;
     }
 
     public override string Serialize(Contract item)

@@ -729,11 +729,11 @@ internal sealed class GroupMembershipSync : CollectContext
     /// </summary>
     private bool IsResolvedInGroup(PrincipalInfo principal)
     {
-        var flag = principal.IsSecurityPrincipal;
+        var isSecurityPrincipal = principal.IsSecurityPrincipal;
 
-        // This is the same as flag != false. Null and true keep the member, and only an explicit
+        // This is the same as isSecurityPrincipal != false. Null and true keep the member, and only an explicit
         // false skips it.
-        return !(!flag.GetValueOrDefault() & flag.HasValue);
+        return !(!isSecurityPrincipal.GetValueOrDefault() & isSecurityPrincipal.HasValue);
     }
 
     private bool HasAttribute(PrincipalInfo principal, string attributeName)

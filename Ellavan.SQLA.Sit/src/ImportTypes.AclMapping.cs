@@ -17,17 +17,17 @@ internal partial class ImportTypes : CommonImporter
 	private static bool HasAnyMatch(ICollection<int> keys, IDictionary<int, bool> values, out bool v)
 	{
 		v = false;
-		bool flag = false;
+		bool found = false;
 		foreach (int key in keys)
 		{
-			bool flag2;
-			if (values.TryGetValue(key, out flag2))
+			bool entryValue;
+			if (values.TryGetValue(key, out entryValue))
 			{
-				flag = true;
-				v = (v || flag2);
+				found = true;
+				v = (v || entryValue);
 			}
 		}
-		return flag;
+		return found;
 	}
 
 	private bool HasServerPermission()
@@ -211,8 +211,8 @@ internal partial class ImportTypes : CommonImporter
 	private void AddSchemaObjectAccess(global::ImportContext synt, ImportTypes.ImportContext so, IDictionary<Ellavan.SQLA.Sit.ObjectModel.ObjectId, ImportTypes.SecurableKey> objId, int conf_rep_type_id, int? idInfoInstance, int? schemaId, TargetSet manager)
 	{
 		// Nothing is granted unless at least one of the two schema ids is given.
-		bool flag = !idInfoInstance.HasValue && !schemaId.HasValue;
-		if (flag)
+		bool noSchemaGiven = !idInfoInstance.HasValue && !schemaId.HasValue;
+		if (noSchemaGiven)
 		{
 			return;
 		}
@@ -223,15 +223,15 @@ internal partial class ImportTypes : CommonImporter
 		// If SELECT WITH GRANT OPTION is defined, it joins SELECT, EXECUTE and REFERENCES in the
 		// schema-level set. If it is undefined, an error is reported only when ServerVersion is at
 		// least minimumVersion, and the import still goes on without that bit.
-		bool flag2 = manager.TryGetPermission((SecurableTarget)Ellavan.SQLA.Sit.ObjectModel.PermissionClass.SCHEMA, "SELECT WITH GRANT OPTION", out p);
-		if (flag2)
+		bool hasSelectWithGrantOption = manager.TryGetPermission((SecurableTarget)Ellavan.SQLA.Sit.ObjectModel.PermissionClass.SCHEMA, "SELECT WITH GRANT OPTION", out p);
+		if (hasSelectWithGrantOption)
 		{
 			selectWithGrantOptionOnSpecial |= p;
 		}
 		else
 		{
-			bool flag3 = this.ServerVersion >= ImportTypes.minimumVersion;
-			if (flag3)
+			bool atLeastMinimumVersion = this.ServerVersion >= ImportTypes.minimumVersion;
+			if (atLeastMinimumVersion)
 			{
 				this.trace.TraceError(string.Format(CultureInfo.InvariantCulture, string.Format("{0} privilege should be applied to schema in database version {1}, but is missing for schema: {2}", "SELECT WITH GRANT OPTION", this.ServerVersion, so.GetName()), Array.Empty<object>()));
 				RaiseImportErrorWithContext(SeverityLevel.Error, so);
@@ -246,8 +246,8 @@ internal partial class ImportTypes : CommonImporter
 		{
 			// An object whose id equals either schema id takes this branch and passes false. The
 			// child branches below, which pass true, never see it.
-			bool flag4 = (idInfoInstance.HasValue && kvp.Value.GetId() == idInfoInstance.Value) || (schemaId.HasValue && kvp.Value.GetId() == schemaId.Value);
-			if (flag4)
+			bool isSchemaObject = (idInfoInstance.HasValue && kvp.Value.GetId() == idInfoInstance.Value) || (schemaId.HasValue && kvp.Value.GetId() == schemaId.Value);
+			if (isSchemaObject)
 			{
 				ImportTypes.AddAclEntry(synt, selectWithGrantOptionOnSpecial, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.SpecialObjects, conf_rep_type_id, kvp.Value.GetId(), false);
 			}
@@ -256,20 +256,20 @@ internal partial class ImportTypes : CommonImporter
 				ImportTypes.SecurableKey some_so;
 				// Objects whose parent is not a key in objId are skipped, so children can only be
 				// matched when their parent is present in the same map.
-				bool flag5 = !objId.TryGetValue(kvp.Value.GetParentId(), out some_so);
-				if (flag5)
+				bool parentMissing = !objId.TryGetValue(kvp.Value.GetParentId(), out some_so);
+				if (parentMissing)
 				{
 					continue;
 				}
-				bool flag6 = idInfoInstance != null && some_so.GetId() == idInfoInstance.Value && kvp.Value.GetTargetClass() == (SecurableTarget)Ellavan.SQLA.Sit.Upload.Importer.Permissions.SecurableSubClasses.View;
-				if (flag6)
+				bool isViewInInstanceSchema = idInfoInstance != null && some_so.GetId() == idInfoInstance.Value && kvp.Value.GetTargetClass() == (SecurableTarget)Ellavan.SQLA.Sit.Upload.Importer.Permissions.SecurableSubClasses.View;
+				if (isViewInInstanceSchema)
 				{
 					ImportTypes.AddAclEntry(synt, sv_all_special, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.SpecialObjects, conf_rep_type_id, kvp.Value.GetId(), true);
 				}
 				else
 				{
-					bool flag7 = schemaId != null && some_so.GetId() == schemaId.Value && kvp.Value.GetTargetClass() == (SecurableTarget)Ellavan.SQLA.Sit.Upload.Importer.Permissions.SecurableSubClasses.StoredProcedure;
-					if (flag7)
+					bool isProcedureInSchema = schemaId != null && some_so.GetId() == schemaId.Value && kvp.Value.GetTargetClass() == (SecurableTarget)Ellavan.SQLA.Sit.Upload.Importer.Permissions.SecurableSubClasses.StoredProcedure;
+					if (isProcedureInSchema)
 					{
 						ImportTypes.AddAclEntry(synt, sscp_all_special, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.SpecialObjects, conf_rep_type_id, kvp.Value.GetId(), true);
 					}
@@ -279,8 +279,8 @@ internal partial class ImportTypes : CommonImporter
 						// This branch matches any object whose parent is a view inside the
 						// idInfoInstance schema, such as a column. The object's own class is not
 						// checked.
-						bool flag8 = idInfoInstance != null && objId.TryGetValue(some_so.GetSchemaId(), out schema_so) && schema_so.GetId() == idInfoInstance.Value && some_so.GetTargetClass() == (SecurableTarget)Ellavan.SQLA.Sit.Upload.Importer.Permissions.SecurableSubClasses.View;
-						if (flag8)
+						bool parentIsViewInInstanceSchema = idInfoInstance != null && objId.TryGetValue(some_so.GetSchemaId(), out schema_so) && schema_so.GetId() == idInfoInstance.Value && some_so.GetTargetClass() == (SecurableTarget)Ellavan.SQLA.Sit.Upload.Importer.Permissions.SecurableSubClasses.View;
+						if (parentIsViewInInstanceSchema)
 						{
 							ImportTypes.AddAclEntry(synt, sc_all_special, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.SpecialObjects, conf_rep_type_id, kvp.Value.GetId(), true);
 						}
@@ -342,20 +342,20 @@ internal partial class ImportTypes : CommonImporter
 				// The entries are copied into a new list before the loop because new entries are
 				// added to the same collection inside it. Iterating the live collection would
 				// invalidate the enumerator, and the appended entries are never visited again.
-				using (List<global::AclEntry>.Enumerator enumerator2 = new List<global::AclEntry>(kvp_low_all_schema.Value).GetEnumerator())
+				using (List<global::AclEntry>.Enumerator entryEnumerator = new List<global::AclEntry>(kvp_low_all_schema.Value).GetEnumerator())
 				{
-					while (enumerator2.MoveNext())
+					while (entryEnumerator.MoveNext())
 					{
-						global::AclEntry ace = enumerator2.Current;
+						global::AclEntry ace = entryEnumerator.Current;
 						// Only entries with a non-empty third bit set are mirrored. Entries with
 						// no third bits, or whose object id is not a key in dbi, are skipped
 						// without notice.
-						bool flag = ace.GetFlags().GetThirdBits() == BitSet.Empty;
-						if (!flag)
+						bool noThirdBits = ace.GetFlags().GetThirdBits() == BitSet.Empty;
+						if (!noThirdBits)
 						{
 							SessionToken sdi;
-							bool flag2 = !dbi.TryGetValue(ace.GetObjectId(), out sdi);
-							if (!flag2)
+							bool objectMissing = !dbi.TryGetValue(ace.GetObjectId(), out sdi);
+							if (!objectMissing)
 							{
 								// The mirrored entry is keyed by sdi.GetRetryCount(), keeps the
 								// trustee, and carries only the third bit set, leaving the first
@@ -387,11 +387,11 @@ internal partial class ImportTypes : CommonImporter
 			BitSet v = this.permissionResolver.ImpliedBits(subclassType, o.GetFlags().GetFirstBits(), object_to_add);
 			BitSet v2 = this.permissionResolver.ImpliedBits(subclassType, o.GetFlags().GetSecondBits(), object_to_add);
 			BitSet v3 = this.permissionResolver.ImpliedBits(subclassType, o.GetFlags().GetThirdBits(), object_to_add);
-			bool flag = v == BitSet.Empty;
-			if (flag)
+			bool firstBitsEmpty = v == BitSet.Empty;
+			if (firstBitsEmpty)
 			{
-				bool flag2 = v2 == BitSet.Empty && v3 == BitSet.Empty;
-				if (flag2)
+				bool otherBitsEmpty = v2 == BitSet.Empty && v3 == BitSet.Empty;
+				if (otherBitsEmpty)
 				{
 					continue;
 				}

@@ -291,7 +291,7 @@ internal partial class ImportTypes : CommonImporter {
 		/// </summary>
 		bool IEnumerator.MoveNext() {
 			bool result = false;
-			bool flag = false;
+			bool finishedNormally = false;
 			try {
 				ImportTypes importer = owner;
 				switch (state) {
@@ -305,7 +305,7 @@ internal partial class ImportTypes : CommonImporter {
 					break;
 				default:
 					result = false;
-					flag = true;
+					finishedNormally = true;
 					return result;
 				}
 				if (enumerator.MoveNext()) {
@@ -356,18 +356,18 @@ internal partial class ImportTypes : CommonImporter {
 					current = item;
 					state = 1;
 					result = true;
-					flag = true;
+					finishedNormally = true;
 				} else {
 					DisposeEnumerator();
 					enumerator = null;
 					result = false;
-					flag = true;
+					finishedNormally = true;
 				}
 			} finally {
 				// The flag stays false only when an exception escapes, so the finally block
 				// disposes this iterator on that path alone. Normal yields and the end of the
 				// sequence skip disposal.
-				if (!flag) {
+				if (!finishedNormally) {
 					((IDisposable)this).Dispose();
 				}
 			}
@@ -431,20 +431,20 @@ internal partial class ImportTypes : CommonImporter {
 
 	private sealed class PermissionKeyComparer : IEqualityComparer<PermissionKey> {
 		public bool Equals(PermissionKey x, PermissionKey y) {
-			string text = x.GetName();
-			if (text == null) {
-				text = string.Empty;
+			string xName = x.GetName();
+			if (xName == null) {
+				xName = string.Empty;
 			}
-			string str = text;
-			string text2 = y.GetName();
-			if (text2 == null) {
-				text2 = string.Empty;
+			string leftName = xName;
+			string yName = y.GetName();
+			if (yName == null) {
+				yName = string.Empty;
 			}
-			string y2 = text2;
+			string rightName = yName;
 			// Two keys are equal when their class ids match and their names match ordinally,
 			// meaning case-sensitive and culture-independent. A null name counts as empty, so a
 			// null name and an empty name are the same key.
-			return x.GetClassId() == y.GetClassId() && StringComparer.Ordinal.Equals(str, y2);
+			return x.GetClassId() == y.GetClassId() && StringComparer.Ordinal.Equals(leftName, rightName);
 		}
 
 		public int GetHashCode(PermissionKey x) {
@@ -479,7 +479,7 @@ internal partial class ImportTypes : CommonImporter {
 
 		bool IEnumerator.MoveNext() {
 			bool result = false;
-			bool flag = false;
+			bool finishedNormally = false;
 			try {
 				switch (state) {
 				case 0:
@@ -492,7 +492,7 @@ internal partial class ImportTypes : CommonImporter {
 					break;
 				default:
 					result = false;
-					flag = true;
+					finishedNormally = true;
 					return result;
 				}
 				if (enumerator.MoveNext()) {
@@ -503,17 +503,17 @@ internal partial class ImportTypes : CommonImporter {
 					current = new KeyValuePair<int, T0>(item.Key.GetObjectId().Id, item.Value);
 					state = 1;
 					result = true;
-					flag = true;
+					finishedNormally = true;
 				} else {
 					// The source enumerator is disposed as soon as it runs out. State -1 then
 					// makes any further MoveNext call return false.
 					DisposeEnumerator();
 					enumerator = null;
 					result = false;
-					flag = true;
+					finishedNormally = true;
 				}
 			} finally {
-				if (!flag) {
+				if (!finishedNormally) {
 					((IDisposable)this).Dispose();
 				}
 			}

@@ -169,28 +169,28 @@ internal sealed class HttpEndPointSerializer : SerializerBase<HttpEndPoint>
 
     public override HttpEndPoint Deserialize(string str)
     {
-        var obj = new HttpEndPoint();
-        string[] f = SerializationHelper.Split(str, obj, 19);
-        obj.Protocol = (EndPointProtocol)Enum.Parse(typeof(EndPointProtocol), f[0]);
-        obj.EndPointType = (EndPointType)Enum.Parse(typeof(EndPointType), f[1]);
-        obj.State = (EndPointState)Enum.Parse(typeof(EndPointState), f[2]);
-        obj.IsAdmin = bool.Parse(f[3]);
-        obj.Site = f[4];
-        obj.Url = f[5];
-        obj.IsClearPortEnabled = bool.Parse(f[6]);
-        obj.ClearPort = f[7] == null ? (int?)null : int.Parse(f[7]);
-        obj.IsSslPortEnabled = bool.Parse(f[8]);
-        obj.SslPort = f[9] == null ? (int?)null : int.Parse(f[9]);
-        obj.IsAnonymousEnabled = bool.Parse(f[10]);
-        obj.IsBasicAuthEnabled = bool.Parse(f[11]);
-        obj.IsDigestAuthEnabled = bool.Parse(f[12]);
-        obj.IsKerberosAuthEnabled = bool.Parse(f[13]);
-        obj.IsNtlmAuthEnabled = bool.Parse(f[14]);
-        obj.IsIntegratedAuthEnabled = bool.Parse(f[15]);
-        obj.AuthorizationRealm = f[16];
-        obj.DefaultLogonName = f[17];
-        obj.IsCompressionEnabled = bool.Parse(f[18]);
-        return obj;
+        var endPoint = new HttpEndPoint();
+        string[] f = SerializationHelper.Split(str, endPoint, 19);
+        endPoint.Protocol = (EndPointProtocol)Enum.Parse(typeof(EndPointProtocol), f[0]);
+        endPoint.EndPointType = (EndPointType)Enum.Parse(typeof(EndPointType), f[1]);
+        endPoint.State = (EndPointState)Enum.Parse(typeof(EndPointState), f[2]);
+        endPoint.IsAdmin = bool.Parse(f[3]);
+        endPoint.Site = f[4];
+        endPoint.Url = f[5];
+        endPoint.IsClearPortEnabled = bool.Parse(f[6]);
+        endPoint.ClearPort = f[7] == null ? (int?)null : int.Parse(f[7]);
+        endPoint.IsSslPortEnabled = bool.Parse(f[8]);
+        endPoint.SslPort = f[9] == null ? (int?)null : int.Parse(f[9]);
+        endPoint.IsAnonymousEnabled = bool.Parse(f[10]);
+        endPoint.IsBasicAuthEnabled = bool.Parse(f[11]);
+        endPoint.IsDigestAuthEnabled = bool.Parse(f[12]);
+        endPoint.IsKerberosAuthEnabled = bool.Parse(f[13]);
+        endPoint.IsNtlmAuthEnabled = bool.Parse(f[14]);
+        endPoint.IsIntegratedAuthEnabled = bool.Parse(f[15]);
+        endPoint.AuthorizationRealm = f[16];
+        endPoint.DefaultLogonName = f[17];
+        endPoint.IsCompressionEnabled = bool.Parse(f[18]);
+        return endPoint;
     }
 
     public override string TableName => string.Empty;

@@ -23,23 +23,23 @@ internal sealed class OmitPathList : PathFilter
 		{
 			return false;
 		}
-		bool flag = false;
+		bool excluded = false;
 		foreach (string item in excludedPatterns)
 		{
 			// The path is unescaped before matching, but the patterns are matched as given.
 			if (AD_Utils.IsInWildcards(AD_Utils.UnescapeString(securableObject.Path), item))
 			{
-				flag = true;
+				excluded = true;
 				break;
 			}
 		}
-		if (flag)
+		if (excluded)
 		{
 			// Remember the id so descendants can be skipped through IsIn; repeats are
 			// ignored.
 			excludedIds.TryAdd(securableObject.SecurableId, 0);
 		}
-		return flag;
+		return excluded;
 	}
 
 	public bool IsIn(SecurableObjectId securableId)

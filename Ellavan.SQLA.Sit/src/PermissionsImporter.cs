@@ -407,12 +407,12 @@ internal class CertificateReader : ObjectLoaderBase<Certificate>, DatabaseCollec
 
     protected override Certificate ReadObject(IDataReader dr)
     {
-        var obj = new Certificate();
+        var certificate = new Certificate();
         // The certificate is loaded with this database's MajorId, and its path is prefixed with
         // the database name.
-        SecurityLoader.LoadDatabaseObject(obj, "certificate_id", dr, DbObject.MajorId);
-        obj.Path = SecurityLoader.JoinPrefixedParts(DbObject.Name, new[] { IdPrefix, @"\Security\Certificates\", obj.Name });
-        return obj;
+        SecurityLoader.LoadDatabaseObject(certificate, "certificate_id", dr, DbObject.MajorId);
+        certificate.Path = SecurityLoader.JoinPrefixedParts(DbObject.Name, new[] { IdPrefix, @"\Security\Certificates\", certificate.Name });
+        return certificate;
     }
 
     #endregion

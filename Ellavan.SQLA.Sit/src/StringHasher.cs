@@ -12,11 +12,11 @@ internal sealed class StringHasher
 		if (s != null)
 		{
 			result = 2166136261u;
-			int num = 0;
-			while (num < s.Length)
+			int index = 0;
+			while (index < s.Length)
 			{
-				result = (s[num] ^ result) * 16777619u;
-				num++;
+				result = (s[index] ^ result) * 16777619u;
+				index++;
 			}
 		}
 		return result;

@@ -52,12 +52,12 @@ public class SitConfiguration : ICloneable
 	/// </summary>
 	public override int GetHashCode()
 	{
-		int num = 0;
+		int hashCode = 0;
 		foreach (string omitPath in OmitPaths)
 		{
-			num ^= EqualityComparer<string>.Default.GetHashCode(omitPath);
+			hashCode ^= EqualityComparer<string>.Default.GetHashCode(omitPath);
 		}
-		return num;
+		return hashCode;
 	}
 
 	public override string ToString()
