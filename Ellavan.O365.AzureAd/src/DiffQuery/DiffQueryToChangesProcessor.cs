@@ -99,7 +99,7 @@ namespace Ellavan.O365.AzureAd.DiffQuery
 			var parsedNode = _internalQueryResult[_internalIndex];
 
 			var list = new List<AzureAdChange>();
-			var list1 = new List<AzureAdChange>();
+			var linkChanges = new List<AzureAdChange>();
 
 			DiffQueryCommonChange commonChange;
 			// Extended properties are read from the raw node because the converted common change
@@ -117,7 +117,7 @@ namespace Ellavan.O365.AzureAd.DiffQuery
 			if (_linkChangeConverter.TryConvert(parsedNode, listForLinkChanges))
 			{
 				foreach (var change in listForLinkChanges)
-					list1.Add(_linkChangesProcessor.Process(change));
+					linkChanges.Add(_linkChangesProcessor.Process(change));
 			}
 				
 
@@ -126,7 +126,7 @@ namespace Ellavan.O365.AzureAd.DiffQuery
 			foreach (AzureAdChange change in list)
 				OriginationProcessor.Process(change);
 
-			list.AddRange(list1);
+			list.AddRange(linkChanges);
 
 			// Every record is stamped with the same run start time, overwriting any start time set
 			// during conversion.

@@ -16,12 +16,12 @@ namespace Ellavan.O365.AzureAd.GraphApiLogons
     /// </summary>
     private static string GetGeoInfo(GraphApiLogonEvent e)
     {
-      string str = e?.GeoLocationCountry ?? string.Empty;
+      string geoText = e?.GeoLocationCountry ?? string.Empty;
       if (!string.IsNullOrEmpty(e?.GeoLocationState))
-        str += (str.Length > 0 ? "; " : string.Empty) + e?.GeoLocationState;
+        geoText += (geoText.Length > 0 ? "; " : string.Empty) + e?.GeoLocationState;
       if (!string.IsNullOrEmpty(e?.GeoLocationCity))
-        str += (str.Length > 0 ? "; " : string.Empty) + e?.GeoLocationCity;
-      return str;
+        geoText += (geoText.Length > 0 ? "; " : string.Empty) + e?.GeoLocationCity;
+      return geoText;
     }
 
     private static void AddLogonProperty(AzureAdChange e, string propName, string propValue)
@@ -63,8 +63,8 @@ namespace Ellavan.O365.AzureAd.GraphApiLogons
     /// </summary>
     public static AzureAdChange Convert(GraphApiLogonEvent logonEv)
     {
-      string str1;
-      string str2;
+      string geoInfo;
+      string workstationName;
       AzureAdChange azureAdChange = new AzureAdChange();
       try
       {
@@ -76,28 +76,28 @@ namespace Ellavan.O365.AzureAd.GraphApiLogons
         azureAdChange.Subject.Initiator = logonEv.UserPrincipalName ?? logonEv.UserDisplayName;
         azureAdChange.Subject.ModificationTime = logonEv.SigninDateTime;
         azureAdChange.Action = logonEv.LoginStatusSuccess ? ActionType.AzureLogonSucceeded : ActionType.AzureLogonFailed;
-        str1 = GraphApiLogonEventConverter.GetGeoInfo(logonEv);
+        geoInfo = GraphApiLogonEventConverter.GetGeoInfo(logonEv);
         // Built from the joined location, not just the state, despite the parameter name.
-        str2 = GraphApiLogonEventConverter.GetWrkstName(str1, logonEv.IpAddress);
-        if (!string.IsNullOrEmpty(str2))
+        workstationName = GraphApiLogonEventConverter.GetWrkstName(geoInfo, logonEv.IpAddress);
+        if (!string.IsNullOrEmpty(workstationName))
           azureAdChange.Subject.NetworkInfo.Add(new NetworkInfo()
           {
-            Workstation = str2
+            Workstation = workstationName
           });
         GraphApiLogonEventConverter.AddLogonPropertyAllowEmpty(azureAdChange, "IPAddress", logonEv.IpAddress);
         GraphApiLogonEventConverter.AddLogonPropertyAllowEmpty(azureAdChange, "ResourceDisplayName", logonEv.AppDisplayName);
         GraphApiLogonEventConverter.AddLogonPropertyAllowEmpty(azureAdChange, "DeviceInformation", logonEv.DeviceInformation);
-        GraphApiLogonEventConverter.AddLogonPropertyAllowEmpty(azureAdChange, "Geo", str1);
+        GraphApiLogonEventConverter.AddLogonPropertyAllowEmpty(azureAdChange, "Geo", geoInfo);
         GraphApiLogonEventConverter.AddLogonPropertyAllowEmpty(azureAdChange, "Latitude", logonEv.Latitude);
         GraphApiLogonEventConverter.AddLogonPropertyAllowEmpty(azureAdChange, "Longitude", logonEv.Longitude);
-        string str4 = "required";
+        string mfaRequiredText = "required";
         // MFA is always added: "required" when the record says so, otherwise worded by whether the
         // sign-in succeeded.
-        string str5 = logonEv.LoginStatusSuccess ? "not required for successful login" : "May be required for non-successful login";
+        string mfaNotRequiredText = logonEv.LoginStatusSuccess ? "not required for successful login" : "May be required for non-successful login";
         azureAdChange.LogonInfo.Properties.Add(new LogonProperty()
         {
           IntName = "MFA",
-          Value = logonEv.MfaRequired ? str4 : str5
+          Value = logonEv.MfaRequired ? mfaRequiredText : mfaNotRequiredText
         });
         azureAdChange.LogonInfo.Properties.Add(new LogonProperty()
         {

@@ -38,8 +38,8 @@ namespace Ellavan.O365.AzureAd.GraphApiLogons
       else
       {
         GraphApiCollectInterval apiCollectInterval1 = apiCollectInterval;
-        int num = apiCollectInterval1.TryCount + 1;
-        apiCollectInterval1.TryCount = num;
+        int nextTryCount = apiCollectInterval1.TryCount + 1;
+        apiCollectInterval1.TryCount = nextTryCount;
       }
       // Once the validator rejects the try count, the interval is removed instead of rewritten, so
       // it is never retried.

@@ -113,8 +113,8 @@ namespace Ellavan.O365.AzureAd.Snapshot
          var valuesList = new List<string>();
          foreach (var elem in propValue)
          {
-            var str = elem.GetValue();
-            valuesList.Add(str);
+            var elementValue = elem.GetValue();
+            valuesList.Add(elementValue);
          }
 
          value = valuesList;

@@ -1063,7 +1063,7 @@ public class SkuNamesParser
     };
     // This table maps license part codes to display names. Many entries map a code to itself, so a
     // hit can return the same text the caller passed in.
-    Dictionary<string, string> dictionary2 = new Dictionary<string, string>
+    Dictionary<string, string> namesByCode = new Dictionary<string, string>
     {
       { "PROJECTWORKMANAGEMENT", "Microsoft Fabric (Free)" },
       { "PROJECTWORKMANAGEMENT_GOV", "Microsoft Fabric (Free)" },
@@ -1487,6 +1487,6 @@ public class SkuNamesParser
     // leaves the type unusable for the rest of the AppDomain, and later calls throw
     // TypeInitializationException.
     skuNamesById = dictionary;
-    skuNamesByName = dictionary2;
+    skuNamesByName = namesByCode;
   }
 }

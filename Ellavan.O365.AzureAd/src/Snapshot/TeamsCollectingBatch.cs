@@ -42,12 +42,12 @@ namespace Ellavan.O365.AzureAd.Snapshot
 			// not affect the batch.
 			List<TeamsCollectingBatchTask> list = new List<TeamsCollectingBatchTask>();
 			list.AddRange(tasksCollection);
-			TeamsCollectingBatch obj = new TeamsCollectingBatch
+			TeamsCollectingBatch batch = new TeamsCollectingBatch
 			{
 				Tasks = list,
 				LastId = lastRequestId
 			};
-			return obj;
+			return batch;
 		}
 	}
 }

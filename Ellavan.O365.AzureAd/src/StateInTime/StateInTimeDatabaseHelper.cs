@@ -16,10 +16,10 @@ namespace Ellavan.O365.AzureAd.StateInTime
 		private static string RemoveServicePrefix(string itemName)
 		{
 			// For example "svc@name" becomes "name"; a name without '@' is returned unchanged.
-			int num = itemName.IndexOf('@');
-			if (num != -1)
+			int atIndex = itemName.IndexOf('@');
+			if (atIndex != -1)
 			{
-				return itemName.Substring(num + 1);
+				return itemName.Substring(atIndex + 1);
 			}
 			return itemName;
 		}

@@ -24,18 +24,18 @@ namespace Ellavan.O365.AzureAd.GraphApiLogons.Collector
         public void CollectLogons()
         {
             Trace.TraceInformation("collector: start collecting logons");
-            bool flag1 = false;
+            bool force = false;
             DateTime start;
             DateTime end;
             // The strategy chooses each time range, and RegisterResults feeds back the outcome and
             // the event count, which drive the next range.
-            while (this.pageStrategy.GetNextPageParams(out start, out end, out flag1))
+            while (this.pageStrategy.GetNextPageParams(out start, out end, out force))
             {
-                bool flag2 = this.logonGetter.GetWholePage(start, end, flag1, out System.Collections.Generic.IEnumerable<LogonEventRestricted> logons);
-                if (flag2)
+                bool pageLoaded = this.logonGetter.GetWholePage(start, end, force, out System.Collections.Generic.IEnumerable<LogonEventRestricted> logons);
+                if (pageLoaded)
                     this.eventProcessor.HandleBatch(logons);
                 // When the page failed, the events are still counted but are not handled.
-                this.pageStrategy.RegisterResults(flag2, logons == null ? 0 : logons.Count<LogonEventRestricted>());
+                this.pageStrategy.RegisterResults(pageLoaded, logons == null ? 0 : logons.Count<LogonEventRestricted>());
             }
             Trace.TraceInformation("collector: end collecting logons");
         }

@@ -93,22 +93,22 @@ namespace Ellavan.O365.AzureAd.GraphApiLogons.Collector
                     IsFloat = true,
                     TryCount = 0
                 };
-                int num1 = Math.Abs(this.settings.LeftIntervalStartOffsetSeconds - this.settings.LeftIntervalEndOffsetSeconds);
+                int leftWindowSeconds = Math.Abs(this.settings.LeftIntervalStartOffsetSeconds - this.settings.LeftIntervalEndOffsetSeconds);
                 // Elapsed time since the last run is measured with local DateTime.Now against the
                 // stored LastCollectStart and rounded up to whole seconds.
-                int num2 = Math.Abs((int)Math.Ceiling((DateTime.Now - collectHistory.LastCollectStart).TotalSeconds));
-                int num3 = 0;
-                if (num2 > num1)
+                int elapsedSeconds = Math.Abs((int)Math.Ceiling((DateTime.Now - collectHistory.LastCollectStart).TotalSeconds));
+                int missedSeconds = 0;
+                if (elapsedSeconds > leftWindowSeconds)
                 {
                     // When more time has passed than the left window covers, the window's start is
                     // pushed back by the excess. Example: a 3600 second window after 5000 seconds
                     // away gains 1400 extra seconds.
-                    num3 = num2 - num1;
-                    Trace.TraceInformation(string.Format("add {0} seconds to left interval to compensate missed time", (object)num3));
+                    missedSeconds = elapsedSeconds - leftWindowSeconds;
+                    Trace.TraceInformation(string.Format("add {0} seconds to left interval to compensate missed time", (object)missedSeconds));
                 }
                 // The start is pushed earlier by the intersection seconds and the end later by the
                 // same amount, so the left window overlaps the runs next to it.
-                intervalLeft.Start = collectStart.AddSeconds((double)(-1 * this.settings.LeftIntervalStartOffsetSeconds - this.settings.LeftIntervalIntersectionSeconds - num3));
+                intervalLeft.Start = collectStart.AddSeconds((double)(-1 * this.settings.LeftIntervalStartOffsetSeconds - this.settings.LeftIntervalIntersectionSeconds - missedSeconds));
                 intervalLeft.End = collectStart.AddSeconds((double)(-1 * this.settings.LeftIntervalEndOffsetSeconds + this.settings.LeftIntervalIntersectionSeconds));
                 if (this.intervalValidator.ValidateDates(intervalLeft))
                 {

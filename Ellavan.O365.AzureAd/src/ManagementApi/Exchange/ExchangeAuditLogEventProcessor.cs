@@ -12,10 +12,10 @@ namespace Ellavan.O365.AzureAd.ManagementApi.Exchange
 			{
 				// Example: "x/tenants/contoso/a/b" with organization "contoso" becomes "a/b".
 				string text = "/tenants/" + e.OrganizationName + "/";
-				int num = e.ObjectId.IndexOf(text, StringComparison.OrdinalIgnoreCase);
-				if (num >= 0)
+				int tenantPrefixIndex = e.ObjectId.IndexOf(text, StringComparison.OrdinalIgnoreCase);
+				if (tenantPrefixIndex >= 0)
 				{
-					e.ObjectId = e.ObjectId.Substring(num + text.Length);
+					e.ObjectId = e.ObjectId.Substring(tenantPrefixIndex + text.Length);
 				}
 			}
 		}

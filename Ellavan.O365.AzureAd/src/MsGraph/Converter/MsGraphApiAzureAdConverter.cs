@@ -587,10 +587,10 @@ namespace Ellavan.O365.AzureAd.MsGraph.Converter
 			// overwrites fields set by an earlier one. Non-object children are skipped.
 			foreach (var prop in initiatedBy.GetNodeValue().Properties)
 			{
-				var obj = prop.Value.GetNodeValue();
-				if (obj != null)
+				var actorNode = prop.Value.GetNodeValue();
+				if (actorNode != null)
 				{
-					ConvertActor(ev, obj);
+					ConvertActor(ev, actorNode);
 				}
 			}
 		}
@@ -641,10 +641,10 @@ namespace Ellavan.O365.AzureAd.MsGraph.Converter
 
 			foreach (var value in values.GetValues())
 			{
-				var obj = value.GetNodeValue();
-				if (obj != null)
+				var modifiedPropertyNode = value.GetNodeValue();
+				if (modifiedPropertyNode != null)
 				{
-					result.AddRange(ConvertModifiedProperty(obj));
+					result.AddRange(ConvertModifiedProperty(modifiedPropertyNode));
 				}
 			}
 

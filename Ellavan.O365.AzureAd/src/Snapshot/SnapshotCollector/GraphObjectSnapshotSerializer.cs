@@ -27,9 +27,9 @@ namespace Ellavan.O365.AzureAd.Snapshot.SnapshotCollector
 				mapCreator.Append(obj, stream.GetPosition());
 			}
 
-			var str = _Formatter.Format(obj);
+			var formattedRecord = _Formatter.Format(obj);
 
-			stream.WriteRecord(str);
+			stream.WriteRecord(formattedRecord);
 		}
 	}
 }
