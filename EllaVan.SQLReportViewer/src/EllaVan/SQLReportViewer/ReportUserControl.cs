@@ -480,8 +480,8 @@ namespace EllaVan.SQLReportViewer
                     if (parameterHolder == null || !parameterHolder.GetVisible())
                         if ((control is TextBox || control is CNumericTextBox))
                         {
-                            bool flag = item.Key.Text.ToLower().Contains(StringDecoder.LookupString(-310026533));
-                            if (String.IsNullOrEmpty(control.Text) && !flag)
+                            bool labelHasMarker = item.Key.Text.ToLower().Contains(StringDecoder.LookupString(-310026533));
+                            if (String.IsNullOrEmpty(control.Text) && !labelHasMarker)
                             {
                                 MessageBox.Show(this, StringDecoder.LookupString(-310026552) + item.Key.Text + StringDecoder.LookupString(-310026969), StringDecoder.LookupString(-310026881), MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
                                 reportFiltersControl.SetFocus(item.Value.Name);

@@ -86,14 +86,14 @@ namespace EllaVan.SQLReportViewer
 
         public static string GetDirectoryName(string url)
         {
-            string str = String.Empty;
+            string directoryName = String.Empty;
             if (!String.IsNullOrEmpty(url))
             {
                 string[] values = url.Split(new char[] { '/' });
-                str = values[values.Length - 1];
+                directoryName = values[values.Length - 1];
             }
 
-            return str;
+            return directoryName;
         }
 
         public static string SRSToDrivePath(string baseDirectory, string srsPath)

@@ -120,7 +120,7 @@ namespace EllaVan.SQLReportViewer.Subscription
 			{
 				return;
 			}
-			bool flag = false;
+			bool hasData = false;
 			string validationMessage = string.Empty;
 			if (!Singleton<SrsServerValidator>.Instance.TryValidateServer(reportServerUrl, out validationMessage))
 			{
@@ -135,13 +135,13 @@ namespace EllaVan.SQLReportViewer.Subscription
 			processor.ProcessReportParameters(lastRun, dateTime, @params.ProductDisplayName, @params.ManagedObjectName, subscription.ReportParameters);
 			try
 			{
-				flag = processor.ContainsData(reportServerUrl, subscription.Report, subscription.ReportParameters);
+				hasData = processor.ContainsData(reportServerUrl, subscription.Report, subscription.ReportParameters);
 			}
 			catch (Exception ex)
 			{
 				// If the data check fails, the report is treated as having data. It is still sent
 				// rather than dropped as empty.
-				flag = true;
+				hasData = true;
 				Trace.TraceWarning(StringDecoder.LookupString(-310029976), new object[]
 				{
 					subscription.Report.Name, 
@@ -152,7 +152,7 @@ namespace EllaVan.SQLReportViewer.Subscription
 			// LastRun moves forward even when an empty report is skipped below, so the next window
 			// starts here.
 			subscription.ScheduleInfo.LastRun = dateTime;
-			if (!subscription.SendIfEmpty && !flag)
+			if (!subscription.SendIfEmpty && !hasData)
 			{
 				return;
 			}
@@ -166,12 +166,12 @@ namespace EllaVan.SQLReportViewer.Subscription
 			{
 				Directory.CreateDirectory(environmentVariable);
 			}
-			string text = string.Format(StringDecoder.LookupString(-310033929), subscription.Name, subscription.Report.Name, subscription.Extension.Extension);
-			string text2 = Path.Combine(environmentVariable, text);
+			string reportFileName = string.Format(StringDecoder.LookupString(-310033929), subscription.Name, subscription.Report.Name, subscription.Extension.Extension);
+			string reportPath = Path.Combine(environmentVariable, reportFileName);
 			Trace.TraceInformation(string.Format(StringDecoder.LookupString(-310030273), subscription.Name, lastRun.ToString(), dateTime.ToString()));
 			// The path is passed by ref. The attachment is whatever path the renderer leaves in
 			// it.
-			reportRenderer.RenderReport(subscription.Report, subscription.Extension, subscription.ReportParameters, ref text2);
+			reportRenderer.RenderReport(subscription.Report, subscription.Extension, subscription.ReportParameters, ref reportPath);
 			Trace.TraceInformation(StringDecoder.LookupString(-310030226));
 			foreach (MailAddress mailAddress in subscription.MailAddresses)
 			{
@@ -187,7 +187,7 @@ namespace EllaVan.SQLReportViewer.Subscription
 					// This is overwritten for each subscription, so the subject names the report
 					// of the last one added for this address.
 					subscriptionDeliveryByRecipient[mailAddress.Mail].Subject = string.Format(StringDecoder.LookupString(-310034407), @params.ProductDisplayName, subscription.Report.DisplayName);
-					subscriptionDeliveryByRecipient[mailAddress.Mail].Attachments.Add(text2);
+					subscriptionDeliveryByRecipient[mailAddress.Mail].Attachments.Add(reportPath);
 					subscriptionDeliveryByRecipient[mailAddress.Mail].Subscriptions.Add(subscription);
 				}
 			}
