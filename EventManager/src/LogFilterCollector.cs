@@ -146,12 +146,12 @@ internal sealed class LogFilterCollector
 		bool result;
 		try
 		{
-			bool num = UsesDefaultLogsOnly(filters);
-			if (!num)
+			bool defaultLogsOnly = UsesDefaultLogsOnly(filters);
+			if (!defaultLogsOnly)
 			{
 				Tracer.TraceInfo(0u, "No SECURITY log found for investigation on computer " + m_strCurrentServer);
 
-				bool num2 = false;
+				bool filterEnabled = false;
 				List<KeyValuePair<string, string>> allEventLogs = new List<KeyValuePair<string, string>>();
 				using (new ImpersonationContext(m_impersonationToken))
 				{
@@ -159,16 +159,16 @@ internal sealed class LogFilterCollector
 				}
 				foreach (Filter item in filters)
 				{
-					num2 = item.Enabled;
-					if (num2)
+					filterEnabled = item.Enabled;
+					if (filterEnabled)
 					{
 						foreach (KeyValuePair<string, string> kvp in allEventLogs)
 						{
 							// The match is tried on both the key and the value, without regard to
 							// case. A match rewrites EventLog to the key. A filter that matches
 							// nothing keeps its name.
-							bool num3 = item.EventLog.ToLower() == kvp.Value.ToLower() || item.EventLog.ToLower() == kvp.Key.ToLower();
-							if (num3)
+							bool logMatches = item.EventLog.ToLower() == kvp.Value.ToLower() || item.EventLog.ToLower() == kvp.Key.ToLower();
+							if (logMatches)
 							{
 								item.EventLog = kvp.Key;
 								using (new ImpersonationContext(m_impersonationToken))

@@ -328,8 +328,8 @@ internal sealed partial class ReportCollector
             var endList = new List<ComputerLogReport>();
             foreach (var item in listElem)
             {
-                var obj = endList.Find(x => x.name == item.name && item.logStatus.Name == x.logStatus.Name && x.logStatus.ErrorText == item.logStatus.ErrorText);
-                if (obj == null)
+                var existing = endList.Find(x => x.name == item.name && item.logStatus.Name == x.logStatus.Name && x.logStatus.ErrorText == item.logStatus.ErrorText);
+                if (existing == null)
                 {
                     endList.Add(item);
                 }
@@ -338,9 +338,9 @@ internal sealed partial class ReportCollector
                     // If the kept entry has the tj text and an older duplicate has different text,
                     // the older text replaces it. This can only happen with an empty text, since
                     // duplicates are matched on equal text.
-                    if (!string.IsNullOrEmpty(obj.name) && obj.logStatus.ErrorText == MessageTexts.tj() && item.logStatus.ErrorText != MessageTexts.tj())
+                    if (!string.IsNullOrEmpty(existing.name) && existing.logStatus.ErrorText == MessageTexts.tj() && item.logStatus.ErrorText != MessageTexts.tj())
                     {
-                        obj.logStatus.ErrorText = item.logStatus.ErrorText;
+                        existing.logStatus.ErrorText = item.logStatus.ErrorText;
                     }
                 }
             }
@@ -1388,8 +1388,8 @@ internal sealed partial class ReportCollector
         var lastIndexOfSlash = log_name.LastIndexOf(Path.DirectorySeparatorChar);
         // A separator at index 0, or no separator at all, gives an empty string and not the text
         // after it.
-        var str = (lastIndexOfSlash > 0) ? log_name.Substring(lastIndexOfSlash + 1) : string.Empty;
-        return str;
+        var shortName = (lastIndexOfSlash > 0) ? log_name.Substring(lastIndexOfSlash + 1) : string.Empty;
+        return shortName;
     }
 
     private sealed class ComputerLogReport : IComparable<ComputerLogReport>

@@ -530,14 +530,14 @@ namespace EventManager
 							string strADName = string.Empty;
 							string strDomainName = string.Empty;
 
-							bool flag = true;
+							bool domainParametersRead = true;
 							try
 							{
 								AD_Utils.GetDomainParameters( System.Environment.UserDomainName.ToString(), ref strADName, ref strDomainName );
 							}
 							catch
 							{
-								flag = false;
+								domainParametersRead = false;
 							}
 
 							DateTime bad = DateTime.Now;
@@ -635,7 +635,7 @@ namespace EventManager
 										{
 											// When the domain parameters could not be read, the
 											// SID itself is stored as the user name.
-											user = flag ? acs.GetNameBySID( rec.Sid, strADName ) : sid;
+											user = domainParametersRead ? acs.GetNameBySID( rec.Sid, strADName ) : sid;
 											if( string.IsNullOrEmpty( user ) ) user = userDomain = "UNKNOW";
 
 											tUserSids.Add( sid, user );

@@ -124,18 +124,18 @@ namespace EventManager
 				// enumerated again after it changes.
 				if (list.Count >= maxThreadCount)
 				{
-					List<Thread> list2 = list;
-					foreach (Thread item2 in list2)
+					List<Thread> startedThreads = list;
+					foreach (Thread oldestThread in startedThreads)
 					{
-						item2.Join();
-						list.Remove(item2);
+						oldestThread.Join();
+						list.Remove(oldestThread);
 						break;
 					}
 				}
 			}
-			foreach (Thread item3 in list)
+			foreach (Thread runningThread in list)
 			{
-				item3.Join();
+				runningThread.Join();
 			}
 			// Reports are returned in the order they finish, not in server order; the same list
 			// instance is cleared on the next call.
@@ -163,7 +163,7 @@ namespace EventManager
 
 		public static bool IsWriteAgentsToAppLog()
 		{
-			bool flag = false;
+			bool keyFound = false;
 			bool result = true;
 			try
 			{
@@ -171,9 +171,9 @@ namespace EventManager
 				{
 					if (registryKey != null)
 					{
-						flag = true;
+						keyFound = true;
 					}
-					if (flag)
+					if (keyFound)
 					{
 						// Detailed agent logging defaults to on when the value is absent, when the
 						// key is missing, or when the read fails.
@@ -246,10 +246,10 @@ namespace EventManager
 		private void ThreadWork(object o)
 		{
 			CollectJob taskInfo = o as CollectJob;
-			string str = "[Thread]Scan for ";
+			string traceMessage = "[Thread]Scan for ";
 			string server = taskInfo.ServerName;
-			str = str + server + " - started at " + DateTime.Now.ToLongTimeString();
-			Tracer.TraceInfo(0u, str);
+			traceMessage = traceMessage + server + " - started at " + DateTime.Now.ToLongTimeString();
+			Tracer.TraceInfo(0u, traceMessage);
 			string Repository = perositoryPath + "\\" + taskInfo.ServerName + "\\";
 			string ShortTermRepository = fullShortTermPath + "\\" + taskInfo.ServerName + "\\";
 			// A null result means the config file blocks this server, so no report is produced for
@@ -311,10 +311,10 @@ namespace EventManager
 			}
 			finally
 			{
-				str = "[Thread]Scan for ";
+				traceMessage = "[Thread]Scan for ";
 				string server2 = taskInfo.ServerName;
-				str = str + server2 + " - stopped at " + DateTime.Now.ToLongTimeString();
-				Tracer.TraceInfo(0u, str);
+				traceMessage = traceMessage + server2 + " - stopped at " + DateTime.Now.ToLongTimeString();
+				Tracer.TraceInfo(0u, traceMessage);
 				Marshal.ReleaseComObject(collectSession);
 				Marshal.ReleaseComObject(@class);
 				// Disposing here releases the job's filters, so a job cannot be collected twice.
@@ -393,9 +393,9 @@ namespace EventManager
 
 		private static string CreateTaskDescription(string Repository, string ShortTermRepository, EventCollectorLib.EventLog evLog, CollectJob taskInfo)
 		{
-			uint num;
+			uint lastRecordIndex;
 			uint firstRecordOrderNumber;
-			FillPositionForLogAndCreateFolders(Repository, evLog, taskInfo, out num, out firstRecordOrderNumber);
+			FillPositionForLogAndCreateFolders(Repository, evLog, taskInfo, out lastRecordIndex, out firstRecordOrderNumber);
 			Tracer.TraceInfo(10u, $"(For log {evLog.Name} FirstPosition:{firstRecordOrderNumber})");
 			ITaskConfig taskConfig = new TaskConfigClass();
 			try
@@ -410,7 +410,7 @@ namespace EventManager
 				taskConfig.SetEventLog(evLog.Name);
 				// The stored position lets collection resume after the last event already kept; on
 				// the first run the defaults are 0 and uint.MaxValue.
-				taskConfig.SetLastPosition(firstRecordOrderNumber, num);
+				taskConfig.SetLastPosition(firstRecordOrderNumber, lastRecordIndex);
 				taskConfig.SetFilter(taskInfo.CollectFilters.UseFilter ? ((IECFilters)taskInfo.CollectFilters).ToString() : string.Empty);
 				taskConfig.SeekLastFirstRun = false;
 				taskConfig.PreferredAPI = 1;
@@ -452,37 +452,37 @@ namespace EventManager
 				{
 					using (new ImpersonationContext(taskInfo.FileImpersonationToken))
 					{
-						string text = Path.Combine(relativePathShort, collectReportEx2.m_strEventFileName);
-						string text2 = Path.Combine(relativePathFull, collectReportEx2.m_strEventFileName);
+						string shortEventFile = Path.Combine(relativePathShort, collectReportEx2.m_strEventFileName);
+						string fullEventFile = Path.Combine(relativePathFull, collectReportEx2.m_strEventFileName);
 						// The .nma companion file shares the .evt file's name and is moved
 						// alongside it.
-						string text3 = collectReportEx2.m_strEventFileName.Replace(".evt", ".nma");
-						string text4 = Path.Combine(relativePathShort, text3);
-						string text5 = Path.Combine(relativePathFull, text3);
+						string nmaFileName = collectReportEx2.m_strEventFileName.Replace(".evt", ".nma");
+						string shortNmaFile = Path.Combine(relativePathShort, nmaFileName);
+						string fullNmaFile = Path.Combine(relativePathFull, nmaFileName);
 						try
 						{
 							// If the target already exists, the short-term copy is not moved, and
 							// the finally block deletes it anyway, so it is discarded.
-							if (!File.Exists(text2))
+							if (!File.Exists(fullEventFile))
 							{
-								File.Move(text, text2);
+								File.Move(shortEventFile, fullEventFile);
 							}
-							if (File.Exists(text4) && !File.Exists(text5))
+							if (File.Exists(shortNmaFile) && !File.Exists(fullNmaFile))
 							{
-								File.Move(text4, text5);
+								File.Move(shortNmaFile, fullNmaFile);
 							}
 						}
 						finally
 						{
 							// Leftover short-term files are deleted even when a move throws, so
 							// they are not left behind in the short-term folder.
-							if (File.Exists(text))
+							if (File.Exists(shortEventFile))
 							{
-								File.Delete(text);
+								File.Delete(shortEventFile);
 							}
-							if (File.Exists(text4))
+							if (File.Exists(shortNmaFile))
 							{
-								File.Delete(text4);
+								File.Delete(shortNmaFile);
 							}
 						}
 					}
