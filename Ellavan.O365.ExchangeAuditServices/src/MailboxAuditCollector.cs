@@ -985,7 +985,7 @@ internal sealed class MailboxAuditCollector
 
 		bool alreadyLoaded = false;
 		List<string> notfound = new List<string>();
-		int num = 0;
+		int collectionIteration = 0;
 		DateTime earliestAccessed = DateTime.MaxValue;
 		bool restart = true;
 		Dictionary<string, string> folderIndex = null;
@@ -1043,9 +1043,9 @@ internal sealed class MailboxAuditCollector
 				break;
 			}
 
-			num++;
+			collectionIteration++;
 
-			Trace.TraceInformation("Collection iteration = " + num);
+			Trace.TraceInformation("Collection iteration = " + collectionIteration);
 			response = SearchAuditLog(connection, srcHost, lastCollection, today, thread, maxEntries, 0, restart);
 		}
 

@@ -129,19 +129,19 @@ namespace Ellavan.O365.ExchangeAuditServices.MailboxAudit
         public override string ToString()
         {
             var newLine = "; " + Environment.NewLine;
-            var str = string.Empty;
-            str += newLine + "ManagedObject=" + ManagedObject;
-            str += newLine + "ManagedObjectGuid=" + ManagedObjectGuid.ToString("D");
-            str += newLine + "MaxCollectEvents=" + MaxCollectEvents.ToString();
-            str += newLine + "ExtendedLogging=" + ExtendedLogging.ToString();
+            var result = string.Empty;
+            result += newLine + "ManagedObject=" + ManagedObject;
+            result += newLine + "ManagedObjectGuid=" + ManagedObjectGuid.ToString("D");
+            result += newLine + "MaxCollectEvents=" + MaxCollectEvents.ToString();
+            result += newLine + "ExtendedLogging=" + ExtendedLogging.ToString();
             if (DbgPause > 0)
-                str += newLine + "DbgPause=" + DbgPause.ToString();
+                result += newLine + "DbgPause=" + DbgPause.ToString();
             if (BeforeCollectDbgPause > 0)
-                str += newLine + "BeforeCollectDbgPause=" + BeforeCollectDbgPause.ToString();
-            str += newLine + "EventCountPerAdevtFile=" + EventCountPerAdevtFile.ToString();
-            str += newLine + "InitialCollectionGap=" + InitialCollectionGap.ToString();
-            str += newLine + "ShortTermArchive=" + ShortTermArchivePath;
-            return str;
+                result += newLine + "BeforeCollectDbgPause=" + BeforeCollectDbgPause.ToString();
+            result += newLine + "EventCountPerAdevtFile=" + EventCountPerAdevtFile.ToString();
+            result += newLine + "InitialCollectionGap=" + InitialCollectionGap.ToString();
+            result += newLine + "ShortTermArchive=" + ShortTermArchivePath;
+            return result;
         }
     }
 }
