@@ -122,15 +122,15 @@ public sealed class ServiceHost : ServiceBase
 		// The timeout is split into 3000 ms polls, so one minute gives 20 attempts. The loop
 		// compares an int to a double, so a timeout that is not a multiple of three seconds gets
 		// one extra poll.
-		double num = timeout.TotalMilliseconds / 3000.0;
-		for (int i = 0; i < num; i++)
+		double pollCount = timeout.TotalMilliseconds / 3000.0;
+		for (int i = 0; i < pollCount; i++)
 		{
-			bool flag = true;
+			bool allReady = true;
 			foreach (string text in paths)
 			{
 				if (!Directory.Exists(text))
 				{
-					flag = false;
+					allReady = false;
 					break;
 				}
 				try
@@ -141,11 +141,11 @@ public sealed class ServiceHost : ServiceBase
 				}
 				catch
 				{
-					flag = false;
+					allReady = false;
 					break;
 				}
 			}
-			if (flag)
+			if (allReady)
 			{
 				return true;
 			}
@@ -225,38 +225,38 @@ public sealed class ServiceWorker
 
 	private void ConfigureLogging()
 	{
-		Ellavan.Common.Logger.ObjectModel.DirectoryListenerInfo directoryListenerInfo2 = new Ellavan.Common.Logger.ObjectModel.DirectoryListenerInfo
+		Ellavan.Common.Logger.ObjectModel.DirectoryListenerInfo hostListenerInfo = new Ellavan.Common.Logger.ObjectModel.DirectoryListenerInfo
 		{
 			Path = Ellavan.WSA.HostLibrary.HostGlobals.PathInfoProviderInstance.TraceLogPath
 		};
 		// File count and size come from the Host settings. The two listeners below each read their
 		// own settings key.
-		directoryListenerInfo2.FilesCount = LoggerSettingReader.GetFileCount(LoggerSettingReader.WellKnownDirectoryListener.Host);
-		directoryListenerInfo2.LogSize = LoggerSettingReader.GetFileSizeMB(LoggerSettingReader.WellKnownDirectoryListener.Host);
-		Ellavan.Common.Logger.Client.Logger.AddDirectoryListener(directoryListenerInfo2);
-		Ellavan.Common.Logger.ObjectModel.TraceSourceId traceSourceId = new Ellavan.Common.Logger.ObjectModel.TraceSourceId(StringResources.DecodeString(1399023894));
-		Guid guid = Guid.NewGuid();
-		Ellavan.Common.Logger.ObjectModel.DirectoryListenerInfo directoryListenerInfo3 = new Ellavan.Common.Logger.ObjectModel.DirectoryListenerInfo();
+		hostListenerInfo.FilesCount = LoggerSettingReader.GetFileCount(LoggerSettingReader.WellKnownDirectoryListener.Host);
+		hostListenerInfo.LogSize = LoggerSettingReader.GetFileSizeMB(LoggerSettingReader.WellKnownDirectoryListener.Host);
+		Ellavan.Common.Logger.Client.Logger.AddDirectoryListener(hostListenerInfo);
+		Ellavan.Common.Logger.ObjectModel.TraceSourceId dbDataSourceId = new Ellavan.Common.Logger.ObjectModel.TraceSourceId(StringResources.DecodeString(1399023894));
+		Guid dbDataListenerKey = Guid.NewGuid();
+		Ellavan.Common.Logger.ObjectModel.DirectoryListenerInfo dbDataListenerInfo = new Ellavan.Common.Logger.ObjectModel.DirectoryListenerInfo();
 		// Both named listeners share this format. Only the trace source name keeps their file
 		// names apart.
-		directoryListenerInfo3.Name = string.Format(CultureInfo.InvariantCulture, StringResources.DecodeString(1399023935), Funcs.GetProcessFileName(), traceSourceId.Name);
-		directoryListenerInfo3.Path = Ellavan.WSA.HostLibrary.HostGlobals.PathInfoProviderInstance.TraceLogPath;
-		directoryListenerInfo3.Level = Ellavan.Common.Logger.ObjectModel.TraceLevel.Verbose;
-		directoryListenerInfo3.FilesCount = LoggerSettingReader.GetFileCount(LoggerSettingReader.WellKnownDirectoryListener.WrnDbData);
-		directoryListenerInfo3.LogSize = LoggerSettingReader.GetFileSizeMB(LoggerSettingReader.WellKnownDirectoryListener.WrnDbData);
+		dbDataListenerInfo.Name = string.Format(CultureInfo.InvariantCulture, StringResources.DecodeString(1399023935), Funcs.GetProcessFileName(), dbDataSourceId.Name);
+		dbDataListenerInfo.Path = Ellavan.WSA.HostLibrary.HostGlobals.PathInfoProviderInstance.TraceLogPath;
+		dbDataListenerInfo.Level = Ellavan.Common.Logger.ObjectModel.TraceLevel.Verbose;
+		dbDataListenerInfo.FilesCount = LoggerSettingReader.GetFileCount(LoggerSettingReader.WellKnownDirectoryListener.WrnDbData);
+		dbDataListenerInfo.LogSize = LoggerSettingReader.GetFileSizeMB(LoggerSettingReader.WellKnownDirectoryListener.WrnDbData);
 		// Without a default source, this listener receives only the trace source bound to its
 		// guid.
-		directoryListenerInfo3.HasDefaultSource = false;
-		directoryListenerInfo3.HeaderOptions = new Ellavan.Common.Logger.ObjectModel.HeaderFormatting.HeaderOptions(Ellavan.Common.Logger.ObjectModel.HeaderFormatting.HeaderConditions.TimeOnly, new Ellavan.Common.Logger.ObjectModel.HeaderFormatting.DefaultHeaderMessageProvider());
-		Ellavan.Common.Logger.Client.Logger.AddDirectoryListener(guid, directoryListenerInfo3);
+		dbDataListenerInfo.HasDefaultSource = false;
+		dbDataListenerInfo.HeaderOptions = new Ellavan.Common.Logger.ObjectModel.HeaderFormatting.HeaderOptions(Ellavan.Common.Logger.ObjectModel.HeaderFormatting.HeaderConditions.TimeOnly, new Ellavan.Common.Logger.ObjectModel.HeaderFormatting.DefaultHeaderMessageProvider());
+		Ellavan.Common.Logger.Client.Logger.AddDirectoryListener(dbDataListenerKey, dbDataListenerInfo);
 		// The binding uses the same guid the listener was registered with. A fresh guid here would
 		// leave the source unbound.
-		Tracer.BindTraceSourceIdToDirectoryListener(guid, traceSourceId);
-		Ellavan.Common.Logger.ObjectModel.TraceSourceId traceSourceId2 = new Ellavan.Common.Logger.ObjectModel.TraceSourceId(StringResources.DecodeString(1399023917));
-		Guid guid2 = Guid.NewGuid();
-		Ellavan.Common.Logger.ObjectModel.DirectoryListenerInfo directoryListenerInfo4 = new Ellavan.Common.Logger.ObjectModel.DirectoryListenerInfo
+		Tracer.BindTraceSourceIdToDirectoryListener(dbDataListenerKey, dbDataSourceId);
+		Ellavan.Common.Logger.ObjectModel.TraceSourceId prepareDataSourceId = new Ellavan.Common.Logger.ObjectModel.TraceSourceId(StringResources.DecodeString(1399023917));
+		Guid prepareDataListenerKey = Guid.NewGuid();
+		Ellavan.Common.Logger.ObjectModel.DirectoryListenerInfo prepareDataListenerInfo = new Ellavan.Common.Logger.ObjectModel.DirectoryListenerInfo
 		{
-			Name = string.Format(CultureInfo.InvariantCulture, StringResources.DecodeString(1399023935), Funcs.GetProcessFileName(), traceSourceId2.Name),
+			Name = string.Format(CultureInfo.InvariantCulture, StringResources.DecodeString(1399023935), Funcs.GetProcessFileName(), prepareDataSourceId.Name),
 			Path = Ellavan.WSA.HostLibrary.HostGlobals.PathInfoProviderInstance.TraceLogPath,
 			Level = Ellavan.Common.Logger.ObjectModel.TraceLevel.Verbose,
 			FilesCount = LoggerSettingReader.GetFileCount(LoggerSettingReader.WellKnownDirectoryListener.WrnPrepareData),
@@ -264,7 +264,7 @@ public sealed class ServiceWorker
 			HasDefaultSource = false,
 			HeaderOptions = new Ellavan.Common.Logger.ObjectModel.HeaderFormatting.HeaderOptions(Ellavan.Common.Logger.ObjectModel.HeaderFormatting.HeaderConditions.TimeOnly, new Ellavan.Common.Logger.ObjectModel.HeaderFormatting.DefaultHeaderMessageProvider())
 		};
-		Ellavan.Common.Logger.Client.Logger.AddDirectoryListener(guid2, directoryListenerInfo4);
-		Tracer.BindTraceSourceIdToDirectoryListener(guid2, traceSourceId2);
+		Ellavan.Common.Logger.Client.Logger.AddDirectoryListener(prepareDataListenerKey, prepareDataListenerInfo);
+		Tracer.BindTraceSourceIdToDirectoryListener(prepareDataListenerKey, prepareDataSourceId);
 	}
 }
