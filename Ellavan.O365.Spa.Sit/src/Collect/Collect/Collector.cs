@@ -76,22 +76,22 @@ namespace Ellavan.O365.Spa.Sit.Collect.Collect
 			// MaxResponseLength is in megabytes. Zero means 64 MB (67108864 bytes), and anything
 			// above 2047 is capped at int.MaxValue because 2048 MB would overflow an int. For
 			// example, 10 becomes 10485760 bytes.
-			int num = configuration.RequestConfiguration.MaxResponseLength;
-			if (num > 2047)
+			int maxJsonLength = configuration.RequestConfiguration.MaxResponseLength;
+			if (maxJsonLength > 2047)
 			{
-				num = int.MaxValue;
+				maxJsonLength = int.MaxValue;
 			}
-			else if (num == 0)
+			else if (maxJsonLength == 0)
 			{
-				num = 67108864;
+				maxJsonLength = 67108864;
 			}
 			else
 			{
-				num = num * 1024 * 1024;
+				maxJsonLength = maxJsonLength * 1024 * 1024;
 			}
 			_serializer = new JavaScriptSerializer
 			{
-				MaxJsonLength = num
+				MaxJsonLength = maxJsonLength
 			};
 			_retrySimpleRequestExceptions = new List<Type>
 			{
@@ -154,28 +154,28 @@ namespace Ellavan.O365.Spa.Sit.Collect.Collect
 			Dictionary<string, JsonTypedObject> dictionary = new Dictionary<string, JsonTypedObject>();
 			// The reply must be a JSON array. Anything else makes Deserialize throw.
 			object[] array = _serializer.Deserialize<object[]>(json);
-			foreach (object obj in array)
+			foreach (object element in array)
 			{
 				token.ThrowIfCancellationRequested();
-				if (!(obj is Dictionary<string, object> dictionary2))
+				if (!(element is Dictionary<string, object> entry))
 				{
 					continue;
 				}
-				ThrowIfResponseContainsException(dictionary2, requestName);
-				if (!dictionary2.ContainsKey("_ObjectType_"))
+				ThrowIfResponseContainsException(entry, requestName);
+				if (!entry.ContainsKey("_ObjectType_"))
 				{
 					continue;
 				}
-				string text = (string)dictionary2["_ObjectType_"];
-				foreach (string text2 in neededTypeNames)
+				string objectType = (string)entry["_ObjectType_"];
+				foreach (string neededTypeName in neededTypeNames)
 				{
-					if (text2 == text)
+					if (neededTypeName == objectType)
 					{
 						// The entry is serialized again so it can be deserialized into its typed
 						// model class.
-						string text3 = _serializer.Serialize(dictionary2);
-						JsonTypedObject value = DeserializeTypedObject(text3, text2);
-						dictionary.Add(text2, value);
+						string entryJson = _serializer.Serialize(entry);
+						JsonTypedObject value = DeserializeTypedObject(entryJson, neededTypeName);
+						dictionary.Add(neededTypeName, value);
 						break;
 					}
 				}
@@ -197,22 +197,22 @@ namespace Ellavan.O365.Spa.Sit.Collect.Collect
 			for (int i = 0; i < array.Length; i++)
 			{
 				token.ThrowIfCancellationRequested();
-				object obj = array[i];
-				if (obj is Dictionary<string, object> jsonErrorDictionary)
+				object element = array[i];
+				if (element is Dictionary<string, object> jsonErrorDictionary)
 				{
 					ThrowIfResponseContainsException(jsonErrorDictionary, requestName);
 				}
-				if (obj is int)
+				if (element is int)
 				{
-					int num = (int)obj;
+					int statusCode = (int)element;
 					// A marker in the last position has no following element, so it is skipped.
-					if (num == statusCodeBeforeResult && i != array.Length - 1)
+					if (statusCode == statusCodeBeforeResult && i != array.Length - 1)
 					{
 						i++;
-						obj = array[i];
-						if (obj is T)
+						element = array[i];
+						if (element is T)
 						{
-							T result = (T)obj;
+							T result = (T)element;
 							return result;
 						}
 					}
