@@ -52,21 +52,21 @@ namespace Ellavan.Common.AzureApi.Converters
 			string text = "@odata.nextLink";
 			// The start index points just past the opening quote of the value that follows the
 			// colon after the marker, so the slice begins at the first character of the link.
-			int num = json.IndexOf("\"", json.IndexOf(":", json.IndexOf(text, System.StringComparison.OrdinalIgnoreCase) + text.Length, System.StringComparison.Ordinal), System.StringComparison.Ordinal) + 1;
+			int start = json.IndexOf("\"", json.IndexOf(":", json.IndexOf(text, System.StringComparison.OrdinalIgnoreCase) + text.Length, System.StringComparison.Ordinal), System.StringComparison.Ordinal) + 1;
 			// The slice ends at the closing quote of the value, so it covers only the link itself.
-			int num2 = json.IndexOf("\"", num, System.StringComparison.Ordinal);
-			return json.Substring(num, num2 - num);
+			int end = json.IndexOf("\"", start, System.StringComparison.Ordinal);
+			return json.Substring(start, end - start);
 		}
 
 		private static string ReadContent(string json)
 		{
 			// Adding 8 skips the word "value" (5 characters) plus 3 more, for example the quote,
 			// colon and next character, so the slice starts inside the array.
-			int num = json.IndexOf("value", System.StringComparison.OrdinalIgnoreCase) + 8;
+			int start = json.IndexOf("value", System.StringComparison.OrdinalIgnoreCase) + 8;
 			// Adding 1 keeps the last closing bracket in the result, so the returned text ends
 			// with the array's final "]".
-			int num2 = json.LastIndexOf("]", System.StringComparison.OrdinalIgnoreCase) + 1;
-			return json.Substring(num, num2 - num);
+			int end = json.LastIndexOf("]", System.StringComparison.OrdinalIgnoreCase) + 1;
+			return json.Substring(start, end - start);
 		}
 	}
 }

@@ -57,18 +57,18 @@ namespace Ellavan.Common.AzureApi.DiffQuery
             string text = resource.ToString() + "/delta?";
             // If the marker is absent IndexOf gives -1, so the start becomes the marker length
             // minus one and the slice takes unrelated text.
-            int num = json.IndexOf(text, System.StringComparison.OrdinalIgnoreCase) + text.Length;
-            int num2 = json.IndexOf("\"", num, System.StringComparison.OrdinalIgnoreCase);
-            return json.Substring(num, num2 - num);
+            int start = json.IndexOf(text, System.StringComparison.OrdinalIgnoreCase) + text.Length;
+            int end = json.IndexOf("\"", start, System.StringComparison.OrdinalIgnoreCase);
+            return json.Substring(start, end - start);
         }
 
         private string GetContent(string json)
         {
             // Same slicing as the converter: skip "value" plus 3 characters and keep through the
             // last "]".
-            int num = json.IndexOf("value", System.StringComparison.OrdinalIgnoreCase) + 8;
-            int num2 = json.LastIndexOf("]", System.StringComparison.OrdinalIgnoreCase) + 1;
-            return json.Substring(num, num2 - num);
+            int start = json.IndexOf("value", System.StringComparison.OrdinalIgnoreCase) + 8;
+            int end = json.LastIndexOf("]", System.StringComparison.OrdinalIgnoreCase) + 1;
+            return json.Substring(start, end - start);
         }
     }
 }

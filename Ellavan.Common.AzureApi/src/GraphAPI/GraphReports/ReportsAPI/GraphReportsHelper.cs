@@ -14,13 +14,13 @@ namespace Ellavan.Common.AzureApi.GraphApi.GraphReports.ReportsAPI
         private static T ReadStream<T>(WebResponse response)
         {
             Type requestType = typeof(T);
-            T obj = default(T);
+            T result = default(T);
             using (Stream stream = response.GetResponseStream())
             {
                 DataContractJsonSerializer deserializer = new DataContractJsonSerializer(requestType);
-                obj = (T) deserializer.ReadObject(stream);
+                result = (T) deserializer.ReadObject(stream);
             }
-            return obj;
+            return result;
         }
     }
 }
