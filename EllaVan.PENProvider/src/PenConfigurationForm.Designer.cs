@@ -130,9 +130,9 @@ internal sealed class PenConfigurationForm : Form
         this.cbxFilterByACName.Text = "Filter by Account Name";
         this.cbxFilterByACName.UseVisualStyleBackColor = true;
         this.cbxFilterByACName.CheckedChanged += delegate (object sender, EventArgs e) {
-            bool flag = this.cbxFilterByACName.Checked;
-            this.lblFiltersHint.Enabled = flag;
-            this.lblFiltersUsers.Enabled = flag;
+            bool filterByAccountName = this.cbxFilterByACName.Checked;
+            this.lblFiltersHint.Enabled = filterByAccountName;
+            this.lblFiltersUsers.Enabled = filterByAccountName;
         };
         this.btnOk.Anchor = AnchorStyles.Bottom;
         this.btnOk.Location = new Point(0xb5, 0x181);

@@ -268,7 +268,7 @@ namespace EllaVan.PENProvider.PENConfiguration
         {
             // Returns checked addresses joined by SEPARATOR with none after the last: checked "a"
             // and "b" give "a;b", and none checked gives an empty string.
-            string str = string.Empty;
+            string addresses = string.Empty;
 
             List<MailAddress> contains = pcfg.Configuration.MailAddresses.FindAll(delegate(MailAddress ma)
             {
@@ -280,9 +280,9 @@ namespace EllaVan.PENProvider.PENConfiguration
                 // IndexOf finds the first matching element, so if the last item also appears
                 // earlier, a trailing separator is written; the split in getCommandLineSimple
                 // drops the resulting empty entry.
-                str += (contains.IndexOf(ma) != (contains.Count - 1)) ? (ma.Mail + SEPARATOR) : (ma.Mail);
+                addresses += (contains.IndexOf(ma) != (contains.Count - 1)) ? (ma.Mail + SEPARATOR) : (ma.Mail);
             }
-            return str;
+            return addresses;
         }
 
 
