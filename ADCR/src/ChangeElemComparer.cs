@@ -10,31 +10,31 @@ public sealed class ChangeElemComparer : IComparer
 {
 	public int Compare(object objX, object objY)
 	{
-		ADChangeElem ADChangeElem = (ADChangeElem)objX;
-		ADChangeElem ADChangeElem2 = (ADChangeElem)objY;
-		int num;
-		bool flag = ChangeElemComparer.BothNotNull(ADChangeElem.strObjectPath, ADChangeElem2.strObjectPath, out num);
-		if (flag)
+		ADChangeElem elemX = (ADChangeElem)objX;
+		ADChangeElem elemY = (ADChangeElem)objY;
+		int comparison;
+		bool bothPresent = ChangeElemComparer.BothNotNull(elemX.strObjectPath, elemY.strObjectPath, out comparison);
+		if (bothPresent)
 		{
-			num = ((ADChangeElem)objX).strObjectPath.CompareTo(((ADChangeElem)objY).strObjectPath);
+			comparison = ((ADChangeElem)objX).strObjectPath.CompareTo(((ADChangeElem)objY).strObjectPath);
 		}
-		bool flag2 = num == 0;
-		if (flag2)
+		bool pathsEqual = comparison == 0;
+		if (pathsEqual)
 		{
-			flag = ChangeElemComparer.BothNotNull(ADChangeElem.ctChangeType.ToString(), ADChangeElem2.ctChangeType.ToString(), out num);
-			if (flag)
+			bothPresent = ChangeElemComparer.BothNotNull(elemX.ctChangeType.ToString(), elemY.ctChangeType.ToString(), out comparison);
+			if (bothPresent)
 			{
 				// Compares the enum names as text, so the order is alphabetical rather than by
 				// numeric value.
-				num = ((ADChangeElem)objX).ctChangeType.ToString().CompareTo(((ADChangeElem)objY).ctChangeType.ToString());
+				comparison = ((ADChangeElem)objX).ctChangeType.ToString().CompareTo(((ADChangeElem)objY).ctChangeType.ToString());
 			}
 		}
-		bool flag3 = num == 0;
-		if (flag3)
+		bool changeTypesEqual = comparison == 0;
+		if (changeTypesEqual)
 		{
-			num = ((ADChangeElem)objX).when.CompareTo(((ADChangeElem)objY).when);
+			comparison = ((ADChangeElem)objX).when.CompareTo(((ADChangeElem)objY).when);
 		}
-		return num;
+		return comparison;
 	}
 
 	/// <summary>
@@ -45,11 +45,11 @@ public sealed class ChangeElemComparer : IComparer
 	{
 		i = 0;
 		bool result = false;
-		bool flag = str1 == null;
-		if (flag)
+		bool firstIsNull = str1 == null;
+		if (firstIsNull)
 		{
-			bool flag2 = str2 == null;
-			if (flag2)
+			bool bothNull = str2 == null;
+			if (bothNull)
 			{
 				i = 0;
 				result = true;
@@ -62,8 +62,8 @@ public sealed class ChangeElemComparer : IComparer
 		}
 		else
 		{
-			bool flag3 = str2 == null;
-			if (flag3)
+			bool onlySecondNull = str2 == null;
+			if (onlySecondNull)
 			{
 				i = 1;
 				result = true;

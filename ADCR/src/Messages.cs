@@ -12,8 +12,8 @@ internal sealed class Messages
 
 	internal static ResourceManager GetResourceManager()
 	{
-		bool flag = Messages.resourceManager == null;
-		if (flag)
+		bool notCreated = Messages.resourceManager == null;
+		if (notCreated)
 		{
 			Messages.resourceManager = new ResourceManager(StringTable.aaz(-1082633532), typeof(Messages).Assembly);
 		}
