@@ -210,7 +210,7 @@ sealed internal class ReportDataProvider : ConfigurationLocator
     /// -----------------------------------------------------------------------------------------
     private static DatabaseOperator CreateDatabaseOperator(CommonContainerConfiguration _oq)
     {
-        string str =
+        string connectionString =
             DatabaseManager.CreateConnectionString(_oq.ReportingSettings.SqlServerInstance,
                 ResourceStrings.GetString(761928430),
                 _oq.ReportingSettings.WindowsAuthentication, _oq.ReportingSettings.UserName,
@@ -219,7 +219,7 @@ sealed internal class ReportDataProvider : ConfigurationLocator
         return new ImpersonatedDatabaseOperator(
             ImpersonationFactory.CreateImpersonator(_oq.ReportingSettings.UserName,
                 _oq.ReportingSettings.Password, _oq.ReportingSettings.WindowsAuthentication),
-            SQLProvider.sProvider, str, new ConnectionTimeoutSettings().OperationTimeout);
+            SQLProvider.sProvider, connectionString, new ConnectionTimeoutSettings().OperationTimeout);
     }
 
     /// -----------------------------------------------------------------------------------------
@@ -234,12 +234,12 @@ sealed internal class ReportDataProvider : ConfigurationLocator
     private NamedGroup GetOverallNumberOfSensitiveFiles(string customerId)
     {
         Trace.TraceInformation(ResourceStrings.GetString(761928327));
-        int num = _databaseOperator.GetOverallNumberOfSensitiveFiles(customerId);
+        int fileCount = _databaseOperator.GetOverallNumberOfSensitiveFiles(customerId);
         Trace.TraceInformation(ResourceStrings.GetString(761928379));
         NamedGroup metricRawResult = new NamedGroup(customerId);
         var vk1 = metricRawResult.GetItems();
         TotalCounter wholeNumber = new TotalCounter();
-        wholeNumber.SetTotal(num);
+        wholeNumber.SetTotal(fileCount);
         vk1.Add(wholeNumber);
         return metricRawResult;
     }
@@ -248,12 +248,12 @@ sealed internal class ReportDataProvider : ConfigurationLocator
     private NamedGroup GetOverallNumberOfUsers(string customerId)
     {
         Trace.TraceInformation(ResourceStrings.GetString(761928296));
-        int num = _databaseOperator.GetOverallNumberOfUsers(customerId);
+        int userCount = _databaseOperator.GetOverallNumberOfUsers(customerId);
         Trace.TraceInformation(ResourceStrings.GetString(761928242));
         NamedGroup metricRawResult = new NamedGroup(customerId);
         var vk1 = metricRawResult.GetItems();
         TotalCounter wholeNumber = new TotalCounter();
-        wholeNumber.SetTotal(num);
+        wholeNumber.SetTotal(userCount);
         vk1.Add(wholeNumber);
         return metricRawResult;
     }
@@ -314,13 +314,13 @@ sealed internal class ReportDataProvider : ConfigurationLocator
     private NamedGroup GetUsersWithPermissionsToSensitiveFiles(string customerId, AccountOptions accountOptions)
     {
         Trace.TraceInformation(ResourceStrings.GetString(761928575));
-        long num = _databaseOperator.GetUsersWithPermissionsToSensitiveFiles(customerId, accountOptions);
+        long userCount = _databaseOperator.GetUsersWithPermissionsToSensitiveFiles(customerId, accountOptions);
 
         Trace.TraceInformation(ResourceStrings.GetString(761927872));
         NamedGroup _tg = new NamedGroup(customerId);
         var counter = _tg.GetItems();
         var newWholeNumber = new TotalCounter();
-        newWholeNumber.SetTotal(num);
+        newWholeNumber.SetTotal(userCount);
         counter.Add(newWholeNumber);
         return _tg;
     }
@@ -330,12 +330,12 @@ sealed internal class ReportDataProvider : ConfigurationLocator
     {
         Trace.TraceInformation(ResourceStrings.GetString(761927831));
 
-        long num = _databaseOperator.GetInactiveUsersWithPermissionsToSensitiveFiles(customerId, teamId);
+        long userCount = _databaseOperator.GetInactiveUsersWithPermissionsToSensitiveFiles(customerId, teamId);
         Trace.TraceInformation(ResourceStrings.GetString(761927776));
         var dQ = new NamedGroup(customerId);
         var counter = dQ.GetItems();
         var wholeNumber = new TotalCounter();
-        wholeNumber.SetTotal(num);
+        wholeNumber.SetTotal(userCount);
         counter.Add(wholeNumber);
         return dQ;
     }
@@ -358,7 +358,7 @@ sealed internal class ReportDataProvider : ConfigurationLocator
     {
         Trace.TraceInformation(ResourceStrings.GetString(761927718));
 
-        long num = _databaseOperator.GetUsersWithPermissionsToSensitiveStaleFiles(customerId, teamId);
+        long userCount = _databaseOperator.GetUsersWithPermissionsToSensitiveStaleFiles(customerId, teamId);
 
         Trace.TraceInformation(ResourceStrings.GetString(761928174));
 
@@ -367,7 +367,7 @@ sealed internal class ReportDataProvider : ConfigurationLocator
         var counter = mrr.GetItems();
         TotalCounter wholeNumber = new TotalCounter();
 
-        wholeNumber.SetTotal(num);
+        wholeNumber.SetTotal(userCount);
         counter.Add(wholeNumber);
         return mrr;
     }
@@ -391,7 +391,7 @@ sealed internal class ReportDataProvider : ConfigurationLocator
     {
         Trace.TraceInformation(ResourceStrings.GetString(761928125));
 
-        long num = _databaseOperator.GetSensitiveFilesAccessibleBy(customerId, accountName);
+        long fileCount = _databaseOperator.GetSensitiveFilesAccessibleBy(customerId, accountName);
 
         Trace.TraceInformation(ResourceStrings.GetString(761928052));
 
@@ -400,7 +400,7 @@ sealed internal class ReportDataProvider : ConfigurationLocator
         var counter = mrr.GetItems();
         TotalCounter wholeNumber = new TotalCounter();
 
-        wholeNumber.SetTotal(num);
+        wholeNumber.SetTotal(fileCount);
         counter.Add(wholeNumber);
         return mrr;
     }

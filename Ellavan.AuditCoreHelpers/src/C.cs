@@ -156,12 +156,12 @@ internal sealed class RegistryPathLookup : IDataPathResolver
     if (Path.IsPathRooted(path))
       return PathHelpers.AppendDirectorySeparatorChar(path);
     string prefix;
-    string str1;
-    this.FindMatchedPrefixAndPath(path, out prefix, out str1);
+    string remainingPath;
+    this.FindMatchedPrefixAndPath(path, out prefix, out remainingPath);
     // The mapped folder is expanded at each call, not when the map is stored, so environment
     // changes are picked up.
-    string path1 = !prefix.Equals(string.Empty) ? Path.Combine(RegistryPathLookup.ExpandVariables(this.m_wellKnownPaths[prefix]), str1) : str1;
-    return PathHelpers.AppendDirectorySeparatorChar(Path.IsPathRooted(path1) ? path1 : Path.Combine(this.GetBaseDataPath(), path1));
+    string resolvedPath = !prefix.Equals(string.Empty) ? Path.Combine(RegistryPathLookup.ExpandVariables(this.m_wellKnownPaths[prefix]), remainingPath) : remainingPath;
+    return PathHelpers.AppendDirectorySeparatorChar(Path.IsPathRooted(resolvedPath) ? resolvedPath : Path.Combine(this.GetBaseDataPath(), resolvedPath));
   }
 
   /// <summary>
