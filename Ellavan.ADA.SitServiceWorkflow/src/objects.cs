@@ -224,9 +224,9 @@ internal sealed class NestedSetsWriter
             SQLiteParameterCollection parameters = sQLiteCommand.Parameters;
             // The row id is handed out after use, starting at 0, and rises across every group
             // written by this instance.
-            long num = id;
-            id = num + 1L;
-            parameters.AddWithValue(StringDecoder.GetString(67871882), num);
+            long rowId = id;
+            id = rowId + 1L;
+            parameters.AddWithValue(StringDecoder.GetString(67871882), rowId);
             sQLiteCommand.Parameters.AddWithValue(StringDecoder.GetString(67869802), group.ObjectGuid);
             sQLiteCommand.Parameters.AddWithValue(StringDecoder.GetString(67871900), ancestors);
             sQLiteCommand.Parameters.AddWithValue(StringDecoder.GetString(67872098), nsGroup.Left);
@@ -275,57 +275,57 @@ internal sealed class NestedSetsWriter
 
     private void AddParametersForSnapshotAttributes(SQLiteParameterCollection sqliteParameters, IReadOnlyDictionary<string, string> sourceAttributes, string objectClass, IEnumerable<string> namesInOrder)
     {
-        string text2 = null;
-        bool flag = false;
-        // Only the first column matching the encoded name from the first branch sets text2, which
+        string prefixedValue = null;
+        bool addHash = false;
+        // Only the first column matching the encoded name from the first branch sets prefixedValue, which
         // the hash appended after the loop also uses. If that column comes after the hash column
-        // in namesInOrder, the hash still sees the final text2, because it is added only once the
+        // in namesInOrder, the hash still sees the final prefixedValue, because it is added only once the
         // loop ends.
         foreach (string item in namesInOrder)
         {
-            string text3 = null;
-            string text = item;
-            if (text != null && text.EqualsCaseInsensitive(StringDecoder.GetString(67868209)))
+            string columnValue = null;
+            string columnName = item;
+            if (columnName != null && columnName.EqualsCaseInsensitive(StringDecoder.GetString(67868209)))
             {
                 if (sourceAttributes.TryGetValue(StringDecoder.GetString(67865494), out string value) && !string.IsNullOrEmpty(value))
                 {
-                    text2 = snapshotName + StringDecoder.GetString(67864685) + value;
+                    prefixedValue = snapshotName + StringDecoder.GetString(67864685) + value;
                 }
 
-                // text2 stays null when the source attribute is missing or empty, so this column
+                // prefixedValue stays null when the source attribute is missing or empty, so this column
                 // is written as DBNull rather than a bare snapshot name prefix.
-                text3 = text2;
+                columnValue = prefixedValue;
             }
-            else if (text != null && text.EqualsCaseInsensitive(StringDecoder.GetString(67864941)))
+            else if (columnName != null && columnName.EqualsCaseInsensitive(StringDecoder.GetString(67864941)))
             {
-                flag = true;
+                addHash = true;
             }
-            else if (text != null && text.EqualsCaseInsensitive(StringDecoder.GetString(67864723)))
+            else if (columnName != null && columnName.EqualsCaseInsensitive(StringDecoder.GetString(67864723)))
             {
-                text3 = objectClass;
+                columnValue = objectClass;
             }
-            else if (text != null && text.EqualsCaseInsensitive(StringDecoder.GetString(67866272)))
+            else if (columnName != null && columnName.EqualsCaseInsensitive(StringDecoder.GetString(67866272)))
             {
                 // This column is copied as read, without going through attributeProcessorInstance.
-                sourceAttributes.TryGetValue(text, out text3);
+                sourceAttributes.TryGetValue(columnName, out columnValue);
             }
-            else if (sourceAttributes.TryGetValue(text, out text3))
+            else if (sourceAttributes.TryGetValue(columnName, out columnValue))
             {
-                string attributeName = text;
-                attributeProcessorInstance.Process(objectClass, ref attributeName, ref text3);
+                string attributeName = columnName;
+                attributeProcessorInstance.Process(objectClass, ref attributeName, ref columnValue);
             }
 
             // A column missing from sourceAttributes still gets a parameter, holding DBNull, so
             // the insert's parameter list lines up with its column list.
-            AddSqlParameter(sqliteParameters, text, text3);
+            AddSqlParameter(sqliteParameters, columnName, columnValue);
         }
 
         // The hash parameter is added after every ordered column, so its place in the parameter
-        // collection does not follow namesInOrder. If no column named the source of text2, it
+        // collection does not follow namesInOrder. If no column named the source of prefixedValue, it
         // hashes null.
-        if (flag)
+        if (addHash)
         {
-            AddSqlParameter(sqliteParameters, StringDecoder.GetString(67864941), StringHasher.GetHash(text2));
+            AddSqlParameter(sqliteParameters, StringDecoder.GetString(67864941), StringHasher.GetHash(prefixedValue));
         }
     }
 

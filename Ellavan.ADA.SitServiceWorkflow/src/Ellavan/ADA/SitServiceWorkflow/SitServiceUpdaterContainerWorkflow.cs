@@ -51,15 +51,15 @@ namespace Ellavan.ADA.SitServiceWorkflow
 		{
 			try
 			{
-				string str = "Risk assessment data calculation is disabled.";
-				Trace.TraceInformation(str);
+				string message = "Risk assessment data calculation is disabled.";
+				Trace.TraceInformation(message);
 				// Both reporting and State-In-Time collection must be enabled; otherwise nothing
 				// is trimmed or sent.
 				if (!CommonContainerConfiguration.ReportingSettings.Enabled ||
 					!CommonContainerConfiguration.AuditSystemSettings.StateInTimeSettings.Enabled)
 				{
-					str = "State-In-Time data collection is disabled.";
-					Trace.TraceInformation(str);
+					message = "State-In-Time data collection is disabled.";
+					Trace.TraceInformation(message);
 					return;
 				}
 				var drss = new DraSettingsStore(RepositoryFactory.CreateCommonRepository(CommonContainerConfiguration.CommonSettings.AuditArchive).SettingsDirectory);
