@@ -182,11 +182,11 @@ namespace Ellavan.ADA.ExchangeServer
                 return intValue;
             }
             // A property that exists but has a null Value throws here.
-            string str = pi.Value.ToString();
-            var index = str.IndexOf('.');
+            string ageLimitText = pi.Value.ToString();
+            var index = ageLimitText.IndexOf('.');
             if (index > 0)
             {
-                if (!int.TryParse(str.Substring(0, index), out intValue))
+                if (!int.TryParse(ageLimitText.Substring(0, index), out intValue))
                 {
                     intValue = 0;
                 }

@@ -209,9 +209,9 @@ namespace Ellavan.ADA.ExchangeServer
     /// </summary>
     public string ToShortString()
     {
-      string str1 = string.Format(Strings.RecipientTabDelimited, (object) this.Name, (object) this.ExchangeObjectId);
-      string str2 = string.Format(Strings.RecipientOidTabDelimited, (object) this.ExternalDirectoryObjectId, (object) this.Sid);
-      return str1 + str2;
+      string namePart = string.Format(Strings.RecipientTabDelimited, (object) this.Name, (object) this.ExchangeObjectId);
+      string idsPart = string.Format(Strings.RecipientOidTabDelimited, (object) this.ExternalDirectoryObjectId, (object) this.Sid);
+      return namePart + idsPart;
     }
   }
 }

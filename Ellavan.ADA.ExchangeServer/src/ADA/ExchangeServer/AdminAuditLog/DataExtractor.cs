@@ -156,7 +156,7 @@ namespace Ellavan.ADA.ExchangeServer.AdminAuditLog
             {
                 byte cType = parser.ReadByte();
                 int numElements = parser.ReadInt32();
-                string str = parser.ReadString();
+                string recordTypeName = parser.ReadString();
                 int iParamsNum = parser.ReadInt32();
                 if (iParamsNum > 0)
                 {

@@ -59,7 +59,7 @@ namespace Ellavan.ADA.ExchangeServer.MailboxAuditLog.Powershell
 
             // The same filter, parameters and result size are given to the GUID policy and to the
             // paginator, so both see one query.
-            PowershellGuidPaginatorManager obj = new PowershellGuidPaginatorManager(connection, this.cmdlet, this.guidProp, this,
+            PowershellGuidPaginatorManager paginator = new PowershellGuidPaginatorManager(connection, this.cmdlet, this.guidProp, this,
                 GuidPolicyFactory.FetchGuidPolicy(
                     connection,
                     this.cmdlet,
@@ -67,9 +67,9 @@ namespace Ellavan.ADA.ExchangeServer.MailboxAuditLog.Powershell
                     this.filterExpr,
                     this.param.ToArray(),
                     this.resultSize));
-            obj.SetFilterExpression(this.filterExpr);
-            obj.AddCmdletParams(this.param.ToArray());
-            obj.DoCollect();
+            paginator.SetFilterExpression(this.filterExpr);
+            paginator.AddCmdletParams(this.param.ToArray());
+            paginator.DoCollect();
         }
 
         /// <summary>
