@@ -27,8 +27,7 @@ namespace Ellavan.Common.DcLib
             get
             {
                 ErrorInfo<TErrorTarget> h = this;
-                TErrorTarget _ = h.target;
-                return _;
+                return h.target;
             }
         }
 
@@ -40,8 +39,7 @@ namespace Ellavan.Common.DcLib
             get
             {
                 ErrorInfo<TErrorTarget> h = this;
-                DateTime _ = h.lastSuccessfulConsumptionTime;
-                return _;
+                return h.lastSuccessfulConsumptionTime;
             }
         }
 
@@ -50,8 +48,7 @@ namespace Ellavan.Common.DcLib
             get
             {
                 ErrorInfo<TErrorTarget> h = this;
-                Exception _ = h.lastError;
-                return _;
+                return h.lastError;
             }
         }
     }

@@ -26,8 +26,7 @@ namespace Ellavan.Common.DcLib.Dto
             get
             {
                 Classification h = this;
-                long _ = h.id;
-                return _;
+                return h.id;
             }
         }
 
@@ -36,8 +35,7 @@ namespace Ellavan.Common.DcLib.Dto
             get
             {
                 Classification h = this;
-                long _ = h.documentId;
-                return _;
+                return h.documentId;
             }
         }
 
@@ -46,8 +44,7 @@ namespace Ellavan.Common.DcLib.Dto
             get
             {
                 Classification h = this;
-                DateTime _ = h.timeStamp;
-                return _;
+                return h.timeStamp;
             }
         }
     }

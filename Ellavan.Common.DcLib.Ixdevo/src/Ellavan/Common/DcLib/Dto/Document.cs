@@ -27,8 +27,7 @@ namespace Ellavan.Common.DcLib.Dto
             get
             {
                 Document h = this;
-                long _ = h.id;
-                return _;
+                return h.id;
             }
         }
 
@@ -37,8 +36,7 @@ namespace Ellavan.Common.DcLib.Dto
             get
             {
                 Document h = this;
-                long _ = h.sourceSetId;
-                return _;
+                return h.sourceSetId;
             }
         }
 
@@ -47,8 +45,7 @@ namespace Ellavan.Common.DcLib.Dto
             get
             {
                 Document h = this;
-                long _ = h.nameId;
-                return _;
+                return h.nameId;
             }
         }
 
@@ -57,8 +54,7 @@ namespace Ellavan.Common.DcLib.Dto
             get
             {
                 Document h = this;
-                string _ = h.uniqueId;
-                return _;
+                return h.uniqueId;
             }
         }
     }

@@ -19,8 +19,7 @@ namespace Ellavan.Common.DcLib.Dto
             get
             {
                 FeedConsumer h = this;
-                long _ = h.sourceSetId;
-                return _;
+                return h.sourceSetId;
             }
         }
 
@@ -29,8 +28,7 @@ namespace Ellavan.Common.DcLib.Dto
             get
             {
                 FeedConsumer h = this;
-                string _ = h.data;
-                return _;
+                return h.data;
             }
         }
     }

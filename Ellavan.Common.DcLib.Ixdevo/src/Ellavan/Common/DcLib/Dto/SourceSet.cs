@@ -22,8 +22,7 @@ namespace Ellavan.Common.DcLib.Dto
             get
             {
                 SourceSet h = this;
-                long _ = h.id;
-                return _;
+                return h.id;
             }
         }
 
@@ -32,8 +31,7 @@ namespace Ellavan.Common.DcLib.Dto
             get
             {
                 SourceSet h = this;
-                string _ = h.urlStartPath;
-                return _;
+                return h.urlStartPath;
             }
         }
     }

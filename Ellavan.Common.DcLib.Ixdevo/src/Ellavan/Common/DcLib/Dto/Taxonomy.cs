@@ -21,8 +21,7 @@ namespace Ellavan.Common.DcLib.Dto
             get
             {
                 Taxonomy h = this;
-                long _ = h.id;
-                return _;
+                return h.id;
             }
         }
 
@@ -31,8 +30,7 @@ namespace Ellavan.Common.DcLib.Dto
             get
             {
                 Taxonomy h = this;
-                string _ = h.name;
-                return _;
+                return h.name;
             }
         }
 
@@ -41,8 +39,7 @@ namespace Ellavan.Common.DcLib.Dto
             get
             {
                 Taxonomy h = this;
-                int _ = h.bitId;
-                return _;
+                return h.bitId;
             }
         }
 
@@ -52,8 +49,7 @@ namespace Ellavan.Common.DcLib.Dto
         /// </summary>
         public static implicit operator DcLib.Taxonomy(Ellavan.Common.DcLib.Dto.Taxonomy t)
         {
-            DcLib.Taxonomy _ = new DcLib.Taxonomy(t.Name, t.BitId);
-            return _;
+            return new DcLib.Taxonomy(t.Name, t.BitId);
         }
     }
 }

@@ -28,8 +28,7 @@ namespace Ellavan.Common.DcLib.Ixdevo
             get
             {
                 BusyException h = this;
-                TimeSpan? _ = h.delay;
-                return _;
+                return h.delay;
             }
         }
     }
@@ -55,8 +54,7 @@ namespace Ellavan.Common.DcLib.Ixdevo
             get
             {
                 ChildPage h = this;
-                string _ = h.url;
-                return _;
+                return h.url;
             }
         }
 
@@ -65,8 +63,7 @@ namespace Ellavan.Common.DcLib.Ixdevo
             get
             {
                 ChildPage h = this;
-                int _ = h.id;
-                return _;
+                return h.id;
             }
         }
 
@@ -78,8 +75,7 @@ namespace Ellavan.Common.DcLib.Ixdevo
             get
             {
                 ChildPage h = this;
-                int? _ = h.pageType;
-                return _;
+                return h.pageType;
             }
         }
     }

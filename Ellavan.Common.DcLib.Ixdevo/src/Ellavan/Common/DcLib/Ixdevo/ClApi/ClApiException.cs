@@ -22,8 +22,7 @@ namespace Ellavan.Common.DcLib.Ixdevo.ClApi
             get
             {
                 ClApiException h = this;
-                int _ = h.errorCode;
-                return _;
+                return h.errorCode;
             }
         }
 
@@ -32,8 +31,7 @@ namespace Ellavan.Common.DcLib.Ixdevo.ClApi
             get
             {
                 ClApiException h = this;
-                string _ = h.errorText;
-                return _;
+                return h.errorText;
             }
         }
     }
