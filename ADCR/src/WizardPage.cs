@@ -73,8 +73,7 @@ public class WizardPage : UserControl
 	/// </summary>
 	protected MainForm GetParentWizard()
 	{
-		MainForm ret = (MainForm) ParentForm;
-		return ret;
+		return (MainForm) ParentForm;
 	}
 
 	/// <summary>

@@ -327,8 +327,7 @@ internal sealed partial class SchedulePatternParser
                     }
                     if (dictionary.ContainsKey(b.ToLower()))
                     {
-                        string text = dictionary[b.ToLower()];
-                        return text;
+                        return dictionary[b.ToLower()];
                     }
                     return string.Empty;
                 }

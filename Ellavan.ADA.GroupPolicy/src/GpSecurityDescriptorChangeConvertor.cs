@@ -140,8 +140,7 @@ namespace Ellavan.ADA.GroupPolicy
 
             var enmOldAceAccess = oldAceAccess;
             var enmNewAceAccess = newAceAccess;
-            var tmp = reader.ConvertTo(enmOldAceAccess, enmNewAceAccess);
-            return tmp;
+            return reader.ConvertTo(enmOldAceAccess, enmNewAceAccess);
         }
 
         private GPChangeElem ConvertToGPChangeElem(GpConvertorData gpConvertorData, ADChangeElem adChangeElem, ADChangeDetails adChangeDetail, IEnumerable<GpAceAccessDetail> aceAccessDetail)

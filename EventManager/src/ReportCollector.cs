@@ -1388,8 +1388,7 @@ internal sealed partial class ReportCollector
         var lastIndexOfSlash = log_name.LastIndexOf(Path.DirectorySeparatorChar);
         // A separator at index 0, or no separator at all, gives an empty string and not the text
         // after it.
-        var str = (lastIndexOfSlash > 0) ? log_name.Substring(lastIndexOfSlash + 1) : string.Empty;
-        return str;
+        return (lastIndexOfSlash > 0) ? log_name.Substring(lastIndexOfSlash + 1) : string.Empty;
     }
 
     private sealed class ComputerLogReport : IComparable<ComputerLogReport>

@@ -152,8 +152,7 @@ internal static class CollectorHost
             }
 
             var collectResult = PerformCollect(taskInfo, healthDataProvider);
-            var ret = TraceAndReturnResult(collectResult);
-            return ret;
+            return TraceAndReturnResult(collectResult);
         }
         catch (ManagedObjectNotFoundException moNotFoundExc)
         {

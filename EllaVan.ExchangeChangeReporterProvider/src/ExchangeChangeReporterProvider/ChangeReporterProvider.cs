@@ -109,8 +109,7 @@ namespace EllaVan.ExchangeChangeReporterProvider
 
         protected override string ProviderTaskName(IChangeReporterProviderClientProxy clientProxy)
         {
-            string retVal = string.Format(Manager.ProviderTaskName, clientProxy.ManagedObjectName);
-            return retVal;
+            return string.Format(Manager.ProviderTaskName, clientProxy.ManagedObjectName);
         }
 
         protected override string GetProviderEngineModulePath()

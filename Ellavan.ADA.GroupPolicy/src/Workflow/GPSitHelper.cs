@@ -18,8 +18,7 @@ namespace Ellavan.ADA.GroupPolicy.Workflow
         {
             string conString = DatabaseManager.CreateConnectionString(settings.SqlServerInstance, settings.Database, settings.WindowsAuthentication, settings.UserName, settings.Password);
             IImpersonator impersonator = ImpersonationFactory.CreateSqlImpersonator(settings.UserName, settings.Password, settings.WindowsAuthentication);
-            var retVal = new BulkCopyManagerGPO(conString, containerName, containerId, impersonator);
-            return retVal;
+            return new BulkCopyManagerGPO(conString, containerName, containerId, impersonator);
         }
 
         // Delete situation for those scope inventories that were renamed or deleted

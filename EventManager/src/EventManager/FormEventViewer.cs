@@ -350,9 +350,7 @@ namespace EventManager
 
 			// Round-trips through the current culture's short date format and yields midnight of
 			// the same day.
-			DateTime ret = Convert.ToDateTime( ldt.ToShortDateString() + " 00:00:00 " );
-
-			return ret;
+			return Convert.ToDateTime( ldt.ToShortDateString() + " 00:00:00 " );
 		}
 
 		private void WriteEventFile( string fl_name )

@@ -317,8 +317,7 @@ namespace Ellavan.ADA.ExchangeServer
     /// </summary>
     public override string ToString()
     {
-      string str = Strings.HyphenDelimited + string.Format("{0} - {1} - {2} - {3}", (object) this.DisplayName, (object) this.Identity, (object) this.Guid.ToString(), (object) this.ArchiveGuid.ToString(), (object) this.PrimarySmtpAddress);
-      return str;
+      return Strings.HyphenDelimited + string.Format("{0} - {1} - {2} - {3}", (object) this.DisplayName, (object) this.Identity, (object) this.Guid.ToString(), (object) this.ArchiveGuid.ToString(), (object) this.PrimarySmtpAddress);
     }
   }
 }

@@ -26,8 +26,7 @@ namespace Ellavan.ADA.SitServiceWorkflow
 
 		protected override IWorkflow CreateWorkflow()
 		{
-			var res =  new SynchronizedWorkflowFactory(configuration, logger, errorFileName).BuildWorkflow();
-			return res;
+			return new SynchronizedWorkflowFactory(configuration, logger, errorFileName).BuildWorkflow();
 		}
 	}
 }

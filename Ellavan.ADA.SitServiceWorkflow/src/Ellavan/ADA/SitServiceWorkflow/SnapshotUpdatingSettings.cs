@@ -27,8 +27,7 @@ namespace Ellavan.ADA.SitServiceWorkflow
 
 		public override string ToString()
 		{
-			var res = $@"Uploading settings: CurrentSnapshot: {CurrentSanpshot}.";
-			return res;
+			return $@"Uploading settings: CurrentSnapshot: {CurrentSanpshot}.";
 		}
 	}
 }

@@ -116,8 +116,7 @@ namespace Ellavan.ADA.ActiveDirectory.DBReporting
                     DateTime zeroSessionFullDateTime = bulkCopyManager.GetZeroSessionFullDateTime(productId);
                     // ImportDays comes from the state-in-time settings. Zero means any older
                     // session counts as outdated.
-                    bool flag = ADSitHelper.IsSessionOutdated(sessionTime, zeroSessionFullDateTime, configuration.AuditSystemSettings.StateInTimeSettings.ImportDays);
-                    return flag;
+                    return ADSitHelper.IsSessionOutdated(sessionTime, zeroSessionFullDateTime, configuration.AuditSystemSettings.StateInTimeSettings.ImportDays);
                 }
                 // With no zero session at all, an upload is always needed.
                 return true;
