@@ -12,7 +12,6 @@ internal static class CollectionExtensions
     if (objList == null)
       throw new ArgumentNullException();
     List<T> objList1 = x;
-    bool flag = objList1.Count != 0;
-    return flag;
+    return objList1.Count != 0;
   }
 }

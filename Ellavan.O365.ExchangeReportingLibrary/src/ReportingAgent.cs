@@ -258,14 +258,12 @@ internal sealed class CollectorWorkflowFactory
     protected IEnumerable<string> GetExchangeFiles()
     {
         var path = changeRepositoryPathManager.GetDataPath();
-        var list = new ChangeDumpRepositoryManager(path).GetFiles();
-        return list;
+        return new ChangeDumpRepositoryManager(path).GetFiles();
     }
 
     protected IEnumerable<string> GetMailboxFiles()
     {
         var path = mailboxRepositoryPathManager.GetDataPath();
-        var list = new ChangeDumpRepositoryManager(path).GetFiles();
-        return list;
+        return new ChangeDumpRepositoryManager(path).GetFiles();
     }
 }

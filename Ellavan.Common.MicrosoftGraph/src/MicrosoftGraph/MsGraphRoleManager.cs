@@ -103,8 +103,7 @@ namespace Ellavan.Common.MicrosoftGraph
         }
         public static ICollection<MsGraphDirectoryRole> GetAllRoles(IGraphApiConnection gConn)
         {
-            var ret = GraphObjectsApiFactory.GraphObjectsApiFactoryInstance.CreateGraphObjectsApi<MsGraphDirectoryRole>(gConn).GetAll(gConn).ToList();
-            return ret;
+            return GraphObjectsApiFactory.GraphObjectsApiFactoryInstance.CreateGraphObjectsApi<MsGraphDirectoryRole>(gConn).GetAll(gConn).ToList();
         }
 
         public static MsGraphDirectoryRole GetDirectoryRole(IGraphApiConnection connection, String roleName)

@@ -87,8 +87,7 @@ namespace Ellavan.O365.AzureAd.StateInTime
 		{
 			// Checks whether a baseline session exists for the item within this product and
 			// container.
-			bool flag = StateInTimeDatabaseHelper.ItemZeroSessionExists(base.DatabaseOperator, itemName, this.containerConfiguration.CommonSettings.Meta.ProductId, this.containerConfiguration.AuditSystemSettings.ContainerId, this.containerConfiguration.AuditSystemSettings.ContainerName);
-			return flag;
+			return StateInTimeDatabaseHelper.ItemZeroSessionExists(base.DatabaseOperator, itemName, this.containerConfiguration.CommonSettings.Meta.ProductId, this.containerConfiguration.AuditSystemSettings.ContainerId, this.containerConfiguration.AuditSystemSettings.ContainerName);
 		}
 
 		/// <summary>

@@ -63,8 +63,7 @@ namespace Ellavan.Spa.Common.Core.Configurations
         this.GetItemName(item),
         managedObject.ManagedObjectName
       });
-      bool flag1 = this.IsExistsCore(managedObject, item);
-      return flag1;
+      return this.IsExistsCore(managedObject, item);
     }
 
     public TConfiguration GetItemConfiguration(

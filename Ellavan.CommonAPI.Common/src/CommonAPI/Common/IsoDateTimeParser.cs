@@ -41,14 +41,12 @@ namespace Ellavan.CommonAPI.Common
         /// </summary>
         public static string ToString(DateTime dateTime, IsoFormatType type = IsoFormatType.StandartFormat)
         {
-            string str = dateTime.ToString(GetFormatString(type), CultureInfo.InvariantCulture);
-            return str;
+            return dateTime.ToString(GetFormatString(type), CultureInfo.InvariantCulture);
         }
 
         public static string ToLocalFormatString(DateTime dateTime)
         {
-            string str = dateTime.ToString(IsoFormat, CultureInfo.InvariantCulture);
-            return str;
+            return dateTime.ToString(IsoFormat, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

@@ -591,8 +591,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
 
         private MonitoredConfiguration FtGetAuditConfig()
         {
-            MonitoredConfiguration retVal = configuration.AuditConfiguration.MonitoredConfiguration.Clone();
-            return retVal;
+            return configuration.AuditConfiguration.MonitoredConfiguration.Clone();
         }
 
         private void DeleteOldEvents()

@@ -178,8 +178,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Processor.EveryoneSharedObjects
         {
             IDictionary<int, PrincipalPolicy> principalPolicies = princialPolicies.ToDictionary(add => add.Id, add => add);
             IDictionary<int, List<int>> pppToPpMap = MapPppToPp(_principalPolicyPermissions, principalPolicies);
-            IDictionary<int, List<PolicyDefinition>> ret = GetEffectivePolicies(principalPolicies, pppToPpMap, _permissionPolicies);
-            return ret;
+            return GetEffectivePolicies(principalPolicies, pppToPpMap, _permissionPolicies);
         }
 
         /// <summary>

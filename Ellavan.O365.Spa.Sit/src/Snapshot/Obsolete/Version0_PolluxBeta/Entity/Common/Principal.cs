@@ -64,8 +64,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Obsolete.Version0_PolluxBeta.Entity.Comm
       fields[5] = ((int)principal.Type).ToString();
       fields[6] = ((int)principal.WellKnownType).ToString();
 
-      String str = CsvHelper.Join(fields);
-      return str;
+      return CsvHelper.Join(fields);
     }
 
     /// <summary>

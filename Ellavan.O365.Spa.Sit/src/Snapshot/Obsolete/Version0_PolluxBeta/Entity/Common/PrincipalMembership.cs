@@ -36,8 +36,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Obsolete.Version0_PolluxBeta.Entity.Comm
       fields[0] = membership.ParentId.ToString();
       fields[1] = membership.ChildId.ToString();
 
-      String str = CsvHelper.Join(fields);
-      return str;
+      return CsvHelper.Join(fields);
     }
 
     public static PrincipalMembership ConvertFromCsv(String str)

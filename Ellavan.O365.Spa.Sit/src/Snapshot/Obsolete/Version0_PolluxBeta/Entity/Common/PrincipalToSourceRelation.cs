@@ -41,8 +41,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Obsolete.Version0_PolluxBeta.Entity.Comm
       fields[1] = relation.SourceId.ToString();
       fields[2] = ((int)relation.SourceType).ToString();
 
-      String str = CsvHelper.Join(fields);
-      return str;
+      return CsvHelper.Join(fields);
     }
 
     /// <summary>

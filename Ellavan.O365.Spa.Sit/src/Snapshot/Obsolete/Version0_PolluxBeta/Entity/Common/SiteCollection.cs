@@ -121,8 +121,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Obsolete.Version0_PolluxBeta.Entity.Comm
       fields[8] = ((int)siteCollection.SharingCapabilities).ToString();
       fields[9] = ((int)siteCollection.DenyAddAndCustomizePages).ToString();
 
-      var str = CsvHelper.Join(fields);
-      return str;
+      return CsvHelper.Join(fields);
 
     }
 

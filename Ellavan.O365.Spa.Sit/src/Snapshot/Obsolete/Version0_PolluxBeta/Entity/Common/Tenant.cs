@@ -65,8 +65,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Obsolete.Version0_PolluxBeta.Entity.Comm
       // tells them apart.
       fields[6] = ((int)tenant.ODBSharingCapabilities).ToString();
 
-      var str = CsvHelper.Join(fields);
-      return str;
+      return CsvHelper.Join(fields);
     }
 
     public static Tenant ConvertFromCsv(String str)

@@ -51,8 +51,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Obsolete.Version0_PolluxBeta.Entity.Comm
       fields[2] = source.PrincipalSid;
       fields[3] = source.DomainFQDN;
 
-      String str = CsvHelper.Join(fields);
-      return str;
+      return CsvHelper.Join(fields);
     }
 
     /// <summary>

@@ -208,9 +208,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Obsolete.Version1_Meissa.Entity.SiteColl
                 entity.HasUniquePermissions.ToString(),
             };
 
-            var ret = CsvHelper.Join(csv);
-
-            return ret;
+            return CsvHelper.Join(csv);
         }
 
         /// <summary>
