@@ -35,8 +35,7 @@ namespace Ellavan.O365.Spa.AzureApi
         public TimeSpan RequestTimeout 
         { 
             get { 
-                TimeSpan result=this.requestTimeout;
-                return result; 
+                return this.requestTimeout; 
             } set { 
                 this.requestTimeout=value; 
             } 
@@ -52,8 +51,7 @@ namespace Ellavan.O365.Spa.AzureApi
         public IErrorHandler ErrorHandler
         {
             get { 
-                IErrorHandler result=this.errorHandler;
-                return result; 
+                return this.errorHandler; 
             }
             set {
                 this.errorHandler = value;
@@ -71,8 +69,7 @@ namespace Ellavan.O365.Spa.AzureApi
         {
             get
             {
-                RequestOptions result=this.webRequestOptions;
-                return result;
+                return this.webRequestOptions;
             }
             set
             {
@@ -86,8 +83,7 @@ namespace Ellavan.O365.Spa.AzureApi
         /// </summary>
         public string AuthEndpoint { 
             get {
-                String result=this.authEndpoint;
-                return result;
+                return this.authEndpoint;
             } 
         }
 

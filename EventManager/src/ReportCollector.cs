@@ -584,8 +584,7 @@ internal sealed partial class ReportCollector
 
     private DateTime GetStateOfNotifications(StatesOfNotifier state)
     {
-        var result = state.isToday3amNotificationCompl;
-        return result;
+        return state.isToday3amNotificationCompl;
     }
 
     private void SetLogsStatus(Session session)

@@ -185,8 +185,7 @@ namespace Ellavan.O365.ExchangeOnline.AALEventProcessing
 					continue;
 				}
 
-				var result = p.Value;
-				return result;
+				return p.Value;
 			}
 			return string.Empty;
 		}

@@ -195,9 +195,7 @@ namespace Ellavan.O365.Spa.Sit.Snapshot
 
         private static IContextCreationPolicy<ISnapshotReader, string> GetSnapshotReaderCreationPolicy()
         {
-            IContextCreationPolicy<ISnapshotReader, string> result = _snapshotReaderCreationPolicy;
-
-            return result;
+            return _snapshotReaderCreationPolicy;
         }
 
         public static ISnapshotWriter GetNewArchiveSnapshotWriter(string path, string archive)

@@ -14,9 +14,7 @@ namespace Ellavan.Spa.Sit.MetricCalculator.GroupsCount
 
         public int Calculate()
         {
-            int result = groupsCount;
-
-            return result;
+            return groupsCount;
         }
 
         public void Put(SpObject obj)

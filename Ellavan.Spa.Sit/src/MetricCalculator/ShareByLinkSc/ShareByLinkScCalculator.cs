@@ -82,9 +82,7 @@ namespace Ellavan.Spa.Sit.MetricCalculator.ShareByLinkSc
                 throw new InvalidOperationException("SiteCollectionMetricsCalculator has not been initiated");
             }
 
-            bool result = enabled;
-
-            return result;
+            return enabled;
         }
     }
 }

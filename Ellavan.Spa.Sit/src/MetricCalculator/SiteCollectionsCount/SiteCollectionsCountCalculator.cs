@@ -24,9 +24,7 @@ namespace Ellavan.Spa.Sit.MetricCalculator.SiteCollectionsCount
 
         public int Calculate()
         {
-            int result = siteCollectionsCount;
-
-            return result;
+            return siteCollectionsCount;
         }
     }
 }

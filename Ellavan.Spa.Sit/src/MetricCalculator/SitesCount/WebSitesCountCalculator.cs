@@ -30,9 +30,7 @@ namespace Ellavan.Spa.Sit.MetricCalculator.SitesCount
 
         public int Calculate()
         {
-            int result = count;
-
-            return result;
+            return count;
         }
     }
 }

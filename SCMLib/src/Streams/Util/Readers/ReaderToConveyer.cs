@@ -35,8 +35,7 @@ namespace SCMLib.Streams.Util.Readers {
             /// </summary>
             public override T Read() {
                 if (enumerator.MoveNext()) {
-                    T result = enumerator.Current;
-                    return result;
+                    return enumerator.Current;
                 }
                 return default(T);
             }

@@ -332,8 +332,7 @@ namespace Ellavan.O365.Spa.Core.Configurations
             if (null == _config)
                 _config = LoadConfiguration();
 
-            var result = _config.Account;
-            return result;
+            return _config.Account;
         }
 
         /// <summary>
