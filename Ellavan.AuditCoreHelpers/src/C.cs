@@ -51,7 +51,7 @@ internal sealed class RegistryCollectorPathsProvider : ICollectorPathsProvider, 
   /// </summary>
   public string GetLogsPath(Guid collectorId)
   {
-    string collectorPath = (string) null;
+    string collectorPath = null;
     string logsPath = this._collectorPaths.GetFirstValueById(collectorId);
     if (!string.IsNullOrEmpty(logsPath))
       collectorPath = this.m_dataPathResolver.ResolveDataPath(logsPath);
@@ -63,7 +63,7 @@ internal sealed class RegistryCollectorPathsProvider : ICollectorPathsProvider, 
   /// </summary>
   public string GetShortTermPath(Guid collectorId)
   {
-    string collectorPath = (string) null;
+    string collectorPath = null;
     string shortTermPath = this._collectorPaths.GetSecondValueById(collectorId);
     if (!string.IsNullOrEmpty(shortTermPath))
       collectorPath = this.m_dataPathResolver.ResolveDataPath(shortTermPath);

@@ -215,7 +215,7 @@ internal sealed class BinaryRecordReader
         }
         // Reached by records that carry no value. A member whose record lands here gets a null
         // value.
-        return (DeserializedInstance)null;
+        return null;
     }
 
     /// <summary>

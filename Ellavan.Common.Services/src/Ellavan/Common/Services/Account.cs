@@ -52,7 +52,7 @@ public class Account
       out string domain,
       out string userName)
     {
-        string[] strArray = (string[])null;
+        string[] strArray = null;
         AccountFormat accountFormatFromAccountName = AccountFormat.Unknown;
         domain = string.Empty;
         userName = string.Empty;
