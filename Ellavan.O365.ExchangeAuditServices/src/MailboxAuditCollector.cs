@@ -340,7 +340,7 @@ internal sealed class MailboxAuditCollector
 		// The span is split into at most maxIntervalCount pieces, each no shorter than the
 		// configured minimum in seconds. Example: a 10-day span (864000 s) with 10 intervals gives
 		// 86400-second windows.
-		var timeSpan = (TimeSpan) (timestamp - start);
+		var timeSpan = timestamp - start;
 		var increment =
 			Math.Max(Math.Ceiling(timeSpan.TotalSeconds / maxIntervalCount),
 				settings.CorruptedMailboxMinInterval);

@@ -50,7 +50,7 @@ namespace Ellavan.Common.AzureApi.Common
 
 		private static T DeserializeResponse<T>(Stream responseStream)
 		{
-			return (T)((object)new DataContractJsonSerializer(typeof(T)).ReadObject(responseStream));
+			return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(responseStream);
 		}
 	}
 }

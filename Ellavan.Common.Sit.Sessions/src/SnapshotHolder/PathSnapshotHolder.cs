@@ -74,7 +74,7 @@ namespace Ellavan.Common.Sit.Sessions.SnapshotHolder
 		public TReader GetReader<TReader>()
 		{
 			ThrowIfNotFullyWritten();
-			return ((ICreationPolicy<object[], TReader>)ReaderCreationPolicy.GetCreationPolicy<TReader>()).Create(new object[] { path });
+			return ReaderCreationPolicy.GetCreationPolicy<TReader>().Create(new object[] { path });
 		}
 
 		public TWriter GetWriter<TWriter>()
@@ -82,7 +82,7 @@ namespace Ellavan.Common.Sit.Sessions.SnapshotHolder
 			// Typed writers, like readers, need the committed file and are given the final path,
 			// not the temporary one.
 			ThrowIfNotFullyWritten();
-			return ((ICreationPolicy<object[], TWriter>)WriterCreationPolicy.GetCreationPolicy<TWriter>()).Create(new object[] { path });
+			return WriterCreationPolicy.GetCreationPolicy<TWriter>().Create(new object[] { path });
 		}
 
 		/// <summary>

@@ -1108,7 +1108,7 @@ namespace Ellavan.SQLA.DcLib.Ixdevo
         #region indexer + properties
         protected override TimeSpan GetDocumentQueryTimeRange(VelleNoSqlDocumentQuery dq)
         {
-            return ((VelleNoSqlDocumentQuery)dq).TimeStampRange;
+            return dq.TimeStampRange;
         }
 
         protected override ErrorTarget MakeCommonTarget()

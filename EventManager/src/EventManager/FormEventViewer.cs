@@ -266,7 +266,7 @@ namespace EventManager
 			// Mar 00:00 minus one second, which is 5 Mar 23:59:59.
 			numericalStartDate.Value = convert_date_time( numericalStartDate.Value );
 
-			min = convert_date_time( ( ( DateTime )numericalEndDate.Value ).AddDays( 1 ) );
+			min = convert_date_time( numericalEndDate.Value.AddDays( 1 ) );
 			numericalEndDate.Value = min.Subtract(new TimeSpan(0,0,1));
 			// A start later than the end is rejected before any file is chosen.
 			if( ( numericalEndDate.Value - numericalStartDate.Value ).Ticks < 0 )

@@ -189,7 +189,7 @@ namespace Ellavan.ADA.Common
             if (rh == RegistryHive.CurrentUser)
                 reg = Microsoft.Win32.Registry.CurrentUser;
 
-            IntPtr RegKeyX32 = (IntPtr)((SafeHandle)(regKeyType.GetValue(reg))).DangerousGetHandle();
+            IntPtr RegKeyX32 = ((SafeHandle)(regKeyType.GetValue(reg))).DangerousGetHandle();
             IntPtr keyHandle = IntPtr.Zero;
             // The access mask is the flag set as an int, so KEY_WOW64_64KEY or KEY_WOW64_32KEY
             // chooses the registry view here. Zero means success; any other value is a Win32 error

@@ -324,7 +324,7 @@ namespace Ellavan.ADA.Common.Configurations
 
             if (names is PropertyValueCollection)
             {
-                foreach (var item in (PropertyValueCollection) names)
+                foreach (var item in names)
                 {
                     serverDomain = item.ToString().ToLower();
                     foundInformation = foundInformation + item.ToString() + ResourceStrings.GetString(-1403013790);
