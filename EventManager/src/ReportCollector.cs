@@ -584,8 +584,7 @@ internal sealed partial class ReportCollector
 
     private DateTime GetStateOfNotifications(StatesOfNotifier state)
     {
-        var result = state.isToday3amNotificationCompl;
-        return result;
+        return state.isToday3amNotificationCompl;
     }
 
     private void SetLogsStatus(Session session)
@@ -1388,8 +1387,7 @@ internal sealed partial class ReportCollector
         var lastIndexOfSlash = log_name.LastIndexOf(Path.DirectorySeparatorChar);
         // A separator at index 0, or no separator at all, gives an empty string and not the text
         // after it.
-        var shortName = (lastIndexOfSlash > 0) ? log_name.Substring(lastIndexOfSlash + 1) : string.Empty;
-        return shortName;
+        return (lastIndexOfSlash > 0) ? log_name.Substring(lastIndexOfSlash + 1) : string.Empty;
     }
 
     private sealed class ComputerLogReport : IComparable<ComputerLogReport>
