@@ -154,11 +154,11 @@ internal sealed class ShimLauncher
     try
     {
       SCMLib.LoggerSettingReader.WellKnownDirectoryListener directoryListener = isEvent ? SCMLib.LoggerSettingReader.WellKnownDirectoryListener.Event : SCMLib.LoggerSettingReader.WellKnownDirectoryListener.State;
-      string str1 = isEvent ? "DcsShimEvent_" + mpId : "DcsShimState_" + mpId;
+      string shimName = isEvent ? "DcsShimEvent_" + mpId : "DcsShimState_" + mpId;
       string source = Assembly.GetExecutingAssembly().GetName().Name;
       // With mpId "42" for state data this gives "<assembly>_DCS_DcsShimState_42".
-      if (!string.IsNullOrEmpty(str1))
-        source = Funcs.CultureFormatter((IFormatProvider) CultureInfo.InvariantCulture, "{0}_DCS_{1}", source, str1);
+      if (!string.IsNullOrEmpty(shimName))
+        source = Funcs.CultureFormatter((IFormatProvider) CultureInfo.InvariantCulture, "{0}_DCS_{1}", source, shimName);
       Ellavan.Common.Logger.Client.Logger.AddDirectoryListener(new DirectoryListenerInfo()
       {
         Name = source,
@@ -178,45 +178,45 @@ internal sealed class ShimLauncher
   private static bool TryParseArguments(string[] args, out DcsShimData shimData)
   {
     DataType type = DataType.State;
-    string str1 = string.Empty;
-    bool flag1 = false;
-    string str2 = null;
+    string planId = string.Empty;
+    bool checkpointRequested = false;
+    string logParentId = null;
     int index;
     for (index = 0; index < args.Length; ++index)
     {
-      string str3 = args[index];
+      string arg = args[index];
       // Prefix match, so any argument beginning with "mp_id" is consumed here; a null argument
       // throws at this call before the null check below.
-      if (str3.StartsWith("mp_id"))
+      if (arg.StartsWith("mp_id"))
       {
         // Takes only the text after the first '='; "mp_id=a=b" yields "a", and an argument without
         // '=' throws IndexOutOfRangeException.
-        str1 = str3.Split('=')[1];
+        planId = arg.Split('=')[1];
         continue;
       }
-      if (str3 != null)
+      if (arg != null)
       {
-        if (str3.StartsWith("log_parent_id"))
+        if (arg.StartsWith("log_parent_id"))
         {
-          str2 = str3.Split('=')[1];
+          logParentId = arg.Split('=')[1];
           continue;
         }
-        if (StringComparer.Ordinal.Equals(str3, "checkpoint_data_collection"))
+        if (StringComparer.Ordinal.Equals(arg, "checkpoint_data_collection"))
         {
-          flag1 = true;
+          checkpointRequested = true;
           continue;
         }
-        if (StringComparer.Ordinal.Equals(str3, "/Event"))
+        if (StringComparer.Ordinal.Equals(arg, "/Event"))
         {
           type = DataType.Event;
           continue;
         }
-        if (StringComparer.Ordinal.Equals(str3, "/Data"))
+        if (StringComparer.Ordinal.Equals(arg, "/Data"))
         {
           type = DataType.State;
           continue;
         }
-        if (StringComparer.Ordinal.Equals(str3, "/Event2"))
+        if (StringComparer.Ordinal.Equals(arg, "/Event2"))
         {
           type = DataType.Event2;
           continue;
@@ -226,15 +226,15 @@ internal sealed class ShimLauncher
       throw new NotSupportedException(string.Format("Unknown command [{0}]: {1}", (object) index, args[index]));
     }
     // Without an mp_id the process exits quietly, before logging is set up.
-    if (string.IsNullOrEmpty(str1))
+    if (string.IsNullOrEmpty(planId))
     {
       shimData = null;
       return false;
     }
     // State collection always counts as a check collection; Event and Event2 count as one only
     // when checkpoint_data_collection is passed.
-    bool isCheckDataCollection = flag1 | type == DataType.State;
-    shimData = new DcsShimData(type, str1, str2, isCheckDataCollection);
+    bool isCheckDataCollection = checkpointRequested | type == DataType.State;
+    shimData = new DcsShimData(type, planId, logParentId, isCheckDataCollection);
     return true;
   }
 
