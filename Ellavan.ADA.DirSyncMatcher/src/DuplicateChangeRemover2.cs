@@ -56,7 +56,7 @@ internal sealed class DuplicateChangeRemover2 : IChangeFilter
 				list.Add(other);
 			}
 		}
-		List<ADChangeDetails> list2 = new List<ADChangeDetails>();
+		List<ADChangeDetails> duplicateDetails = new List<ADChangeDetails>();
 		foreach (ADChangeDetails arrDetail in change.arrDetails)
 		{
 			if (IsNameChangeDetail(arrDetail))
@@ -65,15 +65,15 @@ internal sealed class DuplicateChangeRemover2 : IChangeFilter
 				{
 					if (MatchesChangeType(arrDetail, item))
 					{
-						list2.Add(arrDetail);
+						duplicateDetails.Add(arrDetail);
 					}
 				}
 			}
 		}
 		// Removal runs after the scan so the details are not modified while being enumerated.
-		foreach (ADChangeDetails item2 in list2)
+		foreach (ADChangeDetails duplicateDetail in duplicateDetails)
 		{
-			change.arrDetails.Remove(item2);
+			change.arrDetails.Remove(duplicateDetail);
 		}
 		// True only when every detail was removed, so the whole change can be dropped.
 		if (change.arrDetails.Count == 0)

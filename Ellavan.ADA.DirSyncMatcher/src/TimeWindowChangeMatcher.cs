@@ -58,8 +58,8 @@ internal abstract class TimeWindowChangeMatcher : IChangeFilter
 		// Unspecified kind is taken as already UTC. Example: 10:00:30 against 09:59:50 gives 40 s,
 		// matched only if the window is at least 40 s; Duration makes the order irrelevant.
 		DateTime dateTime = ((change.when.Kind != DateTimeKind.Unspecified) ? change.when.ToUniversalTime() : change.when);
-		DateTime dateTime2 = ((other.when.Kind != DateTimeKind.Unspecified) ? other.when.ToUniversalTime() : other.when);
-		TimeSpan span = dateTime - dateTime2;
+		DateTime otherTime = ((other.when.Kind != DateTimeKind.Unspecified) ? other.when.ToUniversalTime() : other.when);
+		TimeSpan span = dateTime - otherTime;
 		if (span.Duration() > matchWindow)
 		{
 			return false;

@@ -142,19 +142,19 @@ internal static class AuditNodeHelper
         // This name match is ordinal and case-sensitive, unlike the case-insensitive matches in
         // the loop below.
         ManagedObjectItem param = collection.FirstOrDefault(p => p.Name.Equals(ResourceStrings.GetString(-655395809)));
-        EffectivePermissionsCookie obj;
+        EffectivePermissionsCookie permissionsCookie;
         if (param != null)
         {
-            obj = SerializeHelper.Deserialize<EffectivePermissionsCookie>(StringUtils.HexStringToByteArray(param.Value.ToString()));
+            permissionsCookie = SerializeHelper.Deserialize<EffectivePermissionsCookie>(StringUtils.HexStringToByteArray(param.Value.ToString()));
         }
         else
         {
-            obj = new EffectivePermissionsCookie {Id = Guid.NewGuid()};
+            permissionsCookie = new EffectivePermissionsCookie {Id = Guid.NewGuid()};
 
             foreach (var item in cookie.Parameters)
             {
                 if (item.Name.EqualsOrdinalIgnoreCase(ResourceStrings.GetString(-655395684)))
-                    obj.ManagedObjectGuid = new Guid(item.Value.ToString());
+                    permissionsCookie.ManagedObjectGuid = new Guid(item.Value.ToString());
                 else if (item.Name.EqualsOrdinalIgnoreCase(ResourceStrings.GetString(-655395708)))
                 {
                     DateTime value;
@@ -165,15 +165,15 @@ internal static class AuditNodeHelper
                         Trace.TraceError(string.Format(ResourceStrings.GetString(-655395670), item.Value));
                         continue;
                     }
-                    obj.SnapshotDateTime = value;
+                    permissionsCookie.SnapshotDateTime = value;
 
                 }
                 else if (item.Name.EqualsOrdinalIgnoreCase(ResourceStrings.GetString(-655395607)))
-                    obj.BatchSize = Convert.ToInt32(item.Value);
+                    permissionsCookie.BatchSize = Convert.ToInt32(item.Value);
             }
         }
 
-        return obj;
+        return permissionsCookie;
     }
 
     public static bool TryGetBinaryAttribute(IACNode data, out byte[] source)

@@ -62,27 +62,27 @@ internal sealed class SessionDatesCommandHandler : CommandHandler
             list.AddRange(snapshots.Where((SnapshotMetadataInfo a) => a.Metadata != null).Select((SnapshotMetadataInfo a) => a.Metadata.SessionEnd).Distinct());
             // Dates go into the node in ascending order.
             list.Sort();
-            List<DateTime> list2 = new List<DateTime>();
-            foreach (DateTime item2 in list)
+            List<DateTime> filteredDates = new List<DateTime>();
+            foreach (DateTime date in list)
             {
                 // The inclusive From..To filter applies only when From is earlier than To. If they
                 // are equal or reversed, every date passes.
                 if (cookie.From < cookie.To)
                 {
-                    if (cookie.From <= item2 && item2 <= cookie.To)
+                    if (cookie.From <= date && date <= cookie.To)
                     {
-                        list2.Add(item2);
+                        filteredDates.Add(date);
                     }
                 }
                 else
                 {
-                    list2.Add(item2);
+                    filteredDates.Add(date);
                 }
             }
             // A container with no dates left after filtering adds nothing to the root node.
-            if (ListChecks.HasElements(list2))
+            if (ListChecks.HasElements(filteredDates))
             {
-                AuditNodeHelper.AddSnapshotDates(root, item.Id, list2);
+                AuditNodeHelper.AddSnapshotDates(root, item.Id, filteredDates);
             }
         }
         return new DataResponse(root, false);

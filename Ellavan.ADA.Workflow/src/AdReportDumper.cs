@@ -45,9 +45,9 @@ internal sealed class AdReportDumper
 			{
 				Trace.TraceInformation(ResourceStrings.LookupString(2110822765) + UntranslatableRes.AdReportDumpFileName + ResourceStrings.LookupString(2110817272));
 				// A long.MaxValue limit loads the whole dump file.
-				List<ADChangeElem> list2 = new ActiveDirectoryChangesStorage(text, long.MaxValue).Load().ToList();
-				Trace.TraceInformation(ResourceStrings.LookupString(2110822733), UntranslatableRes.AdReportDumpFileName, list2.Count);
-				foreach (ADChangeElem item in list2)
+				List<ADChangeElem> dumpedChanges = new ActiveDirectoryChangesStorage(text, long.MaxValue).Load().ToList();
+				Trace.TraceInformation(ResourceStrings.LookupString(2110822733), UntranslatableRes.AdReportDumpFileName, dumpedChanges.Count);
+				foreach (ADChangeElem item in dumpedChanges)
 				{
 					// Changes with no subjects, or with any system subject, are dropped.
 					if (item.Subjects.Any() && !item.Subjects.Any((Subject s) => s.IsSystem()))

@@ -11,7 +11,7 @@ internal sealed class SnapshotFileDateComparer : IComparer<string>
 	public int Compare(string x, string y)
 	{
 		DateTime dateTime = FileNameParser.ParseSnapshotDateTime(Path.GetFileName(x));
-		DateTime dateTime2 = FileNameParser.ParseSnapshotDateTime(Path.GetFileName(y));
-		return dateTime.CompareTo(dateTime2);
+		DateTime ySnapshotTime = FileNameParser.ParseSnapshotDateTime(Path.GetFileName(y));
+		return dateTime.CompareTo(ySnapshotTime);
 	}
 }

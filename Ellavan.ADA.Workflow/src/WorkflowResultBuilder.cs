@@ -19,9 +19,9 @@ internal static class WorkflowResultBuilder
 		Status status;
 		StringBuilder stringBuilder = new StringBuilder();
 		status = Status.Success;
-		int num;
+		int keptCount;
 		UniqueServiceRecordFilter uniqueServiceRecordFilter = new UniqueServiceRecordFilter();
-		num = 0;
+		keptCount = 0;
 		foreach (ServiceRecord item in records)
 		{
 			if (uniqueServiceRecordFilter.Filter(item))
@@ -37,7 +37,7 @@ internal static class WorkflowResultBuilder
 				stringBuilder.AppendFormat(ResourceStrings.LookupString(2110820495), text, message);
 				// Counts only kept records against the full count, so a trailing newline can
 				// remain when duplicates are filtered.
-				if (++num < records.Count)
+				if (++keptCount < records.Count)
 				{
 					stringBuilder.AppendLine();
 				}

@@ -96,9 +96,9 @@ namespace Ellavan.ADA.GroupPolicy.ObjectParsing
                 Trace.TraceInformation(space + "Headers list:");
                 space = "            ";
                 string headers = space;
-                foreach (string str in ds.Headers)
+                foreach (string header in ds.Headers)
                 {
-                    headers += str + "\t";
+                    headers += header + "\t";
                 }
                 Trace.TraceInformation(headers);
 
@@ -108,9 +108,9 @@ namespace Ellavan.ADA.GroupPolicy.ObjectParsing
                 foreach (GPOSetting row in ds.Settings)
                 {
                     headers = space;
-                    foreach (string str in row.Columns)
+                    foreach (string column in row.Columns)
                     {
-                        headers += str + "\t";
+                        headers += column + "\t";
                     }
                     Trace.TraceInformation(headers);
                 }

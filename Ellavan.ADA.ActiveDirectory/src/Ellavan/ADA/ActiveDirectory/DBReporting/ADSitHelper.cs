@@ -116,8 +116,8 @@ namespace Ellavan.ADA.ActiveDirectory.DBReporting
                     DateTime zeroSessionFullDateTime = bulkCopyManager.GetZeroSessionFullDateTime(productId);
                     // ImportDays comes from the state-in-time settings. Zero means any older
                     // session counts as outdated.
-                    bool flag = ADSitHelper.IsSessionOutdated(sessionTime, zeroSessionFullDateTime, configuration.AuditSystemSettings.StateInTimeSettings.ImportDays);
-                    return flag;
+                    bool isOutdated = ADSitHelper.IsSessionOutdated(sessionTime, zeroSessionFullDateTime, configuration.AuditSystemSettings.StateInTimeSettings.ImportDays);
+                    return isOutdated;
                 }
                 // With no zero session at all, an upload is always needed.
                 return true;
@@ -142,26 +142,26 @@ namespace Ellavan.ADA.ActiveDirectory.DBReporting
         private static bool IsSessionOutdated(DateTime currentTime, DateTime zeroSessionTime, int importDays)
         {
             TimeSpan timeSpan = default(TimeSpan);
-            bool flag = false;
+            bool isOutdated = false;
             try
             {
                 string format = "Verifying if session is outdated or not: currentTime: '{0}', zeroSessionTime: {1}, ImportDays: {2}";
-                object[] obj = new object[3]
+                object[] formatArgs = new object[3]
                 {
                 currentTime.ToString(),
                 zeroSessionTime.ToString(),
                 importDays.ToString()
                 };
-                Trace.TraceInformation(format, obj);
+                Trace.TraceInformation(format, formatArgs);
                 if (DateTime.Compare(currentTime, zeroSessionTime) <= 0)
                 {
-                    return flag;
+                    return isOutdated;
                 }
                 timeSpan = currentTime - zeroSessionTime;
                 // TotalDays is fractional, and the strict > means an age of exactly importDays
                 // days is not outdated.
-                flag = ((importDays != 0) ? (timeSpan.TotalDays > importDays) : true);
-                return flag;
+                isOutdated = ((importDays != 0) ? (timeSpan.TotalDays > importDays) : true);
+                return isOutdated;
             }
             catch (Exception ex)
             {

@@ -115,9 +115,9 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
               bulkCopyManager.InitializeChangesStoringSession();
               // Changes are saved in portions of this size. For example, 250 changes go out as 100
               // and 100 inside the loop, then 50 after it.
-              int num = 100;
-              ADChanges changes1 = new ADChanges();
-              int num2 = 0;
+              int portionSize = 100;
+              ADChanges portion = new ADChanges();
+              int skippedCount = 0;
               foreach (IChange change in changes)
               {
                 this._cancellationToken?.ThrowIfCancellationRequested();
@@ -129,22 +129,22 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
                   if (!string.Equals(adChangeElem?.strObjectType, "Error", StringComparison.OrdinalIgnoreCase))
                   {
                     TraceHelper.TraceVerbose(string.Format("Change skipped for path \"{0}\"", (object) change));
-                    ++num2;
+                    ++skippedCount;
                     continue;
                   }
                 }
-                changes1.changes.Add(change);
-                if (changes1.changes.Count == num)
+                portion.changes.Add(change);
+                if (portion.changes.Count == portionSize)
                 {
-                  ADSitIncrementalHandler.UploadChangesToDatabase(changes1, changesToDb, bulkCopyManager, this._cancellationToken);
+                  ADSitIncrementalHandler.UploadChangesToDatabase(portion, changesToDb, bulkCopyManager, this._cancellationToken);
                   // The buffer is cleared so the next portion starts empty and no change is saved
                   // twice.
-                  changes1.Clear();
+                  portion.Clear();
                 }
               }
-              Trace.TraceInformation(string.Format("{0} changes skipped after omit list verification", (object) num2));
-              if (changes1.changes.Count > 0)
-                ADSitIncrementalHandler.UploadChangesToDatabase(changes1, changesToDb, (ConfRepGeneralWorkflow) bulkCopyManager, this._cancellationToken);
+              Trace.TraceInformation(string.Format("{0} changes skipped after omit list verification", (object) skippedCount));
+              if (portion.changes.Count > 0)
+                ADSitIncrementalHandler.UploadChangesToDatabase(portion, changesToDb, (ConfRepGeneralWorkflow) bulkCopyManager, this._cancellationToken);
             }
           }
           finally

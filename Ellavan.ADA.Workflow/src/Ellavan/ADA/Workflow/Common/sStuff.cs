@@ -266,9 +266,9 @@ public class SummaryContainerHelper
 	internal static bool EnsureSingleInstance(SingleInstance instance, TimeSpan timeout, bool fail)
 	{
 		Trace.TraceInformation("Trying to make instance of process '" + instance.InstanceId + "' single instance.");
-		bool flag = instance.TryMakeSingleInstance(timeout);
-		Trace.TraceInformation($"Instance of process [{instance.InstanceId}] has been created - {flag}");
-		if (flag)
+		bool isSingleInstance = instance.TryMakeSingleInstance(timeout);
+		Trace.TraceInformation($"Instance of process [{instance.InstanceId}] has been created - {isSingleInstance}");
+		if (isSingleInstance)
 		{
 			return true;
 		}
