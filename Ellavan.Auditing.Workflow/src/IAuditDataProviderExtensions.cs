@@ -40,13 +40,13 @@ internal sealed class AuditDataBatchProvider<TBatch> : IAuditDataBatchProvider<T
 				try
 				{
 					System.Diagnostics.Trace.TraceInformation("About to invoke data collection method.");
-					int num = 0;
+					int collectedCount = 0;
 					foreach (TBatch item in _provider.CollectAuditData())
 					{
 						rollbackCollectionWriter.WriteItem(item);
-						num++;
+						collectedCount++;
 					}
-					System.Diagnostics.Trace.TraceInformation("Collected data count: {0}.", new object[1] { num });
+					System.Diagnostics.Trace.TraceInformation("Collected data count: {0}.", new object[1] { collectedCount });
 				}
 				catch (Exception ex)
 				{

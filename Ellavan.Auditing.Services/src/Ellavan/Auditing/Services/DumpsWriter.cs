@@ -38,8 +38,8 @@ namespace Ellavan.Auditing.Services
             {
                 using (FileStream file = File.OpenWrite(temporaryName))
                 {
-                    foreach (T obj in items)
-                        serializer.Serialize(file, obj);
+                    foreach (T item in items)
+                        serializer.Serialize(file, item);
                 }
 
                 FileHelper.MoveFile(temporaryName, path, true);

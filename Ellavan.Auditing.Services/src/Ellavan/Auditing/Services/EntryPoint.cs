@@ -58,8 +58,8 @@ namespace Ellavan.Auditing.Services
             {
                 lastSystemError = ex;
                 Trace.TraceError("Critical exception: {0}", lastSystemError);
-                int num = 1;
-                Environment.Exit(num);
+                int exitCode = 1;
+                Environment.Exit(exitCode);
             }
         }
     }

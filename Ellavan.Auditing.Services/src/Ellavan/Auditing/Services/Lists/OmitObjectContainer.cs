@@ -15,14 +15,14 @@ namespace Ellavan.Auditing.Services.Lists
 
         protected override ContainerItem Parse(string data)
         {
-            ContainerItem obj = null;
+            ContainerItem parsedItem = null;
 
             if (!data.Contains("."))
             {
-                obj = ListsUtils.CreateContainerItem(data, false);
+                parsedItem = ListsUtils.CreateContainerItem(data, false);
             }
 
-            return obj;
+            return parsedItem;
         }
     }
 }
