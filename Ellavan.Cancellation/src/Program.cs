@@ -393,11 +393,11 @@ namespace Ellavan.Cancellation
             using (var sensitiveDataConfiguration = actions.GetSensitiveDataConfiguration())
             {
                 _logger.Debug("Sensitive Data Objects:");
-                foreach (SensitiveDataObject obj in sensitiveDataConfiguration.GetSensitiveDataObjects())
+                foreach (SensitiveDataObject sensitiveObject in sensitiveDataConfiguration.GetSensitiveDataObjects())
                 {
-                    _logger.Debug("User - " + obj.Schema + ", " + "Name - " + obj.Name + " " + Environment.NewLine
-                                + $"Reads - {obj.Reads}, Modifies - {obj.Modifies}{Environment.NewLine}"
-                                + $"Failed Reads - {obj.FailedReads}, Failed Modifies - {obj.FailedModifies}");
+                    _logger.Debug("User - " + sensitiveObject.Schema + ", " + "Name - " + sensitiveObject.Name + " " + Environment.NewLine
+                                + $"Reads - {sensitiveObject.Reads}, Modifies - {sensitiveObject.Modifies}{Environment.NewLine}"
+                                + $"Failed Reads - {sensitiveObject.FailedReads}, Failed Modifies - {sensitiveObject.FailedModifies}");
                 }
             }
             _logger.Debug("UserOmitList");

@@ -166,7 +166,7 @@ namespace Ellavan.Cancellation.Oracle.Builders
                 return Action.PublicLower;
             }
             StringBuilder result = new StringBuilder();
-            int num = 0;
+            int privilegeIndex = 0;
             string objectPrivileges = GetObjectPrivileges();
             for (int i = 0; i < objectPrivileges.Length; i++)
             {
@@ -178,12 +178,12 @@ namespace Ellavan.Cancellation.Oracle.Builders
                     }
                     // Positions past 12 are counted but not named; the separator is still
                     // appended.
-                    if (num <= 12)
+                    if (privilegeIndex <= 12)
                     {
-                        result.Append((ObjectPrivilegesEnum)num);
+                        result.Append((ObjectPrivilegesEnum)privilegeIndex);
                     }
                 }
-                num++;
+                privilegeIndex++;
             }
             return result.ToString();
         }
@@ -192,12 +192,12 @@ namespace Ellavan.Cancellation.Oracle.Builders
         {
             // Only the text after the statement indicator holds the flags; without an indicator
             // the whole value is used.
-            int num = Row.ObjectPrivileges.IndexOf(Action.ObjectPrivilegeStatementIndicator, StringComparison.Ordinal);
-            if (num == -1)
+            int indicatorIndex = Row.ObjectPrivileges.IndexOf(Action.ObjectPrivilegeStatementIndicator, StringComparison.Ordinal);
+            if (indicatorIndex == -1)
             {
                 return Row.ObjectPrivileges;
             }
-            return Row.ObjectPrivileges.Substring(num + 1);
+            return Row.ObjectPrivileges.Substring(indicatorIndex + 1);
         }
 
         private string GetSystemPrivilege()
