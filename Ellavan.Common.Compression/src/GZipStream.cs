@@ -109,11 +109,11 @@ namespace Ellavan.Common.Compression
 			{
 				// The native call gets a pointer to buffer[offset], so ValidateArgs must have
 				// confirmed offset + count fits in the array before this point.
-				Int32 num = ZlibNativeInterop.gzread(this.GzipFilePointer, safeHandleBuffer[offset], count);
+				Int32 bytesRead = ZlibNativeInterop.gzread(this.GzipFilePointer, safeHandleBuffer[offset], count);
 				// A negative count signals a native failure and becomes an exception, so callers
 				// never see -1; zero means end of data.
-				this.ThrowIfReadingNegative(num);
-				return num;
+				this.ThrowIfReadingNegative(bytesRead);
+				return bytesRead;
 			}
 			finally
 			{
@@ -136,8 +136,8 @@ namespace Ellavan.Common.Compression
 			{
 				// gzwrite returns the number of uncompressed bytes accepted, and only a negative
 				// result is treated as an error here.
-				Int32 num = ZlibNativeInterop.gzwrite(this.GzipFilePointer, safeHandleBuffer[offset], count);
-				this.ThrowIfWritingNegative(num);
+				Int32 bytesWritten = ZlibNativeInterop.gzwrite(this.GzipFilePointer, safeHandleBuffer[offset], count);
+				this.ThrowIfWritingNegative(bytesWritten);
 			}
 			finally
 			{

@@ -337,10 +337,10 @@ internal sealed class BinaryRecordReader
     private void LinkObject(DeserializedClass ins, ArrayRecord index)
     {
         int count = 1;
-        for (int index1 = 0; index1 < index.GetRank(); ++index1)
-            count *= index.GetLengths()[index1];
+        for (int rankIndex = 0; rankIndex < index.GetRank(); ++rankIndex)
+            count *= index.GetLengths()[rankIndex];
         {
-            for (int index2 = 0; index2 < count; ++index2)
+            for (int elementIndex = 0; elementIndex < count; ++elementIndex)
             {
                 switch (index.GetElementKind())
                 {
@@ -360,7 +360,7 @@ internal sealed class BinaryRecordReader
                         Collection<DeserializedInstance> members2 = ins.Members;
                         DeserializedMember deserializedMember2 = new DeserializedMember();
                         // Elements are named by their position in the array.
-                        deserializedMember2.SetName(index2.ToString());
+                        deserializedMember2.SetName(elementIndex.ToString());
                         deserializedMember2.Type.Name = TypeNames.GetTypeName(index.GetElementKind(), index.GetAdditionalInfo());
                         deserializedMember2.SetValue(this.InnerParse());
                         members2.Add((DeserializedInstance)deserializedMember2);
@@ -368,7 +368,7 @@ internal sealed class BinaryRecordReader
                     case BinaryElementKind.Class:
                         Collection<DeserializedInstance> members3 = ins.Members;
                         DeserializedMember deserializedMember3 = new DeserializedMember();
-                        deserializedMember3.SetName(index2.ToString());
+                        deserializedMember3.SetName(elementIndex.ToString());
                         deserializedMember3.Type.Name = TypeNames.GetTypeName(index.GetElementKind(), index.GetAdditionalInfo());
                         deserializedMember3.SetValue(this.InnerParse());
                         members3.Add((DeserializedInstance)deserializedMember3);
@@ -376,7 +376,7 @@ internal sealed class BinaryRecordReader
                     case BinaryElementKind.String:
                         Collection<DeserializedInstance> members4 = ins.Members;
                         DeserializedMember deserializedMember4 = new DeserializedMember();
-                        deserializedMember4.SetName(index2.ToString());
+                        deserializedMember4.SetName(elementIndex.ToString());
                         deserializedMember4.Type.Name = TypeNames.GetTypeName(index.GetElementKind(), index.GetAdditionalInfo());
                         deserializedMember4.SetValue(this.InnerParse());
                         members4.Add((DeserializedInstance)deserializedMember4);
@@ -385,7 +385,7 @@ internal sealed class BinaryRecordReader
                     case BinaryElementKind.ObjectArray:
                         Collection<DeserializedInstance> members5 = ins.Members;
                         DeserializedMember deserializedMember5 = new DeserializedMember();
-                        deserializedMember5.SetName(index2.ToString());
+                        deserializedMember5.SetName(elementIndex.ToString());
                         deserializedMember5.Type.Name = TypeNames.GetTypeName(index.GetElementKind(), index.GetAdditionalInfo());
                         deserializedMember5.SetValue(this.InnerParse());
                         members5.Add((DeserializedInstance)deserializedMember5);
@@ -393,7 +393,7 @@ internal sealed class BinaryRecordReader
                     case BinaryElementKind.StringArray:
                         Collection<DeserializedInstance> members6 = ins.Members;
                         DeserializedMember deserializedMember6 = new DeserializedMember();
-                        deserializedMember6.SetName(index2.ToString());
+                        deserializedMember6.SetName(elementIndex.ToString());
                         deserializedMember6.Type.Name = TypeNames.GetTypeName(index.GetElementKind(), index.GetAdditionalInfo());
                         deserializedMember6.SetValue(this.InnerParse());
                         members6.Add((DeserializedInstance)deserializedMember6);
@@ -401,7 +401,7 @@ internal sealed class BinaryRecordReader
                     case BinaryElementKind.PrimitiveArray:
                         Collection<DeserializedInstance> members7 = ins.Members;
                         DeserializedMember deserializedMember7 = new DeserializedMember();
-                        deserializedMember7.SetName(index2.ToString());
+                        deserializedMember7.SetName(elementIndex.ToString());
                         deserializedMember7.Type.Name = TypeNames.GetTypeName(index.GetElementKind(), index.GetAdditionalInfo());
                         deserializedMember7.SetValue(this.InnerParse());
                         members7.Add((DeserializedInstance)deserializedMember7);

@@ -114,9 +114,9 @@ internal sealed class NativeFileOpener : ISecureFileOpener
     private static string TranslateFilename(string fileName)
     {
         // 32768 characters covers the longest path that the prefix allows.
-        StringBuilder str = new StringBuilder(32768);
+        StringBuilder fullPath = new StringBuilder(32768);
         IntPtr filePart = IntPtr.Zero;
-        if (GetFullPathNameW(fileName, (UInt32)str.Capacity, str, ref filePart) == 0)
+        if (GetFullPathNameW(fileName, (UInt32)fullPath.Capacity, fullPath, ref filePart) == 0)
         {
             // On failure the untranslated name is returned, and the later open may then fail or be
             // limited to short paths.
@@ -124,7 +124,7 @@ internal sealed class NativeFileOpener : ISecureFileOpener
         }
         // The name is resolved first, then prefixed; one that already carries the prefix is not
         // prefixed a second time, and a UNC name takes the \\?\UNC\ form.
-        string prefixedFileName = str.ToString();
+        string prefixedFileName = fullPath.ToString();
         if (!prefixedFileName.StartsWith("\\\\?\\"))
         {
             prefixedFileName = prefixedFileName.StartsWith("\\\\") ? "\\\\?\\UNC\\" + prefixedFileName.Substring(2) : "\\\\?\\" + prefixedFileName;

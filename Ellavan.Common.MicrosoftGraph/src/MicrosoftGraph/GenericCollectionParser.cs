@@ -72,9 +72,9 @@ namespace Ellavan.Common.MicrosoftGraph
 
                 // The Guid constructor throws FormatException when the id is not a GUID, which
                 // aborts the rest of the collection.
-                var obj = _creator(new System.Guid(idStr), props);
+                var item = _creator(new System.Guid(idStr), props);
 
-                result.Add(obj);
+                result.Add(item);
             }
 
             return result;

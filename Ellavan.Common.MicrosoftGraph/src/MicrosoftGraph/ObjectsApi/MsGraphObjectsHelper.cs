@@ -58,24 +58,24 @@ namespace Ellavan.Common.MicrosoftGraph.ObjectsApi
         private static MsGraphDirectoryRole ParseDirectoryRoleNode(JsonVal jObj)
         {
             var result = new MsGraphDirectoryRole();
-            var obj = jObj.GetNodeValue();
+            var roleNode = jObj.GetNodeValue();
 
-            if (obj.TryGetProperty("id", out var id))
+            if (roleNode.TryGetProperty("id", out var id))
             {
                 result.ObjectId = id;
             }
             
-            if (obj.TryGetProperty("description", out var description))
+            if (roleNode.TryGetProperty("description", out var description))
             {
                 result.description = description;
             }
             
-            if (obj.TryGetProperty("displayName", out var displayName))
+            if (roleNode.TryGetProperty("displayName", out var displayName))
             {
                 result.displayName = displayName;
             }
             
-            if (obj.TryGetProperty("roleTemplateId", out var roleTemplateId))
+            if (roleNode.TryGetProperty("roleTemplateId", out var roleTemplateId))
             {
                 result.roleTemplateId = roleTemplateId;
             }

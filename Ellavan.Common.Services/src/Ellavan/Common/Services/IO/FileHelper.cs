@@ -339,16 +339,16 @@ namespace Ellavan.Common.Services.IO
 					Directory.CreateDirectory(text);
 				}
 			}
-			foreach (string item2 in Directory.GetFiles(sourceDirectory, "*.*", SearchOption.AllDirectories).ToList())
+			foreach (string sourceFilePath in Directory.GetFiles(sourceDirectory, "*.*", SearchOption.AllDirectories).ToList())
 			{
-				string text2 = item2.Replace(sourceDirectory, targetDirectory);
+				string targetFilePath = sourceFilePath.Replace(sourceDirectory, targetDirectory);
 				// Existing target files are overwritten: deleted first because File.Move cannot
 				// replace a file.
-				if (File.Exists(text2))
+				if (File.Exists(targetFilePath))
 				{
-					File.Delete(text2);
+					File.Delete(targetFilePath);
 				}
-				File.Move(item2, text2);
+				File.Move(sourceFilePath, targetFilePath);
 			}
 			// Runs only after every file moved without an exception; any failure above leaves the
 			// source in place, partly moved.
@@ -420,21 +420,21 @@ namespace Ellavan.Common.Services.IO
 			try
 			{
 				string[] array = files;
-				foreach (string path2 in array)
+				foreach (string sourcePath in array)
 				{
-					byte[] array2 = new byte[4096];
-					FileStream fileStream2 = new FileStream(path2, FileMode.Open, FileAccess.Read, FileShare.Read);
+					byte[] buffer = new byte[4096];
+					FileStream sourceStream = new FileStream(sourcePath, FileMode.Open, FileAccess.Read, FileShare.Read);
 					try
 					{
 						int count;
-						while ((count = fileStream2.Read(array2, 0, array2.Length)) != 0)
+						while ((count = sourceStream.Read(buffer, 0, buffer.Length)) != 0)
 						{
-							fileStream.Write(array2, 0, count);
+							fileStream.Write(buffer, 0, count);
 						}
 					}
 					finally
 					{
-						fileStream2.Dispose();
+						sourceStream.Dispose();
 					}
 					fileStream.Flush();
 				}
@@ -445,10 +445,10 @@ namespace Ellavan.Common.Services.IO
 			}
 			// Sources are deleted only after all were appended and the result closed; an exception
 			// above keeps every source file.
-			string[] array3 = files;
-			for (int i = 0; i < array3.Length; i++)
+			string[] sourceFiles = files;
+			for (int i = 0; i < sourceFiles.Length; i++)
 			{
-				File.Delete(array3[i]);
+				File.Delete(sourceFiles[i]);
 			}
 		}
 	}
