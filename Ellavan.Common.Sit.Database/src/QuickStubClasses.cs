@@ -54,7 +54,7 @@ internal sealed class IntervalGuard : IMaintenanceTaskRunner
     TimeSpan interval,
     Action task)
   {
-    bool flag = false;
+    bool taskRan = false;
     AutoLock autoLock = new AutoLock(this.lockPolicy);
     try
     {
@@ -71,12 +71,12 @@ internal sealed class IntervalGuard : IMaintenanceTaskRunner
           // The stored time is taken after the task finishes, so a long task pushes the next run
           // back by its own duration.
           this.storage.Put(taskName, databaseKey, DateTime.UtcNow);
-          flag = true;
+          taskRan = true;
         }
         else
         {
           this.tracer.Debug(StringResolver.ResolveString(159641295) + taskName + StringResolver.ResolveString(159641200) + dateTime.ToString(StringResolver.ResolveString(159641157)) + StringResolver.ResolveString(159641165) + interval.ToString());
-          flag = false;
+          taskRan = false;
         }
       }
       else
@@ -85,14 +85,14 @@ internal sealed class IntervalGuard : IMaintenanceTaskRunner
         this.tracer.Debug(StringResolver.ResolveString(159641295) + taskName + StringResolver.ResolveString(159641149));
         task();
         this.storage.Put(taskName, databaseKey, DateTime.UtcNow);
-        flag = true;
+        taskRan = true;
       }
     }
     finally
     {
       ((IDisposable) autoLock).Dispose();
     }
-    return flag;
+    return taskRan;
   }
 }
 

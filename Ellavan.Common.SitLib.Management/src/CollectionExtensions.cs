@@ -12,7 +12,7 @@ internal static class CollectionExtensions
     if (objList == null)
       throw new ArgumentNullException();
     List<T> objList1 = x;
-    bool flag = objList1.Count != 0;
-    return flag;
+    bool hasItems = objList1.Count != 0;
+    return hasItems;
   }
 }

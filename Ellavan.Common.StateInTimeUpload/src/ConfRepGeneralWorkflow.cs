@@ -67,21 +67,21 @@ namespace Ellavan.Common.StateInTimeUpload
         /// </summary>
         public virtual bool IfItemZeroSessionExists(int productCode, string itemName)
         {
-            bool flag = default;
+            bool itemExists = default;
             try
             {
                 int zeroSessionId = this.DatabaseOperator.GetZeroSessionId(this.sManagedObject, productCode, this.containerId);
                 if (zeroSessionId != -1)
                 {
                     bool bFound = this.DatabaseOperator.GetItem(itemName, zeroSessionId, out _);
-                    flag = bFound;
+                    itemExists = bFound;
                 }
             }
             catch
             {
-                flag = false;
+                itemExists = false;
             }
-            return flag;
+            return itemExists;
         }
 
         public virtual bool IfZeroSessionExists(int productCode)
@@ -97,18 +97,18 @@ namespace Ellavan.Common.StateInTimeUpload
         /// </summary>
         public virtual int GetZeroSessionId(string managedObject, int productCode)
         {
-            var num = default(int);
+            var resultId = default(int);
             try
             {
                 int zeroSessionId = this.DatabaseOperator.GetZeroSessionId(managedObject, productCode, this.containerId);
-                num = zeroSessionId;
+                resultId = zeroSessionId;
             }
             catch (Exception ex)
             {
                 Trace.TraceError(ResourceStringLoader.ResolveString(-1135067911), ex);
-                num = -1;
+                resultId = -1;
             }
-            return num;
+            return resultId;
         }
 
         /// <summary>

@@ -211,9 +211,9 @@ namespace Ellavan.Common.StateInTimeUpload
 
         public override void SaveSnapshotToDatabase(List<IConfRepSecurityObject> ObjectsList, ICancellationToken cancellationToken = null)
         {
-            foreach (IConfRepSecurityObject obj in ObjectsList)
+            foreach (IConfRepSecurityObject securityObject in ObjectsList)
             {
-                this.Append(obj);
+                this.Append(securityObject);
 
                 if (cancellationToken != null)
                 {
@@ -225,9 +225,9 @@ namespace Ellavan.Common.StateInTimeUpload
 
         public override void SaveSnapshotToDatabase(List<IConfRepObject> ObjectsList, ICancellationToken cancellationToken = null)
         {
-            foreach (IConfRepObject obj in ObjectsList)
+            foreach (IConfRepObject confRepObject in ObjectsList)
             {
-                this.Append(obj);
+                this.Append(confRepObject);
 
                 if (cancellationToken != null)
                 {

@@ -51,13 +51,13 @@ namespace Ellavan.Common.SitLib.GroupMembers.Lsa
         public IntPtr GetLsaInfo(PolicyInformationClass pic)
         {
             Init();
-            IntPtr ptr1 = IntPtr.Zero;
-            int num1;
+            IntPtr infoBuffer = IntPtr.Zero;
+            int winError;
 
-            if ((num1 = NativeMethods.LsaNtStatusToWinError(NativeMethods.LsaQueryInformationPolicy(policyHandle, pic, out ptr1))) != 0)
-                throw new System.ComponentModel.Win32Exception(num1);
+            if ((winError = NativeMethods.LsaNtStatusToWinError(NativeMethods.LsaQueryInformationPolicy(policyHandle, pic, out infoBuffer))) != 0)
+                throw new System.ComponentModel.Win32Exception(winError);
 
-            return ptr1;
+            return infoBuffer;
         }
 
         private static IntPtr OpenPolicy(string serverName, PolicyObjectAccessRights desiredAccess)
@@ -83,12 +83,12 @@ namespace Ellavan.Common.SitLib.GroupMembers.Lsa
 
                 LsaObjectAttributes objAttrs = new LsaObjectAttributes();
                 IntPtr hPolicy = IntPtr.Zero;
-                int num1;
+                int winError;
 
-                if ((num1 = NativeMethods.LsaNtStatusToWinError
+                if ((winError = NativeMethods.LsaNtStatusToWinError
                     (NativeMethods.LsaOpenPolicy(pServerString, ref objAttrs, desiredAccess, ref hPolicy))) != 0)
                 {
-                    throw new System.ComponentModel.Win32Exception(num1);
+                    throw new System.ComponentModel.Win32Exception(winError);
                 }
 
                 return hPolicy;

@@ -33,29 +33,29 @@ namespace Ellavan.Common.SitLib.Upload.DataBase.ConfRep
 		{
 			get
 			{
-				int num = 0;
+				int totalSize = 0;
 				if (objectGuid != null)
 				{
-					num += 2 * objectGuid.Length;
+					totalSize += 2 * objectGuid.Length;
 				}
 				// For example, the name "abc" adds 3, while a GUID of 36 characters adds 72.
 				if (objectNameBytes != null)
 				{
-					num += objectNameBytes.Length;
+					totalSize += objectNameBytes.Length;
 				}
 				if (objectPathBytes != null)
 				{
-					num += objectPathBytes.Length;
+					totalSize += objectPathBytes.Length;
 				}
 				if (objectSid != null)
 				{
-					num += objectSid.Length;
+					totalSize += objectSid.Length;
 				}
 				if (objectType != null)
 				{
-					num += objectType.Length;
+					totalSize += objectType.Length;
 				}
-				return num;
+				return totalSize;
 			}
 		}
 
@@ -284,12 +284,12 @@ namespace Ellavan.Common.SitLib.Upload.DataBase.ConfRep
 			get
 			{
 				// Size adds only the object and its ACLs; property values are not counted.
-				int num = ((confRepObject != null) ? confRepObject.Size : 0);
+				int totalSize = ((confRepObject != null) ? confRepObject.Size : 0);
 				foreach (IConfRepSecurityValue2 item in aclList)
 				{
-					num += item.Size;
+					totalSize += item.Size;
 				}
-				return num;
+				return totalSize;
 			}
 		}
 
