@@ -83,13 +83,13 @@ internal sealed class MissingFoldersReader : IMissingFoldersReader
 
 	private DataClassificationObject ConstructDataClassificationObject(string id, MissingObjectCache localobj)
 	{
-		var obj = new DataClassificationObject
+		var classificationObject = new DataClassificationObject
 		{
 			PageUrl = id,
 			Classifications = localobj.Classifications.ToList()
 		};
 
-		return obj;
+		return classificationObject;
 	}
 
 	private bool AreRecentSuccessfullyProcessed(DataClassificationObject m, DataClassificationObject value)

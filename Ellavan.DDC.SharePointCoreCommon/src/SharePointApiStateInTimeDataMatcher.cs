@@ -428,15 +428,15 @@ namespace Ellavan.DDC.SharePointCoreCommon
 
 		private void InsertObjects(IEnumerable<DataClassificationObject> batch)
 		{
-			DataClassificationObject obj = default;
+			DataClassificationObject classificationObject = default;
 			foreach (DataClassificationObject source in batch)
 			{
-				obj = source;
+				classificationObject = source;
 				{
-					CategoriesCache.Update(obj);
-					ObjectsCountByClasses.Update(obj);
-					DiscoveryScanWriter.UpdateDiscoveryScan(obj);
-					MonitoringPlanDataUpdater.Update(obj);
+					CategoriesCache.Update(classificationObject);
+					ObjectsCountByClasses.Update(classificationObject);
+					DiscoveryScanWriter.UpdateDiscoveryScan(classificationObject);
+					MonitoringPlanDataUpdater.Update(classificationObject);
 				}
 			}
 		}

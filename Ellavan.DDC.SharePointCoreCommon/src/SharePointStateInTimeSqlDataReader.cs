@@ -57,8 +57,8 @@ namespace Ellavan.DDC.SharePointCoreCommon
                 {
                     while (reader.Read())
                     {
-                        var obj = ExtractSharePointSiteCollectionObject(reader);
-                        sitCollections.Add(obj);
+                        var siteCollection = ExtractSharePointSiteCollectionObject(reader);
+                        sitCollections.Add(siteCollection);
                     }
 
                     // The list is fully materialized before the reader and the command creator are

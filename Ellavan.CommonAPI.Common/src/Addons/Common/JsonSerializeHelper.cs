@@ -33,14 +33,14 @@ namespace Ellavan.Addons.Common
 		public static string Serialize<T>(T value)
 		{
 			var serializer = new DataContractJsonSerializer(typeof(T));
-			var str = string.Empty;
+			var jsonText = string.Empty;
 			using (var memoryStream = new MemoryStream())
 			{
 				serializer.WriteObject(memoryStream, value);
 				var array = memoryStream.ToArray();
-				str = Encoding.UTF8.GetString(array, 0, array.Length);
+				jsonText = Encoding.UTF8.GetString(array, 0, array.Length);
 			}
-			return str;
+			return jsonText;
 		}
 	}
 }

@@ -41,14 +41,14 @@ namespace Ellavan.CommonAPI.Common
         /// </summary>
         public static string ToString(DateTime dateTime, IsoFormatType type = IsoFormatType.StandartFormat)
         {
-            string str = dateTime.ToString(GetFormatString(type), CultureInfo.InvariantCulture);
-            return str;
+            string formatted = dateTime.ToString(GetFormatString(type), CultureInfo.InvariantCulture);
+            return formatted;
         }
 
         public static string ToLocalFormatString(DateTime dateTime)
         {
-            string str = dateTime.ToString(IsoFormat, CultureInfo.InvariantCulture);
-            return str;
+            string formatted = dateTime.ToString(IsoFormat, CultureInfo.InvariantCulture);
+            return formatted;
         }
 
         /// <summary>
