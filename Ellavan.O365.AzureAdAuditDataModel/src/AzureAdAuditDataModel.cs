@@ -352,8 +352,8 @@ namespace Ellavan.O365.AzureAdAuditDataModel
             }
             foreach (AzureAdValue previousValue in detail.PreviousValues)
             {
-                AzureAdValue item2 = new AzureAdValue(previousValue);
-                PreviousValues.Add(item2);
+                AzureAdValue previousCopy = new AzureAdValue(previousValue);
+                PreviousValues.Add(previousCopy);
             }
         }
     }
@@ -449,12 +449,12 @@ namespace Ellavan.O365.AzureAdAuditDataModel
         public override int GetHashCode()
         {
             // A null Value adds 0 to the hash, so the hash then comes from ObjectGuid alone.
-            int num = 0;
+            int valueHash = 0;
             if (Value != null)
             {
-                num = StringComparer.OrdinalIgnoreCase.GetHashCode(Value);
+                valueHash = StringComparer.OrdinalIgnoreCase.GetHashCode(Value);
             }
-            return ObjectGuid.GetHashCode() ^ num;
+            return ObjectGuid.GetHashCode() ^ valueHash;
         }
     }
     [Serializable]

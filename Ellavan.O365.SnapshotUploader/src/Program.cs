@@ -45,12 +45,12 @@ internal sealed class Program
 	{
 		try
 		{
-			Guid guid2 = context.GetContainerId();
+			Guid containerId = context.GetContainerId();
 			Guid guid = context.GetWorkloadId();
 			string tracePrefix = guid.ToString();
 			// Tracing is initialised before the arguments are traced and the workflow runs, so
 			// those steps' output goes to the workload's trace.
-			ExchangeOnlineTraceHelper.InitContainerTracing(guid2, tracePrefix);
+			ExchangeOnlineTraceHelper.InitContainerTracing(containerId, tracePrefix);
 			string[] args = context.GetArgs();
 			ArgumentsTraceHelper.TraceArguments(args);
 			ExchangeOnlineModuleSettingsManager.ApplyContainerThreadingSettings(context.GetContainerId(), out _);
@@ -67,10 +67,10 @@ internal sealed class Program
 	{
 		try
 		{
-			Guid guid2 = context.GetContainerId();
+			Guid containerId = context.GetContainerId();
 			Guid guid = context.GetWorkloadId();
 			string tracePrefix = guid.ToString();
-			AzureAdTraceHelper.InitContainerTracing(guid2, tracePrefix);
+			AzureAdTraceHelper.InitContainerTracing(containerId, tracePrefix);
 			string[] args = context.GetArgs();
 			ArgumentsTraceHelper.TraceArguments(args);
 			AzureModuleSettingsManager.ApplyContainerThreadingSettings(out _);

@@ -262,12 +262,12 @@ namespace Ellavan.O365.ExchangeOnline.AALEventProcessing
 					string[] nameArray = displayName.Split(new[] {' '});
 					for (var i = 1; i < nameArray.Length; i++)
 					{
-						var str = nameArray[i];
-						if (str.Length <= 1 || str.Substring(1) != str.Substring(1).ToLower())
+						var word = nameArray[i];
+						if (word.Length <= 1 || word.Substring(1) != word.Substring(1).ToLower())
 						{
 							continue;
 						}
-						nameArray[i] = str[0].ToString().ToLower() + str.Substring(1);
+						nameArray[i] = word[0].ToString().ToLower() + word.Substring(1);
 					}
 					displayName = string.Join(o.sharedParam, nameArray);
 				}

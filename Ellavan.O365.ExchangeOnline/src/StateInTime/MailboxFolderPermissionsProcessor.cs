@@ -161,15 +161,15 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime
 		private static RawSecurityDescriptor FilterAces(RawSecurityDescriptor securityDescriptor, AceFlags flags)
 		{
 			RawSecurityDescriptor rawSecurityDescriptor = new RawSecurityDescriptor(securityDescriptor.GetSddlForm(AccessControlSections.All));
-			for (int num = rawSecurityDescriptor.DiscretionaryAcl.Count - 1; num >= 0; num--)
+			for (int aceIndex = rawSecurityDescriptor.DiscretionaryAcl.Count - 1; aceIndex >= 0; aceIndex--)
 			{
-				AceFlags aceFlags = rawSecurityDescriptor.DiscretionaryAcl[num].AceFlags;
+				AceFlags aceFlags = rawSecurityDescriptor.DiscretionaryAcl[aceIndex].AceFlags;
 				// The match is exact, not a bit test: an entry carrying any extra flag (for
 				// example Inherited alongside ContainerInherit) is dropped, so only entries whose
 				// flags equal the requested set survive.
 				if (aceFlags != flags)
 				{
-					rawSecurityDescriptor.DiscretionaryAcl.RemoveAce(num);
+					rawSecurityDescriptor.DiscretionaryAcl.RemoveAce(aceIndex);
 				}
 			}
 			return rawSecurityDescriptor;
@@ -189,9 +189,9 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime
 			// Clearing the group keeps the owner-only descriptor from carrying anything beyond the
 			// owner and an empty DACL.
 			rawSecurityDescriptor.Group = null;
-			for (int num = rawSecurityDescriptor.DiscretionaryAcl.Count - 1; num >= 0; num--)
+			for (int aceIndex = rawSecurityDescriptor.DiscretionaryAcl.Count - 1; aceIndex >= 0; aceIndex--)
 			{
-				rawSecurityDescriptor.DiscretionaryAcl.RemoveAce(num);
+				rawSecurityDescriptor.DiscretionaryAcl.RemoveAce(aceIndex);
 			}
 			return rawSecurityDescriptor;
 		}

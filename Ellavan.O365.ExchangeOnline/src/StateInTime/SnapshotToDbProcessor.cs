@@ -299,7 +299,7 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime
 
         private IConfRepObject CreateObject(Mailbox e)
         {
-            var obj = ExchangeOnlineObjectConverter.Convert(e, session, item);
+            var mailboxObject = ExchangeOnlineObjectConverter.Convert(e, session, item);
 
             IConfRepSecurityValue securityValue = null;
 
@@ -319,7 +319,7 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime
                 Trace.TraceWarning("Cannot process object '{0}'. {1}", e.Identity, ex);
             }
 
-            return new ConfRepSecurityObject(obj, securityValue, e.Info.ExchangeSecurityDescriptorSddl);
+            return new ConfRepSecurityObject(mailboxObject, securityValue, e.Info.ExchangeSecurityDescriptorSddl);
         }
 
         private IConfRepSecurityValue GetMailboxSecurityValue(Mailbox e)

@@ -32,8 +32,8 @@ namespace Ellavan.O365.AzureStateInTimeDataProvider
             using (var memoryStream = new MemoryStream(array))
             {
                 var serializer = new XmlSerializer(typeof(T));
-                T obj = (T)serializer.Deserialize(memoryStream);
-                result = obj;
+                T deserialized = (T)serializer.Deserialize(memoryStream);
+                result = deserialized;
             }
             return result;
         }

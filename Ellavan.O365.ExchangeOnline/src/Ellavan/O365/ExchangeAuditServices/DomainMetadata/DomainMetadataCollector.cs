@@ -33,9 +33,9 @@ namespace Ellavan.O365.ExchangeAuditServices.DomainMetadata
             }
             // When several objects carry the member, the last one wins; when none do, the
             // container is still written with the unit left unset.
-            foreach (PSObject obj2 in source)
+            foreach (PSObject psObject in source)
             {
-                PSMemberInfo info = Enumerable.FirstOrDefault<PSMemberInfo>(obj2.Members, delegate (PSMemberInfo x) {
+                PSMemberInfo info = Enumerable.FirstOrDefault<PSMemberInfo>(psObject.Members, delegate (PSMemberInfo x) {
                     return x.Name == global::p.da(-2100829609);
                 });
                 if (info != null)

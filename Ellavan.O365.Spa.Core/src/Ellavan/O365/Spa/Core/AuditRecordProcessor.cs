@@ -67,8 +67,8 @@ namespace Ellavan.O365.Spa.Core
 			}
 			// The bypass set holds view, access and search operations; they pass only while the
 			// view scope is enabled, and are dropped otherwise.
-			bool flag = m_BypassOperations.Contains(source.GetOperation());
-			if (m_BypassFilter || !flag)
+			bool isBypassOperation = m_BypassOperations.Contains(source.GetOperation());
+			if (m_BypassFilter || !isBypassOperation)
 			{
 				// Site exclusion applies to every record that passes the operation check.
 				if (IsExcludedSite(source))
@@ -78,7 +78,7 @@ namespace Ellavan.O365.Spa.Core
 				}
 				// Item and account exclusions apply only to the view-type operations; other
 				// operations skip these checks.
-				if (flag)
+				if (isBypassOperation)
 				{
 					if (IsExcludedItem(source))
 					{
@@ -134,17 +134,17 @@ namespace Ellavan.O365.Spa.Core
 
 		private static HashSet<Operation> CreateBypassOperations()
 		{
-			HashSet<Operation> obj = new HashSet<Operation>
+			HashSet<Operation> operations = new HashSet<Operation>
 			{
 				Operation.AnonymousLinkUsed,
 				Operation.FileAccessed,
 				Operation.FileAccessedExtended,
 				Operation.PageViewed
 			};
-			obj.Add(Operation.PageViewedExtended);
-			obj.Add(Operation.SearchQueryPerformed);
-			obj.Add(Operation.SearchQueryPerformedExtended);
-			return obj;
+			operations.Add(Operation.PageViewedExtended);
+			operations.Add(Operation.SearchQueryPerformed);
+			operations.Add(Operation.SearchQueryPerformedExtended);
+			return operations;
 		}
 
 		/// <summary>

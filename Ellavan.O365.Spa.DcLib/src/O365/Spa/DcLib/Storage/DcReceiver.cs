@@ -161,11 +161,11 @@ namespace Ellavan.O365.Spa.DcLib.Storage
 		protected override IDictionary<SourceSet, HashSet<int>> ConvertToSourceSets(IEnumerable<Source> sources)
 		{
 			Dictionary<SourceSet, HashSet<int>> dictionary = new Dictionary<SourceSet, HashSet<int>>(SourceSetComparer);
-			int num = 0;
-			int num2 = 0;
+			int sourceCount = 0;
+			int addedCount = 0;
 			foreach (Source source in sources)
 			{
-				num++;
+				sourceCount++;
 				try
 				{
 					// Sources with no type are kept; a typed source is kept only with type 300.
@@ -186,9 +186,9 @@ namespace Ellavan.O365.Spa.DcLib.Storage
 						value = new HashSet<int>();
 						dictionary.Add(key, value);
 					}
-					// HashSet drops a duplicate id, but num2 still counts it.
+					// HashSet drops a duplicate id, but addedCount still counts it.
 					value.Add(source.Id);
-					num2++;
+					addedCount++;
 				}
 				catch (Exception ex)
 				{
@@ -196,7 +196,7 @@ namespace Ellavan.O365.Spa.DcLib.Storage
 					RaiseDcReceiveCommonErrorEvent(SeverityLevel.Error, ex);
 				}
 			}
-			trace.Info($"Found out {num2}/{num} sources are added for handling SourceSets = {dictionary.Count}.");
+			trace.Info($"Found out {addedCount}/{sourceCount} sources are added for handling SourceSets = {dictionary.Count}.");
 			return dictionary;
 		}
 

@@ -36,12 +36,12 @@ namespace Ellavan.O365.Spa.Core.Logging
 			{
 				throw new ArgumentNullException(ResourceStrings.GetString(977374343));
 			}
-			bool flag = CoreUtils.IsCoreServiceUnavailableError(ex);
-			if (flag)
+			bool isServiceUnavailable = CoreUtils.IsCoreServiceUnavailableError(ex);
+			if (isServiceUnavailable)
 			{
 				global::Ellavan.Spa.Common.Core.Logging.LogUtils.LogEvent(logWriter, HostEventsHelper.GetConfigurationServiceCommunicationError(ex.Message));
 			}
-			return flag;
+			return isServiceUnavailable;
 		}
 	}
 }

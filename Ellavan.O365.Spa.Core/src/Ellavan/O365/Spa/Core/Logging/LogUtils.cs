@@ -53,18 +53,18 @@ namespace Ellavan.O365.Spa.Core.Logging
 			{
 				throw new ArgumentNullException(ResourceStrings.GetString(977374361));
 			}
-			bool flag = CoreUtils.IsCoreServiceUnavailableError(ex);
-			if (flag)
+			bool communicationFailed = CoreUtils.IsCoreServiceUnavailableError(ex);
+			if (communicationFailed)
 			{
 				global::Ellavan.Spa.Common.Core.Logging.LogUtils.LogEvent(logWriter, EventsHelper.GetConfigurationServiceCommunicationError(ex.Message));
-				return flag;
+				return communicationFailed;
 			}
-			flag = IsCommunicationError(ex);
+			communicationFailed = IsCommunicationError(ex);
 			if (IsCommunicationError(ex))
 			{
 				global::Ellavan.Spa.Common.Core.Logging.LogUtils.LogEvent(logWriter, EventsHelper.GetCommunicationError(ex.Message));
 			}
-			return flag;
+			return communicationFailed;
 		}
 
 		/// <summary>
