@@ -63,13 +63,13 @@ namespace Ellavan.Spa.Common.Core
 		public override string ToString()
 		{
 			// Builds marker, ContainerId, separator, ItemValue, marker. A null field adds nothing.
-			string[] obj = new string[5];
-			obj[0] = global::e.ek(662713208);
-			obj[1] = ContainerId;
-			obj[2] = global::e.ek(662713184);
-			obj[3] = ItemValue;
-			obj[4] = global::e.ek(662713208);
-			return string.Concat(obj);
+			string[] parts = new string[5];
+			parts[0] = global::e.ek(662713208);
+			parts[1] = ContainerId;
+			parts[2] = global::e.ek(662713184);
+			parts[3] = ItemValue;
+			parts[4] = global::e.ek(662713208);
+			return string.Concat(parts);
 		}
 	}
 }

@@ -66,8 +66,8 @@ namespace Ellavan.Spa.Common.Core
                 {
                     using(var actualStream = File.OpenRead(_fileName))
                     {
-                        var obj = _serializer.Deserialize(actualStream, _encoding);
-                        return obj;
+                        var loaded = _serializer.Deserialize(actualStream, _encoding);
+                        return loaded;
                     }
                 }
                 // Returns the default of T when no file exists, so a first run yields null for

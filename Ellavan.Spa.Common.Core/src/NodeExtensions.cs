@@ -389,10 +389,10 @@ namespace Ellavan.Spa.Common.Core
 			var cloned = GetChildByName(node, name, createIfNotExists);
 			try
 			{
-				foreach (var str in nextPathNames)
+				foreach (var pathName in nextPathNames)
 				{
 					var old = cloned;
-					cloned = GetChildByName(old, str, createIfNotExists);
+					cloned = GetChildByName(old, pathName, createIfNotExists);
 					old.Dispose();
 				}
 			}
@@ -435,12 +435,12 @@ namespace Ellavan.Spa.Common.Core
 
 			var cloned = node.CheckChildByName(name);
 			try {
-				foreach (var str in nextPathNames) {
+				foreach (var pathName in nextPathNames) {
 					if (cloned == null)
 						break;
 
 					var old = cloned;
-					cloned = old.CheckChildByName(str);
+					cloned = old.CheckChildByName(pathName);
 					old.Dispose();
 				}
 			}

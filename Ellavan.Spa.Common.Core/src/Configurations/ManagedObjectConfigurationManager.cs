@@ -63,8 +63,8 @@ namespace Ellavan.Spa.Common.Core.Configurations
         this.GetItemName(item),
         managedObject.ManagedObjectName
       });
-      bool flag1 = this.IsExistsCore(managedObject, item);
-      return flag1;
+      bool exists = this.IsExistsCore(managedObject, item);
+      return exists;
     }
 
     public TConfiguration GetItemConfiguration(
@@ -139,16 +139,16 @@ namespace Ellavan.Spa.Common.Core.Configurations
         managedObjectName
       });
       var itemDirectory = this.GetItemDirectory(item);
-      bool flag = false;
+      bool deleted = false;
       // A missing folder is not an error. The call returns false, so deleting twice is harmless.
       if (Directory.Exists(itemDirectory))
       {
         logger.Debug((object) (e.ek(662714923) + itemDirectory));
         // Recursive delete removes the folder together with every file and subfolder in it.
         Directory.Delete(itemDirectory, true);
-        flag = true;
+        deleted = true;
       }
-      return flag;
+      return deleted;
     }
 
     #endregion

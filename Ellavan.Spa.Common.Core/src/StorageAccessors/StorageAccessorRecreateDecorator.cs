@@ -50,11 +50,11 @@ namespace Ellavan.Spa.Common.Core.StorageAccessors
         /// <inheritdoc />
         public TKey Get()
         {
-            var obj = default(TKey);
+            var loaded = default(TKey);
 
             try
             {
-                obj = this.m_target.Get();
+                loaded = this.m_target.Get();
             }
             catch (Exception exception)
             {
@@ -65,7 +65,7 @@ namespace Ellavan.Spa.Common.Core.StorageAccessors
                 {
                     this.m_target = this.Recreate(exception);
 
-                    obj = this.m_target.Get();
+                    loaded = this.m_target.Get();
                 }
                 else
                 {
@@ -73,7 +73,7 @@ namespace Ellavan.Spa.Common.Core.StorageAccessors
                 }
             }
 
-            return obj;
+            return loaded;
         }
 
         /// <inheritdoc />

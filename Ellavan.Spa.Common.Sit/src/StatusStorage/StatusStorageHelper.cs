@@ -15,8 +15,8 @@ namespace Ellavan.Spa.Common.Sit.StatusStorage
 	{
 		public static StatusLevel GetCommonLevel(this CommonStatus x)
 		{
-			CommonStatus obj = x;
-			if (obj == null)
+			CommonStatus commonStatus = x;
+			if (commonStatus == null)
 			{
 				return StatusLevel.None;
 			}

@@ -36,10 +36,10 @@ namespace Ellavan.Spa.Core.Logging
 
         private static bool LogConfigurationServiceCommunicationError(IDataSetWriter<LogEventInfo> logWriter, Exception ex)
         {
-            bool flag = CoreUtils.IsCoreServiceUnavailableError(ex);
-            if (flag)
+            bool isServiceUnavailable = CoreUtils.IsCoreServiceUnavailableError(ex);
+            if (isServiceUnavailable)
                 LogUtils.LogEvent(logWriter, HostEventsHelper.GetConfigurationServiceCommunicationError(ex.Message));
-            return flag;
+            return isServiceUnavailable;
         }
     }
 }

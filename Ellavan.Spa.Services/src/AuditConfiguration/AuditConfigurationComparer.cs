@@ -69,12 +69,12 @@ namespace Ellavan.Spa.Services.SpaService
         private static bool AreEqual<T, TKey>(IEnumerable<T> items1, IEnumerable<T> items2, Func<T, TKey> key, Func<T, T, bool> isEqual)
         {
             var list1 = items1.ToList();
-            var list2 = items2.ToDictionary(key);
-            if (list1.Count != list2.Count)
+            var items2ByKey = items2.ToDictionary(key);
+            if (list1.Count != items2ByKey.Count)
                 return false;
             foreach (var item1 in list1)
             {
-                if (!list2.TryGetValue(key(item1), out var item2) || !isEqual(item1, item2))
+                if (!items2ByKey.TryGetValue(key(item1), out var item2) || !isEqual(item1, item2))
                     return false;
             }
             return true;

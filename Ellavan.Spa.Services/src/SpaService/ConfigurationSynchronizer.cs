@@ -385,9 +385,9 @@ namespace Ellavan.Spa.Services.SpaService
 		private static bool IsAuditConfigurationEqual(AuditConfiguration config1, AuditConfiguration config2)
 		{
 			m_log.Trace("Compare two AuditConfiguration models");
-			bool flag = AuditConfigurationComparer.IsEquals(config1, config2);
-			m_log.Trace(flag ? "AuditConfigurations are same" : "AuditConfigurations are different");
-			return flag;
+			bool areEqual = AuditConfigurationComparer.IsEquals(config1, config2);
+			m_log.Trace(areEqual ? "AuditConfigurations are same" : "AuditConfigurations are different");
+			return areEqual;
 		}
 
 		private bool IsMonitoredConfigurationEqual(MonitoredConfiguration configuration, MonitoredConfiguration xmlConfiguration, bool isAutoAuditEnabled, ISharePointServiceProvider provider, int defaultLogTimmingRetention)
@@ -645,9 +645,9 @@ namespace Ellavan.Spa.Services.SpaService
 			if (m_log.IsInfoEnabled && result2.Any())
 			{
 				m_log.InfoFormat("Excluded {0} objects from auditing", result2.Count);
-				foreach (CustomAuditItem item2 in result2)
+				foreach (CustomAuditItem excludedItem in result2)
 				{
-					m_log.InfoFormat("Exclude: {0}/{1}, {2}", item2.Url, item2.AuditType, item2.ObjectType);
+					m_log.InfoFormat("Exclude: {0}/{1}, {2}", excludedItem.Url, excludedItem.AuditType, excludedItem.ObjectType);
 				}
 			}
 			return result2;

@@ -731,12 +731,12 @@ namespace Ellavan.Spa.Common.Sit.Deprecated.StorageAudit
             var list = stateInTimeConfigurationComparer.SnapshotsForUpload;
             this.traceLogger.TraceInformation("Will remove container from state");
             list.ForEach(x => this.TraceUploadContainer(x));
-            var list2 = stateInTimeConfigurationComparer.SnapshotsForDelete;
+            var snapshotsForDelete = stateInTimeConfigurationComparer.SnapshotsForDelete;
             traceLogger.TraceInformation("Will remove containers");
-            list2.ForEach(x => TraceDeleteContainer(x));
+            snapshotsForDelete.ForEach(x => TraceDeleteContainer(x));
             // Uploads run before deletes. A cancellation or error during uploads means no
             // deletions are attempted.
-            ProcessContainers(list, list2, oldState, token, out hasFailures);
+            ProcessContainers(list, snapshotsForDelete, oldState, token, out hasFailures);
         }
 
         private void ProcessContainers(
