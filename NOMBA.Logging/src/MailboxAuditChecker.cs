@@ -102,10 +102,10 @@ internal sealed class MailboxAuditChecker
 		}
 		catch (Exception ex2)
 		{
-			string text2 = string.Format(LocalizedStrings.GetLocalizedStringThree(), arguments.GetServiceHost(), ex2.Message);
+			string failureMessage = string.Format(LocalizedStrings.GetLocalizedStringThree(), arguments.GetServiceHost(), ex2.Message);
 			records.Add(new ServiceRecord
 			{
-				Message = text2,
+				Message = failureMessage,
 				Location = arguments.GetServiceHost(),
 				Status = Status.Error
 			});
@@ -167,10 +167,10 @@ internal sealed class MailboxAuditChecker
 		string text = StringResolver.Resolve(2138891949);
 		object[] array = new object[] { computerName };
 		Trace.TraceInformation(text, array);
-		int num = IntervalDefaults.GetAttemptLimit();
-		int num2 = IntervalDefaults.GetMinuteInterval();
+		int attemptLimit = IntervalDefaults.GetAttemptLimit();
+		int minuteInterval = IntervalDefaults.GetMinuteInterval();
 		// Retries are bounded by the attempt limit and spaced by the minute interval.
-		PowershellConnection powershellConnection = new PowershellConnection(exchange2010ConnectionStringBuilder.ConnectionString, userName, SecureStringServices.StringToSecureString(password), num, num2, IntervalDefaults.GetHalfMinuteInterval());
+		PowershellConnection powershellConnection = new PowershellConnection(exchange2010ConnectionStringBuilder.ConnectionString, userName, SecureStringServices.StringToSecureString(password), attemptLimit, minuteInterval, IntervalDefaults.GetHalfMinuteInterval());
 		powershellConnection.Open(StringResolver.Resolve(2138891891));
 		Trace.TraceInformation(StringResolver.Resolve(2138891777), new object[] { computerName });
 		return powershellConnection;

@@ -34,31 +34,31 @@ namespace Ellavan.NOMBA.ExchangeWorker.MailboxAuditLogCollector
 		/// </summary>
 		public override string ToString()
 		{
-			string str = string.Empty;
+			string description = string.Empty;
 
-			str += @"serverFQDN: " + serverFQDN;
-			str += @"; userName: " + userName;
+			description += @"serverFQDN: " + serverFQDN;
+			description += @"; userName: " + userName;
 
-			str += @"; snapshotPath: " + snapshotPath;
-			str += @"; errorSnapshotPath: " + errorSnapshotPath;
-			str += @"; mbxData: " + mbxData;
-			str += @"; oldMbxData: " + oldMbxData;
+			description += @"; snapshotPath: " + snapshotPath;
+			description += @"; errorSnapshotPath: " + errorSnapshotPath;
+			description += @"; mbxData: " + mbxData;
+			description += @"; oldMbxData: " + oldMbxData;
 
 			//options
-			str += @"; maxConnectionCount: " + maxConnectionCount.ToString();
-			str += @"; maxCollectEvents: " + maxCollectEvents.ToString();
-			str += @"; getMailboxResultSize: " + getMailboxResultSize.ToString();
-			str += @"; tracePrefix: " + tracePrefix;
-			str += @"; tracePath: " + tracePath;
+			description += @"; maxConnectionCount: " + maxConnectionCount.ToString();
+			description += @"; maxCollectEvents: " + maxCollectEvents.ToString();
+			description += @"; getMailboxResultSize: " + getMailboxResultSize.ToString();
+			description += @"; tracePrefix: " + tracePrefix;
+			description += @"; tracePath: " + tracePath;
 
 			// dbgPause appears in the output only when it is positive, matching the only case
 			// where Main pauses.
 			if (dbgPause > 0)
 			{
-				str += @"; dbgPause: " + dbgPause.ToString();
+				description += @"; dbgPause: " + dbgPause.ToString();
 			}
 
-			return str;
+			return description;
 		}
 	}
 }
