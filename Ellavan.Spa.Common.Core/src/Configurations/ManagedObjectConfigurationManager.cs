@@ -138,16 +138,16 @@ namespace Ellavan.Spa.Common.Core.Configurations
         managedObjectName
       });
       var itemDirectory = this.GetItemDirectory(item);
-      bool flag = false;
+      bool deleted = false;
       // A missing folder is not an error. The call returns false, so deleting twice is harmless.
       if (Directory.Exists(itemDirectory))
       {
         logger.Debug((object) (e.ek(662714923) + itemDirectory));
         // Recursive delete removes the folder together with every file and subfolder in it.
         Directory.Delete(itemDirectory, true);
-        flag = true;
+        deleted = true;
       }
-      return flag;
+      return deleted;
     }
 
     #endregion
