@@ -156,13 +156,13 @@ sealed internal class ReportDataProvider : ConfigurationLocator
     private readonly Dictionary<SensitiveDataReportType, Func<ContainerDefinition, NamedGroup>> _handlers =
         new Dictionary<SensitiveDataReportType, Func<ContainerDefinition, NamedGroup>>();
 
-    public ReportDataProvider(CommonContainerConfiguration _oq)
+    public ReportDataProvider(CommonContainerConfiguration configuration)
     {
-        _configuration = _oq;
-        DatabaseManager.CreateConnectionString(_oq.ReportingSettings.SqlServerInstance,
-            ResourceStrings.GetString(761928430), _oq.ReportingSettings.WindowsAuthentication,
-            _oq.ReportingSettings.UserName, _oq.ReportingSettings.Password);
-        _databaseOperator = CreateDatabaseOperator(_oq);
+        _configuration = configuration;
+        DatabaseManager.CreateConnectionString(configuration.ReportingSettings.SqlServerInstance,
+            ResourceStrings.GetString(761928430), configuration.ReportingSettings.WindowsAuthentication,
+            configuration.ReportingSettings.UserName, configuration.ReportingSettings.Password);
+        _databaseOperator = CreateDatabaseOperator(configuration);
         RegisterHandlers();
     }
 
@@ -208,17 +208,17 @@ sealed internal class ReportDataProvider : ConfigurationLocator
     }
 
     /// -----------------------------------------------------------------------------------------
-    private static DatabaseOperator CreateDatabaseOperator(CommonContainerConfiguration _oq)
+    private static DatabaseOperator CreateDatabaseOperator(CommonContainerConfiguration configuration)
     {
         string connectionString =
-            DatabaseManager.CreateConnectionString(_oq.ReportingSettings.SqlServerInstance,
+            DatabaseManager.CreateConnectionString(configuration.ReportingSettings.SqlServerInstance,
                 ResourceStrings.GetString(761928430),
-                _oq.ReportingSettings.WindowsAuthentication, _oq.ReportingSettings.UserName,
-                _oq.ReportingSettings.Password);
+                configuration.ReportingSettings.WindowsAuthentication, configuration.ReportingSettings.UserName,
+                configuration.ReportingSettings.Password);
 
         return new ImpersonatedDatabaseOperator(
-            ImpersonationFactory.CreateImpersonator(_oq.ReportingSettings.UserName,
-                _oq.ReportingSettings.Password, _oq.ReportingSettings.WindowsAuthentication),
+            ImpersonationFactory.CreateImpersonator(configuration.ReportingSettings.UserName,
+                configuration.ReportingSettings.Password, configuration.ReportingSettings.WindowsAuthentication),
             SQLProvider.sProvider, connectionString, new ConnectionTimeoutSettings().OperationTimeout);
     }
 
@@ -237,10 +237,10 @@ sealed internal class ReportDataProvider : ConfigurationLocator
         int fileCount = _databaseOperator.GetOverallNumberOfSensitiveFiles(customerId);
         Trace.TraceInformation(ResourceStrings.GetString(761928379));
         NamedGroup metricRawResult = new NamedGroup(customerId);
-        var vk1 = metricRawResult.GetItems();
+        var items = metricRawResult.GetItems();
         TotalCounter wholeNumber = new TotalCounter();
         wholeNumber.SetTotal(fileCount);
-        vk1.Add(wholeNumber);
+        items.Add(wholeNumber);
         return metricRawResult;
     }
 
@@ -251,22 +251,22 @@ sealed internal class ReportDataProvider : ConfigurationLocator
         int userCount = _databaseOperator.GetOverallNumberOfUsers(customerId);
         Trace.TraceInformation(ResourceStrings.GetString(761928242));
         NamedGroup metricRawResult = new NamedGroup(customerId);
-        var vk1 = metricRawResult.GetItems();
+        var items = metricRawResult.GetItems();
         TotalCounter wholeNumber = new TotalCounter();
         wholeNumber.SetTotal(userCount);
-        vk1.Add(wholeNumber);
+        items.Add(wholeNumber);
         return metricRawResult;
     }
 
     /// -----------------------------------------------------------------------------------------
     private NamedGroup GetSensitiveStaleFiles(ContainerDefinition definition)
     {
-        var lv = new List<string>();
+        var entryKeys = new List<string>();
         // Uses the same entry key as the stale-files permissions handler, so both read the same
         // parameter.
-        lv.Add(ResourceStrings.GetString(761928697));
+        entryKeys.Add(ResourceStrings.GetString(761928697));
 
-        List<string> value = lv;
+        List<string> value = entryKeys;
         Dictionary<string, object> additionalData =
             EntryDictionaryBuilder.BuildEntryDictionary(definition.GetEntries(), value);
         NamedGroup metricRawResult = GetSensitiveStaleFiles(definition.GetDescription(),
@@ -296,18 +296,18 @@ sealed internal class ReportDataProvider : ConfigurationLocator
     /// -----------------------------------------------------------------------------------------
     private NamedGroup GetUsersWithPermissionsToSensitiveFiles(ContainerDefinition definition)
     {
-        var _lv = new List<string>();
-        _lv.Add(ResourceStrings.GetString(761928552));
+        var entryKeys = new List<string>();
+        entryKeys.Add(ResourceStrings.GetString(761928552));
 
-        List<string> lst = _lv;
+        List<string> lst = entryKeys;
         Dictionary<string, object> di = EntryDictionaryBuilder.BuildEntryDictionary(definition.GetEntries(), lst);
         // The entry is converted to an integer and cast to AccountOptions. Any integer casts, even
         // one that names no defined member.
-        AccountOptions pi = (AccountOptions)Convert.ToInt32(di[lst[0]]);
+        AccountOptions accountOptions = (AccountOptions)Convert.ToInt32(di[lst[0]]);
 
-        NamedGroup _lw = GetUsersWithPermissionsToSensitiveFiles(definition.GetDescription(), pi);
+        NamedGroup metricRawResult = GetUsersWithPermissionsToSensitiveFiles(definition.GetDescription(), accountOptions);
 
-        return _lw;
+        return metricRawResult;
     }
 
     /// -----------------------------------------------------------------------------------------
@@ -317,12 +317,12 @@ sealed internal class ReportDataProvider : ConfigurationLocator
         long userCount = _databaseOperator.GetUsersWithPermissionsToSensitiveFiles(customerId, accountOptions);
 
         Trace.TraceInformation(ResourceStrings.GetString(761927872));
-        NamedGroup _tg = new NamedGroup(customerId);
-        var counter = _tg.GetItems();
+        NamedGroup metricRawResult = new NamedGroup(customerId);
+        var counter = metricRawResult.GetItems();
         var newWholeNumber = new TotalCounter();
         newWholeNumber.SetTotal(userCount);
         counter.Add(newWholeNumber);
-        return _tg;
+        return metricRawResult;
     }
 
     /// -----------------------------------------------------------------------------------------
@@ -332,12 +332,12 @@ sealed internal class ReportDataProvider : ConfigurationLocator
 
         long userCount = _databaseOperator.GetInactiveUsersWithPermissionsToSensitiveFiles(customerId, teamId);
         Trace.TraceInformation(ResourceStrings.GetString(761927776));
-        var dQ = new NamedGroup(customerId);
-        var counter = dQ.GetItems();
+        var metricRawResult = new NamedGroup(customerId);
+        var counter = metricRawResult.GetItems();
         var wholeNumber = new TotalCounter();
         wholeNumber.SetTotal(userCount);
         counter.Add(wholeNumber);
-        return dQ;
+        return metricRawResult;
     }
 
     /// -----------------------------------------------------------------------------------------
@@ -348,9 +348,9 @@ sealed internal class ReportDataProvider : ConfigurationLocator
 
         var targetList = items;
         var dict = EntryDictionaryBuilder.BuildEntryDictionary(definition.GetEntries(), targetList);
-        NamedGroup mrr = GetUsersWithPermissionsToSensitiveStaleFiles(definition.GetDescription(),
+        NamedGroup metricRawResult = GetUsersWithPermissionsToSensitiveStaleFiles(definition.GetDescription(),
             Convert.ToInt32(dict[targetList[0]]));
-        return mrr;
+        return metricRawResult;
     }
 
     /// -----------------------------------------------------------------------------------------
@@ -362,14 +362,14 @@ sealed internal class ReportDataProvider : ConfigurationLocator
 
         Trace.TraceInformation(ResourceStrings.GetString(761928174));
 
-        NamedGroup mrr = new NamedGroup(customerId);
+        NamedGroup metricRawResult = new NamedGroup(customerId);
 
-        var counter = mrr.GetItems();
+        var counter = metricRawResult.GetItems();
         TotalCounter wholeNumber = new TotalCounter();
 
         wholeNumber.SetTotal(userCount);
         counter.Add(wholeNumber);
-        return mrr;
+        return metricRawResult;
     }
 
     /// -----------------------------------------------------------------------------------------
@@ -380,9 +380,9 @@ sealed internal class ReportDataProvider : ConfigurationLocator
 
         var targetList = items;
         var dict = EntryDictionaryBuilder.BuildEntryDictionary(definition.GetEntries(), targetList);
-        NamedGroup mrr = GetSensitiveFilesAccessibleBy(definition.GetDescription(),
+        NamedGroup metricRawResult = GetSensitiveFilesAccessibleBy(definition.GetDescription(),
             dict[targetList[0]] as string, definition.GetTaskNames());
-        return mrr;
+        return metricRawResult;
     }
 
     /// -----------------------------------------------------------------------------------------
@@ -395,14 +395,14 @@ sealed internal class ReportDataProvider : ConfigurationLocator
 
         Trace.TraceInformation(ResourceStrings.GetString(761928052));
 
-        NamedGroup mrr = new NamedGroup(customerId);
+        NamedGroup metricRawResult = new NamedGroup(customerId);
 
-        var counter = mrr.GetItems();
+        var counter = metricRawResult.GetItems();
         TotalCounter wholeNumber = new TotalCounter();
 
         wholeNumber.SetTotal(fileCount);
         counter.Add(wholeNumber);
-        return mrr;
+        return metricRawResult;
     }
 }
 
