@@ -910,9 +910,9 @@ namespace Ellavan.Common.DcLib.Ixdevo
 
                 foreach (var x in dstor.EnumerateSourceSets())
                 {
-                    var ss2 = new SourceSet(x.UrlStartPath);
-                    if (!this.sourceSetId.ContainsKey(ss2))
-                        this.sourceSetId.Add(ss2, x.Id);
+                    var storedSourceSet = new SourceSet(x.UrlStartPath);
+                    if (!this.sourceSetId.ContainsKey(storedSourceSet))
+                        this.sourceSetId.Add(storedSourceSet, x.Id);
                 }
                 if (this.sourceSetId.TryGetValue(ss, out res))
                     return res;
@@ -936,9 +936,9 @@ namespace Ellavan.Common.DcLib.Ixdevo
 
                 foreach (var t in dstor.EnumerateTaxonomies())
                 {
-                    var tx2 = new Taxonomy(t.Name, t.BitId);
-                    if (!this.taxonomyId.ContainsKey(tx2))
-                        this.taxonomyId.Add(tx2, t.Id);
+                    var storedTaxonomy = new Taxonomy(t.Name, t.BitId);
+                    if (!this.taxonomyId.ContainsKey(storedTaxonomy))
+                        this.taxonomyId.Add(storedTaxonomy, t.Id);
                 }
                 if (this.taxonomyId.TryGetValue(tx, out res))
                     return res;
@@ -1069,8 +1069,8 @@ namespace Ellavan.Common.DcLib.Ixdevo
             ILockInfo? li = null;
             try
             {
-                var li2 = this.docStorInitLock.AcquireWriterLock(CancellationAdapter.ToCancellationToken(ct));
-                li = li2;
+                var acquiredLock = this.docStorInitLock.AcquireWriterLock(CancellationAdapter.ToCancellationToken(ct));
+                li = acquiredLock;
                 if (isDocStorInit)
                     return;
                 if (docStorPath != null)
@@ -1304,8 +1304,8 @@ namespace Ellavan.Common.DcLib.Ixdevo
                     ILockInfo? li = null;
                     try
                     {
-                        var li2 = resourceLock.AcquireWriterLock(TimeSpan.MaxValue, cancelToken);
-                        li = li2;
+                        var acquiredLock = resourceLock.AcquireWriterLock(TimeSpan.MaxValue, cancelToken);
+                        li = acquiredLock;
                         trace.Info("Deleting old data");
                         docStor.PerformCleanup(toRemove, limit, cancellationTokenSource.Token);
                     }
@@ -1344,7 +1344,7 @@ namespace Ellavan.Common.DcLib.Ixdevo
                 bool updated = false;
                 foreach (var tx in cd.TaxList)
                 {
-                    var tx2 = tx;
+                    var namedTaxonomy = tx;
                     if (tx.Name == null)
                     {
                         bool res = TaxonomyName(tx.BitId, out string? name);
@@ -1357,7 +1357,7 @@ namespace Ellavan.Common.DcLib.Ixdevo
                         if (res)
                         {
                             updated = true;
-                            tx2 = new Taxonomy(name, tx.BitId);
+                            namedTaxonomy = new Taxonomy(name, tx.BitId);
                         }
                         else
                         {
@@ -1365,7 +1365,7 @@ namespace Ellavan.Common.DcLib.Ixdevo
                             continue; // skip unknown
                         }
                     }
-                    ntaxList.Add(tx2);
+                    ntaxList.Add(namedTaxonomy);
                 }
                 if (updated)
                     yield return new ClassifiedDocument<TDocument>(cd.Doc, ntaxList, cd.TimeStamp);

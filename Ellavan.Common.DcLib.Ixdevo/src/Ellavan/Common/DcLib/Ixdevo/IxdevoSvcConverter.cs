@@ -24,9 +24,9 @@ namespace Ellavan.Common.DcLib.Ixdevo
     /// version-2 service share one blocking path.
     /// </summary>
     public static IIxdevoService<TDocument, TContainerStat> Convert2To1(
-      IIxdevoService2<TDocument, TContainerStat> nds3)
+      IIxdevoService2<TDocument, TContainerStat> nds2)
     {
-      return new IxdevoSvcConverter<TDocument, TContainerStat>.LegacyServiceAdapter(nds3);
+      return new IxdevoSvcConverter<TDocument, TContainerStat>.LegacyServiceAdapter(nds2);
     }
 
     public static IIxdevoService3<TDocument, TContainerStat> Convert1To3(

@@ -272,8 +272,8 @@ namespace Ellavan.Common.DcLib.Ixdevo.ClApi
         /// <exception cref="ClApiException" />
         protected ICollection<ClassifiedDocument<TDocument>> EndReadDocuments_(IAsyncResult iar, out string token)
         {
-            var iar2 = AsyncResultBase.CastAsyncResult<TokenAsyncResult>(iar);
-            var xd = IxdevoClApiReader.EndRead(iar2.Inner());
+            var tokenResult = AsyncResultBase.CastAsyncResult<TokenAsyncResult>(iar);
+            var xd = IxdevoClApiReader.EndRead(tokenResult.Inner());
             var nav = new Navigator(xd.SelectSingleNode("/IxdevoPacket"));
             UpdateVersion(xd);
             ValidateStatus(xd);
@@ -289,8 +289,8 @@ namespace Ellavan.Common.DcLib.Ixdevo.ClApi
                 var listOfDocuments = ConvertDocuments(xd);
                 // An empty page keeps the caller's token when one was supplied, so the next call
                 // asks from the same position instead of the server's NextToken.
-                if (listOfDocuments.Count == 0 && !string.IsNullOrEmpty(iar2.Token()))
-                    token = iar2.Token();
+                if (listOfDocuments.Count == 0 && !string.IsNullOrEmpty(tokenResult.Token()))
+                    token = tokenResult.Token();
 
                 return listOfDocuments;
             }
@@ -313,8 +313,8 @@ namespace Ellavan.Common.DcLib.Ixdevo.ClApi
 
         public ICollection<ChildPage> EndReadChildPages(IAsyncResult iar, out string token)
         {
-            var iar2 = AsyncResultBase.CastAsyncResult<TokenAsyncResult>(iar);
-            var xd = IxdevoClApiReader.EndRead(iar2.Inner());
+            var tokenResult = AsyncResultBase.CastAsyncResult<TokenAsyncResult>(iar);
+            var xd = IxdevoClApiReader.EndRead(tokenResult.Inner());
             var nav = new Navigator(xd.SelectSingleNode("/IxdevoPacket"));
             UpdateVersion(xd);
             ValidateStatus(xd);
@@ -335,7 +335,7 @@ namespace Ellavan.Common.DcLib.Ixdevo.ClApi
                 // An empty page always returns the caller's token, even when that token is null or
                 // empty, unlike the document read.
                 if (listOfChildPages.Count == 0)
-                    token = iar2.Token();
+                    token = tokenResult.Token();
                 return listOfChildPages;
             }
             catch (Exception)
@@ -415,9 +415,9 @@ namespace Ellavan.Common.DcLib.Ixdevo.ClApi
             if (iar == null)
                 throw new ArgumentNullException(nameof(iar));
 
-            if (iar is TokenAsyncResult iar2)
+            if (iar is TokenAsyncResult tokenResult)
             {
-                reader.Abort(iar2.Inner());
+                reader.Abort(tokenResult.Inner());
                 return;
             }
             if (iar is CompositeAsyncResult compositeResult)
