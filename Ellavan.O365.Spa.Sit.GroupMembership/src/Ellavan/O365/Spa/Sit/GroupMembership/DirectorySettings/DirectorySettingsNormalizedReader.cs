@@ -61,10 +61,10 @@ namespace Ellavan.O365.Spa.Sit.GroupMembership.DirectorySettings
 				{
 					// Templates load only once per reader; later reads reuse the cached
 					// dictionary.
-					var iar5 = This.m_spt.BeginRead( OnAsyncEnd, null );
-					if ( WaitRequired( This.m_spt.Abort, iar5 ) )
+					var iar = This.m_spt.BeginRead( OnAsyncEnd, null );
+					if ( WaitRequired( This.m_spt.Abort, iar ) )
 						yield return null;
-					var arrTemplates = This.m_spt.EndRead( iar5 );
+					var arrTemplates = This.m_spt.EndRead( iar );
 
 					// index templates
 					var dicTemplates = new Dictionary<String, DirectorySettingsTemplate>( StringComparer.OrdinalIgnoreCase );
@@ -89,18 +89,18 @@ namespace Ellavan.O365.Spa.Sit.GroupMembership.DirectorySettings
 				if ( ObjectId == null )
 				{
 					// load directory settings
-					var iar5 = This.m_dsr.BeginRead( OnAsyncEnd, null );
-					if ( WaitRequired( This.m_dsr.Abort, iar5 ) )
+					var iar = This.m_dsr.BeginRead( OnAsyncEnd, null );
+					if ( WaitRequired( This.m_dsr.Abort, iar ) )
 						yield return null;
-					arrSettings = This.m_dsr.EndRead( iar5 );
+					arrSettings = This.m_dsr.EndRead( iar );
 				}
 				else
 				{
 					// load settings of the given directory object
-					var iar5 = This.m_gsr.BeginListSettings( ObjectId, OnAsyncEnd, null );
-					if ( WaitRequired( This.m_gsr.Abort, iar5 ) )
+					var iar = This.m_gsr.BeginListSettings( ObjectId, OnAsyncEnd, null );
+					if ( WaitRequired( This.m_gsr.Abort, iar ) )
 						yield return null;
-					arrSettings = This.m_gsr.EndListSettings( iar5 );
+					arrSettings = This.m_gsr.EndListSettings( iar );
 				}
 
 				// read templates
