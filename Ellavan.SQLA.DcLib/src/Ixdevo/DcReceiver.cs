@@ -1397,7 +1397,7 @@ namespace Ellavan.SQLA.DcLib.Ixdevo
         {
             private readonly IIxdevoService3<Document, ContainerStat<ContainerDetails>> _N3;
             private readonly ILog _tracer;
-            private readonly IEqualityComparer<string> _ecmp;
+            private readonly IEqualityComparer<string> _urlComparer;
             private readonly IIxdevoService2<Document, ContainerStat<ContainerDetails>> _N2;
             /// <summary>
             /// _cache holds only sources whose reload produced at least one entry. _known records
@@ -1411,7 +1411,7 @@ namespace Ellavan.SQLA.DcLib.Ixdevo
             public ContainerDetailsCache(IIxdevoService3<Document, ContainerStat<ContainerDetails>> ixdevoService, IEqualityComparer<string> urlComparer, ILog tracer)
             {
                 this._N3 = ixdevoService;
-                this._ecmp = urlComparer;
+                this._urlComparer = urlComparer;
                 this._tracer = tracer;
             }
 
@@ -1420,7 +1420,7 @@ namespace Ellavan.SQLA.DcLib.Ixdevo
                 this._N3 = IxdevoSvcConverter<Document, ContainerStat<ContainerDetails>>.Convert2To3(ixdevoService);
                 this._N2 = ixdevoService;
                 this.SetConcurrencyLimit(readConcurrency);
-                this._ecmp = urlComparer;
+                this._urlComparer = urlComparer;
                 this._tracer = tracer;
             }
 
@@ -1436,7 +1436,7 @@ namespace Ellavan.SQLA.DcLib.Ixdevo
                     SourceContainerCache sourceBuffer;
                     if (!this._cache.TryGetValue(sourceid, out sourceBuffer))
                     {
-                        sourceBuffer = new SourceContainerCache(this._ecmp);
+                        sourceBuffer = new SourceContainerCache(this._urlComparer);
                         this._cache.Add(sourceid, sourceBuffer);
                     }
 
@@ -1461,7 +1461,7 @@ namespace Ellavan.SQLA.DcLib.Ixdevo
                         return true;
                     }
                     
-                    result = new SourceContainerCache(this._ecmp);
+                    result = new SourceContainerCache(this._urlComparer);
                     foreach(var child in ReadChildDetails(sourceid, ict))
                     {
                         result.Add(child.Key, GetTableName(child.Value.Key), child.Value.Value);
@@ -1496,7 +1496,7 @@ namespace Ellavan.SQLA.DcLib.Ixdevo
                         return true;
                     }
 
-                    result = new SourceContainerCache(this._ecmp);
+                    result = new SourceContainerCache(this._urlComparer);
                     foreach(var child in ReadChildDetails(sourceid, ict))
                     {
                         result.Add(child.Key, GetTableName(child.Value.Key), child.Value.Value);
@@ -1535,7 +1535,7 @@ namespace Ellavan.SQLA.DcLib.Ixdevo
                         return true;
                     }
 
-                    bag = new SourceContainerCache(this._ecmp);
+                    bag = new SourceContainerCache(this._urlComparer);
                     foreach (var page in EnumerateChildPages(this._N3, sourceid, ict))
                     {
                         bag.Add(page.Id, GetTableName(page.Name));
