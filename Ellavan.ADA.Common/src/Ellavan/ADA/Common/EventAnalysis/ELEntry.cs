@@ -312,80 +312,80 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
                         {
                             // Convert.ToInt32 throws on a non-numeric event id. This method runs
                             // inside the constructor, so that exception escapes from it.
-                            m_eventid = Convert.ToInt32(_vs[1]);
+                            m_eventid = Convert.ToInt32(keyValue[1]);
                             // Reading an event id here replaces any configuration passed to the
                             // constructor with version 0. CompareToObj then never takes its
                             // object-type path for this entry.
                             configurationInformation = new ConfigurationInformation(0);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             // m_time keeps the raw text, and TryConcateWithTombstoneEntry compares
                             // that text. m_dt holds the parsed value.
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0 &&
-                            _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
-                            ObjectGuid = new Guid(_vs[1].Substring(2, _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0 &&
+                            keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
+                            ObjectGuid = new Guid(keyValue[1].Substring(2, keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
                         {
-                            if (_vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
-                                m_object_type = _vs[1].Substring(2, _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2);
+                            if (keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
+                                m_object_type = keyValue[1].Substring(2, keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2);
                             // The lookup runs even when the substring step was skipped. In that
                             // case it gets whatever m_object_type held before, which is null on
                             // the first pass.
                             m_object_type = PropDecryptor.GetNameByGUID(m_object_type);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079163)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079134)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079163)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079134)) == 0)
                         {
-                            m_domain = _vs[1];
+                            m_domain = keyValue[1];
                             // The domain rewrite depends on m_logonuser, which get4662LogonUser
                             // fills only when its pair is reached. If the logon pair appears after
                             // the domain pair, no rewrite happens.
                             Convert_DomainName_to_UPN();
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079111)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079111)) == 0)
                         {
                             // Every StartsWith test runs, so when several prefixes match the last
                             // one wins. The later Modify tests therefore override an earlier
                             // Create or Delete.
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078708)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078708)))
                                 m_ct = ChangeType.Create;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078719)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078719)))
                                 m_ct = ChangeType.Delete;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078702)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078702)))
                             {
                                 // These operation prefixes also record the stored property name,
                                 // so CompareProps can match that attribute on the deleted entry.
                                 m_props.Add(ResourceStrings.GetString(-1403012684));
                                 m_ct = ChangeType.Delete;
                             }
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078681)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078681)))
                             {
                                 m_props.Add(ResourceStrings.GetString(-1403012684));
                                 m_ct = ChangeType.Delete;
                             }
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078664)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078664)))
                                 m_ct = ChangeType.Modify;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403080519)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403080519)))
                                 m_ct = ChangeType.Modify;
                         }
                         // parsing value of deleted attribute
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078746)) == 0 && m_ct == ChangeType.Delete)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078746)) == 0 && m_ct == ChangeType.Delete)
                         {
-                            var values = _vs[1].Split(ResourceStrings.GetString(-1403001605).ToCharArray());
+                            var values = keyValue[1].Split(ResourceStrings.GetString(-1403001605).ToCharArray());
                             if (values.Length >= 3)
                             {
                                 // The first two separated fields are skipped. Each later field
@@ -407,7 +407,7 @@ namespace Ellavan.ADA.Common.EventAnalysis
                         }
 
                         // get caller`s login form scope
-                        get4662LogonUser(_vs);
+                        get4662LogonUser(keyValue);
                     }
                 }
             }
@@ -424,10 +424,10 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
                         {
                             m_eventid = 565;
                             // A fresh configuration object is created, so the caller's instance is
@@ -435,63 +435,63 @@ namespace Ellavan.ADA.Common.EventAnalysis
                             // pairing that CompareToObj uses for its type comparison.
                             configurationInformation = new ConfigurationInformation(2000);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
                         {
-                            m_domain_target = _vs[1];
+                            m_domain_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078746)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078746)) == 0)
                         {
                             // len is the position just after the first separator, or 0 when there
                             // is none (-1 + 1). For "a:b}" with ":" and "}" as the markers, len =
                             // 2 and len1 = 3, so Substring(2, 1) gives "b".
-                            var len = _vs[1].IndexOf(ResourceStrings.GetString(-1403001605)) + 1;
-                            var len1 = _vs[1].IndexOf(ResourceStrings.GetString(-1403013993));
+                            var len = keyValue[1].IndexOf(ResourceStrings.GetString(-1403001605)) + 1;
+                            var len1 = keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993));
                             // The guard checks the end marker against 2, not against len. If the
                             // marker comes before the separator, Substring gets a negative length
                             // and throws.
                             if ((len1 - 2) >= 0)
-                                m_object_type = _vs[1].Substring(len, len1 - len);
+                                m_object_type = keyValue[1].Substring(len, len1 - len);
                             // The name is resolved here, and CompareToObj resolves m_object_type
                             // again. The cache therefore gets a name as a key on that second call.
                             m_object_type = PropDecryptor.GetNameByGUID(m_object_type);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079163)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079134)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079163)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079134)) == 0)
                         {
-                            m_domain = _vs[1];
+                            m_domain = keyValue[1];
                             Convert_DomainName_to_UPN();
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079111)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079111)) == 0)
                         {
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078708)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078708)))
                                 m_ct = ChangeType.Create;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078719)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078719)))
                                 m_ct = ChangeType.Delete;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078702)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078702)))
                             {
                                 m_props.Add(ResourceStrings.GetString(-1403012684));
                                 m_ct = ChangeType.Delete;
                             }
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078681)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078681)))
                             {
                                 m_props.Add(ResourceStrings.GetString(-1403012684));
                                 m_ct = ChangeType.Delete;
                             }
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078664)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078664)))
                                 m_ct = ChangeType.Modify;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403080519)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403080519)))
                                 m_ct = ChangeType.Modify;
                         }
 
-                        get4662LogonUser(_vs);
+                        get4662LogonUser(keyValue);
                     }
                 }
             }
@@ -508,10 +508,10 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
                         {
                             m_eventid = 566;
                             // A fresh configuration object is created, so the caller's instance is
@@ -519,59 +519,59 @@ namespace Ellavan.ADA.Common.EventAnalysis
                             // pairing that CompareToObj uses for its type comparison.
                             configurationInformation = new ConfigurationInformation(2003);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
                         {
-                            m_domain_target = _vs[1];
+                            m_domain_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403080630)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403080630)) == 0)
                         {
-                            var len = _vs[1].IndexOf(ResourceStrings.GetString(-1403001605)) + 1;
-                            var len1 = _vs[1].IndexOf(ResourceStrings.GetString(-1403013993));
+                            var len = keyValue[1].IndexOf(ResourceStrings.GetString(-1403001605)) + 1;
+                            var len1 = keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993));
                             if ((len1 - 2) >= 0)
-                                m_object_type = _vs[1].Substring(len, len1 - len);
+                                m_object_type = keyValue[1].Substring(len, len1 - len);
                             m_object_type = PropDecryptor.GetNameByGUID(m_object_type);
                         }
                         // This key holds the user here, while getData uses the same key for the
                         // domain. Key meaning depends on the record layout.
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079134)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078765)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079134)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078765)) == 0)
                         {
-                            m_domain = _vs[1];
+                            m_domain = keyValue[1];
                             Convert_DomainName_to_UPN();
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078723)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078723)) == 0)
                         {
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078708)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078708)))
                                 m_ct = ChangeType.Create;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078719)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078719)))
                                 m_ct = ChangeType.Delete;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078702)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078702)))
                             {
                                 m_props.Add(ResourceStrings.GetString(-1403012684));
                                 m_ct = ChangeType.Delete;
                             }
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078681)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078681)))
                             {
                                 m_props.Add(ResourceStrings.GetString(-1403012684));
                                 m_ct = ChangeType.Delete;
                             }
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078664)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078664)))
                                 m_ct = ChangeType.Modify;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403080519)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403080519)))
                                 m_ct = ChangeType.Modify;
                         }
                         // parsing value of deleted attribute
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078746)) == 0 && m_ct == ChangeType.Delete)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078746)) == 0 && m_ct == ChangeType.Delete)
                         {
-                            var values = _vs[1].Split(ResourceStrings.GetString(-1403001605).ToCharArray());
+                            var values = keyValue[1].Split(ResourceStrings.GetString(-1403001605).ToCharArray());
                             if (values.Length >= 3)
                             {
                                 for (var i = 2; i < values.Length; i++)
@@ -589,7 +589,7 @@ namespace Ellavan.ADA.Common.EventAnalysis
                             }
                         }
 
-                        get4662LogonUser(_vs);
+                        get4662LogonUser(keyValue);
                     }
                 }
             }
@@ -606,16 +606,16 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
 
@@ -624,51 +624,51 @@ namespace Ellavan.ADA.Common.EventAnalysis
                         bool is566 = m_eventid.ToString() == ResourceStrings.GetString(-1403079153);
 
                         string objectKey = is566 ? ResourceStrings.GetString(-1403079100) : ResourceStrings.GetString(-1403079048);
-                        if (_vs[0].CompareTo(objectKey) == 0 &&
-                            _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
-                            ObjectGuid = new Guid(_vs[1].Substring(2, _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
+                        if (keyValue[0].CompareTo(objectKey) == 0 &&
+                            keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
+                            ObjectGuid = new Guid(keyValue[1].Substring(2, keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
 
                         // The logon id comes from the combined hex pair format that toSid expects,
                         // and only for event 566.
-                        if (m_eventid == 566 && _vs[0].Equals(ResourceStrings.GetString(-1403079163), StringComparison.OrdinalIgnoreCase))
-                            SetLogonId(toSid(_vs[1]));
+                        if (m_eventid == 566 && keyValue[0].Equals(ResourceStrings.GetString(-1403079163), StringComparison.OrdinalIgnoreCase))
+                            SetLogonId(toSid(keyValue[1]));
 
                         string userKey = is566 ? ResourceStrings.GetString(-1403079163) : ResourceStrings.GetString(-1403079144);
-                        if (_vs[0].CompareTo(userKey) == 0)
-                            m_user = _vs[1];
+                        if (keyValue[0].CompareTo(userKey) == 0)
+                            m_user = keyValue[1];
 
                         string domainKey = is566 ? ResourceStrings.GetString(-1403079134) : ResourceStrings.GetString(-1403079121);
-                        if (_vs[0].CompareTo(domainKey) == 0)
+                        if (keyValue[0].CompareTo(domainKey) == 0)
                         {
-                            m_domain = _vs[1];
+                            m_domain = keyValue[1];
                             Convert_DomainName_to_UPN();
                         }
 
                         // In the non-566 layout the operation shares its key with the 566 domain
                         // key, so the meaning of that key depends on is566.
                         string operationKey = is566 ? ResourceStrings.GetString(-1403079111) : ResourceStrings.GetString(-1403079134);
-                        if (_vs[0].CompareTo(operationKey) == 0)
+                        if (keyValue[0].CompareTo(operationKey) == 0)
                         {
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078708)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078708)))
                                 m_ct = ChangeType.Create;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078719)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078719)))
                                 m_ct = ChangeType.Delete;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078702)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078702)))
                             {
                                 m_props.Add(ResourceStrings.GetString(-1403012684));
                                 m_ct = ChangeType.Delete;
                             }
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078681)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078681)))
                             {
                                 m_props.Add(ResourceStrings.GetString(-1403012684));
                                 m_ct = ChangeType.Delete;
                             }
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078664)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078664)))
                                 m_ct = ChangeType.Modify;
                             // Undelete
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078771)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078771)))
                                 m_ct = ChangeType.Undelete;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078754)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078754)))
                                 m_ct = ChangeType.Delete;
                         }
 
@@ -676,9 +676,9 @@ namespace Ellavan.ADA.Common.EventAnalysis
                         // For undeletes, field 1 names the attribute that was written. A write to
                         // either stored replication attribute marks this entry as a tombstone
                         // reanimation, which TryConcateWithTombstoneEntry later uses.
-                        if (_vs[0].CompareTo(detailsKey) == 0 && m_ct == ChangeType.Undelete)
+                        if (keyValue[0].CompareTo(detailsKey) == 0 && m_ct == ChangeType.Undelete)
                         {
-                            var values = _vs[1].Split(ResourceStrings.GetString(-1403001605).ToCharArray());
+                            var values = keyValue[1].Split(ResourceStrings.GetString(-1403001605).ToCharArray());
                             if (values.Length >= 3)
                             {
                                 // At least three fields are required, although only field 1 is
@@ -701,9 +701,9 @@ namespace Ellavan.ADA.Common.EventAnalysis
                         if (is566)
                             detailsKey = ResourceStrings.GetString(-1403078746);
                         // parsing value of deleted attribute
-                        if (_vs[0].CompareTo(detailsKey) == 0 && m_ct == ChangeType.Delete)
+                        if (keyValue[0].CompareTo(detailsKey) == 0 && m_ct == ChangeType.Delete)
                         {
-                            var values = _vs[1].Split(ResourceStrings.GetString(-1403001605).ToCharArray());
+                            var values = keyValue[1].Split(ResourceStrings.GetString(-1403001605).ToCharArray());
                             if (values.Length >= 3)
                             {
                                 for (var i = 2; i < values.Length; i++)
@@ -726,13 +726,13 @@ namespace Ellavan.ADA.Common.EventAnalysis
                         // length. It strips two leading characters and one trailing one, so a
                         // 39-character value gives a 36-character GUID. Any other content makes
                         // new Guid throw.
-                        if (_vs[0].CompareTo(newKey) == 0 && m_ct == ChangeType.Create && _vs[1].Length - 3 > 0)
+                        if (keyValue[0].CompareTo(newKey) == 0 && m_ct == ChangeType.Create && keyValue[1].Length - 3 > 0)
                         {
-                            ObjectGuid = new Guid(_vs[1].Substring(2, _vs[1].Length - 3));
+                            ObjectGuid = new Guid(keyValue[1].Substring(2, keyValue[1].Length - 3));
                         }
 
                         // get caller`s login form scope
-                        get4662LogonUser(_vs);
+                        get4662LogonUser(keyValue);
                     }
                 }
             }
@@ -826,64 +826,64 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
-                            SetLogonId(_vs[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
+                            SetLogonId(keyValue[1]);
 
                         // get event id
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
 
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
                         // The GUID is taken from this key only when an earlier pair has already
                         // set Create. Otherwise the next key supplies it.
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079111)) == 0 &&
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079111)) == 0 &&
                             m_ct == ChangeType.Create &&
-                            _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
-                            ObjectGuid = new Guid(_vs[1].Substring(2, _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0 &&
-                            _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
-                            ObjectGuid = new Guid(_vs[1].Substring(2, _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
+                            keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
+                            ObjectGuid = new Guid(keyValue[1].Substring(2, keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0 &&
+                            keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
+                            ObjectGuid = new Guid(keyValue[1].Substring(2, keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
 
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
                         {
-                            m_domain = _vs[1];
+                            m_domain = keyValue[1];
                             Convert_DomainName_to_UPN();
                         }
 
                         // scope
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079121)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079121)) == 0)
                         {
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078708)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078708)))
                                 m_ct = ChangeType.Create;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078719)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078719)))
                                 m_ct = ChangeType.Delete;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078702)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078702)))
                             {
                                 m_props.Add(ResourceStrings.GetString(-1403012684));
                                 m_ct = ChangeType.Delete;
                             }
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078681)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078681)))
                             {
                                 m_props.Add(ResourceStrings.GetString(-1403012684));
                                 m_ct = ChangeType.Delete;
                             }
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078664)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078664)))
                                 m_ct = ChangeType.Modify;
                             // Undelete
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078771)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078771)))
                                 m_ct = ChangeType.Undelete;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078754)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078754)))
                                 m_ct = ChangeType.Delete;
                         }
 
@@ -891,9 +891,9 @@ namespace Ellavan.ADA.Common.EventAnalysis
                         // deleted-attribute list. m_ct decides which reading applies, so the
                         // operation pair must come first.
                         string detailsKey = ResourceStrings.GetString(-1403079134);
-                        if (_vs[0].CompareTo(detailsKey) == 0 && m_ct == ChangeType.Undelete)
+                        if (keyValue[0].CompareTo(detailsKey) == 0 && m_ct == ChangeType.Undelete)
                         {
-                            var values = _vs[1].Split(ResourceStrings.GetString(-1403001605).ToCharArray());
+                            var values = keyValue[1].Split(ResourceStrings.GetString(-1403001605).ToCharArray());
                             if (values.Length >= 3)
                             {
                                 if (values[1].IndexOf(ResourceStrings.GetString(-1403013993)) >= 0)
@@ -908,16 +908,16 @@ namespace Ellavan.ADA.Common.EventAnalysis
                             }
                         }
                         // parsing value of deleted attribute
-                        if (_vs[0].CompareTo(detailsKey) == 0 && m_ct == ChangeType.Delete)
+                        if (keyValue[0].CompareTo(detailsKey) == 0 && m_ct == ChangeType.Delete)
                         {
                             // This test can only run with m_ct already Delete, so setting Delete
                             // again changes nothing. The added names are recorded only when both
                             // stored substrings occur after index 0.
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078754)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078754)))
                             {
                                 m_ct = ChangeType.Delete;
-                                if (_vs[1].IndexOf(ResourceStrings.GetString(-1403078906), StringComparison.OrdinalIgnoreCase) > 0 &&
-                                    _vs[1].IndexOf(ResourceStrings.GetString(-1403078851), StringComparison.OrdinalIgnoreCase) > 0)
+                                if (keyValue[1].IndexOf(ResourceStrings.GetString(-1403078906), StringComparison.OrdinalIgnoreCase) > 0 &&
+                                    keyValue[1].IndexOf(ResourceStrings.GetString(-1403078851), StringComparison.OrdinalIgnoreCase) > 0)
                                 {
                                     m_props.Add(ResourceStrings.GetString(-1403014610));
                                     m_props.Add(ResourceStrings.GetString(-1403014589));
@@ -926,7 +926,7 @@ namespace Ellavan.ADA.Common.EventAnalysis
                             }
                             // The list of deleted attributes is read even after the three fixed
                             // names were added, so the same name can appear twice in m_props.
-                            var values = _vs[1].Split(ResourceStrings.GetString(-1403001605).ToCharArray());
+                            var values = keyValue[1].Split(ResourceStrings.GetString(-1403001605).ToCharArray());
                             if (values.Length >= 3)
                             {
                                 for (var i = 2; i < values.Length; i++)
@@ -951,15 +951,15 @@ namespace Ellavan.ADA.Common.EventAnalysis
                         // For creates, the object name is converted and stored under
                         // CanonicalName. CompareToObj uses it when no GUID was parsed. Add throws
                         // if the key is already present.
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078765)) == 0 && m_ct == ChangeType.Create)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078765)) == 0 && m_ct == ChangeType.Create)
                         {
                             string objectclass;
-                            ADDumperClass.ConvertName(_vs[1], out objectclass);
+                            ADDumperClass.ConvertName(keyValue[1], out objectclass);
                             this.EventData.Add(EventDataKeys.CanonicalName, objectclass);
                         }
 
                         // get caller`s login form scope
-                        get4662LogonUser(_vs);
+                        get4662LogonUser(keyValue);
                     }
                 }
             }
@@ -977,41 +977,41 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
                         {
-                            m_user_target = _vs[1];
+                            m_user_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
                         {
-                            m_domain_target = _vs[1];
+                            m_domain_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0 &&
-                            _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
-                            SetObjectSid(_vs[1].Substring(2, _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0 &&
+                            keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
+                            SetObjectSid(keyValue[1].Substring(2, keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
                         {
-                            m_domain = _vs[1];
+                            m_domain = keyValue[1];
                             Convert_DomainName_to_UPN();
                         }
                         // The logon id arrives as a hex pair and is folded by toSid.
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
-                            SetLogonId(toSid(_vs[1]));
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
+                            SetLogonId(toSid(keyValue[1]));
 
-                        get4662LogonUser(_vs);
+                        get4662LogonUser(keyValue);
                     }
                 }
             }
@@ -1029,39 +1029,39 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
                         {
-                            m_user_target = _vs[1];
+                            m_user_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
                         {
-                            m_domain_target = _vs[1];
+                            m_domain_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
-                            SetObjectSid(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
+                            SetObjectSid(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
                         {
-                            m_domain = _vs[1];
+                            m_domain = keyValue[1];
                             Convert_DomainName_to_UPN();
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
-                            SetLogonId(_vs[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
+                            SetLogonId(keyValue[1]);
 
-                        get4662LogonUser(_vs);
+                        get4662LogonUser(keyValue);
                     }
                 }
             }
@@ -1078,26 +1078,26 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
-                            m_domain = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
-                            SetLogonId(toSid(_vs[1]));
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
+                            m_domain = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
+                            SetLogonId(toSid(keyValue[1]));
 
-                        get4662LogonUser(_vs);
+                        get4662LogonUser(keyValue);
                     }
                 }
             }
@@ -1113,26 +1113,26 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
-                            m_domain = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
-                            SetLogonId(_vs[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
+                            m_domain = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
+                            SetLogonId(keyValue[1]);
 
-                        get4662LogonUser(_vs);
+                        get4662LogonUser(keyValue);
                     }
                 }
             }
@@ -1149,62 +1149,62 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
                         {
                             // The event id is fixed to 4662 as soon as the key is seen; the pair's
                             // value is ignored.
                             m_eventid = 4662;
                             configurationInformation = new ConfigurationInformation(2008);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078765)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078765)) == 0)
                         {
                             // The same slicing as in get565Data. Here the result is stored
                             // unresolved, and CompareToObj resolves it.
-                            var len = _vs[1].IndexOf(ResourceStrings.GetString(-1403001605)) + 1;
-                            var len1 = _vs[1].IndexOf(ResourceStrings.GetString(-1403013993));
+                            var len = keyValue[1].IndexOf(ResourceStrings.GetString(-1403001605)) + 1;
+                            var len1 = keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993));
                             if ((len1 - 2) >= 0)
-                                m_object_type = _vs[1].Substring(len, len1 - len);
+                                m_object_type = keyValue[1].Substring(len, len1 - len);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
                         {
-                            m_domain = _vs[1];
+                            m_domain = keyValue[1];
                             Convert_DomainName_to_UPN();
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
-                            SetLogonId(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079121)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
+                            SetLogonId(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079121)) == 0)
                         {
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078708)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078708)))
                                 m_ct = ChangeType.Create;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078719)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078719)))
                                 m_ct = ChangeType.Delete;
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078702)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078702)))
                             {
                                 m_props.Add(ResourceStrings.GetString(-1403012684));
                                 m_ct = ChangeType.Delete;
                             }
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078681)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078681)))
                             {
                                 m_props.Add(ResourceStrings.GetString(-1403012684));
                                 m_ct = ChangeType.Delete;
                             }
-                            if (_vs[1].StartsWith(ResourceStrings.GetString(-1403078664)))
+                            if (keyValue[1].StartsWith(ResourceStrings.GetString(-1403078664)))
                                 m_ct = ChangeType.Modify;
                         }
 
-                        get4662LogonUser(_vs);
+                        get4662LogonUser(keyValue);
                     }
                 }
             }
@@ -1222,21 +1222,21 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
                         {
-                            m_user_target = _vs[1];
+                            m_user_target = keyValue[1];
                             if (!string.IsNullOrEmpty(m_user_target))
                             {
                                 m_user_target = CharacterEscaper.UnescapeString(m_user_target);
@@ -1248,35 +1248,35 @@ namespace Ellavan.ADA.Common.EventAnalysis
                         // The fallback applies only when the target is still empty when this pair
                         // is reached. If it comes before the preferred pair, the preferred pair
                         // overwrites it.
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
                         {
                             if (string.IsNullOrEmpty(m_user_target))
                             {
                                 // Two leading characters and everything from the marker on are
                                 // removed; without a marker the target becomes empty.
-                                if (_vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
+                                if (keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
                                     m_user_target =
-                                        _vs[1].Substring(2, _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2);
+                                        keyValue[1].Substring(2, keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2);
                                 else
                                     m_user_target = string.Empty;
                             }
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
                         {
-                            m_domain_target = _vs[1];
+                            m_domain_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0 &&
-                            _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
-                            SetObjectSid(_vs[1].Substring(2, _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0 &&
+                            keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
+                            SetObjectSid(keyValue[1].Substring(2, keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
                         {
-                            m_domain = _vs[1];
+                            m_domain = keyValue[1];
                             Convert_DomainName_to_UPN();
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403080639)) == 0)
-                            SetLogonId(toSid(_vs[1]));
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403080639)) == 0)
+                            SetLogonId(toSid(keyValue[1]));
                     }
                 }
             }
@@ -1294,21 +1294,21 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
                         {
-                            m_user_target = _vs[1];
+                            m_user_target = keyValue[1];
                             if (!string.IsNullOrEmpty(m_user_target))
                             {
                                 m_user_target = CharacterEscaper.UnescapeString(m_user_target);
@@ -1317,28 +1317,28 @@ namespace Ellavan.ADA.Common.EventAnalysis
                                     m_user_target = string.Empty;
                             }
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
                         {
                             if (string.IsNullOrEmpty(m_user_target))
                             {
-                                m_user_target = _vs[1];
+                                m_user_target = keyValue[1];
                             }
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
                         {
-                            m_domain_target = _vs[1];
+                            m_domain_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
-                            SetObjectSid(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403080639)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
+                            SetObjectSid(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403080639)) == 0)
                         {
-                            m_domain = _vs[1];
+                            m_domain = keyValue[1];
                             Convert_DomainName_to_UPN();
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079144)) == 0)
-                            SetLogonId(_vs[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079144)) == 0)
+                            SetLogonId(keyValue[1]);
                     }
                 }
             }
@@ -1356,40 +1356,40 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
                         {
-                            m_user_target = _vs[1];
+                            m_user_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
                         {
-                            m_domain_target = _vs[1];
+                            m_domain_target = keyValue[1];
                             if (m_eventid == 644)
-                                SetServerName(_vs[1]);
+                                SetServerName(keyValue[1]);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0 &&
-                            _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
-                            SetObjectSid(_vs[1].Substring(2, _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0 &&
+                            keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
+                            SetObjectSid(keyValue[1].Substring(2, keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
                         {
-                            m_domain = _vs[1];
+                            m_domain = keyValue[1];
                             Convert_DomainName_to_UPN();
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
-                            SetLogonId(toSid(_vs[1]));
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
+                            SetLogonId(toSid(keyValue[1]));
                     }
                 }
             }
@@ -1406,38 +1406,38 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
                         {
-                            m_user_target = _vs[1];
+                            m_user_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
                         {
-                            m_domain_target = _vs[1];
+                            m_domain_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0 &&
-                            _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
-                            SetObjectSid(_vs[1].Substring(2, _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0 &&
+                            keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
+                            SetObjectSid(keyValue[1].Substring(2, keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
                         {
-                            m_domain = _vs[1];
+                            m_domain = keyValue[1];
                             Convert_DomainName_to_UPN();
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
-                            SetLogonId(toSid(_vs[1]));
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
+                            SetLogonId(toSid(keyValue[1]));
                     }
                 }
             }
@@ -1455,39 +1455,39 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
                         {
-                            m_user_target = _vs[1];
+                            m_user_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
                         {
-                            m_domain_target = _vs[1];
+                            m_domain_target = keyValue[1];
                             if (m_eventid == 4740)
-                                SetServerName(_vs[1]);
+                                SetServerName(keyValue[1]);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
-                            SetObjectSid(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
+                            SetObjectSid(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
                         {
-                            m_domain = _vs[1];
+                            m_domain = keyValue[1];
                             Convert_DomainName_to_UPN();
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
-                            SetLogonId(_vs[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
+                            SetLogonId(keyValue[1]);
                     }
                 }
             }
@@ -1504,37 +1504,37 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
                         {
-                            m_user_target = _vs[1];
+                            m_user_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
                         {
-                            m_domain_target = _vs[1];
+                            m_domain_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
-                            SetObjectSid(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
+                            SetObjectSid(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
                         {
-                            m_domain = _vs[1];
+                            m_domain = keyValue[1];
                             Convert_DomainName_to_UPN();
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
-                            SetLogonId(_vs[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
+                            SetLogonId(keyValue[1]);
                     }
                 }
             }
@@ -1552,42 +1552,42 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
                         {
-                            m_user_target = _vs[1];
+                            m_user_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
-                            EventData[EventDataKeys.NewAccountName] = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
+                            EventData[EventDataKeys.NewAccountName] = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
                         {
-                            m_domain_target = _vs[1];
+                            m_domain_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0 &&
-                            _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
-                            SetObjectSid(_vs[1].Substring(2, _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0 &&
+                            keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
+                            SetObjectSid(keyValue[1].Substring(2, keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
                         {
-                            m_domain = _vs[1];
+                            m_domain = keyValue[1];
                             Convert_DomainName_to_UPN();
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
-                            SetLogonId(toSid(_vs[1]));
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
+                            SetLogonId(toSid(keyValue[1]));
 
-                        get4662LogonUser(_vs);
+                        get4662LogonUser(keyValue);
                     }
                 }
             }
@@ -1605,38 +1605,38 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
                         {
-                            m_user_target = _vs[1];
+                            m_user_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
-                            EventData[EventDataKeys.NewAccountName] = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
+                            EventData[EventDataKeys.NewAccountName] = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
                         {
-                            m_domain_target = _vs[1];
+                            m_domain_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
-                            SetObjectSid(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
-                            m_domain = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403080639)) == 0)
-                            SetLogonId(_vs[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
+                            SetObjectSid(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
+                            m_domain = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403080639)) == 0)
+                            SetLogonId(keyValue[1]);
 
-                        get4662LogonUser(_vs);
+                        get4662LogonUser(keyValue);
                     }
                 }
             }
@@ -1654,37 +1654,37 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
                         {
-                            m_user_target = _vs[1];
+                            m_user_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
                         {
-                            m_domain_target = _vs[1];
+                            m_domain_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0 &&
-                            _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
-                            SetObjectSid(_vs[1].Substring(2, _vs[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
-                            m_domain = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
-                            SetLogonId(toSid(_vs[1]));
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0 &&
+                            keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2 >= 0)
+                            SetObjectSid(keyValue[1].Substring(2, keyValue[1].IndexOf(ResourceStrings.GetString(-1403013993)) - 2));
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079077)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
+                            m_domain = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
+                            SetLogonId(toSid(keyValue[1]));
 
-                        get4662LogonUser(_vs);
+                        get4662LogonUser(keyValue);
                     }
                 }
             }
@@ -1702,38 +1702,38 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
                     {
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
-                            m_eventid = Convert.ToInt32(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
-                            Int32.TryParse(_vs[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079018)) == 0)
+                            m_eventid = Convert.ToInt32(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078993)) == 0)
+                            Int32.TryParse(keyValue[1], System.Globalization.NumberStyles.AllowHexSpecifier, null, out m_timestamp);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079003)) == 0)
                         {
-                            m_time = _vs[1];
+                            m_time = keyValue[1];
                             m_dt = ADSnapshot.ParseDateTime(m_time);
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078982)) == 0)
                         {
-                            m_user_target = _vs[1];
+                            m_user_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079100)) == 0)
                         {
-                            m_domain_target = _vs[1];
+                            m_domain_target = keyValue[1];
                         }
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
-                            SetLogonId(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
-                            SetObjectSid(_vs[1]);
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
-                            m_user = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
-                            m_domain = _vs[1];
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403080639)) == 0)
-                            SetLogonId(_vs[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403078991)) == 0)
+                            SetLogonId(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079048)) == 0)
+                            SetObjectSid(keyValue[1]);
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079058)) == 0)
+                            m_user = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403079067)) == 0)
+                            m_domain = keyValue[1];
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403080639)) == 0)
+                            SetLogonId(keyValue[1]);
 
-                        get4662LogonUser(_vs);
+                        get4662LogonUser(keyValue);
                     }
                 }
             }
@@ -1749,14 +1749,14 @@ namespace Ellavan.ADA.Common.EventAnalysis
             {
                 if (pair.Length > 0)
                 {
-                    string[] _vs = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
-                    if (_vs.Length == 2)
-                        if (_vs[0].CompareTo(ResourceStrings.GetString(-1403080620)) == 0)
+                    string[] keyValue = pair.Split(ResourceStrings.GetString(-1403022573).ToCharArray());
+                    if (keyValue.Length == 2)
+                        if (keyValue[0].CompareTo(ResourceStrings.GetString(-1403080620)) == 0)
                         {
                             int vers = 0;
                             // An unparsable version becomes 0. CompareToObj requires a version
                             // above 0 before it will use the object type.
-                            int.TryParse(_vs[1], out vers);
+                            int.TryParse(keyValue[1], out vers);
                             configurationInformation = new ConfigurationInformation(vers);
                         }
                 }

@@ -93,9 +93,9 @@ namespace Ellavan.ADA.Common.Validation
                                             NativeAPI.LogonType logonType
             )
         {
-            Nt4UserNameParser nt4 = ParseUserName(comboxTextString);
+            Nt4UserNameParser parsedName = ParseUserName(comboxTextString);
 
-            CheckWrongUserAccount(new LogonRequest(nt4.Domain, nt4.UserName, password, logonType));
+            CheckWrongUserAccount(new LogonRequest(parsedName.Domain, parsedName.UserName, password, logonType));
         }
 
         private static void DomainValidation(string comboxTextString, string password)
