@@ -115,18 +115,18 @@ namespace Ellavan.Spa.Sit.Snapshot.Processor.EveryoneSharedObjects
             log.Debug($"PrincipalPolicies: {string.Join(";", principalPolicies.Select(p => p.Id.ToString()).ToArray())}");
         }
 
-        private void LogMembership(IDictionary<int, ICollection<int>> asd)
+        private void LogMembership(IDictionary<int, ICollection<int>> membership)
         {
-            System.Collections.Generic.KeyValuePair<int, System.Collections.Generic.ICollection<int>> ddddd;
-            StringBuilder gass = new StringBuilder("Membership:");
+            System.Collections.Generic.KeyValuePair<int, System.Collections.Generic.ICollection<int>> entry;
+            StringBuilder text = new StringBuilder("Membership:");
 
-            foreach (var dd in asd)
+            foreach (var pair in membership)
             {
-                ddddd = dd;
-                gass.AppendLine($"{dd.Key} {string.Join(";", ddddd.Value.Select(p => p.ToString()).ToArray())}");
+                entry = pair;
+                text.AppendLine($"{pair.Key} {string.Join(";", entry.Value.Select(p => p.ToString()).ToArray())}");
             }
 
-            log.Debug(gass);
+            log.Debug(text);
         }
 
         /// <summary>
