@@ -216,7 +216,7 @@ internal sealed partial class ReportCollector
                 deleteIndex2--;
             }
 
-            var sten = new List<SmallDumpsArchiver>();
+            var archivers = new List<SmallDumpsArchiver>();
             var threadList = new List<AutoResetEvent>();
             foreach (var server in serversColl)
             {
@@ -229,15 +229,15 @@ internal sealed partial class ReportCollector
                         // so that the new result name can take its place after the workers finish.
                         var resultFileName = eventHistory.last_arc_files.Find(dataLogName => dataLogName.Contains(LogsInfoManager.LogsInfo.GetHashCode(logName)) && dataLogName.Contains(server));
 
-                        var sendMailProc = new SmallDumpsArchiver(eventDataPath, server, logName, resultFileName, impersonationToken);
+                        var archiver = new SmallDumpsArchiver(eventDataPath, server, logName, resultFileName, impersonationToken);
 
                         var re = new AutoResetEvent(false);
                         // These pool limits are process-wide and are set again on every queued
                         // item. The limits are min 5 and max 10 worker and I/O threads.
                         ThreadPool.SetMaxThreads(10, 10);
                         ThreadPool.SetMinThreads(5, 5);
-                        ThreadPool.QueueUserWorkItem(sendMailProc.Run, re);
-                        sten.Add(sendMailProc);
+                        ThreadPool.QueueUserWorkItem(archiver.Run, re);
+                        archivers.Add(archiver);
                         threadList.Add(re);
 
                         if (string.IsNullOrEmpty(resultFileName) == false)
@@ -262,7 +262,7 @@ internal sealed partial class ReportCollector
                 }
             }
 
-            foreach (var proc in sten)
+            foreach (var proc in archivers)
             {
                 eventHistory.last_arc_files.Add(proc.ResultFileName);
             }
