@@ -86,10 +86,10 @@ namespace Ellavan.ADA.PreflightAudit.Handler
 					// full SACL from the start.
 					var rsd = new RawSecurityDescriptor(sddlForm);
 
-					var ktor = rsd.SystemAcl.GetEnumerator();
-					while (ktor.MoveNext())
+					var aceEnumerator = rsd.SystemAcl.GetEnumerator();
+					while (aceEnumerator.MoveNext())
 					{
-						KnownAce knownAce = (KnownAce)ktor.Current;
+						KnownAce knownAce = (KnownAce)aceEnumerator.Current;
 
 						// Only audit ACEs that belong to the requested SID, share at least one
 						// audit flag, and map to a rule with the same inheritance type are
