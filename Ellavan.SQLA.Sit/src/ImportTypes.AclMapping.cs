@@ -147,23 +147,23 @@ internal partial class ImportTypes : CommonImporter
 		return pdo;
 	}
 
-	private static void GrantAclEntry(global::ImportContext synt, TargetSet manager, SecurableTarget target, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType acl_type, int major_id, int minor_id)
+	private static void GrantAclEntry(global::ImportContext importContext, TargetSet manager, SecurableTarget target, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType acl_type, int major_id, int minor_id)
 	{
 		// Effective bits for the target are passed with true. RevokeAclEntry below passes own bits
 		// with false instead.
 		BitSet p = manager.GetEffectiveBits(target);
-		ImportTypes.AddAclEntry(synt, p, acl_type, major_id, minor_id, true);
+		ImportTypes.AddAclEntry(importContext, p, acl_type, major_id, minor_id, true);
 	}
 
-	private static void GrantAclEntry(global::ImportContext synt, BitSet pm, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType acl_type, int issuer_id, int grantee_id)
+	private static void GrantAclEntry(global::ImportContext importContext, BitSet pm, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType acl_type, int issuer_id, int grantee_id)
 	{
-		ImportTypes.AddAclEntry(synt, pm, acl_type, issuer_id, grantee_id, true);
+		ImportTypes.AddAclEntry(importContext, pm, acl_type, issuer_id, grantee_id, true);
 	}
 
-	private static void RevokeAclEntry(global::ImportContext synt, TargetSet manager, SecurableTarget subclassType, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType acl_type, int major_id, int minor_id)
+	private static void RevokeAclEntry(global::ImportContext importContext, TargetSet manager, SecurableTarget subclassType, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType acl_type, int major_id, int minor_id)
 	{
 		BitSet p = manager.GetOwnBits(subclassType);
-		ImportTypes.AddAclEntry(synt, p, acl_type, major_id, minor_id, false);
+		ImportTypes.AddAclEntry(importContext, p, acl_type, major_id, minor_id, false);
 	}
 
 	/// <summary>
@@ -180,17 +180,17 @@ internal partial class ImportTypes : CommonImporter
 		}));
 	}
 
-	private void AddSysadminAccess(global::ImportContext synt, SecurableTarget subclassType, int grantee_id)
+	private void AddSysadminAccess(global::ImportContext importContext, SecurableTarget subclassType, int grantee_id)
 	{
 		// The major id comes from CertificatePrincipal.GetRetryCount(), and own bits are used for
 		// the subclass.
-		ImportTypes.RevokeAclEntry(synt, this.permissionResolver, subclassType, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.SysadminMetaobjects, this.CertificatePrincipal.GetRetryCount(), grantee_id);
+		ImportTypes.RevokeAclEntry(importContext, this.permissionResolver, subclassType, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.SysadminMetaobjects, this.CertificatePrincipal.GetRetryCount(), grantee_id);
 	}
 
-	private void AddPrivilegedServerRoles(global::ImportContext synt, SecurableTarget subclassType, int grantee_id, int dbo)
+	private void AddPrivilegedServerRoles(global::ImportContext importContext, SecurableTarget subclassType, int grantee_id, int dbo)
 	{
 		IEnumerable<KeyValuePair<int, ICollection<global::AclEntry>>> values = EnumerateClassEntries(grantee_id, subclassType, dbo, this.permissionResolver);
-		synt.AddAclEntries<ICollection<global::AclEntry>>(values, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.PrivilegedServerRoles, true);
+		importContext.AddAclEntries<ICollection<global::AclEntry>>(values, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.PrivilegedServerRoles, true);
 	}
 
 	/// <summary>
@@ -208,7 +208,7 @@ internal partial class ImportTypes : CommonImporter
 		return dictionary;
 	}
 
-	private void AddSchemaObjectAccess(global::ImportContext synt, ImportTypes.ImportContext so, IDictionary<Ellavan.SQLA.Sit.ObjectModel.ObjectId, ImportTypes.SecurableKey> objId, int conf_rep_type_id, int? idInfoInstance, int? schemaId, TargetSet manager)
+	private void AddSchemaObjectAccess(global::ImportContext importContext, ImportTypes.ImportContext so, IDictionary<Ellavan.SQLA.Sit.ObjectModel.ObjectId, ImportTypes.SecurableKey> objId, int conf_rep_type_id, int? idInfoInstance, int? schemaId, TargetSet manager)
 	{
 		// Nothing is granted unless at least one of the two schema ids is given.
 		bool noSchemaGiven = !idInfoInstance.HasValue && !schemaId.HasValue;
@@ -249,7 +249,7 @@ internal partial class ImportTypes : CommonImporter
 			bool isSchemaObject = (idInfoInstance.HasValue && kvp.Value.GetId() == idInfoInstance.Value) || (schemaId.HasValue && kvp.Value.GetId() == schemaId.Value);
 			if (isSchemaObject)
 			{
-				ImportTypes.AddAclEntry(synt, selectWithGrantOptionOnSpecial, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.SpecialObjects, conf_rep_type_id, kvp.Value.GetId(), false);
+				ImportTypes.AddAclEntry(importContext, selectWithGrantOptionOnSpecial, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.SpecialObjects, conf_rep_type_id, kvp.Value.GetId(), false);
 			}
 			else
 			{
@@ -264,14 +264,14 @@ internal partial class ImportTypes : CommonImporter
 				bool isViewInInstanceSchema = idInfoInstance != null && some_so.GetId() == idInfoInstance.Value && kvp.Value.GetTargetClass() == (SecurableTarget)Ellavan.SQLA.Sit.Upload.Importer.Permissions.SecurableSubClasses.View;
 				if (isViewInInstanceSchema)
 				{
-					ImportTypes.AddAclEntry(synt, sv_all_special, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.SpecialObjects, conf_rep_type_id, kvp.Value.GetId(), true);
+					ImportTypes.AddAclEntry(importContext, sv_all_special, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.SpecialObjects, conf_rep_type_id, kvp.Value.GetId(), true);
 				}
 				else
 				{
 					bool isProcedureInSchema = schemaId != null && some_so.GetId() == schemaId.Value && kvp.Value.GetTargetClass() == (SecurableTarget)Ellavan.SQLA.Sit.Upload.Importer.Permissions.SecurableSubClasses.StoredProcedure;
 					if (isProcedureInSchema)
 					{
-						ImportTypes.AddAclEntry(synt, sscp_all_special, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.SpecialObjects, conf_rep_type_id, kvp.Value.GetId(), true);
+						ImportTypes.AddAclEntry(importContext, sscp_all_special, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.SpecialObjects, conf_rep_type_id, kvp.Value.GetId(), true);
 					}
 					else
 					{
@@ -282,7 +282,7 @@ internal partial class ImportTypes : CommonImporter
 						bool parentIsViewInInstanceSchema = idInfoInstance != null && objId.TryGetValue(some_so.GetSchemaId(), out schema_so) && schema_so.GetId() == idInfoInstance.Value && some_so.GetTargetClass() == (SecurableTarget)Ellavan.SQLA.Sit.Upload.Importer.Permissions.SecurableSubClasses.View;
 						if (parentIsViewInInstanceSchema)
 						{
-							ImportTypes.AddAclEntry(synt, sc_all_special, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.SpecialObjects, conf_rep_type_id, kvp.Value.GetId(), true);
+							ImportTypes.AddAclEntry(importContext, sc_all_special, Ellavan.SQLA.Sit.Upload.DataBase.ConfRep.ConfRepACLType.SpecialObjects, conf_rep_type_id, kvp.Value.GetId(), true);
 						}
 					}
 				}

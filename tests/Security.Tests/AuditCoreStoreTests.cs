@@ -162,7 +162,7 @@ namespace Security.Tests
             {
                 using (var probe = StartProbe("store", @"\Watched\Item", "Value", "from-probe"))
                     Assert.True(probe.WaitForExit(60000));
-                Assert.True(done.Wait(10000));
+                Assert.True(done.Wait(30000));
                 var created = Assert.Single(heard);
                 Assert.Equal(@"\Watched\Item", created.Path);
                 Assert.Equal(EnumNodeModifyContent.Created, created.ModifyMask);

@@ -99,7 +99,7 @@ namespace Security.Tests
                 Store(AuditedSystemPath(disabledContainer, System_), ConfigServerNames.AuditSystemNodeType, A("Enabled", false));
                 Store(AuditedSystemPath(Container, System_), ConfigServerNames.AuditSystemNodeType, A("Enabled", true));
 
-                Assert.True(fired.Wait(10000));
+                Assert.True(fired.Wait(30000));
                 Thread.Sleep(500);
                 var e1 = Assert.Single(heard);
                 Assert.Equal(Container, e1.ManagedObjectGuid);

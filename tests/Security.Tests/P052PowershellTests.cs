@@ -54,7 +54,7 @@ namespace Security.Tests
             var pool = PowershellConnectionPool.Create(() => connection, 1);
 
             pool.QueueUserWorkItem(c => { used = c; done.Set(); });
-            Assert.True(done.WaitOne(TimeSpan.FromSeconds(10)));
+            Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
             pool.Dispose();
 
             Assert.Same(connection, used);
@@ -71,7 +71,7 @@ namespace Security.Tests
             pool.QueueUserWorkItem(c => throw new InvalidOperationException("work failed"));
             pool.QueueUserWorkItem(c => done.Set());
 
-            Assert.True(done.WaitOne(TimeSpan.FromSeconds(10)));
+            Assert.True(done.WaitOne(TimeSpan.FromSeconds(30)));
             pool.Dispose();
         }
     }

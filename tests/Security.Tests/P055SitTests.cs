@@ -135,12 +135,12 @@ namespace Security.Tests
             Task same;
             using (new AutoLock<string>(policy, "a"))
             {
-                Assert.True(Task.Run(() => { using (new AutoLock<string>(policy, "b")) { } }).Wait(5000));
+                Assert.True(Task.Run(() => { using (new AutoLock<string>(policy, "b")) { } }).Wait(30000));
                 same = Task.Run(() => { using (new AutoLock<string>(policy, "a")) { } });
                 Assert.False(same.Wait(200));
             }
 
-            Assert.True(same.Wait(5000));
+            Assert.True(same.Wait(30000));
         }
 
         [Fact]

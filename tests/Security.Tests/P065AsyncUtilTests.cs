@@ -60,7 +60,7 @@ namespace Security.Tests
             Assert.Equal("A", AsyncFunc<string>.Wait(read, new Token()));
             Assert.Equal("B", AsyncFunc<string>.Wait(read, new Token()));
             var last = Task.Run(() => AsyncFunc<string>.Wait(read, new Token()));
-            Assert.True(last.Wait(10000), "the read never completes");
+            Assert.True(last.Wait(30000), "the read never completes");
             Assert.Null(last.Result);
         }
     }

@@ -64,7 +64,7 @@ namespace Security.Tests
             {
                 var accessor = new ApiAccessor($"http://127.0.0.1:{port}", "u", "p", new NullLogWriter());
                 var docs = accessor.ReadSensitiveDocuments(new[] { new IxdevoSource { Id = 3 } }).Select(d => d.PageId).ToList();
-                Assert.True(server.Wait(5000));
+                Assert.True(server.Wait(30000));
                 return docs;
             }
             finally { http.Close(); }

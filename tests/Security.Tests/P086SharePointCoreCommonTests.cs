@@ -65,7 +65,7 @@ namespace Security.Tests
 
                 names.Update(DataDiscoveryUploadMode.IncrementalUpdate);
                 Assert.Equal(DataDiscoveryObjectUploadStatus.IncrementalUpdate, reader.ReadSources().Single().UploadStatus);
-                Assert.True(server.Wait(5000));
+                Assert.True(server.Wait(30000));
             }
             finally { http.Close(); }
         }

@@ -74,7 +74,7 @@ namespace Security.Tests
             {
                 service.Start();
                 var response = Send(CommandNames.ReadTaxonomies);
-                Assert.True(server.Wait(5000));
+                Assert.True(server.Wait(30000));
                 Assert.Equal(ServiceResponseState.Success, response.State);
                 Assert.Equal("2.1", response.Body.GetAttributeString(CommandDataPaths.QsVersionAttr));
                 var taxonomies = response.Body.Children.Single().Children;

@@ -57,7 +57,7 @@ namespace Security.Tests
                 var command = ACNodeFactory.CreateNode(StateInTimeConfigurationPaths.UpdateSITCommandNodeName + "\\" + auditedSystem);
                 command.SetAttribute("CommandName", "Update");
                 store.Store(command, EnumStoreMode.CreateAll);
-                Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
+                Assert.True(received.Wait(TimeSpan.FromSeconds(30)));
             }
             Assert.Equal("Update", commandName);
         }

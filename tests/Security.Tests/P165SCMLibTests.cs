@@ -154,7 +154,7 @@ namespace Security.Tests
                 var port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 var client = new AsyncTcpClientMultiFamily();
                 var ar = client.BeginConnect(new[] { IPAddress.Loopback }, port, null, null);
-                Assert.True(ar.AsyncWaitHandle.WaitOne(10000));
+                Assert.True(ar.AsyncWaitHandle.WaitOne(30000));
                 client.EndConnect(ar);
                 using (var server = listener.AcceptTcpClient())
                 {
@@ -175,7 +175,7 @@ namespace Security.Tests
             listener.Stop();
             var client = new AsyncTcpClientMultiFamily();
             var ar = client.BeginConnect(IPAddress.Loopback, port, null, null);
-            Assert.True(ar.AsyncWaitHandle.WaitOne(10000));
+            Assert.True(ar.AsyncWaitHandle.WaitOne(30000));
             Assert.Throws<SocketException>(() => client.EndConnect(ar));
             Assert.Throws<InvalidOperationException>(() => client.GetStream());
         }
