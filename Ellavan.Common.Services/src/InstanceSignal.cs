@@ -72,9 +72,9 @@ internal sealed class InstanceSignal
 
         bool createdNew = false;
         EventWaitHandleSecurity ewhSecurity = new EventWaitHandleSecurity();
-        // The WorldSid rule grants full control to everyone. This lets a child process running
-        // under a different account open and signal the event.
-        ewhSecurity.AddAccessRule(new EventWaitHandleAccessRule(new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null), EventWaitHandleRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+        // The WorldSid rule lets everyone wait on and signal the event, and nothing more. This lets
+        // a child process running under a different account open and signal the event.
+        ewhSecurity.AddAccessRule(new EventWaitHandleAccessRule(new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null), EventWaitHandleRights.Synchronize | EventWaitHandleRights.Modify, System.Security.AccessControl.AccessControlType.Allow));
 
         // The event is auto-reset, so each Set releases only one waiter. createdNew is ignored.
         this.ipcEvent = new EventWaitHandle(false, EventResetMode.AutoReset, this.ipcDescriptor, out createdNew, ewhSecurity);
@@ -138,9 +138,8 @@ internal sealed class InstanceSignal
         {
             if (!string.IsNullOrEmpty(st.ipcDescriptor))
             {
-                // This constructor opens the parent's event by name, or creates it if the event
-                // does not exist.
-                st.ipcEvent = new EventWaitHandle(false, EventResetMode.AutoReset, st.ipcDescriptor);
+                // Opens the parent's event by name with the rights its security grants.
+                st.ipcEvent = EventWaitHandle.OpenExisting(st.ipcDescriptor, EventWaitHandleRights.Synchronize | EventWaitHandleRights.Modify);
             }
             else
             {

@@ -1,6 +1,9 @@
+using System;
+using System.IO;
 using System.Linq;
 using Ellavan.ADA.Common.Logging;
 using Ellavan.ADA.Workflow;
+using Ellavan.ADA.Workflow.Upgrade;
 using Ellavan.Auditing.Services.EllavanLogging;
 using Xunit;
 
@@ -19,6 +22,26 @@ namespace Security.Tests
             new SafeCompositeChangeHandler(new IChangeHandler[] { failing }, ChangeProviderType.ActiveDirectory, logger, "corp.local").Process(null);
 
             Assert.EndsWith("for StatusChangeHandler operation", logger.GetRecords().Single().Message);
+        }
+
+        // An upgrade left in progress is run again only within the timeout the manager is given.
+        [Fact]
+        public void UpgradeManager_InProgressUpgrade_RequiredOnlyWithinTheTimeout()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "P026-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var started = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc);
+            try
+            {
+                new UpgradeManager(dir, 2.0, started, TimeSpan.FromHours(1)).Save(false);
+
+                Assert.True(new UpgradeManager(dir, 2.0, started.AddMinutes(30), TimeSpan.FromHours(1)).UpgradeRequired());
+                Assert.False(new UpgradeManager(dir, 2.0, started.AddHours(2), TimeSpan.FromHours(1)).UpgradeRequired());
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
     }
 }
