@@ -76,14 +76,14 @@ internal sealed class StateInTimeWorkflowFactory
         }
         finally
         {
-            // Saved in finally so any timestamp advance made before a failure persists; the
-            // success status action also runs when processing throws.
+            // Saved in finally so any timestamp advance made before a failure persists.
             SaveSettings(dataCollectionSettings);
+        }
 
-            if (postProcessingStatus != null)
-            {
-                StatusActionFactory.CreateSuccessStatusAction(postProcessingStatus).Invoke();
-            }
+        // Reached only when processing did not throw, so a failure is not reported as success.
+        if (postProcessingStatus != null)
+        {
+            StatusActionFactory.CreateSuccessStatusAction(postProcessingStatus).Invoke();
         }
     }
 

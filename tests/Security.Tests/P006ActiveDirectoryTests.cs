@@ -1,8 +1,12 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Ellavan.ADA.ActiveDirectory;
 using Ellavan.ADA.ActiveDirectory.Workflow;
+using Ellavan.ADA.Common.Repository;
+using Ellavan.ADA.Common.Settings;
+using Ellavan.Auditing.Workflow;
 using Ellavan.AuditCoreHelpers.ConfigurationDataModel;
 using Xunit;
 
@@ -41,6 +45,47 @@ namespace Security.Tests
 
             Assert.False(StateInTimeSnapshotUploadHelper.UploadSnapshot(configuration, ThreadPriority.Lowest));
             Assert.Equal(before, Thread.CurrentThread.Priority);
+        }
+
+        // Retention deletes a dump it selects (an empty one, with no cache to keep) and leaves the folder's other files.
+        [Fact]
+        public void SummaryDumpsRetention_DeletesASelectedDump_AndKeepsTheFoldersOtherFiles()
+        {
+            var scope = new ScopeCommonSettings { Id = Guid.NewGuid(), Name = "corp.local" };
+            var repository = RepositoryFactory.CreateRepository(folder, scope.Name, scope.Id);
+            string dump = Path.Combine(repository.AdSummaryDumpsDirectory, "2026_01_05_10_00_00_000-00000001.dump");
+            string settings = Path.Combine(repository.AdSummaryDumpsDirectory, "AdSummary.cfg");
+            File.WriteAllBytes(dump, new byte[0]);
+            File.WriteAllText(settings, "");
+
+            new AdSummaryDumpsRetention(scope, repository, 0).PerformRetention(DateTime.UtcNow);
+
+            Assert.False(File.Exists(dump));
+            Assert.True(File.Exists(settings));
+        }
+
+        // An incremental run whose processing fails (no domain to load the schema from) leaves its parent no success status.
+        [Fact]
+        public void StateInTimeIncrementalRun_ThatFails_IsNotReportedAsSuccess()
+        {
+            var settings = new ActiveDirectorySettings();
+            settings.ScopeSettings.Id = Guid.NewGuid();
+            settings.ScopeSettings.Name = "corp.local";
+            var repository = RepositoryFactory.CreateRepository(folder, "corp.local", settings.ScopeSettings.Id);
+            var collector = new CollectorSettingsManager(repository.RealTimeDirectory);
+            var collected = collector.LoadCollectorSettings();
+            collected.TimeOfSnapshot = new DateTime(2026, 1, 5);
+            collector.SaveCollectorSettings(collected);
+            string status = Path.Combine(folder, "inc.stat");
+            var factory = Activator.CreateInstance(typeof(StateInTimeIncWorkflowExecutor).Assembly.GetType("StateInTimeWorkflowFactory", true),
+                null, settings, repository, null, null, status);
+
+            using (var server = new IpcWorkflowResultStatusServer(status, "corp.local"))
+            {
+                server.OpenConnection();
+                Assert.Throws<TargetInvocationException>(() => factory.GetType().GetMethod("RunAdsitIncrementalProcessing", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(factory, null));
+                Assert.Equal(WorkflowComponentStatus.Failed, server.GetStatus().Status);
+            }
         }
     }
 }

@@ -138,6 +138,7 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
                     Trace.TraceInformation(@"Try to remove dump file: " + dumpFile.FilePath +
                                            @" if it is empty or invalid");
                     RemoveDumpWithIndexes(dumpFile.FilePath);
+                    FileHelper.DeleteFileSafe(dumpFile.FilePath);
                     continue;
                 }
 
@@ -183,6 +184,7 @@ namespace Ellavan.ADA.ActiveDirectory.Workflow
             foreach (var dumpFile in tobeDeleted)
             {
                 RemoveDumpWithIndexes(dumpFile.FilePath);
+                FileHelper.DeleteFileSafe(dumpFile.FilePath);
             }
 
             RemoveAllIndexFiles(_repository.AdSummaryDumpsDirectory);
