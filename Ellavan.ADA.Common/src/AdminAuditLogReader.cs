@@ -102,6 +102,7 @@ internal sealed class AdminAuditLogReader
 
             if (removingIndex >= 0)
             { // return items after the last event only
+                this.SetStart(this.GetStart() + removingIndex + 1);
                 aalSearchResults.Events.RemoveRange(0, removingIndex + 1);
             }
             else

@@ -276,5 +276,52 @@ namespace Security.Tests
 
             Assert.Equal(saved, File.ReadAllBytes(path));
         }
+
+        // A modified object's locations are merged per key; each detail keeps its own.
+        [Fact]
+        public void WhereMerge_LeavesTheFirstDetailsLocationsAsTheyWere()
+        {
+            var first = new ADChangeDetails();
+            first.hWhereChanged["CORP\\bob"] = new System.Collections.Generic.List<string> { "DC01" };
+            var second = new ADChangeDetails();
+            second.hWhereChanged["CORP\\bob"] = new System.Collections.Generic.List<string> { "DC02" };
+            var change = new ADChangeElem { ctChangeType = Ellavan.ADA.AuditDataModel.ChangeType.Modified };
+            change.arrDetails.Add(first);
+            change.arrDetails.Add(second);
+
+            change.FillWhereHashtables();
+
+            Assert.Equal(new[] { "DC01", "DC02" }, (System.Collections.Generic.List<string>)change.hWhereChanged["CORP\\bob"]);
+            Assert.Equal(new[] { "DC01" }, (System.Collections.Generic.List<string>)first.hWhereChanged["CORP\\bob"]);
+        }
+
+        // A multi-value item holding an escaped delimiter stays one item in the diff.
+        [Fact]
+        public void MultiValueDiff_KeepsAnItemWithAnEscapedDelimiterWhole()
+        {
+            string removed = null, added = null;
+            Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.MultiValue.ProcessMultiValue("Berlin^003b Mitte;HQ", "HQ", ref removed, ref added, ";");
+
+            Assert.Equal("Berlin; Mitte", removed);
+            Assert.Equal(string.Empty, added);
+        }
+
+        // The audit-log errors that the filter excludes are not written.
+        [Fact]
+        public void AuditLogErrors_ThatTheFilterExcludes_AreNotLogged()
+        {
+            var logger = new MemoryLogger();
+            new Ellavan.ADA.Common.ErrorHandlers.AalErrorsLoggerAdapter("corp.local", logger, new ExcludeAll()).LogError("Search-AdminAuditLog failed");
+
+            Assert.Empty(logger.GetRecords());
+        }
+
+        private sealed class ExcludeAll : IErrorFilter<string>
+        {
+            public bool FilterError(string error)
+            {
+                return true;
+            }
+        }
     }
 }

@@ -82,7 +82,7 @@ public class ADChangeElem : ICloneable, IChange, ICloneable<IChange>
 		}
 		this.WhenChanged = adce.WhenChanged;
 		// Hashtable.Clone is shallow, so the List<string> values in hWhereChanged stay shared with
-		// the source, and FillWhereHashtables can append to them.
+		// the source.
 		this.hWhoChanged = (Hashtable)adce.hWhoChanged.Clone();
 		this.hWhereChanged = (Hashtable)adce.hWhereChanged.Clone();
 		this.when = adce.when;
@@ -264,9 +264,8 @@ public class ADChangeElem : ICloneable, IChange, ICloneable<IChange>
 					string text = (string)whereKey;
 					if (this.hWhereChanged.ContainsKey(text))
 					{
-						// Union of locations per key, without duplicates. The list stored for the
-						// first detail is the same object that detail holds, so later merges also
-						// add to that detail's own list.
+						// Union of locations per key, without duplicates. The first detail's list
+						// is stored as a copy, so merges leave that detail's own list alone.
 						List<string> list = (List<string>)adchangeDetails.hWhereChanged[text];
 						List<string> mergedLocations = (List<string>)this.hWhereChanged[text];
 						foreach (string location in list)
@@ -279,7 +278,7 @@ public class ADChangeElem : ICloneable, IChange, ICloneable<IChange>
 						continue;
 					}
 					List<string> detailLocations = (List<string>)adchangeDetails.hWhereChanged[text];
-					this.hWhereChanged[text] = detailLocations;
+					this.hWhereChanged[text] = new List<string>(detailLocations);
 				}
 			}
 		}

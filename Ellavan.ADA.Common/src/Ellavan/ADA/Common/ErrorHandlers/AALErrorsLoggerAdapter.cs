@@ -4,7 +4,7 @@ using Ellavan.Auditing.Services.EllavanLogging;
 namespace Ellavan.ADA.Common.ErrorHandlers
 {
     /// <summary>
-    /// Writes each audit-log error as a warning service record.
+    /// Writes each audit-log error that the filter does not drop as a warning service record.
     /// </summary>
     public class AalErrorsLoggerAdapter
     {
@@ -21,6 +21,10 @@ namespace Ellavan.ADA.Common.ErrorHandlers
 
         public void LogError(string errorMessage)
         {
+            // A true result from FilterError drops the error.
+            if (_errorFilter.FilterError(errorMessage))
+                return;
+
             const ProductModule module = ProductModule.Service;
             const Status status = Status.Warning;
             

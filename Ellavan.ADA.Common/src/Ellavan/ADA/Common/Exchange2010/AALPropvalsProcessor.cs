@@ -13,9 +13,9 @@ namespace Ellavan.ADA.Common.Exchange2010
         {
             string result = string.Empty;
 
-            // Every ';' entry needs at least 7 comma fields. If one entry falls short, the whole
-            // input is returned unchanged, which also happens for an empty trailing entry.
-            string[] arr = keyMappingValue.Split(new char[] { ';' });
+            // Every non-empty ';' entry needs at least 7 comma fields. If one entry falls short,
+            // the whole input is returned unchanged.
+            string[] arr = keyMappingValue.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
             foreach (string item in arr)
             {

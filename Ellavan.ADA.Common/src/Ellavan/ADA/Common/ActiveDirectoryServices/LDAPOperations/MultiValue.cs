@@ -38,12 +38,7 @@ namespace Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations
             
             try
                 {
-                // The whole string is unescaped here and each item is unescaped again in
-                // MultiValueToList, so escaped delimiters split and escape sequences are decoded
-                // twice.
-                oldValOrigin = CharacterEscaper.UnescapeString(oldValOrigin);
-                newValOrigin = CharacterEscaper.UnescapeString(newValOrigin);
-
+                // The escaped strings are split, and MultiValueToList unescapes each item once.
                 List<string> oldValList = MultiValueToList(oldValOrigin, delimeter, true);
                 List<string> newValList = MultiValueToList(newValOrigin, delimeter, true);
 
