@@ -24,6 +24,7 @@ namespace EllaVan.ADChangeReporterProvider
 		WaitingForm wf = null;
 		BackgroundWorker bgWorker = null;
 		ProviderReference clientProxy = null;
+		SessionImporterUserControl importingControl = null;
 		/// <summary>
 		/// Filled on the UI thread before each run so the worker never reads the controls. The
 		/// "Imported" list holds the initial imported sessions, and the "Available" list holds the
@@ -69,6 +70,7 @@ namespace EllaVan.ADChangeReporterProvider
 		void ImportData(SessionImporterUserControl control)
 		{
 			RecordListViewItems( control );
+			importingControl = control;
 
 			bgWorker.RunWorkerAsync(control);
 			// Progress and completion callbacks are posted to this UI thread, so they run only
@@ -213,8 +215,8 @@ namespace EllaVan.ADChangeReporterProvider
 					e.Error.ToString() );
 			}
 			// Both lists are reloaded even after an error, so the tab shows what was actually
-			// stored.
-			InitializeSessionImporterUserControl(e.Result as SessionImporterUserControl);
+			// stored; e.Result would throw after an error, so the control comes from the field.
+			InitializeSessionImporterUserControl(importingControl);
 		}
 
 		/// <summary>

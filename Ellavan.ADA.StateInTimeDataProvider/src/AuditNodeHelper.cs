@@ -188,12 +188,11 @@ internal static class AuditNodeHelper
     }
 
     /// <summary>
-    /// ThrowNodeError always throws, so this method never reaches the attribute set and never
-    /// returns a node.
+    /// A result root node that carries the failure message attribute.
     /// </summary>
     public static IACNode CreateFailureNode()
     {
-        IACNode nodeMsgInformation = ThrowNodeError();
+        IACNode nodeMsgInformation = CreateRootNode();
         nodeMsgInformation.SetAttribute(ResourceStrings.GetString(-655395559), ResourceStrings.GetString(-655395563));
         return nodeMsgInformation;
     }

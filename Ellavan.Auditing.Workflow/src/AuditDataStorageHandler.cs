@@ -35,12 +35,11 @@ namespace Ellavan.Auditing.Workflow
             var temporaryStream = new TemporaryFileStream(storageFileName);
             try
             {
+                Bookmark bookmark = null;
                 using (var writer = new SerializablePositionalCollectionWriter<T>(temporaryStream, serializer))
                 {
-                    Bookmark bookmark = null;
-
                     // Every remaining item is written out, and the batch is committed once, only
-                    // after the last write succeeds.
+                    // after the writer has flushed the last write.
                     while (!reader.EndOfContext)
                     {
                         var item = reader.Read();
@@ -48,11 +47,10 @@ namespace Ellavan.Auditing.Workflow
                         //Copies an object to a stream file.
                         writer.WriteItem(item.Item);
                     }
-                    if (bookmark != null)
-                    {
-                        reader.Commit(bookmark);
-                    }
-
+                }
+                if (bookmark != null)
+                {
+                    reader.Commit(bookmark);
                 }
             }
             catch (Exception err)

@@ -36,11 +36,10 @@ internal sealed class ControlAccessRightParser
             DisplayName = string.IsNullOrEmpty(displayName) ? name : displayName,
             Type = GetRightType(searchResultEntry)
         };
-        if (searchResultEntry.Attributes.Contains("validAccesses"))
+        if (searchResultEntry.Attributes.Contains("rightsGuid"))
         {
-            // The first validAccesses value is read as a string and parsed as a Guid, so a value
-            // that is not in GUID format throws FormatException.
-            controlAccessRight.RightsGuid = new Guid((string)searchResultEntry.Attributes["validAccesses"].GetValues(typeof(string))[0]);
+            // The first rightsGuid value is read as a GUID string, as for ObjectGuid above.
+            controlAccessRight.RightsGuid = new Guid((string)searchResultEntry.Attributes["rightsGuid"].GetValues(typeof(string))[0]);
         }
         if (searchResultEntry.Attributes.Contains("appliesTo"))
         {
@@ -55,15 +54,15 @@ internal sealed class ControlAccessRightParser
     }
 
     /// <summary>
-    /// Checks the flags bits in order. Bit 256 yields ExtendedRight, otherwise bit 8 yields
-    /// ValidatedWrite, and everything else, including a missing flags attribute, yields
-    /// PropertySet.
+    /// Checks the validAccesses mask bits in order. Bit 256 yields ExtendedRight, otherwise bit 8
+    /// yields ValidatedWrite, and everything else, including a missing validAccesses attribute,
+    /// yields PropertySet.
     /// </summary>
     private static ControlAccessRightType GetRightType(SearchResultEntry searchResultEntry)
     {
-        if (searchResultEntry.Attributes.Contains("flags"))
+        if (searchResultEntry.Attributes.Contains("validAccesses"))
         {
-            int rights = Convert.ToInt32(searchResultEntry.Attributes["flags"][0]);
+            int rights = Convert.ToInt32(searchResultEntry.Attributes["validAccesses"][0]);
 
             if ((rights & 256) > 0)
                 return ControlAccessRightType.ExtendedRight;

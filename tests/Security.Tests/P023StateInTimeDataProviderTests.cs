@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Ellavan.ADA.StateInTimeDataProvider.EffectivePermissions;
+using Ellavan.AuditCore;
 using Xunit;
 
 namespace Security.Tests
@@ -49,6 +50,17 @@ namespace Security.Tests
             {
                 File.Delete(path);
             }
+        }
+
+        /// <summary>A failure node is built and carries the failure message attribute.</summary>
+        [Fact]
+        public void FailureNode_IsBuiltWithItsMessage()
+        {
+            var create = typeof(CsvWriter).Assembly.GetType("AuditNodeHelper", true).GetMethod("CreateFailureNode");
+
+            var node = (IACNode)create.Invoke(null, null);
+
+            Assert.Equal("-655395563", node.GetAttributeString("-655395559"));
         }
     }
 }

@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.Security;
 using Ellavan.ADA.AuditDataModel;
 using Ellavan.Common.Services.Impersonation;
+using Ellavan.Common.Services.Native;
+using Ellavan.Common.Services.Security;
 
 namespace Ellavan.ADA.Workflow.Common
 {
@@ -42,6 +44,8 @@ namespace Ellavan.ADA.Workflow.Common
                 }
 
                 Trace.TraceInformation("Impersonation: login as " + splittedDomainUser[0] + @"\" + splittedDomainUser[1]);
+                impersonator = new Impersonator(splittedDomainUser[0], splittedDomainUser[1], this.password.SecureStringToString(), NativeApi.LogonType.LOGON32_LOGON_INTERACTIVE);
+                impersonator.Impersonate();
             }
             catch
             {
