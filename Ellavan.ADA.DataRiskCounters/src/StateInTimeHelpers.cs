@@ -16,8 +16,6 @@ internal static class StateInTimeHelpers
         StateInTimeSessionConfiguration accumulatedConfiguration,
         StateInTimeStateConfiguration configuration)
     {
-        // A new set is built, but entries taken from the persisted set are shared by reference,
-        // not copied.
         var output = new StateInTimeSessionConfiguration();
 
         foreach (var dbContainer in configuration.DatabaseContainers)
@@ -34,10 +32,6 @@ internal static class StateInTimeHelpers
                 // The latest session is unchanged, so the container is left out.
                 if (foundConfiguration.Session.SessionId == dbContainer.ZeroSessionIdentificator)
                     continue; // skip since there is no changes with sessions
-
-                // Added with its previously persisted session; the session is not updated here.
-                output.Configuration.Add(foundConfiguration);
-                continue;
             }
 
             var configContainer = new StateInTimeContainerConfiguration

@@ -95,7 +95,7 @@ namespace Security.Tests
                 return info;
             }
             var sameInfo = Db(same, true);
-            Db(changed, true);
+            var changedInfo = Db(changed, true);
             Db(fresh, true);
             Db(empty, false);
 
@@ -106,6 +106,8 @@ namespace Security.Tests
             var merged = (StateInTimeSessionConfiguration)Call("StateInTimeHelpers", null, "MergeSessionConfiguration", persisted, state);
             Assert.Equal(new[] { changed, fresh }, merged.Configuration.Select(c => c.ContainerId));
             Assert.Equal(new DateTime(2026, 1, 2), merged.Configuration[1].Session.SessionTime);
+            // A container whose latest session changed is recorded with that latest session, not the persisted one.
+            Assert.Equal(changedInfo.ZeroSessionIdentificator, merged.Configuration[0].Session.SessionId);
         }
 
         [Fact]

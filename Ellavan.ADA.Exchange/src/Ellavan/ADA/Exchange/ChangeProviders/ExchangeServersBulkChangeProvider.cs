@@ -146,10 +146,12 @@ namespace Ellavan.ADA.Exchange.ChangeProviders
 
         /// <summary>
         /// Order matters: the Exchange elements are taken out before the directory filters and
-        /// processors run, and are added back at the end, so those steps never see them.
+        /// processors run, and are added back at the end (even if a step throws), so those steps
+        /// never see them.
         /// </summary>
         private void GetEventBasedChanges(ADChanges adChanges)
         {
+            IList<ADChangeElem> tempAdChanges = new List<ADChangeElem>();
             try
             {
                 Trace.TraceInformation(@"Entering Exchange.GetEventBasedChanges()");
@@ -158,7 +160,7 @@ namespace Ellavan.ADA.Exchange.ChangeProviders
                 // Subjects are handled before anything is removed, so the Exchange elements are
                 // included.
                 _subjectsHandler.Process(ChangeHelper.Subjects(adChanges));
-                var tempAdChanges = ExchangeChangeExtractor.RemoveExchangeElements(adChanges);
+                tempAdChanges = ExchangeChangeExtractor.RemoveExchangeElements(adChanges);
 
                 // Only the removed Exchange elements get the AAL property cleanup.
                 new ExchangeAalChangesProcessor().ProcessChanges(tempAdChanges.Cast<IChange>().ToList());
@@ -170,14 +172,14 @@ namespace Ellavan.ADA.Exchange.ChangeProviders
                 AuditChangeCollector.MarkSyntheticChanges(adChanges);
 
                 AuditChangeCollector.FilterOmittedProperties(adChanges, _taskInfo.DomainName);
-
-                // On an exception this line is skipped, so the removed Exchange elements are lost
-                // from adChanges.
-                adChanges.changes.AddRange(tempAdChanges);
             }
             catch (Exception e)
             {
                 Trace.TraceError(@"Failed to get changes from event log. Exception {0}", e);
+            }
+            finally
+            {
+                adChanges.changes.AddRange(tempAdChanges);
             }
 
             Trace.TraceInformation(@"Exiting Exchange.GetEventBasedChanges()");

@@ -112,12 +112,12 @@ namespace Ellavan.ADA.Exchange.ChangeProviders
         /// <summary>
         /// The steps here run in order on the shared list. Event-based filtering and subject
         /// processing come first. Mail-server elements are then taken out so they skip the
-        /// directory processors, and they are added back at the end. If any step throws, the list
-        /// is returned as it stands at that point.
+        /// directory processors, and they are added back at the end, even if a step throws. If any
+        /// step throws, the list is otherwise returned as it stands at that point.
         /// </summary>
         public IList<IChange> GetChanges()
         {
-            IList<ADChangeElem> eventChanges;
+            IList<ADChangeElem> eventChanges = new List<ADChangeElem>();
 
             Trace.TraceInformation("===get changes from notification===");
 
@@ -135,12 +135,14 @@ namespace Ellavan.ADA.Exchange.ChangeProviders
                 ChangesProcessorFactory.CreateExchangeServersChangesProcessor(taskInfo_.DomainName).ProcessChanges(changes_);
                 AuditChangeCollector.MarkSyntheticChanges(changes_);
                 AuditChangeCollector.FilterOmittedProperties(changes_, taskInfo_.DomainName);
-
-                changes_.AddRange(eventChanges);
             }
             catch (Exception e)
             {
                 Trace.TraceError("GetChanges failed: " + e);
+            }
+            finally
+            {
+                changes_.AddRange(eventChanges);
             }
 
             Trace.TraceInformation("---done changes from notification---");
