@@ -19,8 +19,8 @@ namespace Ellavan.DataClassification.Core
 
         public static string ConvertTo(string input)
         {
-            // The N prefix makes the literal Unicode, so non-ASCII URLs hash as nvarchar.
-            const string prefix = "HASHBYTES('SHA2_512', N";
+            // The converter emits an N'...' literal, so non-ASCII URLs hash as nvarchar.
+            const string prefix = "HASHBYTES('SHA2_512', ";
             return $"{prefix}{SqlUnicodeConvertor.ConvertTo(input)})";
         }
     }

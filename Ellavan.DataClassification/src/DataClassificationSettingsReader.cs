@@ -26,12 +26,17 @@ namespace Ellavan.DataClassification
         }
 
         /// <summary>
-        /// The core settings are always read from the folder; only the user part may fall back to
-        /// empty defaults, and the return value reports only whether that user read succeeded.
+        /// Returns false with no configuration when the core settings cannot be read from the
+        /// folder; otherwise only the user part may fall back to empty defaults, and the return
+        /// value reports whether that user read succeeded.
         /// </summary>
         public bool TryRead(out DataDiscoveryConfiguration configuration, string folderPath)
         {
-            var coreConfiguration = _configurationCoreSettingsReader.Read(folderPath);
+            if (!_configurationCoreSettingsReader.TryRead(out var coreConfiguration, folderPath))
+            {
+                configuration = null;
+                return false;
+            }
             DataDiscoveryUserConfiguration user = null;
             var result = _ConfigurationProvider.TryRead(out user);
             // Runs even when the user read failed, so the timeouts are applied to the fallback

@@ -118,5 +118,12 @@ namespace Security.Tests
 
             Assert.Equal("DELETE FROM DataClassificationObjectsCountByClasses", writer.DeleteQuery());
         }
+
+        [Fact]
+        public void HashExpression_WrapsTheUnicodeLiteralOnce()
+        {
+            var pages = new[] { new DataClassificationObject { PageUrl = "a" }, new DataClassificationObject { PageUrl = "O'b" } };
+            Assert.Equal("HASHBYTES('SHA2_512', N'a') + HASHBYTES('SHA2_512', N'O''b')", SqlHashConvertor.ConvertTo(pages));
+        }
     }
 }

@@ -13,11 +13,10 @@ namespace Ellavan.Common.SitLib.Upload.DataBase.Aic
     public class AicOperator : CommonDatabaseOperator
     {
         /// <summary>
-        /// The field names and the procedure and type names they hold differ; the strings must
-        /// match the database objects, not the field names.
+        /// Each field holds the name of the database procedure or table type it is named after.
         /// </summary>
-        protected readonly string sp_saEllavanMergeResourceAccess = "saEllavanMergeMessage";
-        protected readonly string type_saEllavanResourceAccess = "saEllavanMessageEvent";
+        protected readonly string sp_saEllavanMergeResourceAccess = "saEllavanMergeResourceAccess";
+        protected readonly string type_saEllavanResourceAccess = "saEllavanResourceAccess";
         protected readonly string sp_saEllavanGetHosts = "saEllavanGetHosts";
         protected readonly string sp_saEllavanDeleteHost = "saEllavanDeleteHost";
 

@@ -99,9 +99,9 @@ namespace Ellavan.Common.SitLib.Upload.Importer.Common
 					// as a segment error.
 					cancellationToken.ThrowIfCancellationRequested();
 					OnScImportError(item, ex);
-					// The switcher decides whether a segment failure stops the whole import;
-					// otherwise the error is reported and the loop continues.
-					if (switcher.OnScImportError(bdm, item.SegmentIdString, ex))
+					// The switcher decides whether a segment failure stops the whole import: false
+					// stops it; otherwise the error is reported and the loop continues.
+					if (!switcher.OnScImportError(bdm, item.SegmentIdString, ex))
 					{
 						throw;
 					}
