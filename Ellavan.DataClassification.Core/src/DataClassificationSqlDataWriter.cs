@@ -281,7 +281,7 @@ namespace Ellavan.DataClassification.Core
             // SqlUnicodeConvertor so it can be placed inside the statement text as a Unicode
             // literal.
             string values = string.Join(SqlCommandBuilderExtensions.Separator,
-                x.Select(i => string.Format("({0}, N{1})", i.ClassId, SqlUnicodeConvertor.ConvertTo(i.Name))).ToArray());
+                x.Select(i => string.Format("({0}, {1})", i.ClassId, SqlUnicodeConvertor.ConvertTo(i.Name))).ToArray());
 
             // The query string holds a format placeholder for the VALUES list, so a class name is
             // put into it only after it has been converted.

@@ -1,32 +1,37 @@
 using System;
+using System.IO;
 using Ellavan.CommonAPI.Diagnostics;
 using Ellavan.DataClassification;
-using Ellavan.DataClassification.Interfaces;
+using Ellavan.DataClassification.Configuration;
+using Ellavan.DDC.FileServersConfiguration;
 using Xunit;
 
 namespace Security.Tests
 {
     /// <summary>
     /// 077 (Ellavan.DataClassification): the merged settings reader keeps the Try pattern of the
-    /// core settings reader it is given.
+    /// core settings file reader it is given.
     /// </summary>
     public class P077DataClassificationTests
     {
-        /// <summary>Core settings reader for a folder whose settings file cannot be read.</summary>
-        sealed class UnreadableCoreSettings : IDataClassificationSettingsReader<DataDiscoveryCoreConfiguration>
-        {
-            public bool TryRead(out DataDiscoveryCoreConfiguration configuration, string folderPath) { configuration = null; return false; }
-            public DataDiscoveryCoreConfiguration Read(string folderPath) => throw new InvalidOperationException(folderPath);
-            public bool Exists(string folderPath) => false;
-            public DataDiscoveryCoreConfiguration ReadTemplate() => throw new NotSupportedException();
-        }
-
         [Fact]
-        public void TryRead_ReturnsFalse_WhenTheCoreSettingsCannotBeRead()
+        public void TryRead_ReturnsFalse_WhenTheCoreSettingsFileCannotBeRead()
         {
-            var reader = new DataClassificationSettingsReader(new UnreadableCoreSettings(), Guid.NewGuid(), null, new NullLogWriter());
-            Assert.False(reader.TryRead(out var configuration, "folder"));
-            Assert.Null(configuration);
+            var folder = Path.Combine(Path.GetTempPath(), "P077-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.WriteAllText(Path.Combine(folder, FileServersDataDiscoveryCoreSettingsFileReader.SettingsFileName), "<DDCCoreSettings>");
+                var log = new NullLogWriter();
+                var fileReader = new FileServersDataDiscoveryCoreSettingsFileReader(new EmptyRecordNamesMappingSettingsReader(), log);
+                var reader = new DataClassificationSettingsReader(fileReader, Guid.NewGuid(), null, log);
+                Assert.False(reader.TryRead(out var configuration, folder));
+                Assert.Null(configuration);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
     }
 }

@@ -42,9 +42,16 @@ namespace Ellavan.CommonAPI.Common
         /// <returns>Configuration</returns>
         public bool TryRead(out TConfigurationType configuration, string folderPath)
         {
-            // Never returns false; a failed load throws XmlFileConfigurationException instead.
-            configuration = Read(folderPath);
-            return true;
+            try
+            {
+                configuration = Read(folderPath);
+                return true;
+            }
+            catch (XmlFileConfigurationException)
+            {
+                configuration = null;
+                return false;
+            }
         }
 
 
