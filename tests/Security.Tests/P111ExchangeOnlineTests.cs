@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Ellavan.Auditing.Services.Lists;
+using Ellavan.O365.ExchangeAuditDataModel;
+using Ellavan.O365.ExchangeOnline.AALEventProcessing;
 using Ellavan.O365.ExchangeOnline.StateInTime;
 using Ellavan.O365.MailboxPermissions;
 using Xunit;
@@ -39,6 +44,18 @@ namespace Security.Tests
             Assert.Equal(sessions, snapshots.Select(s => s.Session.ToUniversalTime()));
             Assert.Equal(new[] { "Complete", "Failed", "Undefined" }, snapshots.Select(s => s.GetState().ToString()));
             Assert.Equal(sessions[0], snapshots.LastOrDefault(s => s.GetState() == SnapshotState.Complete).Session.ToUniversalTime());
+        }
+
+        [Fact]
+        public void EventTypeList_ModifyEntry_GivesModified()
+        {
+            // The list file is not beside the tests, so its entries are put in place directly.
+            var mapper = new AALEventMapper();
+            typeof(AALEventMapper).GetField("_cmdletNameEventTypes", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(mapper, new ObjectNameContainer(new Dictionary<string, string> { { "Enable-Mailbox", "Modify" }, { "Enable-MailUser", "Add" } }));
+
+            Assert.Equal(ActionType.Added, mapper.GetChangeType("Enable-MailUser"));
+            Assert.Equal(ActionType.Modified, mapper.GetChangeType("Enable-Mailbox"));
         }
     }
 }

@@ -166,12 +166,12 @@ namespace Ellavan.O365.AzureAd.MsGraph
 		}
 
 		/// <summary>
-		/// Reads only the first response's values, so children beyond the first page of that
-		/// response are not collected.
+		/// The paginated batcher follows the next links, so children on every page of the
+		/// response are collected.
 		/// </summary>
 		public void Collect(Guid mailbox, MailboxFolder parent)
 		{
-			MsGraphBatcher batcher = new MsGraphBatcher(mGraphApiConnection);
+			MsGraphPaginatedBatcher batcher = new MsGraphPaginatedBatcher(mGraphApiConnection, 1);
             string requestUri = string.Format(GetMailboxSubFolderUriPatternGraphConst, mailbox, parent.ObjectId, DisabledSecurityFolderIdGraphConst);
 			BatchRequest mailboxSubfolderRequest = new BatchRequest(mailbox, requestUri, true);
 

@@ -137,7 +137,7 @@ namespace Ellavan.O365.ExchangeOnline.AALEventProcessing
 					case "add":
 						result = ActionType.Added;
 						break;
-					case "modi":
+					case "modify":
 						result = ActionType.Modified;
 						break;
 					case "remove":

@@ -72,7 +72,7 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
 
             List<AzureAdChange> graphChanges = new List<AzureAdChange>();
             // This holds the ChangeIds of main-list changes whose member GUID was replaced by a
-            // user name. At the end those changes are reported instead of held.
+            // user or group name. At the end those changes are reported instead of held.
             HashSet<Guid> _matchedSecondaryChanges = new HashSet<Guid>();
 
             foreach (AzureAdChange subChange in subChanges)
@@ -104,7 +104,15 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
                 {
                     if (subChange.ObjectType == CoreConstants.AzureAd.OBJECT_TYPE_GROUP)
                     {
-                        ResolveGroupMemberNames(subChange, mainChangesList);
+                        // As for users, named main-list changes are only recorded by id. Whether
+                        // the group change is held is left to the add-member matching below.
+                        foreach (AzureAdChangeMatchingResult matchingResult in ResolveGroupMemberNames(subChange, mainChangesList))
+                        {
+                            if (matchingResult.Status == AzureAdChangeMatchingResultStatus.Report)
+                            {
+                                _matchedSecondaryChanges.Add(matchingResult.Change.ChangeId);
+                            }
+                        }
                     }
                     foreach (AzureAdChangeMatchingResult matchingResult in MatchGroupMembershipGroupChanges(subChange, mainChangesList))
                     {
