@@ -75,16 +75,15 @@ internal sealed class ExchangeSummaryReportHandler : AuditDataHandler<Change>
                 int itemsCount = 0;
                 while (!items.BatchReader.EndOfContext)
                 {
-                    // With a null converter the reader never advances, so this loop does not end
-                    // while items remain.
-                    if (_changeNodeConverter == null)
-                        continue;
-
                     var nextItem = items.BatchReader.Read();
                     // The bookmark of the last item read is kept so the whole batch can be
                     // committed in one call.
                     lastBookmark = nextItem.Bookmark;
                     ++itemsCount;
+
+                    // With a null converter the item is read but adds no changes to the report.
+                    if (_changeNodeConverter == null)
+                        continue;
 
                     mailSender.AddChanges(_changeNodeConverter.Convert(nextItem.Item, new ChangeMetadata
                     {

@@ -176,8 +176,8 @@ internal sealed partial class ChangeSummaryReportTaskManager : BackgroundTaskMan
 
     /// <summary>
     /// With neither errors nor warnings, every level is returned. Otherwise the set is built up: no
-    /// errors adds Warning and Error, and no warnings adds Info. So errors only gives {Info},
-    /// warnings only gives {Warning, Error}, and both give an empty set.
+    /// errors adds Error and Fatal, and no warnings adds Warn. So errors only gives {Warn},
+    /// warnings only gives {Error, Fatal}, and both give an empty set.
     /// </summary>
     private static HashSet<LogEventLevel> GetHealthProviderStatus(HealthProviderProxy healthProvider)
     {
@@ -191,13 +191,13 @@ internal sealed partial class ChangeSummaryReportTaskManager : BackgroundTaskMan
         {
             if (!healthProvider.HasErrors)
             {
-                result.Add(LogEventLevel.Warn);
                 result.Add(LogEventLevel.Error);
+                result.Add(LogEventLevel.Fatal);
             }
 
             if (!healthProvider.HasWarnings)
             {
-                result.Add(LogEventLevel.Info);
+                result.Add(LogEventLevel.Warn);
             }
         }
 

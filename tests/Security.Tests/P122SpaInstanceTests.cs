@@ -79,6 +79,27 @@ namespace Security.Tests
             }
         }
 
+        [Theory]
+        [InlineData(LogEventLevel.Warn, new[] { LogEventLevel.Error, LogEventLevel.Fatal })]
+        [InlineData(LogEventLevel.Error, new[] { LogEventLevel.Warn })]
+        public void TaskStatus_ClearsOnlyTheLevelsThatDidNotOccur(LogEventLevel logged, LogEventLevel[] cleared)
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "p122-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var health = new HealthProviderProxy(HealthDataProviderFactory.GetDefault(folder, new SingleThreadedModel(), new LogList()));
+                health.AddEventLevel(logged);
+                var levels = (HashSet<LogEventLevel>)Instance.GetType("ChangeSummaryReportTaskManager")
+                    .GetMethod("GetHealthProviderStatus", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { health });
+                Assert.Equal(cleared.OrderBy(l => l), levels.OrderBy(l => l));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
         [Fact]
         public void AuditRecordWriter_WritesAFileTheReportFindsAsUnreported_AndNeedsAnEndpoint()
         {

@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Ellavan.AuditCore;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Common.Core.Configurations;
+using Ellavan.Spa.Common.Core.Configurations.Interfaces;
 using Xunit;
 
 namespace Security.Tests
@@ -44,6 +47,19 @@ namespace Security.Tests
 
             Assert.Throws<OperationCanceledException>(() => ActionHelper.ExecuteNoThrowFunction<bool>(() => throw new OperationCanceledException(),
                 ex => { }, exceptionTypesNotToCatch: new[] { typeof(OperationCanceledException) }));
+        }
+
+        [Theory]
+        [InlineData(false, false, EmailReportType.Csv | EmailReportType.Zip | EmailReportType.Alerts, EmailReportType.Alerts)]
+        [InlineData(true, false, EmailReportType.Zip | EmailReportType.Alerts, EmailReportType.Csv | EmailReportType.Alerts)]
+        public void SummaryNotification_StoredCsvAndZipSettingsReplaceTheCurrentOnes(bool csv, bool zip, EmailReportType current, EmailReportType expected)
+        {
+            var node = ACNodeFactory.CreateNode("SummaryNotification");
+            node.SetAttribute("AttachDetailsAsCSV", csv);
+            node.SetAttribute("CompressAttachments", zip);
+            var result = typeof(ConfigurationHelper).GetMethod("GetEmailReportType", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { node, current });
+            Assert.Equal(expected, result);
         }
     }
 }

@@ -415,12 +415,12 @@ namespace Ellavan.Spa.Common.Core.Configurations
             if (node == null)
                 throw new ArgumentNullException(nameof(node));
 
-            var result = defaultValue;
+            // The CSV and compression flags come from the stored settings; any other flags the
+            // default had are kept.
+            var result = defaultValue & ~(EmailReportType.Csv | EmailReportType.Zip);
 
-            // Enabling CSV replaces the whole value with AttachCsv and drops any other flags the
-            // default had.
             if (node.GetAttributeBool(Item.SummaryNotification.AttachDetailsAsCsv, (defaultValue & EmailReportType.Csv) != 0))
-                result = EmailReportType.Csv;
+                result |= EmailReportType.Csv;
 
             // Compression is added on top of whatever the CSV step produced.
             if (node.GetAttributeBool(Item.SummaryNotification.CompressAttachments, (defaultValue & EmailReportType.Zip) != 0))

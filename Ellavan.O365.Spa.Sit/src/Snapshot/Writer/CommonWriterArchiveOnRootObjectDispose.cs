@@ -8,8 +8,8 @@ namespace Ellavan.O365.Spa.Sit.Snapshot.Writer;
 internal partial class CommonWriterArchiveOnRootObjectDispose : ICommonWriter, IDisposable
 {
 	/// <summary>
-	/// Decorates another writer but copies a file into the archive before asking the inner writer
-	/// to write it.
+	/// Decorates another writer but hands each file's path to the archive callback before asking
+	/// the inner writer to write it.
 	/// </summary>
 	private readonly ICommonWriter writer;
 
@@ -61,8 +61,8 @@ internal partial class CommonWriterArchiveOnRootObjectDispose : ICommonWriter, I
 	}
 
 	/// <summary>
-	/// The copy is made before the consumer is created, so it cannot include any records written
-	/// afterwards through that consumer.
+	/// The path is handed over before the consumer is created; the snapshot writer's callback only
+	/// records it, and the file is copied into the archive when that writer is disposed.
 	/// </summary>
 	private IDisposableConsumer<T> CopyToArchiveAndGet<T>(Func<IDisposableConsumer<T>> function, string path)
 	{

@@ -127,9 +127,9 @@ namespace Ellavan.Powershell.PowershellHelpers.PowershellGuidPaginator
 					
 				}
 				wrt.Flush();
-				// Reverses the first four bytes because the Guid constructor reads its first field
-				// little-endian, so the value appears in order in the GUID text: 1 becomes
-				// 00000001-0000-....
+				// Reverses the first four bytes, so the GUID's bytes start with the value high byte
+				// first and GUIDs compared byte by byte keep the order of the values: 1 becomes
+				// 01000000-0000-....
 				Swap(valBytes, 0, 3);
 				Swap(valBytes, 1, 2);
 				
