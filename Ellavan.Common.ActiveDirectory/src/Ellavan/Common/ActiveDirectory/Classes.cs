@@ -188,11 +188,10 @@ namespace Ellavan.Common.ActiveDirectory
 		{
 			var legacyExchangeDN = SearchResultExtensions.GetAttributeValueOrDefault(entry, "legacyExchangeDN", typeof(string), string.Empty).ToString();
 
-			// Adding 3 moves the start to the "/" after "ou=", so the slice begins with that slash
-			// plus the organisation name, and Trim only strips whitespace. If "/ou=" is absent,
-			// IndexOf returns -1 and the start becomes 2, so the search for "/cn=" runs from near
-			// the start of the string.
-			var firstIndex = legacyExchangeDN.IndexOf("/ou=", StringComparison.OrdinalIgnoreCase) + 3;
+			// Adding 4 moves the start past "/ou=", so the slice is the name up to the next "/cn=",
+			// and Trim only strips whitespace. If "/ou=" is absent, IndexOf returns -1 and the
+			// start becomes 3, so the search for "/cn=" runs from near the start of the string.
+			var firstIndex = legacyExchangeDN.IndexOf("/ou=", StringComparison.OrdinalIgnoreCase) + 4;
 			var secondIndex = legacyExchangeDN.IndexOf("/cn=", firstIndex, StringComparison.OrdinalIgnoreCase);
 
 			// An empty string is returned whenever "/cn=" is not found after the start or the

@@ -1515,7 +1515,7 @@ namespace Ellavan.Common.DcLib.Ixdevo
 
         protected virtual void Classify(DbOperator dstor, TDocumentQuery spdoc)
         {
-            ClassifyByDocuments(FindDocuments(dstor, spdoc), spdoc);
+            ClassifyByDocuments(dstor, FindDocuments(dstor, spdoc), spdoc);
         }
         /// <summary>
         /// Lookup relaxes step by step. First it tries id plus URL, then any document with the id,
@@ -1548,7 +1548,7 @@ namespace Ellavan.Common.DcLib.Ixdevo
             return resList;
         }
 
-        protected virtual void ClassifyByDocuments(IEnumerable<Document> docList, TDocumentQuery spdoc)
+        protected virtual void ClassifyByDocuments(DbOperator dstor, IEnumerable<Document> docList, TDocumentQuery spdoc)
         {
             var cdl = new List<Classification>();
             foreach (var d in docList)

@@ -73,6 +73,10 @@ public partial class DocStor : IDisposable
         IConnectionProvider connProv = new CustomConnectionProvider(dbSettings, OnConnLog);
 
         conPool = new ConnectionPool(connProv);
+
+        // The database lives only while a connection to it is open; this one goes back to the
+        // pool open and stays there until the store is disposed.
+        conPool.GetConnection().Dispose();
     }
 
     private void TracePragmas()
@@ -342,14 +346,14 @@ public partial class DocStor : IDisposable
     }
 
     /// <summary>
-    /// Each connection to ":memory:" gets its own database, so the pooled connections and the
-    /// one-off connection in CreateTables do not share tables.
+    /// An in-memory database under a name of its own, in shared cache, so the pooled connections
+    /// and the one-off connections in CreateTables, vacuum and cleanup all see the same tables.
     /// </summary>
     private static DbConnectionSettings GetTransientDbSettings()
     {
-        var settn = new DbConnectionSettings(":memory:")
+        var settn = new DbConnectionSettings(Guid.NewGuid().ToString("N"))
         {
-            FileMode = "nonexistent"
+            FileMode = "memory"
         };
         settn.SetPragma("synchronous", "off");
         settn.SetPragma("foreign_keys", "on");
