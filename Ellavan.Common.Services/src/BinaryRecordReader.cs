@@ -37,6 +37,10 @@ internal sealed class BinaryRecordReader
     private readonly BinaryStreamReader _reader;
     private bool _messageEndEncountered;
     /// <summary>
+    /// Null elements still owed by the last ObjectNullMultiple record.
+    /// </summary>
+    private int _pendingNulls;
+    /// <summary>
     /// Keyed by object id. Dictionary.Add throws ArgumentException on a repeated id, so each id may
     /// be registered only once per reader.
     /// </summary>
@@ -74,6 +78,13 @@ internal sealed class BinaryRecordReader
     /// </summary>
     private DeserializedInstance InnerParse()
     {
+        // An ObjectNullMultiple record stands for several null elements; the ones after the first
+        // are handed out here without reading.
+        if (this._pendingNulls > 0)
+        {
+            --this._pendingNulls;
+            return null;
+        }
         switch (this._reader.ReadRecordTypeEnum())
         {
             case ReaderOperation.SerializedStreamHeader:
@@ -102,42 +113,42 @@ internal sealed class BinaryRecordReader
                 ClassRecordWithId classRecord = this._reader.ReadClassRecord();
                 DeserializedClass ins2 = DeserializedFactory.FromTypeInfo(classRecord.GetContext());
                 // Member values follow the class record in the stream, so they are read right
-                // away. The object is cached only afterwards, so records parsed during this
-                // recursion cannot find its id.
-                this.LinkObject(ins2, (ContextHolder)classRecord);
+                // away. The object is cached first, so a member record in this recursion that
+                // takes its class from this id finds it.
                 CachedEntry entry2 = new CachedEntry();
                 entry2.SetRecord(classRecord);
                 entry2.SetInstance(ins2);
                 this._objects.Add(classRecord.GetContext().GetObjectId(), entry2);
+                this.LinkObject(ins2, (ContextHolder)classRecord);
                 return ins2;
             case ReaderOperation.ClassWithMembers:
                 ValueHolder valueHolder = this._reader.ReadSystemClassWithMembersRecord();
                 DeserializedClass ins3 = DeserializedFactory.FromTypeInfo(valueHolder.GetContext());
-                this.LinkObject(ins3, (ContextHolder)valueHolder);
                 CachedEntry entry3 = new CachedEntry();
                 entry3.SetRecord(valueHolder);
                 entry3.SetInstance(ins3);
                 this._objects.Add(valueHolder.GetContext().GetObjectId(), entry3);
+                this.LinkObject(ins3, (ContextHolder)valueHolder);
                 return ins3;
             case ReaderOperation.SystemClassWithMembersAndTypes:
                 MethodCallRecord methodCall = this._reader.ReadMethodCallRecord();
                 DeserializedClass ins4 = DeserializedFactory.FromTypeInfo(methodCall.GetContext());
-                // The ValueBase cast selects the overload that reads members directly, not the
-                // ContextHolder one.
-                this.LinkObject(ins4, (ValueBase)methodCall);
                 CachedEntry entry4 = new CachedEntry();
                 entry4.SetRecord(methodCall);
                 entry4.SetInstance(ins4);
                 this._objects.Add(methodCall.GetContext().GetObjectId(), entry4);
+                // The ValueBase cast selects the overload that reads members directly, not the
+                // ContextHolder one.
+                this.LinkObject(ins4, (ValueBase)methodCall);
                 return ins4;
             case ReaderOperation.ClassWithMembersAndTypes:
                 CounterHolder methodReturn = this._reader.ReadMethodReturnRecord();
                 DeserializedClass ins5 = DeserializedFactory.FromTypeInfo(methodReturn.GetContext());
-                this.LinkObject(ins5, (ValueBase)methodReturn);
                 CachedEntry entry5 = new CachedEntry();
                 entry5.SetRecord(methodReturn);
                 entry5.SetInstance(ins5);
                 this._objects.Add(methodReturn.GetContext().GetObjectId(), entry5);
+                this.LinkObject(ins5, (ValueBase)methodReturn);
                 return ins5;
             case ReaderOperation.BinaryObjectString:
                 PrimitiveRecord primitiveRecord = this._reader.ReadBinaryObjectStringRecord();
@@ -175,10 +186,10 @@ internal sealed class BinaryRecordReader
                 this._reader.ReadArrayRecord();
                 break;
             case ReaderOperation.ObjectNullMultiple256:
-                this._reader.ReadMemberPrimitiveRecord();
+                this._pendingNulls = this._reader.ReadMemberPrimitiveRecord().GetIndex() - 1;
                 break;
             case ReaderOperation.ObjectNullMultiple:
-                this._reader.ReadMemberReferenceRecord();
+                this._pendingNulls = this._reader.ReadMemberReferenceRecord().GetIndex() - 1;
                 break;
             case ReaderOperation.ArraySinglePrimitive:
                 // No element values are read for this record; the node is built from the record

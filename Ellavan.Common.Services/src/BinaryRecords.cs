@@ -234,6 +234,8 @@ internal sealed class IndexHolder : SerializedValue
 {
     private int index;
 
+    public int GetIndex() => this.index;
+
     public void SetIndex(int value) => this.index = value;
 }
 

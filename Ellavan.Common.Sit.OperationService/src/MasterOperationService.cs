@@ -73,7 +73,7 @@ namespace Ellavan.Common.Sit.OperationService
 			}
 
 			// Additions use ascending order, the reverse of removal. A failed add is logged and
-			// retried on the next run only if the key never reached the dictionary.
+			// retried on the next run.
 			foreach (var key in (configurations?.Keys.Except(_services.Keys) ?? Enumerable.Empty<OperationKey>())
 				.OrderBy(x => x, this._operationsOrderComparer))
 			{
@@ -117,17 +117,20 @@ namespace Ellavan.Common.Sit.OperationService
 			try
 			{
 				var operationService = this._operationServiceFactory.Create(serviceToAdd);
-				// The service is stored before registering and starting, so a later failure leaves
-				// the key present and it is treated as an update next run.
-				this._services[serviceToAdd] = operationService;
 				this._operationServiceMessageHandler.RegisterOperationService(operationService);
+				// The service is stored once registered, so RemoveService can undo a failed start.
+				this._services[serviceToAdd] = operationService;
 				operationService.Start();
 				// The configuration is applied after Start, so the child runs briefly without it.
+				// It throws if the child did not start.
 				operationService.SetConfiguration(serviceConfiguration);
 			}
 			catch (Exception ex)
 			{
 				this._log.AddServiceFailed(serviceToAdd, ex);
+				// A child that failed to start is removed again, so the next run adds it anew.
+				if (this._services.ContainsKey(serviceToAdd))
+					this.RemoveService(serviceToAdd);
 			}
 		}
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using Ellavan.Common.Services.IO;
+using Ellavan.Common.Services.Scheduler;
 using Ellavan.Common.Services.Serialization.Deserialized;
 using Ellavan.Common.Services.Threading;
 using Ellavan.Common.Services.Time;
@@ -168,6 +169,68 @@ namespace Security.Tests
             var members = root.Members.Cast<DeserializedMember>().ToDictionary(m => m.Name);
             Assert.Equal(12.5m, ((DeserializedPrimitive)members["Amount"].Value).Value);
             Assert.Equal(42, ((DeserializedPrimitive)members["After"].Value).Value);
+        }
+
+        // A member holding another Node written in place, its class taken from the parent's record.
+        [Fact]
+        public void BinaryDeserializer_ReadsAnInlineObjectOfTheParentsClass()
+        {
+            var stream = new MemoryStream();
+            var w = new BinaryWriter(stream);
+            w.Write((byte)0); w.Write(1); w.Write(-1); w.Write(1); w.Write(0);
+            w.Write((byte)12); w.Write(2); w.Write("Lib");
+            w.Write((byte)5); w.Write(1); w.Write("Node"); w.Write(2); w.Write("Name"); w.Write("Next");
+            w.Write((byte)1); w.Write((byte)4); w.Write("Node"); w.Write(2); w.Write(2);
+            w.Write((byte)6); w.Write(3); w.Write("a");
+            w.Write((byte)1); w.Write(4); w.Write(1);
+            w.Write((byte)6); w.Write(5); w.Write("b");
+            w.Write((byte)10);
+            w.Write((byte)11);
+            stream.Position = 0;
+
+            var root = (DeserializedClass)new BinaryDeserializer().Deserialize(stream);
+
+            var next = (DeserializedClass)((DeserializedMember)root.Members[1]).Value;
+            Assert.Equal("b", ((DeserializedPrimitive)((DeserializedMember)next.Members[0]).Value).Value);
+            Assert.Equal(stream.Length, stream.Position);
+        }
+
+        [Serializable]
+        public class Named { public string[] Names = { "a", null, null, null }; }
+
+        // Consecutive nulls in an array are written as one ObjectNullMultiple record.
+        [Fact]
+        public void BinaryDeserializer_ReadsAnArrayWithARunOfNulls()
+        {
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, new Named());
+            stream.Position = 0;
+
+            var root = (DeserializedClass)new BinaryDeserializer().Deserialize(stream);
+
+            var names = (DeserializedClass)((DeserializedMember)root.Members[0]).Value;
+            Assert.Equal(4, names.Members.Count);
+            Assert.Equal(stream.Length, stream.Position);
+        }
+
+        [Fact]
+        public void XmlTaskStorage_SavesAndLoadsATask()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "P054-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var storage = new XmlTaskStorage(dir);
+                var id = Guid.NewGuid();
+                storage.Save(new ScheduledTask(id, "Collect", "nightly", null));
+                var loaded = storage.Load(id);
+                Assert.Equal("Collect", loaded.TaskName);
+                Assert.Empty(loaded.Triggers);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
     }
 }

@@ -15,6 +15,7 @@ using Ellavan.Common.Sit.OperationService.Configuration;
 using Ellavan.Common.Sit.OperationService.Configuration.Retry;
 using Ellavan.Common.Sit.OperationService.Configuration.Schedule;
 using Ellavan.Common.Sit.OperationService.Exceptions;
+using Ellavan.Common.Sit.OperationService.Factory;
 using Ellavan.Common.Sit.OperationService.Keys;
 using Ellavan.Common.Sit.OperationService.Messaging;
 using Ellavan.Common.Sit.OperationService.Messaging.External;
@@ -208,6 +209,71 @@ namespace Security.Tests
                 service.Start();
                 service.SetConfiguration(config);
                 Assert.True(WaitFor(() => service.Runs >= 1), "runs: " + service.Runs);
+            }
+        }
+
+        // A child whose start fails the first time one is made.
+        private sealed class Child : OperationServiceCore
+        {
+            private readonly bool failStart;
+            public bool Started;
+
+            public Child(OperationKey key, bool failStart) : base(NullLog<ILog>.Create(), key, MemoryStorage())
+            {
+                this.failStart = failStart;
+            }
+
+            protected override void OnStart()
+            {
+                if (failStart)
+                    throw new IOException("not ready");
+                base.OnStart();
+                Started = true;
+            }
+
+            protected override void OperationCore(ICancellationToken cancellationToken) { }
+        }
+
+        private sealed class ChildFactory : IOperationServiceFactory
+        {
+            public readonly List<Child> Created = new List<Child>();
+
+            public IOperationService Create(OperationKey key)
+            {
+                var child = new Child(key, Created.Count == 0);
+                Created.Add(child);
+                return child;
+            }
+        }
+
+        private sealed class Master : MasterOperationService
+        {
+            public Master(IOperationServiceFactory factory, IProvider<IReadOnlyDictionary<OperationKey, ServiceConfiguration>> children)
+                : base(factory, NullLog<IOperationServiceMessageHandler>.Create(), children, NullLog<ILog>.Create(), "master".ToCommonOperationKey(), MemoryStorage())
+            {
+            }
+
+            public void RunOnce() => OperationCore(Ellavan.Common.Sit.Cancellation.CancellationToken.None);
+        }
+
+        [Fact]
+        public void MasterService_AddsAgainAChildWhoseStartFailed()
+        {
+            var key = "child".ToCommonOperationKey();
+            var factory = new ChildFactory();
+            var children = new InstanceProvider<IReadOnlyDictionary<OperationKey, ServiceConfiguration>>(new Dictionary<OperationKey, ServiceConfiguration>
+                { { key, Config(new NoScheduleOptions(false), NoRetryOptions.Instance) } });
+            var master = new Master(factory, children);
+            try
+            {
+                master.RunOnce();
+                master.RunOnce();
+                Assert.Equal(2, factory.Created.Count);
+                Assert.True(factory.Created[1].Started);
+            }
+            finally
+            {
+                factory.Created.ForEach(child => child.Dispose());
             }
         }
     }

@@ -8,6 +8,7 @@ using Ellavan.Common.Sit.Keys;
 using Ellavan.Common.Sit.LockPolicy;
 using Ellavan.Common.Sit.Provider;
 using Ellavan.Common.Sit.UI;
+using Ellavan.Common.Sit.UI.ExtensionsAndHelpers;
 using Ellavan.Common.Sit.UI.SessionsState;
 using Ellavan.Common.Sit.UI.SessionsState.Reader;
 using Ellavan.Common.Sit.UI.StateInTimeCommand;
@@ -60,6 +61,32 @@ namespace Security.Tests
                 .ReadContainersSessions(server.RetrieveByPath(SitStatusNodePathAccessor.SitStateStatusNodePath("system")))[container];
             Assert.Equal(new[] { SessionState.Uploaded, SessionState.NotUploaded, SessionState.NotUploaded },
                 read.HistoricalSessionsState.OrderBy(pair => pair.Key).Select(pair => pair.Value).ToArray());
+        }
+
+        // The helper writes UTC text; read back where the local zone is east of UTC it gives the same time.
+        [Fact]
+        public void Iso8601TextReadsBackAsTheSameUtcTimeInAnotherTimeZone()
+        {
+            Assert.NotNull(TimeZoneInfo.Local); // this domain keeps its zone while TZ is changed
+            var tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            var domain = AppDomain.CreateDomain("p064", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            try
+            {
+                var roundTrip = (Iso8601RoundTrip)domain.CreateInstanceAndUnwrap(typeof(Iso8601RoundTrip).Assembly.FullName, typeof(Iso8601RoundTrip).FullName);
+                var time = new DateTime(2024, 3, 1, 10, 0, 0, DateTimeKind.Utc);
+                Assert.Equal(time, roundTrip.Run(time));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                Environment.SetEnvironmentVariable("TZ", tz);
+            }
+        }
+
+        public sealed class Iso8601RoundTrip : MarshalByRefObject
+        {
+            public DateTime Run(DateTime time) => DateTimeHelper.DateTimeToIso8601String(time).ParseDateTimeFromString();
         }
 
         private sealed class Log : ICommandExecutorLog, IHistoricalSessionUploadRemoveLog

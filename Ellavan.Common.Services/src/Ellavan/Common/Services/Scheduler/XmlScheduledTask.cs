@@ -10,6 +10,14 @@ namespace Ellavan.Common.Services.Scheduler
     [Serializable]
     public class XmlScheduledTask : IScheduledTask
     {
+        /// <summary>
+        /// For XmlSerializer, which creates the snapshot before it reads the stored values.
+        /// </summary>
+        public XmlScheduledTask()
+        {
+            Triggers = new List<ITaskTrigger>();
+        }
+
         public XmlScheduledTask(IScheduledTask task)
         {
             TaskStatus = task.TaskStatus;

@@ -17,9 +17,9 @@ namespace Ellavan.Common.Sit.UI.ExtensionsAndHelpers
       {
         "yyyy-MM-ddTHH:mm:ss.fff"
       };
-      // Parses with DateTimeStyles.None, so the result has Kind Unspecified, and ToUniversalTime
-      // treats it as local time.
-      if (DateTime.TryParseExact(value, formats, null, DateTimeStyles.None, out DateTime dateTime))
+      // The text is UTC without a zone marker, so it is read as UTC and ToUniversalTime leaves it
+      // unchanged.
+      if (DateTime.TryParseExact(value, formats, null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out DateTime dateTime))
       {
         result = dateTime.ToUniversalTime();
         return true;
