@@ -34,7 +34,11 @@ namespace Security.Tests
             var processor = new DataClassificationProcessor(null);
             processor.StartCollect("mo-1", Servers(), Configuration());
 
-            var status = Assert.Single(processor.GetStatus("mo-1", TimeSpan.Zero));
+            // Here the consume loop also fails to open its store (no data path) and may write its error
+            // into the same entry between the refresh and the read: ask again then.
+            StatusInfo status = null;
+            for (int i = 0; i < 3 && !(status?.Message.Contains("refused") ?? false); i++)
+                status = Assert.Single(processor.GetStatus("mo-1", TimeSpan.Zero));
             Assert.Equal(Severity.Fatal, status.Severity);
             Assert.Contains("refused", status.Message);
 
