@@ -180,19 +180,18 @@ internal sealed class LdapValueFormatter
     }
 
     /// <summary>
-    /// In byte mode each byte becomes its own element, and only the last value in the collection is
-    /// kept; with no values the method returns null.
+    /// In byte mode each value is kept as its own byte array, as the byte readers take them.
     /// </summary>
     private static object[] PrepareAttributeValues(ResultPropertyValueCollection attribute, ArrayTypes arrayType)
     {
         if (arrayType == ArrayTypes.Byte)
         {
-            object[] items = null;
+            int i = 0;
+            object[] items = new object[attribute.Count];
             foreach (byte[] item in attribute)
             {
-                items = new object[item.Length];
-                for (int i = 0; i < item.Length; i++)
-                    items[i] = item[i];
+                items[i] = item;
+                i++;
             }
             return items;
         }

@@ -18,6 +18,13 @@ namespace Ellavan.Auditing.Workflow
         public string TenantName;
         public string ScopeItemId;
 
+        /// <summary>
+        /// For XmlSerializer, which reads the map.
+        /// </summary>
+        public TenantScopeItem()
+        {
+        }
+
         public TenantScopeItem(string TenantName, string ScopeItemId)
         {
             this.TenantName = TenantName;
@@ -81,15 +88,15 @@ namespace Ellavan.Auditing.Workflow
             // rewrite the map.
             SynchronizationHelper.WaitOneAbandonSafe(_mutex);
 
-            // An empty file is created on first use so that the storage can open it.
-            if (!File.Exists(_mapFilePath))
-            {
-                using (var fs = File.Create(_mapFilePath))
-                    fs.Close();
-            }
-
             try
             {
+                // A file holding an empty map is created on first use so that the storage can read it.
+                if (!File.Exists(_mapFilePath))
+                {
+                    using (var fs = File.Create(_mapFilePath))
+                        new XmlObjectSerializer<List<TenantScopeItem>>().Serialize(fs, new List<TenantScopeItem>());
+                }
+
                 using (var storage = new SerializableObjectStorage<List<TenantScopeItem>>(_mapFilePath, new XmlObjectSerializer<List<TenantScopeItem>>()))
                 {
                     _tenantScopeItems = storage.Read();

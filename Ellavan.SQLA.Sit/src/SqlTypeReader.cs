@@ -29,10 +29,10 @@ internal class SqlTypeReader : ObjectLoaderBase<SqlType>, DatabaseCollector, IDb
 
     protected override SqlType ReadObject(IDataReader reader)
     {
-        // typeId is reused below as ParentId.Id, tagged as a Schema within this database.
-        var typeId = SqlHelper.GetValue<int>(reader, "user_type_id");
+        // schemaId is used below as ParentId.Id, tagged as a Schema within this database.
+        var schemaId = SqlHelper.GetValue<int>(reader, "schema_id");
         var result = new SqlType();
-        SecurityLoader.LoadSecurableObject(result, "name", reader);
+        SecurityLoader.LoadSecurableObject(result, "user_type_id", reader);
 
         result.IsUserDefined = SqlHelper.GetValue<bool>(reader, "is_user_defined");
         result.IsAssemblyType = SqlHelper.GetValue<bool>(reader, "is_assembly_type");
@@ -62,7 +62,7 @@ internal class SqlTypeReader : ObjectLoaderBase<SqlType>, DatabaseCollector, IDb
         // under Programmability and the chosen folder.
         result.Path = SecurityLoader.JoinPrefixedParts(this.DbObject.Name, new string[] { "Programmability", lastPathPart, SqlHelper.GetValue<string>(reader, "schema_name") + "." + result.Name });
         result.DbScope = this.DbObject.MajorId;
-        result.ParentId = new ObjectId { Id = typeId, Type = ObjectType.Schema, DbScope = this.DbObject.MajorId };
+        result.ParentId = new ObjectId { Id = schemaId, Type = ObjectType.Schema, DbScope = this.DbObject.MajorId };
 
         return result;
     }

@@ -58,35 +58,40 @@ namespace Ellavan.Spa.Services
             // failed.
             EventProcessorHelper.StartBatchProcessing(_mEventProcessor);
 
-            foreach (var @event in events)
+            try
             {
-                try
+                foreach (var @event in events)
                 {
-                    _mEventProcessor.ProcessEvent(@event);
-                }
-                catch (TypedAggregateException<EventProcessorException> e)
-                {
-                    LogThis.Error("Processing events failed.", e);
-
-                    // The aggregate only summarizes; each inner exception is logged so the cause
-                    // of every failure is kept.
-                    foreach (var innerException in e.InnerExceptions)
+                    try
                     {
-                        LogThis.Error(innerException);
+                        _mEventProcessor.ProcessEvent(@event);
                     }
+                    catch (TypedAggregateException<EventProcessorException> e)
+                    {
+                        LogThis.Error("Processing events failed.", e);
 
-                    AddBadEvent(ref failedEvents, @event);
-                }
-                catch (EventPreprocessorException<Event> e)
-                {
-                    LogThis.Error("Failed to preprocess event.", e);
-                    AddBadEvent(ref failedEvents, @event);
+                        // The aggregate only summarizes; each inner exception is logged so the cause
+                        // of every failure is kept.
+                        foreach (var innerException in e.InnerExceptions)
+                        {
+                            LogThis.Error(innerException);
+                        }
+
+                        AddBadEvent(ref failedEvents, @event);
+                    }
+                    catch (EventPreprocessorException<Event> e)
+                    {
+                        LogThis.Error("Failed to preprocess event.", e);
+                        AddBadEvent(ref failedEvents, @event);
+                    }
                 }
             }
-
-            // Only the two caught exception types are collected; any other exception from
-            // ProcessEvent skips this call and leaves the batch unfinished.
-            EventProcessorHelper.FinishBatchProcessing(_mEventProcessor);
+            finally
+            {
+                // Only the two caught exception types are collected; any other exception from
+                // ProcessEvent passes on, but only after the batch is finished.
+                EventProcessorHelper.FinishBatchProcessing(_mEventProcessor);
+            }
 
             // Stays null while every event succeeds, so a clean batch allocates no list and throws
             // nothing.

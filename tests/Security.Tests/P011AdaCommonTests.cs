@@ -316,6 +316,47 @@ namespace Security.Tests
             Assert.Empty(logger.GetRecords());
         }
 
+        // Event file names are grouped by their domain controller; a name that does not parse is left out.
+        [Fact]
+        public void SeparateEventFiles_LeavesOutANameThatDoesNotParse()
+        {
+            var groups = Ellavan.ADA.Common.EventFileEngine.AdevtFileManager.SeparateEventFiles(
+                new[] { "corp.dcone.00000001_5e0be100-00000010_5e0be200.adevt", "notes.adevt" });
+
+            var group = Assert.Single(groups);
+            Assert.Equal("dcone", group.serverName);
+            Assert.Single(group.files);
+        }
+
+        // A canonical name that converts to an object path is resolved; a name it leaves as it was is not.
+        [Fact]
+        public void CanonicalNameResolver_ReportsAConvertedPathAsResolved()
+        {
+            var resolver = new Ellavan.ADA.Common.Exchange2010.cnNamePathResolver();
+
+            Assert.True(resolver.TryResolvePath(new Ellavan.ADA.Common.Exchange2010.AALResult._Event { ObjectModified = "corp.local/Users/John" }, out string path));
+            Assert.NotEqual("corp.local/Users/John", path);
+            Assert.False(resolver.TryResolvePath(new Ellavan.ADA.Common.Exchange2010.AALResult._Event { ObjectModified = "John" }, out path));
+        }
+
+        // Each value of a multi-valued binary property of a search result is formatted, octet and SID alike.
+        [Fact]
+        public void SearchResultBinaryValues_AreEachFormatted()
+        {
+            var collection = (System.DirectoryServices.ResultPropertyValueCollection)Activator.CreateInstance(typeof(System.DirectoryServices.ResultPropertyValueCollection), true);
+            typeof(System.DirectoryServices.ResultPropertyValueCollection).GetMethod("AddRange", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(collection, new object[] { new object[] { new byte[] { 1, 1, 0, 0, 0, 0, 0, 5, 18, 0, 0, 0 }, new byte[] { 1, 1, 0, 0, 0, 0, 0, 5, 19, 0, 0, 0 } } });
+            var format = typeof(AD_Utils).Assembly.GetType("LdapValueFormatter", true).GetMethod("FormatPropertyValues");
+            Func<Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.LDAPPropertyTypes, string> read = type => (string)format.Invoke(null, new object[] { collection, "values", type });
+
+            string sids = read(Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.LDAPPropertyTypes.Sid);
+            Assert.Contains("S-1-5-18", sids);
+            Assert.Contains("S-1-5-19", sids);
+            string octets = read(Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations.LDAPPropertyTypes.Octet);
+            Assert.Contains("010100000000000512000000", octets);
+            Assert.Contains("010100000000000513000000", octets);
+        }
+
         private sealed class ExcludeAll : IErrorFilter<string>
         {
             public bool FilterError(string error)

@@ -106,5 +106,22 @@ namespace Security.Tests
                 Assert.Equal(System_, e1.AuditSystemGuid);
             }
         }
+
+        // A change to the common settings' account is heard at the path the store gives it.
+        [Fact]
+        public void CommonAccountSubscription_FiresWhenTheCommonAccountChanges()
+        {
+            var heard = new ManualResetEventSlim();
+            Store(ConfigServerNames.ConfigurationRootName + @"\CommonSettings\AccountInfo", null, A("UserName", "old"), A("Password", "p"));
+            using (var subscription = new ConfigurationSubscription<CommonAccountInfoSubscriptionEventArgs>(new ChangeCommonAccountInfoPolicy()))
+            {
+                string user = null;
+                subscription.ConfigurationChanged += (s, e) => { user = e.AccountInfo.AccountName; heard.Set(); };
+                subscription.Subscribe();
+                Store(ConfigServerNames.ConfigurationRootName + @"\CommonSettings\AccountInfo", null, A("UserName", "new"), A("Password", "q"));
+                Assert.True(heard.Wait(30000));
+                Assert.Equal("new", user);
+            }
+        }
     }
 }

@@ -112,5 +112,32 @@ namespace Security.Tests
             var thrown = Assert.Throws<InvalidOperationException>(() => run.Execute());
             Assert.Same(thrown, run.Logged);
         }
+
+        // A tenant's first scope item is written to a new map, which the next validation reads back.
+        [Fact]
+        public void TenantScopeValidator_FirstScopeItem_IsKeptInANewMap()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "P030-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var id = Guid.NewGuid().ToString();
+            new TenantScopeValidator(folder, id, "contoso").Validate();
+            new TenantScopeValidator(folder, id, "contoso").Validate();
+            var map = File.ReadAllText(Path.Combine(folder, "TenantToScopeMap.xml"));
+            Directory.Delete(folder, true);
+            Assert.Contains("<TenantName>contoso</TenantName>", map);
+            Assert.Contains(id, map);
+        }
+
+        // The map file can't be made (its folder is missing): the map's lock is given back, so the next
+        // validator (here on another thread) fails the same way instead of waiting for ever.
+        [Fact]
+        public void TenantScopeValidator_MapFileNotMade_ReleasesTheMapLock()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "missing");
+            Action validate = () => new TenantScopeValidator(folder, Guid.NewGuid().ToString(), "contoso").Validate();
+            Assert.Throws<DirectoryNotFoundException>(validate);
+            var next = System.Threading.Tasks.Task.Run(() => Assert.Throws<DirectoryNotFoundException>(validate));
+            Assert.True(next.Wait(TimeSpan.FromSeconds(10)));
+        }
     }
 }

@@ -232,5 +232,19 @@ namespace Security.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        // A missing file fails the check; the file's lock is given back, so the next check of that file
+        // (here on another thread) runs instead of waiting for ever.
+        [Fact]
+        public void IsFileCompressed_MissingFile_ReleasesTheFileLock()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "P054-" + Guid.NewGuid().ToString("N") + ".gz");
+            Assert.Throws<FileNotFoundException>(() => CompressedFile.IsFileCompressed(file));
+            File.WriteAllBytes(file, new byte[] { 31, 139, 8 });
+            var next = System.Threading.Tasks.Task.Run(() => CompressedFile.IsFileCompressed(file));
+            Assert.True(next.Wait(TimeSpan.FromSeconds(10)));
+            Assert.True(next.Result);
+            File.Delete(file);
+        }
     }
 }

@@ -68,15 +68,17 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void BulkManager_TearsDownOnlyWhenTheLastInitiatorOfAContextLeaves()
+        public void BulkManager_SetsUpOnTheFirstEntryAndTearsDownOnTheLastExitOfAContext()
         {
             var manager = new ReferenceCountBulkManager<string>(new MonitorResourceLock(), new TracerStub());
             var first = manager.GetBulkInitiator("db");
             var second = manager.GetBulkInitiator("db");
-            var teardowns = 0;
+            int setups = 0, teardowns = 0;
 
-            first.InitBulk(() => { });
-            second.InitBulk(() => { });
+            first.InitBulk(() => setups++);
+            first.InitBulk(() => setups++);
+            second.InitBulk(() => setups++);
+            Assert.Equal(1, setups);
             first.DeinitBulk(() => teardowns++);
             Assert.Equal(0, teardowns);
             second.DeinitBulk(() => teardowns++);

@@ -233,5 +233,36 @@ namespace Security.Tests
             RunCleanup(new Dictionary<ContainerKey, ContainerState>(), new Dictionary<ContainerKey, ICollection<ItemKey>>());
             Assert.Empty(Sessions().Get().Items);
         }
+
+        [Fact]
+        public void CollectSnapshot_ACancelledStartTimeSaveCancelsTheRunBeforeCollecting()
+        {
+            var key = ManagerConst.CollectSnapshotOperationName.ToItemOperationKey(new ItemKey(Guid.NewGuid(), "item", new ContainerKey(Guid.NewGuid())));
+            var attempts = Storage<OperationKey, Attempt>(new Paths().GetOperationDataPath(), k => null);
+            var collected = false;
+            // The log as CancelLog wraps it for the service.
+            var log = (Ellavan.Common.Sit.Manager.OperationService.Item.CollectSnapshotService.ILog)Activator.CreateInstance(
+                typeof(ManagerConst).Assembly.GetType("Ellavan.Common.Sit.Manager.Log.Proxy.Cancel.CollectSnapshotServiceLogCancelProxy"),
+                Proxy<Ellavan.Common.Sit.Manager.OperationService.Item.CollectSnapshotService.ILog>.Create());
+
+            using (var service = new Ellavan.Common.Sit.Manager.OperationService.Item.CollectSnapshotService(
+                Proxy<Ellavan.Common.Sit.Collect.IItemSnapshotCollector>.Create(m => collected |= m.MethodName == "Collect"),
+                new Ellavan.Common.Sit.Consumer.ActionConsumer<DateTime>(started => throw new OperationCanceledException()),
+                new InstanceProvider<object>(new object()),
+                log,
+                key,
+                attempts.AdaptContext<OperationKey, Attempt>(key)))
+            {
+                service.Start();
+                service.SetConfiguration(new ServiceConfiguration(true, ThreadPolicy.NewBackgroundThread, new NoScheduleOptions(false), NoRetryOptions.Instance, NoRetryOptions.Instance));
+                service.Force();
+
+                var watch = Stopwatch.StartNew();
+                while (attempts.Load(key)?.State != AttemptState.Finished && watch.ElapsedMilliseconds < 20000)
+                    Thread.Sleep(20);
+                Assert.Equal(OperationResult.Cancelled, attempts.Load(key)?.Result);
+                Assert.False(collected);
+            }
+        }
     }
 }

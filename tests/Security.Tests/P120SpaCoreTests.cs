@@ -13,6 +13,14 @@ namespace Security.Tests
 {
     public class P120SpaCoreTests
     {
+        private sealed class DataPath : Ellavan.Common.DataPathResolver.IDataPathResolver
+        {
+            private readonly string root;
+            public DataPath(string root) { this.root = root; }
+            public string GetBaseDataPath() => root;
+            public string ResolveDataPath(string pathToResolve) => Path.Combine(root, pathToResolve);
+        }
+
         private static SensitiveActivityRecord Record(params Tuple<int, string>[] taxonomies)
         {
             var managedObject = new ManagedObject { Name = Guid.NewGuid().ToString(), DisplayName = "contoso" };
@@ -109,6 +117,35 @@ namespace Security.Tests
             {
                 if (Directory.Exists(repository))
                     Directory.Delete(repository, true);
+            }
+        }
+
+        [Fact]
+        public void TeamsEvents_AFolderThatCannotBeWrittenLosesNotTheOtherFoldersEvents()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "p120-" + Guid.NewGuid().ToString("N"));
+            var previous = ProductConfigurationHelper.DataPathResolver;
+            ProductConfigurationHelper.DataPathResolver = new DataPath(root);
+            try
+            {
+                // A file stands where the SIT events' folder goes, so that group cannot be saved.
+                var sitFolder = Path.GetDirectoryName(Ellavan.O365.Spa.Core.Teams.TeamsHelper.GetTeamsSitEventFolder("c", null));
+                Directory.CreateDirectory(Path.GetDirectoryName(sitFolder));
+                File.WriteAllText(sitFolder, "");
+                var processor = new Ellavan.O365.Spa.Core.Teams.TeamsEventLogProcessor("c", null, Ellavan.Common.Sit.Cancellation.CancellationToken.None);
+                processor.WriteEvent(3125, 0, System.Diagnostics.EventLogEntryType.Information, new[] { "sit" });
+                processor.WriteEvent(1, 0, System.Diagnostics.EventLogEntryType.Information, new[] { "audit" });
+
+                processor.Dispose();
+
+                var saved = Directory.GetFiles(Ellavan.O365.Spa.Core.Teams.TeamsHelper.GetTeamsEventFolder("c", null));
+                Assert.Equal(new[] { "EventID:1, Type:Information, Params:audit" }, File.ReadAllLines(Assert.Single(saved)));
+            }
+            finally
+            {
+                ProductConfigurationHelper.DataPathResolver = previous;
+                if (Directory.Exists(root))
+                    Directory.Delete(root, true);
             }
         }
     }

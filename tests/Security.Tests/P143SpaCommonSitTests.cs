@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using Ellavan.Spa.Common.Sit.Deprecated.StorageAudit;
 using Ellavan.Spa.Common.Sit.Deprecated.StorageAuditConfiguration.StateInTime.Configuration;
+using Ellavan.Common.Sit.LockPolicy;
+using Ellavan.Spa.Common.Sit.Database.Bulk;
 using Xunit;
 
 namespace Security.Tests
@@ -42,6 +44,27 @@ namespace Security.Tests
             var delete = Assert.Single(comparer.SnapshotsForDelete);
             Assert.Equal(dropped, delete.ContainerGuid);
             Assert.Equal(new[] { zero2, x }, delete.Sessions.Select(s => s.Identificator));
+        }
+
+        // The bulk manager 147's host makes (internal here, so made by its type name) runs the bulk
+        // setup on the first entry for an id only, however many initiators enter and however often;
+        // the teardown on the last exit.
+        [Fact]
+        public void BulkManager_RunsTheSetupOnlyOnTheFirstEntryOfAnId()
+        {
+            var type = typeof(IBulkManager<>).Assembly.GetType("Ellavan.Spa.Common.Sit.Database.Bulk.ReferenceCountBulkManager`1").MakeGenericType(typeof(string));
+            var manager = (IBulkManager<string>)Activator.CreateInstance(type, new MonitorResourceLock(), global::Common.Logging.LogManager.GetLogger("P143"));
+            IBulkInitiator first = manager.GetBulkInitiator("db"), second = manager.GetBulkInitiator("db");
+            int setups = 0, teardowns = 0;
+
+            first.InitBulk(() => setups++);
+            first.InitBulk(() => setups++);
+            second.InitBulk(() => setups++);
+            first.DeinitBulk(() => teardowns++);
+            second.DeinitBulk(() => teardowns++);
+
+            Assert.Equal(1, setups);
+            Assert.Equal(1, teardowns);
         }
     }
 }

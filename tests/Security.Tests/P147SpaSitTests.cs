@@ -22,6 +22,9 @@ using Ellavan.Spa.Sit.GroupMembers;
 using Xunit;
 using SpaSitConfiguration = Ellavan.Spa.Services.Interfaces.StateInTime.SitConfiguration;
 using CustomAuditItems = Ellavan.Spa.Services.Interfaces.CustomAuditItems;
+using SiteCollectionMetrics = Ellavan.Spa.Sit.Snapshot.Obsolete.Version1_Alcyone.Entity.SiteCollection.SiteCollectionMetrics;
+using CustomAuditItem = Ellavan.Spa.Services.Interfaces.CustomAuditItem;
+using StatisticsConfigurationHelper = Ellavan.Spa.Sit.CollectUsageStatistics.StatisticsConfigurationHelper;
 
 namespace Security.Tests
 {
@@ -183,6 +186,47 @@ namespace Security.Tests
             }
 
             Assert.Contains(status.Warnings, w => w.Contains("http://portal/sites/locked"));
+        }
+
+        // A site collection's metrics record (its six pre-pass fields) reads back as written.
+        [Fact]
+        public void SiteCollectionMetrics_ReadsBackTheRecordItWrites()
+        {
+            var csv = SiteCollectionMetrics.ConvertToCsv(new SiteCollectionMetrics(true, false, 1, 4, 2, 7));
+            var metrics = SiteCollectionMetrics.ConvertFromCsv(csv);
+            Assert.Equal(new object[] { true, false, 1, 4, 2, 7 }, new object[] { metrics.HasBreakInheritance, metrics.ShareByLinkEnabled,
+                metrics.AnonymousSharingSitesCount, metrics.SitesCount, metrics.EmptyGroupsCount, metrics.GroupsCount });
+        }
+
+        // An update found by sid that carries only the sid keeps the logon name and distinguished
+        // name the map knows for the principal, and takes its other fields.
+        [Fact]
+        public void PrincipalsMap_SidOnlyUpdate_KeepsTheKnownAccountNames()
+        {
+            Func<byte[]> sid = () => new byte[] { 1, 2, 0, 0, 0, 0, 0, 5, 32, 0, 0, 0, 33, 2, 0, 0 }; // S-1-5-32-545, read twice
+            var map = new PrincipalsMap();
+            map.AddPrincipal(new PrincipalInfo { LogonName = "contoso\\anna", DistinguishedName = "CN=Anna,DC=contoso", BinarySid = sid() }, new State { Id = 7 });
+
+            Assert.True(map.TryUpdatePrincipal(new PrincipalInfo { BinarySid = sid(), IsGroup = false }, out var state));
+            var stored = Assert.Single(map.GetPrincipals(s => false, s => false, s => true)).Key;
+            Assert.Equal(7, state.Id);
+            Assert.Equal("contoso\\anna", stored.LogonName);
+            Assert.Equal("CN=Anna,DC=contoso", stored.DistinguishedName);
+            Assert.False(stored.IsGroup);
+        }
+
+        // Usage statistics take a web application whose audit flags hold USAGE among others, as
+        // they do a site collection; one audited for views only stays out.
+        [Fact]
+        public void UsageStatistics_IncludeAWebApplicationAuditedForUsageAndViews()
+        {
+            var items = new[]
+            {
+                new CustomAuditItem { ObjectType = SharePointObjectType.WebApplication, Url = "http://portal", AuditType = SharePointAuditType.USAGE | SharePointAuditType.VIEW },
+                new CustomAuditItem { ObjectType = SharePointObjectType.WebApplication, Url = "http://views", AuditType = SharePointAuditType.VIEW }
+            };
+
+            Assert.Equal(new[] { "http://portal" }, StatisticsConfigurationHelper.GetIncludeWebApps(items));
         }
     }
 }

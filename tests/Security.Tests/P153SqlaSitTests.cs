@@ -46,5 +46,28 @@ namespace Security.Tests
             Assert.Null(user.AuthenticationType);
             Assert.Equal(new[] { helper.Logins.TableName, helper.Users.TableName }, opened);
         }
+
+        // A data type row (sys.types' columns; the name and owner columns are hidden strings, the
+        // stand-in's numbers): the type keeps its own id, and its parent is its schema.
+        [Fact]
+        public void DataTypeRow_IsTheTypeUnderItsSchema()
+        {
+            var columns = new[] { "user_type_id", "schema_id", "name", "1048352479", "1048352482", "is_user_defined", "is_assembly_type", "max_length", "is_table_type", "schema_name" };
+            var row = new object[] { 257, 5, "Phone", "Phone", 1, true, false, (short)20, false, "sales" };
+            var table = new System.Data.DataTable();
+            for (int i = 0; i < columns.Length; i++)
+                table.Columns.Add(columns[i], row[i].GetType());
+            table.Rows.Add(row);
+            var reader = new p153::SqlTypeReader();
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            typeof(p153::SqlTypeReader).BaseType.GetField("DbObject", flags).SetValue(reader, new Database { Name = "db1", MajorId = 7 });
+            using (var rows = table.CreateDataReader())
+            {
+                rows.Read();
+                var type = (SqlType)typeof(p153::SqlTypeReader).GetMethod("ReadObject", flags).Invoke(reader, new object[] { rows });
+                Assert.Equal(new object[] { 257, "Phone", 5, ObjectType.Schema, 7 },
+                    new object[] { type.MajorId, type.Name, type.ParentId.Id, type.ParentId.Type, type.ParentId.DbScope });
+            }
+        }
     }
 }

@@ -262,5 +262,25 @@ namespace Security.Tests
                 Directory.Delete(Path.GetDirectoryName(folder), true);
             }
         }
+
+        // A subscription removed and another added under its name before one Save: the new one's file stays.
+        [Fact]
+        public void SubscriptionAddedUnderARemovedOnesNameIsKeptBySave()
+        {
+            string folder = Path.Combine(DataFolder, "subscriptions");
+            var manager = new SubscriptionManager(folder);
+            var old = new Subscription { Id = Guid.NewGuid(), Name = "Weekly changes" };
+            manager.Collection.Add(old);
+            manager.Save();
+
+            var renewed = new Subscription { Id = Guid.NewGuid(), Name = "Weekly changes" };
+            manager.Collection.Remove(old);
+            manager.Collection.Add(renewed);
+            manager.Save();
+
+            var reloaded = new SubscriptionManager(folder);
+            reloaded.Load();
+            Assert.Equal(renewed.Id, reloaded.Collection.Single().Id);
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Ellavan.AuditCore;
 using Ellavan.UAVR.ConfigServer;
+using Ellavan.UAVR.ConfigServer.Statuses;
 using Ellavan.UAVR.ConfigurationModel;
 using Xunit;
 
@@ -40,6 +41,21 @@ namespace Security.Tests
                 Assert.Equal(new[] { "pc1", "pc2" }, sources.Select(x => x.Single().Name));
                 Assert.Equal(new[] { "DOM\\mo", "DOM\\own" }, sources.Select(x => x.Account.AccountName));
                 Assert.Equal("p2", sources[1].Account.CleanPassword);
+            }
+        }
+
+        // The status the server stores for a managed object keeps its time of day.
+        [Fact]
+        public void StoredStatusKeepsItsTimeOfDay()
+        {
+            Put(ConfigSettingsConstants.ManagedObjectsDataCollectionStatus, n => { });
+            var at = new DateTime(2025, 1, 31, 14, 30, 15);
+            StatusHelper.SetStatus("{A1}", new DataCollectionStatusDto { Description = "", State = "OK", StatusDateTime = at }, new System.Collections.Generic.Dictionary<string, string>());
+
+            using (var node = ConfigServerFactory.GetInstance().RetrieveByPath(ConfigSettingsConstants.ManagedObjectsDataCollectionStatus + "\\" + ConfigSettingsConstants.CollectorGuid + "\\{A1}"))
+            {
+                var status = new DataCollectionStatusNode(node);
+                Assert.Equal(new[] { at, at }, new[] { status.StatusDateTime, status.LastDataCollectionTime });
             }
         }
     }

@@ -136,6 +136,17 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ScObject_CloneCopiesEachPropertyIntoItsOwnList()
+        {
+            var source = new ScObject { ObjectType = "Service", ObjectPath = "Spooler" };
+            source.Details.Add(new ScObjectProperty { Name = "Start", InternalName = "StartMode", Value = "Auto" });
+            var copy = (ScObject)source.Clone();
+            var property = Assert.Single(copy.Details);
+            Assert.NotSame(Assert.Single(source.Details), property);
+            Assert.Equal(new[] { "Start", "StartMode", "Auto" }, new[] { property.Name, property.InternalName, property.Value });
+        }
+
+        [Fact]
         public void AggregateException_MessageShowsThreeInnerMessagesAndMarksTheRest()
         {
             var ex = new SCMLib.AggregateException("top", new Exception("1"), new Exception("2"), new Exception("3"), new Exception("4"));

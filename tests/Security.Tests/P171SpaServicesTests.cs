@@ -378,5 +378,24 @@ namespace Security.Tests
             Assert.True(enabled(30, 30));
             Assert.False(enabled(60, 30));
         }
+
+        sealed class FailingBatchProcessor : Ellavan.Spa.Common.Core.IEventProcessor<Event>, IBatchEventProcessor
+        {
+            public bool Finished;
+            public void ProcessEvent(Event source) { throw new InvalidOperationException("database is gone"); }
+            public void StartBatch() { }
+            public void FinishBatch() { Finished = true; }
+            public void Dispose() { }
+        }
+
+        // An event that fails with another error than the two collected ones still lets the batch finish
+        // (its events written so far are flushed) before the error goes on to the caller.
+        [Fact]
+        public void AddEvents_OtherProcessingError_StillFinishesTheBatch()
+        {
+            var processor = new FailingBatchProcessor();
+            Assert.Throws<InvalidOperationException>(() => new Ellavan.Spa.Services.EventService(processor).AddEvents(new[] { new Event() }));
+            Assert.True(processor.Finished);
+        }
     }
 }

@@ -106,7 +106,7 @@ namespace Ellavan.AuditCoreHelpers.ConfigServerHelpers
             ManagedObjectsRootName);
 
         public static readonly string CommonAccountInfoPath = string.Format(
-            "{0}{1}{0}{2}{0}{3}", Splitter,
+            "{1}{0}{2}{0}{3}", Splitter,
             ConfigurationRootName,
             CommonSettingsRootName,
             AccountInfoRootName);

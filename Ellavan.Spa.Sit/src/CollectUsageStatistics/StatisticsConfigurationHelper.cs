@@ -26,9 +26,8 @@ internal class StatisticsConfigurationHelper
 
     public static IEnumerable<string> GetIncludeWebApps(IEnumerable<CustomAuditItem> items)
     {
-        // A web application counts only when its audit type equals USAGE exactly, with no other
-        // flags.
-        return items.Where(item => item.ObjectType == SharePointObjectType.WebApplication && item.AuditType == SharePointAuditType.USAGE).Select(item => item.Url);
+        // A web application counts if USAGE is among its audit flags, as a site collection does.
+        return items.Where(item => item.ObjectType == SharePointObjectType.WebApplication && (item.AuditType & SharePointAuditType.USAGE) != SharePointAuditType.NONE).Select(item => item.Url);
     }
 
     public static HashSet<CustomAuditItem> GetExcludeItems(IManagedObjectConfiguration config, ILog logger)

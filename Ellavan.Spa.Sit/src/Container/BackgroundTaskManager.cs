@@ -183,11 +183,13 @@ namespace Ellavan.Spa.Sit.Container
         }
 
         /// <summary>
-        /// The loop walks the wrapper's Get() result while Remove is called on the same wrapper.
-        /// Each context is removed from the tracking set before its task is cancelled.
+        /// The SIT service manager's item workers are stopped first: their threads run until
+        /// stopped. The loop walks the wrapper's Get() result while Remove is called on the same
+        /// wrapper. Each context is removed from the tracking set before its task is cancelled.
         /// </summary>
         protected override void StopAllScheduledOrdinalCustomTasks()
         {
+            sitServiceManager.Stop();
             foreach (Context taskContext in scheduledOrdinalCustomTaskContexts.Get())
             {
                 scheduledOrdinalCustomTaskContexts.Remove(taskContext);

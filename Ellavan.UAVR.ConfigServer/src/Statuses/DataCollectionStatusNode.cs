@@ -52,17 +52,17 @@ namespace Ellavan.UAVR.ConfigServer.Statuses
         static class StatusDateParser
         {
             /// <summary>
-            /// Only the date is stored, so StatusDateTime and LastDataCollectionTime lose their
-            /// time of day: 14:30 UTC on 31 January 2025 becomes "20250131" and reads back as
+            /// The date and time of day are stored: 14:30 UTC on 31 January 2025 becomes
+            /// "20250131143000". A value stored as a date alone ("20250131") still reads as
             /// midnight.
             /// </summary>
-            static readonly string[] Formats = new[] { "yyyyMMdd" };
+            static readonly string[] Formats = new[] { "yyyyMMddHHmmss", "yyyyMMdd" };
 
             public static DateTime ParseStatusDate(string value)
             {
                 DateTime result;
-                // Null provider means the current culture; any string other than eight digits
-                // throws ArgumentException.
+                // Null provider means the current culture; any string in neither format throws
+                // ArgumentException.
                 if (!DateTime.TryParseExact(value, Formats, null, DateTimeStyles.None, out result))
                 {
                     throw new ArgumentException(value);

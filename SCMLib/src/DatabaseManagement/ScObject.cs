@@ -64,10 +64,10 @@ namespace SCMLib.DatabaseManagement
             // Without a new collection the copy would add clones into the source's own list while
             // iterating it.
             result.SetDetails( new System.Collections.ObjectModel.Collection<ScObjectProperty>() );
-            // Each item is cast to IScDetail and cloned, then cast back to ScObjectProperty, so
-            // every stored property must also be an IScDetail or this cast throws.
-            foreach( IScDetail detail in this.Details )
-                result.Details.Add( ( ScObjectProperty )detail.Clone() );
+            // Each stored property is copied field by field, so the copy shares no item with the
+            // source.
+            foreach( ScObjectProperty detail in this.Details )
+                result.Details.Add( new ScObjectProperty { Name = detail.Name, InternalName = detail.InternalName, Value = detail.Value } );
             return result;
         }
         #endregion

@@ -96,8 +96,8 @@ namespace Ellavan.AuditCoreHelpers.ConfigServerHelpers
                                  );
 
         public static readonly string CommonAccountInfoPath = string.Format(@"{0}{1}{2}{1}{3}",
-                                                          Splitter,
                                                           ConfigurationRootName, 
+                                                          Splitter,
                                                           CommonSettingsRootName,
                                                           AccountInfoRootName);
 

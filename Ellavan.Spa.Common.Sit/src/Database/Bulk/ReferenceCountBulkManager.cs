@@ -89,10 +89,10 @@ namespace Ellavan.Spa.Common.Sit.Database.Bulk
                         if (_bulkManager.AddReferenceCount(_objectId) == 1)
                         {
                             _bulkManager._logger.DebugFormat("Reference Count. Object - {0}, process - enter bulk stage", this._objectId);
+                            // Runs only on the first entry for the id, inside the per-object lock.
+                            onFirstEnter();
                         }
                     }
-                    // Runs on every call, inside the per-object lock.
-                    onFirstEnter();
                 }
             }
             public void DeinitBulk(Action onLastExit)

@@ -187,8 +187,8 @@ namespace Ellavan.Spa.Sit.Collect.PrincipalProcessor
                         ToString(principal) +
                         ", State: " +
                         StateToString(foundMapping.State));
-                    // The stored principal is replaced wholesale by the incoming one; the state
-                    // object is kept.
+                    // The stored principal takes the incoming one, keeping a known logon name and
+                    // distinguished name it lacks; the state object is kept.
                     foundMapping.SetPrincipal(principal);
                     state = foundMapping.State;
                 }
@@ -410,6 +410,18 @@ namespace Ellavan.Spa.Sit.Collect.PrincipalProcessor
 
             public void SetPrincipal(PrincipalInfo principalInfo)
             {
+                // An update keeps the known logon name and distinguished name when it lacks them.
+                if (_info != null && (!IsLogonAvailable(principalInfo) || !IsDnAvailable(principalInfo)))
+                {
+                    principalInfo = new PrincipalInfo
+                    {
+                        LogonName = IsLogonAvailable(principalInfo) ? principalInfo.LogonName : _info.LogonName,
+                        DistinguishedName = IsDnAvailable(principalInfo) ? principalInfo.DistinguishedName : _info.DistinguishedName,
+                        BinarySid = principalInfo.BinarySid,
+                        IsGroup = principalInfo.IsGroup,
+                        IsGroupSecurityEnabled = principalInfo.IsGroupSecurityEnabled
+                    };
+                }
                 _info = principalInfo;
             }
 

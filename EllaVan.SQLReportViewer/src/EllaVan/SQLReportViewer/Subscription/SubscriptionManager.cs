@@ -38,6 +38,22 @@ namespace EllaVan.SQLReportViewer.Subscription
 
         public override void Save()
         {
+            // Remove deleted subscriptions
+            foreach (var subscription in _changedSubscription)
+            {
+                try
+                {
+                    DeleteSubscription(subscription);
+                }
+                catch (Exception e)
+                {
+                    Trace.TraceError(e.ToString());
+                }
+            }
+            // Deletes run before the writes, so a subscription added under a removed one's name
+            // keeps its file. The queue is cleared even if a delete failed.
+            _changedSubscription.Clear();
+
             // Save new and changed subscriptions
             if (!Directory.Exists(_path))
                 Directory.CreateDirectory(_path);
@@ -53,21 +69,6 @@ namespace EllaVan.SQLReportViewer.Subscription
                     Trace.TraceError(e.ToString());
                 }
             }
-
-            // Remove deleted subscriptions
-            foreach (var subscription in _changedSubscription)
-            {
-                try
-                {
-                    DeleteSubscription(subscription);
-                }
-                catch (Exception e)
-                {
-                    Trace.TraceError(e.ToString());
-                }
-            }
-            // Deletes run after the writes. The queue is cleared even if a delete failed.
-            _changedSubscription.Clear();
         }
 
         public override void Load()

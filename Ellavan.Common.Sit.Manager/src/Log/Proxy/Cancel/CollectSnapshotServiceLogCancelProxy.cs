@@ -28,8 +28,11 @@ namespace Ellavan.Common.Sit.Manager.Log.Proxy.Cancel
 		/// <param name="exception">The exception.</param>
 		public void SetLastCollectionStartedDateTimeFailed(Exception exception)
 		{
-			// This failure is forwarded even when it is a cancellation, so in this case a
-			// cancellation is only logged and never rethrown here.
+			// A cancellation while saving the start time is rethrown, so collection does not start.
+			if (exception is OperationCanceledException)
+			{
+				throw new OperationCanceledException(null, exception);
+			}
 			this.target.SetLastCollectionStartedDateTimeFailed(exception);
 		}
 

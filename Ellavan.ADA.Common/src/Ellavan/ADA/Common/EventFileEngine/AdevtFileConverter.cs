@@ -84,7 +84,7 @@ namespace Ellavan.ADA.Common.EventFileEngine
                 {
                     if (!string.IsNullOrEmpty(strEvent))
                     {
-                        curImage = new EllaVanEventFile(strEvent);
+                        curImage = new EllaVanEventFile(strEvent, true);
                         // The grouping keys on the parallel index between stringList and
                         // imageList; both lists must grow together. The lookup is case-sensitive
                         // and linear.

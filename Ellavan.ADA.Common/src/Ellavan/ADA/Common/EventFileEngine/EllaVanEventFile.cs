@@ -13,8 +13,8 @@ namespace Ellavan.ADA.Common.EventFileEngine
     public class EllaVanEventFile: IComparable<EllaVanEventFile>
     {
         /// <summary>
-        /// Chosen by the boolean constructor; the file-name constructor never sets it, so it stays
-        /// false there and parse failures are only traced.
+        /// Chosen by the boolean constructors; the file-name constructor leaves it false unless
+        /// asked, so parse failures are only traced.
         /// </summary>
         private bool throwOnParseError;
         protected long longSize;
@@ -41,7 +41,8 @@ namespace Ellavan.ADA.Common.EventFileEngine
         /// <devdoc>
         /// Создает EllaVanEventFile для указанного файла
         /// </devdoc>
-         public EllaVanEventFile(string fileName)
+         public EllaVanEventFile(string fileName, bool throwOnParseError = false)
+             : this(throwOnParseError)
          {
              // These defaults survive a failed parse: empty computer name, zero record numbers and
              // DateTime.MinValue for both times.

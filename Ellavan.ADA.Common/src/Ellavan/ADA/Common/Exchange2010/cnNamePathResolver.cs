@@ -4,8 +4,8 @@ using Ellavan.ADA.ActiveDirectory.Services;
 namespace Ellavan.ADA.Common.Exchange2010
 {
     /// <summary>
-    /// Reports success only when conversion returns the same text it was given, so a changed path
-    /// counts as not resolved and the processor moves on.
+    /// Reports success only when conversion returns a text other than the one it was given, so an
+    /// unchanged path counts as not resolved and the processor moves on.
     /// </summary>
     public class cnNamePathResolver : IPathResolver
     {
@@ -18,7 +18,7 @@ namespace Ellavan.ADA.Common.Exchange2010
             {
                 newPath = this.Resolve(aalResultEvent.ObjectModified);
             }
-            return (string.Compare(aalResultEvent.ObjectModified ,newPath) == 0);
+            return (!string.IsNullOrEmpty(newPath) && string.Compare(aalResultEvent.ObjectModified ,newPath) != 0);
         }
 
         public bool ResolvesCmdlet(string path)
@@ -35,8 +35,8 @@ namespace Ellavan.ADA.Common.Exchange2010
             }
             catch (Exception exc)
             {
-                // On conversion error the original text is returned, which counts as success in
-                // TryResolvePath.
+                // On conversion error the original text is returned, which counts as not resolved
+                // in TryResolvePath.
                 System.Diagnostics.Trace.TraceError("Error occurs during CN Path conversion. Used original name instead. Path: {0}, exception: {1}.", path, exc);
                 newPath = path;
             }

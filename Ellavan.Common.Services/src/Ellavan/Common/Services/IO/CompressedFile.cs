@@ -249,35 +249,42 @@ namespace Ellavan.Common.Services.IO
               string key = Ellavan.Common.Services.Security.Hash.CreateSHA1Hash(filename);
              
 
-            Mutex mutex = new Mutex(false, key.ToString());
-            try
+            using (Mutex mutex = new Mutex(false, key.ToString()))
             {
-                mutex.WaitOne();
-            }
-            catch
-            {
-                
-            }
-
-            using (FileStream srcFile = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
-            {
-                foreach (int b in compressHeader)
+                try
                 {
-                    if (b != srcFile.ReadByte())
+                    mutex.WaitOne();
+                }
+                catch
+                {
+                    
+                }
+
+                try
+                {
+                    using (FileStream srcFile = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
-                        result = false;
-                        break;
+                        foreach (int b in compressHeader)
+                        {
+                            if (b != srcFile.ReadByte())
+                            {
+                                result = false;
+                                break;
+                            }
+                        }
+                        
                     }
                 }
-                
+                finally
+                {
+                    try
+                    {
+                        mutex.ReleaseMutex();
+                    }
+                    catch
+                    { }              
+                }
             }
-
-            try
-            {
-                mutex.ReleaseMutex();
-            }
-            catch
-            { }              
 
             return result;
 

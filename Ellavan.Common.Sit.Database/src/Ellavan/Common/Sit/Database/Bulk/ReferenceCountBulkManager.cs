@@ -91,15 +91,15 @@ namespace Ellavan.Common.Sit.Database.Bulk
                         inInitialization = true;
 
                         // A result of 1 means this is the first entry for the context, so only
-                        // that entry is traced.
+                        // that entry is traced and runs the setup.
                         if (manager.IncBulkCount(context) == 1)
                         {
                             manager.tracer.Debug(string.Format("BulkContext({0}): entering initialization.", context));
+                            // Runs only on the first entry for the context, inside the per-context
+                            // lock.
+                            initializer();
                         }
                     }
-                    // Runs on every call, not just the first, and always inside the per-context
-                    // lock.
-                    initializer();
                 }
             }
 

@@ -227,14 +227,15 @@ namespace Ellavan.O365.Spa.Core.Teams
 			var name = TeamsHelper.GetFileName(fileTime);
 			var directoryPath = TeamsHelper.GetTeamsEventTempFolder(_masterItemId);
 			string path = Path.Combine(directoryPath, name);
-			try
+			// each group is saved on its own, so one group's failure does not lose the remaining groups
+			foreach (KeyValuePair<string, List<string>> pair in cache)
 			{
-				if (!Directory.Exists(directoryPath))
+				try
 				{
-					Directory.CreateDirectory(directoryPath);
-				}
-				foreach (KeyValuePair<string, List<string>> pair in cache)
-				{
+					if (!Directory.Exists(directoryPath))
+					{
+						Directory.CreateDirectory(directoryPath);
+					}
 					// first save each group into a file
 					File.WriteAllLines(path, pair.Value);
 
@@ -256,11 +257,11 @@ namespace Ellavan.O365.Spa.Core.Teams
 					// then move the file to the output folder
 					File.Move(path, destFile);
 				}
-			}
-			catch (Exception ex)
-			{
-				Ellavan.Spa.Common.ExceptionHelper.LogException(logger, ex, "Error putting teams records. FilePath: " + path);
-				CleanFile(path);
+				catch (Exception ex)
+				{
+					Ellavan.Spa.Common.ExceptionHelper.LogException(logger, ex, "Error putting teams records. FilePath: " + path);
+					CleanFile(path);
+				}
 			}
 
 			// reset state

@@ -146,9 +146,7 @@ namespace Ellavan.Spa.Sit.Snapshot.Obsolete.Version1_Alcyone.Entity.SiteCollecti
         /// </summary>
         public static SiteCollectionMetrics ConvertFromCsv(string csv)
         {
-            // The split limit of 3 is passed even though six fields are then indexed; the meaning
-            // of this argument is set by CsvHelper.
-            var parts = Ellavan.Spa.Common.Obsolete.Meissa_9_96.CsvHelper.Split(csv, 3);
+            var parts = Ellavan.Spa.Common.Obsolete.Meissa_9_96.CsvHelper.Split(csv, 6);
             
             return new SiteCollectionMetrics(
                 bool.Parse(parts[0]), 
