@@ -70,4 +70,10 @@ sealed class FileIndexMap<T0, T1> : IDataMap<T0, T1>, IDisposable
         _creator.Append(item, position);
         _creator.Commit();
     }
+
+    internal void RemoveEntry(T1 item, long position)
+    {
+        _creator.Remove(item, position);
+        _creator.Commit();
+    }
 }

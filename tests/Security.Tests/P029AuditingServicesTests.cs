@@ -166,6 +166,21 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void FileDatabase_UpdateMovesTheRecordOutOfItsOldValueKey()
+        {
+            using (var db = new FileDatabase<string[]>(Path.Combine(dir, "upd.dat"), new BinarySerializer<string[]>()))
+            {
+                db.Schema.CreateIndex("Name", s => s[0]);
+                db.Schema.CreateIndex("Value", s => s[1]);
+                db.Append(new[] { "alice", "1" });
+                db.Update("Name", "alice", "2", (s, v) => s[1] = v, "Value");
+                Assert.False(db.Schema.GetIndex("Value").TryGetFirst("1", out _));
+                Assert.True(db.Schema.GetIndex("Value").TryGetFirst("2", out var alice));
+                Assert.Equal("alice", alice[0]);
+            }
+        }
+
+        [Fact]
         public void SmartServiceRecordFilter_WritesARepeatedMessageAboutOnceAnHour()
         {
             var t0 = new DateTime(2024, 1, 1, 8, 0, 0, DateTimeKind.Utc);

@@ -1,6 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using Ellavan.Common.AzureApi;
+using Ellavan.Common.AzureApi.Common;
 using Ellavan.Common.AzureApi.JSON;
 using Ellavan.Common.MicrosoftGraph;
 using Xunit;
@@ -26,6 +31,45 @@ namespace Security.Tests
             Assert.Equal(new[] { "displayName=Sales", "mailEnabled=false" },
                 parsed.Value.Select(p => p.Key + "=" + p.Value).OrderBy(s => s).ToArray());
             Assert.Empty(parser.Parse(JsonDeserializer.Deserialize("{\"value\":{\"id\":\"1\"}}").Single()));
+        }
+
+        // Answers every batch post with one result page and one error reply.
+        private sealed class BatchConnection : GraphApiConnectionBase
+        {
+            public string Reply;
+
+            public BatchConnection()
+                : base(new CloudConnection("contoso.onmicrosoft.com", "app-1", null, new Ellavan.Common.AzureAd.ApiEndpointConfig())) { }
+
+            public override GraphApiVersion GraphApiVersion { get; set; }
+
+            protected override string CreateUrl(string resourcePath, string queryParameters) => resourcePath;
+
+            public override WebResponse Post(string resourcePath, byte[] body, string queryParameters = null, Dictionary<string, string> addHeaders = null)
+                => new Reply(Reply);
+        }
+
+        private sealed class Reply : WebResponse
+        {
+            private readonly byte[] _body;
+            public Reply(string body) { _body = Encoding.UTF8.GetBytes(body); }
+            public override Stream GetResponseStream() => new MemoryStream(_body);
+        }
+
+        [Fact]
+        public void GetAllBatches_KeepsThePagesWhenAnotherRequestAnswersWithAnError()
+        {
+            Guid page = Guid.NewGuid(), missing = Guid.NewGuid();
+            // The batch reply's property names are those the hidden-string stand-in gives.
+            var conn = new BatchConnection
+            {
+                Reply = "{\"1955789846\":[{\"1955789384\":\"" + page + "\",\"headers\":{},\"body\":{\"value\":[{\"id\":\"1\"}]}}," +
+                        "{\"1955789384\":\"" + missing + "\",\"headers\":{},\"body\":{\"error\":{\"code\":\"Request_ResourceNotFound\"}}}]}"
+            };
+
+            var results = MsGraphPaginator.GetAllBatches(conn, new Dictionary<Guid, string> { { page, "users" }, { missing, "users/x" } });
+
+            Assert.Single(results);
         }
 
         [Fact]

@@ -216,14 +216,14 @@ namespace Ellavan.Common.MicrosoftGraph
         }
 
         /// <summary>
-        /// Returns null, not an empty sequence, when "value" is absent.
+        /// Returns an empty sequence when "value" is absent, so such a reply adds no results.
         /// </summary>
         private static IEnumerable<JsonVal> GetResults(JsonNode body)
         {
             return
                 body.Properties.ContainsKey("value") ?
                     body.Properties["value"].GetValues() :
-                null;
+                Enumerable.Empty<JsonVal>();
         }
 
         private static string GetOdataResourcePath(JsonNode valueValue)

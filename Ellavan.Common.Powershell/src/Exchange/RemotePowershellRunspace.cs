@@ -27,9 +27,9 @@ namespace Ellavan.Common.Powershell.Exchange
             var runspace = PowershellHelper.CreateRunspace(this._serverName, this._authenticationMode, this._userName, this._userPassword);
             runspace.Open();
             var powershell = PowerShell.Create();
-            // The policy is set before the runspace is attached to the object.
-            PowershellHelper.SetExecutionPolicy(powershell);
+            // The runspace is attached first, so the policy is set in the remote runspace.
             powershell.Runspace = runspace;
+            PowershellHelper.SetExecutionPolicy(powershell);
             return powershell;
         }
 

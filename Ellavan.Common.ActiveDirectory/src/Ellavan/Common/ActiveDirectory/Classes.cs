@@ -620,17 +620,18 @@ namespace Ellavan.Common.ActiveDirectory
 		{
 			ArgumentValidation.ValidateNotNullOrEmpty(distinguishedName, nameof(distinguishedName));
 
-			// Matching is a case-insensitive suffix check done in this order. The default context
-			// is checked first, and if a naming context is empty every DN matches it. Null is
-			// returned when no context matches.
-			if (distinguishedName.ToLower().EndsWith(DefaultNamingContext.ToLower()))
-				return DefaultNamingContext;
+			// Matching is a case-insensitive suffix check done in this order. The schema context
+			// ends with the configuration context, and in the forest root domain both end with the
+			// default context, so the most specific is checked first. If a naming context is empty
+			// every DN matches it. Null is returned when no context matches.
+			if (distinguishedName.ToLower().EndsWith(SchemaNamingContext.ToLower()))
+				return SchemaNamingContext;
 
 			if (distinguishedName.ToLower().EndsWith(ConfigurationNamingContext.ToLower()))
 				return ConfigurationNamingContext;
 
-			if (distinguishedName.ToLower().EndsWith(SchemaNamingContext.ToLower()))
-				return SchemaNamingContext;
+			if (distinguishedName.ToLower().EndsWith(DefaultNamingContext.ToLower()))
+				return DefaultNamingContext;
 
 			return null;
 		}

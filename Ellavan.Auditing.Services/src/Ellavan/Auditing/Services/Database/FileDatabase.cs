@@ -108,11 +108,12 @@ namespace Ellavan.Auditing.Services.Database
                     Stream.Position = currentPosition;
                     Stream.Flush();
 
-                    // The record is added to the value index under its new key. Any entry under
-                    // the old key is not removed here.
+                    // The record moves in the value index from its old key to its new key.
                     if (valueIndexName != null)
                     {
                         var valueIndex = Schema.GetIndex(valueIndexName) as FileIndexMap<string,T>;
+                        oldBytes.Position = 0;
+                        valueIndex?.RemoveEntry(_serializer.Deserialize(oldBytes), wrapper.Position);
                         valueIndex?.AddEntry(wrapper.Value, wrapper.Position);
                     }
                 }

@@ -9,5 +9,7 @@ namespace Ellavan.Auditing.Services.MapServices
     public interface IFileDataMapCreator<TKey, TValue> : IMapCreator<TValue>
     {
         IFileDataMap<TKey, TValue> GetCurrentDataMap();
+
+        void Remove(TValue item, long streamPosition);
     }
 }

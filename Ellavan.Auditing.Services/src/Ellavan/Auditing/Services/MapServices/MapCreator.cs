@@ -47,6 +47,17 @@ namespace Ellavan.Auditing.Services.MapServices
             }
         }
 
+        /// <summary>
+        /// Drops one stream position from the item's key, so a record whose key changed is no
+        /// longer found under the old key.
+        /// </summary>
+        public void Remove(TValue item, long streamPosition)
+        {
+            var key = keySelector(item);
+            if (key != null && DictionaryMap.TryGetValue(key, out var streamPositions))
+                streamPositions.Remove(streamPosition);
+        }
+
         public void Commit()
         {
             // Writes the whole dictionary, including any entries loaded from the reader.

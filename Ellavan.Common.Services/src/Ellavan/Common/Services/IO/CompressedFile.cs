@@ -293,7 +293,7 @@ namespace Ellavan.Common.Services.IO
         {
             using (Ellavan.Common.Compression.GZipStream c_in = new Ellavan.Common.Compression.GZipStream(filePath, Ellavan.Common.Compression.CompressionMode.Decompress, Ellavan.Common.Compression.CompressionLevel.Default))
             using (BinaryReader br = new BinaryReader(c_in))
-            using (FileStream c_out = new FileStream(destination, FileMode.OpenOrCreate))
+            using (FileStream c_out = new FileStream(destination, FileMode.Create))
             {
                 byte[] buffer = new byte[4096];
                 int readCount;
