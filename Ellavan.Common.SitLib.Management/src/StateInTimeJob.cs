@@ -57,6 +57,9 @@ internal sealed partial class StateInTimeJob
             // StartDatabaseSnapshotSync take the same lock.
             using (var mutex = SitMutex.Lock(id, cancellationToken))
             {
+                // Asked before SynchronyzeConfiguration, whose ReadState stores a default state
+                // when none exists.
+                var hasStateConfiguration = StateInTimeConfigurationUpdater.HasStateConfiguration();
                 // Reloads the containers and the state while the instance lock is held, so the
                 // decisions below use current configuration.
                 SynchronyzeConfiguration();
@@ -64,7 +67,7 @@ internal sealed partial class StateInTimeJob
                 // The snapshots are synchronized when no stored state exists yet, or when the
                 // stored status is Scheduled or StopInProgress. RunInProgress is set only after
                 // this check, so IsStateUpdateSupported reads the stored value.
-                if (!StateInTimeConfigurationUpdater.HasStateConfiguration() || IsStateUpdateSupported())
+                if (!hasStateConfiguration || IsStateUpdateSupported())
                 {
                     UpdateState(StateInTimeState.RunInProgress);
                     try

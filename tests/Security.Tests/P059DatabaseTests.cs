@@ -52,6 +52,16 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void Facade_WithUploadDisabled_SkipsOptimizationAndTheAvailabilityProbe()
+        {
+            var facade = new Facade(enabled: false);
+
+            facade.OptimizeDatabase(CancellationToken.None);
+            facade.ThrowIfDatabaseIsNotAvailable(CancellationToken.None);
+            Assert.Equal(0, facade.VersionReads);
+        }
+
+        [Fact]
         public void LockProvider_TakesTheStrongerOfGlobalAndOperationLevel()
         {
             var monitor = new MonitorResourceLock<DbKey>();

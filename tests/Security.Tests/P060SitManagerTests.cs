@@ -235,6 +235,28 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ComponentsRepository_AUIFacadeAskedForAfterItsDeleteIsANewOneWiredToTheDatabaseFacade()
+        {
+            var key = new ContainerKey(Guid.NewGuid());
+            var wired = 0;
+            var repository = Activator.CreateInstance(
+                typeof(ManagerConst).Assembly.GetType("Ellavan.Common.Sit.Manager.CreationRepository.ContainerComponentsCreationRepository"),
+                Proxy<Ellavan.Common.Sit.OperationService.Messaging.Handler.IMessageHandler>.Create(),
+                FunctionCreationPolicy.Create<ContainerKey, IContainerUIFacade>(k => Proxy<IContainerUIFacade>.Create(
+                    m => wired += m.MethodName == "set_OnHistoricalSessionUploadHandler" && m.Args[0] != null ? 1 : 0)),
+                FunctionCreationPolicy.Create<ContainerKey, Ellavan.Common.Sit.Database.IContainerDatabaseFacade>(k => Proxy<Ellavan.Common.Sit.Database.IContainerDatabaseFacade>.Create()),
+                (Action<ContainerKey>)(k => { }), null);
+            var ui = (IProvider<ContainerKey, IContainerUIFacade>)repository;
+
+            ((IProvider<ContainerKey, Ellavan.Common.Sit.Database.IContainerDatabaseFacade>)repository).Get(key);
+            var deleted = ui.Get(key);
+            ((Ellavan.Common.Sit.CreationRepository.ICreationRepository<ContainerKey, IContainerUIFacade>)repository).Delete(key);
+
+            Assert.NotSame(deleted, ui.Get(key));
+            Assert.Equal(2, wired);
+        }
+
+        [Fact]
         public void CollectSnapshot_ACancelledStartTimeSaveCancelsTheRunBeforeCollecting()
         {
             var key = ManagerConst.CollectSnapshotOperationName.ToItemOperationKey(new ItemKey(Guid.NewGuid(), "item", new ContainerKey(Guid.NewGuid())));

@@ -45,6 +45,21 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void TheFirstSyncOfAnAuditedSystemWithNoStoredStateRunsAndRecordsItsEnd()
+        {
+            var store = ConfigServerFactory.GetInstance();
+            store.Store(ACNodeFactory.CreateNode(StateInTimeConfigurationPaths.SitStateNodeName), EnumStoreMode.CreateAll);
+            store.Store(ACNodeFactory.CreateNode(@"\\Configuration\ManagedObjects"), EnumStoreMode.CreatePath);
+            var auditedSystem = Guid.NewGuid().ToString();
+            var job = Activator.CreateInstance(typeof(StateInTimeConfigurationUpdater).Assembly.GetType("StateInTimeJob"),
+                store, auditedSystem, null, null, System.Threading.CancellationToken.None);
+
+            job.GetType().GetMethod("ExecuteSync").Invoke(job, null);
+
+            Assert.Equal(StateInTimeState.Completed, new StateInTimeConfigurationUpdater(auditedSystem, store).ReadState().Status);
+        }
+
+        [Fact]
         public void ACommandStoredAfterTheWatcherHasStartedReachesIt()
         {
             var store = ConfigServerFactory.GetInstance();

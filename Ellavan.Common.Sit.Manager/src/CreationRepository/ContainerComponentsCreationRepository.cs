@@ -153,8 +153,8 @@ namespace Ellavan.Common.Sit.Manager.CreationRepository
     }
 
     /// <summary>
-    /// Unwires the UI facade and invokes the delete callback. The entry stays in _uiFacades, so a
-    /// later Get returns the same instance.
+    /// Unwires the UI facade, removes it and invokes the delete callback, so a later Get creates
+    /// and wires a new one.
     /// </summary>
     private void Delete(ContainerKey key)
     {
@@ -164,6 +164,8 @@ namespace Ellavan.Common.Sit.Manager.CreationRepository
         IContainerDatabaseFacade databaseServices;
         if (_databaseFacades.TryGetValue(key, out databaseServices))
           UnWireContainerComponents(uiFacade, databaseServices);
+
+        _uiFacades.Remove(key);
 
         // The callback is optional and may be null.
         _onDeleteUIFacade?.Invoke(key);

@@ -127,8 +127,7 @@ namespace Ellavan.Common.Sit.Database
 
         public void ThrowIfDatabaseIsNotAvailable(ICancellationToken cancellationToken)
         {
-            // With false, a disabled upload mechanism does not throw here. The void overload
-            // discards the check result and goes on to validate and probe the database.
+            // With false, a disabled upload mechanism does not throw here: the probe is skipped.
             DoWithParameters(ThrowIfDatabaseIsNotAvailable, DbOperation.ThrowIfDatabaseIsNotAvailable, cancellationToken, false);
         }
 
@@ -155,8 +154,8 @@ namespace Ellavan.Common.Sit.Database
 
         public void UploadZeroSession(Func<ItemKey, StatusLevel, Exception, bool> itemImportErrorHandler, ICancellationToken cancellationToken)
         {
-            // Zero-session upload passes false, so a disabled mechanism is not reported as an
-            // exception.
+            // Zero-session upload passes false, so a disabled mechanism skips the upload and is
+            // not reported as an exception.
             DoWithParameters((configuration, zeroSession, token) =>
                 {
                     UploadZeroSession(configuration, zeroSession, itemImportErrorHandler, token);
@@ -611,7 +610,8 @@ namespace Ellavan.Common.Sit.Database
         private void DoWithParameters(Action<DatabaseConfiguration, ICancellationToken> action, DbOperation dbOperation, ICancellationToken cancellationToken, bool otherworldly)
         {
             var configuration = configurationProvider.Get();
-            _ = CheckIfMechanismIsEnabled(configuration.ConnectionConfiguration, otherworldly);
+            if (CheckIfMechanismIsEnabled(configuration.ConnectionConfiguration, otherworldly))
+                return;
             ValidateDatabase(configuration, cancellationToken);
             var dbLock = new AutoLock<DbKey>(databaseContextLockProvider.Create(dbOperation), CreateDbKey(configuration.ConnectionConfiguration));
             try
@@ -627,7 +627,8 @@ namespace Ellavan.Common.Sit.Database
         private void DoWithParameters(Action<DatabaseConfiguration, IZeroSession, ICancellationToken> action, DbOperation dbOperation, ICancellationToken cancellationToken, bool otherworldly)
         {
             var configuration = configurationProvider.Get();
-            _ = CheckIfMechanismIsEnabled(configuration.ConnectionConfiguration, otherworldly);
+            if (CheckIfMechanismIsEnabled(configuration.ConnectionConfiguration, otherworldly))
+                return;
             ValidateDatabase(configuration, cancellationToken);
             // The zero session is fetched before the operation lock is taken.
             var zeroSession = zeroSessionProvider.Get();
@@ -662,8 +663,8 @@ namespace Ellavan.Common.Sit.Database
         private T DoWithParameters<T>(Func<DatabaseConfiguration, ICancellationToken, T> action, DbOperation dbOperation, ICancellationToken cancellationToken, bool otherworldly, T defaultValue)
         {
             var configuration = configurationProvider.Get();
-            // Only this overload returns early with defaultValue when the mechanism is disabled
-            // and otherworldly is false.
+            // Returns early with defaultValue when the mechanism is disabled and otherworldly is
+            // false.
             if (CheckIfMechanismIsEnabled(configuration.ConnectionConfiguration, otherworldly))
             {
                 return defaultValue;
