@@ -52,7 +52,7 @@ internal sealed class ExchangeWorkflowFactory2
         return tools.BuildWorkflow(dryRun,
             textSettings,
             GetExchangeDumpInfos,
-            new ExchangeOnlineChangeToNodeConverter(_configuration.CommonSettings.Meta.MailboxAuditProductId),
+            new ExchangeOnlineChangeToNodeConverter(_configuration.CommonSettings.Meta.ProductId),
             XsltPack.ExchangeOnlineReport,
             new WorkflowExceptionHandler(_eventLogger, null, CollectorResources.EventSource));
     }

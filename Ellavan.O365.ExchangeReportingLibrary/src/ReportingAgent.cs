@@ -202,7 +202,7 @@ internal sealed class CollectorWorkflowFactory
 
         return agent.BuildWorkflow(isReportingAgent, assembleSettings,
             EnumerateExchangeDumps,
-            new ExchangeOnlineChangeToNodeConverter(exchangeOnlineSettings.CommonSettings.Meta.MailboxAuditProductId),
+            new ExchangeOnlineChangeToNodeConverter(exchangeOnlineSettings.CommonSettings.Meta.ProductId),
             XsltPack.ExchangeOnline,
             new WorkflowExceptionHandler(logger, exchangeOnlineSettings.ScopeSettings.Name, CollectorResources.EventSource)
         );

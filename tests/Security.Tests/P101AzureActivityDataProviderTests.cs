@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Ellavan.O365.AzureActivityDataProvider.Teams;
 using Ellavan.O365.AzureAdAuditDataModel;
@@ -36,6 +37,37 @@ namespace Security.Tests
 
             Assert.Equal("Sales", removal.ChangeDetails.Single().PreviousValues.Single().Value);
             Assert.Contains(results, r => r.Change == removal && r.Status == AzureAdChangeMatchingResultStatus.Report);
+        }
+
+        [Fact]
+        public void UnpairedGraphChangeOnAStoredTeam_PastItsWaitTime_IsReported()
+        {
+            var now = DateTime.UtcNow;
+            var dir = Path.Combine(Path.GetTempPath(), "p101teams_" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                using (var storage = new TeamsRealTimeStorage(dir, null))
+                {
+                    var team = storage.Create(Guid.NewGuid());
+                    team.UpdatePropertyValue("DisplayName", "Sales");
+                    storage.Update(team);
+                    storage.Commit();
+                    var change = new AzureAdChange { Action = ActionType.Update, ObjectGuid = team.ObjectId, ObjectType = "Team", ChangeId = Guid.NewGuid() };
+                    change.Subject.ModificationTime = now.AddHours(-2);
+                    change.TimeWrittenInfo.TimeWritten = now.AddHours(-2);
+                    var settings = new TeamsMatchingSettings { MatchingIntervalSeconds = 60, WaitMatchTimeSeconds = 3600 };
+
+                    var result = new AzureAdChangeMatchingManager(storage, settings, now, now, now)
+                        .Match(new AzureAdChange[0], new[] { change }).Single();
+
+                    Assert.Same(change, result.Change);
+                    Assert.Equal(AzureAdChangeMatchingResultStatus.Report, result.Status);
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
     }
 }

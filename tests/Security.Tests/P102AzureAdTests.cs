@@ -6,6 +6,7 @@ using Ellavan.O365.AzureAd.StateInTime;
 using System.Data;
 using System.IO;
 using Ellavan.O365.AzureAd.GraphApiLogons;
+using Ellavan.O365.AzureAd.ManagementApi;
 using Ellavan.O365.AzureAdAuditDataModel;
 using Xunit;
 
@@ -105,6 +106,16 @@ namespace Security.Tests
             Assert.Equal("Origination", copy.ObjectProperties.Single().Key);
             Assert.Equal(new[] { "MsGraph" }, copy.ObjectProperties.Single().Values);
             Assert.Equal("Sales", copy.ChangeDetails.Single().CurrentValues.Single().Value);
+        }
+
+        [Fact]
+        public void DeviceProperties_NameAndValueBecomeDeviceFields()
+        {
+            string content = "[{\"ModifiedProperties\":[{\"Key\":\"DeviceProperties\",\"Value\":\"{\\\"Name\\\":\\\"OS\\\",\\\"Value\\\":\\\"Windows10\\\"}\"}]}]";
+
+            var e = MaapiAzureAdConverter.ConvertToEvents(content).Single();
+
+            Assert.Equal("Windows10", e.Properties.Single(p => p.Name == "OS_Value").CurrentValue.Single());
         }
     }
 }

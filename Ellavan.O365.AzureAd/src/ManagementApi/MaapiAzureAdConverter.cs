@@ -378,7 +378,7 @@ namespace Ellavan.O365.AzureAd.ManagementApi
 				{
 					if (jsonNode.TryGetProperty(AzureAdAuditData.Name, out var name))
 					{
-						foreach (var p in jsonNode.Properties.Where(p => SkipModifedProperty(p.Key)))
+						foreach (var p in jsonNode.Properties.Where(p => !SkipModifedProperty(p.Key)))
 						{
 							var mapiProperty = new MaapiProperty
 							{

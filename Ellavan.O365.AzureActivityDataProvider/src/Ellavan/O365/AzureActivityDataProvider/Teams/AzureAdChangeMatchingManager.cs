@@ -201,7 +201,8 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
         }
 
         /// <summary>
-        /// The object GUID is tried first, then the path. An unmatched change is always held.
+        /// The object GUID is tried first, then the path. An unmatched change is held, except one on
+        /// an object in the properties storage whose wait time has passed, which is reported.
         /// </summary>
         private AzureAdChangeMatchingResult MatchGraphChange(
             AzureAdChange graphChange,
@@ -250,11 +251,12 @@ namespace Ellavan.O365.AzureActivityDataProvider.Teams
                     ? _matchingSettings.WaitMatchTimeSeconds * 2
                     : _matchingSettings.WaitMatchTimeSeconds;
                 TraceHelper.TraceVerbose(EmbeddedResourceCache.LookupString(-1826549372) + AzureAdChangeOperationHelper.Dump(graphChange));
-                Match(graphChange, lastEventTimeWritten, waitMatchTimeSeconds);
                 return new AzureAdChangeMatchingResult
                 {
                     Change = graphChange,
-                    Status = AzureAdChangeMatchingResultStatus.SaveToPocket
+                    Status = Match(graphChange, lastEventTimeWritten, waitMatchTimeSeconds)
+                        ? AzureAdChangeMatchingResultStatus.Report
+                        : AzureAdChangeMatchingResultStatus.SaveToPocket
                 };
             }
 
