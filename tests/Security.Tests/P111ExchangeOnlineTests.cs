@@ -3,11 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Ellavan.ADA.ExchangeServer;
 using Ellavan.Auditing.Services.Lists;
+using Ellavan.Common.StateInTimeUpload;
+using Ellavan.O365.AzureAd.MsGraph;
 using Ellavan.O365.ExchangeAuditDataModel;
 using Ellavan.O365.ExchangeOnline.AALEventProcessing;
 using Ellavan.O365.ExchangeOnline.StateInTime;
 using Ellavan.O365.MailboxPermissions;
+using Ellavan.O365.MailboxPermissions.Snapshot;
 using Xunit;
 
 namespace Security.Tests
@@ -56,6 +60,17 @@ namespace Security.Tests
 
             Assert.Equal(ActionType.Added, mapper.GetChangeType("Enable-MailUser"));
             Assert.Equal(ActionType.Modified, mapper.GetChangeType("Enable-Mailbox"));
+        }
+
+        [Fact]
+        public void MailFolder_KeepsItsKeyFromOneSessionToTheNext()
+        {
+            var convert = typeof(SnapshotToDbProcessor).Assembly.GetType("Ellavan.O365.ExchangeOnline.StateInTime.ExchangeOnlineObjectConverter")
+                .GetMethod("Convert", BindingFlags.Static | BindingFlags.NonPublic, null, new[] { typeof(MailFolder), typeof(IConfRepSession), typeof(IConfRepItem) }, null);
+            var folder = new MailFolder(new MailboxFolder { ObjectId = "AAMkAGI2TInbox", DisplayName = "Inbox" }, new Mailbox(new PSMailbox { ExchangeObjectId = Guid.NewGuid() }), "Inbox", "Inbox");
+            string KeyIn(DateTime session) => ((IConfRepObject)convert.Invoke(null, new object[] { folder, new ConfRepSession { SessionDate = session }, new ConfRepItem("item") })).ObjectGUID;
+
+            Assert.Equal(KeyIn(new DateTime(2026, 1, 1)), KeyIn(new DateTime(2026, 1, 2)));
         }
     }
 }

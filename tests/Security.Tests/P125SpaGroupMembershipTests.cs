@@ -189,5 +189,15 @@ namespace Security.Tests
                 searcher.EndSearch(searcher.BeginSearch(new ITeamQuery[0], null, null));
             }
         }
+
+        [Fact]
+        public void Team_search_ends_through_the_interface()
+        {
+            using (var searcher = new TeamSearcher(new CannedCloud(new Dictionary<string, string>()), Graph, "https://contoso-admin.sharepoint.com", new Common.Logging.Simple.NoOpLogger()))
+            {
+                ITeamSearcher teams = searcher;
+                teams.EndSearch(teams.BeginSearch(new ITeamQuery[0], null, null));
+            }
+        }
     }
 }

@@ -107,9 +107,10 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime
 			ConfRepObject confRepObject3;
 			ConfRepObjectType confRepObjectType;
 			confRepObject2 = confRepObject;
-			// Folders get a new random GUID on each call, so the same folder does not keep one
-			// identifier across sessions; the parent mailbox GUID is stored as a property instead.
-			confRepObject.ObjectGUID = Guid.NewGuid().ToString().ToUpper();
+			// Folders are keyed by their own folder id, upper-cased like the other keys, so the same
+			// folder keeps one identifier across sessions; the parent mailbox GUID is stored as a
+			// property as well.
+			confRepObject.ObjectGUID = mailFolder.Info.ObjectId.ToUpper();
 			confRepObject.ObjectName = mailFolder.Name;
 			confRepObject.ObjectType = Resources.Resources.ur;
 			confRepObject.ObjectPath = mailFolder.Path;

@@ -21,12 +21,12 @@ namespace Ellavan.O365.Spa.GroupMembers
 	public delegate void TeamChangedEventHandler(object sender, KeyValuePair<string, TeamInfo>? first, KeyValuePair<string, TeamInfo>? second);
 
 	/// <summary>
-	/// Uses the Begin/End async pattern; EndRefresh completes BeginSearch.
+	/// Uses the Begin/End async pattern; EndSearch completes BeginSearch.
 	/// </summary>
 	public interface ITeamSearcher
 	{
 		IAsyncResult BeginSearch(IEnumerable<ITeamQuery> docList, AsyncCallback cb, Object state);
-		void EndRefresh(IAsyncResult iar);
+		void EndSearch(IAsyncResult iar);
 		void Abort(IAsyncResult iar);
 	}
 }
