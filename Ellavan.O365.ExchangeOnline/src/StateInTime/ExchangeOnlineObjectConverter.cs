@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 
 using Ellavan.ADA.ActiveDirectory.Services;
@@ -107,10 +108,10 @@ namespace Ellavan.O365.ExchangeOnline.StateInTime
 			ConfRepObject confRepObject3;
 			ConfRepObjectType confRepObjectType;
 			confRepObject2 = confRepObject;
-			// Folders are keyed by their own folder id, upper-cased like the other keys, so the same
-			// folder keeps one identifier across sessions; the parent mailbox GUID is stored as a
-			// property as well.
-			confRepObject.ObjectGUID = mailFolder.Info.ObjectId.ToUpper();
+			// Folders are keyed by a GUID made from their own folder id, so the same folder keeps one
+			// identifier across sessions; the parent mailbox GUID is stored as a property as well.
+			using (var md5 = MD5.Create())
+				confRepObject.ObjectGUID = new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(mailFolder.Info.ObjectId))).ToString().ToUpper();
 			confRepObject.ObjectName = mailFolder.Name;
 			confRepObject.ObjectType = Resources.Resources.ur;
 			confRepObject.ObjectPath = mailFolder.Path;
