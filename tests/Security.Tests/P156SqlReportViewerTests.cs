@@ -282,5 +282,27 @@ namespace Security.Tests
             reloaded.Load();
             Assert.Equal(renewed.Id, reloaded.Collection.Single().Id);
         }
+
+        // The report page lays out the filters with a 16-pixel padding (ReportUserControl.ArrangeFilterControls): the
+        // filter controls stay whole inside the filters panel and the line ends that padding past them.
+        [Fact]
+        public void MainLabelPaddingKeepsTheFiltersWholeAndExtendsTheLine()
+        {
+            string file = Path.Combine(Directory.CreateDirectory(DataFolder).FullName, "Filtered.rdl");
+            File.WriteAllText(file, string.Format(Rdl, "").Replace("<Body>", "<ReportParameters><ReportParameter Name=\"User\"><DataType>String</DataType></ReportParameter></ReportParameters><Body>"));
+            using (var page = new UserControl { Width = 1000 })
+            using (var filters = new ReportFiltersUserControl { AutoSize = true, Mode = Microsoft.Reporting.WinForms.ProcessingMode.Local })
+            {
+                page.Controls.Add(filters);
+                filters.ReportParametersHandler = new EllaVan.SQLReportViewer.Subscription.ReportParametersManager();
+                filters.Report = new Report { FullPath = file };
+                filters.LoadFilters();
+                filters.SetMainLabelPadding(16);
+                var panel = filters.Controls.OfType<Panel>().Single();
+                var line = filters.Controls.OfType<Label>().Single(l => l.BorderStyle == BorderStyle.Fixed3D);
+                Assert.True(panel.Left + filters.GetControlsRightBorder() <= Math.Min(filters.Width, panel.Left + panel.ClientSize.Width));
+                Assert.Equal(panel.Left + filters.GetControlsRightBorder() + 16, line.Right);
+            }
+        }
     }
 }

@@ -501,12 +501,14 @@ namespace EllaVan.SQLReportViewer
         {
             bool autoSize = this.AutoSize;
             // AutoSize is switched off so the width assignments below take effect. The caller's
-            // setting is restored afterwards, and that also applies it to filtersPanel.
+            // setting is restored afterwards, and that also applies it to filtersPanel. The
+            // control's own width is set first: its SizeChanged handler resizes the line and the
+            // panel, so they are set after it.
             this.AutoSize = false;
-            this.horizontalLine.Width = this.GetControlsRightBorder() + this.filtersPanel.Left - this.horizontalLine.Left + padding;
             int rightBorder = this.GetControlsRightBorder();
-            this.filtersPanel.Width = rightBorder;
             this.Width = rightBorder;
+            this.horizontalLine.Width = this.GetControlsRightBorder() + this.filtersPanel.Left - this.horizontalLine.Left + padding;
+            this.filtersPanel.Width = rightBorder;
             this.AutoSize = autoSize;
         }
 
