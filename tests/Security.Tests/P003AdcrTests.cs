@@ -56,12 +56,13 @@ namespace Security.Tests
                 var output = new System.Text.StringBuilder();
                 process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
                 process.BeginOutputReadLine();
-                for (int i = 0; i < 600 && !output.ToString().Contains("no license is found"); i++)
+                string Text() { lock (output) return output.ToString(); }
+                for (int i = 0; i < 600 && !Text().Contains("no license is found"); i++)
                     Thread.Sleep(100);
 
                 // Audit mode starts tracing without an audited system; no licence is had, and the
                 // refusal waits in a message box.
-                Assert.Contains("LicenseVerifier: no license is found for " + P018InitialCollectionTests.Ad.Trim('{', '}'), output.ToString());
+                Assert.Contains("LicenseVerifier: no license is found for " + P018InitialCollectionTests.Ad.Trim('{', '}'), Text());
                 Assert.False(process.WaitForExit(3000));
                 process.Kill();
                 process.WaitForExit();
